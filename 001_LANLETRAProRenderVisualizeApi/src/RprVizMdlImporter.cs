@@ -1,0 +1,62 @@
+using System.Collections.Generic;
+using Daldarix.Common.Interfaces.Neuray;
+
+namespace LANLETRA.ProRender.Visualize.Api
+{
+    /// <summary>
+    /// Builds module and definition info from names alone without reading any file contents.
+    /// </summary>
+    public class RprVizMdlImporter : IMdlImporter
+    {
+        public void Dispose()
+        {
+        }
+
+        public IMdlModuleInfo ImportMdlModuleInfo(string moduleName, bool isAxf)
+        {
+            if (isAxf) return ImportAxfFile(moduleName);
+            return new MdlModuleInfo
+            {
+                ModuleName = moduleName
+            };
+        }
+
+        /// <summary>
+        /// An AxF file is presented as a module holding one material definition named after the
+        /// file, used both as definition and display name.
+        /// </summary>
+        public IMdlModuleInfo ImportAxfFile(string materialName)
+        {
+            MdlMaterialDefinitionInfo d = new MdlMaterialDefinitionInfo();
+            d.MaterialDefinitionName = materialName;
+            d.DisplayName = materialName;
+            List<IMdlMaterialDefinitionInfo> mats = new List<IMdlMaterialDefinitionInfo>();
+            mats.Add(d);
+            IMdlModuleInfo m = new MdlModuleInfo
+            {
+                ModuleName = materialName,
+            MaterialDefinitionList = new List<IMdlMaterialDefinitionInfo> (mats) };
+            return m;
+        }
+
+        public IMdlMaterialDefinitionInfo GetMdlMaterialDefinition(string materialDefinitionName)
+        {
+            return new MdlMaterialDefinitionInfo
+            {
+                MaterialDefinitionName = materialDefinitionName
+            };
+        }
+
+        /// <summary>
+        /// The materialDefinitionsToImport list is not read; the module is named after the .mi
+        /// path.
+        /// </summary>
+        public IMdlModuleInfo ImportMdlModuleInfoFromMi(string pathToMi, List<string> materialDefinitionsToImport)
+        {
+            return new MdlModuleInfo
+            {
+                ModuleName = pathToMi
+            };
+        }
+    }
+}

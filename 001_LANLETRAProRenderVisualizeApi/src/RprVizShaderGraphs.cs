@@ -1,0 +1,11 @@
+using Daldarix.Common.Interfaces.Neuray.Data;
+
+namespace LANLETRA.ProRender.Visualize.Api
+{
+    /// <summary>
+    /// Shader graph data, stored by name.
+    /// </summary>
+    public class RprVizShaderGraphs : RprVizCollection<ShaderGraph>
+    {
+    }
+}

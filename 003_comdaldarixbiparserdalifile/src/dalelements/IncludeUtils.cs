@@ -1,0 +1,4 @@
+namespace com.daldarix.biparser.dalifile.dalelements {
+	class IncludeUtils {
+	}
+}

@@ -1,0 +1,6 @@
+namespace BipPlatform
+{
+    public class Class1
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace com.daldarix.bipplatform
+{
+    public interface IPredicate
+    {
+        bool Match(object what);
+    }
+}

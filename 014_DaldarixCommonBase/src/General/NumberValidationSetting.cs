@@ -1,0 +1,12 @@
+namespace Daldarix.Common.Base.General
+{
+    /// <summary>
+    /// Which of the minimum and maximum bounds a number check enforces.
+    /// </summary>
+    public enum NumberValidationSetting
+    {
+        MinAndMax,
+        MinOnly,
+        MaxOnly
+    }
+}

@@ -1,0 +1,33 @@
+using System;
+
+namespace Daldarix.Common.Interfaces.Asset
+{
+    /// <summary>
+    /// EventArgs that encapsulate AssetProcessedEvent.
+    /// </summary>
+    public class AssetUpdatedEventArgs<TAssetKey> : AssetAcquisitionBaseEventArgs<TAssetKey>
+    {
+        /// <summary>
+        /// Initializes a new instance of the <see cref="AssetUpdatedEventArgs&lt;TAssetKey&gt;"/> class.
+        /// </summary>
+        /// <param name="assetKey">The asset key.</param>
+        public AssetUpdatedEventArgs(TAssetKey assetKey, object obj) :
+            base(assetKey)
+        {
+            // Unlike the completion args, this carries no import session.
+            ProcessedObject = obj;
+        }
+
+        /// <summary>
+        /// Gets or sets the processed object.
+        /// </summary>
+        /// <value>
+        /// The processed object.
+        /// </value>
+        public object ProcessedObject
+        {
+            get;
+            set;
+        }
+    }
+}

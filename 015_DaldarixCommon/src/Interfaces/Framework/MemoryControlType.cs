@@ -1,0 +1,32 @@
+using System;
+using System.Reflection;
+
+namespace Daldarix.Common.Interfaces.Framework
+{
+    /// <summary>
+    /// Modes combine bitwise; FullData is zero, so it means no flag is set and cannot be tested
+    /// with HasFlag.
+    /// </summary>
+    [Flags]
+    [Obfuscation(Exclude = true)]
+    public enum MemoryControlType
+    {
+        /// <summary>
+        /// New values need a distinct power of two to avoid overlapping existing flags.
+        /// </summary>
+        FullData = 0x00,
+        DownsampleTextureUsage = 0x01,
+        DownsampleTextureUsageMore = 0x02,
+        DownsampleRenderTargets = 0x04,
+        ForceDisableShadows = 0x08,
+        ForceDisableEnvironments = 0x10,
+        ForceDisableReflections = 0x20,
+        CompressMeshNormals = 0x40,
+        DisallowMeshTextureCoordinatesAndTangents = 0x80,
+        ForceNoAntialiasing = 0x100,
+        SimplifyMeshes = 0x200,
+        SimplifyMeshesMore = 0x400,
+        ForceDisableGlossMaps = 0x800,
+        DownsampleShadowMaps = 0x1000,
+    }
+}

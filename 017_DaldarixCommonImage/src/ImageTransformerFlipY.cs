@@ -1,0 +1,40 @@
+using Daldarix.Exchange.Imaging.Types;
+using System;
+
+namespace Daldarix.Common.Image
+{
+    /// <summary>
+    /// Transforms images along the y (or vertical) axis.
+    /// </summary>
+    public static class ImageTransformerFlipY
+    {
+        /// <summary>
+        /// Transforms an image along the Y axis.
+        /// </summary>
+        /// <param name="image">The image to transform.</param>
+        public static void FlipY(Daldarix.Exchange.Imaging.Types.Image image)
+        {
+            // Every format except RGBA16I is treated as 4 bytes per pixel, so a 5-byte RGBEA40
+            // buffer would be walked with the wrong stride.
+            int bytesPerPixel = 4;
+            if (image.PrimaryImageBuffer.Format == ImageBufferFormat.RGBA16I)
+            {
+                bytesPerPixel = 8;
+            }
+
+            int wt = image.PrimaryImageBuffer.Width;
+            int ht = image.PrimaryImageBuffer.Height;
+
+            byte[] scanLineBuf = new byte[wt * bytesPerPixel];
+
+            // Rows are swapped in pairs through a one-row buffer. With an odd height the middle
+            // row stays where it is.
+            for (int y = 0; y < ht / 2; y++)
+            {
+                Array.Copy(image.PrimaryImageBuffer.PixelData, y * wt * bytesPerPixel, scanLineBuf, 0, wt * bytesPerPixel);
+                Array.Copy(image.PrimaryImageBuffer.PixelData, (ht - y - 1) * wt * bytesPerPixel, image.PrimaryImageBuffer.PixelData, y * wt * bytesPerPixel, wt * bytesPerPixel);
+                Array.Copy(scanLineBuf, 0, image.PrimaryImageBuffer.PixelData, (ht - 1 - y) * wt * bytesPerPixel, wt * bytesPerPixel);
+            }
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Daldarix.Common.Import.Utility
+{
+    /// <summary>
+    /// This type has no members, so it provides nothing at present.
+    /// </summary>
+    public class FastBinaryReader
+    {
+
+    }
+}

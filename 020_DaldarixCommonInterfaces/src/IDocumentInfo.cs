@@ -1,0 +1,14 @@
+using System.Reflection;
+
+namespace Daldarix.Common.Interfaces
+{
+    [Obfuscation(Exclude = true)]
+    public interface IDocumentInfo
+    {
+        string DocumentName { get; }
+        /// <summary>
+        /// Raised when DocumentName changes, so bound UI can refresh the title.
+        /// </summary>
+        event System.EventHandler DocumentNameChanged;
+    }
+}

@@ -1,0 +1,16 @@
+namespace Daldarix.Common.Interfaces.Iray
+{
+    /// <summary>
+    /// Thumbnails are keyed by file path.
+    /// </summary>
+    public interface IFileThumbnailCache
+    {
+        void UpdateThumbnail( string filepath, System.Windows.Media.ImageSource thumbnail );
+
+        bool ContainsThumbnail(string filepath);
+
+        System.Windows.Media.ImageSource GetThumbnail(string filepath);
+
+        void DeleteThumbnail(string filepath);
+    }
+}

@@ -1,0 +1,17 @@
+namespace Daldarix.Common.Interfaces.Playback
+{
+    using System.ComponentModel;
+    using System.Reflection;
+
+    /// <summary>
+    /// Noun for a range of time with an applicable current time
+    /// </summary>
+    [Obfuscation(Exclude = true)]
+    public interface ITimeline : ITimeFrame, INotifyPropertyChanged
+    {
+        /// <summary>
+        /// The current time, which is meant to lie within MinTime and MaxTime.
+        /// </summary>
+        float CurrentTime { get; set; }
+    }
+}

@@ -1,0 +1,14 @@
+namespace Daldarix.Common.Interfaces.Raytrace
+{
+    using System.Reflection;
+
+    [Obfuscation(Exclude = true)]
+    public enum CanvasTypes
+    {
+        /// <summary>
+        /// Result is the final rendered output.
+        /// </summary>
+        Result,
+        Bsdf_Weight
+    }
+}

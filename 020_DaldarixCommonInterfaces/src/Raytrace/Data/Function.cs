@@ -1,0 +1,10 @@
+namespace Daldarix.Common.Interfaces.Raytrace.Data
+{
+    /// <summary>
+    /// Function defined by a declaration string.
+    /// </summary>
+    public class Function : AttributeSet
+    {
+        public string FunctionDecl { get; set; }
+    }
+}

@@ -1,0 +1,13 @@
+using System.Reflection;
+
+namespace Daldarix.Common.Interfaces.System
+{
+    /// <summary>
+    /// Developer-only switches.
+    /// </summary>
+    [Obfuscation(Exclude = true)]
+    public interface IDeveloperSettings
+    {
+        bool IsDeveloper { get; set; }
+    }
+}

@@ -1,0 +1,31 @@
+namespace Daldarix.Common.Project.Base
+{
+    using System;
+
+    /// <summary>
+    /// Pattern data for circle arrays.
+    /// </summary>
+    [Serializable]
+    public class CirclePatternData : ARelativePatternData
+    {
+        /// <summary>
+        /// Initializes a new instance of the <see cref="CirclePatternData"/> class.
+        /// </summary>
+        public CirclePatternData()
+        {
+            this.MinRadians = 0.0f;
+            // 6.2831855f is 2π, so by default the circle spans a full turn from 0.
+            this.MaxRadians = 6.2831855f;
+        }
+
+        /// <summary>
+        /// Gets or sets the minimum radians.
+        /// </summary>
+        public float MinRadians { get; set; }
+
+        /// <summary>
+        /// Gets or sets the maximum radians.
+        /// </summary>
+        public float MaxRadians { get; set; }
+    }
+}

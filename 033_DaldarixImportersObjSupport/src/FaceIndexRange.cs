@@ -1,0 +1,11 @@
+namespace Daldarix.Importers.ObjSupport
+{
+    /// <summary>
+    /// Bounds of a run of face indices.
+    /// </summary>
+    public class FaceIndexRange
+    {
+        public int FaceIndexStart;
+        public int FaceIndexEnd;
+    }
+}

@@ -1,0 +1,81 @@
+using Daldarix.Cloud.Common;
+using Daldarix.Common.Base.Types;
+using Daldarix.Common.DataModel.DataModels;
+using Daldarix.Common.DataModel.DataModels.Interfaces;
+using Daldarix.Common.DataModel.Manage;
+using Daldarix.Common.DataModel.TransformHierarchy;
+using Daldarix.Common.Interfaces.Progress;
+using Daldarix.Rendering.ApplicationLayer.ViewModels;
+using Daldarix.Rendering.RenderExecutors.Helpers;
+using Daldarix.LorbeTra.Manipulate.Interfaces;
+using System;
+
+namespace Daldarix.Rendering.ApplicationLayer.RasterRender
+{
+    internal class VrRasterRenderer : PanoRasterRenderer
+    {
+        public VrRasterRenderer(string jobOutputPath, RenderingOptionsViewModel renderOptions, RenderDefinition renderDef, IProjectDocument projectDocument, ITransientDataChanger transientChanger, ICameraDataModel camera, IProgressState ps) : base(jobOutputPath, renderOptions, renderDef, projectDocument, transientChanger, camera, ps)
+        {
+        }
+
+        protected override void Perform()
+        {
+            // Both positions are read before IsAimable is switched off, so the orbit radius comes
+            // from the camera as it was set up.
+            Float3 startPosition = camera.GetWorldMatrix().d;
+            Float3 d = camera.GetAimTargetMatrix().d;
+            ((IChanger)transientChanger).ChangeProperty(camera, "IsAimable", false);
+            RenderFrames(d, startPosition);
+            // The result is only shown when the web page was built.
+            if (RenderVrHelper.CreateWebPage(base.jobOutputPath, base.renderDef))
+            {
+                ViewResult(RenderVrHelper.HtmlName);
+            }
+        }
+
+        private void RenderFrames(Float3 targetPosition, Float3 startPosition)
+        {
+            PanoTurntableRenderDefinitionCommand panoTurntableRenderDefinitionCommand = base.renderDef.Command as PanoTurntableRenderDefinitionCommand;
+            float num2 = panoTurntableRenderDefinitionCommand.NumOrbits;
+            // Angle step per orbit in degrees. For example, StartAngle 0, EndAngle 90 and
+            // NumOrbits 3 give a step of 30, so the orbits sit at 0, 30 and 60. The end angle
+            // itself is never reached.
+            float num3 = (panoTurntableRenderDefinitionCommand.EndAngle - panoTurntableRenderDefinitionCommand.StartAngle) / num2;
+            float num4 = panoTurntableRenderDefinitionCommand.StartAngle;
+            num3 = num3 / 180f * (float)Math.PI;
+            num4 = num4 / 180f * (float)Math.PI;
+            // Offset pointing along -Z, with length equal to the camera-to-target distance. This
+            // keeps the distance the same on every orbit.
+            Float3 float3 = new Float3(0f, 0f, 0f - (targetPosition - startPosition).Magnitude());
+            for (int i = 0; i < panoTurntableRenderDefinitionCommand.NumOrbits; i++)
+            {
+                // Progress counts orbits from 1, not from 0.
+                using (ps.CreateTask(i + 1, panoTurntableRenderDefinitionCommand.NumOrbits))
+                {
+                    RenderOrbit(float3.RotateAroundX(num4), targetPosition, i);
+                    num4 += num3;
+                }
+            }
+        }
+
+        private void RenderOrbit(Float3 offset, Float3 target, int orbitNumber)
+        {
+            PanoTurntableRenderDefinitionCommand panoTurntableRenderDefinitionCommand = base.renderDef.Command as PanoTurntableRenderDefinitionCommand;
+            // Frame numbers run on across orbits. With 8 images per orbit, orbit 0 uses 1 to 8 and
+            // orbit 1 starts at 9.
+            int num = 1 + orbitNumber * panoTurntableRenderDefinitionCommand.NumOrbitalImages;
+            float num2 = (float)Math.PI * 2f / panoTurntableRenderDefinitionCommand.NumOrbitalImages;
+            // A float step compared against a double bound can overshoot by one image, because
+            // rounding can leave the last angle just under 2π.
+            for (float num3 = 0f; num3 < Math.PI * 2.0; num3 += num2)
+            {
+                Float3 float3 = offset.RotateAroundY(num3) + target;
+                ((IPositionChanger)transientChanger).ChangeAimTargetPosition(camera, Matrix34.Translation(target));
+                ((IPositionChanger)transientChanger).ChangeWorldPosition(camera, Matrix34.LookAt(float3, target));
+                string path = RenderOutputNamingHelper.BuildVrOutputFilename(base.jobOutputPath, num);
+                RenderAndSave(path);
+                num++;
+            }
+        }
+    }
+}

@@ -1,0 +1,743 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Collections.Specialized;
+using System.Linq;
+using System.Windows;
+using System.Windows.Interop;
+using System.Windows.Threading;
+using Daldarix.Cloud.Common.Server;
+using Daldarix.Common.BaseFunctions;
+using Daldarix.Common.BaseFunctions.Stateful;
+using Daldarix.Common.DataModel.Currents;
+using Daldarix.Common.DataModel.DataModels;
+using Daldarix.Common.DataModel.DataModels.AssetResources;
+using Daldarix.Common.DataModel.DataModels.Interfaces;
+using Daldarix.Common.DataModel.Precomputes;
+using Daldarix.Common.DataModel.Selections;
+using Daldarix.Common.DataModel.Services;
+using Daldarix.Common.DataModel.ViewModels;
+using Daldarix.Common.DataModel.ViewModels.BaseClasses.Arguments;
+using Daldarix.Common.DataModel.ViewModels.Handlers;
+using Daldarix.Common.DataModel.ViewModels.Palettes;
+using Daldarix.Common.Dragging;
+using Daldarix.Common.Eventing.Changes;
+using Daldarix.Common.Eventing.Changes.Handlers;
+using Daldarix.Common.Exchange.DataExchange;
+using Daldarix.Common.Framework;
+using Daldarix.Common.Insights.Insighting;
+using Daldarix.Common.Interaction;
+using Daldarix.Common.Interfaces;
+using Daldarix.Common.Interfaces.Asset;
+using Daldarix.Common.Interfaces.Framework;
+using Daldarix.Common.Interfaces.Logging;
+using Daldarix.Common.Interfaces.Manipulation.Objects;
+using Daldarix.Common.Interfaces.Mapper;
+using Daldarix.Common.Interfaces.ModelLibrary;
+using Daldarix.Common.Interfaces.MoleDecomposition;
+using Daldarix.Common.Interfaces.PartLibrary;
+using Daldarix.Common.Interfaces.Presentation;
+using Daldarix.Common.Interfaces.Project;
+using Daldarix.Common.Interfaces.Property;
+using Daldarix.Common.Interfaces.PropertyPanel;
+using Daldarix.Common.Interfaces.Rendering;
+using Daldarix.Common.Interfaces.ResourceLibrary;
+using Daldarix.Common.Interfaces.ResourcePalette;
+using Daldarix.Common.Interfaces.Server;
+using Daldarix.Common.Interfaces.System;
+using Daldarix.Common.Layout;
+using Daldarix.Common.Licensing.Common;
+using Daldarix.Common.Project;
+using Daldarix.Common.Project.Events;
+using Daldarix.Common.ProjectManagement.Events;
+using Daldarix.Common.Projects;
+using Daldarix.Common.Serialization;
+using Daldarix.Common.Services;
+using Daldarix.Common.SolidWorks.Services;
+using Daldarix.Common.Utilities;
+using Daldarix.LocalizationResources;
+using Daldarix.ObjectPanarchy.Panarchy;
+using Daldarix.Presentation.BasicControls.ScalableImaging;
+using Daldarix.Rendering.ApplicationLayer.Controllers;
+using Daldarix.Rendering.ApplicationLayer.Projects;
+using Daldarix.Rendering.ApplicationLayer.StateMachines;
+using Daldarix.Rendering.ApplicationLayer.ViewModels.Cloud;
+using Daldarix.Rendering.ApplicationLayer.ViewModels.Interfaces;
+using Daldarix.Rendering.ApplicationLayer.ViewModels.Materials;
+using Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes;
+using Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes.BlueSlip;
+using Daldarix.Rendering.ApplicationLayer.Views;
+using Daldarix.UI.LicensingSolidWorks;
+using Daldarix.Common.DataModel.DataModels.ModelDataModels;
+using Daldarix.Rendering.ApplicationLayer.ViewModels.Materials.DecalEditor;
+using Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes.BlueSlip.Events;
+using Daldarix.Rendering.ApplicationLayer.Views.Materials;
+using Daldarix.Rendering.ApplicationLayer.Views.SLDLayer;
+using Daldarix.Interaction.Drawing.Picking;
+using System.ComponentModel.Design;
+using Daldarix.Common.Goodies.JobInformation;
+using Daldarix.Common.Goodies.Rendering;
+using Daldarix.Common.Base.StateMachines;
+using Daldarix.Common.Resources;
+using Daldarix.Common.Services.Interaction;
+using Daldarix.Rendering.ApplicationLayer.ViewModels.State;
+using Daldarix.Common.Base.Threads;
+using Daldarix.Common.Framework.Bootstrap;
+using System.Windows.Media.Media3D;
+using Daldarix.Common.Images;
+using Daldarix.Common.Interfaces.Drawing;
+using Daldarix.Common.Product;
+using Daldarix.Common.Properties;
+using Daldarix.Common.Services.Processes;
+using Daldarix.Queue.Client;
+using Optix.cx;
+using Daldarix.Common.Services.Projects;
+using Daldarix.ObjectPanarchy.Messaging;
+using Daldarix.Presentation.BasicControls;
+using Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes.ArrangeOnPlane;
+using Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes.BlueSlip.SiiCommands;
+using Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes.Labels;
+using Daldarix.Rendering.ApplicationLayer.Views.Sii;
+using LANLETRA.ProRender.Configuration;
+using LANLETRA.ProRender.Visualize;
+using Daldarix.Cloud.Common;
+using Daldarix.Common.DataModel.Attachments;
+using Daldarix.Common.DataModel.Attachments.Impl;
+using Daldarix.Common.Graphics;
+using Daldarix.Common.Interfaces.Drawing.Source;
+using Daldarix.Common.Services.Cloud.Assets;
+using Daldarix.Common.Services.Environments;
+using Daldarix.Inifinity.DataModel;
+
+namespace Daldarix.Rendering.ApplicationLayer.ViewModels
+{
+	public partial class DocumentViewModel : BaseViewModel
+	{
+		/// <summary>
+		/// Replacing the collection detaches every old decal: each gets NodeDeleted and leaves
+		/// decalsAndMaterials, then the new decals are added. decalsAndMaterials therefore holds
+		/// only decals from the current collection besides its other entries.
+		/// </summary>
+		public ObservableCollection<DecalViewModel> Decals
+		{
+			get
+			{
+				return decals;
+			}
+			set
+			{
+				if (decals != null)
+				{
+					// Unhook before the swap so edits to the discarded collection no longer reach
+					// this document.
+					decals.CollectionChanged -= HandleMaterialsDecalsCollectionChanged;
+					foreach (DecalViewModel item in decals)
+					{
+						((IBaseDataModelViewModel)item).NodeDeleted();
+						decalsAndMaterials.Remove((IBaseDataModelViewModel)(object)item);
+					}
+				}
+				decals = value;
+				RaiseThisPropertyChanged("Decals");
+				// Subscribers see the change notification before the new decals reach
+				// decalsAndMaterials, so a handler reading that list during the notification still
+				// sees neither old nor new decals.
+				if (decals != null)
+				{
+					decals.CollectionChanged += HandleMaterialsDecalsCollectionChanged;
+					foreach (DecalViewModel decal in decals)
+					{
+						decalsAndMaterials.Add((IBaseDataModelViewModel)(object)decal);
+					}
+				}
+			}
+		}
+
+		public ObservableCollection<CutPlaneViewModel> CutPlanes
+		{
+			get
+			{
+				return cutPlanes;
+			}
+			set
+			{
+				if (cutPlanes != null)
+				{
+					cutPlanes.CollectionChanged -= HandleCutPlanesCollectionChanged;
+					foreach (CutPlaneViewModel cutPlane in cutPlanes)
+					{
+						((IBaseDataModelViewModel)cutPlane).NodeDeleted();
+					}
+				}
+				cutPlanes = value;
+				RaiseThisPropertyChanged("CutPlanes");
+				if (cutPlanes != null)
+				{
+					cutPlanes.CollectionChanged += HandleCutPlanesCollectionChanged;
+					// The models tree is rebuilt only when a non-null collection is assigned;
+					// assigning null leaves the tree as it was.
+					SetCurrentModelsTreeViewModelItems();
+				}
+			}
+		}
+
+		public ObservableCollection<ConfigurationViewModel> Configurations
+		{
+			get
+			{
+				return configurations;
+			}
+			set
+			{
+				if (configurations != null)
+				{
+					// Unlike the other collections, no CollectionChanged handler is attached here,
+					// so later adds and removes inside a configurations collection are not tracked
+					// by this setter.
+					foreach (ConfigurationViewModel configuration in configurations)
+					{
+						((IBaseDataModelViewModel)configuration).NodeDeleted();
+					}
+				}
+				configurations = value;
+				RaiseThisPropertyChanged("Configurations");
+			}
+		}
+
+		public ObservableCollection<CameraViewModel> Cameras
+		{
+			get
+			{
+				return cameras;
+			}
+			set
+			{
+				if (cameras != null)
+				{
+					cameras.CollectionChanged -= HandleCamerasCollectionChanged;
+					foreach (CameraViewModel camera in cameras)
+					{
+						((IBaseDataModelViewModel)camera).NodeDeleted();
+					}
+				}
+				cameras = value;
+				if (cameras != null)
+				{
+					cameras.CollectionChanged += HandleCamerasCollectionChanged;
+				}
+				// The palette is given the new collection even when it is null, and before the
+				// property change is raised, so bindings reacting to Cameras already find the
+				// palette updated.
+				CamerasPaletteViewModel.SetItems((INotifyCollectionChanged)cameras);
+				RaiseThisPropertyChanged("Cameras");
+			}
+		}
+
+		public ObservableCollection<LightViewModel> Lights
+		{
+			get
+			{
+				return lights;
+			}
+			set
+			{
+				if (lights != null)
+				{
+					lights.CollectionChanged -= HandleLightsCollectionChanged;
+					foreach (LightViewModel light in lights)
+					{
+						((IBaseDataModelViewModel)light).NodeDeleted();
+						// Lights are mirrored into scenes the same way decals are mirrored into
+						// decalsAndMaterials.
+						scenes.Remove((IBaseDataModelViewModel)(object)light);
+					}
+				}
+				lights = value;
+				RaiseThisPropertyChanged("Lights");
+				if (lights != null)
+				{
+					lights.CollectionChanged += HandleLightsCollectionChanged;
+					foreach (LightViewModel light2 in lights)
+					{
+						scenes.Add((IBaseDataModelViewModel)(object)light2);
+					}
+				}
+			}
+		}
+
+		/// <summary>
+		/// Dispatches on the data model's interface type and returns the matching view model, or
+		/// null if none matches. The checks run in order, so a data model implementing several
+		/// interfaces is resolved by the first branch that matches.
+		/// </summary>
+		public IBaseDataModelViewModel FindViewModelFor(IBaseDataModel dataModel)
+		{
+			IBaseDataModelViewModel result = null;
+			// A part instance is found through its owning model: first among top-level models,
+			// then among models nested as pattern children. Once a top-level model owns the part,
+			// its search result is returned even when that result is null, and patterns are not
+			// searched.
+			if (dataModel is IPartInstanceDataModel)
+			{
+				IPartInstanceDataModel partToFind = (IPartInstanceDataModel)dataModel;
+				foreach (ModelViewModel allModel in allModels)
+				{
+					if (partToFind.Model == allModel.DataModel)
+					{
+						return allModel.SearchViewModelForPartViewModel(partToFind);
+					}
+				}
+				return AllPatterns.SelectMany((PatternVm pattern) => from model in pattern.Children.OfType<ModelViewModel>()
+					select new
+					{
+						pattern,
+						model
+					}).Where(a => a.model.DataModel == partToFind.Model).Select(a => a.model.SearchViewModelForPartViewModel(partToFind)).FirstOrDefault();
+			}
+			if (dataModel is IModelInstanceDataModel)
+			{
+				// Top-level models take precedence; pattern children are searched only if no
+				// top-level model wraps this data model.
+				IBaseDataModelViewModel iBaseDataModelViewModel = allModels.FirstOrDefault((ModelViewModel m) => m.BaseDataModel == dataModel);
+				return iBaseDataModelViewModel ?? AllPatterns.SelectMany((PatternVm pattern) => from child in pattern.Children
+					select new
+					{
+						// Every pattern child is cast to IBaseDataModelWrapper, so a child not
+						// implementing it throws InvalidCastException here.
+						pattern,
+						child
+					}).Where(a => ((IBaseDataModelWrapper)a.child).BaseDataModel == dataModel).Select(a => a.child)
+					.FirstOrDefault();
+			}
+			if (dataModel is IPatternInstanceDm pattern2)
+			{
+				return AllPatterns.FirstOrDefault((PatternVm p) => p.DataModel == pattern2);
+			}
+			if (dataModel is IInventoryMaterialDataModel)
+			{
+				return materials.FirstOrDefault((BaseMaterialViewModel m) => m.BaseDataModel == dataModel);
+			}
+			if (dataModel is ICameraDataModel)
+			{
+				return cameras.FirstOrDefault((CameraViewModel c) => c.BaseDataModel == dataModel);
+			}
+			if (dataModel is ILightDataModel)
+			{
+				return lights.FirstOrDefault((LightViewModel l) => l.BaseDataModel == dataModel);
+			}
+			if (dataModel is IBackgroundDataModel)
+			{
+				return environments.FirstOrDefault((BackgroundViewModel e) => e.BaseDataModel == dataModel);
+			}
+			if (dataModel is IBackgroundPlateDataModel)
+			{
+				return backgroundPlates.FirstOrDefault((BackgroundPlateViewModel b) => b.BaseDataModel == dataModel);
+			}
+			if (dataModel is IDecalDataModel)
+			{
+				return decals.FirstOrDefault((DecalViewModel d) => d.BaseDataModel == dataModel);
+			}
+			if (dataModel is ICutPlaneDataModel)
+			{
+				return cutPlanes.FirstOrDefault((CutPlaneViewModel cp) => cp.BaseDataModel == dataModel);
+			}
+			if (dataModel is IConfigurationDataModel)
+			{
+				return configurations.FirstOrDefault((ConfigurationViewModel d) => d.BaseDataModel == dataModel);
+			}
+			if (dataModel is IModelSetDataModel)
+			{
+				return modelSets.FirstOrDefault((ModelSetNodeViewModel im) => im.BaseDataModel == dataModel);
+			}
+			return result;
+		}
+
+		/// <summary>
+		/// The candidate list holds models, lights and cameras, so a parent transform can only
+		/// resolve to one of those; cut planes resolve against it but cannot be parents themselves.
+		/// </summary>
+		public void ResolveAllReferences()
+		{
+			List<IBaseDataModelViewModel> list = new List<IBaseDataModelViewModel>();
+			list.AddRange(allModels);
+			list.AddRange(lights);
+			list.AddRange(cameras);
+			foreach (ModelViewModel allModel in allModels)
+			{
+				allModel.ResolveParentTransform(list);
+			}
+			foreach (CutPlaneViewModel cutPlane in cutPlanes)
+			{
+				cutPlane.ResolveParentTransform(list);
+			}
+			foreach (LightViewModel light in lights)
+			{
+				light.ResolveParentTransform(list);
+			}
+			foreach (CameraViewModel camera in cameras)
+			{
+				camera.ResolveParentTransform(list);
+			}
+		}
+
+		/// <summary>
+		/// Stores the palette size of the tab being left so each tab keeps its own size.
+		/// Remove-then-Add replaces an existing entry, because Dictionary.Add throws on a duplicate
+		/// key.
+		/// </summary>
+		private void SetCurrentTab(DocumentViewTabs newTab, bool updateSelectionMode)
+		{
+			if (currentTab == newTab)
+			{
+				return;
+			}
+			paletteSizes.Remove(currentTab);
+			paletteSizes.Add(currentTab, PaletteSize);
+			currentTab = newTab;
+			RaisePropertyChanged("CurrentTab");
+			if (updateSelectionMode)
+			{
+				// Entering the render tab resets ScenesOnly to Normal but keeps any other mode;
+				// entering the material tab always forces ScenesOnly. Other tabs leave the mode
+				// alone.
+				if (currentTab == DocumentViewTabs.RenderTab)
+				{
+					if (selectingMode.CurrentMode == SelectingModes.ScenesOnly)
+					{
+						selectingMode.CurrentMode = SelectingModes.Normal;
+					}
+				}
+				else if (currentTab == DocumentViewTabs.MaterialTab)
+				{
+					selectingMode.CurrentMode = SelectingModes.ScenesOnly;
+				}
+			}
+		}
+
+		public DocumentViewTabs CurrentTab
+		{
+			get
+			{
+				return currentTab;
+			}
+			set
+			{
+				SetCurrentTab(value, updateSelectionMode: true);
+			}
+		}
+
+		public GridLength PaletteSize
+		{
+			get
+			{
+				return paletteSize;
+			}
+			set
+			{
+				paletteSize = value;
+				// The size is written to user settings on every set; if no IUserSettings is
+				// registered, only the in-memory value changes.
+				IUserSettings iUserSettings = context.Get<IUserSettings>();
+				if (iUserSettings != null)
+				{
+					iUserSettings.PaletteSize = value.Value;
+				}
+				RaiseThisPropertyChanged("PaletteSize");
+			}
+		}
+
+		public ModelSetNodeViewModel CurrentModelSet
+		{
+			get
+			{
+				return currentModelSet;
+			}
+			set
+			{
+				// Null is ignored, so CurrentModelSetDataModel = null does not clear the current
+				// model set.
+				if (value == null || currentModelSet == value)
+				{
+					return;
+				}
+				if (ModelsTreeViewModel.StartSearch)
+				{
+					ModelsTreeViewModel.StartSearch = false;
+				}
+				currentModelSet = value;
+				SetCurrentModelsTreeViewModelItems();
+				// Without configuration support the property change is not raised here, although
+				// the tree items were already updated.
+				if (!productSettings.FeatureSettings.SupportsConfigurations)
+				{
+					return;
+				}
+				value.StopPhysics();
+				IContext iContext = currentViewportContextProvider.FindVisibleViewportViewContext();
+				if (iContext == null)
+				{
+					RaiseThisPropertyChanged("CurrentModelSet");
+					return;
+				}
+				IAnimationCurrents iAnimationCurrents = iContext.Get<IAnimationCurrents>();
+				((IWriteableCurrents)iAnimationCurrents).CurrentModelSet = value.DataModel;
+				((IWriteableCurrents)iAnimationCurrents).CurrentAnimationSet = ((IWriteableCurrents)iAnimationCurrents).CurrentModelSet.GetCurrentAnimationSet();
+				RaiseThisPropertyChanged("CurrentModelSet");
+			}
+		}
+
+		public IModelSetDataModel CurrentModelSetDataModel
+		{
+			get
+			{
+				if (currentModelSet != null)
+				{
+					return currentModelSet.DataModel;
+				}
+				return null;
+			}
+			set
+			{
+				// Comparison is by reference; if no model set in ModelSets wraps the value, the
+				// current one stays unchanged.
+				if (CurrentModelSetDataModel == value)
+				{
+					return;
+				}
+				if (value == null)
+				{
+					CurrentModelSet = null;
+					return;
+				}
+				foreach (ModelSetNodeViewModel modelSet in ModelSets)
+				{
+					if (modelSet.DataModel == value)
+					{
+						CurrentModelSet = modelSet;
+						break;
+					}
+				}
+			}
+		}
+
+		public CameraViewModel CurrentCamera
+		{
+			get
+			{
+				return currentCamera;
+			}
+			set
+			{
+				if (currentCamera == value)
+				{
+					return;
+				}
+				if (currentCamera != null)
+				{
+					currentCamera.IsCurrent = false;
+				}
+				currentCamera = value;
+				if (currentCamera != null)
+				{
+					currentCamera.IsCurrent = true;
+				}
+				RaiseThisPropertyChanged("CurrentCamera");
+				// Called after the change notification so the filter button reflects the new
+				// current camera.
+				ToggleActiveCameraFilterButton(null);
+			}
+		}
+
+		public ICameraDataModel CurrentCameraDataModel
+		{
+			get
+			{
+				if (currentCamera != null)
+				{
+					return currentCamera.DataModel;
+				}
+				return null;
+			}
+			set
+			{
+				if (CurrentCameraDataModel == value)
+				{
+					return;
+				}
+				if (value == null)
+				{
+					CurrentCamera = null;
+					return;
+				}
+				// Matching is by reference; an unknown data model leaves the current camera
+				// unchanged.
+				foreach (CameraViewModel camera in Cameras)
+				{
+					if (camera.DataModel == value)
+					{
+						CurrentCamera = camera;
+						break;
+					}
+				}
+			}
+		}
+
+		public BackgroundViewModel CurrentEnvironment
+		{
+			get
+			{
+				return currentEnvironment;
+			}
+			set
+			{
+				if (currentEnvironment == value)
+				{
+					return;
+				}
+				if (currentEnvironment != null)
+				{
+					currentEnvironment.IsCurrent = false;
+				}
+				currentEnvironment = value;
+				if (currentEnvironment != null)
+				{
+					currentEnvironment.IsCurrent = true;
+				}
+				RaiseThisPropertyChanged("CurrentEnvironment");
+			}
+		}
+
+		public IBackgroundDataModel CurrentEnvironmentDataModel
+		{
+			get
+			{
+				if (currentEnvironment != null)
+				{
+					return currentEnvironment.DataModel;
+				}
+				return null;
+			}
+			set
+			{
+				if (CurrentEnvironmentDataModel == value)
+				{
+					return;
+				}
+				if (value == null)
+				{
+					CurrentEnvironment = null;
+					return;
+				}
+				// Environments are matched by Guid, not reference, so a different instance with
+				// the same Guid selects the existing view model. Every environment's DataModel
+				// must be non-null here.
+				BackgroundViewModel backgroundViewModel = Environments.FirstOrDefault((BackgroundViewModel x) => x.DataModel.Guid == value.Guid);
+				if (backgroundViewModel != null)
+				{
+					CurrentEnvironment = backgroundViewModel;
+				}
+			}
+		}
+
+		public BackgroundPlateViewModel CurrentBackplate
+		{
+			get
+			{
+				return currentBackplate;
+			}
+			set
+			{
+				if (currentBackplate == value)
+				{
+					return;
+				}
+				if (currentBackplate != null)
+				{
+					currentBackplate.IsCurrent = false;
+				}
+				currentBackplate = value;
+				if (currentBackplate != null)
+				{
+					currentBackplate.IsCurrent = true;
+				}
+				RaiseThisPropertyChanged("CurrentBackplate");
+			}
+		}
+
+		public IBackgroundPlateDataModel CurrentBackplateDataModel
+		{
+			get
+			{
+				if (currentBackplate != null)
+				{
+					return currentBackplate.DataModel;
+				}
+				return null;
+			}
+			set
+			{
+				if (CurrentBackplateDataModel == value)
+				{
+					return;
+				}
+				if (value == null)
+				{
+					CurrentBackplate = null;
+					return;
+				}
+				foreach (BackgroundPlateViewModel backgroundPlate in BackgroundPlates)
+				{
+					// Backplates are also matched by Guid; an unmatched value leaves the current
+					// backplate as it is.
+					if (backgroundPlate.DataModel.Guid.Equals(value.Guid))
+					{
+						CurrentBackplate = backgroundPlate;
+						break;
+					}
+				}
+			}
+		}
+
+		public bool HasCurrentConfiguration => currentConfiguration != null;
+
+		public ConfigurationViewModel CurrentConfiguration
+		{
+			get
+			{
+				return currentConfiguration;
+			}
+			set
+			{
+				if (currentConfiguration == value)
+				{
+					return;
+				}
+				if (currentConfiguration != null)
+				{
+					currentConfiguration.IsCurrent = false;
+				}
+				currentConfiguration = value;
+				ViewportViewModel viewportViewModel = currentViewportContextProvider.FindVisibleViewportViewContext()?.Get<ViewportViewModel>();
+				// The part-splitting hint can only be turned off here, never turned back on: once
+				// a configuration is current it is hidden and stays hidden.
+				if (viewportViewModel != null && viewportViewModel.ShowPartSplittingHint)
+				{
+					viewportViewModel.ShowPartSplittingHint = currentConfiguration == null;
+				}
+				if (currentConfiguration != null)
+				{
+					currentConfiguration.IsCurrent = true;
+				}
+				// Choosing the configuration whose name equals the base-configuration text leaves
+				// no current configuration, but that view model still has IsCurrent set to true. A
+				// later change compares against null, so it never clears that flag.
+				if (value?.DataModel.Name == ToolbarResources.ToolbarResource.PT_Base_Configuration_TextBlock)
+				{
+					currentConfiguration = null;
+				}
+				RaiseThisPropertyChanged("CurrentConfiguration");
+				RaisePropertyChanged("HasCurrentConfiguration");
+			}
+		}
+	}
+}

@@ -1,0 +1,12 @@
+using System.Reflection;
+using Daldarix.Common.Interfaces.Drawing;
+
+namespace Daldarix.LorbeTra.Drawing.Base
+{
+    /// <summary>
+    /// Members take implicit positional values, so inserting or reordering one changes the numeric
+    /// value of every later member.
+    /// </summary>
+    [Obfuscation(Exclude=true)]
+    public enum DrawingPassTypes { World, ShadowMap, EnvironmentMap, PostProcess, Overlay, Selection, SelectionEdgePass, Picking, PickingFace, PickingPosition, ModelEnvironmentShadowMap, PlanarReflectionMap, Accumulator, AccumulationDraw, Unlabelled, GeometryBakeAtlasReverseMap, GeometryBakeVisibility, GeometryBakeCompressor, Count, MouseOver }
+}

@@ -1,0 +1,15 @@
+using Daldarix.LorbeTra.Drawing.Shader.Model;
+using Daldarix.LorbeTra.Drawing.Shader.Base;
+using Daldarix.LorbeTra.Drawing.Shader.DataRequest;
+
+namespace Daldarix.LorbeTra.Drawing.Interfaces
+{
+    [System.Reflection.Obfuscation(Exclude=true)]
+    public interface IShaderConstantMapBuilder
+    {
+        /// <summary>
+        /// Builds the constant maps that bind shader constants.
+        /// </summary>
+        void BuildConstantMaps();
+    }
+}

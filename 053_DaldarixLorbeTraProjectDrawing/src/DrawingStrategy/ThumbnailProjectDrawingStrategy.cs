@@ -1,0 +1,458 @@
+using System;
+using Daldarix.Common.Asset.Direct3DWrapper;
+using Daldarix.Common.Base.GeometryMath;
+using Daldarix.Common.Base.Types;
+using Daldarix.Common.DataModel.DataModels;
+using Daldarix.Common.DataModel.Project;
+using Daldarix.Common.Graphics.Direct3DWrapper;
+using Daldarix.Common.Graphics.Material;
+using Daldarix.Common.Interfaces.Asset;
+using Daldarix.LorbeTra.Drawing.Interfaces;
+using Daldarix.LorbeTra.Drawing.Low;
+using Daldarix.LorbeTra.Drawing.Manage;
+using Daldarix.LorbeTra.Drawing.Pass;
+using Daldarix.LorbeTra.ProjectDrawing.DrawingStrategy.StrategyComponents;
+using Daldarix.LorbeTra.ProjectDrawing.Interfaces;
+namespace Daldarix.LorbeTra.ProjectDrawing.DrawingStrategy
+{
+    /// <summary>
+    /// This strategy draws a single item given by TargetThumbnailDataModel. It builds a world pass
+    /// only, and the selection, picking and face-picking passes stay empty.
+    /// </summary>
+    public class ThumbnailProjectDrawingStrategy : AProjectDrawingStrategy
+    {
+        private readonly IToolKit toolkit;
+
+        private readonly IDeviceAdapterContext deviceAdapterContext;
+
+        private readonly MultiLayerMaterialResolver multiLayerMaterialResolver;
+
+        private readonly BackgroundUser backgroundUser;
+
+        private readonly CameraUser cameraUser;
+
+        private readonly IEnvironmentMapPassGenerator environmentMapPassGenerator;
+
+        public IBaseDataModel TargetThumbnailDataModel { get; set; }
+
+        public ThumbnailProjectDrawingStrategy(ModelVisualization modelVisualization, IProjectDocumentContextProvider documentContextProvider, IToolKit toolkit, IDeviceAdapterContext deviceAdapterContext, MultiLayerMaterialResolver multiLayerMaterialResolver, BackgroundUser backgroundUser, CameraUser cameraUser, SceneUser sceneUser, LightUser lightUser, IEnvironmentMapPassGenerator environmentMapPassGenerator, ModelSceneIDMapping modelSceneIDMapping, ModelGroundShadowIDMapping modelGroundShadowIDMapping, CutPlaneUser cutPlaneUser) : base(documentContextProvider, sceneUser, lightUser, modelVisualization, modelSceneIDMapping, modelGroundShadowIDMapping, cutPlaneUser)
+        {
+            this.environmentMapPassGenerator = environmentMapPassGenerator;
+            this.cameraUser = cameraUser;
+            this.backgroundUser = backgroundUser;
+            this.multiLayerMaterialResolver = multiLayerMaterialResolver;
+            this.deviceAdapterContext = deviceAdapterContext;
+            this.toolkit = toolkit;
+        }
+
+        public bool WipeMaterialsOnModels
+        {
+            get;
+            set;
+        }
+
+        public override void BuildWorldPassData(IDrawingPass pass, int worldPassIndex)
+        {
+            // A camera thumbnail renders the whole current scene through that camera, rather than
+            // framing one object.
+            if (TargetThumbnailDataModel is ICameraDataModel)
+            {
+                HandleCameraThumbnail(pass, TargetThumbnailDataModel as ICameraDataModel);
+            }
+            else
+            {
+                // For every item other than a camera, the thumbnail uses a fixed neutral setup.
+                // The clear colour is near-black with zero alpha, culling is blocked and hidden
+                // objects are shown, so the item renders even when it would otherwise be culled or
+                // hidden.
+                pass.DrawingTarget.ClearColor = new Color4(10, 10, 10, 0);
+                pass.DrawingState.BlockCulling = true;
+                pass.DrawingState.ShowAllHiddenObjects = true;
+                // A single fixed directional light gives every thumbnail the same shading. The
+                // light set is set to Guid.Empty, so no project light set is chosen here.
+                pass.DrawingLighting.CreateDirectionalLight(new Float3(-0.383f, 0.606f, -0.6965f).Normalize(), new Float4(0.25f, 0.25f, 0.25f, 0.5f), null);
+                pass.DrawingLighting.LightSetGuid = Guid.Empty;
+                // The scene lighting is applied after the fixed light, so both contribute to the
+                // pass.
+                SceneUser.UseCurrentSceneLightingOnly(this, pass);
+                HandleThumbnailObject(pass, TargetThumbnailDataModel);
+                // The camera is framed last because it reads the bounding sphere of everything
+                // added above. It may also override the clear colour set earlier, as it does for
+                // materials.
+                SetupCameraForThumbnail(pass);
+            }
+        }
+
+        private void SetupCameraForThumbnail(IDrawingPass pass)
+        {
+            // This must run after HandleThumbnailObject has filled the draw list, because the
+            // framing comes from the list's bounding sphere.
+            BoundingSphere boundingSphere = pass.DrawList.GenerateOverallBoundingSphere();
+            // The eye sits 2.3 radii from the centre, and the near and far planes are set 1.1
+            // radii either side of the centre. So near = 1.2r and far = 3.4r, giving 12 and 34 for
+            // r=10. This keeps the whole bounding sphere inside the depth range.
+            float scale = boundingSphere.Radius * 2.3f;
+            // The eye looks diagonally down onto the centre from +X, +Y and -Z. The direction is
+            // normalized first, so its distance is exactly the scale.
+            Float3 eyePosition = Float3.Normalize(new Float3(1, 1, -1)).Scale(scale) + boundingSphere.Center;
+            pass.DrawingCamera.ViewFrustum.ViewMatrix = Matrix34.LookAtView(eyePosition, boundingSphere.Center, Float3.YAxis);
+            pass.DrawingCamera.ViewFrustum.CameraType = CameraTypes.Perspective;
+            pass.DrawingCamera.ViewFrustum.AspectRatio = 1f;
+            pass.DrawingCamera.ViewFrustum.NearPlane = Float3.Distance(eyePosition, boundingSphere.Center) - boundingSphere.Radius * 1.1f;
+
+            // A draw list with zero radius would give a near plane of 0, and a perspective
+            // projection needs a positive near plane. The 0.001 floor keeps the projection usable.
+            if (pass.DrawingCamera.ViewFrustum.NearPlane < 0.001f && pass.DrawingCamera.ViewFrustum.CameraType == CameraTypes.Perspective)
+            {
+                pass.DrawingCamera.ViewFrustum.NearPlane = 0.001f;
+            }
+
+            pass.DrawingCamera.ViewFrustum.FarPlane = Float3.Distance(eyePosition, boundingSphere.Center) + boundingSphere.Radius * 1.1f;
+
+            // Materials are shown on the thumbnail sphere against a mid-grey clear with a narrower
+            // field of view. Transparency modulation is forced so that see-through materials still
+            // show on the sphere.
+            if (TargetThumbnailDataModel is IInventoryMaterialDataModel)
+            {
+                pass.DrawingState.ForceTransparencyModulation = true;
+                pass.DrawingCamera.ViewFrustum.PerspectiveVFov = 0.5497787f;
+                pass.DrawingTarget.ClearColor = new Color4(128, 128, 128, 0);
+            }
+            else
+            {
+                pass.DrawingCamera.ViewFrustum.PerspectiveVFov = 0.6597344f;
+            }
+        }
+
+        public override PostProcessingData GetPostProcessingData()
+        {
+            // Only camera thumbnails use the camera's own post-processing. All other items use the
+            // base settings.
+            if (TargetThumbnailDataModel is ICameraDataModel)
+            {
+                return GetPostProcessingDataHelper(TargetThumbnailDataModel as ICameraDataModel);
+            }
+
+            return base.GetPostProcessingData();
+        }
+
+        /// <summary>
+        /// Thumbnails never need a selection pass.
+        /// </summary>
+        public override bool IsSelectionPassRequired()
+        {
+            return false;
+        }
+
+        public override void BuildSelectionPassData(IDrawingPass pass)
+        {
+        }
+
+        public override void BuildPickingPassData(IDrawingPass pass)
+        {
+        }
+
+private void HandleThumbnailObject(IDrawingPass drawingPass, IBaseDataModel dataModel)
+        {
+            if (dataModel is IModelInstanceDataModel || dataModel is IPartInstanceDataModel || dataModel is IInventoryPartDataModel)
+            {
+                // The current override is saved here so it can be restored after this object is
+                // drawn. A model set calls back into this method for each model, so each call puts
+                // back whatever override its caller had active. The override stays white matte for
+                // the whole set.
+                UserMaterial materialOverride = drawingPass.DrawingState.MaterialOverride;
+
+                TextureSet materialOverrideTextureSet = drawingPass.DrawingState.MaterialOverrideTextureSet;
+
+                // When WipeMaterialsOnModels is set, models are drawn with a plain white matte
+                // material and an empty texture set, so they show shape only.
+                if (WipeMaterialsOnModels)
+                {
+                    MatteMaterial materialOverride2 = new MatteMaterial
+                    {
+                        DiffuseColor = Color3F.White
+                    };
+
+                    drawingPass.DrawingState.MaterialOverride = materialOverride2;
+                    drawingPass.DrawingState.MaterialOverrideTextureSet = new TextureSet();
+                }
+
+                if (dataModel is IModelInstanceDataModel)
+                {
+                    ModelVisualization.SetupModelComponents(this, drawingPass, dataModel);
+                }
+                else if (dataModel is IPartInstanceDataModel)
+                {
+                    // A part is drawn together with all of its nested child parts. Without the
+                    // recursion, only the top part would show.
+                    foreach (IPartInstanceDataModel item in (dataModel as IPartInstanceDataModel).FindAllRecursiveChildPartsAndSelf())
+                    {
+                        ModelVisualization.SetupModelComponents(this, drawingPass, item);
+                    }
+                }
+
+                // The restore only runs if the override was replaced above, so any override from
+                // outside the strategy stays in place when wiping is off.
+                if (WipeMaterialsOnModels)
+                {
+                    drawingPass.DrawingState.MaterialOverride = materialOverride;
+                    drawingPass.DrawingState.MaterialOverrideTextureSet = materialOverrideTextureSet;
+                }
+            }
+            else if (dataModel is IModelSetDataModel)
+            {
+                UserMaterial materialOverride = drawingPass.DrawingState.MaterialOverride;
+                TextureSet materialOverrideTextureSet = drawingPass.DrawingState.MaterialOverrideTextureSet;
+
+                if (WipeMaterialsOnModels)
+                {
+                    MatteMaterial materialOverride2 = new MatteMaterial
+                    {
+                        DiffuseColor = Color3F.White
+                    };
+                    drawingPass.DrawingState.MaterialOverride = materialOverride2;
+                    drawingPass.DrawingState.MaterialOverrideTextureSet = new TextureSet();
+                }
+
+                // Each model goes through the same per-model path, including its own save and
+                // restore of the override.
+                foreach (IModelInstanceDataModel models in (dataModel as IModelSetDataModel).Models)
+                {
+                    HandleThumbnailObject(drawingPass, models);
+                }
+
+                if (WipeMaterialsOnModels)
+                {
+                    drawingPass.DrawingState.MaterialOverride = materialOverride;
+                    drawingPass.DrawingState.MaterialOverrideTextureSet = materialOverrideTextureSet;
+                }
+            }
+            else
+            {
+                if (dataModel is IInventoryMaterialDataModel)
+                {
+                    IInventoryMaterialDataModel itm = dataModel as IInventoryMaterialDataModel;
+                    IProjectHelpers service = DocumentContext.GetService<IProjectHelpers>();
+                    TextureSet matTextures = service.GetTexturesFromMaterial(itm);
+                    TextureUsageSet textureUsageSet = new TextureUsageSet();
+                    textureUsageSet.InitializeFrom(matTextures, deviceAdapterContext);
+                    if (textureUsageSet.DiffuseSurfaceMap != null && textureUsageSet.DiffuseSurfaceMap.TextureOperations != null)
+                    {
+                        // Each tiling factor is divided by the mean of TileS and TileT, so the
+                        // larger of the two lands near 1 on the fixed-size sphere. TileT is
+                        // divided after TileS has already changed, so it uses the new TileS. For
+                        // example, TileS=4 and TileT=2 give a mean of 3, so TileS becomes about
+                        // 1.333. TileT is then divided by 0.667+1=1.667 and becomes 1.2. If both
+                        // factors are 0, the float division gives NaN rather than throwing.
+                        textureUsageSet.DiffuseSurfaceMap.TextureOperations.TileS /= textureUsageSet.DiffuseSurfaceMap.TextureOperations.TileS * 0.5f + textureUsageSet.DiffuseSurfaceMap.TextureOperations.TileT * 0.5f;
+                        textureUsageSet.DiffuseSurfaceMap.TextureOperations.TileT /= textureUsageSet.DiffuseSurfaceMap.TextureOperations.TileS * 0.5f + textureUsageSet.DiffuseSurfaceMap.TextureOperations.TileT * 0.5f;
+                    }
+
+                    if (textureUsageSet.SpecularSurfaceMap != null && textureUsageSet.SpecularSurfaceMap.TextureOperations != null)
+                    {
+                        textureUsageSet.SpecularSurfaceMap.TextureOperations.TileS /= textureUsageSet.SpecularSurfaceMap.TextureOperations.TileS * 0.5f + textureUsageSet.SpecularSurfaceMap.TextureOperations.TileT * 0.5f;
+                        textureUsageSet.SpecularSurfaceMap.TextureOperations.TileT /= textureUsageSet.SpecularSurfaceMap.TextureOperations.TileS * 0.5f + textureUsageSet.SpecularSurfaceMap.TextureOperations.TileT * 0.5f;
+                    }
+
+                    if (textureUsageSet.BumpMap != null && textureUsageSet.BumpMap.TextureOperations != null)
+                    {
+                        textureUsageSet.BumpMap.TextureOperations.TileS /= textureUsageSet.BumpMap.TextureOperations.TileS * 0.5f + textureUsageSet.BumpMap.TextureOperations.TileT * 0.5f;
+                        textureUsageSet.BumpMap.TextureOperations.TileT /= textureUsageSet.BumpMap.TextureOperations.TileS * 0.5f + textureUsageSet.BumpMap.TextureOperations.TileT * 0.5f;
+                    }
+
+                    if (textureUsageSet.TransparencyMap != null && textureUsageSet.TransparencyMap.TextureOperations != null)
+                    {
+                        textureUsageSet.TransparencyMap.TextureOperations.TileS /= textureUsageSet.TransparencyMap.TextureOperations.TileS * 0.5f + textureUsageSet.TransparencyMap.TextureOperations.TileT * 0.5f;
+                        textureUsageSet.TransparencyMap.TextureOperations.TileT /= textureUsageSet.TransparencyMap.TextureOperations.TileS * 0.5f + textureUsageSet.TransparencyMap.TextureOperations.TileT * 0.5f;
+                    }
+
+                    if (textureUsageSet.AnisotropicMap != null && textureUsageSet.AnisotropicMap.TextureOperations != null)
+                    {
+                        textureUsageSet.AnisotropicMap.TextureOperations.TileS /= textureUsageSet.AnisotropicMap.TextureOperations.TileS * 0.5f + textureUsageSet.AnisotropicMap.TextureOperations.TileT * 0.5f;
+                        textureUsageSet.AnisotropicMap.TextureOperations.TileT /= textureUsageSet.AnisotropicMap.TextureOperations.TileS * 0.5f + textureUsageSet.AnisotropicMap.TextureOperations.TileT * 0.5f;
+                    }
+
+                    if (textureUsageSet.AnisotropicRotationMap != null && textureUsageSet.AnisotropicRotationMap.TextureOperations != null)
+                    {
+                        textureUsageSet.AnisotropicRotationMap.TextureOperations.TileS /= textureUsageSet.AnisotropicRotationMap.TextureOperations.TileS * 0.5f + textureUsageSet.AnisotropicRotationMap.TextureOperations.TileT * 0.5f;
+                        textureUsageSet.AnisotropicRotationMap.TextureOperations.TileT /= textureUsageSet.AnisotropicRotationMap.TextureOperations.TileS * 0.5f + textureUsageSet.AnisotropicRotationMap.TextureOperations.TileT * 0.5f;
+                    }
+
+                    if (textureUsageSet.FlakeColorMap != null && textureUsageSet.FlakeColorMap.TextureOperations != null)
+                    {
+                        textureUsageSet.FlakeColorMap.TextureOperations.TileS /= textureUsageSet.FlakeColorMap.TextureOperations.TileS * 0.5f + textureUsageSet.FlakeColorMap.TextureOperations.TileT * 0.5f;
+                        textureUsageSet.FlakeColorMap.TextureOperations.TileT /= textureUsageSet.FlakeColorMap.TextureOperations.TileS * 0.5f + textureUsageSet.FlakeColorMap.TextureOperations.TileT * 0.5f;
+                    }
+
+                    if (textureUsageSet.FlakeCoverageMap != null && textureUsageSet.FlakeCoverageMap.TextureOperations != null)
+                    {
+                        textureUsageSet.FlakeCoverageMap.TextureOperations.TileS /= textureUsageSet.FlakeCoverageMap.TextureOperations.TileS * 0.5f + textureUsageSet.FlakeCoverageMap.TextureOperations.TileT * 0.5f;
+                        textureUsageSet.FlakeCoverageMap.TextureOperations.TileT /= textureUsageSet.FlakeCoverageMap.TextureOperations.TileS * 0.5f + textureUsageSet.FlakeCoverageMap.TextureOperations.TileT * 0.5f;
+                    }
+
+                    if (textureUsageSet.FlakeRoughnessMap != null && textureUsageSet.FlakeRoughnessMap.TextureOperations != null)
+                    {
+                        textureUsageSet.FlakeRoughnessMap.TextureOperations.TileS /= textureUsageSet.FlakeRoughnessMap.TextureOperations.TileS * 0.5f + textureUsageSet.FlakeRoughnessMap.TextureOperations.TileT * 0.5f;
+                        textureUsageSet.FlakeRoughnessMap.TextureOperations.TileT /= textureUsageSet.FlakeRoughnessMap.TextureOperations.TileS * 0.5f + textureUsageSet.FlakeRoughnessMap.TextureOperations.TileT * 0.5f;
+                    }
+
+                    if (textureUsageSet.FlakeSizeMap != null && textureUsageSet.FlakeSizeMap.TextureOperations != null)
+                    {
+                        textureUsageSet.FlakeSizeMap.TextureOperations.TileS /= textureUsageSet.FlakeSizeMap.TextureOperations.TileS * 0.5f + textureUsageSet.FlakeSizeMap.TextureOperations.TileT * 0.5f;
+                        textureUsageSet.FlakeSizeMap.TextureOperations.TileT /= textureUsageSet.FlakeSizeMap.TextureOperations.TileS * 0.5f + textureUsageSet.FlakeSizeMap.TextureOperations.TileT * 0.5f;
+                    }
+
+                    if (textureUsageSet.FlipFlopAmountMap != null && textureUsageSet.FlipFlopAmountMap.TextureOperations != null)
+                    {
+                        textureUsageSet.FlipFlopAmountMap.TextureOperations.TileS /= textureUsageSet.FlipFlopAmountMap.TextureOperations.TileS * 0.5f + textureUsageSet.FlipFlopAmountMap.TextureOperations.TileT * 0.5f;
+                        textureUsageSet.FlipFlopAmountMap.TextureOperations.TileT /= textureUsageSet.FlipFlopAmountMap.TextureOperations.TileS * 0.5f + textureUsageSet.FlipFlopAmountMap.TextureOperations.TileT * 0.5f;
+                    }
+
+                    if (textureUsageSet.FlipFlopColorMap != null && textureUsageSet.FlipFlopColorMap.TextureOperations != null)
+                    {
+                        textureUsageSet.FlipFlopColorMap.TextureOperations.TileS /= textureUsageSet.FlipFlopColorMap.TextureOperations.TileS * 0.5f + textureUsageSet.FlipFlopColorMap.TextureOperations.TileT * 0.5f;
+                        textureUsageSet.FlipFlopColorMap.TextureOperations.TileT /= textureUsageSet.FlipFlopColorMap.TextureOperations.TileS * 0.5f + textureUsageSet.FlipFlopColorMap.TextureOperations.TileT * 0.5f;
+                    }
+
+                    if (textureUsageSet.ClearCoatMap != null && textureUsageSet.ClearCoatMap.TextureOperations != null)
+                    {
+                        textureUsageSet.ClearCoatMap.TextureOperations.TileS /= textureUsageSet.ClearCoatMap.TextureOperations.TileS * 0.5f + textureUsageSet.ClearCoatMap.TextureOperations.TileT * 0.5f;
+                        textureUsageSet.ClearCoatMap.TextureOperations.TileT /= textureUsageSet.ClearCoatMap.TextureOperations.TileS * 0.5f + textureUsageSet.ClearCoatMap.TextureOperations.TileT * 0.5f;
+                    }
+
+                    if (textureUsageSet.ClearCoatRoughnessMap != null && textureUsageSet.ClearCoatRoughnessMap.TextureOperations != null)
+                    {
+                        textureUsageSet.ClearCoatRoughnessMap.TextureOperations.TileS /= textureUsageSet.ClearCoatRoughnessMap.TextureOperations.TileS * 0.5f + textureUsageSet.ClearCoatRoughnessMap.TextureOperations.TileT * 0.5f;
+                        textureUsageSet.ClearCoatRoughnessMap.TextureOperations.TileT /= textureUsageSet.ClearCoatRoughnessMap.TextureOperations.TileS * 0.5f + textureUsageSet.ClearCoatRoughnessMap.TextureOperations.TileT * 0.5f;
+                    }
+
+                    if (textureUsageSet.ClearCoatNormalMap != null && textureUsageSet.ClearCoatNormalMap.TextureOperations != null)
+                    {
+                        textureUsageSet.ClearCoatNormalMap.TextureOperations.TileS /= textureUsageSet.ClearCoatNormalMap.TextureOperations.TileS * 0.5f + textureUsageSet.ClearCoatNormalMap.TextureOperations.TileT * 0.5f;
+                        textureUsageSet.ClearCoatNormalMap.TextureOperations.TileT /= textureUsageSet.ClearCoatNormalMap.TextureOperations.TileS * 0.5f + textureUsageSet.ClearCoatNormalMap.TextureOperations.TileT * 0.5f;
+                    }
+
+                    if (textureUsageSet.EmissiveMap != null && textureUsageSet.EmissiveMap.TextureOperations != null)
+                    {
+                        textureUsageSet.EmissiveMap.TextureOperations.TileS /= textureUsageSet.EmissiveMap.TextureOperations.TileS * 0.5f + textureUsageSet.EmissiveMap.TextureOperations.TileT * 0.5f;
+                        textureUsageSet.EmissiveMap.TextureOperations.TileT /= textureUsageSet.EmissiveMap.TextureOperations.TileS * 0.5f + textureUsageSet.EmissiveMap.TextureOperations.TileT * 0.5f;
+                    }
+
+                    UserMaterial userMaterial = itm.Material;
+                    // A material item with no material is drawn as a default matte sphere instead
+                    // of being skipped.
+                    if (userMaterial == null)
+                    {
+                        userMaterial = new MatteMaterial();
+                    }
+
+                    // The resolved material uses the textures whose tiling was adjusted above, not
+                    // the raw set returned by the project helpers.
+                    drawingPass.DrawList.AddDrawable(multiLayerMaterialResolver.ResolveMultiLayerMaterial(this, drawingPass, userMaterial, textureUsageSet), toolkit.ThumbnailSphere, Matrix34.Identity, null, textureUsageSet);
+                }
+                else if (dataModel is IDecalDataModel)
+                {
+                    IDecalDataModel itmaterial = dataModel as IDecalDataModel;
+                    IInventoryTextureDataModel texture = itmaterial.Texture;
+                    // A decal or plate with no texture adds nothing to the draw list, so its
+                    // bounding sphere is empty.
+                    if (texture != null)
+                    {
+                        HandleTextureThumbnail(drawingPass, texture, itmaterial.TextureOperations);
+                    }
+                }
+                else if (dataModel is IInventoryTextureDataModel)
+                {
+                    HandleTextureThumbnail(drawingPass, dataModel as IInventoryTextureDataModel, null);
+                }
+                else if (dataModel is IBackgroundPlateDataModel)
+                {
+                    IInventoryTextureDataModel texture2 = (dataModel as IBackgroundPlateDataModel).Texture;
+                    if (texture2 != null)
+                    {
+                        HandleTextureThumbnail(drawingPass, texture2, (dataModel as IBackgroundPlateDataModel).TextureOperations);
+                    }
+                }
+                else if (dataModel is IForegroundPlateDataModel)
+                {
+                    IInventoryTextureDataModel texture3 = (dataModel as IForegroundPlateDataModel).Texture;
+                    if (texture3 != null)
+                    {
+                        HandleTextureThumbnail(drawingPass, texture3, (dataModel as IForegroundPlateDataModel).TextureOperations);
+                    }
+                }
+                else if (dataModel is IBackgroundDataModel)
+                {
+                    // A background adds its own content to the pass through the background user.
+                    backgroundUser.UseBackgroundForThumbnail(this, drawingPass, dataModel as IBackgroundDataModel);
+                }
+            }
+        }
+        private void HandleTextureThumbnail(IDrawingPass drawingPass, IInventoryTextureDataModel itn, TextureOperations operationsOverride)
+        {
+            TextureUsageSet textureUsageSet = new TextureUsageSet();
+            TextureOperations o;
+            if (operationsOverride == null)
+            {
+                o = itn.TextureOperations;
+            }
+            else
+            {
+                // When the decal or plate has its own texture operations, they are combined with
+                // the texture's own operations. Otherwise only the texture's operations are used.
+                o = TextureOperations.CombineTextureOperations(itn.TextureOperations, operationsOverride);
+            }
+
+            // A texture thumbnail always clears to black, replacing the dark grey set in
+            // BuildWorldPassData.
+            drawingPass.DrawingTarget.ClearColor = Color4.Black;
+            ITextureWrapper textureWrapper = AssetAccessor.GetAsset(itn) as ITextureWrapper;
+            textureUsageSet.DiffuseSurfaceMap = new AssetTextureWrapperUsage(deviceAdapterContext.TextureAssetStorage);
+            (textureUsageSet.DiffuseSurfaceMap as IAssetTextureWrapperUsage).Initialize(textureWrapper, o, itn.TextureSettings);
+            Drawable drawable = new Drawable();
+            drawable.Material = toolkit.WhiteMaterial;
+            drawable.MeshWrapper = toolkit.ScreenQuad;
+            drawable.TextureUsageSet = textureUsageSet;
+            float num = 1f;
+            if (textureWrapper != null && textureWrapper.IsUsableTexture())
+            {
+                Int2 resolution = textureWrapper.Resolution;
+                // num is the aspect ratio, width over height. An unusable or missing texture
+                // leaves it at 1, which gives a square quad.
+                num = (float)resolution.x / (float)resolution.y;
+            }
+
+            Matrix34 worldMatrix3 = Matrix34.Identity;
+            // The quad is shrunk on its shorter side so the texture keeps its proportions inside
+            // the square thumbnail. A 200x100 image gives num 2, so Y is scaled to 0.5. A 100x200
+            // image gives num 0.5, so X is scaled to 0.5.
+            if (num > 1f)
+            {
+                worldMatrix3.b.Y = 1f / num;
+            }
+            else
+            {
+                worldMatrix3.a.X = num;
+            }
+
+            drawable.WorldMatrix = worldMatrix3;
+            // The quad goes into the two-dimensional sub-list, so it is drawn in screen space and
+            // is not affected by the perspective camera set up later.
+            drawingPass.DrawList.AddDrawable(drawable, null, DrawableSubListCategories.TwoDimensional);
+        }
+
+        private void HandleCameraThumbnail(IDrawingPass pass, ICameraDataModel dataModel)
+        {
+            // The camera is applied before the scene and the objects, so the pass already has its
+            // view when the models and props are generated.
+            cameraUser.UseCamera(this, pass, dataModel);
+            SceneUser.UseCurrentScene(this, pass, true);
+            ModelVisualization.GenerateModelObjects(this, pass, null);
+            ModelVisualization.GeneratePropObjects(this, pass, null);
+        }
+
+        public override void BuildFacePickingPassData(IDrawingPass pass, IPartInstanceDataModel part)
+        {
+        }
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace Daldarix.ObjectPanarchy.Panarchy.Container
+{
+    interface IContextFactoryInternal
+    {
+        IContextDefinition GetContextDefinition(Type contextType);
+    }
+}

@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace Daldarix.ObjectPanarchy.Panarchy.Container
+{
+    public interface IHierarchicalContextDebugInterface
+    {
+        IEnumerable<IContext> Children();
+    }
+}

@@ -1,0 +1,26 @@
+using System;
+using Daldarix.ObjectPanarchy.Panarchy;
+
+namespace Daldarix.ObjectPanarchy.Panarchy.Misc
+{
+    public static class EventHandlerUtils
+    {
+        /// <summary>
+        /// Reflection builds a WeakEventHandler closed over the handler's declaring type, which is
+        /// known only at run time. Static methods and null targets are rejected because only
+        /// handlers with a target instance are accepted.
+        /// </summary>
+        public static System.EventHandler<E> MakeWeak<E>(System.EventHandler<E> eventHandler, UnregisterCallback<E> unregister) where E : System.EventArgs
+        {
+            if (eventHandler == null)
+                throw new System.ArgumentNullException("eventHandler");
+            if (eventHandler.Method.IsStatic || eventHandler.Target == null)
+                throw new System.ArgumentException("Only instance methods are supported.", "eventHandler");
+
+            var wehType = typeof(WeakEventHandler<,>).MakeGenericType(eventHandler.Method.DeclaringType, typeof(E));
+            var wehConstructor = wehType.GetConstructor(new Type[] { typeof(EventHandler<E>), typeof(UnregisterCallback<E>) });
+            IWeakEventHandler<E> wideh = (IWeakEventHandler<E>)wehConstructor.Invoke(new object[] { eventHandler, unregister });
+            return wideh.Handler;
+        }
+    }
+}

@@ -1,0 +1,13 @@
+namespace Daldarix.Common.DataModel.Manage
+{
+    public enum ReorderType
+    {
+        /// <summary>
+        /// None is the default zero value.
+        /// </summary>
+        None = 0,
+        Above = 1,
+        On = 2,
+        Below = 3,
+    }
+}

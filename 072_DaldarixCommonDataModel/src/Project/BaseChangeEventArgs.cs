@@ -1,0 +1,20 @@
+using System;
+using Daldarix.Common.Base;
+
+namespace Daldarix.Common.DataModel.Project
+{
+    /// <summary>
+    /// Base for change notices; the change type is fixed at construction and cannot be reassigned
+    /// afterwards.
+    /// </summary>
+    public abstract class BaseChangeEventArgs : EventArgs
+    {
+        public ChangeType ChangeType { get; private set; }
+
+        protected BaseChangeEventArgs(ChangeType changeType)
+        {
+            ChangeType = changeType;
+        }
+    }
+
+}

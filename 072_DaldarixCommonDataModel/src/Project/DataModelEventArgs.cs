@@ -1,0 +1,19 @@
+using Daldarix.Common.Base;
+using Daldarix.Common.DataModel.DataModels;
+
+namespace Daldarix.Common.DataModel.Project
+{
+    /// <summary>
+    /// Notice about a single data model as a whole, with the change type defaulting to Generic.
+    /// </summary>
+    public class DataModelEventArgs : BaseChangeEventArgs
+    {
+        public IBaseDataModel DataModel { get; private set; }
+
+        public DataModelEventArgs(IBaseDataModel dataModel, ChangeType changeType = ChangeType.Generic)
+            : base(changeType)
+        {
+            DataModel = dataModel;
+        }
+    }
+}

@@ -1,0 +1,39 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+
+namespace Daldarix.Presentation.BasicControls.ContextMenuButton
+{
+    public partial class ContextMenuButton : UserControl
+    {
+        public ContextMenuButton()
+        {
+            InitializeComponent();
+        }
+
+        /// <summary>
+        /// Swallows the real right press, so only the synthesized right-button up below opens the
+        /// menu.
+        /// </summary>
+        private void Button_MouseRightButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            e.Handled = true;
+        }
+
+        /// <summary>
+        /// Left press is turned into a right-button up on the button, which WPF treats as a
+        /// context-menu request. The original left click is marked handled, so Click never fires.
+        /// </summary>
+        private void Button_MouseLeftButtonDown(object sender, RoutedEventArgs e)
+        {
+            e.Handled = true;
+            var newEvent = new MouseButtonEventArgs(Mouse.PrimaryDevice, Environment.TickCount, MouseButton.Right)
+            {
+                RoutedEvent = Mouse.MouseUpEvent,
+                Source = Win
+            };
+            InputManager.Current.ProcessInput(newEvent);
+        }
+    }
+}

@@ -1,0 +1,26 @@
+namespace Daldarix.Presentation.BasicControls.Wizard
+{
+    /// <summary>
+    /// Values are fixed from zero to three, so code storing or comparing them as integers keeps
+    /// working only if they stay unchanged.
+    /// </summary>
+    public enum WizardButton
+    {
+        /// <summary>
+        /// Back button
+        /// </summary>
+        Back = 0,
+        /// <summary>
+        /// Next button
+        /// </summary>
+        Next = 1,
+        /// <summary>
+        /// Apply button
+        /// </summary>
+        Apply = 2,
+        /// <summary>
+        /// Cancel button
+        /// </summary>
+        Cancel = 3
+    }
+}

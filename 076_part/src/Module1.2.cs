@@ -1,0 +1,1335 @@
+using System;
+using System.Runtime.InteropServices;
+
+internal partial class Module1
+{
+	/// <summary>
+	/// Placement form: nothing is allocated and _Where is returned unchanged.
+	/// </summary>
+	internal unsafe static void* @new(ulong _Size, void* _Where)
+	{
+		return _Where;
+	}
+
+	internal unsafe static void DestroyExceptionPointer(StdLib.exception_ptr* yo)
+	{
+		__ExceptionPtrDestroy((void*)yo);
+	}
+
+	internal unsafe static void* AllocateBytes(ulong _Bytes)
+	{
+		return global::Module1.@new(_Bytes);
+	}
+
+	internal unsafe static void ResetContainerBase(StdLib._Container_base0* yo)
+	{
+	}
+
+	internal unsafe static void AssignContainerBase(StdLib._Container_base0* yo, StdLib._Container_base0* right)
+	{
+	}
+
+	internal unsafe static void AssignFakeAllocator(StdLib._Container_base0* yo, StdLib._Fake_allocator* allocator)
+	{
+	}
+
+	internal unsafe static StdLib._Iterator_base12* CopyIteratorBase(StdLib._Iterator_base12* yo, StdLib._Iterator_base12* _Right)
+	{
+		*(long*)yo = *(long*)_Right;
+		return yo;
+	}
+
+	internal unsafe static StdLib._Fake_proxy_ptr_impl* CreateFakeProxyPointer(StdLib._Fake_proxy_ptr_impl* yo, StdLib._Fake_allocator* allocator, StdLib._Container_base0* container)
+	{
+		return yo;
+	}
+
+	internal unsafe static void DestroyFakeProxyPointer(StdLib._Fake_proxy_ptr_impl* yo)
+	{
+	}
+
+	[global::System.Runtime.CompilerServices.SpecialName]
+	internal unsafe static StdLib.NativeHandle* AssignHandle(StdLib.NativeHandle* yo, StdLib.NativeHandle* other)
+	{
+		return yo;
+	}
+
+	internal unsafe static Stellar.ErrorCode GetRenderErrorCode(Stellar.Error* yo)
+	{
+		return (Stellar.ErrorCode)(*(int*)yo);
+	}
+
+	internal unsafe static void ReleaseNativeString(Stellar.String* yo)
+	{
+		// The first word holds the native character buffer; it is released only when non-null and
+		// is always cleared, so a second release does nothing.
+		ulong num = *(ulong*)yo;
+		if (num != 0)
+		{
+			global::Module1.mgv((void*)num);
+		}
+		*(long*)yo = 0L;
+	}
+
+	internal unsafe static stlrType_t* GetTypeHandle(Stellar.detail.TypeHandle* yo)
+	{
+		return *(stlrType_t**)yo;
+	}
+
+	internal unsafe static void ReleaseValuePointer(Stellar.detail.ValuePtr* yo)
+	{
+		ulong num = *(ulong*)yo;
+		if (num != 0)
+		{
+			// The stored pointer sits 48 bytes past the start of the stlrValue_t, so 48 is
+			// subtracted before destroying; e.g. a stored 0x1030 destroys the value at 0x1000.
+			global::Module1.stlrValueDestroy((stlrValue_t*)(num - 48uL));
+		}
+	}
+
+	internal unsafe static Stellar.detail.ValuePtr* MoveValuePointer(Stellar.detail.ValuePtr* yo, Stellar.detail.ValuePtr* other)
+	{
+		*(long*)yo = *(long*)other;
+		*(long*)other = 0L;
+		return yo;
+	}
+
+	[global::System.Runtime.CompilerServices.SpecialName]
+	internal unsafe static Stellar.detail.ValuePtr* CopyValuePointer(Stellar.detail.ValuePtr* yo, Stellar.detail.ValuePtr* other)
+	{
+		// The raw stored pointer, still offset by 48, is copied as is; only the call below uses
+		// the adjusted address.
+		long num = *(long*)other;
+		*(long*)yo = num;
+		long num2;
+		if (num == 0)
+		{
+			num2 = 0L;
+		}
+		else
+		{
+			// Null stays null rather than becoming -48; any other stored pointer is moved back 48
+			// bytes to the start of the stlrValue_t.
+			num2 = num - 48L;
+		}
+		// The copy is made on the shared target but its result is discarded, so yo ends up holding
+		// the same stored pointer as other, not a pointer to a new value.
+		global::Module1.stlrValueCopy((stlrValue_t*)num2);
+		return yo;
+	}
+
+	internal unsafe static stlrValue_t* GetValuePointerTarget(Stellar.detail.ValuePtr* yo)
+	{
+		ulong num = *(ulong*)yo;
+		ulong result;
+		if (num != 0)
+		{
+			// The stored pointer is 48 bytes past the value start; 0 maps to 0 so a null handle
+			// never yields -48.
+			result = num - 48uL;
+		}
+		else
+		{
+			result = 0uL;
+		}
+		return (stlrValue_t*)result;
+	}
+
+	internal unsafe static void DestroyValuePointer(Stellar.detail.ValuePtr* yo)
+	{
+		ulong num = *(ulong*)yo;
+		if (num != 0)
+		{
+			global::Module1.stlrValueDestroy((stlrValue_t*)(num - 48uL));
+		}
+	}
+
+	[global::System.Runtime.CompilerServices.SpecialName]
+	internal unsafe static Stellar.SpectralData* AssignSpectralDistribution(Stellar.SpectralData* yo, Stellar.SpectralData* other)
+	{
+		global::Module1.hpd((StdLib.StdLr*)yo, (StdLib.StdLr*)other);
+		return yo;
+	}
+
+	internal unsafe static Stellar.TextureRef* ResetTextureReference(Stellar.TextureRef* yo)
+	{
+		*(int*)yo = -1;
+		return yo;
+	}
+
+	internal unsafe static void DestroyUnitSpectrum(Stellar.UnitSpectrum* yo)
+	{
+		global::Module1.hlv((Stellar.Spectrum*)yo);
+	}
+
+	internal unsafe static Stellar.Value* MoveRenderValue(Stellar.Value* yo, Stellar.Value* other)
+	{
+		*(long*)yo = *(long*)other;
+		*(long*)other = 0L;
+		return yo;
+	}
+
+	[global::System.Runtime.CompilerServices.SpecialName]
+	internal unsafe static Stellar.Value* CopyRenderValue(Stellar.Value* yo, Stellar.Value* other)
+	{
+		*(long*)yo = (long)global::Module1.stlrValueCopy(*(stlrValue_t**)other);
+		return yo;
+	}
+
+	internal unsafe static void DestroyRenderValue(Stellar.Value* yo)
+	{
+		ulong num = *(ulong*)yo;
+		if (num != 0)
+		{
+			// No offset here: a Value stores the stlrValue_t address directly.
+			global::Module1.stlrValueDestroy((stlrValue_t*)num);
+		}
+	}
+
+	internal unsafe static void ReleaseRenderStorage(Stellar.Storage* yo)
+	{
+		// Storage is cleared only after it is released; an empty storage is left untouched.
+		ulong num = *(ulong*)yo;
+		if (num != 0)
+		{
+			global::Module1.hml(num);
+			*(long*)yo = 0L;
+		}
+	}
+
+	internal unsafe static Stellar.Storage* MoveRenderStorage(Stellar.Storage* yo, Stellar.Storage* other)
+	{
+		*(long*)yo = *(long*)other;
+		*(long*)other = 0L;
+		return yo;
+	}
+
+	internal unsafe static void DestroyRenderStorage(Stellar.Storage* yo)
+	{
+		ulong num = *(ulong*)yo;
+		if (num != 0)
+		{
+			global::Module1.hml(num);
+			*(long*)yo = 0L;
+		}
+	}
+
+	internal unsafe static Stellar.RendererFlags* CombineRendererFlags(Stellar.RendererFlags* yo, Stellar.RendererFlag first, Stellar.RendererFlag second)
+	{
+		*(int*)yo = (int)first | (int)second;
+		return yo;
+	}
+
+	internal unsafe static void DestroyDistributedRendererHandle(Stellar.DistributedRendererHandle* yo)
+	{
+		global::Module1.hnz((Stellar.RenderConfigHandle*)yo);
+	}
+
+	internal unsafe static string ToManagedString(sbyte* sz)
+	{
+		return new string(sz);
+	}
+
+	internal unsafe static StellarDistributedRenderer_Unmanaged* DestroyUnmanagedDistributedRenderer(StellarDistributedRenderer_Unmanaged* yo)
+	{
+		global::Module1.mgp((Stellar.DistributedRenderer*)yo);
+		return yo;
+	}
+
+	internal unsafe static Stellar.DistributedRendererHandle* MoveDistributedRendererHandle(Stellar.DistributedRendererHandle* yo, Stellar.DistributedRendererHandle* o)
+	{
+		*(long*)yo = *(long*)o;
+		*(long*)o = 0L;
+		return yo;
+	}
+
+	internal unsafe static Stellar.DistributedRenderer* AsDistributedRenderer(Stellar.kc* handle)
+	{
+		return (Stellar.DistributedRenderer*)handle;
+	}
+
+	internal unsafe static Stellar.FlagsHandle* ResetFlagsHandle(Stellar.FlagsHandle* yo)
+	{
+		*(int*)yo = 0;
+		return yo;
+	}
+
+	internal unsafe static Stellar.RendererFlags* CombineFlagsInto(Stellar.RendererFlags* source, Stellar.RendererFlags* target, Stellar.RendererFlag flag)
+	{
+		*(int*)target = *(int*)source | (int)flag;
+		return target;
+	}
+
+	internal unsafe static Stellar.RendererFlags* AddRendererFlag(Stellar.RendererFlags* flags, Stellar.RendererFlag flag)
+	{
+		*(int*)flags |= (int)flag;
+		return flags;
+	}
+
+	internal unsafe static Stellar.RendererFlags* SetRendererFlag(Stellar.RendererFlags* flags, Stellar.RendererFlag flag)
+	{
+		*(int*)flags = (int)flag;
+		return flags;
+	}
+
+	internal unsafe static void DestroyNativeHandle(StdLib.StdLr* yo)
+	{
+		global::Module1.hro(yo);
+	}
+
+	internal unsafe static void AssignStringHandle(Stellar.LuValue* yo, sbyte* ptr)
+	{
+		// Any text already held is released before the new pointer is taken, so the handle owns
+		// ptr afterwards.
+		ulong num = *(ulong*)yo;
+		if (num != 0)
+		{
+			global::Module1.mgv((void*)num);
+		}
+		*(long*)yo = (long)ptr;
+	}
+
+	internal unsafe static sbyte* GetStringHandleText(Stellar.LuValue* yo)
+	{
+		return *(sbyte**)yo;
+	}
+
+	internal unsafe static Stellar.LuValue* MoveStringHandle(Stellar.LuValue* yo, Stellar.LuValue* other)
+	{
+		*(long*)yo = *(long*)other;
+		*(long*)other = 0L;
+		return yo;
+	}
+
+	/// <summary>
+	/// Same release rule as ReleaseNativeString: free when non-null, then always clear.
+	/// </summary>
+	internal unsafe static void ReleaseStringHandle(Stellar.LuValue* yo)
+	{
+		ulong num = *(ulong*)yo;
+		if (num != 0)
+		{
+			global::Module1.mgv((void*)num);
+		}
+		*(long*)yo = 0L;
+	}
+
+	internal unsafe static Stellar.LuValue* ResetStringHandle(Stellar.LuValue* yo)
+	{
+		*(long*)yo = 0L;
+		return yo;
+	}
+
+	internal unsafe static sbyte* GetNativeHandleText(StdLib.StdHc* yo)
+	{
+		return global::Module1.hru((StdLib.nf*)yo);
+	}
+
+	internal unsafe static void* DeleteUnmanagedDistributedRenderer(StellarDistributedRenderer_Unmanaged* yo, uint _Flags)
+	{
+		global::Module1.mgq((Stellar.DistributedRenderer*)yo);
+		if ((_Flags & 1) != 0)
+		{
+			global::Module1.delete(yo, 8uL);
+		}
+		return yo;
+	}
+
+	internal unsafe static void* DeleteUnmanagedRenderer(StellarRendererUnman* yo, uint _Flags)
+	{
+		global::Module1.mgs((Stellar.Renderer*)yo);
+		if ((_Flags & 1) != 0)
+		{
+			global::Module1.delete(yo, 8uL);
+		}
+		return yo;
+	}
+
+	internal unsafe static void* DeleteUnmanagedRenderGraph(StellarRenderGraphUnman* yo, uint _Flags)
+	{
+		global::Module1.mgu((Stellar.RenderGraph*)yo);
+		if ((_Flags & 1) != 0)
+		{
+			global::Module1.delete(yo, 8uL);
+		}
+		return yo;
+	}
+
+	internal unsafe static void* DeleteUnmanagedRenderConfig(StellarRenderConfigUnman* yo, uint _Flags)
+	{
+		// The teardown runs first; the 32 byte block is freed only when bit 0 of _Flags is set.
+		global::Module1.hnj((Stellar.FjHandle*)yo);
+		if ((_Flags & 1) != 0)
+		{
+			global::Module1.delete(yo, 32uL);
+		}
+		return yo;
+	}
+
+	internal unsafe static void* DeleteUnmanagedBufferBindings(StellarBufferBindingsUnman* yo, uint _Flags)
+	{
+		// Teardown always runs; the 88 byte block is freed only when bit 0 is set.
+		global::Module1.mgd((Stellar.BufferBindings*)yo);
+		if ((_Flags & 1) != 0)
+		{
+			global::Module1.delete(yo, 88uL);
+		}
+		return yo;
+	}
+
+	internal unsafe static void* DeleteUnmanagedValue(StellarValueUnman* yo, uint _Flags)
+	{
+		// A null value skips the destroy call, but bit 0 of _Flags still decides whether the 8
+		// byte block is freed.
+		ulong num = *(ulong*)yo;
+		if (num != 0)
+		{
+			global::Module1.stlrValueDestroy((stlrValue_t*)num);
+		}
+		if ((_Flags & 1) != 0)
+		{
+			global::Module1.delete(yo, 8uL);
+		}
+		return yo;
+	}
+
+	internal unsafe static void* DeleteUnmanagedSpectrumParameters(StellarSpectrumParamUnman* yo, uint _Flags)
+	{
+		// The 112 byte block is freed only when bit 0 of _Flags is set.
+		global::Module1.hnt((Stellar.SpectrumParam*)yo);
+		if ((_Flags & 1) != 0)
+		{
+			global::Module1.delete(yo, 112uL);
+		}
+		return yo;
+	}
+
+	internal unsafe static void* DeleteUnmanagedSpectrum(StellarSpectrumUnman* yo, uint _Flags)
+	{
+		global::Module1.hlv((Stellar.Spectrum*)yo);
+		if ((_Flags & 1) != 0)
+		{
+			global::Module1.delete(yo, 16uL);
+		}
+		return yo;
+	}
+
+	internal unsafe static void* DeleteUnmanagedSharedBuffer(StellarSharedBufferUnman* yo, uint _Flags)
+	{
+		// The 80 byte block is freed only when bit 0 of _Flags is set.
+		global::Module1.hqs(yo);
+		if ((_Flags & 1) != 0)
+		{
+			global::Module1.delete(yo, 80uL);
+		}
+		return yo;
+	}
+
+	internal unsafe static void* DeleteDirectX11Image(Stellar.DirectX11Image* yo, uint _Flags)
+	{
+		global::Module1.mgt(yo);
+		if ((_Flags & 1) != 0)
+		{
+			global::Module1.delete(yo, 8uL);
+		}
+		return yo;
+	}
+
+	internal unsafe static void* DeleteUnmanagedTexture(StellarTextureUnman* yo, uint _Flags)
+	{
+		// The 48 byte block is freed only when bit 0 of _Flags is set.
+		global::Module1.mge((Stellar.Texture*)yo);
+		if ((_Flags & 1) != 0)
+		{
+			global::Module1.delete(yo, 48uL);
+		}
+		return yo;
+	}
+
+	internal unsafe static void DestroyNbBase(StdLib.nb* yo)
+	{
+	}
+
+	internal unsafe static void DisposeUnmanagedDistributedRenderer(StellarDistributedRenderer_Unmanaged* yo)
+	{
+		global::Module1.mgq((Stellar.DistributedRenderer*)yo);
+	}
+
+	internal unsafe static void DisposeUnmanagedRenderer(StellarRendererUnman* yo)
+	{
+		global::Module1.mgs((Stellar.Renderer*)yo);
+	}
+
+	internal unsafe static void DisposeUnmanagedRenderGraph(StellarRenderGraphUnman* yo)
+	{
+		global::Module1.mgu((Stellar.RenderGraph*)yo);
+	}
+
+	internal unsafe static void DisposeUnmanagedRenderConfig(StellarRenderConfigUnman* yo)
+	{
+		global::Module1.hnj((Stellar.FjHandle*)yo);
+	}
+
+	internal unsafe static void DisposeUnmanagedBufferBindings(StellarBufferBindingsUnman* yo)
+	{
+		global::Module1.mgd((Stellar.BufferBindings*)yo);
+	}
+
+	internal unsafe static void DisposeUnmanagedValue(StellarValueUnman* yo)
+	{
+		ulong num = *(ulong*)yo;
+		if (num != 0)
+		{
+			global::Module1.stlrValueDestroy((stlrValue_t*)num);
+		}
+	}
+
+	internal unsafe static void DisposeUnmanagedSpectrumParameters(StellarSpectrumParamUnman* yo)
+	{
+		global::Module1.hnt((Stellar.SpectrumParam*)yo);
+	}
+
+	internal unsafe static void DisposeUnmanagedSpectrum(StellarSpectrumUnman* yo)
+	{
+		global::Module1.hlv((Stellar.Spectrum*)yo);
+	}
+
+	internal unsafe static void DisposeUnmanagedTexture(StellarTextureUnman* yo)
+	{
+		global::Module1.mge((Stellar.Texture*)yo);
+	}
+
+	internal unsafe static void DestroyNfBase(StdLib.nf* yo)
+	{
+	}
+
+	internal unsafe static Stellar.RenderConfigHandle* MoveSceneHandle(Stellar.RenderConfigHandle* yo, Stellar.RenderConfigHandle* other)
+	{
+		*(long*)yo = *(long*)other;
+		*(long*)other = 0L;
+		return yo;
+	}
+
+	internal unsafe static Stellar.DistributedRenderer* AsDistributedRendererFromNm(Stellar.nm* handle)
+	{
+		return (Stellar.DistributedRenderer*)handle;
+	}
+
+	internal unsafe static StdLib.StdLs* AsLrBase(StdLib.StdLr* _Right)
+	{
+		return (StdLib.StdLs*)_Right;
+	}
+
+	internal unsafe static StdLib.StdLs* AsLrBaseAlt(StdLib.StdLr* _Right)
+	{
+		return (StdLib.StdLs*)_Right;
+	}
+
+	internal unsafe static StdLib.StdLs* AssignLsAllocator(StdLib.StdLs* yo, StdLib.StdLs* _Al)
+	{
+		return yo;
+	}
+
+	internal unsafe static StdLib.StdNz* AsHcNz(StdLib.StdHc* _Right)
+	{
+		return (StdLib.StdNz*)_Right;
+	}
+
+	internal unsafe static StdLib.StdNz* AsHcNzAlt(StdLib.StdHc* _Right)
+	{
+		return (StdLib.StdNz*)_Right;
+	}
+
+	internal unsafe static void DestroyBxty(StdLib.nf._Bxty* yo)
+	{
+	}
+
+	internal unsafe static StdLib.StdNz* AssignNzAllocator(StdLib.StdNz* yo, StdLib.StdNz* _Al)
+	{
+		return yo;
+	}
+
+	[global::System.Runtime.CompilerServices.SpecialName]
+	internal unsafe static StdLib.StdLs* AssignLs(StdLib.StdLs* yo, StdLib.StdLs* other)
+	{
+		return yo;
+	}
+
+	[global::System.Runtime.CompilerServices.SpecialName]
+	internal unsafe static StdLib.StdNz* AssignNz(StdLib.StdNz* yo, StdLib.StdNz* other)
+	{
+		return yo;
+	}
+
+	[return: global::System.Runtime.InteropServices.MarshalAs(UnmanagedType.U1)]
+	internal unsafe static bool IsJrNull(Stellar.SceneJr* yo)
+	{
+		return *(long*)yo == 0;
+	}
+
+	[return: global::System.Runtime.InteropServices.MarshalAs(UnmanagedType.U1)]
+	internal unsafe static bool IsJsNull(Stellar.SceneJs* yo)
+	{
+		return *(long*)yo == 0;
+	}
+
+	internal unsafe static Stellar.DistributedRenderer* AsDistributedRendererFromOi(Stellar.detail.oi* renderer)
+	{
+		return (Stellar.DistributedRenderer*)renderer;
+	}
+
+	internal unsafe static ulong* MaxPointer(ulong* _Left, ulong* _Right)
+	{
+		ulong* result;
+		// On a tie _Left is returned.
+		if (*(ulong*)_Left < *(ulong*)_Right)
+		{
+			result = _Right;
+		}
+		else
+		{
+			result = _Left;
+		}
+		return result;
+	}
+
+	internal unsafe static StdLib.StdLs* AsLsFromOq(StdLib.oq* _Right)
+	{
+		return (StdLib.StdLs*)_Right;
+	}
+
+	internal unsafe static StdLib.StdLs* AsLsFromOqAlt(StdLib.oq* _Right)
+	{
+		return (StdLib.StdLs*)_Right;
+	}
+
+	internal unsafe static StdLib.StdNz* AsNzFromNb(StdLib.nb* _Right)
+	{
+		return (StdLib.StdNz*)_Right;
+	}
+
+	internal unsafe static StdLib.StdNz* AsNzFromNbAlt(StdLib.nb* _Right)
+	{
+		return (StdLib.StdNz*)_Right;
+	}
+
+	internal unsafe static void AssignHcBase(StdLib.StdHc* yo, StdLib.StdHc* _Right)
+	{
+	}
+
+	internal unsafe static void DestroyBxtyAlt(StdLib.nf._Bxty* yo)
+	{
+	}
+
+	internal unsafe static void DestroyNfBaseAlt(StdLib.nf* yo)
+	{
+	}
+
+	internal unsafe static void AssignSByte(sbyte* _Left, sbyte* _Right)
+	{
+		*(sbyte*)_Left = *(sbyte*)_Right;
+	}
+
+	[return: global::System.Runtime.InteropServices.MarshalAs(UnmanagedType.U1)]
+	internal unsafe static bool IsNlNull(Stellar.SceneNl* yo)
+	{
+		return *(long*)yo == 0;
+	}
+
+	internal unsafe static Stellar.DistributedRenderer* AsDistributedRendererFromOiAlt(Stellar.detail.oi* renderer)
+	{
+		return (Stellar.DistributedRenderer*)renderer;
+	}
+
+	[return: global::System.Runtime.InteropServices.MarshalAs(UnmanagedType.U1)]
+	internal unsafe static bool IsNoNull(Stellar.SceneNo* yo)
+	{
+		return *(long*)yo == 0;
+	}
+
+	[return: global::System.Runtime.InteropServices.MarshalAs(UnmanagedType.U1)]
+	internal unsafe static bool IsJzNull(Stellar.SceneJz* yo)
+	{
+		return *(long*)yo == 0;
+	}
+
+	[return: global::System.Runtime.InteropServices.MarshalAs(UnmanagedType.U1)]
+	internal unsafe static bool IsNpNull(Stellar.SceneHandleAlt* yo)
+	{
+		return *(long*)yo == 0;
+	}
+
+	internal unsafe static Stellar.LuValue* ReturnLuArg(Stellar.LuValue* _Arg)
+	{
+		return _Arg;
+	}
+
+	internal unsafe static Stellar.DistributedRenderer* ReturnDistributedRenderer(Stellar.DistributedRenderer* _Arg)
+	{
+		return _Arg;
+	}
+
+	internal unsafe static Stellar.RenderConfigHandle* ReturnJoArg(Stellar.RenderConfigHandle* _Arg)
+	{
+		return _Arg;
+	}
+
+	internal unsafe static int* AsIntPointer(StdLib.pg* _Source)
+	{
+		return (int*)_Source;
+	}
+
+	internal static ulong ReturnLength(ulong _Len)
+	{
+		return _Len;
+	}
+
+	internal unsafe static void DeallocateRawPointer(StdLib.ph* yo, sbyte* _Ptr)
+	{
+		global::Module1.mgv(_Ptr);
+	}
+
+	internal unsafe static ulong* MinPointer(ulong* _Left, ulong* _Right)
+	{
+		ulong* result;
+		// On a tie _Left is returned.
+		if (*(ulong*)_Right < *(ulong*)_Left)
+		{
+			result = _Right;
+		}
+		else
+		{
+			result = _Left;
+		}
+		return result;
+	}
+
+	internal unsafe static StdLib.StdNz* ReturnNzArg(StdLib.StdNz* _Arg)
+	{
+		return _Arg;
+	}
+
+	internal unsafe static void DestroySpectralBands(Stellar.SpectralData.Band* _First, Stellar.SpectralData.Band* _Last, StdLib.StdLs* _Al)
+	{
+	}
+
+	internal unsafe static StdLib.nf* ReturnNfValue(StdLib.nf* _Val)
+	{
+		return _Val;
+	}
+
+	internal unsafe static void AssignSBytePointer(sbyte** yo, sbyte** source)
+	{
+		*(long*)yo = *(long*)source;
+	}
+
+	internal unsafe static sbyte* ReturnSBytePointer(sbyte* _Ptr)
+	{
+		return _Ptr;
+	}
+
+	internal unsafe static void DestroySBytePointer(sbyte** yo)
+	{
+	}
+
+	[global::System.Runtime.CompilerServices.SpecialName]
+	internal unsafe static StdLib.lq* AssignLq(StdLib.lq* yo, StdLib.lq* other)
+	{
+		return yo;
+	}
+
+	[global::System.Runtime.CompilerServices.SpecialName]
+	internal unsafe static StdLib.ny* AssignNy(StdLib.ny* yo, StdLib.ny* other)
+	{
+		return yo;
+	}
+
+	internal unsafe static void ReleasePoBase(StdLib.po* yo)
+	{
+		long num = *(long*)yo;
+		if (num != 0)
+		{
+			global::Module1.hro(num);
+		}
+	}
+
+	internal unsafe static void DestroyOiRenderer(Stellar.detail.oi* renderer)
+	{
+		global::Module1.mgq((Stellar.DistributedRenderer*)renderer);
+	}
+
+	internal unsafe static void ReserveCapacity(StdLib.StdLr* vector, ulong _Newcapacity)
+	{
+		// A capacity above the maximum calls hug before any reserve is tried.
+		if (_Newcapacity > global::Module1.MaxCapacityLr(vector))
+		{
+			global::Module1.hug();
+		}
+		global::Module1.huh(vector, _Newcapacity);
+	}
+
+	internal unsafe static ulong MaxSizeHc(StdLib.StdHc* _Right)
+	{
+		return long.MaxValue;
+	}
+
+	internal unsafe static StdLib.StdNz* IdentityStdNz(StdLib.StdNz* yo)
+	{
+		return yo;
+	}
+
+	internal unsafe static void* DeleteDistributedRendererRaw(Stellar.DistributedRenderer* yo, uint _Flags)
+	{
+		global::Module1.mgq(yo);
+		if ((_Flags & 1) != 0)
+		{
+			global::Module1.delete(yo, 8uL);
+		}
+		return yo;
+	}
+
+	/// <summary>
+	/// Same bound as the band allocators, the largest count whose 8 byte product fits in 64 bits.
+	/// </summary>
+	internal unsafe static ulong MaxCapacityLr(StdLib.StdLr* _Right)
+	{
+		return 2305843009213693951L;
+	}
+
+	internal unsafe static ulong MaxSizeNz(StdLib.StdNz* allocator)
+	{
+		return ulong.MaxValue;
+	}
+
+	internal unsafe static ulong MaxCapacityLs(StdLib.StdLs* allocator)
+	{
+		return 2305843009213693951L;
+	}
+
+	internal unsafe static StdLib.StdLs* ReturnLsArg(StdLib.StdLs* _Arg)
+	{
+		return _Arg;
+	}
+
+	internal unsafe static Stellar.SpectralData.Band** ReturnSpectralBandPointer(Stellar.SpectralData.Band** _Arg)
+	{
+		return _Arg;
+	}
+
+	internal unsafe static Stellar.SpectralData.Band* GetSpectralBandAt(Stellar.SpectralData.Band** _It)
+	{
+		return *_It;
+	}
+
+	internal unsafe static Stellar.SpectralData.Band* GetSpectralBandValue(Stellar.SpectralData.Band** _Val)
+	{
+		return *_Val;
+	}
+
+	internal unsafe static StdLib.StdNz* ReturnNzArgAlt(StdLib.StdNz* _Arg)
+	{
+		return _Arg;
+	}
+
+	internal unsafe static sbyte* AllocateSByteBuffer(StdLib.StdNz* _Al, ulong* _Capacity)
+	{
+		*(long*)_Capacity = *(long*)_Capacity + 1;
+		ulong num = *(ulong*)_Capacity;
+		sbyte* result = global::Module1.AllocateSByteCount(_Al, num);
+		*(long*)_Capacity = *(long*)_Capacity + -1;
+		return result;
+	}
+
+	internal unsafe static void AssignSBytePointerAlt(sbyte** yo, sbyte** source)
+	{
+		*(long*)yo = *(long*)source;
+	}
+
+	internal unsafe static sbyte** ReturnSBytePointerValue(sbyte** _Val)
+	{
+		return _Val;
+	}
+
+	internal unsafe static sbyte** ReturnSBytePointerArg(sbyte** _Arg)
+	{
+		return _Arg;
+	}
+
+	internal static long MaxSignedLength()
+	{
+		return long.MaxValue;
+	}
+
+	internal unsafe static Stellar.SpectralData.Band* AllocateSpectralBands(StdLib.StdLs* _Al, ulong* _Count)
+	{
+		return global::Module1.AllocateSpectralBandStorage(_Al, *(ulong*)_Count);
+	}
+
+	internal unsafe static void DestroyRvBase(StdLib.rv* yo)
+	{
+	}
+
+	internal unsafe static Stellar.SpectralData.Band* AllocateSpectralBandStorage(StdLib.StdLs* yo, ulong _Count)
+	{
+		// Counts above this bound would overflow the 8 byte per band product; at the bound, count
+		// * 8 still fits in 64 bits.
+		if (_Count > 2305843009213693951L)
+		{
+			global::Module1.hjp();
+		}
+		// Each band takes 8 bytes, e.g. 10 bands need 80 bytes.
+		ulong num = _Count * 8;
+		void* result;
+		// A zero size returns null and makes no allocation call.
+		if (num == 0)
+		{
+			result = (void*)0L;
+		}
+		else if (num >= 4096)
+		{
+			result = global::Module1.hvp(num);
+		}
+		else
+		{
+			result = global::Module1.@new(num);
+		}
+		return (Stellar.SpectralData.Band*)result;
+	}
+
+	internal unsafe static Stellar.SpectralData.Band** ReturnSpectralBandPointerArg(Stellar.SpectralData.Band** _Arg)
+	{
+		return _Arg;
+	}
+
+	internal unsafe static Stellar.SpectralData.Band* ReturnSpectralBandPtr(Stellar.SpectralData.Band* _Ptr)
+	{
+		return _Ptr;
+	}
+
+	internal unsafe static sbyte* AllocateSByteStorage(StdLib.StdNz* _Al, ulong* _Count)
+	{
+		return global::Module1.AllocateSByteCount(_Al, *(ulong*)_Count);
+	}
+
+	internal unsafe static sbyte** ReturnSBytePointerArgAlt(sbyte** _Arg)
+	{
+		return _Arg;
+	}
+
+	internal unsafe static void* AllocateRawBytes(ulong _Bytes)
+	{
+		void* result;
+		// Same size rule as the band and GPU info allocators: 0 gives null, 4096 and above uses
+		// hvp, smaller uses @new.
+		if (_Bytes == 0)
+		{
+			result = (void*)0L;
+		}
+		else if (_Bytes >= 4096)
+		{
+			result = global::Module1.hvp(_Bytes);
+		}
+		else
+		{
+			result = global::Module1.@new(_Bytes);
+		}
+		return result;
+	}
+
+	/// <summary>
+	/// Same bound and 8 byte element size as AllocateSpectralBandStorage, returning the size
+	/// without allocating.
+	/// </summary>
+	internal static ulong ComputeBandByteCount(ulong _Count)
+	{
+		if (_Count > 2305843009213693951L)
+		{
+			global::Module1.hjp();
+		}
+		return _Count * 8;
+	}
+
+	internal unsafe static sbyte* AllocateSByteCount(StdLib.StdNz* yo, ulong _Count)
+	{
+		void* result;
+		if (_Count == 0)
+		{
+			result = (void*)0L;
+		}
+		else if (_Count >= 4096)
+		{
+			result = global::Module1.hvp(_Count);
+		}
+		else
+		{
+			result = global::Module1.@new(_Count);
+		}
+		return (sbyte*)result;
+	}
+
+	internal unsafe static Stellar.SpectralData.Band* ReturnSpectralBandArg(Stellar.SpectralData.Band* _Arg)
+	{
+		return _Arg;
+	}
+
+	internal static ulong ReturnCount(ulong _Count)
+	{
+		return _Count;
+	}
+
+	internal unsafe static StellarBufferBindingsUnman* ResetBufferBindingsSize(StellarBufferBindingsUnman* yo, int width, int height)
+	{
+		global::Module1.mha((Stellar.BufferBindings*)yo, width, height);
+		return yo;
+	}
+
+	internal unsafe static void DestroyIteratorBase(StdLib._Iterator_base0* yo, void* owner)
+	{
+	}
+
+	/// <summary>
+	/// Registers hvy to run at process exit.
+	/// </summary>
+	internal unsafe static void RegisterExitHandler()
+	{
+		_atexit_m(&global::Module1.hvy);
+	}
+
+	[return: global::System.Runtime.InteropServices.MarshalAs(UnmanagedType.U1)]
+	internal unsafe static bool IsGpuInfoEqual(bb.__l2.vt* key, Stellar.GPUInfo* gpu)
+	{
+		// Only the first int of each struct is compared.
+		return *(int*)key == *(int*)gpu;
+	}
+
+	internal unsafe static bb.__l2.vt* AssignVt(bb.__l2.vt* key, int* value)
+	{
+		*(int*)key = *(int*)value;
+		return key;
+	}
+
+	[return: global::System.Runtime.InteropServices.MarshalAs(UnmanagedType.U1)]
+	internal unsafe static bool IsVqNotEqual(StdLib.vq* yo, StdLib.vq* _Right)
+	{
+		return *(long*)yo != *(long*)_Right;
+	}
+
+	internal unsafe static Stellar.GPUInfo* GetGpuInfoFromVq(StdLib.vq* yo)
+	{
+		return *(Stellar.GPUInfo**)yo;
+	}
+
+	internal unsafe static void ReleaseGpuInfoHandle(Stellar.GpuInfoHandle* yo)
+	{
+		// Flag 3 is passed to hxo for a non-null entry; the handle is always cleared afterwards.
+		ulong num = *(ulong*)yo;
+		if (num != 0)
+		{
+			global::Module1.hxo((Stellar.GPUInfo*)num, 3u);
+		}
+		*(long*)yo = 0L;
+	}
+
+	internal unsafe static Stellar.GPUInfo* GetGpuInfoAt(StdLib.vw* yo, ulong _Pos)
+	{
+		// Elements are 72 bytes apart from the base pointer in the first word, so index 2 lies 144
+		// bytes past it. No bounds check is made.
+		return (Stellar.GPUInfo*)((long)(_Pos * 72) + *(long*)yo);
+	}
+
+	internal unsafe static StdLib.vq* CopyVwToVq(StdLib.vw* yo, StdLib.vq* value)
+	{
+		*(long*)value = *(long*)yo;
+		return value;
+	}
+
+	internal unsafe static void SetGpuInfoValue(StdLib.vw* yo, Stellar.GPUInfo* _Val)
+	{
+		global::Module1.hxl(yo, _Val);
+	}
+
+	internal unsafe static void ResetVw(StdLib.vw* yo)
+	{
+		global::Module1.hwz(yo);
+	}
+
+	[return: global::System.Runtime.InteropServices.MarshalAs(UnmanagedType.U1)]
+	internal unsafe static bool IsVqEqual(StdLib.vq* yo, StdLib.vq* _Right)
+	{
+		return *(long*)yo == *(long*)_Right;
+	}
+
+	internal unsafe static StdLib.vq* AssignVqFromGpuInfo(StdLib.vq* yo, Stellar.GPUInfo* _Parg, StdLib._Container_base0* _Pvector)
+	{
+		*(long*)yo = (long)_Parg;
+		return yo;
+	}
+
+	internal unsafe static void AssignGpuInfoHandle(Stellar.GpuInfoHandle* yo, Stellar.GPUInfo* ptr)
+	{
+		// The old GPU info is destroyed with flag 3 before the new pointer is stored.
+		ulong num = *(ulong*)yo;
+		if (num != 0)
+		{
+			global::Module1.hxo((Stellar.GPUInfo*)num, 3u);
+		}
+		*(long*)yo = (long)ptr;
+	}
+
+	internal unsafe static Stellar.GPUInfo* GetGpuInfoFromHandle(Stellar.GpuInfoHandle* yo)
+	{
+		return *(Stellar.GPUInfo**)yo;
+	}
+
+	internal unsafe static StdLib.vy* AsVyFromVw(StdLib.vw* vector)
+	{
+		return (StdLib.vy*)vector;
+	}
+
+	internal unsafe static void AssignVqPair(StdLib.vq* yo, StdLib.vq* _Right)
+	{
+	}
+
+	internal unsafe static StdLib.vy* AsVyFromVz(StdLib.vz* vector)
+	{
+		return (StdLib.vy*)vector;
+	}
+
+	internal unsafe static Stellar.GPUInfo* GetGpuInfoIterator(StdLib.vq* _It)
+	{
+		return *(Stellar.GPUInfo**)_It;
+	}
+
+	internal unsafe static Stellar.GPUInfo* GetGpuInfoIteratorAlt(StdLib.vq* _It)
+	{
+		return *(Stellar.GPUInfo**)_It;
+	}
+
+	internal unsafe static StdLib.wa* ReturnWaArg(StdLib.wa* _Val)
+	{
+		return _Val;
+	}
+
+	internal unsafe static void DestroyWbGpuInfo(StdLib.wb* yo, Stellar.GPUInfo* _Ptr)
+	{
+		// A null entry makes no call.
+		if (_Ptr != null)
+		{
+			global::Module1.hxo(_Ptr, 3u);
+		}
+	}
+
+	internal unsafe static Stellar.GPUInfo* GetVqGpuInfo(StdLib.vq* yo)
+	{
+		return *(Stellar.GPUInfo**)yo;
+	}
+
+	internal unsafe static StdLib.vy* ReturnVyArg(StdLib.vy* yo)
+	{
+		return yo;
+	}
+
+	internal unsafe static void DestroyVqRange(StdLib.vq* _First, StdLib.vq* _Last)
+	{
+	}
+
+	internal unsafe static void AssignVqIterator(StdLib.vq* _It, Stellar.GPUInfo** _UIt)
+	{
+		*(long*)_It = *(long*)_UIt;
+	}
+
+	internal unsafe static Stellar.GPUInfo* ReturnGpuInfoPtr(Stellar.GPUInfo* _Ptr)
+	{
+		return _Ptr;
+	}
+
+	internal unsafe static Stellar.GPUInfo* ReturnGpuInfoArg(Stellar.GPUInfo* _Arg)
+	{
+		return _Arg;
+	}
+
+	internal unsafe static Stellar.GPUInfo* ReturnGpuInfoPtrAlt(Stellar.GPUInfo* _Ptr)
+	{
+		return _Ptr;
+	}
+
+	internal unsafe static void AssignVqGpuInfo(StdLib.vq* yo, Stellar.GPUInfo* _It)
+	{
+		*(long*)yo = (long)_It;
+	}
+
+	internal unsafe static void DestroyVwRange(StdLib.vw* vector, Stellar.GPUInfo* first, Stellar.GPUInfo* last)
+	{
+	}
+
+	/// <summary>
+	/// Matches the bound in AllocateGpuInfos for 72 byte elements.
+	/// </summary>
+	internal unsafe static ulong MaxSizeVw(StdLib.vw* yo)
+	{
+		return 256204778801521550L;
+	}
+
+	internal unsafe static StdLib.vy* AsVyFromVwAlt(StdLib.vw* vector)
+	{
+		return (StdLib.vy*)vector;
+	}
+
+	internal unsafe static ulong MaxSizeVy(StdLib.vy* allocator)
+	{
+		return 256204778801521550L;
+	}
+
+	internal unsafe static StdLib.vy* AsVyFromVzAlt(StdLib.vz* vector)
+	{
+		return (StdLib.vy*)vector;
+	}
+
+	internal unsafe static Stellar.GPUInfo** ReturnGpuInfoPointer(Stellar.GPUInfo** _Arg)
+	{
+		return _Arg;
+	}
+
+	internal unsafe static void AssignGpuInfoForward(Stellar.GPUInfo* _Obj, Stellar.GPUInfo* source)
+	{
+		global::Module1.hyr(_Obj, source);
+	}
+
+	internal unsafe static Stellar.GPUInfo* AllocateGpuInfoStorage(StdLib.vy* _Al, ulong* _Count)
+	{
+		return global::Module1.AllocateGpuInfos(_Al, *(ulong*)_Count);
+	}
+
+	internal unsafe static void AssignGpuInfoAt(StdLib.vy* allocator, Stellar.GPUInfo* _Ptr, Stellar.GPUInfo* source)
+	{
+		global::Module1.hyr(_Ptr, source);
+	}
+
+	internal unsafe static Stellar.GPUInfo* GetGpuInfoValue(Stellar.GPUInfo** _It)
+	{
+		return *_It;
+	}
+
+	internal unsafe static Stellar.GPUInfo* ReturnGpuInfoPtrValue(Stellar.GPUInfo* _Ptr)
+	{
+		return _Ptr;
+	}
+
+	internal unsafe static Stellar.GPUInfo* AllocateGpuInfos(StdLib.vy* yo, ulong _Count)
+	{
+		// This bound times 72 stays within 64 bits, so the multiplication below cannot wrap.
+		if (_Count > 256204778801521550L)
+		{
+			global::Module1.hjp();
+		}
+		// Each GPU info takes 72 bytes, e.g. 3 entries need 216 bytes, served by @new because that
+		// is under 4096.
+		ulong num = _Count * 72;
+		void* result;
+		if (num == 0)
+		{
+			result = (void*)0L;
+		}
+		else if (num >= 4096)
+		{
+			result = global::Module1.hvp(num);
+		}
+		else
+		{
+			result = global::Module1.@new(num);
+		}
+		return (Stellar.GPUInfo*)result;
+	}
+
+	internal unsafe static Stellar.GPUInfo* ReturnGpuInfoVal(Stellar.GPUInfo* _Val)
+	{
+		return _Val;
+	}
+
+	internal unsafe static Stellar.GPUInfo* ReturnGpuInfoArgAlt(Stellar.GPUInfo* _Arg)
+	{
+		return _Arg;
+	}
+
+	/// <summary>
+	/// Same bound and 72 byte element size as AllocateGpuInfos, returning the size without
+	/// allocating.
+	/// </summary>
+	internal static ulong ComputeGpuInfoByteCount(ulong _Count)
+	{
+		if (_Count > 256204778801521550L)
+		{
+			global::Module1.hjp();
+		}
+		return _Count * 72;
+	}
+
+	internal unsafe static Stellar.GPUInfo* ReturnGpuInfoArgSecond(Stellar.GPUInfo* _Arg)
+	{
+		return _Arg;
+	}
+
+	internal unsafe static void AssignGpuInfoPair(StdLib.vy* allocator, Stellar.GPUInfo* _Ptr, Stellar.GPUInfo* source)
+	{
+		global::Module1.paw(_Ptr, source);
+	}
+
+	internal unsafe static Stellar.CutPlaneID* SetCutPlaneId(Stellar.CutPlaneID* yo, int id)
+	{
+		*(int*)yo = id;
+		return yo;
+	}
+
+	internal unsafe static void DestroyWnBase(StdLib.StdWn* yo)
+	{
+		global::Module1.iad(yo);
+	}
+
+	internal unsafe static void* DeleteUnmanagedMaterial(StellarMaterialUnman* yo, uint _Flags)
+	{
+		// The 48 byte block is freed only when bit 0 of _Flags is set.
+		global::Module1.iaa(yo);
+		if ((_Flags & 1) != 0)
+		{
+			global::Module1.delete(yo, 48uL);
+		}
+		return yo;
+	}
+
+	internal unsafe static StdLib.StdWo* AsWoFromWn(StdLib.StdWn* value)
+	{
+		return (StdLib.StdWo*)value;
+	}
+
+	internal unsafe static StdLib.StdWo* AsWoFromWq(StdLib.StdWq* value)
+	{
+		return (StdLib.StdWo*)value;
+	}
+
+	[return: global::System.Runtime.InteropServices.MarshalAs(UnmanagedType.U1)]
+	internal unsafe static bool IsNkNull(Stellar.SceneHandle* yo)
+	{
+		return *(long*)yo == 0;
+	}
+
+	[global::System.Runtime.CompilerServices.SpecialName]
+	internal unsafe static StdLib.StdWo* AssignWo(StdLib.StdWo* yo, StdLib.StdWo* other)
+	{
+		return yo;
+	}
+
+	internal unsafe static Stellar.SceneImpl* GetSceneFromNk(Stellar.SceneHandle* value)
+	{
+		return *(Stellar.SceneImpl**)value;
+	}
+
+	internal unsafe static Stellar.SceneImpl* GetSceneFromNp(Stellar.SceneHandleAlt* value)
+	{
+		return *(Stellar.SceneImpl**)value;
+	}
+
+	internal unsafe static StdLib.StdHc* ReturnHcArg(StdLib.StdHc* _Ptr)
+	{
+		return _Ptr;
+	}
+}

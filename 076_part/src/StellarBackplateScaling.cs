@@ -1,0 +1,9 @@
+/// <summary>
+/// FitSize is the zero default.
+/// </summary>
+public enum StellarBackplateScaling
+{
+    FitSize = 0,
+    FitWidth,
+    FitHeight
+}

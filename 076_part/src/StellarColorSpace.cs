@@ -1,0 +1,9 @@
+public enum StellarColorSpace
+{
+    sRGB,
+    AdobeRGB,
+    ProPhotoRGB,
+    ColorMatchRGB,
+    CIERGB,
+    Custom
+}

@@ -1,0 +1,9 @@
+public enum StellarComparisonMode
+{
+    Equal,
+    NotEqual,
+    Greater,
+    GreaterEqual,
+    Less,
+    LessEqual
+}

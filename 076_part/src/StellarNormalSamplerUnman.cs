@@ -1,0 +1,11 @@
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+
+/// <summary>
+/// Opaque 48-byte block set by Size.
+/// </summary>
+[StructLayout(LayoutKind.Sequential, Size = 48), NativeCppClass]
+public struct StellarNormalSamplerUnman
+{
+    private long _data;
+}

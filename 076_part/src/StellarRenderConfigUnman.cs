@@ -1,0 +1,11 @@
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+
+/// <summary>
+/// Opaque 32-byte block set by Size.
+/// </summary>
+[StructLayout(LayoutKind.Sequential, Size = 32), NativeCppClass]
+public struct StellarRenderConfigUnman
+{
+    private long _data;
+}

@@ -1,0 +1,11 @@
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+
+/// <summary>
+/// Opaque 16-byte block set by Size.
+/// </summary>
+[StructLayout(LayoutKind.Sequential, Size = 16), NativeCppClass]
+public struct StellarSpectrumUnman
+{
+    private long _data;
+}

@@ -1,0 +1,56 @@
+/// <summary>
+/// Gaps are intentional; H8 is 4 and X8 is 8 by implicit numbering after SRGBA8 and NH8.
+/// </summary>
+public enum StellarTextureFormat
+{
+    SL8 = 0,
+    SLA8 = 1,
+    SRGB8 = 2,
+    SRGBA8 = 3,
+    H8,
+    N8 = 6,
+    NH8 = 7,
+    X8,
+    XY8 = 9,
+    XYZ8 = 10,
+    XYZW8 = 11,
+    L16,
+    LA16 = 13,
+    RGB16 = 14,
+    RGBA16 = 15,
+    H16 = 16,
+    N16 = 18,
+    NH16 = 19,
+    X16 = 20,
+    XY16 = 21,
+    XYZ16 = 22,
+    XYZW16 = 23,
+    L32 = 24,
+    LA32 = 25,
+    RGB32 = 26,
+    RGBA32 = 27,
+    H32 = 28,
+    N32 = 30,
+    NH32 = 31,
+    X32 = 32,
+    XY32 = 33,
+    XYZ32 = 34,
+    XYZW32 = 35,
+    /// <summary>
+    /// The BC values are sparse and not in order; BC1U lies between BC1N and BC2N.
+    /// </summary>
+    BC1 = 67,
+    BC2 = 71,
+    BC3 = 75,
+    BC4 = 76,
+    BC5 = 77,
+    BC5N = 78,
+    BC6H = 82,
+    BC7 = 83,
+    BC1N = 86,
+    BC2N = 90,
+    BC3N = 94,
+    BC1U = 87,
+    BC2U = 91,
+    BC3U = 95
+}
