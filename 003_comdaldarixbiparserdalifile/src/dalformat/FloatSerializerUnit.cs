@@ -6,11 +6,6 @@ namespace com.daldarix.biparser.dalifile.dalformat
 	using Element = com.daldarix.biparser.dalifile.dalelements.Element;
 	using OptionValue = com.daldarix.biparser.dalifile.dalelements.OptionValue;
 	using TypedValue = com.daldarix.biparser.dalifile.dalelements.TypedValue;
-	using TriggerElement = com.daldarix.biparser.dalifile.dalelements.TriggerElement;
-	using FunctionDefinition = com.daldarix.biparser.dalifile.dalelements.FunctionDefinition;
-	using ArgumentElement = com.daldarix.biparser.dalifile.dalelements.ArgumentElement;
-	using TokenName = com.daldarix.biparser.dalifile.dalelements.TokenName;
-	using GenericElement = com.daldarix.biparser.dalifile.dalelements.GenericElement;
 
 	/// <summary>
 	/// Parser and serializer unit for a float value for a float item.

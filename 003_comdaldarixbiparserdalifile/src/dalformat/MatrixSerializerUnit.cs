@@ -11,11 +11,6 @@ namespace com.daldarix.biparser.dalifile.dalformat
 	using Matrix = com.daldarix.biparser.dalifile.dalelements.Matrix;
 	using OptionValue = com.daldarix.biparser.dalifile.dalelements.OptionValue;
 	using TypedValue = com.daldarix.biparser.dalifile.dalelements.TypedValue;
-	using TriggerElement = com.daldarix.biparser.dalifile.dalelements.TriggerElement;
-	using FunctionDefinition = com.daldarix.biparser.dalifile.dalelements.FunctionDefinition;
-	using ArgumentElement = com.daldarix.biparser.dalifile.dalelements.ArgumentElement;
-	using TokenName = com.daldarix.biparser.dalifile.dalelements.TokenName;
-	using GenericElement = com.daldarix.biparser.dalifile.dalelements.GenericElement;
 
 	/// <summary>
 	/// Parser and serializer unit for a 4x4 transformation table.

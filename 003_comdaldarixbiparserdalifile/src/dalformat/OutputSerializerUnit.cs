@@ -7,11 +7,6 @@ namespace com.daldarix.biparser.dalifile.dalformat
 	using OutputElement = com.daldarix.biparser.dalifile.dalelements.OutputElement;
 	using Element = com.daldarix.biparser.dalifile.dalelements.Element;
 	using TypedValue = com.daldarix.biparser.dalifile.dalelements.TypedValue;
-	using TriggerElement = com.daldarix.biparser.dalifile.dalelements.TriggerElement;
-	using FunctionDefinition = com.daldarix.biparser.dalifile.dalelements.FunctionDefinition;
-	using ArgumentElement = com.daldarix.biparser.dalifile.dalelements.ArgumentElement;
-	using TokenName = com.daldarix.biparser.dalifile.dalelements.TokenName;
-	using GenericElement = com.daldarix.biparser.dalifile.dalelements.GenericElement;
 	using PathItem = com.daldarix.biparser.dalifile.dalelements.PathItem;
 	using PathItemKind = com.daldarix.biparser.dalifile.dalelements.PathItemKind;
 
@@ -72,13 +67,13 @@ namespace com.daldarix.biparser.dalifile.dalformat
 			{
 				throw GetSerializer().CreateError("Expected {");
 			}
-			GetSerializer().ReadPast('{');
+			GetSerializer().ReadPast((byte) '{');
 			// The body must be empty: right after the '{', only a '}' is accepted.
 			if (GetSerializer().GetCurrentByte() != '}')
 			{
 				throw GetSerializer().CreateError("Expected }");
 			}
-			GetSerializer().ReadPast('}');
+			GetSerializer().ReadPast((byte) '}');
 			return Wrap(outputElement);
 		}
 	}

@@ -7,12 +7,6 @@ namespace com.daldarix.biparser.dalifile.dalformat
 	using Element = com.daldarix.biparser.dalifile.dalelements.Element;
 	using OptionValue = com.daldarix.biparser.dalifile.dalelements.OptionValue;
 	using TypedValue = com.daldarix.biparser.dalifile.dalelements.TypedValue;
-	using TriggerElement = com.daldarix.biparser.dalifile.dalelements.TriggerElement;
-	using FunctionDefinition = com.daldarix.biparser.dalifile.dalelements.FunctionDefinition;
-	using ArgumentElement = com.daldarix.biparser.dalifile.dalelements.ArgumentElement;
-	using TokenName = com.daldarix.biparser.dalifile.dalelements.TokenName;
-	using GenericElement = com.daldarix.biparser.dalifile.dalelements.GenericElement;
-	using PathElement = com.daldarix.biparser.dalifile.dalelements.PathElement;
 
 	/// <summary>
 	/// Parser and serializer unit for the array of path items.
@@ -40,7 +34,7 @@ namespace com.daldarix.biparser.dalifile.dalformat
 			PathSerializerUnit pathParser = (PathSerializerUnit) GetSerializer().GetParser("path");
 
 			// '['
-			GetSerializer().ReadPast('[');
+			GetSerializer().ReadPast((byte) '[');
 
 			// The loop ends only when a ']' is read.
 			while (true)
