@@ -1,4 +1,6 @@
+using System;
 using System.CodeDom.Compiler;
+using System.Globalization;
 using System.IO;
 using System.Text;
 
@@ -58,12 +60,12 @@ namespace com.daldarix.bipplatform
         /// <param name="args">the formatting arguments</param>
         public void Write(string s, params object[] args)
         {
-            writer.Write(s, args);
+            writer.Write(string.Format(CultureInfo.InvariantCulture, s, args));
         }
 
         public void Write(object o)
         {
-            writer.Write(o);
+            writer.Write(Convert.ToString(o, CultureInfo.InvariantCulture));
         }
 
         public void Flush()
@@ -89,7 +91,7 @@ namespace com.daldarix.bipplatform
 
         public void WriteLine(string s, params object[] args)
         {
-            writer.WriteLine(s, args);
+            writer.WriteLine(string.Format(CultureInfo.InvariantCulture, s, args));
         }
 
         public void WriteLine(string s)
