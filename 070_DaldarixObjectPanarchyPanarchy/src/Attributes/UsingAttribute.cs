@@ -72,6 +72,13 @@ namespace Daldarix.ObjectPanarchy.Panarchy.Attributes
         private readonly CreationRules when;
 
         /// <summary>
+        /// Without a rule the member is built when the context is created.
+        /// </summary>
+        public BuildAttribute() : this(CreationRules.OnContextCreation)
+        {
+        }
+
+        /// <summary>
         /// Creates an instance of the BuildAttribute class.
         /// </summary>
         /// <param name="when">When to build</param>

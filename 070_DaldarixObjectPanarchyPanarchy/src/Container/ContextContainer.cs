@@ -208,7 +208,12 @@ namespace Daldarix.ObjectPanarchy.Panarchy.Container
         /// </summary>
         internal bool TryGetLocalService(Type t, out object service)
         {
-            return _services.TryGetValue(t, out service);
+            if (_services.TryGetValue(t, out service))
+            {
+                return true;
+            }
+            // An application service is not held here but by the application context.
+            return _isApplicationServiceMap.ContainsKey(t) && ApplicationContext._services.TryGetValue(t, out service);
         }
 
         /// <summary>
@@ -246,6 +251,36 @@ namespace Daldarix.ObjectPanarchy.Panarchy.Container
         private void PrivateSetSingleton(Type t)
         {
             _isSingletonMap[t] = true;
+        }
+
+        /// <summary>
+        /// Marks a service type whose instance lives in the application context; the type must
+        /// also be registered as a service.
+        /// </summary>
+        public void RegisterApplicationService(Type t)
+        {
+            CheckDisposed();
+            lock (LockObject)
+            {
+                _isApplicationServiceMap[t] = true;
+            }
+        }
+
+        /// <summary>
+        /// The context right below the root, where a program keeps its application-wide services;
+        /// the root itself when this context is the root.
+        /// </summary>
+        internal ContextContainer ApplicationContext
+        {
+            get
+            {
+                ContextContainer context = this;
+                while (context._parent != null && context._parent._parent != null)
+                {
+                    context = context._parent;
+                }
+                return context;
+            }
         }
 
         /// <summary>
@@ -566,6 +601,30 @@ namespace Daldarix.ObjectPanarchy.Panarchy.Container
                     Get(PolicyBuilder.GetTargetType(entry.MemberInfo));
                 }
             }
+
+            // AssignLast entries follow once every OnContextCreation entry is built.
+            foreach (IContextEntryDefinition entry in _contextDefinition.IContextEntryDefinitions)
+            {
+                if (GetCreationRule(entry.MemberInfo) == CreationRules.AssignLast)
+                {
+                    Get(PolicyBuilder.GetTargetType(entry.MemberInfo));
+                }
+            }
+        }
+
+        /// <summary>
+        /// The BuildAttribute's rule unless it is the default OnDemand; otherwise the
+        /// ImplementationAttribute's Create rule.
+        /// </summary>
+        internal static CreationRules GetCreationRule(MemberInfo info)
+        {
+            BuildAttribute buildAttribute = GetFirstAttribute<BuildAttribute>(info);
+            if (buildAttribute != null && buildAttribute.When != CreationRules.OnDemand)
+            {
+                return buildAttribute.When;
+            }
+            ImplementationAttribute implementationAttribute = GetFirstAttribute<ImplementationAttribute>(info);
+            return implementationAttribute != null ? implementationAttribute.Create : CreationRules.OnDemand;
         }
 
         internal static T GetFirstAttribute<T>(MemberInfo info) where T : Attribute
@@ -733,7 +792,9 @@ namespace Daldarix.ObjectPanarchy.Panarchy.Container
             Type type = value.GetType();
             // Uses Add, so a second instance of a service type that is already cached throws
             // ArgumentException.
-            if (IsRegisteredServiceType(type))
+            if (_isApplicationServiceMap.ContainsKey(type))
+                ApplicationContext._services.Add(type, value);
+            else if (IsRegisteredServiceType(type))
                 _services.Add(type, value);
         }
 
@@ -804,6 +865,7 @@ namespace Daldarix.ObjectPanarchy.Panarchy.Container
 
         // Services registered as singletons
         private readonly Dictionary<Type, bool> _isSingletonMap = new Dictionary<Type, bool>();
+        private readonly Dictionary<Type, bool> _isApplicationServiceMap = new Dictionary<Type, bool>();
         private readonly Dictionary<Type, object> _services = new Dictionary<Type, object>();
         private readonly Dictionary<Type, Type> _typeMap = new Dictionary<Type, Type>();
         private readonly Dictionary<Type, object> _serviceCache = new Dictionary<Type, object>();

@@ -10,7 +10,7 @@ namespace Daldarix.ObjectPanarchy.Panarchy.Misc
         /// known only at run time. Static methods and null targets are rejected because only
         /// handlers with a target instance are accepted.
         /// </summary>
-        public static System.EventHandler<E> MakeWeak<E>(System.EventHandler<E> eventHandler, UnregisterCallback<E> unregister) where E : System.EventArgs
+        public static System.EventHandler<E> MakeWeak<E>(this System.EventHandler<E> eventHandler, UnregisterCallback<E> unregister) where E : System.EventArgs
         {
             if (eventHandler == null)
                 throw new System.ArgumentNullException("eventHandler");

@@ -49,9 +49,15 @@ namespace Daldarix.ObjectPanarchy.Panarchy.Container.Strategies
                 // but their implementation is not registered.
                 if (entry.MemberInfo is PropertyInfo)
                 {
+                    // NewAlways properties stay unregistered, so like methods they build anew on
+                    // every access.
+                    CreationRules creationRule = ContextContainer.GetCreationRule(entry.MemberInfo);
                     // we must make sure container is back filled correctly. this is the important line.
                     // in the case of method, the implementation won't be backfilled.
-                    policyContainer.RegisterService(actualImplementation);
+                    if (creationRule != CreationRules.NewAlways)
+                        policyContainer.RegisterService(actualImplementation);
+                    if (creationRule == CreationRules.InstancePerApplicationContext)
+                        policyContainer.RegisterApplicationService(actualImplementation);
                 }
                 if (implementationAttribute != null)
                 {
@@ -138,7 +144,7 @@ namespace Daldarix.ObjectPanarchy.Panarchy.Container.Strategies
 
                 Type actualImplementation = implementationAttribute != null ? implementationAttribute.Type : targetType;
 
-                if (entry.MemberInfo is PropertyInfo)
+                if (entry.MemberInfo is PropertyInfo && ContextContainer.GetCreationRule(entry.MemberInfo) != CreationRules.NewAlways)
                 {
                     // we must make sure container is back filled correctly. this is the important line.
                     // in the case of method, the implementation won't be backfilled.
