@@ -3,7 +3,7 @@ using System.IO;
 using Daldarix.MetadataInjector.Engine;
 using Daldarix.MetadataInjector.Exceptions;
 using Daldarix.MetadataInjector.Models;
-using Daldarix.MetadataInjector.Models.Atoms.UuidExtensions.SphericalUuidExtension;
+using static Daldarix.MetadataInjector.Models.Atoms.UuidExtensions.SphericalUuidExtension;
 
 namespace Daldarix.MetadataInjector
 {

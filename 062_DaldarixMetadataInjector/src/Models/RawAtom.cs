@@ -79,7 +79,7 @@ namespace Daldarix.MetadataInjector.Models
 
         protected virtual void WriteHeader(Stream stream)
         {
-            var b = Size.ToBytes();
+            var b = Size.ToBytes(true);
             stream.Write(b, 0, b.Length);
         }
 
@@ -87,7 +87,7 @@ namespace Daldarix.MetadataInjector.Models
         {
             if (Size == 1 && BigSize > 0)
             {
-                var b = BigSize.ToBytes();
+                var b = BigSize.ToBytes(true);
                 stream.Write(b, 0, b.Length);
             }
         }
