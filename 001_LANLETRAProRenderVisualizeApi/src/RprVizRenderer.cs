@@ -45,7 +45,7 @@ namespace LANLETRA.ProRender.Visualize.Api
             // an exception.
             if (Renderer.Context.Status == RprContextStatus.FAIL)
             {
-                _status = RendererStatus.Warning;
+                _status = RendererStatus.Error;
                 // No handlers can be attached yet during construction, so this message reaches no
                 // one.
                 RenderEvent?.Invoke(this, new LogEventArgs(MessageLevel.Error, "Unable to initialize ProRender"));
@@ -104,8 +104,8 @@ namespace LANLETRA.ProRender.Visualize.Api
                 Renderer.Pause();
             }
             _idle = true;
-            _status = RendererStatus.Ready;
-            FrameReady?.Invoke(this, new FrameReadyEventArgs(RenderResult.Aborted));
+            _status = RendererStatus.Idle;
+            FrameReady?.Invoke(this, new FrameReadyEventArgs(RenderResult.Cancelled));
         }
 
         public void Dispose()
@@ -121,7 +121,7 @@ namespace LANLETRA.ProRender.Visualize.Api
         public RenderResult Render(IRenderTarget target, bool invalidate)
         {
             Renderer.RenderImmediate(invalidate);
-            return RenderResult.Succeeded;
+            return RenderResult.Complete;
         }
 
         public void SetOption(string name, object value)
@@ -132,20 +132,20 @@ namespace LANLETRA.ProRender.Visualize.Api
         void IEventHandler<RenderIterationStarted>.Handle(RenderIterationStarted message)
         {
             _idle = false;
-            _status = message.Renderer.IsRendering ? RendererStatus.Busy : RendererStatus.Ready;
+            _status = message.Renderer.IsRendering ? RendererStatus.Rendering : RendererStatus.Idle;
             // An iteration that starts while the engine is not rendering is reported to the host
             // as aborted.
-            if (_status == RendererStatus.Ready)
+            if (_status == RendererStatus.Idle)
             {
-                FrameReady?.Invoke(this, new FrameReadyEventArgs(RenderResult.Aborted));
+                FrameReady?.Invoke(this, new FrameReadyEventArgs(RenderResult.Cancelled));
             }
         }
 
         void IEventHandler<RenderIterationCancelled>.Handle(RenderIterationCancelled message)
         {
             _idle = true;
-            _status = RendererStatus.Ready;
-            FrameReady?.Invoke(this, new FrameReadyEventArgs(RenderResult.Aborted));
+            _status = RendererStatus.Idle;
+            FrameReady?.Invoke(this, new FrameReadyEventArgs(RenderResult.Cancelled));
         }
 
         void IEventHandler<RenderIterationComplete>.Handle(RenderIterationComplete message)
@@ -161,16 +161,16 @@ namespace LANLETRA.ProRender.Visualize.Api
             }
 
             _idle = true;
-            _status = RendererStatus.Ready;
+            _status = RendererStatus.Idle;
             // Completion after a stop counts as aborted; otherwise progress of 1 or more means the
             // image is finished, anything less is an intermediate update.
             if (!Renderer.IsStarted)
             {
-                FrameReady?.Invoke(this, new FrameReadyEventArgs(RenderResult.Aborted));
+                FrameReady?.Invoke(this, new FrameReadyEventArgs(RenderResult.Cancelled));
             }
             else
             {
-                FrameReady?.Invoke(this, new FrameReadyEventArgs((message.Progress >= 1.0f) ? RenderResult.Succeeded : RenderResult.Updated));
+                FrameReady?.Invoke(this, new FrameReadyEventArgs((message.Progress >= 1.0f) ? RenderResult.Complete : RenderResult.Continue));
             }
         }
 
@@ -182,8 +182,8 @@ namespace LANLETRA.ProRender.Visualize.Api
         {
             _idle = true;
             LastError = new RendererException(message.Message);
-            _status = RendererStatus.Warning;
-            FrameReady?.Invoke(this, new FrameReadyEventArgs(RenderResult.Failed));
+            _status = RendererStatus.Error;
+            FrameReady?.Invoke(this, new FrameReadyEventArgs(RenderResult.Error));
             RenderEvent?.Invoke(this, new LogEventArgs(MessageLevel.Error, message.Message));
         }
     }

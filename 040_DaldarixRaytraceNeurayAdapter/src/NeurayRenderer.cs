@@ -247,7 +247,7 @@ namespace Daldarix.Raytrace.Neuray.Adapter
                     }
                     if (data.status == RendererStatus.Cancelling)
                     {
-                        Status = RendererStatus.Stopped;
+                        Status = RendererStatus.Finished;
                         FrameReady?.Invoke(this, new FrameReadyEventArgs(RenderResult.Cancelled));
                     }
                     else
@@ -271,7 +271,7 @@ namespace Daldarix.Raytrace.Neuray.Adapter
 
                         // A failed render reports LastError instead of the result code.
                         FrameReady?.Invoke(this,
-                            renderResult == RenderResult.Failed ? new FrameReadyEventArgs(LastError) :
+                            renderResult == RenderResult.Error ? new FrameReadyEventArgs(LastError) :
                                 new FrameReadyEventArgs(renderResult));
                     }
                 }
@@ -297,7 +297,7 @@ namespace Daldarix.Raytrace.Neuray.Adapter
                 {
                     log.ErrorFormat("Invalid RenderTarget");
                     LastError = new RendererException("Invalid RenderTarget");
-                    return (RenderResult.Failed);
+                    return (RenderResult.Error);
                 }
                 var renderer = _renderer;
                 var result = 0;
@@ -322,23 +322,23 @@ namespace Daldarix.Raytrace.Neuray.Adapter
                             {
                                 log.ErrorFormat("Render was cancelled but status {0} does not match", Status);
                             }
-                            Status = RendererStatus.Stopped;
+                            Status = RendererStatus.Finished;
                             return (RenderResult.Cancelled);
 
                         case 0:
-                            Status = RendererStatus.Stopped;
+                            Status = RendererStatus.Finished;
                             Iterations = renderer.Iterations();
-                            return (RenderResult.Success);
+                            return (RenderResult.Complete);
 
                         case 1:
-                            Status = RendererStatus.Stopped;
+                            Status = RendererStatus.Finished;
                             Iterations = renderer.Iterations();
-                            return (RenderResult.InProgress);
+                            return (RenderResult.Continue);
 
                         default:
-                            Status = RendererStatus.Failed;
+                            Status = RendererStatus.Error;
                             LastError = ExceptionFromRenderResult(result);
-                            return (RenderResult.Failed);
+                            return (RenderResult.Error);
                     }
                 }
             }

@@ -1,7 +1,6 @@
 using Newtonsoft.Json;
 using System;
 using System.Management;
-using Daldarix.Common.Base.Windows;
 
 namespace Daldarix.Common.Base.Diagnostics
 {

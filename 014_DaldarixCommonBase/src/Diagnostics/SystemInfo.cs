@@ -176,7 +176,7 @@ public class SystemInfo : ISystemInfo
 		stringBuilder.Append(" - ");
 		stringBuilder.Append(SystemRequirements.ProcessorRequirement(ProcessorName, ProcessorClockSpeed, NumberOfLogicalProcessors));
 		stringBuilder.Append(Environment.NewLine);
-		Process currentProcess = Process.GetCurrentProcess();
+		System.Diagnostics.Process currentProcess = System.Diagnostics.Process.GetCurrentProcess();
 		// SystemMemory is already in MB, so dividing by 1024 gives whole GB, e.g. 16384 MB gives
 		// 16 GB.
 		stringBuilder.Append($"RAM: {SystemMemory / 1024} GB overall, {currentProcess.WorkingSet64.BytesToMegabytes()} MB used by {currentProcess.ProcessName}");
@@ -486,14 +486,14 @@ public class SystemInfo : ISystemInfo
 	private void GetIntrinsicsData()
 	{
 		// The helper is expected beside the running executable.
-		string intrinsicsPath = Path.Combine(Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName), "Intrinsics.exe");
+		string intrinsicsPath = Path.Combine(Path.GetDirectoryName(System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName), "Intrinsics.exe");
 		Log.Info("Looking for Intrinsics.exe at: {0}", intrinsicsPath);
 		if (!File.Exists(intrinsicsPath))
 		{
 			Log.Error("Failed to find Intrinsics.exe.  GPU raytracing will not be supported.");
 			return;
 		}
-		using Process process = new Process
+		using System.Diagnostics.Process process = new System.Diagnostics.Process
 		{
 			StartInfo = 
 			{

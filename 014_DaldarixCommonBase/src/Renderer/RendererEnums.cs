@@ -22,7 +22,15 @@ namespace Daldarix.Common.Base.Renderer
         /// <summary>
         /// The render stopped with an error.
         /// </summary>
-        Error
+        Error,
+        /// <summary>
+        /// A render was asked for and has not begun yet.
+        /// </summary>
+        Starting,
+        /// <summary>
+        /// A cancel was asked for and the render has not stopped yet.
+        /// </summary>
+        Cancelling
     }
 
     /// <summary>

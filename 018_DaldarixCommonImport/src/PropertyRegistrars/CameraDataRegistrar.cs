@@ -45,7 +45,7 @@ namespace Daldarix.Common.Import.PropertyRegistrars
 
                 if (cameraData.IsOrthographic)
                 {
-                    cameraToInitialize.CameraType = CameraTypes.Orthographic;
+                    cameraToInitialize.CameraType = CameraTypes.Ortho;
                     // Scales the ortho height by the length of the matrix's b axis, so a
                     // coordinate system scaled by 2 doubles the height.
                     cameraToInitialize.OrthoHeight = cameraData.OrthographicHeight * coordinateSystemMatrix.b.Magnitude();

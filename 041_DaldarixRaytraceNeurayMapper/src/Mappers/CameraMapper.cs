@@ -456,7 +456,7 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
             camera.DepthOfFieldDistance = CameraDataModel.DepthOfFieldDistance;
             camera.ApertureRadius = CameraDataModel.ApertureRadius;
 
-            if (this.CameraDataModel.CameraType == CameraTypes.Orthographic)
+            if (this.CameraDataModel.CameraType == CameraTypes.Ortho)
             {
                 // Orthographic cameras reuse Aperture as the film width in scene units: twice the
                 // ortho half-height, times aspect and crop.
@@ -468,7 +468,7 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
 
                 camera.AssignAttribute("mip_lens_distortion_type", "none");
             }
-            else if (this.CameraDataModel.CameraType == CameraTypes.Standard)
+            else if (this.CameraDataModel.CameraType == CameraTypes.Perspective)
             {
                 // A NaN aperture radius, or depth of field being off, gives a zero lens radius, so
                 // no blur.

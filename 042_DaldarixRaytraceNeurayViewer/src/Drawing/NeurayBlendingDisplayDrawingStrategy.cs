@@ -232,13 +232,13 @@ namespace Daldarix.Raytrace.Neuray.Viewer.Drawing
         /// </summary>
         public override bool IsSelectionPassRequired()
         {
-            if (SimpleCurrents.CurrentCamera.CameraType == CameraTypes.Debug) return false;
+            if (SimpleCurrents.CurrentCamera.CameraType == CameraTypes.Spherical) return false;
             return Selection.Any();
         }
 
         public override void BuildSelectionPassData(IDrawingPass drawingPass)
         {
-            if (SimpleCurrents.CurrentCamera.CameraType == CameraTypes.Debug) return;
+            if (SimpleCurrents.CurrentCamera.CameraType == CameraTypes.Spherical) return;
             cameraUser.UseCurrentCamera(this, drawingPass);
             // Each selected item sets PickTarget before its drawables are set up, and the
             // selection colour after. Both values are shared by the pass, so items later in the

@@ -959,7 +959,7 @@ namespace Daldarix.Raytrace.Neuray.Viewer.View
 
             // If the frame is aborted due to a robust repair, queue again because robust may
             // have changed stuff.
-            if (e.Result == RenderResult.Aborted)
+            if (e.Result == RenderResult.Cancelled)
             {
                 // An aborted frame is queued again at once rather than passed on as a result.
                 CurrentState = RenderingState.Idle;

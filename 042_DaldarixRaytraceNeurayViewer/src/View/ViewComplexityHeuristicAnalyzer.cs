@@ -168,7 +168,7 @@ namespace Daldarix.Raytrace.Neuray.Viewer.View {
         /// <returns>Percent of the screen covered by the camera's frustum and sightline.</returns>
         private float EstimateScreenCoverage() {
             // without a camera, or with an orthographic camera, we treat the whole screen as covered
-            if (projectCurrents.CurrentCamera == null || projectCurrents.CurrentCamera.CameraType == CameraTypes.Orthographic) return 1f;
+            if (projectCurrents.CurrentCamera == null || projectCurrents.CurrentCamera.CameraType == CameraTypes.Ortho) return 1f;
 
             // otherwise, get the view frustum, and estimate what percent of the scene will fall inside of it.  This is an educated guess given
             // only object-level data (the size of the bounding box of the object), using a bounding sphere to estimate how much of the FOV volume is being filled.

@@ -564,7 +564,7 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
 
         private void CanExecuteSplitOrthoCamera(object sender, CanExecuteRoutedEventArgs e)
         {
-            e.CanExecute = documentViewModel.CurrentCameraDataModel != null && documentViewModel.CurrentCameraDataModel.CameraType == CameraTypes.Orthographic 
+            e.CanExecute = documentViewModel.CurrentCameraDataModel != null && documentViewModel.CurrentCameraDataModel.CameraType == CameraTypes.Ortho 
                 && documentViewModel.EditingEnabled;
         }
 

@@ -2618,7 +2618,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
             if (viewContext == null)
                 return false;
             var animationCurrents = viewContext.GetService<IAnimationCurrents>();
-            return animationCurrents.CurrentCamera != null && animationCurrents.CurrentCamera.CameraType == CameraTypes.Orthographic;
+            return animationCurrents.CurrentCamera != null && animationCurrents.CurrentCamera.CameraType == CameraTypes.Ortho;
         }
 
         private DelegateCommand projectFromCameraCommand;

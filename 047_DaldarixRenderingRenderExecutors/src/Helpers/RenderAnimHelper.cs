@@ -79,7 +79,7 @@ namespace Daldarix.Rendering.RenderExecutors.Helpers {
       }
 
       // Returns false for progressive GPU rendering even when the camera is panoramic.
-      return (camera.CameraType == CameraTypes.Panoramic) && ((renderOutputSettings.QualitySettings.RenderingMethod != Daldarix.Common.Interfaces.System.RenderingMethodEnum.GpuProgressive)); // Doesn't work 360 (non layered renders with previz viewer).
+      return (camera.CameraType == CameraTypes.Spherical) && ((renderOutputSettings.QualitySettings.RenderingMethod != Daldarix.Common.Interfaces.System.RenderingMethodEnum.GpuProgressive)); // Doesn't work 360 (non layered renders with previz viewer).
     }
 
     #endregion
@@ -112,7 +112,7 @@ namespace Daldarix.Rendering.RenderExecutors.Helpers {
         return false;
       }
 
-      return (camera.CameraType == CameraTypes.Panoramic) && (camera.StereoMode == CameraStereoTypes.TopBottom);
+      return (camera.CameraType == CameraTypes.Spherical) && (camera.StereoMode == CameraStereoTypes.TopBottom);
     }
 
     /// <summary>

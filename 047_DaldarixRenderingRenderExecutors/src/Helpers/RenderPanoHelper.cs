@@ -33,12 +33,12 @@ namespace Daldarix.Rendering.RenderExecutors.Helpers {
     /// <param name="backupCameraType"></param>
     public static void PrepareCamera(IChanger changer, ICameraDataModel camera, CameraTypes backupCameraType) {
       // Only need to prepare cameras that are not already panoramic.
-      if (backupCameraType == CameraTypes.Panoramic) {
+      if (backupCameraType == CameraTypes.Spherical) {
         return;
       }
 
       // Ensure the panoramic characteristics
-      changer.ChangeProperty(camera, "CameraType", CameraTypes.Panoramic);
+      changer.ChangeProperty(camera, "CameraType", CameraTypes.Spherical);
       // A vertical field of view of PI/2 together with a 2:1 aspect ratio sets up the panoramic
       // frame.
       changer.ChangeProperty(camera, "PerspectiveVFieldOfView", (float)System.Math.PI / 2f);

@@ -188,7 +188,7 @@ namespace Daldarix.LorbeTra.Drawing.Pass
                 twoDFrustum.CameraMatrix = Matrix34.Identity;
                 twoDFrustum.NearPlane = -1.0f;
                 twoDFrustum.FarPlane = 1.0f;
-                twoDFrustum.CameraType = CameraTypes.Orthographic;
+                twoDFrustum.CameraType = CameraTypes.Ortho;
                 twoDFrustum.PerspectiveVFov = 0.0f;
                 twoDFrustum.OrthoHeight = 1.0f;
             }
@@ -206,7 +206,7 @@ namespace Daldarix.LorbeTra.Drawing.Pass
                 viewFrustum.CameraMatrix = Matrix34.Identity;
                 viewFrustum.NearPlane = -1.0f;
                 viewFrustum.FarPlane = 1.0f;
-                viewFrustum.CameraType = CameraTypes.Orthographic;
+                viewFrustum.CameraType = CameraTypes.Ortho;
                 viewFrustum.PerspectiveVFov = 0.0f;
                 viewFrustum.OrthoHeight = 1.0f;
             }
@@ -289,11 +289,11 @@ namespace Daldarix.LorbeTra.Drawing.Pass
                 // 10.
                 quadWidth = distance * (float)Math.Tan(viewFrustum.PerspectiveVFov / 2);
             }
-            else if (viewFrustum.CameraType == CameraTypes.Orthographic)
+            else if (viewFrustum.CameraType == CameraTypes.Ortho)
             {
                 quadWidth = viewFrustum.OrthoHeight;
             }
-            else if (viewFrustum.CameraType == CameraTypes.Planetarium)
+            else if (viewFrustum.CameraType == CameraTypes.Spherical)
             {
                 Float3 camToTarget = EyePoint - point;
                 float distance = camToTarget.Magnitude();

@@ -31,7 +31,7 @@ namespace Daldarix.LorbeTra.Drawing.Pass
     /// </summary>
     private float nearPlane = 0.1f;
     private float farPlane = 1000.0f;
-    private CameraTypes cameraType = CameraTypes.PerspectiveCamera;
+    private CameraTypes cameraType = CameraTypes.Perspective;
     private  RenderTarget opaqueDepthMap;
     private RenderTarget transparentDepthMap;
     private RenderTarget transparentColorMap;
@@ -177,7 +177,7 @@ namespace Daldarix.LorbeTra.Drawing.Pass
     {
       get
       {
-        if (this.CameraType == CameraTypes.PerspectiveCamera)
+        if (this.CameraType == CameraTypes.Perspective)
         {
           return Matrix44.Multiply(this.ViewMatrix, Matrix44.PerspectiveFov(this.PerspectiveVFov, 1.0f, this.NearPlane, this.FarPlane));
         }

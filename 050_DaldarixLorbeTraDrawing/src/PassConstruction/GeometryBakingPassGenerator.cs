@@ -136,7 +136,7 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
             Matrix34 baseCameraMatrix = new Matrix34(Float3.XAxis * 0.5f, Float3.NegYAxis * 0.5f, Float3.ZAxis, new Float3(0.5f, 0.5f, 0.5f));
 
             Frustum frustum = new Frustum();
-            frustum.CameraType = Common.Base.Types.CameraTypes.Orthographic;
+            frustum.CameraType = Common.Base.Types.CameraTypes.Ortho;
             frustum.AspectRatio = 1;
             frustum.CameraMatrix = baseCameraMatrix;
             frustum.FarPlane = 2;

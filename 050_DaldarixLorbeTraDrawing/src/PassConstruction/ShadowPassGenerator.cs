@@ -376,7 +376,7 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
                     CameraTypes.Perspective ;
             } else {
                 drawingPass.DrawingCamera.ViewFrustum.CameraType =
-                    CameraTypes.Orthographic ;
+                    CameraTypes.Ortho ;
             }
             drawingPass.DrawingCamera.ViewFrustum.PerspectiveVFov =
                 entry.ShadowMapSet.NormalShadowMap.PerspectiveVFov ;
@@ -564,7 +564,7 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
                 entry.LightEyePoint = boxCenter + direction * scalar ;
 
                 entry.ShadowMapSet.NormalShadowMap.CameraType =
-                    CameraTypes.Orthographic ;
+                    CameraTypes.Ortho ;
                 entry.ShadowMapSet.NormalShadowMap.ViewMatrix =
                     Matrix34.LookAtView(
                             entry.LightEyePoint,

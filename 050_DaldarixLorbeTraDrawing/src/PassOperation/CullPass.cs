@@ -165,7 +165,7 @@ namespace Daldarix.LorbeTra.Drawing.PassOperation
             // A perspective projection cannot use a near plane at or below zero, so it is clamped
             // to 0.01; orthographic cameras may keep a negative near plane. Example: nearest
             // corner at 1 unit gives 1 - 2 = -1, clamped to 0.01.
-            if (minDist < 0.01f && drawingPass.DrawingCamera.ViewFrustum.CameraType != CameraTypes.Orthographic)
+            if (minDist < 0.01f && drawingPass.DrawingCamera.ViewFrustum.CameraType != CameraTypes.Ortho)
             {
                 minDist = 0.01f;
             }
@@ -210,7 +210,7 @@ namespace Daldarix.LorbeTra.Drawing.PassOperation
 
                     // Perspective hits behind the camera are ignored; orthographic views accept
                     // any sign since their near plane may be negative.
-                    if ((dist > 0 || pass.DrawingCamera.ViewFrustum.CameraType == CameraTypes.Orthographic))
+                    if ((dist > 0 || pass.DrawingCamera.ViewFrustum.CameraType == CameraTypes.Ortho))
                     {
                         if (dist < mindist)
                         {
@@ -225,7 +225,7 @@ namespace Daldarix.LorbeTra.Drawing.PassOperation
                 }
 
                 // for ortho, we also do inverse ray... since we want to find it above and below if this ground plane is outside the scene
-                if (pass.DrawingCamera.ViewFrustum.CameraType == CameraTypes.Orthographic)
+                if (pass.DrawingCamera.ViewFrustum.CameraType == CameraTypes.Ortho)
                 {
                     // Same start point with the direction flipped, to also catch the ground behind
                     // the orthographic view.

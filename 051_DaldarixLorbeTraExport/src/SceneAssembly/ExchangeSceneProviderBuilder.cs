@@ -804,7 +804,7 @@ namespace Daldarix.LorbeTra.Export.SceneAssembly
             SceneNodeData data = sceneProvider.CreateSceneNodeData(node);
             data.CameraData = new CameraData();
             data.CameraData.Name = cameraDataModel.Name;
-            data.CameraData.IsOrthographic = cameraDataModel.CameraType == CameraTypes.Orthographic;
+            data.CameraData.IsOrthographic = cameraDataModel.CameraType == CameraTypes.Ortho;
             data.CameraData.EyePoint = ExchangeBasicTypesConverter.Convert(cameraDataModel.GetWorldMatrix().d);
             data.CameraData.CenterOfInterestPoint = ExchangeBasicTypesConverter.Convert(cameraDataModel.GetAimTargetMatrix().d);
             data.CameraData.UpVector = ExchangeBasicTypesConverter.Convert(cameraDataModel.Position.B);

@@ -45,7 +45,7 @@ namespace Daldarix.LorbeTra.Manipulate.Camera
             //
             // Zoom the Camera.
             //
-            if (CameraManipulationManager.CameraData.CameraType == CameraTypes.Orthogonal)
+            if (CameraManipulationManager.CameraData.CameraType == CameraTypes.Ortho)
             {
                 CameraManipulationManager.CameraData.OrthoHeight *= motion;
             }

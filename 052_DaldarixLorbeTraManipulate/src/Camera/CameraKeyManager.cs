@@ -133,7 +133,7 @@ namespace Daldarix.LorbeTra.Manipulate.Camera
 
                     // On a spherical equirectangular camera, only the middle-button look-around is
                     // kept; the left and right actors set above are removed again.
-                    if (cameraManipulationManager.CurrentCamera.CameraType == CameraTypes.SphericalEquirectangular)
+                    if (cameraManipulationManager.CurrentCamera.CameraType == CameraTypes.Spherical)
                     {
                         mouseActorManager.RemoveMouseActor(MouseButton.Left, MouseActorToken);
                         mouseActorManager.RemoveMouseActor(MouseButton.Right, MouseActorToken);
@@ -145,7 +145,7 @@ namespace Daldarix.LorbeTra.Manipulate.Camera
                     mouseActorManager.SetMouseActor(MouseButton.Middle, MouseActorToken, cameraActors.TwistAbsolute);
                     mouseActorManager.SetMouseActor(MouseButton.Right, MouseActorToken, cameraActors.LookAtObjectCenter);
 
-                    if (cameraManipulationManager.CurrentCamera.CameraType == CameraTypes.SphericalEquirectangular)
+                    if (cameraManipulationManager.CurrentCamera.CameraType == CameraTypes.Spherical)
                     {
                         mouseActorManager.RemoveMouseActor(MouseButton.Left, MouseActorToken);
                         mouseActorManager.RemoveMouseActor(MouseButton.Middle, MouseActorToken);
@@ -168,7 +168,7 @@ namespace Daldarix.LorbeTra.Manipulate.Camera
                 {
                     // With a spherical camera, the projected-image preview disables middle-drag
                     // fly.
-                    if (cameraManipulationManager.CurrentCamera.CameraType == CameraTypes.SphericalEquirectangular)
+                    if (cameraManipulationManager.CurrentCamera.CameraType == CameraTypes.Spherical)
                     {
                         if (cameraManipulationManager.CurrentCamera.PreviewProjectedImage)
                         {
@@ -186,7 +186,7 @@ namespace Daldarix.LorbeTra.Manipulate.Camera
                 }
                 else if (keyCtrl)
                 {
-                    if (cameraManipulationManager.CurrentCamera.CameraType == CameraTypes.SphericalEquirectangular)
+                    if (cameraManipulationManager.CurrentCamera.CameraType == CameraTypes.Spherical)
                     {
                         if (cameraManipulationManager.CurrentCamera.PreviewProjectedImage)
                         {
@@ -204,7 +204,7 @@ namespace Daldarix.LorbeTra.Manipulate.Camera
                 }
                 else if (keyAlt)
                 {
-                    if (cameraManipulationManager.CurrentCamera.CameraType == CameraTypes.SphericalEquirectangular)
+                    if (cameraManipulationManager.CurrentCamera.CameraType == CameraTypes.Spherical)
                     {
                         mouseActorManager.RemoveMouseActor(MouseButton.Middle, MouseActorToken);
                     }
@@ -217,7 +217,7 @@ namespace Daldarix.LorbeTra.Manipulate.Camera
                 {
                     // With no modifiers, the middle button orbits. Left and right are cleared so
                     // actors from an earlier combination do not stay on them.
-                    if (cameraManipulationManager.CurrentCamera.CameraType == CameraTypes.SphericalEquirectangular)
+                    if (cameraManipulationManager.CurrentCamera.CameraType == CameraTypes.Spherical)
                     {
                         if (cameraManipulationManager.CurrentCamera.PreviewProjectedImage)
                         {
@@ -256,7 +256,7 @@ namespace Daldarix.LorbeTra.Manipulate.Camera
                     mouseActorManager.SetMouseActor(MouseButton.Middle, MouseActorToken, cameraActors.PanMoveAround);
                     mouseActorManager.SetMouseActor(MouseButton.Right, MouseActorToken, cameraActors.LookAt);
 
-                    if (cameraManipulationManager.CurrentCamera.CameraType == CameraTypes.SphericalEquirectangular)
+                    if (cameraManipulationManager.CurrentCamera.CameraType == CameraTypes.Spherical)
                     {
                         mouseActorManager.RemoveMouseActor(MouseButton.Left, MouseActorToken);
                         mouseActorManager.RemoveMouseActor(MouseButton.Middle, MouseActorToken);
@@ -269,7 +269,7 @@ namespace Daldarix.LorbeTra.Manipulate.Camera
                     mouseActorManager.SetMouseActor(MouseButton.Middle, MouseActorToken, cameraActors.TwistAbsolute);
                     mouseActorManager.SetMouseActor(MouseButton.Right, MouseActorToken, cameraActors.LookAtObjectCenter);
 
-                    if (cameraManipulationManager.CurrentCamera.CameraType == CameraTypes.SphericalEquirectangular)
+                    if (cameraManipulationManager.CurrentCamera.CameraType == CameraTypes.Spherical)
                     {
                         mouseActorManager.RemoveMouseActor(MouseButton.Left, MouseActorToken);
                         mouseActorManager.RemoveMouseActor(MouseButton.Middle, MouseActorToken);
@@ -290,7 +290,7 @@ namespace Daldarix.LorbeTra.Manipulate.Camera
                     mouseActorManager.SetMouseActor(MouseButton.Right, MouseActorToken, cameraActors.SetCameraFocus);
 
                     // A spherical camera keeps only the middle-button look-around.
-                    if (cameraManipulationManager.CurrentCamera.CameraType == CameraTypes.SphericalEquirectangular)
+                    if (cameraManipulationManager.CurrentCamera.CameraType == CameraTypes.Spherical)
                     {
                         mouseActorManager.RemoveMouseActor(MouseButton.Left, MouseActorToken);
                         mouseActorManager.RemoveMouseActor(MouseButton.Right,MouseActorToken);
@@ -300,7 +300,7 @@ namespace Daldarix.LorbeTra.Manipulate.Camera
                 {
                     // With a spherical camera and Alt, the projected-image preview allows
                     // look-around on the left button only.
-                    if (cameraManipulationManager?.CurrentCamera.CameraType == CameraTypes.SphericalEquirectangular)
+                    if (cameraManipulationManager?.CurrentCamera.CameraType == CameraTypes.Spherical)
                     {
                         if (cameraManipulationManager.CurrentCamera.PreviewProjectedImage)
                         {
@@ -395,7 +395,7 @@ namespace Daldarix.LorbeTra.Manipulate.Camera
 
             // This runs after every branch, so a spherical equirectangular camera never keeps a
             // wheel actor from this class.
-            if (cameraManipulationManager.CurrentCamera.CameraType == CameraTypes.SphericalEquirectangular)
+            if (cameraManipulationManager.CurrentCamera.CameraType == CameraTypes.Spherical)
                 mouseActorManager.RemoveWheelActor( WheelActorToken);
         }
     }

@@ -402,7 +402,7 @@ namespace Daldarix.LorbeTra.Manipulate.Camera
 					// is 2, the distance is multiplied by 2*2/0.8 = 5.
 					cameraData.Distance *= cornerDistance * 2f / cameraData.GetViewingSizeAtFocusDistance(1f).Y;
 					break;
-				case CameraTypes.Orthographic:
+				case CameraTypes.Ortho:
 					cameraData.Focus = center;
 					// Here the ortho height is set to the center-to-corner distance.
 					cameraData.OrthoHeight = cornerDistance;

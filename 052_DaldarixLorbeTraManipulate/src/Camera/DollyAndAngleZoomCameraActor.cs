@@ -29,7 +29,7 @@ namespace Daldarix.LorbeTra.Manipulate.Camera
         public override bool MouseMotion(IViewport drawControl, Vector mouseMotion)
         {
             // Do not modify when in orthographic mode (since user cannot tell difference anyway)
-            if (CameraManipulationManager.CameraData.CameraType == CameraTypes.Orthographic)
+            if (CameraManipulationManager.CameraData.CameraType == CameraTypes.Ortho)
                 return false;
 
             var quadraticMouseMotion = new Vector(

@@ -55,7 +55,7 @@ namespace Daldarix.LorbeTra.Manipulate.Camera
         {
             // Virtual reality cameras get their own rotate cursor.
             if (CameraManipulationManager?.CurrentCamera != null &&
-                CameraManipulationManager.CurrentCamera.CameraType == CameraTypes.VirtualReality)
+                CameraManipulationManager.CurrentCamera.CameraType == CameraTypes.Spherical)
             {
                 return CustomCursors.CameraVrRotateCursor;
             }

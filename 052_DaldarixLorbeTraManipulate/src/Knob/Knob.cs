@@ -155,7 +155,7 @@ namespace Daldarix.LorbeTra.Manipulate.Knob
             case CameraTypes.Perspective:
                MovePerspectiveCamera(translationXyz, rotationXyz, period, ref currentCameraMatrix, ref currentAimTargetMatrix);
                break;
-            case CameraTypes.Orth:
+            case CameraTypes.Ortho:
                MoveOrthCamera(translationXyz, rotationXyz, period, ref currentCameraMatrix, ref currentAimTargetMatrix);
                break;
             case CameraTypes.Spherical:

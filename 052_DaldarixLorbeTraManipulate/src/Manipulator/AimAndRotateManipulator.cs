@@ -51,7 +51,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator
                       ((dataModel as IWorldAimableDataModel).IsMovable || (dataModel as IWorldAimableDataModel).IsRotatable) && (dataModel as IWorldAimableDataModel).IsAimable &&
                       base.CanManipulatorEdit(dataModel);
             var camera = dataModel as ICameraDataModel;
-            if ((camera?.CameraType == CameraTypes.Vtc) && res)
+            if ((camera?.CameraType == CameraTypes.Spherical) && res)
             {
                 return false;
             }

@@ -599,7 +599,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator
             // With a perspective camera, each point is seen along its own ray from the eye, so the
             // circle is turned toward that ray. With an orthographic camera every ray is parallel,
             // so the camera's c axis is used for all positions.
-            if (pass.DrawingCamera.ViewFrustum.CameraType != CameraTypes.Orthographic)
+            if (pass.DrawingCamera.ViewFrustum.CameraType != CameraTypes.Ortho)
             {
                 // The position must differ from the eye point, or this direction has zero length
                 // before it is normalised.

@@ -114,7 +114,7 @@ public class DecalProjectionAnalysisStrategy : AProjectDrawingStrategy
         orthoMatrix.C = temp.Normalize();
 
         Frustum frustum = new Frustum();
-        frustum.CameraType = Common.Base.Types.CameraTypes.Orthographic;
+        frustum.CameraType = Common.Base.Types.CameraTypes.Ortho;
         frustum.AspectRatio = 1f;
         frustum.CameraMatrix = orthoMatrix;
         // Near plane is the negated depth so the box spans the projection depth on both sides of

@@ -57,7 +57,7 @@ namespace Daldarix.LorbeTra.ProjectDrawing.DrawingStrategy
             // A parallel camera with aspect 1 and height 1 spans exactly the unit box the basis
             // maps onto.
             var frustum = new Daldarix.Common.Base.GeometryMath.Frustum();
-            frustum.CameraType = CameraTypes.Parallel;
+            frustum.CameraType = CameraTypes.Ortho;
             frustum.AspectRatio = 1;
             frustum.OrthoHeight = 1;
             // Near and far at -1.2 and 1.2 reach slightly past the unit box on both sides, so

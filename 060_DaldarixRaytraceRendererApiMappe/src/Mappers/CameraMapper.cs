@@ -627,7 +627,7 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
 
             switch (CameraDataModel.CameraType)
             {
-                case CameraTypes.Orthographic:
+                case CameraTypes.Ortho:
                     // For orthographic cameras the aperture holds the full view width. With
                     // OrthoHeight 5, aspect 1.5 and crop 1, that is 5*2*1.5*1 = 15.
                     cam.Aperture = CameraDataModel.OrthoHeight * 2 * cam.Aspect * CameraDataModel.ShiftCrop.y;

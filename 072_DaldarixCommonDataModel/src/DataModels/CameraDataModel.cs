@@ -69,7 +69,7 @@ namespace Daldarix.Common.DataModel.DataModels {
             Position = Matrix34.LookAt( lookFromPoint, lookAtPoint, cameraUpVector );
         }
 
-        private CameraTypes cameraType = CameraTypes.CAMERA_TYPE_PERSPECTIVE;
+        private CameraTypes cameraType = CameraTypes.Perspective;
 
         /// <summary>
         /// 15 degrees stored in radians: 15 * pi / 180 ≈ 0.2618.

@@ -806,12 +806,12 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
         {
             get
             {
-                return this.DataModel.CameraType == CameraTypes.Orthographic;
+                return this.DataModel.CameraType == CameraTypes.Ortho;
             }
 
             set
             {
-                this.changer.ChangeProperty(this.DataModel, "CameraType", value ? CameraTypes.Orthographic : CameraTypes.Perspective);
+                this.changer.ChangeProperty(this.DataModel, "CameraType", value ? CameraTypes.Ortho : CameraTypes.Perspective);
             }
         }
         

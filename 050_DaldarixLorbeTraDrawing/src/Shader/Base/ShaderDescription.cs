@@ -122,7 +122,7 @@ namespace Daldarix.LorbeTra.Drawing.Shader.Base
         /// <summary>
         /// Specifies whether the camera is considered perspective or orthorgraphic.
         /// </summary>
-        public CameraTypes CameraType { get; set; } = CameraTypes.Projection;
+        public CameraTypes CameraType { get; set; } = CameraTypes.Perspective;
 
         /// <summary>
         /// The number of clipping planes the vertex shader should clip against.

@@ -325,13 +325,13 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator.Handles
                     // distance of zero gives a factor of 0.
                     rescale_height = distance_to_plane * (float)System.Math.Tan(frustum.PerspectiveVFov / 2.0f);
                 }
-                else if (frustum.CameraType == CameraTypes.Orthographic)
+                else if (frustum.CameraType == CameraTypes.Ortho)
                 {
                     // Orthographic size does not change with distance, so the ortho height alone
                     // sets the scale.
                     rescale_height = frustum.OrthoHeight * 1.0f;
                 }
-                else if (frustum.CameraType == CameraTypes.Walk)
+                else if (frustum.CameraType == CameraTypes.Spherical)
                 {
                     var tracking_point = frustum.OriginPoint - this.matrix.D;
                     var distance_to_plane = tracking_point.Magnitude();

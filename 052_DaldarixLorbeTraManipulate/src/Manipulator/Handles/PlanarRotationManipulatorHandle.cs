@@ -113,7 +113,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator.Handles
 			{
 				Float3 cameraViewDirection;
 
-				if (AnimationCurrents.CurrentCamera.CameraType != CameraTypes.Orthographic)
+				if (AnimationCurrents.CurrentCamera.CameraType != CameraTypes.Ortho)
 				{
 					// Perspective cameras face the handle from the camera's position; orthographic
 					// views share one direction.

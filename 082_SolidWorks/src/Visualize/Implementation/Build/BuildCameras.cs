@@ -109,7 +109,7 @@ public class BuildCameras
         var cameraData = new CameraDataModel
         {
             Enabled = true,
-            CameraType = swCamera.Perspective ? Daldarix.Common.Base.Types.CameraTypes.PERSPECTIVE : Daldarix.Common.Base.Types.CameraTypes.ORTHO,
+            CameraType = swCamera.Perspective ? Daldarix.Common.Base.Types.CameraTypes.Perspective : Daldarix.Common.Base.Types.CameraTypes.Ortho,
             PerspectiveVFieldOfView = (float)swCamera.FieldOfViewAngle,
             AllowUnderGround = true,
             IsLocked = swCamera.LockCameraPosition,

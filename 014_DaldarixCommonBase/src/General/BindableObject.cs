@@ -1,0 +1,29 @@
+using System;
+using System.ComponentModel;
+using System.Runtime.CompilerServices;
+
+namespace Daldarix.Common.Base.General
+{
+    /// <summary>
+    /// Base for objects bound to the UI: raises <see cref="PropertyChanged"/> for its subclasses.
+    /// </summary>
+    [Serializable]
+    public abstract class BindableObject : INotifyPropertyChanged
+    {
+        [field: NonSerialized]
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        /// <summary>
+        /// Raises PropertyChanged for the given property, by default the calling property.
+        /// </summary>
+        protected void RaiseThisPropertyChanged([CallerMemberName] string propertyName = null)
+        {
+            RaisePropertyChanged(propertyName);
+        }
+
+        protected void RaisePropertyChanged(string propertyName)
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        }
+    }
+}

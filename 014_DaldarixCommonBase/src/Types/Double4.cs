@@ -1,0 +1,27 @@
+using System;
+using System.Globalization;
+
+namespace Daldarix.Common.Base.Types
+{
+	[Serializable]
+	public struct Double4
+	{
+		public double x;
+		public double y;
+		public double z;
+		public double w;
+
+		public Double4(double x, double y, double z, double w)
+		{
+			this.x = x;
+			this.y = y;
+			this.z = z;
+			this.w = w;
+		}
+
+		public override string ToString()
+		{
+			return string.Format(CultureInfo.InvariantCulture, "{0}, {1}, {2}, {3}", x, y, z, w);
+		}
+	}
+}
