@@ -45,7 +45,7 @@ namespace Daldarix.Cloud.Common
             RendererSelection = RenderingMethodEnum.OnlyLocal;
             DeleteFileWhenComplete = false;
             Resolution = new Int2(640, 480);
-            RefineUntil = RefineUntils.Iteration;
+            RefineUntil = RefineUntils.FrameCount;
             FrameCount = 100;
             DenoiserEnabled = false;
             AnimationTime = 0;

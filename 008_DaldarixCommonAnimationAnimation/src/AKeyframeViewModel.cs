@@ -77,13 +77,13 @@ namespace Daldarix.Common.Animation.AnimationApplicationLayer.ViewModels {
 
 
 		public virtual AnimationKeyframeTangentRule TangentRuleIn {
-			get { return AnimationKeyframeTangentRule.LinearTangent; }
+			get { return AnimationKeyframeTangentRule.Linear; }
 			set {
 			}
 		}
 
 		public virtual AnimationKeyframeTangentRule TangentRuleOut {
-			get { return AnimationKeyframeTangentRule.LinearTangent; }
+			get { return AnimationKeyframeTangentRule.Linear; }
 			set {
 			}
 		}

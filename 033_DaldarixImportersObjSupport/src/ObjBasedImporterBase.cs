@@ -41,7 +41,7 @@ namespace Daldarix.Importers.ObjSupport
         // Use the base implementation (accept the hint if it's valid for the importer)
         public virtual bool AcceptsHint(ImporterHint hint)
         {
-            return (hint == ImporterHint.None);
+            return (hint == ImporterHint.Priority);
         }
 
         public bool preLoad(string filename)

@@ -39,7 +39,7 @@ namespace Daldarix.Importers.ObjImporter
         public virtual bool AcceptsHint(ImporterHint hint)
         {
             // Only the no-hint case is accepted, so every specialised import request is declined.
-            return hint == ImporterHint.None;
+            return hint == ImporterHint.Priority;
         }
 
         public Daldarix.Exchange.Common.Types.Matrix34 CoordinateSystemMatrix { get { return coordinateSystemMatrix; } }

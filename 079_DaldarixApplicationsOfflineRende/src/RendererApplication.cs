@@ -181,7 +181,7 @@ namespace Daldarix.Applications.OfflineRenderer
 
 		private int Launch(OfflineRendererWindow window)
 		{
-			Daldarix.Common.Base.Diagnostics.ConsoleOutput.DebugLevel = Common.Base.Diagnostics.ConsoleOutput.Levels.DEBUG;
+			Daldarix.Common.Base.Diagnostics.ConsoleOutput.DebugLevel = Common.Base.Diagnostics.ConsoleOutput.Levels.Debug;
 			Daldarix.Common.Base.Diagnostics.ConsoleOutput.PrintToConsole = true;
 			Daldarix.Common.Base.Diagnostics.ConsoleOutput.PrintToDebugger = true;
 

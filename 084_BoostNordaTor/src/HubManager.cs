@@ -186,7 +186,7 @@ namespace Boost.NordaTor
                 {
                     // Only one Visualize client is allowed at a time. The exception is thrown
                     // inside Dispatcher.Invoke and reaches the caller.
-                    throw new BoostServerException(RendererErrorCodeEnum.NODE_NORDATOR_VISUALIZE_CLIENT_ALREADY_CONNECTED, oldClient.MachineName, oldClient.IPAddress, oldClient.UserName);
+                    throw new BoostServerException(RendererErrorCodeEnum.BridgeConnectionError, oldClient.MachineName, oldClient.IPAddress, oldClient.UserName);
                 }
 
                 VisualizeClientDetails.Add(systemInfo);
@@ -218,7 +218,7 @@ namespace Boost.NordaTor
                 var oldClient = VisualizeClientDetails.FirstOrDefault();
                 if (oldClient != null)
                 {
-                    throw new BoostServerException(RendererErrorCodeEnum.NODE_NORDATOR_VISUALIZE_CLIENT_ALREADY_CONNECTED, oldClient.MachineName, oldClient.IPAddress, oldClient.UserName);
+                    throw new BoostServerException(RendererErrorCodeEnum.BridgeConnectionError, oldClient.MachineName, oldClient.IPAddress, oldClient.UserName);
                 }
             }
         }

@@ -1,3 +1,4 @@
+using System;
 using System.ComponentModel;
 using Daldarix.Common.Base.Animation;
 using Daldarix.Common.Base.Renderer;
@@ -31,6 +32,19 @@ namespace Daldarix.Tests.Base
 			Assert.Equal("Minimum frames reached", converter.Convert(RefineUntils.FrameCount));
 			// Members with no Description show their name.
 			Assert.Equal("Connecting", converter.Convert(ConnectionStatus.Connecting));
+		}
+
+		[Fact]
+		public void MatrixConverterWritesRowsAndReadsThemBack()
+		{
+			TypeConverter converter = TypeDescriptor.GetConverter(typeof(Matrix34));
+			Matrix34 matrix = new Matrix34(1, 0, 0, 0, 0.5f, 0, 0, 0, 2, 10, -2.25f, 3);
+
+			string text = converter.ConvertToString(matrix);
+
+			Assert.Equal("1, 0, 0; 0, 0.5, 0; 0, 0, 2; 10, -2.25, 3", text);
+			Assert.True(matrix == (Matrix34)converter.ConvertFromString(text));
+			Assert.Throws<FormatException>(() => converter.ConvertFromString("1, 0, 0; 0, 1, 0"));
 		}
 	}
 }

@@ -235,7 +235,7 @@ namespace Daldarix.Common.Animation.AnimationCore.Posers
                     this._channelIdToSplineEvaluatorDictionary[channelId].AddControlPoint(keytime,
                                                                                           currentValue, tangentIn,
                                                                                           tangentOut,
-                                                                                          channel.CurveParameters.TangentRuleOut == AnimationKeyframeTangentRule.Step || keytimeIsDifferentThanPrevKeytime);
+                                                                                          channel.CurveParameters.TangentRuleOut == AnimationKeyframeTangentRule.Jump || keytimeIsDifferentThanPrevKeytime);
 
                     //Add the default control points for the time remapping curve.
                     this._channelIdToTimeOverlaySplineEvaluatorDictionary[channelId].AddControlPoint(keytime, keytime,
@@ -313,7 +313,7 @@ namespace Daldarix.Common.Animation.AnimationCore.Posers
                         _channelIdToQuaternionEvaluatorDictionary[objectName + "-Quaternion"].AddControlPoint(keytime, quatCurrent,
                                                                                                                   quatOut,
                                                                                                                   quatIn,
-                                                                                                                  channelX.CurveParameters.TangentRuleOut == AnimationKeyframeTangentRule.Step || keytimeIsDifferentThanPrevKeytime);
+                                                                                                                  channelX.CurveParameters.TangentRuleOut == AnimationKeyframeTangentRule.Jump || keytimeIsDifferentThanPrevKeytime);
 
                         //Add the default control points for the time remapping curve.
                         this._channelIdToTimeOverlaySplineEvaluatorDictionary[objectName + "-Quaternion"].AddControlPoint(keytime, keytime,
@@ -352,11 +352,11 @@ namespace Daldarix.Common.Animation.AnimationCore.Posers
             var inTangentRule = current.CurveParameters.TangentRuleIn;
             switch(inTangentRule)
             {
-                case AnimationKeyframeTangentRule.Cyclic:
+                case AnimationKeyframeTangentRule.Linear:
                     if (prev != null) tangentIn = (currentValue - prevValue) / (currentKeyTime - prevKeyTime);
                     else tangentIn = 0;
                     break;
-                case AnimationKeyframeTangentRule.Auto:
+                case AnimationKeyframeTangentRule.Smooth:
                     // Auto uses the slope across both neighbours, scaled by 1 - tension. For
                     // example, neighbours at (0, 0) and (2, 4) with tension 0.5 give 0.5 * 4 / 2 =
                     // 1.
@@ -364,9 +364,9 @@ namespace Daldarix.Common.Animation.AnimationCore.Posers
                     else if (prev != null) tangentIn = (1 - current.CurveParameters.TensionIn) * (currentValue - prevValue) / (currentKeyTime - prevKeyTime);
                     else tangentIn = 0;
                     break;
-                case AnimationKeyframeTangentRule.Custom:
+                case AnimationKeyframeTangentRule.Fixed:
                     break;
-                case AnimationKeyframeTangentRule.Step:
+                case AnimationKeyframeTangentRule.Jump:
                 case AnimationKeyframeTangentRule.Flat:
                     tangentIn = 0;
                     break;
@@ -377,18 +377,18 @@ namespace Daldarix.Common.Animation.AnimationCore.Posers
             var outTangentRule = current.CurveParameters.TangentRuleOut;
             switch (outTangentRule)
             {
-                case AnimationKeyframeTangentRule.Cyclic:
+                case AnimationKeyframeTangentRule.Linear:
                     // With no next key, the Cyclic and Auto out tangents keep the stored
                     // TangentOut, while the matching in rules fall back to 0.
                     if (next != null) tangentOut = (nextValue - currentValue) / (nextKeyTime - currentKeyTime);
                     break;
-                case AnimationKeyframeTangentRule.Auto:
+                case AnimationKeyframeTangentRule.Smooth:
                     if (prev != null && next != null) tangentOut = (1 - current.CurveParameters.TensionOut) * (nextValue - prevValue) / (nextKeyTime - prevKeyTime);
                     else if (next != null) tangentOut = (1 - current.CurveParameters.TensionOut) * (nextValue - currentValue) / (nextKeyTime - currentKeyTime);
                     break;
-                case AnimationKeyframeTangentRule.Custom:
+                case AnimationKeyframeTangentRule.Fixed:
                     break;
-                case AnimationKeyframeTangentRule.Step:
+                case AnimationKeyframeTangentRule.Jump:
                 case AnimationKeyframeTangentRule.Flat:
                     tangentOut = 0;
                     break;

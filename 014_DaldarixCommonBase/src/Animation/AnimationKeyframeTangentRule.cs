@@ -40,6 +40,12 @@ namespace Daldarix.Common.Base.Animation
         ///     The tangent handles have a fixed width and may therefore overshoot their target keyframe.
         /// </summary>
         [Description("EnumResources.EnumResource.AnimationKeyframeTangentRule_Fixed")]
-        Fixed = 4
+        Fixed = 4,
+
+        /// <summary>
+        ///     No rule: what a set of channels reports when it has none. Never offered for selection.
+        /// </summary>
+        [Browsable(false)]
+        Invalid = -1
     }
 }

@@ -15,29 +15,20 @@ namespace Daldarix.Common.Base.Maths
 		public const float RADIANS_TO_DEGREES = (float)( 180.0 / Math.PI );
 
 		/// <summary>
-		/// Tolerance of FloatingEqual and of IsWithinEpsilon when none is given.
+		/// Tolerances of FloatingEqual and DoubleEqual; FloatEpsilon is also the default of
+		/// IsWithinEpsilon.
 		/// </summary>
 		private const float FloatEpsilon = 1e-6f;
 		private const double DoubleEpsilon = 1e-12;
 
-		public static bool FloatingEqual( float a, float b )
+		public static bool FloatingEqual( this float a, float b )
 		{
-			return FloatingEqual( a, b, FloatEpsilon );
+			return Math.Abs( a - b ) <= FloatEpsilon;
 		}
 
-		public static bool FloatingEqual( float a, float b, float epsilon )
+		public static bool DoubleEqual( this double a, double b )
 		{
-			return Math.Abs( a - b ) <= epsilon;
-		}
-
-		public static bool DoubleEqual( double a, double b )
-		{
-			return DoubleEqual( a, b, DoubleEpsilon );
-		}
-
-		public static bool DoubleEqual( double a, double b, double epsilon )
-		{
-			return Math.Abs( a - b ) <= epsilon;
+			return Math.Abs( a - b ) <= DoubleEpsilon;
 		}
 
 		public static bool IsWithinEpsilon( float a, float b, float epsilon = FloatEpsilon )
@@ -148,22 +139,22 @@ namespace Daldarix.Common.Base.Maths
 			return outMin + ( value - inMin ) * ( outMax - outMin ) / ( inMax - inMin );
 		}
 
-		public static float DegreesToRadians( float degrees )
+		public static float DegreesToRadians( this float degrees )
 		{
 			return degrees * DEGREES_TO_RADIANS;
 		}
 
-		public static double DegreesToRadians( double degrees )
+		public static double DegreesToRadians( this double degrees )
 		{
 			return degrees * ( Math.PI / 180.0 );
 		}
 
-		public static float RadiansToDegrees( float radians )
+		public static float RadiansToDegrees( this float radians )
 		{
 			return radians * RADIANS_TO_DEGREES;
 		}
 
-		public static double RadiansToDegrees( double radians )
+		public static double RadiansToDegrees( this double radians )
 		{
 			return radians * ( 180.0 / Math.PI );
 		}

@@ -1,5 +1,4 @@
 using System;
-using System.Globalization;
 
 namespace Daldarix.Common.Base.Types
 {
@@ -84,11 +83,6 @@ namespace Daldarix.Common.Base.Types
 		public override int GetHashCode()
 		{
 			return R | G << 8 | B << 16;
-		}
-
-		public override string ToString()
-		{
-			return string.Format(CultureInfo.InvariantCulture, "{0}, {1}, {2}", R, G, B);
 		}
 	}
 }

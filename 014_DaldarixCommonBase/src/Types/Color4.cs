@@ -1,5 +1,4 @@
 using System;
-using System.Globalization;
 
 namespace Daldarix.Common.Base.Types
 {
@@ -97,11 +96,6 @@ namespace Daldarix.Common.Base.Types
 		public override int GetHashCode()
 		{
 			return ToInt();
-		}
-
-		public override string ToString()
-		{
-			return string.Format(CultureInfo.InvariantCulture, "{0}, {1}, {2}, {3}", R, G, B, A);
 		}
 	}
 }

@@ -1,5 +1,4 @@
 using System;
-using System.Globalization;
 using System.Xml.Serialization;
 
 namespace Daldarix.Common.Base.Types
@@ -161,11 +160,6 @@ namespace Daldarix.Common.Base.Types
 			hash = hash * 31 + g.GetHashCode();
 			hash = hash * 31 + b.GetHashCode();
 			return hash * 31 + a.GetHashCode();
-		}
-
-		public override string ToString()
-		{
-			return string.Format(CultureInfo.InvariantCulture, "{0}, {1}, {2}, {3}", r, g, b, a);
 		}
 	}
 }

@@ -1,5 +1,4 @@
 using System;
-using System.Globalization;
 
 namespace Daldarix.Common.Base.Types
 {
@@ -105,11 +104,6 @@ namespace Daldarix.Common.Base.Types
 		public Color3 ToColor3()
 		{
 			return ToColor3F().ToColor3();
-		}
-
-		public override string ToString()
-		{
-			return string.Format(CultureInfo.InvariantCulture, "{0}, {1}, {2}, {3}", Hue, Saturation, Value, Alpha);
 		}
 	}
 }

@@ -1,5 +1,4 @@
 using System;
-using System.Globalization;
 using System.Xml.Serialization;
 
 namespace Daldarix.Common.Base.Types
@@ -126,11 +125,6 @@ namespace Daldarix.Common.Base.Types
 		public override int GetHashCode()
 		{
 			return x.GetHashCode() * 31 + y.GetHashCode();
-		}
-
-		public override string ToString()
-		{
-			return string.Format(CultureInfo.InvariantCulture, "{0}, {1}", x, y);
 		}
 	}
 }

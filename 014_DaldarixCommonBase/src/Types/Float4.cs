@@ -1,5 +1,4 @@
 using System;
-using System.Globalization;
 using System.Xml.Serialization;
 
 namespace Daldarix.Common.Base.Types
@@ -120,11 +119,6 @@ namespace Daldarix.Common.Base.Types
 			hash = hash * 31 + y.GetHashCode();
 			hash = hash * 31 + z.GetHashCode();
 			return hash * 31 + w.GetHashCode();
-		}
-
-		public override string ToString()
-		{
-			return string.Format(CultureInfo.InvariantCulture, "{0}, {1}, {2}, {3}", x, y, z, w);
 		}
 	}
 }

@@ -1,5 +1,4 @@
 using System;
-using System.Globalization;
 using System.Xml.Serialization;
 
 namespace Daldarix.Common.Base.Types
@@ -25,11 +24,6 @@ namespace Daldarix.Common.Base.Types
 			this.x = x;
 			this.y = y;
 			this.z = z;
-		}
-
-		public override string ToString()
-		{
-			return string.Format(CultureInfo.InvariantCulture, "{0}, {1}, {2}", x, y, z);
 		}
 	}
 }

@@ -1,5 +1,7 @@
 using System;
+using System.ComponentModel;
 using System.Xml.Serialization;
+using Daldarix.Common.Base.TypeConverters;
 
 namespace Daldarix.Common.Base.Types
 {
@@ -8,6 +10,7 @@ namespace Daldarix.Common.Base.Types
 	/// axes and row d is the translation, so a point p maps to p.x*a + p.y*b + p.z*c + d. In a
 	/// product m1 * m2, m1 is applied first.
 	/// </summary>
+	[TypeConverter(typeof(MatrixConverter))]
 	[Serializable]
 	public struct Matrix34
 	{
@@ -104,23 +107,6 @@ namespace Daldarix.Common.Base.Types
 				input.x * a.x + input.y * b.x + input.z * c.x + d.x,
 				input.x * a.y + input.y * b.y + input.z * c.y + d.y,
 				input.x * a.z + input.y * b.z + input.z * c.z + d.z );
-		}
-
-		/// <summary>
-		/// W scales the translation: w = 1 transforms a point, w = 0 a direction. W is kept.
-		/// </summary>
-		public Float4 Transform( Float4 input )
-		{
-			return new Float4(
-				input.x * a.x + input.y * b.x + input.z * c.x + input.w * d.x,
-				input.x * a.y + input.y * b.y + input.z * c.y + input.w * d.y,
-				input.x * a.z + input.y * b.z + input.z * c.z + input.w * d.z,
-				input.w );
-		}
-
-		public static Float3 Transform( Matrix34 matrix, Float3 input )
-		{
-			return matrix.Transform( input );
 		}
 
 		/// <summary>

@@ -1,5 +1,7 @@
 using System;
+using System.ComponentModel;
 using System.Xml.Serialization;
+using Daldarix.Common.Base.TypeConverters;
 
 namespace Daldarix.Common.Base.Types
 {
@@ -9,6 +11,7 @@ namespace Daldarix.Common.Base.Types
 	/// right-handed Direct3D layout: the camera looks along -z, clip w is -z and depth runs from 0
 	/// at the near plane to 1 at the far plane.
 	/// </summary>
+	[TypeConverter(typeof(MatrixConverter))]
 	[Serializable]
 	public struct Matrix44
 	{

@@ -286,11 +286,11 @@ namespace Daldarix.Common.Import.Builders
       }
       else if (curveInterpolationType == AnimationKeyData.CurveInterpolationType.Weighted)
       {
-        return ANIM.AnimationKeyframeTangentRule.Weighted;
+        return ANIM.AnimationKeyframeTangentRule.Fixed;
       }
       else if (curveInterpolationType == AnimationKeyData.CurveInterpolationType.Infer)
       {
-        return ANIM.AnimationKeyframeTangentRule.Auto;
+        return ANIM.AnimationKeyframeTangentRule.Smooth;
       }
 
       return ANIM.AnimationKeyframeTangentRule.Fixed;

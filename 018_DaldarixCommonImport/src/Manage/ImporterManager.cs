@@ -86,7 +86,7 @@ namespace Daldarix.Common.Import.Manage
 
         public SceneImporterInfo GetSceneImporterInfo(Uri uri)
         {
-            return GetSceneImporterInfo(uri, ImporterHint.None, true);
+            return GetSceneImporterInfo(uri, ImporterHint.Priority, true);
         }
 
         public SceneImporterInfo GetSceneImporterInfo(Uri uri, ImporterHint hint, bool checkIfFileExists)

@@ -110,7 +110,7 @@ namespace Daldarix.Common.Import.Processors
                                 using (
                                     var importDataSource = this.importDataSourceManager.GetImportDataSource(
                                         referencePair.Uri,
-                                        importDataProcessorSettings?.ImporterHint ?? ImporterHint.None,
+                                        importDataProcessorSettings?.ImporterHint ?? ImporterHint.Priority,
                                         importDataProcessorSettings?.MeshRefinementSettings,
                                         importDataProcessorSettings?.RootNodeName ?? String.Empty,
                                         progressState))

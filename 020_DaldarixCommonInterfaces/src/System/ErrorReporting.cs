@@ -113,7 +113,7 @@ namespace Daldarix.Common.Interfaces.System
                     // Non-fatal errors are 'recoverable' because we still have useful data in RAM.  However, we don't vet our code well enough for us to recover, so
                     // we give the user a chance to continue or quit
 
-                    var errorReport = GenerateErrorReport("A non-fatal error has occurred.  Do you want to continue?", ErrorSeverities.Severe, eventArgs.ExceptionObject);
+                    var errorReport = GenerateErrorReport("A non-fatal error has occurred.  Do you want to continue?", ErrorSeverities.Major, eventArgs.ExceptionObject);
 
                     // Non-interactive mode always quits here. Short-circuiting means ShowReport is
                     // never called.
@@ -209,7 +209,7 @@ namespace Daldarix.Common.Interfaces.System
                         GC.WaitForFullGCComplete();
                         GC.WaitForPendingFinalizers();
 
-                        operation = ShowReport(GenerateErrorReport("Insufficient memory available for this operation.", ErrorSeverities.Severe, outOfMemoryException));
+                        operation = ShowReport(GenerateErrorReport("Insufficient memory available for this operation.", ErrorSeverities.Major, outOfMemoryException));
                         // Returning inside try still runs the finally, so a Quit choice still
                         // shuts down.
                         return;
@@ -219,7 +219,7 @@ namespace Daldarix.Common.Interfaces.System
 
                     if (fileLoadException != null)
                     {
-                        operation = ShowReport(GenerateErrorReport("Unable to successfully load the file '" + fileLoadException.FileName + "'.  This is usually due to another program simultaneously accessing the file.  It may also be due to a file being in an unexpected format, or due to the file being corrupted.", ErrorSeverities.Severe, fileLoadException));
+                        operation = ShowReport(GenerateErrorReport("Unable to successfully load the file '" + fileLoadException.FileName + "'.  This is usually due to another program simultaneously accessing the file.  It may also be due to a file being in an unexpected format, or due to the file being corrupted.", ErrorSeverities.Major, fileLoadException));
                         return;
                     }
 
@@ -227,11 +227,11 @@ namespace Daldarix.Common.Interfaces.System
 
                     if (notImplementedException != null)
                     {
-                        operation = ShowReport(GenerateErrorReport("Sorry, this feature is not yet available in this version of this application.\nIt will be available in a future version.", ErrorSeverities.Information, notImplementedException));
+                        operation = ShowReport(GenerateErrorReport("Sorry, this feature is not yet available in this version of this application.\nIt will be available in a future version.", ErrorSeverities.Minor, notImplementedException));
                         return;
                     }
 
-                    operation = ShowReport(GenerateErrorReport("An error has occurred.", ErrorSeverities.Severe, exception));
+                    operation = ShowReport(GenerateErrorReport("An error has occurred.", ErrorSeverities.Major, exception));
                 }
                 finally
                 {
@@ -297,10 +297,10 @@ namespace Daldarix.Common.Interfaces.System
 
             switch (errorReport.Severity)
             {
-                case ErrorSeverities.Information:
+                case ErrorSeverities.Minor:
                     return ErrorReportResults.Continue;
 
-                case ErrorSeverities.Severe:
+                case ErrorSeverities.Major:
                     return ErrorReportResults.Continue;
 
                 case ErrorSeverities.Fatal:

@@ -83,7 +83,7 @@ namespace Daldarix.Common.PlugIns.Remote {
 		/// appears in the path of the helper address.
 		/// </summary>
 		public bool AcceptsHint(ImporterHint hint) {
-			if (hint == ImporterHint.Default) {
+			if (hint == ImporterHint.Priority) {
 				return true;
 			}
 
@@ -91,11 +91,11 @@ namespace Daldarix.Common.PlugIns.Remote {
 				return true;
 			}
 
-			if (hint == ImporterHint.SolidWorksDL && importerServiceAddr.AbsolutePath.Contains("SolidWorksDL")) {
+			if (hint == ImporterHint.DisplayList && importerServiceAddr.AbsolutePath.Contains("SolidWorksDL")) {
 				return true;
 			}
 
-			return hint == ImporterHint.Default;
+			return hint == ImporterHint.Priority;
 		}
 
 		/// <summary>

@@ -35,8 +35,8 @@ namespace Daldarix.Common.Project.Nodes
             // Auto keyframing starts on, and quaternion rotation starts off.
             EnableAutoKeyframing = true;
             EnableQuaternionRotation = false;
-            KeyframeTangentRuleIn = AnimationKeyframeTangentRule.Default;
-            KeyframeTangentRuleOut = AnimationKeyframeTangentRule.Default;
+            KeyframeTangentRuleIn = AnimationKeyframeTangentRule.Smooth;
+            KeyframeTangentRuleOut = AnimationKeyframeTangentRule.Smooth;
             // A new path starts unlocked, with the ribbon shown and with no looping.
             LoopMethod = AnimationLoopingEnum.None;
             IsLocked = false;

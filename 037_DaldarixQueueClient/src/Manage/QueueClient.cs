@@ -640,7 +640,7 @@ namespace Daldarix.Queue.Client.Manage
         private bool StartQueueService()
         {
             // Returns false without a start attempt when the service already reports running.
-            if (ServicesUtility.GetCurrentServiceState(ServicesUtility.QUEUE_SERVICE_NAME) != WindowsServiceState.ServiceRunning)
+            if (ServicesUtility.GetCurrentServiceState(ServicesUtility.QUEUE_SERVICE_NAME) != WindowsServiceState.Running)
             {
                 IProductSettings queueProduct = RelatedProductsHelper.GetQueueProductSettings(productSettings.RelatedProducts);
                 if (queueProduct != null)
@@ -650,12 +650,12 @@ namespace Daldarix.Queue.Client.Manage
                     ServicesUtility.StartQueueService(path, null);
 
                     var state = ServicesUtility.GetCurrentServiceState(ServicesUtility.QUEUE_SERVICE_NAME);
-                    if (state != WindowsServiceState.ServiceRunning)
+                    if (state != WindowsServiceState.Running)
                     {
                         Logger.InfoFormat("Failed to start service! Current state is {0}", state.ToString());
                     }
 
-                    return state == WindowsServiceState.ServiceRunning;
+                    return state == WindowsServiceState.Running;
                 }
                 else
                 {

@@ -485,7 +485,7 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
                 camera.Orthographic = false;
             }
 
-            if (CameraDataModel.StereoMode != CameraStereoTypes.None)
+            if (CameraDataModel.StereoMode != CameraStereoTypes.Mono)
             {
                 // Each eye is offset by half the interocular distance.
                 camera.AssignAttribute("mip_lens_stereo_offset", CameraDataModel.InterocularDistance * 0.5f);

@@ -549,7 +549,7 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Offline
                         if(this.ProcessLauncher.CurrentProcessExitCode == -2)
                         {
                             this.workFailed = true;
-                            this.rendererFailureErrorCode = RendererErrorCodeEnum.OfflineRenderer_LicenseNotAvailable;
+                            this.rendererFailureErrorCode = RendererErrorCodeEnum.LicensingError;
                             this.rendererFailureErrorMessage = "OfflineRenderer was not able to acquire a license";
                         }
                         else

@@ -264,7 +264,7 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Offline
             {
                 CurrentState = "Failed";
                 // The same error code is used here as for a failed connect, with its own message.
-                InvokeRenderFailed(new RenderFailureEventArgs { ErrorCode = RendererErrorCodeEnum.UnknownError_MaybeAppReconfigRequired, ErrorMessage = "Connection to Offline Renderer Lost" });
+                InvokeRenderFailed(new RenderFailureEventArgs { ErrorCode = RendererErrorCodeEnum.Other, ErrorMessage = "Connection to Offline Renderer Lost" });
                 InvokeRendererDisconnectedOrKilled(EventArgs.Empty);
             }
         }
@@ -287,7 +287,7 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Offline
                 {
                     log.Error("Could not connect to target Offline renderer.");
                     CurrentState = "Failed";
-                    InvokeRenderFailed(new RenderFailureEventArgs { ErrorCode = RendererErrorCodeEnum.UnknownError_MaybeAppReconfigRequired, ErrorMessage = "Could not connect to Offline Renderer" });
+                    InvokeRenderFailed(new RenderFailureEventArgs { ErrorCode = RendererErrorCodeEnum.Other, ErrorMessage = "Could not connect to Offline Renderer" });
                     return;
                 }
                 // A socket whose connect failed is not reused. Each retry starts from a fresh
@@ -307,11 +307,11 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Offline
                     if (offlineRendererProcess.ExitCode == -2)
                     {
                         log.Error("OfflineRenderer was not able to acquire a license!");
-                        e = new RenderFailureEventArgs { ErrorCode = RendererErrorCodeEnum.OfflineRendererFailedToGetLicense, ErrorMessage = "OfflineRenderer was not able to acquire a license" };
+                        e = new RenderFailureEventArgs { ErrorCode = RendererErrorCodeEnum.LicensingError, ErrorMessage = "OfflineRenderer was not able to acquire a license" };
                     }
                     else
                     {
-                        e = new RenderFailureEventArgs { ErrorCode = RendererErrorCodeEnum.UnknownError_MaybeAppReconfigRequired, ErrorMessage = "Could not connect to Offline Renderer" };
+                        e = new RenderFailureEventArgs { ErrorCode = RendererErrorCodeEnum.Other, ErrorMessage = "Could not connect to Offline Renderer" };
                     }
 
                     InvokeRenderFailed(e);

@@ -106,11 +106,11 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Offline
 
 			parameters.AppendFormat(" -out \"{0}\"", outputFile);
 
-			if (def.RefineUntil == RefineUntils.Frames)
+			if (def.RefineUntil == RefineUntils.FrameCount)
 			{
 				parameters.AppendFormat(" -frames {0}", def.FrameCount);
 			}
-			else if (def.RefineUntil == RefineUntils.Time)
+			else if (def.RefineUntil == RefineUntils.TimeLimit)
 			{
 				// TotalSeconds is a double formatted with the current culture. For example, 90
 				// seconds gives "-time 90".

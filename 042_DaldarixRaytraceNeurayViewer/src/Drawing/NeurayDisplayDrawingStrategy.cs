@@ -134,7 +134,7 @@ namespace Daldarix.Raytrace.Neuray.Viewer.Drawing {
             // With stereo visualisation turned off, only the layer 0 image is shown, whatever
             // stereo mode the camera has.
             if(!EnableStereoVisualization) {
-                stereo = CameraStereoTypes.MonoscopicLeft;
+                stereo = CameraStereoTypes.Mono;
             }
 
             var filterMaterial = new PostProcessMaterial();
@@ -165,7 +165,7 @@ namespace Daldarix.Raytrace.Neuray.Viewer.Drawing {
             }
 
             switch(stereo) {
-                case CameraStereoTypes.MonoscopicLeft:
+                case CameraStereoTypes.Mono:
                     // A buffer that is not initialised yet means no frame has arrived, so nothing
                     // is drawn and the clear colour shows through.
                     if(neurayTextures.GetTextureAsset(0,0).BufferIsInitialized()) {
@@ -174,7 +174,7 @@ namespace Daldarix.Raytrace.Neuray.Viewer.Drawing {
                         pass.DrawList.AddDrawable(filterMaterial, toolkit.ScreenQuad, Matrix34.Identity, null, new TextureUsageSet(), false, Guid.Empty, Guid.Empty, drawState, DrawableSubListCategories.NeurayDisplay);
                     }
                     break;
-                case CameraStereoTypes.Stereoscopic4x1Up:
+                case CameraStereoTypes.StereoTwoUp:
                     if(neurayTextures.GetTextureAsset(0,0).BufferIsInitialized()) {
                         var part0 = (filterMaterial.Clone() as PostProcessMaterial);
                         part0.PostProcessMap = neurayTextures.GetTextureAsset(0, 0);
@@ -208,7 +208,7 @@ namespace Daldarix.Raytrace.Neuray.Viewer.Drawing {
                         }
                     }
                     break;
-                case CameraStereoTypes.SideBySide:
+                case CameraStereoTypes.StereoAnaglyph:
                     if (neurayTextures.GetTextureAsset(0, 0).BufferIsInitialized()) {
                         var eye = neurayTextures.GetTextureAsset(0, 1);
                         var lum = neurayTextures.GetTextureAsset(0, 0);
@@ -310,7 +310,7 @@ namespace Daldarix.Raytrace.Neuray.Viewer.Drawing {
 
         public override bool IsSelectionPassRequired() {
             //not supported because of display of the UVs if selected, and also makes no sense to visualize pivots anyways.
-            if (SimpleCurrents.CurrentCamera.CameraType == CameraTypes.Spherical && !SimpleCurrents.CurrentCamera.PreviewProjectedImage && SimpleCurrents.CurrentCamera.StereoMode != CameraStereoTypes.Stereoscopic4x1Up)
+            if (SimpleCurrents.CurrentCamera.CameraType == CameraTypes.Spherical && !SimpleCurrents.CurrentCamera.PreviewProjectedImage && SimpleCurrents.CurrentCamera.StereoMode != CameraStereoTypes.StereoTwoUp)
                 return false;
             
             // The selection pass is only requested when something is selected.
@@ -321,7 +321,7 @@ namespace Daldarix.Raytrace.Neuray.Viewer.Drawing {
 
         public override void BuildSelectionPassData(IDrawingPass drawingPass) {
             //not supported because of display of the UVs if selected, and also makes no sense to visualize pivots anyways.
-            if (SimpleCurrents.CurrentCamera.CameraType == CameraTypes.Spherical && !SimpleCurrents.CurrentCamera.PreviewProjectedImage && SimpleCurrents.CurrentCamera.StereoMode != CameraStereoTypes.Stereoscopic4x1Up)
+            if (SimpleCurrents.CurrentCamera.CameraType == CameraTypes.Spherical && !SimpleCurrents.CurrentCamera.PreviewProjectedImage && SimpleCurrents.CurrentCamera.StereoMode != CameraStereoTypes.StereoTwoUp)
                 return;
 
             cameraUser.UseCurrentCamera(this, drawingPass);

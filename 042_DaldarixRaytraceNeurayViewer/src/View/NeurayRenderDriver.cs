@@ -969,16 +969,16 @@ namespace Daldarix.Raytrace.Neuray.Viewer.View
 
             if (!e.IsSuccessful && _cluster != null && e.Exception != null)
             {
-                if (e.Exception.ErrorCode == RendererErrorCodeEnum.ConnectionFailed
-                    || e.Exception.ErrorCode == RendererErrorCodeEnum.ConnectionLost)
+                if (e.Exception.ErrorCode == RendererErrorCodeEnum.BridgeConnectionError
+                    || e.Exception.ErrorCode == RendererErrorCodeEnum.BridgeVideoError)
                 {
-                    neurayStats.ConnectionStatus = ConnectionStatus.Failed;
+                    neurayStats.ConnectionStatus = ConnectionStatus.Error;
                 }
-                else if (e.Exception.ErrorCode == RendererErrorCodeEnum.Timeout)
+                else if (e.Exception.ErrorCode == RendererErrorCodeEnum.BridgeServerUnresponsive)
                 {
                     neurayStats.ConnectionStatus = ConnectionStatus.Timeout;
                 }
-                else if (e.Exception.ErrorCode == RendererErrorCodeEnum.ConnectionRefused)
+                else if (e.Exception.ErrorCode == RendererErrorCodeEnum.BridgeStreamingDisabled)
                 {
                     neurayStats.ConnectionStatus = ConnectionStatus.Refused;
                 }
@@ -1130,11 +1130,11 @@ namespace Daldarix.Raytrace.Neuray.Viewer.View
                         }
                         else if (lea.Message.Contains("Successfully started"))
                         {
-                            neurayStats.ConnectionStatus = ConnectionStatus.Started;
+                            neurayStats.ConnectionStatus = ConnectionStatus.Connected;
                         }
                         else if (lea.Message.Contains("Removed session"))
                         {
-                            neurayStats.ConnectionStatus = ConnectionStatus.Empty;
+                            neurayStats.ConnectionStatus = ConnectionStatus.Inactive;
                         }
                     }
                     else if (lea.Level == MessageLevel.Error)
@@ -1149,7 +1149,7 @@ namespace Daldarix.Raytrace.Neuray.Viewer.View
                         }
                         else
                         {
-                            neurayStats.ConnectionStatus = ConnectionStatus.Failed;
+                            neurayStats.ConnectionStatus = ConnectionStatus.Error;
                         }
                         neurayStats.Exception = Renderer.LastError;
                     }
@@ -1197,7 +1197,7 @@ namespace Daldarix.Raytrace.Neuray.Viewer.View
                 {
                     if (ClusterStatusChanged != null)
                     {
-                        ClusterStatusChanged(this, new ClusterStatusEventArgs(RendererErrorCodeEnum.UnknownError));
+                        ClusterStatusChanged(this, new ClusterStatusEventArgs(RendererErrorCodeEnum.Other));
                     }
                     return true;
                 }
@@ -1227,7 +1227,7 @@ namespace Daldarix.Raytrace.Neuray.Viewer.View
                     _cluster.StatusChanged += Handle_ClusterStatusChanged;
                     if (ClusterStatusChanged != null)
                     {
-                        ClusterStatusChanged(this, new ClusterStatusEventArgs(RendererErrorCodeEnum.UnknownError));
+                        ClusterStatusChanged(this, new ClusterStatusEventArgs(RendererErrorCodeEnum.Other));
                     }
 
                     return true;
@@ -1238,7 +1238,7 @@ namespace Daldarix.Raytrace.Neuray.Viewer.View
                 _cluster = null;
                 if (ClusterStatusChanged != null)
                 {
-                    ClusterStatusChanged(this, new ClusterStatusEventArgs(RendererErrorCodeEnum.UnknownError));
+                    ClusterStatusChanged(this, new ClusterStatusEventArgs(RendererErrorCodeEnum.Other));
                 }
                 return false;
             }
@@ -1250,7 +1250,7 @@ namespace Daldarix.Raytrace.Neuray.Viewer.View
         {
             if( ClusterStatusChanged != null)
             {
-                ClusterStatusChanged(this, new ClusterStatusEventArgs(RendererErrorCodeEnum.UnknownError));
+                ClusterStatusChanged(this, new ClusterStatusEventArgs(RendererErrorCodeEnum.Other));
             }
         }
 
@@ -1258,7 +1258,7 @@ namespace Daldarix.Raytrace.Neuray.Viewer.View
         {
             if (ClusterStatusChanged != null)
             {
-                ClusterStatusChanged(this, new ClusterStatusEventArgs(RendererErrorCodeEnum.UnknownError));
+                ClusterStatusChanged(this, new ClusterStatusEventArgs(RendererErrorCodeEnum.Other));
             }
         }
 
@@ -1268,7 +1268,7 @@ namespace Daldarix.Raytrace.Neuray.Viewer.View
             {
                 if( _cluster == null )
                 {
-                    return ConnectionStatus.Empty;
+                    return ConnectionStatus.Inactive;
                 }
                 // An Invalid cluster is shown as still connecting; a Valid one defers to the
                 // status gathered from render events.
@@ -1277,11 +1277,11 @@ namespace Daldarix.Raytrace.Neuray.Viewer.View
                     case ClusterStatus.Valid:
                         return neurayStats.ConnectionStatus;
                     case ClusterStatus.Timeout:
-                        return ConnectionStatus.Failed;
+                        return ConnectionStatus.Error;
                     case ClusterStatus.Invalid:
                         return ConnectionStatus.Connecting;
                 }
-                return ConnectionStatus.Failed;
+                return ConnectionStatus.Error;
             }
         }
 

@@ -315,7 +315,7 @@ namespace Daldarix.Raytrace.Neuray.Viewer.View
             }
 
             // If number of layers does not match current camera setting...
-            if (this.hookedCamera.StereoMode == CameraStereoTypes.None)
+            if (this.hookedCamera.StereoMode == CameraStereoTypes.Mono)
             {
                 // We don't want stereo: if we have no stereo and one layer already, we're done.
                 if (this.NormalModeTarget.GetBufferCount() == 1 && this.NormalModeTarget.GetLayerCount(0) == 1)
@@ -360,7 +360,7 @@ namespace Daldarix.Raytrace.Neuray.Viewer.View
             this.NormalModeCopy = this.context.Get<ICopiedRenderTargetProvider>();
 
             // In stereo mode, we need two layers.
-            if (this.hookedCamera.StereoMode == CameraStereoTypes.None)
+            if (this.hookedCamera.StereoMode == CameraStereoTypes.Mono)
             {
                 // One layer for mono and two for stereo. EnsureBufferTargetsAreUpToDate checks for
                 // exactly these counts when deciding whether to rebuild.
@@ -518,7 +518,7 @@ namespace Daldarix.Raytrace.Neuray.Viewer.View
             // SplitHorizontal halves only the height, using integer division. For example,
             // 1920x1080 gives 1920x540, and 1920x1081 also gives 1920x540. Other stereo modes keep
             // the full resolution.
-            if (this.animationCurrents.CurrentCamera != null && this.animationCurrents.CurrentCamera.StereoMode == CameraStereoTypes.SplitHorizontal)
+            if (this.animationCurrents.CurrentCamera != null && this.animationCurrents.CurrentCamera.StereoMode == CameraStereoTypes.StereoTwoUp)
             {
                 // This split rendering is used for VR headsets.
                 size.Y /= 2;

@@ -582,7 +582,7 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
             // Matching needs a perspective, non-stereo camera and an active backplate.
             e.CanExecute = documentViewModel.CurrentCameraDataModel != null
                 && documentViewModel.CurrentCameraDataModel.CameraType == CameraTypes.Perspective
-                && documentViewModel.CurrentCameraDataModel.StereoMode == CameraStereoTypes.None
+                && documentViewModel.CurrentCameraDataModel.StereoMode == CameraStereoTypes.Mono
                 && documentViewModel.CurrentBackplateDataModel != null
                 && documentViewModel.CurrentBackplateDataModel.Active;
         }

@@ -99,25 +99,25 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
 				systemInfo.ProcessorClockSpeed, systemInfo.NumberOfLogicalProcessors);
 			var systemMemoryRequirement = SystemRequirements.SystemMemoryRequirement(systemInfo.SystemMemory);
 
-			if (diskRequirement == CapabilityLevel.Insufficient)
+			if (diskRequirement == CapabilityLevel.Fail)
 			{
 				notifications.Show(ApplicationLayerResource.FRC_system_not_meet_the_minimum_hard_drive_Notification, NotificationButtons.OK, NotificationTypes.GenericError);
 				return false;
 			}
 
-			if (operatingSystemRequirement == CapabilityLevel.Insufficient)
+			if (operatingSystemRequirement == CapabilityLevel.Fail)
 			{
 				notifications.Show(ApplicationLayerResource.FRC_system_not_meet_the_minimum_Operating_system_Notification, NotificationButtons.OK, NotificationTypes.GenericError);
 				return false;
 			}
 
-			if (processorRequirement == CapabilityLevel.Insufficient)
+			if (processorRequirement == CapabilityLevel.Fail)
 			{
 				notifications.Show(ApplicationLayerResource.FRC_system_not_meet_the_minimum_cpu_Notification, NotificationButtons.OK, NotificationTypes.GenericError);
 				return false;
 			}
 
-            if (systemMemoryRequirement == CapabilityLevel.Insufficient)
+            if (systemMemoryRequirement == CapabilityLevel.Fail)
             {
                 notifications.Show(ApplicationLayerResource.FRC_system_not_meet_the_minimum_memory_Notification, NotificationButtons.OK, NotificationTypes.GenericError);
                 return false;

@@ -63,7 +63,7 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
       {
          // Any state other than Started, stopped or unknown alike, is treated as stopped and
          // starts the service.
-         if (ServicesUtility.GetCurrentServiceState(ServicesUtility.QUEUE_SERVICE_NAME) == WindowsServiceState.Started)
+         if (ServicesUtility.GetCurrentServiceState(ServicesUtility.QUEUE_SERVICE_NAME) == WindowsServiceState.Running)
          {
             // We are running. Stop it.
             if (ServicesUtility.PromptForAdminToStopQueueService() < 0)

@@ -653,7 +653,7 @@ namespace Daldarix.Rendering.ApplicationLayer.RasterRender
             var snapSize = new Daldarix.Common.Base.Types.Int2(ops.PixelWidth, ops.PixelHeight);
 
             // Total number of passes to render, we limit it to 256 to not waste much time in rastering
-            int totalPasses = (ops.RefineUntil == RefineUntils.Color) ? System.Math.Min(256, ops.QualityLevel) : 64;
+            int totalPasses = (ops.RefineUntil == RefineUntils.QualityLevel) ? System.Math.Min(256, ops.QualityLevel) : 64;
 
             // No per-frame initialization is supplied to the accumulation.
             Daldarix.LorbeTra.Drawing.Interfaces.AccumulationFrameInitializationDelegate frameInitialization = null;

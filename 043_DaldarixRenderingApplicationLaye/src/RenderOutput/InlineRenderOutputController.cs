@@ -309,10 +309,10 @@ namespace Daldarix.Rendering.ApplicationLayer.RenderOutput
                 // Only the chosen criterion gets a real limit; the other is set to 100000.
                 // Example: RefineUntil = Samples with FrameCount 500 gives 500 max samples and
                 // 100000 max seconds.
-                options.AssignAttribute("progressive_rendering_max_samples", (_renderDefinitionProv.RenderDefinition.RefineUntil == RefineUntils.Samples ? _renderDefinitionProv.RenderDefinition.FrameCount : 100000));
+                options.AssignAttribute("progressive_rendering_max_samples", (_renderDefinitionProv.RenderDefinition.RefineUntil == RefineUntils.FrameCount ? _renderDefinitionProv.RenderDefinition.FrameCount : 100000));
                 // Seconds are truncated to whole seconds: a RenderTime of 90.7 s gives a limit of
                 // 90.
-                options.AssignAttribute("progressive_rendering_max_time", (_renderDefinitionProv.RenderDefinition.RefineUntil == RefineUntils.Time ? (int)_renderDefinitionProv.RenderDefinition.RenderTime.TotalSeconds : 100000));
+                options.AssignAttribute("progressive_rendering_max_time", (_renderDefinitionProv.RenderDefinition.RefineUntil == RefineUntils.TimeLimit ? (int)_renderDefinitionProv.RenderDefinition.RenderTime.TotalSeconds : 100000));
                 transaction.ModifyOptions(_viewManager.OptionsName, options);
                 _viewManager.ViewportCamera.ResetCameraResolution(true);
             }

@@ -254,10 +254,10 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
             get
             {
                 if (SelectedClusterProfile != ConnectedClusterProfile)
-                    return ConnectionStatus.Offline;
+                    return ConnectionStatus.Inactive;
 
                 var status = ConnectionStatus;
-                return status == ConnectionStatus.Offline ? ConnectionStatus.Disconnected : status;
+                return status == ConnectionStatus.Inactive ? ConnectionStatus.Inactive : status;
             }
         }
 
@@ -312,7 +312,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                 if (!ConnectedClusterProfile.IsVcaCluster)
                     return OptionsResource.OW_Not_VCA_Cluster;
 
-                return neurayRenderDriver.ClusterConnectionStatus == ConnectionStatus.Connected || neurayRenderDriver.ClusterConnectionStatus == ConnectionStatus.Configuring
+                return neurayRenderDriver.ClusterConnectionStatus == ConnectionStatus.Connected || neurayRenderDriver.ClusterConnectionStatus == ConnectionStatus.Connecting
                                     ? VcaReservedNodesCount.ToString()
                                     : OptionsResource.OW_Not_Currently_Connected;
             }

@@ -56,7 +56,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                     }, param =>
                     {
                         // Quit is hidden only for warnings, so fatal errors can always quit.
-                        return ErrorReport.Severity != ErrorSeverities.Warning;
+                        return ErrorReport.Severity != ErrorSeverities.Minor;
                     } );
                 }
 
@@ -161,7 +161,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
             get
             {
                 // Warnings map to the Error icon and all other severities to Message.
-                if( errorReport.Severity == ErrorSeverities.Warning )
+                if( errorReport.Severity == ErrorSeverities.Minor )
                 {
                     return NotificationIcon.Error;
                 }

@@ -16,7 +16,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
         /// offered for binding.
         /// </summary>
         private static readonly IEnumerable<RefineUntils> _liveRenderModes = new List<RefineUntils>()
-        { RefineUntils.Iteration, RefineUntils.Time };
+        { RefineUntils.FrameCount, RefineUntils.TimeLimit };
 
         private readonly RenderDefinition renderDefinition;
         private int frameCount;

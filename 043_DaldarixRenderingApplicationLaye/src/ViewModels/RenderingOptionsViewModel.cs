@@ -122,7 +122,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
         private SizeUnits _sizeUnit;
 
         private long renderMilliSeconds;
-        private RefineUntils refineUntil = RefineUntils.RefineForTime;
+        private RefineUntils refineUntil = RefineUntils.TimeLimit;
         private int qualityLevel = 5;
         private int frameCount = 500;
 
@@ -176,9 +176,9 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
         private TimeSpan maxEndAnimationTime;
         private readonly IEnumerable<AnimationOutputFormats> animationExtensions = new[]
         {
-            AnimationOutputFormats.mp4,
+            AnimationOutputFormats.MP4,
             AnimationOutputFormats.avi,
-            AnimationOutputFormats.flv
+            AnimationOutputFormats.FLV
         };
         private AnimationOutputFormats selectedAnimationExtension;
         private float animationFramesPerSecond = 30;
@@ -267,8 +267,8 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                 { ResolutionPresetsFor360.Res7168X3584, new Int2(7168, 3584) },
                 { ResolutionPresetsFor360.Res8192X4096, new Int2(8192, 4096) },
             };
-            _adjustFor360OutputFormat = ImageOutputFormats.jpg;
-            _adjustFor360AnimationOutput = AnimationOutputFormats.mp4;
+            _adjustFor360OutputFormat = ImageOutputFormats.JPG;
+            _adjustFor360AnimationOutput = AnimationOutputFormats.MP4;
             _adjustFor360AspectRatio = 2.0f;
             maximumResolution = productSettings.RenderingSettings.MaximumRenderSize;
             _renderDeviceModeViewModel = new RenderDeviceModeViewModel(systemInfo)
@@ -1232,8 +1232,8 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
         private static readonly IEnumerable<RefineUntils> _liveRenderModes =
             new List<RefineUntils>
             {
-                RefineUntils.RefineForever,
-                RefineUntils.RefineForTime
+                RefineUntils.FrameCount,
+                RefineUntils.TimeLimit
             };
 
         public IEnumerable<RefineUntils> RefineUntilsEnumerable => _liveRenderModes;
@@ -1388,9 +1388,9 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
         private static bool ImageFormatSupportsAlpha(ImageOutputFormats format)
         {
             // these formats only hold non-alpha images
-            if (format == ImageOutputFormats.jpg ||
-                format == ImageOutputFormats.exr_32 ||
-                format == ImageOutputFormats.exr_16)
+            if (format == ImageOutputFormats.JPG ||
+                format == ImageOutputFormats.EXR ||
+                format == ImageOutputFormats.EXR)
             {
                 return false;
             }
@@ -1747,7 +1747,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                 if (SelectedRenderProfile.DoMovieEncoding) 
                 {
                     previousOutputFormat = outputFormat;
-                    OutputFormat = ImageOutputFormats.png;
+                    OutputFormat = ImageOutputFormats.PNG;
                     SelectNoOutputRenderPassesOptionsHandler();
                     RaisePropertyChanged(nameof(OutputRenderPassesOptions));
                     if (CurrentCaptureMode == CaptureMode.Turntable)
@@ -2488,7 +2488,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                 FrameCount = userSettings.IraySampleCount,
 
                 MaxClusterNodesToReserve = 1,
-                RefineUntil = RefineUntils.RefineForTime,
+                RefineUntil = RefineUntils.TimeLimit,
                 UpdateInterval = 10f,
                 IrtInteractiveMode = userSettings.IRTInteractiveMode,
                 RenderLocation = RenderLocation.Local,
@@ -2703,17 +2703,17 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                 {
                     imageOutputFormats = new[]
                 {
-                    ImageOutputFormats.jpg,
-                    ImageOutputFormats.png,
-                    ImageOutputFormats.exr_32
+                    ImageOutputFormats.JPG,
+                    ImageOutputFormats.PNG,
+                    ImageOutputFormats.EXR
                 };
                 }
                 else
                 {
                     imageOutputFormats = new[]
                 {
-                    ImageOutputFormats.jpg,
-                    ImageOutputFormats.png
+                    ImageOutputFormats.JPG,
+                    ImageOutputFormats.PNG
                 };
                 }
 
@@ -2755,7 +2755,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                     {
                         item.IsSelected = false;
                     }
-                    imageOutputFormats = new[] { ImageOutputFormats.jpg };
+                    imageOutputFormats = new[] { ImageOutputFormats.JPG };
                     OutputFormat = imageOutputFormats.First();
                     SaveRenderProfiles();
                     RaisePropertyChanged(nameof(AllImageOutputFormats));

@@ -1418,16 +1418,16 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
         {
             switch (e.Result)
             {   
-                case RendererErrorCodeEnum.Upload_Issue:
+                case RendererErrorCodeEnum.BridgeVideoError:
                     BoostStatus = MainResource.MW_Bridge_VideoError;
                     break;
-                case RendererErrorCodeEnum.Unresponsive_Error:
+                case RendererErrorCodeEnum.BridgeServerUnresponsive:
                     BoostStatus = MainResource.MW_Bridge_Unresponsive;
                     break;
-                case RendererErrorCodeEnum.JobArging_Error:
+                case RendererErrorCodeEnum.BridgeStreamingDisabled:
                     BoostStatus = MainResource.MW_Bridge_Streaming_Disabled;
                     break;
-                case RendererErrorCodeEnum.Connection_Error:
+                case RendererErrorCodeEnum.BridgeConnectionError:
                     BoostStatus = MainResource.MW_Bridge_Connection_Failed;
                     break;
             }
@@ -1974,29 +1974,28 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
         {
             switch (_statistics.ConnectionStatus)
             {
-                case ConnectionStatus.BackgroundThreadMessageQueued:
-                case ConnectionStatus.ClusterTaskWaitingForConnection:
-                case ConnectionStatus.AlreadyConnecting:
-                case ConnectionStatus.ClusterConnected:
-                case ConnectionStatus.ClearClusterTask:
+                case ConnectionStatus.Connecting:
+                case ConnectionStatus.Idle:
+                case ConnectionStatus.Connected:
+                case ConnectionStatus.Rendering:
                     ClusterToolTip = TooltipResource.VP_Cluster_Connected;
                     ClusterState = ClusterStateEnum.Normal;
                     BoostStatus = string.Empty;
                     break;
-                case ConnectionStatus.ConnectionClosed:
+                case ConnectionStatus.Error:
                     ClusterToolTip = TooltipResource.VP_Cluster_NotConnected;
                     ClusterState = ClusterStateEnum.ClusterError;
                     break;
-                case ConnectionStatus.ConnectionRefused:
+                case ConnectionStatus.Refused:
                     ClusterToolTip = TooltipResource.VP_Cluster_Connect_Refused;
                     ClusterState = ClusterStateEnum.ClusterError;
                     break;
-                case ConnectionStatus.ConnectionTimeout:
+                case ConnectionStatus.Timeout:
                     ClusterToolTip = TooltipResource.VP_Cluster_Connect_Timeout;
                     ClusterState = ClusterStateEnum.ClusterError;
                     break;
                 case ConnectionStatus.Uploading:
-                case ConnectionStatus.Finalizing:
+                case ConnectionStatus.Downloading:
                     BoostStatus = ApplicationLayerResource.EVM_Uploading_UploadState;
                     ClusterState = ClusterStateEnum.Uploading;
                     break;

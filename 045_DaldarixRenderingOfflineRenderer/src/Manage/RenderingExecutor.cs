@@ -401,7 +401,7 @@ namespace Daldarix.Rendering.OfflineRendererApplication.Manage
             {
                 Logger.Fatal("Fatal exception: ", e);
 
-                _offlineCommunicationManagement.SendFailure(RendererErrorCodeEnum.WinApiException, e.Message);
+                _offlineCommunicationManagement.SendFailure(RendererErrorCodeEnum.Other, e.Message);
 
                 (_viewContext?.Get<IProjectAssetAcquisitionManager>() as SimpleProjectAssetAcquisitionManager)?.CleanTemp();
 

@@ -147,7 +147,7 @@ namespace Daldarix.Rendering.RenderExecutors.Executors
 
                         // If we are rendering to a specific time limit, only do the time limit on the first tile. 
                         // The remaining tiles will be determined by the number of frames rendered for the first tile
-                        if(i == 0 && RenderDef.RefineUntil == RefineUntils.Time)
+                        if(i == 0 && RenderDef.RefineUntil == RefineUntils.TimeLimit)
                         {
                             // tMult is this tile's share of the image area, so the time budget is
                             // split by pixels. For example, a 60 s budget, a single frame
@@ -219,7 +219,7 @@ namespace Daldarix.Rendering.RenderExecutors.Executors
                 {
                     status.CurrentState = string.IsNullOrEmpty(status.CurrentSeriesState) ? EnumResource.JobStatus_Rendering : status.CurrentSeriesState;
                     status.Frames = (int)args.Value;
-                    if (RenderDef.RefineUntil != RefineUntils.Time)
+                    if (RenderDef.RefineUntil != RefineUntils.TimeLimit)
                         status.RenderProgress = _progressMult * (status.Frames + (float)1.0) / RenderDef.FrameCount + _progressOffset;
                     // Iteration events only arrive once rendering runs, so any cluster upload is
                     // treated as complete.
@@ -464,7 +464,7 @@ namespace Daldarix.Rendering.RenderExecutors.Executors
 
         protected bool Is3DTopBottom()
         {
-            return IsSpherical() && CurrentCameraStereoMode() == CameraStereoTypes.TopBottom;
+            return IsSpherical() && CurrentCameraStereoMode() == CameraStereoTypes.StereoTwoUp;
         }
 
         private bool Write360Metadata()
@@ -522,7 +522,7 @@ namespace Daldarix.Rendering.RenderExecutors.Executors
                     // If we aren't encoding a movie directly, don't Write 360Metadata
                     && animDef.DoMovieEncoding
                     // If we aren't encoding h264, don't Write 360Metadata
-                    && animDef.AnimationExtension == AnimationOutputFormats.h264;
+                    && animDef.AnimationExtension == AnimationOutputFormats.MP4;
             }
             return false;
         }
@@ -536,10 +536,10 @@ namespace Daldarix.Rendering.RenderExecutors.Executors
         {
             switch (cameraStereoType)
             {
-                case CameraStereoTypes.TopBottom:
+                case CameraStereoTypes.StereoTwoUp:
                     return new EnumLocalizedValueConverter().Convert(StereoPostfix.TopBottom);
-                case CameraStereoTypes.SideBySide:
-                    return new EnumLocalizedValueConverter().Convert(StereoPostfix.SideBySide);
+                case CameraStereoTypes.StereoAnaglyph:
+                    return new EnumLocalizedValueConverter().Convert(StereoPostfix.Anaglyph);
                 // Stereo modes other than top-bottom and side-by-side get no postfix.
                 default:
                     return string.Empty;

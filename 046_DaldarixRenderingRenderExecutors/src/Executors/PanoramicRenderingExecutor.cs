@@ -109,7 +109,7 @@ namespace Daldarix.Rendering.RenderExecutors.Executors
             RenderFrames();
             // The page is only built when the camera has a stereo mode other than None; otherwise
             // the face images stay in the folder as they are.
-            if(ProjectCurrents.CurrentCamera.StereoMode != CameraStereoTypes.None)
+            if(ProjectCurrents.CurrentCamera.StereoMode != CameraStereoTypes.Mono)
             {
                 if(CreateWebPage())
                 {
@@ -266,7 +266,7 @@ namespace Daldarix.Rendering.RenderExecutors.Executors
             var startInfo = process.StartInfo;
             // The face names contain no spaces, so joining them with single spaces needs no
             // quoting; they resolve against WorkingDirectory.
-            startInfo.Arguments = String.Join(" ", camera.StereoMode == CameraStereoTypes.Anaglyphic ? fileNamesAnaglyph : fileNames);
+            startInfo.Arguments = String.Join(" ", camera.StereoMode == CameraStereoTypes.StereoAnaglyph ? fileNamesAnaglyph : fileNames);
             startInfo.WorkingDirectory = outputPath;
             startInfo.FileName = Path.Combine(krPanoPath, @"Convert CUBE to SPHERE droplet.bat");
             startInfo.CreateNoWindow = true;

@@ -160,7 +160,7 @@ namespace Daldarix.Rendering.RenderExecutors.Manage
 
 		public void InitializeMainTarget()
 		{
-			int reqLayers = projectCurrents.CurrentCamera.StereoMode != Daldarix.Common.Base.Types.CameraStereoTypes.None ? 2 : 1;
+			int reqLayers = projectCurrents.CurrentCamera.StereoMode != Daldarix.Common.Base.Types.CameraStereoTypes.Mono ? 2 : 1;
 			// Rebuilt only when missing or on a mono/stereo change; otherwise the existing target
 			// keeps its current size.
 			if (mainTarget == null || mainTarget.GetLayerCount(0) != reqLayers)
@@ -292,7 +292,7 @@ namespace Daldarix.Rendering.RenderExecutors.Manage
 		/// </summary>
 		public void InitializeLabelTarget()
 		{
-			int reqLayers = projectCurrents.CurrentCamera.StereoMode != CameraStereoTypes.None ? 2 : 1;
+			int reqLayers = projectCurrents.CurrentCamera.StereoMode != CameraStereoTypes.Mono ? 2 : 1;
 			if (objectIdTarget == null || objectIdTarget.GetLayerCount(0) != reqLayers)
 			{
 				if (objectIdTarget != null)
@@ -315,7 +315,7 @@ namespace Daldarix.Rendering.RenderExecutors.Manage
 
 		public void InitializeAlphaTarget()
 		{
-			int reqLayers = projectCurrents.CurrentCamera.StereoMode != CameraStereoTypes.None ? 2 : 1;
+			int reqLayers = projectCurrents.CurrentCamera.StereoMode != CameraStereoTypes.Mono ? 2 : 1;
 			if (alphaTarget == null || alphaTarget.GetLayerCount(0) != reqLayers)
 			{
 				if (alphaTarget != null)
@@ -340,7 +340,7 @@ namespace Daldarix.Rendering.RenderExecutors.Manage
 
 		public void InitializeDepthTarget()
 		{
-			int reqLayers = projectCurrents.CurrentCamera.StereoMode != CameraStereoTypes.None ? 2 : 1;
+			int reqLayers = projectCurrents.CurrentCamera.StereoMode != CameraStereoTypes.Mono ? 2 : 1;
 			if (depthTarget == null || depthTarget.GetLayerCount(0) != reqLayers)
 			{
 				if (depthTarget != null)

@@ -166,7 +166,7 @@ namespace Daldarix.Rendering.RenderExecutors.Manage
 			// The print DPI is rounded to the nearest whole number.
 			int dpi = (int)Math.Round(renderDefinitionProvider.RenderDefinition.PrintDPI);
 			CameraStereoTypes csm = projectCurrents.CurrentCamera.StereoMode;
-			if (csm == CameraStereoTypes.None)
+			if (csm == CameraStereoTypes.Mono)
 			{
 				// Mono saves only the first image, under the given name.
 				imageManager.SaveImage(result[0], filename, 1, new DummyProgressState(), dpi, metadata);
@@ -178,17 +178,17 @@ namespace Daldarix.Rendering.RenderExecutors.Manage
 				imageManager.SaveImage(result[0], GetFilenameWithStereoPostfix(filename, StereoPostfix.Right), 1, new DummyProgressState(), dpi, metadata);
 
 				// ...and a combined postprocessed version.
-				if (csm == CameraStereoTypes.Anaglyph)
+				if (csm == CameraStereoTypes.StereoAnaglyph)
 				{
 					// Only anaglyph and frame packing add a combined file; other stereo modes save
 					// just the two eyes.
 					Image anaglyphImage = ImageCombiner.CombineImagesAnaglyphStereo(result[1], result[0]);
 					imageManager.SaveImage(anaglyphImage, GetFilenameWithStereoPostfix(filename, StereoPostfix.Anaglyph), 1, new DummyProgressState(), dpi, metadata);
 				}
-				else if (csm == CameraStereoTypes.FramePacking)
+				else if (csm == CameraStereoTypes.StereoTwoUp)
 				{
 					Image framePackedImage = ImageCombiner.CombineImagesTopBottom(result[1], result[0]);
-					imageManager.SaveImage(framePackedImage, GetFilenameWithStereoPostfix(filename, StereoPostfix.FramePacking), 1, new DummyProgressState(), dpi, metadata);
+					imageManager.SaveImage(framePackedImage, GetFilenameWithStereoPostfix(filename, StereoPostfix.TopBottom), 1, new DummyProgressState(), dpi, metadata);
 				}
 			}
 		}

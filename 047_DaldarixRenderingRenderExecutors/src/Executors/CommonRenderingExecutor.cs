@@ -206,7 +206,7 @@ namespace Daldarix.Rendering.RenderExecutors.Executors
 
             // Top-and-bottom stereo renders two eyes into one target, so the splitter is asked for
             // twice the tiles.
-            var eyeMultiplier = CurrentCamera().StereoMode == CameraStereoTypes.Top_And_Bottom ? 2.0f : 1.0f;
+            var eyeMultiplier = CurrentCamera().StereoMode == CameraStereoTypes.StereoTwoUp ? 2.0f : 1.0f;
 
             try
             {
@@ -227,7 +227,7 @@ namespace Daldarix.Rendering.RenderExecutors.Executors
                         {
                             Log.InfoFormat("Rendering tile {0} of {1}: {2}", index + 1, tiles.Count, currentTile);
 
-                            if (index == 0 && RenderOutputSettings.QualitySettings.TerminationCriterion == RefineUntils.TimeElapsed)
+                            if (index == 0 && RenderOutputSettings.QualitySettings.TerminationCriterion == RefineUntils.TimeLimit)
                             {
                                 // timed rendering approximation mode, we only render the first tile, then estimate the remaining ones
                                 // based on the total number of pixels.  we set the iteration count to that of the first iteration
@@ -328,7 +328,7 @@ namespace Daldarix.Rendering.RenderExecutors.Executors
                         // In timed mode, DoTimeSpan sets progress from elapsed time instead. Here
                         // progress runs one frame ahead, so the last frame reaches the top of the
                         // band.
-                        if(RenderOutputSettings.QualitySettings.TerminationCriterion != RefineUntils.TimeElapsed)
+                        if(RenderOutputSettings.QualitySettings.TerminationCriterion != RefineUntils.TimeLimit)
                             Status.RenderProgress = _progressMult * (Status.Frames + 1f) / (float)RenderOutputSettings.QualitySettings.FrameCount + _progressOffset;
                         // reset upload bar
                         Status.UploadProgress = 1;

@@ -103,7 +103,7 @@ namespace Daldarix.Rendering.RenderExecutors.Helpers {
 
       // 360 metadata goes only into MP4 movies that are built from an animation sequence.
       return Write360Metadata(renderOutputSettings, camera) && (renderOutputSettings.AnimationSettings.AnimationType == RenderOutputAnimationType.AnimationSequence) && //Only injected if the "As movie" output format is selected.
-             ((renderOutputSettings.MediaSettings.VideoFormat == AnimationOutputFormats.Mp4));
+             ((renderOutputSettings.MediaSettings.VideoFormat == AnimationOutputFormats.MP4));
     }
 
     private static bool Is3DTopBottom(ICameraDataModel camera) {
@@ -112,7 +112,7 @@ namespace Daldarix.Rendering.RenderExecutors.Helpers {
         return false;
       }
 
-      return (camera.CameraType == CameraTypes.Spherical) && (camera.StereoMode == CameraStereoTypes.TopBottom);
+      return (camera.CameraType == CameraTypes.Spherical) && (camera.StereoMode == CameraStereoTypes.StereoTwoUp);
     }
 
     /// <summary>
@@ -126,10 +126,10 @@ namespace Daldarix.Rendering.RenderExecutors.Helpers {
       }
 
         switch (camera.StereoMode) {
-            case CameraStereoTypes.TopBottom:
-                return (new EnumLocalizedValueConverter()).Convert(StereoPostfix.TopBottomStereo);
-            case CameraStereoTypes.Anaglyph:
-                return (new EnumLocalizedValueConverter()).Convert(StereoPostfix.AnaglyphStereo);
+            case CameraStereoTypes.StereoTwoUp:
+                return (new EnumLocalizedValueConverter()).Convert(StereoPostfix.TopBottom);
+            case CameraStereoTypes.StereoAnaglyph:
+                return (new EnumLocalizedValueConverter()).Convert(StereoPostfix.Anaglyph);
             default:
                 return string.Empty;
         }

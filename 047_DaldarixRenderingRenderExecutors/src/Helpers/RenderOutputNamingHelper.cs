@@ -144,7 +144,7 @@ namespace Daldarix.Rendering.RenderExecutors.Helpers {
             // postfix.
             return Path.Combine(
               Path.GetDirectoryName(filename),
-              Path.GetFileNameWithoutExtension(filename) + (stereoMode == CameraStereoTypes.Off ? "" : "_" + (new EnumLocalizedValueConverter()).Convert(stereoMode == CameraStereoTypes.TopBottom ? StereoPostfix.TopBottomStereo : StereoPostfix.AnaglyphStereo)) +
+              Path.GetFileNameWithoutExtension(filename) + (stereoMode == CameraStereoTypes.Mono ? "" : "_" + (new EnumLocalizedValueConverter()).Convert(stereoMode == CameraStereoTypes.StereoTwoUp ? StereoPostfix.TopBottom : StereoPostfix.Anaglyph)) +
               Path.GetExtension(filename));
         }
 

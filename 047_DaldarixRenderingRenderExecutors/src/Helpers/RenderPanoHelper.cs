@@ -66,7 +66,7 @@ namespace Daldarix.Rendering.RenderExecutors.Helpers {
       FileHelpers.CopyDirectory(unzipPath, path);
 
       // Update html file
-      string isStereo = stereoType == CameraStereoTypes.TopBottom ? "true" : "false";
+      string isStereo = stereoType == CameraStereoTypes.StereoTwoUp ? "true" : "false";
       Dictionary<string, string> definitions = new Dictionary<string, string> {
         { @"$(UseStereoImagePanorama)", isStereo },
         { @"$(ImageFileExt)", renderOutputSettings.MediaSettings.ImageFormat.GetExtension()}

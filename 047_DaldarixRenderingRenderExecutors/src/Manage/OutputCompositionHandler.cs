@@ -236,26 +236,26 @@ public class OutputCompositionHandler {
           savedFilenames.Add(postfixedFilename);
         }
         else {
-          string saveFilenameLayer0 = OutputCompositionHandler.GetFilenameWithEnumPostfix(postfixedFilename, StereoPostfix.LeftEye);
+          string saveFilenameLayer0 = OutputCompositionHandler.GetFilenameWithEnumPostfix(postfixedFilename, StereoPostfix.Left);
           if (this.SaveImage(composedPixelData.Layers[1], saveFilenameLayer0, dpi, metadata)) {
             savedFilenames.Add(saveFilenameLayer0);
           }
 
-          string saveFilenameLayer1 = OutputCompositionHandler.GetFilenameWithEnumPostfix(postfixedFilename, StereoPostfix.RightEye);
+          string saveFilenameLayer1 = OutputCompositionHandler.GetFilenameWithEnumPostfix(postfixedFilename, StereoPostfix.Right);
           if (this.SaveImage(composedPixelData.Layers[0], saveFilenameLayer1, dpi, metadata)) {
             savedFilenames.Add(saveFilenameLayer1);
           }
 
           // Save additional "stereo" images for stereoscopic setups.
-          if (stereoType == CameraStereoTypes.TopBottom) {
+          if (stereoType == CameraStereoTypes.StereoTwoUp) {
             string saveFilenameLayerTopBottom;
-            if (this.SaveStereoImage(composedPixelData.Layers, postfixedFilename, StereoPostfix.TopBottomStereo, ImageCombiner.CombineImagesTopBottom, dpi, metadata, out saveFilenameLayerTopBottom)) {
+            if (this.SaveStereoImage(composedPixelData.Layers, postfixedFilename, StereoPostfix.TopBottom, ImageCombiner.CombineImagesTopBottom, dpi, metadata, out saveFilenameLayerTopBottom)) {
               savedFilenames.Add(saveFilenameLayerTopBottom);
             }
           }
           else {
             string saveFilenameLayerAnaglyph;
-            if (this.SaveStereoImage(composedPixelData.Layers, postfixedFilename, StereoPostfix.AnaglyphStereo, ImageCombiner.CombineImagesAnaglyphStereo, dpi, metadata, out saveFilenameLayerAnaglyph)) {
+            if (this.SaveStereoImage(composedPixelData.Layers, postfixedFilename, StereoPostfix.Anaglyph, ImageCombiner.CombineImagesAnaglyphStereo, dpi, metadata, out saveFilenameLayerAnaglyph)) {
               savedFilenames.Add(saveFilenameLayerAnaglyph);
             }
           }

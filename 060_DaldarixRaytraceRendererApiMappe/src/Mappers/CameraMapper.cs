@@ -658,7 +658,7 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
             }
 
             // Set the stereo eye offset
-            if (CameraDataModel.StereoMode != CameraStereoTypes.None)
+            if (CameraDataModel.StereoMode != CameraStereoTypes.Mono)
             {
                 // Each eye is offset by half the interocular distance. For example, 0.065 gives
                 // ±0.0325.
@@ -1125,7 +1125,7 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
 
         private void UpdateStereo(ITransactionApi trans)
         {
-            trans.UpdateStereo(CameraDataModel.StereoMode != CameraStereoTypes.None);
+            trans.UpdateStereo(CameraDataModel.StereoMode != CameraStereoTypes.Mono);
         }
         #endregion
 

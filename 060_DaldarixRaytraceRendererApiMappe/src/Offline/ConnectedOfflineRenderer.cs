@@ -420,7 +420,7 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Offline
             if (!RenderCompleted)
             {
                 JobStatus = JobStatus.Failed;
-                InvokeRenderFailed(new RenderFailureEventArgs { ErrorCode = RendererErrorCodeEnum.ERC_CONNECTION_TO_EXTERNAL_LOST, ErrorMessage = "Connection to Offline Renderer Lost" });
+                InvokeRenderFailed(new RenderFailureEventArgs { ErrorCode = RendererErrorCodeEnum.Other, ErrorMessage = "Connection to Offline Renderer Lost" });
                 InvokeRendererDisconnectedOrKilled(EventArgs.Empty);
             }
         }
@@ -449,7 +449,7 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Offline
                 {
                     Log.Error("Could not connect to target Offline renderer.");
                     JobStatus = JobStatus.Failed;
-                    InvokeRenderFailed(new RenderFailureEventArgs { ErrorCode = RendererErrorCodeEnum.ERC_CONNECTION_TO_EXTERNAL_LOST, ErrorMessage = "Could not connect to Offline Renderer" });
+                    InvokeRenderFailed(new RenderFailureEventArgs { ErrorCode = RendererErrorCodeEnum.Other, ErrorMessage = "Could not connect to Offline Renderer" });
                     return;
                 }
 
@@ -472,11 +472,11 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Offline
                     if (OfflineRendererProcess.ExitCode == -2)
                     {
                         Log.Error("OfflineRenderer was not able to acquire a license!");
-                        arg = new RenderFailureEventArgs { ErrorCode = RendererErrorCodeEnum.ERC_NO_LICENSES_AVAILABLE, ErrorMessage = "OfflineRenderer was not able to acquire a license" };
+                        arg = new RenderFailureEventArgs { ErrorCode = RendererErrorCodeEnum.LicensingError, ErrorMessage = "OfflineRenderer was not able to acquire a license" };
                     }
                     else
                     {
-                        arg = new RenderFailureEventArgs { ErrorCode = RendererErrorCodeEnum.ERC_CONNECTION_TO_EXTERNAL_LOST, ErrorMessage = "Could not connect to Offline Renderer" };
+                        arg = new RenderFailureEventArgs { ErrorCode = RendererErrorCodeEnum.Other, ErrorMessage = "Could not connect to Offline Renderer" };
                     }
 
                     InvokeRenderFailed(arg);

@@ -93,11 +93,11 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Offline
 			parameters.AppendFormat(" -out \"{0}\"", outFile);
 
 			//Break up the requirement and pass in the iteration count or the time-out in seconds
-			if(renderOutputSettings.QualitySettings.TerminationCriterion == RefineUntils.Frames)
+			if(renderOutputSettings.QualitySettings.TerminationCriterion == RefineUntils.FrameCount)
 			{
 				parameters.AppendFormat(" -frames {0}", renderOutputSettings.QualitySettings.FrameCount);
 			}
-			else if(renderOutputSettings.QualitySettings.TerminationCriterion == RefineUntils.Time)
+			else if(renderOutputSettings.QualitySettings.TerminationCriterion == RefineUntils.TimeLimit)
 			{
 				// Uses integer division, so a time limit is cut down to whole seconds. For
 				// example, 2500 ms gives "-time 2".

@@ -300,9 +300,9 @@ namespace Daldarix.UI.Rendering
 					Name = RenderingOptionsResource.ARV_U_S_Paper_ComboBox,
 					Items = new AspectRatioInfo[]
 					{
-						new AspectRatioInfo { Name = RenderingOptionsResource.ARV_Letter_LB, Width = 11, Height = 8.5, Unit = SizeUnits.Inches, Dpi = 150 },
-						new AspectRatioInfo { Name = RenderingOptionsResource.ARV_Legal_LB, Width = 14, Height = 8.5, Unit = SizeUnits.Inches, Dpi = 150 },
-						new AspectRatioInfo { Name = RenderingOptionsResource.ARV_Tabloid_LB, Width = 17, Height = 11, Unit = SizeUnits.Inches, Dpi = 150 },
+						new AspectRatioInfo { Name = RenderingOptionsResource.ARV_Letter_LB, Width = 11, Height = 8.5, Unit = SizeUnits.Inch, Dpi = 150 },
+						new AspectRatioInfo { Name = RenderingOptionsResource.ARV_Legal_LB, Width = 14, Height = 8.5, Unit = SizeUnits.Inch, Dpi = 150 },
+						new AspectRatioInfo { Name = RenderingOptionsResource.ARV_Tabloid_LB, Width = 17, Height = 11, Unit = SizeUnits.Inch, Dpi = 150 },
 					}
 				},
 				new AspectRatioCategory
@@ -310,17 +310,17 @@ namespace Daldarix.UI.Rendering
 					Name = RenderingOptionsResource.ARV_International_Paper_ComboBox,
 					Items = new AspectRatioInfo[]
 					{
-						new AspectRatioInfo { Name = RenderingOptionsResource.ARV_A6_LB, Width = 148, Height = 105, Unit = SizeUnits.Millimeters, Dpi = 150 },
-						new AspectRatioInfo { Name = RenderingOptionsResource.ARV_A5_LB, Width = 210, Height = 148, Unit = SizeUnits.Millimeters, Dpi = 150 },
-						new AspectRatioInfo { Name = RenderingOptionsResource.ARV_A4_LB, Width = 297, Height = 210, Unit = SizeUnits.Millimeters, Dpi = 150 },
-						new AspectRatioInfo { Name = RenderingOptionsResource.ARV_A3_LB, Width = 420, Height = 297, Unit = SizeUnits.Millimeters, Dpi = 150 },
-						new AspectRatioInfo { Name = RenderingOptionsResource.ARV_B5_LB, Width = 250, Height = 176, Unit = SizeUnits.Millimeters, Dpi = 150 },
-						new AspectRatioInfo { Name = RenderingOptionsResource.ARV_B4_LB, Width = 353, Height = 250, Unit = SizeUnits.Millimeters, Dpi = 150 },
-						new AspectRatioInfo { Name = RenderingOptionsResource.ARV_B3_LB, Width = 500, Height = 353, Unit = SizeUnits.Millimeters, Dpi = 150 },
-						new AspectRatioInfo { Name = RenderingOptionsResource.ARV_C6_LB, Width = 162, Height = 114, Unit = SizeUnits.Millimeters, Dpi = 150 },
-						new AspectRatioInfo { Name = RenderingOptionsResource.ARV_C5_LB, Width = 229, Height = 162, Unit = SizeUnits.Millimeters, Dpi = 150 },
-						new AspectRatioInfo { Name = RenderingOptionsResource.ARV_C4_LB, Width = 324, Height = 229, Unit = SizeUnits.Millimeters, Dpi = 150 },
-						new AspectRatioInfo { Name = RenderingOptionsResource.ARV_DL_LB, Width = 220, Height = 110, Unit = SizeUnits.Millimeters, Dpi = 150 },
+						new AspectRatioInfo { Name = RenderingOptionsResource.ARV_A6_LB, Width = 148, Height = 105, Unit = SizeUnits.Mm, Dpi = 150 },
+						new AspectRatioInfo { Name = RenderingOptionsResource.ARV_A5_LB, Width = 210, Height = 148, Unit = SizeUnits.Mm, Dpi = 150 },
+						new AspectRatioInfo { Name = RenderingOptionsResource.ARV_A4_LB, Width = 297, Height = 210, Unit = SizeUnits.Mm, Dpi = 150 },
+						new AspectRatioInfo { Name = RenderingOptionsResource.ARV_A3_LB, Width = 420, Height = 297, Unit = SizeUnits.Mm, Dpi = 150 },
+						new AspectRatioInfo { Name = RenderingOptionsResource.ARV_B5_LB, Width = 250, Height = 176, Unit = SizeUnits.Mm, Dpi = 150 },
+						new AspectRatioInfo { Name = RenderingOptionsResource.ARV_B4_LB, Width = 353, Height = 250, Unit = SizeUnits.Mm, Dpi = 150 },
+						new AspectRatioInfo { Name = RenderingOptionsResource.ARV_B3_LB, Width = 500, Height = 353, Unit = SizeUnits.Mm, Dpi = 150 },
+						new AspectRatioInfo { Name = RenderingOptionsResource.ARV_C6_LB, Width = 162, Height = 114, Unit = SizeUnits.Mm, Dpi = 150 },
+						new AspectRatioInfo { Name = RenderingOptionsResource.ARV_C5_LB, Width = 229, Height = 162, Unit = SizeUnits.Mm, Dpi = 150 },
+						new AspectRatioInfo { Name = RenderingOptionsResource.ARV_C4_LB, Width = 324, Height = 229, Unit = SizeUnits.Mm, Dpi = 150 },
+						new AspectRatioInfo { Name = RenderingOptionsResource.ARV_DL_LB, Width = 220, Height = 110, Unit = SizeUnits.Mm, Dpi = 150 },
 					}
 				},
 				new AspectRatioCategory
@@ -328,12 +328,12 @@ namespace Daldarix.UI.Rendering
 					Name = RenderingOptionsResource.ARV_Photo_ComboBox,
 					Items = new AspectRatioInfo[]
 					{
-						new AspectRatioInfo { Name = RenderingOptionsResource.ARV_Photo_2R_LB, Width = 3.5, Height = 2.5, Unit = SizeUnits.Inches, Dpi = 150 },
-						new AspectRatioInfo { Name = RenderingOptionsResource.ARV_Photo_3R_LB, Width = 5, Height = 3.5, Unit = SizeUnits.Inches, Dpi = 150 },
-						new AspectRatioInfo { Name = RenderingOptionsResource.ARV_Photo_4R_LB, Width = 6, Height = 4, Unit = SizeUnits.Inches, Dpi = 150 },
-						new AspectRatioInfo { Name = RenderingOptionsResource.ARV_Photo_5R_LB, Width = 7, Height = 5, Unit = SizeUnits.Inches, Dpi = 150 },
-						new AspectRatioInfo { Name = RenderingOptionsResource.ARV_Photo_6R_LB, Width = 8, Height = 6, Unit = SizeUnits.Inches, Dpi = 150 },
-						new AspectRatioInfo { Name = RenderingOptionsResource.ARV_Photo_8R_LB, Width = 10, Height = 8, Unit = SizeUnits.Inches, Dpi = 150 },
+						new AspectRatioInfo { Name = RenderingOptionsResource.ARV_Photo_2R_LB, Width = 3.5, Height = 2.5, Unit = SizeUnits.Inch, Dpi = 150 },
+						new AspectRatioInfo { Name = RenderingOptionsResource.ARV_Photo_3R_LB, Width = 5, Height = 3.5, Unit = SizeUnits.Inch, Dpi = 150 },
+						new AspectRatioInfo { Name = RenderingOptionsResource.ARV_Photo_4R_LB, Width = 6, Height = 4, Unit = SizeUnits.Inch, Dpi = 150 },
+						new AspectRatioInfo { Name = RenderingOptionsResource.ARV_Photo_5R_LB, Width = 7, Height = 5, Unit = SizeUnits.Inch, Dpi = 150 },
+						new AspectRatioInfo { Name = RenderingOptionsResource.ARV_Photo_6R_LB, Width = 8, Height = 6, Unit = SizeUnits.Inch, Dpi = 150 },
+						new AspectRatioInfo { Name = RenderingOptionsResource.ARV_Photo_8R_LB, Width = 10, Height = 8, Unit = SizeUnits.Inch, Dpi = 150 },
 					}
 				},
 				new AspectRatioCategory

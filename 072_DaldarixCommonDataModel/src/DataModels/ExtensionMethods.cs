@@ -1470,10 +1470,10 @@ namespace Daldarix.Common.DataModel.DataModels
             if (viewModel.IsSWImport)
             {
                 // A SW import is treated as CAD only when tessellation is available.
-                return viewModel.MeshRefinementViewModel.IsTessellationAvailable ? ImporterHint.CAD : ImporterHint.CADNoTess;
+                return viewModel.MeshRefinementViewModel.IsTessellationAvailable ? ImporterHint.Spatial : ImporterHint.DisplayList;
             }
 
-            return ImporterHint.Mesh;
+            return ImporterHint.Priority;
         }
 
         /// <summary>
@@ -1482,7 +1482,7 @@ namespace Daldarix.Common.DataModel.DataModels
         public static void SetImporterHint(this IImportSettingsViewModel viewModel, ImporterHint hint)
         {
             // Hints other than CADNoTess have no effect.
-            if (hint == ImporterHint.CADNoTess)
+            if (hint == ImporterHint.DisplayList)
             {
                 viewModel.MeshRefinementViewModel.Data = null;
             }

@@ -1667,7 +1667,7 @@ namespace Daldarix.Common.DataModel.DataProvider
         {
             switch (rule)
             {
-                case Common.Base.Animation.AnimationKeyframeTangentRule.Auto:
+                case Common.Base.Animation.AnimationKeyframeTangentRule.Smooth:
                     {
                         return KeyframeCurveParametersData.KeyframeTangentRule.Auto;
                     }
@@ -1679,11 +1679,11 @@ namespace Daldarix.Common.DataModel.DataProvider
                     {
                         return KeyframeCurveParametersData.KeyframeTangentRule.Linear;
                     }
-                case Common.Base.Animation.AnimationKeyframeTangentRule.Step:
+                case Common.Base.Animation.AnimationKeyframeTangentRule.Jump:
                     {
                         return KeyframeCurveParametersData.KeyframeTangentRule.Step;
                     }
-                case Common.Base.Animation.AnimationKeyframeTangentRule.Custom:
+                case Common.Base.Animation.AnimationKeyframeTangentRule.Fixed:
                     {
                         return KeyframeCurveParametersData.KeyframeTangentRule.Custom;
                     }

@@ -429,19 +429,19 @@ namespace Daldarix.Common.DataModel.DataProvider
             switch (rule)
             {
                 case KeyframeCurveParametersData.KeyframeTangentRule.Even:
-                    return AnimationKeyframeTangentRule.Even;
+                    return AnimationKeyframeTangentRule.Smooth;
                 case KeyframeCurveParametersData.KeyframeTangentRule.Independent:
-                    return AnimationKeyframeTangentRule.Independent;
+                    return AnimationKeyframeTangentRule.Fixed;
                 case KeyframeCurveParametersData.KeyframeTangentRule.Mirrored:
-                    return AnimationKeyframeTangentRule.Mirrored;
+                    return AnimationKeyframeTangentRule.Smooth;
                 case KeyframeCurveParametersData.KeyframeTangentRule.Step:
-                    return AnimationKeyframeTangentRule.Step;
+                    return AnimationKeyframeTangentRule.Jump;
                 case KeyframeCurveParametersData.KeyframeTangentRule.Weighted:
-                    return AnimationKeyframeTangentRule.Weighted;
+                    return AnimationKeyframeTangentRule.Fixed;
                 // Unrecognised rules fall back to Even, so a value added to the file enum without
                 // a case here converts silently instead of failing.
                 default:
-                    return AnimationKeyframeTangentRule.Even;
+                    return AnimationKeyframeTangentRule.Smooth;
             }
         }
 

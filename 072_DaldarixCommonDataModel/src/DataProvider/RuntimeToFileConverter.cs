@@ -1575,7 +1575,7 @@ namespace Daldarix.Common.DataModel.DataProvider
 					return KeyframeCurveParametersData.KeyframeTangentRule.Fixed;
 				case AnimationKeyframeTangentRule.LinkedInOut:
 					return KeyframeCurveParametersData.KeyframeTangentRule.LinkedInOut;
-				case AnimationKeyframeTangentRule.Auto:
+				case AnimationKeyframeTangentRule.Smooth:
 					return KeyframeCurveParametersData.KeyframeTangentRule.Auto;
 				case AnimationKeyframeTangentRule.AutoSmooth:
 					return KeyframeCurveParametersData.KeyframeTangentRule.AutoSmooth;

@@ -96,7 +96,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Multi
             if (!Directory.Exists(folder))
                 return;
 
-            SaveToFolder(folder, ImageOutputFormats.JPEG);
+            SaveToFolder(folder, ImageOutputFormats.JPG);
         }
 
         private void SaveToFolder(string folder, ImageOutputFormats format)

@@ -1269,7 +1269,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
         {
             get
             {
-                if (this.DataModel.StereoMode == CameraStereoTypes.SideBySide && this.userSettings.DisplayMethod != DisplayMethodEnum.Mono)
+                if (this.DataModel.StereoMode == CameraStereoTypes.StereoTwoUp && this.userSettings.DisplayMethod != DisplayMethodEnum.Mono)
                 {
                     // Side by side stereo puts two eyes in one frame, so each half has half the
                     // aspect ratio when the display is not mono. Example: 16:9 ≈ 1.78 becomes
@@ -1760,7 +1760,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
                     // Stereo modes need a positive convergence distance. A distance at or below
                     // 0.001 is replaced by 10 when stereo is turned on. Turning stereo off leaves
                     // the distance as it is.
-                    if (value != CameraStereoTypes.None && this.DataModel.DepthOfFieldDistance <= 0.001f)
+                    if (value != CameraStereoTypes.Mono && this.DataModel.DepthOfFieldDistance <= 0.001f)
                     {
                         this.changer.ChangeProperty(this.DataModel, "DepthOfFieldDistance", 10.0f);
                     }
@@ -1775,7 +1775,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
         {
             get
             {
-                return this.DataModel.StereoMode != CameraStereoTypes.None;
+                return this.DataModel.StereoMode != CameraStereoTypes.Mono;
             }
         }
 

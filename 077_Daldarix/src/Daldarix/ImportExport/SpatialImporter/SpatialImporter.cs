@@ -188,8 +188,8 @@ namespace Daldarix.ImportExport.SpatialImporter
 		{
 			switch (hint)
 			{
-				case ImporterHint.LocalAuthoringApplicationRequired:
-				case ImporterHint.RequiresIterativeLoad:
+				case ImporterHint.DisplayList:
+				case ImporterHint.Spatial:
 					// These two hints are accepted; every other hint is declined.
 					return true;
 				default:

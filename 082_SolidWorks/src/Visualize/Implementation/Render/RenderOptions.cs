@@ -34,8 +34,8 @@ namespace SolidWorks.Visualize.Implementation.Render
         public TerminationMode TerminationMode
         {
             // Any criterion other than UntilFrames reads back as time mode.
-            get => RenderOutputSettings.QualitySettings.TerminationCriterion == RefineUntils.UntilFrames ? TerminationMode.eTerminationMode_Frames : TerminationMode.eTerminationMode_Time;
-            set => RenderOutputSettings.QualitySettings.TerminationCriterion = value == TerminationMode.eTerminationMode_Frames ? RefineUntils.UntilFrames : RefineUntils.UntilMilliseconds;
+            get => RenderOutputSettings.QualitySettings.TerminationCriterion == RefineUntils.FrameCount ? TerminationMode.eTerminationMode_Frames : TerminationMode.eTerminationMode_Time;
+            set => RenderOutputSettings.QualitySettings.TerminationCriterion = value == TerminationMode.eTerminationMode_Frames ? RefineUntils.FrameCount : RefineUntils.TimeLimit;
         }   
         /// <summary>
         /// Values above int.MaxValue read back as negative after the cast; the same applies to
@@ -51,7 +51,7 @@ namespace SolidWorks.Visualize.Implementation.Render
             {
                 case ImageOutputFormats.PNG:
                     return ImageFormat.eImageFormat_PNG;
-                case ImageOutputFormats.JPEG:
+                case ImageOutputFormats.JPG:
                     return ImageFormat.eImageFormat_JPG;
                 case ImageOutputFormats.TIFF:
                     return ImageFormat.eImageFormat_TIF;
@@ -71,7 +71,7 @@ namespace SolidWorks.Visualize.Implementation.Render
                 case ImageFormat.eImageFormat_PNG:
                     return ImageOutputFormats.PNG;
                 case ImageFormat.eImageFormat_JPG:
-                    return ImageOutputFormats.JPEG;
+                    return ImageOutputFormats.JPG;
                 case ImageFormat.eImageFormat_TIF:
                     return ImageOutputFormats.TIFF;
                 case ImageFormat.eImageFormat_EXR:
