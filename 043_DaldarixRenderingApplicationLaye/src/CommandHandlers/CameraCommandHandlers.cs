@@ -564,7 +564,7 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
 
         private void CanExecuteSplitOrthoCamera(object sender, CanExecuteRoutedEventArgs e)
         {
-            e.CanExecute = documentViewModel.CurrentCameraDataModel != null && documentViewModel.CurrentCameraDataModel.CameraType == CameraTypes.Orthographic 
+            e.CanExecute = documentViewModel.CurrentCameraDataModel != null && documentViewModel.CurrentCameraDataModel.CameraType == CameraTypes.Ortho 
                 && documentViewModel.EditingEnabled;
         }
 
@@ -582,7 +582,7 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
             // Matching needs a perspective, non-stereo camera and an active backplate.
             e.CanExecute = documentViewModel.CurrentCameraDataModel != null
                 && documentViewModel.CurrentCameraDataModel.CameraType == CameraTypes.Perspective
-                && documentViewModel.CurrentCameraDataModel.StereoMode == CameraStereoTypes.None
+                && documentViewModel.CurrentCameraDataModel.StereoMode == CameraStereoTypes.Mono
                 && documentViewModel.CurrentBackplateDataModel != null
                 && documentViewModel.CurrentBackplateDataModel.Active;
         }

@@ -33,12 +33,12 @@ namespace Daldarix.Rendering.RenderExecutors.Helpers {
     /// <param name="backupCameraType"></param>
     public static void PrepareCamera(IChanger changer, ICameraDataModel camera, CameraTypes backupCameraType) {
       // Only need to prepare cameras that are not already panoramic.
-      if (backupCameraType == CameraTypes.Panoramic) {
+      if (backupCameraType == CameraTypes.Spherical) {
         return;
       }
 
       // Ensure the panoramic characteristics
-      changer.ChangeProperty(camera, "CameraType", CameraTypes.Panoramic);
+      changer.ChangeProperty(camera, "CameraType", CameraTypes.Spherical);
       // A vertical field of view of PI/2 together with a 2:1 aspect ratio sets up the panoramic
       // frame.
       changer.ChangeProperty(camera, "PerspectiveVFieldOfView", (float)System.Math.PI / 2f);
@@ -66,7 +66,7 @@ namespace Daldarix.Rendering.RenderExecutors.Helpers {
       FileHelpers.CopyDirectory(unzipPath, path);
 
       // Update html file
-      string isStereo = stereoType == CameraStereoTypes.TopBottom ? "true" : "false";
+      string isStereo = stereoType == CameraStereoTypes.StereoTwoUp ? "true" : "false";
       Dictionary<string, string> definitions = new Dictionary<string, string> {
         { @"$(UseStereoImagePanorama)", isStereo },
         { @"$(ImageFileExt)", renderOutputSettings.MediaSettings.ImageFormat.GetExtension()}

@@ -627,7 +627,7 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
 
             switch (CameraDataModel.CameraType)
             {
-                case CameraTypes.Orthographic:
+                case CameraTypes.Ortho:
                     // For orthographic cameras the aperture holds the full view width. With
                     // OrthoHeight 5, aspect 1.5 and crop 1, that is 5*2*1.5*1 = 15.
                     cam.Aperture = CameraDataModel.OrthoHeight * 2 * cam.Aspect * CameraDataModel.ShiftCrop.y;
@@ -658,7 +658,7 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
             }
 
             // Set the stereo eye offset
-            if (CameraDataModel.StereoMode != CameraStereoTypes.None)
+            if (CameraDataModel.StereoMode != CameraStereoTypes.Mono)
             {
                 // Each eye is offset by half the interocular distance. For example, 0.065 gives
                 // ±0.0325.
@@ -1125,7 +1125,7 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
 
         private void UpdateStereo(ITransactionApi trans)
         {
-            trans.UpdateStereo(CameraDataModel.StereoMode != CameraStereoTypes.None);
+            trans.UpdateStereo(CameraDataModel.StereoMode != CameraStereoTypes.Mono);
         }
         #endregion
 
