@@ -67,15 +67,15 @@ namespace Daldarix.Exchange.SolidWorksUtils
             switch (mode)
             {
                 case 0:
-                    return TextureData.ProceduralMappingType.Uv;
+                    return TextureData.ProceduralMappingType.None;
                 case 1:
-                    return TextureData.ProceduralMappingType.ProjectionMapping;
+                    return TextureData.ProceduralMappingType.Ortho;
                 case 2:
-                    return TextureData.ProceduralMappingType.SphericalMapping;
+                    return TextureData.ProceduralMappingType.Sphere;
                 case 3:
-                    return TextureData.ProceduralMappingType.VerticalCylindrical;
+                    return TextureData.ProceduralMappingType.Cylinder;
                 default:
-                    return TextureData.ProceduralMappingType.Uv;
+                    return TextureData.ProceduralMappingType.None;
             }
         }
 
@@ -87,15 +87,15 @@ namespace Daldarix.Exchange.SolidWorksUtils
             switch (mappingMode)
             {
                 case TextureMappingMode.Uv:
-                    return TextureData.ProceduralMappingType.Uv;
+                    return TextureData.ProceduralMappingType.None;
                 case TextureMappingMode.Project:
-                    return TextureData.ProceduralMappingType.ProjectionMapping;
+                    return TextureData.ProceduralMappingType.Ortho;
                 case TextureMappingMode.Sphere:
-                    return TextureData.ProceduralMappingType.SphericalMapping;
+                    return TextureData.ProceduralMappingType.Sphere;
                 case TextureMappingMode.Cylinder:
-                    return TextureData.ProceduralMappingType.VerticalCylindrical;
+                    return TextureData.ProceduralMappingType.Cylinder;
                 default:
-                    return TextureData.ProceduralMappingType.Uv;
+                    return TextureData.ProceduralMappingType.None;
             }
         }
 
@@ -172,7 +172,7 @@ namespace Daldarix.Exchange.SolidWorksUtils
             float shiftT = -transX * (float)Math.Sin(rotationAngleRadians) + transY * (float)Math.Cos(rotationAngleRadians);
 
             // Base defaults for all decals
-            decalProps.ProceduralMapping = TextureData.ProceduralMappingType.Uv;
+            decalProps.ProceduralMapping = TextureData.ProceduralMappingType.None;
             decalProps.UvTransform = TextureData.UvTransformType._2DTransform;
             decalProps.TileS = Math.Abs(decalProps.TileS);
             // Mirroring is encoded as a negative T tile, which keeps the texture size while
@@ -233,7 +233,7 @@ namespace Daldarix.Exchange.SolidWorksUtils
             localSpaceProjection.D += decalProps.Center;
 
             decalProps.LocalSpaceProjection = localSpaceProjection;
-            decalProps.ProceduralMapping = TextureData.ProceduralMappingType.ProjectionMapping;
+            decalProps.ProceduralMapping = TextureData.ProceduralMappingType.Ortho;
             decalProps.UvTransform = TextureData.UvTransformType._3DTransform;
             // TileS and TileT are set to 1 before the flip checks, so both flip flags always end
             // up false.
@@ -266,7 +266,7 @@ namespace Daldarix.Exchange.SolidWorksUtils
 
             decalProps.LocalSpaceProjection = localSpaceProjection;
         
-            decalProps.ProceduralMapping = TextureData.ProceduralMappingType.SphericalMapping;
+            decalProps.ProceduralMapping = TextureData.ProceduralMappingType.Sphere;
             decalProps.UvTransform = TextureData.UvTransformType._2DTransform;
             // Tiling and shift keep their incoming values; only the prescale and flips change, and
             // Rotation is converted from degrees to radians.
@@ -300,7 +300,7 @@ namespace Daldarix.Exchange.SolidWorksUtils
             localSpaceProjection.A = Float3.Scale(Float3.Normalize(Float3.Cross(localSpaceProjection.B, localSpaceProjection.C)), (localSpaceProjection.B.Magnitude() + localSpaceProjection.C.Magnitude()) * 0.5f);
 
             decalProps.LocalSpaceProjection = localSpaceProjection;
-            decalProps.ProceduralMapping = TextureData.ProceduralMappingType.VerticalCylindrical;
+            decalProps.ProceduralMapping = TextureData.ProceduralMappingType.Cylinder;
             decalProps.UvTransform = TextureData.UvTransformType._2DTransform;
             decalProps.TileS = Math.Abs(decalProps.TileS);
             decalProps.TileT = Math.Abs(decalProps.TileT);

@@ -232,7 +232,7 @@ namespace Daldarix.Exchange.SolidWorksUtils
             floorMesh.Vertices.Add(Matrix34.Transform3x3(RotMatrix, new Float4(floorRadius + xTrans, yTrans, -floorRadius + zTrans, 1.0f)));
             floorMesh.Vertices.Add(Matrix34.Transform3x3(RotMatrix, new Float4(floorRadius + xTrans, yTrans, floorRadius + zTrans, 1.0f)));
 
-            layerData.Normals = new LayerElementData<Float4>(LayerMappingModeType.none, LayerReferenceModeType.direct);
+            layerData.Normals = new LayerElementData<Float4>(LayerMappingModeType.None, LayerReferenceModeType.Direct);
 
             layerData.Normals.Data.Capacity = verticesPerPoly;
 
@@ -241,7 +241,7 @@ namespace Daldarix.Exchange.SolidWorksUtils
             layerData.Normals.Data.Add(new Float4(0.0f, 1.0f, 0.0f, 1.0f));
             layerData.Normals.Data.Add(new Float4(0.0f, 1.0f, 0.0f, 1.0f));
 
-            layerData.TextureCoordinates = new LayerElementData<Float2>(LayerMappingModeType.none, LayerReferenceModeType.direct);
+            layerData.TextureCoordinates = new LayerElementData<Float2>(LayerMappingModeType.None, LayerReferenceModeType.Direct);
 
             layerData.TextureCoordinates.Data.Capacity = verticesPerPoly;
 
@@ -252,7 +252,7 @@ namespace Daldarix.Exchange.SolidWorksUtils
             layerData.TextureCoordinates.Data.Add(new Float2(1.0f, 1.0f));
             layerData.TextureCoordinates.Data.Add(new Float2(-1.0f, 1.0f));
 
-            layerData.Materials = new LayerElementData<MaterialData>(LayerMappingModeType.allSame, LayerReferenceModeType.direct);
+            layerData.Materials = new LayerElementData<MaterialData>(LayerMappingModeType.AllSame, LayerReferenceModeType.Direct);
 
             layerData.Materials.Data.Capacity = 1;
             layerData.Materials.Data.Add(floorMat);

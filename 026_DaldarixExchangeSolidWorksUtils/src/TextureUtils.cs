@@ -522,7 +522,7 @@ namespace Daldarix.Exchange.SolidWorksUtils
             // The inverse matrix is stored, so it maps world points into texture space.
             matrix = Matrix34.BuildInvertedMatrix(matrix);
 
-            texture.ProceduralMapping = TextureData.ProceduralMappingType.ThreeDimensionalSpherical;
+            texture.ProceduralMapping = TextureData.ProceduralMappingType.Sphere;
             texture.ProceduralMappingTransform = matrix.ToMatrix44();
         }
 
@@ -555,7 +555,7 @@ namespace Daldarix.Exchange.SolidWorksUtils
             matrix.A = Float3.Cross(matrix.B, matrix.C).Normalized() * ((matrix.B.Magnitude() + matrix.C.Magnitude()) * 0.5f);
             matrix = Matrix34.BuildInvertedMatrix(matrix);
 
-            texture.ProceduralMapping = TextureData.ProceduralMappingType.ThreeDimensionalCylindrical;
+            texture.ProceduralMapping = TextureData.ProceduralMappingType.Cylinder;
             texture.ProceduralMappingTransform = matrix.ToMatrix44();
         }
 
@@ -605,7 +605,7 @@ namespace Daldarix.Exchange.SolidWorksUtils
             matrix.B = Float3.Cross(matrix.C, matrix.A).Normalized() * ((matrix.C.Magnitude() + matrix.A.Magnitude()) * 0.5f);
             matrix = Matrix34.BuildInvertedMatrix(matrix);
 
-            texture.ProceduralMapping = TextureData.ProceduralMappingType.Projection;
+            texture.ProceduralMapping = TextureData.ProceduralMappingType.Ortho;
             texture.ProceduralMappingTransform = matrix.ToMatrix44();
         }
 

@@ -144,9 +144,9 @@ namespace Daldarix.LorbeTra.FbxExport
         {
             var exchangeToFbxMappingMode = new Dictionary<LayerMappingModeType, FbxLayerElement.EMappingMode>
             {
-                { LayerMappingModeType.ByVertex, FbxLayerElement.EMappingMode.eByControlPoint },
-                { LayerMappingModeType.ByTriangleFaceVertex, FbxLayerElement.EMappingMode.eByPolygonVertex },
-                { LayerMappingModeType.ByPolygon, FbxLayerElement.EMappingMode.eByPolygon },
+                { LayerMappingModeType.ControlPoint, FbxLayerElement.EMappingMode.eByControlPoint },
+                { LayerMappingModeType.PolygonVertex, FbxLayerElement.EMappingMode.eByPolygonVertex },
+                { LayerMappingModeType.Polygon, FbxLayerElement.EMappingMode.eByPolygon },
                 { LayerMappingModeType.AllSame, FbxLayerElement.EMappingMode.eAllSame }
             };
             FbxLayerElement.EMappingMode fbxMappingMode;
@@ -164,7 +164,7 @@ namespace Daldarix.LorbeTra.FbxExport
             var exchangeToFbxReferenceMode = new Dictionary<LayerReferenceModeType, FbxLayerElement.EReferenceMode>
             {
                 { LayerReferenceModeType.Direct, FbxLayerElement.EReferenceMode.eDirect },
-                { LayerReferenceModeType.IndexToDirect, FbxLayerElement.EReferenceMode.eIndexToDirect }
+                { LayerReferenceModeType.Indexed, FbxLayerElement.EReferenceMode.eIndexToDirect }
             };
             FbxLayerElement.EReferenceMode fbxReferenceMode;
             // Reference modes without an entry fall back to eDirect, so an unknown mode is

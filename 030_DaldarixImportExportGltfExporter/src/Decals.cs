@@ -579,14 +579,14 @@ namespace Daldarix.ImportExport.GltfExporter
                 }
 
                 GeometryLayerData glod = new GeometryLayerData();
-                glod.Normals = new LayerElementData<Float4>(LayerMappingModeType.ByPolygonVertex,
+                glod.Normals = new LayerElementData<Float4>(LayerMappingModeType.PolygonVertex,
                     LayerReferenceModeType.Direct, Normals.Length);
                 foreach (var normal in Normals)
                 {
                     glod.Normals.Data.Add(new Float4(normal, 0));
                 }
 
-                glod.TextureCoordinates = new LayerElementData<Float2>(LayerMappingModeType.ByPolygonVertex,
+                glod.TextureCoordinates = new LayerElementData<Float2>(LayerMappingModeType.PolygonVertex,
                     LayerReferenceModeType.Direct, TextureCoords.Length);
                 foreach (Float2 tc in TextureCoords)
                 {

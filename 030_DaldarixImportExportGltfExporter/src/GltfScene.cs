@@ -528,11 +528,11 @@ namespace Daldarix.ImportExport.GltfExporter
             // Only Nearest is mapped here. Any other filter keeps the GltfSampler defaults.
             if (data != null)
             {
-                if (data.MagFilter == TextureData.FilterType.Nearest)
+                if (data.MagFilter == TextureData.FilterType.Point)
                 {
                     samp.mMagFilter = GltfSampler.EMagFilter.NEAREST;
                 }
-                if (data.MinFilter == TextureData.FilterType.Nearest)
+                if (data.MinFilter == TextureData.FilterType.Point)
                 {
                     samp.mMinFilter = GltfSampler.EMinFilter.NEAREST;
                 }

@@ -354,7 +354,7 @@ namespace Daldarix.ImportExport.Look2MaterialUtility
                                       ExchangePropertyPath = new[] {"DiffuseTextureData", "AddressU"},
                                       Look2ValuePath = new[] {"look", "Shader", "ShaderTextures", "baseSampler", "WrapModeU"},
                                       ValueConverter = new TexAddressConverter(),
-                                      DefaultValue = TextureData.AddressType.WRAP
+                                      DefaultValue = TextureData.AddressType.Wrap
                                   });
 
             mappings.Add(new Look2ValueMapping
@@ -362,7 +362,7 @@ namespace Daldarix.ImportExport.Look2MaterialUtility
                                       ExchangePropertyPath = new[] {"DiffuseTextureData", "AddressV"},
                                       Look2ValuePath = new[] {"look", "Shader", "ShaderTextures", "baseSampler", "WrapModeV"},
                                       ValueConverter = new TexAddressConverter(),
-                                      DefaultValue = TextureData.AddressType.WRAP
+                                      DefaultValue = TextureData.AddressType.Wrap
                                   });
 
             // Transparency mappings
@@ -504,7 +504,7 @@ namespace Daldarix.ImportExport.Look2MaterialUtility
                                       ExchangePropertyPath = new[] { "TransparencyTextureData", "AddressU" },
                                       Look2ValuePath = new[] { "look", "Shader", "ShaderTextures", "transparencySampler", "WrapModeU" },
                                       ValueConverter = new TexAddressConverter(),
-                                      DefaultValue = TextureData.AddressType.WRAP
+                                      DefaultValue = TextureData.AddressType.Wrap
                                   });
 
             mappings.Add(new Look2ValueMapping
@@ -512,7 +512,7 @@ namespace Daldarix.ImportExport.Look2MaterialUtility
                                       ExchangePropertyPath = new[] { "TransparencyTextureData", "AddressV" },
                                       Look2ValuePath = new[] { "look", "Shader", "ShaderTextures", "transparencySampler", "WrapModeV" },
                                       ValueConverter = new TexAddressConverter(),
-                                      DefaultValue = TextureData.AddressType.WRAP
+                                      DefaultValue = TextureData.AddressType.Wrap
                                   });
 
             // Specular mappings
@@ -652,7 +652,7 @@ namespace Daldarix.ImportExport.Look2MaterialUtility
                                       ExchangePropertyPath = new[] { "SpecularTextureData", "AddressU" },
                                       Look2ValuePath = new[] { "look", "Shader", "ShaderTextures", "specularSampler", "WrapModeU" },
                                       ValueConverter = new TexAddressConverter(),
-                                      DefaultValue = TextureData.AddressType.WRAP
+                                      DefaultValue = TextureData.AddressType.Wrap
                                   });
 
             mappings.Add(new Look2ValueMapping
@@ -660,7 +660,7 @@ namespace Daldarix.ImportExport.Look2MaterialUtility
                                       ExchangePropertyPath = new[] { "SpecularTextureData", "AddressV" },
                                       Look2ValuePath = new[] { "look", "Shader", "ShaderTextures", "specularSampler", "WrapModeV" },
                                       ValueConverter = new TexAddressConverter(),
-                                      DefaultValue = TextureData.AddressType.WRAP
+                                      DefaultValue = TextureData.AddressType.Wrap
                                   });
 
             // Bump Map mappings
@@ -747,7 +747,7 @@ namespace Daldarix.ImportExport.Look2MaterialUtility
                                       ExchangePropertyPath = new[] { "BumpTextureData", "AddressU" },
                                       Look2ValuePath = new[] { "look", "Shader", "ShaderTextures", "bumpSampler", "WrapModeU" },
                                       ValueConverter = new TexAddressConverter(),
-                                      DefaultValue = TextureData.AddressType.WRAP
+                                      DefaultValue = TextureData.AddressType.Wrap
                                   });
 
             mappings.Add(new Look2ValueMapping
@@ -755,7 +755,7 @@ namespace Daldarix.ImportExport.Look2MaterialUtility
                                       ExchangePropertyPath = new[] { "BumpTextureData", "AddressV" },
                                       Look2ValuePath = new[] { "look", "Shader", "ShaderTextures", "bumpSampler", "WrapModeV" },
                                       ValueConverter = new TexAddressConverter(),
-                                      DefaultValue = TextureData.AddressType.WRAP
+                                      DefaultValue = TextureData.AddressType.Wrap
                                   });
 
             // Flakes mapping
@@ -908,16 +908,16 @@ namespace Daldarix.ImportExport.Look2MaterialUtility
                 switch (input)
                 {
                     case 1:
-                        output = TextureData.AddressType.CLAMP;
+                        output = TextureData.AddressType.Clamp;
                         break;
                     case 2:
-                        output = TextureData.AddressType.BORDER;
+                        output = TextureData.AddressType.Border;
                         break;
                     case 3:
-                        output = TextureData.AddressType.MIRROR;
+                        output = TextureData.AddressType.Mirror;
                         break;
                     default:
-                        output = TextureData.AddressType.WRAP;
+                        output = TextureData.AddressType.Wrap;
                         break;
                 }
             }
@@ -928,13 +928,13 @@ namespace Daldarix.ImportExport.Look2MaterialUtility
                 // reads back as WRAP, so the round trip holds for the four listed modes.
                 switch (input)
                 {
-                    case TextureData.AddressType.CLAMP:
+                    case TextureData.AddressType.Clamp:
                         output = 1;
                         break;
-                    case TextureData.AddressType.BORDER:
+                    case TextureData.AddressType.Border:
                         output = 2;
                         break;
-                    case TextureData.AddressType.MIRROR:
+                    case TextureData.AddressType.Mirror:
                         output = 3;
                         break;
                     default:

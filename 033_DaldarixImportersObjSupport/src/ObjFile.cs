@@ -612,11 +612,11 @@ public class ObjFile
         mesh.GeometryLayerData.Add(geoLayerData);
         if (useObjVertexNormals)
         {
-            geoLayerData.Normals = new(LayerMappingModeType.ByPolygonVertex, LayerReferenceModeType.Direct);
+            geoLayerData.Normals = new(LayerMappingModeType.PolygonVertex, LayerReferenceModeType.Direct);
         }
         if (useObjTexCoords)
         {
-            geoLayerData.TextureCoordinates = new(LayerMappingModeType.ByPolygonVertex, LayerReferenceModeType.Direct);
+            geoLayerData.TextureCoordinates = new(LayerMappingModeType.PolygonVertex, LayerReferenceModeType.Direct);
         }
 
         foreach (var ffr in faceIndexRangeList)
@@ -665,7 +665,7 @@ public class ObjFile
         }
 
         #region Load Materials
-        geoLayerData.Materials = new(LayerMappingModeType.ByPolygon, LayerReferenceModeType.Direct);
+        geoLayerData.Materials = new(LayerMappingModeType.Polygon, LayerReferenceModeType.Direct);
 
         DsPBRMaterialData material = new()
         {
@@ -690,8 +690,8 @@ public class ObjFile
                 };
                 if (mtlInfo.diffuseInfo.texture_clamped)
                 {
-                    material.DiffuseTextureData.AddressU = TextureData.AddressType.Clamped;
-                    material.DiffuseTextureData.AddressV = TextureData.AddressType.Clamped;
+                    material.DiffuseTextureData.AddressU = TextureData.AddressType.Clamp;
+                    material.DiffuseTextureData.AddressV = TextureData.AddressType.Clamp;
                 }
             }
 
@@ -703,8 +703,8 @@ public class ObjFile
                 };
                 if (mtlInfo.specularInfo.texture_clamped)
                 {
-                    material.SpecularTextureData.AddressU = TextureData.AddressType.Clamped;
-                    material.SpecularTextureData.AddressV = TextureData.AddressType.Clamped;
+                    material.SpecularTextureData.AddressU = TextureData.AddressType.Clamp;
+                    material.SpecularTextureData.AddressV = TextureData.AddressType.Clamp;
                 }
             }
 
@@ -716,8 +716,8 @@ public class ObjFile
                 };
                 if (mtlInfo.roughnessInfo.texture_clamped)
                 {
-                    material.RoughnessTextureData.AddressU = TextureData.AddressType.Clamped;
-                    material.RoughnessTextureData.AddressV = TextureData.AddressType.Clamped;
+                    material.RoughnessTextureData.AddressU = TextureData.AddressType.Clamp;
+                    material.RoughnessTextureData.AddressV = TextureData.AddressType.Clamp;
                 }
             }
 
@@ -729,8 +729,8 @@ public class ObjFile
                 };
                 if (mtlInfo.metallicInfo.texture_clamped)
                 {
-                    material.MetallicTextureData.AddressU = TextureData.AddressType.Clamped;
-                    material.MetallicTextureData.AddressV = TextureData.AddressType.Clamped;
+                    material.MetallicTextureData.AddressU = TextureData.AddressType.Clamp;
+                    material.MetallicTextureData.AddressV = TextureData.AddressType.Clamp;
                 }
             }
 
@@ -755,8 +755,8 @@ public class ObjFile
                 };
                 if (mtlInfo.alphaInfo.texture_clamped)
                 {
-                    material.TransparencyTextureData.AddressU = TextureData.AddressType.Clamped;
-                    material.TransparencyTextureData.AddressV = TextureData.AddressType.Clamped;
+                    material.TransparencyTextureData.AddressU = TextureData.AddressType.Clamp;
+                    material.TransparencyTextureData.AddressV = TextureData.AddressType.Clamp;
                 }
             }
 
@@ -765,7 +765,7 @@ public class ObjFile
         #endregion
 
         #region Load Group Layers
-        geoLayerData.Groups = new(LayerMappingModeType.ByPolygon, LayerReferenceModeType.Direct);
+        geoLayerData.Groups = new(LayerMappingModeType.Polygon, LayerReferenceModeType.Direct);
         GroupData gd = new()
         {
             Name = intersectInfo.GroupName

@@ -10,6 +10,7 @@ using Daldarix.Exchange.Imaging.Types;
 
 using System.Windows.Media.Imaging;
 using Daldarix.ImagePlugins.ImagePluginCommon;
+using Daldarix.Common.Base.Compression;
 
 
 namespace Daldarix.Imaging.Radiance
@@ -28,7 +29,7 @@ namespace Daldarix.Imaging.Radiance
 		private const string radianceFormatXyzString = "32-bit_rle_xyze";
 		
 		// HDR currently only has one loaded buffer format
-		private const ImageBufferFormat loadedImageBufferFormat = ImageBufferFormat.Rgbe8;
+		private const ImageBufferFormat loadedImageBufferFormat = ImageBufferFormat.RGBE8;
 		/// <summary>
 		/// Every loaded pixel is one RGBE quad, so the pixel buffer is width * height * 4 bytes.
 		/// </summary>
@@ -270,21 +271,21 @@ namespace Daldarix.Imaging.Radiance
 			byte[] pixelData;
 			
 			// convert LDR images to intermediate HDR format RGBE8 for saving
-			if (image.PrimaryImageBuffer.Format == ImageBufferFormat.Argb8) {
+			if (image.PrimaryImageBuffer.Format == ImageBufferFormat.ARGB8) {
 				pixelData = PixelDataConverter.ARGB8ToRGBE8(image.PrimaryImageBuffer.PixelData, 
 					image.PrimaryImageBuffer.Width, 
 					image.PrimaryImageBuffer.Height,
 					reverseByteOrder: false, 
 					premultipliedAlpha: false);
 				
-			} else if (image.PrimaryImageBuffer.Format == ImageBufferFormat.Argb16f) {
+			} else if (image.PrimaryImageBuffer.Format == ImageBufferFormat.ARGB16F) {
 				pixelData = PixelDataConverter.ARGB16FToRGBE8(image.PrimaryImageBuffer.PixelData, 
 					image.PrimaryImageBuffer.Width, 
 					image.PrimaryImageBuffer.Height,
 					reverseByteOrder: false, 
 					premultipliedAlpha: false);
 				
-			} else if (image.PrimaryImageBuffer.Format == ImageBufferFormat.Rgbe8) {
+			} else if (image.PrimaryImageBuffer.Format == ImageBufferFormat.RGBE8) {
 				pixelData = image.PrimaryImageBuffer.PixelData;
 				
 			} else {
@@ -321,9 +322,9 @@ namespace Daldarix.Imaging.Radiance
 				fileWriter.Flush();
 
 
-				RunLengthByteEncoder rleByteEncoder = new RunLengthByteEncoder(minRepeatLength:      3, 
-                                                                               maxRepetitionCount: 127, 
-                                                                               repeatsPerObject:   1);
+				RunLengthByteEncoder rleByteEncoder = new RunLengthByteEncoder(minRun:          3, 
+                                                                               maxRun:          127, 
+                                                                               bytesPerElement: 1);
 
 				// The 2,2 prefix marks a run-length scan line and is followed by the width as
 				// big-endian bytes; width 342 gives 1, 86.

@@ -35,7 +35,7 @@ namespace Daldarix.Imaging.SgiRgb
                 {
                     PrimaryImageBuffer = new ImageBuffer
                     {
-                        Format = ImageBufferFormat.Rgba,
+                        Format = ImageBufferFormat.ARGB8,
                         Width = rgbImageHeader.Width,
                         Height = rgbImageHeader.Height,
                         PixelData = rgbaPixelData

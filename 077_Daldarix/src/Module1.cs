@@ -252,7 +252,7 @@ internal class Module1
 			if (assimilatingMesh.GeometryLayerData.Count == 0)
 			{
 				assimilatingMesh.GeometryLayerData.Add(new GeometryLayerData());
-				assimilatingMesh.GeometryLayerData[0].Normals = new LayerElementData<Float4>(LayerMappingModeType.PerVertex, LayerReferenceModeType.Direct);
+				assimilatingMesh.GeometryLayerData[0].Normals = new LayerElementData<Float4>(LayerMappingModeType.ControlPoint, LayerReferenceModeType.Direct);
 			}
 			for (int k = 0; k < addedMesh.GeometryLayerData[0].Normals.Data.Count; k++)
 			{
@@ -268,7 +268,7 @@ internal class Module1
 		// the UV count falls short of the vertex count.
 		if (assimilatingMesh.GeometryLayerData[0].TextureCoordinates == null)
 		{
-			assimilatingMesh.GeometryLayerData[0].TextureCoordinates = new LayerElementData<Float2>(LayerMappingModeType.PerVertex, LayerReferenceModeType.Direct);
+			assimilatingMesh.GeometryLayerData[0].TextureCoordinates = new LayerElementData<Float2>(LayerMappingModeType.ControlPoint, LayerReferenceModeType.Direct);
 		}
 		assimilatingMesh.GeometryLayerData[0].TextureCoordinates.Data.Capacity = assimilatingMesh.GeometryLayerData[0].TextureCoordinates.Data.Count + addedMesh.GeometryLayerData[0].TextureCoordinates.Data.Count;
 		for (int l = 0; l < addedMesh.GeometryLayerData[0].TextureCoordinates.Data.Count; l++)
@@ -316,13 +316,13 @@ internal class Module1
 		case 5:
 			return TextureData.ProceduralMappingType.Box;
 		case 4:
-			return TextureData.ProceduralMappingType.Spherical;
+			return TextureData.ProceduralMappingType.Sphere;
 		case 6:
-			return TextureData.ProceduralMappingType.Cylindrical;
+			return TextureData.ProceduralMappingType.Cylinder;
 		case 10:
 			return TextureData.ProceduralMappingType.Screen;
 		default:
-			return TextureData.ProceduralMappingType.Uv;
+			return TextureData.ProceduralMappingType.None;
 		}
 	}
 }

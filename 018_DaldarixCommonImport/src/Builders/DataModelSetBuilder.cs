@@ -1020,19 +1020,19 @@ namespace Daldarix.Common.Import.Builders
         {
             switch (td.ProceduralMapping)
             {
-                case TextureData.ProceduralMappingType.BoxMapping:
+                case TextureData.ProceduralMappingType.Box:
                     return new TextureCoordinateMappingBox(ExchangeBasicTypesConverter.Convert(td.ProceduralMappingTransform).ToMatrix34());
-                case TextureData.ProceduralMappingType.CylindricalMapping:
+                case TextureData.ProceduralMappingType.Cylinder:
                     return new TextureCoordinateMappingCylinder(ExchangeBasicTypesConverter.Convert(td.ProceduralMappingTransform).ToMatrix34());
-                case TextureData.ProceduralMappingType.OrthographicMapping:
+                case TextureData.ProceduralMappingType.Ortho:
                     return new TextureCoordinateMappingOrtho(ExchangeBasicTypesConverter.Convert(td.ProceduralMappingTransform).ToMatrix34());
-                case TextureData.ProceduralMappingType.PerspectiveMapping:
+                case TextureData.ProceduralMappingType.Perspective:
                     // Perspective mapping takes the full converted matrix. All the other mapping
                     // types reduce it to a Matrix34.
                     return new TextureCoordinateMappingPerspective(ExchangeBasicTypesConverter.Convert(td.ProceduralMappingTransform));
-                case TextureData.ProceduralMappingType.RadialMapping:
+                case TextureData.ProceduralMappingType.Radial:
                     return new TextureCoordinateMappingRadial(ExchangeBasicTypesConverter.Convert(td.ProceduralMappingTransform).ToMatrix34());
-                case TextureData.ProceduralMappingType.SphericalMapping:
+                case TextureData.ProceduralMappingType.Sphere:
                     return new TextureCoordinateMappingSphere(ExchangeBasicTypesConverter.Convert(td.ProceduralMappingTransform).ToMatrix34());
                 default:
                     return null;

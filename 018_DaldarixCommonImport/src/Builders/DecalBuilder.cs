@@ -73,19 +73,19 @@ namespace Daldarix.Common.Import.Builders
 
       switch (decalData.ProceduralMapping)
       {
-        case TextureData.ProceduralMappingType.Planar:
+        case TextureData.ProceduralMappingType.Ortho:
           decal.DecalCoordinateMapping = TextureCoordinateGenerationEnum.PROCEDURAL_PLANAR;
           break;
-        case TextureData.ProceduralMappingType.Cubic:
+        case TextureData.ProceduralMappingType.Box:
           decal.DecalCoordinateMapping = TextureCoordinateGenerationEnum.PROCEDURAL_CUBIC;
           break;
-        case TextureData.ProceduralMappingType.Cylindrical:
+        case TextureData.ProceduralMappingType.Cylinder:
           decal.DecalCoordinateMapping = TextureCoordinateGenerationEnum.PROCEDURAL_CYLINDRICAL;
           break;
-        case TextureData.ProceduralMappingType.Spherical:
+        case TextureData.ProceduralMappingType.Sphere:
           decal.DecalCoordinateMapping = TextureCoordinateGenerationEnum.PROCEDURAL_SPHERICAL;
           break;
-        case TextureData.ProceduralMappingType.ScreenSpace:
+        case TextureData.ProceduralMappingType.Screen:
           decal.DecalCoordinateMapping = TextureCoordinateGenerationEnum.PROCEDURAL_SCREEN_SPACE;
           break;
         // Mapping types not listed here fall back to the first UV set.

@@ -93,7 +93,7 @@ namespace Daldarix.Common.Import.PropertyRegistrars
             if (animatableFloat4.ContainsAnimationData)
             {
                 // Any mode other than Hsv is treated as RGB.
-                if (animatableFloat4.ColorMode == AnimatableFloat4.ColorModes.Hsv)
+                if (animatableFloat4.ColorMode == AnimatableFloat4.ColorModes.Hsva)
                 {
                     animatablePropertyDictionaries.ChannelIdToFloat.Add(string.Format("{0}-{1}", channelIdPrefix, "Hue"), animatableFloat4.X);
                     animatablePropertyDictionaries.ChannelIdToFloat.Add(string.Format("{0}-{1}", channelIdPrefix, "Saturation"), animatableFloat4.Y);
@@ -118,7 +118,7 @@ namespace Daldarix.Common.Import.PropertyRegistrars
         {
             if (animatableFloat4.ContainsAnimationData)
             {
-                if (animatableFloat4.ColorMode == AnimatableFloat4.ColorModes.Hsv)
+                if (animatableFloat4.ColorMode == AnimatableFloat4.ColorModes.Hsva)
                 {
                     animatablePropertyDictionaries.ChannelIdToFloat.Add(string.Format("{0}-{1}", channelIdPrefix, "Hue"), animatableFloat4.X);
                     animatablePropertyDictionaries.ChannelIdToFloat.Add(string.Format("{0}-{1}", channelIdPrefix, "Saturation"), animatableFloat4.Y);
@@ -143,7 +143,7 @@ namespace Daldarix.Common.Import.PropertyRegistrars
         {
             if (animatableFloat4.ContainsAnimationData)
             {
-                if (animatableFloat4.ColorMode == AnimatableFloat4.ColorModes.Hsv)
+                if (animatableFloat4.ColorMode == AnimatableFloat4.ColorModes.Hsva)
                 {
                     animatablePropertyDictionaries.ChannelIdToFloat.Add(string.Format("{0}-{1}", channelIdPrefix, "Hue"), animatableFloat4.X);
                     animatablePropertyDictionaries.ChannelIdToFloat.Add(string.Format("{0}-{1}", channelIdPrefix, "Saturation"), animatableFloat4.Y);
@@ -188,7 +188,7 @@ namespace Daldarix.Common.Import.PropertyRegistrars
         /// </summary>
         private static Color3 ConvertToColor3(AnimatableFloat4 animatableFloat4)
         {
-            if (animatableFloat4.ColorMode == AnimatableFloat4.ColorModes.Hsv)
+            if (animatableFloat4.ColorMode == AnimatableFloat4.ColorModes.Hsva)
             {
                 return ConvertToColorHsva(animatableFloat4).ToColor3();
             }
@@ -202,7 +202,7 @@ namespace Daldarix.Common.Import.PropertyRegistrars
 
         private static Color3F ConvertToColor3F(AnimatableFloat4 animatableFloat4)
         {
-            if (animatableFloat4.ColorMode == AnimatableFloat4.ColorModes.Hsv)
+            if (animatableFloat4.ColorMode == AnimatableFloat4.ColorModes.Hsva)
             {
                 return ConvertToColorHsva(animatableFloat4).ToColor3F();
             }
@@ -216,7 +216,7 @@ namespace Daldarix.Common.Import.PropertyRegistrars
 
         private static Color4F ConvertToColor4F(AnimatableFloat4 animatableFloat4)
         {
-            if (animatableFloat4.ColorMode == AnimatableFloat4.ColorModes.Hsv)
+            if (animatableFloat4.ColorMode == AnimatableFloat4.ColorModes.Hsva)
             {
                 return ConvertToColorHsva(animatableFloat4).ToColor4F();
             }

@@ -40,7 +40,7 @@ namespace Daldarix.Common.Import.PropertyRegistrars
                     lightToInitialize.ActiveInHypershot = true;
                     //NOTE file format is broken in this field. It should have intensity, color, temperature and position would come separate.
                     //Assign the watts
-                    lightToInitialize.PositionalIntensity = lightData.LightIntensity.ColorMode == AnimatableFloat4.ColorModes.Hsv ? lightData.LightIntensity.DefaultValue.Z : lightData.LightIntensity.DefaultValue.W;
+                    lightToInitialize.PositionalIntensity = lightData.LightIntensity.ColorMode == AnimatableFloat4.ColorModes.Hsva ? lightData.LightIntensity.DefaultValue.Z : lightData.LightIntensity.DefaultValue.W;
                     //Assign the color
                     lightToInitialize.Color = ConvertToColor3(ExchangeUtil.Convert(lightData.LightIntensity.DefaultValue) * (1.0f / GetMax(lightData.LightIntensity.DefaultValue)));
                     // Orients the light from its position toward its focal point.
@@ -54,7 +54,7 @@ namespace Daldarix.Common.Import.PropertyRegistrars
                     //Assign the Size
                     lightToInitialize.AreaLightSize = AnimatableValueRegistrar.RegisterAnimationDataForFloat(propertyDictionaries, lightData.AreaSize, "AreaLightSize");
                     //Assign the watts
-                    lightToInitialize.DirectionalIntensity = lightData.LightIntensity.ColorMode == AnimatableFloat4.ColorModes.Hsv ? lightData.LightIntensity.DefaultValue.Z : lightData.LightIntensity.DefaultValue.W;
+                    lightToInitialize.DirectionalIntensity = lightData.LightIntensity.ColorMode == AnimatableFloat4.ColorModes.Hsva ? lightData.LightIntensity.DefaultValue.Z : lightData.LightIntensity.DefaultValue.W;
                     //Assign the color
                     lightToInitialize.Color = ConvertToColor3(ExchangeUtil.Convert(lightData.LightIntensity.DefaultValue) * (1.0f / GetMax(lightData.LightIntensity.DefaultValue)));
                     // Aims along LightDirection by looking at position minus direction, so the
@@ -70,7 +70,7 @@ namespace Daldarix.Common.Import.PropertyRegistrars
                     //Assign the Size
                     lightToInitialize.AreaLightSize = AnimatableValueRegistrar.RegisterAnimationDataForFloat(propertyDictionaries, lightData.AreaSize, "AreaLightSize");
                     //Assign the watts
-                    lightToInitialize.PositionalIntensity = lightData.LightIntensity.ColorMode == AnimatableFloat4.ColorModes.Hsv ? lightData.LightIntensity.DefaultValue.Z : lightData.LightIntensity.DefaultValue.W;
+                    lightToInitialize.PositionalIntensity = lightData.LightIntensity.ColorMode == AnimatableFloat4.ColorModes.Hsva ? lightData.LightIntensity.DefaultValue.Z : lightData.LightIntensity.DefaultValue.W;
                     //Assign the color
                     lightToInitialize.Color = ConvertToColor3(ExchangeUtil.Convert(lightData.LightIntensity.DefaultValue) * (1.0f / GetMax(lightData.LightIntensity.DefaultValue)));
                     // Area lights set no Target; it keeps whatever value it already had.

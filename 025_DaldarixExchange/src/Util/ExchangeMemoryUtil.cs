@@ -23,7 +23,7 @@ namespace Daldarix.Exchange.Util
         /// A null mesh still costs one reference slot, so callers can sum estimates without null
         /// checks.
         /// </summary>
-        public static long EstimateBytes(MeshData meshData)
+        public static long EstimateBytes(this MeshData meshData)
         {
             if (meshData == null)
             {
@@ -41,7 +41,7 @@ namespace Daldarix.Exchange.Util
                 sizeof(bool);
         }
 
-        public static long EstimateBytes(NurbsSurfaceData nurbsSurfaceData)
+        public static long EstimateBytes(this NurbsSurfaceData nurbsSurfaceData)
         {
             if (nurbsSurfaceData == null)
             {

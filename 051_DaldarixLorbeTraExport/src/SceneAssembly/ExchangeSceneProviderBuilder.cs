@@ -344,7 +344,7 @@ namespace Daldarix.LorbeTra.Export.SceneAssembly
             data.AnimationData.Duration = anim.GetAnimationEndTime() - anim.GetAnimationStartTime();
             // Keyframes start empty and ExtractKeyframes fills them. Animation types not handled
             // below end up with a node and a target link but no keyframes.
-            data.AnimationData.Keyframes = new LayerElementData<AnimationKeyframeData>(LayerMappingModeType.ByPolygon, LayerReferenceModeType.IndexToDirect);
+            data.AnimationData.Keyframes = new LayerElementData<AnimationKeyframeData>(LayerMappingModeType.Polygon, LayerReferenceModeType.Indexed);
             // Registered before sampling; the target node is filled in later in
             // BuildSceneProviderFromProjectData, once every node id exists.
             this.animations.Add(data.AnimationData, part);
@@ -380,7 +380,7 @@ namespace Daldarix.LorbeTra.Export.SceneAssembly
             SceneNodeData data = sceneProvider.CreateSceneNodeData(node);
             data.ConfigurationData = new ConfigurationData();
             data.ConfigurationData.Name = model.Name;
-            data.ConfigurationData.Records = new LayerElementData<ConfigurationRecordData>(LayerMappingModeType.ByPolygon, LayerReferenceModeType.IndexToDirect);
+            data.ConfigurationData.Records = new LayerElementData<ConfigurationRecordData>(LayerMappingModeType.Polygon, LayerReferenceModeType.Indexed);
 
             foreach (ConfigurationDataModelPartRecord partRecord in model.PartRecords)
             {
@@ -493,7 +493,7 @@ namespace Daldarix.LorbeTra.Export.SceneAssembly
 
                     if (model.Material != null)
                     {
-                        data.DecalData.Materials = new LayerElementData<MaterialData>(LayerMappingModeType.ByPolygon, LayerReferenceModeType.IndexToDirect);
+                        data.DecalData.Materials = new LayerElementData<MaterialData>(LayerMappingModeType.Polygon, LayerReferenceModeType.Indexed);
                         data.DecalData.Materials.Data.Add(this.meshDataBuilder.MaterialDataBuilder.BuildMaterial(model.Material, model.Material.Animations));
                     }
 
@@ -774,19 +774,19 @@ namespace Daldarix.LorbeTra.Export.SceneAssembly
 
             if (lightDataModel.AreaLightShape == AreaLightShapes.Rectangle)
             {
-                data.LightData.Type = LightData.LightType.Area;
+                data.LightData.Type = LightData.LightType.Rectangle;
             }
             else if (lightDataModel.AreaLightShape == AreaLightShapes.Disk)
             {
-                data.LightData.Type = LightData.LightType.AreaDisk;
+                data.LightData.Type = LightData.LightType.Disc;
             }
             else if (lightDataModel.AreaLightShape == AreaLightShapes.Sphere)
             {
-                data.LightData.Type = LightData.LightType.AreaSphere;
+                data.LightData.Type = LightData.LightType.Sphere;
             }
             else if (lightDataModel.AreaLightShape == AreaLightShapes.Cylinder)
             {
-                data.LightData.Type = LightData.LightType.AreaCylinder;
+                data.LightData.Type = LightData.LightType.Cylinder;
             }
             else
             {

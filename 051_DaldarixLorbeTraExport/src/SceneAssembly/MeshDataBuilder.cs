@@ -78,7 +78,7 @@ namespace Daldarix.LorbeTra.Export.SceneAssembly
                 GeometryLayerData geomLayerData = new GeometryLayerData();
                 if (meshWrapper.Mesh.HasNormals)
                 {
-                    geomLayerData.Normals = new LayerElementData<Float4>(LayerMappingModeType.ByPolygonVertex, LayerReferenceModeType.Direct, meshWrapper.Mesh.Normals.Count);
+                    geomLayerData.Normals = new LayerElementData<Float4>(LayerMappingModeType.PolygonVertex, LayerReferenceModeType.Direct, meshWrapper.Mesh.Normals.Count);
                     foreach (Float3 normal in meshWrapper.Mesh.Normals)
                     {
                         // Normals get the same full matrix as positions and are not renormalized,
@@ -89,7 +89,7 @@ namespace Daldarix.LorbeTra.Export.SceneAssembly
                 }
                 if (meshWrapper.Mesh.HasTangents)
                 {
-                    geomLayerData.Tangents = new LayerElementData<Float4>(LayerMappingModeType.ByPolygonVertex, LayerReferenceModeType.Direct, meshWrapper.Mesh.Tangents.Count);
+                    geomLayerData.Tangents = new LayerElementData<Float4>(LayerMappingModeType.PolygonVertex, LayerReferenceModeType.Direct, meshWrapper.Mesh.Tangents.Count);
                     foreach (Float3 tangent in meshWrapper.Mesh.Tangents)
                     {
                         Float3 transformedTangent = meshTransformationMatrix.Transform(tangent);
@@ -98,7 +98,7 @@ namespace Daldarix.LorbeTra.Export.SceneAssembly
                 }
                 if (meshWrapper.Mesh.HasColors)
                 {
-                    geomLayerData.VertexColors = new LayerElementData<Float4>(LayerMappingModeType.ByPolygonVertex, LayerReferenceModeType.Direct, meshWrapper.Mesh.Colors.Count);
+                    geomLayerData.VertexColors = new LayerElementData<Float4>(LayerMappingModeType.PolygonVertex, LayerReferenceModeType.Direct, meshWrapper.Mesh.Colors.Count);
                     foreach (Color4 color in meshWrapper.Mesh.Colors)
                     {
                         geomLayerData.VertexColors.Data.Add(new Float4(color.R, color.G, color.B, color.A));
@@ -118,7 +118,7 @@ namespace Daldarix.LorbeTra.Export.SceneAssembly
 
                         // Capacity is sized from the normal count, but one color is added per
                         // vertex; the count is only a starting size.
-                        geomLayerData.VertexColors = new LayerElementData<Float4>(LayerMappingModeType.ByPolygonVertex, LayerReferenceModeType.Direct, meshWrapper.Mesh.Normals.Count);
+                        geomLayerData.VertexColors = new LayerElementData<Float4>(LayerMappingModeType.PolygonVertex, LayerReferenceModeType.Direct, meshWrapper.Mesh.Normals.Count);
                         for (int vertexIndex = 0; vertexIndex < meshWrapper.Mesh.Vertices.Count; ++vertexIndex)
                         {
                             // PRT data holds 18 compressed bytes per vertex; only the one at index
@@ -145,7 +145,7 @@ namespace Daldarix.LorbeTra.Export.SceneAssembly
                         float aoCoeffBias = meshWrapper.Mesh.TwoSidedAOData.AoCoeffBias;
                         float aoCoeffScale = meshWrapper.Mesh.TwoSidedAOData.AoCoeffScale;
 
-                        geomLayerData.VertexColors = new LayerElementData<Float4>(LayerMappingModeType.ByPolygonVertex, LayerReferenceModeType.Direct, meshWrapper.Mesh.Normals.Count);
+                        geomLayerData.VertexColors = new LayerElementData<Float4>(LayerMappingModeType.PolygonVertex, LayerReferenceModeType.Direct, meshWrapper.Mesh.Normals.Count);
                         for (int vertexIndex = 0; vertexIndex < meshWrapper.Mesh.Vertices.Count; ++vertexIndex)
                         {
                             // AO data holds two bytes per vertex; the second byte of each pair is
@@ -169,7 +169,7 @@ namespace Daldarix.LorbeTra.Export.SceneAssembly
                 // and layouts are dropped.
                 if (meshWrapper.Mesh.HasAnyTextureCoordinates && meshWrapper.Mesh.TextureCoordinates[0].NumberOfComponents == 2)
                 {
-                    geomLayerData.TextureCoordinates = new LayerElementData<Daldarix.Exchange.Common.Types.Float2>(LayerMappingModeType.ByPolygonVertex, LayerReferenceModeType.Direct, meshWrapper.Mesh.TextureCoordinates[0].Tex2.Count);
+                    geomLayerData.TextureCoordinates = new LayerElementData<Daldarix.Exchange.Common.Types.Float2>(LayerMappingModeType.PolygonVertex, LayerReferenceModeType.Direct, meshWrapper.Mesh.TextureCoordinates[0].Tex2.Count);
                     foreach (Daldarix.Common.Base.Types.Float2 uvPairs in meshWrapper.Mesh.TextureCoordinates[0].Tex2)
                     {
                         geomLayerData.TextureCoordinates.Data.Add(ExchangeBasicTypesConverter.Convert(uvPairs));
@@ -179,7 +179,7 @@ namespace Daldarix.LorbeTra.Export.SceneAssembly
                 {
                     // AllPolygons mapping with a single entry assigns one material to the whole
                     // mesh.
-                    geomLayerData.Materials = new LayerElementData<MaterialData>(LayerMappingModeType.AllPolygons, LayerReferenceModeType.Direct);
+                    geomLayerData.Materials = new LayerElementData<MaterialData>(LayerMappingModeType.AllSame, LayerReferenceModeType.Direct);
                     geomLayerData.Materials.Data.Add(MaterialDataBuilder.BuildMaterial(materialDataModel, materialAnimationNodes));
                 }
 
@@ -187,7 +187,7 @@ namespace Daldarix.LorbeTra.Export.SceneAssembly
                 // non-empty.
                 if (meshWrapper.Mesh.HasAtlas && meshWrapper.Mesh.Atlas != null && meshWrapper.Mesh.Atlas.Count > 0)
                 {
-                    geomLayerData.Atlas = new LayerElementData<Daldarix.Exchange.Common.Types.Float2>(LayerMappingModeType.ByPolygonVertex, LayerReferenceModeType.Direct, meshWrapper.Mesh.Atlas.Count);
+                    geomLayerData.Atlas = new LayerElementData<Daldarix.Exchange.Common.Types.Float2>(LayerMappingModeType.PolygonVertex, LayerReferenceModeType.Direct, meshWrapper.Mesh.Atlas.Count);
                     foreach (Daldarix.Common.Base.Types.Float2 uvPairs in meshWrapper.Mesh.Atlas)
                     {
                         geomLayerData.Atlas.Data.Add(ExchangeBasicTypesConverter.Convert(uvPairs));

@@ -72,6 +72,12 @@ namespace Daldarix.Exchange.Scene.Types
             [EnumMember] Ortho,
             [EnumMember] Radial,
             [EnumMember] Perspective,
+            [EnumMember] Screen,
+            [EnumMember] Center,
+            [EnumMember] PieChart,
+            [EnumMember] FollowPackageYAxis,
+            [EnumMember] FollowProjection,
+            [EnumMember] FollowPart,
         };
 
         /// <summary>
@@ -95,7 +101,15 @@ namespace Daldarix.Exchange.Scene.Types
             /// <summary>
             /// The legacy method, in which the order of scale rotate offset is used for this texture.
             /// </summary>
-            [EnumMember] ScaleRotateOffset
+            [EnumMember] ScaleRotateOffset,
+            [EnumMember] _2DTransform,
+            [EnumMember] _3DTransform,
+            [EnumMember] Triplanar,
+            [EnumMember] Custom,
+            [EnumMember] Baked,
+            [EnumMember] Interactive,
+            [EnumMember] Ignore,
+            [EnumMember] Build
         };
 
         /// <summary>
