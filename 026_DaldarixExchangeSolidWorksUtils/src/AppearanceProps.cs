@@ -1,10 +1,6 @@
-using Daldarix.Exchange.Common.Error;
-using Daldarix.Exchange.Common.IO;
-using Daldarix.Exchange.Common.Settings;
 using Daldarix.LocalizationResources;
 using SolidWorks.Interop.sldworks;
 using SolidWorks.Interop.swconst;
-using Daldarix.Exchange.Common.ApplicationIds;
 
 namespace Daldarix.Exchange.SolidWorksUtils
 {

@@ -3,7 +3,7 @@ using Daldarix.Exchange.Scene.Types;
 using Daldarix.Exchange.Scene.Types.Materials;
 using Float2 = Daldarix.Exchange.Common.Types.Float2;
 using Float3 = Daldarix.Exchange.Common.Types.Float3;
-using Float4 = Daldarix.Exchange.Common.Types.Float3;
+using Float4 = Daldarix.Exchange.Common.Types.Float4;
 using Matrix34 = Daldarix.Exchange.Common.Types.Matrix34;
 using PathSettings = Daldarix.Common.Base.PathSettings;
 using Matrix44 = Daldarix.Exchange.Common.Types.Matrix44;
@@ -789,32 +789,32 @@ namespace Daldarix.Exchange.SolidWorksUtils
             }
             if (materialData.BumpTextureData != null)
             {
-                materialData.BumpTextureData.ColorGainRgb = new Float4(1,1,1);
+                materialData.BumpTextureData.ColorGainRgb = new Float3(1,1,1);
             }
             if (materialData.TransparencyTextureData != null)
             {
                 //don't really need it for alpha, but make sure we have no tinting
-                materialData.TransparencyTextureData.ColorGainRgb = new Float4(1, 1, 1);
+                materialData.TransparencyTextureData.ColorGainRgb = new Float3(1, 1, 1);
             }
             if (materialData.EmissionTextureData != null)
             {
-                materialData.EmissionTextureData.ColorGainRgb = new Float4(1, 1, 1);
+                materialData.EmissionTextureData.ColorGainRgb = new Float3(1, 1, 1);
             }
             if (materialData.AnisotropicTextureData != null)
             {
-                materialData.AnisotropicTextureData.ColorGainRgb = new Float4(1, 1, 1);
+                materialData.AnisotropicTextureData.ColorGainRgb = new Float3(1, 1, 1);
             }
             if (materialData.MetallicTextureData != null)
             {
-                materialData.MetallicTextureData.ColorGainRgb = new Float4(1, 1, 1);
+                materialData.MetallicTextureData.ColorGainRgb = new Float3(1, 1, 1);
             }
             if (materialData.RoughnessTextureData != null)
             {
-                materialData.RoughnessTextureData.ColorGainRgb = new Float4(1, 1, 1);
+                materialData.RoughnessTextureData.ColorGainRgb = new Float3(1, 1, 1);
             }
             if (materialData.SpecularTextureData != null)
             {
-                materialData.SpecularTextureData.ColorGainRgb = new Float4(1, 1, 1);
+                materialData.SpecularTextureData.ColorGainRgb = new Float3(1, 1, 1);
             }
         }
 

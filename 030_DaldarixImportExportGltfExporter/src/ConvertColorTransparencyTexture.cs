@@ -225,7 +225,7 @@ namespace Daldarix.ImportExport.GltfExporter
         }
 
         public static int Convert(GltfMaterial material, Daldarix.Exchange.Scene.Types.TextureData color, Daldarix.Exchange.Scene.Types.TextureData transparency,
-                                  Float3 defaultColor, float defaultTransparency, GltfScene scene, out Float4 plainColorOut, bool invertAlpha = false)
+                                  Float3 defaultColor, float defaultTransparency, GltfScene scene, ref Float4 plainColorOut, bool invertAlpha = false)
         {
             // Inverted-alpha results use "_c_it" and normal ones "_c_t", so the two are never
             // mixed up in the texture bank.

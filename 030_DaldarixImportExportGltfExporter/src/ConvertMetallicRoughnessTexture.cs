@@ -1,6 +1,6 @@
 using System;
 using System.Linq;
-using SceneExportUtility;
+using Daldarix.ImportExport.SceneExportUtility;
 using Daldarix.Exchange.Common.Types;
 using Daldarix.Exchange.Scene.Types;
 using System.Drawing;

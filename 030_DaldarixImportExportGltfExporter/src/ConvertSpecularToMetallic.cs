@@ -30,7 +30,7 @@ namespace Daldarix.ImportExport.GltfExporter
             return GltfUtility.Clamp((-b + (float)Math.Sqrt(D)) / (2.0f * a), 0.0f, 1.0f);
         }
 
-        public static void ConvertToMetallicRoughness(Float3 diffuse, Float3 specular, ref Float3 diffuseOut, ref float metallicOut)
+        public static void ConvertToMetallicRoughness(Float3 diffuse, Float3 specular, out Float3 diffuseOut, out float metallicOut)
         {
             float oneMinusSpecularStrength = 1.0f - GltfUtility.Max3(specular);
             float metallic = SolveMetallic(GltfUtility.ColorLuminance(diffuse), GltfUtility.ColorLuminance(specular), oneMinusSpecularStrength);

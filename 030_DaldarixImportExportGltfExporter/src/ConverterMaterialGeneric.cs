@@ -31,7 +31,7 @@ namespace Daldarix.ImportExport.GltfExporter
 						// reflectance of the IOR before it is split into metallic.
 						Hsv specular = Hsv.FromRGB(vSpecular);
 						specular.V = specular.V * GltfUtility.Schlick(src.IndexOfRefraction.DefaultValue);
-						specular.ToRGB(out vSpecular);
+						specular.ToRGB(ref vSpecular);
 					}
 					if (src.SpecularTextureData == null)
 					{

@@ -39,7 +39,7 @@ namespace Daldarix.ImportExport.GltfExporter
                     // no metallic/specular texture map, so fold in the index of refraction as if 'dielectric' materials
                     Hsv hsv = Hsv.FromRGB(plasticSpecularColor);
                     hsv.V = hsv.V * GltfUtility.Schlick(source.IndexOfRefraction.DefaultValue);
-                    hsv.ToRGB(out plasticSpecularColor);
+                    hsv.ToRGB(ref plasticSpecularColor);
                 }
 
                 // Metallic is only derived when no specular texture exists; with one, the
@@ -74,7 +74,7 @@ namespace Daldarix.ImportExport.GltfExporter
 
                 material.mBaseColorTextureID = ConvertColorTransparencyTexture.Convert(material, source.DiffuseTextureData, source.TransparencyTextureData,
                                                                                        plasticDiffuseColor, transparency,
-                                                                                       scene, out material.mBaseColor, false);
+                                                                                       scene, ref material.mBaseColor, false);
 
                 if (source.BumpTextureData != null)
                 {

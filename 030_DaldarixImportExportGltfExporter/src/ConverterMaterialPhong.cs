@@ -34,7 +34,7 @@ namespace Daldarix.ImportExport.GltfExporter
                 // The out parameter overwrites mBaseColor, so the diffuse colour read above only
                 // survives through the XYZ passed in.
                 material.mBaseColorTextureID = ConvertColorTransparencyTexture.Convert(material, source.DiffuseTextureData, source.TransparencyTextureData, material.mBaseColor.XYZ, transparency,
-                                                                                       scene, out material.mBaseColor, false);
+                                                                                       scene, ref material.mBaseColor, false);
 
                 if (source.TransparencyTextureData != null || !GltfUtility.IsSameValue(transparency, 1.0f))
                 {

@@ -43,13 +43,13 @@ namespace Daldarix.ImportExport.GltfExporter
                 // tint.
                 hsv.V = 1.0f - (subSurfaceCoefficient * 0.96f);
                 hsv.S = subSurfaceCoefficient;
-                hsv.ToRGB(out diffuseToneUpSat);
+                hsv.ToRGB(ref diffuseToneUpSat);
 
                 material.mBaseColor = new Float4(diffuseToneUpSat.X, diffuseToneUpSat.Y, diffuseToneUpSat.Z, 1.0f);
 
                 // No diffuse texture is passed, so the tinted colour is baked only alongside a
                 // transparency map when one exists.
-                material.mBaseColorTextureID = ConvertColorTransparencyTexture.Convert(material, null, source.TransparencyTextureData, material.mBaseColor.XYZ, 1.0f, scene, out material.mBaseColor);
+                material.mBaseColorTextureID = ConvertColorTransparencyTexture.Convert(material, null, source.TransparencyTextureData, material.mBaseColor.XYZ, 1.0f, scene, ref material.mBaseColor);
 
                 if (source.TransparencyTextureData != null)
                 {
@@ -64,7 +64,7 @@ namespace Daldarix.ImportExport.GltfExporter
                 // Keeps hue and saturation but cuts brightness to 20%, so a white specular becomes
                 // 0.2 grey.
                 specularMutedSat.V = specularMutedSat.V * 0.2f;
-                specularMutedSat.ToRGB(out specular.X, out specular.Y, out specular.Z);
+                specularMutedSat.ToRGB(ref specular.X, ref specular.Y, ref specular.Z);
 
                 GltfSpecularGlossinessMaterialExtension ex = new GltfSpecularGlossinessMaterialExtension();
 

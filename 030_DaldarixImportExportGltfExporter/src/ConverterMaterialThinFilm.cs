@@ -24,7 +24,7 @@ namespace Daldarix.ImportExport.GltfExporter
                 material.mRoughnessFactor = source.Roughness.DefaultValue * 2.0f;
                 if (source.TransparencyTextureData != null)
                 {
-                    material.mBaseColorTextureID = ConvertColorTransparencyTexture.Convert(material, null, source.TransparencyTextureData, material.mBaseColor.XYZ, 1.0f, scene, out material.mBaseColor);
+                    material.mBaseColorTextureID = ConvertColorTransparencyTexture.Convert(material, null, source.TransparencyTextureData, material.mBaseColor.XYZ, 1.0f, scene, ref material.mBaseColor);
                     material.mAlphaMode = GltfMaterial.EAlphaMode.Blend;
                 }
                 else

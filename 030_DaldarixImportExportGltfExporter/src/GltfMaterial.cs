@@ -4,7 +4,6 @@ using System.Text;
 using Daldarix.Common.Base;
 using Daldarix.Exchange.Common.Types;
 using Daldarix.Exchange.Scene.Types;
-using Daldarix.Common.Image;
 using System.Drawing.Imaging;
 
 namespace Daldarix.ImportExport.GltfExporter {

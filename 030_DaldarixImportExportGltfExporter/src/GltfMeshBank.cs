@@ -7,8 +7,6 @@ using Daldarix.Exchange.Scene.Types;
 using Daldarix.Exchange.Scene.Types.Materials;
 using System.IO;
 using Float4 = Daldarix.Exchange.Common.Types.Float4;
-using Daldarix.Image.Common;
-using Daldarix.Exchange.Scene.Utility;
 
 namespace Daldarix.ImportExport.GltfExporter {
 

@@ -506,7 +506,7 @@ namespace Daldarix.ImportExport.GltfExporter
         /// Callers use GetTextureFromStore first to reuse an existing one. The image URI is only
         /// the file name, because the images are later moved next to the .gltf file.
         /// </summary>
-        public GltfTexture AddTextureToScene(string path, TextureData data)
+        public GltfTexture AddTextureToScene(string path, TextureData data = null)
         {
             GltfTexture tex = new GltfTexture();
 

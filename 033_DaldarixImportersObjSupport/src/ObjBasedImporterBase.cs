@@ -19,7 +19,7 @@ namespace Daldarix.Importers.ObjSupport
 
         public abstract SceneImporterInfo SceneImporterInfo { get; }
 
-        public abstract Matrix34 CoordinateSystemMatrix { get; }
+        public abstract Daldarix.Exchange.Common.Types.Matrix34 CoordinateSystemMatrix { get; }
 
         public abstract List<string> AssemblySubfiles { get; }
 

@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices.WindowsRuntime;
 using Daldarix.Exchange.Common.Delegates;
-using Daldarix.Exchange.Common.Tools;
 using Daldarix.Exchange.Common.Types;
 using Daldarix.Exchange.Scene;
 using Daldarix.Exchange.Scene.Interfaces;
@@ -15,7 +14,6 @@ using MetalMaterialData = Daldarix.Exchange.Scene.Types.Materials.MetalMaterialD
 using MatteMaterialData = Daldarix.Exchange.Scene.Types.Materials.MatteMaterialData;
 using PaintMaterialData = Daldarix.Exchange.Scene.Types.Materials.PaintMaterialData;
 using System.Runtime.InteropServices.ComTypes;
-using Daldarix.Exchange.Scene.Shared;
 using Daldarix.ImportExport.SceneExportUtility;
 using Float4 = Daldarix.Exchange.Common.Types.Float4;
 using Float2 = Daldarix.Exchange.Common.Types.Float2;

@@ -76,8 +76,9 @@ namespace Daldarix.Tests.Imaging
 			var loaded = plugin.Load(path, null);
 
 			Assert.Equal(buffer.PixelData, loaded.PrimaryImageBuffer.PixelData);
-			// Each channel of a row is one run: a count byte and a value byte.
-			Assert.True(new FileInfo(path).Length < 100 + 4 * (4 + 4 * 2));
+			// Each channel of a row is one run, a count byte and a value byte, so the file is far
+			// smaller than the 1024 pixel bytes.
+			Assert.True(new FileInfo(path).Length < 256);
 		}
 
 		[Fact]

@@ -78,9 +78,8 @@ namespace Daldarix.Tests.Imaging
 			file.AddRange(Encode(stored, rle));
 			var path = Path.Combine(_dir, "image.tga");
 			File.WriteAllBytes(path, file.ToArray());
-			var progress = new List<float>();
 
-			var image = new TargaPlugin().Load(path, (value, message) => progress.Add(value));
+			var image = new TargaPlugin().Load(path, (value, message) => { });
 
 			Assert.Equal(ImageBufferFormat.ARGB8, image.PrimaryImageBuffer.Format);
 			Assert.Equal(3, image.Width);

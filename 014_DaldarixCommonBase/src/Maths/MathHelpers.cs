@@ -20,22 +20,22 @@ namespace Daldarix.Common.Base.Maths
 		private const float FloatEpsilon = 1e-6f;
 		private const double DoubleEpsilon = 1e-12;
 
-		public static bool FloatingEqual( float a, float b )
+		public static bool FloatingEqual( this float a, float b )
 		{
 			return FloatingEqual( a, b, FloatEpsilon );
 		}
 
-		public static bool FloatingEqual( float a, float b, float epsilon )
+		public static bool FloatingEqual( this float a, float b, float epsilon )
 		{
 			return Math.Abs( a - b ) <= epsilon;
 		}
 
-		public static bool DoubleEqual( double a, double b )
+		public static bool DoubleEqual( this double a, double b )
 		{
 			return DoubleEqual( a, b, DoubleEpsilon );
 		}
 
-		public static bool DoubleEqual( double a, double b, double epsilon )
+		public static bool DoubleEqual( this double a, double b, double epsilon )
 		{
 			return Math.Abs( a - b ) <= epsilon;
 		}

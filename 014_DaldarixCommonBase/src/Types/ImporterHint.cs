@@ -8,6 +8,7 @@ namespace Daldarix.Common.Base.Types
     [Obfuscation(Exclude = true)]
     public enum ImporterHint
     {
+        None,
         Priority,
         Spatial,
         DisplayList

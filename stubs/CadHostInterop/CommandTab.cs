@@ -1,0 +1,7 @@
+// Stand-in for the CAD host's interop types: the CommandManager tab ICommandManager.GetCommandTab/AddCommandTab return.
+namespace SolidWorks.Interop.sldworks
+{
+  public interface CommandTab
+  {
+  }
+}

@@ -1,0 +1,163 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using Daldarix.Exchange.Common.Types;
+using Daldarix.Exchange.Scene;
+using Daldarix.Exchange.Scene.Interfaces;
+using Daldarix.Exchange.Scene.Types;
+using Daldarix.Exchange.Scene.Types.Materials;
+using Daldarix.ImportExport.GltfExporter;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Daldarix.Tests.Gltf
+{
+	public class GltfExporterTests : IDisposable
+	{
+		readonly string folder;
+
+		public GltfExporterTests()
+		{
+			folder = Path.Combine(Path.GetTempPath(), "Gltf_" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(folder);
+		}
+
+		public void Dispose()
+		{
+			Directory.Delete(folder, true);
+		}
+
+		/// <summary>
+		/// A root with two mesh nodes: a quad (4 vertices, 2 triangles) in a red generic material
+		/// and a triangle (3 vertices) in a blue matte material.
+		/// </summary>
+		class TwoMeshScene : ISceneProvider
+		{
+			readonly SceneNode root;
+			readonly Dictionary<SceneNode, SceneNodeData> data = new Dictionary<SceneNode, SceneNodeData>();
+
+			public TwoMeshScene(string path)
+			{
+				root = SceneNode.CreateRootNode(new Uri(path));
+				data[root] = new SceneNodeData(root.NodeId) { LocalTransformationData = new LocalTransformationData() };
+
+				var red = new GenericMaterialData { Name = "red" };
+				red.DiffuseColor.DefaultValue = new Float4(0.8f, 0.1f, 0.1f, 1f);
+				AddMesh("quad", red, new[] { new Float3(0, 0, 0), new Float3(1, 0, 0), new Float3(1, 1, 0), new Float3(0, 1, 0) }, new[] { 0, 1, 2, 0, 2, 3 });
+
+				var blue = new MatteMaterialData { Name = "blue" };
+				blue.DiffuseColor.DefaultValue = new Float4(0.1f, 0.2f, 0.9f, 1f);
+				AddMesh("triangle", blue, new[] { new Float3(0, 0, 1), new Float3(2, 0, 1), new Float3(0, 3, 1) }, new[] { 0, 1, 2 });
+			}
+
+			void AddMesh(string name, MaterialData material, Float3[] vertices, int[] indices)
+			{
+				SceneNode node = SceneNode.CreateNode(name, root);
+				var mesh = new MeshData();
+				foreach (Float3 v in vertices)
+				{
+					mesh.Vertices.Add(new Float4(v.X, v.Y, v.Z, 1f));
+				}
+				for (int i = 0; i < indices.Length; i += 3)
+				{
+					var polygon = new PolygonData();
+					polygon.VertexIndices.AddRange(new[] { indices[i], indices[i + 1], indices[i + 2] });
+					mesh.Polygons.Add(polygon);
+				}
+				var layer = new GeometryLayerData();
+				layer.Materials = new LayerElementData<MaterialData>(LayerMappingModeType.AllSame, LayerReferenceModeType.Direct);
+				layer.Materials.Data.Add(material);
+				mesh.GeometryLayerData.Add(layer);
+				data[node] = new SceneNodeData(node.NodeId) { MeshData = mesh, LocalTransformationData = new LocalTransformationData() };
+			}
+
+			public Matrix34 CoordinateSystemMatrix => Matrix34.Identity;
+
+			public SceneNode FetchTree() => root;
+
+			public SceneNode FetchTree(string configName) => root;
+
+			public IDictionary<string, SceneNode> FetchRootNodeList() => new Dictionary<string, SceneNode> { { root.Name, root } };
+
+			public SceneNodeData FetchData(SceneNode node) => data.TryGetValue(node, out SceneNodeData d) ? d : null;
+
+			public IDictionary<SceneNodeId, SceneNodeData> FetchData(IList<SceneNode> nodes) => nodes.ToDictionary(n => n.NodeId, FetchData);
+		}
+
+		static void Export(string path)
+		{
+			new GltfExporter().Save(path, new TwoMeshScene(path), (fraction, message) => { });
+		}
+
+		/// <summary>
+		/// Every mesh primitive's POSITION accessor counts the mesh's vertices, its index accessor
+		/// three per triangle, and the two materials keep their colours.
+		/// </summary>
+		static void CheckMeshes(JObject gltf)
+		{
+			var positionCounts = new List<int>();
+			var indexCounts = new List<int>();
+			foreach (JToken primitive in gltf["meshes"].SelectMany(m => m["primitives"]))
+			{
+				positionCounts.Add((int)gltf["accessors"][(int)primitive["attributes"]["POSITION"]]["count"]);
+				indexCounts.Add((int)gltf["accessors"][(int)primitive["indices"]]["count"]);
+			}
+			Assert.Equal(new[] { 3, 4 }, positionCounts.OrderBy(c => c));
+			Assert.Equal(new[] { 3, 6 }, indexCounts.OrderBy(c => c));
+
+			var baseColors = gltf["materials"].Select(m => m["pbrMetallicRoughness"]["baseColorFactor"].Select(c => (float)c).ToArray()).ToList();
+			Assert.Contains(baseColors, c => c[2] > c[0]);
+			Assert.Contains(baseColors, c => c[0] > c[2]);
+
+			foreach (JToken view in gltf["bufferViews"])
+			{
+				long end = (long?)view["byteOffset"] ?? 0;
+				end += (long)view["byteLength"];
+				Assert.True(end <= (long)gltf["buffers"][(int?)view["buffer"] ?? 0]["byteLength"]);
+			}
+		}
+
+		[Fact]
+		public void SavesGltfWithBuffersOfDeclaredLength()
+		{
+			string path = Path.Combine(folder, "scene.gltf");
+			Export(path);
+
+			JObject gltf = JObject.Parse(File.ReadAllText(path));
+			CheckMeshes(gltf);
+			foreach (JToken buffer in gltf["buffers"])
+			{
+				string bin = Path.Combine(folder, (string)buffer["uri"]);
+				Assert.Equal((long)buffer["byteLength"], new FileInfo(bin).Length);
+			}
+		}
+
+		[Fact]
+		public void SavesGlbWithHeaderAndChunkLengths()
+		{
+			string path = Path.Combine(folder, "scene.glb");
+			Export(path);
+
+			byte[] glb = File.ReadAllBytes(path);
+			Assert.Equal(0x46546C67u, BitConverter.ToUInt32(glb, 0));
+			Assert.Equal(2u, BitConverter.ToUInt32(glb, 4));
+			Assert.Equal(glb.Length, BitConverter.ToInt32(glb, 8));
+
+			int jsonLength = BitConverter.ToInt32(glb, 12);
+			Assert.Equal(0x4E4F534Au, BitConverter.ToUInt32(glb, 16));
+			Assert.Equal(0, jsonLength % 4);
+			JObject gltf = JObject.Parse(Encoding.UTF8.GetString(glb, 20, jsonLength));
+			CheckMeshes(gltf);
+
+			int binStart = 20 + jsonLength;
+			int binLength = BitConverter.ToInt32(glb, binStart);
+			Assert.Equal(0x004E4942u, BitConverter.ToUInt32(glb, binStart + 4));
+			Assert.Equal(glb.Length, binStart + 8 + binLength);
+			JToken buffer = Assert.Single(gltf["buffers"]);
+			Assert.Null(buffer["uri"]);
+			Assert.True((long)buffer["byteLength"] <= binLength);
+		}
+	}
+}
