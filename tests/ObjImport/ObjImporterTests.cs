@@ -58,7 +58,7 @@ namespace Daldarix.Tests.ObjImport
 			File.WriteAllText(Path.Combine(folder, "scene.mtl"), TwoMaterialMtl);
 
 			var importer = new ObjImporter();
-			Assert.True(importer.AcceptsHint(ImporterHint.None));
+			Assert.True(importer.AcceptsHint(ImporterHint.Priority));
 			Assert.True(importer.Load(objPath, null, null));
 
 			SceneNode root = importer.FetchTree();

@@ -8,7 +8,6 @@ namespace Daldarix.Common.Base.Types
     [Obfuscation(Exclude = true)]
     public enum ImporterHint
     {
-        None,
         Priority,
         Spatial,
         DisplayList
