@@ -156,7 +156,7 @@ namespace Daldarix.Common.Image
                             {
                                 PrimaryImageBuffer = new ImageBuffer
                                                          {
-                                                             Format = ImageBufferFormat.R8G8B8A8_SNORM,
+                                                             Format = ImageBufferFormat.ARGB8,
                                                              Width = 2,
                                                              Height = 1,
                                                              PixelData = new byte[8]

@@ -29,7 +29,7 @@ namespace Daldarix.Common.Image
         {
             // Only bytes 0 and 2 are swapped in 4-byte pixels, so the alpha or exponent byte at 3
             // stays in place.
-            if (image.PrimaryImageBuffer.Format == ImageBufferFormat.RGBA32 || image.PrimaryImageBuffer.Format == ImageBufferFormat.RGBE32)
+            if (image.PrimaryImageBuffer.Format == ImageBufferFormat.ARGB8 || image.PrimaryImageBuffer.Format == ImageBufferFormat.RGBE8)
             {
                 for (int y = bl.y; y < tr.y; y++)
                     for (int x = bl.x; x < tr.x; x++)
@@ -42,7 +42,7 @@ namespace Daldarix.Common.Image
                         image.PrimaryImageBuffer.PixelData[voffset + 2] = ivalue;
                     }
             }
-            else if (image.PrimaryImageBuffer.Format == ImageBufferFormat.RGBEA40)
+            else if (image.PrimaryImageBuffer.Format == ImageBufferFormat.RGBEA8)
             {
                 for (int y = bl.y; y < tr.y; y++)
                     for (int x = bl.x; x < tr.x; x++)
@@ -55,7 +55,7 @@ namespace Daldarix.Common.Image
                         image.PrimaryImageBuffer.PixelData[voffset + 2] = ivalue;
                     }
             }
-            else if (image.PrimaryImageBuffer.Format == ImageBufferFormat.RGBA16I)
+            else if (image.PrimaryImageBuffer.Format == ImageBufferFormat.ARGB16F)
             {
                 for (int y = bl.y; y < tr.y; y++)
                     for (int x = bl.x; x < tr.x; x++)

@@ -17,7 +17,7 @@ namespace Daldarix.Common.Image
             // The same stride rule as FlipY applies: 8 bytes for RGBA16I and 4 for everything
             // else.
             int bytesPerPixel = 4;
-            if (image.PrimaryImageBuffer.Format == ImageBufferFormat.RGBA16I)
+            if (image.PrimaryImageBuffer.Format == ImageBufferFormat.ARGB16F)
             {
                 bytesPerPixel = 8;
             }

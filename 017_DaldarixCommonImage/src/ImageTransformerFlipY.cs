@@ -17,7 +17,7 @@ namespace Daldarix.Common.Image
             // Every format except RGBA16I is treated as 4 bytes per pixel, so a 5-byte RGBEA40
             // buffer would be walked with the wrong stride.
             int bytesPerPixel = 4;
-            if (image.PrimaryImageBuffer.Format == ImageBufferFormat.RGBA16I)
+            if (image.PrimaryImageBuffer.Format == ImageBufferFormat.ARGB16F)
             {
                 bytesPerPixel = 8;
             }

@@ -36,7 +36,7 @@ namespace Daldarix.Common.Image
                 BitmapData bitmapData = bitmapOut.LockBits(new Rectangle(0, 0, bitmapOut.Width, bitmapOut.Height), ImageLockMode.WriteOnly, bitmapOut.PixelFormat);
 
                 byte[] pixelData = image.PrimaryImageBuffer.PixelData;
-                if (image.PrimaryImageBuffer.Format == ImageBufferFormat.RGBA16I)
+                if (image.PrimaryImageBuffer.Format == ImageBufferFormat.ARGB16F)
                 {
                     pixelData = PixelDataConverter.ARGB16FToARGB8(image.PrimaryImageBuffer.PixelData, image.PrimaryImageBuffer.Width, image.PrimaryImageBuffer.Height);
                 }
@@ -72,7 +72,7 @@ namespace Daldarix.Common.Image
         {
             ImageBuffer imageBuffer = new ImageBuffer()
             {
-                Format = ImageBufferFormat.RGBA32,
+                Format = ImageBufferFormat.ARGB8,
                 Width = bitmap.Width,
                 Height = bitmap.Height,
                 PixelData = new byte[bitmap.Width * bitmap.Height * 4]
@@ -163,7 +163,7 @@ namespace Daldarix.Common.Image
                 {
                     Width = formatedBitmap.PixelWidth,
                     Height = formatedBitmap.PixelHeight,
-                    Format = ImageBufferFormat.RGBA32,
+                    Format = ImageBufferFormat.ARGB8,
                     PixelData = bitmapBytes,
                 };
 
@@ -179,19 +179,19 @@ namespace Daldarix.Common.Image
         /// <returns><see cref="byte"/> array</returns>
         private static byte[] GetARGB8PixelData(ImageBuffer imageBuffer)
         {
-            if (imageBuffer.Format == Daldarix.Exchange.Imaging.Types.ImageBufferFormat.RGBA32)
+            if (imageBuffer.Format == Daldarix.Exchange.Imaging.Types.ImageBufferFormat.ARGB8)
             {
                 return imageBuffer.PixelData;
             }
-            else if (imageBuffer.Format == Daldarix.Exchange.Imaging.Types.ImageBufferFormat.RGBE32)
+            else if (imageBuffer.Format == Daldarix.Exchange.Imaging.Types.ImageBufferFormat.RGBE8)
             {
                 return PixelDataConverter.RGBE8ToARGB8(imageBuffer.PixelData, imageBuffer.Width, imageBuffer.Height, false);
             }
-            else if (imageBuffer.Format == Daldarix.Exchange.Imaging.Types.ImageBufferFormat.RGBEA40)
+            else if (imageBuffer.Format == Daldarix.Exchange.Imaging.Types.ImageBufferFormat.RGBEA8)
             {
                 return PixelDataConverter.RGBEA8ToARGB8(imageBuffer.PixelData, imageBuffer.Width, imageBuffer.Height);
             }
-            else if (imageBuffer.Format == Daldarix.Exchange.Imaging.Types.ImageBufferFormat.RGBA16I)
+            else if (imageBuffer.Format == Daldarix.Exchange.Imaging.Types.ImageBufferFormat.ARGB16F)
             {
                 return PixelDataConverter.ARGB16FToARGB8(imageBuffer.PixelData, imageBuffer.Width, imageBuffer.Height);
             }
@@ -252,7 +252,7 @@ namespace Daldarix.Common.Image
                 {
                     Width = formatedBitmap.PixelWidth,
                     Height = formatedBitmap.PixelHeight,
-                    Format = ImageBufferFormat.RGBA32,
+                    Format = ImageBufferFormat.ARGB8,
                     PixelData = bitmapBytes,
                 };
 
@@ -268,19 +268,19 @@ namespace Daldarix.Common.Image
         /// <returns><see cref="byte"/> array</returns>
         private static byte[] GetARGB8PixelData(ImageBuffer imageBuffer)
         {
-            if (imageBuffer.Format == Daldarix.Exchange.Imaging.Types.ImageBufferFormat.RGBA32)
+            if (imageBuffer.Format == Daldarix.Exchange.Imaging.Types.ImageBufferFormat.ARGB8)
             {
                 return imageBuffer.PixelData;
             }
-            else if (imageBuffer.Format == Daldarix.Exchange.Imaging.Types.ImageBufferFormat.RGBE32)
+            else if (imageBuffer.Format == Daldarix.Exchange.Imaging.Types.ImageBufferFormat.RGBE8)
             {
                 return PixelDataConverter.RGBE8ToARGB8(imageBuffer.PixelData, imageBuffer.Width, imageBuffer.Height, false);
             }
-            else if (imageBuffer.Format == Daldarix.Exchange.Imaging.Types.ImageBufferFormat.RGBEA40)
+            else if (imageBuffer.Format == Daldarix.Exchange.Imaging.Types.ImageBufferFormat.RGBEA8)
             {
                 return PixelDataConverter.RGBEA8ToARGB8(imageBuffer.PixelData, imageBuffer.Width, imageBuffer.Height);
             }
-            else if (imageBuffer.Format == Daldarix.Exchange.Imaging.Types.ImageBufferFormat.RGBA16I)
+            else if (imageBuffer.Format == Daldarix.Exchange.Imaging.Types.ImageBufferFormat.ARGB16F)
             {
                 return PixelDataConverter.ARGB16FToARGB8(imageBuffer.PixelData, imageBuffer.Width, imageBuffer.Height);
             }

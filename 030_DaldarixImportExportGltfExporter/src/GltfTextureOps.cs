@@ -1,5 +1,7 @@
 using Daldarix.Common.Base.Maths;
+#if DALDARIX_COMMON_IMAGE
 using Daldarix.Common.Image.DirectDraw;
+#endif
 using Daldarix.Exchange.Common.Types;
 using Daldarix.Exchange.Imaging.Types;
 using System;
@@ -384,14 +386,16 @@ namespace Daldarix.ImportExport.GltfExporter
 
                 try
                 {
+#if DALDARIX_COMMON_IMAGE
                     image = DirectDrawImageLoadSave.Load(path);
+#endif
                 }
                 catch { }
 
                 if (image != null)
                 {
                     ImageBufferFormat imgFormat = image.PrimaryImageBuffer.Format;
-                    if (imgFormat == ImageBufferFormat.ABGRInt32)
+                    if (imgFormat == ImageBufferFormat.ARGB8)
                     {
                         byte[] data = image.PrimaryImageBuffer.PixelData;
                         bmp = new System.Drawing.Bitmap(image.Width, image.Height, PixelFormat.Format32bppArgb);
@@ -416,7 +420,7 @@ namespace Daldarix.ImportExport.GltfExporter
                         });
                         bmp.UnlockBits(sData);
                     }
-                    else if (imgFormat == ImageBufferFormat.ABGRHalf)
+                    else if (imgFormat == ImageBufferFormat.ARGB16F)
                     {
                         byte[] data = image.PrimaryImageBuffer.PixelData;
                         bmp = new System.Drawing.Bitmap(image.Width, image.Height, PixelFormat.Format32bppArgb);

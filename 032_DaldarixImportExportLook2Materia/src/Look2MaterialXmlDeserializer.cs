@@ -1,5 +1,6 @@
 namespace Daldarix.ImportExport.Look2MaterialUtility
 {
+    using System;
     using System.IO;
     using System.Xml.Linq;
     using Daldarix.Exchange.Scene.Types.Materials.Look2;
@@ -67,7 +68,7 @@ namespace Daldarix.ImportExport.Look2MaterialUtility
             return valueData;
         }
 
-        private static void ReadValueParameters(Look2ValueData valueData, XElement element, System.Action<Look2ValueParameters, string> assign)
+        private static void ReadValueParameters(Look2ValueData valueData, XElement element, Action<Look2ValueParameters, string> assign)
         {
             if (element == null)
             {

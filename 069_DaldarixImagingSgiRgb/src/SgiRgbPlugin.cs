@@ -98,10 +98,9 @@ namespace Daldarix.Imaging.SgiRgb
                                            rowIndex * rgbImageHeader.Width * rgbImageHeader.ByteCountPerPixelChannel;
                         int channelRowDataEndIndex = channelRowDataIndex + rgbImageHeader.Width * rgbImageHeader.ByteCountPerPixelChannel;
 
-                        // Table entries are indexed row-major with channels interleaved, while the
-                        // output planes are channel-major, so the two indices differ.
-                        int lengthToRead = lengthTable[rgbImageHeader.ChannelCount * rowIndex + channelIndex];
-                        fileStream.Position = startTable[rgbImageHeader.ChannelCount * rowIndex + channelIndex];
+                        // Table entries are channel-major, one per row of each channel plane.
+                        int lengthToRead = lengthTable[rowIndex + channelIndex * rgbImageHeader.Height];
+                        fileStream.Position = startTable[rowIndex + channelIndex * rgbImageHeader.Height];
                         // The return value is not checked; a short read leaves stale bytes from an
                         // earlier row in the buffer.
                         fileStream.Read(rleBuffer, 0, lengthToRead);

@@ -561,7 +561,7 @@ namespace Daldarix.ImportExport.ObjSceneExporter
                 subMaterialInfo.TexturePath = outputTextureFilePath;
 
                 if (textureData.AddressU == TextureData.AddressType.Clamp ||
-                    textureData.AddressU == TextureData.AddressType.Clamp)
+                    textureData.AddressV == TextureData.AddressType.Clamp)
                 {
                     subMaterialInfo.TextureRepeat = false;
                 }

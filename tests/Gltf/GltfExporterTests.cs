@@ -30,26 +30,20 @@ namespace Daldarix.Tests.Gltf
 		}
 
 		/// <summary>
-		/// A root with two mesh nodes: a quad (4 vertices, 2 triangles) in a red generic material
-		/// and a triangle (3 vertices) in a blue matte material.
+		/// A root with two mesh nodes: a quad (4 vertices, 2 triangles) in the first material and a
+		/// triangle (3 vertices) in the second.
 		/// </summary>
 		class TwoMeshScene : ISceneProvider
 		{
 			readonly SceneNode root;
 			readonly Dictionary<SceneNode, SceneNodeData> data = new Dictionary<SceneNode, SceneNodeData>();
 
-			public TwoMeshScene(string path)
+			public TwoMeshScene(string path, MaterialData first, MaterialData second)
 			{
 				root = SceneNode.CreateRootNode(new Uri(path));
 				data[root] = new SceneNodeData(root.NodeId) { LocalTransformationData = new LocalTransformationData() };
-
-				var red = new GenericMaterialData { Name = "red" };
-				red.DiffuseColor.DefaultValue = new Float4(0.8f, 0.1f, 0.1f, 1f);
-				AddMesh("quad", red, new[] { new Float3(0, 0, 0), new Float3(1, 0, 0), new Float3(1, 1, 0), new Float3(0, 1, 0) }, new[] { 0, 1, 2, 0, 2, 3 });
-
-				var blue = new MatteMaterialData { Name = "blue" };
-				blue.DiffuseColor.DefaultValue = new Float4(0.1f, 0.2f, 0.9f, 1f);
-				AddMesh("triangle", blue, new[] { new Float3(0, 0, 1), new Float3(2, 0, 1), new Float3(0, 3, 1) }, new[] { 0, 1, 2 });
+				AddMesh("quad", first, new[] { new Float3(0, 0, 0), new Float3(1, 0, 0), new Float3(1, 1, 0), new Float3(0, 1, 0) }, new[] { 0, 1, 2, 0, 2, 3 });
+				AddMesh("triangle", second, new[] { new Float3(0, 0, 1), new Float3(2, 0, 1), new Float3(0, 3, 1) }, new[] { 0, 1, 2 });
 			}
 
 			void AddMesh(string name, MaterialData material, Float3[] vertices, int[] indices)
@@ -86,9 +80,21 @@ namespace Daldarix.Tests.Gltf
 			public IDictionary<SceneNodeId, SceneNodeData> FetchData(IList<SceneNode> nodes) => nodes.ToDictionary(n => n.NodeId, FetchData);
 		}
 
+		static void Export(string path, MaterialData first, MaterialData second)
+		{
+			new GltfExporter().Save(path, new TwoMeshScene(path, first, second), (fraction, message) => { });
+		}
+
+		/// <summary>
+		/// A red generic material and a blue matte one.
+		/// </summary>
 		static void Export(string path)
 		{
-			new GltfExporter().Save(path, new TwoMeshScene(path), (fraction, message) => { });
+			var red = new GenericMaterialData { Name = "red" };
+			red.DiffuseColor.DefaultValue = new Float4(0.8f, 0.1f, 0.1f, 1f);
+			var blue = new MatteMaterialData { Name = "blue" };
+			blue.DiffuseColor.DefaultValue = new Float4(0.1f, 0.2f, 0.9f, 1f);
+			Export(path, red, blue);
 		}
 
 		/// <summary>
@@ -158,6 +164,27 @@ namespace Daldarix.Tests.Gltf
 			JToken buffer = Assert.Single(gltf["buffers"]);
 			Assert.Null(buffer["uri"]);
 			Assert.True((long)buffer["byteLength"] <= binLength);
+		}
+
+		[Fact]
+		public void AnisotropicMaterialTurnsTowardsTheRougherAxis()
+		{
+			string path = Path.Combine(folder, "aniso.gltf");
+			var alongY = new AnisotropicMaterialData { Name = "alongY" };
+			alongY.RoughnessX.DefaultValue = 0.05f;
+			alongY.RoughnessY.DefaultValue = 0.4f;
+			var isotropic = new AnisotropicMaterialData { Name = "isotropic" };
+			isotropic.RoughnessY.DefaultValue = isotropic.RoughnessX.DefaultValue;
+			Export(path, alongY, isotropic);
+
+			JObject gltf = JObject.Parse(File.ReadAllText(path));
+			Assert.Contains("KHR_materials_anisotropy", gltf["extensionsUsed"].Select(e => (string)e));
+			JToken stretched = gltf["materials"].Single(m => (string)m["name"] == "alongY");
+			JToken anisotropy = stretched["extensions"]["KHR_materials_anisotropy"];
+			Assert.InRange((float)anisotropy["anisotropyStrength"], 0.01f, 1f);
+			Assert.Equal(Math.PI / 2, (double)anisotropy["anisotropyRotation"], 5);
+			JToken even = gltf["materials"].Single(m => (string)m["name"] == "isotropic");
+			Assert.Null(even["extensions"]?["KHR_materials_anisotropy"]);
 		}
 	}
 }

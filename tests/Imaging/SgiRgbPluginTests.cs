@@ -94,5 +94,34 @@ namespace Daldarix.Tests.Imaging
 				9, 5, 2, 64,
 			}, image.PrimaryImageBuffer.PixelData);
 		}
+
+		[Fact]
+		public void Load_RleSeveralRows_ReadsTheOffsetTablesChannelByChannel()
+		{
+			// 2 x 2 pixels; the tables hold every row of the R plane, then G, B and A.
+			var file = Header(true, 2, 2);
+			int offset = 512 + 2 * 8 * 4;
+			for (int entry = 0; entry < 8; entry++)
+			{
+				AddBigEndian(file, offset + 3 * entry);
+			}
+			for (int entry = 0; entry < 8; entry++)
+			{
+				AddBigEndian(file, 3);
+			}
+			for (int channel = 0; channel < 4; channel++)
+			{
+				for (int row = 0; row < 2; row++)
+				{
+					file.AddRange(new byte[] { 0x02, (byte)(10 * (channel + 1) + row), 0 });
+				}
+			}
+			var path = Path.Combine(_dir, "rows.rgba");
+			File.WriteAllBytes(path, file.ToArray());
+
+			var image = new SgiRgbPlugin().Load(path, null);
+
+			Assert.Equal(new byte[] { 31, 21, 11, 41, 31, 21, 11, 41, 30, 20, 10, 40, 30, 20, 10, 40 }, image.PrimaryImageBuffer.PixelData);
+		}
 	}
 }

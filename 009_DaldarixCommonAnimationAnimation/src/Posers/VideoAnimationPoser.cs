@@ -243,7 +243,7 @@ namespace Daldarix.Common.Animation.AnimationCore.Posers
 
                         var buffer = new ImageBuffer()
                         {
-                            Format = ImageBufferFormat.ARGBI,
+                            Format = ImageBufferFormat.ARGB8,
                             Width = animatedDataModel.Width,
                             Height = animatedDataModel.Height,
                             PixelData = pixelBuffer
@@ -351,7 +351,7 @@ namespace Daldarix.Common.Animation.AnimationCore.Posers
                             return;
                         var buffer = new ImageBuffer()
                         {
-                            Format = ImageBufferFormat.ARGBI,
+                            Format = ImageBufferFormat.ARGB8,
                             Width = animatedDataModel.Width,
                             Height = animatedDataModel.Height,
                             PixelData = _frontPixelBuffersList[index]

@@ -57,11 +57,11 @@ namespace Daldarix.Common.Image.DirectDraw
 		/// </summary>
 		public static void Save(Image image, Stream output)
 		{
-			if (image.PrimaryImageBuffer.Format == ImageBufferFormat.RGB_S10E5_16)
+			if (image.PrimaryImageBuffer.Format == ImageBufferFormat.ARGB16F)
 			{
 				SaveARGB16F(image, output);
 			}
-			else if (image.PrimaryImageBuffer.Format == ImageBufferFormat.RGBA_8888)
+			else if (image.PrimaryImageBuffer.Format == ImageBufferFormat.ARGB8)
 			{
 				Save(image, output, new DdsSaveConfigToken(DdsFileFormat.DDS_FORMAT_A8R8G8B8, 0, 0, false, false));
 			}
@@ -172,7 +172,7 @@ namespace Daldarix.Common.Image.DirectDraw
 					ImageBuffer imageBuffer = image.PrimaryImageBuffer;
 
 					// The signature and header are already in the stream when this throws.
-					if (imageBuffer.Format != ImageBufferFormat.RGBA_8888)
+					if (imageBuffer.Format != ImageBufferFormat.ARGB8)
 						throw new ApplicationException("Can't compress DDS images that are not in ARGB8 format!");
 
 					// translate from ARGB to BGRA
@@ -241,7 +241,7 @@ namespace Daldarix.Common.Image.DirectDraw
 
 			ImageBuffer imageBuffer = image.PrimaryImageBuffer;
 
-			if (image.PrimaryImageBuffer.Format == ImageBufferFormat.RGB_S10E5_16)
+			if (image.PrimaryImageBuffer.Format == ImageBufferFormat.ARGB16F)
 			{
 				ddsHeader.m_pixelFormat.m_fourCC = FOURCC_A16B16G16R16F; // 'q'
 			}
@@ -381,7 +381,7 @@ namespace Daldarix.Common.Image.DirectDraw
 
 						compressedImageBuffer.Width = (int)ddsHeader.m_width;
 						compressedImageBuffer.Height = (int)ddsHeader.m_height;
-						compressedImageBuffer.Format = ImageBufferFormat.RGBA_8888;
+						compressedImageBuffer.Format = ImageBufferFormat.ARGB8;
 						compressedImageBuffer.PixelData = decompressedData;
 
 						return new Image() { PrimaryImageBuffer = compressedImageBuffer };
@@ -624,7 +624,7 @@ namespace Daldarix.Common.Image.DirectDraw
 
 				imageBuffer.Width = (int)ddsHeader.m_width;
 				imageBuffer.Height = (int)ddsHeader.m_height;
-				imageBuffer.Format = ImageBufferFormat.RGBA_8888;
+				imageBuffer.Format = ImageBufferFormat.ARGB8;
 				imageBuffer.PixelData = newData;
 
 				return new Image() { PrimaryImageBuffer = imageBuffer };
@@ -644,7 +644,7 @@ namespace Daldarix.Common.Image.DirectDraw
 
 				imageBuffer.Width = (int)ddsHeader.m_width;
 				imageBuffer.Height = (int)ddsHeader.m_height;
-				imageBuffer.Format = ImageBufferFormat.RGB_S10E5_16;
+				imageBuffer.Format = ImageBufferFormat.ARGB16F;
 				imageBuffer.PixelData = imgData;
 
 				return new Image() { PrimaryImageBuffer = imageBuffer };

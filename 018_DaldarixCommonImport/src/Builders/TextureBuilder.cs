@@ -138,7 +138,7 @@ public class TextureBuilder
 				{
 					Width = image.Width,
 					Height = image.Height,
-					Format = ImageBufferFormat.Float4
+					Format = ImageBufferFormat.ARGB32F
 				}
 			};
 			ImageConversionComputeExecutor imageConversionComputeExecutor = ((IContext)context.Get<IDeviceManager>().GetDeviceContextForTarget(null)).Get<ImageConversionComputeExecutor>();

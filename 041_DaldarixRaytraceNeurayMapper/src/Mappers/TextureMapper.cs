@@ -136,7 +136,7 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
         public static Image BuildImage(Exchange.Imaging.Types.Image imageIn, bool useAsRgbe, bool isBackground = false)
         {
             Image img = new Image() { Resolution = new Int2(imageIn.PrimaryImageBuffer.Width, imageIn.PrimaryImageBuffer.Height) };
-            if (imageIn.PrimaryImageBuffer.Format == ImageBufferFormat.LDR)
+            if (imageIn.PrimaryImageBuffer.Format == ImageBufferFormat.ARGB8)
             {
                 if (useAsRgbe)
                 {
@@ -155,7 +155,7 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
                     img.LDRColorData = FlipRB(imageIn.PrimaryImageBuffer.PixelData);
                 }
             }
-            else if (imageIn.PrimaryImageBuffer.Format == ImageBufferFormat.HDR16)
+            else if (imageIn.PrimaryImageBuffer.Format == ImageBufferFormat.ARGB16F)
             {
                 // HDR16 data is converted to 32-bit float RGB and flipped in one pass, using the
                 // resolution read from the primary buffer.
@@ -164,12 +164,12 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
 
             // This is a separate if, not an else-if, so an RGBE buffer is handled here whatever
             // the branches above did; RGBE and LDR-with-expansion both end up in RGBEColorData.
-            if (imageIn.PrimaryImageBuffer.Format == ImageBufferFormat.RGBE)
+            if (imageIn.PrimaryImageBuffer.Format == ImageBufferFormat.RGBE8)
             {
                 img.RGBEColorData = imageIn.PrimaryImageBuffer.PixelData;
             }
 
-            if (imageIn.PrimaryImageBuffer.Format == ImageBufferFormat.RGBEA)
+            if (imageIn.PrimaryImageBuffer.Format == ImageBufferFormat.RGBEA8)
             {
                 // RGBEA buffers are rejected outright; callers see the exception instead of an
                 // empty image.

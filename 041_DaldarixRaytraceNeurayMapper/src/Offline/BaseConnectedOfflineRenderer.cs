@@ -465,7 +465,7 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Offline
                 {
                     PrimaryImageBuffer = new ImageBuffer
                     {
-                        Format = ImageBufferFormat.ByteUndefined,
+                        Format = ImageBufferFormat.ARGB8,
                         Height = eventdata.Resolution.y,
                         Width = eventdata.Resolution.x,
                         PixelData = eventdata.ThumbnailImage

@@ -244,7 +244,7 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Offline
             remoteImage.PrimaryImageBuffer = new ImageBuffer();
             // Thumbnail pixels are taken as ARGB float, with Resolution.x as the width and
             // Resolution.y as the height.
-            remoteImage.PrimaryImageBuffer.Format = ImageBufferFormat.InFormat_ARGBFloat;
+            remoteImage.PrimaryImageBuffer.Format = ImageBufferFormat.ARGB8;
             remoteImage.PrimaryImageBuffer.Height = eventdata.Resolution.y;
             remoteImage.PrimaryImageBuffer.Width = eventdata.Resolution.x;
             remoteImage.PrimaryImageBuffer.PixelData = eventdata.ThumbnailImage;

@@ -79,17 +79,17 @@ namespace Daldarix.Raytrace.Neuray.Viewer.Render
 
 						// Check if it is allocated yet. We alloc the output buffer fit to the first buffer
 						if (target2 == null || target2.PrimaryImageBuffer.Width != target.Width || target2.PrimaryImageBuffer.Height != target.Height
-							|| (target2.PrimaryImageBuffer.Format == Exchange.Imaging.Types.ImageBufferFormat.F32RGBA && !target.IsHDR) || (target2.PrimaryImageBuffer.Format != Exchange.Imaging.Types.ImageBufferFormat.F32RGBA && target.IsHDR))
+							|| (target2.PrimaryImageBuffer.Format == Exchange.Imaging.Types.ImageBufferFormat.ARGB32F && !target.IsHDR) || (target2.PrimaryImageBuffer.Format != Exchange.Imaging.Types.ImageBufferFormat.ARGB32F && target.IsHDR))
 						{
 							// Alloc new image
 							target2 = new Image();
 							if (target.IsHDR)
 							{
-								target2.PrimaryImageBuffer = new ImageBuffer(Exchange.Imaging.Types.ImageBufferFormat.F32RGBA, target.Width, target.Height);
+								target2.PrimaryImageBuffer = new ImageBuffer(Exchange.Imaging.Types.ImageBufferFormat.ARGB32F, target.Width, target.Height);
 							}
 							else
 							{
-								target2.PrimaryImageBuffer = new ImageBuffer(Exchange.Imaging.Types.ImageBufferFormat.U8RGBA, target.Width, target.Height);
+								target2.PrimaryImageBuffer = new ImageBuffer(Exchange.Imaging.Types.ImageBufferFormat.ARGB8, target.Width, target.Height);
 							}
 							ComposedPixelData[mergedImageIndex2] = target2;
 						}

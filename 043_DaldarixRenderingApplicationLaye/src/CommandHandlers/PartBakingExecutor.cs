@@ -776,7 +776,7 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
             adapterContext.SurfaceToBitmap.ConvertGPUSurfaceToHDRMemoryStream(texture.GetUnderlyingResource(), resultStream);
 
             Image result = new Image();
-            result.PrimaryImageBuffer = new ImageBuffer(ImageBufferFormat.Float16Rgba, texture.Resolution.x, texture.Resolution.y);
+            result.PrimaryImageBuffer = new ImageBuffer(ImageBufferFormat.ARGB16F, texture.Resolution.x, texture.Resolution.y);
             result.PrimaryImageBuffer.PixelData = resultStream.GetBuffer();
 
             return result;
@@ -941,7 +941,7 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
         {
             PartTextureBakeYield yield = new PartTextureBakeYield {Part = part};
             Image PrtBaked0 = new Image();
-            PrtBaked0.PrimaryImageBuffer = new ImageBuffer(ImageBufferFormat.Float16Rgba, res.x, res.y);
+            PrtBaked0.PrimaryImageBuffer = new ImageBuffer(ImageBufferFormat.ARGB16F, res.x, res.y);
 
             for (int i = 0; i < bakeResultsFront.Length; ++i)
             {
@@ -973,7 +973,7 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
         {
             PartTextureBakeYield yield = new PartTextureBakeYield {Part = part};
             Image PrtBaked0 = new Image();
-            PrtBaked0.PrimaryImageBuffer = new ImageBuffer(ImageBufferFormat.Float16Rgba, res.x, res.y);
+            PrtBaked0.PrimaryImageBuffer = new ImageBuffer(ImageBufferFormat.ARGB16F, res.x, res.y);
 
             for (int i = 0; i < res.x * res.y; ++i)
             {
@@ -992,8 +992,8 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
 
             Image PrtBaked1 = new Image();
             Image PrtBaked2 = new Image();
-            PrtBaked1.PrimaryImageBuffer = new ImageBuffer(ImageBufferFormat.Float16Rgba, res.x, res.y);
-            PrtBaked2.PrimaryImageBuffer = new ImageBuffer(ImageBufferFormat.Float16Rgba, res.x, res.y);
+            PrtBaked1.PrimaryImageBuffer = new ImageBuffer(ImageBufferFormat.ARGB16F, res.x, res.y);
+            PrtBaked2.PrimaryImageBuffer = new ImageBuffer(ImageBufferFormat.ARGB16F, res.x, res.y);
             for (int i = 0; i < res.x * res.y; ++i)
             {
                 byte[] assImg12 = BitConverterHalf.GetBytes(bakeResultsFront[1][i]);
@@ -1027,8 +1027,8 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
 
             Image PrtBaked3 = new Image();
             Image PrtBaked4 = new Image();
-            PrtBaked3.PrimaryImageBuffer = new ImageBuffer(ImageBufferFormat.Float16Rgba, res.x, res.y);
-            PrtBaked4.PrimaryImageBuffer = new ImageBuffer(ImageBufferFormat.Float16Rgba, res.x, res.y);
+            PrtBaked3.PrimaryImageBuffer = new ImageBuffer(ImageBufferFormat.ARGB16F, res.x, res.y);
+            PrtBaked4.PrimaryImageBuffer = new ImageBuffer(ImageBufferFormat.ARGB16F, res.x, res.y);
             for (int i = 0; i < res.x * res.y; ++i)
             {
                 byte[] assImg5 = BitConverterHalf.GetBytes(bakeResultsFront[5][i]);

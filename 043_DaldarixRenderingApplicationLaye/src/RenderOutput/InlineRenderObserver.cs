@@ -249,11 +249,11 @@ namespace Daldarix.Rendering.ApplicationLayer.RenderOutput
                 var imageBuffer = thumbnailImage.PrimaryImageBuffer;
                 byte[] bgraPixelData;
 
-                if (imageBuffer.Format == ImageBufferFormat.BGRA8)
+                if (imageBuffer.Format == ImageBufferFormat.ARGB8)
                 {
                     bgraPixelData = imageBuffer.PixelData;
                 }
-                else if (imageBuffer.Format == ImageBufferFormat.RGBA16F)
+                else if (imageBuffer.Format == ImageBufferFormat.ARGB16F)
                 {
                     bgraPixelData = PixelDataConverter.ARGB16FToBGRA8(imageBuffer.PixelData, imageBuffer.Width, imageBuffer.Height);
                 }
@@ -263,7 +263,7 @@ namespace Daldarix.Rendering.ApplicationLayer.RenderOutput
                 }
 
                 thumbnailImage.PrimaryImageBuffer.PixelData = bgraPixelData;
-                thumbnailImage.PrimaryImageBuffer.Format = ImageBufferFormat.BGRA8;
+                thumbnailImage.PrimaryImageBuffer.Format = ImageBufferFormat.ARGB8;
                 _inlineRenderOutputController.InlineRendererPreviewComplete(thumbnailImage);
             }
             catch (Exception e)

@@ -396,7 +396,7 @@ namespace Daldarix.Rendering.RenderExecutors.Manage
 
                 // BGRA8 is sent as is and ARGB16F is converted. Any other format throws and is
                 // logged below, so the dispatcher gets no reply.
-                if (imageBuffer.Format == ImageBufferFormat.BGRA8)
+                if (imageBuffer.Format == ImageBufferFormat.ARGB8)
                     buffer = imageBuffer.PixelData;
                 else if (imageBuffer.Format == ImageBufferFormat.ARGB16F)
                     buffer = PixelDataConverter.ARGB16FToBGRA8(imageBuffer.PixelData, imageBuffer.Width,

@@ -136,7 +136,7 @@ namespace Daldarix.Rendering.RenderExecutors.Manage
 				{
 					composedThumbnail = new Image
 					{
-						PrimaryImageBuffer = new ImageBuffer(ImageBufferFormat.Rgba8, res.x, res.y)
+						PrimaryImageBuffer = new ImageBuffer(ImageBufferFormat.ARGB8, res.x, res.y)
 					};
 				}
 

@@ -66,7 +66,7 @@ namespace Daldarix.Rendering.RenderExecutors.Manage
             {
                 PrimaryImageBuffer = new ImageBuffer()
                 {
-                    Format = ImageBufferFormat.R32G32B32A32_Float,
+                    Format = ImageBufferFormat.ARGB8,
                     Width = 2,
                     Height = 2,
                     PixelData = new byte[16]

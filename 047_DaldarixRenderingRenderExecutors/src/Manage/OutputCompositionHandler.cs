@@ -149,7 +149,7 @@ public class OutputCompositionHandler {
         // Allocate buffers if neccessary
         if (this.composedThumbnail == null || res.x != this.composedThumbnail.Width || res.y != this.composedThumbnail.Height) {
           this.composedThumbnail = new Image() {
-            PrimaryImageBuffer = new ImageBuffer(ImageBufferFormat.Argb32bit, res.x, res.y)
+            PrimaryImageBuffer = new ImageBuffer(ImageBufferFormat.ARGB8, res.x, res.y)
           };
         }
 

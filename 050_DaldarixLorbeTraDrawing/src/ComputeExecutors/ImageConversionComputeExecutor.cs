@@ -86,12 +86,12 @@ namespace Daldarix.LorbeTra.Drawing.ComputeExecutors
         /// </summary>
         private Format ToDirectXFormat(ImageBufferFormat format)
         {
-            if (format == ImageBufferFormat.Binary16Bit)
+            if (format == ImageBufferFormat.ARGB16F)
             {
                 return Format.R16G16B16A16_Float;
             }
 
-            if (format == ImageBufferFormat.SharedExponent)
+            if (format == ImageBufferFormat.RGBE8)
             {
                 return Format.R9G9B9E5_Sharedexp;
             }
@@ -151,11 +151,11 @@ namespace Daldarix.LorbeTra.Drawing.ComputeExecutors
                 // Bytes per component of the source buffer, used only to find row offsets. A pixel
                 // always counts four components.
                 var sourceBytesPerComponent = 1;
-                if (source.PrimaryImageBuffer.Format == ImageBufferFormat.Binary16Bit)
+                if (source.PrimaryImageBuffer.Format == ImageBufferFormat.ARGB16F)
                 {
                     sourceBytesPerComponent = 2;
                 }
-                else if (source.PrimaryImageBuffer.Format == ImageBufferFormat.HighRangeImage)
+                else if (source.PrimaryImageBuffer.Format == ImageBufferFormat.ARGB32F)
                 {
                     sourceBytesPerComponent = 4;
                 }

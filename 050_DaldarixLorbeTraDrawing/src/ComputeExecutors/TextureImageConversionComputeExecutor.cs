@@ -99,9 +99,9 @@ namespace Daldarix.LorbeTra.Drawing.ComputeExecutors
     {
       switch (format)
       {
-        case ImageBufferFormat.Float: return Format.R32G32B32A32_Float;
-        case ImageBufferFormat.UInt16: return Format.R16G16B16A16_Float;
-        case ImageBufferFormat.Half: return Format.R9G9B9E5_Sharedexp;
+        case ImageBufferFormat.ARGB32F: return Format.R32G32B32A32_Float;
+        case ImageBufferFormat.ARGB16F: return Format.R16G16B16A16_Float;
+        case ImageBufferFormat.RGBE8: return Format.R9G9B9E5_Sharedexp;
         // Any other format, including None, is treated as 8-bit BGRA.
         default: return Format.B8G8R8A8_UNorm;
       }
@@ -265,7 +265,7 @@ namespace Daldarix.LorbeTra.Drawing.ComputeExecutors
       else
       {
         var sourceBytesPerComponent = 1;
-        if (source.PrimaryImageBuffer.Format == ImageBufferFormat.UInt16)
+        if (source.PrimaryImageBuffer.Format == ImageBufferFormat.ARGB16F)
           sourceBytesPerComponent = 2;
 
         var targetBytesPerComponent = 1;

@@ -64,11 +64,11 @@ namespace Daldarix.LorbeTra.Drawing.Low
             }
 
             SharpDX.DXGI.Format imageFormat = Format.R8G8B8A8_UNorm;
-            if (image.PrimaryImageBuffer.Format == ImageBufferFormat.ARGB_F16)
+            if (image.PrimaryImageBuffer.Format == ImageBufferFormat.ARGB16F)
             {
                 imageFormat = Format.R16G16B16A16_Float;
             }
-            else if (image.PrimaryImageBuffer.Format == ImageBufferFormat.RGB_10_2)
+            else if (image.PrimaryImageBuffer.Format == ImageBufferFormat.RGBE8)
             {
                 imageFormat = Format.R9G9B9E5_Sharedexp;
             }
@@ -203,7 +203,7 @@ namespace Daldarix.LorbeTra.Drawing.Low
             //
             // Write to the data stream.
             //
-            if (image.PrimaryImageBuffer.Format == ImageBufferFormat.RGB_10_2)
+            if (image.PrimaryImageBuffer.Format == ImageBufferFormat.RGBE8)
             {
                 byte[] buffer = image.PrimaryImageBuffer.PixelData;
                 for (int i = 0; i < (buffer.Length / 4); i++)

@@ -141,7 +141,7 @@ namespace Daldarix.LorbeTra.Drawing.Low {
         /// </summary>
         private unsafe Image ConvertLDRSystemMemorySurfaceToImage(Texture2D surface, bool dumpAlpha) {
             try {
-                Image output = new Image() {PrimaryImageBuffer = new ImageBuffer(ImageBufferFormat.Rgba8, surface.Description.Width, surface.Description.Height)};
+                Image output = new Image() {PrimaryImageBuffer = new ImageBuffer(ImageBufferFormat.ARGB8, surface.Description.Width, surface.Description.Height)};
                 SharpDX.DataBox mappedData = deviceContext.ImmediateContext.MapSubresource(surface, 0, MapMode.Read, SharpDX.Direct3D11.MapFlags.None, out SharpDX.DataStream dataStream);
                 // With dumpAlpha set, only three bytes are read per pixel and alpha is forced to
                 // 255, so the output is fully opaque.

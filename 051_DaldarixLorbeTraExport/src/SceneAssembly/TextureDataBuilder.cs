@@ -236,13 +236,13 @@ namespace Daldarix.LorbeTra.Export.SceneAssembly
 						Daldarix.Exchange.Imaging.Types.ImageBufferFormat overrideFormat = 0;
 						// RGBE expansion applies only to R8G8B8A8 sources. DXT sources are
 						// decompressed to R8G8B8A8 instead.
-						if((sourceImage.PrimaryImageBuffer.Format == Daldarix.Exchange.Imaging.Types.ImageBufferFormat.R8G8B8A8) && rgbeExpansion)
+						if((sourceImage.PrimaryImageBuffer.Format == Daldarix.Exchange.Imaging.Types.ImageBufferFormat.ARGB8) && rgbeExpansion)
 						{
 							conversions |= TextureMappingImageConversion.RgbeExpand;
 						}
 						else if( sourceImage.PrimaryImageBuffer.Format == Daldarix.Exchange.Imaging.Types.ImageBufferFormat.DxtCompressed )
 						{
-							overrideFormat = Daldarix.Exchange.Imaging.Types.ImageBufferFormat.R8G8B8A8;
+							overrideFormat = Daldarix.Exchange.Imaging.Types.ImageBufferFormat.ARGB8;
 							conversions |= TextureMappingImageConversion.DxtDecompress;
 						}
 

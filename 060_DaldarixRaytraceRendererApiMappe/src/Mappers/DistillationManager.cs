@@ -511,7 +511,7 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
 
 			ImageBuffer buffer = new ImageBuffer
 			{
-				Format = ImageBufferFormat.Gdi,
+				Format = ImageBufferFormat.ARGB8,
 				Width = textureData.Width,
 				Height = textureData.Height,
 				PixelData = argb,

@@ -298,7 +298,7 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
                             {
                                 Width = this._sunSkyCreatedData.Res.X, 
                                 Height = this._sunSkyCreatedData.Res.Y,
-                                Format = ImageBufferFormat.PFF_FLOAT_32argb
+                                Format = ImageBufferFormat.ARGB32F
                             }
                         };
                         this._sunSkyTexture = new TextureWrapper();

@@ -324,14 +324,14 @@ public class TextureMapper : ANodeMapper, ITextureMapper
         // swapped, so the tone map swaps R and B around its maths and the GPU path adds
         // RGBE-to-FP16 conversion.
         var isRgbeAndNeedsExpanding = 
-            assetImage.PrimaryImageBuffer.Format == ImageBufferFormat.RGB8 && enableRgbeExpansion == false;
+            assetImage.PrimaryImageBuffer.Format == ImageBufferFormat.ARGB8 && enableRgbeExpansion == false;
         
         var deviceManager = _context.Get<IDeviceManager>();
         var deviceContext = deviceManager.GetDeviceContextForTarget(null);
         var globalDrawingSettings = _context.Get<IGlobalDrawingSettings>();
         var userSettings = _context.Get<IUserSettings>();
 
-        var converted = ImageBufferFormat.NotConverted;
+        var converted = ImageBufferFormat.None;
         
         // === COMPUTE SHADER (GPU) CONVERSIONS ===
         if (globalDrawingSettings.EnableComputeShaders && userSettings.UseComputeShadersForImageConversion)
@@ -348,12 +348,12 @@ public class TextureMapper : ANodeMapper, ITextureMapper
             // int.MaxValue, and the 16-to-32-bit case doubles it for four-byte channels.
             ulong imageBufferSize = 8ul * (ulong)assetImage.Width * (ulong)assetImage.Height;
 
-            if (assetImage.PrimaryImageBuffer.Format == ImageBufferFormat.RGB8 &&
+            if (assetImage.PrimaryImageBuffer.Format == ImageBufferFormat.ARGB8 &&
                  enableRgbeExpansion)
             {
                 if (Transactor.Api.Details.ComputeShadersConvertRGBETo16BitImages && imageBufferSize <= int.MaxValue)
                 {
-                    converted = ImageBufferFormat.RGBAF16;
+                    converted = ImageBufferFormat.ARGB16F;
                     imageConversion |=
                         TextureMappingImageConversion.ConvertRGBEToFP16 |
                         TextureMappingImageConversion.ConvertRGBE8ToFP16;
@@ -367,11 +367,11 @@ public class TextureMapper : ANodeMapper, ITextureMapper
                         imageConversion |= TextureMappingImageConversion.ConvertRGBE8ToFP16 | TextureMappingImageConversion.ConvertRGBE32ToRGBE8;
                 }
             }
-            else if (assetImage.PrimaryImageBuffer.Format == ImageBufferFormat.RGBEA8)
+            else if (assetImage.PrimaryImageBuffer.Format == ImageBufferFormat.RGBE8)
             {
                 if (Transactor.Api.Details.ComputeShadersConvertRGBETo16BitImages  && imageBufferSize <= int.MaxValue)
                 {
-                    converted = ImageBufferFormat.RGBAF16;
+                    converted = ImageBufferFormat.ARGB16F;
                     
                     imageConversion |= TextureMappingImageConversion.ConvertRGBEToFP16;
                     convertedToFullHDR = true;
@@ -381,15 +381,15 @@ public class TextureMapper : ANodeMapper, ITextureMapper
                     // CPU conversion fallback
                     if (imageConversion != TextureMappingImageConversion.NoConversion)
                     {
-                        converted = ImageBufferFormat.RGB8;
+                        converted = ImageBufferFormat.ARGB8;
                         imageConversion |= TextureMappingImageConversion.ConvertRGBE32ToRGBE8;
                     }
                 }
             }
-            else if (assetImage.PrimaryImageBuffer.Format == ImageBufferFormat.RGBAF16 &&
+            else if (assetImage.PrimaryImageBuffer.Format == ImageBufferFormat.ARGB16F &&
                  Transactor.Api.Details.ComputeShadersConvert16bitTo32bitImages && (imageBufferSize * 2) <= int.MaxValue)
             {
-                converted = ImageBufferFormat.RGBAFloat;
+                converted = ImageBufferFormat.ARGB32F;
                 // With nothing else requested, CopyData keeps the flags non-empty so the early
                 // return is skipped and the GPU still widens RGBAF16 to RGBAFloat.
                 if (imageConversion == TextureMappingImageConversion.NoConversion)
@@ -435,7 +435,7 @@ public class TextureMapper : ANodeMapper, ITextureMapper
 
             // The output format changes only when the GPU widens to full HDR; otherwise it matches
             // the source format.
-            var buffer = new ImageBuffer(convertedToFullHDR && converted != ImageBufferFormat.NotConverted ? converted : assetImage.PrimaryImageBuffer.Format, assetImage.PrimaryImageBuffer.Width, assetImage.PrimaryImageBuffer.Height);
+            var buffer = new ImageBuffer(convertedToFullHDR && converted != ImageBufferFormat.None ? converted : assetImage.PrimaryImageBuffer.Format, assetImage.PrimaryImageBuffer.Width, assetImage.PrimaryImageBuffer.Height);
                         
             var imageOut = new Daldarix.Exchange.Imaging.Types.Image
             {
@@ -654,7 +654,7 @@ public class TextureMapper : ANodeMapper, ITextureMapper
         
         var imageOut = new Image{Resolution = new Int2(imageIn.PrimaryImageBuffer.Width, imageIn.PrimaryImageBuffer.Height)};
         
-        if (imageIn.PrimaryImageBuffer.Format == ImageBufferFormat.RGB8)
+        if (imageIn.PrimaryImageBuffer.Format == ImageBufferFormat.ARGB8)
         {
             if (useAsRgbe)
             {
@@ -674,7 +674,7 @@ public class TextureMapper : ANodeMapper, ITextureMapper
                 }
             }
         }
-        else if (imageIn.PrimaryImageBuffer.Format == ImageBufferFormat.RGBAF16)
+        else if (imageIn.PrimaryImageBuffer.Format == ImageBufferFormat.ARGB16F)
         {
             if (converts16bitToFloatBuffer)
             {
@@ -685,19 +685,19 @@ public class TextureMapper : ANodeMapper, ITextureMapper
                 imageOut.LDRColorData = imageIn.PrimaryImageBuffer.PixelData;
             }
         }
-        else if (imageIn.PrimaryImageBuffer.Format == ImageBufferFormat.RGBAFloat)
+        else if (imageIn.PrimaryImageBuffer.Format == ImageBufferFormat.ARGB32F)
         {
             imageOut.LDRColorData = imageIn.PrimaryImageBuffer.PixelData;
         }
 
         // RGBEA8 is checked separately from the chain above and always passes straight through as
         // RGBE data.
-        if (imageIn.PrimaryImageBuffer.Format == ImageBufferFormat.RGBEA8)
+        if (imageIn.PrimaryImageBuffer.Format == ImageBufferFormat.RGBE8)
         {
             imageOut.RGBEColorData = imageIn.PrimaryImageBuffer.PixelData;
         }
 
-        if (imageIn.PrimaryImageBuffer.Format == ImageBufferFormat.RGBEAU16)
+        if (imageIn.PrimaryImageBuffer.Format == ImageBufferFormat.RGBEA8)
         {
             throw new NotImplementedException("RGBEA8 images not supported in textures (Where would it come from?)");
         }

@@ -382,7 +382,7 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Offline
             // Resolution.x is the width and Resolution.y is the height.
             Image img = new Image();
             img.PrimaryImageBuffer = new ImageBuffer();
-            img.PrimaryImageBuffer.Format = ImageBufferFormat.CUSTOM_RGBA_F32;
+            img.PrimaryImageBuffer.Format = ImageBufferFormat.ARGB8;
             img.PrimaryImageBuffer.Height = eventdata.Resolution.y;
             img.PrimaryImageBuffer.Width = eventdata.Resolution.x;
             img.PrimaryImageBuffer.PixelData = eventdata.ThumbnailImage;

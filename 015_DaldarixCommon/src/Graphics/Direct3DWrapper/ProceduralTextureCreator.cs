@@ -735,7 +735,7 @@ namespace Daldarix.Common.Graphics.Direct3DWrapper
                 // Replaces the caller's pixel buffer with 4 bytes per pixel and marks it BYTE.
                 // Width and height are not set here.
                 destinationImage.PrimaryImageBuffer.PixelData = new byte[4 * imageWidth * imageHeight];
-                destinationImage.PrimaryImageBuffer.Format = Exchange.Imaging.Types.ImageBufferFormat.BYTE;
+                destinationImage.PrimaryImageBuffer.Format = Exchange.Imaging.Types.ImageBufferFormat.ARGB8;
             }
 
             DataStream ds = new DataStream(4 * imageWidth * imageHeight, false, true);

@@ -77,12 +77,12 @@ namespace Daldarix.Common.Graphics.Framework
             Format targetFormat = Format.R8G8B8A8_UNorm;
             int bitcountmod = 4;
 
-            if (format == ImageBufferFormat.R16G16B16A16)
+            if (format == ImageBufferFormat.ARGB16F)
             {
                 targetFormat = Format.R16G16B16A16_Float;
                 bitcountmod = 8;
             }
-            else if (format == ImageBufferFormat.R9G9B9E5)
+            else if (format == ImageBufferFormat.RGBE8)
             {
                 targetFormat = Format.R9G9B9E5_Sharedexp;
                 bitcountmod = 4;
@@ -137,7 +137,7 @@ namespace Daldarix.Common.Graphics.Framework
         {
             // rgbe buffers get repacked into dx's shared exponent layout, one int per pixel.
             // the shared exponent part begins at the 27th bit and has to be at least 1.
-            if (targetFormat == ImageBufferFormat.R9G9B9E5)
+            if (targetFormat == ImageBufferFormat.RGBE8)
             {
                 for (int x = 0; x < buffer.Length / 4; ++x)
                 {

@@ -1,6 +1,5 @@
 using System;
 using Daldarix.Exchange.Scene.Types;
-using Daldarix.ImportExport.SceneExportUtility.Scenes.Extensions;
 using Daldarix.ImportExport.GltfExporter.Shaders;
 using Daldarix.ImportExport.GltfExporter.Extensions;
 

@@ -1639,9 +1639,9 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
 				string tempFileTag = Guid.NewGuid().ToString();
 				// HDR images in formats other than RGBA32 are converted first. The extension is
 				// chosen after conversion, so a converted image is saved as PNG.
-				if (image.PrimaryImageBuffer.Format != ImageBufferFormat.RGBA32 && image.PrimaryImageBuffer.Format.IsHdr())
+				if (image.PrimaryImageBuffer.Format != ImageBufferFormat.ARGB8 && image.PrimaryImageBuffer.Format.IsHdr())
 				{
-					image = ImageCopier.Convert(image, ImageBufferFormat.RGBA32);
+					image = ImageCopier.Convert(image, ImageBufferFormat.ARGB8);
 				}
 
 				if (image != null)

@@ -216,7 +216,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manage.ObjectCreation
                     _fFmpegDecoderManager.Plugin.GetVideoInformation(VideoLocation, ref videoInfo, out var pixelBuffer);
 
                     var imageBuffer = new ImageBuffer {
-                        Format = ImageBufferFormat.R8G8B8A8,
+                        Format = ImageBufferFormat.ARGB8,
                         Width = videoInfo.Width,
                         Height = videoInfo.Height,
                         PixelData = pixelBuffer
@@ -276,7 +276,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manage.ObjectCreation
                     if (validVideoExtensions.Contains(VideoExtension)) {
                         _fFmpegDecoderManager.Plugin.GetVideoInformation(VideoLocation, ref videoInfo, out var pixelBuffer);
                         var imageBuffer = new ImageBuffer {
-                            Format = ImageBufferFormat.R8G8B8A8,
+                            Format = ImageBufferFormat.ARGB8,
                             Width = videoInfo.Width,
                             Height = videoInfo.Height,
                             PixelData = pixelBuffer

@@ -281,7 +281,7 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
 
             var imageBuffer = new ImageBuffer
             {
-                Format = ImageBufferFormat.BGRA32,
+                Format = ImageBufferFormat.ARGB8,
                 Width = textureData.Width,
                 Height = textureData.Height,
                 PixelData = bgraValues

@@ -340,7 +340,7 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
             }
             var imageBuffer = new ImageBuffer
             {
-                Format = ImageBufferFormat.RGBA,
+                Format = ImageBufferFormat.ARGB8,
                 Width = textureData.Width,
                 Height = textureData.Height,
                 PixelData = resizedTextureData
