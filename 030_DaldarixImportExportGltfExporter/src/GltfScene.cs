@@ -506,7 +506,7 @@ namespace Daldarix.ImportExport.GltfExporter
         /// Callers use GetTextureFromStore first to reuse an existing one. The image URI is only
         /// the file name, because the images are later moved next to the .gltf file.
         /// </summary>
-        public GltfTexture AddTextureToScene(string path, TextureData data)
+        public GltfTexture AddTextureToScene(string path, TextureData data = null)
         {
             GltfTexture tex = new GltfTexture();
 
@@ -528,11 +528,11 @@ namespace Daldarix.ImportExport.GltfExporter
             // Only Nearest is mapped here. Any other filter keeps the GltfSampler defaults.
             if (data != null)
             {
-                if (data.MagFilter == TextureData.FilterType.Nearest)
+                if (data.MagFilter == TextureData.FilterType.Point)
                 {
                     samp.mMagFilter = GltfSampler.EMagFilter.NEAREST;
                 }
-                if (data.MinFilter == TextureData.FilterType.Nearest)
+                if (data.MinFilter == TextureData.FilterType.Point)
                 {
                     samp.mMinFilter = GltfSampler.EMinFilter.NEAREST;
                 }
