@@ -167,6 +167,15 @@ namespace Daldarix.Tests.Gltf
 		}
 
 		[Fact]
+		public void DracoFileNameFailsWithoutTheNativeCompressor()
+		{
+			string path = Path.Combine(folder, "scene.draco.glb");
+
+			Assert.Throws<DllNotFoundException>(() => Export(path));
+			Assert.False(File.Exists(path));
+		}
+
+		[Fact]
 		public void AnisotropicMaterialTurnsTowardsTheRougherAxis()
 		{
 			string path = Path.Combine(folder, "aniso.gltf");
