@@ -25,7 +25,7 @@ namespace Daldarix.Common.Base.Diagnostics
         private const string LayoutPattern = "%date [%thread] %-5level %logger - %message%newline";
 
         private static readonly object SyncRoot = new object();
-        private static bool initialized;
+        private static volatile bool initialized;
         private static string appNameOverride;
         private static RollingFileAppender fileAppender;
         private static ConsoleAppender consoleAppender;
@@ -149,6 +149,10 @@ namespace Daldarix.Common.Base.Diagnostics
                 return;
             }
 
+            // The log folder is named through ProductVersionUtil, whose type initializer asks for a
+            // logger itself: it runs here, before the lock, so no thread waits for it under the lock.
+            _ = LogDirectory;
+
             lock (SyncRoot)
             {
                 if (initialized)
@@ -156,16 +160,17 @@ namespace Daldarix.Common.Base.Diagnostics
                     return;
                 }
 
-                initialized = true;
                 var repository = GetRepository();
                 if (repository.Configured)
                 {
+                    initialized = true;
                     return;
                 }
 
                 if (HasConfigurationSection())
                 {
                     XmlConfigurator.Configure(repository);
+                    initialized = true;
                     return;
                 }
 
@@ -191,6 +196,8 @@ namespace Daldarix.Common.Base.Diagnostics
                     fileAppender = null;
                     Trace.WriteLine("Logging to a file is not available: " + ex.Message);
                 }
+
+                initialized = true;
             }
         }
 
