@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.IO;
+using System.Threading;
 using Daldarix.Exchange.Scene;
 using Daldarix.Exchange.Scene.Types;
 using Daldarix.Exchange.Common.Types;
@@ -1778,8 +1780,11 @@ namespace Daldarix.ImportExport.GltfExporter
                 glb.CreateBinaryBuffer(this);
             }
 
+            // glTF is JSON, so its numbers are written invariant whatever the current culture.
+            var culture = Thread.CurrentThread.CurrentCulture;
             try
             {
+                Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
                 WriteAll(gltf);
             }
             catch (Exception err)
@@ -1788,6 +1793,10 @@ namespace Daldarix.ImportExport.GltfExporter
                 // Rethrowing with a bare throw keeps the original stack trace. In that case no
                 // output file is written.
                 throw;
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
             }
 
             gltf.Append("}\n");

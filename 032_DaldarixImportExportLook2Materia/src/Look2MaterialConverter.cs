@@ -1,6 +1,7 @@
 namespace Daldarix.ImportExport.Look2MaterialUtility
 {
     using System;
+    using System.Globalization;
     using System.Linq;
     using Daldarix.Exchange.Common.Types;
     using Daldarix.Exchange.Scene.Types.Materials;
@@ -58,11 +59,11 @@ namespace Daldarix.ImportExport.Look2MaterialUtility
             Look2ValueData valueData = parentAttribute.Values.Where((value) => { return value.Name.Equals(colorValueName); }).FirstOrDefault();
             if (valueData != null)
             {
-                // float.Parse uses the current culture and throws on a missing key or bad text;
-                // TryExecute then drops the whole color assignment.
-                color.X = float.Parse(valueData.ValueParameters["valueX"].Current);
-                color.Y = float.Parse(valueData.ValueParameters["valueY"].Current);
-                color.Z = float.Parse(valueData.ValueParameters["valueZ"].Current);
+                // float.Parse throws on a missing key or bad text; TryExecute then drops the whole
+                // color assignment.
+                color.X = float.Parse(valueData.ValueParameters["valueX"].Current, CultureInfo.InvariantCulture);
+                color.Y = float.Parse(valueData.ValueParameters["valueY"].Current, CultureInfo.InvariantCulture);
+                color.Z = float.Parse(valueData.ValueParameters["valueZ"].Current, CultureInfo.InvariantCulture);
             }
 
             return color;
@@ -79,7 +80,7 @@ namespace Daldarix.ImportExport.Look2MaterialUtility
             {
                 // A missing value name gives 0.0f; a present one with a missing "value" key or
                 // unparsable text throws to TryExecute.
-                value = float.Parse(valueData.ValueParameters["value"].Current);
+                value = float.Parse(valueData.ValueParameters["value"].Current, CultureInfo.InvariantCulture);
             }
 
             return value;

@@ -247,9 +247,10 @@ namespace Daldarix.Imaging.Radiance
         }
 
 		/// <summary>
-		/// Only format index 0 is accepted. Pixels are converted to RGBE8, then written with a "-Y
-		/// h +X w" header, so rows go top to bottom and each is split into four channel planes with
-		/// run-length coding.
+		/// Only format index 0 is accepted. Pixels are converted to RGBE8, whose rows run bottom to
+		/// top as Load gives them, then written with a "-Y h +X w" header, so the last buffer row
+		/// goes first. Rows of 8 or more pixels are each split into four channel planes with
+		/// run-length coding; narrower rows are written as plain RGBE quads.
 		/// </summary>
 		public void Save(string filename, 
 	                     Image image, 
@@ -330,19 +331,27 @@ namespace Daldarix.Imaging.Radiance
 				// big-endian bytes; width 342 gives 1, 86.
 				byte[] decompressedScanlineHeader = new byte[4] {2,2, (byte)(image.PrimaryImageBuffer.Width/256), (byte)(image.PrimaryImageBuffer.Width & 255)};
 
-				int decompScanlineSourceOffset        = 0;
+				int decompScanlineSourceOffset        = image.PrimaryImageBuffer.Width * kLoadedImageBufferFormatBytesPerPixel * (image.PrimaryImageBuffer.Height - 1);
 				int decompScanlineSourceOffsetStride  = image.PrimaryImageBuffer.Width * kLoadedImageBufferFormatBytesPerPixel; // RGBE
 				byte[] decompressedScanlineBuffer     = new byte[decompScanlineSourceOffsetStride];
 				
 				// loop through and write out every scanline
 				for (int h=0; h < image.PrimaryImageBuffer.Height; h++)
 				{
+					// lines shorter than 8 pixels are never run-length coded
+					if (image.PrimaryImageBuffer.Width < MinimumCompressableScanLineLength)
+					{
+						file.Write(pixelData, decompScanlineSourceOffset, decompScanlineSourceOffsetStride);
+						decompScanlineSourceOffset -= decompScanlineSourceOffsetStride;
+						continue;
+					}
+
 					// write decompressed scanline header
 					file.Write(decompressedScanlineHeader, 0, decompressedScanlineHeader.Length);
 
 					// fetch the pixel data for the scanline
 					Array.Copy(pixelData, decompScanlineSourceOffset, decompressedScanlineBuffer, 0, decompScanlineSourceOffsetStride);
-					decompScanlineSourceOffset += decompScanlineSourceOffsetStride;
+					decompScanlineSourceOffset -= decompScanlineSourceOffsetStride;
 
 					byte[] curChannelBuffer = new byte[image.PrimaryImageBuffer.Width];
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices.WindowsRuntime;
@@ -134,8 +135,8 @@ namespace Daldarix.ImportExport.ObjSceneExporter
             foreach (Daldarix.Exchange.Common.Types.Float4 vetex in meshData.Vertices)
             {
                 Daldarix.Exchange.Common.Types.Float4 adjustedVertex = Daldarix.Exchange.Common.Types.Matrix34.Transform(meshAdjustmentMatrix, vetex);
-                outputObjFileWriter.WriteLine("v {0} {1} {2}",
-                    adjustedVertex.X, adjustedVertex.Y, adjustedVertex.Z);
+                outputObjFileWriter.WriteLine(string.Format(CultureInfo.InvariantCulture, "v {0} {1} {2}",
+                    adjustedVertex.X, adjustedVertex.Y, adjustedVertex.Z));
             }
 
             if (meshData.GeometryLayerData != null && meshData.GeometryLayerData.Count > 0)
@@ -187,7 +188,7 @@ namespace Daldarix.ImportExport.ObjSceneExporter
                         // V is mirrored, so v=0.25 is written as 0.75.
                         rotatedTextureCoordinateY = 1.0f - rotatedTextureCoordinateY;
 
-                        outputObjFileWriter.WriteLine(@"vt {0} {1}", rotatedTextureCoordinateX, rotatedTextureCoordinateY);
+                        outputObjFileWriter.WriteLine(string.Format(CultureInfo.InvariantCulture, @"vt {0} {1}", rotatedTextureCoordinateX, rotatedTextureCoordinateY));
                     }
 
                     hasTextureCoordinates = true;
@@ -201,7 +202,7 @@ namespace Daldarix.ImportExport.ObjSceneExporter
                         // Normals use only the 3x3 part of the matrix, so translation does not
                         // move them.
                         Float4 adjustedNormal = Daldarix.Exchange.Common.Types.Matrix34.Transform3x3(meshAdjustmentMatrix, normal);
-                        outputObjFileWriter.WriteLine(@"vn {0} {1} {2}", adjustedNormal.X, adjustedNormal.Y, adjustedNormal.Z);
+                        outputObjFileWriter.WriteLine(string.Format(CultureInfo.InvariantCulture, @"vn {0} {1} {2}", adjustedNormal.X, adjustedNormal.Y, adjustedNormal.Z));
                     }
 
                     hasNormals = true;
@@ -228,7 +229,7 @@ namespace Daldarix.ImportExport.ObjSceneExporter
 
                         if (materialInfo.DiffuseInfo != null)
                         {
-                            outputMtlFileWriter.WriteLine(@"Kd {0} {1} {2}", materialInfo.DiffuseInfo.Value.X, materialInfo.DiffuseInfo.Value.Y, materialInfo.DiffuseInfo.Value.Z);
+                            outputMtlFileWriter.WriteLine(string.Format(CultureInfo.InvariantCulture, @"Kd {0} {1} {2}", materialInfo.DiffuseInfo.Value.X, materialInfo.DiffuseInfo.Value.Y, materialInfo.DiffuseInfo.Value.Z));
                             String diffuseTexturPath = materialInfo.DiffuseInfo.TexturePath;
                             if (!String.IsNullOrEmpty(diffuseTexturPath)) {
                                 if (!materialInfo.DiffuseInfo.TextureRepeat) {
@@ -241,7 +242,7 @@ namespace Daldarix.ImportExport.ObjSceneExporter
 
                         if (materialInfo.SpecularInfo != null)
                         {
-                            outputMtlFileWriter.WriteLine(@"Ks {0} {1} {2}", materialInfo.SpecularInfo.Value.X, materialInfo.SpecularInfo.Value.Y, materialInfo.SpecularInfo.Value.Z);
+                            outputMtlFileWriter.WriteLine(string.Format(CultureInfo.InvariantCulture, @"Ks {0} {1} {2}", materialInfo.SpecularInfo.Value.X, materialInfo.SpecularInfo.Value.Y, materialInfo.SpecularInfo.Value.Z));
                             String specularTexturePath = materialInfo.SpecularInfo.TexturePath;
                             if (!String.IsNullOrEmpty(specularTexturePath))
                             {
@@ -251,7 +252,7 @@ namespace Daldarix.ImportExport.ObjSceneExporter
 
                         if (materialInfo.AmbientInfo != null)
                         {
-                            outputMtlFileWriter.WriteLine(@"Ka {0} {1} {2}", materialInfo.AmbientInfo.Value.X, materialInfo.AmbientInfo.Value.Y, materialInfo.AmbientInfo.Value.Z);
+                            outputMtlFileWriter.WriteLine(string.Format(CultureInfo.InvariantCulture, @"Ka {0} {1} {2}", materialInfo.AmbientInfo.Value.X, materialInfo.AmbientInfo.Value.Y, materialInfo.AmbientInfo.Value.Z));
                             String ambientTexturePath = materialInfo.AmbientInfo.TexturePath;
                             if (!String.IsNullOrEmpty(ambientTexturePath))
                             {
@@ -271,7 +272,7 @@ namespace Daldarix.ImportExport.ObjSceneExporter
                                     // plain map_bump line.
                                     if (materialInfo.BumpStrength > 1.01 || materialInfo.BumpStrength < 0.99)
                                     {
-                                        outputMtlFileWriter.WriteLine("map_bump -bm {0} {1}", materialInfo.BumpStrength.ToString(), bumpMapTexturePath);
+                                        outputMtlFileWriter.WriteLine("map_bump -bm {0} {1}", materialInfo.BumpStrength.ToString(CultureInfo.InvariantCulture), bumpMapTexturePath);
                                     }
                                     else
                                     {
@@ -293,7 +294,7 @@ namespace Daldarix.ImportExport.ObjSceneExporter
                     
                         if (materialInfo.RoughnessInfo != null)
                         {
-                            outputMtlFileWriter.WriteLine(@"pr {0}", materialInfo.RoughnessInfo.Value);
+                            outputMtlFileWriter.WriteLine(string.Format(CultureInfo.InvariantCulture, @"pr {0}", materialInfo.RoughnessInfo.Value));
                             String roughnessTexturePath = materialInfo.RoughnessInfo.TexturePath;
                             if (!String.IsNullOrEmpty(roughnessTexturePath))
                             {
@@ -303,7 +304,7 @@ namespace Daldarix.ImportExport.ObjSceneExporter
 
                         if (materialInfo.MetallicInfo != null)
                         {
-                            outputMtlFileWriter.WriteLine(@"pm {0}", materialInfo.MetallicInfo.Value);
+                            outputMtlFileWriter.WriteLine(string.Format(CultureInfo.InvariantCulture, @"pm {0}", materialInfo.MetallicInfo.Value));
                             String metallicTexturePath = materialInfo.MetallicInfo.TexturePath;
                             if (!String.IsNullOrEmpty(metallicTexturePath))
                             {
@@ -313,7 +314,7 @@ namespace Daldarix.ImportExport.ObjSceneExporter
 
                         if (materialInfo.TransparencyInfo != null)
                         {
-                            outputMtlFileWriter.WriteLine(@"d {0}", materialInfo.TransparencyInfo.Value);
+                            outputMtlFileWriter.WriteLine(string.Format(CultureInfo.InvariantCulture, @"d {0}", materialInfo.TransparencyInfo.Value));
                             String transparencyTexturePath = materialInfo.TransparencyInfo.TexturePath;
                             if (!String.IsNullOrEmpty(transparencyTexturePath))
                             {
@@ -326,14 +327,14 @@ namespace Daldarix.ImportExport.ObjSceneExporter
 
                         if (!float.IsNaN(materialInfo.SpecularExponent))
                         {
-                            outputMtlFileWriter.WriteLine(@"Ns {0}", materialInfo.SpecularExponent);
+                            outputMtlFileWriter.WriteLine(string.Format(CultureInfo.InvariantCulture, @"Ns {0}", materialInfo.SpecularExponent));
                         }
 
                         // Alpha is written as d only when below 1, so opaque materials have no d
                         // line from this step.
                         if (materialInfo.Alpha < 1)
                         {
-                            outputMtlFileWriter.WriteLine(@"d {0}", materialInfo.Alpha);
+                            outputMtlFileWriter.WriteLine(string.Format(CultureInfo.InvariantCulture, @"d {0}", materialInfo.Alpha));
                         }
                     }
 

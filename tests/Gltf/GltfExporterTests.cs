@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading;
 using Daldarix.Exchange.Common.Types;
 using Daldarix.Exchange.Scene;
 using Daldarix.Exchange.Scene.Interfaces;
@@ -164,6 +166,24 @@ namespace Daldarix.Tests.Gltf
 			JToken buffer = Assert.Single(gltf["buffers"]);
 			Assert.Null(buffer["uri"]);
 			Assert.True((long)buffer["byteLength"] <= binLength);
+		}
+
+		[Fact]
+		public void SavesInvariantNumbersUnderACommaCulture()
+		{
+			string path = Path.Combine(folder, "comma.gltf");
+			CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+			try
+			{
+				Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+				Export(path);
+			}
+			finally
+			{
+				Thread.CurrentThread.CurrentCulture = culture;
+			}
+
+			CheckMeshes(JObject.Parse(File.ReadAllText(path)));
 		}
 
 		[Fact]

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Text;
 using Daldarix.Exchange.Imaging.Types;
 using Daldarix.ImagePlugins.ImagePluginCommon;
@@ -99,6 +100,51 @@ namespace Daldarix.Tests.Imaging
 			var loaded = new RadiancePlugin().Load(path, null);
 
 			Assert.Equal(new[] { c, d, e, f, a, b, b, b }, Quads(loaded.PrimaryImageBuffer.PixelData));
+		}
+
+		[Fact]
+		public void Load_ThenSave_ThenLoad_KeepsRowOrder()
+		{
+			// Flat 9x2 file, stored top row first ("-Y"); every pixel differs so no quad is a run code.
+			var header = Encoding.ASCII.GetBytes("#?RADIANCE\nFORMAT=32-bit_rle_rgbe\n\n-Y 2 +X 9\n");
+			var pixels = new byte[9 * 2 * 4];
+			for (int i = 0; i < pixels.Length; i += 4)
+			{
+				new byte[] { (byte)(10 + i), (byte)(20 + i), (byte)(30 + i), 130 }.CopyTo(pixels, i);
+			}
+			var path = Path.Combine(_dir, "top.hdr");
+			File.WriteAllBytes(path, header.Concat(pixels).ToArray());
+			var plugin = new RadiancePlugin();
+
+			var loaded = plugin.Load(path, null);
+			var resaved = Path.Combine(_dir, "resaved.hdr");
+			plugin.Save(resaved, loaded, 0, null, 96, null);
+			var reloaded = plugin.Load(resaved, null);
+
+			// The buffer holds the rows bottom to top; saving writes them top first again.
+			Assert.Equal(pixels.Skip(36).Concat(pixels.Take(36)), loaded.PrimaryImageBuffer.PixelData);
+			Assert.Equal(loaded.PrimaryImageBuffer.PixelData, reloaded.PrimaryImageBuffer.PixelData);
+		}
+
+		[Fact]
+		public void SaveNarrowImage_WritesFlatScanLines_ThatLoadBack()
+		{
+			var buffer = new ImageBuffer(ImageBufferFormat.RGBE8, 4, 2);
+			for (int i = 0; i < buffer.PixelData.Length; i += 4)
+			{
+				new byte[] { (byte)(50 + i), 60, (byte)(70 + i), 129 }.CopyTo(buffer.PixelData, i);
+			}
+			var path = Path.Combine(_dir, "narrow.hdr");
+			var plugin = new RadiancePlugin();
+
+			plugin.Save(path, new Image { PrimaryImageBuffer = buffer }, 0, null, 96, null);
+			var loaded = plugin.Load(path, null);
+
+			Assert.Equal(buffer.PixelData, loaded.PrimaryImageBuffer.PixelData);
+			// Lines under 8 pixels hold the plain quads, 4 bytes per pixel and no line header, top
+			// (last buffer) row first.
+			var file = File.ReadAllBytes(path);
+			Assert.Equal(buffer.PixelData.Skip(16).Concat(buffer.PixelData.Take(16)), file.Skip(file.Length - 32));
 		}
 
 		[Fact]

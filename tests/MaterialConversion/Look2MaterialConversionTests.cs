@@ -1,6 +1,8 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Xml.Linq;
 using Daldarix.Exchange.Common.Types;
 using Daldarix.Exchange.Scene.Types;
@@ -101,6 +103,37 @@ namespace Daldarix.Tests.MaterialConversion
 			// A missing colour value reads as opaque black; an unparsable value leaves the default.
 			Assert.Equal(new Float4(0, 0, 0, 1), generic.DiffuseColor.DefaultValue);
 			Assert.Equal(0f, generic.Transparency.DefaultValue);
+		}
+
+		[Fact]
+		public void ConversionToGenericReadsInvariantNumbersUnderACommaCulture()
+		{
+			Look2AttributeData material = new Look2AttributeData { Name = "Material" };
+			Look2ValueData diffuse = new Look2ValueData { Name = "DiffuseColor" };
+			diffuse.ValueParameters.Add("valueX", new Look2ValueParameters { Current = "0.9" });
+			diffuse.ValueParameters.Add("valueY", new Look2ValueParameters { Current = "0.5" });
+			diffuse.ValueParameters.Add("valueZ", new Look2ValueParameters { Current = "1" });
+			material.Values.Add(diffuse);
+			Look2ValueData transparency = new Look2ValueData { Name = "Transparency" };
+			transparency.ValueParameters.Add("value", new Look2ValueParameters { Current = "0.15" });
+			material.Values.Add(transparency);
+			Look2AttributeData root = new Look2AttributeData { Name = "look" };
+			root.Attributes.Add(material);
+
+			GenericMaterialData generic;
+			CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+			try
+			{
+				Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+				generic = Look2MaterialConverter.ConvertToGenericMaterialData(new Look2MaterialData { RootAttribute = root });
+			}
+			finally
+			{
+				Thread.CurrentThread.CurrentCulture = culture;
+			}
+
+			Assert.Equal(new Float4(0.9f, 0.5f, 1f, 1f), generic.DiffuseColor.DefaultValue);
+			Assert.Equal(0.15f, generic.Transparency.DefaultValue);
 		}
 
 		[Fact]

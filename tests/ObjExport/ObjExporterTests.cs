@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Daldarix.Exchange.Common.Types;
 using Daldarix.Exchange.Scene;
 using Daldarix.Exchange.Scene.Interfaces;
@@ -120,6 +121,31 @@ namespace Daldarix.Tests.ObjExport
 			Assert.Equal(new[] { 0f, 1f, 0f }, normal.Select(v => (float)Math.Round(v, 4)));
 			Assert.Contains("f 1//1 2//2 3//3", lines);
 			Assert.Contains("g root|group|leaf", lines);
+		}
+
+		[Fact]
+		public void WritesInvariantNumbersUnderACommaCulture()
+		{
+			string objPath = Path.Combine(folder, "scene.obj");
+			File.WriteAllText(objPath, TwoGroupObj.Replace("v 1 1 0", "v 1.5 0.25 0"));
+			File.WriteAllText(Path.Combine(folder, "scene.mtl"), TwoMaterialMtl);
+			var source = new ObjImporter();
+			Assert.True(source.Load(objPath, null, null));
+
+			string exportPath = Path.Combine(folder, "out", "comma.obj");
+			CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+			try
+			{
+				Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+				new ObjExporter().Save(exportPath, source, (fraction, message) => { });
+			}
+			finally
+			{
+				Thread.CurrentThread.CurrentCulture = culture;
+			}
+
+			Assert.Contains("v 1.5 0.25 0", File.ReadAllLines(exportPath));
+			Assert.Contains("Kd 0.1 0.2 0.9", File.ReadAllLines(Path.Combine(folder, "out", "comma.mtl")));
 		}
 
 		[Fact]

@@ -10,8 +10,9 @@ namespace Daldarix.ImagePlugins.ImagePluginCommon
 	public static class PixelDataConverter
 	{
 		/// <summary>
-		/// Encodes ARGB8 pixels as RGBE8, keeping the row order; alpha is dropped. reverseByteOrder
-		/// reads the pixels as R, G, B, A; premultipliedAlpha divides the colour by alpha first.
+		/// Encodes ARGB8 pixels as RGBE8, whose rows run bottom to top as the Radiance plug-in loads
+		/// and saves them; alpha is dropped. reverseByteOrder reads the pixels as R, G, B, A;
+		/// premultipliedAlpha divides the colour by alpha first.
 		/// </summary>
 		public static byte[] ARGB8ToRGBE8(byte[] pixelData, int width, int height, bool reverseByteOrder, bool premultipliedAlpha)
 		{
@@ -30,14 +31,15 @@ namespace Daldarix.ImagePlugins.ImagePluginCommon
 					scale = 1.0f / pixelData[offset + a];
 				}
 
-				FloatToRgbe(pixelData[offset + r] * scale, pixelData[offset + g] * scale, pixelData[offset + b] * scale, data, offset);
+				FloatToRgbe(pixelData[offset + r] * scale, pixelData[offset + g] * scale, pixelData[offset + b] * scale, data, TargetPixelIndex(pixel % width, pixel / width, width, height, false, true) * 4);
 			}
 			return data;
 		}
 
 		/// <summary>
-		/// Encodes ARGB16F pixels as RGBE8, keeping the row order; alpha is dropped. reverseByteOrder
-		/// reads the halves as B, G, R, A; premultipliedAlpha divides the colour by alpha first.
+		/// Encodes ARGB16F pixels as RGBE8, whose rows run bottom to top as the Radiance plug-in
+		/// loads and saves them; alpha is dropped. reverseByteOrder reads the halves as B, G, R, A;
+		/// premultipliedAlpha divides the colour by alpha first.
 		/// </summary>
 		public static byte[] ARGB16FToRGBE8(byte[] pixelData, int width, int height, bool reverseByteOrder, bool premultipliedAlpha)
 		{
@@ -63,7 +65,7 @@ namespace Daldarix.ImagePlugins.ImagePluginCommon
 				FloatToRgbe(BitConverterHalf.ToSingle(pixelData, offset + r) * scale,
 				            BitConverterHalf.ToSingle(pixelData, offset + g) * scale,
 				            BitConverterHalf.ToSingle(pixelData, offset + b) * scale,
-				            data, pixel * 4);
+				            data, TargetPixelIndex(pixel % width, pixel / width, width, height, false, true) * 4);
 			}
 			return data;
 		}
