@@ -20,34 +20,34 @@ namespace Daldarix.Common.Interfaces
 		/// <summary>
 		/// WPF doubles go straight into Float2; the Float2 constructor decides any narrowing.
 		/// </summary>
-		public static Daldarix.Common.Base.Types.Float2 ToFloat2(this System.Windows.Point point)
+		public static Daldarix.Common.Base.Types.Float2 ToFloat2(this global::System.Windows.Point point)
 		{
 			return new Daldarix.Common.Base.Types.Float2(point.X, point.Y);
 		}
 
-		public static Daldarix.Common.Base.Types.Float2 ToFloat2(this System.Windows.Vector vector)
+		public static Daldarix.Common.Base.Types.Float2 ToFloat2(this global::System.Windows.Vector vector)
 		{
 			return new Daldarix.Common.Base.Types.Float2(vector.X, vector.Y);
 		}
 
-		public static Daldarix.Common.Base.Types.Float2 ToFloat2(this System.Windows.Size size)
+		public static Daldarix.Common.Base.Types.Float2 ToFloat2(this global::System.Windows.Size size)
 		{
 			return new Daldarix.Common.Base.Types.Float2(size.Width, size.Height);
 		}
 
-		public static System.Windows.Point ToPoint(this Daldarix.Common.Base.Types.Float2 float2)
+		public static global::System.Windows.Point ToPoint(this Daldarix.Common.Base.Types.Float2 float2)
 		{
-			return new System.Windows.Point(float2.X, float2.Y);
+			return new global::System.Windows.Point(float2.X, float2.Y);
 		}
 
-		public static System.Windows.Vector ToVector(this Daldarix.Common.Base.Types.Float2 float2)
+		public static global::System.Windows.Vector ToVector(this Daldarix.Common.Base.Types.Float2 float2)
 		{
-			return new System.Windows.Vector(float2.X, float2.Y);
+			return new global::System.Windows.Vector(float2.X, float2.Y);
 		}
 
-		public static System.Windows.Size ToSize(this Daldarix.Common.Base.Types.Float2 float2)
+		public static global::System.Windows.Size ToSize(this Daldarix.Common.Base.Types.Float2 float2)
 		{
-			return new System.Windows.Size(float2.X, float2.Y);
+			return new global::System.Windows.Size(float2.X, float2.Y);
 		}
 
 
@@ -55,41 +55,41 @@ namespace Daldarix.Common.Interfaces
 		/// Casts truncate toward zero, not round: (2.9, -1.7) becomes (2, -1). The same applies to
 		/// the other int conversions below.
 		/// </summary>
-		public static Int2 ToInt2(this System.Windows.Point point)
+		public static Int2 ToInt2(this global::System.Windows.Point point)
 		{
 			return new Int2((int)point.X, (int)point.Y);
 		}
 
-		public static Int2 ToInt2(this System.Windows.Vector vector)
+		public static Int2 ToInt2(this global::System.Windows.Vector vector)
 		{
 			return new Int2((int)vector.X, (int)vector.Y);
 		}
 
-		public static Int2 ToInt2(this System.Windows.Size size)
+		public static Int2 ToInt2(this global::System.Windows.Size size)
 		{
 			return new Int2((int)size.Width, (int)size.Height);
 		}
 
-		public static System.Windows.Point ToPoint(this Daldarix.Common.Base.Types.Int2 int2)
+		public static global::System.Windows.Point ToPoint(this Daldarix.Common.Base.Types.Int2 int2)
 		{
-			return new System.Windows.Point(int2.X, int2.Y);
+			return new global::System.Windows.Point(int2.X, int2.Y);
 		}
 
-		public static System.Windows.Vector ToVector(this Daldarix.Common.Base.Types.Int2 int2)
+		public static global::System.Windows.Vector ToVector(this Daldarix.Common.Base.Types.Int2 int2)
 		{
-			return new System.Windows.Vector(int2.X, int2.Y);
+			return new global::System.Windows.Vector(int2.X, int2.Y);
 		}
 
-		public static System.Windows.Size ToSize(this Daldarix.Common.Base.Types.Int2 int2)
+		public static global::System.Windows.Size ToSize(this Daldarix.Common.Base.Types.Int2 int2)
 		{
-			return new System.Windows.Size(int2.X, int2.Y);
+			return new global::System.Windows.Size(int2.X, int2.Y);
 		}
-		public static System.Windows.Point ToPoint(this System.Drawing.Point point)
+		public static global::System.Windows.Point ToPoint(this global::System.Drawing.Point point)
 		{
-			return new System.Windows.Point(point.X, point.Y);
+			return new global::System.Windows.Point(point.X, point.Y);
 		}
 
-		public static System.Drawing.Point ToPoint(this System.Windows.Point point)
+		public static global::System.Drawing.Point ToPoint(this global::System.Windows.Point point)
 		{
 			return new Point((int)point.X, (int)point.Y);
 		}
@@ -98,46 +98,46 @@ namespace Daldarix.Common.Interfaces
 		/// Each field is truncated on its own, so X 0.6 with Width 10.6 gives X 0 and Width 10,
 		/// ending at 10 instead of 11.2.
 		/// </summary>
-		public static System.Drawing.Rectangle ToRectangle(this System.Windows.Rect rect)
+		public static global::System.Drawing.Rectangle ToRectangle(this global::System.Windows.Rect rect)
 		{
-			return new System.Drawing.Rectangle((int)rect.X, (int)rect.Y, (int)rect.Width, (int)rect.Height);
+			return new global::System.Drawing.Rectangle((int)rect.X, (int)rect.Y, (int)rect.Width, (int)rect.Height);
 		}
 
-		public static System.Windows.Rect ToRect(this System.Drawing.Rectangle rectangle)
+		public static global::System.Windows.Rect ToRect(this global::System.Drawing.Rectangle rectangle)
 		{
-			return new System.Windows.Rect(rectangle.X, rectangle.Y, rectangle.Width, rectangle.Height);
+			return new global::System.Windows.Rect(rectangle.X, rectangle.Y, rectangle.Width, rectangle.Height);
 		}
 
 		#endregion
 
 		#region Convert Point to Vector and vice versa
-		public static System.Windows.Point ToPoint(this System.Windows.Vector vector)
+		public static global::System.Windows.Point ToPoint(this global::System.Windows.Vector vector)
 		{
-			return new System.Windows.Point(vector.X, vector.Y);
+			return new global::System.Windows.Point(vector.X, vector.Y);
 		}
 
-		public static System.Windows.Vector ToVector(this System.Windows.Point point)
+		public static global::System.Windows.Vector ToVector(this global::System.Windows.Point point)
 		{
-			return new System.Windows.Vector(point.X, point.Y);
+			return new global::System.Windows.Vector(point.X, point.Y);
 		}
 
-		public static System.Windows.Point ToPoint(this System.Windows.Size size)
+		public static global::System.Windows.Point ToPoint(this global::System.Windows.Size size)
 		{
-			return new System.Windows.Point(size.Width, size.Height);
+			return new global::System.Windows.Point(size.Width, size.Height);
 		}
 
-		public static System.Windows.Size ToSize(this System.Windows.Point point)
+		public static global::System.Windows.Size ToSize(this global::System.Windows.Point point)
 		{
-			return new System.Windows.Size(point.X, point.Y);
+			return new global::System.Windows.Size(point.X, point.Y);
 		}
-		public static System.Drawing.Point ToPoint(this System.Drawing.Size size)
+		public static global::System.Drawing.Point ToPoint(this global::System.Drawing.Size size)
 		{
-			return new System.Drawing.Point(size.Width, size.Height);
+			return new global::System.Drawing.Point(size.Width, size.Height);
 		}
 
-		public static System.Drawing.Size ToSize(this System.Drawing.Point point)
+		public static global::System.Drawing.Size ToSize(this global::System.Drawing.Point point)
 		{
-			return new System.Drawing.Size(point.X, point.Y);
+			return new global::System.Drawing.Size(point.X, point.Y);
 		}
 		#endregion
 

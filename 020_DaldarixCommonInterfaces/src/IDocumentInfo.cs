@@ -9,6 +9,6 @@ namespace Daldarix.Common.Interfaces
         /// <summary>
         /// Raised when DocumentName changes, so bound UI can refresh the title.
         /// </summary>
-        event System.EventHandler DocumentNameChanged;
+        event global::System.EventHandler DocumentNameChanged;
     }
 }

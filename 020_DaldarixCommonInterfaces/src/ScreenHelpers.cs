@@ -51,7 +51,7 @@ public static class ScreenHelpers
 	/// </summary>
 	public static Float2 ScreenSpaceToDeviceSpace(Point screenPoint, Rect screenRectangle)
 	{
-		Float2 screenPosition;
+		Float2 screenPosition = new Float2();
 		screenPosition.X = (float)(screenPoint.X - screenRectangle.Left) / (float)(screenRectangle.Width);
 		screenPosition.Y = (float)(screenPoint.Y - screenRectangle.Top) / (float)(screenRectangle.Height);
 		// Device space is -1..1 starting in lower left

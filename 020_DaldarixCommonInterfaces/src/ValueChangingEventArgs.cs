@@ -4,7 +4,7 @@ using JetBrains.Annotations;
 
 namespace Daldarix.Common.Interfaces;
 
-[System.Reflection.Obfuscation(Exclude = true)]
+[global::System.Reflection.Obfuscation(Exclude = true)]
 public class CountableObservableCollection<T> : ObservableCollection<T>, ICountableEnumerable<T>
 {
 	/// <summary>

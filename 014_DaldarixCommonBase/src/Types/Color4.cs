@@ -73,6 +73,14 @@ namespace Daldarix.Common.Base.Types
 			return new Color4F(R / 255.0f, G / 255.0f, B / 255.0f, A / 255.0f);
 		}
 
+		/// <summary>
+		/// Drops alpha.
+		/// </summary>
+		public Color3F ToColor3F()
+		{
+			return ToColor4F().ToColor3F();
+		}
+
 		internal static byte FloatToByte(float value)
 		{
 			return (byte)(Math.Max(0.0f, Math.Min(1.0f, value)) * 255.0f + 0.5f);

@@ -14,6 +14,7 @@ namespace Daldarix.Common.Base.Types
         Default = 0,
         Simple,
         Advanced,
-        Legacy
+        Legacy,
+        AutomaticsZoom
     }
 }

@@ -67,8 +67,8 @@ namespace Daldarix.Common.Interfaces.Framework
     /// </summary>
     public class TextOverlayDatum2D : TextOverlayDatum
     {
-        private System.Windows.Point point;
-        public System.Windows.Point Point
+        private global::System.Windows.Point point;
+        public global::System.Windows.Point Point
         {
             get { return point; }
             set
@@ -117,7 +117,7 @@ namespace Daldarix.Common.Interfaces.Framework
         /// is extended, not reset. For example, a label with 3 frames left that is set again with
         /// frames 5 ends up with 8. Otherwise a new label is appended.
         /// </summary>
-        public void SetText(string textId, System.Windows.Point at, Color4 color, string text, int frames)
+        public void SetText(string textId, global::System.Windows.Point at, Color4 color, string text, int frames)
         {
             foreach (var datum in texts2d)
             {
@@ -259,7 +259,7 @@ namespace Daldarix.Common.Interfaces.Framework
         /// Unlike SetVisibility and SetCursor, this overload has no null guard, so context must not
         /// be null here.
         /// </summary>
-        public static void SetText(string text, System.Windows.Point at, bool isLeft, Color4 color, Daldarix.Common.Interfaces.Contexts.IViewBaseContext context)
+        public static void SetText(string text, global::System.Windows.Point at, bool isLeft, Color4 color, Daldarix.Common.Interfaces.Contexts.IViewBaseContext context)
         {
             SetText(text, at, isLeft, color, context.Get<Daldarix.Common.Interfaces.ViewModels.IViewportViewModel>());
         }
@@ -267,7 +267,7 @@ namespace Daldarix.Common.Interfaces.Framework
         /// Only the label text and its placement are written to the view model. The label's
         /// visibility is controlled separately through SetVisibility.
         /// </summary>
-        public static void SetText(string text, System.Windows.Point at, bool isLeft, Color4 color, Daldarix.Common.Interfaces.ViewModels.IViewportViewModel viewportViewModel)
+        public static void SetText(string text, global::System.Windows.Point at, bool isLeft, Color4 color, Daldarix.Common.Interfaces.ViewModels.IViewportViewModel viewportViewModel)
         {
             viewportViewModel.ManipulatorLabelText = text;
             viewportViewModel.ManipualtorLabelPosition = at;
@@ -276,11 +276,11 @@ namespace Daldarix.Common.Interfaces.Framework
         /// <summary>
         /// As with SetText, context must not be null, because Get is called on it directly.
         /// </summary>
-        public static void SetPosition(System.Windows.Point at, bool isLeft, Daldarix.Common.Interfaces.Contexts.IViewBaseContext context)
+        public static void SetPosition(global::System.Windows.Point at, bool isLeft, Daldarix.Common.Interfaces.Contexts.IViewBaseContext context)
         {
             SetPosition(at, isLeft, context.Get<Daldarix.Common.Interfaces.ViewModels.IViewportViewModel>());
         }
-        public static void SetPosition(System.Windows.Point at, bool isLeft, Daldarix.Common.Interfaces.ViewModels.IViewportViewModel viewportViewModel)
+        public static void SetPosition(global::System.Windows.Point at, bool isLeft, Daldarix.Common.Interfaces.ViewModels.IViewportViewModel viewportViewModel)
         {
             viewportViewModel.ManipualtorLabelPosition = at;
             viewportViewModel.ManipulatorLabelPositionIsLeft = isLeft;

@@ -4,8 +4,8 @@ namespace Daldarix.Common.Interfaces.Image
     using Daldarix.Common.Interfaces.Image.TextureImageConversion;
     using Daldarix.Common.Interfaces.Raytrace;
     using Daldarix.Exchange.Imaging.Types;
-    using System;
-    using System.Collections.Generic;
+    using global::System;
+    using global::System.Collections.Generic;
 
     /// <summary>
     /// Interface for executing an image conversion on the GPU

@@ -5,10 +5,10 @@ namespace Daldarix.Common.Interfaces.Image
     using Drawing = global::System.Drawing;
     using Daldarix.Common.Interfaces.Progress;
     using Daldarix.Exchange.Imaging.Types;
-    using System.Collections.Generic;
-    using System.Reflection;
-    using System.Windows;
-    using System.Windows.Media.Imaging;
+    using global::System.Collections.Generic;
+    using global::System.Reflection;
+    using global::System.Windows;
+    using global::System.Windows.Media.Imaging;
 
     [Obfuscation(Exclude = true)]
     public interface IImageManager

@@ -1,7 +1,7 @@
 namespace Daldarix.Common.Interfaces.Import
 {
     using global::System.ComponentModel;
-    using System.Reflection;
+    using global::System.Reflection;
 
     /// <summary>
     /// Values are shown through localized Description keys, so renaming a key requires a matching

@@ -1,6 +1,6 @@
 namespace Daldarix.Common.Interfaces.Import
 {
-    using System.Collections.Generic;
+    using global::System.Collections.Generic;
     using Base.Collections;
     using Daldarix.Exchange.Scene;
 
@@ -8,7 +8,7 @@ namespace Daldarix.Common.Interfaces.Import
     /// Owners must dispose the source. GetImportDataSource returns instances that must be disposed
     /// when no longer in use.
     /// </summary>
-    public interface IImportDataSource : System.IDisposable
+    public interface IImportDataSource : global::System.IDisposable
     {
         /// <summary>
         /// Describes what kinds of data this source provides and holds its node-id trees.

@@ -1,9 +1,9 @@
 namespace Daldarix.Common.Interfaces.Import
 {
     using Base.Types;
-    using System;
-    using System.Collections.Generic;
-    using System.Reflection;
+    using global::System;
+    using global::System.Collections.Generic;
+    using global::System.Reflection;
     using Base.Collections;
     using Daldarix.Exchange.Scene;
 

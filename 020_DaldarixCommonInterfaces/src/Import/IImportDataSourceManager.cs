@@ -4,8 +4,8 @@ namespace Daldarix.Common.Interfaces.Import
     using Exchange.Tessellation.Types;
     using Progress;
     using global::System;
-    using System.Collections.Generic;
-    using System.Reflection;
+    using global::System.Collections.Generic;
+    using global::System.Reflection;
     using Daldarix.Exchange.Scene;
     using Daldarix.Exchange.Scene.Interfaces;
 

@@ -1,8 +1,8 @@
 namespace Daldarix.Common.Interfaces.Import
 {
-    using System;
-    using System.Collections;
-    using System.Collections.Generic;
+    using global::System;
+    using global::System.Collections;
+    using global::System.Collections.Generic;
     using Daldarix.Exchange.Scene;
     using Progress;
 

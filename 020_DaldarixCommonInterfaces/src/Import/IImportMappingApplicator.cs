@@ -3,7 +3,7 @@ namespace Daldarix.Common.Interfaces.Import
     using global::System;
     using global::System.Collections.Generic;
     using Daldarix.Exchange.Scene;
-    using System.Reflection;
+    using global::System.Reflection;
 
     [Obfuscation(Exclude = true)]
     public interface IImportMappingApplicator

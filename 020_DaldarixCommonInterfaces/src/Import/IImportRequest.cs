@@ -1,6 +1,6 @@
 namespace Daldarix.Common.Interfaces.Import
 {
-    using System;
+    using global::System;
     using Daldarix.Exchange.Scene;
 
     /// <summary>

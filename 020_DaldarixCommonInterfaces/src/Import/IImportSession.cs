@@ -1,8 +1,8 @@
 namespace Daldarix.Common.Interfaces.Import
 {
     using Progress;
-    using System;
-    using System.Reflection;
+    using global::System;
+    using global::System.Reflection;
 
     [Obfuscation(Exclude = true)]
     public interface IImportSession : IDisposable

@@ -1,4 +1,5 @@
 using Daldarix.Common.Base.TypeConverters;
+using Daldarix.Common.Base.Types;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Reflection;

@@ -1,12 +1,12 @@
 namespace Daldarix.Common.Interfaces.Import
 {
-    using System.Collections.Generic;
+    using global::System.Collections.Generic;
     using Daldarix.Exchange.Tessellation.Interfaces;
     using Daldarix.Exchange.Scene.Types;
     using Daldarix.Exchange.Scene;
     using Daldarix.Common.Base.Mesh;
     using Daldarix.Common.Interfaces.Progress;
-    using System.Reflection;
+    using global::System.Reflection;
 
     [Obfuscation(Exclude = true)]
     public interface INurbsSurfaceDataTessellatorManager

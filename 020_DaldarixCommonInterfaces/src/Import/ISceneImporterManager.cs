@@ -1,8 +1,8 @@
 namespace Daldarix.Common.Interfaces.Import
 {
-    using System;
+    using global::System;
     using Daldarix.Exchange.Scene.Interfaces;
-    using System.Reflection;
+    using global::System.Reflection;
 
     [Obfuscation(Exclude = true)]
     public interface ISceneImporterManager
@@ -17,7 +17,7 @@ namespace Daldarix.Common.Interfaces.Import
         /// Returns a collection of registered importers
         /// </summary>
         /// <returns></returns>
-        System.Collections.Generic.ICollection<ISceneImporter> GetRegisteredImporters();
+        global::System.Collections.Generic.ICollection<ISceneImporter> GetRegisteredImporters();
 
         /// <summary>
         /// Returns an importer for the given uri (used for import and tessellation)

@@ -1,7 +1,7 @@
 namespace Daldarix.Common.Interfaces.Import
 {
     using global::System.ComponentModel;
-    using System.Reflection;
+    using global::System.Reflection;
 
     /// <summary>
     /// The numbers are explicit and have gaps, such as 4 to 6 being unused. Existing values must

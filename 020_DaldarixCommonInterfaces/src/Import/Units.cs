@@ -1,7 +1,7 @@
 namespace Daldarix.Common.Interfaces.Import
 {
     using global::System.ComponentModel;
-    using System.Reflection;
+    using global::System.Reflection;
 
     /// <summary>
     /// Values are explicit, so persisted numbers stay stable when members are reordered.

@@ -1,6 +1,6 @@
 namespace Daldarix.Common.Interfaces.Input
 {
-    using System.Collections.Generic;
+    using global::System.Collections.Generic;
 
     /// <summary>
     /// Supplies the adapters for the connected input devices.

@@ -1,7 +1,7 @@
 namespace Daldarix.Common.Interfaces.Input
 {
-    using System.Collections.Generic;
-    using System.Reflection;
+    using global::System.Collections.Generic;
+    using global::System.Reflection;
 
     [Obfuscation(Exclude = true)]
     public interface IVirtualInputDeviceManager
@@ -13,13 +13,13 @@ namespace Daldarix.Common.Interfaces.Input
         /// <summary>
         /// Non-generic form for when the state type is known only at run time.
         /// </summary>
-        IVirtualDeviceState GetState(System.Type interfaceType, int index);
+        IVirtualDeviceState GetState(global::System.Type interfaceType, int index);
         IList<STATE> GetStates<STATE>() where STATE : IVirtualDeviceState;
         /// <summary>
         /// Number of devices of the given state type, to be used for bounding index.
         /// </summary>
         int GetCount<STATE>() where STATE : IVirtualDeviceState;
-        int GetCount(System.Type interfaceType);
+        int GetCount(global::System.Type interfaceType);
 
         /// <summary>
         /// Default device states of each kind.

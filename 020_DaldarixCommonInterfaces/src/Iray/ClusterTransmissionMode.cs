@@ -3,7 +3,6 @@ using Daldarix.Common.Base;
 using Daldarix.ObjectPanarchy.Panarchy;
 using Daldarix.LocalizationResources;
 using System.ComponentModel;
-using PanarchyPropertyGrid;
 
 namespace Daldarix.Common.Interfaces.Iray
 {              

@@ -5,11 +5,11 @@ namespace Daldarix.Common.Interfaces.Iray
     /// </summary>
     public interface IFileThumbnailCache
     {
-        void UpdateThumbnail( string filepath, System.Windows.Media.ImageSource thumbnail );
+        void UpdateThumbnail( string filepath, global::System.Windows.Media.ImageSource thumbnail );
 
         bool ContainsThumbnail(string filepath);
 
-        System.Windows.Media.ImageSource GetThumbnail(string filepath);
+        global::System.Windows.Media.ImageSource GetThumbnail(string filepath);
 
         void DeleteThumbnail(string filepath);
     }

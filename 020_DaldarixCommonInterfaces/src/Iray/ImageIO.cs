@@ -3,11 +3,13 @@ using Daldarix.Common.Interfaces.Raytrace.Data;
 
 namespace Daldarix.Common.Interfaces.Iray
 {
+    using Image = Daldarix.Common.Interfaces.Raytrace.Data.Image;
+
     public static class ImageIO
     {
         public static void WriteImage( Image image, string filename )
         {
-            using (System.IO.Stream stream = System.IO.File.Open(filename, FileMode.Create, FileAccess.Write))
+            using (global::System.IO.Stream stream = global::System.IO.File.Open(filename, FileMode.Create, FileAccess.Write))
             {
                 WriteImage(image, stream);
             }
@@ -18,7 +20,7 @@ namespace Daldarix.Common.Interfaces.Iray
         /// </summary>
         const int kAllChunkVersion = 0;
 
-        [System.Reflection.Obfuscation( Exclude=true )]
+        [global::System.Reflection.Obfuscation( Exclude=true )]
         enum ChunkIds
         {
             /// <summary>

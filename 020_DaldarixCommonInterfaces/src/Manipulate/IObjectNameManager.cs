@@ -3,7 +3,7 @@ using System.Reflection;
 
 namespace Daldarix.Common.Interfaces.Manipulate
 {
-    using System.Collections.Generic;
+    using global::System.Collections.Generic;
 
     [Obfuscation(Exclude = true)]
     public interface IObjectNameManager

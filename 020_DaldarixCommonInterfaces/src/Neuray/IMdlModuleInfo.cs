@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Daldarix.Common.Interfaces.Iray;
 
 namespace Daldarix.Common.Interfaces.Neuray
 {

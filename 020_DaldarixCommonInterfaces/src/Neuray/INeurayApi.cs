@@ -1,4 +1,5 @@
-using Daldarix.Common.Interfaces.Neuray.Data;
+using Daldarix.Common.Interfaces.Raytrace;
+using Daldarix.Common.Interfaces.Raytrace.Data;
 using System;
 using System.Reflection;
 

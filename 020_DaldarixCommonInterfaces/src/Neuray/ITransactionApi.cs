@@ -1,9 +1,12 @@
-using Daldarix.Common.Interfaces.Neuray.Data;
+using Daldarix.Common.Interfaces.Raytrace.Data;
 using System;
 using System.Reflection;
 
 namespace Daldarix.Common.Interfaces.Neuray
 {
+    using Image = Daldarix.Common.Interfaces.Raytrace.Data.Image;
+    using Texture = Daldarix.Common.Interfaces.Raytrace.Data.Texture;
+
     /// <summary>
     /// Scene edits made here take effect only on Commit; Cancel drops them. Dispose of the
     /// transaction afterwards.

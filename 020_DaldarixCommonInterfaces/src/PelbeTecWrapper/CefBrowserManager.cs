@@ -37,10 +37,10 @@ namespace Daldarix.Common.Interfaces.PelbeTecWrapper
                 Log.Info("CEF Debugging at port: {0}", debugPort);
 
                 var userAgentProduct = " 3DX/" + ProductVersionUtil.PlatformVersionMajor;
-                var path = System.IO.Path.GetTempPath();
+                var path = global::System.IO.Path.GetTempPath();
                 // The cache goes under the temp folder, with LocalApplicationData used when the
                 // temp path is empty. In both cases it lives in the "swcefcache" subfolder.
-                var cachePath = System.IO.Path.Combine(string.IsNullOrEmpty(path) ? Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) : path, "swcefcache");
+                var cachePath = global::System.IO.Path.Combine(string.IsNullOrEmpty(path) ? Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) : path, "swcefcache");
                 // The current UI culture name is used both as the browser locale and as the
                 // Accept-Language list, so pages see the same language as the UI.
                 _cefApplication.Initialize(new CefSettings()

@@ -1,7 +1,7 @@
 namespace Daldarix.Common.Interfaces.Playback
 {
-    using System;
-    using System.Reflection;
+    using global::System;
+    using global::System.Reflection;
 
     /// <summary>
     /// Base interface that all playback-related classes should implement

@@ -1,6 +1,6 @@
 namespace Daldarix.Common.Interfaces.Playback
 {
-    using System.Reflection;
+    using global::System.Reflection;
 
     [Obfuscation(Exclude = true)]
     public interface IPlaybackTimer : IPlayback

@@ -1,7 +1,7 @@
 namespace Daldarix.Common.Interfaces.Playback
 {
-    using System.ComponentModel;
-    using System.Reflection;
+    using global::System.ComponentModel;
+    using global::System.Reflection;
 
     /// <summary>
     /// Noun for a range of time with an applicable current time

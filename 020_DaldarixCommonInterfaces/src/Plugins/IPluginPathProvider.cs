@@ -1,6 +1,6 @@
 namespace Daldarix.Common.Interfaces.Plugins
 {
-    using System.Reflection;
+    using global::System.Reflection;
 
     /// <summary>
     /// Tells you where plugins of different types are stored

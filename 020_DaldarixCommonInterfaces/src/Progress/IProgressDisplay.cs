@@ -1,6 +1,6 @@
 namespace Daldarix.Common.Interfaces.Progress
 {
-    using System;
+    using global::System;
 
     /// <summary>
     /// Callback that aborts a running job.

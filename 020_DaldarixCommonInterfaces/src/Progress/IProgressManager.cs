@@ -1,7 +1,7 @@
 namespace Daldarix.Common.Interfaces.Progress
 {
-    using System;
-    using System.Reflection;
+    using global::System;
+    using global::System.Reflection;
 
     [Obfuscation(Exclude = true)]
     public interface IProgressManager

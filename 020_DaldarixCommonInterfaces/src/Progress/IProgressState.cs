@@ -1,6 +1,6 @@
 namespace Daldarix.Common.Interfaces.Progress
 {
-    using System;
+    using global::System;
 
     /// <summary>
     /// Dispose the state once the job is done.

@@ -1,6 +1,6 @@
 namespace Daldarix.Common.Interfaces.Raytrace
 {
-    using System.Reflection;
+    using global::System.Reflection;
 
     /// <summary>
     /// Chooses which axis the field of view is measured along.

@@ -1,6 +1,6 @@
 namespace Daldarix.Common.Interfaces.Raytrace
 {
-    using System.Reflection;
+    using global::System.Reflection;
 
     [Obfuscation(Exclude = true)]
     public enum CanvasTypes

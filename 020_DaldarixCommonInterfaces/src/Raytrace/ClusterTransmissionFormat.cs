@@ -1,7 +1,7 @@
 namespace Daldarix.Common.Interfaces.Raytrace
 {
     using global::System.ComponentModel;
-    using System.Reflection;
+    using global::System.Reflection;
 
     /// <summary>
     /// Values are localized through their Description keys.

@@ -2,6 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using Daldarix.Common.Interfaces.Raytrace.Data;
+using DatabaseId = Daldarix.Common.Interfaces.Iray.IrayDbId;
+using ModuleInfo = Daldarix.Common.Interfaces.Iray.IrayModuleInfo;
+using TextureInfo = Daldarix.Common.Interfaces.Iray.IrayTextureInfo;
 
 namespace Daldarix.Common.Interfaces.Raytrace
 {

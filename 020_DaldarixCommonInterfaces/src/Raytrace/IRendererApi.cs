@@ -4,7 +4,6 @@ using System.Reflection;
 using System.Threading;
 using Daldarix.Common.Base.Diagnostics;
 using Daldarix.Common.Base.Exceptions;
-using Daldarix.Common.Base.RendererLicense;
 using Daldarix.Common.Base.Types.Interfaces;
 using Daldarix.Common.Interfaces.Raytrace.Data;
 using Daldarix.Common.Interfaces.System;

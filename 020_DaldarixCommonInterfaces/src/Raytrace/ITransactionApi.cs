@@ -5,6 +5,9 @@ using Daldarix.Common.Interfaces.Raytrace.Data;
 
 namespace Daldarix.Common.Interfaces.Raytrace
 {
+    using Image = Daldarix.Common.Interfaces.Raytrace.Data.Image;
+    using Texture = Daldarix.Common.Interfaces.Raytrace.Data.Texture;
+
     /// <summary>
     /// Collects scene edits; nothing takes effect until Commit, and Cancel drops them all.
     /// </summary>

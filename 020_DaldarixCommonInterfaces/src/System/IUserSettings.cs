@@ -10,7 +10,6 @@ using Daldarix.Common.Base.Animation;
 using Daldarix.Common.Base.Renderer;
 using Daldarix.Common.Base.TypeConverters;
 using Daldarix.Common.Base.Types;
-using Daldarix.Common.Interfaces.Controller;
 using Daldarix.Common.Interfaces.Framework;
 using Daldarix.Common.Interfaces.Raytrace;
 using Daldarix.Common.Interfaces.ViewModels;

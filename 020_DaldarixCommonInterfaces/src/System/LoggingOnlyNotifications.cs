@@ -6,7 +6,7 @@ namespace Daldarix.Common.Interfaces.System
     /// <summary>
     /// Notifier for runs without a UI. Output goes to standard output as "NOTE: " lines.
     /// </summary>
-    public class LoggingOnlyNotifications : INotifications
+    public class LoggingOnlyNotifications : UI.INotifications
     {
         /// <summary>
         /// Buttons and type are ignored. The result is always OK, so a question is answered OK

@@ -11,6 +11,7 @@ namespace Daldarix.Common.Interfaces.UI
 		Licensing,
 		Saving,
 		Download,
-		Rendering
+		Rendering,
+		None
 	}
 }

@@ -1,7 +1,7 @@
 namespace Daldarix.Common.Interfaces.Image.TextureImageConversion
 {
-    using System;
-    using System.Reflection;
+    using global::System;
+    using global::System.Reflection;
 
     /// <summary>
     /// Convert an input image in a manner used for prepping a texture

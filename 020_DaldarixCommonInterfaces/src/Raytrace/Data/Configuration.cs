@@ -38,13 +38,13 @@ namespace Daldarix.Common.Interfaces.Raytrace.Data
                 return false;
 
             // Strings compare ordinally, so case differences make configurations unequal.
-            if (!string.Equals(ShadersPath, other.ShadersPath, System.StringComparison.Ordinal))
+            if (!string.Equals(ShadersPath, other.ShadersPath, global::System.StringComparison.Ordinal))
                 return false;
-            if (!string.Equals(ProxyServer, other.ProxyServer, System.StringComparison.Ordinal))
+            if (!string.Equals(ProxyServer, other.ProxyServer, global::System.StringComparison.Ordinal))
                 return false;
-            if (!string.Equals(ProxyUsername, other.ProxyUsername, System.StringComparison.Ordinal))
+            if (!string.Equals(ProxyUsername, other.ProxyUsername, global::System.StringComparison.Ordinal))
                 return false;
-            if (!string.Equals(ProxyPassword, other.ProxyPassword, System.StringComparison.Ordinal))
+            if (!string.Equals(ProxyPassword, other.ProxyPassword, global::System.StringComparison.Ordinal))
                 return false;
             // CpuLoad uses a tolerance comparison, while GetHashCode hashes the exact float, so
             // two near-equal loads may be equal yet hash differently.

@@ -1,8 +1,5 @@
 using System.Collections.Generic;
-using Daldarix.Common.Base.Enums;
 using Daldarix.Common.Base.Types;
-using Daldarix.Common.Interfaces.Panarchy;
-using Daldarix.Common.Interfaces.Raytrace.Base;
 
 namespace Daldarix.Common.Interfaces.Raytrace.Data
 {

@@ -1,5 +1,4 @@
 using Daldarix.Common.Base.Types;
-using Daldarix.Common.Interfaces.Raytrace.Base;
 
 namespace Daldarix.Common.Interfaces.Raytrace.Data
 {

@@ -22,7 +22,7 @@ namespace Daldarix.Common.Interfaces.Raytrace.Data
             }
             else
             {
-                DeclSourceFile = "file:///" + System.IO.Path.Combine(exePath, "msl_shaders", file);
+                DeclSourceFile = "file:///" + global::System.IO.Path.Combine(exePath, "msl_shaders", file);
             }
         }
 

@@ -1,0 +1,12 @@
+using System.Reflection;
+
+namespace Daldarix.Common.Interfaces.Raytrace
+{
+    /// <summary>
+    /// Log of the rendering library.
+    /// </summary>
+    [Obfuscation(Exclude = true)]
+    public class RendererLogger
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Daldarix.Common.Interfaces
+{
+	/// <summary>
+	/// Result type of a task that completes without a value.
+	/// </summary>
+	internal struct VoidTypeStruct
+	{
+	}
+}
