@@ -122,6 +122,19 @@ namespace Daldarix.Common.Interfaces.Progress
 
             if (async)
             {
+                RaiseProgressUpdatedOnDispatcher();
+            }
+            else
+            {
+                if (ProgressUpdated != null)
+                {
+                    ProgressUpdated(this, new ProgressEventArgs(progress, description, false));
+                }
+            }
+        }
+
+        private void RaiseProgressUpdatedOnDispatcher()
+        {
                 // The field is set on the calling thread, then the event is raised synchronously
                 // on the UI dispatcher. This needs Application.Current to be non-null.
                 global::System.Windows.Application.Current.Dispatcher.Invoke(() =>
@@ -132,14 +145,6 @@ namespace Daldarix.Common.Interfaces.Progress
                         ProgressUpdated(this, new ProgressEventArgs(progress, description, false));
                     }
                 });
-            }
-            else
-            {
-                if (ProgressUpdated != null)
-                {
-                    ProgressUpdated(this, new ProgressEventArgs(progress, description, false));
-                }
-            }
         }
 
 
