@@ -1,0 +1,18 @@
+// Stand-in for MindTouch Dream: names a service class.
+using System;
+
+namespace MindTouch.Dream
+{
+    [AttributeUsage(AttributeTargets.Class)]
+    public class DreamServiceAttribute : Attribute
+    {
+        public DreamServiceAttribute(string name, string copyright)
+        {
+            Name = name;
+        }
+
+        public string Name { get; }
+
+        public string[] SID { get; set; }
+    }
+}

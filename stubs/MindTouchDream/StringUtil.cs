@@ -1,0 +1,11 @@
+// Stand-in for MindTouch Dream: string extensions it puts in namespace System.
+namespace System
+{
+    public static class StringUtil
+    {
+        public static int IndexOfInvariantIgnoreCase(this string text, string value)
+        {
+            return text.IndexOf(value, StringComparison.OrdinalIgnoreCase);
+        }
+    }
+}
