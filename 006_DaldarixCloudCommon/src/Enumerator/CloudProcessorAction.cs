@@ -1,0 +1,7 @@
+namespace Daldarix.Cloud.Common.Enumerator
+{
+    public enum CloudProcessorAction
+    {
+        Unspecified
+    }
+}

@@ -1,0 +1,48 @@
+using System;
+
+namespace Daldarix.Cloud.Common
+{
+    /// <summary>
+    /// Status of a job. Flags: <see cref="JobStatusState"/> tests a value against the mask of the
+    /// running statuses (New, Submitted, WaitingForFiles, Pending, InProgress, Rendering, Paused,
+    /// Starting, Processing).
+    /// </summary>
+    [Flags]
+    public enum JobStatus
+    {
+        None = 0,
+        NotStarted = None,
+        New = 1,
+        Submitted = 2,
+        WaitingForFiles = 4,
+        Pending = 8,
+        InProgress = 16,
+        Completed = 32,
+        Complete = Completed,
+        Finished = Completed,
+        LocalComplete = Completed,
+        Rendering = 64,
+        Running = Rendering,
+        Paused = 128,
+        LocalPaused = Paused,
+        Failed = 256,
+        Canceled = 512,
+        LocalCancelled = Canceled,
+        Aborted = 1024,
+        NotFound = 2048,
+        Deleted = 4096,
+        Error = 8192,
+        Starting = 16384,
+        Started = Starting,
+        Processing = 32768,
+        FailedNoLicense = 65536,
+        InvalidJob = 131072,
+        AbortedByEnvironment = 262144,
+        AbortedByMaster = 524288,
+        StepCompleted = 1048576,
+        Rendered = 2097152,
+        Yield = 4194304,
+        CopyToLocalStorage = 8388608,
+        Output = 16777216
+    }
+}

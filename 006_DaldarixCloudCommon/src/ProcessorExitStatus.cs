@@ -1,0 +1,9 @@
+namespace Daldarix.Cloud.Common
+{
+    public enum ProcessorExitStatus
+    {
+        Success,
+        Failure,
+        Aborted
+    }
+}

@@ -1,0 +1,10 @@
+namespace Daldarix.Cloud.Common
+{
+    public enum QueueStatus
+    {
+        Unspecified,
+        NotRunning,
+        Running,
+        Paused
+    }
+}
