@@ -1,7 +1,6 @@
 using MindTouch.Dream;
 
 using Daldarix.Cloud.Common.Membership;
-using MindTouch.Web;
 
 namespace Daldarix.Cloud.Common
 {

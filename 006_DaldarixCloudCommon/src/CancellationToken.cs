@@ -5,7 +5,7 @@ namespace Daldarix.Cloud.Common
         public int ObjectToCancelHashCode { get; private set; }
         public bool ShouldCancel { get; set; }
 
-        public CancellationToken(int hashCode, bool cancel)
+        public CancellationToken(int hashCode, bool cancel = false)
         {
             this.ObjectToCancelHashCode = hashCode;
             this.ShouldCancel = cancel;

@@ -2,12 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Reflection;
+using System.Xml;
 using System.Xml.Serialization;
 using Daldarix.Cloud.Common.Enumerator;
 using Daldarix.Cloud.Common.Interfaces;
 using MindTouch.Xml;
 
-using Daldarix.Common.Base.Log;
 using Daldarix.Common.Interfaces.Raytrace;
 using Daldarix.Common.Interfaces.RenderOutputSettings;
 using Daldarix.RenderOutputSettings.Settings;
@@ -173,6 +173,59 @@ namespace Daldarix.Cloud.Common
             }
 
             return doc;
+        }
+
+        /// <returns>A JobInfo given an XDoc written by <see cref="Serialize(bool)"/>, or null when a
+        /// field is missing or malformed</returns>
+        public static JobInfo DeSerialize(XDoc doc)
+        {
+            try
+            {
+                var renderOutputSettingsNode = doc["RenderOutputSettings"].AsXmlNode;
+                var deviceConfigurationNode = doc["RenderDeviceConfiguration"].AsXmlNode;
+                var jobInfo = new JobInfo(
+                    DreamParser.GetValue(doc, "user-name"),
+                    DreamParser.GetValue(doc, "project-name"),
+                    new Guid(DreamParser.GetValue(doc, "job-id")),
+                    renderOutputSettingsNode == null ? null : (IRenderOutputSettings)RenderOutputSettingsSerializer.Deserialize(new XmlNodeReader(renderOutputSettingsNode)),
+                    deviceConfigurationNode == null ? null : (IRenderDeviceConfiguration)DeviceConfigurationSerializer.Deserialize(new XmlNodeReader(deviceConfigurationNode)),
+                    (WorkFlowStep)Enum.Parse(typeof(WorkFlowStep), DreamParser.GetValue(doc, "last-step-completed")));
+
+                jobInfo.OutputFolder = DreamParser.GetValue(doc, "output-folder");
+                jobInfo.ServerUrl = DreamParser.GetValue(doc, "server-url");
+                jobInfo.OriginalSubmissionDate = doc["original-submission-date"].AsDate ?? DateTime.MinValue;
+                jobInfo.CurrentJobAttemptNumber = ushort.Parse(DreamParser.GetValue(doc, "job-attempts"));
+                jobInfo.JobStatus = (JobStatus)Enum.Parse(typeof(JobStatus), DreamParser.GetValue(doc, "job-status"));
+                jobInfo.IsPausedForEditing = doc["is-paused"].AsBool ?? false;
+                jobInfo.ProcessorStatus = doc["processor-status"].IsEmpty ? null : ProcessorStatus.DeSerialize(doc["processor-status"]);
+
+                foreach (XDoc metricsDoc in doc["processor-metrics/processor"])
+                {
+                    var metrics = ProcessorMetrics.DeSerialize(metricsDoc);
+                    if (metrics != null)
+                    {
+                        jobInfo.AddProcessorMetrics(metrics);
+                    }
+                }
+
+                return jobInfo;
+            }
+            catch (ArgumentException)
+            {
+                return null;
+            }
+            catch (FormatException)
+            {
+                return null;
+            }
+            catch (OverflowException)
+            {
+                return null;
+            }
+            catch (InvalidOperationException)
+            {
+                return null;
+            }
         }
 
         public void AddProcessorMetrics(ProcessorMetrics metrics)

@@ -1,5 +1,3 @@
-using Daldarix.Common.Base.Log;
-
 namespace Daldarix.Cloud.Common
 {
     /// <summary>

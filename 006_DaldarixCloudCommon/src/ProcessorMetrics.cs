@@ -1,5 +1,4 @@
 using System;
-using Daldarix.Common.Base.Log;
 using MindTouch.Xml;
 
 namespace Daldarix.Cloud.Common

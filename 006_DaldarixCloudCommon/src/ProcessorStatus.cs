@@ -1,6 +1,5 @@
 using System;
 
-using Daldarix.Common.Base.Log;
 using MindTouch.Xml;
 using Daldarix.Common.Base.Types;
 using System.Reflection;

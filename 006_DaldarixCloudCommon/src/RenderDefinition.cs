@@ -5,7 +5,7 @@ using System.Xml.Serialization;
 using Daldarix.Common.Base.Types;
 using Daldarix.Common.Interfaces.Framework;
 using Daldarix.Common.Interfaces.Offline;
-using Daldarix.Common.Interfaces.Scene;
+using RenderLocation = Daldarix.Common.Interfaces.Offline.RenderLocation;
 using Daldarix.Common.Interfaces.System;
 using Daldarix.Common.Base.General;
 
@@ -41,8 +41,8 @@ namespace Daldarix.Cloud.Common
         /// </summary>
         public RenderDefinition()
         {
-            RenderEngine = RenderEngine.Thinkbox;
-            RendererSelection = RenderingMethodEnum.OnlyLocal;
+            RenderEngine = RenderEngine.Stellar;
+            RendererSelection = RenderingMethodEnum.Accurate;
             DeleteFileWhenComplete = false;
             Resolution = new Int2(640, 480);
             RefineUntil = RefineUntils.FrameCount;

@@ -4,7 +4,7 @@ using System.Linq;
 using Daldarix.Common.Base;
 using Daldarix.Common.Base.ExtensionMethods;
 using Daldarix.Common.Base.Types;
-using Daldarix.Common.Base.Types.Interfaces;
+using IGpuDevice = Daldarix.Common.Interfaces.Raytrace.IGpuDevice;
 using Daldarix.Common.Interfaces.Raytrace;
 using Daldarix.Common.Interfaces.System;
 using System.Xml.Serialization;

@@ -43,7 +43,7 @@ namespace Daldarix.Common.Base.General
             return ExtendedPrefix + Path.GetFullPath(path);
         }
 
-        public static string ExtendPathIfNeeded(string path)
+        public static string ExtendPathIfNeeded(this string path)
         {
             return ExceedsMaxPath(path) ? ExtendPath(path) : path;
         }

@@ -40,6 +40,13 @@ namespace Daldarix.Common.Base.Types
 			this.z = z;
 		}
 
+		public Float3(double x, double y, double z)
+		{
+			this.x = (float)x;
+			this.y = (float)y;
+			this.z = (float)z;
+		}
+
 		public Float3(Float3 v)
 		{
 			x = v.x;
