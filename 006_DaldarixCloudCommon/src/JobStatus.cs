@@ -1,13 +1,10 @@
-using System;
-
 namespace Daldarix.Cloud.Common
 {
     /// <summary>
-    /// Status of a job. Flags: <see cref="JobStatusState"/> tests a value against the mask of the
-    /// running statuses (New, Submitted, WaitingForFiles, Pending, InProgress, Rendering, Paused,
-    /// Starting, Processing).
+    /// Status of a job. Each status is one bit: <see cref="JobStatusState"/> tests a value against
+    /// the mask of the running statuses (New, Submitted, WaitingForFiles, Pending, InProgress,
+    /// Rendering, Paused, Starting, Processing).
     /// </summary>
-    [Flags]
     public enum JobStatus
     {
         None = 0,
