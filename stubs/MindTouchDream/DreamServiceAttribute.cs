@@ -8,10 +8,7 @@ namespace MindTouch.Dream
     {
         public DreamServiceAttribute(string name, string copyright)
         {
-            Name = name;
         }
-
-        public string Name { get; }
 
         public string[] SID { get; set; }
     }
