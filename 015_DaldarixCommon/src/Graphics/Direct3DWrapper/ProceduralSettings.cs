@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Daldarix.Common.Base.Types;
-using Daldarix.Common.Interfaces.Types;
-using Daldarix.Common.Base.Math;
 using Daldarix.Common.Graphics.Types;
 using Daldarix.Common.Graphics.SunSky;
 
@@ -140,7 +138,7 @@ namespace Daldarix.Common.Graphics.Direct3DWrapper
     {
         bool forceWireframe = false;
         bool forceCull = false;
-        Interfaces.Draw.Visibility forceVisibilityMode = Interfaces.Draw.Visibility.All;
+        Daldarix.Common.Interfaces.Draw.Visibility forceVisibilityMode = Daldarix.Common.Interfaces.Draw.Visibility.All;
         bool billboard = false;
         bool receiveShadows = true;
         bool castShadows = true;
@@ -158,7 +156,7 @@ namespace Daldarix.Common.Graphics.Direct3DWrapper
             set { forceCull = value; }
         }
 
-        public Interfaces.Draw.Visibility ForceVisibilityMode
+        public Daldarix.Common.Interfaces.Draw.Visibility ForceVisibilityMode
         {
             get { return forceVisibilityMode; }
             set { forceVisibilityMode = value; }

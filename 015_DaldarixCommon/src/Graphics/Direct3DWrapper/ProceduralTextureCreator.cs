@@ -20,6 +20,7 @@ using Daldarix.Common.Interfaces.Progress;
 using Daldarix.Common.Interfaces.System;
 using Color3 = Daldarix.Common.Base.Types.Color3;
 using Color4 = Daldarix.Common.Base.Types.Color4;
+using Format = SharpDX.DXGI.Format;
 
 namespace Daldarix.Common.Graphics.Direct3DWrapper
 {
@@ -573,7 +574,7 @@ namespace Daldarix.Common.Graphics.Direct3DWrapper
                     imageH.PrimaryImageBuffer = new ImageBuffer();
                     imageH.PrimaryImageBuffer.Width = imageWidth;
                     imageH.PrimaryImageBuffer.Height = imageHeight;
-                    imageH.PrimaryImageBuffer.Format = Exchange.Imaging.Types.ImageBufferFormat.FLOAT;
+                    imageH.PrimaryImageBuffer.Format = Exchange.Imaging.Types.ImageBufferFormat.ARGB32F;
                     // When a caller's image is given, the compute output goes into that image, and
                     // the image built above is not used.
                     if (destinationImage != null)
@@ -588,14 +589,14 @@ namespace Daldarix.Common.Graphics.Direct3DWrapper
                     // The format flag is DOUBLE while Translate runs and FLOAT while the in-place
                     // DirectionalAARGB pass runs, and it ends as DOUBLE, so a caller's image is
                     // left marked DOUBLE. The texture is created before that second pass runs.
-                    imageH.PrimaryImageBuffer.Format = ImageBufferFormat.DOUBLE;
+                    imageH.PrimaryImageBuffer.Format = ImageBufferFormat.ARGB16F;
                     var tmb = deviceAdapterContext.Get<ITranslator<Image, BaseTexture>>();
                     BaseTexture tex2 = tmb.Translate(imageH, null, 96);
 
                     proceduralSkyComputeEXEC.Setup((TextureMappingImageConversion.DirectionalAARGB));
-                    imageH.PrimaryImageBuffer.Format = ImageBufferFormat.FLOAT;
+                    imageH.PrimaryImageBuffer.Format = ImageBufferFormat.ARGB32F;
                     proceduralSkyComputeEXEC.Execute(imageH, imageH, true);
-                    imageH.PrimaryImageBuffer.Format = ImageBufferFormat.DOUBLE;
+                    imageH.PrimaryImageBuffer.Format = ImageBufferFormat.ARGB16F;
 
                     proceduralSkyComputeEXEC.Dispose();
                     return tex2;
@@ -606,13 +607,13 @@ namespace Daldarix.Common.Graphics.Direct3DWrapper
                     imageL.PrimaryImageBuffer = new ImageBuffer();
                     imageL.PrimaryImageBuffer.Width = imageWidth;
                     imageL.PrimaryImageBuffer.Height = imageHeight;
-                    imageL.PrimaryImageBuffer.Format = Exchange.Imaging.Types.ImageBufferFormat.FLOAT;
+                    imageL.PrimaryImageBuffer.Format = Exchange.Imaging.Types.ImageBufferFormat.ARGB32F;
 
                     Image imageH = new Image();
                     imageH.PrimaryImageBuffer = new ImageBuffer();
                     imageH.PrimaryImageBuffer.Width = imageWidth;
                     imageH.PrimaryImageBuffer.Height = imageHeight;
-                    imageH.PrimaryImageBuffer.Format = Exchange.Imaging.Types.ImageBufferFormat.FLOAT;
+                    imageH.PrimaryImageBuffer.Format = Exchange.Imaging.Types.ImageBufferFormat.ARGB32F;
                     if (destinationImage != null)
                     {
                         imageH = destinationImage;
@@ -625,14 +626,14 @@ namespace Daldarix.Common.Graphics.Direct3DWrapper
                     proceduralSkyComputeEXEC.Setup((TextureMappingImageConversion.GPU1 | TextureMappingImageConversion.AAOutput));
                     proceduralSkyComputeEXEC.Execute(imageL, imageH, false, dict);
 
-                    imageH.PrimaryImageBuffer.Format = ImageBufferFormat.DOUBLE;
+                    imageH.PrimaryImageBuffer.Format = ImageBufferFormat.ARGB16F;
                     var tmb = deviceAdapterContext.Get<ITranslator<Image, BaseTexture>>();
                     BaseTexture tex2 = tmb.Translate(imageH, null, 96);
 
                     proceduralSkyComputeEXEC.Setup((TextureMappingImageConversion.DirectionalAARGB));
-                    imageH.PrimaryImageBuffer.Format = ImageBufferFormat.FLOAT;
+                    imageH.PrimaryImageBuffer.Format = ImageBufferFormat.ARGB32F;
                     proceduralSkyComputeEXEC.Execute(imageH, imageH, true);
-                    imageH.PrimaryImageBuffer.Format = ImageBufferFormat.DOUBLE;
+                    imageH.PrimaryImageBuffer.Format = ImageBufferFormat.ARGB16F;
 
                     proceduralSkyComputeEXEC.Dispose();
                     return tex2;

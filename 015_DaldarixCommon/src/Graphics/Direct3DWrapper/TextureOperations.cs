@@ -5,7 +5,6 @@ namespace Daldarix.Common.Graphics.Direct3DWrapper
 	using System.Reflection;
 	using SharpDX;
 	using Daldarix.Common.Base.Types;
-	using Daldarix.Common.Base.Reflection;
 	using Daldarix.Common.Base.Types.MetaData;
 
 	/// <summary>

@@ -1,5 +1,4 @@
 using Daldarix.Common.Base.Diagnostics;
-using Daldarix.Common.Base.Serialization;
 using Daldarix.Common.Base.Types;
 using Daldarix.Common.Interfaces.Framework;
 using Daldarix.Exchange.Imaging.Types;
@@ -8,6 +7,7 @@ using SharpDX.Direct3D11;
 using SharpDX.DXGI;
 using SharpDX.Mathematics.Interop;
 using System;
+using Format = SharpDX.DXGI.Format;
 
 namespace Daldarix.Common.Graphics.Framework
 {

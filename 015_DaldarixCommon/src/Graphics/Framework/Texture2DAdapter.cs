@@ -9,6 +9,7 @@ using SharpDX.DXGI;
 using SharpDX.Mathematics.Interop;
 using System.IO;
 using SharpDX.Mathematics;
+using Format = SharpDX.DXGI.Format;
 
 namespace Daldarix.Common.Graphics.Framework
 {

@@ -3,6 +3,7 @@ using Daldarix.Common.Interfaces.Framework;
 using SharpDX.Direct3D11;
 using SharpDX.DXGI;
 using System;
+using Format = SharpDX.DXGI.Format;
 
 namespace Daldarix.Common.Graphics.Framework
 {

@@ -4,6 +4,7 @@ using SharpDX.Direct3D;
 using SharpDX.Direct3D11;
 using SharpDX.DXGI;
 using System;
+using Format = SharpDX.DXGI.Format;
 
 namespace Daldarix.Common.Graphics.Framework
 {

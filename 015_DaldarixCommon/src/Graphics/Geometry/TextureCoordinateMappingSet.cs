@@ -1,6 +1,5 @@
 using Daldarix.Common.Base.Diagnostics;
 using Daldarix.Common.Base.Exceptions;
-using Daldarix.Common.Base.Serialization;
 using Daldarix.Common.Base.Types;
 using System;
 using System.Collections.Generic;

@@ -1,8 +1,6 @@
 using System;
 using System.Linq;
 using System.Reflection;
-using PropertyGridUtilities;
-using Daldarix.Common.Base.Utils;
 using Daldarix.Common.Base.Types;
 
 namespace Daldarix.Common.Graphics.Material
@@ -188,8 +186,8 @@ namespace Daldarix.Common.Graphics.Material
         {
             if (IsTransparent())
             {
-                drawState.DestinationBlend = Interfaces.Draw.Blend.InvSourceAlpha;
-                drawState.SourceBlend = Interfaces.Draw.Blend.SourceAlpha;
+                drawState.DestinationBlend = Daldarix.Common.Interfaces.Draw.Blend.InvSourceAlpha;
+                drawState.SourceBlend = Daldarix.Common.Interfaces.Draw.Blend.SourceAlpha;
             }
         }
 

@@ -1,8 +1,5 @@
 using System;
-using PropertyGridUtilities;
-using Daldarix.Common.Base.Utils;
 using SharpDX;
-using Daldarix.Common.Base.Resources;
 using System.Reflection;
 using Daldarix.Common.Base.Types;
 using System.ComponentModel;

@@ -6,7 +6,6 @@ using System.Reflection;
 using System.Xml.Serialization;
 using Daldarix.Common.Base.Types;
 using Daldarix.Common.Interfaces.Draw;
-using Daldarix.Common.Interfaces.Exchange;
 using Daldarix.Common.Interfaces.Raytrace;
 using Daldarix.Common.Interfaces.Raytrace.Data;
 

@@ -1,6 +1,5 @@
 using Daldarix.Common.Base.Types;
 using Daldarix.Common.Graphics.Material;
-using Daldarix.Common.ImplementationHelpers;
 using System;
 using System.ComponentModel;
 using System.Reflection;

@@ -1,10 +1,5 @@
 using System;
-using Daldarix.Common.Base.Utils;
-using PropertyGridUtilities;
 using Daldarix.Common.Base.Types;
-using EnumTools;
-using CustomPropertyGrid;
-using GroupNames = Daldarix.Common.Base.Resources.PropertyGroupNames;
 
 
 namespace Daldarix.Common.Graphics.Physics

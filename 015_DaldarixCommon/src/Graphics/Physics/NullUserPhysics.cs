@@ -1,7 +1,5 @@
 using System;
 using Daldarix.Common.Graphics.Material;
-using PropertyGridUtilities;
-using Daldarix.Common.Base.Utils;
 using SharpDX;
 
 namespace Daldarix.Common.Graphics.Physics

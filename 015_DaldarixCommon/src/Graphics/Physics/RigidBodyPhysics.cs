@@ -1,11 +1,6 @@
 using System;
-using PropertyGridUtilities;
-using Daldarix.Common.Base.Utils;
 using Daldarix.Common.Base.Types;
 
-using EnumTools;
-using CustomPropertyGrid;
-using GroupNames = Daldarix.Common.Base.Resources.PropertyGroupNames;
 using System.Xml.Serialization;
 
 namespace Daldarix.Common.Graphics.Physics

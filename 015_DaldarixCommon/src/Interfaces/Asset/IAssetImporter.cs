@@ -1,8 +1,8 @@
 namespace Daldarix.Common.Interfaces.Asset
 {
-	using System;
-	using System.Collections.Generic;
-	using System.Reflection;
+	using global::System;
+	using global::System.Collections.Generic;
+	using global::System.Reflection;
 	using Daldarix.Common.Base.GeometryMath;
 	using Daldarix.Common.Interfaces.Import;
 	using Daldarix.Common.Interfaces.Progress;

@@ -1,9 +1,9 @@
 namespace Daldarix.Common.Interfaces.Asset
 {
-	using System;
-	using System.Reflection;
-	using System.Xml.Serialization;
-	using System.Collections.Specialized;
+	using global::System;
+	using global::System.Reflection;
+	using global::System.Xml.Serialization;
+	using global::System.Collections.Specialized;
 
 	/// <summary>
 	/// Resolves the URIs of missing assets

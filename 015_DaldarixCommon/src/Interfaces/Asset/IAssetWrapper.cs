@@ -1,6 +1,6 @@
 namespace Daldarix.Common.Interfaces.Asset
 {
-	using System;
+	using global::System;
 	using Daldarix.Common.Base.Types;
 
 	/// <summary>

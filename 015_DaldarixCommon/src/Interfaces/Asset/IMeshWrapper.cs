@@ -1,16 +1,15 @@
 namespace Daldarix.Common.Interfaces.Asset
 {
-	using System;
-	using System.Xml.Serialization;
-	using System.Collections.Generic;
+	using global::System;
+	using global::System.Xml.Serialization;
+	using global::System.Collections.Generic;
 	using Daldarix.Common.Base.Types;
 	using Daldarix.Common.Base.GeometryMath;
 	using Daldarix.Common.Interfaces.Draw;
 	using Daldarix.Common.Interfaces.Framework;
 	using Daldarix.Common.Interfaces.Progress;
 	using Daldarix.Common.Graphics.Interfaces.Draw;
-	using DirectXUtilsWrapper;
-	using System.Reflection;
+	using global::System.Reflection;
 
 	/// <summary>
 	/// Store a link to an asset.

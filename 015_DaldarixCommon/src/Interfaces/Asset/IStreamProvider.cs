@@ -1,6 +1,6 @@
 namespace Daldarix.Common.Interfaces.Asset
 {
-	using System.IO;
+	using global::System.IO;
 
 	/// <summary>
 	/// Wraps an abstract stream object.

@@ -1,6 +1,6 @@
 namespace Daldarix.Common.Interfaces.Asset
 {
-	using System;
+	using global::System;
 	using Daldarix.Common.Base.Types;
 	using Daldarix.Common.Graphics.Direct3DWrapper;
 	using Daldarix.Common.Interfaces.Draw;

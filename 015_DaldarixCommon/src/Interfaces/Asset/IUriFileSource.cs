@@ -1,8 +1,8 @@
 namespace Daldarix.Common.Interfaces.Asset
 {
-using System;
-using System.IO;
-using System.Collections.Generic;
+using global::System;
+using global::System.IO;
+using global::System.Collections.Generic;
 
 	/// <summary>
 	/// A source of files addressed by URI

@@ -1,8 +1,8 @@
 namespace Daldarix.Common.Interfaces.Asset
 {
-	using System;
-	using System.Collections.Generic;
-	using System.Reflection;
+	using global::System;
+	using global::System.Collections.Generic;
+	using global::System.Reflection;
 
 	/// <summary>
 	/// A file system addressed by URI

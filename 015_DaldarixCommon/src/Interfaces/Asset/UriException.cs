@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.Serialization;
 
-using Daldarix.Common.Base.Debug;
 
 namespace Daldarix.Common.Interfaces.Asset
 {

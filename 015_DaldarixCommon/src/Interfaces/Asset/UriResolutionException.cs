@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.Serialization;
-using Daldarix.Common.Base.Debug;
 
 namespace Daldarix.Common.Interfaces.Asset
 {

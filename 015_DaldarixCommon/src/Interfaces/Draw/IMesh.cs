@@ -189,7 +189,7 @@ namespace Daldarix.Common.Interfaces.Draw
         /// be used instead of exposing the lists as a whole.
         /// This method will far, far out perform call to Vertices.Add().
         /// </summary>
-        void AddVertex(Float3 v, bool updateBoundingBox);
+        void AddVertex(Float3 v, bool updateBoundingBox = true);
 
         /// <summary> call only from Mesh module, giving the list to the user can
         /// compromise the entire system. All AddXX() on this class should
@@ -197,7 +197,7 @@ namespace Daldarix.Common.Interfaces.Draw
         /// This method will far, far out perform calls to
         /// Vertices.Add().
         /// </summary>
-        void AddVertices(IEnumerable<Float3> v, bool updateBoundingBox);
+        void AddVertices(IEnumerable<Float3> v, bool updateBoundingBox = true);
 
         /// <summary> call only from Mesh module, giving the list to the user can
         /// compromise the entire system.

@@ -17,7 +17,7 @@ namespace Daldarix.Common.Interfaces.Draw
 		/// gets the number of non-null channels in ChannelIndices that describe 
 		/// where a texture coordinate mapping is to be applied, during chaining
 		/// </summary>
-		[System.Xml.Serialization.XmlIgnore]
+		[global::System.Xml.Serialization.XmlIgnore]
 		int NumberOfChannels { get; }
 
 		/// <summary>

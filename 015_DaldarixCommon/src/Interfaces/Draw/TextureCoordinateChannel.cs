@@ -32,5 +32,7 @@ namespace Daldarix.Common.Interfaces.Draw
 		ClearCoatRoughnessTextureCoordinateChannel,
 		ClearCoatNormalTextureCoordinateChannel,
         EmissiveMapTextureCoordinateChannel,
+		PreScreenVertexTextureCoordinateChannel,
+		Undefined,
 	}
 }

@@ -4,7 +4,6 @@ using System.Xml.Serialization;
 using Daldarix.Common.Base;
 using Daldarix.Common.Base.Types;
 using Daldarix.Common.Interfaces.Draw;
-using Daldarix.Common.Base.Geometry;
 
 namespace Daldarix.Common.Interfaces.Draw
 {

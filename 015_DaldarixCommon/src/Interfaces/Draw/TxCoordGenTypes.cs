@@ -3,7 +3,6 @@ using System.Linq;
 using System.Xml.Serialization;
 using Daldarix.Common.Interfaces.Draw;
 using Daldarix.Common.Base.Types;
-using Daldarix.Common.Base.Geometry;
 using Float4 = Daldarix.Common.Base.Types.Float4;
 
 namespace Daldarix.Common.Interfaces.Draw

@@ -1,0 +1,19 @@
+using System.Reflection;
+
+namespace Daldarix.Common.Interfaces.Draw
+{
+    /// <summary>
+    /// Filtering used when a texture is sampled
+    /// </summary>
+    [Obfuscation(Exclude = true)]
+    public enum TextureFilter
+    {
+        /// <summary>
+        /// The numbers carry the Direct3D 11 filter bit layout.
+        /// </summary>
+        MinMagMipPoint = 0,
+        MinMagLinearMipPoint = 0x14,
+        MinMagMipLinear = 0x15,
+        Anisotropic = 0x55
+    }
+}
