@@ -620,7 +620,7 @@ namespace Daldarix.Common.Graphics.Direct3DWrapper
                     }
 
                     var proceduralSkyComputeEXEC = deviceAdapterContext.Get<IImageConversionComputeExecutor>();
-                    proceduralSkyComputeEXEC.Setup((TextureMappingImageConversion.ProceduralSky));
+                    proceduralSkyComputeEXEC.Setup((TextureMappingImageConversion.GenerateSunSky));
                     proceduralSkyComputeEXEC.Execute(imageL, dict);
 
                     proceduralSkyComputeEXEC.Setup((TextureMappingImageConversion.GPU1 | TextureMappingImageConversion.AAOutput));

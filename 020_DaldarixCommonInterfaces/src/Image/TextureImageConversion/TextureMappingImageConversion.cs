@@ -124,5 +124,25 @@ namespace Daldarix.Common.Interfaces.Image.TextureImageConversion
         /// Host or Texture which takes a bump map and converts it into a normal map
         /// </summary>
         ConvertBumpToNormal = 1 << 20,
+
+        /// <summary>
+        /// Draws a procedural texture (the sun sky) into the output
+        /// </summary>
+        DrawProceduralTexture = 1 << 21,
+
+        /// <summary>
+        /// Antialiases the output
+        /// </summary>
+        AAOutput = 1 << 22,
+
+        /// <summary>
+        /// Antialiases an ARGB image direction by direction, in place
+        /// </summary>
+        DirectionalAARGB = 1 << 23,
+
+        /// <summary>
+        /// Converts on the GPU in a single pass
+        /// </summary>
+        GPU1 = 1 << 24,
     }
 }
