@@ -32,8 +32,8 @@ namespace Daldarix.Common.Graphics.Geometry
         public override object Clone()
         {
             ProceduralCombinationData ret = (ProceduralCombinationData)base.Clone();
-            ret.type.Clear();
-            ret.data.Clear();
+            ret.type = new ArrayList();
+            ret.data = new ArrayList();
             foreach (object o in this.type)
             {
                 ret.type.Add(o);
