@@ -73,10 +73,16 @@ namespace Daldarix.Tests.Graphics
 			Mesh mesh = TestMeshes.Roof();
 			MeshOperator.BuildNormals(mesh);
 			mesh.CreateColorList();
+			mesh.CreateTangentList();
+			mesh.CreateAtlasList();
+			mesh.CreateLineList();
+			mesh.AddLine(new Int2(1, 2));
 			int channel = mesh.TextureCoordinates.CreateTextureCoordinateChannel(2);
 			for (int i = 0; i < mesh.Vertices.Count; i++)
 			{
 				mesh.AddColor(new Color4((byte)(i * 40), 20, 200, 255));
+				mesh.AddTangent(new Float3(0, 0, i % 2 == 0 ? 1 : -1));
+				mesh.AddAtlas(new Float2(i * 0.15f, 0.5f));
 				mesh.TextureCoordinates.AddTextureCoordinate(channel, new Float2(i * 0.1f, 1 - i * 0.1f));
 			}
 
@@ -89,6 +95,9 @@ namespace Daldarix.Tests.Graphics
 			Assert.Equal(mesh.Faces, read.Faces);
 			Assert.Equal(mesh.Normals, read.Normals);
 			Assert.Equal(mesh.Colors, read.Colors);
+			Assert.Equal(mesh.Tangents, read.Tangents);
+			Assert.Equal(mesh.Atlas, read.Atlas);
+			Assert.Equal(mesh.Lines, read.Lines);
 			Assert.Equal(1, read.TextureCoordinates.NumberOfChannels);
 			Assert.Equal(mesh.TextureCoordinates[0].Tex2, read.TextureCoordinates[0].Tex2);
 			Assert.Equal(stream.Length, stream.Position);
@@ -219,6 +228,34 @@ namespace Daldarix.Tests.Graphics
 			TestMeshes.AssertNear(new Float3(s, s, 0), roof.Normals[5]);
 			TestMeshes.AssertNear(Float3.YAxis, roof.Normals[1]);
 			TestMeshes.AssertNear(Float3.YAxis, roof.Normals[2]);
+		}
+
+		[Fact]
+		public void TangentsFollowTheDirectionOfU()
+		{
+			Mesh floor = TestMeshes.Floor();
+			MeshOperator.BuildTextureCoordinates(floor, new TextureCoordinateMappingOrtho());
+			floor.Tangents.Clear();
+
+			Assert.True(MeshOperator.BuildTangentsFromUVs(floor));
+
+			Assert.All(floor.Tangents, t => TestMeshes.AssertNear(Float3.XAxis, t));
+		}
+
+		[Fact]
+		public void NormalsAgainstTheWindingAreTurnedAndCleanupDropsDegenerateFaces()
+		{
+			Mesh floor = TestMeshes.Floor();
+			floor.Normals[2] = Float3.NegYAxis;
+			floor.Normals[3] = new Float3(float.NaN, 0, 0);
+			floor.AddTriangle(new Int3(1, 1, 2));
+
+			MeshOperator.FixFaceWindingNormals(floor);
+			MeshOperator.CleanupMesh(floor);
+
+			TestMeshes.AssertNear(Float3.YAxis, floor.Normals[2]);
+			Assert.Equal(Float3.Origin, floor.Normals[3]);
+			Assert.Equal(2, floor.Faces.Count);
 		}
 
 		[Fact]
