@@ -8,6 +8,7 @@ using Daldarix.Common.Base.Types;
 using Daldarix.Common.Graphics.Geometry;
 using Daldarix.Common.Graphics.Material;
 using Daldarix.Common.Interfaces.Draw;
+using Daldarix.Common.Interfaces.Raytrace.Data.DsPbr;
 using Xunit;
 
 namespace Daldarix.Tests.Graphics
@@ -430,6 +431,21 @@ namespace Daldarix.Tests.Graphics
 
 			Assert.Equal(new Color3F(0.2f, 0.4f, 0.6f), glass.GlassColor);
 			Assert.Equal(0.3f, glass.Roughness);
+		}
+
+		[Fact]
+		public void DsPbrMaterialTakesTheCatalogueDefaultsAndClonesItsParameters()
+		{
+			var metal = new DsPbrMaterial { IsPredefined = true, MaterialSubType = "metal", MaterialDefinitionInfo = DsPbrMaterialDefinitionParser.GetMaterialDefinitionInfo("metal") };
+
+			metal.CopyDefaultsToMaterialParameters();
+			var clone = (DsPbrMaterial)metal.Clone();
+			clone.SetValue("roughness", 0.7f);
+
+			Assert.Equal("DsPbrMaterial-metal2025xFD0", metal.MaterialType);
+			Assert.Equal(1f, metal.PbrMetallic);
+			Assert.Equal(0.7f, clone.PbrRoughness);
+			Assert.NotEqual(0.7f, metal.PbrRoughness);
 		}
 
 		[Fact]
