@@ -1,6 +1,5 @@
 using System;
 using Daldarix.Common.Base.Exceptions;
-using Boost.Common.Entities.Cluster;
 using System.Threading.Tasks;
 
 namespace Boost.Common
