@@ -216,11 +216,11 @@ namespace Daldarix.VizBoost.WebUi
 
             try
             {
-                LicenseProduct product = LicenseProduct.LP_VizBoost;
-                LicenseFlavor[] flavors = new LicenseFlavor[] { LicenseFlavor.LF_Professional };
+                LicenseProduct product = LicenseProduct.Boost;
+                LicenseFlavor[] flavors = new LicenseFlavor[] { LicenseFlavor.Boost };
                 bool keepServerRunning = true;
 
-                if (LicenseController.RunActivationSilent(out _) && LicenseController.AcquireLicense(product, flavors, false, true, out keepServerRunning, "") == true)
+                if (LicenseController.RunActivationSilent(await Request.Content.ReadAsStringAsync(), out _) && LicenseController.AcquireLicense(product, flavors, false, true, out keepServerRunning, "") == true)
                 {
                     OnRefreshLicenseTriggered();
 
@@ -377,7 +377,7 @@ namespace Daldarix.VizBoost.WebUi
                 NetworkingOptionTcpMode = BoostResource.MW_TcpMode_Label,
                 NetworkingOptionTcpModeWithDiscovery = BoostResource.MW_TcpModeWithDiscovery_Label_AsDefault,
                 ClusterLocalInterfacePortLabel = BoostResource.MW_ClusterLocalInterfacePort_Label,
-                LicensingButtonLabel = BoostResource.BL_SetLicenseEmailLabel_V2,
+                LicensingButtonLabel = BoostResource.BL_SetLicenseEmailLabel_V3,
                 LicensingButtonText = BoostResource.BL_SetLicenseEmailButton,
                 LicensingStatusChecking = BoostResource.BL_SetLicenseStatusChecking,
                 LicensingCheckFailed = BoostResource.BL_SetLicenseStatusFailed,
@@ -413,8 +413,8 @@ namespace Daldarix.VizBoost.WebUi
                 LicenseExpirationLabel = BoostResource.MW_Expiration_Date_MenuItem.Replace("{0}", ""),
                 SerialNumberLabel = LicensingResource.LAW_SerialNumber_Content,
                 OnlineDocumentationLabel = GettingStartedWelcomeResource.WV_Online_Help,
-                EULALabel = MainResource.ABT_Eula,
-                ProductWebsiteLabel = MainResource.ABT_Connect,
+                EULALabel = MainResource.ABT_Eula_Ellipsis,
+                ProductWebsiteLabel = MainResource.ABT_Connect_Ellipsis,
                 ConfigurationSaveWaitForReady = BoostResource.MW_PleaseWaitForReady,
                 Connected = BoostResource.MW_SessionStatus_Connected,
                 Closed = BoostResource.MW_SessionStatus_Closed,

@@ -12,7 +12,9 @@ namespace Daldarix.Common.Interfaces.Licensing
         /// </summary>
         VizStandard,
         VizProfessional,
-        Boost
+        Boost,
+        Elite,
+        Generic
     }
 
     /// <summary>
@@ -21,7 +23,8 @@ namespace Daldarix.Common.Interfaces.Licensing
     public enum LicenseProduct
     {
         Visualize,
-        Boost
+        Boost,
+        BimShare
     }
 
     /// <summary>

@@ -41,7 +41,7 @@ namespace Daldarix.VizBoost.VizBoostService
 
             // A session started by the Service Control Manager is not interactive, so this branch
             // covers console runs only.
-            if (Environment.UserInteractive)
+            if (Environment.UserInteractive || Environment.OSVersion.Platform == PlatformID.Unix)
             {
                 if (arguments.Contains("-install"))
                 {
@@ -131,8 +131,8 @@ namespace Daldarix.VizBoost.VizBoostService
                     webUiAdapter.Initialize(irayAdapter, licenseController);
                     Log.Info("WebUI Startup Succeeded");
 
-                    LicenseProduct LicensedProduct = LicenseProduct.Vizboost;
-                    LicenseFlavor[] LicensedFlavors = new LicenseFlavor[] { LicenseFlavor.Permanent };
+                    LicenseProduct LicensedProduct = LicenseProduct.Boost;
+                    LicenseFlavor[] LicensedFlavors = new LicenseFlavor[] { LicenseFlavor.Boost };
                     // Only a permanent license enables the rendering engine.
                     if (licenseController.AcquireLicense(LicensedProduct, LicensedFlavors, false,
                         true, out bool checkLicense, ""))

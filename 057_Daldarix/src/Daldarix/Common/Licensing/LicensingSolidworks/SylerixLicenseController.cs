@@ -8,7 +8,6 @@ using System.Windows.Threading;
 using Daldarix.Common.Base.Diagnostics;
 using Daldarix.Common.Interfaces.Licensing;
 using Daldarix.Common.Interfaces.UI;
-using Daldarix.UI;
 using Swl = SWLicensing;
 
 namespace Daldarix.Common.Licensing.LicensingSolidworks
@@ -632,13 +631,13 @@ namespace Daldarix.Common.Licensing.LicensingSolidworks
 
         private void ShutdownApplication()
         {
-            Commands.MainCommands.Exit.Execute(null, null);
+            Application.Current.Shutdown();
         }
 
         private void NotifyUser(string message)
         {
             // With no notifications service, the message is only logged.
-            _notifications?.ShowException(ExceptionNotificationTypes.Prompt, message);
+            _notifications?.ShowException(ExceptionNotificationTypes.Licensing, message);
             Log.Info(message);
         }
     }

@@ -12,13 +12,15 @@ namespace Daldarix.Common.Licensing.LicensingSolidworks
         private static readonly Dictionary<LicenseProduct, int> SylerixProductIds = new Dictionary<LicenseProduct, int>
         {
             { LicenseProduct.Visualize, 162 },
-            { LicenseProduct.BimShare, 166 }
+            { LicenseProduct.BimShare, 166 },
+            { LicenseProduct.Boost, 165 }
         };
         private static readonly Dictionary<LicenseFlavor, int> SylerixItemIds = new Dictionary<LicenseFlavor, int>
         {
             { LicenseFlavor.Elite, 163 },
-            { LicenseFlavor.Professional, 164 },
-            { LicenseFlavor.Generic, 166 }
+            { LicenseFlavor.VizProfessional, 164 },
+            { LicenseFlavor.Generic, 166 },
+            { LicenseFlavor.Boost, 165 }
         };
 
         /// <summary>
