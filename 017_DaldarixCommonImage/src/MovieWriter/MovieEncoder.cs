@@ -10,7 +10,7 @@ using Path = System.IO.Path;
 using SrpIO = System.IO;
 using Daldarix.Common.Base.Diagnostics;
 using Daldarix.MetadataInjector.Models.Atoms.UuidExtensions;
-using Daldarix.MetadataInjector.Models.Atoms.UuidExtensions.SphericalUuidExtension;
+using static Daldarix.MetadataInjector.Models.Atoms.UuidExtensions.SphericalUuidExtension;
 using Daldarix.MetadataInjector;
 using Daldarix.MetadataInjector.Models;
 using Daldarix.LocalizationResources;

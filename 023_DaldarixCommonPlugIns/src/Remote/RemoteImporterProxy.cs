@@ -13,6 +13,7 @@ using Daldarix.Exchange.Tessellation.Types;
 using System.ServiceModel;
 using WarningMessage = Daldarix.Exchange.Scene.ImportWarning;
 using Daldarix.Exchange.Common.Types;
+using Matrix34 = Daldarix.Exchange.Common.Types.Matrix34;
 
 namespace Daldarix.Common.PlugIns.Remote {
 	/// <summary>
