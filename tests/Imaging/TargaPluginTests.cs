@@ -72,7 +72,7 @@ namespace Daldarix.Tests.Imaging
 		{
 			int bytes = bits / 8;
 			var rows = new[] { TopDownPixels.Take(3), TopDownPixels.Skip(3) };
-			var stored = (topDown ? rows : rows.Reverse()).SelectMany(r => r).Select(p => p.Take(bytes).ToArray()).ToList();
+			var stored = (topDown ? rows : Enumerable.Reverse(rows)).SelectMany(r => r).Select(p => p.Take(bytes).ToArray()).ToList();
 			var file = new List<byte> { 2, 0, (byte)(rle ? 10 : 2), 0, 0, 0, 0, 0, 0, 0, 0, 0, 3, 0, 2, 0, (byte)bits, (byte)((topDown ? 0x20 : 0) | (bits == 32 ? 8 : 0)) };
 			file.AddRange(new byte[] { 0xAB, 0xCD });
 			file.AddRange(Encode(stored, rle));

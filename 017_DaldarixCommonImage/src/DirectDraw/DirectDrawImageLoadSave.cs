@@ -65,7 +65,7 @@ namespace Daldarix.Common.Image.DirectDraw
 			{
 				Save(image, output, new DdsSaveConfigToken(DdsFileFormat.DDS_FORMAT_A8R8G8B8, 0, 0, false, false));
 			}
-			else if (image.PrimaryImageBuffer.Format == ImageBufferFormat.RGBA_S10E5_FP)
+			else if (image.PrimaryImageBuffer.Format == ImageBufferFormat.ARGB16F)
 			{
 				Save(image, output, new DdsSaveConfigToken(DdsFileFormat.DDS_FORMAT_A8R8G8B8, 0, 0, false, false));
 			}

@@ -3,7 +3,6 @@ using System.Reflection;
 using Daldarix.Common.Base.Maths;
 using Daldarix.Common.Base.Services;
 using Daldarix.Common.Base.Types;
-using Daldarix.Common.Interfaces.Services;
 
 namespace Daldarix.Common.Image.ICMProfile
 {

@@ -158,12 +158,12 @@ namespace Daldarix.Common.Image.MovieWriter
                             Spherical = true,
                             Stitched = true,
                             StitchingSoftware = ApplicationsResource.RA_SOLIDWORKS_Visualize_Offline_Renderer_Message,
-                            StereoMode = StereoMode.MONO
+                            StereoMode = StereoMode.mono
                         };
 
                         if (settings.Is3DTopBottom)
                         {
-                            uuidSpherical.StereoMode = StereoMode.TOP_BOTTOM;
+                            uuidSpherical.StereoMode = StereoMode.topbottom;
                         }
 
                         FileReference fileRefMp4 = injector.InjectSphericalMetadata(tempProjectFile, uuidSpherical);

@@ -37,5 +37,15 @@ namespace Daldarix.Exchange.Imaging.Types
         /// Four 32-bit floats, 16 bytes per pixel.
         /// </summary>
         ARGB32F,
+
+        /// <summary>
+        /// ARGB8 pixels with the rows stored bottom-up.
+        /// </summary>
+        BgraFlipped,
+
+        /// <summary>
+        /// Four 8-bit channels stored R, G, B, A, with the rows stored bottom-up.
+        /// </summary>
+        RgbaFlipped,
     }
 }

@@ -15,6 +15,8 @@ namespace Daldarix.Exchange.Imaging.Types
                     return 0;
                 case ImageBufferFormat.ARGB8:
                 case ImageBufferFormat.RGBE8:
+                case ImageBufferFormat.BgraFlipped:
+                case ImageBufferFormat.RgbaFlipped:
                     return 4;
                 case ImageBufferFormat.RGBEA8:
                     return 5;
