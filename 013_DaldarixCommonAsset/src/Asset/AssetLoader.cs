@@ -10,17 +10,15 @@ using Daldarix.Common.Graphics.Framework;
 using Daldarix.Exchange.Common.Types;
 using Daldarix.Exchange.Scene;
 using Daldarix.Exchange.Scene.Types;
-using Daldarix.Exchange.Scene.Types.Anim;
-using Daldarix.Exchange.Imaging.Enumerations;
 using Daldarix.Exchange.Scene.Types.Materials;
 using Daldarix.ObjectPanarchy.Panarchy;
 using Daldarix.Common.Graphics.Direct3DWrapper;
-using Daldarix.Common.Interfaces.Aspects;
 using Daldarix.Common.Interfaces.Asset;
 using Daldarix.Common.Interfaces.Contexts;
 using Daldarix.Common.Interfaces.DataStore;
 using Daldarix.Common.Interfaces.Draw;
 using Daldarix.Common.Interfaces.Progress;
+using Plane = Daldarix.Common.Base.GeometryMath.Plane;
 using Daldarix.LocalizationResources.AnimationResources;
 
 namespace Daldarix.Common.Asset.Asset
@@ -201,7 +199,7 @@ namespace Daldarix.Common.Asset.Asset
             SharpDX.Direct3D11.Texture2D texture = Texture2DUtils.FromStream(handle.DeviceContext.Device, resourceTextureStream, (int)resourceTextureStream.Length);
 
             // The cast to IBaseTexture gives both branches of the conditional a common type.
-            return handle.IsCubeTexture? (IBaseTexture)new TextureCubeAdapter { TextureResource = texture }: new Texture2DAdapter { TextureResource = texture };
+            return handle.IsCubeTexture? (BaseTexture)new TextureCubeAdapter { TextureResource = texture }: new Texture2DAdapter { TextureResource = texture };
         }
 
         private static object LoadAsset(IHierarchicalContext context, ProceduralTextureHandle handle)

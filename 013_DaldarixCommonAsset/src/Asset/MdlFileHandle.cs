@@ -9,6 +9,7 @@ namespace Daldarix.Common.Asset.Asset
 
     using Daldarix.Common.Base.General;
     using Daldarix.Common.Interfaces.Raytrace;
+    using MdlMaterialDefinitionInfo = Daldarix.Common.Interfaces.Iray.MdlMaterialDefinitionInfo;
 
 
     [Serializable]

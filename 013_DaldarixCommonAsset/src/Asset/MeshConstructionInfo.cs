@@ -7,7 +7,6 @@ namespace Daldarix.Common.Asset.Asset
     using System.Xml.Schema;
     using System.Xml.Serialization;
 
-    using Daldarix.Common.Base.Extensions;
     using Daldarix.Common.Base.Types;
     using Daldarix.Common.Graphics.Geometry;
     using Daldarix.Common.Interfaces.Draw;
@@ -77,18 +76,18 @@ namespace Daldarix.Common.Asset.Asset
                     meshSettings.UvSets.Add(uvSet);
 
                     // defaults to the first technology's channel in the texture coordinate mapping set.
-                    int tex0Channel = meshSettings.TextureCoordinateMappingSet.GetChannelData(TextureCoordinateChannel.Tex0);
+                    int tex0Channel = meshSettings.TextureCoordinateMappingSet.GetChannelData(TextureCoordinateChannel.DiffuseSurfaceTextureCoordinateChannel);
                     if (tex0Channel != -1)
                     {
                         // Start off with a UV set which matches the TMV. 
                         // No sense creating another rather pointless one.
-                        uvSet.UvMode = UvMode.Technology;
+                        uvSet.UvMode = UvMode.UvProjection;
                         uvSet.Channel = tex0Channel; 
                     }
                     else
                     {
                         // This set is manual & channel 0.
-                        uvSet.UvMode = UvMode.Manual;
+                        uvSet.UvMode = UvMode.ExistingUvs;
                         uvSet.Channel = 0;
                     }
                 }

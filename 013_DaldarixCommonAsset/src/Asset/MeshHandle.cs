@@ -35,7 +35,7 @@ namespace Daldarix.Common.Asset.Asset
         /// <summary>
         /// New handles default to the HIERARCHY portion.
         /// </summary>
-        private MeshOperator.PortionType portion = MeshOperator.PortionType.HIERARCHY;
+        private MeshOperator.PortionType portion = MeshOperator.PortionType.Entirety;
 
         #endregion
     }

@@ -6,7 +6,6 @@ namespace Daldarix.Common.Asset.Asset
 
     using Daldarix.Common.Graphics.Geometry;
     using Daldarix.Common.Interfaces.Draw;
-    using Daldarix.Common.Interfaces.Extensions;
     
     [Serializable]
     public class ProceduralMeshHandle : MeshHandle

@@ -3,10 +3,7 @@ using System.Reflection;
 using System.Windows;
 using System.Xml.Serialization;
 
-using Daldarix.Common.Diagnostics;
-using Daldarix.Common.Exceptions;
 using Daldarix.Common.Graphics.Direct3DWrapper;
-using Daldarix.Common.Interfaces.Diagnostics;
 
 namespace Daldarix.Common.Asset.Asset
 {

@@ -341,13 +341,13 @@ namespace Daldarix.Common.Asset.Direct3DWrapper
 
             switch (uvset.UvMode)
             {
-                case UvMode.None:
+                case UvMode.ExistingUvs:
 
                     // A mesh without texture coordinates gets the diffuse mapping, or a new box
                     // mapping when there is none, applied to all channels.
                     if (!mesh.HasAnyTextureCoordinates)
                     {
-                        TextureCoordinateMapping tcm = this.settings.ITextureCoordinateMappingSet[TextureCoordinateChannel.Diffuse];
+                        TextureCoordinateMapping tcm = this.settings.ITextureCoordinateMappingSet[TextureCoordinateChannel.DiffuseSurfaceTextureCoordinateChannel];
                         if (tcm == null)
                             tcm = new TextureCoordinateMappingBox();
 
@@ -396,14 +396,14 @@ namespace Daldarix.Common.Asset.Direct3DWrapper
             if (IncludesSemantic(usage))
                 return true;
             // Check wrappers UV sets
-            if (usage == MeshComponent.TextureCoordinates && TextureCoordinateMappingSet.NumberOfChannels > index)
+            if (usage == MeshComponent.TextureCoordinate && TextureCoordinateMappingSet.NumberOfChannels > index)
             {
                 return true;
             }
 
 
             // Vertex colors count as available when an ambient-occlusion mapping exists.
-            if (usage == MeshComponent.Colors && TextureCoordinateMappingSet.HasChannelData(TextureCoordinateChannel.AmbientOcclusion))
+            if (usage == MeshComponent.Color && TextureCoordinateMappingSet.HasChannelData(TextureCoordinateChannel.AmbientOcclusion))
             {
                 return true;
             }
@@ -512,10 +512,10 @@ namespace Daldarix.Common.Asset.Direct3DWrapper
                 // higher indices give None.
                 switch (textureChannel)
                 {
-                    case 0: return TextureCoordinateGenerationEnum.MeshUV_0;
-                    case 1: return TextureCoordinateGenerationEnum.MeshUV_1;
-                    case 2: return TextureCoordinateGenerationEnum.MeshUV_2;
-                    case 3: return TextureCoordinateGenerationEnum.MeshUV_3;
+                    case 0: return TextureCoordinateGenerationEnum.MeshLookupTC_0;
+                    case 1: return TextureCoordinateGenerationEnum.MeshLookupTC_1;
+                    case 2: return TextureCoordinateGenerationEnum.MeshLookupTC_2;
+                    case 3: return TextureCoordinateGenerationEnum.MeshLookupTC_3;
                     default:
                         return TextureCoordinateGenerationEnum.None;
                 }

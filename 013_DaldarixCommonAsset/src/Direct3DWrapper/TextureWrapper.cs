@@ -233,8 +233,8 @@ namespace Daldarix.Common.Asset.Direct3DWrapper
             // 8-bit RGBA, so the format is chosen before the buffer is retagged below.
             switch (image.PrimaryImageBuffer.Format)
             {
-                case ImageBufferFormat.Float32:
-                case ImageBufferFormat.Rgbe:
+                case ImageBufferFormat.ARGB32F:
+                case ImageBufferFormat.RGBE8:
                     this.imageFormat = Format.R32G32B32A32_Float;
                     break;
                 default:
@@ -245,19 +245,19 @@ namespace Daldarix.Common.Asset.Direct3DWrapper
 
             // Float buffers count as Rgbe only when the description starts with "Image:" and ends
             // in .hdr or .exr. The retag changes the caller's image in place.
-            if (image.PrimaryImageBuffer.Format == ImageBufferFormat.Float32)
+            if (image.PrimaryImageBuffer.Format == ImageBufferFormat.ARGB32F)
             {
                 var ext = Path.GetExtension(description);
                 if (ext != null && description.StartsWith("Image:"))
                 {
                     if (ext.ToLowerInvariant().Equals(".hdr") || ext.ToLowerInvariant().Equals(".exr"))
-                        image.PrimaryImageBuffer.Format = ImageBufferFormat.Rgbe;
+                        image.PrimaryImageBuffer.Format = ImageBufferFormat.RGBE8;
                 }
             }
 
             // OpenExr buffers also set IsRgbe, even though the switch above maps them to 8-bit
             // RGBA.
-            if (image.PrimaryImageBuffer.Format == ImageBufferFormat.Rgbe || image.PrimaryImageBuffer.Format == ImageBufferFormat.OpenExr)
+            if (image.PrimaryImageBuffer.Format == ImageBufferFormat.RGBE8 || image.PrimaryImageBuffer.Format == ImageBufferFormat.ARGB16F)
                 this.IsRgbe = true;
 
             // Listeners are notified before the heuristic runs, so a handler that reads

@@ -5,6 +5,7 @@ using System.IO;
 using System.Xml.Xsl;
 using System.Xml.XPath;
 using System.Xml;
+using IStreamProvider = Daldarix.Common.Interfaces.Asset.IStreamProvider;
 
 namespace Daldarix.Common.Asset.Versioning
 {

@@ -34,5 +34,6 @@ namespace Daldarix.Common.Interfaces.Draw
         EmissiveMapTextureCoordinateChannel,
 		PreScreenVertexTextureCoordinateChannel,
 		Undefined,
+		AmbientOcclusion,
 	}
 }
