@@ -334,6 +334,10 @@ namespace Daldarix.Imaging.Radiance
 				int decompScanlineSourceOffsetStride  = image.PrimaryImageBuffer.Width * kLoadedImageBufferFormatBytesPerPixel; // RGBE
 				byte[] decompressedScanlineBuffer     = new byte[decompScanlineSourceOffsetStride];
 				
+				// Lines shorter than 8 pixels are never run-length coded, so they are written flat.
+				if (image.PrimaryImageBuffer.Width < MinimumCompressableScanLineLength)
+					file.Write(pixelData, 0, pixelData.Length);
+				else
 				// loop through and write out every scanline
 				for (int h=0; h < image.PrimaryImageBuffer.Height; h++)
 				{
