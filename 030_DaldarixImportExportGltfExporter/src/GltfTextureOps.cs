@@ -1,7 +1,5 @@
 using Daldarix.Common.Base.Maths;
-#if DALDARIX_COMMON_IMAGE
 using Daldarix.Common.Image.DirectDraw;
-#endif
 using Daldarix.Exchange.Common.Types;
 using Daldarix.Exchange.Imaging.Types;
 using System;
@@ -386,9 +384,7 @@ namespace Daldarix.ImportExport.GltfExporter
 
                 try
                 {
-#if DALDARIX_COMMON_IMAGE
                     image = DirectDrawImageLoadSave.Load(path);
-#endif
                 }
                 catch { }
 

@@ -195,5 +195,21 @@ namespace Daldarix.Tests.Gltf
 			JToken even = gltf["materials"].Single(m => (string)m["name"] == "isotropic");
 			Assert.Null(even["extensions"]?["KHR_materials_anisotropy"]);
 		}
+	
+		[Fact]
+		public void DdsTextureIsReadThroughTheDirectDrawLoader()
+		{
+			string path = Path.Combine(folder, "tile.dds");
+			var buffer = new Daldarix.Exchange.Imaging.Types.ImageBuffer(Daldarix.Exchange.Imaging.Types.ImageBufferFormat.ARGB8, 2, 2);
+			for (int i = 0; i < 4; i++)
+				BitConverter.GetBytes(0xFF336699u).CopyTo(buffer.PixelData, i * 4);
+			Daldarix.Common.Image.DirectDraw.DirectDrawImageLoadSave.Save(new Daldarix.Exchange.Imaging.Types.Image { PrimaryImageBuffer = buffer }, path);
+
+			using (var bitmap = GltfTextureOps.LoadBitmap(path))
+			{
+				Assert.Equal(2, bitmap.Width);
+				Assert.Equal(System.Drawing.Color.FromArgb(255, 0x33, 0x66, 0x99), bitmap.GetPixel(1, 1));
+			}
+		}
 	}
 }
