@@ -740,7 +740,7 @@ namespace Daldarix.Common.PlugIns
 
 				// The pipe address includes the host PID, so each host process has its own admin
 				// endpoint.
-				var addrAdmin = new EndpointAddress("net.pipe://localhost/GarmeVia" + pluginHostProc.Id + "/AdminService");
+				var addrAdmin = new EndpointAddress(RemotePluginConsts.ADDRESS_PREFIX + pluginHostProc.Id + "/AdminService");
 				using (var factoryAdmin = new SafeStartupChannelFactory<IAdminService>(RemotePluginConsts.BINDING_ADMIN, addrAdmin))
 				{
 					var clientAdmin = factoryAdmin.CreateChannel();

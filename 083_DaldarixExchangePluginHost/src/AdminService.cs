@@ -54,8 +54,8 @@ namespace Daldarix.Exchange.PluginHost {
     ///  Importer Services and their friendly names.
     /// </summary>
     /// <returns>Service addresses as keys, friendly names as values.</returns>
-    public Dictionary<Uri, string> GetAvailableImporters() {
-      Log.Debug("GetAvailableImporters was requested.");
+    public Dictionary<Uri, string> GetAvailablePlugins() {
+      Log.Debug("GetAvailablePlugins was requested.");
       Dictionary<Uri, string> dict = new Dictionary<Uri, string>();
       foreach (var asm in PlugInStore.GetLoadedPlugins(typeof(ISceneImporter))) {
         foreach (var host in ImporterService.Hosts) {

@@ -10,6 +10,7 @@ using Daldarix.Exchange.Common.Types;
 using Daldarix.Exchange.Exceptions;
 using Daldarix.Exchange.Scene;
 using Daldarix.Exchange.Scene.Interfaces;
+using Daldarix.Exchange.Tessellation.Types;
 
 namespace Daldarix.Exchange.PluginHost {
   [ServiceBehavior(
@@ -80,11 +81,21 @@ namespace Daldarix.Exchange.PluginHost {
     }
 
     /// <exception cref="FaultException{LocalizedImportException}"></exception>
-    public bool Load(string filename, double internalTessQuality, bool polygonOnly) {
+    public bool Load(string filename, MeshRefinementData meshRefinementData) {
       Log.Debug("Load requested.");
       internalDataCache.Clear();
       try {
-        return Importer.Load(filename, polygonOnly, internalTessQuality, HandleProgressDummy);
+        return Importer.Load(filename, meshRefinementData, HandleProgressDummy);
+      } catch (LocalizedImportException e) {
+        throw new FaultException<LocalizedImportException>(e);
+      }
+    }
+
+    /// <exception cref="FaultException{LocalizedImportException}"></exception>
+    public bool preLoad(string filename) {
+      Log.Debug("preLoad requested.");
+      try {
+        return Importer.preLoad(filename);
       } catch (LocalizedImportException e) {
         throw new FaultException<LocalizedImportException>(e);
       }
@@ -106,6 +117,24 @@ namespace Daldarix.Exchange.PluginHost {
       RemoveInternalDataRecursive(root);
 
       return root;
+    }
+
+    public SceneNode FetchTreeFromConfig(string configName) {
+      Log.Debug("FetchTreeFromConfig requested.");
+      var root = Importer.FetchTree(configName);
+      RemoveInternalDataRecursive(root);
+
+      return root;
+    }
+
+    public IDictionary<string, SceneNode> FetchRootNodeList() {
+      Log.Debug("FetchRootNodeList requested.");
+      var roots = Importer.FetchRootNodeList();
+      foreach (var root in roots.Values) {
+        RemoveInternalDataRecursive(root);
+      }
+
+      return roots;
     }
 
     public SceneNodeData FetchData(SceneNode node) {
@@ -134,6 +163,12 @@ namespace Daldarix.Exchange.PluginHost {
       RestoreInternalDataRecursive(tmp);
 
       return Importer.FetchData(nodes);
+    }
+
+    public void Shutdown() {
+      Log.Debug("Shutdown requested.");
+      internalDataCache.Clear();
+      Importer.Shutdown();
     }
 
     #endregion

@@ -1,10 +1,8 @@
 using System.Reflection;
 using System.Collections.Generic;
 using System.Linq;
-using Daldarix.Common.Base.Import;
 using Daldarix.Common.Interfaces.Image;
 using Daldarix.Common.Interfaces.Import;
-using Daldarix.Common.Interfaces.Render;
 using Daldarix.Common.Interfaces.ViewModels;
 
 namespace Daldarix.Common.AppFramework.Environment
@@ -32,15 +30,15 @@ namespace Daldarix.Common.AppFramework.Environment
         {
             switch (libraryType)
             {
-                case LibraryType.Camera:
+                case LibraryType.Cameras:
                     return allowedCameraFileTypes;
-                case LibraryType.Material:
+                case LibraryType.Appearances:
                     return allowedMaterialFileTypes;
-                case LibraryType.Import:
+                case LibraryType.Models:
                     return allowedImportFileTypes;
-                case LibraryType.Project:
+                case LibraryType.Projects:
                     return allowedProjectFileTypes;
-                case LibraryType.Light:
+                case LibraryType.Lights:
                     return allowedLightFileTypes;
                 // Every library type not listed, including image libraries, gets the image
                 // extensions.

@@ -5,7 +5,6 @@ using Daldarix.Common.AppFramework.IO;
 using Daldarix.Common.Base.Diagnostics;
 using Daldarix.Common.Base.PathSettings;
 using Daldarix.Common.Interfaces.System;
-using Daldarix.Raytrace.RendererApi.Mapper.Offline;
 
 namespace Daldarix.Common.AppFramework.Environment
 {
@@ -19,7 +18,7 @@ namespace Daldarix.Common.AppFramework.Environment
             var processObject = Process.GetCurrentProcess();
             // The offline renderer console may run under another account, so its path is rebuilt
             // from the user profile plus the AppData part of local app data.
-            if (processObject != null && processObject.ProcessName == OfflineRendererStarter.GetOfflineRendererConsoleExecutableName())
+            if (processObject != null && processObject.ProcessName == "OfflineRendererConsole")
             {
                 // this calculates the user profile folder based on local appdata
                 var userProfileFolder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.UserProfile);

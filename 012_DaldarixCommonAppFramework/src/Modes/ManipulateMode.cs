@@ -11,17 +11,17 @@ namespace Daldarix.Common.AppFramework.Modes
     /// </summary>
     public class ManipulateMode : IManipulateMode
     {
-        private ManipulateModes manipulateMode = ManipulateModes.OrbitCamera;
+        private ManipulateModes manipulateMode = ManipulateModes.PolarCamera;
         /// <summary>
         /// Order defines the Next/Previous cycle; None is included, so cycling passes through it.
         /// </summary>
         private static readonly List<ManipulateModes> manipulateModeCycle = new List<ManipulateModes>
         {
             ManipulateModes.None,
-            ManipulateModes.OrbitCamera,
+            ManipulateModes.PolarCamera,
             ManipulateModes.FlyCamera,
-            ManipulateModes.TranslateCamera,
-            ManipulateModes.MoveModel
+            ManipulateModes.ShiftCamera,
+            ManipulateModes.Move
         };
 
         #region IManipulateMode Members

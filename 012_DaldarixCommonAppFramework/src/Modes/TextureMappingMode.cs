@@ -1,6 +1,5 @@
 using System.Reflection;
 using Daldarix.Common.Base.Types;
-using Daldarix.Common.Interfaces.PlugIns;
 
 namespace Daldarix.Common.AppFramework.Modes
 {

@@ -29,6 +29,7 @@ namespace Daldarix.Common.Interfaces.Framework
         ShiftCamera = 0x200, // 512,
         LookAtCamera = 0x400, //1024,
         PartSplitting = 0x800, // 2048
+        FlyCamera = 0x1000,
 
         /// <summary>
         /// All is minus one, so every bit is set, including bits not yet defined.
@@ -79,6 +80,10 @@ namespace Daldarix.Common.Interfaces.Framework
         Material = 0x0004,
 
         PartGroup = 0x0008,
+
+        Translation = 0x0010,
+        Rotation = 0x0020,
+        Scale = 0x0040,
 
         /// <summary>
         /// All is 15, the four defined bits together.
