@@ -1,14 +1,11 @@
 using System;
 using System.Reflection;
-using Daldarix.Common.Base.BaseClasses;
 using Daldarix.Common.Base.General;
 using Daldarix.Common.Base.Types;
 using Daldarix.Common.DataModel.DataModels;
 using Daldarix.Common.DataModel.DataModels.Interfaces;
 using Daldarix.Common.Interfaces;
 using Matrix34 = Daldarix.Common.Base.Types.Matrix34;
-using Quat = Daldarix.Common.Base.Types.Quat;
-using Vector3 = Daldarix.Common.Base.Types.Vector3;
 
 namespace Daldarix.Common.DataModel
 {

@@ -1,5 +1,3 @@
-using Daldarix.Common.Graphics.Contexts;
-using Daldarix.Common.Interfaces.Base;
 using Daldarix.ObjectPanarchy.Panarchy;
 using Daldarix.Common.Project.Project;
 using Daldarix.ObjectPanarchy.Panarchy.Attributes;

@@ -1,9 +1,6 @@
 using Daldarix.Common.Base;
 using Daldarix.Common.Base.Animation;
 using Daldarix.Common.Base.Collections;
-using Daldarix.Common.Base.CustomAttributes;
-using Daldarix.Common.Base.Enums;
-using Daldarix.Common.Graphics.Animation;
 using System;
 using System.Xml.Serialization;
 

@@ -5,7 +5,6 @@ using Daldarix.Common.DataModel.Interfaces;
 using Daldarix.Common.Graphics.Geometry;
 using Daldarix.Common.Interfaces.Asset;
 using Daldarix.Common.Interfaces.DataStore;
-using Daldarix.Common.Project.Interfaces;
 using Daldarix.Exchange.Imaging.Types;
 using Daldarix.Exchange.Scene.Types;
 using Daldarix.Exchange.Scene.Types.Materials;

@@ -1,12 +1,8 @@
 using Daldarix.Common.DataModel.Asset;
 using Daldarix.Common.DataModel.Clipboard;
-using Daldarix.Common.DataModel.DataDictionary;
 using Daldarix.Common.DataModel.DataProvider;
 using Daldarix.Common.DataModel.DataStore;
 using Daldarix.Common.DataModel.Interfaces;
-using Daldarix.Common.DataModel.Interfaces.DataDictionary;
-using Daldarix.Common.DataModel.Interfaces.Manipulate;
-using Daldarix.Common.DataModel.Interfaces.Raytrace;
 using Daldarix.Common.DataModel.Manage;
 using Daldarix.Common.DataModel.Manipulate;
 using Daldarix.Common.DataModel.Project;

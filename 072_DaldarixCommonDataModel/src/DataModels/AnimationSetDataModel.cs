@@ -5,7 +5,6 @@ using Daldarix.Common.DataModel.DataModels.Interfaces;
 using Daldarix.Common.Interfaces;
 using System;
 using Daldarix.Common.Project.Types;
-using Daldarix.LocalizationResources.DataModel;
 
 namespace Daldarix.Common.DataModel.DataModels
 {

@@ -8,8 +8,6 @@ using Daldarix.Common.Project.Types;
 using System;
 using Daldarix.Common.Interfaces;
 using Daldarix.Common.Project.Base;
-using Daldarix.LocalizationResources.Core;
-using Daldarix.LocalizationResources.Core.Enums;
 
 namespace Daldarix.Common.DataModel.DataModels
 {

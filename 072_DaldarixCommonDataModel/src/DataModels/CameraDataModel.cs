@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Reflection;
 using Daldarix.Common.Base.Types;
 using Daldarix.Common.DataModel.Base;
-using Daldarix.Common.DataModel.Base.Helpers;
 using Daldarix.Common.DataModel.DataModels.Interfaces;
 using Daldarix.Common.Interfaces;
 using Daldarix.Common.Interfaces.Drawing;

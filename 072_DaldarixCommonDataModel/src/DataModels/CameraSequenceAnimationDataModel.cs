@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Reflection;
 using Daldarix.Common.Base.Animation;
 using Daldarix.Common.DataModel.Base;
-using Daldarix.Common.DataModel.DataModels.Helpers;
 using Daldarix.Common.DataModel.DataModels.Interfaces;
 
 namespace Daldarix.Common.DataModel.DataModels

@@ -7,11 +7,8 @@ namespace Daldarix.Common.DataModel.DataModels
     using global::System.Reflection;
     using global::System.Windows;
     using Daldarix.Common.Animation;
-    using Daldarix.Common.Application.Model;
     using Daldarix.Common.Asset.Direct3DWrapper;
-    using Daldarix.Common.Base.Utility;
     using Daldarix.Common.DataModel.Base;
-    using Daldarix.Common.DataModel.Utility;
     using Daldarix.Common.Graphics;
     using Daldarix.Common.Graphics.Direct3DWrapper;
     using Daldarix.Common.Graphics.Material;

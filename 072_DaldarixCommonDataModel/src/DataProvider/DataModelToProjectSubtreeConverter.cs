@@ -1,5 +1,4 @@
 using Daldarix.Common.Asset.Asset;
-using Daldarix.Common.Base.Camera;
 using Daldarix.Common.Base.Types;
 using Daldarix.Common.DataModel.DataModels;
 using Daldarix.Common.DataModel.DataModels.Interfaces;

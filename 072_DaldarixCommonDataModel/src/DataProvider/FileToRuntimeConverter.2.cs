@@ -6,20 +6,11 @@ namespace Daldarix.Common.DataModel.DataProvider
     using System.Xml.Schema;
     using Daldarix.Common.Asset;
     using Daldarix.Common.Project.Nodes;
-    using Nodes;
-    using Asset.Inventory;
-    using Assets.Shared.Validation;
-    using Base.Extensions;
-    using Base.Reflection;
-    using DataModel.DataModel.Nodes.PanarchyExtension;
     using DataModel.Interfaces;
     using DataModels;
-    using DataModels.Collections;
     using DataModels.Interfaces;
-    using Extensions;
     using Graphics.Material;
     using DataModel.RenderJob;
-    using ExtensionMethods=Extensions.ExtensionMethods;
 
     public partial class FileToRuntimeConverter
     {

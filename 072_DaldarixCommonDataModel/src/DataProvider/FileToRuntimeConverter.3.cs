@@ -1,16 +1,10 @@
-using Daldarix.Common.Assets;
-using Daldarix.Common.AssetServices;
 using Daldarix.Common.DataModel.DataModels;
 using Daldarix.Common.DataModel.RenderJob;
-using Daldarix.Common.Draw;
-using Daldarix.Common.Direct3DWrapper;
 using Daldarix.Common.Graphics;
 using Daldarix.Common.Graphics.Direct3DWrapper;
 using Daldarix.Common.Graphics.Material;
-using Daldarix.Common.Graphics.TextureEditor;
 using Daldarix.Common.Interfaces.Draw;
 using Daldarix.Common.Interfaces.Raytrace.Data;
-using Daldarix.Common.Interfaces.Raytrace.Provider;
 using Daldarix.Common.Project.Nodes;
 using Daldarix.Common.Project.Types;
 using NodeDomain = Daldarix.Common.Project.Nodes;

@@ -1,17 +1,9 @@
-using Daldarix.Common.Asset.Assets;
 using Daldarix.Common.Base.General;
 using Daldarix.Common.Base.Types;
 using Daldarix.Common.DataModel.DataModels;
-using Daldarix.Common.DataModel.DataStores;
-using Daldarix.Common.DataModel.Settings;
-using Daldarix.Common.Image.Image;
 using Daldarix.Common.Project.Nodes;
-using Daldarix.Common.Project.Settings;
 using Daldarix.Common.Project.Types;
-using Daldarix.Localization;
-using Daldarix.ObjectPanarchy.General;
 using Daldarix.ObjectPanarchy.Panarchy;
-using Daldarix.Panarchy;
 using System;
 using System.Collections.Generic;
 using System.IO;

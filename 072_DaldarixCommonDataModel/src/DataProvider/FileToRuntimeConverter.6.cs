@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows;
 
 using Daldarix.LocalizationResources;
-using Daldarix.Common.Asset.AssetBase;
 using Daldarix.Common.DataModel.DataModels;
 using Daldarix.Common.DataModel.RenderJob;
 using Daldarix.Common.Project;
@@ -12,13 +11,8 @@ using Daldarix.Common.Project.Types;
 using Daldarix.Common.Project.Nodes;
 using Daldarix.Cloud.Common;
 using Daldarix.Common.Graphics;
-using Daldarix.RenderOutputSettings.Model;
 using Image = System.Windows.Controls.Image;
-using Daldarix.Common.Graphics.Templates;
-using Daldarix.RenderOutputSettings.Model.Pass;
-using Daldarix.Common.Base.Event;
 using Daldarix.Common.Graphics.Types;
-using Daldarix.Common.Project.Types.Locations;
 
 namespace Daldarix.Common.DataModel.DataProvider
 {

@@ -3,12 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Daldarix.Common.Base.Animation;
-using Daldarix.Common.Base.Enums;
 using Daldarix.Common.DataModel.DataModels;
 using Daldarix.Common.Project.Animation;
 using Daldarix.Common.Project.Nodes;
 
-using InventoryElementNode = Daldarix.Common.DataModel.DataModels.InventoryElementNode;
 
 namespace Daldarix.Common.DataModel.DataProvider
 {

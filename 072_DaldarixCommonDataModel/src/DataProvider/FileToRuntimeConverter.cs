@@ -1,28 +1,11 @@
 using System;
 using System.Collections.Generic;
 
-using PhysX.Net;
 
-using Daldarix.Common.Asset.Types;
 using Daldarix.Common.Base;
-using Daldarix.Common.Base.Utility;
 using Daldarix.Common.DataModel.DataModels;
-using Daldarix.Common.DataModel.DataModels.ActionModels;
-using Daldarix.Common.DataModel.DataModels.AreaModels;
-using Daldarix.Common.DataModel.DataModels.AreaModels.LightArea;
-using Daldarix.Common.DataModel.DataModels.VisualModels;
-using Daldarix.Common.Exchange.Methods;
-using Daldarix.Common.Graphics.GDIObjects;
 using Daldarix.Common.Image;
-using Daldarix.Common.Interfaces.ActionPhysics;
-using Daldarix.Common.Interfaces.GenerationModels;
-using Daldarix.Common.Panarchy.Panarchy.Graph;
-using Daldarix.Common.Panarchy.Panarchy.Panel;
-using Daldarix.Common.Panarchy.Panarchy.Project;
-using Daldarix.Common.Panarchy.Panarchy.Project.Interfaces;
-using Daldarix.Common.Panarchy.Panarchy.Quad;
 using Daldarix.Common.Project.Types;
-using Action = Daldarix.Common.DataModel.DataModels.ActionModels.Action;
 using Point = System.Drawing.Point;
 using Size = System.Drawing.Size;
 namespace Daldarix.Common.DataModel.DataProvider

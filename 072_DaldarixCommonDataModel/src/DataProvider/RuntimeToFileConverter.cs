@@ -18,7 +18,6 @@ using Daldarix.Common.Project.Animation;
 using Daldarix.Common.Project.Base;
 using Daldarix.Common.Project.Nodes;
 using Daldarix.Common.Project.Types;
-using Daldarix.LocalizationResources.ToolbarResources;
 
 namespace Daldarix.Common.DataModel.DataProvider
 {

@@ -16,7 +16,6 @@ using Daldarix.Common.Interfaces.DataStore;
 using Daldarix.Exchange.Imaging.Types;
 using Daldarix.Exchange.Scene.Types;
 using Daldarix.Exchange.Scene.Types.Materials;
-using Daldarix.Exchange.Scene.Types.Meshes;
 
 namespace Daldarix.Common.DataModel.DataStore
 {

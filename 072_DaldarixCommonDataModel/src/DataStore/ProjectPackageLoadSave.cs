@@ -1,5 +1,4 @@
 using Daldarix.Common.Asset.Asset;
-using Daldarix.Common.Base.Extensions;
 using Daldarix.Common.Base.General;
 using Daldarix.Common.DataModel.DataModels;
 using Daldarix.Common.DataModel.DataModels.Interfaces;
@@ -19,7 +18,6 @@ using System.IO.Packaging;
 using System.IO.Compression;
 using System.Linq;
 using System.Threading;
-using Daldarix.Cloud.Common.Utility;
 using Daldarix.Common.Interfaces.Draw;
 using Daldarix.Common.Project.Project;
 using Stream = System.IO.Stream;

@@ -9,7 +9,6 @@ using Daldarix.Common.Base;
 using Daldarix.Common.Base.Collections;
 using Daldarix.Common.Base.ExtensionMethods;
 using Daldarix.Common.Base.General;
-using Daldarix.Common.Base.Types.Enums;
 using Daldarix.Common.Base.Types.Interfaces;
 using Daldarix.Common.DataModel.Base;
 using Daldarix.Common.DataModel.DataModels;
@@ -277,7 +276,7 @@ namespace Daldarix.Common.DataModel.Manage
             list.Insert(e.Index, animationTarget);
 
             bool containsDataRef = animationRefer.DataReferencesContains(animationTarget);
-            animationChanges.RaiseReferenceAdded(animationRefer, animationTarget, listProp.Name, list.Count - 1, containsDataRef, ChangeType.Normal);
+            animationChanges.RaiseReferenceAdded(animationRefer, animationTarget, listProp.Name, list.Count - 1, containsDataRef, ChangeType.Apply);
         }
 
         /// <summary>
@@ -336,7 +335,7 @@ namespace Daldarix.Common.DataModel.Manage
             // and the mapping cleanup both see the state before removal.
             bool containsDataRef = animationReferrer.DataReferencesContains(animationRemoved);
             list.RemoveAt(index);
-            animationChanges.RaiseReferenceRemoved(animationReferrer, animationRemoved, listProp.Name, index, containsDataRef, ChangeType.Normal);
+            animationChanges.RaiseReferenceRemoved(animationReferrer, animationRemoved, listProp.Name, index, containsDataRef, ChangeType.Apply);
 
             if (containsDataRef && mapping.ContainsKey(e.Referent))
             {
@@ -394,7 +393,7 @@ namespace Daldarix.Common.DataModel.Manage
 
                 // When a move to Below is undone, the item goes one place past the drop target. If
                 // the target is last, animationBelow becomes null.
-                if (e.ReorderType == ReorderType.Below && e.ChangeType == ChangeType.Undone)
+                if (e.ReorderType == ReorderType.Below && e.ChangeType == ChangeType.Undo)
                 {
                     animationBelow = animationListEnum.MoveNext() ? animationListEnum.Current : null;
                 }

@@ -90,9 +90,9 @@ namespace Daldarix.Common.DataModel.Manage
             state = new ChangePropertyState(oldValue);
             propertyInfo.GetSetMethod().Invoke(modifyDataModel, new[] { value });
 
-            // Unless an override is given, the change is reported as Modify. Undo always reports
-            // UndoRedo instead.
-            changes.RaisePropertyChanged(modifyDataModel, propertyInfo.Name, overrideChangeType ?? ChangeType.Modify);
+            // Unless an override is given, the change is reported as Apply. Undo always reports
+            // Undo instead.
+            changes.RaisePropertyChanged(modifyDataModel, propertyInfo.Name, overrideChangeType ?? ChangeType.Apply);
         }
 
         public void Undo()
@@ -102,7 +102,7 @@ namespace Daldarix.Common.DataModel.Manage
             propertyInfo.GetSetMethod().Invoke(modifyDataModel, new[] {state.Value});
             state = null;
 
-            changes.RaisePropertyChanged(modifyDataModel, propertyInfo.Name, ChangeType.UndoRedo);
+            changes.RaisePropertyChanged(modifyDataModel, propertyInfo.Name, ChangeType.Undo);
         }
 
         /// <summary>

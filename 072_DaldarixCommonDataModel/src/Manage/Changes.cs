@@ -20,10 +20,10 @@ namespace Daldarix.Common.DataModel.Manage
 
 
         /// <summary>
-        /// Defaults to Structural, unlike property changes raised by ChangePropertyCommand, which
-        /// default to Modify there.
+        /// Defaults to NotApplicable, unlike property changes raised by ChangePropertyCommand, which
+        /// default to Apply there.
         /// </summary>
-        public void RaiseReferenceAdded(IBaseDataModel referrer, IBaseDataModel referent, string propertyName, int index, bool isDataRef, ChangeType changeType = ChangeType.Structural)
+        public void RaiseReferenceAdded(IBaseDataModel referrer, IBaseDataModel referent, string propertyName, int index, bool isDataRef, ChangeType changeType = ChangeType.NotApplicable)
         {
             // The event is checked and invoked in two separate reads. If a handler unsubscribes
             // from another thread between them, the invoke can throw.
@@ -31,25 +31,25 @@ namespace Daldarix.Common.DataModel.Manage
                 ReferenceAdded(this, new ReferenceAddedEventArgs(referrer, referent, propertyName, index, isDataRef, changeType));
         }
 
-        public void RaiseReferenceRemoved(IBaseDataModel referrer, IBaseDataModel referent, string propertyName, int index, bool isDataRef, ChangeType changeType = ChangeType.Structural)
+        public void RaiseReferenceRemoved(IBaseDataModel referrer, IBaseDataModel referent, string propertyName, int index, bool isDataRef, ChangeType changeType = ChangeType.NotApplicable)
         {
             if (ReferenceRemoved != null)
                 ReferenceRemoved(this, new ReferenceRemovedEventArgs(referrer, referent, propertyName, index, isDataRef, changeType));
         }
 
-        public void RaisePropertyChanged(IBaseDataModel dataModel, string propertyName, ChangeType changeType = ChangeType.Structural)
+        public void RaisePropertyChanged(IBaseDataModel dataModel, string propertyName, ChangeType changeType = ChangeType.NotApplicable)
         {
             if (PropertyChanged != null)
                 PropertyChanged(this, new DataModelPropertyChangedEventArgs(dataModel, propertyName, changeType));
         }
 
-        public void RaiseReferenceMoved(IBaseDataModel referrer, IBaseDataModel referent, string propertyName, IBaseDataModel dropTarget, bool isDataRef, ReorderType reorderType, ChangeType changeType = ChangeType.Structural)
+        public void RaiseReferenceMoved(IBaseDataModel referrer, IBaseDataModel referent, string propertyName, IBaseDataModel dropTarget, bool isDataRef, ReorderType reorderType, ChangeType changeType = ChangeType.NotApplicable)
         {
             if (ReferenceMoved != null)
                 ReferenceMoved(this, new ReferenceMovedEventArgs(referrer, referent, propertyName, dropTarget, isDataRef, reorderType, changeType));
         }
 
-        public void RaiseReferenceMovedAcross(IBaseDataModel destinationReferrer, IBaseDataModel sourceReferrer, IBaseDataModel referentToBeMoved, string propertyName, bool isDataRef, ChangeType changeType = ChangeType.Structural)
+        public void RaiseReferenceMovedAcross(IBaseDataModel destinationReferrer, IBaseDataModel sourceReferrer, IBaseDataModel referentToBeMoved, string propertyName, bool isDataRef, ChangeType changeType = ChangeType.NotApplicable)
         {
             if (ReferenceMovedAcross != null)
                 ReferenceMovedAcross(this, new ReferenceMovedAcrossEventArgs(destinationReferrer, sourceReferrer, referentToBeMoved, propertyName, isDataRef, changeType));

@@ -55,7 +55,7 @@ namespace Daldarix.Common.DataModel.Manage
                 bool referrerIsDocument = _referrerDataModel.DataReferencesContains(_referenceDataModel);
                 _state = new InsertReferenceState();
                 _changes.RaiseReferenceAdded(_referrerDataModel, _referenceDataModel, _propertyInfo.Name, _index,
-                    referrerIsDocument, ChangeType.Do);
+                    referrerIsDocument, ChangeType.Apply);
             }
         }
 
@@ -73,7 +73,7 @@ namespace Daldarix.Common.DataModel.Manage
                 bool referrerIsDocument = element != null && _referrerDataModel.DataReferencesContains(element);
 
                 _changes.RaiseReferenceRemoved(_referrerDataModel, _referenceDataModel, _propertyInfo.Name, _index,
-                    referrerIsDocument, ChangeType.Do);
+                    referrerIsDocument, ChangeType.Apply);
                 // State is cleared only when events were raised, which matches Do setting it only
                 // in that case.
                 _state = null;

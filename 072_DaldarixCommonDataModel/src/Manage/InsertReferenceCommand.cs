@@ -41,7 +41,7 @@ namespace Daldarix.Common.DataModel.Manage
             // Checked after the insert, so the result reflects the list as it now is.
             bool referrerIsDocument = this.referrer.DataReferencesContains(this.referent);
             this.state = new InsertReferenceState();
-            this.changes.RaiseReferenceAdded(this.referrer, this.referent, this.propertyInfo.Name, this.index, referrerIsDocument, ChangeType.Do);
+            this.changes.RaiseReferenceAdded(this.referrer, this.referent, this.propertyInfo.Name, this.index, referrerIsDocument, ChangeType.Apply);
         }
     
         public void Undo()
@@ -54,8 +54,8 @@ namespace Daldarix.Common.DataModel.Manage
             bool referrerIsDocument = element != null && referrer.DataReferencesContains(element);
             list.RemoveAt(this.index);
             this.state = null;
-            // ChangeType.Do is passed on undo as well.
-            this.changes.RaiseReferenceRemoved(this.referrer, this.referent, this.propertyInfo.Name, this.index, referrerIsDocument, ChangeType.Do);
+            // ChangeType.Apply is passed on undo as well.
+            this.changes.RaiseReferenceRemoved(this.referrer, this.referent, this.propertyInfo.Name, this.index, referrerIsDocument, ChangeType.Apply);
         }
 
         public bool CanCoalesce(IUndoRedoCommand nextCommand)

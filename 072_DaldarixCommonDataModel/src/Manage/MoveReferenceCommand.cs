@@ -118,7 +118,7 @@ namespace Daldarix.Common.DataModel.Manage
 				var hadReference = _referrer.DataReferencesContains(_referent);
 				Log.Debug(string.Format("Moved Reference {0} to {1} {2}", _referent.Name, _reorderType, target.Name));
 				Log.Debug("  " + _referent.Name + " - UndoTarget " + (originalNextItem != null ? originalNextItem.Name : null));
-				_changes.RaiseReferenceMoved(_referrer, _referent, _propertyInfo.Name, target, hadReference, _reorderType, ChangeType.Do);
+				_changes.RaiseReferenceMoved(_referrer, _referent, _propertyInfo.Name, target, hadReference, _reorderType, ChangeType.Apply);
 
 			}
 			//here we simply move it from one collection to another The idexes are arbitrary
@@ -144,7 +144,7 @@ namespace Daldarix.Common.DataModel.Manage
 				
 				_state = new MoveReferenceAcrossState(originalNextItem);
 				Log.Debug(string.Format("Moved Reference Across {0} from {1} to {2}", _referent.Name, _sourceReferrer, _destinationReferrer));
-				_changes.RaiseReferenceMovedAcross(_destinationReferrer, _sourceReferrer, _referent, _sourcePropertyInfo.Name, hadReference, ChangeType.Do);
+				_changes.RaiseReferenceMovedAcross(_destinationReferrer, _sourceReferrer, _referent, _sourcePropertyInfo.Name, hadReference, ChangeType.Apply);
 			}
 		}
 
@@ -215,7 +215,7 @@ namespace Daldarix.Common.DataModel.Manage
 				Log.Debug(string.Format("Reversed - Moved Reference Across {0} from {1} to {2}", _referent.Name, _sourceReferrer, _destinationReferrer));
 				// The referrers are swapped compared with Do, so listeners see a move from
 				// destination back to source.
-				_changes.RaiseReferenceMovedAcross(_sourceReferrer, _destinationReferrer, _referent, _sourcePropertyInfo.Name, hadReference, ChangeType.None);
+				_changes.RaiseReferenceMovedAcross(_sourceReferrer, _destinationReferrer, _referent, _sourcePropertyInfo.Name, hadReference, ChangeType.NotApplicable);
 				_state = null;
 			}
 

@@ -1,15 +1,11 @@
 using System.Linq.Expressions;
-using Daldarix.Cloud.Common.Database.Panarchy.Entity;
-using Daldarix.Common.Base.Basic.BasicReflection;
 using Daldarix.Common.Base.GeometryMath;
 using Daldarix.Common.Base.Types;
 using Daldarix.Common.DataModel.DataModels;
 using Daldarix.Common.DataModel.DataProvider;
 using Daldarix.Common.DataModel.TransformHierarchy;
-using Daldarix.Common.DataStructures;
 using Daldarix.Common.Graphics.Geometry;
 using Daldarix.Common.Interfaces.Asset;
-using Daldarix.Common.Interfaces.Base;
 using Daldarix.Common.Interfaces.Contexts;
 
 namespace Daldarix.Common.DataModel.Manage

@@ -1,16 +1,9 @@
 using System.Linq;
-using Daldarix.Common.Base.Extensions;
 using Daldarix.Common.Base.Maths;
 using Daldarix.Common.Base.Types;
 using Daldarix.Common.DataModel.DataModels;
 using Daldarix.Common.DataModel.DataProvider;
-using Daldarix.Common.DataModel.Document;
-using Daldarix.Common.DataModel.TextureData;
-using Daldarix.Common.DataModel.TextureData.Data;
 using Daldarix.Common.Graphics.Material;
-using Daldarix.Common.Graphics.Utility;
-using Daldarix.Common.Interfaces.Enums;
-using Daldarix.Common.Interfaces.Graphics;
 using Daldarix.Common.Interfaces.Raytrace.Data.DsPbr;
 
 namespace Daldarix.Common.DataModel.Project

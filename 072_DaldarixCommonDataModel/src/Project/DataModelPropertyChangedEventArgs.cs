@@ -13,7 +13,7 @@ namespace Daldarix.Common.DataModel.Project
         public string PropertyName { get; private set; }
 
         public DataModelPropertyChangedEventArgs(IBaseDataModel dataModel, string propertyName,
-            ChangeType changeType = ChangeType.Generic)
+            ChangeType changeType = ChangeType.NotApplicable)
             : base(changeType)
         {
             DataModel = dataModel;

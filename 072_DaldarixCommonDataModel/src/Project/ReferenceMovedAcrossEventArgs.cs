@@ -18,7 +18,7 @@ namespace Daldarix.Common.DataModel.Project
         public ReferenceMovedAcrossEventArgs(IBaseDataModel destinationReferrer,
             IBaseDataModel sourceReferrer,
             IBaseDataModel referentToBeMoved, string propertyName, bool isDataReference,
-            ChangeType changeType = ChangeType.Generic)
+            ChangeType changeType = ChangeType.NotApplicable)
             : base(changeType)
         {
             DestinationReferrer = destinationReferrer;

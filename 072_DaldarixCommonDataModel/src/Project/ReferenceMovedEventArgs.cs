@@ -19,7 +19,7 @@ namespace Daldarix.Common.DataModel.Project
 
         public ReferenceMovedEventArgs(IBaseDataModel referrer, IBaseDataModel referent, string propertyName,
             IBaseDataModel dropTarget, bool isDataReference, ReorderType reorderType,
-            ChangeType changeType = ChangeType.Generic)
+            ChangeType changeType = ChangeType.NotApplicable)
             : base(changeType)
         {
             Referrer = referrer;

@@ -16,7 +16,7 @@ namespace Daldarix.Common.DataModel.Project
         public bool IsDataReference { get; private set; }
 
         public ReferenceRemovedEventArgs(IBaseDataModel referrer, IBaseDataModel referent, string propertyName,
-            int index, bool isDataRef, ChangeType changeType = ChangeType.Generic)
+            int index, bool isDataRef, ChangeType changeType = ChangeType.NotApplicable)
             : base(changeType)
         {
             Referrer = referrer;

@@ -3,7 +3,6 @@ using Daldarix.Cloud.Common;
 using Daldarix.Common.DataModel.DataModels;
 using Daldarix.Common.Interfaces;
 using Daldarix.Common.Project.Nodes;
-using Daldarix.Cloud.Common.Rendering;
 using System;
 
 namespace Daldarix.Common.DataModel.RenderJob

@@ -1,4 +1,3 @@
-using Daldarix.Common.Base.BaseClasses;
 using Daldarix.Common.Base.Diagnostics;
 using Daldarix.Common.Base.Types;
 using Daldarix.Common.DataModel.DataModels.Interfaces;

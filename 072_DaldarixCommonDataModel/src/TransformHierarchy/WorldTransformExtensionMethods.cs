@@ -3,7 +3,6 @@ using Daldarix.Common.DataModel.DataModels;
 using Daldarix.Common.DataModel.DataModels.ChannelSetExtensions;
 using Daldarix.Common.DataModel.DataModels.Interfaces;
 using Daldarix.Common.Project.Base;
-using Daldarix.Exchange.Project.Base.Enums;
 using System;
 using System.Linq;
 

@@ -1,0 +1,34 @@
+namespace Daldarix.Common.DataModel.ViewModels {
+    using System;
+    using System.ComponentModel;
+    using System.Reflection;
+
+    using Daldarix.Common.DataModel.DataModels;
+    using Daldarix.Common.Interfaces;
+
+    /// <summary>
+    /// One animation row of the timeline.
+    /// </summary>
+    [Obfuscation(Exclude = true)]
+    public interface IAnimationViewModel : INotifyPropertyChanged, IDisposable {
+        string Name { get; set; }
+
+        Guid Guid { get; }
+
+        bool IsSelected { get; set; }
+
+        bool IsLocked { get; set; }
+
+        bool IsNameBeingEdited { get; set; }
+
+        IAnimationViewModel Parent { get; }
+
+        uint Level { get; }
+
+        IAnimatableDataModel AnimatableDataModel { get; }
+
+        IAnimationDataModel AnimationDataModel { get; }
+
+        ICountableEnumerable<IKeyframeViewModel> Frames { get; }
+    }
+}

@@ -1,0 +1,29 @@
+namespace Daldarix.Common.DataModel.ViewModels {
+    using System.Collections.Generic;
+    using System.ComponentModel;
+    using System.Windows.Media;
+
+    using Daldarix.Common.Base.Types;
+    using Daldarix.Common.DataModel.DataModels;
+
+    /// <summary>
+    /// The view model of one data model node of the tree.
+    /// </summary>
+    public interface IBaseDataModelViewModel : INotifyPropertyChanged {
+        ICollection<IBaseDataModelViewModel> Children { get; }
+
+        IBaseDataModel BaseDataModel { get; }
+
+        string Name { get; set; }
+
+        bool IsVisible { get; set; }
+
+        ModelTreeType ModelTreeType { get; }
+
+        ImageSource Thumbnail { get; }
+
+        void NodeDeleted();
+
+        void QueueRebuildThumbnail(bool force);
+    }
+}
