@@ -1,5 +1,6 @@
 using Daldarix.Common.DataModel.Asset;
 using Daldarix.Common.DataModel.Clipboard;
+using Daldarix.Common.DataModel.DataModels;
 using Daldarix.Common.DataModel.DataProvider;
 using Daldarix.Common.DataModel.DataStore;
 using Daldarix.Common.DataModel.Interfaces;

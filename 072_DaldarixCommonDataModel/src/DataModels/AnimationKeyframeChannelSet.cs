@@ -73,6 +73,13 @@ namespace Daldarix.Common.DataModel.DataModels
         }
 
         /// <summary>
+        /// Like GetChannelQuaternion, a keyframe's channel set keeps no quaternions.
+        /// </summary>
+        public void SetChannelQuaternion(string channelID, Quaternion value)
+        {
+        }
+
+        /// <summary>
         /// A new channel takes the set-wide tangent rules, while its tension and ease stay at the
         /// curve-parameter defaults.
         /// </summary>

@@ -1,4 +1,5 @@
 using Daldarix.Common.Base.Types;
+using Daldarix.Common.DataModel.Base;
 using Daldarix.Common.DataModel.DataModels.Interfaces;
 using Daldarix.Common.Graphics.Direct3DWrapper;
 using Daldarix.Common.Interfaces;

@@ -18,9 +18,6 @@ namespace Daldarix.Common.DataModel.DataProvider
 {
     public partial class FileToRuntimeConverter
     {
-        private readonly Dictionary<Guid, BaseDataModel> runtimeTable;
-        private readonly ProjectSubtree fileSubtree;
-
         /// <summary>
         /// Builds a runtime multilayer material from a user material by copying its blend lists and
         /// turning material GUIDs into data models taken from the given set.

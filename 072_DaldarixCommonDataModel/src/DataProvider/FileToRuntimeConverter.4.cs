@@ -10,16 +10,6 @@ using Daldarix.Common.Project.Types;
 public partial class FileToRuntimeConverter
 {
     /// <summary>
-    /// Source of saved nodes, looked up by identifier; the converters only read from it.
-    /// </summary>
-    private readonly ProjectSubtree fileSubtree;
-    /// <summary>
-    /// Cache of converted models keyed by node identifier, shared by all converters, so one
-    /// identifier maps to at most one runtime object of whichever type built it first.
-    /// </summary>
-    private readonly Dictionary<Guid, BaseDataModel> runtimeTable;
-
-    /// <summary>
     /// Converts a saved pattern-copied model node into its runtime model, or returns the cached
     /// one. Returns null for an empty identifier or one absent from the saved subtree.
     /// </summary>

@@ -14,10 +14,6 @@ namespace Daldarix.Common.DataModel.DataProvider
 {
     public partial class FileToRuntimeConverter
     {
-        private readonly ProjectSubtree fileSubtree;
-        private readonly string storePath;
-        private readonly Dictionary<Guid, BaseDataModel> runtimeTable;
-
         /// <summary>
         /// Returns the cached model for a decal node, or builds it on first request and stores it
         /// under the node id. Returns null for an empty id or an id missing from the file subtree.

@@ -19,8 +19,6 @@ namespace Daldarix.Common.DataModel.DataProvider
 	// converts the nodes of a project file into runtime instances
 	public partial class FileToRuntimeConverter
 	{
-        private readonly ProjectSubtree fileSubtree;
-
         /// <summary>
         /// The query is deferred: every enumeration walks the whole NodeTable again and converts
         /// each node again, producing new data model objects. Callers that need stable instances

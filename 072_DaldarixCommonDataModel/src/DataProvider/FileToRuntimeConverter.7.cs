@@ -9,9 +9,6 @@ namespace Daldarix.Common.DataModel.DataProvider
 {
     public partial class FileToRuntimeConverter
     {
-        // Common file subtree used as datasource 
-        private readonly ProjectSubtree fileSubtree;
-
         // Converts LightNode to LightDataModel 
         private IEnumerable<LightDataModel> ConvertLights(Guid lightSetNodeId)
         {

@@ -12,7 +12,7 @@ namespace Daldarix.Common.DataModel.DataStore
         {
         }
 
-        protected override ICameraDataModel ConvertProjectSubtreeToDataModel(Project.Types.ProjectSubtree projectSubtree)
+        protected override ICameraDataModel ConvertProjectSubtreeToDataModel(Common.Project.Types.ProjectSubtree projectSubtree)
         {
             // Relative paths in the preset resolve against the preset file's own folder.
             var converter = new FileToRuntimeConverter(projectSubtree, Path.GetDirectoryName(FilePath), 0f);
@@ -20,7 +20,7 @@ namespace Daldarix.Common.DataModel.DataStore
             return converter.ConvertCameraPackageFile();
         }
 
-        protected override Project.Types.ProjectSubtree ConvertDataModelProjectSubtree(ICameraDataModel dataModel)
+        protected override Common.Project.Types.ProjectSubtree ConvertDataModelProjectSubtree(ICameraDataModel dataModel)
         {
             return DataModelToProjectSubtreeConverter.Convert(dataModel);
         }

@@ -41,7 +41,7 @@ namespace Daldarix.Common.DataModel.Manage
         /// <summary>
         /// Bounds of the mesh after transforming it by mat.
         /// </summary>
-        AxisAlignedBoundingBox Compute3DBoundingBox(IMesh mesh, Base.Types.Matrix34 mat);
+        AxisAlignedBoundingBox Compute3DBoundingBox(IMesh mesh, Common.Base.Types.Matrix34 mat);
         /// <summary>
         /// Returns false when the merge is not done. The merged model is placed in modelSet under
         /// newModelName.

@@ -2,6 +2,7 @@ namespace Daldarix.Common.DataModel.ViewModels {
     using System.Reflection;
 
     using Daldarix.Common.Base;
+    using Daldarix.Common.DataModel.Base;
     using Daldarix.Common.DataModel.DataModels;
 
     /// <summary>

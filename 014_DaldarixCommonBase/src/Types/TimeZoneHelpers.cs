@@ -1,0 +1,40 @@
+using System;
+using System.Linq;
+using System.Reflection;
+
+namespace Daldarix.Common.Base.Types
+{
+    /// <summary>
+    /// Looks time zones up by id and guesses one for a place on the earth.
+    /// </summary>
+    [Obfuscation(Exclude = true)]
+    public static class TimeZoneHelpers
+    {
+        /// <summary>
+        /// The system zone of that id; an id the system does not know (a Windows id on a system
+        /// with IANA ids) gives a zone of that id with no offset, so the id is kept.
+        /// </summary>
+        public static TimeZoneInfo FindSystemTimeZoneById(string id)
+        {
+            try
+            {
+                return TimeZoneInfo.FindSystemTimeZoneById(id);
+            }
+            catch (TimeZoneNotFoundException)
+            {
+                return TimeZoneInfo.CreateCustomTimeZone(id, TimeSpan.Zero, id, id);
+            }
+        }
+
+        /// <summary>
+        /// The id of the first system zone whose offset at that time is the solar offset of the
+        /// longitude (15 degrees an hour, rounded); UTC when none has it.
+        /// </summary>
+        public static string GuessTimeZoneId(LatitudeLongitude location, DateTime time)
+        {
+            TimeSpan offset = TimeSpan.FromHours(Math.Round(location.Longitude / 15.0));
+            TimeZoneInfo zone = TimeZoneInfo.GetSystemTimeZones().FirstOrDefault(z => z.GetUtcOffset(time) == offset);
+            return (zone ?? TimeZoneInfo.Utc).Id;
+        }
+    }
+}
