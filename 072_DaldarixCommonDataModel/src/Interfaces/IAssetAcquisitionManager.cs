@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Reflection;
 using Daldarix.Common.DataModel.Currents;
 using Daldarix.Common.DataModel.DataModels;
+using Daldarix.Common.Graphics.Interfaces.Asset;
 using Daldarix.Common.Interfaces.Import;
 using Daldarix.Common.Interfaces.Progress;
 

@@ -10,6 +10,7 @@ using Daldarix.Common.DataModel.Asset;
 using Daldarix.Common.DataModel.Currents;
 using Daldarix.Common.DataModel.DataModels;
 using Daldarix.Common.DataModel.Interfaces;
+using Daldarix.Common.Graphics.Interfaces.Asset;
 using Daldarix.Common.Image.DirectDraw;
 using Daldarix.Common.Interfaces.Asset;
 using Daldarix.Common.Interfaces.DataStore;

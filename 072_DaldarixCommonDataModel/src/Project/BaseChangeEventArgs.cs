@@ -1,5 +1,6 @@
 using System;
 using Daldarix.Common.Base;
+using Daldarix.Common.DataModel.Manage;
 
 namespace Daldarix.Common.DataModel.Project
 {

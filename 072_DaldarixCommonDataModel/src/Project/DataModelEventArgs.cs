@@ -1,4 +1,5 @@
 using Daldarix.Common.Base;
+using Daldarix.Common.DataModel.Manage;
 using Daldarix.Common.DataModel.DataModels;
 
 namespace Daldarix.Common.DataModel.Project
