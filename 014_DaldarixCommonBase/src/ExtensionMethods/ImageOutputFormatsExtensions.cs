@@ -44,7 +44,7 @@ namespace Daldarix.Common.Base.ExtensionMethods
         /// Reverse of GetExtension; what an unknown extension yields is decided by
         /// FileExtensionAttribute.
         /// </summary>
-        public static ImageOutputFormats GetOutputFormat(string extension)
+        public static ImageOutputFormats GetOutputFormat(this string extension)
         {
             return FileExtensionAttribute.GetEnumValueFromExtension<ImageOutputFormats>(extension);
         }

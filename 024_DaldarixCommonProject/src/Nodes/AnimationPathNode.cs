@@ -35,7 +35,7 @@ namespace Daldarix.Common.Project.Nodes
             KeyframeTangentRuleIn = AnimationKeyframeTangentRule.Smooth;
             KeyframeTangentRuleOut = AnimationKeyframeTangentRule.Smooth;
             // A new path starts unlocked, with the ribbon shown and with no looping.
-            LoopMethod = AnimationLoopingEnum.None;
+            LoopMethod = AnimationLoopingEnum.Clamp;
             IsLocked = false;
             RibbonEnabled = true;
             // A new path does not use fixed time, so it starts with an empty time zone identifier

@@ -62,7 +62,7 @@ namespace Daldarix.Common.Project.Nodes
             BladeCount = 6;
             BladeAngle = 0.0f;
             AlternateNoiseSampling = false;
-            PostProcessingType = PostProcessingType.Visual;
+            PostProcessingType = PostProcessingType.None;
             AdditionalOffset = new Float3(0.0f, 0.0f, 0.0f);
             BackplateLensEffectsEnabled = true;
             BackplateTonemappingEnabled = true;
@@ -73,7 +73,7 @@ namespace Daldarix.Common.Project.Nodes
             PreviewProjectedImage = false;
             EnableToonFilter = false;
             ToonEdgeColor = Color3F.Black;
-            ToonShadingStyle = ToonShadingStyles.Show;
+            ToonShadingStyle = ToonShadingStyles.Normal;
             ToonDetailLevel = 0.0f;
             ToonShadingColorOverrideChecked = false;
             ToonPreset = ToonPresets.Custom;

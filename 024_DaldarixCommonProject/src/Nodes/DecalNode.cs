@@ -30,14 +30,14 @@ namespace Daldarix.Common.Project.Nodes {
                // A new decal projects at most 0.1 units deep, with a mapping height of 1.0, at
                // full opacity.
                this.MaximumProjectionDepth             = 0.1f;
-               this.Winding                            = Winding.Left;
-               this.DecalCoordinateMapping             = TextureCoordinateGenerationEnum.TCGE_Plane_CAMERASPACE_POSITION;
+               this.Winding                            = Winding.Clockwise;
+               this.DecalCoordinateMapping             = TextureCoordinateGenerationEnum.Ortho;
                this.EnableAutomaticReprojection        = true;
                this.ProjectionMappingHeight            = 1.0f;
                this.Opacity                            = 1.0f;
                this.LockDecalAspectRatio               = false;
-               this.DecalImageMaskType                 = DecalMaskType.eCutoutMask;
-               this.DecalFacingType                    = DecalFaceType.eSurfaceFacing;
+               this.DecalImageMaskType                 = DecalMaskType.EmbeddedAlphaMask;
+               this.DecalFacingType                    = DecalFaceType.Front;
           }
 
           //

@@ -53,7 +53,7 @@ namespace Daldarix.Common.Project.Project
                         using (Bitmap image = new Bitmap(memory))
                         {
                             bitmap = new Bitmap(image.Width, image.Height, image.PixelFormat);
-                            using (Graphics g = Graphics.FromImage(bitmap))
+                            using (System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(bitmap))
                                 g.DrawImage(image, new Rectangle(new Point(0, 0), new Size(bitmap.Width, bitmap.Height)));
                         }
                     }

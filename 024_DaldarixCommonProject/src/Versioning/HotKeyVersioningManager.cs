@@ -183,7 +183,7 @@ namespace Daldarix.Common.Project.Versioning
             }
             // The result is rebuilt from the copy's text, so the caller always receives a new
             // navigator whether or not anything was added.
-            return Daldarix.Common.Asset.PackageIndependent.XPathHelpers.BuildNavigatorFromXmlString(xmldoc.OuterXml);
+            return XPathHelpers.BuildNavigatorFromXmlString(xmldoc.OuterXml);
         }
     }
 
@@ -207,7 +207,7 @@ namespace Daldarix.Common.Project.Versioning
                 nodePath.MoveToParent();
                 // since we are navigating based on the BaseNode, and there is no keyframe guid list, the XSLT will move on
                 // with whatever it was doing before - i.e. not changing anything because not all BaseNode definitions need changing
-                return Daldarix.Common.Asset.PackageIndependent.XPathHelpers.BuildNavigatorFromXmlString(nodePath.OuterXml);
+                return XPathHelpers.BuildNavigatorFromXmlString(nodePath.OuterXml);
             }
             else
             {
@@ -247,7 +247,7 @@ namespace Daldarix.Common.Project.Versioning
                 }
 
                 // stick into xml and return
-                return Daldarix.Common.Asset.PackageIndependent.XPathHelpers.BuildNavigatorFromXmlString(strBaseNode);
+                return XPathHelpers.BuildNavigatorFromXmlString(strBaseNode);
             }
         }
 
@@ -372,12 +372,12 @@ namespace Daldarix.Common.Project.Versioning
             }
             xml += "</" + name + ">";
             
-            return Daldarix.Common.Asset.PackageIndependent.XPathHelpers.BuildNavigatorFromXmlString(xml);
+            return XPathHelpers.BuildNavigatorFromXmlString(xml);
         }
 
         System.Xml.XPath.XPathNavigator ConvertToXPathNavigator(Common.Base.Types.Float3 f, string name)
         {
-            return Daldarix.Common.Asset.PackageIndependent.XPathHelpers.BuildNavigatorFromXmlString("<" + name + " " +
+            return XPathHelpers.BuildNavigatorFromXmlString("<" + name + " " +
                 " X=\"" + f.X.ToString(System.Globalization.NumberFormatInfo.InvariantInfo) + "\"" +
                 " Y=\"" + f.Y.ToString(System.Globalization.NumberFormatInfo.InvariantInfo) + "\"" +
                 " Z=\"" + f.Z.ToString(System.Globalization.NumberFormatInfo.InvariantInfo) + "\"" +
@@ -542,7 +542,7 @@ namespace Daldarix.Common.Project.Versioning
             // referenced joint node.. so try to find it. This would be a subvariant of the oldjointnode (parentNode)
             // If this JV references a Joint within a ListNode, we will come back Empty, since that joint node won't be connected...
 
-            return Daldarix.Common.Asset.PackageIndependent.XPathHelpers.BuildNavigatorFromXmlString(
+            return XPathHelpers.BuildNavigatorFromXmlString(
                 string.Format("<ParentTransformGuid>{0}</ParentTransformGuid>", 
                 newJointVariantParentGuid.ToString()));
         }
@@ -707,7 +707,7 @@ namespace Daldarix.Common.Project.Versioning
                     }
                 }
             }
-            return Daldarix.Common.Asset.PackageIndependent.XPathHelpers.BuildNavigatorFromXmlString(BuildGuidListXml(finalPartList, "PartList"));
+            return XPathHelpers.BuildNavigatorFromXmlString(BuildGuidListXml(finalPartList, "PartList"));
         }
         /// <summary>
         /// Identical to ResolveJointVariantPartList except for the source element,
@@ -754,7 +754,7 @@ namespace Daldarix.Common.Project.Versioning
                     }
                 }
             }
-            return Daldarix.Common.Asset.PackageIndependent.XPathHelpers.BuildNavigatorFromXmlString(BuildGuidListXml(finalPartList, "PartList"));
+            return XPathHelpers.BuildNavigatorFromXmlString(BuildGuidListXml(finalPartList, "PartList"));
         }
 
 

@@ -29,7 +29,7 @@ namespace Daldarix.Common.Project.Versioning
         /// </summary>
         public XPathNavigator SetStaticUserPhysicsToNull(XPathNavigator nodePath)
         {
-            return XPathHelpers.BuildNavigatorFromXmlString(Regex.Replace(nodePath.OuterXml, "StaticBodyPhysics", "NullUserPhysics", WellaNex.IgnoreCase));
+            return XPathHelpers.BuildNavigatorFromXmlString(Regex.Replace(nodePath.OuterXml, "StaticBodyPhysics", "NullUserPhysics", RegexOptions.IgnoreCase));
         }
 
         #endregion

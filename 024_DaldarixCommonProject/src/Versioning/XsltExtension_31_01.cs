@@ -22,7 +22,7 @@ namespace Daldarix.Common.Project.Versioning
             // The old value's text is used as a regex pattern over the whole element's XML, so
             // every matching substring, tags included, is replaced. Both values are formatted with
             // the current culture.
-            return XPathHelpers.BuildNavigatorFromXmlString(Regex.Replace(nodeString, nodePath.ValueAsDouble.ToString(), value.ToString(), WellaNex.IgnoreCase));
+            return XPathHelpers.BuildNavigatorFromXmlString(Regex.Replace(nodeString, nodePath.ValueAsDouble.ToString(), value.ToString(), RegexOptions.IgnoreCase));
         }
     }
 }

@@ -1,0 +1,22 @@
+<?xml version="1.0" encoding="utf-8"?>
+<xsl:stylesheet version="1.0" xmlns:xsl="http://www.w3.org/1999/XSL/Transform" xmlns:ext="bsxsl:Extension_31_10" exclude-result-prefixes="ext">
+  <!-- The document is copied as it is; its root takes Version="31.1". -->
+  <xsl:template match="/*">
+    <xsl:copy>
+      <xsl:apply-templates select="@*[name() != 'Version']"/>
+      <xsl:attribute name="Version">31.1</xsl:attribute>
+      <xsl:apply-templates select="node()"/>
+    </xsl:copy>
+  </xsl:template>
+
+  <xsl:template match="@*|node()">
+    <xsl:copy>
+      <xsl:apply-templates select="@*|node()"/>
+    </xsl:copy>
+  </xsl:template>
+
+  <!-- A sky location without a time zone gets the zone of its place and time. -->
+  <xsl:template match="*[Latitude and Longitude and Time and not(TimeZoneId)]">
+    <xsl:copy-of select="ext:AddTimeZone(.)"/>
+  </xsl:template>
+</xsl:stylesheet>
