@@ -43,6 +43,16 @@ namespace Daldarix.Common.Base.Animation
         Fixed = 4,
 
         /// <summary>
+        ///     The in and out tangents are kept in line with each other.
+        /// </summary>
+        LinkedInOut = 5,
+
+        /// <summary>
+        ///     Like Smooth, with the tangents set automatically.
+        /// </summary>
+        AutoSmooth = 6,
+
+        /// <summary>
         ///     No rule: what a set of channels reports when it has none. Never offered for selection.
         /// </summary>
         [Browsable(false)]

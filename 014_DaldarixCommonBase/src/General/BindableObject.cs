@@ -25,5 +25,13 @@ namespace Daldarix.Common.Base.General
         {
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
+
+        /// <summary>
+        /// Drops every PropertyChanged subscriber, e.g. those a memberwise copy took over.
+        /// </summary>
+        protected void UnHookAllHandlers()
+        {
+            PropertyChanged = null;
+        }
     }
 }

@@ -9,7 +9,7 @@ namespace Daldarix.Common.Base.General
     {
         private const int BufferSize = 81920;
 
-        public static void WriteStreamToFile(Stream stream, string filePath)
+        public static void WriteStreamToFile(this Stream stream, string filePath)
         {
             using (var fileStream = new FileStream(LongFile.ExtendPathIfNeeded(filePath), FileMode.Create, FileAccess.Write))
             {
@@ -63,7 +63,7 @@ namespace Daldarix.Common.Base.General
         /// True when the stream starts with the local file header signature of a zip archive.
         /// The stream's position is restored.
         /// </summary>
-        public static bool IsStreamZipFile(Stream stream)
+        public static bool IsStreamZipFile(this Stream stream)
         {
             var position = stream.Position;
             try

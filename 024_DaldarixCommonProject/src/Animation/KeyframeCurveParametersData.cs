@@ -15,6 +15,10 @@ namespace Daldarix.Common.Project.Animation
             Flat,
             Jump,
             Fixed,
+            Mirrored,
+            Weighted,
+            LinkedInOut,
+            AutoSmooth,
         }
 
 		/// <summary>

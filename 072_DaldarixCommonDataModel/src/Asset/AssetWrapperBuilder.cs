@@ -34,7 +34,7 @@ namespace Daldarix.Common.DataModel.Asset
         {
             if (asset is MeshInstanceInfo)
                 return true;
-            if (asset is Image)
+            if (asset is Daldarix.Exchange.Imaging.Types.Image)
                 return true;
             if (asset is BakedAnimationData)
                 return true;
@@ -110,7 +110,7 @@ namespace Daldarix.Common.DataModel.Asset
 
                 return meshWrapper;
             }
-            else if (asset is Image)
+            else if (asset is Daldarix.Exchange.Imaging.Types.Image)
             {
                 TextureWrapper textureWrapper = new TextureWrapper();
 
@@ -118,7 +118,7 @@ namespace Daldarix.Common.DataModel.Asset
                 // the texture name.
                 textureWrapper.Guid = dataModel.AssetHandle.Guid;
 
-                textureWrapper.InitializeFromImage((Image)asset, dataModel.AssetHandle.ToString());
+                textureWrapper.InitializeFromImage((Daldarix.Exchange.Imaging.Types.Image)asset, dataModel.AssetHandle.ToString());
 
                 if (dataModel is IInventoryTextureDataModel)
                 {

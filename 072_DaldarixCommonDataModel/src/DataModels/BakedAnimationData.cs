@@ -13,7 +13,7 @@ namespace Daldarix.Common.DataModel.DataModels
     /// Plays back a fixed list of channel sets sampled at a uniform rate. Sample i holds the state
     /// at time i / samplesPerSecond.
     /// </summary>
-    public sealed class BakedAnimationData : IBakedAnimationData
+    public sealed class BakedAnimationData : IBakedAnimationData, IAssetWrapper
     {
         /// number of samples per second
         private readonly float samplesPerSecond;

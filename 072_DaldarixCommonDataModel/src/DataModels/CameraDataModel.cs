@@ -179,7 +179,7 @@ namespace Daldarix.Common.DataModel.DataModels {
         /// </summary>
         private Rect regionRectangleRelative = new Rect( 0, 0, 1, 1 );
 
-        private PostProcessingType postProcessingType = PostProcessingType.DoF_Bokeh_PCSS;
+        private PostProcessingType postProcessingType = PostProcessingType.None;
 
         private CameraStereoTypes stereoMode;
 
@@ -553,9 +553,9 @@ namespace Daldarix.Common.DataModel.DataModels {
         /// </summary>
         public RenderLayers ToonBaseCanvas {
             get {
-                return ToonShadingStyle == ToonShadingStyles.HighContrast
-                    ? RenderLayers.ToonShadingMask
-                    : RenderLayers.RgbDefault;
+                return ToonShadingStyle == ToonShadingStyles.ToonShaded
+                    ? RenderLayers.Toon
+                    : RenderLayers.Beauty;
             }
         }
 

@@ -368,7 +368,7 @@ namespace Daldarix.Common.DataModel.DataModels
         /// New decals start with projection mapping. Switching to WorldSpace makes IsMovable,
         /// IsRotatable and IsScalable all return false.
         /// </summary>
-        private TextureCoordinateGenerationEnum decalCoordinateMapping = TextureCoordinateGenerationEnum.Projection;
+        private TextureCoordinateGenerationEnum decalCoordinateMapping = TextureCoordinateGenerationEnum.Ortho;
         public TextureCoordinateGenerationEnum DecalCoordinateMapping
         {
             get { return decalCoordinateMapping; }

@@ -542,13 +542,13 @@ namespace Daldarix.Common.DataModel.DataModels
                 case CirclePatternData _:
                     return FormationType.Circle;
                 case VeePatternData _:
-                    return FormationType.Diamond;
+                    return FormationType.Vee;
                 case GridPatternData _:
-                    return FormationType.GridPattern;
+                    return FormationType.Grid;
                 case ScatterPatternData _:
                     return FormationType.Scatter;
                 default:
-                    return FormationType.Unknown;
+                    return FormationType.None;
             }
         }
 
@@ -605,12 +605,12 @@ namespace Daldarix.Common.DataModel.DataModels
 
         public static bool RequiresGroundPlaneShadow(this IBackgroundDataModel background)
         {
-            return background.BackgroundType == BackgroundType.Environment && background.EnableGroundShadow;
+            return background.BackgroundType == BackgroundType.Sphere && background.EnableGroundShadow;
         }
 
         public static bool RequiresGroundPlaneReflector(this IBackgroundDataModel background)
         {
-            return background.BackgroundType == BackgroundType.Environment;
+            return background.BackgroundType == BackgroundType.Sphere;
         }
 
         public static float GetFStopValue(this ICameraDataModel camera)
@@ -1324,7 +1324,7 @@ namespace Daldarix.Common.DataModel.DataModels
             TextureCoordinateGenerationEnum mappingType = (TextureCoordinateGenerationEnum)self.DecalCoordinateMapping;
             switch (mappingType)
             {
-                case TextureCoordinateGenerationEnum.TextureDecalCylindrical:
+                case TextureCoordinateGenerationEnum.CylindricalLegacy:
                     {
                         var worldMatrix = self.GetWorldMatrix();
                         var halfWidth = worldMatrix.A.Magnitude();
@@ -1341,10 +1341,10 @@ namespace Daldarix.Common.DataModel.DataModels
                             return Math.PI / self.TextureOperations.TileS;
                         }
                     }
-                case TextureCoordinateGenerationEnum.PlanarWorldXZ:
+                case TextureCoordinateGenerationEnum.Ortho:
                     {
                         float preScale = self.TextureOperations.PreScaleS;
-                        if (self.TextureOperations.UvTransform == TextureOperations.UvTransformType.Legacy)
+                        if (self.TextureOperations.UvTransform == TextureOperations.UvTransformType.MidrotateOffsetScale)
                         {
                             // Legacy UV transforms are treated as inches and converted to meters.
                             // Example: TileS 1 and prescale 1 give METERS_PER_INCH. Zero tile or
@@ -1353,7 +1353,7 @@ namespace Daldarix.Common.DataModel.DataModels
                         }
                         return ((1 / self.TextureOperations.TileS) / preScale);
                     }
-                case TextureCoordinateGenerationEnum.TextureDecalCylindricalNew:
+                case TextureCoordinateGenerationEnum.Cylindrical:
                     {
                         var radius =  self.GetCylindricalMappingProjectionRadius();
 
@@ -1399,7 +1399,7 @@ namespace Daldarix.Common.DataModel.DataModels
             TextureCoordinateGenerationEnum mappingType = (TextureCoordinateGenerationEnum)self.DecalCoordinateMapping;
             switch (mappingType)
             {
-                case TextureCoordinateGenerationEnum.TextureDecalCylindrical:
+                case TextureCoordinateGenerationEnum.CylindricalLegacy:
                     {
                         var worldMatrix = self.GetWorldMatrix();
                         var halfHeight = worldMatrix.A.Magnitude();
@@ -1417,17 +1417,17 @@ namespace Daldarix.Common.DataModel.DataModels
                             return Math.PI / self.TextureOperations.TileT;
                         }
                     }
-                case TextureCoordinateGenerationEnum.PlanarWorldXZ:
+                case TextureCoordinateGenerationEnum.Ortho:
                     {
                         float preScale = self.TextureOperations.PreScaleT;
-                        if (self.TextureOperations.UvTransform == TextureOperations.UvTransformType.Legacy)
+                        if (self.TextureOperations.UvTransform == TextureOperations.UvTransformType.MidrotateOffsetScale)
                         {
                             return ((1 / self.TextureOperations.TileT) / preScale) * DecalDataModel.METERS_PER_INCH;
                         }
                         return ((1 / self.TextureOperations.TileT) / preScale);
                         
                     }
-                case TextureCoordinateGenerationEnum.TextureDecalCylindricalNew:
+                case TextureCoordinateGenerationEnum.Cylindrical:
                     {
                         // A FlipT makes this prescale negative, so the height returned below is
                         // negative too. Callers that need a size should take its absolute value.

@@ -6,7 +6,7 @@ using System.Reflection;
 namespace Daldarix.Common.DataModel.DataModels
 {
     [Obfuscation(Exclude = true)]
-    public interface IAimableDataModel : IWorldAimableDataModel
+    public interface IAimableDataModel : IWorldAimableDataModel, IPositionableDataModel
     {
         /// <summary>
         /// The target is a full Matrix34 transform, not a point.

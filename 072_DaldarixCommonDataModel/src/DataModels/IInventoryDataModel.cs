@@ -9,5 +9,8 @@ namespace Daldarix.Common.DataModel.DataModels
         IObservableEnumerable<IInventoryMaterialDataModel> Materials { get; }
         IObservableEnumerable<IInventoryTextureDataModel> Textures { get; }
         IObservableEnumerable<IInventoryPartDataModel> Parts { get; }
+        void AddMaterial(IInventoryMaterialDataModel material);
+        void AddTexture(IInventoryTextureDataModel texture);
+        void AddPart(IInventoryPartDataModel part);
     }
 }

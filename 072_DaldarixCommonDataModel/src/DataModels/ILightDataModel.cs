@@ -9,7 +9,7 @@ namespace Daldarix.Common.DataModel.DataModels
     /// target.
     /// </summary>
     [Obfuscation(Exclude = true)]
-    public interface ILightDataModel : IAnimatableDataModel, IAimableDataModel
+    public interface ILightDataModel : IAnimatableDataModel, IAimableDataModel, IAssetHandleDataModel
     {
         // color temperature attributes
         float ColorTemperature { get; }

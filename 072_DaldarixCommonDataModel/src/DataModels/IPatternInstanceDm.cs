@@ -6,7 +6,7 @@ namespace Daldarix.Common.DataModel.DataModels
     using Daldarix.Common.Project.Base;
 
     [Obfuscation(Exclude = true)]
-    public interface IPatternInstanceDm : IAnimatableDataModel
+    public interface IPatternInstanceDm : IAnimatableDataModel, IPositionableDataModel
     {
         /// <summary>
         /// Counts are given per axis as a Float3.

@@ -39,7 +39,7 @@ namespace Daldarix.Common.DataModel.DataModels
         private bool shadowEnabled = true;
 
         private LightTypes lightType;
-        private AreaLightShapes areaLightShape = AreaLightShapes.Rectangular;
+        private AreaLightShapes areaLightShape = AreaLightShapes.Rectangle;
 
         private IAssetHandle _assetHandle;
         public IAssetHandle AssetHandle

@@ -522,7 +522,7 @@ namespace Daldarix.Common.DataModel.DataModels
 
             if (ColliderData != null)
             {
-                clone.ColliderData = CopyUtility.DeepCopy(ColliderData);
+                clone.ColliderData = CopyUtility.DeepCopy<MemoryStream>(ColliderData);
             }
 
             if (_userPhysics != null)

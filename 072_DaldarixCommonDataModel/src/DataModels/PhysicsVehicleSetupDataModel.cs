@@ -104,7 +104,7 @@ namespace Daldarix.Common.DataModel.DataModels
                 { JointTypes.HINGE_SPRING, new ObservableCollection<IPartViewModel>() },
                 { JointTypes.SUSPENSION, new ObservableCollection<IPartViewModel>() },
                 { JointTypes.CALIPER, new ObservableCollection<IPartViewModel>() },
-                { JointTypes.STEERING, new ObservableCollection<IPartViewModel>() }
+                { JointTypes.SteeringWheel, new ObservableCollection<IPartViewModel>() }
             };
             AutoModeProcessedWheels = new List<Dictionary<JointTypes, IVehicleSplitPartData>>();
             AutoModeProcessedCalipers = new List<Dictionary<JointTypes, IVehicleSplitPartData>>();

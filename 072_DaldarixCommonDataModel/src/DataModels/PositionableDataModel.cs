@@ -68,7 +68,7 @@ namespace Daldarix.Common.DataModel.DataModels
         /// <summary>
         /// A new node is positioned relative to LLA unless it is told otherwise.
         /// </summary>
-        private PositionableHierarchyType parentTransformType = PositionableHierarchyType.RelativeToLLA;
+        private PositionableHierarchyType parentTransformType = PositionableHierarchyType.CompleteTransform;
         public PositionableHierarchyType ParentTransformType
         {
             get { return parentTransformType; }

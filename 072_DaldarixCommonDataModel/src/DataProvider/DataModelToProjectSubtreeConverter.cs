@@ -1257,7 +1257,7 @@ namespace Daldarix.Common.DataModel.DataProvider
                 SphericalMappingInfo = decalDm.SphericalMappingInfo,
                 CylindricalMappingInfo = decalDm.CylindricalMappingInfo,
                 UVMappingInfo = decalDm.UVMappingInfo,
-                DecalFacingType = DecalFaceType.UseOriginalDecalFaceGeometry
+                DecalFacingType = DecalFaceType.Front
             };
 
             // Only decals that also implement IVideoTextureDataModel carry video data; all others
@@ -1605,7 +1605,7 @@ namespace Daldarix.Common.DataModel.DataProvider
             // data.
             AnimationKeyframeDataModel keyframeDm = (AnimationKeyframeDataModel)baseDataModel;
 
-            Project.Nodes.AnimationKeyframeNode animKeyframeNode = new Project.Nodes.AnimationKeyframeNode()
+            Common.Project.Nodes.AnimationKeyframeNode animKeyframeNode = new Common.Project.Nodes.AnimationKeyframeNode()
             {
                 Guid = keyframeDm.Guid,
                 Name = keyframeDm.Name,
@@ -1668,7 +1668,7 @@ namespace Daldarix.Common.DataModel.DataProvider
             {
                 case Common.Base.Animation.AnimationKeyframeTangentRule.Smooth:
                     {
-                        return KeyframeCurveParametersData.KeyframeTangentRule.Auto;
+                        return KeyframeCurveParametersData.KeyframeTangentRule.Cardinal;
                     }
                 case Common.Base.Animation.AnimationKeyframeTangentRule.Flat:
                     {
@@ -1680,15 +1680,15 @@ namespace Daldarix.Common.DataModel.DataProvider
                     }
                 case Common.Base.Animation.AnimationKeyframeTangentRule.Jump:
                     {
-                        return KeyframeCurveParametersData.KeyframeTangentRule.Step;
+                        return KeyframeCurveParametersData.KeyframeTangentRule.Jump;
                     }
                 case Common.Base.Animation.AnimationKeyframeTangentRule.Fixed:
                     {
-                        return KeyframeCurveParametersData.KeyframeTangentRule.Custom;
+                        return KeyframeCurveParametersData.KeyframeTangentRule.Fixed;
                     }
                 default:
                     {
-                        return KeyframeCurveParametersData.KeyframeTangentRule.Auto;
+                        return KeyframeCurveParametersData.KeyframeTangentRule.Cardinal;
                     }
             }
         }

@@ -117,7 +117,7 @@ namespace Daldarix.Common.DataModel.DataProvider
                     {
                         foreach (var animationSet in worldDataModel.AnimationSets)
                         {
-                            var animation = animationSet.FindByGuid(animationNodeGuid);
+                            var animation = animationSet.FindByGuid(animationNodeGuid) as IAnimationDataModel;
                             if (animation != null)
                             {
                                 inventoryMaterial.AddAnimation(animation);
@@ -138,7 +138,7 @@ namespace Daldarix.Common.DataModel.DataProvider
                     {
                         foreach (var animationSet in worldDataModel.AnimationSets)
                         {
-                            var animation = animationSet.FindByGuid(animationNodeGuid);
+                            var animation = animationSet.FindByGuid(animationNodeGuid) as IAnimationDataModel;
                             if (animation != null)
                             {
                                 camera.AddAnimation(animation);
@@ -189,7 +189,7 @@ namespace Daldarix.Common.DataModel.DataProvider
                             {
                                 foreach (var animationSet in worldDataModel.AnimationSets)
                                 {
-                                    var animation = animationSet.FindByGuid(animationNodeGuid);
+                                    var animation = animationSet.FindByGuid(animationNodeGuid) as IAnimationDataModel;
                                     if (animation != null)
                                     {
                                         light.AddAnimation(animation);
@@ -214,7 +214,7 @@ namespace Daldarix.Common.DataModel.DataProvider
                         {
                             foreach (var animationSet in worldDataModel.AnimationSets)
                             {
-                                var animation = animationSet.FindByGuid(animationNodeGuid);
+                                var animation = animationSet.FindByGuid(animationNodeGuid) as IAnimationDataModel;
                                 if (animation != null)
                                 {
                                     background.AddAnimation(animation);
@@ -286,7 +286,7 @@ namespace Daldarix.Common.DataModel.DataProvider
                                 {
                                     foreach (var animationSet in worldDataModel.AnimationSets)
                                     {
-                                        var animation = animationSet.FindByGuid(animationNodeGuid);
+                                        var animation = animationSet.FindByGuid(animationNodeGuid) as IAnimationDataModel;
                                         if (animation != null)
                                         {
                                             part.AddAnimation(animation);
@@ -312,7 +312,7 @@ namespace Daldarix.Common.DataModel.DataProvider
                             {
                                 foreach (var animationSet in worldDataModel.AnimationSets)
                                 {
-                                    var animation = animationSet.FindByGuid(animationNodeGuid);
+                                    var animation = animationSet.FindByGuid(animationNodeGuid) as IAnimationDataModel;
                                     if (animation != null)
                                     {
                                         modelInstance.AddAnimation(animation);
@@ -350,7 +350,7 @@ namespace Daldarix.Common.DataModel.DataProvider
                         {
                             foreach (var animationSet in worldDataModel.AnimationSets)
                             {
-                                var animation = animationSet.FindByGuid(animationNodeGuid);
+                                var animation = animationSet.FindByGuid(animationNodeGuid) as IAnimationDataModel;
                                 if (animation != null)
                                 {
                                     patternInstance.Animations.Add(animation);
@@ -373,7 +373,7 @@ namespace Daldarix.Common.DataModel.DataProvider
                         {
                             foreach (var animationSet in worldDataModel.AnimationSets)
                             {
-                                var animation = animationSet.FindByGuid(animationNodeGuid);
+                                var animation = animationSet.FindByGuid(animationNodeGuid) as IAnimationDataModel;
                                 if (animation != null)
                                 {
                                     decal.AddAnimation(animation);
@@ -398,7 +398,7 @@ namespace Daldarix.Common.DataModel.DataProvider
                         {
                             foreach (var animationSet in worldDataModel.AnimationSets)
                             {
-                                var animation = animationSet.FindByGuid(animationNodeGuid);
+                                var animation = animationSet.FindByGuid(animationNodeGuid) as IAnimationDataModel;
                                 if (animation != null)
                                 {
                                     cutPlane.AddAnimation(animation);

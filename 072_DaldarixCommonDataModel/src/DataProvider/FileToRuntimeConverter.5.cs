@@ -75,7 +75,7 @@ namespace Daldarix.Common.DataModel.DataProvider
                         SphericalMappingInfo = decalNode.SphericalMappingInfo,
                         CylindricalMappingInfo = decalNode.CylindricalMappingInfo,
                         UVMappingInfo = decalNode.UVMappingInfo,
-                        DecalFacingType = DecalFaceType.DoubleSided
+                        DecalFacingType = DecalFaceType.FrontAndBack
                     };
 
                     // Image sequences are read from a folder of frame files named by the decal
@@ -165,7 +165,7 @@ namespace Daldarix.Common.DataModel.DataProvider
                         // mask type is overridden.
                         if (FileVersionBeingConverted < Project.ProjectProvider.ConstProject.Version_26_02)
                         {
-                            newVideoDecalDataModel.DecalImageMaskType = DecalMaskType.AlphaFromAnotherTexture;
+                            newVideoDecalDataModel.DecalImageMaskType = DecalMaskType.AlphaMaskFromFile;
                         }
                     }
                     // For older files without a transparency texture, the mask is derived from the
@@ -174,9 +174,9 @@ namespace Daldarix.Common.DataModel.DataProvider
                     if (decalNode.TransparencyTextureGuid == Guid.Empty && FileVersionBeingConverted < Project.ProjectProvider.ConstProject.Version_26_02)
                     {
                         if (decalNode.UseLuminanceAsAlpha)
-                            newVideoDecalDataModel.DecalImageMaskType = DecalMaskType.AlphaFromLuminance;
+                            newVideoDecalDataModel.DecalImageMaskType = DecalMaskType.BrightnessAsOpacity;
                         else if (newVideoDecalDataModel.Texture != null && newVideoDecalDataModel.Texture.HasTransparency(String.Empty))
-                            newVideoDecalDataModel.DecalImageMaskType = DecalMaskType.AlphaFromTexture;
+                            newVideoDecalDataModel.DecalImageMaskType = DecalMaskType.EmbeddedAlphaMask;
                     }
 
                     // Add throws if the id is already present. This relies on the cache check
@@ -218,7 +218,7 @@ namespace Daldarix.Common.DataModel.DataProvider
                         SphericalMappingInfo = decalNode.SphericalMappingInfo,
                         CylindricalMappingInfo = decalNode.CylindricalMappingInfo,
                         UVMappingInfo = decalNode.UVMappingInfo,
-                        DecalFacingType = DecalFaceType.DoubleSided
+                        DecalFacingType = DecalFaceType.FrontAndBack
                     };
                     if (decalNode.MaterialGuid != Guid.Empty)
                     {
@@ -245,7 +245,7 @@ namespace Daldarix.Common.DataModel.DataProvider
 
                         if (FileVersionBeingConverted < Project.ProjectProvider.ConstProject.Version_26_02)
                         {
-                            newDecalDataModel.DecalImageMaskType = DecalMaskType.AlphaFromAnotherTexture;
+                            newDecalDataModel.DecalImageMaskType = DecalMaskType.AlphaMaskFromFile;
                         }
                     }
                     // Same legacy mask upgrade as for video decals. Here a decal with neither
@@ -254,11 +254,11 @@ namespace Daldarix.Common.DataModel.DataProvider
                     if (decalNode.TransparencyTextureGuid == Guid.Empty && FileVersionBeingConverted < Project.ProjectProvider.ConstProject.Version_26_02)
                     {
                         if (decalNode.UseLuminanceAsAlpha)
-                            newDecalDataModel.DecalImageMaskType = DecalMaskType.AlphaFromLuminance;
+                            newDecalDataModel.DecalImageMaskType = DecalMaskType.BrightnessAsOpacity;
                         else if (newDecalDataModel.Texture != null && newDecalDataModel.Texture.HasTransparency(String.Empty))
-                            newDecalDataModel.DecalImageMaskType = DecalMaskType.AlphaFromTexture;
+                            newDecalDataModel.DecalImageMaskType = DecalMaskType.EmbeddedAlphaMask;
                         else
-                            newDecalDataModel.DecalImageMaskType = DecalMaskType.NoMask;
+                            newDecalDataModel.DecalImageMaskType = DecalMaskType.None;
                     }
 
                     runtimeTable.Add(nodeId, newDecalDataModel);

@@ -426,13 +426,13 @@ namespace Daldarix.Common.DataModel.DataProvider
         {
             switch (rule)
             {
-                case KeyframeCurveParametersData.KeyframeTangentRule.Even:
+                case KeyframeCurveParametersData.KeyframeTangentRule.Cardinal:
                     return AnimationKeyframeTangentRule.Smooth;
-                case KeyframeCurveParametersData.KeyframeTangentRule.Independent:
+                case KeyframeCurveParametersData.KeyframeTangentRule.Fixed:
                     return AnimationKeyframeTangentRule.Fixed;
                 case KeyframeCurveParametersData.KeyframeTangentRule.Mirrored:
                     return AnimationKeyframeTangentRule.Smooth;
-                case KeyframeCurveParametersData.KeyframeTangentRule.Step:
+                case KeyframeCurveParametersData.KeyframeTangentRule.Jump:
                     return AnimationKeyframeTangentRule.Jump;
                 case KeyframeCurveParametersData.KeyframeTangentRule.Weighted:
                     return AnimationKeyframeTangentRule.Fixed;

@@ -18,6 +18,7 @@ using Daldarix.Common.Project.Animation;
 using Daldarix.Common.Project.Base;
 using Daldarix.Common.Project.Nodes;
 using Daldarix.Common.Project.Types;
+using Daldarix.LocalizationResources.ToolbarResources;
 
 namespace Daldarix.Common.DataModel.DataProvider
 {
@@ -1243,7 +1244,7 @@ namespace Daldarix.Common.DataModel.DataProvider
 					SphericalMappingInfo = dataModel.SphericalMappingInfo,
 					CylindricalMappingInfo = dataModel.CylindricalMappingInfo,
 					UVMappingInfo = dataModel.UVMappingInfo,
-					DecalFacingType = DecalFaceType.UseTransform
+					DecalFacingType = DecalFaceType.Front
 				};
 				// A decal data model that also implements the video texture interface keeps its
 				// video data. Any other decal writes null, which drops the data that the
@@ -1575,7 +1576,7 @@ namespace Daldarix.Common.DataModel.DataProvider
 				case AnimationKeyframeTangentRule.LinkedInOut:
 					return KeyframeCurveParametersData.KeyframeTangentRule.LinkedInOut;
 				case AnimationKeyframeTangentRule.Smooth:
-					return KeyframeCurveParametersData.KeyframeTangentRule.Auto;
+					return KeyframeCurveParametersData.KeyframeTangentRule.Cardinal;
 				case AnimationKeyframeTangentRule.AutoSmooth:
 					return KeyframeCurveParametersData.KeyframeTangentRule.AutoSmooth;
 				case AnimationKeyframeTangentRule.Linear:

@@ -297,7 +297,7 @@ namespace Daldarix.Common.DataModel.Manage
 			// constructor.
 			switch (isoViewAngle)
 			{
-				case IsometricViewAngle.UpperLeftFront:
+				case IsometricViewAngle.SouthWest:
 					cameraAngleData.Azimuth = (float) -(3 * Math.PI / 4);
 					// atan(1/sqrt(2)) is about 35.26 degrees, the elevation at which the three
 					// axes are foreshortened equally in an isometric view. All four corners share
@@ -305,17 +305,17 @@ namespace Daldarix.Common.DataModel.Manage
 					cameraAngleData.Incline = (float) Math.Atan(1 / Math.Sqrt(2));
 					cameraAngleData.Twist = 0f;
 					break;
-				case IsometricViewAngle.UpperRightFront:
+				case IsometricViewAngle.SouthEast:
 					cameraAngleData.Azimuth = (float) -(Math.PI / 4);
 					cameraAngleData.Incline = (float) Math.Atan(1 / Math.Sqrt(2));
 					cameraAngleData.Twist = 0f;
 					break;
-				case IsometricViewAngle.UpperRightBack:
+				case IsometricViewAngle.NorthEast:
 					cameraAngleData.Azimuth = (float) Math.PI / 4;
 					cameraAngleData.Incline = (float) Math.Atan(1 / Math.Sqrt(2));
 					cameraAngleData.Twist = 0f;
 					break;
-				case IsometricViewAngle.UpperLeftBack:
+				case IsometricViewAngle.NorthWest:
 					cameraAngleData.Azimuth = (float) 3 * (float) Math.PI / 4;
 					cameraAngleData.Incline = (float) Math.Atan(1 / Math.Sqrt(2));
 					cameraAngleData.Twist = 0f;

@@ -106,8 +106,8 @@ namespace Daldarix.Common.DataModel.Manage
 
                 // With Position or Rotation parenting the full parent transform is undone, so
                 // rotation and scale of the parent are removed as well.
-                if (positionable.ParentTransformType == PositionableHierarchyType.Position ||
-                    positionable.ParentTransformType == PositionableHierarchyType.Rotation)
+                if (positionable.ParentTransformType == PositionableHierarchyType.CompleteTransform ||
+                    positionable.ParentTransformType == PositionableHierarchyType.MateTo)
                 {
                     changer.ChangeProperty(positionable, nameof(IPositionableDataModel.Position), worldMatrix * parentWorldMatrix.Invert());
                 }

@@ -15,7 +15,7 @@ namespace Daldarix.Common.DataModel.Project
         IInventoryTextureDataModel FindOrBuildTexture(Uri uri, bool wrapped);
         IInventoryTextureDataModel FindOrBuildTexture(String filename, bool wrpped, TextureUsage textureUsage);
         IInventoryTextureDataModel FindOrBuildTexture(Uri uri, bool wrapped, TextureUsage textureUsage);
-        IInventoryTextureDataModel BuildTextureWithoutAddingToInvent(String filename, bool wrapped, TextureUsage textureUsage);
+        IInventoryTextureDataModel BuildTextureWithoutAddingToInvent(String filename, bool wrapped, TextureUsage textureUsage = TextureUsage.Color);
         IInventoryTextureDataModel BuildTexturefromPixelDataModel(object asset, string name, bool saveTexture);
         IInventoryTextureDataModel BuildVideoFrameTexture(InventoryTextureNode textureNodeData);
         void LoadMdlModuleLegacy(string MdlStorePath, IProjectDataModel project);

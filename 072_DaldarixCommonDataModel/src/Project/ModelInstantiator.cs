@@ -49,14 +49,14 @@ namespace Daldarix.Common.DataModel.Project
                 {
                     case (ModelInstanceTypes.Car):
                         modelInstance.IsCar = true;
-                        goto case ModelInstanceTypes.Preview; // Car implies preview part.
+                        goto case ModelInstanceTypes.Model; // Car implies preview part.
                     case (ModelInstanceTypes.Prop):
                         modelInstance.IsProp = true;
-                        goto case ModelInstanceTypes.Preview; // Prop implies preview part.
+                        goto case ModelInstanceTypes.Model; // Prop implies preview part.
                     case (ModelInstanceTypes.Turntable):
                         modelInstance.IsTurntable = true;
-                        goto case ModelInstanceTypes.Preview; // Turntable implies preview part.
-                    case (ModelInstanceTypes.Preview):
+                        goto case ModelInstanceTypes.Model; // Turntable implies preview part.
+                    case (ModelInstanceTypes.Model):
                     {
                         // This will create a root part with a rigidbody that all other pieces will be connected to.
                         // This rigidbody will also be used to position all preview parts.

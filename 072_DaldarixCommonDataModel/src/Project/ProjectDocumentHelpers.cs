@@ -66,7 +66,7 @@ namespace Daldarix.Common.DataModel.Project
             var background = new BackgroundDataModel()
                                             {
                                                 Name = Path.GetFileNameWithoutExtension(filename),
-                                                BackgroundType = BackgroundType.BackgroundSphereAndGroundPlane,
+                                                BackgroundType = BackgroundType.Sphere,
                                                 Texture = texture
                                             };
 
@@ -85,7 +85,7 @@ namespace Daldarix.Common.DataModel.Project
             var background = new BackgroundDataModel()
             {
                 Name = System.IO.Path.GetFileNameWithoutExtension(sphereImage),
-                BackgroundType = BackgroundType.Dome,
+                BackgroundType = BackgroundType.Gumdrop,
                 Texture = sphereTexture
             };
 
@@ -114,7 +114,7 @@ namespace Daldarix.Common.DataModel.Project
             var background = new BackgroundDataModel()
             {
                 Name = System.IO.Path.GetFileNameWithoutExtension(filename),
-                BackgroundType = BackgroundType.Dome,
+                BackgroundType = BackgroundType.Gumdrop,
                 Texture = texture
             };
 
@@ -144,7 +144,7 @@ namespace Daldarix.Common.DataModel.Project
             var background = new BackgroundDataModel()
             {
                 Name = resourceName,
-                BackgroundType = BackgroundType.Dome,
+                BackgroundType = BackgroundType.Gumdrop,
                 Texture = inventoryTexture
             };
 
@@ -163,7 +163,7 @@ namespace Daldarix.Common.DataModel.Project
 
         public IInventoryTextureDataModel FindOrBuildTexture(Uri uri, bool wrapped)
         {
-            return FindOrBuildTexture(uri, wrapped, TextureUsage.Image);
+            return FindOrBuildTexture(uri, wrapped, TextureUsage.Color);
         }
 
         public IInventoryTextureDataModel FindOrBuildTexture(String filename, bool wrpped, TextureUsage textureUsage)
@@ -190,7 +190,7 @@ namespace Daldarix.Common.DataModel.Project
             // HDR files other than EXR get RGBE expansion, a red/blue channel swap and a vertical
             // flip: TileT -1 mirrors t, and ShiftT 1 moves it back into range. For example, t =
             // 0.25 becomes -0.25 + 1 = 0.75. EXR is excluded from this.
-            if (ext.GetEnumValueFromExtension<ImageOutputFormats>().IsHDR() && !ext.GetOutputFormat().IsEXR())
+            if (FileExtensionAttribute.GetEnumValueFromExtension<ImageOutputFormats>(ext).IsHDR() && !ext.GetOutputFormat().IsEXR())
             {
                 inventoryTexture.TextureOperations.EnableRGBEExpansion = true;
                 inventoryTexture.TextureOperations.FlipRB = true;
@@ -200,8 +200,8 @@ namespace Daldarix.Common.DataModel.Project
 
             inventoryTexture.TextureUsage = textureUsage;
             // Normal-map detection and conversion are on only for textures whose usage is Normal.
-            inventoryTexture.TextureSettings.DoNormalMapHeuristicCheck = (textureUsage == TextureUsage.Normal);
-            inventoryTexture.TextureSettings.DoNormalMapConversion = (textureUsage == TextureUsage.Normal);
+            inventoryTexture.TextureSettings.DoNormalMapHeuristicCheck = (textureUsage == TextureUsage.Bump);
+            inventoryTexture.TextureSettings.DoNormalMapConversion = (textureUsage == TextureUsage.Bump);
 
             // Wrapped textures repeat across both axes. Clamped textures stretch their edge
             // texels, which suits backgrounds and plates.
@@ -247,7 +247,7 @@ namespace Daldarix.Common.DataModel.Project
             var ext = Path.GetExtension(uri.LocalPath);
 
             var inventoryTexture = new InventoryTextureDataModel() { Name = name };
-            if (ext.GetEnumValueFromExtension<ImageOutputFormats>().IsHDR() && !ext.GetOutputFormat().IsEXR())
+            if (FileExtensionAttribute.GetEnumValueFromExtension<ImageOutputFormats>(ext).IsHDR() && !ext.GetOutputFormat().IsEXR())
             {
                 inventoryTexture.TextureOperations.EnableRGBEExpansion = true;
                 inventoryTexture.TextureOperations.FlipRB = true;
@@ -256,8 +256,8 @@ namespace Daldarix.Common.DataModel.Project
             }
 
             inventoryTexture.TextureUsage = textureUsage;
-            inventoryTexture.TextureSettings.DoNormalMapHeuristicCheck = (textureUsage == TextureUsage.Normal);
-            inventoryTexture.TextureSettings.DoNormalMapConversion = (textureUsage == TextureUsage.Normal);
+            inventoryTexture.TextureSettings.DoNormalMapHeuristicCheck = (textureUsage == TextureUsage.Bump);
+            inventoryTexture.TextureSettings.DoNormalMapConversion = (textureUsage == TextureUsage.Bump);
 
             if (wrapped)
             {
@@ -284,13 +284,13 @@ namespace Daldarix.Common.DataModel.Project
         public IInventoryTextureDataModel BuildTextureFromPixelDataGeneric(object asset, string name, bool wrapped, bool saveTexture = false)
 
         {
-            var textureUsage = TextureUsage.Image;// Creates the inventory texture data
+            var textureUsage = TextureUsage.Color;// Creates the inventory texture data
 
             var inventoryTexture = new InventoryTextureDataModel { Name = name };
 
             inventoryTexture.TextureUsage = textureUsage;
-            inventoryTexture.TextureSettings.DoNormalMapHeuristicCheck = (textureUsage == TextureUsage.Normal);
-            inventoryTexture.TextureSettings.DoNormalMapConversion = (textureUsage == TextureUsage.Normal);
+            inventoryTexture.TextureSettings.DoNormalMapHeuristicCheck = (textureUsage == TextureUsage.Bump);
+            inventoryTexture.TextureSettings.DoNormalMapConversion = (textureUsage == TextureUsage.Bump);
 
             if (wrapped)
             {
@@ -333,13 +333,13 @@ namespace Daldarix.Common.DataModel.Project
 
         public IInventoryTextureDataModel BuildTexturefromPixelDataModel(object asset, string name, bool saveTexture)
         {
-            var textureUsage = TextureUsage.Image;// Creates the inventory texture data
+            var textureUsage = TextureUsage.Color;// Creates the inventory texture data
 
             var inventoryTexture = new InventoryTextureDataModel { Name = name };
 
             inventoryTexture.TextureUsage = textureUsage;
-            inventoryTexture.TextureSettings.DoNormalMapHeuristicCheck = (textureUsage == TextureUsage.Normal);
-            inventoryTexture.TextureSettings.DoNormalMapConversion = (textureUsage == TextureUsage.Normal);
+            inventoryTexture.TextureSettings.DoNormalMapHeuristicCheck = (textureUsage == TextureUsage.Bump);
+            inventoryTexture.TextureSettings.DoNormalMapConversion = (textureUsage == TextureUsage.Bump);
 
 
             inventoryTexture.TextureSettings.AddressU = TextureAddress.Wrap;
@@ -433,8 +433,8 @@ namespace Daldarix.Common.DataModel.Project
 
                     IMdlModuleInfo moduleInfoCache = _materialFileOperator.LoadMdlModule(cachedMaterialPath, false, cachedTexturePath);
 
-                    MdlMaterialDefinitionInfo materialDefinition =
-                        (MdlMaterialDefinitionInfo)moduleInfoCache.MaterialDefinitionList.FirstOrDefault(
+                    Common.Interfaces.Iray.MdlMaterialDefinitionInfo materialDefinition =
+                        (Common.Interfaces.Iray.MdlMaterialDefinitionInfo)moduleInfoCache.MaterialDefinitionList.FirstOrDefault(
                             x => x.MaterialDefinitionName.Equals(genMat.MdlMaterialDataBaseName));
                     // When the definition is not in the cached module, parameter values are left
                     // as they are, but the asset handle is still switched to the cached file.

@@ -49,12 +49,12 @@ namespace Daldarix.Common.DataModel.Project
             else if (inventoryMaterial.Material is GenericMdlMaterial)
             {
                 // For simple materials, all of the textures are in the Textures Dictionary...
-                if (inventoryMaterial.DistTextures.ContainsKey(TextureLookupType.Diffuse))
+                if (inventoryMaterial.DistTextures.ContainsKey(TextureLookupType.Color))
                 {
                     // This is a direct cast, so a stored value that is not an ITextureWrapper
                     // throws InvalidCastException. The setters below use "as" instead and get
                     // null.
-                    texSet.DiffuseSurfaceMap = (ITextureWrapper)inventoryMaterial.DistTextures[TextureLookupType.Diffuse];
+                    texSet.DiffuseSurfaceMap = (ITextureWrapper)inventoryMaterial.DistTextures[TextureLookupType.Color];
                 }
                 if (inventoryMaterial.DistTextures.ContainsKey(TextureLookupType.Specular))
                 {
@@ -74,17 +74,17 @@ namespace Daldarix.Common.DataModel.Project
                     // roughness map is used.
                     texSet.RoughnessOperations.EnableTextureModulation = false;
                 }
-                if (inventoryMaterial.DistTextures.ContainsKey(TextureLookupType.Transparent))
+                if (inventoryMaterial.DistTextures.ContainsKey(TextureLookupType.Alpha))
                 {
-                    texSet.TransparencyMap = (ITextureWrapper)inventoryMaterial.DistTextures[TextureLookupType.Transparent];
+                    texSet.TransparencyMap = (ITextureWrapper)inventoryMaterial.DistTextures[TextureLookupType.Alpha];
                 }
                 if (inventoryMaterial.DistTextures.ContainsKey(TextureLookupType.Bump))
                 {
                     texSet.BumpMap = (ITextureWrapper)inventoryMaterial.DistTextures[TextureLookupType.Bump];
                 }
-                if (inventoryMaterial.DistTextures.ContainsKey(TextureLookupType.Anisotropic))
+                if (inventoryMaterial.DistTextures.ContainsKey(TextureLookupType.Anisotropy))
                 {
-                    texSet.AnisotropicMap = (ITextureWrapper)inventoryMaterial.DistTextures[TextureLookupType.Anisotropic];
+                    texSet.AnisotropicMap = (ITextureWrapper)inventoryMaterial.DistTextures[TextureLookupType.Anisotropy];
                 }
             }
             else if (inventoryMaterial.Material is DsPbrMaterial)

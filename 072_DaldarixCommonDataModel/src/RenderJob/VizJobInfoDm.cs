@@ -105,7 +105,7 @@ public class VizJobInfoDm : BaseDataModel, IVizJobInfoDm
     /// <summary>
     /// Throws if ProcessorStatus has been set to null.
     /// </summary>
-    public bool IsRunningJob => ProcessorStatus.JobStatus.IsRunningJob();
+    public bool IsRunningJob => JobStatusState.IsRunningJob(ProcessorStatus.JobStatus);
 
     /// <summary>
     /// Only AddProcessorMetrics writes to this list and nothing shown reads it.
@@ -151,7 +151,7 @@ public class VizJobInfoDm : BaseDataModel, IVizJobInfoDm
         {
             // The reference sizes are cast to int, so any fractional part is dropped, e.g. 1920.7
             // becomes 1920.
-            this.ProcessorStatus.CurrentResolution = new Base.Types.Int2((int)this.RenderOutputSettings.SizeSettings.ReferenceWidthPixels, (int)this.RenderOutputSettings.SizeSettings.ReferenceHeightPixels);
+            this.ProcessorStatus.CurrentResolution = new Common.Base.Types.Int2((int)this.RenderOutputSettings.SizeSettings.ReferenceWidthPixels, (int)this.RenderOutputSettings.SizeSettings.ReferenceHeightPixels);
         }
     }
 

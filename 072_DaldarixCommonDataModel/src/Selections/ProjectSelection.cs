@@ -51,7 +51,7 @@ namespace Daldarix.Common.DataModel.Selections
             {
                 // A double click raises the event with the double-click flag set but does not
                 // change the stored selection or primary item.
-                this.OnSelectionChanged(new SelectionEventArgs<IBaseDataModel>(SelectTypes.SelectOnly, null, new IBaseDataModel[] { baseNode }, doubleClicked));
+                this.OnSelectionChanged(new SelectionEventArgs<IBaseDataModel>(SelectTypes.Replace, null, new IBaseDataModel[] { baseNode }, doubleClicked));
             }
             else 
             {
@@ -102,7 +102,7 @@ namespace Daldarix.Common.DataModel.Selections
                 this.VerifyAccess();
             }
 
-            this.SetSelectedComponents(new[] { what }, SelectTypes.ToggleOne);
+            this.SetSelectedComponents(new[] { what }, SelectTypes.Toggle);
             // Returns whether the item is selected after the toggle; a null item is ignored and
             // returns false.
             return this.selection.Contains(what);
@@ -120,7 +120,7 @@ namespace Daldarix.Common.DataModel.Selections
             {
                 // Assigning an item not already selected replaces the whole selection with it; an
                 // already selected item only becomes primary.
-                this.SetSelectedComponents(new[] { value }, SelectTypes.SelectOnlyPrimary);
+                this.SetSelectedComponents(new[] { value }, SelectTypes.Primary);
             }
         }
 
@@ -141,7 +141,7 @@ namespace Daldarix.Common.DataModel.Selections
 
             set
             {
-                this.SetSelectedComponents(value, SelectTypes.SelectOnly);
+                this.SetSelectedComponents(value, SelectTypes.Replace);
             }
         }
 
@@ -152,7 +152,7 @@ namespace Daldarix.Common.DataModel.Selections
                 this.VerifyAccess();
             }
 
-            this.SetSelectedComponents(what, SelectTypes.SelectOnly);
+            this.SetSelectedComponents(what, SelectTypes.Replace);
         }
 
         private void OnSelectionChanged([NotNull] SelectionEventArgs<IBaseDataModel> args)
@@ -224,7 +224,7 @@ namespace Daldarix.Common.DataModel.Selections
 
             switch (type)
             {
-                case SelectTypes.SelectOnly:
+                case SelectTypes.Replace:
                     // Everything previously selected is reported as removed, even items that are
                     // selected again.
                     removed.AddRange(this.selection);
@@ -239,7 +239,7 @@ namespace Daldarix.Common.DataModel.Selections
                     // Cleared here so the fallback below picks the primary item from the new set.
                     primarySelection = null;
                     break;
-                case SelectTypes.SelectAdd:
+                case SelectTypes.Add:
                     // Reported lists here put both the prior items and the new ones in removed,
                     // and leave added empty.
                     removed.AddRange(this.selection);
@@ -257,7 +257,7 @@ namespace Daldarix.Common.DataModel.Selections
                         this.selection.Remove(w);
                     }
                     break;
-                case SelectTypes.ToggleOne:
+                case SelectTypes.Toggle:
 
                     foreach (IBaseDataModel w in what)
                     {
@@ -279,7 +279,7 @@ namespace Daldarix.Common.DataModel.Selections
                         }
                     }
                     break;
-                case SelectTypes.SelectOnlyPrimary:
+                case SelectTypes.Primary:
                     // Only the first item is used; the break ends the loop after it.
                     foreach (IBaseDataModel w in what)
                     {

@@ -207,12 +207,12 @@ namespace Daldarix.Common.DataModel.TransformHierarchy
             // RigidBody and Skeleton inherit the parent's full transform; TranslateOnly adds only
             // the parent's translation and keeps its own rotation. Any other hierarchy type yields
             // Identity.
-            if (matrixType == PositionableHierarchyType.RigidBody
-                || matrixType == PositionableHierarchyType.Skeleton)
+            if (matrixType == PositionableHierarchyType.CompleteTransform
+                || matrixType == PositionableHierarchyType.MateTo)
             {
                 return localMatrix * parentWorldMatrix;
             }
-            else if (matrixType == PositionableHierarchyType.TranslateOnly)
+            else if (matrixType == PositionableHierarchyType.TranslationOnly)
             {
                 var matrix = localMatrix;
                 matrix.d += parentWorldMatrix.d;

@@ -48,7 +48,7 @@ namespace Daldarix.Common.DataModel.TransformHierarchy
 
                 // For a Statue parent only the translation is kept, so the child does not inherit
                 // the parent's rotation or scale.
-                if (positionable.ParentTransformType == PositionableHierarchyType.Statue)
+                if (positionable.ParentTransformType == PositionableHierarchyType.TranslationOnly)
                 {
                     parentMatrix.a = Matrix34.Identity.a;
                     parentMatrix.b = Matrix34.Identity.b;
@@ -113,13 +113,13 @@ namespace Daldarix.Common.DataModel.TransformHierarchy
 
             var parentMatrix = GetWorldMatrix(positionable.Parent);
 
-                if (positionable.ParentTransformType == PositionableHierarchyType.Normal ||
-                    positionable.ParentTransformType == PositionableHierarchyType.NoScale)
+                if (positionable.ParentTransformType == PositionableHierarchyType.CompleteTransform ||
+                    positionable.ParentTransformType == PositionableHierarchyType.MateTo)
                 {
 
                 return positionable.Position * parentMatrix;
             }
-                else if(positionable.ParentTransformType == PositionableHierarchyType.Statue)
+                else if(positionable.ParentTransformType == PositionableHierarchyType.TranslationOnly)
                 {
                     //For statue we only want the parents position matrix (no rotation nor scale)
                     Matrix34 localPosOnly = positionable.Position;
@@ -251,12 +251,12 @@ namespace Daldarix.Common.DataModel.TransformHierarchy
 
             var parentMatrix = GetWorldMatrixWithMotionOffset(positionable.Parent, motionoffset);
 
-            if (positionable.ParentTransformType == PositionableHierarchyType.Normal ||
-                positionable.ParentTransformType == PositionableHierarchyType.NoScale)
+            if (positionable.ParentTransformType == PositionableHierarchyType.CompleteTransform ||
+                positionable.ParentTransformType == PositionableHierarchyType.MateTo)
             {
                 return localMatrix * parentMatrix;
             }
-            else if (positionable.ParentTransformType == PositionableHierarchyType.Statue)
+            else if (positionable.ParentTransformType == PositionableHierarchyType.TranslationOnly)
             {
                 //For statue we only want the parents position matrix (no rotation nor scale)
                 localMatrix.d += parentMatrix.d;
@@ -365,7 +365,7 @@ namespace Daldarix.Common.DataModel.TransformHierarchy
         /// <summary>
         /// Only aimPosition.d is used as the look-at point. The rest of aimPosition is ignored.
         /// </summary>
-        public static Matrix34 ResolveAimedMatrix(Matrix34 basePosition, Matrix34 aimPosition)
+        public static Matrix34 ResolveAimedMatrix(this Matrix34 basePosition, Matrix34 aimPosition)
         {
             // basePosition is a copy, so orthonormalizing it does not change the caller's matrix.
             basePosition.Orthonormalize();

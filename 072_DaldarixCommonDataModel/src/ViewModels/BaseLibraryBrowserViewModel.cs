@@ -32,8 +32,8 @@ namespace Daldarix.Common.DataModel.ViewModels
             new Dictionary<SortProperties, string>
             {
                 {SortProperties.Name, "Name"},
-                {SortProperties.DateModified, "DateModified"},
-                {SortProperties.Extension, "Extension"}
+                {SortProperties.Date, "DateModified"},
+                {SortProperties.Type, "Extension"}
             };
 
         private IFileViewModel _fileViewModel;
@@ -133,7 +133,7 @@ namespace Daldarix.Common.DataModel.ViewModels
         /// </summary>
         public ViewModes ViewMode
         {
-            get { return UserSettings?.LibraryViewMode ?? ViewModes.List; }
+            get { return UserSettings?.LibraryViewMode ?? ViewModes.SmallList; }
             set
             {
                 // With no user settings the value has nowhere to live, so writes are dropped and

@@ -35,6 +35,7 @@ namespace Daldarix.Common.Interfaces.Draw
 		[Description( "" )] Radial,
 		[Description( "" )] Perspective,
 		[Description( "" )] ScreenSpace,
-		[Description( "" )] CylindricalLegacy
+		[Description( "" )] CylindricalLegacy,
+		[Description( "" )] WorldSpace
 	}
 }

@@ -11,7 +11,7 @@ namespace Daldarix.Common.DataModel.DataModels.Interfaces
     /// Supplies mesh data for collision and receives PhysX contact callbacks.
     /// </summary>
     [Obfuscation(Exclude = true)]
-    public interface IPhysicsColliderDataModel : IAnimatableDataModel
+    public interface IPhysicsColliderDataModel : IAnimatableDataModel, IPositionableDataModel
     {
         List<Float3> VertexPositions { get; }
 
