@@ -1,0 +1,291 @@
+using System;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Xml.Linq;
+using Daldarix.Common.Base.General;
+using Daldarix.Common.Base.Types;
+using Daldarix.Common.DataModel.Currents;
+using Daldarix.Common.DataModel.DataModels;
+using Daldarix.Common.DataModel.DataModels.Interfaces;
+using Daldarix.Common.DataModel.DataProvider;
+using Daldarix.Common.DataModel.DataStore;
+using Daldarix.Common.DataModel.Interfaces;
+using Daldarix.Common.DataModel.Manage;
+using Daldarix.Common.Graphics.Material;
+using Daldarix.Common.Interfaces.Progress;
+using Daldarix.Common.Project.Versioning;
+using Xunit;
+
+namespace Daldarix.Tests.Project
+{
+	/// <summary>
+	/// A folder of its own under the temp path and a temp directory manager, both removed again.
+	/// </summary>
+	public abstract class PackageTestBase : IDisposable
+	{
+		protected readonly string Folder = Path.Combine(Path.GetTempPath(), "project-tests-" + Guid.NewGuid().ToString("N"));
+		protected readonly TempDirectoryManager Temp = new TempDirectoryManager();
+		protected readonly DummyProgressState Progress = new DummyProgressState();
+
+		protected PackageTestBase()
+		{
+			Directory.CreateDirectory(Folder);
+		}
+
+		protected static InventoryMaterialDataModel RedPlastic()
+		{
+			return new InventoryMaterialDataModel { Name = "Red plastic", Material = new PlasticMaterial { DiffuseColor = new Color3F(0.8f, 0.1f, 0.1f) } };
+		}
+
+		public void Dispose()
+		{
+			Temp.Dispose();
+			Directory.Delete(Folder, true);
+		}
+	}
+
+	public class ProjectPackageTests : PackageTestBase
+	{
+		private IProjectPackageDataStore SaveAndOpen(ProjectDataModel project, ProjectCurrentsStorage currents)
+		{
+			var store = new ProjectPackageDataStore(Path.Combine(Folder, "work"));
+			store.DataModelStore.UpdateValue(project);
+			store.ProjectCurrentsStore.UpdateValue(currents);
+			var loadSave = new ProjectPackageLoadSave(Temp, null, null);
+			string file = Path.Combine(Folder, "Showroom.svpj");
+			loadSave.Save(file, store, Progress, null);
+			return loadSave.Load(file, Progress);
+		}
+
+		[Fact]
+		public void SavedProject_OpensWithTheSameContent()
+		{
+			var project = new ProjectDataModel { Name = "Showroom", Inventory = new InventoryDataModel() };
+			project.Inventory.AddMaterial(RedPlastic());
+			var world = new WorldDataModel { Name = "World" };
+			var camera = new CameraDataModel { Name = "Front", Position = Matrix34.Translation(new Float3(0, 1.5f, 6)) };
+			world.AddCamera(camera);
+			var modelSet = new ModelSetDataModel { Name = "Cars" };
+			modelSet.AddModel(new ModelInstanceDataModel { Name = "Coupe" });
+			world.AddModelSet(modelSet);
+			project.AddWorld(world);
+
+			var opened = SaveAndOpen(project, new ProjectCurrentsStorage { World = world.Guid, Camera = camera.Guid });
+			var openedProject = opened.DataModelStore.GetValue();
+
+			Assert.Equal(project.Guid, openedProject.Guid);
+			Assert.Equal("Showroom", openedProject.Name);
+			var material = openedProject.Inventory.Materials.Single();
+			Assert.Equal("Red plastic", material.Name);
+			Assert.Equal(0.8f, Assert.IsType<PlasticMaterial>(material.Material).DiffuseColor.R);
+			var openedWorld = openedProject.Worlds.Single();
+			var openedCamera = openedWorld.Cameras.Single();
+			Assert.Equal("Front", openedCamera.Name);
+			Assert.Equal(6f, openedCamera.Position.d.Z);
+			Assert.Equal("Coupe", openedWorld.ModelSets.Single().Models.Single().Name);
+			Assert.Same(openedCamera, opened.ProjectCurrentsStore.GetValue().FetchCurrents(openedProject).CurrentCamera);
+		}
+
+		[Fact]
+		public void Package_HoldsTheOpenPackagingParts()
+		{
+			SaveAndOpen(new ProjectDataModel { Name = "Empty", Inventory = new InventoryDataModel() }, new ProjectCurrentsStorage());
+
+			using (var zip = ZipFile.OpenRead(Path.Combine(Folder, "Showroom.svpj")))
+			{
+				var names = zip.Entries.Select(entry => entry.FullName).ToList();
+				Assert.Contains("Project.xml", names);
+				Assert.Contains("Currents.xml", names);
+				Assert.Contains("[Content_Types].xml", names);
+				Assert.Contains("_rels/.rels", names);
+				Assert.Contains("package/services/metadata/core-properties/properties.psmdcp", names);
+			}
+		}
+
+		[Fact]
+		public void OlderProjectXml_IsBroughtUpToTheCurrentVersion()
+		{
+			var project = new ProjectDataModel { Name = "Old", Inventory = new InventoryDataModel() };
+			var store = new ProjectPackageDataStore(Path.Combine(Folder, "old"));
+			store.DataModelStore.UpdateValue(project);
+			var document = XDocument.Load(store.DataModelStore.FilePath);
+			document.Root.SetAttributeValue("Version", "31");
+			// The 31.10 step adds the time zone of a sky that has none; 31.01 halves corner rounding.
+			var projectNode = document.Descendants("BaseNode").First();
+			projectNode.Add(new XElement("PhysicalSkyData", new XElement("Latitude", "0"), new XElement("Longitude", "0"), new XElement("Time", "2020-06-01T12:00:00")));
+			projectNode.Add(new XElement("CornerRounding", "0.5"));
+			document.Save(store.DataModelStore.FilePath);
+
+			var migrated = new MemoryStream();
+			using (var file = File.OpenRead(store.DataModelStore.FilePath))
+			{
+				new ProjectVersioningManager().Convert(file, migrated, 31f, ProjectVersioningManager.CurrentVersion);
+			}
+			var upgraded = XDocument.Load(migrated);
+			Assert.Equal("34", upgraded.Root.Attribute("Version").Value);
+			Assert.Equal("0.25", upgraded.Descendants("CornerRounding").Single().Value);
+			Assert.False(string.IsNullOrEmpty(upgraded.Descendants("PhysicalSkyData").Single().Element("TimeZoneId").Value));
+
+			var opened = store.DataModelStore.GetValue();
+			Assert.Equal(project.Guid, opened.Guid);
+			Assert.Equal(31f, ((ProjectFileBasedBaseDataModelStore)store.DataModelStore).FileVersionBeingConverted);
+		}
+
+		[Fact]
+		public void ProjectXmlWithoutVersion_GoesThroughEveryStep()
+		{
+			var project = new ProjectDataModel { Name = "Oldest", Inventory = new InventoryDataModel() };
+			var world = new WorldDataModel { Name = "World" };
+			world.AddCamera(new CameraDataModel { Name = "Front" });
+			project.AddWorld(world);
+			var store = new ProjectPackageDataStore(Path.Combine(Folder, "oldest"));
+			store.DataModelStore.UpdateValue(project);
+			var document = XDocument.Load(store.DataModelStore.FilePath);
+			document.Root.Attribute("Version").Remove();
+			document.Save(store.DataModelStore.FilePath);
+
+			var opened = store.DataModelStore.GetValue();
+
+			Assert.Equal(0f, ((ProjectFileBasedBaseDataModelStore)store.DataModelStore).FileVersionBeingConverted);
+			Assert.Equal("Front", opened.Worlds.Single().Cameras.Single().Name);
+		}
+
+		[Fact]
+		public void ProjectXmlOfANewerVersion_IsRefused()
+		{
+			var store = new ProjectPackageDataStore(Path.Combine(Folder, "new"));
+			store.DataModelStore.UpdateValue(new ProjectDataModel { Inventory = new InventoryDataModel() });
+			var document = XDocument.Load(store.DataModelStore.FilePath);
+			document.Root.SetAttributeValue("Version", "40");
+			document.Save(store.DataModelStore.FilePath);
+
+			Assert.ThrowsAny<Exception>(() => store.DataModelStore.GetValue());
+		}
+	}
+
+	public class MaterialAndCameraPackageTests : PackageTestBase
+	{
+		[Fact]
+		public void MaterialPackage_OpensWithTheSameMaterial()
+		{
+			var store = new MaterialPackageDataStore(Path.Combine(Folder, "material"));
+			var material = RedPlastic();
+			store.DataModelStore.UpdateValue(material);
+			var loadSave = new MaterialPackageLoadSave(Temp);
+			string file = Path.Combine(Folder, "Red plastic.svap");
+			loadSave.Save(file, store, Progress, null);
+
+			var opened = loadSave.Load(file, Progress).DataModelStore.GetValue();
+
+			Assert.Equal(material.Guid, opened.Guid);
+			Assert.Equal("Red plastic", opened.Name);
+			Assert.Equal(0.1f, Assert.IsType<PlasticMaterial>(opened.Material).DiffuseColor.G);
+		}
+
+		[Fact]
+		public void CameraPackage_OpensWithTheSameCamera()
+		{
+			var store = new CameraPackageDataStore(Path.Combine(Folder, "camera"));
+			var camera = new CameraDataModel { Name = "Side", Position = Matrix34.Translation(new Float3(4, 1, 0)) };
+			store.DataModelStore.UpdateValue(camera);
+			var loadSave = new CameraPackageLoadSave(Temp);
+			string file = Path.Combine(Folder, "Side.svcm");
+			loadSave.Save(file, store, Progress, null);
+
+			var opened = loadSave.Load(file, Progress).DataModelStore.GetValue();
+
+			Assert.Equal("Side", opened.Name);
+			Assert.Equal(4f, opened.Position.d.X);
+		}
+	}
+
+	public class UndoRedoTests : PackageTestBase
+	{
+		private UndoRedoManager ManagerFor(ProjectDataModel project, UndoRedoChanges changes)
+		{
+			var provider = new UndoRedoDataProvider(Temp) { Project = project };
+			return new UndoRedoManager(provider, changes);
+		}
+
+		[Fact]
+		public void PropertyChange_IsUndoneAndRedone()
+		{
+			var project = new ProjectDataModel { Inventory = new InventoryDataModel() };
+			var material = RedPlasticIn(project);
+			var changes = new UndoRedoChanges();
+			var raised = 0;
+			changes.PropertyChanged += (sender, e) => raised++;
+			var manager = ManagerFor(project, changes);
+
+			manager.ChangeProperty(material, "Name", "Blue plastic");
+			Assert.Equal("Blue plastic", material.Name);
+			Assert.True(manager.IsModified);
+
+			manager.Undo();
+			Assert.Equal("Red plastic", material.Name);
+			Assert.False(manager.IsModified);
+			Assert.True(manager.CanRedo());
+
+			manager.Redo();
+			Assert.Equal("Blue plastic", material.Name);
+			Assert.Equal(3, raised);
+		}
+
+		[Fact]
+		public void AddedReference_IsRemovedByUndo()
+		{
+			var project = new ProjectDataModel { Inventory = new InventoryDataModel() };
+			var modelSet = new ModelSetDataModel();
+			var manager = ManagerFor(project, new UndoRedoChanges());
+
+			manager.AddReference(modelSet, "Models", new ModelInstanceDataModel { Name = "Coupe" });
+			Assert.Equal("Coupe", modelSet.Models.Single().Name);
+
+			manager.Undo();
+			Assert.Empty(modelSet.Models);
+
+			manager.Redo();
+			Assert.Single(modelSet.Models);
+		}
+
+		[Fact]
+		public void UndoWithNothingDone_Throws()
+		{
+			var manager = ManagerFor(new ProjectDataModel { Inventory = new InventoryDataModel() }, new UndoRedoChanges());
+
+			Assert.Throws<ApplicationException>(() => manager.Undo());
+		}
+
+		private static InventoryMaterialDataModel RedPlasticIn(ProjectDataModel project)
+		{
+			var material = new InventoryMaterialDataModel { Name = "Red plastic", Material = new PlasticMaterial() };
+			project.Inventory.AddMaterial(material);
+			return material;
+		}
+	}
+
+	public class HotKeyMigrationTests
+	{
+		[Fact]
+		public void OldHotKeyProfile_GainsTheManipulationCommands()
+		{
+			var profile = new XDocument(new XElement("ArrayOfHotKeyProfileLicenseSet", new XAttribute("Version", "30"),
+				new XElement("HotKeyProfile",
+					new XElement("HotKeyCommandData", new XElement("category", "View"), new XElement("CommandIdentifier", "ViewFront"), new XElement("Keys", "R")))));
+			var input = new MemoryStream();
+			profile.Save(input);
+			var output = new MemoryStream();
+
+			new HotKeyVersioningManager().Convert(input, output, 30f, HotKeyVersioningManager.CurrentVersion);
+
+			var upgraded = XDocument.Load(output);
+			Assert.Equal("33", upgraded.Root.Attribute("Version").Value);
+			var commands = upgraded.Descendants("HotKeyCommandData").ToDictionary(c => c.Element("CommandIdentifier").Value, c => c.Element("Keys").Value);
+			Assert.Equal("G", commands["ManipulationMoveSelection"]);
+			// R is taken by another command, so Rotate gets no key.
+			Assert.Equal("", commands["ManipulationRotateSelection"]);
+			Assert.Equal("E", commands["ManipulationScaleSelection"]);
+		}
+	}
+}
