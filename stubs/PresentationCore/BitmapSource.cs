@@ -1,4 +1,4 @@
-// Stand-in for PresentationCore (WPF), which Mono lacks: lets the package data stores, whose thumbnail stores are typed on BitmapSource, load under Mono; never referenced at compile time.
+// Stand-in for PresentationCore (WPF), which Mono lacks: only lets types that name BitmapSource in their fields or signatures (017's ImageManager) load under Mono.
 namespace System.Windows.Media.Imaging
 {
 	public abstract class BitmapSource
