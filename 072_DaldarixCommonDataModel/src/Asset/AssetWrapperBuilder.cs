@@ -5,7 +5,6 @@ using Daldarix.Common.DataModel.Interfaces;
 using Daldarix.Common.Graphics.Geometry;
 using Daldarix.Common.Interfaces.Asset;
 using Daldarix.Common.Interfaces.DataStore;
-using Daldarix.Common.Project.Interfaces;
 using Daldarix.Exchange.Imaging.Types;
 using Daldarix.Exchange.Scene.Types;
 using Daldarix.Exchange.Scene.Types.Materials;
@@ -35,7 +34,7 @@ namespace Daldarix.Common.DataModel.Asset
         {
             if (asset is MeshInstanceInfo)
                 return true;
-            if (asset is Image)
+            if (asset is Daldarix.Exchange.Imaging.Types.Image)
                 return true;
             if (asset is BakedAnimationData)
                 return true;
@@ -111,7 +110,7 @@ namespace Daldarix.Common.DataModel.Asset
 
                 return meshWrapper;
             }
-            else if (asset is Image)
+            else if (asset is Daldarix.Exchange.Imaging.Types.Image)
             {
                 TextureWrapper textureWrapper = new TextureWrapper();
 
@@ -119,7 +118,7 @@ namespace Daldarix.Common.DataModel.Asset
                 // the texture name.
                 textureWrapper.Guid = dataModel.AssetHandle.Guid;
 
-                textureWrapper.InitializeFromImage((Image)asset, dataModel.AssetHandle.ToString());
+                textureWrapper.InitializeFromImage((Daldarix.Exchange.Imaging.Types.Image)asset, dataModel.AssetHandle.ToString());
 
                 if (dataModel is IInventoryTextureDataModel)
                 {

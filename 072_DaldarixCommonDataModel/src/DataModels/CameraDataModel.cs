@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Reflection;
 using Daldarix.Common.Base.Types;
 using Daldarix.Common.DataModel.Base;
-using Daldarix.Common.DataModel.Base.Helpers;
 using Daldarix.Common.DataModel.DataModels.Interfaces;
 using Daldarix.Common.Interfaces;
 using Daldarix.Common.Interfaces.Drawing;
@@ -180,7 +179,7 @@ namespace Daldarix.Common.DataModel.DataModels {
         /// </summary>
         private Rect regionRectangleRelative = new Rect( 0, 0, 1, 1 );
 
-        private PostProcessingType postProcessingType = PostProcessingType.DoF_Bokeh_PCSS;
+        private PostProcessingType postProcessingType = PostProcessingType.None;
 
         private CameraStereoTypes stereoMode;
 
@@ -554,9 +553,9 @@ namespace Daldarix.Common.DataModel.DataModels {
         /// </summary>
         public RenderLayers ToonBaseCanvas {
             get {
-                return ToonShadingStyle == ToonShadingStyles.HighContrast
-                    ? RenderLayers.ToonShadingMask
-                    : RenderLayers.RgbDefault;
+                return ToonShadingStyle == ToonShadingStyles.ToonShaded
+                    ? RenderLayers.Toon
+                    : RenderLayers.Beauty;
             }
         }
 

@@ -2,11 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Xml.Serialization;
-using Daldarix.Common.Base.Data;
 using Daldarix.Common.Base.Types;
-using Daldarix.Common.Base.Utilts;
 using Daldarix.Common.DataModel.Base;
-using Daldarix.Common.DataModel.Comparer;
 using Daldarix.Common.DataModel.DataModels.Interfaces;
 using Daldarix.Common.Graphics.Direct3DWrapper;
 using Daldarix.Common.Interfaces;
@@ -371,7 +368,7 @@ namespace Daldarix.Common.DataModel.DataModels
         /// New decals start with projection mapping. Switching to WorldSpace makes IsMovable,
         /// IsRotatable and IsScalable all return false.
         /// </summary>
-        private TextureCoordinateGenerationEnum decalCoordinateMapping = TextureCoordinateGenerationEnum.Projection;
+        private TextureCoordinateGenerationEnum decalCoordinateMapping = TextureCoordinateGenerationEnum.Ortho;
         public TextureCoordinateGenerationEnum DecalCoordinateMapping
         {
             get { return decalCoordinateMapping; }

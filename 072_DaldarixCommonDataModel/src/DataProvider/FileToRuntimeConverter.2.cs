@@ -6,20 +6,11 @@ namespace Daldarix.Common.DataModel.DataProvider
     using System.Xml.Schema;
     using Daldarix.Common.Asset;
     using Daldarix.Common.Project.Nodes;
-    using Nodes;
-    using Asset.Inventory;
-    using Assets.Shared.Validation;
-    using Base.Extensions;
-    using Base.Reflection;
-    using DataModel.DataModel.Nodes.PanarchyExtension;
     using DataModel.Interfaces;
     using DataModels;
-    using DataModels.Collections;
     using DataModels.Interfaces;
-    using Extensions;
     using Graphics.Material;
     using DataModel.RenderJob;
-    using ExtensionMethods=Extensions.ExtensionMethods;
 
     public partial class FileToRuntimeConverter
     {
@@ -126,7 +117,7 @@ namespace Daldarix.Common.DataModel.DataProvider
                     {
                         foreach (var animationSet in worldDataModel.AnimationSets)
                         {
-                            var animation = animationSet.FindByGuid(animationNodeGuid);
+                            var animation = animationSet.FindByGuid(animationNodeGuid) as IAnimationDataModel;
                             if (animation != null)
                             {
                                 inventoryMaterial.AddAnimation(animation);
@@ -147,7 +138,7 @@ namespace Daldarix.Common.DataModel.DataProvider
                     {
                         foreach (var animationSet in worldDataModel.AnimationSets)
                         {
-                            var animation = animationSet.FindByGuid(animationNodeGuid);
+                            var animation = animationSet.FindByGuid(animationNodeGuid) as IAnimationDataModel;
                             if (animation != null)
                             {
                                 camera.AddAnimation(animation);
@@ -198,7 +189,7 @@ namespace Daldarix.Common.DataModel.DataProvider
                             {
                                 foreach (var animationSet in worldDataModel.AnimationSets)
                                 {
-                                    var animation = animationSet.FindByGuid(animationNodeGuid);
+                                    var animation = animationSet.FindByGuid(animationNodeGuid) as IAnimationDataModel;
                                     if (animation != null)
                                     {
                                         light.AddAnimation(animation);
@@ -223,7 +214,7 @@ namespace Daldarix.Common.DataModel.DataProvider
                         {
                             foreach (var animationSet in worldDataModel.AnimationSets)
                             {
-                                var animation = animationSet.FindByGuid(animationNodeGuid);
+                                var animation = animationSet.FindByGuid(animationNodeGuid) as IAnimationDataModel;
                                 if (animation != null)
                                 {
                                     background.AddAnimation(animation);
@@ -295,7 +286,7 @@ namespace Daldarix.Common.DataModel.DataProvider
                                 {
                                     foreach (var animationSet in worldDataModel.AnimationSets)
                                     {
-                                        var animation = animationSet.FindByGuid(animationNodeGuid);
+                                        var animation = animationSet.FindByGuid(animationNodeGuid) as IAnimationDataModel;
                                         if (animation != null)
                                         {
                                             part.AddAnimation(animation);
@@ -321,7 +312,7 @@ namespace Daldarix.Common.DataModel.DataProvider
                             {
                                 foreach (var animationSet in worldDataModel.AnimationSets)
                                 {
-                                    var animation = animationSet.FindByGuid(animationNodeGuid);
+                                    var animation = animationSet.FindByGuid(animationNodeGuid) as IAnimationDataModel;
                                     if (animation != null)
                                     {
                                         modelInstance.AddAnimation(animation);
@@ -359,7 +350,7 @@ namespace Daldarix.Common.DataModel.DataProvider
                         {
                             foreach (var animationSet in worldDataModel.AnimationSets)
                             {
-                                var animation = animationSet.FindByGuid(animationNodeGuid);
+                                var animation = animationSet.FindByGuid(animationNodeGuid) as IAnimationDataModel;
                                 if (animation != null)
                                 {
                                     patternInstance.Animations.Add(animation);
@@ -382,7 +373,7 @@ namespace Daldarix.Common.DataModel.DataProvider
                         {
                             foreach (var animationSet in worldDataModel.AnimationSets)
                             {
-                                var animation = animationSet.FindByGuid(animationNodeGuid);
+                                var animation = animationSet.FindByGuid(animationNodeGuid) as IAnimationDataModel;
                                 if (animation != null)
                                 {
                                     decal.AddAnimation(animation);
@@ -407,7 +398,7 @@ namespace Daldarix.Common.DataModel.DataProvider
                         {
                             foreach (var animationSet in worldDataModel.AnimationSets)
                             {
-                                var animation = animationSet.FindByGuid(animationNodeGuid);
+                                var animation = animationSet.FindByGuid(animationNodeGuid) as IAnimationDataModel;
                                 if (animation != null)
                                 {
                                     cutPlane.AddAnimation(animation);

@@ -1,4 +1,5 @@
 using Daldarix.Common.Base;
+using Daldarix.Common.DataModel.Manage;
 using Daldarix.Common.DataModel.DataModels;
 
 namespace Daldarix.Common.DataModel.Project
@@ -13,7 +14,7 @@ namespace Daldarix.Common.DataModel.Project
         public string PropertyName { get; private set; }
 
         public DataModelPropertyChangedEventArgs(IBaseDataModel dataModel, string propertyName,
-            ChangeType changeType = ChangeType.Generic)
+            ChangeType changeType = ChangeType.NotApplicable)
             : base(changeType)
         {
             DataModel = dataModel;

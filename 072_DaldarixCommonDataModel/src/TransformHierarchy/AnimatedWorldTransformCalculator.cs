@@ -1,4 +1,3 @@
-using Daldarix.Common.Base.BaseClasses;
 using Daldarix.Common.Base.Diagnostics;
 using Daldarix.Common.Base.Types;
 using Daldarix.Common.DataModel.DataModels.Interfaces;
@@ -208,12 +207,12 @@ namespace Daldarix.Common.DataModel.TransformHierarchy
             // RigidBody and Skeleton inherit the parent's full transform; TranslateOnly adds only
             // the parent's translation and keeps its own rotation. Any other hierarchy type yields
             // Identity.
-            if (matrixType == PositionableHierarchyType.RigidBody
-                || matrixType == PositionableHierarchyType.Skeleton)
+            if (matrixType == PositionableHierarchyType.CompleteTransform
+                || matrixType == PositionableHierarchyType.MateTo)
             {
                 return localMatrix * parentWorldMatrix;
             }
-            else if (matrixType == PositionableHierarchyType.TranslateOnly)
+            else if (matrixType == PositionableHierarchyType.TranslationOnly)
             {
                 var matrix = localMatrix;
                 matrix.d += parentWorldMatrix.d;
