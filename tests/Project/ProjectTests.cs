@@ -2,9 +2,13 @@ using System;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Reflection;
 using System.Xml.Linq;
+using Daldarix.Common.AppFramework.Contexts;
 using Daldarix.Common.Base.General;
 using Daldarix.Common.Base.Types;
+using Daldarix.Common.DataModel.Asset;
+using Daldarix.Common.DataModel.Contexts;
 using Daldarix.Common.DataModel.Currents;
 using Daldarix.Common.DataModel.DataModels;
 using Daldarix.Common.DataModel.DataModels.Interfaces;
@@ -15,6 +19,9 @@ using Daldarix.Common.DataModel.Manage;
 using Daldarix.Common.Graphics.Material;
 using Daldarix.Common.Interfaces.Progress;
 using Daldarix.Common.Project.Versioning;
+using Daldarix.ObjectPanarchy.Panarchy;
+using Daldarix.ObjectPanarchy.Panarchy.Attributes;
+using Moq;
 using Xunit;
 
 namespace Daldarix.Tests.Project
@@ -161,6 +168,98 @@ namespace Daldarix.Tests.Project
 			document.Save(store.DataModelStore.FilePath);
 
 			Assert.ThrowsAny<Exception>(() => store.DataModelStore.GetValue());
+		}
+	}
+
+	/// <summary>
+	/// The services a program's shell context gives its document contexts.
+	/// </summary>
+	[Obfuscation(Exclude = true)]
+	[Parent(typeof(IRootContext))]
+	public interface IDocumentTestShellContext : IAppFrameworkContext, IHierarchicalContext
+	{
+		[Implementation(typeof(DummyProgressManager))]
+		IProgressManager ProgressManager { get; }
+	}
+
+	public class ProjectDocumentTests : PackageTestBase
+	{
+		private static IHierarchicalContext CreateDocumentContext()
+		{
+			var shell = ContextManager.CreateStandaloneManager().PromoteDefault<IDocumentTestShellContext>();
+			// Asset acquisition and material files come from the layers above the data model.
+			shell.RegisterService(Mock.Of<IProjectAssetAcquisitionManager>());
+			shell.RegisterService(Mock.Of<IMaterialFileOperator>());
+			return shell.CreateChildContext<IDataModelDocumentContext>();
+		}
+
+		[Fact]
+		public void ProjectSavedThroughTheDocument_OpensWithItsContentAndCurrents()
+		{
+			var documentContext = CreateDocumentContext();
+			var document = documentContext.Get<IProjectDocument>();
+			var provider = documentContext.Get<IUndoRedoDataProvider>();
+			var undoRedo = documentContext.Get<IUndoRedoManager>();
+
+			var project = new ProjectDataModel { Name = "Showroom", Inventory = new InventoryDataModel() };
+			var material = RedPlastic();
+			project.Inventory.AddMaterial(material);
+			var world = new WorldDataModel { Name = "World" };
+			world.AddCamera(new CameraDataModel { Name = "Front" });
+			var side = new CameraDataModel { Name = "Side", Position = Matrix34.Translation(new Float3(4, 1, 0)) };
+			world.AddCamera(side);
+			var modelSet = new ModelSetDataModel { Name = "Cars" };
+			modelSet.AddModel(new ModelInstanceDataModel { Name = "Coupe" });
+			world.AddModelSet(modelSet);
+			project.AddWorld(world);
+			document.Initialize(project);
+			var view = documentContext.CreateChildContext<IDataModelViewContext>();
+			var currents = view.Get<IProjectCurrents>();
+			currents.CurrentCamera = side;
+			undoRedo.ChangeProperty(material, "Name", "Blue plastic");
+			var events = "";
+			document.Saved += (sender, e) => events += "saved ";
+			document.ShuttingDown += (sender, e) => events += "shutting down ";
+			document.Initialized += (sender, e) => events += "initialized";
+
+			string file = Path.Combine(Folder, "Showroom.svpj");
+			document.SaveProjectFile(currents, file, false);
+			Assert.Equal(file, document.Filename);
+			Assert.False(undoRedo.IsModified);
+			currents.CurrentCamera = world.Cameras.First();
+			document.LoadProjectFile(file, false);
+
+			Assert.Equal("saved shutting down initialized", events);
+			var opened = provider.Project;
+			Assert.NotSame(project, opened);
+			Assert.Equal(project.Guid, opened.Guid);
+			Assert.Equal("Blue plastic", opened.Inventory.Materials.Single().Name);
+			Assert.Equal("Coupe", opened.Worlds.Single().ModelSets.Single().Models.Single().Name);
+			Assert.Equal(4f, currents.CurrentCamera.Position.d.X);
+			Assert.Same(opened.Worlds.Single().Cameras.Single(c => c.Name == "Side"), currents.CurrentCamera);
+			Assert.True(document.FilenameConfirmed);
+		}
+
+		[Fact]
+		public void FileThatDoesNotOpen_LeavesTheOpenProject()
+		{
+			var documentContext = CreateDocumentContext();
+			var document = documentContext.Get<IProjectDocument>();
+			var project = new ProjectDataModel { Name = "Kept", Inventory = new InventoryDataModel() };
+			document.Initialize(project);
+			string file = Path.Combine(Folder, "Broken.svpj");
+			using (var zip = ZipFile.Open(file, ZipArchiveMode.Create))
+			using (var writer = new StreamWriter(zip.CreateEntry("Project.xml").Open()))
+			{
+				writer.Write("<ProjectDocument Version=");
+			}
+
+			Assert.ThrowsAny<Exception>(() => document.LoadProjectFile(file, false));
+			document.LoadFailed();
+
+			Assert.Same(project, documentContext.Get<IUndoRedoDataProvider>().Project);
+			Assert.True(document.IsInitialized);
+			Assert.Null(document.Filename);
 		}
 	}
 
