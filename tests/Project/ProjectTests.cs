@@ -241,6 +241,32 @@ namespace Daldarix.Tests.Project
 		}
 
 		[Fact]
+		public void RenderDataOfTheCurrentCamera_OpensInAnotherDocument()
+		{
+			var documentContext = CreateDocumentContext();
+			var project = new ProjectDataModel { Name = "Showroom", Inventory = new InventoryDataModel() };
+			var world = new WorldDataModel { Name = "World" };
+			world.AddCamera(new CameraDataModel { Name = "Front" });
+			var side = new CameraDataModel { Name = "Side" };
+			world.AddCamera(side);
+			world.AddScene(new SceneDataModel { Name = "Studio" });
+			world.AddModelSet(new ModelSetDataModel { Name = "Cars" });
+			project.AddWorld(world);
+			documentContext.Get<IProjectDocument>().Initialize(project);
+			var currents = documentContext.CreateChildContext<IDataModelViewContext>().Get<IProjectCurrents>();
+			currents.CurrentCamera = side;
+			string folder = Path.Combine(Folder, "RenderJob");
+
+			documentContext.Get<IProjectDocument>().SaveUnpackagedProjectData(currents, folder, true, new[] { side.Guid }, null, null, null, false);
+			var renderContext = CreateDocumentContext();
+			renderContext.Get<IProjectDocument>().LoadUnpackagedProjectData(folder);
+
+			var camera = renderContext.Get<IUndoRedoDataProvider>().Project.Worlds.Single().Cameras.Single();
+			Assert.Equal("Side", camera.Name);
+			Assert.Same(camera, renderContext.CreateChildContext<IDataModelViewContext>().Get<IProjectCurrents>().CurrentCamera);
+		}
+
+		[Fact]
 		public void FileThatDoesNotOpen_LeavesTheOpenProject()
 		{
 			var documentContext = CreateDocumentContext();
