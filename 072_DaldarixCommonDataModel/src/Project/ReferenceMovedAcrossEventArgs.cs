@@ -1,4 +1,5 @@
 using Daldarix.Common.Base;
+using Daldarix.Common.DataModel.Manage;
 using Daldarix.Common.DataModel.DataModels;
 
 namespace Daldarix.Common.DataModel.Project
@@ -18,7 +19,7 @@ namespace Daldarix.Common.DataModel.Project
         public ReferenceMovedAcrossEventArgs(IBaseDataModel destinationReferrer,
             IBaseDataModel sourceReferrer,
             IBaseDataModel referentToBeMoved, string propertyName, bool isDataReference,
-            ChangeType changeType = ChangeType.Generic)
+            ChangeType changeType = ChangeType.NotApplicable)
             : base(changeType)
         {
             DestinationReferrer = destinationReferrer;
