@@ -6,7 +6,6 @@ namespace Daldarix.Common.Import.Asset
     using System.IO;
     using System.Windows.Threading;
     using Daldarix.Common.Base.General;
-    using Daldarix.Common.Base.IO;
     using Daldarix.Common.Interfaces.Asset;
     using Daldarix.Common.Interfaces.Image;
     using Daldarix.Common.Interfaces.Import;

@@ -7,12 +7,12 @@ namespace Daldarix.Common.Import.Builders
 
     using LocalizationResources.CommonResources;
 
-    using Asset.Asset;
-    using Asset.Import;
+    using Daldarix.Common.Asset.Asset;
+    using Daldarix.Common.Asset.Import;
 
-    using Interfaces.Image;
-    using Interfaces.Import;
-    using Interfaces.Progress;
+    using Daldarix.Common.Interfaces.Image;
+    using Daldarix.Common.Interfaces.Import;
+    using Daldarix.Common.Interfaces.Progress;
 
     using Base.Types;
 

@@ -18,9 +18,6 @@ using Daldarix.Common.Project.Nodes;
 using Daldarix.Exchange.Imaging.Types;
 using Daldarix.Exchange.Scene.Types;
 using Daldarix.ObjectPanarchy.Panarchy;
-using Daldarix.LorbeTra.Drawing;
-using Daldarix.LorbeTra.Drawing.ComputeExecutors;
-using Daldarix.LorbeTra.Drawing.Interfaces;
 
 namespace Daldarix.Common.Import.Builders;
 
@@ -141,11 +138,11 @@ public class TextureBuilder
 					Format = ImageBufferFormat.ARGB32F
 				}
 			};
-			ImageConversionComputeExecutor imageConversionComputeExecutor = ((IContext)context.Get<IDeviceManager>().GetDeviceContextForTarget(null)).Get<ImageConversionComputeExecutor>();
+			IImageConversionComputeExecutor imageConversionComputeExecutor = context.Get<IImageConversionComputeExecutor>();
 			imageConversionComputeExecutor.Setup(TextureImageConversion.TextureMappingImageConversion.NormalizeVector);
 			// The destination buffer is Float4 and has the source's size. The NormalizeVector
 			// conversion writes into it with sRGB output enabled.
-			imageConversionComputeExecutor.Execute(image, image2, sRgbOutput: true, new Dictionary<string, object>());
+			imageConversionComputeExecutor.Execute(image, image2, shaderConstants: new Dictionary<string, object>());
 			// The output keeps the source's base name and extension with "_normal" appended, so
 			// "wall.png" becomes "wall_normal.png" inside a freshly generated temp path.
 			string path = Path.Combine(tempDirectoryManager.GenerateTempPath(), Path.GetFileNameWithoutExtension(textureData.Source.LocalPath) + "_normal" + Path.GetExtension(textureData.Source.LocalPath));

@@ -1,7 +1,6 @@
 using System.Reflection;
 using Daldarix.Common.Asset.Asset;
 using Daldarix.Common.DataModel.DataModels;
-using Daldarix.Common.Interfaces.Processing;
 using Daldarix.ObjectPanarchy.Panarchy;
 using Daldarix.ObjectPanarchy.Panarchy.Attributes;
 using Daldarix.Common.Import.Builders;

@@ -1,12 +1,7 @@
 using System.Collections.Generic;
 using System.Reflection;
-using Daldarix.Common.Asset.Metadata;
 using Daldarix.Common.DataModel.DataModels;
-using Daldarix.Common.Interfaces.MfcCasl;
 using Daldarix.Common.Interfaces.Progress;
-using Daldarix.Common.Types.Interfaces;
-using Daldarix.Common.Types.MfcCasl;
-using Daldarix.Common.Types.Units;
 using Daldarix.Common.DataModel.ViewModels;
 using Daldarix.Exchange.Scene;
 using Daldarix.Exchange.Common.Types.Animatable;

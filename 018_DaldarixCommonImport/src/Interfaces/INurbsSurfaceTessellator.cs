@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Reflection;
-using Daldarix.Common.Asset.Metadata;
 using Daldarix.Common.DataModel.DataModels;
 using Daldarix.Common.Base.Mesh;
 using Daldarix.Common.Interfaces.Draw;

@@ -4,7 +4,6 @@ using Daldarix.Common.Import.Interfaces;
 using Daldarix.Common.Import.Processors;
 using Daldarix.Common.Import.Requests;
 using Daldarix.Common.Interfaces.Import;
-using Daldarix.Common.Interfaces.Metadata;
 using Daldarix.Exchange.Common.Types;
 using Daldarix.Exchange.Imaging.Types;
 using Daldarix.ObjectPanarchy.Panarchy;
@@ -14,9 +13,7 @@ using Daldarix.Common.Graphics.Geometry;
 using Daldarix.Common.DataModel.DataModels;
 using Daldarix.Exchange.Scene;
 using Daldarix.Exchange.Scene.Types;
-using Daldarix.Common.Interfaces.Processing;
 using Daldarix.Common.Interfaces.Asset;
-using Daldarix.Common.Interfaces.Event;
 
 namespace Daldarix.Common.Import.Manage
 {
@@ -61,7 +58,7 @@ namespace Daldarix.Common.Import.Manage
         IImportRequestProcessor<ImportRequestSourceInfo, IList<IImportDataSourceInfo>> SourceInfoRequestProcessor { get; }
 
         [Implementation(typeof(ImageRequestProcessor))]
-        IImportRequestProcessor<ImportRequestImage, Image> ImageRequestProcessor { get; }
+        IImportRequestProcessor<ImportRequestImage, Daldarix.Exchange.Imaging.Types.Image> ImageRequestProcessor { get; }
 
         [Implementation(typeof(ImportSettingsRequestProcessor))]
         IImportRequestProcessor<ImportRequestImportSettings, ImportSettings> ImportSettingsRequestProcessor { get; }

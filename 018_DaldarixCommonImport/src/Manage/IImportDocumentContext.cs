@@ -1,7 +1,6 @@
 using System.Reflection;
 using Daldarix.Common.DataModel.Manage;
 using Daldarix.Common.Interfaces.Import;
-using Daldarix.Common.Interfaces.Metadata;
 using Daldarix.ObjectPanarchy.Panarchy;
 using Daldarix.ObjectPanarchy.Panarchy.Attributes;
 using Daldarix.Common.Import.Asset;

@@ -7,7 +7,6 @@ using Daldarix.Common.Base.Diagnostics;
 using Daldarix.Common.Base.GeometryMath;
 using Daldarix.Common.Base.Types;
 using Daldarix.Common.Graphics.Geometry;
-using Daldarix.Common.Graphics.Geometry.MeshOperator;
 using Daldarix.Common.Import.Utility;
 using Daldarix.Common.Interfaces.Draw;
 using Daldarix.Common.Interfaces.Forms;
@@ -20,6 +19,7 @@ using Daldarix.LocalizationResources.ImportResources;
 using Float2 = Daldarix.Exchange.Common.Types.Float2;
 using Float3 = Daldarix.Common.Base.Types.Float3;
 using Float4 = Daldarix.Exchange.Common.Types.Float4;
+using Matrix34 = Daldarix.Common.Base.Types.Matrix34;
 using Plane = Daldarix.Common.Base.GeometryMath.Plane;
 
 namespace Daldarix.Common.Import.Processors

@@ -6,10 +6,8 @@ namespace Daldarix.Common.Import.Processors
     using Daldarix.Common.Graphics.Geometry;
     using Daldarix.Common.Import.Interfaces;
     using Daldarix.Common.Import.Requests;
-    using Daldarix.Common.Import.Service;
     using Daldarix.Common.Interfaces.Import;
     using Daldarix.Common.Interfaces.Progress;
-    using Daldarix.Common.Interfaces.Service;
     using Daldarix.ObjectPanarchy.Panarchy;
 
     public class HyperImportProcessor : IImportRequestProcessor

@@ -9,18 +9,13 @@ using Daldarix.Common.Base.Diagnostics;
 using Daldarix.Common.Base.General;
 using Daldarix.Common.Base.Mesh;
 using Daldarix.Common.Base.Types;
-using Daldarix.Common.Base.Ids;
 using Daldarix.Common.Interfaces.Import;
 using Daldarix.Exchange.Scene;
 using Daldarix.Exchange.Common.Types.Animatable;
 using Daldarix.Common.Interfaces.Progress;
 using Daldarix.Common.Import.Requests;
-using Daldarix.Common.DataModel.ApplicationState;
-using Daldarix.Common.Base.Storage;
 using Daldarix.Common.Project;
-using Daldarix.Common.PlugIns.Import;
 using Daldarix.Exchange.Scene.Types;
-using Daldarix.Common.Interfaces.Buildup;
 
 namespace Daldarix.Common.Import.Processors
 {

@@ -10,7 +10,6 @@ using Daldarix.Common.Asset.Asset;
 using Daldarix.Common.Graphics.Geometry;
 using Daldarix.Common.Import.Requests;
 using Daldarix.Common.DataModel.Base;
-using Daldarix.Common.DataModel.Properties;
 using Daldarix.Common.DataModel.DataModels;
 using Daldarix.Common.DataModel.DataModels.Interfaces;
 using Daldarix.Common.Interfaces.Forms;
@@ -18,7 +17,6 @@ using Daldarix.Common.Interfaces.Import;
 using Daldarix.Common.Interfaces.Progress;
 using Daldarix.Exchange.Scene;
 using Daldarix.LocalizationResources.ImportResources;
-using Daldarix.ObjectPanarchy.Base;
 
 namespace Daldarix.Common.Import.Processors
 {

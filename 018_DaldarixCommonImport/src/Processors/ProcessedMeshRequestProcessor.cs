@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using Daldarix.Common.Base.Diagnostics;
 using Daldarix.Common.Import.Data;
-using Daldarix.Common.Import.GeometryGeneration;
 using Daldarix.Common.Import.Requests;
 using Daldarix.Common.Interfaces.Forms;
 using Daldarix.Common.Interfaces.Import;

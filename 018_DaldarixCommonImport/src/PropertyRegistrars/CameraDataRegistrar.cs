@@ -2,7 +2,6 @@ using System;
 using Daldarix.Common.Base.Types;
 using Daldarix.Common.DataModel.DataModels;
 using Daldarix.Common.Graphics;
-using Daldarix.Common.Graphics.Targets;
 using Daldarix.Exchange.Common.Types.Animatable;
 using Daldarix.Exchange.Scene.Types;
 using Daldarix.Common.Import.Utility;

@@ -2,13 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Media.Media3D;
 
-using Daldarix.Exchange.DataGroup.Part.Vertex;
-using Daldarix.Exchange.MeshDataProcessor;
 using Daldarix.Exchange.Scene;
-using Daldarix.Exchange.Scene.Nodes;
 using Daldarix.Common.DataModel.DataModels;
-using Daldarix.Common.Graphics.Geometry.MeshOperator;
-using Daldarix.Common.Graphics.Geometry.NURBS;
 using Daldarix.Common.Asset.Import;
 
 namespace Daldarix.Common.Import.Requests

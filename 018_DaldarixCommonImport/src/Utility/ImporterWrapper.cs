@@ -6,15 +6,10 @@ using System.Windows.Documents;
 using Daldarix.Common.Asset.Import;
 using Daldarix.Common.Interfaces;
 using Daldarix.Common.Base.Collections;
-using Daldarix.Common.Exceptions;
-using Daldarix.Common.Interfaces.Document.Project;
 using Daldarix.Common.Interfaces.Import;
-using Daldarix.Common.Interfaces.PlugIns;
-using Daldarix.Common.Interfaces.PlugIns.Monitoring;
 using Daldarix.Common.Interfaces.Progress;
 using Daldarix.Common.Interfaces.UI;
 using Daldarix.Exchange.Scene;
-using Composite.Events;
 using Microsoft.Practices.ObjectBuilder;
 
 namespace Daldarix.Common.Import.Utility
