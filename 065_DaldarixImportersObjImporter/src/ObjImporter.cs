@@ -23,6 +23,11 @@ namespace Daldarix.Importers.ObjImporter
             ProvidesTextureReferenceData = true,
         };
 
+        static ObjImporter()
+        {
+            sceneImporterInfo.AddFileTypeDescriptionAndPatternSet("OBJ Scene", "*.obj");
+        }
+
         Importers.ObjSupport.ObjFile objFile;
 
         /// <summary>

@@ -13,7 +13,7 @@ namespace Daldarix.Tests.PlugIns
 		/// <summary>
 		/// The plug-ins folder the build lays out beside the tests (PlugIns.targets).
 		/// </summary>
-		internal static readonly string BuildPlugInsFolder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "plugins");
+		internal static readonly string BuildPlugInsFolder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Plugins");
 
 		private readonly string _dir = Path.Combine(Path.GetTempPath(), "plugins-" + Guid.NewGuid().ToString("N"));
 

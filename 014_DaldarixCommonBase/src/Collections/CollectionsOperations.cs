@@ -16,7 +16,7 @@ namespace Daldarix.Common.Base.Collections
         /// <param name="listA">List A</param>
         /// <param name="listB">List B</param>
         /// <returns>If list has identical items returns true, else false</returns>
-        public static bool ContainsIdenticalItems<T>(ICollection<T> listA, ICollection<T> listB)
+        public static bool ContainsIdenticalItems<T>(this ICollection<T> listA, ICollection<T> listB)
         {
             // Only membership is compared, not multiplicity; [1, 1, 2] and [1, 2, 2] count as
             // identical because each item of A is found in B and both counts are 3.

@@ -20,5 +20,16 @@ namespace Daldarix.Common.Base.ExtensionMethods
 
             return true;
         }
+
+        /// <summary>
+        /// Adds the entries of source to target; a key both hold takes the source's value.
+        /// </summary>
+        public static void Merge<TKey, TValue>(this IDictionary<TKey, TValue> target, IDictionary<TKey, TValue> source)
+        {
+            foreach (var pair in source)
+            {
+                target[pair.Key] = pair.Value;
+            }
+        }
     }
 }

@@ -110,6 +110,18 @@ namespace Daldarix.Common.Base.Types
 		}
 
 		/// <summary>
+		/// The translation is weighted by w, which is kept.
+		/// </summary>
+		public Float4 Transform( Float4 input )
+		{
+			return new Float4(
+				input.x * a.x + input.y * b.x + input.z * c.x + input.w * d.x,
+				input.x * a.y + input.y * b.y + input.z * c.y + input.w * d.y,
+				input.x * a.z + input.y * b.z + input.z * c.z + input.w * d.z,
+				input.w );
+		}
+
+		/// <summary>
 		/// Transforms a direction, so the translation is ignored.
 		/// </summary>
 		public Float3 Transform3x3( Float3 input )

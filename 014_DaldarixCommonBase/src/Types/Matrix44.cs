@@ -110,6 +110,11 @@ namespace Daldarix.Common.Base.Types
 		/// <summary>
 		/// Drops the fourth column; any projective part is lost.
 		/// </summary>
+		public Matrix34 ToMatrix34()
+		{
+			return ToMatrix34( this );
+		}
+
 		public static Matrix34 ToMatrix34( Matrix44 m )
 		{
 			return new Matrix34(

@@ -32,7 +32,16 @@ namespace Daldarix.Common.Base.Types
         /// </summary>
         public static string GuessTimeZoneId(LatitudeLongitude location, DateTime time)
         {
-            TimeSpan offset = TimeSpan.FromHours(Math.Round(location.Longitude / 15.0));
+            return GuessTimeZoneId(Math.Round(location.Longitude / 15.0), time);
+        }
+
+        /// <summary>
+        /// The id of the first system zone whose offset at that time is utcOffset hours; UTC when
+        /// none has it.
+        /// </summary>
+        public static string GuessTimeZoneId(double utcOffset, DateTime time)
+        {
+            TimeSpan offset = TimeSpan.FromHours(utcOffset);
             TimeZoneInfo zone = TimeZoneInfo.GetSystemTimeZones().FirstOrDefault(z => z.GetUtcOffset(time) == offset);
             return (zone ?? TimeZoneInfo.Utc).Id;
         }

@@ -210,7 +210,7 @@ namespace Daldarix.Common.Import.Asset
 
                 var result = this.notifications.Show(
                     string.Format(LocalizationResources.ImportResources.ImportResource.AUR_Unable_to_load_file_at_Notification, uri),
-                    NotificationButtons.Yes | NotificationButtons.No | NotificationButtons.Cancel,
+                    NotificationButtons.YesNoCancel,
                     NotificationTypes.AssetQuestion);
                 // Time spent waiting on the prompt is summed so callers can leave user time out of
                 // the import duration.

@@ -211,12 +211,12 @@ namespace Daldarix.Common.Import.Builders
     }
     private static float GetKeyDensityThreshold(IImportSettingsViewModel importSettingsViewModel)
     {
-      if (importSettingsViewModel.AnimationBakingMode.Equals(AnimationBakingModes.AlwaysBake))
+      if (importSettingsViewModel.AnimationBakingMode.Equals(AnimationBakingModes.BakeAllAnimations))
       {
         return 0.0f;
       }
 
-      if (importSettingsViewModel.AnimationBakingMode.Equals(AnimationBakingModes.Auto))
+      if (importSettingsViewModel.AnimationBakingMode.Equals(AnimationBakingModes.BakeAllAnimationsExceedingKeyDensityThreshold))
       {
         return importSettingsViewModel.KeyDensityThreshold;
       }

@@ -19,6 +19,9 @@ namespace Daldarix.Common.Import.Builders
     using DataModel;
     using DataModel.DataModels;
     using DataModel.ViewModels;
+    using IImportSettingsViewModel = Daldarix.Common.DataModel.ViewModels.IImportSettingsViewModel;
+    using Float2 = Daldarix.Exchange.Common.Types.Float2;
+    using Matrix34 = Daldarix.Common.Base.Types.Matrix34;
 
     using Exchange.Common.Types;
     using Exchange.Common.Types.Animatable;

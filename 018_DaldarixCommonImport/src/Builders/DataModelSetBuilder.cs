@@ -10,6 +10,7 @@ using Daldarix.Common.Base.GeometryMath;
 using Daldarix.Common.Base.Types;
 using Daldarix.Common.DataModel.DataModels;
 using Daldarix.Common.DataModel.ViewModels;
+using IImportSettingsViewModel = Daldarix.Common.DataModel.ViewModels.IImportSettingsViewModel;
 using Daldarix.Common.Graphics.Direct3DWrapper;
 using Daldarix.Common.Graphics.Geometry;
 using Daldarix.Common.Import.Interfaces;
@@ -187,26 +188,26 @@ namespace Daldarix.Common.Import.Builders
 
             switch (settings.VerticalAxis)
             {
-                case CoordinateAxes.AxisX:
+                case CoordinateAxes.X_Axis:
                     vertical = Float3.XAxis;
                     break;
-                case CoordinateAxes.AxisY:
+                case CoordinateAxes.Y_Axis:
                     vertical = Float3.YAxis;
                     break;
-                case CoordinateAxes.AxisZ:
+                case CoordinateAxes.Z_Axis:
                     vertical = Float3.ZAxis;
                     break;
             }
 
             switch (settings.DepthAxis)
             {
-                case CoordinateAxes.AxisX:
+                case CoordinateAxes.X_Axis:
                     depth = Float3.NegXAxis;
                     break;
-                case CoordinateAxes.AxisY:
+                case CoordinateAxes.Y_Axis:
                     depth = Float3.NegYAxis;
                     break;
-                case CoordinateAxes.AxisZ:
+                case CoordinateAxes.Z_Axis:
                     depth = Float3.NegZAxis;
                     break;
             }
@@ -304,15 +305,15 @@ namespace Daldarix.Common.Import.Builders
                 {
                     return;
                 }
-                decalDataModel.Texture = materialBuilder.RetrieveOrCreateTextureDataModel(dataModelSet, sceneNodeData.DecalData.DecalTexture, TextureUsage.Inventory);
+                decalDataModel.Texture = materialBuilder.RetrieveOrCreateTextureDataModel(dataModelSet, sceneNodeData.DecalData.DecalTexture, TextureUsage.Color);
                 if (sceneNodeData.DecalData.TransparencyTexture != null)
                 {
                     decalDataModel.TransparencyTexture = materialBuilder.RetrieveOrCreateTextureDataModel(dataModelSet,
-                        sceneNodeData.DecalData.TransparencyTexture, TextureUsage.Inventory);
+                        sceneNodeData.DecalData.TransparencyTexture, TextureUsage.Color);
                     decalDataModel.InvertTransparencyTexture = sceneNodeData.DecalData.InvertTransparencyTexture;
                     // A decal switches to a transparency mask only when a transparency texture
                     // exists. Otherwise it keeps the builder's mask type.
-                    decalDataModel.DecalImageMaskType = DecalMaskType.Transparency;
+                    decalDataModel.DecalImageMaskType = DecalMaskType.AlphaMaskFromFile;
                 }
 
                 dataModelSet.Decals.Add(decalDataModel);
@@ -377,7 +378,7 @@ namespace Daldarix.Common.Import.Builders
                     // texture, and its background texture stays null.
                     if ((nodeData.EnvironmentData.EnvironmentTextureData != null) || (nodeData.EnvironmentData.Name == string.Format(CommonResource.C_Sunlight, "").Trim()))
                     {
-                        var textureDataModel = materialBuilder.RetrieveOrCreateTextureDataModel(dataModelSet, nodeData.EnvironmentData.EnvironmentTextureData, TextureUsage.Inventory);
+                        var textureDataModel = materialBuilder.RetrieveOrCreateTextureDataModel(dataModelSet, nodeData.EnvironmentData.EnvironmentTextureData, TextureUsage.Color);
                         if (textureDataModel != null || (nodeData.EnvironmentData.Name == string.Format(CommonResource.C_Sunlight, "").Trim()))
                         {
                             var backgroundWithAnimsAsAPair = environmentBuilder.BuildEnvironmentWithAnimations(nodeData.EnvironmentData, nodeData.SceneNodeId,
@@ -396,7 +397,7 @@ namespace Daldarix.Common.Import.Builders
                             }
                             else if (nodeData.EnvironmentData.Type == EnvironmentData.EnvironmentType.Ibl)
                             {
-                                backgroundDataModel.BackgroundType = Daldarix.Common.Project.Base.BackgroundType.Irradiance;
+                                backgroundDataModel.BackgroundType = Daldarix.Common.Project.Base.BackgroundType.Sphere;
                             }
 
                             if (backgroundWithAnimsAsAPair.AnimationSetNameDictionary.Keys.Count > 0)
@@ -422,7 +423,7 @@ namespace Daldarix.Common.Import.Builders
                 if (importSettingsViewModel.ImportBackplates && nodeData.EnvironmentData != null &&
                     nodeData.EnvironmentData.BackgroundPlateTextureData != null)
                 {
-                    var textureDataModel = materialBuilder.RetrieveOrCreateTextureDataModel(dataModelSet, nodeData.EnvironmentData.BackgroundPlateTextureData, TextureUsage.Inventory);
+                    var textureDataModel = materialBuilder.RetrieveOrCreateTextureDataModel(dataModelSet, nodeData.EnvironmentData.BackgroundPlateTextureData, TextureUsage.Color);
                     BackgroundPlateDataModel backgroundPlateDataModel = new BackgroundPlateDataModel
                     {
                         Name = nodeData.EnvironmentData.BackgroundPlateName ?? nodeData.EnvironmentData.Name + " Backplate",
@@ -437,7 +438,7 @@ namespace Daldarix.Common.Import.Builders
                     nodeData.EnvironmentData.ForegroundPlateTextureData != null)
                 {
                     string foreplateName = nodeData.EnvironmentData.Name + " Foreplate";
-                    var textureDataModel = materialBuilder.RetrieveOrCreateTextureDataModel(dataModelSet, nodeData.EnvironmentData.ForegroundPlateTextureData, TextureUsage.Inventory);
+                    var textureDataModel = materialBuilder.RetrieveOrCreateTextureDataModel(dataModelSet, nodeData.EnvironmentData.ForegroundPlateTextureData, TextureUsage.Color);
                     ForegroundPlateDataModel foregroundPlateDataModel = new ForegroundPlateDataModel
                     {
                         Name = foreplateName,
@@ -663,7 +664,7 @@ namespace Daldarix.Common.Import.Builders
                         // The last parameter establishes whether or not we are actually putting the part in the save datamodelset.  if
                         // not, we simply want to retrieve the inventory item associated with this part (this is the case when grouping 
                         // non part based nodes).
-                        bool newPartInstanceRequired = importSettings.JointMapping.GroupingMode != ImportMaterialMappingGroupingTypes.MaterialBasedGrouping ||
+                        bool newPartInstanceRequired = importSettings.JointMapping.GroupingMode != ImportMaterialMappingGroupingTypes.Material ||
                             partInstanceDataModel.InventoryPart != null || partInstanceDataModel.Material != null;
                         bool includeDecalsForPart = sceneNodeIdToUseForMaterial != null && importSettingsViewModel.ImportDecals && sceneNodeIdToUseForMaterial.DecalPresent;
 

@@ -74,23 +74,23 @@ namespace Daldarix.Common.Import.Builders
       switch (decalData.ProceduralMapping)
       {
         case TextureData.ProceduralMappingType.Ortho:
-          decal.DecalCoordinateMapping = TextureCoordinateGenerationEnum.PROCEDURAL_PLANAR;
+          decal.DecalCoordinateMapping = TextureCoordinateGenerationEnum.Ortho;
           break;
         case TextureData.ProceduralMappingType.Box:
-          decal.DecalCoordinateMapping = TextureCoordinateGenerationEnum.PROCEDURAL_CUBIC;
+          decal.DecalCoordinateMapping = TextureCoordinateGenerationEnum.Boxmap;
           break;
         case TextureData.ProceduralMappingType.Cylinder:
-          decal.DecalCoordinateMapping = TextureCoordinateGenerationEnum.PROCEDURAL_CYLINDRICAL;
+          decal.DecalCoordinateMapping = TextureCoordinateGenerationEnum.Cylindrical;
           break;
         case TextureData.ProceduralMappingType.Sphere:
-          decal.DecalCoordinateMapping = TextureCoordinateGenerationEnum.PROCEDURAL_SPHERICAL;
+          decal.DecalCoordinateMapping = TextureCoordinateGenerationEnum.Spherical;
           break;
         case TextureData.ProceduralMappingType.Screen:
-          decal.DecalCoordinateMapping = TextureCoordinateGenerationEnum.PROCEDURAL_SCREEN_SPACE;
+          decal.DecalCoordinateMapping = TextureCoordinateGenerationEnum.ScreenSpace;
           break;
         // Mapping types not listed here fall back to the first UV set.
         default:
-          decal.DecalCoordinateMapping = TextureCoordinateGenerationEnum.UV_SET_ONE;
+          decal.DecalCoordinateMapping = TextureCoordinateGenerationEnum.MeshLookupTC_0;
           break;
       }
 
@@ -117,7 +117,13 @@ namespace Daldarix.Common.Import.Builders
 
       decal.TextureOperations = textureOperations;
       decal.ProjectionMappingHeight = decalData.ProjectionMappingHeight;
-      decal.DecalImageMaskType = decalData.MaskType;
+      decal.DecalImageMaskType = decalData.MaskType switch
+      {
+        DecalData.DecalMaskType.Alpha => Daldarix.Common.Base.Types.DecalMaskType.EmbeddedAlphaMask,
+        DecalData.DecalMaskType.Luminance => Daldarix.Common.Base.Types.DecalMaskType.BrightnessAsOpacity,
+        DecalData.DecalMaskType.Transparency => Daldarix.Common.Base.Types.DecalMaskType.AlphaMaskFromFile,
+        _ => Daldarix.Common.Base.Types.DecalMaskType.None
+      };
 
       return decal;
     }

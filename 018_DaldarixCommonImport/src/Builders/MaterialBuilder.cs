@@ -283,7 +283,7 @@ namespace Daldarix.Common.Import.Builders
             var dsPbrMat = GetDsPbrMaterial("metal");
 
             //Store the properties in a dictionary for processing later.
-            MaterialDataRegistrar.RegisterProperties<AnisotropicMaterialData>(propertyDictionaries, materialData, dsPbrMat);
+            MaterialDataRegistrar.RegisterProperties(propertyDictionaries, materialData, dsPbrMat);
 
             if (!ignoreTextures)
             {
@@ -291,13 +291,13 @@ namespace Daldarix.Common.Import.Builders
                 AssignTexturetoMaterial("albedo", dataModelWithAnimation.DataModel.DiffuseTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.DiffuseTextureData, TextureUsage.Color);
 
                 //Assign the Roughness texture to the DsPbrMaterial.
-                AssignTexturetoMaterial("roughness", dataModelWithAnimation.DataModel.RoughnessTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.RoughnessTextureData, TextureUsage.Mix);
+                AssignTexturetoMaterial("roughness", dataModelWithAnimation.DataModel.RoughnessTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.RoughnessTextureData, TextureUsage.Metallic);
 
                 //Assign the Transparency texture to the DsPbrMaterial.
                 AssignTexturetoMaterial("cutoutOpacity", dataModelWithAnimation.DataModel.TransparencyTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.TransparencyTextureData, TextureUsage.Color);
 
                 //Assign the Bump texture to the DsPbrMaterial.
-                AssignTexturetoMaterial("normal", dataModelWithAnimation.DataModel.BumpTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.BumpTextureData, TextureUsage.Normal);
+                AssignTexturetoMaterial("normal", dataModelWithAnimation.DataModel.BumpTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.BumpTextureData, TextureUsage.Bump);
             }
 
             //Assign the DsPbrMaterial to the DataModel.
@@ -316,7 +316,7 @@ namespace Daldarix.Common.Import.Builders
             var dsPbrMat = GetDsPbrMaterial("emissive");
 
             //Store the properties in a dictionary for processing later.
-            MaterialDataRegistrar.RegisterProperties<ColorMaterialData>(propertyDictionaries, materialData, dsPbrMat);
+            MaterialDataRegistrar.RegisterProperties(propertyDictionaries, materialData, dsPbrMat);
 
             if (!ignoreTextures)
             {
@@ -327,7 +327,7 @@ namespace Daldarix.Common.Import.Builders
                 AssignTexturetoMaterial("cutoutOpacity", dataModelWithAnimation.DataModel.TransparencyTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.TransparencyTextureData, TextureUsage.Color);
 
                 //Assign the Bump texture to the DsPbrMaterial.
-                AssignTexturetoMaterial("normal", dataModelWithAnimation.DataModel.BumpTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.BumpTextureData, TextureUsage.Normal);
+                AssignTexturetoMaterial("normal", dataModelWithAnimation.DataModel.BumpTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.BumpTextureData, TextureUsage.Bump);
             }
 
             //Assign the DsPbrMaterial to the DataModel.
@@ -342,7 +342,7 @@ namespace Daldarix.Common.Import.Builders
             var dsPbrMat = GetDsPbrMaterial("emissive");
 
             //Store the properties in a dictionary for processing later.
-            MaterialDataRegistrar.RegisterProperties<EmissiveMaterialData>(propertyDictionaries, materialData, dsPbrMat);
+            MaterialDataRegistrar.RegisterProperties(propertyDictionaries, materialData, dsPbrMat);
 
             if (!ignoreTextures)
             {
@@ -353,7 +353,7 @@ namespace Daldarix.Common.Import.Builders
                 AssignTexturetoMaterial("cutoutOpacity", dataModelWithAnimation.DataModel.TransparencyTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.TransparencyTextureData, TextureUsage.Color);
 
                 //Assign the Bump texture to the DsPbrMaterial.
-                AssignTexturetoMaterial("normal", dataModelWithAnimation.DataModel.BumpTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.BumpTextureData, TextureUsage.Normal);
+                AssignTexturetoMaterial("normal", dataModelWithAnimation.DataModel.BumpTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.BumpTextureData, TextureUsage.Bump);
             }
             
             //Assign the DsPbrMaterial to the DataModel.
@@ -368,19 +368,19 @@ namespace Daldarix.Common.Import.Builders
             var dsPbrMat = GetDsPbrMaterial("generic");
 
             //Store the properties in a dictionary for processing later.
-            MaterialDataRegistrar.RegisterProperties<GenericMaterialData>(propertyDictionaries, materialData, dsPbrMat);
+            MaterialDataRegistrar.RegisterProperties(propertyDictionaries, materialData, dsPbrMat);
 
             if (!ignoreTextures)
             {
                 //Assign the Diffuse texture to the DsPbrMaterial
                 AssignTexturetoMaterial("albedo", dataModelWithAnimation.DataModel.DiffuseTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.DiffuseTextureData, TextureUsage.Color);
                 AssignTexturetoMaterial("specularTint", dataModelWithAnimation.DataModel.SpecularTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.SpecularTextureData, TextureUsage.Color);
-                AssignTexturetoMaterial("roughness", dataModelWithAnimation.DataModel.RoughnessTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.RoughnessTextureData, TextureUsage.Mix);
-                AssignTexturetoMaterial("metallic", dataModelWithAnimation.DataModel.MetallicTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.MetallicTextureData, TextureUsage.Mix);
+                AssignTexturetoMaterial("roughness", dataModelWithAnimation.DataModel.RoughnessTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.RoughnessTextureData, TextureUsage.Metallic);
+                AssignTexturetoMaterial("metallic", dataModelWithAnimation.DataModel.MetallicTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.MetallicTextureData, TextureUsage.Metallic);
                 AssignTexturetoMaterial("cutoutOpacity", dataModelWithAnimation.DataModel.TransparencyTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.TransparencyTextureData, TextureUsage.Color);
 
                 //Assign the Bump texture to the DsPbrMaterial.
-                AssignTexturetoMaterial("normal", dataModelWithAnimation.DataModel.BumpTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.BumpTextureData, TextureUsage.Normal);
+                AssignTexturetoMaterial("normal", dataModelWithAnimation.DataModel.BumpTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.BumpTextureData, TextureUsage.Bump);
             }
 
             //Assign the DsPbrMaterial to the DataModel.
@@ -395,7 +395,7 @@ namespace Daldarix.Common.Import.Builders
             var dsPbrMat = GetDsPbrMaterial("glass");
 
             //Store the properties in a dictionary for processing later.
-            MaterialDataRegistrar.RegisterProperties<GlassMaterialData>(propertyDictionaries, materialData, dsPbrMat);
+            MaterialDataRegistrar.RegisterProperties(propertyDictionaries, materialData, dsPbrMat);
 
             if (!ignoreTextures)
             {
@@ -403,13 +403,13 @@ namespace Daldarix.Common.Import.Builders
                 AssignTexturetoMaterial("albedo", dataModelWithAnimation.DataModel.DiffuseTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.DiffuseTextureData, TextureUsage.Color);
 
                 //Assign the Roughness texture to the DsPbrMaterial.
-                AssignTexturetoMaterial("roughness", dataModelWithAnimation.DataModel.RoughnessTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.RoughnessTextureData, TextureUsage.Mix);
+                AssignTexturetoMaterial("roughness", dataModelWithAnimation.DataModel.RoughnessTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.RoughnessTextureData, TextureUsage.Metallic);
 
                 //Assign the Transparency texture to the DsPbrMaterial.
                 AssignTexturetoMaterial("cutoutOpacity", dataModelWithAnimation.DataModel.TransparencyTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.TransparencyTextureData, TextureUsage.Color);
 
                 //Assign the Bump texture to the DsPbrMaterial.
-                AssignTexturetoMaterial("normal", dataModelWithAnimation.DataModel.BumpTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.BumpTextureData, TextureUsage.Normal);
+                AssignTexturetoMaterial("normal", dataModelWithAnimation.DataModel.BumpTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.BumpTextureData, TextureUsage.Bump);
             }
 
             //Assign the DsPbrMaterial to the DataModel.
@@ -424,7 +424,7 @@ namespace Daldarix.Common.Import.Builders
             var dsPbrMat = GetDsPbrMaterial("basic");
 
             //Store the properties in a dictionary for processing later.
-            MaterialDataRegistrar.RegisterProperties<LambertMaterialData>(propertyDictionaries, materialData, dsPbrMat);
+            MaterialDataRegistrar.RegisterProperties(propertyDictionaries, materialData, dsPbrMat);
 
             if (!ignoreTextures)
             {
@@ -432,16 +432,16 @@ namespace Daldarix.Common.Import.Builders
                 AssignTexturetoMaterial("albedo", dataModelWithAnimation.DataModel.DiffuseTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.DiffuseTextureData, TextureUsage.Color);
 
                 //Assign the Metallic texture to the DsPbrMaterial.
-                AssignTexturetoMaterial("metallic", dataModelWithAnimation.DataModel.MetallicTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.MetallicTextureData, TextureUsage.Mix);
+                AssignTexturetoMaterial("metallic", dataModelWithAnimation.DataModel.MetallicTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.MetallicTextureData, TextureUsage.Metallic);
 
                 //Assign the Roughness texture to the DsPbrMaterial.
-                AssignTexturetoMaterial("roughness", dataModelWithAnimation.DataModel.RoughnessTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.RoughnessTextureData, TextureUsage.Mix);
+                AssignTexturetoMaterial("roughness", dataModelWithAnimation.DataModel.RoughnessTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.RoughnessTextureData, TextureUsage.Metallic);
 
                 //Assign the Transparency texture to the DsPbrMaterial.
                 AssignTexturetoMaterial("cutoutOpacity", dataModelWithAnimation.DataModel.TransparencyTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.TransparencyTextureData, TextureUsage.Color);
 
                 //Assign the Bump texture to the DsPbrMaterial.
-                AssignTexturetoMaterial("normal", dataModelWithAnimation.DataModel.BumpTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.BumpTextureData, TextureUsage.Normal);
+                AssignTexturetoMaterial("normal", dataModelWithAnimation.DataModel.BumpTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.BumpTextureData, TextureUsage.Bump);
             }
 
             //Assign the DsPbrMaterial to the DataModel.
@@ -456,7 +456,7 @@ namespace Daldarix.Common.Import.Builders
             var dsPbrMat = GetDsPbrMaterial("basic");
 
             //Store the properties in a dictionary for processing later.
-            MaterialDataRegistrar.RegisterProperties<MatteMaterialData>(propertyDictionaries, materialData, dsPbrMat);
+            MaterialDataRegistrar.RegisterProperties(propertyDictionaries, materialData, dsPbrMat);
 
             if (!ignoreTextures)
             {
@@ -464,16 +464,16 @@ namespace Daldarix.Common.Import.Builders
                 AssignTexturetoMaterial("albedo", dataModelWithAnimation.DataModel.DiffuseTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.DiffuseTextureData, TextureUsage.Color);
 
                 //Assign the Metallic texture to the DsPbrMaterial.
-                AssignTexturetoMaterial("metallic", dataModelWithAnimation.DataModel.MetallicTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.MetallicTextureData, TextureUsage.Mix);
+                AssignTexturetoMaterial("metallic", dataModelWithAnimation.DataModel.MetallicTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.MetallicTextureData, TextureUsage.Metallic);
 
                 //Assign the Roughness texture to the DsPbrMaterial.
-                AssignTexturetoMaterial("roughness", dataModelWithAnimation.DataModel.RoughnessTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.RoughnessTextureData, TextureUsage.Mix);
+                AssignTexturetoMaterial("roughness", dataModelWithAnimation.DataModel.RoughnessTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.RoughnessTextureData, TextureUsage.Metallic);
 
                 //Assign the Transparency texture to the DsPbrMaterial.
                 AssignTexturetoMaterial("cutoutOpacity", dataModelWithAnimation.DataModel.TransparencyTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.TransparencyTextureData, TextureUsage.Color);
 
                 //Assign the Bump texture to the DsPbrMaterial.
-                AssignTexturetoMaterial("normal", dataModelWithAnimation.DataModel.BumpTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.BumpTextureData, TextureUsage.Normal);
+                AssignTexturetoMaterial("normal", dataModelWithAnimation.DataModel.BumpTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.BumpTextureData, TextureUsage.Bump);
             }
 
             //Assign the DsPbrMaterial to the DataModel.
@@ -490,7 +490,7 @@ namespace Daldarix.Common.Import.Builders
             var dsPbrMat = GetDsPbrMaterial("carpaint");
 
             //Store the properties in a dictionary for processing later.
-            MaterialDataRegistrar.RegisterProperties<MetallicPaintMaterialData>(propertyDictionaries, materialData, dsPbrMat);
+            MaterialDataRegistrar.RegisterProperties(propertyDictionaries, materialData, dsPbrMat);
 
             if (!ignoreTextures)
             {
@@ -498,13 +498,13 @@ namespace Daldarix.Common.Import.Builders
                 AssignTexturetoMaterial("albedo", dataModelWithAnimation.DataModel.DiffuseTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.DiffuseTextureData, TextureUsage.Color);
 
                 //Assign the Roughness texture to the DsPbrMaterial.
-                AssignTexturetoMaterial("roughness", dataModelWithAnimation.DataModel.RoughnessTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.RoughnessTextureData, TextureUsage.Mix);
+                AssignTexturetoMaterial("roughness", dataModelWithAnimation.DataModel.RoughnessTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.RoughnessTextureData, TextureUsage.Metallic);
 
                 //Assign the Transparency texture to the DsPbrMaterial.
                 AssignTexturetoMaterial("cutoutOpacity", dataModelWithAnimation.DataModel.TransparencyTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.TransparencyTextureData, TextureUsage.Color);
 
                 //Assign the Bump texture to the DsPbrMaterial.
-                AssignTexturetoMaterial("clearcoatNormal", dataModelWithAnimation.DataModel.BumpTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.BumpTextureData, TextureUsage.Normal);
+                AssignTexturetoMaterial("clearcoatNormal", dataModelWithAnimation.DataModel.BumpTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.BumpTextureData, TextureUsage.Bump);
             }
 
             //Assign the DsPbrMaterial to the DataModel.
@@ -519,7 +519,7 @@ namespace Daldarix.Common.Import.Builders
             var dsPbrMat = GetDsPbrMaterial("metal");
 
             //Store the properties in a dictionary for processing later.
-            MaterialDataRegistrar.RegisterProperties<MetalMaterialData>(propertyDictionaries, materialData, dsPbrMat);
+            MaterialDataRegistrar.RegisterProperties(propertyDictionaries, materialData, dsPbrMat);
 
             if (!ignoreTextures)
             {
@@ -527,13 +527,13 @@ namespace Daldarix.Common.Import.Builders
                 AssignTexturetoMaterial("albedo", dataModelWithAnimation.DataModel.DiffuseTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.DiffuseTextureData, TextureUsage.Color);
 
                 //Assign the Roughness texture to the DsPbrMaterial.
-                AssignTexturetoMaterial("roughness", dataModelWithAnimation.DataModel.RoughnessTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.RoughnessTextureData, TextureUsage.Mix);
+                AssignTexturetoMaterial("roughness", dataModelWithAnimation.DataModel.RoughnessTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.RoughnessTextureData, TextureUsage.Metallic);
 
                 //Assign the Transparency texture to the DsPbrMaterial.
                 AssignTexturetoMaterial("cutoutOpacity", dataModelWithAnimation.DataModel.TransparencyTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.TransparencyTextureData, TextureUsage.Color);
 
                 //Assign the bump texture to the DsPbrMaterial.
-                AssignTexturetoMaterial("normal", dataModelWithAnimation.DataModel.BumpTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.BumpTextureData, TextureUsage.Normal);
+                AssignTexturetoMaterial("normal", dataModelWithAnimation.DataModel.BumpTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.BumpTextureData, TextureUsage.Bump);
             }
 
             //Assign the DsPbrMaterial to the DataModel.
@@ -548,7 +548,7 @@ namespace Daldarix.Common.Import.Builders
             var dsPbrMat = GetDsPbrMaterial("carpaint");
 
             //Store the properties in a dictionary for processing later.
-            MaterialDataRegistrar.RegisterProperties<PaintMaterialData>(propertyDictionaries, materialData, dsPbrMat);
+            MaterialDataRegistrar.RegisterProperties(propertyDictionaries, materialData, dsPbrMat);
 
             if (!ignoreTextures)
             {
@@ -556,13 +556,13 @@ namespace Daldarix.Common.Import.Builders
                 AssignTexturetoMaterial("albedo", dataModelWithAnimation.DataModel.DiffuseTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.DiffuseTextureData, TextureUsage.Color);
 
                 //Assign the Roughness texture to the DsPbrMaterial.
-                AssignTexturetoMaterial("roughness", dataModelWithAnimation.DataModel.RoughnessTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.RoughnessTextureData, TextureUsage.Mix);
+                AssignTexturetoMaterial("roughness", dataModelWithAnimation.DataModel.RoughnessTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.RoughnessTextureData, TextureUsage.Metallic);
 
                 //Assign the Transparency texture to the DsPbrMaterial.
                 AssignTexturetoMaterial("cutoutOpacity", dataModelWithAnimation.DataModel.TransparencyTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.TransparencyTextureData, TextureUsage.Color);
 
                 //Assign the Bump texture to the DsPbrMaterial.
-                AssignTexturetoMaterial("clearcoatNormal", dataModelWithAnimation.DataModel.BumpTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.BumpTextureData, TextureUsage.Normal);
+                AssignTexturetoMaterial("clearcoatNormal", dataModelWithAnimation.DataModel.BumpTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.BumpTextureData, TextureUsage.Bump);
             }
 
             //Assign the DsPbrMaterial to the DataModel.
@@ -577,7 +577,7 @@ namespace Daldarix.Common.Import.Builders
             var dsPbrMat = GetDsPbrMaterial("basic");
 
             //Store the properties in a dictionary for processing later.
-            MaterialDataRegistrar.RegisterProperties<PhongMaterialData>(propertyDictionaries, materialData, dsPbrMat);
+            MaterialDataRegistrar.RegisterProperties(propertyDictionaries, materialData, dsPbrMat);
 
             if (!ignoreTextures)
             {
@@ -585,16 +585,16 @@ namespace Daldarix.Common.Import.Builders
                 AssignTexturetoMaterial("albedo", dataModelWithAnimation.DataModel.DiffuseTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.DiffuseTextureData, TextureUsage.Color);
 
                 //Assign the Metallic texture to the DsPbrMaterial.
-                AssignTexturetoMaterial("metallic", dataModelWithAnimation.DataModel.MetallicTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.MetallicTextureData, TextureUsage.Mix);
+                AssignTexturetoMaterial("metallic", dataModelWithAnimation.DataModel.MetallicTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.MetallicTextureData, TextureUsage.Metallic);
 
                 //Assign the Roughness texture to the DsPbrMaterial.
-                AssignTexturetoMaterial("roughness", dataModelWithAnimation.DataModel.RoughnessTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.RoughnessTextureData, TextureUsage.Mix);
+                AssignTexturetoMaterial("roughness", dataModelWithAnimation.DataModel.RoughnessTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.RoughnessTextureData, TextureUsage.Metallic);
 
                 //Assign the Transparency texture to the DsPbrMaterial.
                 AssignTexturetoMaterial("cutoutOpacity", dataModelWithAnimation.DataModel.TransparencyTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.TransparencyTextureData, TextureUsage.Color);
 
                 //Assign the Bump texture to the DsPbrMaterial.
-                AssignTexturetoMaterial("normal", dataModelWithAnimation.DataModel.BumpTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.BumpTextureData, TextureUsage.Normal);
+                AssignTexturetoMaterial("normal", dataModelWithAnimation.DataModel.BumpTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.BumpTextureData, TextureUsage.Bump);
             }
 
             //Assign the DsPbrMaterial to the DataModel.
@@ -609,7 +609,7 @@ namespace Daldarix.Common.Import.Builders
             var dsPbrMat = GetDsPbrMaterial("plastic");
 
             //Store the properties in a dictionary for processing later.
-            MaterialDataRegistrar.RegisterProperties<PlasticMaterialData>(propertyDictionaries, materialData, dsPbrMat);
+            MaterialDataRegistrar.RegisterProperties(propertyDictionaries, materialData, dsPbrMat);
 
             if (!ignoreTextures)
             {
@@ -617,13 +617,13 @@ namespace Daldarix.Common.Import.Builders
                 AssignTexturetoMaterial("albedo", dataModelWithAnimation.DataModel.DiffuseTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.DiffuseTextureData, TextureUsage.Color);
 
                 //Assign the Roughness texture to the DsPbrMaterial.
-                AssignTexturetoMaterial("roughness", dataModelWithAnimation.DataModel.RoughnessTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.RoughnessTextureData, TextureUsage.Mix);
+                AssignTexturetoMaterial("roughness", dataModelWithAnimation.DataModel.RoughnessTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.RoughnessTextureData, TextureUsage.Metallic);
 
                 //Assign the Transparency texture to the DsPbrMaterial.
                 AssignTexturetoMaterial("cutoutOpacity", dataModelWithAnimation.DataModel.TransparencyTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.TransparencyTextureData, TextureUsage.Color);
 
                 //Assign the Bump texture to the DsPbrMaterial.
-                AssignTexturetoMaterial("normal", dataModelWithAnimation.DataModel.BumpTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.BumpTextureData, TextureUsage.Normal);
+                AssignTexturetoMaterial("normal", dataModelWithAnimation.DataModel.BumpTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.BumpTextureData, TextureUsage.Bump);
             }
 
             //Assign the DsPbrMaterial to the DataModel.
@@ -638,7 +638,7 @@ namespace Daldarix.Common.Import.Builders
             var dsPbrMat = GetDsPbrMaterial("basic");
 
             //Store the properties in a dictionary for processing later.
-            MaterialDataRegistrar.RegisterProperties<XRayMaterialData>(propertyDictionaries, materialData, dsPbrMat);
+            MaterialDataRegistrar.RegisterProperties(propertyDictionaries, materialData, dsPbrMat);
 
             if (!ignoreTextures)
             {
@@ -646,16 +646,16 @@ namespace Daldarix.Common.Import.Builders
                 AssignTexturetoMaterial("albedo", dataModelWithAnimation.DataModel.DiffuseTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.DiffuseTextureData, TextureUsage.Color);
 
                 //Assign the Metallic texture to the DsPbrMaterial.
-                AssignTexturetoMaterial("metallic", dataModelWithAnimation.DataModel.MetallicTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.MetallicTextureData, TextureUsage.Mix);
+                AssignTexturetoMaterial("metallic", dataModelWithAnimation.DataModel.MetallicTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.MetallicTextureData, TextureUsage.Metallic);
 
                 //Assign the Roughness texture to the DsPbrMaterial.
-                AssignTexturetoMaterial("roughness", dataModelWithAnimation.DataModel.RoughnessTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.RoughnessTextureData, TextureUsage.Mix);
+                AssignTexturetoMaterial("roughness", dataModelWithAnimation.DataModel.RoughnessTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.RoughnessTextureData, TextureUsage.Metallic);
 
                 //Assign the Transparency texture to the DsPbrMaterial.
                 AssignTexturetoMaterial("cutoutOpacity", dataModelWithAnimation.DataModel.TransparencyTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.TransparencyTextureData, TextureUsage.Color);
 
                 //Assign the Bump texture to the DsPbrMaterial.
-                AssignTexturetoMaterial("normal", dataModelWithAnimation.DataModel.BumpTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.BumpTextureData, TextureUsage.Normal);
+                AssignTexturetoMaterial("normal", dataModelWithAnimation.DataModel.BumpTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.BumpTextureData, TextureUsage.Bump);
             }
 
             //Assign the DsPbrMaterial to the DataModel.
@@ -675,7 +675,7 @@ namespace Daldarix.Common.Import.Builders
             var genericMdlMat = new GenericMdlMaterial();
 
             //Store the properties in a dictionary for processing later.
-            MaterialDataRegistrar.RegisterProperties<GenericMdlMaterialData>(propertyDictionaries, materialData, genericMdlMat);
+            MaterialDataRegistrar.RegisterProperties(propertyDictionaries, materialData, genericMdlMat);
 
             //Assign the GenericMdlMaterial to the DataModel.
             dataModelWithAnimation.DataModel.Material = genericMdlMat;
@@ -687,7 +687,7 @@ namespace Daldarix.Common.Import.Builders
             var dsPbrMat = GetDsPbrMaterial("plastic");
 
             //Store the properties in a dictionary for processing later.
-            MaterialDataRegistrar.RegisterProperties<SubsurfaceMaterialData>(propertyDictionaries, materialData, dsPbrMat);
+            MaterialDataRegistrar.RegisterProperties(propertyDictionaries, materialData, dsPbrMat);
 
             if (!ignoreTextures)
             {
@@ -695,13 +695,13 @@ namespace Daldarix.Common.Import.Builders
                 AssignTexturetoMaterial("albedo", dataModelWithAnimation.DataModel.DiffuseTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.DiffuseTextureData, TextureUsage.Color);
 
                 //Assign the Roughness texture to the DsPbrMaterial.
-                AssignTexturetoMaterial("roughness", dataModelWithAnimation.DataModel.RoughnessTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.RoughnessTextureData, TextureUsage.Mix);
+                AssignTexturetoMaterial("roughness", dataModelWithAnimation.DataModel.RoughnessTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.RoughnessTextureData, TextureUsage.Metallic);
 
                 //Assign the Transparency texture to the DsPbrMaterial.
                 AssignTexturetoMaterial("cutoutOpacity", dataModelWithAnimation.DataModel.TransparencyTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.TransparencyTextureData, TextureUsage.Color);
 
                 //Assign the Bump texture to the DsPbrMaterial.
-                AssignTexturetoMaterial("normal", dataModelWithAnimation.DataModel.BumpTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.BumpTextureData, TextureUsage.Normal);
+                AssignTexturetoMaterial("normal", dataModelWithAnimation.DataModel.BumpTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.BumpTextureData, TextureUsage.Bump);
             }
 
             //Assign the DsPbrMaterial to the DataModel.
@@ -717,7 +717,7 @@ namespace Daldarix.Common.Import.Builders
             var dsPbrMat = GetDsPbrMaterial("glass");
 
             //Store the properties in a dictionary for processing later.
-            MaterialDataRegistrar.RegisterProperties<ThinFilmMaterialData>(propertyDictionaries, materialData, dsPbrMat);
+            MaterialDataRegistrar.RegisterProperties(propertyDictionaries, materialData, dsPbrMat);
 
             if (!ignoreTextures)
             {
@@ -725,10 +725,10 @@ namespace Daldarix.Common.Import.Builders
                 AssignTexturetoMaterial("albedo", dataModelWithAnimation.DataModel.DiffuseTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.DiffuseTextureData, TextureUsage.Color);
 
                 //Assign the Roughness texture to the DsPbrMaterial.
-                AssignTexturetoMaterial("roughness", dataModelWithAnimation.DataModel.RoughnessTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.RoughnessTextureData, TextureUsage.Mix);
+                AssignTexturetoMaterial("roughness", dataModelWithAnimation.DataModel.RoughnessTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.RoughnessTextureData, TextureUsage.Metallic);
 
                 //Assign the Bump texture to the DsPbrMaterial.
-                AssignTexturetoMaterial("normal", dataModelWithAnimation.DataModel.BumpTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.BumpTextureData, TextureUsage.Normal);
+                AssignTexturetoMaterial("normal", dataModelWithAnimation.DataModel.BumpTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.BumpTextureData, TextureUsage.Bump);
 
                 //Assign the Transparency texture to the DsPbrMaterial.
                 AssignTexturetoMaterial("cutoutOpacity", dataModelWithAnimation.DataModel.TransparencyTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.TransparencyTextureData, TextureUsage.Color);
@@ -748,7 +748,7 @@ namespace Daldarix.Common.Import.Builders
             var dsPbrMat = GetDsPbrMaterial(materialData.MaterialSubType);
 
             //Store the properties in a dictionary for processing later.
-            MaterialDataRegistrar.RegisterProperties<DsPBRMaterialData>(propertyDictionaries, materialData, dsPbrMat);
+            MaterialDataRegistrar.RegisterProperties(propertyDictionaries, materialData, dsPbrMat);
 
             if (!ignoreTextures)
             {
@@ -759,19 +759,19 @@ namespace Daldarix.Common.Import.Builders
                 AssignTexturetoMaterial("specular", dataModelWithAnimation.DataModel.SpecularTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.SpecularTextureData, TextureUsage.Color);
 
                 //Assign the Metallic texture to the DsPbrMaterial.
-                AssignTexturetoMaterial("metallic", dataModelWithAnimation.DataModel.MetallicTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.MetallicTextureData, TextureUsage.Mix);
+                AssignTexturetoMaterial("metallic", dataModelWithAnimation.DataModel.MetallicTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.MetallicTextureData, TextureUsage.Metallic);
 
                 //Assign the Roughness texture to the DsPbrMaterial.
-                AssignTexturetoMaterial("roughness", dataModelWithAnimation.DataModel.RoughnessTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.RoughnessTextureData, TextureUsage.Mix);
+                AssignTexturetoMaterial("roughness", dataModelWithAnimation.DataModel.RoughnessTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.RoughnessTextureData, TextureUsage.Metallic);
 
                 //Assign the Bump texture to the DsPbrMaterial.
-                AssignTexturetoMaterial("normal", dataModelWithAnimation.DataModel.BumpTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.BumpTextureData, TextureUsage.Normal);
+                AssignTexturetoMaterial("normal", dataModelWithAnimation.DataModel.BumpTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.BumpTextureData, TextureUsage.Bump);
 
                 //Assign the Displacement/Height texture to the DsPbrMaterial.
-                AssignTexturetoMaterial("displacement", dataModelWithAnimation.DataModel.DisplacementTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.DisplacementTextureData, TextureUsage.Normal);
+                AssignTexturetoMaterial("displacement", dataModelWithAnimation.DataModel.DisplacementTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.DisplacementTextureData, TextureUsage.Bump);
 
                 //Assign the ClearCoatBump texture to the DsPbrMaterial.
-                AssignTexturetoMaterial("clearcoatNormal", dataModelWithAnimation.DataModel.ClearCoatNormalTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.ClearCoatNormalTextureData, TextureUsage.Normal);
+                AssignTexturetoMaterial("clearcoatNormal", dataModelWithAnimation.DataModel.ClearCoatNormalTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.ClearCoatNormalTextureData, TextureUsage.Bump);
 
                 //Assign the Transparency texture to the DsPbrMaterial.
                 AssignTexturetoMaterial("cutoutOpacity", dataModelWithAnimation.DataModel.TransparencyTextureOperations, materialData, dataModelWithAnimation.DataModel, dsPbrMat, dataModelSet, materialData.TransparencyTextureData, TextureUsage.Color);

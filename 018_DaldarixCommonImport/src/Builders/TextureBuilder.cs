@@ -128,8 +128,8 @@ public class TextureBuilder
 		// map share the same temp file, even if their TextureData settings differ.
 		if (!BumpMapsConverted.ContainsKey(textureData.Source))
 		{
-			Image image = imageManager.LoadImage(textureData.Source.LocalPath, new DummyProgressState());
-			Image image2 = new Image
+			Exchange.Imaging.Types.Image image = imageManager.LoadImage(textureData.Source.LocalPath, new DummyProgressState());
+			Exchange.Imaging.Types.Image image2 = new Exchange.Imaging.Types.Image
 			{
 				PrimaryImageBuffer = new ImageBuffer
 				{
@@ -139,7 +139,7 @@ public class TextureBuilder
 				}
 			};
 			IImageConversionComputeExecutor imageConversionComputeExecutor = context.Get<IImageConversionComputeExecutor>();
-			imageConversionComputeExecutor.Setup(TextureImageConversion.TextureMappingImageConversion.NormalizeVector);
+			imageConversionComputeExecutor.Setup(Daldarix.Common.Interfaces.Image.TextureImageConversion.TextureMappingImageConversion.ConvertBumpToNormal);
 			// The destination buffer is Float4 and has the source's size. The NormalizeVector
 			// conversion writes into it with sRGB output enabled.
 			imageConversionComputeExecutor.Execute(image, image2, shaderConstants: new Dictionary<string, object>());
@@ -205,7 +205,7 @@ public class TextureBuilder
 		// stage that is not Linear is treated as point.
 		if (minFilter == TextureData.FilterType.None || magFilter == TextureData.FilterType.None || mipFilter == TextureData.FilterType.None)
 		{
-			return TextureFilter.None;
+			return TextureFilter.MinMagMipPoint;
 		}
 		if (minFilter == TextureData.FilterType.Linear)
 		{
@@ -213,28 +213,28 @@ public class TextureBuilder
 			{
 				if (mipFilter == TextureData.FilterType.Linear)
 				{
-					return TextureFilter.Trilinear;
+					return TextureFilter.MinMagMipLinear;
 				}
-				return TextureFilter.MinMagLinear_MipPoint;
+				return TextureFilter.MinMagLinearMipPoint;
 			}
 			if (mipFilter == TextureData.FilterType.Linear)
 			{
-				return TextureFilter.MinLinear_MagPoint_MipLinear;
+				return TextureFilter.MinLinearMagPointMipLinear;
 			}
-			return TextureFilter.MinLinear_MagPoint_MipPoint;
+			return TextureFilter.MinLinearMagMipPoint;
 		}
 		if (magFilter == TextureData.FilterType.Linear)
 		{
 			if (mipFilter == TextureData.FilterType.Linear)
 			{
-				return TextureFilter.MinPoint_MagLinear_MipLinear;
+				return TextureFilter.MinPointMagMipLinear;
 			}
-			return TextureFilter.MinPoint_MagLinear_MipPoint;
+			return TextureFilter.MinPointMagLinearMipPoint;
 		}
 		if (mipFilter == TextureData.FilterType.Linear)
 		{
-			return TextureFilter.MinPoint_MagPoint_MipLinear;
+			return TextureFilter.MinMagPointMipLinear;
 		}
-		return TextureFilter.MinPoint_MagPoint_MipPoint;
+		return TextureFilter.MinMagMipPoint;
 	}
 }

@@ -28,7 +28,7 @@ namespace Daldarix.Common.Import.Data
           if (dataStore.ContainsDataSource(uri))
           {
             var dataSource = dataStore.GetDataSource(uri);
-            subsetInfo.Assimilate(dataSource.Info);
+            subsetInfo.Assimilate(dataSource.Info, null);
           }
         }
         return subsetInfo;

@@ -186,7 +186,7 @@ namespace Daldarix.Common.Import.Manage
         {
             // Dictionary.Add throws ArgumentException if the same importer instance is registered
             // twice.
-            var fileSupportInfo = importer.SceneImporterInfo.FileTypeDescriptionToFilePatternListDictionary.BuildFileSupportInfo();
+            var fileSupportInfo = ExchangeBasicTypesConverter.BuildFileSupportInfo(importer.SceneImporterInfo.FileTypeDescriptionToFilePatternListDictionary);
 
             importerToFileSupportInfoDictionary.Add(importer, fileSupportInfo);
         }

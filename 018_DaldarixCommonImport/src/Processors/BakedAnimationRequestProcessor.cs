@@ -6,6 +6,7 @@ namespace Daldarix.Common.Import.Processors
     using Daldarix.Common.Base.Maths;
     using Daldarix.Common.Base.Types;
     using Daldarix.Common.DataModel.DataModels;
+    using Daldarix.Common.DataModel.DataModels.ChannelSetExtensions;
     using Daldarix.Common.Import.Requests;
     using Daldarix.Common.Import.Utility;
     using Daldarix.Common.Interfaces.Import;

@@ -81,7 +81,7 @@ namespace Daldarix.Common.Import.Processors
         Dictionary<SceneNodeId, SceneNodeData> dataDictionary = sceneNodeIds.ToDictionary(nodeId => nodeId, nodeId => importDataSource.GetData(nodeId));
 
         // if symmetrical, check that all nodes match with the same plane
-        usesConsistentSymmetry = (portion == MeshOperator.PortionType.All) && UsesConsistentSymmetrySetting(dataDictionary, out symmetryPlane);
+        usesConsistentSymmetry = (portion == MeshOperator.PortionType.Entirety) && UsesConsistentSymmetrySetting(dataDictionary, out symmetryPlane);
 
         // map from source trimloops to new trimloops to hook up prev/next
         Dictionary<NurbsSurfaceData.NurbsCurveData, NurbsSurfaceData.NurbsCurveData> trimLoopMapping = new Dictionary<NurbsSurfaceData.NurbsCurveData, NurbsSurfaceData.NurbsCurveData>();

@@ -28,7 +28,7 @@ namespace Daldarix.Common.Import.Processors
             this.requestProcessors.Add(typeof(ImportRequestDataModelCollection), context.Get<IImportRequestProcessor<ImportRequestDataModelCollection, DataModel.DataModels.DataModelSet>>());
             this.requestProcessors.Add(typeof(ImportRequestSourceInfo), context.Get<IImportRequestProcessor<ImportRequestSourceInfo, IList<IImportDataSourceInfo>>>());            
             this.requestProcessors.Add(typeof(ImportRequestImage), context.Get<IImportRequestProcessor<ImportRequestImage, Exchange.Imaging.Types.Image>>());
-            this.requestProcessors.Add(typeof(ImportRequestImportSettings), context.Get<IImportRequestProcessor<ImportRequestImportSettings, Asset.Import.ImportSettings>>());
+            this.requestProcessors.Add(typeof(ImportRequestImportSettings), context.Get<IImportRequestProcessor<ImportRequestImportSettings, Daldarix.Common.Asset.Import.ImportSettings>>());
             this.requestProcessors.Add(typeof(ImportRequestBakedAnimation), context.Get<IImportRequestProcessor<ImportRequestBakedAnimation, DataModel.DataModels.BakedAnimationData>>());
             this.requestProcessors.Add(typeof(ImportRequestLiveUpdate), context.Get<IImportRequestProcessor<ImportRequestLiveUpdate, LiveUpdateRequestResults>>());
             this.requestProcessors.Add(typeof(ImportRequestIesProfile), context.Get<IImportRequestProcessor<ImportRequestIesProfile, Exchange.Scene.Types.IesProfileData>>());

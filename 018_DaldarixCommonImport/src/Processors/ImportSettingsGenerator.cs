@@ -46,7 +46,7 @@ namespace Daldarix.Common.Import.Processors
             // import takes the first file's name.
             settings.ModelName = UriOperations.ExtractFilenameWithoutPathOrExtension(sceneNodeIds[0].Uri);
 
-            if (materialGroupingType == ImportMaterialMappingGroupingTypes.Collection_OneLevelDown_Material ||
+            if (materialGroupingType == ImportMaterialMappingGroupingTypes.GroupAndMaterial ||
                 materialGroupingType == ImportMaterialMappingGroupingTypes.OneLevelDown_Leaves ||
                 materialGroupingType == ImportMaterialMappingGroupingTypes.Collection_OneLevelDown_Material_Leaves)
             {
@@ -63,7 +63,7 @@ namespace Daldarix.Common.Import.Processors
                     // hold no mesh or NURBS geometry never become joint groups.
                     TreeNode sceneTree = BuildTree(dataSource, root);
                     sceneTree.PruneEmpty();
-                    if (materialGroupingType == ImportMaterialMappingGroupingTypes.Collection_OneLevelDown_Material)
+                    if (materialGroupingType == ImportMaterialMappingGroupingTypes.GroupAndMaterial)
                     {
                         // Children are regrouped under an unnamed root by the name of the first
                         // group on their first geometry layer. A child whose group is absent or
@@ -474,7 +474,7 @@ namespace Daldarix.Common.Import.Processors
             // adding a grouping type needs a case.
             switch (materialGroupingType)
             {
-                case ImportMaterialMappingGroupingTypes.None:
+                case ImportMaterialMappingGroupingTypes.Flatten:
                 {
                     IImportMappingGroup itemMaterialGroup = CreateOrGetGroup(mapping, "All");
                     itemMaterialGroup.AssignNodeIds(meshMaterialGeometryMap.GetAllValues());
@@ -482,7 +482,7 @@ namespace Daldarix.Common.Import.Processors
                 }
 
                 case ImportMaterialMappingGroupingTypes.Material:
-                case ImportMaterialMappingGroupingTypes.Collection_OneLevelDown_Material:
+                case ImportMaterialMappingGroupingTypes.GroupAndMaterial:
                 case ImportMaterialMappingGroupingTypes.Collection_OneLevelDown_Material_Leaves:
                 case ImportMaterialMappingGroupingTypes.OneLevelDown_Leaves:
                 {
@@ -496,7 +496,7 @@ namespace Daldarix.Common.Import.Processors
                     break;
                 }
 
-                case ImportMaterialMappingGroupingTypes.Texture_Layer:
+                case ImportMaterialMappingGroupingTypes.Layer:
                 {
                     // Create MaterialGroup for each grouping and add refNodes in question to the grouping
                     IList<string> layerNames = meshMaterialGeometryMap.GetKeysB();
@@ -508,7 +508,7 @@ namespace Daldarix.Common.Import.Processors
                     break;
                 }
 
-                case ImportMaterialMappingGroupingTypes.Material_Layer:
+                case ImportMaterialMappingGroupingTypes.MaterialAndLayer:
                 {
                     IList<string> materialNames = meshMaterialGeometryMap.GetKeysA();
                     IList<string> layerNames = meshMaterialGeometryMap.GetKeysB();

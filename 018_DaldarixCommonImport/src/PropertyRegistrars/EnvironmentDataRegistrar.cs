@@ -34,11 +34,11 @@ namespace Daldarix.Common.Import.PropertyRegistrars
                 // unchanged.
                 if (environmentData.Type == EnvironmentData.EnvironmentType.Sky)
                 {
-                    backgroundToInitialize.BackgroundType = BackgroundType.Sky;
+                    backgroundToInitialize.BackgroundType = BackgroundType.Sphere;
                 }
                 else if (environmentData.Type == EnvironmentData.EnvironmentType.FloatingSphere)
                 {
-                    backgroundToInitialize.BackgroundType = BackgroundType.FloatingSphere;
+                    backgroundToInitialize.BackgroundType = BackgroundType.Sphere;
                 }
 
                 backgroundToInitialize.ShowInEnvironmentOnly = environmentData.ShowInEnvironmentOnly;

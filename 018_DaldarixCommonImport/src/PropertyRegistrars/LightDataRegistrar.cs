@@ -35,7 +35,7 @@ namespace Daldarix.Common.Import.PropertyRegistrars
                 //light intensity is in color with rgb and intensity
                 if (lightData.Type == LightData.LightType.Spot)
                 {
-                    lightToInitialize.LightType = LightTypes.Point;
+                    lightToInitialize.LightType = LightTypes.Spot;
 
                     lightToInitialize.ActiveInHypershot = true;
                     //NOTE file format is broken in this field. It should have intensity, color, temperature and position would come separate.

@@ -7,6 +7,7 @@ using Daldarix.Common.Interfaces.Import;
 using Daldarix.Common.DataModel.Manage;
 using Daldarix.Common.DataModel.DataProvider;
 using Daldarix.Common.DataModel.ViewModels;
+using IImportSettingsViewModel = Daldarix.Common.DataModel.ViewModels.IImportSettingsViewModel;
 
 namespace Daldarix.Common.Import.Requests
 {

@@ -33,6 +33,12 @@ namespace Daldarix.Common.Interfaces.Import
         [Description("EnumResources.EnumResource.ImportAppearanceMappingGroupingTypes_AppearanceAndLayer")]
         MaterialAndLayer, //aggregation is stated as materialandlayer, but actually layer and material
 
+        Material_Layer_File = 4,
+
+        OneLevelDown_Leaves = 5,
+
+        Collection_OneLevelDown_Material_Leaves = 6,
+
         /// <summary>
         /// Fixed at 7, so adding members above it must not take its value.
         /// </summary>

@@ -458,7 +458,11 @@ namespace Daldarix.Common.Graphics.Direct3DWrapper
 			/// <summary>
 			/// The new default, with rotation on a per texture basis.
 			/// </summary>
-			ScaleRotateOffset
+			ScaleRotateOffset,
+			Ignore,
+			Build,
+			None,
+			TextureTransform
 		}
 
 		/// <summary>
