@@ -612,11 +612,11 @@ public class ObjFile
         mesh.GeometryLayerData.Add(geoLayerData);
         if (useObjVertexNormals)
         {
-            geoLayerData.Normals = new(LayerMappingModeType.PolygonVertex, LayerReferenceModeType.Direct);
+            geoLayerData.Normals = new(LayerMappingModeType.ControlPoint, LayerReferenceModeType.Direct);
         }
         if (useObjTexCoords)
         {
-            geoLayerData.TextureCoordinates = new(LayerMappingModeType.PolygonVertex, LayerReferenceModeType.Direct);
+            geoLayerData.TextureCoordinates = new(LayerMappingModeType.ControlPoint, LayerReferenceModeType.Direct);
         }
 
         foreach (var ffr in faceIndexRangeList)
@@ -665,7 +665,7 @@ public class ObjFile
         }
 
         #region Load Materials
-        geoLayerData.Materials = new(LayerMappingModeType.Polygon, LayerReferenceModeType.Direct);
+        geoLayerData.Materials = new(LayerMappingModeType.AllSame, LayerReferenceModeType.Direct);
 
         DsPBRMaterialData material = new()
         {
@@ -765,7 +765,7 @@ public class ObjFile
         #endregion
 
         #region Load Group Layers
-        geoLayerData.Groups = new(LayerMappingModeType.Polygon, LayerReferenceModeType.Direct);
+        geoLayerData.Groups = new(LayerMappingModeType.AllSame, LayerReferenceModeType.Direct);
         GroupData gd = new()
         {
             Name = intersectInfo.GroupName

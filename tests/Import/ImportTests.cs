@@ -14,6 +14,15 @@ using Daldarix.Common.Base.Mesh;
 using Daldarix.Common.Base.Types;
 using Daldarix.Common.DataModel.DataModels;
 using Daldarix.Common.DataModel.Project;
+using Daldarix.Common.DataModel.DataProvider;
+using Daldarix.Common.DataModel.DataModels.Interfaces;
+using Daldarix.Common.Import.Builders;
+using Daldarix.Common.Import.Processors;
+using Daldarix.Common.Project.Base;
+using Daldarix.Exchange.Common.Types.Animatable;
+using Daldarix.Exchange.Scene.Types;
+using Daldarix.Common.Import.SavedSettings;
+using Daldarix.Common.Interfaces.System;
 using Daldarix.Common.Graphics.Geometry;
 using Daldarix.Common.Graphics.Material;
 using Daldarix.Common.Interfaces.Manipulate;
@@ -133,7 +142,7 @@ namespace Daldarix.Tests.Import
 			"g body\nusemtl red\nf 1//1 2//1 3//1 4//1\n" +
 			"g glass\nusemtl blue\nf 5//1 6//1 7//1\n";
 
-		const string Mtl = "newmtl red\nKd 0.8 0.1 0.1\nnewmtl blue\nKd 0.1 0.2 0.9\n";
+		const string Mtl = "newmtl red\nKd 0.8 0.1 0.1\nmap_Kd paint.png\nnewmtl blue\nKd 0.1 0.2 0.9\nnewmtl green\nKd 0.1 0.7 0.1\n";
 
 		private readonly string _dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "import-" + Guid.NewGuid().ToString("N"))).FullName;
 
@@ -142,38 +151,210 @@ namespace Daldarix.Tests.Import
 			Directory.Delete(_dir, true);
 		}
 
+		/// <summary>
+		/// The shell of a running application with one open document.
+		/// </summary>
+		internal static IImportTestShellContext CreateShell()
+		{
+			var shell = ContextManager.CreateStandaloneManager().PromoteDefault<IAppFrameworkBootstrapContext>().CreateChildContext<IImportTestShellContext>();
+			shell.CreateChildContext<IImportTestDocumentContext>();
+			return shell;
+		}
+
+		private static DataModelSet Import(IImportSession session, string file, out ImportSettings settings)
+		{
+			settings = (ImportSettings)session.ProcessRequest(new ImportRequestImportSettings(new[] { new Uri(file) }, null, ImportMaterialMappingGroupingTypes.Material, false, ImporterHint.Priority, ""), new DummyProgressState());
+			return (DataModelSet)session.ProcessRequest(new ImportRequestDataModelCollection { ImportSettings = settings, ImportSettingsViewModel = new ImportChoices() }, new DummyProgressState());
+		}
+
 		private static ImportRequestProcessedMesh ToMeshRequest(ImportedMeshHandle handle)
 		{
 			return new ImportRequestProcessedMesh { SceneNodeIds = handle.SceneNodeIds, MaterialGroupName = handle.MaterialName, Portion = handle.Portion, ImportDataProcessorSettings = handle.ImportDataProcessorSettings };
 		}
 
+		private string WriteObj(string obj)
+		{
+			var file = Path.Combine(_dir, "car.obj");
+			File.WriteAllText(file, obj);
+			File.WriteAllText(Path.Combine(_dir, "car.mtl"), Mtl);
+			return file;
+		}
+
 		[Fact]
 		public void ObjFile_ImportedThroughASession_GivesItsMeshesAndMaterials()
 		{
-			var obj = Path.Combine(_dir, "car.obj");
-			File.WriteAllText(obj, Obj);
-			File.WriteAllText(Path.Combine(_dir, "car.mtl"), Mtl);
-			var shell = ContextManager.CreateStandaloneManager().PromoteDefault<IAppFrameworkBootstrapContext>().CreateChildContext<IImportTestShellContext>();
-			shell.CreateChildContext<IImportTestDocumentContext>();
+			var shell = CreateShell();
 
 			using (var session = shell.CreateSession())
 			{
-				var settings = (ImportSettings)session.ProcessRequest(new ImportRequestImportSettings(new[] { new Uri(obj) }, null, ImportMaterialMappingGroupingTypes.Material, false, ImporterHint.Priority, ""), new DummyProgressState());
-				var set = (DataModelSet)session.ProcessRequest(new ImportRequestDataModelCollection { ImportSettings = settings, ImportSettingsViewModel = new ImportChoices() }, new DummyProgressState());
+				var set = Import(session, WriteObj(Obj), out var settings);
 
 				var model = Assert.Single(set.ModelInstances);
 				var parts = model.Parts.Where(p => p.Material != null).OrderBy(p => p.Material.Name).ToList();
 				var meshes = parts.Select(p => (MeshInstanceInfo)session.ProcessRequest(ToMeshRequest((ImportedMeshHandle)p.InventoryPart.AssetHandle), new DummyProgressState())).ToList();
 
+				Assert.Equal(new[] { "Default Material", "blue", "red" }, settings.MaterialMapping.GetAllGroups().Select(g => g.Name).OrderBy(n => n, StringComparer.Ordinal));
 				Assert.Equal("car", model.Name);
 				Assert.Equal(new[] { "blue", "red" }, set.InventoryMaterials.Select(m => m.Name).OrderBy(n => n));
 				Assert.All(set.InventoryMaterials, m => Assert.IsType<DsPbrMaterial>(m.Material));
 				Assert.Equal(new[] { "blue", "red" }, parts.Select(p => p.Material.Name));
-				Assert.Equal(new Color3F(0.8f, 0.1f, 0.1f), ((DsPbrMaterial)parts[1].Material.Material).MaterialParameterItemList.Single(x => x.ParameterName == "albedo").ParameterValue);
+				Assert.Equal(new Uri(Path.Combine(_dir, "paint.png")), ((UriImageHandle)Assert.Single(set.InventoryTextures).AssetHandle).Uri);
+				Assert.Equal(new Color3F(0.1f, 0.2f, 0.9f), ((DsPbrMaterial)parts[0].Material.Material).MaterialParameterItemList.Single(x => x.ParameterName == "albedo").ParameterValue);
 				// The glass triangle and the body quad, as triangles.
 				Assert.Equal(new[] { 3, 4 }, meshes.Select(m => m.Mesh.Vertices.Count));
 				Assert.Equal(new[] { 1, 2 }, meshes.Select(m => m.Mesh.PrimitiveCount));
 			}
+		}
+
+		[Fact]
+		public void SavedImportSettings_ImportTheFileAgainInANewSession()
+		{
+			var shell = CreateShell();
+			var file = WriteObj(Obj);
+			ImportSettings settings;
+			using (var session = shell.CreateSession())
+			{
+				Import(session, file, out settings);
+			}
+
+			using (var session = shell.CreateSession())
+			{
+				var set = (DataModelSet)session.ProcessRequest(new ImportRequestDataModelCollection { ImportSettings = settings, ImportSettingsViewModel = new ImportChoices() }, new DummyProgressState());
+
+				Assert.Equal(new[] { "blue", "red" }, set.InventoryMaterials.Select(m => m.Name).OrderBy(n => n));
+			}
+		}
+
+		[Fact]
+		public void ChangedObjFile_LiveUpdate_KeepsTheMatchedPartsAndAddsTheNewOne()
+		{
+			var shell = CreateShell();
+			var file = WriteObj(Obj);
+			ModelInstanceDataModel model;
+			using (var session = shell.CreateSession())
+			{
+				model = Import(session, file, out _).ModelInstances[0];
+			}
+			model.ImportSettings = new ImportSettingsDataModel { ImportMapping = ImportMaterialMappingGroupingTypes.Material };
+			var project = new ProjectDataModel();
+			project.AddWorld(new WorldDataModel());
+			var red = model.Parts.Single(p => p.Material?.Name == "red");
+			// The body gets a second quad and a roof comes in.
+			WriteObj(Obj.Replace("f 1//1 2//1 3//1 4//1\n", "f 1//1 2//1 3//1 4//1\nf 1//1 4//1 7//1 6//1\n") + "g roof\nusemtl green\nf 4//1 3//1 7//1\n");
+
+			LiveUpdateRequestResults results;
+			using (var session = shell.CreateSession())
+			{
+				results = (LiveUpdateRequestResults)session.ProcessRequest(new ImportRequestLiveUpdate(null, session, new Uri(file)) { Model = model, DataProvider = new OpenDocument { Project = project }, ImportSettingsViewModel = new ImportChoices() }, new DummyProgressState());
+			}
+
+			var kept = results.NewParts[red];
+			var added = results.NewParts.Values.Single(p => p.IsNewPart && p.SceneNodeIds != null);
+			Assert.All(results.ExistingSceneNodes.Values, n => Assert.True(n.Found));
+			Assert.False(kept.IsNewPart);
+			Assert.Equal(4, kept.NewMesh.Mesh.PrimitiveCount);
+			Assert.Equal("car.obj|roof:green", Assert.Single(added.SceneNodeIds).Name.ToString());
+			Assert.Equal(3, added.NewMesh.Mesh.Vertices.Count);
+		}
+	}
+
+	public class SceneObjectBuilderTests
+	{
+		[Fact]
+		public void Lights_SpotStaysSpotAndOtherKindsBecomeAreaLights()
+		{
+			var builder = ImportPipelineTests.CreateShell().Get<LightBuilder>();
+			var intensity = new AnimatableFloat4 { DefaultValue = new Daldarix.Exchange.Common.Types.Float4(0.5f, 1f, 0.25f, 4f), ColorMode = AnimatableFloat4.ColorModes.Rgba };
+
+			var spot = builder.BuildLight(new LightData { Name = "key", Type = LightData.LightType.Spot, LightIntensity = intensity });
+			var sphere = builder.BuildLight(new LightData { Type = LightData.LightType.Sphere, LightIntensity = intensity });
+
+			Assert.Equal("key", spot.Name);
+			Assert.Equal(LightTypes.Spot, spot.LightType);
+			Assert.Equal(4f, spot.PositionalIntensity);
+			// The colour is scaled by the largest of the four values, the intensity included.
+			Assert.Equal(new Color3(0.125f, 0.25f, 0.0625f), spot.Color);
+			Assert.Equal(LightTypes.Area, sphere.LightType);
+			Assert.Equal(AreaLightShapes.Rectangle, sphere.AreaLightShape);
+		}
+
+		[Fact]
+		public void Cameras_KeepTheirFieldOfViewOrOrthographicHeight()
+		{
+			var builder = ImportPipelineTests.CreateShell().Get<CameraBuilder>();
+
+			var perspective = builder.BuildCamera(new CameraData { Name = "front", VerticalFieldOfView = new BakedAnimatableFloat { DefaultValue = 40f } });
+			var ortho = builder.BuildCamera(new CameraData { IsOrthographic = true, OrthographicHeight = 3f });
+
+			Assert.Equal("front", perspective.Name);
+			Assert.Equal(CameraTypes.Perspective, perspective.CameraType);
+			Assert.Equal(40f, perspective.PerspectiveVFieldOfView);
+			Assert.Equal(CameraTypes.Ortho, ortho.CameraType);
+			Assert.Equal(3f, ortho.OrthoHeight);
+		}
+	}
+
+	public class OpenDocument : IDataProvider
+	{
+		public event PropertyChangedEventHandler PropertyChanged { add { } remove { } }
+		public IProjectDataModel Project { get; set; }
+	}
+
+	public class SavedImportSettingsTests : IDisposable
+	{
+		private readonly string _dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "importsettings-" + Guid.NewGuid().ToString("N"))).FullName;
+
+		public void Dispose()
+		{
+			Directory.Delete(_dir, true);
+		}
+
+		private class UserData : IUserApplicationDataFolders
+		{
+			public string ProductFolder { get; set; }
+		}
+
+		[Fact]
+		public void ShippedDefaults_AreGivenWhateverTheExtensionsCase()
+		{
+			var provider = new ImportSettingsDataProvider(new UserData { ProductFolder = _dir });
+
+			var obj = provider.GetImportSettingsFor("OBJ");
+
+			Assert.Equal("OBJ", obj.FileExtension);
+			Assert.Equal(ImportMaterialMappingGroupingTypes.Material, obj.MaterialGroupingMode);
+			Assert.Equal(CoordinateAxes.Y_Axis, obj.VerticalAxis);
+			Assert.True(obj.ImportMaterials);
+			Assert.Null(provider.GetImportSettingsFor("stl"));
+		}
+
+		[Fact]
+		public void SavedSettings_AreReadBackOverTheDefaults()
+		{
+			var folder = new UserData { ProductFolder = _dir };
+			var obj = new ImportSettingsDataProvider(folder).GetImportSettingsFor("obj");
+			obj.Unit = Units.Millimeters;
+			obj.ImportCameras = false;
+			new ImportSettingsDataProvider(folder).SaveImportSettingsFor(obj);
+			new ImportSettingsDataProvider(folder).SaveImportSettingsFor(new ImportSettingsData { FileExtension = "STL", SnapToFloor = true });
+
+			var read = new ImportSettingsDataProvider(folder);
+
+			Assert.Equal(Units.Millimeters, read.GetImportSettingsFor("obj").Unit);
+			Assert.False(read.GetImportSettingsFor("obj").ImportCameras);
+			Assert.True(read.GetImportSettingsFor("stl").SnapToFloor);
+			Assert.Equal(Units.Centimeters, read.GetImportSettingsFor("fbx").Unit);
+			Assert.True(read.GetImportSettingsFromCustomXml("STL", new Uri(Path.Combine(_dir, "ImportSettings_v1.xml"))).SnapToFloor);
+		}
+
+		[Fact]
+		public void BrokenSavedFile_LeavesTheDefaults()
+		{
+			File.WriteAllText(Path.Combine(_dir, "ImportSettings_v1.xml"), "<ArrayOfImportSettingsData><ImportSettingsData>");
+
+			var provider = new ImportSettingsDataProvider(new UserData { ProductFolder = _dir });
+
+			Assert.Equal(Units.Meters, provider.GetImportSettingsFor("obj").Unit);
 		}
 	}
 

@@ -144,7 +144,7 @@ namespace Daldarix.Common.Import.Processors
                     // block makes it run even if loading throws.
                     if (needsUpdateMappingApplicator && importSettings != null && importDataStore.Info.GetSceneNodeIds().Count > 0)
                     {
-                        importMappingApplicator.Rebuild(importSettings.MaterialMapping, importSettings.JointMapping, importDataStore);
+                        importMappingApplicator?.Rebuild(importSettings.MaterialMapping, importSettings.JointMapping, importDataStore);
                     }
                 }
             }
