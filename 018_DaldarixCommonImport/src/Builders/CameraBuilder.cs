@@ -7,18 +7,21 @@ namespace Daldarix.Common.Import.Builders
 
     using LocalizationResources.CommonResources;
 
-    using Asset.Asset;
-    using Asset.Import;
+    using Daldarix.Common.Asset.Asset;
+    using Daldarix.Common.Asset.Import;
 
-    using Interfaces.Image;
-    using Interfaces.Import;
-    using Interfaces.Progress;
+    using Daldarix.Common.Interfaces.Image;
+    using Daldarix.Common.Interfaces.Import;
+    using Daldarix.Common.Interfaces.Progress;
 
     using Base.Types;
 
     using DataModel;
     using DataModel.DataModels;
     using DataModel.ViewModels;
+    using IImportSettingsViewModel = Daldarix.Common.DataModel.ViewModels.IImportSettingsViewModel;
+    using Float2 = Daldarix.Exchange.Common.Types.Float2;
+    using Matrix34 = Daldarix.Common.Base.Types.Matrix34;
 
     using Exchange.Common.Types;
     using Exchange.Common.Types.Animatable;

@@ -10,9 +10,9 @@ using Daldarix.Common.Base.GeometryMath;
 using Daldarix.Common.Base.Types;
 using Daldarix.Common.DataModel.DataModels;
 using Daldarix.Common.DataModel.ViewModels;
+using IImportSettingsViewModel = Daldarix.Common.DataModel.ViewModels.IImportSettingsViewModel;
 using Daldarix.Common.Graphics.Direct3DWrapper;
 using Daldarix.Common.Graphics.Geometry;
-using Daldarix.Common.Graphics.ViewModels;
 using Daldarix.Common.Import.Interfaces;
 using Daldarix.Common.Import.Mapping;
 using Daldarix.Common.Import.PropertyRegistrars;
@@ -20,9 +20,7 @@ using Daldarix.Common.Import.Utility;
 using Daldarix.Common.Interfaces.Draw;
 using Daldarix.Common.Interfaces.Export;
 using Daldarix.Common.Interfaces.Manipulate;
-using Daldarix.Common.Interfaces.Rendering;
 using Daldarix.Common.Project.Nodes;
-using Daldarix.Common.Project.Parts;
 using Daldarix.Exchange.Common.Types.Animatable;
 using Daldarix.Exchange.Scene;
 using Daldarix.Exchange.Scene.Types;
@@ -190,26 +188,26 @@ namespace Daldarix.Common.Import.Builders
 
             switch (settings.VerticalAxis)
             {
-                case CoordinateAxes.AxisX:
+                case CoordinateAxes.X_Axis:
                     vertical = Float3.XAxis;
                     break;
-                case CoordinateAxes.AxisY:
+                case CoordinateAxes.Y_Axis:
                     vertical = Float3.YAxis;
                     break;
-                case CoordinateAxes.AxisZ:
+                case CoordinateAxes.Z_Axis:
                     vertical = Float3.ZAxis;
                     break;
             }
 
             switch (settings.DepthAxis)
             {
-                case CoordinateAxes.AxisX:
+                case CoordinateAxes.X_Axis:
                     depth = Float3.NegXAxis;
                     break;
-                case CoordinateAxes.AxisY:
+                case CoordinateAxes.Y_Axis:
                     depth = Float3.NegYAxis;
                     break;
-                case CoordinateAxes.AxisZ:
+                case CoordinateAxes.Z_Axis:
                     depth = Float3.NegZAxis;
                     break;
             }
@@ -307,15 +305,15 @@ namespace Daldarix.Common.Import.Builders
                 {
                     return;
                 }
-                decalDataModel.Texture = materialBuilder.RetrieveOrCreateTextureDataModel(dataModelSet, sceneNodeData.DecalData.DecalTexture, TextureUsage.Inventory);
+                decalDataModel.Texture = materialBuilder.RetrieveOrCreateTextureDataModel(dataModelSet, sceneNodeData.DecalData.DecalTexture, TextureUsage.Color);
                 if (sceneNodeData.DecalData.TransparencyTexture != null)
                 {
                     decalDataModel.TransparencyTexture = materialBuilder.RetrieveOrCreateTextureDataModel(dataModelSet,
-                        sceneNodeData.DecalData.TransparencyTexture, TextureUsage.Inventory);
+                        sceneNodeData.DecalData.TransparencyTexture, TextureUsage.Color);
                     decalDataModel.InvertTransparencyTexture = sceneNodeData.DecalData.InvertTransparencyTexture;
                     // A decal switches to a transparency mask only when a transparency texture
                     // exists. Otherwise it keeps the builder's mask type.
-                    decalDataModel.DecalImageMaskType = DecalMaskType.Transparency;
+                    decalDataModel.DecalImageMaskType = DecalMaskType.AlphaMaskFromFile;
                 }
 
                 dataModelSet.Decals.Add(decalDataModel);
@@ -380,7 +378,7 @@ namespace Daldarix.Common.Import.Builders
                     // texture, and its background texture stays null.
                     if ((nodeData.EnvironmentData.EnvironmentTextureData != null) || (nodeData.EnvironmentData.Name == string.Format(CommonResource.C_Sunlight, "").Trim()))
                     {
-                        var textureDataModel = materialBuilder.RetrieveOrCreateTextureDataModel(dataModelSet, nodeData.EnvironmentData.EnvironmentTextureData, TextureUsage.Inventory);
+                        var textureDataModel = materialBuilder.RetrieveOrCreateTextureDataModel(dataModelSet, nodeData.EnvironmentData.EnvironmentTextureData, TextureUsage.Color);
                         if (textureDataModel != null || (nodeData.EnvironmentData.Name == string.Format(CommonResource.C_Sunlight, "").Trim()))
                         {
                             var backgroundWithAnimsAsAPair = environmentBuilder.BuildEnvironmentWithAnimations(nodeData.EnvironmentData, nodeData.SceneNodeId,
@@ -399,7 +397,7 @@ namespace Daldarix.Common.Import.Builders
                             }
                             else if (nodeData.EnvironmentData.Type == EnvironmentData.EnvironmentType.Ibl)
                             {
-                                backgroundDataModel.BackgroundType = Daldarix.Common.Project.Base.BackgroundType.Irradiance;
+                                backgroundDataModel.BackgroundType = Daldarix.Common.Project.Base.BackgroundType.Sphere;
                             }
 
                             if (backgroundWithAnimsAsAPair.AnimationSetNameDictionary.Keys.Count > 0)
@@ -425,7 +423,7 @@ namespace Daldarix.Common.Import.Builders
                 if (importSettingsViewModel.ImportBackplates && nodeData.EnvironmentData != null &&
                     nodeData.EnvironmentData.BackgroundPlateTextureData != null)
                 {
-                    var textureDataModel = materialBuilder.RetrieveOrCreateTextureDataModel(dataModelSet, nodeData.EnvironmentData.BackgroundPlateTextureData, TextureUsage.Inventory);
+                    var textureDataModel = materialBuilder.RetrieveOrCreateTextureDataModel(dataModelSet, nodeData.EnvironmentData.BackgroundPlateTextureData, TextureUsage.Color);
                     BackgroundPlateDataModel backgroundPlateDataModel = new BackgroundPlateDataModel
                     {
                         Name = nodeData.EnvironmentData.BackgroundPlateName ?? nodeData.EnvironmentData.Name + " Backplate",
@@ -440,7 +438,7 @@ namespace Daldarix.Common.Import.Builders
                     nodeData.EnvironmentData.ForegroundPlateTextureData != null)
                 {
                     string foreplateName = nodeData.EnvironmentData.Name + " Foreplate";
-                    var textureDataModel = materialBuilder.RetrieveOrCreateTextureDataModel(dataModelSet, nodeData.EnvironmentData.ForegroundPlateTextureData, TextureUsage.Inventory);
+                    var textureDataModel = materialBuilder.RetrieveOrCreateTextureDataModel(dataModelSet, nodeData.EnvironmentData.ForegroundPlateTextureData, TextureUsage.Color);
                     ForegroundPlateDataModel foregroundPlateDataModel = new ForegroundPlateDataModel
                     {
                         Name = foreplateName,
@@ -666,7 +664,7 @@ namespace Daldarix.Common.Import.Builders
                         // The last parameter establishes whether or not we are actually putting the part in the save datamodelset.  if
                         // not, we simply want to retrieve the inventory item associated with this part (this is the case when grouping 
                         // non part based nodes).
-                        bool newPartInstanceRequired = importSettings.JointMapping.GroupingMode != ImportMaterialMappingGroupingTypes.MaterialBasedGrouping ||
+                        bool newPartInstanceRequired = importSettings.JointMapping.GroupingMode != ImportMaterialMappingGroupingTypes.Material ||
                             partInstanceDataModel.InventoryPart != null || partInstanceDataModel.Material != null;
                         bool includeDecalsForPart = sceneNodeIdToUseForMaterial != null && importSettingsViewModel.ImportDecals && sceneNodeIdToUseForMaterial.DecalPresent;
 
