@@ -27,6 +27,12 @@ using Daldarix.Common.Graphics.Geometry;
 using Daldarix.Common.Graphics.Material;
 using Daldarix.Common.Interfaces.Manipulate;
 using Daldarix.Common.DataModel.ViewModels;
+using Daldarix.Common.DataModel.Contexts;
+using Daldarix.Common.DataModel.Asset;
+using Daldarix.Common.DataModel.Interfaces;
+using Daldarix.Common.DataModel.Manage;
+using Daldarix.Common.Graphics.Interfaces.Asset;
+using Moq;
 using Daldarix.Common.Image;
 using Daldarix.Common.Import.Contexts;
 using Daldarix.Common.Import.Manage;
@@ -66,6 +72,28 @@ namespace Daldarix.Tests.Import
 	{
 		[Implementation(typeof(DocumentNames))]
 		IObjectNameManager ObjectNameManager { get; }
+	}
+
+	/// <summary>
+	/// The import shell with the application framework's services a project document needs.
+	/// </summary>
+	[Parent(typeof(IAppFrameworkBootstrapContext))]
+	public interface IImportAppShellContext : IShellBaseContext, IAssetContext, IImageShellContext, IImportContext, IHyperImportContext, IAppFrameworkContext
+	{
+		[Implementation(typeof(ConsoleUserWarnings))]
+		IUserWarnings UserWarnings { get; }
+
+		[Implementation(typeof(DummyProgressManager))]
+		IProgressManager ProgressManager { get; }
+	}
+
+	/// <summary>
+	/// An open document that imports files into its project, as the application's document does.
+	/// </summary>
+	public interface IImportTestProjectDocumentContext : IDocumentBaseContext, IDataModelDocumentContext, IImportDocumentContext
+	{
+		[Implementation(typeof(ImportChoices))]
+		IImportSettingsViewModel CreateImportSettingsDataContext();
 	}
 
 	public class DocumentNames : ObjectNameManager
@@ -255,6 +283,48 @@ namespace Daldarix.Tests.Import
 			Assert.Equal(4, kept.NewMesh.Mesh.PrimitiveCount);
 			Assert.Equal("car.obj|roof:green", Assert.Single(added.SceneNodeIds).Name.ToString());
 			Assert.Equal(3, added.NewMesh.Mesh.Vertices.Count);
+		}
+	}
+
+	public class DataModelImporterTests : IDisposable
+	{
+		private readonly string _dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "docimport-" + Guid.NewGuid().ToString("N"))).FullName;
+
+		public void Dispose()
+		{
+			Directory.Delete(_dir, true);
+		}
+
+		[Fact]
+		public void ObjFile_ImportedIntoTheDocument_GoesIntoItsProject()
+		{
+			var shell = ContextManager.CreateStandaloneManager().PromoteDefault<IAppFrameworkBootstrapContext>().CreateChildContext<IImportAppShellContext>();
+			var acquisition = new Mock<IProjectAssetAcquisitionManager>();
+			shell.RegisterService(acquisition.Object);
+			shell.RegisterService(Mock.Of<IMaterialFileOperator>());
+			var document = shell.CreateChildContext<IImportTestProjectDocumentContext>();
+			var project = new ProjectDataModel { Inventory = new InventoryDataModel() };
+			project.AddWorld(new WorldDataModel());
+			document.Get<IProjectDocument>().Initialize(project);
+			var file = Path.Combine(_dir, "car.obj");
+			File.WriteAllText(file, "mtllib car.mtl\nv 0 0 0\nv 1 0 0\nv 1 1 0\ng body\nusemtl red\nf 1 2 3\n");
+			File.WriteAllText(Path.Combine(_dir, "car.mtl"), "newmtl red\nKd 0.8 0.1 0.1\n");
+			var importer = document.Get<IDataModelImporter>();
+			var events = new List<string>();
+			importer.ImportStarted += (s, e) => events.Add("started");
+			importer.ImportFinished += (s, e) => events.Add(e.ImportFailed ? "failed" : "finished");
+
+			Assert.True(importer.FileLoadSupportInfo.SupportsFilePath(file));
+			importer.Import(new DataModelImporterOptions(file));
+
+			Assert.Equal(new[] { "started", "finished" }, events);
+			var opened = document.Get<IUndoRedoDataProvider>().Project;
+			var model = opened.Worlds.Single().ModelSets.Single().Models.Single();
+			Assert.Equal("car", model.Name);
+			Assert.Equal("red", Assert.Single(opened.Inventory.Materials).Name);
+			Assert.Contains(model.Parts, p => p.Material?.Name == "red" && opened.Inventory.Parts.Contains(p.InventoryPart));
+			acquisition.Verify(a => a.AcquireAssets(It.IsAny<IImportSession>(), It.Is<IEnumerable<IAssetHandleDataModel>>(h => h.Count() == opened.Inventory.Parts.Count), It.IsAny<IProgressState>()));
+			Assert.True(document.Get<IUndoRedoManager>().IsModified);
 		}
 	}
 
