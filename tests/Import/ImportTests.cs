@@ -326,6 +326,35 @@ namespace Daldarix.Tests.Import
 			acquisition.Verify(a => a.AcquireAssets(It.IsAny<IImportSession>(), It.Is<IEnumerable<IAssetHandleDataModel>>(h => h.Count() == opened.Inventory.Parts.Count), It.IsAny<IProgressState>()));
 			Assert.True(document.Get<IUndoRedoManager>().IsModified);
 		}
+
+		[Fact]
+		public void ImportedLights_GoIntoTheCurrentScene_InTheImportsUndoStep()
+		{
+			var shell = ContextManager.CreateStandaloneManager().PromoteDefault<IAppFrameworkBootstrapContext>().CreateChildContext<IImportAppShellContext>();
+			shell.RegisterService(Mock.Of<IProjectAssetAcquisitionManager>());
+			shell.RegisterService(Mock.Of<IMaterialFileOperator>());
+			var lightSet = new LightSetDataModel { Name = "Imported Light Set" };
+			lightSet.AddLight(new LightDataModel { Name = "key" });
+			var importedScene = new SceneDataModel();
+			importedScene.AddLightSet(lightSet);
+			var session = new Mock<IImportSession>();
+			session.Setup(s => s.ProcessRequest(It.IsAny<ImportRequestDataModelCollection>(), It.IsAny<IProgressState>())).Returns(new DataModelSet { Scenes = { importedScene } });
+			var document = shell.CreateChildContext<IImportTestProjectDocumentContext>();
+			document.RegisterService(Mock.Of<IImportContext>(c => c.CreateSession() == session.Object));
+			var project = new ProjectDataModel { Inventory = new InventoryDataModel() };
+			var world = new WorldDataModel();
+			var scene = new SceneDataModel();
+			world.AddScene(scene);
+			project.AddWorld(world);
+			document.Get<IProjectDocument>().Initialize(project);
+
+			document.Get<IDataModelImporter>().Import(new DataModelImporterOptions(Path.Combine(_dir, "lamp.obj")));
+
+			Assert.Equal("key", scene.LightSets.Single().Lights.Single().Name);
+			document.Get<IUndoRedoManager>().Undo();
+			Assert.Empty(scene.LightSets);
+			Assert.Empty(world.ModelSets);
+		}
 	}
 
 	public class SceneObjectBuilderTests

@@ -154,6 +154,9 @@ namespace Daldarix.Common.Import.Manage
                 dataModelSet.InventoryParts.ForEach(p => undoRedoManager.AddReference(project.Inventory, "Parts", p));
                 dataModelSet.ModelInstances.ForEach(m => undoRedoManager.AddReference(modelSet, "Models", m));
                 dataModelSet.Cameras.ForEach(c => undoRedoManager.AddReference(world, "Cameras", c));
+                dataModelSet.Decals.ForEach(d => undoRedoManager.AddReference(modelSet, "Decals", d));
+                var scene = options.ProjectCurrents?.CurrentScene ?? world.Scenes.FirstOrDefault();
+                dataModelSet.Scenes.SelectMany(s => s.LightSets).ToList().ForEach(l => undoRedoManager.AddReference(scene, "LightSets", l));
             }
         }
     }
