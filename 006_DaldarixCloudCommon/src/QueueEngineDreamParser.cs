@@ -132,16 +132,14 @@ namespace Daldarix.Cloud.Common
         public static XDoc WrapProjectJobList(Dictionary<string, string> projectJobIds)
         {
             var doc = new XDoc("project-job-list");
-            // Each entry adds a project element and an id element side by side at the top level,
-            // not a wrapper per pair.
             foreach (var projectJob in projectJobIds)
             {
-                doc.Start("project")
+                doc.Start("job").Start("project")
                     .Value(projectJob.Key)
                     .End()
                     .Start("id")
                     .Value(projectJob.Value)
-                .End();
+                .End().End();
             }
             return doc;
         }
@@ -496,8 +494,6 @@ namespace Daldarix.Cloud.Common
 
             try
             {
-                // Reads job elements, while WrapProjectJobList writes project and id pairs
-                // directly under the root.
                 for (var node = dreamDoc["job"]; !node.IsEmpty; node = node.Next)
                 {
                     XDoc project = node["project"];

@@ -546,12 +546,12 @@ namespace Daldarix.Cloud.Common {
             return response;
         }
 
-        public static DreamMessage SetJobPurgeExclusionList(string serviceUrl, List<string> jobList) {
+        public static DreamMessage SetJobPurgeExclusionList(string serviceUrl, Dictionary<string, string> projectJobList) {
             DreamMessage response = GetAuthenticatedPlug(serviceUrl)
                                         .At("Queue")
                                         .At("JobPurgeExclusionList")
                                         .WithTimeout(TimeSpan.FromSeconds(10.0))
-                                        .Put(QueueEngineDreamParser.WrapJobStringList(jobList), new Result<DreamMessage>())
+                                        .Put(QueueEngineDreamParser.WrapProjectJobList(projectJobList), new Result<DreamMessage>())
                                         .Wait();
 
             Logger.InfoFormat("SetJobPurgeExclusionList returned message: {0}", response.Status.ToString());

@@ -107,7 +107,7 @@ namespace Daldarix.Cloud.Common.Server
 		}
 
 		/// <summary>
-		/// Entries are only logged by PurgeJob, then removed; while busy they stay queued until a
+		/// Entries are purged by PurgeJob, then removed; while busy they stay queued until a
 		/// later call that finds busy false.
 		/// </summary>
 		public void AddToPurgeList(Dictionary<string, string> projectJobList)
@@ -228,6 +228,7 @@ namespace Daldarix.Cloud.Common.Server
 		private void PurgeJob(string projectName, string jobId)
 		{
 			Logger.InfoFormat("Purging project {0}, job {1}", projectName, jobId);
+			Process(new[] { new Guid(jobId) }, ClearJobsIncluding);
 		}
 
 		public void Poll(bool manualTimer = false)
@@ -500,7 +501,7 @@ namespace Daldarix.Cloud.Common.Server
 				}
 				if (removeBif)
 				{
-					DirectoryInfo diBifProject = new DirectoryInfo(StorageEngine.GetHashedProjectBifPath(userName, diProject.Name));	// file cache server side
+					DirectoryInfo diBifProject = new DirectoryInfo(StorageEngine.GetProjectBifPath(userName, diProject.Name));	// file cache server side
 					if (diBifProject.Exists)
 					{
 						Logger.InfoFormat("Deleting bif folder {0}.", diBifProject.FullName);

@@ -91,18 +91,14 @@ namespace System.Web.Http.SelfHost
 
         private static HttpRequestMessage ToRequestMessage(HttpListenerRequest source)
         {
-            var request = new HttpRequestMessage(new HttpMethod(source.HttpMethod), source.Url);
-            if (source.HasEntityBody)
-            {
-                request.Content = new StreamContent(source.InputStream);
-            }
+            var request = new HttpRequestMessage(new HttpMethod(source.HttpMethod), source.Url) { Content = new StreamContent(source.InputStream) };
 
             foreach (var name in source.Headers.AllKeys)
             {
                 var values = source.Headers.GetValues(name);
                 if (!request.Headers.TryAddWithoutValidation(name, values))
                 {
-                    request.Content?.Headers.TryAddWithoutValidation(name, values);
+                    request.Content.Headers.TryAddWithoutValidation(name, values);
                 }
             }
 

@@ -101,6 +101,7 @@ namespace Daldarix.Tests.Boost
 			using (var webUi = new WebUi(new BoostIrayAdapter(), new SylerixLicenseController(null)))
 			{
 				Assert.Equal(HttpStatusCode.Forbidden, webUi.Client.PostAsync("license", new StringContent("user@example.com")).Result.StatusCode);
+				Assert.Equal(HttpStatusCode.Forbidden, webUi.Client.PostAsync("license", null).Result.StatusCode);
 				Assert.Equal(HttpStatusCode.Forbidden, webUi.Client.GetAsync("config").Result.StatusCode);
 				Assert.Equal(HttpStatusCode.BadRequest, webUi.Client.DeleteAsync("license").Result.StatusCode);
 				Assert.Contains("\"license\"", webUi.Client.GetStringAsync("config.html").Result);

@@ -72,11 +72,33 @@ namespace Daldarix.Tests.Cloud
 	}
 
 	/// <summary>
-	/// The server side of two queue routes, on the authenticated service base of the product.
+	/// The server side of some queue routes, on the authenticated service base of the product.
 	/// </summary>
 	public class QueueRoutesService : AuthenticatedDreamService
 	{
 		internal static readonly Dictionary<Guid, JobInfo> Jobs = new Dictionary<Guid, JobInfo>();
+		internal static readonly Dictionary<string, Dictionary<string, string>> PurgeLists = new Dictionary<string, Dictionary<string, string>>();
+
+		[DreamFeature("PUT:JobPurgeList", "Sends list of jobs to purge from cache.")]
+		internal IEnumerator<IYield> SetJobPurgeList(DreamContext context, DreamMessage request, Result<DreamMessage> response)
+		{
+			return ReadPurgeList("JobPurgeList", request, response);
+		}
+
+		[DreamFeature("PUT:JobPurgeExclusionList", "Sends list of jobs to exclude from general purge from cache.")]
+		internal IEnumerator<IYield> JobPurgeExclusionList(DreamContext context, DreamMessage request, Result<DreamMessage> response)
+		{
+			return ReadPurgeList("JobPurgeExclusionList", request, response);
+		}
+
+		private static IEnumerator<IYield> ReadPurgeList(string route, DreamMessage request, Result<DreamMessage> response)
+		{
+			Dictionary<string, string> projectJobs;
+			QueueEngineDreamParser.UnwrapProjectJobList(request.ToDocument(), out projectJobs);
+			PurgeLists[route] = projectJobs;
+			response.Return(DreamMessage.Ok());
+			yield break;
+		}
 
 		[DreamFeature("POST:JobInfo", "Get job info")]
 		internal IEnumerator<IYield> GetJobInfo(DreamContext context, DreamMessage request, Result<DreamMessage> response)
@@ -279,6 +301,19 @@ namespace Daldarix.Tests.Cloud
 
 			Assert.Equal(DreamStatus.Forbidden, response.Status);
 		}
+
+		[Fact]
+		public void PurgeListsArriveAsProjectJobPairs()
+		{
+			var purge = new Dictionary<string, string> { { "House", Guid.NewGuid().ToString() }, { "Shed", Guid.NewGuid().ToString() } };
+			var keep = new Dictionary<string, string> { { "Barn", Guid.NewGuid().ToString() } };
+
+			QueueServiceProxy.SetJobPurgeList(serviceUrl, purge);
+			QueueServiceProxy.SetJobPurgeExclusionList(serviceUrl, keep);
+
+			Assert.Equal(purge, QueueRoutesService.PurgeLists["JobPurgeList"]);
+			Assert.Equal(keep, QueueRoutesService.PurgeLists["JobPurgeExclusionList"]);
+		}
 	}
 
 	public class JobStorageTests
@@ -379,6 +414,32 @@ namespace Daldarix.Tests.Cloud
 			}
 
 			Assert.True(Directory.Exists(StorageEngine.GetHashedJobBifPath("dave", "Busy", uploading)));
+		}
+
+		[Fact]
+		public void ClearingTheLastJobOfAProjectRemovesTheProject()
+		{
+			Assert.NotNull(QueueStorage.BasePath);
+			Guid job = CachedJob("erin", "Cabin", 1);
+			Directory.CreateDirectory(StorageEngine.GetHashedProjectBifPath("erin", "Cabin"));
+
+			new RenderCacheCleaner().ClearUserProjectJob("erin", "Cabin", job.ToString());
+
+			Assert.False(Directory.Exists(StorageEngine.GetHashedProjectPath("erin", "Cabin")));
+		}
+
+		[Fact]
+		public void PurgeListPurgesItsJob()
+		{
+			Assert.NotNull(QueueStorage.BasePath);
+			Guid purged = CachedJob("frank", "Hut", 1);
+			Guid kept = CachedJob("frank", "Hut", 1);
+
+			new RenderCacheCleaner().AddToPurgeList(new Dictionary<string, string> { { "Hut", purged.ToString() } });
+
+			Assert.False(Directory.Exists(StorageEngine.GetHashedJobPath("frank", "Hut", purged)));
+			Assert.False(Directory.Exists(StorageEngine.GetPublicJobOutputPath(purged)));
+			Assert.True(Directory.Exists(StorageEngine.GetHashedJobBifPath("frank", "Hut", kept)));
 		}
 	}
 }
