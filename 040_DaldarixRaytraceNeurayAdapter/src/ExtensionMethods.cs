@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.Runtime.InteropServices;
 
-using Daldarix.Common.Interfaces.Neuray.Data;
+using Daldarix.Common.Interfaces.Raytrace.Data;
 
 
 namespace Daldarix.Raytrace.Neuray.Adapter
@@ -52,7 +52,7 @@ namespace Daldarix.Raytrace.Neuray.Adapter
                 CpuLoad = configuration.CpuLoad,
                 CpuEnabled = configuration.CpuEnabled,
                 GpuDetectionEnabled = configuration.GpuDetectionEnabled,
-                NumGpuDevices = configuration.GpuDevices?.Length ?? 0
+                NumGpuDevices = configuration.GpuDevices?.Count ?? 0
             };
 
             // With no device list the pointer stays at its default and NumGpuDevices is 0. An
@@ -62,7 +62,7 @@ namespace Daldarix.Raytrace.Neuray.Adapter
             // One contiguous block of ConfigGpuDeviceStruct entries, for example 3 devices of 8
             // bytes each take 24 bytes, written element by element at i times the struct size.
             configStruct.GpuDevices = Marshal.AllocHGlobal(configStruct.NumGpuDevices * Marshal.SizeOf(typeof(NativeMethods.ConfigGpuDeviceStruct)));
-            var gpuDevices = configuration.GpuDevices.Select(x => new NativeMethods.ConfigGpuDeviceStruct { GpuId = x.GpuId, Enabled = x.Enabled }).ToArray();
+            var gpuDevices = configuration.GpuDevices.Select(x => new NativeMethods.ConfigGpuDeviceStruct { GpuId = x.Id, Enabled = x.IsEnabled }).ToArray();
             for (var i = 0; i < gpuDevices.Length; i++)
                 Marshal.StructureToPtr(gpuDevices[i], IntPtr.Add(configStruct.GpuDevices, i * Marshal.SizeOf(typeof(NativeMethods.ConfigGpuDeviceStruct))), false);
 
@@ -242,14 +242,14 @@ namespace Daldarix.Raytrace.Neuray.Adapter
         {
             return new NativeMethods.DecalStruct
             {
-                boundsMin = d.boundsMin,
-                boundsMax = d.boundsMax,
-                uvBoundsMin = d.uvBoundsMin,
-                uvBoundsMax = d.uvBoundsMax,
-                priority = d.priority,
-                textureSpace = d.textureSpace,
-                projectionReference = d.projectionReference,
-                faces = d.faces
+                boundsMin = d.BoundsMin,
+                boundsMax = d.BoundsMax,
+                uvBoundsMin = d.UvBoundsMin,
+                uvBoundsMax = d.UvBoundsMax,
+                priority = d.Priority,
+                textureSpace = d.TextureSpace,
+                projectionReference = d.ProjectionReference,
+                faces = d.Faces
             };
         }
         public static NativeMethods.SceneStruct ToStruct(this Scene scene)

@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 using Daldarix.Common.Interfaces.Neuray;
-using Daldarix.Common.Interfaces.Neuray.Data;
+using Daldarix.Common.Interfaces.Raytrace.Data;
 using Daldarix.Common.Base.Types;
 using System.Reflection;
 using Daldarix.Common.Base.Diagnostics;

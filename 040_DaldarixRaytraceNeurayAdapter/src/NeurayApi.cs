@@ -3,9 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
 using Daldarix.Common.Base.Diagnostics;
-using Daldarix.Common.Interfaces;
 using Daldarix.Common.Interfaces.Neuray;
-using Daldarix.Common.Interfaces.Neuray.Data;
+using Daldarix.Common.Interfaces.Raytrace.Data;
+using RenderTargetOptions = Daldarix.Common.Interfaces.Raytrace.RenderTargetOptions;
+using RenderTargetType = Daldarix.Common.Interfaces.Raytrace.RenderTargetType;
 namespace Daldarix.Raytrace.Neuray.Adapter
 {
     // ReSharper disable once InconsistentNaming
@@ -185,9 +186,9 @@ namespace Daldarix.Raytrace.Neuray.Adapter
         {
             switch (options.Type)
             {
-                case RenderTargetType.LDR: return new RenderTargetLDR();
-                case RenderTargetType.HDR: return new RenderTargetHDR();
-                case RenderTargetType.Matte: return new RenderTargetLabel();
+                case RenderTargetType.Ldr: return new RenderTargetLDR();
+                case RenderTargetType.Hdr: return new RenderTargetHDR();
+                case RenderTargetType.Label: return new RenderTargetLabel();
                 case RenderTargetType.Alpha: return new RenderTargetAlpha();
                 case RenderTargetType.Depth: return new RenderTargetDepth();
                 // Unknown target types fall back to an LDR target.
@@ -229,7 +230,7 @@ namespace Daldarix.Raytrace.Neuray.Adapter
             {
                 if (_clusterManager == null)
                 {
-                    _clusterManager = Api.GetClusterManager();
+                    _clusterManager = NativeMethods.Api_GetClusterManager();
                 }
                 return _clusterManager;
             }
@@ -241,7 +242,7 @@ namespace Daldarix.Raytrace.Neuray.Adapter
             {
                 if (_mdlImporter == null)
                 {
-                    _mdlImporter = Api.GetMdlImporter();
+                    _mdlImporter = NativeMethods.Api_MdlImporter();
                 }
                 return _mdlImporter;
             }

@@ -174,7 +174,7 @@ namespace Daldarix.Raytrace.Neuray.Adapter
                     {
                         var newEx = new RendererException(result);
 
-                        if (newEx.ErrorCode == RendererErrorCodes.Unknown)
+                        if (newEx.ErrorCode == RendererErrorCodeEnum.Other)
                         {
                             log.ErrorFormat("Render returned unrecognized error code: {0}.", result);
                         }

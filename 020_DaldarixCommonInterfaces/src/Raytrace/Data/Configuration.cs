@@ -12,6 +12,9 @@ namespace Daldarix.Common.Interfaces.Raytrace.Data
     /// </summary>
     public class Configuration
     {
+        public bool EnableAdminWebsite { get; set; }
+        public int AdminWebsitePort { get; set; }
+        public string LogFilename { get; set; }
         public string ShadersPath { get; set; }
         public string ProxyServer { get; set; }
         public string ProxyUsername { get; set; }
