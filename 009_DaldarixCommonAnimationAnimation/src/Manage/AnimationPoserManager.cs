@@ -8,7 +8,6 @@ namespace Daldarix.Common.Animation.AnimationCore.Manage
     using Daldarix.Common;
     using Daldarix.Common.Animation.AnimationCore.Posers;
 
-    using Daldarix.Common.Animation.AnimationCore.Data;
     using Daldarix.Common.DataModel.DataModels;
     using Daldarix.Common.DataModel.DataModels.Interfaces;
     using Daldarix.Common.DataModel.DataProvider;

@@ -269,7 +269,7 @@ namespace Daldarix.Common.Animation.AnimationCore.Posers
                 else if (channelSet.GetBoolean("ToonPresetBlackOnWhite", true))
                     changer.ChangeProperty(camera, "ToonPreset", ToonPresets.BlackOnWhite);
                 else if (channelSet.GetBoolean("ToonPresetAmbientOcclussion", true))
-                    changer.ChangeProperty(camera, "ToonPreset", ToonPresets.AmbientOucclussion);
+                    changer.ChangeProperty(camera, "ToonPreset", ToonPresets.AmbientOcclussion);
             }
 
             if (baseDataModel is ILightDataModel)
@@ -371,7 +371,7 @@ namespace Daldarix.Common.Animation.AnimationCore.Posers
                         }
                         else
                         {
-                            ILog log = new Logger("GenericMaterial Parameter Anmation");
+                            ILog log = LogManager.GetLogger("GenericMaterial Parameter Anmation");
                             log.Debug("The parametertype is not supported in Animations: " + materialParameterItem.ParameterValue.GetType());
                         }
                     }
@@ -537,9 +537,9 @@ namespace Daldarix.Common.Animation.AnimationCore.Posers
                 changer.ChangePropertyIfNotEqual(background, "GammaCorrection", background.GammaCorrection, channelSet.GetFloat("GammaCorrection", background.GammaCorrection));
                 changer.ChangePropertyIfNotEqual(background, "ImageCenterHeight", background.ImageCenterHeight, channelSet.GetFloat("ImageCenterHeight", background.ImageCenterHeight));
                 changer.ChangePropertyIfNotEqual(background, "Radius", background.Radius, channelSet.GetFloat("Radius", background.Radius));
-                // BackgroundType is animated as a boolean: true means any type other than RGB. It
+                // BackgroundType is animated as a boolean: true means any type other than Sphere. It
                 // is compared and written here as the int 1 or 0, not as the enum value.
-                changer.ChangePropertyIfNotEqual(background, "BackgroundType", background.BackgroundType == EnvironmentBackgroundTypes.RGB ? 0 : 1, channelSet.GetBoolean("BackgroundType", background.BackgroundType != EnvironmentBackgroundTypes.RGB) ? 1 : 0);
+                changer.ChangePropertyIfNotEqual(background, "BackgroundType", background.BackgroundType == BackgroundType.Sphere ? 0 : 1, channelSet.GetBoolean("BackgroundType", background.BackgroundType != BackgroundType.Sphere) ? 1 : 0);
                 changer.ChangePropertyIfNotEqual(background, "FlipImageX", background.FlipImageX, channelSet.GetBoolean("FlipImageX", background.FlipImageX));
                 changer.ChangePropertyIfNotEqual(background, "CausticSamplingEnabled", background.CausticSamplingEnabled, channelSet.GetBoolean("CausticSamplingEnabled", background.CausticSamplingEnabled));
                 changer.ChangePropertyIfNotEqual(background, "ShadowIntensity", background.ShadowIntensity, channelSet.GetFloat("ShadowIntensity", background.ShadowIntensity));
@@ -729,7 +729,7 @@ namespace Daldarix.Common.Animation.AnimationCore.Posers
                 channelSet.SetBoolean("ToonPresetBlackEdges", camera.ToonPreset == ToonPresets.BlackEdges); 
                 channelSet.SetBoolean("ToonPresetWhiteOnBlack", camera.ToonPreset == ToonPresets.WhiteOnBlack); 
                 channelSet.SetBoolean("ToonPresetBlackOnWhite", camera.ToonPreset == ToonPresets.BlackOnWhite); 
-                channelSet.SetBoolean("ToonPresetAmbientOcclussion", camera.ToonPreset == ToonPresets.AmbientOucclussion); 
+                channelSet.SetBoolean("ToonPresetAmbientOcclussion", camera.ToonPreset == ToonPresets.AmbientOcclussion); 
                 channelSet.SetBoolean("ToonPresetCustom", camera.ToonPreset == ToonPresets.Custom);
             }
 
@@ -816,7 +816,7 @@ namespace Daldarix.Common.Animation.AnimationCore.Posers
                         }
                         else
                         {
-                            ILog log = new Logger("GenericMaterial Parameter Anmation");
+                            ILog log = LogManager.GetLogger("GenericMaterial Parameter Anmation");
                             log.Debug("The parametertype is not supported in Animations: " + materialParameterItem.ParameterValue.GetType());
                         }
                     }
@@ -914,8 +914,8 @@ namespace Daldarix.Common.Animation.AnimationCore.Posers
                 channelSet.SetFloat("GammaCorrection", background.GammaCorrection);
                 channelSet.SetFloat("ImageCenterHeight", background.ImageCenterHeight);
                 channelSet.SetFloat("Radius", background.Radius);
-                // true stands for any background type other than RGB.
-                channelSet.SetBoolean("BackgroundType", background.BackgroundType != EnvironmentBackgroundTypes.RGB);
+                // true stands for any background type other than Sphere.
+                channelSet.SetBoolean("BackgroundType", background.BackgroundType != BackgroundType.Sphere);
                 channelSet.SetBoolean("FlipImageX", background.FlipImageX);
                 channelSet.SetBoolean("CausticSamplingEnabled", background.CausticSamplingEnabled);
                 channelSet.SetFloat("ShadowIntensity", background.ShadowIntensity);

@@ -13,7 +13,7 @@ namespace Daldarix.Common.Animation.AnimationCore.Posers
             cycleOffsets = 0;
 
             //Check if there is a zero length range, or if looping is off.
-            if (maxTime - minTime <= 0.000001f || loopMethod == AnimationLoopingEnum.Off)
+            if (maxTime - minTime <= 0.000001f || loopMethod == AnimationLoopingEnum.Clamp)
             {
                 if (time < minTime) return minTime;
                 if (time > maxTime) return maxTime;
@@ -22,11 +22,11 @@ namespace Daldarix.Common.Animation.AnimationCore.Posers
 
             switch(loopMethod)
             {
-                case AnimationLoopingEnum.Cyclic:
+                case AnimationLoopingEnum.Loop:
                     while (time < minTime) time += maxTime - minTime;
                     while (time > maxTime) time -= maxTime - minTime;
                     break;
-                case AnimationLoopingEnum.CyclicOffset:
+                case AnimationLoopingEnum.LoopWithOffset:
                 {
                     while (time < minTime)
                     {
@@ -39,7 +39,7 @@ namespace Daldarix.Common.Animation.AnimationCore.Posers
                         cycleOffsets++;
                     }
                 } break;
-                case AnimationLoopingEnum.PingPong:
+                case AnimationLoopingEnum.Mirror:
                 {
                     var reverseTime = false;
                     while (time < minTime)
