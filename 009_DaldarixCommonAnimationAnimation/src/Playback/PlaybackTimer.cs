@@ -52,7 +52,7 @@ namespace Daldarix.Common.Animation.AnimationCore.Playback
             get { return this.maxTime; }
         }
 
-        public virtual bool IsLoopable
+        public bool IsLoopable
         {
             get { return true; }
         }
@@ -100,7 +100,8 @@ namespace Daldarix.Common.Animation.AnimationCore.Playback
         }
 
         /// <summary>
-        /// Setting the time clamps it into [MinTime, MaxTime] and poses through OnTimeChanged.
+        /// Setting the time clamps it into [MinTime, MaxTime] and poses through OnTimeChanged, also
+        /// when the time stays the same.
         /// </summary>
         public float CurrentTime
         {
@@ -109,11 +110,12 @@ namespace Daldarix.Common.Animation.AnimationCore.Playback
             set
             {
                 float time = Math.Max(this.minTime, Math.Min(this.maxTime, value));
-                if (this.currentTime == time)
-                    return;
+                if (this.currentTime != time)
+                {
+                    this.currentTime = time;
+                    this.RaiseThisPropertyChanged();
+                }
 
-                this.currentTime = time;
-                this.RaiseThisPropertyChanged();
                 this.OnTimeChanged();
             }
         }
@@ -135,7 +137,8 @@ namespace Daldarix.Common.Animation.AnimationCore.Playback
                 this.RaisePropertyChanged("MaxTime");
             }
 
-            this.CurrentTime = this.currentTime;
+            if (this.currentTime < this.minTime || this.currentTime > this.maxTime)
+                this.CurrentTime = this.currentTime;
         }
 
         public void Play()
@@ -169,17 +172,14 @@ namespace Daldarix.Common.Animation.AnimationCore.Playback
             this.OnTimeChanged();
         }
 
-        public virtual void Initialize()
+        public void Initialize()
         {
             this.Reset();
         }
 
-        /// <summary>
-        /// Playing backwards starts from MaxTime.
-        /// </summary>
         public void Reset()
         {
-            this.CurrentTime = this.speed < 0 ? this.maxTime : this.minTime;
+            this.CurrentTime = this.minTime;
         }
 
         public void Update(float frameTime)
