@@ -1,11 +1,7 @@
 using System;
 using System.Reflection;
 using Daldarix.Common.Base.Collections;
-using Daldarix.Common.Base.Logging;
-using Daldarix.Common.Base.Threading;
 using Daldarix.Common.Interaction.WPF;
-using Daldarix.Common.Interfaces.MVVM;
-using Daldarix.Common.Interfaces.Telemetry;
 
 namespace Daldarix.Common.Interaction.Connexion
 {

@@ -18,6 +18,6 @@ namespace Daldarix.Common.Interaction.SharpDX
         /// <summary>
         /// Opens the device with the given instance GUID on the DirectInput object.
         /// </summary>
-        public CustomDevice(DirectInput directInput, Guid deviceGuid) : base(directInput, deviceGuid) {}
+        public CustomDevice(global::SharpDX.DirectInput.DirectInput directInput, Guid deviceGuid) : base(directInput, deviceGuid) {}
     }
 }

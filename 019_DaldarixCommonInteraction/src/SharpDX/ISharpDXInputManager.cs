@@ -2,10 +2,8 @@ using SharpDXMedia = SharpDX.Multimedia;
 using SharpDXDirectInput = SharpDX.DirectInput;
 using SharpDX;
 
-using Daldarix.Common.Base.Threading;
 using Daldarix.Common.Interfaces.Input;
 using Daldarix.Common.Interaction.Input;
-using Daldarix.Common.Base.Logging;
 using System.Reflection;
 using System.Windows.Media.Media3D;
 

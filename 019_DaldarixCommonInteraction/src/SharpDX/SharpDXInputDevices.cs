@@ -1,7 +1,6 @@
 using System;
 using SharpDXDirectInput = SharpDX.DirectInput;
 
-using Daldarix.Common.Base.Logging;
 using Daldarix.Common.Interfaces.Input;
 using Daldarix.Common.Interaction.Input;
 

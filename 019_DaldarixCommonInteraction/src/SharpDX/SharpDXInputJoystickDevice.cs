@@ -25,7 +25,7 @@ namespace Daldarix.Common.Interaction.SharpDX
 
         private readonly Types type;
 
-        public SharpDXInputJoystickDevice(DirectInput directInput, DeviceInstance deviceInstance, Types type)
+        public SharpDXInputJoystickDevice(global::SharpDX.DirectInput.DirectInput directInput, DeviceInstance deviceInstance, Types type)
         {
             this.type = type;
 

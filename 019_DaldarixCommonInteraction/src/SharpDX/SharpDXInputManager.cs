@@ -7,12 +7,12 @@ namespace Daldarix.Common.Interaction.SharpDX
 {
     public class SharpDXInputManager : ISharpDXInputManager
     {
-        private readonly DirectInput directInput;
+        private readonly global::SharpDX.DirectInput.DirectInput directInput;
         private bool _disposedValue;
 
         public SharpDXInputManager()
         {
-            directInput = new DirectInput();
+            directInput = new global::SharpDX.DirectInput.DirectInput();
             devices.Clear();
             adapters.Clear();
 

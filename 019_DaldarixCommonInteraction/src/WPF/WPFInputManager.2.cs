@@ -2,7 +2,6 @@ using System.Reflection;
 using System.Windows;
 using System.Windows.Media.Media3D;
 using Daldarix.Common.Interfaces.Input;
-using Daldarix.Common.Interfaces.Main;
 
 namespace Daldarix.Common.Interaction.WPF
 {

@@ -1,0 +1,9 @@
+namespace Daldarix.Common.Interaction.SharpDX
+{
+    /// <summary>
+    /// A mouse
+    /// </summary>
+    public interface ISharpDXInputMouseDevice : ISharpDXInputDevice
+    {
+    }
+}
