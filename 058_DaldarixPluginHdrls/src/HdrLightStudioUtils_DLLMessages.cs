@@ -12,6 +12,8 @@ namespace Daldarix.Plugin.Hdrls
     HDRLS_MSG_ISRUNNING,              // 258 tells lighting studio if other host is busy (can't use cos rendering in other process) - won't change the running state.  is error if HDRLS_NO_INIT
     HDRLS_MSG_SHOW,                   // 259 brings HDRLS window to the front
     HDRLS_MSG_HIDE,                   // 260 hide window, but keeps all settings and maintains background rendering
+    HDRLS_MSG_INIT_SHOW = HDRLS_MSG_SHOW, // the show and hide messages under the names the wrappers send
+    HDRLS_MSG_INIT_HIDE = HDRLS_MSG_HIDE,
     /// <summary>
     /// Pinned at 262, so 261 is unused.
     /// </summary>
