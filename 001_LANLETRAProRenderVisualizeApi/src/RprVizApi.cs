@@ -1,12 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using LANLETRA.ProRender.Engine.Core;
 using LANLETRA.ProRender.Framework.Config;
 using LANLETRA.ProRender.Framework.Logging;
 using LANLETRA.ProRender.Framework.Utilities;
 using Daldarix.Common.Interfaces.Neuray;
-using Daldarix.Common.Interfaces.Neuray.Data;
+using Daldarix.Common.Interfaces.Raytrace.Data;
+using RenderTargetOptions = Daldarix.Common.Interfaces.Raytrace.RenderTargetOptions;
 
 namespace LANLETRA.ProRender.Visualize.Api
 {
@@ -58,6 +60,24 @@ namespace LANLETRA.ProRender.Visualize.Api
             => RprDevices.GetRenderDevices(allowNonWhiteListed);
 
         /// <summary>
+        /// Every device, certified or not, in the order the device indices use.
+        /// </summary>
+        public static List<RprRenderDevice> RenderDevices
+            => RprDevices.GetRenderDevices(true);
+
+        public static bool HasAnyCompatibleRenderDevice
+            => RenderDevices.Count > 0;
+
+        public static bool HasHybridSupportRenderDevice
+            => RenderDevices.Any(d => d.SupportsHybrid);
+
+        /// <summary>
+        /// The largest video memory of the devices, in megabytes; 0 without a device.
+        /// </summary>
+        public static long MaxVideoMemory
+            => RenderDevices.Select(d => d.VideoMemory).DefaultIfEmpty(0L).Max();
+
+        /// <summary>
         /// The configuration is stored first because CreateMainContext returns early while it is
         /// null.
         /// </summary>
@@ -102,7 +122,7 @@ namespace LANLETRA.ProRender.Visualize.Api
             => new RprVizTransactionApi(GetContext(contextId));
 
         public IRenderTarget CreateRenderTarget(RenderTargetOptions options, string contextId = null) 
-            => new RprVizRenderTarget(options.Type, GetContext(contextId));
+            => new RprVizRenderTarget((RenderTargetType)options.Type, GetContext(contextId));
 
         public IRenderTargetBuffer CreateRenderTargetBuffer(string contextId = null) 
             => new RprVizRenderTargetBuffer(GetContext(contextId));

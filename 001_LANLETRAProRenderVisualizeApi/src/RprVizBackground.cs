@@ -4,7 +4,7 @@ using LANLETRA.ProRender.Framework.Maths;
 using LANLETRA.ProRender.Visualize.Extensions;
 using Daldarix.Common.Base.Types;
 using Daldarix.Common.Graphics.SunSky;
-using Daldarix.Common.Interfaces.Neuray.Data;
+using Daldarix.Common.Interfaces.Raytrace.Data;
 using Math = System.Math;
 
 namespace LANLETRA.ProRender.Visualize.Api

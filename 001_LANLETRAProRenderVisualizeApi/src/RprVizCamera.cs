@@ -3,7 +3,7 @@ using LANLETRA.ProRender.Framework.Data;
 using LANLETRA.ProRender.Framework.Events;
 using LANLETRA.ProRender.Framework.Maths;
 using LANLETRA.ProRender.Visualize.Extensions;
-using Daldarix.Common.Interfaces.Neuray.Data;
+using Daldarix.Common.Interfaces.Raytrace.Data;
 using Math = System.Math;
 
 namespace LANLETRA.ProRender.Visualize.Api
@@ -46,15 +46,15 @@ namespace LANLETRA.ProRender.Visualize.Api
         /// </summary>
         const float DisableDoFFStop = float.MaxValue;
 
-        Daldarix.Common.Interfaces.Neuray.Data.Camera Camera { get; set; }
+        Daldarix.Common.Interfaces.Raytrace.Data.Camera Camera { get; set; }
         string SphericalLensDistortion = "spherical";
 
-        public RprVizCamera(string name, Daldarix.Common.Interfaces.Neuray.Data.Camera camera, IEventAggregator events) : base(name, events)
+        public RprVizCamera(string name, Daldarix.Common.Interfaces.Raytrace.Data.Camera camera, IEventAggregator events) : base(name, events)
         {
             Update(camera);
         }
 
-        public void Update(Daldarix.Common.Interfaces.Neuray.Data.Camera camera)
+        public void Update(Daldarix.Common.Interfaces.Raytrace.Data.Camera camera)
         {
             Camera = camera;
             UpdateCamera();

@@ -2,7 +2,7 @@ using LANLETRA.ProRender.Engine.Core;
 using LANLETRA.ProRender.Framework.Config;
 using LANLETRA.ProRender.Framework.Data;
 using LANLETRA.ProRender.Framework.Events;
-using Daldarix.Common.Interfaces.Neuray.Data;
+using Daldarix.Common.Interfaces.Raytrace.Data;
 using System;
 
 namespace LANLETRA.ProRender.Visualize.Api
@@ -106,11 +106,11 @@ namespace LANLETRA.ProRender.Visualize.Api
 
             foreach (var device in visualizeConfig.GpuDevices)
             {
-                if (device.Enabled)
+                if (device.IsEnabled)
                 {
                     // Device ids are OR-ed together as bit flags; if no device is enabled the
                     // result is 0.
-                    deviceFlags |= device.GpuId;
+                    deviceFlags |= device.Id;
                 }
             }
 

@@ -1,7 +1,7 @@
 using LANLETRA.ProRender.Framework.Data;
 using LANLETRA.ProRender.Framework.Events;
 using LANLETRA.ProRender.Framework.Maths;
-using Daldarix.Common.Interfaces.Neuray.Data;
+using Daldarix.Common.Interfaces.Raytrace.Data;
 
 namespace LANLETRA.ProRender.Visualize.Api
 {

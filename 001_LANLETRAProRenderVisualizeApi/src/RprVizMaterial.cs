@@ -9,9 +9,8 @@ using LANLETRA.ProRender.Visualize.Extensions;
 using LANLETRA.ProRender.Visualize.Utilities;
 using Daldarix.Common.Graphics.Direct3DWrapper;
 using Daldarix.Common.Graphics.Material;
-using Daldarix.Common.Graphics.TransformerWrapper;
-using Daldarix.Common.Interfaces.Neuray.Data;
-using Material = Daldarix.Common.Interfaces.Neuray.Data.Material;
+using Daldarix.Common.Interfaces.Raytrace.Data;
+using Material = Daldarix.Common.Interfaces.Raytrace.Data.Material;
 
 namespace LANLETRA.ProRender.Visualize.Api {
     public class RprVizMaterial {
@@ -63,7 +62,7 @@ namespace LANLETRA.ProRender.Visualize.Api {
             }
         }
 
-        public void SetAttributes(Daldarix.Common.Interfaces.Neuray.Data.AttributeSet attributes) {
+        public void SetAttributes(Daldarix.Common.Interfaces.Raytrace.Data.AttributeSet attributes) {
             if (attributes.HasEntry(CutoutOpacityAttribute)) {
                 CutoutOpacity = attributes.GetFloat(CutoutOpacityAttribute);
                 UpdateMaterial();
@@ -209,7 +208,7 @@ namespace LANLETRA.ProRender.Visualize.Api {
 
         private void ApplyTextures() {
             // Transparency
-            if (Material.Textures.TryGetValue(TextureChannel.cutout, out var transpTexture)) {
+            if (Material.Textures.TryGetValue(TextureChannel.Alpha, out var transpTexture)) {
                 Data.TransparencyImage = GetImageData(transpTexture);
                 if (Data.TransparencyImage != null) {
                     Data.Transparency = 1f;
@@ -218,12 +217,12 @@ namespace LANLETRA.ProRender.Visualize.Api {
             }
 
             // Colour
-            if (Material.Textures.TryGetValue(TextureChannel.diffuse, out var colorTexture)) {
+            if (Material.Textures.TryGetValue(TextureChannel.Diffuse, out var colorTexture)) {
                 Data.DiffuseColorImage = GetImageData(colorTexture);
             }
 
             // Normal
-            if (Material.Textures.TryGetValue(TextureChannel.bump, out var bumpTexture)) {
+            if (Material.Textures.TryGetValue(TextureChannel.Bump, out var bumpTexture)) {
                 Data.BumpImage = GetImageData(bumpTexture);
                 Data.BumpIsNormal = !bumpTexture.IsHeightMap;
                 Data.BumpIsDisplacement = bumpTexture.IsDisplacement;
@@ -238,19 +237,19 @@ namespace LANLETRA.ProRender.Visualize.Api {
             }
 
             // Specular
-            if (Material.Textures.TryGetValue(TextureChannel.reflect, out var reflectionTexture)) {
+            if (Material.Textures.TryGetValue(TextureChannel.Specular, out var reflectionTexture)) {
                 Data.ReflectionColorImage = GetImageData(reflectionTexture);
             }
 
-            if (Material.Textures.TryGetValue(TextureChannel.anisotropyRotation, out var anisoRotTexture)) {
+            if (Material.Textures.TryGetValue(TextureChannel.Anisotropy, out var anisoRotTexture)) {
                 Data.ReflectionAnisotropyRotationImage = GetImageData(anisoRotTexture);
             }
 
-            if (Material.Textures.TryGetValue(TextureChannel.metalness, out var metalTexture)) {
+            if (Material.Textures.TryGetValue(TextureChannel.Metallic, out var metalTexture)) {
                 Data.ReflectionMetalnessImage = GetImageData(metalTexture);
             }
 
-            if (Material.Textures.TryGetValue(TextureChannel.roughness, out var roughTexture)) {
+            if (Material.Textures.TryGetValue(TextureChannel.Roughness, out var roughTexture)) {
                 Data.ReflectionRoughnessImage = GetImageData(roughTexture);
             }
         }

@@ -1,5 +1,8 @@
 using System.Collections.Generic;
 using Daldarix.Common.Interfaces.Neuray;
+using IMdlMaterialDefinitionInfo = Daldarix.Common.Interfaces.Iray.IMdlMaterialDefinitionInfo;
+using MdlMaterialDefinitionInfo = Daldarix.Common.Interfaces.Iray.MdlMaterialDefinitionInfo;
+using MdlModuleInfo = Daldarix.Common.Interfaces.Iray.MdlModuleInfo;
 
 namespace LANLETRA.ProRender.Visualize.Api
 {

@@ -5,7 +5,7 @@ using LANLETRA.ProRender.Framework.Events;
 using LANLETRA.ProRender.Framework.Logging;
 using LANLETRA.ProRender.Framework.Maths;
 using Daldarix.Common.Base.Types;
-using Daldarix.Common.Interfaces.Neuray.Data;
+using Daldarix.Common.Interfaces.Raytrace.Data;
 
 namespace LANLETRA.ProRender.Visualize.Api
 {

@@ -2,10 +2,11 @@ using System.Collections.Generic;
 using System.Linq;
 using LANLETRA.ProRender.Engine.Core;
 using LANLETRA.ProRender.Framework.Data;
+using LANLETRA.ProRender.Framework.Events;
 using LANLETRA.ProRender.Framework.Extensions;
 using LANLETRA.ProRender.Framework.Maths;
 using LANLETRA.ProRender.Visualize.Extensions;
-using Daldarix.Common.Interfaces.Neuray.Data;
+using Daldarix.Common.Interfaces.Raytrace.Data;
 
 namespace LANLETRA.ProRender.Visualize.Api
 {

@@ -13,7 +13,7 @@ namespace LANLETRA.ProRender.Visualize.Api
         public int Width { get; private set; }
         public int Height { get; private set; }
         public bool IsFloat => false;
-        public bool IsHDR => Type == RenderTargetType.RawTarget;
+        public bool IsHDR => Type == RenderTargetType.Hdr;
         public RenderTargetType Type { get; }
 
         private RprRenderer Renderer { get; }
@@ -113,14 +113,14 @@ namespace LANLETRA.ProRender.Visualize.Api
             FrameBuffersData frameBuffers = SceneData.FrameBuffers.Copy();
             switch (Type)
             {
-                case RenderTargetType.Color:
+                case RenderTargetType.Ldr:
                     // Only Color passes true for the first flag.
                     frameBuffers.Add(new FrameBufferData(FrameBufferType.Color, true, true));
                     break;
                 case RenderTargetType.Normal:
                     frameBuffers.Add(new FrameBufferData(FrameBufferType.Normal, false, true));
                     break;
-                case RenderTargetType.ZValue:
+                case RenderTargetType.Depth:
                     frameBuffers.Add(new FrameBufferData(FrameBufferType.ZValue, false, true));
                     break;
             }

@@ -135,7 +135,7 @@ namespace LANLETRA.ProRender.Visualize.Api
                     // The background-only target and the 1-bit alpha target keep the alpha written
                     // by the color pass. The 1-bit alpha target already fetched alpha data as its
                     // color.
-                    if (Type != RenderTargetType.BackgroundOnly && Type != RenderTargetType.SimpleAlpha1Bit)
+                    if (Type != RenderTargetType.BackgroundOnly && Type != RenderTargetType.Alpha)
                     {
                         GetAlphaData(frameBuffers);
                         if (!_frame.IsValid)
@@ -156,7 +156,7 @@ namespace LANLETRA.ProRender.Visualize.Api
         {
             switch (Type)
             {
-                case RenderTargetType.Color:
+                case RenderTargetType.Ldr:
                 case RenderTargetType.BackgroundOnly:
                     // The "output" composite takes priority, and the raw color AOV is used only
                     // when that composite is missing.
@@ -170,7 +170,7 @@ namespace LANLETRA.ProRender.Visualize.Api
                     }
                     break;
 
-                case RenderTargetType.SimpleAlpha1Bit:
+                case RenderTargetType.Alpha:
                     GetAlphaData(frameBuffers);
                     break;
 

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 
 using Daldarix.Common.Interfaces.Neuray;
-using Daldarix.Common.Interfaces.Neuray.Data;
+using Daldarix.Common.Interfaces.Raytrace.Data;
 
 using LANLETRA.ProRender.Framework.Data;
 using LANLETRA.ProRender.Framework.Maths;
@@ -131,12 +131,12 @@ namespace LANLETRA.ProRender.Visualize.Api
             Images.RemoveImage(name);
         }
 
-        public void AddImage(string name, Daldarix.Common.Interfaces.Neuray.Data.Image image)
+        public void AddImage(string name, Daldarix.Common.Interfaces.Raytrace.Data.Image image)
         {
             Images.AddImage(name, image);
         }
 
-        public void AddTexture(string name, Daldarix.Common.Interfaces.Neuray.Data.Texture texture)
+        public void AddTexture(string name, Daldarix.Common.Interfaces.Raytrace.Data.Texture texture)
         {
             _textures.Add(new RprVizTexture(name, texture.Image, this.Events));
         }
@@ -145,7 +145,7 @@ namespace LANLETRA.ProRender.Visualize.Api
         /// The same call both adds and updates. A placeholder material created earlier by
         /// GetMaterial is filled in here instead of being replaced.
         /// </summary>
-        public void AddMaterial(string name, Daldarix.Common.Interfaces.Neuray.Data.Material material)
+        public void AddMaterial(string name, Daldarix.Common.Interfaces.Raytrace.Data.Material material)
         {
             RprVizMaterial m = _materials.Get(name);
             if (m != null)
@@ -158,7 +158,7 @@ namespace LANLETRA.ProRender.Visualize.Api
             }
         }
 
-        public void UpdateMaterial(string name, Daldarix.Common.Interfaces.Neuray.Data.Material material)
+        public void UpdateMaterial(string name, Daldarix.Common.Interfaces.Raytrace.Data.Material material)
         {
             AddMaterial(name, material);
         }
@@ -167,7 +167,7 @@ namespace LANLETRA.ProRender.Visualize.Api
         /// The decal is registered before its material is set. The material is looked up through
         /// the decal's "material" attribute and is created empty when it is unknown.
         /// </summary>
-        public void AddDecal(string name, Daldarix.Common.Interfaces.Neuray.Data.Decal decal)
+        public void AddDecal(string name, Daldarix.Common.Interfaces.Raytrace.Data.Decal decal)
         {
             RprVizDecal d = new RprVizDecal(name, decal, _shaders, _materials, this.Events);
             _decals.AddDecal(d);
@@ -176,7 +176,7 @@ namespace LANLETRA.ProRender.Visualize.Api
             d.SetMaterial(m);
         }
 
-        public void UpdateDecal(string name, Daldarix.Common.Interfaces.Neuray.Data.Decal decal)
+        public void UpdateDecal(string name, Daldarix.Common.Interfaces.Raytrace.Data.Decal decal)
         {
             RprVizDecal d = GetItem(name) as RprVizDecal;
             if (d == null)
@@ -188,14 +188,14 @@ namespace LANLETRA.ProRender.Visualize.Api
             d.Update(decal);
         }
 
-        public void AddLight(string name, Daldarix.Common.Interfaces.Neuray.Data.Light light)
+        public void AddLight(string name, Daldarix.Common.Interfaces.Raytrace.Data.Light light)
         {
             RprVizLight l = new RprVizLight(name, light, _shaderGraphs, _iesProfiles, Events);
             _lights.AddLight(l);
             AddItem(l);
         }
 
-        public void UpdateLight(string name, Daldarix.Common.Interfaces.Neuray.Data.Light light)
+        public void UpdateLight(string name, Daldarix.Common.Interfaces.Raytrace.Data.Light light)
         {
             RprVizLight l = GetItem(name) as RprVizLight;
             if (l != null)
@@ -204,7 +204,7 @@ namespace LANLETRA.ProRender.Visualize.Api
             }
         }
 
-        public void AddCamera(string name, Daldarix.Common.Interfaces.Neuray.Data.Camera camera)
+        public void AddCamera(string name, Daldarix.Common.Interfaces.Raytrace.Data.Camera camera)
         {
             RprVizCamera c = new RprVizCamera(name, camera, Events);
             AddItem(c);
@@ -213,7 +213,7 @@ namespace LANLETRA.ProRender.Visualize.Api
             _currentCamera = c;
         }
 
-        public void UpdateCamera(string name, Daldarix.Common.Interfaces.Neuray.Data.Camera camera)
+        public void UpdateCamera(string name, Daldarix.Common.Interfaces.Raytrace.Data.Camera camera)
         {
             RprVizCamera c = GetItem(name) as RprVizCamera;
             if (c != null)
@@ -296,7 +296,7 @@ namespace LANLETRA.ProRender.Visualize.Api
 
         // Instance
 
-        public void AddInstance(string name, Daldarix.Common.Interfaces.Neuray.Data.Instance instance)
+        public void AddInstance(string name, Daldarix.Common.Interfaces.Raytrace.Data.Instance instance)
         {
             // Mesh items are wrapped in a mesh instance of their own for each instance. When no
             // item matches, the instance can instead reference another instance, which may be
@@ -324,7 +324,7 @@ namespace LANLETRA.ProRender.Visualize.Api
             }
         }
 
-        public void UpdateInstance(string name, Daldarix.Common.Interfaces.Neuray.Data.Instance instance)
+        public void UpdateInstance(string name, Daldarix.Common.Interfaces.Raytrace.Data.Instance instance)
         {
             RprVizInstance i = GetInstance(name, true);
             if (i == null)
@@ -373,7 +373,7 @@ namespace LANLETRA.ProRender.Visualize.Api
             group.RemoveInstance(instance);
         }
 
-        public void UpdateOptions(string name, Daldarix.Common.Interfaces.Neuray.Data.Options options)
+        public void UpdateOptions(string name, Daldarix.Common.Interfaces.Raytrace.Data.Options options)
         {
             _background.Update(options);
             _floor.Update(options);
@@ -387,7 +387,7 @@ namespace LANLETRA.ProRender.Visualize.Api
             UpdateCompletion(options);
         }
 
-        public void UpdateAttributes(string instanceName, Daldarix.Common.Interfaces.Neuray.Data.AttributeSet attributes)
+        public void UpdateAttributes(string instanceName, Daldarix.Common.Interfaces.Raytrace.Data.AttributeSet attributes)
         {
             // An attribute set carrying bloom filtering is sent only to the current camera, even
             // when an instance has the same name.
@@ -425,7 +425,7 @@ namespace LANLETRA.ProRender.Visualize.Api
             instance.DeleteAttribute(attributeName);
         }
 
-        public void AddShader(string name, Daldarix.Common.Interfaces.Neuray.Data.Function function)
+        public void AddShader(string name, Daldarix.Common.Interfaces.Raytrace.Data.Function function)
         {
             // The prefix check runs before the add-or-update step, so on an update the sun and sky
             // are refreshed before the shader itself.
@@ -444,7 +444,7 @@ namespace LANLETRA.ProRender.Visualize.Api
             }
         }
 
-        public void UpdateShader(string name, Daldarix.Common.Interfaces.Neuray.Data.Function function)
+        public void UpdateShader(string name, Daldarix.Common.Interfaces.Raytrace.Data.Function function)
         {
             RprVizShader shader = _shaders.Get(name);
             if (shader == null)
@@ -458,7 +458,7 @@ namespace LANLETRA.ProRender.Visualize.Api
             shader.Update(function);
         }
 
-        public void AddShaderGraph(string name, Daldarix.Common.Interfaces.Neuray.Data.ShaderGraph shaderGraph)
+        public void AddShaderGraph(string name, Daldarix.Common.Interfaces.Raytrace.Data.ShaderGraph shaderGraph)
         {
             if (_shaderGraphs.Has(name))
             {
@@ -471,7 +471,7 @@ namespace LANLETRA.ProRender.Visualize.Api
             }
         }
 
-        public void UpdateShaderGraph(string name, Daldarix.Common.Interfaces.Neuray.Data.ShaderGraph shaderGraph)
+        public void UpdateShaderGraph(string name, Daldarix.Common.Interfaces.Raytrace.Data.ShaderGraph shaderGraph)
         {
             _shaderGraphs.Update(name, shaderGraph);
         }

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Daldarix.Common.Interfaces.Neuray.Data;
+using Daldarix.Common.Interfaces.Raytrace.Data;
 using LANLETRA.ProRender.Framework.Events;
 using LANLETRA.ProRender.Framework.Maths;
 using LANLETRA.ProRender.Visualize.Extensions;

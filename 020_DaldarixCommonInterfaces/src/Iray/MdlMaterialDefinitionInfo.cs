@@ -9,7 +9,7 @@ namespace Daldarix.Common.Interfaces.Iray
     /// Contains information about a MDL material definition.
     /// </summary>
     [Serializable]    
-    public class MdlMaterialDefinitionInfo : IMdlMaterialDefinitionInfo, Raytrace.IGenericMaterialDefinitionInfo
+    public partial class MdlMaterialDefinitionInfo : IMdlMaterialDefinitionInfo, Raytrace.IGenericMaterialDefinitionInfo
     {
         public MdlMaterialDefinitionInfo()
         {

@@ -50,7 +50,7 @@ namespace Daldarix.Common.Interfaces.Iray
     /// Stores information about an imported MDL module. 
     /// </summary>
     [Serializable]    
-    public class MdlModuleInfo : IMdlModuleInfo
+    public partial class MdlModuleInfo : IMdlModuleInfo
     {
         string _moduleName;
         /// <summary>

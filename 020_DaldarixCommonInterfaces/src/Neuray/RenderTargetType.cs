@@ -12,6 +12,9 @@ namespace Daldarix.Common.Interfaces.Neuray
         Hdr,
         Label,
         Alpha,
-        Depth
+        Depth,
+        Normal,
+        BackgroundOnly,
+        ShadowMattePainter
     }
 }
