@@ -28,11 +28,11 @@ namespace Daldarix.Tests.PlugIns
 		{
 			var images = PlugInStore.FindPlugIns(typeof(IImagePlugin), BuildPlugInsFolder).Select(t => t.FriendlyName).OrderBy(n => n);
 			var exporters = PlugInStore.FindPlugIns(typeof(ISceneExporter), BuildPlugInsFolder).Select(t => t.FriendlyName).OrderBy(n => n);
-			var importers = PlugInStore.FindPlugIns(typeof(ISceneImporter), BuildPlugInsFolder).Select(t => t.FriendlyName);
+			var importers = PlugInStore.FindPlugIns(typeof(ISceneImporter), BuildPlugInsFolder).Select(t => t.FriendlyName).OrderBy(n => n);
 
 			Assert.Equal(new[] { "Radiance Image PlugIn", "SGI RGB Image PlugIn", "Targa Image PlugIn" }, images);
 			Assert.Equal(new[] { "GLTF Exporter", "OBJ Exporter" }, exporters);
-			Assert.Equal(new[] { "OBJ Importer" }, importers);
+			Assert.Equal(new[] { "OBJ Importer", "Spatial Importer", "Spatial Importer (poly-only)" }, importers);
 		}
 
 		[Fact]
@@ -47,9 +47,9 @@ namespace Daldarix.Tests.PlugIns
 			Assert.Equal(Path.Combine(BuildPlugInsFolder, "Daldarix.Imaging.Targa.plugin", "Daldarix.Imaging.Targa.bplugin"), targa.Path);
 			Assert.Contains("*.tga", plugin.ImagePluginInfo.LoadFileTypeDescriptionToFilePatternListDictionary.Values.SelectMany(p => p));
 			Assert.NotNull(importer);
-			Assert.Equal("ObjImporter", importer.GetType().Name);
+			Assert.Equal(PlugInStore.FindPlugIns(typeof(ISceneImporter), null).First().Type.FullName, importer.GetType().FullName);
 			Assert.True(PlugInStore.Available<ISceneExporter>());
-			Assert.False(PlugInStore.Available<IDisposable>());
+			Assert.False(PlugInStore.Available<IServiceProvider>());
 		}
 
 		[Fact]

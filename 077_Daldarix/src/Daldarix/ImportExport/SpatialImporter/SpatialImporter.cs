@@ -20,6 +20,9 @@ using Daldarix.Exchange.Scene.Interfaces;
 using Daldarix.Exchange.Scene.Types;
 using Daldarix.Exchange.Tessellation.Types;
 using Daldarix.LocalizationResources.ImportResources;
+using Float3 = Daldarix.Exchange.Common.Types.Float3;
+using Float4 = Daldarix.Exchange.Common.Types.Float4;
+using Matrix34 = Daldarix.Exchange.Common.Types.Matrix34;
 
 namespace Daldarix.ImportExport.SpatialImporter
 {
