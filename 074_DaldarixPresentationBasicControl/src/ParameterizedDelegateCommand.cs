@@ -3,7 +3,7 @@ using System.Windows.Input;
 
 namespace Daldarix.Presentation.BasicControls
 {
-    public class ParameterizedDelegateCommand : DelegateCommand
+    public class ParameterizedDelegateCommand : DelegateCommand, ICommand
     {
         public delegate void ParameterizedExecuteHandler(object parameter);
 

@@ -7,6 +7,10 @@ namespace Daldarix.Common.Base.General
     {
         MinAndMax,
         MinOnly,
-        MaxOnly
+        MaxOnly,
+        /// <summary>
+        /// The setting a number box starts with.
+        /// </summary>
+        Default = MinAndMax
     }
 }

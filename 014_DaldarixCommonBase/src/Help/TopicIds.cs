@@ -8,6 +8,10 @@ namespace Daldarix.Common.Base.Help
     [Obfuscation(Exclude = true)]
     public enum TopicIds
     {
+        /// <summary>
+        /// No topic: the unset value.
+        /// </summary>
+        PluginHome = 0,
 
         /// <summary>
         /// local:  Minimum valid topic ID

@@ -12,5 +12,15 @@ namespace Daldarix.Common.Base.Types
         /// The TimeZoneInfo id of the zone.
         /// </summary>
         public string Id { get; set; }
+
+        /// <summary>
+        /// The offset and name of the zone on that date, e.g. "(UTC+02:00) W. Europe Daylight Time".
+        /// </summary>
+        public string DisplayName { get; set; }
+
+        public override string ToString()
+        {
+            return DisplayName ?? Id;
+        }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.ObjectModel;
 using System.Linq;
 using System.Reflection;
 
@@ -44,6 +45,25 @@ namespace Daldarix.Common.Base.Types
             TimeSpan offset = TimeSpan.FromHours(utcOffset);
             TimeZoneInfo zone = TimeZoneInfo.GetSystemTimeZones().FirstOrDefault(z => z.GetUtcOffset(time) == offset);
             return (zone ?? TimeZoneInfo.Utc).Id;
+        }
+
+        /// <summary>
+        /// Fills zones with every system zone as it stands on that date (its offset and standard or
+        /// daylight name then), ordered by that offset.
+        /// </summary>
+        public static void AdjustTimeZones(ObservableCollection<AdjustedTimeZone> zones, DateTime date)
+        {
+            zones.Clear();
+            foreach (TimeZoneInfo zone in TimeZoneInfo.GetSystemTimeZones().OrderBy(z => z.GetUtcOffset(date)).ThenBy(z => z.Id))
+            {
+                TimeSpan offset = zone.GetUtcOffset(date);
+                string name = zone.IsDaylightSavingTime(date) ? zone.DaylightName : zone.StandardName;
+                zones.Add(new AdjustedTimeZone
+                {
+                    Id = zone.Id,
+                    DisplayName = string.Format("(UTC{0}{1:hh\\:mm}) {2}", offset < TimeSpan.Zero ? "-" : "+", offset, name)
+                });
+            }
         }
     }
 }

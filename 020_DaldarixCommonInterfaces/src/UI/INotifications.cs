@@ -17,7 +17,11 @@ namespace Daldarix.Common.Interfaces.UI
         NoToAll,
         OK,
         Yes,
-        YesToAll
+        YesToAll,
+        /// <summary>
+        /// No button was pressed, e.g. the window was closed from its title bar.
+        /// </summary>
+        None
     }
 
     /// <summary>
@@ -39,7 +43,15 @@ namespace Daldarix.Common.Interfaces.UI
         YesNoCancel,
         YesNoNoToAll,
         YesNoNoToAllCancel,
-        YesYesToAllNoNoToAllCancel
+        YesYesToAllNoNoToAllCancel,
+        YesCancel,
+        /// <summary>
+        /// Other names of the sets above, as the notification window names them.
+        /// </summary>
+        Ok = OK,
+        OkCancel = OKCancel,
+        Yes2AllNo2AllCancel = YesYesToAllNoNoToAllCancel,
+        YesAllNoAllCancel = YesYesToAllNoNoToAllCancel
     }
 
     /// <summary>

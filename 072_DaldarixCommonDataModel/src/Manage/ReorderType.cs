@@ -9,5 +9,6 @@ namespace Daldarix.Common.DataModel.Manage
         Above = 1,
         On = 2,
         Below = 3,
+        Before = 4,
     }
 }

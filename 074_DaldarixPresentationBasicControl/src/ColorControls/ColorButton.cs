@@ -5,6 +5,7 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media;
+using Colors = System.Windows.Media.Colors;
 
 using Daldarix.Common.Base.Types;
 using Daldarix.LocalizationResources.BasicControlsResources;

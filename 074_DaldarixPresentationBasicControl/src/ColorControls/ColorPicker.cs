@@ -6,19 +6,19 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
+using Colors = System.Windows.Media.Colors;
 using Daldarix.Common.Base.Types;
 using Daldarix.Common.Interfaces.System;
 using Daldarix.Common.Interfaces.UI;
 using Daldarix.Common.Interfaces.ViewModels;
 using Daldarix.ObjectPanarchy.Panarchy;
-using Daldarix.Presentation.BasicControls.Extensions;
 using Daldarix.Presentation.BasicControls.Helpers;
 using Daldarix.Presentation.BasicControls.Win32;
 using Color = System.Windows.Media.Color;
 using Cursors = System.Windows.Input.Cursors;
 using MessageBoxImage = System.Windows.MessageBoxImage;
 using QueryContinueDragEventArgs = System.Windows.QueryContinueDragEventArgs;
-using WindowBase = Daldarix.Presentation.BasicControls.Controls.Core.WindowBase;
+using WindowBase = Daldarix.Presentation.BasicControls.WindowBase;
 using Point = System.Windows.Point;
 
 namespace Daldarix.Presentation.BasicControls.ColorControls

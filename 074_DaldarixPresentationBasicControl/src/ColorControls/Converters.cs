@@ -1,5 +1,3 @@
-using Daldarix.Presentation.BasicControls.Colors;
-
 namespace Daldarix.Presentation.BasicControls.ColorControls
 {
     using System.Windows.Media;

@@ -4,14 +4,12 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Media;
+using Colors = System.Windows.Media.Colors;
 using System.Windows.Controls;
 
 using Daldarix.Common.Base.Diagnostics;
-using Daldarix.Common.Base.MsIo;
-using Daldarix.Common.Base.Object;
 using Daldarix.Common.Base.General;
 using Daldarix.Common.Base.Types;
-using Daldarix.Common.Interfaces.Base;
 using Daldarix.Common.Interfaces.Controls;
 using Daldarix.LocalizationResources.BasicControlsResources;
 using Daldarix.Presentation.BasicControls.Helpers;

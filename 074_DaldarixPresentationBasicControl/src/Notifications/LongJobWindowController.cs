@@ -72,7 +72,7 @@ namespace Daldarix.Presentation.BasicControls.Notifications
 
             if (state == States.CompletedSuccessfully)
             {
-                return LongJobResult.Success;
+                return LongJobResult.Succeeded;
             }
             if (state == States.Failed)
             {
@@ -201,7 +201,7 @@ namespace Daldarix.Presentation.BasicControls.Notifications
             {
                 return LongJobResult.Failed;
             }
-            return LongJobResult.Success;
+            return LongJobResult.Succeeded;
         }
 
         public delegate void AbortedDelegate(LongJob<RESULT> longJob);

@@ -1,4 +1,3 @@
-using Daldarix.Common.Base.Aspects;
 using Daldarix.Common.Base.Diagnostics;
 using Daldarix.Common.Base.Help;
 using Daldarix.Common.Interfaces.UI;

@@ -7,6 +7,7 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media;
+using Daldarix.Common.DataModel.ViewModels;
 using Daldarix.Presentation.BasicControls.ListView;
 
 namespace Daldarix.Presentation.BasicControls.TreeView
@@ -695,7 +696,7 @@ namespace Daldarix.Presentation.BasicControls.TreeView
         /// </summary>
         public void MessageDrop(ExtendedTreeViewItem target)
         {
-            ReorderItemsEventArgs reorderEvent = new ReorderItemsEventArgs(ReorderItemsEvent, SelectedItemsList, target.ReorderType, target);
+            ReorderItemsEventArgs reorderEvent = new ReorderItemsEventArgs(ReorderItemsEvent, SelectedItemsList, target.ReorderType, target.DataContext as IBaseDataModelViewModel);
             RaiseEvent(reorderEvent);
         }
 

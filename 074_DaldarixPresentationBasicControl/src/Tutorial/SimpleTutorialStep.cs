@@ -1,5 +1,3 @@
-using Daldarix.Common.Base.ViewInterface;
-
 namespace Daldarix.Presentation.BasicControls.Tutorial
 {
 	public class SimpleTutorialStep : ITutorialStep

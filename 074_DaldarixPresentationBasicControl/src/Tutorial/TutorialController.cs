@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Media.Animation;
-using Daldarix.Common.Base.ViewInterface;
 using Daldarix.Presentation.BasicControls.Adorners;
 using Application = System.Windows.Application;
 

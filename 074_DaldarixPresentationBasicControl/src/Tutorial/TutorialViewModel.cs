@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Reflection;
 using System.Windows.Input;
 using Daldarix.Common.Base.General;
-using Daldarix.Common.Base.ViewInterface;
 
 namespace Daldarix.Presentation.BasicControls.Tutorial
 {

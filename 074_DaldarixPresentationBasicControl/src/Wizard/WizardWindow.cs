@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
-using Daldarix.Presentation.BasicControls.Controls;
 
 namespace Daldarix.Presentation.BasicControls.Wizard
 {

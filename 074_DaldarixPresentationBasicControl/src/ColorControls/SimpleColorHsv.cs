@@ -1,0 +1,21 @@
+namespace Daldarix.Presentation.BasicControls.ColorControls
+{
+    /// <summary>
+    /// Hue in degrees [0, 360), saturation and value in 0..1.
+    /// </summary>
+    public struct SimpleColorHsv
+    {
+        public double H { get; set; }
+
+        public double S { get; set; }
+
+        public double V { get; set; }
+
+        public SimpleColorHsv(double h, double s, double v)
+        {
+            H = h;
+            S = s;
+            V = v;
+        }
+    }
+}
