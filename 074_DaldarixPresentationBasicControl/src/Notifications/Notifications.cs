@@ -160,10 +160,14 @@ namespace Daldarix.Presentation.BasicControls.Notifications
         {
             OnUiThread(() =>
             {
+                // The window binds to its own properties; a header, when given, is its title.
                 var window = new NotificationWindow
                 {
-                    DataContext = viewModel,
-                    Title = viewModel.NotificationType.Title,
+                    Title = viewModel.Header ?? viewModel.NotificationType.Title,
+                    Message = viewModel.Message,
+                    Message2 = viewModel.Message2,
+                    HyperlinkText = viewModel.LinkText,
+                    HyperlinkLink = viewModel.Link,
                     NotificationButtons = viewModel.NotificationButtons,
                     NotificationIcon = viewModel.NotificationIcon,
                     TopicID = viewModel.HelpID
