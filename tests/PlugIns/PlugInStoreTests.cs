@@ -49,7 +49,7 @@ namespace Daldarix.Tests.PlugIns
 			Assert.NotNull(importer);
 			Assert.Equal("ObjImporter", importer.GetType().Name);
 			Assert.True(PlugInStore.Available<ISceneExporter>());
-			Assert.False(PlugInStore.Available<IDisposable>());
+			Assert.False(PlugInStore.Available<IFormattable>());
 		}
 
 		[Fact]

@@ -1,9 +1,14 @@
 using System;
+using System.Collections.Generic;
 using System.Runtime.InteropServices;
+using Daldarix.Common.Base.Mesh;
+using Daldarix.Exchange.Common.Delegates;
 using Daldarix.Exchange.Common.PlugIn;
 using Daldarix.Exchange.Common.Types;
 using Daldarix.Exchange.Scene.Types;
+using Daldarix.Exchange.Scene;
 using Daldarix.Exchange.Tessellation;
+using Daldarix.Exchange.Tessellation.Interfaces;
 
 namespace Daldarix.Tessellators.TeltaZo
 {
@@ -38,6 +43,36 @@ namespace Daldarix.Tessellators.TeltaZo
             {
                 string id = "TeltaZo";
                 return id;
+            }
+        }
+
+        /// <summary>
+        /// Builds one native brep of all the surfaces and tessellates it under partName. The
+        /// tolerances go to the tessellator as given; the edge length limits it only when
+        /// UseMaxEdgeLength is set.
+        /// </summary>
+        public unsafe MeshData Tessellate(IDictionary<SceneNodeId, IList<NurbsSurfaceData>> nodeIdToSurfaceDictionary, IMeshRefinementData meshRefinementData,
+            string partName, ProgressReportDelegate progressReportDelegate, MessageReportDelegate messageReportDelegate)
+        {
+            NurbsSurfaceDataTessellationSettings settings = new NurbsSurfaceDataTessellationSettings
+            {
+                DistTolerance = meshRefinementData.DistTolerance,
+                NormalAngleTolerance = meshRefinementData.NormalAngleTolerance,
+                MaxEdgeLength = meshRefinementData.UseMaxEdgeLength ? meshRefinementData.MaxEdgeLength : 0.0
+            };
+            IwBrep* iwBrep = Module1.NewBrep();
+            using (Brep brep = new Brep(iwBrep))
+            {
+                IwBrepBuilder* builder = Module1.NewBrepBuilder(iwBrep);
+                foreach (IList<NurbsSurfaceData> surfaces in nodeIdToSurfaceDictionary.Values)
+                {
+                    foreach (NurbsSurfaceData surface in surfaces)
+                    {
+                        Module1.BuildNurbsSurfaceRegions(builder, surface, iwBrep, settings);
+                    }
+                }
+                Module1.DeleteBrepBuilder(builder);
+                return this.brepTessellator.Tessellate(brep, settings, partName, progressReportDelegate, 0f, 1f);
             }
         }
 
