@@ -32,7 +32,7 @@ namespace Daldarix.Tests.PlugIns
 
 			Assert.Equal(new[] { "Radiance Image PlugIn", "SGI RGB Image PlugIn", "Targa Image PlugIn" }, images);
 			Assert.Equal(new[] { "GLTF Exporter", "OBJ Exporter" }, exporters);
-			Assert.Equal(new[] { "OBJ Importer", "Spatial Importer", "Spatial Importer (poly-only)" }, importers);
+			Assert.Equal(new[] { "OBJ Importer", "SimLab Importers", "SimLab Importers", "Spatial Importer", "Spatial Importer (poly-only)" }, importers);
 		}
 
 		[Fact]
