@@ -28,11 +28,11 @@ namespace Daldarix.Tests.PlugIns
 		{
 			var images = PlugInStore.FindPlugIns(typeof(IImagePlugin), BuildPlugInsFolder).Select(t => t.FriendlyName).OrderBy(n => n);
 			var exporters = PlugInStore.FindPlugIns(typeof(ISceneExporter), BuildPlugInsFolder).Select(t => t.FriendlyName).OrderBy(n => n);
-			var importers = PlugInStore.FindPlugIns(typeof(ISceneImporter), BuildPlugInsFolder).Select(t => t.FriendlyName);
+			var importers = PlugInStore.FindPlugIns(typeof(ISceneImporter), BuildPlugInsFolder).Select(t => t.FriendlyName).OrderBy(n => n);
 
 			Assert.Equal(new[] { "Radiance Image PlugIn", "SGI RGB Image PlugIn", "Targa Image PlugIn" }, images);
-			Assert.Equal(new[] { "GLTF Exporter", "OBJ Exporter" }, exporters);
-			Assert.Equal(new[] { "OBJ Importer" }, importers);
+			Assert.Equal(new[] { "Autodesk FBX Exporter", "GLTF Exporter", "OBJ Exporter" }, exporters);
+			Assert.Equal(new[] { "Autodesk FBX Importer", "OBJ Importer" }, importers);
 		}
 
 		[Fact]

@@ -11,11 +11,6 @@ using Daldarix.Exchange.Common.Types;
 using Daldarix.Exchange.Scene;
 using Daldarix.Exchange.Scene.Interfaces;
 using Daldarix.Exchange.Scene.Types;
-using Daldarix.Exchange.Scene.Types.Animation;
-using Daldarix.Exchange.Scene.Types.Behavior;
-using Daldarix.Exchange.Scene.Types.Geometry;
-using Daldarix.Exchange.Scene.Types.Image;
-using Daldarix.Exchange.Scene.Types.Material;
 
 namespace Daldarix.Importers.FbxImporter
 {
