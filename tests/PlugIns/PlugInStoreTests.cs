@@ -31,8 +31,8 @@ namespace Daldarix.Tests.PlugIns
 			var importers = PlugInStore.FindPlugIns(typeof(ISceneImporter), BuildPlugInsFolder).Select(t => t.FriendlyName).OrderBy(n => n);
 
 			Assert.Equal(new[] { "Radiance Image PlugIn", "SGI RGB Image PlugIn", "Targa Image PlugIn" }, images);
-			Assert.Equal(new[] { "GLTF Exporter", "OBJ Exporter" }, exporters);
-			Assert.Equal(new[] { "OBJ Importer", "SimLab Importers", "SimLab Importers", "Spatial Importer", "Spatial Importer (poly-only)" }, importers);
+			Assert.Equal(new[] { "Autodesk FBX Exporter", "GLTF Exporter", "OBJ Exporter" }, exporters);
+			Assert.Equal(new[] { "Autodesk FBX Importer", "OBJ Importer", "SimLab Importers", "SimLab Importers", "Spatial Importer", "Spatial Importer (poly-only)" }, importers);
 		}
 
 		[Fact]
