@@ -375,7 +375,7 @@ namespace Daldarix.Common.Image
             // The raw pixel bytes are copied straight into a 32bpp bitmap. This only matches when
             // the buffer holds 4 bytes per pixel with no row padding beyond Width * 4, since the
             // copy length comes from PixelData and not from the bitmap stride.
-            var bitmap = new Bitmap(image.PrimaryImageBuffer.Width, image.PrimaryImageBuffer.Height, PixelFormat.Format32bppRgb);
+            var bitmap = new Bitmap(image.PrimaryImageBuffer.Width, image.PrimaryImageBuffer.Height, PixelFormat.Format32bppArgb);
             var bmpdata = bitmap.LockBits(new Rectangle(0, 0, bitmap.Width, bitmap.Height), ImageLockMode.WriteOnly, bitmap.PixelFormat);
             Marshal.Copy(image.PrimaryImageBuffer.PixelData, 0, bmpdata.Scan0, image.PrimaryImageBuffer.PixelData.Length);
             bitmap.UnlockBits(bmpdata);

@@ -89,11 +89,11 @@ namespace Daldarix.Common.Image
                     for (int x = 0; x < bitmap.Width; x++)
                     {
                         // GetPixel is slow, but it returns non-premultiplied ARGB whatever the
-                        // source format is, so the bytes are written as R, G, B, A here.
+                        // source format is, so the bytes are written as B, G, R, A here.
                         System.Drawing.Color color = bitmap.GetPixel(x, y);
-                        imageBuffer.PixelData[index++] = color.R;
-                        imageBuffer.PixelData[index++] = color.G;
                         imageBuffer.PixelData[index++] = color.B;
+                        imageBuffer.PixelData[index++] = color.G;
+                        imageBuffer.PixelData[index++] = color.R;
                         imageBuffer.PixelData[index++] = color.A;
                     }
 

@@ -20,11 +20,12 @@ namespace Daldarix.Common.Image
 		public static Color4F GetPixelBilinearFilter(ImageBuffer imageBuffer, float xnormalized, float ynormalized)
 		{
 			// 1. convert to floating point
-			float xf = xnormalized * imageBuffer.Width;
-			// The coordinates are multiplied by the size with no half-pixel offset, so 0 lands
-			// exactly on the first pixel. For example, width 100 and x 0.255 give xf 25.5, xi 25
-			// and u 0.5. Only the upper edge is clamped, so the coordinates must not be negative.
-			float yf = ynormalized * imageBuffer.Height;
+			float xf = xnormalized * (imageBuffer.Width - 1);
+			// The coordinates are multiplied by the last index with no half-pixel offset, so 0 lands
+			// exactly on the first pixel and 1 on the last. For example, width 101 and x 0.255 give
+			// xf 25.5, xi 25 and u 0.5. Only the upper edge is clamped, so the coordinates must not
+			// be negative.
+			float yf = ynormalized * (imageBuffer.Height - 1);
 
 			// 2. Integer parts
 			int xi = (int)Math.Floor(xf); // first pixel, x-axis, upper left
@@ -88,9 +89,9 @@ namespace Daldarix.Common.Image
 					{
 						Color4F color = default(Color4F);
 						var offset = (y * imageBuffer.Width + x) * 4;
-						color.R = Math.Min(pixelData[offset + 0] / 255.0f, 1.0f);
+						color.B = Math.Min(pixelData[offset + 0] / 255.0f, 1.0f);
 						color.G = Math.Min(pixelData[offset + 1] / 255.0f, 1.0f);
-						color.B = Math.Min(pixelData[offset + 2] / 255.0f, 1.0f);
+						color.R = Math.Min(pixelData[offset + 2] / 255.0f, 1.0f);
 						color.A = Math.Min(pixelData[offset + 3] / 255.0f, 1.0f);
 						return color;
 					}
@@ -143,12 +144,12 @@ namespace Daldarix.Common.Image
 			{
 				case ImageBufferFormat.ARGB8:
 					{
-					// Channels are written in the same order GetPixel reads them, so a set then
+					// Channels are written B, G, R, A, the order GetPixel reads them, so a set then
 					// get round-trips. Values are clamped only from above.
 					var offset = (y * imageBuffer.Width + x) * 4;
-					pixelData[offset++] = (byte)(Math.Min(pixel.R * 255, 255));
-					pixelData[offset++] = (byte)(Math.Min(pixel.G * 255, 255));
 					pixelData[offset++] = (byte)(Math.Min(pixel.B * 255, 255));
+					pixelData[offset++] = (byte)(Math.Min(pixel.G * 255, 255));
+					pixelData[offset++] = (byte)(Math.Min(pixel.R * 255, 255));
 					pixelData[offset] = (byte)(Math.Min(pixel.A * 255, 255));
 					break;
 				}

@@ -172,6 +172,27 @@ namespace Daldarix.Tests.Graphics
 		}
 
 		[Fact]
+		public void PlaneTrianglesFaceItsNormals()
+		{
+			IMesh plane = ProceduralMeshCreator.GenerateProcedural(ProceduralMeshType.Plane,
+				new ProceduralPlaneData(Plane.FromNormalAndPoint(Float3.YAxis, Float3.Origin), new Float2(1, 1), 2));
+
+			for (int i = 0; i < plane.Faces.Count; i++)
+				TestMeshes.AssertNear(plane.Normals[plane.Faces[i].x], ConnectivityMesh.CalculateFaceNormal(plane, i));
+		}
+
+		[Fact]
+		public void CylinderWithTopCapOnlyClosesTheTopRing()
+		{
+			IMesh cylinder = ProceduralMeshCreator.GenerateProcedural(ProceduralMeshType.Cylinder, new ProceduralCylinderData(1, 2, true, false));
+
+			int top = cylinder.Vertices.Count - 1;
+			var caps = cylinder.Faces.Where(f => f.z == top).ToList();
+			Assert.NotEmpty(caps);
+			Assert.All(caps, f => Assert.True(cylinder.Vertices[f.x].y == 2 && cylinder.Vertices[f.y].y == 2));
+		}
+
+		[Fact]
 		public void TorusHasSeventeenVerticesPerSectionAndItsRadii()
 		{
 			IMesh torus = ProceduralMeshCreator.GenerateTorus(new ProceduralTorusData(1, 0.2f));

@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using Daldarix.Common.Base.Types;
 using Daldarix.Common.Image;
 using Daldarix.Common.Image.DdsSquish;
 using Daldarix.Common.Image.DirectDraw;
@@ -70,7 +71,7 @@ namespace Daldarix.Tests.Images
 		public void SaveImage_Png_FallsBackToSystemDrawing()
 		{
 			var path = Path.Combine(_dir, "out", "plain.png");
-			var image = Argb8(3, 2, (x, y) => y == 0 ? 0xFF102030u : 0xFFC08040u);
+			var image = Argb8(3, 2, (x, y) => y == 0 ? 0xFF102030u : 0x80C08040u);
 
 			_manager.SaveImage(image, path, 1f, null);
 
@@ -78,8 +79,17 @@ namespace Daldarix.Tests.Images
 			{
 				Assert.Equal(3, bitmap.Width);
 				Assert.Equal(Color.FromArgb(255, 0x10, 0x20, 0x30), bitmap.GetPixel(2, 0));
-				Assert.Equal(Color.FromArgb(255, 0xC0, 0x80, 0x40), bitmap.GetPixel(0, 1));
+				Assert.Equal(Color.FromArgb(0x80, 0xC0, 0x80, 0x40), bitmap.GetPixel(0, 1));
 			}
+		}
+
+		[Fact]
+		public void CreateImageFromColor_StoresTheColorAsArgb8()
+		{
+			var image = _manager.CreateImageFromColor(new Color4F(1, 0, 0, 1));
+
+			Assert.Equal(0xFFFF0000u, Pixel(image, 0, 0));
+			Assert.Equal(0xFFFF0000u, Pixel(image, 1, 0));
 		}
 
 		[Fact]
@@ -172,6 +182,17 @@ namespace Daldarix.Tests.Images
 		}
 
 		[Fact]
+		public void ResizeBilinearly_SpreadsTheSourceColumnsEvenly()
+		{
+			var image = ImageManagerTests.Argb8(6, 2, (x, y) => 0xFF000000u | (uint)(x * 50));
+
+			var resized = ImageBufferResizer.ResizeBilinearly(image.PrimaryImageBuffer, 11, 2, new DummyProgressState());
+
+			for (int x = 0; x < 11; x++)
+				Assert.InRange(resized.PixelData[x * 4], x * 25 - 1, x * 25 + 1);
+		}
+
+		[Fact]
 		public void Translate_ImageToBitmapAndBack()
 		{
 			var translator = new ImageTranslatorBitmap();
@@ -181,9 +202,8 @@ namespace Daldarix.Tests.Images
 			{
 				var back = translator.Translate(bitmap, new DummyProgressState(), 96);
 
-				// The ARGB8 bytes go to the bitmap as they are (B, G, R); the way back writes R, G, B, A.
 				Assert.Equal(Color.FromArgb(255, 0x44, 0x55, 0x66), bitmap.GetPixel(1, 0));
-				Assert.Equal(new byte[] { 0x11, 0x22, 0x33, 255, 0x44, 0x55, 0x66, 255 }, back.PrimaryImageBuffer.PixelData);
+				Assert.Equal(image.PrimaryImageBuffer.PixelData, back.PrimaryImageBuffer.PixelData);
 			}
 		}
 	}

@@ -462,8 +462,8 @@ namespace Daldarix.Common.Graphics.Geometry
             {
                 for (int vertY = 0; vertY < tesselationFactor; vertY++)
                 {
-                    mesh.AddTriangle(new Int3(vertX * (tesselationFactor + 1) + vertY, (vertX + 1) * (tesselationFactor + 1) + vertY, (vertX + 1) * (tesselationFactor + 1) + vertY + 1));
-                    mesh.AddTriangle(new Int3(vertX * (tesselationFactor + 1) + vertY, (vertX + 1) * (tesselationFactor + 1) + vertY + 1, vertX * (tesselationFactor + 1) + vertY + 1));
+                    mesh.AddTriangle(new Int3(vertX * (tesselationFactor + 1) + vertY, (vertX + 1) * (tesselationFactor + 1) + vertY + 1, (vertX + 1) * (tesselationFactor + 1) + vertY));
+                    mesh.AddTriangle(new Int3(vertX * (tesselationFactor + 1) + vertY, vertX * (tesselationFactor + 1) + vertY + 1, (vertX + 1) * (tesselationFactor + 1) + vertY + 1));
                 }
             }
 
@@ -1400,10 +1400,11 @@ namespace Daldarix.Common.Graphics.Geometry
                 mesh.AddTriangle(t1);
                 mesh.AddTriangle(t2);
 
-                // Cap indices assume cap vertices at offsets 2 and 3 within each step. They are
-                // built every pass but added only when the matching flag is set.
+                // The bottom-cap vertex is at offset 2 and the top-cap vertex at the last offset
+                // (strips - 1) within each step. They are built every pass but added only when the
+                // matching flag is set.
                 Int3 cap1 = new Int3(x * strips + strips + 2, (num_segments + 1) * strips, x * strips + 2);
-                Int3 cap2 = new Int3(x * strips + strips + 3, x * strips + strips - 1, (num_segments + 1) * strips + 1);
+                Int3 cap2 = new Int3(x * strips + 2 * strips - 1, x * strips + strips - 1, (num_segments + 1) * strips + 1);
                 if (pcd.BottomCap)
                 {
                     mesh.AddTriangle(cap1);
