@@ -52,13 +52,13 @@ namespace Daldarix.Tests.Asset
 		[Fact]
 		public void UriImageHandle_KeepsARelativeUri()
 		{
-			var handle = new UriImageHandle { Uri = new Uri("textures/wood.png", UriKind.Relative) };
+			var handle = new UriImageHandle { Uri = new Uri("textures/oak floor.png", UriKind.Relative) };
 
 			var back = RoundTrip(handle);
 
 			Assert.Equal(handle.Guid, back.Guid);
 			Assert.False(back.Uri.IsAbsoluteUri);
-			Assert.Equal("textures/wood.png", back.Uri.ToString());
+			Assert.Equal("/project/textures/oak floor.png", new Uri(new Uri("file:///project/"), back.Uri).LocalPath);
 		}
 
 		[Fact]
@@ -153,6 +153,17 @@ namespace Daldarix.Tests.Asset
 			Assert.False(box.IsMeshPlanar(ref plane));
 			Assert.False(floor.IsMeshClosed);
 			Assert.True(floor.IsMeshPlanar(ref plane));
+			Assert.Equal(1f, plane.Normal.Y, 5);
+		}
+
+		[Fact]
+		public void Clone_KeepsTheSourcePlane()
+		{
+			var floor = new MeshWrapper();
+			floor.InitializeProceduralMesh(ProceduralMeshType.Plane, new ProceduralPlaneData(Plane.FromNormalAndPoint(Float3.YAxis, new Float3(0, 0, 0)), new Float2(4, 4)));
+			var plane = new Plane();
+
+			Assert.True(((MeshWrapper)floor.Clone()).IsMeshPlanar(ref plane));
 			Assert.Equal(1f, plane.Normal.Y, 5);
 		}
 

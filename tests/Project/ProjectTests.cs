@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -118,21 +119,31 @@ namespace Daldarix.Tests.Project
 			store.DataModelStore.UpdateValue(project);
 			var document = XDocument.Load(store.DataModelStore.FilePath);
 			document.Root.SetAttributeValue("Version", "31");
-			// The 31.10 step adds the time zone of a sky that has none; 31.01 halves corner rounding.
+			// The 31.10 step adds the time zone of a sky that has none (Tokyo, in radians); 31.01 halves corner rounding.
 			var projectNode = document.Descendants("BaseNode").First();
-			projectNode.Add(new XElement("PhysicalSkyData", new XElement("Latitude", "0"), new XElement("Longitude", "0"), new XElement("Time", "2020-06-01T12:00:00")));
+			projectNode.Add(new XElement("PhysicalSkyData", new XElement("Latitude", "0.6228"), new XElement("Longitude", "2.4381"), new XElement("Time", "2020-06-01T12:00:00")));
 			projectNode.Add(new XElement("CornerRounding", "0.5"));
 			document.Save(store.DataModelStore.FilePath);
 
 			var migrated = new MemoryStream();
-			using (var file = File.OpenRead(store.DataModelStore.FilePath))
+			var culture = CultureInfo.CurrentCulture;
+			CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+			try
 			{
-				new ProjectVersioningManager().Convert(file, migrated, 31f, ProjectVersioningManager.CurrentVersion);
+				using (var file = File.OpenRead(store.DataModelStore.FilePath))
+				{
+					new ProjectVersioningManager().Convert(file, migrated, 31f, ProjectVersioningManager.CurrentVersion);
+				}
+			}
+			finally
+			{
+				CultureInfo.CurrentCulture = culture;
 			}
 			var upgraded = XDocument.Load(migrated);
 			Assert.Equal("34", upgraded.Root.Attribute("Version").Value);
 			Assert.Equal("0.25", upgraded.Descendants("CornerRounding").Single().Value);
-			Assert.False(string.IsNullOrEmpty(upgraded.Descendants("PhysicalSkyData").Single().Element("TimeZoneId").Value));
+			var zone = TimeZoneHelpers.FindSystemTimeZoneById(upgraded.Descendants("PhysicalSkyData").Single().Element("TimeZoneId").Value);
+			Assert.Equal(TimeSpan.FromHours(9), zone.GetUtcOffset(new DateTime(2020, 6, 1, 12, 0, 0)));
 
 			var opened = store.DataModelStore.GetValue();
 			Assert.Equal(project.Guid, opened.Guid);

@@ -112,7 +112,7 @@ namespace Daldarix.Common.Asset.Asset
         public void WriteXml(System.Xml.XmlWriter writer)
         {
             writer.WriteAttributeString("Guid", Guid.ToString());
-            writer.WriteAttributeString("Uri", Uri == null ? string.Empty : Uri.ToString());
+            writer.WriteAttributeString("Uri", Uri == null ? string.Empty : Uri.GetComponents(UriComponents.SerializationInfoString, UriFormat.UriEscaped));
         }
 
         #endregion

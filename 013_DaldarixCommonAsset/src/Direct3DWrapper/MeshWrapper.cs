@@ -676,14 +676,16 @@ namespace Daldarix.Common.Asset.Direct3DWrapper
                 meshWrapper.mesh = mesh;
             }
 
-            // The Guid is kept unless changeHandleGuid is set. Closure is copied, but source
-            // planarity and its plane are not.
+            // The Guid is kept unless changeHandleGuid is set. Closure, source planarity and its
+            // plane are copied.
             meshWrapper.guid = guid;
             if (changeHandleGuid)
                 meshWrapper.guid = Guid.NewGuid();
             meshWrapper.settings = settings.Clone() as MeshSettings;
 
             meshWrapper.isMeshClosed = isMeshClosed;
+            meshWrapper.sourceMeshPlanarity = sourceMeshPlanarity;
+            meshWrapper.sourceMeshPlane = sourceMeshPlane;
             meshWrapper.FacesColorToIndexMap = new Dictionary<Color4, int>(FacesColorToIndexMap);
             return meshWrapper;
         }

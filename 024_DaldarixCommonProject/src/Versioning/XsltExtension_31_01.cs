@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Text.RegularExpressions;
 using System.Xml.XPath;
 
@@ -21,8 +22,8 @@ namespace Daldarix.Common.Project.Versioning
 
             // The old value's text is used as a regex pattern over the whole element's XML, so
             // every matching substring, tags included, is replaced. Both values are formatted with
-            // the current culture.
-            return XPathHelpers.BuildNavigatorFromXmlString(Regex.Replace(nodeString, nodePath.ValueAsDouble.ToString(), value.ToString(), RegexOptions.IgnoreCase));
+            // the invariant culture, as the XML holds them.
+            return XPathHelpers.BuildNavigatorFromXmlString(Regex.Replace(nodeString, nodePath.ValueAsDouble.ToString(CultureInfo.InvariantCulture), value.ToString(CultureInfo.InvariantCulture), RegexOptions.IgnoreCase));
         }
     }
 }

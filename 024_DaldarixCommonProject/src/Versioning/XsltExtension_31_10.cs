@@ -2,6 +2,7 @@ using System;
 using System.Xml;
 using System.Xml.XPath;
 
+using Daldarix.Common.Base.Maths;
 using Daldarix.Common.Base.Types;
 using Daldarix.Common.Asset.Versioning;
 
@@ -31,8 +32,9 @@ namespace Daldarix.Common.Project.Versioning
                 return node;
             }
 
-            // Latitude, Longitude and Time must be direct children. If one is missing, MoveNext
-            // fails and Current does not hold that value, so parsing the value fails.
+            // Latitude, Longitude (both in radians) and Time must be direct children. If one is
+            // missing, MoveNext fails and Current does not hold that value, so parsing the value
+            // fails.
             XPathNodeIterator latitudeIterator = node.SelectChildren("Latitude", "");
             latitudeIterator.MoveNext();
             double latitude = latitudeIterator.Current.ValueAsDouble;
@@ -47,7 +49,7 @@ namespace Daldarix.Common.Project.Versioning
 
             XmlElement timeZoneId = doc.CreateElement("TimeZoneId");
 
-            timeZoneId.InnerText = TimeZoneHelpers.GuessTimeZoneId(new LatitudeLongitude(latitude, longitude), time);
+            timeZoneId.InnerText = TimeZoneHelpers.GuessTimeZoneId(new LatitudeLongitude(latitude.RadiansToDegrees(), longitude.RadiansToDegrees()), time);
 
             doc.DocumentElement.AppendChild(timeZoneId);
 
