@@ -7,6 +7,7 @@ using System.IO;
 using System.Linq;
 using Daldarix.Common.AppFramework.Contexts;
 using Daldarix.Common.Asset.Asset;
+using Daldarix.Common.Asset.Direct3DWrapper;
 using Daldarix.Common.Asset.Import;
 using Daldarix.Common.Base.Diagnostics;
 using Daldarix.Common.Base.General;
@@ -195,7 +196,7 @@ namespace Daldarix.Tests.Import
 			return (DataModelSet)session.ProcessRequest(new ImportRequestDataModelCollection { ImportSettings = settings, ImportSettingsViewModel = new ImportChoices() }, new DummyProgressState());
 		}
 
-		private static ImportRequestProcessedMesh ToMeshRequest(ImportedMeshHandle handle)
+		internal static ImportRequestProcessedMesh ToMeshRequest(ImportedMeshHandle handle)
 		{
 			return new ImportRequestProcessedMesh { SceneNodeIds = handle.SceneNodeIds, MaterialGroupName = handle.MaterialName, Portion = handle.Portion, ImportDataProcessorSettings = handle.ImportDataProcessorSettings };
 		}
@@ -218,14 +219,14 @@ namespace Daldarix.Tests.Import
 				var set = Import(session, WriteObj(Obj), out var settings);
 
 				var model = Assert.Single(set.ModelInstances);
-				var parts = model.Parts.Where(p => p.Material != null).OrderBy(p => p.Material.Name).ToList();
+				var parts = model.Parts.Where(p => p.InventoryPart != null).OrderBy(p => p.Material?.Name).ToList();
 				var meshes = parts.Select(p => (MeshInstanceInfo)session.ProcessRequest(ToMeshRequest((ImportedMeshHandle)p.InventoryPart.AssetHandle), new DummyProgressState())).ToList();
 
 				Assert.Equal(new[] { "Default Material", "blue", "red" }, settings.MaterialMapping.GetAllGroups().Select(g => g.Name).OrderBy(n => n, StringComparer.Ordinal));
 				Assert.Equal("car", model.Name);
 				Assert.Equal(new[] { "blue", "red" }, set.InventoryMaterials.Select(m => m.Name).OrderBy(n => n));
 				Assert.All(set.InventoryMaterials, m => Assert.IsType<DsPbrMaterial>(m.Material));
-				Assert.Equal(new[] { "blue", "red" }, parts.Select(p => p.Material.Name));
+				Assert.Equal(new[] { "blue", "red" }, parts.Select(p => p.Material?.Name));
 				Assert.Equal(new Uri(Path.Combine(_dir, "paint.png")), ((UriImageHandle)Assert.Single(set.InventoryTextures).AssetHandle).Uri);
 				Assert.Equal(new Color3F(0.1f, 0.2f, 0.9f), ((DsPbrMaterial)parts[0].Material.Material).MaterialParameterItemList.Single(x => x.ParameterName == "albedo").ParameterValue);
 				// The glass triangle and the body quad, as triangles.
@@ -306,9 +307,23 @@ namespace Daldarix.Tests.Import
 			var project = new ProjectDataModel { Inventory = new InventoryDataModel() };
 			project.AddWorld(new WorldDataModel());
 			document.Get<IProjectDocument>().Initialize(project);
+			// The document is shown in a view, whose deletion watcher follows the import's changes.
+			document.CreateChildContext<IDataModelViewContext>();
+			// The parts' meshes go into the document's store, as the application's acquisition puts them.
+			var store = document.Get<IProjectPackageDataStoreProvider>().ProjectDataStore.AssetWrapperStore;
+			acquisition.Setup(a => a.AcquireAssets(It.IsAny<IImportSession>(), It.IsAny<IEnumerable<IAssetHandleDataModel>>(), It.IsAny<IProgressState>()))
+				.Callback((IImportSession session, IEnumerable<IAssetHandleDataModel> handles, IProgressState progress) =>
+				{
+					foreach (var handle in handles)
+					{
+						var wrapper = new MeshWrapper();
+						wrapper.InitializeDirectMesh(((MeshInstanceInfo)session.ProcessRequest(ImportPipelineTests.ToMeshRequest((ImportedMeshHandle)handle.AssetHandle), progress)).Mesh, false, false, null);
+						store.UpdateValue(handle, wrapper);
+					}
+				});
 			var file = Path.Combine(_dir, "car.obj");
-			File.WriteAllText(file, "mtllib car.mtl\nv 0 0 0\nv 1 0 0\nv 1 1 0\ng body\nusemtl red\nf 1 2 3\n");
-			File.WriteAllText(Path.Combine(_dir, "car.mtl"), "newmtl red\nKd 0.8 0.1 0.1\n");
+			File.WriteAllText(file, "mtllib car.mtl\nv 0 0 0\nv 1 0 0\nv 1 1 0\nv 0 1 0\ng body\nusemtl red\nf 1 2 3\ng glass\nusemtl blue\nf 1 3 4\n");
+			File.WriteAllText(Path.Combine(_dir, "car.mtl"), "newmtl red\nKd 0.8 0.1 0.1\nnewmtl blue\nKd 0.1 0.2 0.9\n");
 			var importer = document.Get<IDataModelImporter>();
 			var events = new List<string>();
 			importer.ImportStarted += (s, e) => events.Add("started");
@@ -321,10 +336,17 @@ namespace Daldarix.Tests.Import
 			var opened = document.Get<IUndoRedoDataProvider>().Project;
 			var model = opened.Worlds.Single().ModelSets.Single().Models.Single();
 			Assert.Equal("car", model.Name);
-			Assert.Equal("red", Assert.Single(opened.Inventory.Materials).Name);
-			Assert.Contains(model.Parts, p => p.Material?.Name == "red" && opened.Inventory.Parts.Contains(p.InventoryPart));
+			Assert.Equal(new[] { "blue", "red" }, opened.Inventory.Materials.Select(m => m.Name).OrderBy(n => n));
+			// One part with geometry a group, each with its material, below the model's own part.
+			var parts = model.Parts.Where(p => p.InventoryPart != null).ToList();
+			Assert.Equal(new[] { "blue", "red" }, parts.Select(p => p.Material?.Name).OrderBy(n => n));
+			Assert.Equal(2, opened.Inventory.Parts.Count);
+			Assert.All(parts, p => Assert.Contains(p.InventoryPart, opened.Inventory.Parts));
+			Assert.All(parts, p => Assert.Equal(1, document.Get<IModelHelpers>().GetMeshAssetOfPart(p.InventoryPart).Mesh.PrimitiveCount));
 			acquisition.Verify(a => a.AcquireAssets(It.IsAny<IImportSession>(), It.Is<IEnumerable<IAssetHandleDataModel>>(h => h.Count() == opened.Inventory.Parts.Count), It.IsAny<IProgressState>()));
 			Assert.True(document.Get<IUndoRedoManager>().IsModified);
+			document.Get<IUndoRedoManager>().Undo();
+			Assert.Empty(opened.Worlds.Single().ModelSets);
 		}
 
 		[Fact]

@@ -55,11 +55,15 @@ namespace Daldarix.Common.Asset.Import
     }
 
     /// <summary>
-    /// An empty list when no group includes the node.
+    /// The groups that map the node most closely, as a HierarchicalNameTable looks up names: those
+    /// holding the node itself, else those whose root is its nearest ancestor. An empty list when
+    /// no group includes the node.
     /// </summary>
     public IList<IImportMappingGroup> GetGroups(SceneNodeId nodeId)
     {
-      return GetAllGroups().Where(g => g.IncludesNodeId(nodeId)).ToList();
+      var depths = GetAllGroups().ToDictionary(g => g, g => ((ImportMappingGroup)g).GetIncludingDepth(nodeId));
+      int nearest = depths.Values.DefaultIfEmpty(-1).Max();
+      return depths.Where(d => d.Value >= 0 && d.Value == nearest).Select(d => d.Key).ToList();
     }
 
     public IImportMappingGroup GetGroup(Guid groupGuid)

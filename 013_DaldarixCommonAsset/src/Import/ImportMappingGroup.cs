@@ -86,7 +86,18 @@ namespace Daldarix.Common.Asset.Import
 
     public bool IncludesNodeId(SceneNodeId nodeId)
     {
-      return assignedNodeIds.Contains(nodeId) || rootNodeIds.Any(root => IsSelfOrDescendant(nodeId, root));
+      return GetIncludingDepth(nodeId) >= 0;
+    }
+
+    /// <summary>
+    /// The depth of the node when the group holds it, else of the nearest root above it; -1 when
+    /// the group does not include it.
+    /// </summary>
+    internal int GetIncludingDepth(SceneNodeId nodeId)
+    {
+      if (assignedNodeIds.Contains(nodeId))
+        return nodeId.Name.Depth;
+      return rootNodeIds.Where(root => IsSelfOrDescendant(nodeId, root)).Select(root => root.Name.Depth).DefaultIfEmpty(-1).Max();
     }
 
     public bool IsRootNodeId(SceneNodeId nodeId)
