@@ -15,4 +15,14 @@ public static class Texture2DUtils
     {
         throw new NotSupportedException("Loading a texture needs the native DirectXUtilsWrapper library and a Direct3D 11 device.");
     }
+
+    public static void ToStream(Device device, DeviceContext context, Resource texture, ImageFileFormat format, Stream stream)
+    {
+        throw new NotSupportedException("Encoding a texture needs the native DirectXUtilsWrapper library and a Direct3D 11 device.");
+    }
+
+    public static void SaveTextureToFile(Device device, DeviceContext context, Resource texture, ImageFileFormat format, string fileName)
+    {
+        throw new NotSupportedException("Saving a texture needs the native DirectXUtilsWrapper library and a Direct3D 11 device.");
+    }
 }

@@ -3,6 +3,8 @@ namespace SharpDX.Direct3D9
 {
     public enum ImageFileFormat
     {
+        Bmp = 0,
+        Png = 3,
         Dds = 4
     }
 }

@@ -13,6 +13,11 @@ namespace SlimDX
 
         public float[] Coefficients { get; }
 
+        public float this[int index]
+        {
+            get { return Coefficients[index]; }
+        }
+
         public static SHVector Rotate(SHVector vector, Matrix rotation)
         {
             throw new NotSupportedException("Spherical-harmonic rotation needs the native D3DX library.");

@@ -12,5 +12,13 @@ namespace Daldarix.Common.Base.Types
         {
             return value / 255.0f;
         }
+
+        /// <summary>
+        /// Maps 0..1 onto 0..255, rounding; values outside 0..1 are clamped.
+        /// </summary>
+        public static byte FloatToByte(float value)
+        {
+            return Color4.FloatToByte(value);
+        }
     }
 }

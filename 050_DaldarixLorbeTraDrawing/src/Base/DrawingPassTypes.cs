@@ -8,5 +8,5 @@ namespace Daldarix.LorbeTra.Drawing.Base
     /// value of every later member.
     /// </summary>
     [Obfuscation(Exclude=true)]
-    public enum DrawingPassTypes { World, ShadowMap, EnvironmentMap, PostProcess, Overlay, Selection, SelectionEdgePass, Picking, PickingFace, PickingPosition, ModelEnvironmentShadowMap, PlanarReflectionMap, Accumulator, AccumulationDraw, Unlabelled, GeometryBakeAtlasReverseMap, GeometryBakeVisibility, GeometryBakeCompressor, Count, MouseOver }
+    public enum DrawingPassTypes { World, ShadowMap, EnvironmentMap, PostProcess, Overlay, Selection, SelectionEdgePass, Picking, PickingFace, PickingPosition, ModelEnvironmentShadowMap, PlanarReflectionMap, Accumulator, AccumulationDraw, Unlabelled, GeometryBakeAtlasReverseMap, GeometryBakeVisibility, GeometryBakeCompressor, Count, MouseOver, Utility, ChassisModel }
 }

@@ -6,5 +6,5 @@ namespace Daldarix.LorbeTra.Drawing.Base
     /// Describes what surface a pass is rendered to.
     /// </summary>
     [Obfuscation(Exclude=true)]
-    public enum TargetSurfaces { UseBackbuffer, TargetBackbuffer, UseProvided, UseProvidedCube, UseTemporary, UseTemporaryForBitmap, None }
+    public enum TargetSurfaces { UseBackbuffer, TargetBackbuffer, UseProvided, UseProvidedCube, UseTemporary, UseTemporaryForBitmap, None, TargetCustom }
 }

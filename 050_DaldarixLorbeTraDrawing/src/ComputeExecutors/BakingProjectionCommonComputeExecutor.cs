@@ -1,25 +1,18 @@
 using System.Collections.Generic;
 using System.Linq;
 using Daldarix.Common.Base.Types;
-using Daldarix.Common.DataModel.Package;
 using Daldarix.Common.Graphics;
-using Daldarix.Common.Graphics.Camera;
 using Daldarix.Common.Graphics.Geometry;
 using Daldarix.Common.Interfaces.Asset;
 using Daldarix.Common.Interfaces.Progress;
-using Daldarix.LorbeTra.Drawing.IBLProbes;
 using Daldarix.LorbeTra.Drawing.Interfaces;
 using Daldarix.LorbeTra.Drawing.Low;
 using Daldarix.LorbeTra.Drawing.Shader.Interfaces;
 using Drawable = Daldarix.LorbeTra.Drawing.Pass.Drawable;
-using Daldarix.Common.Graphics.Asset;
-using Daldarix.LorbeTra.Drawing.Storage;
 using Daldarix.Common.Base.GeometryMath;
 using Daldarix.Common.Graphics.Interfaces.Draw;
-using Daldarix.Common.Base.Config;
 using Daldarix.Common.Interfaces.Framework;
 using Daldarix.Common.Graphics.Material;
-using Daldarix.Common.Graphics.Interfaces.Package;
 
 namespace Daldarix.LorbeTra.Drawing.ComputeExecutors
 {
@@ -79,7 +72,7 @@ namespace Daldarix.LorbeTra.Drawing.ComputeExecutors
 
             // Leaves the camera in a cube face 3D setup before the blocker shader is generated
             // from this pass.
-            pass.DrawingCamera.SetCubeFaceMode(Float3.Origin, CubeMapFaceEnum.PosX);
+            pass.DrawingCamera.SetCubeFaceMode(Float3.Origin, CubeMapFaceEnum.PositiveX);
             pass.DrawingCamera.Set3DMode();
 
             // BuildBlockerShader returns without a shader when there are no blockers, so this is
@@ -209,7 +202,7 @@ namespace Daldarix.LorbeTra.Drawing.ComputeExecutors
             drawableRoot.IsSymmetriedPart = false;
             drawableRoot.Material = new SpecialOutputMaterial()
             {
-                OutputType = MaterialDescription.SpecialOutputEnum.OUTPUT_SHADOW
+                OutputType = MaterialDescription.SpecialOutputEnum.ShadowPass
             };
             if (occlusionMesh != null)
             {

@@ -1,4 +1,3 @@
-using Daldarix.Common.Asset.Definitions;
 using Daldarix.Common.Base.Types;
 using Daldarix.Common.Graphics.Direct3DWrapper;
 using Daldarix.Common.Interfaces.Asset;

@@ -12,6 +12,7 @@ using Daldarix.LorbeTra.Drawing.Shader.Interfaces;
 using Daldarix.LorbeTra.Drawing.Shader.Manage;
 using SharpDX.Direct3D11;
 using SharpDX.DXGI;
+using Format = SharpDX.DXGI.Format;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -65,12 +66,12 @@ namespace Daldarix.LorbeTra.Drawing.ComputeExecutors
             shWriteCompute = shaderManager.AcquireLocalResourceComputeShader("aoprojectionsummation_greyscale_aowrite_twosided");
             // This is the per-vertex visibility cube, 32x32 per face with one channel. It is drawn
             // again for every vertex.
-            visibilityTarget = drawTargetManager.GetTemporaryRenderCubeTarget(new Int2(32, 32), Format.R8_UNorm, supportsFlipflop: true, sRGB: true, deviceContext);
+            visibilityTarget = drawTargetManager.GetTemporaryRenderCubeTarget(new Int2(32, 32), Format.R8_UNorm, allowUnorderedAccess: true, isMipmapped: true, deviceContext);
             // These are the reduction chain targets. The projection output is 1x64, the partial
             // sums are 1x8, and one texel per vertex goes into a 1024-wide batch.
-            temporaryTargets.Add(drawTargetManager.GetTemporaryRenderTarget(new Int2(1, 64), Format.R32G32B32A32_Float, 0, sRGB: true, deviceContext));
-            temporaryTargets.Add(drawTargetManager.GetTemporaryRenderTarget(new Int2(1, 8), Format.R32G32B32A32_Float, 0, sRGB: true, deviceContext));
-            temporaryTargets.Add(drawTargetManager.GetTemporaryRenderTarget(new Int2(1024, 1), Format.R32G32B32A32_Float, 0, sRGB: true, deviceContext));
+            temporaryTargets.Add(drawTargetManager.GetTemporaryRenderTarget(new Int2(1, 64), Format.R32G32B32A32_Float, 0, allowUnorderedAccess: true, deviceContext));
+            temporaryTargets.Add(drawTargetManager.GetTemporaryRenderTarget(new Int2(1, 8), Format.R32G32B32A32_Float, 0, allowUnorderedAccess: true, deviceContext));
+            temporaryTargets.Add(drawTargetManager.GetTemporaryRenderTarget(new Int2(1024, 1), Format.R32G32B32A32_Float, 0, allowUnorderedAccess: true, deviceContext));
         }
 
         public override void DoExecute(IDrawingPass pass, IDeviceContext deviceContext, IDeviceAdapterContext adapterContext)

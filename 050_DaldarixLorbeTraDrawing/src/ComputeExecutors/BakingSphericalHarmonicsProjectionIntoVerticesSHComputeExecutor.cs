@@ -6,7 +6,6 @@ namespace Daldarix.LorbeTra.Drawing.ComputeExecutors
     using Daldarix.Common.Interfaces.Asset;
     using Daldarix.Common.Interfaces.Draw;
     using Daldarix.LorbeTra.Drawing.Base;
-    using Daldarix.LorbeTra.Drawing.Formats;
     using Daldarix.LorbeTra.Drawing.Interfaces;
     using Daldarix.LorbeTra.Drawing.Low;
     using Daldarix.LorbeTra.Drawing.Manage;

@@ -7,7 +7,6 @@ using Daldarix.LorbeTra.Drawing.Manage;
 using Daldarix.LorbeTra.Drawing.Shader.Base;
 using Daldarix.LorbeTra.Drawing.Shader.Interfaces;
 using Daldarix.LorbeTra.Drawing.Shader.Manage;
-using Daldarix.LorbeTra.Drawing.Types;
 using SharpDX.Direct3D11;
 using System;
 using System.Collections.Generic;

@@ -18,9 +18,9 @@ using Daldarix.LorbeTra.Drawing.Low;
 using Daldarix.LorbeTra.Drawing.Shader.Base;
 using Daldarix.LorbeTra.Drawing.Shader.Interfaces;
 using Daldarix.LorbeTra.Drawing.Shader.Manage;
-using DirectXUtilsWrapper;
 using SharpDX.Direct3D11;
 using SharpDX.DXGI;
+using MapFlags = SharpDX.Direct3D11.MapFlags;
 
 namespace Daldarix.LorbeTra.Drawing.ComputeExecutors
 {
@@ -133,7 +133,7 @@ namespace Daldarix.LorbeTra.Drawing.ComputeExecutors
 
             if (canUseTiling)
             {
-                var tiles = _imagingTileSplitter.SplitTiles(TilingStrategy.Strict64, new Int2(source.Width, source.Height), 1.0f);
+                var tiles = _imagingTileSplitter.SplitTiles(TilingStrategy.Conservative, new Int2(source.Width, source.Height), 1.0f);
                 // A single tile covers the whole image, so it is converted in one pass without
                 // copying into tile buffers.
                 if (tiles.Count == 1)

@@ -3,7 +3,6 @@ using Daldarix.Common.Base.Types;
 using Daldarix.Common.Graphics.Direct3DWrapper;
 using Daldarix.Common.Interfaces.Asset;
 using Daldarix.Common.Interfaces.Framework;
-using Daldarix.Common.Interfaces.Graphics;
 using Daldarix.LorbeTra.Drawing.Base;
 using Daldarix.LorbeTra.Drawing.Interfaces;
 using Daldarix.LorbeTra.Drawing.Low;

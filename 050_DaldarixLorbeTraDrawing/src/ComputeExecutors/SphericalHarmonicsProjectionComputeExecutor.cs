@@ -14,6 +14,7 @@ using Daldarix.LorbeTra.Drawing.Shader.Interfaces;
 using Daldarix.LorbeTra.Drawing.Shader.Manage;
 using SharpDX.Direct3D11;
 using SharpDX.DXGI;
+using Format = SharpDX.DXGI.Format;
 
 namespace Daldarix.LorbeTra.Drawing.ComputeExecutors;
 

@@ -8,12 +8,9 @@ using Daldarix.Common.Interfaces.System;
 using Daldarix.Exchange.Imaging.Types;
 using Daldarix.LorbeTra.Drawing.Interfaces;
 using Daldarix.LorbeTra.Drawing.Low;
-using Daldarix.LorbeTra.Drawing.Primitives;
-using Daldarix.LorbeTra.Drawing.Scene.Interfaces;
 using Daldarix.LorbeTra.Drawing.Shader.Base;
 using Daldarix.LorbeTra.Drawing.Shader.Interfaces;
 using Daldarix.LorbeTra.Drawing.Shader.Manage;
-using DirectXUtilsWrapper;
 using SharpDX.Direct3D11;
 using SharpDX.DXGI;
 using System;
@@ -247,7 +244,7 @@ namespace Daldarix.LorbeTra.Drawing.ComputeExecutors
       if (overrideFormat != ImageBufferFormat.None)
         targetFormat = ToDirectXFormat(overrideFormat);
 
-      var tiles = _imagingTileSplitter.SplitTiles(TilingStrategy.Square, new Int2(source.Width, source.Height), 1.0f);
+      var tiles = _imagingTileSplitter.SplitTiles(TilingStrategy.Default, new Int2(source.Width, source.Height), 1.0f);
 
       // A single tile is the whole image, so it is converted directly without staging copies.
       if (tiles.Count == 1)
@@ -305,12 +302,12 @@ namespace Daldarix.LorbeTra.Drawing.ComputeExecutors
           // A flip applied to a single tile only reverses the pixels inside it, so the tile's
           // placement is mirrored here as well. For a source 4096 wide and a tile 1024 wide at X
           // 0, the new BL.X is 3072 and TR.X is 4095.
-          if (_conversion.HasFlag(BImage::TextureImageConversion.TextureMappingImageConversion.FlipHorizontally))
+          if (_conversion.HasFlag(BImage::TextureImageConversion.TextureMappingImageConversion.FlipHorizontal))
           {
             originalBL = new Int2(source.Width - originalBL.X - tile.Width, originalBL.Y);
             originalTR = new Int2(originalBL.X + tile.Width - 1, originalTR.Y);
           }
-          if (_conversion.HasFlag(BImage::TextureImageConversion.TextureMappingImageConversion.FlipVertically))
+          if (_conversion.HasFlag(BImage::TextureImageConversion.TextureMappingImageConversion.FlipVertical))
           {
             originalBL = new Int2(originalBL.X, source.Height - originalBL.Y - tile.Height);
             originalTR = new Int2(originalTR.X, originalBL.Y + tile.Height - 1);

@@ -1,6 +1,7 @@
 using SharpDX;
 using SharpDX.Direct3D11;
 using SharpDX.DXGI;
+using DeviceContext = SharpDX.Direct3D11.DeviceContext;
 
 using System.Windows;
 using System.Windows.Interop;
@@ -10,7 +11,6 @@ using Daldarix.Common.Base.Types;
 using Daldarix.Common.Interfaces.Drawing;
 using Daldarix.Common.Interfaces.Draw;
 using Daldarix.Common.Interfaces.Framework;
-using Daldarix.Common.Interfaces.ObjectInspection;
 using Daldarix.LorbeTra.Drawing.Interfaces;
 using Daldarix.LorbeTra.Drawing.Low;
 

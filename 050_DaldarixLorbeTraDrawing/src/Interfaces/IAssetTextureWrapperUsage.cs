@@ -1,9 +1,9 @@
 using System;
 using Daldarix.Common.Asset;
+using Asset = Daldarix.Common.Asset.Asset;
 using Daldarix.Common.Base;
 using Daldarix.Common.Base.Attributes;
 using Daldarix.Common.Base.General;
-using Daldarix.Common.Graphics.Bitmap;
 using Daldarix.Common.Graphics.Direct3DWrapper;
 using Daldarix.Common.Interfaces.Asset;
 using Daldarix.ObjectPanarchy.Panarchy.Attributes;

@@ -9,7 +9,6 @@ namespace Daldarix.LorbeTra.Drawing.Interfaces
     using System;
     using System.Reflection;
 
-    using Common.Graphics.Pass;
 
     /// <summary>
     /// This interface defines the public accessible parts of a drawing pass

@@ -1,9 +1,9 @@
 using System;
-using Daldarix.LorbeTra.Drawing.Shader.Model;
 using Daldarix.LorbeTra.Drawing.Shader.Base;
 using Daldarix.LorbeTra.Drawing.Base;
 using Daldarix.Common.Base.Types;
 using Daldarix.Common.Interfaces.Drawing;
+using Daldarix.Common.Interfaces.Framework;
 using Daldarix.LorbeTra.Drawing.Events;
 using System.Reflection;
 using Daldarix.Common.Interfaces.Progress;

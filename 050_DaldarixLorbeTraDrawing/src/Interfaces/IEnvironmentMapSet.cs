@@ -3,6 +3,7 @@ using Daldarix.LorbeTra.Drawing.Base;
 using System.Reflection;
 using SharpDX.Direct3D11;
 using SharpDX.DXGI;
+using Format = SharpDX.DXGI.Format;
 using Daldarix.Common.Interfaces.Framework;
 using Daldarix.Common.Base.Types;
 using Daldarix.Common.Interfaces.Progress;

@@ -1,6 +1,5 @@
 using System;
 using Daldarix.LorbeTra.Drawing.Shader.Base;
-using Daldarix.LorbeTra.Drawing.LightDistribution;
 using Daldarix.Common.Base.Types;
 
 namespace Daldarix.LorbeTra.Drawing.Interfaces

@@ -7,9 +7,7 @@ using System.Windows.Media;
 using System.Windows.Media.Media3D;
 using System.Windows;
 using System.Windows.Controls;
-using Daldarix.LorbeTra.Drawing.Shader.Model;
 using Daldarix.LorbeTra.Drawing.Pass;
-using Daldarix.Common.Graphics.Images;
 using Daldarix.Common.Interfaces.Progress;
 
 namespace Daldarix.LorbeTra.Drawing.Interfaces

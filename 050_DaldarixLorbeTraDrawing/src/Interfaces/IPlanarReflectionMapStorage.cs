@@ -1,6 +1,5 @@
 using System;
 using Daldarix.Common.Interfaces.Framework;
-using Daldarix.LorbeTra.Drawing.Shader.Model;
 using Daldarix.LorbeTra.Drawing.MapStorage;
 using Daldarix.LorbeTra.Drawing.Base;
 using Daldarix.Common.Base.Types;

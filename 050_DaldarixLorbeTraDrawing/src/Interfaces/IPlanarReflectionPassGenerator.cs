@@ -5,8 +5,6 @@ using Daldarix.Common.Interfaces.Framework;
 using Daldarix.LorbeTra.Drawing.Low;
 using Daldarix.LorbeTra.Drawing.Events;
 using Daldarix.LorbeTra.Drawing.Pass;
-using Daldarix.LorbeTra.Drawing.Shader.Model;
-using Daldarix.LorbeTra.Drawing.Shader.DataRequest;
 using Daldarix.LorbeTra.Drawing.Shader.Base;
 using Daldarix.Common.Base.Types;
 

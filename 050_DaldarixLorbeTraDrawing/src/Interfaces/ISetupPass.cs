@@ -1,4 +1,3 @@
-using Daldarix.LorbeTra.Drawing.Shader.Model;
 using Daldarix.LorbeTra.Drawing.Shader.Base;
 using Daldarix.LorbeTra.Drawing.Base;
 using Daldarix.Common.Base.Types;

@@ -1,6 +1,4 @@
-using Daldarix.LorbeTra.Drawing.Shader.Model;
 using Daldarix.LorbeTra.Drawing.Shader.Base;
-using Daldarix.LorbeTra.Drawing.Shader.DataRequest;
 
 namespace Daldarix.LorbeTra.Drawing.Interfaces
 {

@@ -1,5 +1,4 @@
 using Daldarix.Common.Interfaces.Drawing;
-using Daldarix.Common.Interfaces.Geometry;
 
 using Daldarix.LorbeTra.Drawing.Low;
 
@@ -7,17 +6,12 @@ using Daldarix.LorbeTra.Drawing.Low;
 using SharpDX;
 
 using BaseMatrix = Daldarix.Common.Base.Types.Matrix44;
-using Daldarix.Common.Graphics.Lighting;
-using Daldarix.LorbeTra.Drawing.Shader.DataRequest;
 using Daldarix.LorbeTra.Drawing.Shader.Base;
-using Daldarix.LorbeTra.Drawing.Shader.Model;
-using Daldarix.LorbeTra.Drawing.LowRenderCache;
 using Matrix34 = Daldarix.Common.Base.Types.Matrix34;
 using Daldarix.Common.Base.Types;
 using Daldarix.Common.DataModel.DataModels;
 using Daldarix.Exchange.Imaging;
 
-using Daldarix.Common.Math;
 using Daldarix.LorbeTra.Drawing.Base;
 using SharpDX.Mathematics.Interop;
 using Daldarix.Common.Graphics.Direct3DWrapper;

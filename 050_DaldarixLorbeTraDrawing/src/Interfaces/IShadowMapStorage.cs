@@ -2,7 +2,6 @@ using System;
 using Daldarix.Common.Interfaces.Framework;
 using Daldarix.LorbeTra.Drawing.Low;
 using Daldarix.LorbeTra.Drawing.MapStorage;
-using Daldarix.Common.Interfaces.Geometry;
 
 namespace Daldarix.LorbeTra.Drawing.Interfaces
 {

@@ -1,5 +1,4 @@
 using Daldarix.Common.Interfaces.Framework;
-using Daldarix.Common.Interfaces.Geometry;
 using Daldarix.LorbeTra.Drawing.Base;
 
 namespace Daldarix.LorbeTra.Drawing.Interfaces

@@ -7,12 +7,8 @@ namespace Daldarix.LorbeTra.Drawing.Low
 
     using SharpDX.IO;
 
-    using Daldarix.Common.Graphics.Interfaces.Util;
-    using Daldarix.Common.Utilities;
-    using Daldarix.LorbeTra.Drawing.D3DControls;
 
     using Daldarix.Common.Graphics.Interfaces.Draw;
-    using Daldarix.LorbeTra.Drawing.Low.Resources;
     using SharpDX.DXGI;
     using Daldarix.Common.Graphics.Framework;
     using Daldarix.Common.Interfaces.Drawing;

@@ -13,11 +13,11 @@ using Daldarix.Common.Base.Diagnostics;
 using Daldarix.Common.Base.Types;
 using Daldarix.Common.Interfaces.Draw;
 using Daldarix.Common.Interfaces.Framework;
+using IDeviceContext = Daldarix.Common.Interfaces.Framework.IDeviceContext;
 using Daldarix.Common.Graphics.Geometry;
 using SDX = SharpDX;
 
 using Float4 = Daldarix.Common.Base.Types.Float4;
-using BBox = Daldarix.Common.Interfaces.Draw.BoundingBox;
 using Buffer = SharpDX.Direct3D11.Buffer;
 using Color4 = Daldarix.Common.Base.Types.Color4;
 using Int3 = Daldarix.Common.Base.Types.Int3;

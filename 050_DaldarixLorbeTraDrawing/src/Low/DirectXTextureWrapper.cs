@@ -87,7 +87,7 @@ namespace Daldarix.LorbeTra.Drawing.Low
 					    image.Height > maxImageResolution.Y)
 					{
 						var messageText = string.Format(LocalizationResources.DrawingResources.DrawingResource.DirectXTextureWrapper_Image_larger_resolution_than_graphics_card_NotificationText, maxImageResolution.x, maxImageResolution.y);
-						notifications.Show(messageText, NotificationButtons.Ok, NotificationTypes.AssetLoadingError);
+						notifications.Show(messageText, NotificationButtons.OK, NotificationTypes.AssetLoadingError);
 					}
 					// Every failure leaves the texture null. The user is notified only when the
 					// image exceeds the card's maximum resolution; any other failure is only
@@ -146,7 +146,7 @@ namespace Daldarix.LorbeTra.Drawing.Low
             deviceContext.ImmediateContext.PixelShader.SetShaderResource(textureunit, shaderResourceView);
 		}
 
-		public void ActivateTextureForCompute(int textureunit, int samplerunit, IDeviceContext deviceContext, SamplerStateDescription ssd)
+		public void ActivateTextureForCompute(int textureunit, int samplerunit, IDeviceContext deviceContext, SamplerStateDescription ssd = default)
 		{
 			if (texture == null)
 			{

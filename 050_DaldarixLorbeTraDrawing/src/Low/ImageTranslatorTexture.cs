@@ -1,7 +1,6 @@
 using System;
 using System.Reflection;
 using Daldarix.Common.Base.Diagnostics;
-using Daldarix.Common.Base.Cpu.Types;
 using Daldarix.Common.Base.Types;
 using Daldarix.Exchange.Imaging.Types;
 using Daldarix.Common.Image;
@@ -51,7 +50,7 @@ namespace Daldarix.LorbeTra.Drawing.Low
             return new Int2(deviceContext.GlobalDrawingSettings.DeviceMaxTextureWidth, deviceContext.GlobalDrawingSettings.DeviceMaxTextureHeight);
         }
 
-        public BaseTexture Translate(Image image, IProgressState progressState, double dpi)
+        public BaseTexture Translate(Image image, IProgressState progressState = null, double dpi = 96)
         {
             if (progressState == null)
             {
@@ -141,7 +140,7 @@ namespace Daldarix.LorbeTra.Drawing.Low
             textureDescription.Usage = ResourceUsage.Default;
             textureDescription.SampleDescription = new SampleDescription(1, 0);
 
-            BaseTexture baseTexture;
+            Texture2DAdapter baseTexture;
             try
             {
                 baseTexture = new Texture2DAdapter
@@ -266,11 +265,11 @@ namespace Daldarix.LorbeTra.Drawing.Low
             }
             // HighRes is checked first and divides by 8; VeryHighRes divides by 2 only when
             // HighRes is off.
-            if (deviceContext.IsMemoryControlEnabled(MemoryControlType.HighRes))
+            if (deviceContext.IsMemoryControlEnabled(MemoryControlType.DownsampleTextureUsageMore))
             {
                 targetResolution = new Int2(targetResolution.x / 8, targetResolution.y / 8);
             }
-            else if (deviceContext.IsMemoryControlEnabled(MemoryControlType.VeryHighRes))
+            else if (deviceContext.IsMemoryControlEnabled(MemoryControlType.DownsampleTextureUsage))
             {
                 targetResolution = new Int2(targetResolution.x / 2, targetResolution.y / 2);
             }

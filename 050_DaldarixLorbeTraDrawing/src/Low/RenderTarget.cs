@@ -11,6 +11,7 @@ using Daldarix.LorbeTra.Drawing.Interfaces;
 using SharpDX.Direct3D;
 using SharpDX.Direct3D11;
 using SharpDX.DXGI;
+using Format = SharpDX.DXGI.Format;
 using SharpDX.Mathematics.Interop;
 using RawColor4Factory = SharpDX.Color4;
 
@@ -292,7 +293,7 @@ namespace Daldarix.LorbeTra.Drawing.Low
         /// filter, LOD and bias fields are overwritten from TextureSettings and the same fixed
         /// values used by ActivateTexture.
         /// </summary>
-        public void ActivateTextureForCompute(int textureunit, int samplerunit, IDeviceContext deviceContext, SamplerStateDescription samplerDesc)
+        public void ActivateTextureForCompute(int textureunit, int samplerunit, IDeviceContext deviceContext, SamplerStateDescription samplerDesc = default)
         {
             if (renderTarget == null)
             {

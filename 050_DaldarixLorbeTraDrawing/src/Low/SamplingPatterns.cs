@@ -9,7 +9,6 @@ using Daldarix.LorbeTra.Drawing.Shader.Interfaces;
 
 namespace Daldarix.LorbeTra.Drawing.Low
 {
-    using Daldarix.Common.Base.Interfaces;
     using Daldarix.Common.Base.Types;
 
     public class SamplingPatterns

@@ -1,6 +1,7 @@
 using Daldarix.Common.Interfaces.Raytrace;
 using SharpDX;
 using SharpDX.Direct3D11;
+using Buffer = System.Buffer;
 using System;
 using System.Threading.Tasks;
 

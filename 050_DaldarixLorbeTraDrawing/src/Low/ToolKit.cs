@@ -12,7 +12,7 @@ using Daldarix.Common.Interfaces.Asset;
 using Daldarix.Common.Interfaces.Contexts;
 using Daldarix.Common.Interfaces.Draw;
 using Daldarix.Common.Interfaces.Framework;
-using Daldarix.Common.Interfaces.LightCore;
+using IDeviceContext = Daldarix.Common.Interfaces.Framework.IDeviceContext;
 using Daldarix.LorbeTra.Drawing.Interfaces;
 using Daldarix.LorbeTra.Drawing.Shader.Interfaces;
 
@@ -85,7 +85,7 @@ namespace Daldarix.LorbeTra.Drawing.Low
                 }
                 gridMesh = new MeshWrapper();
                 ProceduralGridData procMeshData = new ProceduralGridData(1f, new Int2(100, 100));
-                gridMesh.InitializeProceduralMesh(ProceduralMeshType.DoublesidedGrid, procMeshData);
+                gridMesh.InitializeProceduralMesh(ProceduralMeshType.Grid, procMeshData);
                 return gridMesh;
             }
         }
@@ -99,7 +99,7 @@ namespace Daldarix.LorbeTra.Drawing.Low
                     return cubeMesh;
                 }
                 cubeMesh = new MeshWrapper();
-                cubeMesh.InitializeProceduralMesh(ProceduralMeshType.Cube, null);
+                cubeMesh.InitializeProceduralMesh(ProceduralMeshType.Box, null);
                 return cubeMesh;
             }
         }
@@ -133,7 +133,7 @@ namespace Daldarix.LorbeTra.Drawing.Low
                     return axes;
                 }
                 axes = new MeshWrapper();
-                axes.InitializeProceduralMesh(ProceduralMeshType.Axes, new ProceduralAxisData(1f));
+                axes.InitializeProceduralMesh(ProceduralMeshType.Axis, new ProceduralAxisData(1f));
                 return axes;
             }
         }
@@ -147,7 +147,7 @@ namespace Daldarix.LorbeTra.Drawing.Low
                     return screenQuad;
                 }
                 screenQuad = new MeshWrapper();
-                screenQuad.InitializeProceduralMesh(ProceduralMeshType.ScreenQuadN11, null);
+                screenQuad.InitializeProceduralMesh(ProceduralMeshType.ScreenQuad, null);
                 return screenQuad;
             }
         }
@@ -196,7 +196,7 @@ namespace Daldarix.LorbeTra.Drawing.Low
             if (screenCubeFaces[(int)face] == null)
             {
                 screenCubeFaces[(int)face] = new MeshWrapper();
-                screenCubeFaces[(int)face].InitializeProceduralMesh(ProceduralMeshType.ScreenCubeFacePXPYNZ, new ProceduralScreenCubeFaceData(face));
+                screenCubeFaces[(int)face].InitializeProceduralMesh(ProceduralMeshType.ScreenCubeFace, new ProceduralScreenCubeFaceData(face));
             }
             return screenCubeFaces[(int)face];
         }
@@ -210,7 +210,7 @@ namespace Daldarix.LorbeTra.Drawing.Low
                     return lineSquare;
                 }
                 lineSquare = new MeshWrapper();
-                lineSquare.InitializeProceduralMesh(ProceduralMeshType.Line0, null);
+                lineSquare.InitializeProceduralMesh(ProceduralMeshType.Line, null);
                 return lineSquare;
             }
         }
@@ -335,7 +335,7 @@ namespace Daldarix.LorbeTra.Drawing.Low
                 procMeshData.AddProcedural(ProceduralMeshType.Sphere, null);
                 ProceduralArrowData procResource = new ProceduralArrowData(0.6f, 0.3f, 1.8f, 4.8f);
                 procResource.Transform = Matrix34.RotationX(-(float)Math.PI / 2f);
-                procMeshData.AddProcedural(ProceduralMeshType.ArrowNegativeZ, procResource);
+                procMeshData.AddProcedural(ProceduralMeshType.Arrow, procResource);
                 lightDirMesh.InitializeProceduralMesh(ProceduralMeshType.Combination, procMeshData);
                 return lightDirMesh;
             }
@@ -380,7 +380,7 @@ namespace Daldarix.LorbeTra.Drawing.Low
                     return lineCubeMesh;
                 }
                 lineCubeMesh = new MeshWrapper();
-                lineCubeMesh.InitializeProceduralMesh(ProceduralMeshType.LineCube, null);
+                lineCubeMesh.InitializeProceduralMesh(ProceduralMeshType.LineBox, null);
                 return lineCubeMesh;
             }
         }
@@ -410,7 +410,7 @@ namespace Daldarix.LorbeTra.Drawing.Low
                 arrowMeshNegativeZ = new MeshWrapper();
                 ProceduralArrowData procMeshData = new ProceduralArrowData();
                 procMeshData.Transform = Matrix34.RotationX(-(float)Math.PI / 2f);
-                arrowMeshNegativeZ.InitializeProceduralMesh(ProceduralMeshType.ArrowNegativeZ, procMeshData);
+                arrowMeshNegativeZ.InitializeProceduralMesh(ProceduralMeshType.Arrow, procMeshData);
                 return arrowMeshNegativeZ;
             }
         }
@@ -440,7 +440,7 @@ namespace Daldarix.LorbeTra.Drawing.Low
                 }
                 cubeSolidAngle8Tex = new TextureWrapper();
                 ProceduralTextureData proceduralTextureData = new ProceduralTextureData(new Int2(8, 8));
-                cubeSolidAngle8Tex.InitializeProcedural(_deviceAdapterContext, ProceduralTextureType.CubeSolidAngle, proceduralTextureData, deviceContext);
+                cubeSolidAngle8Tex.InitializeProcedural(_deviceAdapterContext, ProceduralTextureType.CubeMapDifferentialSolidAngleLookup, proceduralTextureData, deviceContext);
                 return cubeSolidAngle8Tex;
             }
         }
@@ -455,7 +455,7 @@ namespace Daldarix.LorbeTra.Drawing.Low
                 }
                 cubeSolidAngle32Tex = new TextureWrapper();
                 ProceduralTextureData proceduralTextureData = new ProceduralTextureData(new Int2(32, 32));
-                cubeSolidAngle32Tex.InitializeProcedural(_deviceAdapterContext, ProceduralTextureType.CubeSolidAngle, proceduralTextureData, deviceContext);
+                cubeSolidAngle32Tex.InitializeProcedural(_deviceAdapterContext, ProceduralTextureType.CubeMapDifferentialSolidAngleLookup, proceduralTextureData, deviceContext);
                 return cubeSolidAngle32Tex;
             }
         }
@@ -470,7 +470,7 @@ namespace Daldarix.LorbeTra.Drawing.Low
                 }
                 edgeSmoothingMap = new TextureWrapper();
                 ProceduralTextureData proceduralTextureData = new ProceduralTextureData(new Int2(8, 8), false);
-                edgeSmoothingMap.InitializeProcedural(_deviceAdapterContext, ProceduralTextureType.EdgeSmoothingMap, proceduralTextureData, deviceContext);
+                edgeSmoothingMap.InitializeProcedural(_deviceAdapterContext, ProceduralTextureType.EdgeSmoothing, proceduralTextureData, deviceContext);
                 return edgeSmoothingMap;
             }
         }
@@ -504,7 +504,7 @@ namespace Daldarix.LorbeTra.Drawing.Low
                 // 1024 × 1024 with no mip chain.
                 ProceduralNoiseData procTexData = new ProceduralNoiseData(new Int2(1024, 1024));
                 procTexData.GenerateMipMaps = false;
-                whiteNoiseMap.InitializeProcedural(_deviceAdapterContext, ProceduralTextureType.NoiseBwSingle, procTexData, deviceContext);
+                whiteNoiseMap.InitializeProcedural(_deviceAdapterContext, ProceduralTextureType.WhiteNoise, procTexData, deviceContext);
                 return whiteNoiseMap;
             }
         }
@@ -519,7 +519,7 @@ namespace Daldarix.LorbeTra.Drawing.Low
                 TextureSettings textureSettings = new TextureSettings();
                 textureSettings.AddressU = TextureAddress.Wrap;
                 textureSettings.AddressV = TextureAddress.Wrap;
-                textureSettings.Filter = TextureFilter.Linear;
+                textureSettings.Filter = TextureFilter.MinMagMipLinear;
                 return textureSettings;
             }
         }
@@ -538,7 +538,7 @@ namespace Daldarix.LorbeTra.Drawing.Low
                 proceduralNoiseData.GenerateMipMaps = false;
                 proceduralNoiseData.Volumed = true;
                 ProceduralNoiseData procTexData = proceduralNoiseData;
-                whiteNoiseVolume.InitializeProcedural(_deviceAdapterContext, ProceduralTextureType.NoiseBwSingle, procTexData, deviceContext);
+                whiteNoiseVolume.InitializeProcedural(_deviceAdapterContext, ProceduralTextureType.WhiteNoise, procTexData, deviceContext);
                 return whiteNoiseVolume;
             }
         }
@@ -553,7 +553,7 @@ namespace Daldarix.LorbeTra.Drawing.Low
                 TextureSettings textureSettings = new TextureSettings();
                 textureSettings.AddressU = TextureAddress.Wrap;
                 textureSettings.AddressV = TextureAddress.Wrap;
-                textureSettings.Filter = TextureFilter.Point;
+                textureSettings.Filter = TextureFilter.MinMagMipPoint;
                 return textureSettings;
             }
         }
@@ -569,7 +569,7 @@ namespace Daldarix.LorbeTra.Drawing.Low
                 white2d = new TextureWrapper();
                 // The same white 8 × 8 data as WhiteCubeTexture, differing only in the final flag.
                 ProceduralFlatColorData procTexData = new ProceduralFlatColorData(new Color4(byte.MaxValue, byte.MaxValue, byte.MaxValue, byte.MaxValue), new Int2(8, 8), false);
-                white2d.InitializeProcedural(_deviceAdapterContext, ProceduralTextureType.FlatColorArray, procTexData, deviceContext);
+                white2d.InitializeProcedural(_deviceAdapterContext, ProceduralTextureType.FlatColor, procTexData, deviceContext);
                 return white2d;
             }
         }
@@ -584,7 +584,7 @@ namespace Daldarix.LorbeTra.Drawing.Low
                 }
                 whiteCube = new TextureWrapper();
                 ProceduralFlatColorData procTexData = new ProceduralFlatColorData(new Color4(byte.MaxValue, byte.MaxValue, byte.MaxValue, byte.MaxValue), new Int2(8, 8), true);
-                whiteCube.InitializeProcedural(_deviceAdapterContext, ProceduralTextureType.FlatColorArray, procTexData, deviceContext);
+                whiteCube.InitializeProcedural(_deviceAdapterContext, ProceduralTextureType.FlatColor, procTexData, deviceContext);
                 return whiteCube;
             }
         }
@@ -601,7 +601,7 @@ namespace Daldarix.LorbeTra.Drawing.Low
                 // A 1 × 1 white volume.
                 ProceduralFlatColorData procTexData = new ProceduralFlatColorData(Color4.White, new Int2(1, 1));
                 procTexData.Volumed = true;
-                whiteVolumeTexture.InitializeProcedural(_deviceAdapterContext, ProceduralTextureType.FlatColorArray, procTexData, deviceContext);
+                whiteVolumeTexture.InitializeProcedural(_deviceAdapterContext, ProceduralTextureType.FlatColor, procTexData, deviceContext);
                 return whiteVolumeTexture;
             }
         }
@@ -800,7 +800,7 @@ namespace Daldarix.LorbeTra.Drawing.Low
                 }
                 eyeShadingMaterial = new SpecialOutputMaterial
                 {
-                    OutputType = MaterialDescription.SpecialOutputEnum.Eye
+                    OutputType = MaterialDescription.SpecialOutputEnum.EyeShading
                 };
                 return eyeShadingMaterial;
             }

@@ -4,7 +4,6 @@ using System.Reflection;
 using Daldarix.Common.Base.Types;
 using Daldarix.Common.Graphics.Framework;
 using Daldarix.Common.Interfaces.Draw;
-using Daldarix.LorbeTra.Consistency;
 using SharpDX.Direct3D11;
 using SharpDX.DXGI;
 using Daldarix.Common.Base.Diagnostics;

@@ -4,7 +4,6 @@ using System.Runtime.InteropServices;
 using Daldarix.LorbeTra.Drawing.Interfaces;
 using SharpDX.DXGI;
 using Daldarix.LorbeTra.Drawing.Low;
-using Driver = Daldarix.LorbeTra.Drawing.Low.Driver;
 using SharpDX;
 using System;
 using System.Threading;
@@ -12,6 +11,7 @@ using SDXGI = SharpDX.DXGI;
 using Format = SharpDX.DXGI.Format;
 using DXGIFactory = SharpDX.DXGI.Factory;
 using SDX = SharpDX;
+using Rectangle = System.Drawing.Rectangle;
 
 namespace Daldarix.LorbeTra.Drawing.Manage
 {

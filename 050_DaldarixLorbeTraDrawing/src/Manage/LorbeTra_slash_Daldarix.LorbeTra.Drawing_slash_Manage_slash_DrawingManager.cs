@@ -4,14 +4,10 @@ using System.Windows.Media.Imaging;
 using Daldarix.Common.Base.Types;
 using Daldarix.Common.Base.General;
 using Daldarix.Common.DataModel.DataModels;
-using Daldarix.Common.Graphics.DeviceWrapper;
-using Daldarix.Common.Graphics.TargetWrapper;
-using Daldarix.Common.Interfaces.Graphics;
 using Daldarix.Common.Interfaces.Draw;
 using Daldarix.Common.Interfaces.Progress;
 using Daldarix.Common.Interfaces.Drawing;
 using Daldarix.Common.Interfaces.Asset;
-using Daldarix.Common.Interfaces.Graphics.ContextWrapper;
 using Daldarix.Exchange.Imaging.Types;
 using Daldarix.LocalizationResources.DrawingResources;
 using Daldarix.LorbeTra.Drawing.Base;
@@ -436,7 +432,7 @@ namespace Daldarix.LorbeTra.Drawing.Manage
             {
                 return null;
             }
-            if (pickTarget == PickTarget.PickingIDNone)
+            if (pickTarget == PickTarget.None)
             {
                 return null;
             }
@@ -555,6 +551,7 @@ namespace Daldarix.LorbeTra.Drawing.Manage
             // Each pass re-renders with every object found so far added to the ignore list, so the
             // next layer behind them becomes visible. The loop ends when a pass returns nothing or
             // nothing new, or after one pass when depth peeling is off.
+            bool foundNewOnes;
             do
             {
                 // Do all the pass generation on this thread
@@ -584,7 +581,7 @@ namespace Daldarix.LorbeTra.Drawing.Manage
                     return totalSelectedPickables;
                 }
 
-                bool foundNewOnes = false;
+                foundNewOnes = false;
                 // call once on main thread so all results
                 // are collected and enumerated once on this thread
                 // consumers that need to use Dispatcher.Invoke 
@@ -660,7 +657,7 @@ namespace Daldarix.LorbeTra.Drawing.Manage
             {
                 return -1;
             }
-            if (pickTarget == PickTarget.PickingIDNone)
+            if (pickTarget == PickTarget.None)
             {
                 return -1;
             }
@@ -767,6 +764,7 @@ namespace Daldarix.LorbeTra.Drawing.Manage
             // Each pass re-renders with every face found so far added to the ignore list, so the
             // next layer behind them becomes visible. The loop ends when a pass returns nothing or
             // nothing new, or after one pass when depth peeling is off.
+            bool foundNewOnes;
             do
             {
                 // Do all the pass generation on this thread
@@ -799,7 +797,7 @@ namespace Daldarix.LorbeTra.Drawing.Manage
                     return totalSelectedFaces;
                 }
 
-                bool foundNewOnes = false;
+                foundNewOnes = false;
                 // call once on main thread so all results
                 // are collected and enumerated once on this thread
                 // consumers that need to use Dispatcher.Invoke 
@@ -878,6 +876,7 @@ namespace Daldarix.LorbeTra.Drawing.Manage
             // Each pass re-renders with every face found so far added to the ignore list, so the
             // next layer behind them becomes visible. The loop ends when a pass returns nothing or
             // nothing new, or after one pass when depth peeling is off.
+            bool foundNewOnes;
             do
             {
                 // Do all the pass generation on this thread
@@ -910,7 +909,7 @@ namespace Daldarix.LorbeTra.Drawing.Manage
                     return totalSelectedFaces;
                 }
 
-                bool foundNewOnes = false;
+                foundNewOnes = false;
                 // call once on main thread so all results
                 // are collected and enumerated once on this thread
                 // consumers that need to use Dispatcher.Invoke 

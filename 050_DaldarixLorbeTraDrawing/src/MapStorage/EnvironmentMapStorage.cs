@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Reflection;
 using Daldarix.LorbeTra.Drawing.Interfaces;
 using Daldarix.Common.Interfaces.Framework;
-using Daldarix.Common.Interfaces.Graphics;
 using Daldarix.Common.Interfaces.Progress;
 using Daldarix.Common.Base.Types;
 using Daldarix.LorbeTra.Drawing.Pass;

@@ -5,7 +5,6 @@ using Daldarix.LorbeTra.Drawing.Interfaces;
 using Daldarix.Common.Interfaces.Framework;
 using Daldarix.Common.Base.Types;
 using Daldarix.LorbeTra.Drawing.Low;
-using Daldarix.Common.Interfaces.Graphics;
 using Format = SharpDX.DXGI.Format;
 
 namespace Daldarix.LorbeTra.Drawing.MapStorage
@@ -52,7 +51,7 @@ namespace Daldarix.LorbeTra.Drawing.MapStorage
             Int2 viewportSizeToUse = new Int2(viewportSize.x, viewportSize.y);
             // Aggressive mode halves each side with integer division. For example, 1920x1080
             // becomes 960x540 and 1001 becomes 500.
-            if ((deviceContext.MemoryControl & Common.Interfaces.Framework.GraphicsMemoryControl.AllocateReflectionMapsAgressively) != 0)
+            if ((deviceContext.MemoryControl & Common.Interfaces.Framework.MemoryControlType.DownsampleRenderTargets) != 0)
             {
                 viewportSizeToUse = new Int2(viewportSizeToUse.x / 2, viewportSizeToUse.y / 2);
             }

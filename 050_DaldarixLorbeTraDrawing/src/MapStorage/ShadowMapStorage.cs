@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Daldarix.LorbeTra.Drawing.Interfaces;
 using Daldarix.ObjectPanarchy.Panarchy;
 using Daldarix.Common.Interfaces.Framework;
-using Daldarix.Common.Interfaces.Graphics;
 using Daldarix.Common.Base.Types;
 
 namespace Daldarix.LorbeTra.Drawing.MapStorage

@@ -1,6 +1,5 @@
 using Daldarix.LorbeTra.Drawing.Interfaces;
 using Daldarix.LorbeTra.Drawing.Low;
-using Float4x4=Daldarix.Common.Base.Types.Float4x4;
 
 namespace Daldarix.LorbeTra.Drawing.Pass
 {

@@ -244,10 +244,10 @@ namespace Daldarix.LorbeTra.Drawing.Pass
             // swapped mode and the modify hook sees it. Other visibility modes are left unchanged.
             if(flip)
             {
-                if (drawable.DrawState.VisibilityMode == Visibility.Backside)
-                    drawable.DrawState.VisibilityMode = Visibility.Frontside;
-                else if (drawable.DrawState.VisibilityMode == Visibility.Frontside)
-                    drawable.DrawState.VisibilityMode = Visibility.Backside;
+                if (drawable.DrawState.VisibilityMode == Visibility.CounterClockwise)
+                    drawable.DrawState.VisibilityMode = Visibility.Clockwise;
+                else if (drawable.DrawState.VisibilityMode == Visibility.Clockwise)
+                    drawable.DrawState.VisibilityMode = Visibility.CounterClockwise;
             }
 
 

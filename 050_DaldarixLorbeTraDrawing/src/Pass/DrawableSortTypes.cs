@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Daldarix.Common.Base;
 using Daldarix.Common.Base.Types;
+using GeometryMath = Daldarix.Common.Base.GeometryMath;
 using Daldarix.LorbeTra.Drawing.Interfaces;
 
 namespace Daldarix.LorbeTra.Drawing.Pass

@@ -4,7 +4,6 @@ using System.Collections.Concurrent;
 using System.Linq;
 using SharpDX;
 using Daldarix.LorbeTra.Drawing.Interfaces;
-using Daldarix.Common.Base.Delegates;
 using Daldarix.LorbeTra.Drawing.Low;
 using Daldarix.Common.Base.Types;
 using Daldarix.Common.Base.GeometryMath;
@@ -12,8 +11,6 @@ using Daldarix.Common.Graphics.Direct3DWrapper;
 using Daldarix.Common.Interfaces.Asset;
 using BaseTypes = Daldarix.Common.Base.Types;
 using AssetInterfaces = Daldarix.Common.Interfaces.Asset;
-using Daldarix.LorbeTra.Drawing.Interfaces.Enums;
-using Daldarix.Common.Base.Profile;
 
 namespace Daldarix.LorbeTra.Drawing.Pass
 {

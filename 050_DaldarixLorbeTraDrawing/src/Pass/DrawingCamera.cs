@@ -1,7 +1,6 @@
 using Daldarix.Common.Base.GeometryMath;
 using Daldarix.Common.Base.Maths;
 using Daldarix.Common.Base.Types;
-using Daldarix.Common.Base.Utilities;
 using Daldarix.Common.Graphics.Interfaces.Draw;
 using Daldarix.LorbeTra.Drawing.Interfaces;
 using System;
@@ -246,27 +245,27 @@ namespace Daldarix.LorbeTra.Drawing.Pass
 
                 switch (face)
                 {
-                    case CubeMapFaceEnum.Right:
+                    case CubeMapFaceEnum.NegativeX:
                         viewFrustum.ViewMatrix = Matrix34.LookAtView(location, Float3.Add(location, Float3.NegXAxis), Float3.YAxis);
                         break;
 
-                    case CubeMapFaceEnum.Left:
+                    case CubeMapFaceEnum.PositiveX:
                         viewFrustum.ViewMatrix = Matrix34.LookAtView(location, Float3.Add(location, Float3.XAxis), Float3.YAxis);
                         break;
 
-                    case CubeMapFaceEnum.Top:
+                    case CubeMapFaceEnum.PositiveY:
                         viewFrustum.ViewMatrix = Matrix34.LookAtView(location, Float3.Add(location, Float3.YAxis), Float3.ZAxis);
                         break;
 
-                    case CubeMapFaceEnum.Bottom:
+                    case CubeMapFaceEnum.NegativeY:
                         viewFrustum.ViewMatrix = Matrix34.LookAtView(location, Float3.Add(location, Float3.NegYAxis), Float3.NegZAxis);
                         break;
 
-                    case CubeMapFaceEnum.Front:
+                    case CubeMapFaceEnum.PositiveZ:
                         viewFrustum.ViewMatrix = Matrix34.LookAtView(location, Float3.Add(location, Float3.ZAxis), Float3.YAxis);
                         break;
 
-                    case CubeMapFaceEnum.Back:
+                    case CubeMapFaceEnum.NegativeZ:
                         viewFrustum.ViewMatrix = Matrix34.LookAtView(location, Float3.Add(location, Float3.NegZAxis), Float3.YAxis);
                         break;
 

@@ -62,7 +62,7 @@ namespace Daldarix.LorbeTra.Drawing.Pass {
         private readonly List<IPickable> ignores = new List<IPickable>();
 
         //The target object we are trying to pick
-        private PickTarget pickTarget = null;          
+        private PickTarget pickTarget = PickTarget.None;          
         
         //Disable IBL lighting from being applied to drawables.
         bool disableIBLLighting;

@@ -7,12 +7,9 @@ namespace Daldarix.LorbeTra.Drawing.Pass
     using Daldarix.Common.Base.Types;
     using Daldarix.Common.Graphics.Framework;
     using Daldarix.Common.Graphics.Interfaces.Draw;
-    using Daldarix.Common.Image.Bases.Enums;
     using Daldarix.LorbeTra.Drawing.Base;
-    using Daldarix.LorbeTra.Drawing.D3DControls;
     using Daldarix.LorbeTra.Drawing.Interfaces;
     using Daldarix.LorbeTra.Drawing.Low;
-    using Daldarix.LorbeTra.Drawing.Low.Resources;
     using SharpDX;
     using SharpDX.Direct3D;
     using SharpDX.Direct3D11;

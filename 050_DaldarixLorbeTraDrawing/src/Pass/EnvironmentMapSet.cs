@@ -14,6 +14,7 @@ using Daldarix.LorbeTra.Drawing.Low;
 using Daldarix.LorbeTra.Drawing.Manage;
 using SharpDX.Direct3D11;
 using SharpDX.DXGI;
+using Format = SharpDX.DXGI.Format;
 using Device = SharpDX.Direct3D11.Device;
 using Resource = SharpDX.Direct3D11.Resource;
 
@@ -265,7 +266,7 @@ public class EnvironmentMapSet : IEnvironmentMapSet
                     Int2 currentResolution = deviceContext.GlobalDrawingSettings.Resolutions.EnvironmentMapSetting.CurrentResolution;
                     // Low video memory halves each side, e.g. 512x512 becomes 256x256, a quarter
                     // of the memory per face.
-                    if (deviceContext.IsMemoryControlEnabled(MemoryControlType.LowVideoMemory))
+                    if (deviceContext.IsMemoryControlEnabled(MemoryControlType.DownsampleRenderTargets))
                     {
                         cubeMaps[(int)target].RenderTarget.InitializeCubeRenderTarget(currentResolution / 2, true, GetEnvironmentMapFormat(deviceContext.Device), deviceContext);
                     }
@@ -280,15 +281,15 @@ public class EnvironmentMapSet : IEnvironmentMapSet
                     break;
                 }
             case EnvironmentMapTypes.SourceDownsampled128:
-                cubeMaps[(int)target].RenderTarget.InitializeCubeRenderTarget(new Int2(128, 128), useMips: false, GetEnvironmentMapFormat(deviceContext.Device), deviceContext);
+                cubeMaps[(int)target].RenderTarget.InitializeCubeRenderTarget(new Int2(128, 128), usemipmaps: false, GetEnvironmentMapFormat(deviceContext.Device), deviceContext);
                 break;
             case EnvironmentMapTypes.SourceDownsampled32:
-                cubeMaps[(int)target].RenderTarget.InitializeCubeRenderTarget(new Int2(32, 32), useMips: true, GetEnvironmentMapFormat(deviceContext.Device), deviceContext);
+                cubeMaps[(int)target].RenderTarget.InitializeCubeRenderTarget(new Int2(32, 32), usemipmaps: true, GetEnvironmentMapFormat(deviceContext.Device), deviceContext);
                 break;
             case EnvironmentMapTypes.DiffuseBlur:
                 {
                     Int2 currentResolution2 = deviceContext.GlobalDrawingSettings.Resolutions.DiffuseMapSetting.CurrentResolution;
-                    cubeMaps[(int)target].RenderTarget.InitializeCubeRenderTarget(currentResolution2, useMips: false, GetDiffuseMapFormat(deviceContext.Device), deviceContext);
+                    cubeMaps[(int)target].RenderTarget.InitializeCubeRenderTarget(currentResolution2, usemipmaps: false, GetDiffuseMapFormat(deviceContext.Device), deviceContext);
                     cubeMaps[(int)target].RenderTarget.TextureSettings.AddressU = TextureAddress.Border;
                     cubeMaps[(int)target].RenderTarget.TextureSettings.AddressV = TextureAddress.Border;
                     cubeMaps[(int)target].RenderTarget.TextureSettings.AddressW = TextureAddress.Border;
@@ -297,23 +298,23 @@ public class EnvironmentMapSet : IEnvironmentMapSet
             case EnvironmentMapTypes.SHData:
                 // Nine texels hold the nine spherical harmonic coefficients; point filtering keeps
                 // neighbouring coefficients from blending.
-                cubeMaps[(int)target].RenderTarget.InitializeRenderTarget(new Int2(9, 1), useMips: false, Format.R32G32B32A32_Float, 0, generateMips: true, deviceContext);
+                cubeMaps[(int)target].RenderTarget.InitializeRenderTarget(new Int2(9, 1), useMipmaps: false, Format.R32G32B32A32_Float, 0, allowUnorderedAccess: true, deviceContext);
                 cubeMaps[(int)target].RenderTarget.TextureSettings.Filter = TextureFilter.MinMagMipPoint;
                 break;
             case EnvironmentMapTypes.BRDF:
-                cubeMaps[(int)target].RenderTarget.InitializeRenderTarget(new Int2(256, 256), useMips: false, Format.R16G16_Float, 0, generateMips: true, deviceContext);
+                cubeMaps[(int)target].RenderTarget.InitializeRenderTarget(new Int2(256, 256), useMipmaps: false, Format.R16G16_Float, 0, allowUnorderedAccess: true, deviceContext);
                 cubeMaps[(int)target].RenderTarget.TextureSettings.Filter = TextureFilter.MinMagLinearMipPoint;
                 break;
             case EnvironmentMapTypes.PreFiltered:
                 {
                     Int2 currentResolution = deviceContext.GlobalDrawingSettings.Resolutions.EnvironmentMapSetting.CurrentResolution;
-                    if (deviceContext.IsMemoryControlEnabled(MemoryControlType.LowVideoMemory))
+                    if (deviceContext.IsMemoryControlEnabled(MemoryControlType.DownsampleRenderTargets))
                     {
-                        cubeMaps[(int)target].RenderTarget.InitializeCubeRenderTarget(currentResolution / 2, useMips: true, GetEnvironmentMapFormat(deviceContext.Device), generateMips: true, deviceContext);
+                        cubeMaps[(int)target].RenderTarget.InitializeCubeRenderTarget(currentResolution / 2, usemipmaps: true, GetEnvironmentMapFormat(deviceContext.Device), allowUnorderedAccess: true, deviceContext);
                     }
                     else
                     {
-                        cubeMaps[(int)target].RenderTarget.InitializeCubeRenderTarget(currentResolution, useMips: true, GetEnvironmentMapFormat(deviceContext.Device), generateMips: true, deviceContext);
+                        cubeMaps[(int)target].RenderTarget.InitializeCubeRenderTarget(currentResolution, usemipmaps: true, GetEnvironmentMapFormat(deviceContext.Device), allowUnorderedAccess: true, deviceContext);
                     }
 
                     cubeMaps[(int)target].RenderTarget.TextureSettings.AddressU = TextureAddress.Border;
@@ -358,13 +359,13 @@ public class EnvironmentMapSet : IEnvironmentMapSet
             x = deviceContext.GlobalDrawingSettings.Resolutions.GlossMapSetting.CurrentResolution;
         }
 
-        if (deviceContext.IsMemoryControlEnabled(MemoryControlType.LowVideoMemory))
+        if (deviceContext.IsMemoryControlEnabled(MemoryControlType.DownsampleRenderTargets))
         {
             x.x /= 2;
             x.y /= 2;
         }
 
-        iBLSpecularMapEntry.RenderTarget.InitializeCubeRenderTarget(x, useMips: false, GetEnvironmentMapFormat(deviceContext.Device), deviceContext);
+        iBLSpecularMapEntry.RenderTarget.InitializeCubeRenderTarget(x, usemipmaps: false, GetEnvironmentMapFormat(deviceContext.Device), deviceContext);
     }
 
     /// <summary>

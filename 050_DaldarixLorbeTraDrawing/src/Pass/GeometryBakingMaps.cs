@@ -3,6 +3,7 @@ using Daldarix.Common.Interfaces.Draw;
 using Daldarix.Common.Interfaces.Framework;
 using Daldarix.LorbeTra.Drawing.Low;
 using SharpDX.DXGI;
+using Format = SharpDX.DXGI.Format;
 using System;
 
 namespace Daldarix.LorbeTra.Drawing.Pass
@@ -102,7 +103,7 @@ namespace Daldarix.LorbeTra.Drawing.Pass
 				RenderTarget sHMap = SHMap0;
 				// Mipmapped RGBA half-float target without depth. Border addressing stops samples
 				// outside the map from wrapping or clamping to edge texels.
-				sHMap.InitializeRenderTarget(Resolution, useMatchingDepthTarget: false, Format.R16G16B16A16_Float, 0, mipMapped: true, deviceContext);
+				sHMap.InitializeRenderTarget(Resolution, useMipmaps: false, Format.R16G16B16A16_Float, 0, allowUnorderedAccess: true, deviceContext);
 				sHMap.TextureSettings.AddressU = TextureAddress.Border;
 				sHMap.TextureSettings.AddressV = TextureAddress.Border;
 				sHMap.TextureSettings.AddressW = TextureAddress.Border;
@@ -119,31 +120,31 @@ namespace Daldarix.LorbeTra.Drawing.Pass
 				ClearMaps();
 				SHMap0 = new RenderTarget("Baking Map SH 0th Order (" + BakingMapId.ToString() + ")");
 				RenderTarget sHMap = SHMap0;
-				sHMap.InitializeRenderTarget(Resolution, useMatchingDepthTarget: false, Format.R16G16B16A16_Float, 0, mipMapped: true, deviceContext);
+				sHMap.InitializeRenderTarget(Resolution, useMipmaps: false, Format.R16G16B16A16_Float, 0, allowUnorderedAccess: true, deviceContext);
 				sHMap.TextureSettings.AddressU = TextureAddress.Border;
 				sHMap.TextureSettings.AddressV = TextureAddress.Border;
 				sHMap.TextureSettings.AddressW = TextureAddress.Border;
 				SHMap1 = new RenderTarget("Baking Map SH 1st Order (" + BakingMapId.ToString() + ")");
 				RenderTarget sHMap2 = SHMap1;
-				sHMap2.InitializeRenderTarget(Resolution, useMatchingDepthTarget: false, Format.R16G16B16A16_Float, 0, mipMapped: true, deviceContext);
+				sHMap2.InitializeRenderTarget(Resolution, useMipmaps: false, Format.R16G16B16A16_Float, 0, allowUnorderedAccess: true, deviceContext);
 				sHMap2.TextureSettings.AddressU = TextureAddress.Border;
 				sHMap2.TextureSettings.AddressV = TextureAddress.Border;
 				sHMap2.TextureSettings.AddressW = TextureAddress.Border;
 				SHMap2 = new RenderTarget("Baking Map SH 2nd Order (" + BakingMapId.ToString() + ")");
 				RenderTarget sHMap3 = SHMap2;
-				sHMap3.InitializeRenderTarget(Resolution, useMatchingDepthTarget: false, Format.R16G16B16A16_Float, 0, mipMapped: true, deviceContext);
+				sHMap3.InitializeRenderTarget(Resolution, useMipmaps: false, Format.R16G16B16A16_Float, 0, allowUnorderedAccess: true, deviceContext);
 				sHMap3.TextureSettings.AddressU = TextureAddress.Border;
 				sHMap3.TextureSettings.AddressV = TextureAddress.Border;
 				sHMap3.TextureSettings.AddressW = TextureAddress.Border;
 				SHMap3 = new RenderTarget("Baking Map SH 1st Order Back (" + BakingMapId.ToString() + ")");
 				RenderTarget sHMap4 = SHMap3;
-				sHMap4.InitializeRenderTarget(Resolution, useMatchingDepthTarget: false, Format.R16G16B16A16_Float, 0, mipMapped: true, deviceContext);
+				sHMap4.InitializeRenderTarget(Resolution, useMipmaps: false, Format.R16G16B16A16_Float, 0, allowUnorderedAccess: true, deviceContext);
 				sHMap4.TextureSettings.AddressU = TextureAddress.Border;
 				sHMap4.TextureSettings.AddressV = TextureAddress.Border;
 				sHMap4.TextureSettings.AddressW = TextureAddress.Border;
 				SHMap4 = new RenderTarget("Baking Map SH 2nd Order Back (" + BakingMapId.ToString() + ")");
 				RenderTarget sHMap5 = SHMap4;
-				sHMap5.InitializeRenderTarget(Resolution, useMatchingDepthTarget: false, Format.R16G16B16A16_Float, 0, mipMapped: true, deviceContext);
+				sHMap5.InitializeRenderTarget(Resolution, useMipmaps: false, Format.R16G16B16A16_Float, 0, allowUnorderedAccess: true, deviceContext);
 				sHMap5.TextureSettings.AddressU = TextureAddress.Border;
 				sHMap5.TextureSettings.AddressV = TextureAddress.Border;
 				sHMap5.TextureSettings.AddressW = TextureAddress.Border;

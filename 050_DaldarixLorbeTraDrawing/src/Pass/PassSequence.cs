@@ -5,7 +5,6 @@ using Daldarix.LorbeTra.Drawing.Low;
 using SharpDX.Direct3D11;
 using Buffer = SharpDX.Direct3D11.Buffer;
 using Device = SharpDX.Direct3D11.Device;
-using Usage = SharpDX.Direct3D11.Usage;
 using Daldarix.LorbeTra.Drawing.Base;
 
 namespace Daldarix.LorbeTra.Drawing.Pass

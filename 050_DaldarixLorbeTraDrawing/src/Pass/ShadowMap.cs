@@ -1,13 +1,11 @@
 using System;
 using Daldarix.Common.Base.Exceptions;
 using Daldarix.Common.Base.Types;
-using Daldarix.LorbeTra.Drawing.DirectXExtensions;
 using Daldarix.LorbeTra.Drawing.Interfaces;
 using Daldarix.LorbeTra.Drawing.Low;
 using SharpDX.Direct3D11;
 using Buffer = SharpDX.Direct3D11.Buffer;
 using Device = SharpDX.Direct3D11.Device;
-using Usage = SharpDX.Direct3D11.Usage;
 using Daldarix.LorbeTra.Drawing.Base;
 
 namespace Daldarix.LorbeTra.Drawing.Pass

@@ -1,5 +1,6 @@
 using Daldarix.Common;
 using SharpDX.DXGI;
+using Format = SharpDX.DXGI.Format;
 using Daldarix.Common.Base.Types;
 using Daldarix.Common.Interfaces.Draw;
 using Daldarix.Common.Interfaces.Framework;
@@ -74,7 +75,7 @@ namespace Daldarix.LorbeTra.Drawing.Pass
                 // Integer division halves the size when memory control is on, e.g. 2048 gives 1024
                 // and an odd 1025 gives 512. All directional maps test the same flag, so they end
                 // up the same size as each other.
-                if (deviceContext.IsMemoryControlEnabled(MemoryControlType.Directional))
+                if (deviceContext.IsMemoryControlEnabled(MemoryControlType.DownsampleShadowMaps))
                     normalShadowMap.OpaqueDepthMap.InitializeRenderTarget(
                         globalDrawingSettings.Resolutions.ShadowMapSetting.CurrentResolution / 2,
                         false, GetShadowMapFormat(), 0, deviceContext);
@@ -90,7 +91,7 @@ namespace Daldarix.LorbeTra.Drawing.Pass
                 normalShadowMap.OpaqueDepthMap.TextureSettings.AddressV = TextureAddress.Border;
                 // No filtering is used, so each lookup returns one stored texel and neighbouring
                 // depths are not blended together.
-                normalShadowMap.OpaqueDepthMap.TextureSettings.Filter = TextureFilter.None;
+                normalShadowMap.OpaqueDepthMap.TextureSettings.Filter = TextureFilter.MinMagMipPoint;
             }
         }
 
@@ -105,7 +106,7 @@ namespace Daldarix.LorbeTra.Drawing.Pass
             {
                 normalShadowMap.TransparentDepthMap =
                     new RenderTarget($"Shadow Map (Transparent Depth)");
-                if (deviceContext.IsMemoryControlEnabled(MemoryControlType.Directional))
+                if (deviceContext.IsMemoryControlEnabled(MemoryControlType.DownsampleShadowMaps))
                     normalShadowMap.TransparentDepthMap.InitializeRenderTarget(
                         globalDrawingSettings.Resolutions.ShadowMapSetting.CurrentResolution / 2,
                         false, GetShadowMapFormat(), 0, deviceContext);
@@ -117,7 +118,7 @@ namespace Daldarix.LorbeTra.Drawing.Pass
                 normalShadowMap.TransparentDepthMap.TextureSettings.BorderColor = Color4.White;
                 normalShadowMap.TransparentDepthMap.TextureSettings.AddressU = TextureAddress.Border;
                 normalShadowMap.TransparentDepthMap.TextureSettings.AddressV = TextureAddress.Border;
-                normalShadowMap.TransparentDepthMap.TextureSettings.Filter = TextureFilter.None;
+                normalShadowMap.TransparentDepthMap.TextureSettings.Filter = TextureFilter.MinMagMipPoint;
             }
         }
 
@@ -130,7 +131,7 @@ namespace Daldarix.LorbeTra.Drawing.Pass
                     new RenderTarget($"Shadow Map (Transparent Color)");
                 // The transparent color map always uses 8-bit RGBA. It is not probed like the
                 // depth maps because it stores colour, not depth.
-                if (deviceContext.IsMemoryControlEnabled(MemoryControlType.Directional))
+                if (deviceContext.IsMemoryControlEnabled(MemoryControlType.DownsampleShadowMaps))
                     normalShadowMap.TransparentColorMap.InitializeRenderTarget(
                         globalDrawingSettings.Resolutions.ShadowMapSetting.CurrentResolution / 2,
                         false, Format.R8G8B8A8_UNorm, 0, deviceContext);
@@ -142,7 +143,7 @@ namespace Daldarix.LorbeTra.Drawing.Pass
                 normalShadowMap.TransparentColorMap.TextureSettings.BorderColor = Color4.White;
                 normalShadowMap.TransparentColorMap.TextureSettings.AddressU = TextureAddress.Border;
                 normalShadowMap.TransparentColorMap.TextureSettings.AddressV = TextureAddress.Border;
-                normalShadowMap.TransparentColorMap.TextureSettings.Filter = TextureFilter.None;
+                normalShadowMap.TransparentColorMap.TextureSettings.Filter = TextureFilter.MinMagMipPoint;
             }
         }
 
@@ -153,7 +154,7 @@ namespace Daldarix.LorbeTra.Drawing.Pass
                 cubeShadowMap.CubeMap = new RenderTarget($"Omni-directional Shadow Map");
                 // The cube maps are also halved based on the Directional memory control flag. They
                 // take their size from CubeShadowMapSetting rather than ShadowMapSetting.
-                if (deviceContext.IsMemoryControlEnabled(MemoryControlType.Directional))
+                if (deviceContext.IsMemoryControlEnabled(MemoryControlType.DownsampleShadowMaps))
                     cubeShadowMap.CubeMap.InitializeCubeRenderTarget(
                         globalDrawingSettings.Resolutions.CubeShadowMapSetting.CurrentResolution / 2,
                         false, GetShadowMapFormat(), deviceContext);
@@ -166,7 +167,7 @@ namespace Daldarix.LorbeTra.Drawing.Pass
                 // whatever colour TextureSettings already holds.
                 cubeShadowMap.CubeMap.TextureSettings.AddressU = TextureAddress.Border;
                 cubeShadowMap.CubeMap.TextureSettings.AddressV = TextureAddress.Border;
-                cubeShadowMap.CubeMap.TextureSettings.Filter = TextureFilter.None;
+                cubeShadowMap.CubeMap.TextureSettings.Filter = TextureFilter.MinMagMipPoint;
             }
         }
 
@@ -179,7 +180,7 @@ namespace Daldarix.LorbeTra.Drawing.Pass
             if (normalShadowMap.EdgeMap == null || !normalShadowMap.EdgeMap.IsUsableTexture())
             {
                 normalShadowMap.EdgeMap = new RenderTarget($"Shadow Map Edge");
-                if (deviceContext.IsMemoryControlEnabled(MemoryControlType.Directional))
+                if (deviceContext.IsMemoryControlEnabled(MemoryControlType.DownsampleShadowMaps))
                     normalShadowMap.EdgeMap.InitializeRenderTarget(
                         globalDrawingSettings.Resolutions.ShadowMapSetting.CurrentResolution / 2,
                         false, GetShadowMapEdgeFormat(), 0, deviceContext);
@@ -190,7 +191,7 @@ namespace Daldarix.LorbeTra.Drawing.Pass
 
                 normalShadowMap.EdgeMap.TextureSettings.AddressU = TextureAddress.Border;
                 normalShadowMap.EdgeMap.TextureSettings.AddressV = TextureAddress.Border;
-                normalShadowMap.EdgeMap.TextureSettings.Filter = TextureFilter.None;
+                normalShadowMap.EdgeMap.TextureSettings.Filter = TextureFilter.MinMagMipPoint;
                 normalShadowMap.EdgeMap.TextureSettings.BorderColor = Color4.White;
             }
         }
@@ -204,7 +205,7 @@ namespace Daldarix.LorbeTra.Drawing.Pass
             if (cubeShadowMap.CubeMapEdge == null || !cubeShadowMap.CubeMapEdge.IsUsableTexture())
             {
                 cubeShadowMap.CubeMapEdge = new RenderTarget("Omni-directional Shadow Map Edge");
-                if (deviceContext.IsMemoryControlEnabled(MemoryControlType.Directional))
+                if (deviceContext.IsMemoryControlEnabled(MemoryControlType.DownsampleShadowMaps))
                     cubeShadowMap.CubeMapEdge.InitializeCubeRenderTarget(
                         globalDrawingSettings.Resolutions.CubeShadowMapSetting.CurrentResolution / 2,
                         false, GetShadowMapEdgeFormat(), deviceContext);
@@ -215,7 +216,7 @@ namespace Daldarix.LorbeTra.Drawing.Pass
 
                 cubeShadowMap.CubeMapEdge.TextureSettings.AddressU = TextureAddress.Border;
                 cubeShadowMap.CubeMapEdge.TextureSettings.AddressV = TextureAddress.Border;
-                cubeShadowMap.CubeMapEdge.TextureSettings.Filter = TextureFilter.None;
+                cubeShadowMap.CubeMapEdge.TextureSettings.Filter = TextureFilter.MinMagMipPoint;
             }
         }
 

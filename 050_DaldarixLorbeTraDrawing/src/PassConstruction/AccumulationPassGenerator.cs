@@ -46,7 +46,7 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
                 return;
             }
 
-            if (pass.DrawingPassType == DrawingPassTypes.Basic && globalDrawingSettings.EnablePostMoveBRDFSampling)
+            if (pass.DrawingPassType == DrawingPassTypes.World && globalDrawingSettings.EnablePostMoveBRDFSampling)
             {
                 var frame = pass.FrameContext.AccumulationFrame;
                 var isBaseFrame = (frame - 1) % globalDrawingSettings.PostMoveBRDFLightsSampleCount == 0;
@@ -101,7 +101,7 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
                 }
             }
 
-            if (pass.DrawingPassType == DrawingPassTypes.Basic ||
+            if (pass.DrawingPassType == DrawingPassTypes.World ||
                 pass.DrawingPassType == DrawingPassTypes.Selection)
             {
                 if (globalDrawingSettings.EnablePostMoveAccumulationDepthOfField &&
@@ -213,7 +213,7 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
             material.PostProcessMap = frame.DrawTargetManager.GetAccumulationInput(
                 frame.DeviceContext, frame.DrawControl, frame.Viewport.Size.ToInt2());
 
-            material.PostProcessFilter = PostProcessFilterEnum.CopyFilter;
+            material.PostProcessFilter = PostProcessFilterEnum.Copy;
 
             switch (accumulatorMode)
             {
@@ -226,7 +226,7 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
                     }
                 case AccumulationModes.FrameAveraging:
                     {
-                        material.PostProcessFilter = PostProcessFilterEnum.AdditiveCopyFilter;
+                        material.PostProcessFilter = PostProcessFilterEnum.CopyBlend;
                         int accumulationCount = frame.DrawTargetManager.GetAccumulationCount(
                             frame.DrawControl, frame.Viewport.Size.ToInt2());
 
@@ -242,7 +242,7 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
                     }
                 case AccumulationModes.FrameBlending:
                     {
-                        material.PostProcessFilter = PostProcessFilterEnum.AdditiveCopyFilter;
+                        material.PostProcessFilter = PostProcessFilterEnum.CopyBlend;
                         // Blending uses a fixed weight from the frame, which gives an exponential
                         // moving average and leaves the accumulation count unchanged.
                         material.CopyBlendValue = frame.AccumulationBlendValue;
@@ -267,7 +267,7 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
             pass.DrawingTarget.EnableClearDepth = true;
 
             var material = new PostProcessMaterial();
-            material.PostProcessFilter = PostProcessFilterEnum.CopyFilter;
+            material.PostProcessFilter = PostProcessFilterEnum.Copy;
             material.PostProcessMap = frame.DrawTargetManager.GetAccumulationBackBuffer(
                 frame.DeviceContext, frame.DrawControl, frame.Viewport.Size.ToInt2());
 

@@ -1,5 +1,4 @@
 using Daldarix.Common.Base.Types;
-using Daldarix.Common.Drawing.Base.DrawFragments;
 using Daldarix.Common.Graphics;
 using Daldarix.Common.Graphics.Material;
 using Daldarix.Common.Interfaces.Framework;

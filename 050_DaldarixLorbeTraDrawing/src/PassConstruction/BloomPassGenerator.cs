@@ -1,5 +1,5 @@
 using System;
-using Daldarix.Common.Graphics.Material.MaterialDescription;
+using static Daldarix.Common.Graphics.Material.MaterialDescription;
 using Daldarix.Common.Interfaces.Framework;
 using Daldarix.LorbeTra.Drawing.Low;
 using SharpDX.DXGI;
@@ -21,7 +21,7 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
             // Replaces the field's R8G8B8A8_UNorm default. It has to run before RebuildTextures,
             // which creates the source texture in this format.
             this.worldRenderTargetFormat = GetWorldRenderTargetFormat(drawHelpers);
-            this.Type = PostProcessingType.LightProcessing;
+            this.Type = PostProcessingType.Bloom;
             // Only logs the capability; the passes are built the same either way.
             if (!deviceContext.IsDX10Capable)
             {

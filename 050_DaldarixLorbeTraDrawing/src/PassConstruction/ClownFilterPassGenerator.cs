@@ -1,7 +1,6 @@
 using System;
 
 using Daldarix.Common.Base.Types;
-using Daldarix.Common.Drawing.Base.DrawFragments;
 using Daldarix.Common.Graphics;
 using Daldarix.Common.Graphics.Material;
 using Daldarix.Common.Interfaces.Framework;
@@ -26,7 +25,7 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
         public ClownFilterPassGenerator(Int2 resolution, IPassGeneration passGeneration, IDeviceContext deviceContext, IToolKit toolKit) : base(resolution, passGeneration, toolKit)
         {
             // generate texture data
-            Type = PostProcessingType.ClownFilter;
+            Type = PostProcessingType.Clown;
             sourcemap = new RenderTarget("Post Processing Clown Source");
             // This runs before Steps exist, and it only allocates when sourcemap is not
             // initialized. Repeated calls do nothing until FlushTextures releases the texture.
@@ -42,7 +41,7 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
                 Steps[step].PP = new PostProcessMaterial();
             }
 
-            Steps[(int)ClownFilterSteps.Write_ClownMap].PP.PostProcessFilter = PostProcessFilterEnum.ClownFilter;
+            Steps[(int)ClownFilterSteps.Write_ClownMap].PP.PostProcessFilter = PostProcessFilterEnum.Clown;
             Steps[(int)ClownFilterSteps.Write_ClownMap].PP.PostProcessMap = sourcemap;
             Steps[(int)ClownFilterSteps.Write_ClownMap].Format = SharpDX.DXGI.Format.R8G8B8A8_UNorm;
             Steps[(int)ClownFilterSteps.Write_ClownMap].PassResolution = resolution;

@@ -281,7 +281,7 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
                     mat.PostProcessMap = maps[EnvironmentMapTypes.Reflection];
                     break;
                 case EnvironmentMapTypes.DiffuseBlur:
-                    mat.PostProcessFilter = PostProcessFilterEnum.DiffuseBlur;
+                    mat.PostProcessFilter = PostProcessFilterEnum.CubeDiffuseBlurStaged;
                     mat.PostProcessStage = iterationnumber;
                     mat.PostProcessStagesCount = 64;
                     mat.PostProcessMap = maps[EnvironmentMapTypes.SourceDownsampled128];
@@ -308,19 +308,19 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
 
             if (factor >= 32f)
             {
-                return PostProcessFilterEnum.IntelligentDownsampleDiv32;
+                return PostProcessFilterEnum.CubeDownsampleViaMip32;
             }
             if (factor >= 16f)
             {
-                return PostProcessFilterEnum.IntelligentDownsampleDiv16;
+                return PostProcessFilterEnum.CubeDownsampleViaMip16;
             }
             else if (factor >= 8f)
             {
-                return PostProcessFilterEnum.IntelligentDownsampleDiv8;
+                return PostProcessFilterEnum.CubeDownsampleViaMip8;
             }
             else
             {
-                return PostProcessFilterEnum.IntelligentDownsampleDiv4;
+                return PostProcessFilterEnum.CubeDownsampleViaMip4;
             }
         }
 
@@ -343,7 +343,7 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
 
             PostProcessMaterial mat = new PostProcessMaterial();
 
-            mat.PostProcessFilter = PostProcessFilterEnum.GlossMap;
+            mat.PostProcessFilter = PostProcessFilterEnum.CubeGlossBlurStaged;
             mat.PostProcessStage = stage;
             mat.CubeGlossPostProcessRoughness = binData.BinnedRoughness;
             mat.PostProcessMap = maps[EnvironmentMapTypes.Reflection];
@@ -360,62 +360,62 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
         {
             switch (face)
             {
-                case CubeMapFaceEnum.CubeMapPosXFace:
+                case CubeMapFaceEnum.PositiveX:
                     if (bilinear)
                     {
-                        return PostProcessFilterEnum.ToPosXBilinear;
+                        return PostProcessFilterEnum.CubeDownsample44PosXBilinear;
                     }
                     else
                     {
-                        return PostProcessFilterEnum.ToPosX;
+                        return PostProcessFilterEnum.CubeDownsample44PosX;
                     }
-                case CubeMapFaceEnum.CubeMapNegXFace:
+                case CubeMapFaceEnum.NegativeX:
                     if (bilinear)
                     {
-                        return PostProcessFilterEnum.ToNegXBilinear;
+                        return PostProcessFilterEnum.CubeDownsample44NegXBilinear;
                     }
                     else
                     {
-                        return PostProcessFilterEnum.ToNegX;
+                        return PostProcessFilterEnum.CubeDownsample44NegX;
                     }
-                case CubeMapFaceEnum.CubeMapPosYFace:
+                case CubeMapFaceEnum.PositiveY:
                     if (bilinear)
                     {
-                        return PostProcessFilterEnum.ToPosYBilinear;
+                        return PostProcessFilterEnum.CubeDownsample44PosYBilinear;
                     }
                     else
                     {
-                        return PostProcessFilterEnum.ToPosY;
+                        return PostProcessFilterEnum.CubeDownsample44PosY;
                     }
-                case CubeMapFaceEnum.CubeMapNegYFace:
+                case CubeMapFaceEnum.NegativeY:
                     if (bilinear)
                     {
-                        return PostProcessFilterEnum.ToNegYBilinear;
+                        return PostProcessFilterEnum.CubeDownsample44NegYBilinear;
                     }
                     else
                     {
-                        return PostProcessFilterEnum.ToNegY;
+                        return PostProcessFilterEnum.CubeDownsample44NegY;
                     }
-                case CubeMapFaceEnum.CubeMapPosZFace:
+                case CubeMapFaceEnum.PositiveZ:
                     if (bilinear)
                     {
-                        return PostProcessFilterEnum.ToPosZBilinear;
+                        return PostProcessFilterEnum.CubeDownsample44PosZBilinear;
                     }
                     else
                     {
-                        return PostProcessFilterEnum.ToPosZ;
+                        return PostProcessFilterEnum.CubeDownsample44PosZ;
                     }
-                case CubeMapFaceEnum.CubeMapNegZFace:
+                case CubeMapFaceEnum.NegativeZ:
                     if (bilinear)
                     {
-                        return PostProcessFilterEnum.ToNegZBilinear;
+                        return PostProcessFilterEnum.CubeDownsample44NegZBilinear;
                     }
                     else
                     {
-                        return PostProcessFilterEnum.ToNegZ;
+                        return PostProcessFilterEnum.CubeDownsample44NegZ;
                     }
             }
-            return PostProcessFilterEnum.ToPosX;
+            return PostProcessFilterEnum.CubeDownsample44PosX;
         }
 
 

@@ -3,8 +3,6 @@ using Daldarix.Common.Graphics.Material;
 using Daldarix.Common.Interfaces.Framework;
 using Daldarix.LorbeTra.Drawing.Interfaces;
 using Daldarix.LorbeTra.Drawing.Low;
-using Daldarix.LorbeTra.Drawing.Nodes;
-using Daldarix.LorbeTra.Drawing.Utils;
 using SharpDX.DXGI;
 using System;
 using static Daldarix.Common.Graphics.Material.MaterialDescription;

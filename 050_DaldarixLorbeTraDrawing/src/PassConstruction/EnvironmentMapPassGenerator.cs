@@ -66,7 +66,7 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
         {
             if (!sceneEnabled)
                 return null;
-            if (frame.DeviceContext.IsMemoryControlEnabled(MemoryControlType.EnvironmentMaps))
+            if (frame.DeviceContext.IsMemoryControlEnabled(MemoryControlType.ForceDisableEnvironments))
                 return null;
             if (requestedMaps.IsEmpty())
                 return null;
@@ -76,7 +76,7 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
                 return null;
             // Under this memory control the specular request is cleared before textures are built
             // and before the duplicate check, so it never allocates specular IBL textures.
-            if (frame.DeviceContext.IsMemoryControlEnabled(MemoryControlType.EnvironmentMaps_IBLSpecular))
+            if (frame.DeviceContext.IsMemoryControlEnabled(MemoryControlType.ForceDisableGlossMaps))
                 requestedMaps.RequestIBLSpecular = false;
 
             SceneEnvironmentMapBasisNodes environBasisNodes = new SceneEnvironmentMapBasisNodes();
@@ -131,7 +131,7 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
                 return null;
             if (globalDrawingSettings.EnableRealTimePerformanceMode)
                 return null;
-            if (frame.DeviceContext.IsMemoryControlEnabled(MemoryControlType.EnvironmentMaps_IBLSpecular))
+            if (frame.DeviceContext.IsMemoryControlEnabled(MemoryControlType.ForceDisableGlossMaps))
                 requestedMaps.RequestIBLSpecular = false;
 
             ModelEnvironmentMapBasisNodes modelBasisNodes = new ModelEnvironmentMapBasisNodes();

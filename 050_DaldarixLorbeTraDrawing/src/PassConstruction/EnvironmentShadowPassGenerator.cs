@@ -3,6 +3,7 @@ using Daldarix.Common.Base.Types;
 using Daldarix.Common.Graphics;
 using Daldarix.Common.Graphics.Direct3DWrapper;
 using Daldarix.Common.Graphics.Material;
+using static Daldarix.Common.Graphics.Material.MaterialDescription;
 using Daldarix.Common.Interfaces.Asset;
 using Daldarix.Common.Interfaces.Draw;
 using Daldarix.Common.Interfaces.Framework;
@@ -59,7 +60,7 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
         {
             if (!environmentShadowEnabled) return null;
             if (globalDrawingSettings.EnableRealTimePerformanceMode) return null;
-            if (deviceContext.IsMemoryControlEnabled(MemoryControlType.DeviceMemory)) return null;
+            if (deviceContext.IsMemoryControlEnabled(MemoryControlType.ForceDisableShadows)) return null;
 
             EnvironmentShadowMapEntry entry = environmentShadowMapStorage.AcquireCacheEntry(mapID);
 
@@ -402,17 +403,17 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
             textureUsageSet0.TransparencyMap = entry.Map;
 
             SpecialOutputMaterial som = new SpecialOutputMaterial();
-            som.OutputType = SpecialOutputEnum.RenderDepthOnly;
+            som.OutputType = SpecialOutputEnum.DepthOnly;
             som.BrightColor = new Color4F(shadowintensity, shadowintensity, shadowintensity, shadowintensity);
 
             DrawState drawState = new DrawState();
             drawState.DepthFunction = Compare.Greater;
             drawState.EnableAlphaTest = false;
             drawState.SourceBlend = Blend.SourceAlpha;
-            drawState.DestinationBlend = Blend.InverseSourceAlpha;
+            drawState.DestinationBlend = Blend.InvSourceAlpha;
             drawState.BlendOperation = BlendOperation.Add;
 
-            drawState.AlphaSourceBlend = Blend.InverseDestinationAlpha;
+            drawState.AlphaSourceBlend = Blend.InvDestinationAlpha;
             drawState.AlphaDestinationBlend = Blend.One;
             drawState.AlphaBlendOperation = BlendOperation.Add;
 
@@ -498,7 +499,7 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
 
             if (useBoxes)
             {
-                drawState.VisibilityMode = Visibility.NeverCull;
+                drawState.VisibilityMode = Visibility.All;
                 AxisAlignedBoundingBox box = mesh.BoundingBox;
 
                 Matrix34 boxViewMatrix = Matrix34.Identity;

@@ -1,7 +1,5 @@
 using Daldarix.Common.Base.GeometryMath;
 using Daldarix.Common.Base.Types;
-using Daldarix.Common.Drawing.Base.DrawFragments;
-using Daldarix.Common.Graphics.Asset;
 using Daldarix.Common.Graphics.Material;
 using Daldarix.Common.Interfaces.Asset;
 using Daldarix.Common.Interfaces.Draw;
@@ -10,9 +8,9 @@ using Daldarix.LorbeTra.Drawing.ComputeExecutors;
 using Daldarix.LorbeTra.Drawing.Interfaces;
 using Daldarix.LorbeTra.Drawing.Low;
 using Daldarix.LorbeTra.Drawing.Pass;
-using Daldarix.LorbeTra.Drawing.Tools;
 using Daldarix.LorbeTra.Drawing.MapStorage;
 using SharpDX.DXGI;
+using Format = SharpDX.DXGI.Format;
 using System;
 using System.IO;
 
@@ -74,7 +72,7 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
             }
 
             // run atlas mesh positionmap pass
-            var positionPass = GetAtlasOutputPass(sourceDataStorage, Common.Graphics.Material.MaterialDescription.SpecialOutputEnum.Atlas_Position, frame, meshWrapper);
+            var positionPass = GetAtlasOutputPass(sourceDataStorage, Common.Graphics.Material.MaterialDescription.SpecialOutputEnum.AtlasMapCoordinateShowPosition, frame, meshWrapper);
             // This runs after the position pass draws. It reads the float target back from the GPU
             // as HDR data and stores it on the source entry.
             positionPass.PassDrawingComplete += (a, b) =>
@@ -87,7 +85,7 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
                 sourceDataStorage.SourceData.SaveTempPositionPassResults(readbackStream);
             };
 
-            var normalPass = GetAtlasOutputPass(sourceDataStorage, Common.Graphics.Material.MaterialDescription.SpecialOutputEnum.Atlas_WorldNormal, frame, meshWrapper);
+            var normalPass = GetAtlasOutputPass(sourceDataStorage, Common.Graphics.Material.MaterialDescription.SpecialOutputEnum.AtlasMapCoordinateShowNormal, frame, meshWrapper);
             normalPass.PassDrawingComplete += (a, b) =>
             {
                 readbackStream.Seek(0, System.IO.SeekOrigin.Begin);
@@ -121,7 +119,7 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
             // The target is RGBA float32, 16 bytes per texel. At 4096 that is 4096 × 4096 × 16 =
             // 256 MiB; at 1024 it is 16 MiB.
             var resolution = GeometryBakingSourceData.HIGH_RES_BAKEPOINT_PROJECTION ? 4096 : 1024;
-            drawingPass.DrawingTarget.SetTemporaryRenderTarget(new Int2(resolution, resolution), Format.R32G32B32A32_Float);
+            drawingPass.DrawingTarget.SetTemporaryRenderTarget(new Int2(resolution, resolution), Format.R32G32B32A32_Float, 0, false);
             // Texels the mesh does not cover keep zero in every channel, alpha included.
             var clearColor = new Color4(0, 0, 0, 0);
             drawingPass.DrawingTarget.ClearColor = clearColor;

@@ -5,7 +5,6 @@ using Daldarix.Common.Base.Types;
 using Daldarix.Common.Graphics.Material;
 using Daldarix.Common.Interfaces.Framework;
 using Daldarix.LorbeTra.Drawing.Base;
-using Daldarix.LorbeTra.Drawing.CascadedShadows;
 using Daldarix.LorbeTra.Drawing.Interfaces;
 using Daldarix.LorbeTra.Drawing.Low;
 using Microsoft.Practices.ObjectBuilder;
@@ -49,7 +48,7 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
             // targets and steps would use the RGBA8 default.
             worldRenderTargetFormat = GetWorldRenderTargetFormat();
             luminanceTargetFormat = GetLuminanceTargetFormat();
-            Type = PostProcessingType.PostProcessingHDR;
+            Type = PostProcessingType.HDR;
             bool flag = !deviceContext.IsDX10Capable;
             if (flag)
             {
@@ -181,18 +180,18 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
             Int2 int2 = new Int2(1, 1);
             if (!downresmap.IsInitialized())
             {
-                downresmap.InitializeRenderTarget(@int, Default: false, WorldRenderTargetFormat, 0, deviceContext);
+                downresmap.InitializeRenderTarget(@int, useMipmaps: false, WorldRenderTargetFormat, 0, deviceContext);
             }
             if (!luminancemap.IsInitialized())
             {
-                luminancemap.InitializeRenderTarget(int2, Default: false, LuminanceTargetFormat, 0, deviceContext);
+                luminancemap.InitializeRenderTarget(int2, useMipmaps: false, LuminanceTargetFormat, 0, deviceContext);
             }
             luminancemap.InitializationClearColor = new Color4(128, 128, 128, 128);
             if (!sourcemap.IsInitialized())
             {
                 // Only the source map takes the global antialiasing level. The other two targets
                 // pass 0.
-                sourcemap.InitializeRenderTarget(base.Resolution, Default: false, WorldRenderTargetFormat, deviceContext.GlobalDrawingSettings.AntialiasingLevel, deviceContext);
+                sourcemap.InitializeRenderTarget(base.Resolution, useMipmaps: false, WorldRenderTargetFormat, deviceContext.GlobalDrawingSettings.AntialiasingLevel, deviceContext);
             }
         }
 

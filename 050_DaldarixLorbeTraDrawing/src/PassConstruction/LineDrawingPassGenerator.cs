@@ -3,7 +3,6 @@ using System;
 using Daldarix.Common.Graphics.Material;
 using Daldarix.Common.Interfaces.Framework;
 using Daldarix.LorbeTra.Drawing.Base;
-using Daldarix.LorbeTra.Drawing.CascadedShadows;
 using Daldarix.LorbeTra.Drawing.Interfaces;
 using Daldarix.LorbeTra.Drawing.Low;
 using Microsoft.Practices.ObjectBuilder;
@@ -24,7 +23,7 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
         public LineDrawingPassGenerator(Common.Base.Types.Int2 resolution, IPassGeneration passGeneration, IDeviceContext deviceContext, IToolKit toolKit)
             : base(resolution, passGeneration, toolKit)
         {
-            Type = PostProcessingType.PostProcessingSketchHatch;
+            Type = PostProcessingType.LineDrawing;
             sourcemap = new RenderTarget("Post Processing LineDrawing Source");
             // This can run before Steps exists because it touches only sourcemap.
             RebuildTextures(deviceContext);
@@ -34,7 +33,7 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
                 Steps[i] = new PassData();
                 Steps[i].PP = new PostProcessMaterial();
             }
-            Steps[0].PP.PostProcessFilter = MaterialDescription.PostProcessFilterEnum.HatchFilter;
+            Steps[0].PP.PostProcessFilter = MaterialDescription.PostProcessFilterEnum.HatchingPost;
             Steps[0].PP.PostProcessMap = sourcemap;
             // Kept equal to the RGBA8 format that sourcemap is created with in RebuildTextures.
             Steps[0].Format = Format.R8G8B8A8_UNorm;
@@ -68,7 +67,7 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
         {
             if (!sourcemap.IsInitialized())
             {
-                sourcemap.InitializeRenderTarget(base.Resolution, Default: false, Format.R8G8B8A8_UNorm, deviceContext.GlobalDrawingSettings.AntialiasingLevel, deviceContext);
+                sourcemap.InitializeRenderTarget(base.Resolution, useMipmaps: false, Format.R8G8B8A8_UNorm, deviceContext.GlobalDrawingSettings.AntialiasingLevel, deviceContext);
             }
         }
 

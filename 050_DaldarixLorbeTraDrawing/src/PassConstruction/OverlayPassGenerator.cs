@@ -2,20 +2,17 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Daldarix.LorbeTra.Drawing.Low;
-using Daldarix.Common.SceneGraph.Entity;
 using Daldarix.LorbeTra.Drawing.Pass;
-using Daldarix.LorbeTra.Drawing.Extension;
-using Daldarix.LorbeTra.Drawing.Renderer;
 using System.Drawing;
 using Daldarix.Common.Graphics.Material;
 using Daldarix.LorbeTra.Drawing.MapStorage;
 using Daldarix.Common.Interfaces.Framework;
+using IDeviceContext = Daldarix.Common.Interfaces.Framework.IDeviceContext;
 using Daldarix.LorbeTra.Drawing.Events;
 using Daldarix.LorbeTra.Drawing.Interfaces;
 using Daldarix.Common.Interfaces.Asset;
 using Daldarix.Common.Base.Types;
 using Daldarix.LorbeTra.Drawing.Base;
-using Daldarix.Common.Graphics.Base;
 
 namespace Daldarix.LorbeTra.Drawing.PassConstruction
 {
@@ -95,7 +92,7 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
             // AddOverlayTo may override it again for shadow, environment and bake maps.
             if(type == OverlayTypes.EnvironmentMap)
                 {
-                identifier.mat.PostProcessFilter = MaterialDescription.PostProcessFilterEnum.FullMap;
+                identifier.mat.PostProcessFilter = MaterialDescription.PostProcessFilterEnum.Copy;
                 }
             else
                 {
@@ -104,12 +101,12 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
 
             if (type == OverlayTypes.PostProcessLogLuminance)
                 {
-                identifier.mat.PostProcessFilter = MaterialDescription.PostProcessFilterEnum.UseLogLuminance;
+                identifier.mat.PostProcessFilter = MaterialDescription.PostProcessFilterEnum.CopyLogLuminance;
                 }
 
             if (type == OverlayTypes.PostProcessIntensity)
                 {
-                identifier.mat.PostProcessFilter = MaterialDescription.PostProcessFilterEnum.UseIntensity;
+                identifier.mat.PostProcessFilter = MaterialDescription.PostProcessFilterEnum.CopyIntensity;
                 }
 
             overlays.Add(identifier);
@@ -226,7 +223,7 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
                         // time, because a shadow map set can switch between cube and flat maps.
                         if(set.UseCubeMap)
                             {
-                            identifier.mat.PostProcessFilter = MaterialDescription.PostProcessFilterEnum.FullMap;
+                            identifier.mat.PostProcessFilter = MaterialDescription.PostProcessFilterEnum.Copy;
                             identifier.mat.PostProcessMap = set.CubeShadowMap.CubeMap;
                             }
                         else
@@ -290,13 +287,13 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
                         // types are drawn on the cube map quad at full colour.
                         if (identifier.index2 == 4)
                             {
-                            identifier.mat.PostProcessFilter = MaterialDescription.PostProcessFilterEnum.UseIntensity;
+                            identifier.mat.PostProcessFilter = MaterialDescription.PostProcessFilterEnum.CopyIntensity;
                             drawingPass.DrawList.AddDrawable(identifier.mat, toolKit.ScreenQuad, CalculateOverlayMatrix(drawingPass, index), null, null, false, Guid.Empty,
                                                             Guid.Empty, state, DrawableSubListCategories.Overlay);
                             }
                         else
                             {
-                            identifier.mat.PostProcessFilter = MaterialDescription.PostProcessFilterEnum.FullMap;
+                            identifier.mat.PostProcessFilter = MaterialDescription.PostProcessFilterEnum.Copy;
                             drawingPass.DrawList.AddDrawable(identifier.mat, toolKit.CubeMapQuad, CalculateOverlayMatrix(drawingPass, index), null, null, false, Guid.Empty,
                                                              Guid.Empty, state, DrawableSubListCategories.Overlay);
                             }
@@ -319,22 +316,22 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
 
                             case 1:
                                 identifier.mat.PostProcessMap = gentry0.SHMap1;
-                                identifier.mat.PostProcessFilter = MaterialDescription.PostProcessFilterEnum.UseIntensity;
+                                identifier.mat.PostProcessFilter = MaterialDescription.PostProcessFilterEnum.CopyIntensity;
                             break;
 
                             case 2:
                                 identifier.mat.PostProcessMap = gentry0.SHMap2;
-                                identifier.mat.PostProcessFilter = MaterialDescription.PostProcessFilterEnum.UseIntensity;
+                                identifier.mat.PostProcessFilter = MaterialDescription.PostProcessFilterEnum.CopyIntensity;
                             break;
 
                             case 3:
                                 identifier.mat.PostProcessMap = gentry0.SHMap3;
-                                identifier.mat.PostProcessFilter = MaterialDescription.PostProcessFilterEnum.UseIntensity;
+                                identifier.mat.PostProcessFilter = MaterialDescription.PostProcessFilterEnum.CopyIntensity;
                             break;
 
                             case 4:
                                 identifier.mat.PostProcessMap = gentry0.SHMap4;
-                                identifier.mat.PostProcessFilter = MaterialDescription.PostProcessFilterEnum.UseIntensity;
+                                identifier.mat.PostProcessFilter = MaterialDescription.PostProcessFilterEnum.CopyIntensity;
                             break;
                             }
 

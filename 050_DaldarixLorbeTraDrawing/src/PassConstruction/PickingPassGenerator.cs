@@ -8,7 +8,6 @@ using Daldarix.LorbeTra.Drawing.Low;
 using Daldarix.LorbeTra.Drawing.Base;
 using Daldarix.LorbeTra.Drawing.Interfaces;
 using Daldarix.ObjectPanarchy.Panarchy;
-using Colors = Daldarix.Common.Graphics.Color.ColorUtility;
 using FromSystem = System;
 using IO = System.IO;
 using SDX = SharpDX;
@@ -126,7 +125,7 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
 											Point mouse,
 											List<IPickable> ignoreNodes)
 		{
-			GeneratePickingRange(drawingPass, MaterialDescription.SpecialOutputEnum.AveRealPos, new Point(mouse.X - 7, mouse.Y - 7), new Point(mouse.X + 8, mouse.Y + 8),
+			GeneratePickingRange(drawingPass, MaterialDescription.SpecialOutputEnum.Position, new Point(mouse.X - 7, mouse.Y - 7), new Point(mouse.X + 8, mouse.Y + 8),
 				PickTarget.DrawingData, ignoreNodes);
 		}
 
@@ -143,7 +142,7 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
 											PickTarget pickTarget,
 											List<IPickable> ignoreNodes)
 		{
-			GeneratePickingRange(drawingPass, MaterialDescription.SpecialOutputEnum.ObjectId, new Point(mouse.X - 7, mouse.Y - 7), new Point(mouse.X + 8, mouse.Y + 8),
+			GeneratePickingRange(drawingPass, MaterialDescription.SpecialOutputEnum.PickId, new Point(mouse.X - 7, mouse.Y - 7), new Point(mouse.X + 8, mouse.Y + 8),
 				pickTarget, ignoreNodes);
 		}
 
@@ -152,7 +151,7 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
 											PickTarget pickTarget,
 											List<IPickable> ignoreNodes)
 		{
-			GeneratePickingRange(drawingPass, MaterialDescription.SpecialOutputEnum.FaceId, new Point(mouse.X - 7, mouse.Y - 7), new Point(mouse.X + 8, mouse.Y + 8),
+			GeneratePickingRange(drawingPass, MaterialDescription.SpecialOutputEnum.PickIdFace, new Point(mouse.X - 7, mouse.Y - 7), new Point(mouse.X + 8, mouse.Y + 8),
 				pickTarget, ignoreNodes);
 		}
 
@@ -162,7 +161,7 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
 											PickTarget pickTarget,
 											List<IPickable> ignoreNodes)
 		{
-			GeneratePickingRange(drawingPass, MaterialDescription.SpecialOutputEnum.ObjectId, mousemin, mousemax,
+			GeneratePickingRange(drawingPass, MaterialDescription.SpecialOutputEnum.PickId, mousemin, mousemax,
 				pickTarget, ignoreNodes);
 		}
 
@@ -172,7 +171,7 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
 											PickTarget pickTarget,
 											List<int> ignoreNodes)
 		{
-			GeneratePickingRange(drawingPass, MaterialDescription.SpecialOutputEnum.FaceId, mousemin, mousemax,
+			GeneratePickingRange(drawingPass, MaterialDescription.SpecialOutputEnum.PickIdFace, mousemin, mousemax,
 				pickTarget, null);
 		}
 
@@ -182,7 +181,7 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
 											PickTarget pickTarget,
 											List<int> ignoreNodes)
 		{
-			GeneratePickingRange(drawingPass, MaterialDescription.SpecialOutputEnum.CircleFaceLineId, mousemin, mousemax,
+			GeneratePickingRange(drawingPass, MaterialDescription.SpecialOutputEnum.PickIdFaceCircle, mousemin, mousemax,
 				pickTarget, null);
 		}
 
@@ -213,7 +212,7 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
 			// blending two id colours would give a colour belonging to neither.
 			drawingPass.DrawingState.ForceAlphaTest = true;
 
-			if (output == MaterialDescription.SpecialOutputEnum.ObjectId)
+			if (output == MaterialDescription.SpecialOutputEnum.PickId)
 				drawingPass.DrawingState.PickingPass = true;
 			// specialOutMat is filled by InitializeDeviceData, so a picking pass needs a device to
 			// have existed first.
@@ -244,16 +243,16 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
 		private void SetupTargetTexture(IDrawingPass drawingPass, MaterialDescription.SpecialOutputEnum output, Int2 size)
 		{
 			bool bigPick = (size.X > 20 || size.Y > 20);//non position picking and box picking bigPick calls
-			if ((output == MaterialDescription.SpecialOutputEnum.ObjectId)
-				|| (output == MaterialDescription.SpecialOutputEnum.FaceId)
-				|| (output == MaterialDescription.SpecialOutputEnum.CircleFaceLineId)) {
+			if ((output == MaterialDescription.SpecialOutputEnum.PickId)
+				|| (output == MaterialDescription.SpecialOutputEnum.PickIdFace)
+				|| (output == MaterialDescription.SpecialOutputEnum.PickIdFaceCircle)) {
 				if (!bigPick) {
 					if (pickingTarget == null) {
 						pickingTarget = new RenderTarget("Pick Target Small");
 						pickingTarget.InitializeRenderTarget(new Int2(SmallPickBufferSize, SmallPickBufferSize), false, GetPickingFormat(), 0, drawingPass.DeviceContext);
 						pickingTarget.TextureSettings.AddressU = Daldarix.Common.Interfaces.Draw.TextureAddress.Clamp;
 						pickingTarget.TextureSettings.AddressU = Daldarix.Common.Interfaces.Draw.TextureAddress.Clamp;
-						pickingTarget.TextureSettings.Filter = Daldarix.Common.Interfaces.Draw.TextureFilter.None;
+						pickingTarget.TextureSettings.Filter = Daldarix.Common.Interfaces.Draw.TextureFilter.MinMagMipPoint;
 					}
 					drawingPass.DrawingTarget.SetRenderTarget(pickingTarget, true);
 				} else {
@@ -267,7 +266,7 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
 							pickingTargetBig.InitializeRenderTarget(new Int2(size.X, size.Y), false, GetPickingFormat(), 0, drawingPass.DeviceContext);
 							pickingTargetBig.TextureSettings.AddressU = Daldarix.Common.Interfaces.Draw.TextureAddress.Clamp;
 							pickingTargetBig.TextureSettings.AddressU = Daldarix.Common.Interfaces.Draw.TextureAddress.Clamp;
-							pickingTargetBig.TextureSettings.Filter = Daldarix.Common.Interfaces.Draw.TextureFilter.None;
+							pickingTargetBig.TextureSettings.Filter = Daldarix.Common.Interfaces.Draw.TextureFilter.MinMagMipPoint;
 							if (readSurfaceBig != null) readSurfaceBig.Dispose();
 							Direct3D11.Texture2DDescription textureBigDescription = new Direct3D11.Texture2DDescription();
 							textureBigDescription.ArraySize = 1;
@@ -293,7 +292,7 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
 							pickingTargetBig.InitializeRenderTarget(new Int2(128, 128), false, GetPickingFormat(), 0, drawingPass.DeviceContext);
 							pickingTargetBig.TextureSettings.AddressU = Daldarix.Common.Interfaces.Draw.TextureAddress.Clamp;
 							pickingTargetBig.TextureSettings.AddressU = Daldarix.Common.Interfaces.Draw.TextureAddress.Clamp;
-							pickingTargetBig.TextureSettings.Filter = Daldarix.Common.Interfaces.Draw.TextureFilter.None;
+							pickingTargetBig.TextureSettings.Filter = Daldarix.Common.Interfaces.Draw.TextureFilter.MinMagMipPoint;
 						}
 						if (readSurfaceBig == null) {
 							Direct3D11.Texture2DDescription textureBigDescription = new Direct3D11.Texture2DDescription();
@@ -318,7 +317,7 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
 					pickingTarget16.InitializeRenderTarget(new Int2(SmallPickBufferSize, SmallPickBufferSize), false, GetHighDefPickingFormat(drawingPass.Device), 0, drawingPass.DeviceContext);
 					pickingTarget16.TextureSettings.AddressU = Daldarix.Common.Interfaces.Draw.TextureAddress.Clamp;
 					pickingTarget16.TextureSettings.AddressU = Daldarix.Common.Interfaces.Draw.TextureAddress.Clamp;
-					pickingTarget16.TextureSettings.Filter = Daldarix.Common.Interfaces.Draw.TextureFilter.None;
+					pickingTarget16.TextureSettings.Filter = Daldarix.Common.Interfaces.Draw.TextureFilter.MinMagMipPoint;
 				}
 				drawingPass.DrawingTarget.SetRenderTarget(pickingTarget16, true);
 			}
@@ -364,7 +363,7 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
 
 			// First() throws if no IDocumentBaseContext descendant exists, and the part's asset
 			// must be an IMeshWrapper for the lookup below.
-			IAnimationAssetAccessor anim = _context.Parent.FindAllDescendentsInclusive<IDocumentBaseContext>().First().Get<IAnimationAssetAccessor>();
+			IAnimationAssetAccessor anim = ((IHierarchicalContext)_context.Parent).FindAllDescendentsInclusive<IDocumentBaseContext>().First().Get<IAnimationAssetAccessor>();
 			IMeshWrapper mesh = anim.GetAsset(part.InventoryPart) as IMeshWrapper;
 			int faceId = -1;
 			if (!mesh.FacesColorToIndexMap.TryGetValue(c, out faceId))
@@ -421,7 +420,7 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
 					deviceContext.ImmediateContext.CopyResource(pickingTarget.GetUnderlyingResource(), readSurface);
 					SDX.DataBox box = deviceContext.ImmediateContext.MapSubresource(readSurface, 0, 0, D3d11.MapMode.Read, D3d11.MapFlags.None, out var stream);
 					
-					IAnimationAssetAccessor anim = _context.Parent.FindAllDescendentsInclusive<IDocumentBaseContext>().First().Get<IAnimationAssetAccessor>();
+					IAnimationAssetAccessor anim = ((IHierarchicalContext)_context.Parent).FindAllDescendentsInclusive<IDocumentBaseContext>().First().Get<IAnimationAssetAccessor>();
 					IMeshWrapper mesh = anim.GetAsset(part.InventoryPart) as IMeshWrapper;
 					// Same nearest-first walk as for objects, returning the first texel that maps
 					// to a face, or -1.
@@ -522,7 +521,7 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
 			try
 			{
 				SDX.DataBox box = deviceContext.ImmediateContext.MapSubresource(buffer, 0, 0, D3d11.MapMode.Read, D3d11.MapFlags.None, out var stream);
-				IAnimationAssetAccessor anim = _context.Parent.FindAllDescendentsInclusive<IDocumentBaseContext>().First().Get<IAnimationAssetAccessor>();
+				IAnimationAssetAccessor anim = ((IHierarchicalContext)_context.Parent).FindAllDescendentsInclusive<IDocumentBaseContext>().First().Get<IAnimationAssetAccessor>();
 				IMeshWrapper mesh = anim.GetAsset(part.InventoryPart) as IMeshWrapper;
 				for (int x = 0; x < target.Resolution.X; x++)
 				{

@@ -86,7 +86,7 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
 
             // Memory control returns early before the clear, so pending requests stay queued until
             // a frame where it is off.
-            if (frame.DeviceContext.IsMemoryControlEnabled(MemoryControlType.Planar))
+            if (frame.DeviceContext.IsMemoryControlEnabled(MemoryControlType.ForceDisableReflections))
             {
                 return null;
             }
@@ -222,7 +222,7 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
                 return null;
             }
 
-            if (pass.DeviceContext.IsMemoryControlEnabled(MemoryControlType.Planar))
+            if (pass.DeviceContext.IsMemoryControlEnabled(MemoryControlType.ForceDisableReflections))
             {
                 return null;
             }

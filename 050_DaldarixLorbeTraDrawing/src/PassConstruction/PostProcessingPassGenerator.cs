@@ -6,9 +6,6 @@ using Daldarix.LorbeTra.Drawing.Low;
 using Daldarix.Common.Base.Types;
 using Daldarix.LorbeTra.Drawing.Base;
 using Daldarix.LorbeTra.Drawing.Events;
-using Daldarix.LorbeTra.Drawing.DrawingContext;
-using Daldarix.LorbeTra.Drawing.Specific;
-using Daldarix.LorbeTra.Drawing.Structs;
 
 namespace Daldarix.LorbeTra.Drawing.PassConstruction
 {
@@ -102,7 +99,7 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
 
             switch (postData.PostType)
             {
-                case PostProcessingType.HDROut:
+                case PostProcessingType.HDR:
                     ppnew = new HDRPassGenerator(res, passGeneration, deviceContext, toolKit, drawHelpers);
                     break;
 
@@ -122,11 +119,11 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
                     ppnew = new WhiteBalanceBackgroundMaskedPassGenerator(deviceAdapterContext, res, passGeneration, deviceContext, toolKit, drawHelpers);
                     break;
 
-                case PostProcessingType.KDrive:
+                case PostProcessingType.LineDrawing:
                     ppnew = new LineDrawingPassGenerator(res, passGeneration, deviceContext, toolKit);
                     break;
 
-                case PostProcessingType.ClownFilter:
+                case PostProcessingType.Clown:
                     ppnew = new ClownFilterPassGenerator(res, passGeneration, deviceContext, toolKit);
                     break;
 
@@ -154,7 +151,7 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
                     ppnew = new SimpleHDROutPassGenerator(deviceAdapterContext, res, passGeneration, deviceContext, toolKit, drawHelpers);
                     break;
 
-                case PostProcessingType.SimpleGaussianBlur:
+                case PostProcessingType.SimpleGaussian:
                     ppnew = new SimpleGaussianPassGenerator(res, passGeneration, deviceContext, toolKit, drawHelpers);
                     break;
 

@@ -12,6 +12,7 @@ using Daldarix.LorbeTra.Drawing.Interfaces;
 using Daldarix.LorbeTra.Drawing.Low;
 using Daldarix.LorbeTra.Drawing.Pass;
 using SharpDX.DXGI;
+using Format = SharpDX.DXGI.Format;
 using Color4 = Daldarix.Common.Base.Types.Color4;
 
 namespace Daldarix.LorbeTra.Drawing.PassConstruction
@@ -50,7 +51,7 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
 
             selectionMaterial = new PostProcessMaterial();
 
-            selectionMaterial.PostProcessFilter = MaterialDescription.PostProcessFilterEnum.EdgeDetection;
+            selectionMaterial.PostProcessFilter = MaterialDescription.PostProcessFilterEnum.ObjectSelection;
 
             specialMaterial = new SpecialOutputMaterial();
             specialMaterial.OutputType = MaterialDescription.SpecialOutputEnum.Selection;
@@ -166,7 +167,7 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
             target.InitializeRenderTarget(size, false, Format.R8G8B8A8_UNorm, 0, deviceContext);
             // Point filtering avoids blending neighbouring texels, which would blur the edges
             // being detected.
-            target.TextureSettings.Filter = TextureFilter.Point;
+            target.TextureSettings.Filter = TextureFilter.MinMagMipPoint;
             selectedTargetList.Add(target);
             return target;
         }

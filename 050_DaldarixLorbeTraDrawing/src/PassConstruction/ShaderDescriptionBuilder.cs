@@ -6,21 +6,13 @@ using Daldarix.LorbeTra.Drawing.Shader.Base;
 using Daldarix.LorbeTra.Drawing.Shader.Interfaces;
 using Daldarix.Common.Graphics.Material;
 using MaterialDescription = Daldarix.Common.Graphics.Material.MaterialDescription;
-using Daldarix.LorbeTra.Drawing.VolumesAndLighting;
-using Daldarix.Common.Interfaces.Display;
-using Daldarix.Common.Interfaces.Interop;
 using Daldarix.Common.Interfaces.Draw;
-using Daldarix.Common.Interfaces.Graphics;
 using Daldarix.Common.Interfaces.Progress;
 using Daldarix.Common.Interfaces.Asset;
 using Daldarix.Common.Graphics.Interfaces.Draw;
-using Daldarix.Common.Impl.Draw;
-using Daldarix.Common.Impl.Math;
 using Daldarix.LorbeTra.Drawing.Base;
 using Daldarix.LorbeTra.Drawing.Low;
 using Daldarix.Common.Graphics.Direct3DWrapper;
-using Daldarix.Common.Interfaces.Draw.Transformation;
-using Daldarix.Common.Interop;
 
 namespace Daldarix.LorbeTra.Drawing.PassConstruction
 {
@@ -86,11 +78,11 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
             // assigned last.
             if (drawingPass.DrawingState.ShadowPassDistance)
             {
-                shaderDescription.MaterialDescription.SpecialOutput = MaterialDescription.SpecialOutputEnum.Distance;
+                shaderDescription.MaterialDescription.SpecialOutput = MaterialDescription.SpecialOutputEnum.ShadowPassDistance;
             }
             else if (drawingPass.DrawingState.ShadowDepthPass)
             {
-                shaderDescription.MaterialDescription.SpecialOutput = MaterialDescription.SpecialOutputEnum.Depth;
+                shaderDescription.MaterialDescription.SpecialOutput = MaterialDescription.SpecialOutputEnum.DepthRange;
             }
 
             shaderDescription.CameraType = drawingPass.DrawingCamera.ViewFrustum.CameraType;
@@ -127,7 +119,7 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
             // precedence over both whenever ShadowColorPass is set.
             if (drawingPass.DrawingState.ShadowColorPass)
             {
-                shaderDescription.MaterialDescription.SpecialOutput = MaterialDescription.SpecialOutputEnum.TransmissionShadowColor;
+                shaderDescription.MaterialDescription.SpecialOutput = MaterialDescription.SpecialOutputEnum.ShadowColor;
             }
         }
 
@@ -461,7 +453,7 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
             // Check if need to turn vertex Color off
             if (shaderDescription.MaterialDescription.EnableVertexColor == true)
             {
-                if (mesh.CanGenerateSemantic(MeshComponent.Color) == false)
+                if (mesh.CanGenerateSemantic(MeshComponent.Color, 0) == false)
                 {
                     shaderDescription.MaterialDescription.EnableVertexColor = false;
                 }
@@ -473,7 +465,7 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
                 shaderDescription.MaterialDescription.EnableSpecular ||
                 shaderDescription.MaterialDescription.EnableIBLSpecular)
             {
-                if (mesh.CanGenerateSemantic(MeshComponent.Normal) == false)
+                if (mesh.CanGenerateSemantic(MeshComponent.Normal, 0) == false)
                 {
                     shaderDescription.MaterialDescription.EnableDiffuse = false;
                     shaderDescription.MaterialDescription.EnableSpecular = false;
@@ -485,7 +477,7 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
             // lookup is forced to None. Any other value records the channel and its generation
             // type. The TextureCoordinateGenerationChannels slot is indexed by channel, so maps
             // sharing a channel write the same slot, and the last write wins.
-            int diffuseMapChannel = drawable.GetTextureCoordinateMappingSourceChannel(TextureCoordinateChannel.Diffuse);
+            int diffuseMapChannel = drawable.GetTextureCoordinateMappingSourceChannel(TextureCoordinateChannel.DiffuseSurfaceTextureCoordinateChannel);
 
             // Check if need to turn Diffuse Map off
             if (diffuseMapChannel == -1 && shaderDescription.DiffuseMapLookup != ShaderDescription.TextureLookupEnum.None)
@@ -501,7 +493,7 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
                 shaderDescription.TextureCoordinateGenerationChannels[diffuseMapChannel] = gen;
             }
 
-            int specularMapChannel = drawable.GetTextureCoordinateMappingSourceChannel(TextureCoordinateChannel.Specular);
+            int specularMapChannel = drawable.GetTextureCoordinateMappingSourceChannel(TextureCoordinateChannel.SpecularSurfaceTextureCoordinateChannel);
 
             // Check if need to turn Specular Map off
             if (specularMapChannel == -1 && shaderDescription.SpecularMapLookup != ShaderDescription.TextureLookupEnum.None)
@@ -517,7 +509,7 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
                 shaderDescription.TextureCoordinateGenerationChannels[specularMapChannel] = gen;
             }
 
-            int metallicMapChannel = drawable.GetTextureCoordinateMappingSourceChannel(TextureCoordinateChannel.MetallicMap);
+            int metallicMapChannel = drawable.GetTextureCoordinateMappingSourceChannel(TextureCoordinateChannel.MetallicMapTextureCoordinateChannel);
 
             // Check if need to turn Metallic Map off
             if (metallicMapChannel == -1 && shaderDescription.MetallicMapLookup != ShaderDescription.TextureLookupEnum.None)
@@ -533,7 +525,7 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
                 shaderDescription.TextureCoordinateGenerationChannels[metallicMapChannel] = gen;
             }
 
-            int roughnessMapChannel = drawable.GetTextureCoordinateMappingSourceChannel(TextureCoordinateChannel.RoughnessMap);
+            int roughnessMapChannel = drawable.GetTextureCoordinateMappingSourceChannel(TextureCoordinateChannel.RoughnessMapTextureCoordinateChannel);
 
             // Check if need to turn Roughness Map off
             if (roughnessMapChannel == -1 && shaderDescription.RoughnessMapLookup != ShaderDescription.TextureLookupEnum.None)
@@ -549,7 +541,7 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
                 shaderDescription.TextureCoordinateGenerationChannels[roughnessMapChannel] = gen;
             }
 
-            int transparencyMapChannel = drawable.GetTextureCoordinateMappingSourceChannel(TextureCoordinateChannel.Transparency);
+            int transparencyMapChannel = drawable.GetTextureCoordinateMappingSourceChannel(TextureCoordinateChannel.TransparencyMapTextureCoordinateChannel);
 
             // Check if need to turn Transparency Map off
             if (transparencyMapChannel == -1 && shaderDescription.TransparencyMapLookup != ShaderDescription.TextureLookupEnum.None)
@@ -566,7 +558,7 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
             }
 
             // Check if need to turn decal Transparency Map off
-            int decalTransparencyMapChannel = drawable.GetTextureCoordinateMappingSourceChannel(TextureCoordinateChannel.Transparency);
+            int decalTransparencyMapChannel = drawable.GetTextureCoordinateMappingSourceChannel(TextureCoordinateChannel.TransparencyMapTextureCoordinateChannel);
             if (decalTransparencyMapChannel == -1 && shaderDescription.DecalTransparencyMapLookup != ShaderDescription.TextureLookupEnum.None)
             {
                 shaderDescription.DecalTransparencyMapLookup = ShaderDescription.TextureLookupEnum.None;
@@ -580,7 +572,7 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
                 shaderDescription.TextureCoordinateGenerationChannels[decalTransparencyMapChannel] = gen;
             }
 
-            int anisotropicMapChannel = drawable.GetTextureCoordinateMappingSourceChannel(TextureCoordinateChannel.Anisotropic);
+            int anisotropicMapChannel = drawable.GetTextureCoordinateMappingSourceChannel(TextureCoordinateChannel.AnisotropicMapTextureCoordinateChannel);
 
             // Check if need to turn Anisotropic Map off
             if (anisotropicMapChannel == -1 && shaderDescription.AnisotropicMapLookup != ShaderDescription.TextureLookupEnum.None)
@@ -596,7 +588,7 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
                 shaderDescription.TextureCoordinateGenerationChannels[anisotropicMapChannel] = gen;
             }
 
-            int anisotropicRotationMapChannel = drawable.GetTextureCoordinateMappingSourceChannel(TextureCoordinateChannel.AnisotropicRotation);
+            int anisotropicRotationMapChannel = drawable.GetTextureCoordinateMappingSourceChannel(TextureCoordinateChannel.AnisotropicRotationMapTextureCoordinateChannel);
 
             // Check if need to turn Anisotropic Rotation Map off
             if (anisotropicRotationMapChannel == -1 && shaderDescription.AnisotropicRotationMapLookup != ShaderDescription.TextureLookupEnum.None)
@@ -613,7 +605,7 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
             }
 
             // Check if need to turn Flake Color Map off
-            int flakeColorMapChannel = drawable.GetTextureCoordinateMappingSourceChannel(TextureCoordinateChannel.FlakeColor);
+            int flakeColorMapChannel = drawable.GetTextureCoordinateMappingSourceChannel(TextureCoordinateChannel.FlakeColorMapTextureCoordinateChannel);
             if (flakeColorMapChannel == -1 && shaderDescription.FlakeColorMapLookup != ShaderDescription.TextureLookupEnum.None)
             {
                 shaderDescription.FlakeColorMapLookup = ShaderDescription.TextureLookupEnum.None;
@@ -628,7 +620,7 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
             }
 
             // Check if need to turn Flake Coverage Map off
-            int flakeCoverageMapChannel = drawable.GetTextureCoordinateMappingSourceChannel(TextureCoordinateChannel.FlakeCoverage);
+            int flakeCoverageMapChannel = drawable.GetTextureCoordinateMappingSourceChannel(TextureCoordinateChannel.FlakeCoverageMapTextureCoordinateChannel);
             if (flakeCoverageMapChannel == -1 && shaderDescription.FlakeCoverageMapLookup != ShaderDescription.TextureLookupEnum.None)
             {
                 shaderDescription.FlakeCoverageMapLookup = ShaderDescription.TextureLookupEnum.None;
@@ -643,7 +635,7 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
             }
 
             // Check if need to turn Flake Roughness Map off
-            int flakeRoughnessMapChannel = drawable.GetTextureCoordinateMappingSourceChannel(TextureCoordinateChannel.FlakeRoughness);
+            int flakeRoughnessMapChannel = drawable.GetTextureCoordinateMappingSourceChannel(TextureCoordinateChannel.FlakeRoughnessMapTextureCoordinateChannel);
             if (flakeRoughnessMapChannel == -1 && shaderDescription.FlakeRoughnessMapLookup != ShaderDescription.TextureLookupEnum.None)
             {
                 shaderDescription.FlakeRoughnessMapLookup = ShaderDescription.TextureLookupEnum.None;
@@ -658,7 +650,7 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
             }
 
             // Check if need to turn Flake Size Map off
-            int flakeSizeMapChannel = drawable.GetTextureCoordinateMappingSourceChannel(TextureCoordinateChannel.FlakeSize);
+            int flakeSizeMapChannel = drawable.GetTextureCoordinateMappingSourceChannel(TextureCoordinateChannel.FlakeSizeMapTextureCoordinateChannel);
             if (flakeSizeMapChannel == -1 && shaderDescription.FlakeSizeMapLookup != ShaderDescription.TextureLookupEnum.None)
             {
                 shaderDescription.FlakeSizeMapLookup = ShaderDescription.TextureLookupEnum.None;
@@ -673,7 +665,7 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
             }
 
             // Check if need to turn Flipflop Amount Map off
-            int flipFlopAmountMapChannel = drawable.GetTextureCoordinateMappingSourceChannel(TextureCoordinateChannel.FlipFlopAmount);
+            int flipFlopAmountMapChannel = drawable.GetTextureCoordinateMappingSourceChannel(TextureCoordinateChannel.FlipFlopAmountMapTextureCoordinateChannel);
             if (flipFlopAmountMapChannel == -1 && shaderDescription.FlipFlopAmountLookup != ShaderDescription.TextureLookupEnum.None)
             {
                 shaderDescription.FlipFlopAmountLookup = ShaderDescription.TextureLookupEnum.None;
@@ -688,7 +680,7 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
             }
 
             // Check if need to turn Flipflop Color Map off
-            int flipFlopColorMapChannel = drawable.GetTextureCoordinateMappingSourceChannel(TextureCoordinateChannel.FlipFlopColor);
+            int flipFlopColorMapChannel = drawable.GetTextureCoordinateMappingSourceChannel(TextureCoordinateChannel.FlipFlopColorMapTextureCoordinateChannel);
             if (flipFlopColorMapChannel == -1 && shaderDescription.FlipFlopColorLookup != ShaderDescription.TextureLookupEnum.None)
             {
                 shaderDescription.FlipFlopColorLookup = ShaderDescription.TextureLookupEnum.None;
@@ -702,7 +694,7 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
                 shaderDescription.TextureCoordinateGenerationChannels[flipFlopColorMapChannel] = gen;
             }
 
-            int clearCoatChannel = drawable.GetTextureCoordinateMappingSourceChannel(TextureCoordinateChannel.ClearCoat);
+            int clearCoatChannel = drawable.GetTextureCoordinateMappingSourceChannel(TextureCoordinateChannel.ClearCoatMapTextureCoordinateChannel);
 
             // Check if need to turn ClearCoat Map off
             if (clearCoatChannel == -1 && shaderDescription.ClearCoatMapLookup != ShaderDescription.TextureLookupEnum.None)
@@ -717,7 +709,7 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
                     clearCoatChannel);
                 shaderDescription.TextureCoordinateGenerationChannels[clearCoatChannel] = gen;
             }
-            int clearCoatRoughnessChannel = drawable.GetTextureCoordinateMappingSourceChannel(TextureCoordinateChannel.ClearCoatRoughness);
+            int clearCoatRoughnessChannel = drawable.GetTextureCoordinateMappingSourceChannel(TextureCoordinateChannel.ClearCoatRoughnessTextureCoordinateChannel);
 
             // Check if need to turn ClearCoat Roughness Map off
             if (clearCoatRoughnessChannel == -1 && shaderDescription.ClearCoatRoughnessMapLookup != ShaderDescription.TextureLookupEnum.None)
@@ -732,7 +724,7 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
                     clearCoatRoughnessChannel);
                 shaderDescription.TextureCoordinateGenerationChannels[clearCoatRoughnessChannel] = gen;
             }
-            int clearCoatNormalChannel = drawable.GetTextureCoordinateMappingSourceChannel(TextureCoordinateChannel.ClearCoatNormal);
+            int clearCoatNormalChannel = drawable.GetTextureCoordinateMappingSourceChannel(TextureCoordinateChannel.ClearCoatNormalTextureCoordinateChannel);
 
             // Check if need to turn ClearCoat Normal Map off
             if (clearCoatNormalChannel == -1 && shaderDescription.ClearCoatNormalMapLookup != ShaderDescription.TextureLookupEnum.None)
@@ -747,7 +739,7 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
                     clearCoatNormalChannel);
                 shaderDescription.TextureCoordinateGenerationChannels[clearCoatNormalChannel] = gen;
             }
-            int emissiveMapChannel = drawable.GetTextureCoordinateMappingSourceChannel(TextureCoordinateChannel.Emissive);
+            int emissiveMapChannel = drawable.GetTextureCoordinateMappingSourceChannel(TextureCoordinateChannel.EmissiveMapTextureCoordinateChannel);
 
             // Check if need to turn Emissive Map off
             if (emissiveMapChannel == -1 && shaderDescription.EmissiveMapLookup != ShaderDescription.TextureLookupEnum.None)
@@ -763,7 +755,7 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
                 shaderDescription.TextureCoordinateGenerationChannels[emissiveMapChannel] = gen;
             }
 
-            int bumpMapChannel = drawable.GetTextureCoordinateMappingSourceChannel(TextureCoordinateChannel.Bump);
+            int bumpMapChannel = drawable.GetTextureCoordinateMappingSourceChannel(TextureCoordinateChannel.BumpMapTextureCoordinateChannel);
             // Check if need to turn bumpy Map off
             if (bumpMapChannel == -1 && shaderDescription.BumpMapLookup != ShaderDescription.TextureLookupEnum.None)
             {
@@ -845,7 +837,7 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
                 // exists and the mesh cannot already generate them. After that, the lookup is kept
                 // only if the drawable reports it can generate tangents. The same pattern repeats
                 // for the anisotropic and clear coat normal maps.
-                if (drawable.TextureCoordinateMappingOverride == null && !mesh.CanGenerateSemantic(MeshComponent.Tangent))
+                if (drawable.TextureCoordinateMappingOverride == null && !mesh.CanGenerateSemantic(MeshComponent.Tangent, 0))
                 {
                     mesh.BuildTangents();
                 }
@@ -857,7 +849,7 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
 
             if (shaderDescription.AnisotropicMapLookup != ShaderDescription.TextureLookupEnum.None)
             {
-                if (drawable.TextureCoordinateMappingOverride == null && !mesh.CanGenerateSemantic(MeshComponent.Tangent))
+                if (drawable.TextureCoordinateMappingOverride == null && !mesh.CanGenerateSemantic(MeshComponent.Tangent, 0))
                 {
                     mesh.BuildTangents();
                 }
@@ -869,7 +861,7 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
 
             if (shaderDescription.ClearCoatNormalMapLookup != ShaderDescription.TextureLookupEnum.None)
             {
-                if (drawable.TextureCoordinateMappingOverride == null && !mesh.CanGenerateSemantic(MeshComponent.Tangent))
+                if (drawable.TextureCoordinateMappingOverride == null && !mesh.CanGenerateSemantic(MeshComponent.Tangent, 0))
                 {
                     mesh.BuildTangents();
                 }
@@ -883,7 +875,7 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
             // available. CanDoAnisotropy is only ever set to true here, never reset.
             if (shaderDescription.MaterialDescription.EnablePBR)
             {
-                if (drawable.TextureCoordinateMappingOverride == null && !mesh.CanGenerateSemantic(MeshComponent.Tangent))
+                if (drawable.TextureCoordinateMappingOverride == null && !mesh.CanGenerateSemantic(MeshComponent.Tangent, 0))
                 {
                     mesh.BuildTangents();
                 }
@@ -897,7 +889,7 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
             // back to SubSurfaceScattering.
             if (shaderDescription.MaterialDescription.LightingModel == MaterialDescription.LightingModelEnum.OrenNayar)
             {
-                if (drawable.TextureCoordinateMappingOverride == null && !mesh.CanGenerateSemantic(MeshComponent.Tangent))
+                if (drawable.TextureCoordinateMappingOverride == null && !mesh.CanGenerateSemantic(MeshComponent.Tangent, 0))
                 {
                     mesh.BuildTangents();
                 }

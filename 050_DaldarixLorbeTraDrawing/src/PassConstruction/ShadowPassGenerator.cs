@@ -14,7 +14,7 @@ using Daldarix.LorbeTra.Drawing.Shader.Base;
 using Daldarix.Common.Graphics.Direct3DWrapper;
 using Daldarix.Common.Graphics.Interfaces.Draw;
 using Daldarix.Common.Graphics.Material;
-using Daldarix.Common.Graphics.Material.MaterialDescription;
+using static Daldarix.Common.Graphics.Material.MaterialDescription;
 
 namespace Daldarix.LorbeTra.Drawing.PassConstruction
 {
@@ -57,7 +57,7 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
             if (globalDrawingSettings.EnableRealTimePerformanceMode) {
                 return null ;
             }
-            if (deviceContext.IsMemoryControlEnabled(Common.Interfaces.Framework.MemoryControlType.Memory_SHADOW_MAP)) {
+            if (deviceContext.IsMemoryControlEnabled(Common.Interfaces.Framework.MemoryControlType.ForceDisableShadows)) {
                 return null ;
             }
 
@@ -221,7 +221,7 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
 
             GenerateLightMatrix(entry, drawingPass) ;
 
-            if (entry.LightData.LightType == LightType.Omnidirectional ||
+            if (entry.LightData.LightType == LightType.Point ||
                 entry.LightData.LightType == LightType.Cylinder) {
                 // A near plane below 2 units means the light sits close to or inside the
                 // geometry's bounding sphere. For example, with distance 3 and radius 1.5 the near
@@ -367,7 +367,7 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
             drawingPass.DrawingCamera.CameraGuid = entry.LightData.LightID ;
             drawingPass.DrawingCamera.ViewFrustum.ViewMatrix =
                 entry.ShadowMapSet.NormalShadowMap.ViewMatrix ;
-            if (entry.LightData.LightType == LightType.Omnidirectional ||
+            if (entry.LightData.LightType == LightType.Point ||
                 entry.LightData.LightType == LightType.Spot ||
                 entry.LightData.LightType == LightType.Cylinder ||
                 entry.LightData.LightType == LightType.Disc ||
@@ -576,7 +576,7 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
                     Math.Max(xWidth, yHeight);
                 entry.ShadowMapSet.NormalShadowMap.NearPlane = 0.0f ;
                 entry.ShadowMapSet.NormalShadowMap.FarPlane = scalar * 2.0f ;
-            } else if (entry.LightData.LightType == LightType.Omnidirectional ||
+            } else if (entry.LightData.LightType == LightType.Point ||
                        entry.LightData.LightType == LightType.Cylinder) {
                 var overallBoundingSphere = drawingPass.DrawList.GenerateOverallBoundingSphere() ;
                 if (overallBoundingSphere.IsInverted) {

@@ -30,7 +30,7 @@ public class SimpleGaussianPassGenerator : PostProcessingMethodPassGenerator, ID
 		: base(resolution, passGeneration, toolKit)
 	{
 		worldRenderTargetFormat = GetWorldRenderTargetFormat(drawHelpers);
-		Type = PostProcessingType.GaussianBlur;
+		Type = PostProcessingType.SimpleGaussian;
 
         // The flag only chooses which message is printed; the steps below are the same either way.
         bool manualBilinearFilteringRequired = !deviceContext.IsDX10Capable;

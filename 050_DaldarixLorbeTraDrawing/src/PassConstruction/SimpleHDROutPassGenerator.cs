@@ -23,7 +23,7 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
             // Must be set before RebuildTextures below reads it to create sourceMap.
             worldRenderTargetFormat = GetWorldRenderTargetFormat(drawHelpers);
 
-            Type = PostProcessingType.HdrSimpleBlur;
+            Type = PostProcessingType.None;
             sourceMap = new RenderTarget("Post Process SimpleHDROut Source");
 
             RebuildTextures(deviceContext);

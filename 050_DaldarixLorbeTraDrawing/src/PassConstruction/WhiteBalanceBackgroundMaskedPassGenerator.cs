@@ -24,7 +24,7 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
             this.deviceAdapterContext = deviceAdapterContext;
             worldRenderTargetFormat = GetWorldRenderTargetFormat(drawHelpers);
 
-            Type = PostProcessingType.BackgroundMaskToneMapper;
+            Type = PostProcessingType.WhiteBalanceBackgroundMasked;
             sourceMap = new RenderTarget("Post Process Background-Masked WhiteBalance Source");
             sourceMask = new RenderTarget("Post Process Background-Masked Mask");
             // Both targets are created here, so the format above must already be chosen.
@@ -68,7 +68,7 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
             }
             else
             {
-                ppm.PostProcessFilter = MaterialDescription.PostProcessFilterEnum.White_Balance;
+                ppm.PostProcessFilter = MaterialDescription.PostProcessFilterEnum.WhiteBalance;
             }
 
             return ppm;

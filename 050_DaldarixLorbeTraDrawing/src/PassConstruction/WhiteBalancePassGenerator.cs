@@ -1,6 +1,5 @@
-using Daldarix.Common.Base.Extensions;
 using Daldarix.Common.Base.Types;
-using Daldarix.Common.Graphics.Material.MaterialDescription;
+using static Daldarix.Common.Graphics.Material.MaterialDescription;
 using Daldarix.Common.Interfaces.Framework;
 using Daldarix.LorbeTra.Drawing.Interfaces;
 using Daldarix.LorbeTra.Drawing.Low;

@@ -64,7 +64,7 @@ public class WorldPassGenerator : IWorldPassGenerator
         // Mouse-over frames need their own pass type. Every other frame type uses the plain
         // utility pass.
         DrawingPassTypes passType = (frameContext.DrawingStrategy.FrameType == QueueFrameType.MouseOverDraw)
-                                        ? DrawingPassTypes.MouseOverUtilityWorld
+                                        ? DrawingPassTypes.MouseOver
                                         : DrawingPassTypes.Utility;
         // Color is not cleared, so manipulators draw over the finished scene. Depth is cleared, so
         // scene geometry cannot hide them.
@@ -122,7 +122,7 @@ public class WorldPassGenerator : IWorldPassGenerator
             EnableDepthTest = false,
             BlendOperation = BlendOperation.Add,
             SourceBlend = Blend.One,
-            DestinationBlend = Blend.InverseSourceColor
+            DestinationBlend = Blend.InvSourceColor
         };
 
         //build our noise

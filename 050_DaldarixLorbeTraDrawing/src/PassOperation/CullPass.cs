@@ -5,7 +5,6 @@ using Daldarix.Common.Base.GeometryMath;
 using Daldarix.Common.Base.Types;
 using Daldarix.LorbeTra.Drawing.Base;
 using Daldarix.LorbeTra.Drawing.Interfaces;
-using Daldarix.LorbeTra.Drawing.Pipeline;
 
 namespace Daldarix.LorbeTra.Drawing.PassOperation
 {

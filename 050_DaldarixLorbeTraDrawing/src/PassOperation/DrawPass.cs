@@ -1,5 +1,4 @@
 using System;
-using Daldarix.Common.Base.ArgumentValidation;
 using Daldarix.LorbeTra.Drawing.Interfaces;
 using Daldarix.LorbeTra.Drawing.Manage;
 using Daldarix.LorbeTra.Drawing.ComputeExecutors;
@@ -10,7 +9,6 @@ using Daldarix.LorbeTra.Drawing.Base;
 using Daldarix.LorbeTra.Drawing.Shader.Interfaces;
 using Daldarix.LorbeTra.Drawing.Pass;
 using Daldarix.LorbeTra.Drawing.Shader.Base;
-using Daldarix.LorbeTra.Drawing.Drawables.Meshes.Interfaces;
 
 namespace Daldarix.LorbeTra.Drawing.PassOperation
 {
@@ -33,7 +31,7 @@ namespace Daldarix.LorbeTra.Drawing.PassOperation
             bool flipculling = pass.DrawingCamera.ViewMatrix.CalculateDeterminant() < 0;
 
             // Change the fill mode if wireframe has been chosen
-            if (pass.DrawingPassType == DrawingPassTypes.Normal &&
+            if (pass.DrawingPassType == DrawingPassTypes.World &&
                 pass.FrameContext.DrawingSettings.ForceWireframe)
             {
                 pass.DrawStateManager.FillMode = SharpDX.Direct3D11.FillMode.Wireframe;
@@ -216,15 +214,15 @@ namespace Daldarix.LorbeTra.Drawing.PassOperation
             // listed leaves the previous cull mode in place.
             if (flipculling)
             {
-                if (drawable.DrawState.VisibilityMode == Visibility.Both)
+                if (drawable.DrawState.VisibilityMode == Visibility.All)
                 {
                     pass.DrawStateManager.CullMode = SharpDX.Direct3D11.CullMode.None;
                 }
-                else if (drawable.DrawState.VisibilityMode == Visibility.Front)
+                else if (drawable.DrawState.VisibilityMode == Visibility.Clockwise)
                 {
                     pass.DrawStateManager.CullMode = SharpDX.Direct3D11.CullMode.Back;
                 }
-                else if (drawable.DrawState.VisibilityMode == Visibility.Back)
+                else if (drawable.DrawState.VisibilityMode == Visibility.CounterClockwise)
                 {
                     pass.DrawStateManager.CullMode = SharpDX.Direct3D11.CullMode.Front;
                 }

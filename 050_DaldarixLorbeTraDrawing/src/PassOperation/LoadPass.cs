@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Daldarix.Common.Asset.Direct3DWrapper;
-using Daldarix.Common.Base.Containers;
 using Daldarix.Common.Base.Diagnostics;
 using Daldarix.Common.Graphics.Direct3DWrapper;
 using Daldarix.Common.Graphics.Material;
@@ -215,7 +214,7 @@ namespace Daldarix.LorbeTra.Drawing.PassOperation
         /// </summary>
         private void AssignDirectXAssets(IDrawingPass pass)
         {
-            UnboundedSList<IDrawableSubList> drawableList = pass.DrawList.Lists;
+            IEnumerable<IDrawableSubList> drawableList = pass.DrawList.Lists;
 
             foreach (IDrawableSubList drawableSubList in drawableList)
             {

@@ -6,6 +6,7 @@ using System.IO;
 using System.Windows.Media.Imaging;
 
 using Daldarix.Common.Interfaces.Framework;
+using IDeviceContext = Daldarix.Common.Interfaces.Framework.IDeviceContext;
 using Daldarix.Common.Interfaces.UI;
 
 using Daldarix.Exchange.Imaging.Types;

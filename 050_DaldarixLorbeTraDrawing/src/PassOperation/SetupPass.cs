@@ -189,7 +189,7 @@ namespace Daldarix.LorbeTra.Drawing.PassOperation
 
                         tempdrawable.Material = new ColorMaterial();
                         (tempdrawable.Material as ColorMaterial).Color = new Color4F(0f, 1.0f, 0.0f, 1.0f);
-                        tempdrawable.DrawState.EnableColorWrite = ColorWriteMaskFlags.None;
+                        tempdrawable.DrawState.EnableColorWrite = 0;
                         tempdrawable.TextureUsageSet = new TextureUsageSet();
                         tempdrawable.DrawState.ForceWireframe = false;
                         tempdrawable.DrawState.DepthBias = 1;
@@ -218,7 +218,7 @@ namespace Daldarix.LorbeTra.Drawing.PassOperation
                         if (pass.DrawingState.ForceTransparencyModulation ||
                              drawable.Material is PlasticMaterial)
                         {
-                            drawable.DrawState.DestinationBlend = Blend.InverseSourceAlpha;
+                            drawable.DrawState.DestinationBlend = Blend.InvSourceAlpha;
                         }
 
                         var tcolormat = new ColorMaterial();
@@ -235,7 +235,7 @@ namespace Daldarix.LorbeTra.Drawing.PassOperation
                         tempdrawable.DrawState.DestinationBlend = Blend.SourceColor;
                         tempdrawable.DrawState.BlendOperation = BlendOperation.Add;
                         tempdrawable.DrawState.AlphaSourceBlend = Blend.One;
-                        tempdrawable.DrawState.AlphaDestinationBlend = Blend.InverseSourceAlpha;
+                        tempdrawable.DrawState.AlphaDestinationBlend = Blend.InvSourceAlpha;
                         tempdrawable.DrawState.AlphaBlendOperation = BlendOperation.Add;
                         tempdrawable.DrawState.ControlDepthTest = true;
                         tempdrawable.DrawState.DepthFunction = Compare.Equal;

@@ -30,6 +30,18 @@ namespace Daldarix.Common.Graphics.Direct3DWrapper
 		/// <summary>
 		/// A system sort alpha
 		/// </summary>
-		SystemLast
+		SystemLast,
+		FrontFirst,
+		OrderIndependentTransparency,
+		BackToFront,
+		HatchTransparency,
+		FrontToBack,
+		NoSorting,
+		BlendingTransparent,
+		AdditiveTransparent,
+		FullBlack,
+		AlphaChannelTransparent,
+		GreyScaleBlackTransparent,
+		SortLowToHigh
 	}
 }

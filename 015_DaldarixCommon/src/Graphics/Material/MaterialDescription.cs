@@ -84,7 +84,10 @@ namespace Daldarix.Common.Graphics.Material
       AspecularLookup,
       Raw,
       MetallicPaintFlaked,
-      PBR
+      PBR,
+      OrenNayar,
+      PhongBlinn,
+      SubSurfaceScattering
     }
 
     public bool EnablePBR { get; set; }
@@ -158,7 +161,36 @@ namespace Daldarix.Common.Graphics.Material
       Clown,
       Anaglyph,
       LatLonToProjection,
-      LatLonToProjectionAnaglyph
+      LatLonToProjectionAnaglyph,
+      BloomBlur1,
+      BloomBlur2,
+      PostProcess_EdgeColor,
+      BrightpassAlphaAndFog,
+      CalculateAdaptationTempSRGB,
+      CalculateAdaptationSRGB,
+      HDR,
+      VerticalBlurScaleHDR,
+      HorizontalBlurAddMapHDR,
+      BilinearGather,
+      HDRAlphaAndFog,
+      HalfTone,
+      UseR,
+      HudComposite,
+      GaussianBlurScaled,
+      GaussianBlurScaledNoClamp,
+      GaussianBlurScaledNoClampAnamorphic,
+      PACK_10_TO_15_CONVOLVITY,
+      GaussianBlurX3tapX,
+      GaussianBlurY3tapY,
+      HdrSimpleBlur,
+      BackgroundMaskToneMapper,
+      GammaApply,
+      AddOnly,
+      ToneMapAndAdd,
+      OverlapBlend,
+      Mipmap,
+      Mipmap4x4,
+      GaussianCombined3
     }
 
     /// <summary>
@@ -382,7 +414,19 @@ namespace Daldarix.Common.Graphics.Material
       GroundProjectionDraw,
       White,
       Facing,
-      NormalCoherence
+      NormalCoherence,
+      Blank_Black,
+      DepthOnly,
+      VelocityOnly,
+      Selection,
+      BakedAO,
+      BakedSH1,
+      BakedSH2,
+      BakedSH3,
+      DiffuseSurface,
+      FrontLightReflectance,
+      RenderShadowWrite,
+      RenderShadowWriteQ0
     }
   }
 }

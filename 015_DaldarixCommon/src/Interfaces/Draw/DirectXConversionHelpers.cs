@@ -3,7 +3,6 @@ using System.Linq;
 using DirectX11 = SharpDX.Direct3D11;
 using DirectX9 = SharpDX.Direct3D9;
 using DXGI = SharpDX.DXGI;
-using Format = Daldarix.Common.Base.Types.Format;
 
 namespace Daldarix.Common.Interfaces.Draw
 {
@@ -17,7 +16,7 @@ namespace Daldarix.Common.Interfaces.Draw
         /// </summary>
         /// <param name="visibility">The visibility.</param>
         /// <returns>Direct X SDK enum.</returns>
-        public static DirectX11.CullMode ToSharpDX(Visibility visibility)
+        public static DirectX11.CullMode ToSharpDX(this Visibility visibility)
         {
             // Every conversion here is a plain numeric cast, so it is only correct while the
             // engine enum keeps the same underlying values as the DirectX enum. An unmatched value
@@ -55,7 +54,7 @@ namespace Daldarix.Common.Interfaces.Draw
         /// <param name="compare"></param>
         /// 
         /// <returns>Direct X SDK enum.</returns>
-        public static DirectX11.Comparison ToSharpDX(Compare compare)
+        public static DirectX11.Comparison ToSharpDX(this Compare compare)
         {
             return (DirectX11.Comparison)compare;
         }
@@ -66,10 +65,9 @@ namespace Daldarix.Common.Interfaces.Draw
         /// <param name="format"></param>
         /// 
         /// <returns>Direct X SDK enum.</returns>
-        public static DXGI.Format ToSharpDX(Format format)
+        public static DXGI.Format ToSharpDX(this Format format)
         {
-            // Format comes from Daldarix.Common.Base.Types through the alias, and is cast directly
-            // to DXGI.Format.
+            // Format is cast directly to DXGI.Format.
             return (DXGI.Format)format;
         }
 
@@ -100,7 +98,7 @@ namespace Daldarix.Common.Interfaces.Draw
         /// </summary>
         /// <param name="blendOperation"></param>
         /// <returns>Direct X SDK enum.</returns>
-        public static DirectX11.BlendOperation ToSharpDX(BlendOperation blendOperation)
+        public static DirectX11.BlendOperation ToSharpDX(this BlendOperation blendOperation)
         {
             return (DirectX11.BlendOperation)blendOperation;
         }
@@ -110,7 +108,7 @@ namespace Daldarix.Common.Interfaces.Draw
         /// </summary>
         /// <param name="blend"></param>
         /// <returns>Direct X SDK enum.</returns>
-        public static DirectX11.BlendOption ToSharpDX(Blend blend)
+        public static DirectX11.BlendOption ToSharpDX(this Blend blend)
         {
             return (DirectX11.BlendOption)blend;
         }
@@ -162,7 +160,7 @@ namespace Daldarix.Common.Interfaces.Draw
         /// </summary>
         /// <param name="format">The format.</param>
         /// <returns></returns>
-        public static Format FromSharpDX(DXGI.Format format)
+        public static Format FromSharpDX(this DXGI.Format format)
         {
             // Any DXGI format without a named engine counterpart still yields an engine Format
             // holding that raw number.

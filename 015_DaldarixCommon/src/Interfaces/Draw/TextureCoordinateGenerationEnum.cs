@@ -36,6 +36,12 @@ namespace Daldarix.Common.Interfaces.Draw
 		[Description( "" )] Perspective,
 		[Description( "" )] ScreenSpace,
 		[Description( "" )] CylindricalLegacy,
-		[Description( "" )] WorldSpace
+		[Description( "" )] WorldSpace,
+		[Description( "" )] Identity,
+		[Description( "" )] TransformUV,
+		[Description( "" )] ATLAS_X,
+		[Description( "" )] ATLAS_Y,
+		[Description( "" )] ATLAS_W,
+		[Description( "" )] ATLAS_H
 	}
 }

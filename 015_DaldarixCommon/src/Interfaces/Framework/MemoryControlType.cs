@@ -28,5 +28,18 @@ namespace Daldarix.Common.Interfaces.Framework
         SimplifyMeshesMore = 0x400,
         ForceDisableGlossMaps = 0x800,
         DownsampleShadowMaps = 0x1000,
+        ReduceVideoMemoryAssetReservationSize = 0x2000,
+        ReduceVideoMemoryCubeForEachLight = 0x4000,
+        DisableMotionBlur = 0x8000,
+        ReduceMotionBlurQuality = 0x10000,
+        DisableMotionBlurHighQualityOption = 0x20000,
+        DisableDepthOfField = 0x40000,
+        DisableDepthOfFieldHighQualityOption = 0x80000,
+        DisableWaterHighQuality = 0x100000,
+        DisableMSAASixteenSample = 0x200000,
+        DisableMSAASix4Sample = 0x400000,
+        DisableMSAAFour16Sample = 0x800000,
+        DisableSphericalHarmonicBakedLighting = 0x1000000,
+        DisableBakedLightingMaps = 0x2000000
     }
 }

@@ -25,6 +25,10 @@ namespace Daldarix.Common.Interfaces.Framework
         Clown,
         HalfTone,
         AlphaOut,
-        SimpleGaussian
+        SimpleGaussian,
+        MirroredHorizontal,
+        MirroredVertical,
+        Mirrored2X2,
+        Side_by_Side
     };
 }

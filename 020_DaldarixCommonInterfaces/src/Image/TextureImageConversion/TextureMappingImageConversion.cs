@@ -144,5 +144,20 @@ namespace Daldarix.Common.Interfaces.Image.TextureImageConversion
         /// Converts on the GPU in a single pass
         /// </summary>
         GPU1 = 1 << 24,
+
+        /// <summary>
+        /// Composes an equirectangular image
+        /// </summary>
+        Equirect = 1 << 25,
+
+        /// <summary>
+        /// Converts linear RGB to sRGB
+        /// </summary>
+        RgbToSrgb = 1 << 26,
+
+        /// <summary>
+        /// Converts sRGB to linear RGB
+        /// </summary>
+        SrgbToRgb = 1 << 27,
     }
 }

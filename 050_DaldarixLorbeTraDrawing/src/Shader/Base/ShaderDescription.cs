@@ -156,6 +156,7 @@ namespace Daldarix.LorbeTra.Drawing.Shader.Base
         [Obfuscation(Exclude = true)]
         public enum TextureLookupEnum
         {
+            None = 0,
             Enable = 1,
             Invert = 1 << 1,
             Greyscale = 1 << 2,
