@@ -89,7 +89,10 @@ namespace Daldarix.LorbeTra.Drawing.MapStorage
               bool insideTriangle = (baryCoord.Y >= -0.3f && baryCoord.Z >= -0.3f && (baryCoord.Y + baryCoord.Z) <= 1.0f);
 
               if (!this.BakePoints.Contains(point) || (insideTriangle && overwriteIfInsideTriangle))
+              {
+                this.BakePoints.Remove(point);
                 this.BakePoints.Add(point);
+              }
             }
           }
         }

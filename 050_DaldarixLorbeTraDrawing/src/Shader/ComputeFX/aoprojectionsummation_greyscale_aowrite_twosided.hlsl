@@ -1,0 +1,1 @@
+// Blank placeholder: the compute shader aoprojectionsummation_greyscale_aowrite_twosided.hlsl is not in this tree.

@@ -1,0 +1,1 @@
+// Blank placeholder: the compute shader postprocess.hlsl is not in this tree.

@@ -1,0 +1,1 @@
+// Blank placeholder: the compute shader shprojectionsummation_greyscale_twosided.hlsl is not in this tree.

@@ -1,0 +1,1 @@
+// Blank placeholder: the shader library allshaders.fx is not in this tree; parsing it yields no fragments.

@@ -1,0 +1,1 @@
+// Blank placeholder: the geometry shader pointexpansion.hlsl is not in this tree.
