@@ -9,10 +9,4 @@ namespace SharpDX.D3DCompiler
 
         void Close(Stream stream);
     }
-
-    public enum IncludeType
-    {
-        Local,
-        System
-    }
 }

@@ -2,10 +2,8 @@ using Daldarix.Common.Asset.Asset;
 using Daldarix.Common.Base.Types;
 using Daldarix.Common.Graphics.Direct3DWrapper;
 using Daldarix.Common.Interfaces.Asset;
-using Daldarix.Common.Interfaces.Draw;
 using Daldarix.Common.Interfaces.Framework;
 using Daldarix.LorbeTra.Drawing.Interfaces;
-using SharpDX.Direct3D11;
 
 namespace Daldarix.LorbeTra.Drawing.Low
 {
@@ -87,21 +85,8 @@ namespace Daldarix.LorbeTra.Drawing.Low
 
         public void ActivateTexture(IDeviceContext deviceContext, int textureslot, int samplerslot)
         {
-            var samplerDescription = new SamplerStateDescription
-            {
-                AddressU = DirectXConversionHelpers.ToSharpDX(TextureSettings.AddressU),
-                AddressV = DirectXConversionHelpers.ToSharpDX(TextureSettings.AddressV),
-                AddressW = DirectXConversionHelpers.ToSharpDX(TextureSettings.AddressW),
-                BorderColor = new SharpDX.Color4(TextureSettings.BorderColor.ToInt()),
-                ComparisonFunction = Comparison.Always,
-                Filter = DirectXConversionHelpers.ToSharpDX(TextureSettings.Filter),
-                MaximumAnisotropy = 16,
-                MaximumLod = float.MaxValue,
-                MinimumLod = 0,
-                MipLodBias = TextureSettings.MipBias
-            };
-
-            textureAssetStorage.AcquireDirectXTextureWrapper(textureWrapper).ActivateTexture(textureslot, samplerslot, deviceContext, samplerDescription);
+            textureAssetStorage.AcquireDirectXTextureWrapper(textureWrapper).ActivateTexture(textureslot, samplerslot, deviceContext,
+                RenderTarget.CreateSamplerStateDescription(TextureSettings));
         }
 
         public void Dispose()

@@ -248,22 +248,30 @@ namespace Daldarix.LorbeTra.Drawing.Low
         /// </summary>
         public void ActivateTexture(IDeviceContext deviceContext, int textureslot, int samplerslot)
         {
+            ActivateTexture(textureslot, samplerslot, deviceContext, CreateSamplerStateDescription(TextureSettings));
+        }
+
+        /// <summary>
+        /// The sampler that the given texture settings describe.
+        /// </summary>
+        public static SamplerStateDescription CreateSamplerStateDescription(TextureSettings textureSettings)
+        {
             //Create the sampler
             SamplerStateDescription desc = new SamplerStateDescription
             {
-                AddressU = DirectXConversionHelpers.ToSharpDX(TextureSettings.AddressU),
-                AddressV = DirectXConversionHelpers.ToSharpDX(TextureSettings.AddressV),
-                AddressW = DirectXConversionHelpers.ToSharpDX(TextureSettings.AddressW),
-                BorderColor = new RawColor4Factory(TextureSettings.BorderColor.ToInt()),
+                AddressU = DirectXConversionHelpers.ToSharpDX(textureSettings.AddressU),
+                AddressV = DirectXConversionHelpers.ToSharpDX(textureSettings.AddressV),
+                AddressW = DirectXConversionHelpers.ToSharpDX(textureSettings.AddressW),
+                BorderColor = new RawColor4Factory(textureSettings.BorderColor.ToInt()),
                 ComparisonFunction = Comparison.Always,
-                Filter = DirectXConversionHelpers.ToSharpDX(TextureSettings.Filter),
+                Filter = DirectXConversionHelpers.ToSharpDX(textureSettings.Filter),
                 MaximumAnisotropy = 16,
                 MaximumLod = float.MaxValue,
                 MinimumLod = 0,
-                MipLodBias = TextureSettings.MipBias
+                MipLodBias = textureSettings.MipBias
             };
 
-            ActivateTexture(textureslot, samplerslot, deviceContext, desc);
+            return desc;
         }
 
         /// <summary>
