@@ -1,7 +1,4 @@
 using Daldarix.Common.Base.Exceptions;
-using Daldarix.Common.DataModel.Meshes;
-using Daldarix.Common.DataModel.Models;
-using Daldarix.Common.Interfaces;
 using Daldarix.LocalizationResources;
 using Stellar;
 using System.ComponentModel.Design.Serialization;

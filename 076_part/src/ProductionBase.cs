@@ -1,12 +1,6 @@
-using Boost.Common;
 using Daldarix.Common.Base.Exceptions;
 using Daldarix.Common.DataModel;
-using Daldarix.Common.DataModel.Meshes;
-using Daldarix.Common.DataModel.Models;
-using Daldarix.Common.DataModel.Textures;
-using Daldarix.Common.Interfaces;
 using Daldarix.LocalizationResources;
-using SharpDX.DXGI;
 using Stellar;
 using System.Runtime.Remoting.Messaging;
 using System.Runtime.CompilerServices;

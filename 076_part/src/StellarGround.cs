@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.InteropServices;
-using Boost;
 
 
 // This class is the wrapper for the C interface of the renderer (that C++ library)

@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
 
-using Boost;
 
 // This class is the wrapper for the C interface of the renderer (that C++ library)
 public class StellarShape : StellarShapeHandleBase
