@@ -12,7 +12,7 @@ namespace Daldarix.Queue.Client.Communication
         /// <summary>
         /// The job data goes separately by file upload; this message only carries the settings.
         /// </summary>
-        public RenderOutputSettings RenderOutputSettings
+        public Daldarix.RenderOutputSettings.Settings.RenderOutputSettings RenderOutputSettings
         {
             get; set;
         }

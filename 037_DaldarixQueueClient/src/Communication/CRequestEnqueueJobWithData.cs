@@ -9,7 +9,7 @@ namespace Daldarix.Queue.Client.Communication
     [Serializable]
     public class CRequestEnqueueJobWithData
     {
-        public RenderOutputSettings RenderOutputSettings
+        public Daldarix.RenderOutputSettings.Settings.RenderOutputSettings RenderOutputSettings
         {
             get; set;
         }

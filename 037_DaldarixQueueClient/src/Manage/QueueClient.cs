@@ -108,8 +108,6 @@ namespace Daldarix.Queue.Client.Manage
             sharedSettings.ReloadFromDisk();
 
             _queueHost = queueHost;
-            // _queuePort keeps the stored local port and is not updated from the scanned port;
-            // only the settings file receives the new value.
             _queuePort = sharedSettings.LocalQueuePort;
 
             bool usePowerboost = false;
@@ -133,9 +131,8 @@ namespace Daldarix.Queue.Client.Manage
             int newValueForPort = -99;
             _serviceValidated = ValidateServiceUrl(_queueHost, _serviceQueuePort, out newValueForPort);
 
-            // A failed scan returns port 0, which differs from any real port, so 0 is then written
-            // to settings and saved.
-            if (newValueForPort != _serviceQueuePort)
+            // A failed scan returns port 0; the stored port is kept then.
+            if (_serviceValidated && newValueForPort != _serviceQueuePort)
             {
                 // Use the new port number
                 _serviceQueuePort = newValueForPort;
@@ -154,6 +151,8 @@ namespace Daldarix.Queue.Client.Manage
                 // Save to disk
                 sharedSettings.Save();
             }
+
+            _queuePort = _serviceQueuePort;
         }
 
         /// <summary>
@@ -308,13 +307,13 @@ namespace Daldarix.Queue.Client.Manage
             }
 
             // We may ignore local vs server here if it's an iray queue job - it's always done on GPU
-            if (renderJobDm.JobInfoDm.RenderOutputSettings.QualitySettings.RenderingMethod == RenderingMethodEnum.IRay)
+            if (renderJobDm.JobInfoDm.RenderOutputSettings.QualitySettings.RenderingMethod == RenderingMethodEnum.Accurate)
             {
-                renderJobDm.JobInfoDm.RenderOutputSettings.RenderLocation = RenderLocation.Server;
+                renderJobDm.JobInfoDm.RenderOutputSettings.RenderLocation = RenderLocation.Remote;
             }
             else
             {
-                renderJobDm.JobInfoDm.RenderOutputSettings.RenderLocation = (queuehost.IndexOf("Local", StringComparison.OrdinalIgnoreCase) < 0) ? RenderLocation.Server : RenderLocation.Local;
+                renderJobDm.JobInfoDm.RenderOutputSettings.RenderLocation = (queuehost.IndexOf("Local", StringComparison.OrdinalIgnoreCase) < 0) ? RenderLocation.Remote : RenderLocation.Local;
             }
 
             renderJobDm.JobInfoDm.RenderOutputSettings.EnableFinalThumbnail = true;
@@ -633,7 +632,7 @@ namespace Daldarix.Queue.Client.Manage
 
         private void DoNotification(string msg, INotificationType notificationType)
         {
-            notifications.Show(msg, NotificationButtons.Close, notificationType);
+            notifications.Show(msg, NotificationButtons.OK, notificationType);
         }
 
         // Returns if Queue service started OK.
