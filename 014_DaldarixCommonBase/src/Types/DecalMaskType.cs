@@ -30,6 +30,9 @@ namespace Daldarix.Common.Base.Types
         /// Derives opacity from the image's brightness.
         /// </summary>
         [Description("DecalResources.DecalResource.DV_Use_Brightness_as_Opacity_Content")]
-        BrightnessAsOpacity
+        BrightnessAsOpacity,
+        Black,
+        Alpha,
+        Luminance
     }
 }

@@ -22,6 +22,7 @@ namespace Daldarix.Common.Project.Base
         /// </summary>
         [Description("EnumResources.EnumResource.LightTypes_AreaNone")]
         None,
+        Sphere,
     }
 
 }

@@ -7,6 +7,8 @@ namespace Daldarix.Common.Project.Base
     public enum BackgroundType
     {
         Sphere,
-        Gumdrop
+        Gumdrop,
+        Image,
+        Color
     }
 }

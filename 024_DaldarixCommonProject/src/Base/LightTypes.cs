@@ -17,6 +17,8 @@ namespace Daldarix.Common.Project.Base
         [Description("EnumResources.EnumResource.LightTypes_Spot")]
         Spot,
         [Description("EnumResources.EnumResource.LightTypes_IESProfile")]
-        IESProfile
+        IESProfile,
+        [Description("EnumResources.EnumResource.LightTypes_Point")]
+        Point
     }
 }

@@ -8,7 +8,6 @@ using Daldarix.Common.DataModel.DataModels.Interfaces;
 using Daldarix.Common.DataModel.Interfaces;
 using Daldarix.Common.DataModel.TransformHierarchy;
 using Daldarix.Common.Import.Utility;
-using Daldarix.Common.Interfaces.Clients.DataModel;
 using Daldarix.Common.Interfaces.DataStore;
 using Daldarix.Common.Interfaces.Draw;
 using Daldarix.Common.Interfaces.Progress;
@@ -22,11 +21,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using Daldarix.Common.Interfaces.Draw.Material;
-using Daldarix.Common.Interfaces.PlugIns;
-using Daldarix.Common.Project.DecalService;
 using Daldarix.Common.DataModel.DataProvider;
-using Daldarix.Common.Interfaces.Draw.Material.MaterialNode;
 using Daldarix.Common.Interfaces.Asset;
 
 namespace Daldarix.LorbeTra.Export.SceneAssembly
@@ -776,7 +771,7 @@ namespace Daldarix.LorbeTra.Export.SceneAssembly
             {
                 data.LightData.Type = LightData.LightType.Rectangle;
             }
-            else if (lightDataModel.AreaLightShape == AreaLightShapes.Disk)
+            else if (lightDataModel.AreaLightShape == AreaLightShapes.Disc)
             {
                 data.LightData.Type = LightData.LightType.Disc;
             }

@@ -6,7 +6,6 @@ using Daldarix.Exchange.Scene.Types;
 using Daldarix.Exchange.Scene.Types.Materials;
 
 using Daldarix.Common.Base.Types;
-using Daldarix.Common.Base.Interfaces.UserInterfaceInterfaces.PropertyInterfaces;
 using Daldarix.Common.DataModel.DataModels;
 using Daldarix.Common.Graphics.Material;
 using Daldarix.Common.Import.Utility;
@@ -448,7 +447,7 @@ namespace Daldarix.LorbeTra.Export.SceneAssembly
             // The two-sided flag and workflow are copied directly here, unlike the DsPbr path,
             // which animates two-sided rendering as a float.
             pbrMat.PbrTwoSidedRendering = material.PbrTwoSidedRendering;
-            pbrMat.Workflow = material.Workflow;
+            pbrMat.Workflow = (PbrMaterialData.WorkflowEnum)material.Workflow;
 
             return pbrMat;
         }

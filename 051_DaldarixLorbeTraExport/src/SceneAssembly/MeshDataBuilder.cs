@@ -9,6 +9,9 @@ using Daldarix.Common.DataModel.DataModels;
 using Daldarix.Exchange.Common.Types;
 using Daldarix.Exchange.Scene.Types;
 using Daldarix.Common.Import.Utility;
+using Matrix34 = Daldarix.Common.Base.Types.Matrix34;
+using Float3 = Daldarix.Common.Base.Types.Float3;
+using Float4 = Daldarix.Exchange.Common.Types.Float4;
 
 namespace Daldarix.LorbeTra.Export.SceneAssembly
 {

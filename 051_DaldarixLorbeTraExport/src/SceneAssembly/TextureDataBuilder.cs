@@ -11,7 +11,6 @@ using Daldarix.Common.Asset.Asset;
 using Daldarix.Common.Import.Utility;
 using Daldarix.Common.Interfaces.Draw;
 using Daldarix.Common.Interfaces.Framework;
-using Daldarix.Common.Interfaces.Imaging;
 using Daldarix.Common.Interfaces.System;
 using Daldarix.Exchange.Scene.Types;
 using Daldarix.Common.Interfaces.Image;

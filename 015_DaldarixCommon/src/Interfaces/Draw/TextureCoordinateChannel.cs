@@ -35,5 +35,6 @@ namespace Daldarix.Common.Interfaces.Draw
 		PreScreenVertexTextureCoordinateChannel,
 		Undefined,
 		AmbientOcclusion,
+		Lightmap,
 	}
 }

@@ -42,6 +42,9 @@ namespace Daldarix.Common.Interfaces.Draw
 		[Description( "" )] ATLAS_X,
 		[Description( "" )] ATLAS_Y,
 		[Description( "" )] ATLAS_W,
-		[Description( "" )] ATLAS_H
+		[Description( "" )] ATLAS_H,
+		[Description( "" )] TranslateScaleUsingPackagePosition,
+		[Description( "" )] TranslateScaleUsingPositionAndSpanAlongCreasedDecalProjection,
+		[Description( "" )] TranslateScaleUniformlyUsingBoundingBoxWorldSpace
 	}
 }

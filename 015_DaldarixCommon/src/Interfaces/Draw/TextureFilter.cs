@@ -19,6 +19,13 @@ namespace Daldarix.Common.Interfaces.Draw
         MinLinearMagPointMipLinear = 0x11,
         MinMagLinearMipPoint = 0x14,
         MinMagMipLinear = 0x15,
-        Anisotropic = 0x55
+        Anisotropic = 0x55,
+        Point,
+        LinearMipPoint,
+        PointMipLinear,
+        LinearMipLinear,
+        AnisotropicLinear,
+        AnisotropicPoint,
+        PointMipPoint
     }
 }

@@ -159,5 +159,20 @@ namespace Daldarix.Common.Interfaces.Image.TextureImageConversion
         /// Converts sRGB to linear RGB
         /// </summary>
         SrgbToRgb = 1 << 27,
+
+        /// <summary>
+        /// Tone maps, gains and inverts the colours
+        /// </summary>
+        ToneMapping = 1 << 28,
+
+        /// <summary>
+        /// Expands RGBE to floating point colours
+        /// </summary>
+        RgbeExpand = 1 << 29,
+
+        /// <summary>
+        /// Decompresses DXT blocks
+        /// </summary>
+        DxtDecompress = 1 << 30,
     }
 }

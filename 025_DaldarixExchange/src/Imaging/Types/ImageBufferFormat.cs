@@ -47,5 +47,10 @@ namespace Daldarix.Exchange.Imaging.Types
         /// Four 8-bit channels stored R, G, B, A, with the rows stored bottom-up.
         /// </summary>
         RgbaFlipped,
+
+        /// <summary>
+        /// DXT (BC1-BC3) compressed blocks.
+        /// </summary>
+        DxtCompressed,
     }
 }
