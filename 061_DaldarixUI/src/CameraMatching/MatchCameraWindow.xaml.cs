@@ -1,7 +1,5 @@
 using System.Windows.Controls;
 using Daldarix.UI.Commands;
-using Daldarix.Common.Base.Base.Utils;
-using Daldarix.Common.Graphics.Utils;
 using Daldarix.UI.Palette.EasyMode;
 
 namespace Daldarix.UI.CameraMatching

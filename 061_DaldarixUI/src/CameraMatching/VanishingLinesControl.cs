@@ -1,4 +1,3 @@
-using Daldarix.Common.Base.Extensions;
 using Daldarix.Common.Base.Maths;
 using Daldarix.Common.Base.Types;
 using Daldarix.Presentation.BasicControls;

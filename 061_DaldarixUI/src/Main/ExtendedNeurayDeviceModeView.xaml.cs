@@ -1,13 +1,8 @@
 using System.Windows;
 using System.Windows.Controls;
 
-using Daldarix.ObjectPanarchy.Project;
-using Daldarix.ObjectPanarchy.Base;
 using Daldarix.ObjectPanarchy.Panarchy;
-using Daldarix.ObjectPanarchy.DataModel;
-using Daldarix.ObjectPanarchy.Foundation;
 
-using Daldarix.Presentation.BasicModels;
 
 namespace Daldarix.UI.Main
 {

@@ -3,7 +3,6 @@ namespace Daldarix.UI.Main
   using System.Windows.Controls;
   using Daldarix.Common.DataModel;
   using Daldarix.Common.Graphics;
-  using Daldarix.UI.Mode;
   using Daldarix.UI.Palette;
 
   /// <summary>

@@ -5,39 +5,16 @@ using System.Windows;
 using Daldarix.Presentation.BasicControls;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
-using Daldarix.Int3d.EasyMode.Common.ViewModel;
-using Daldarix.Int3d.EasyMode.ViewModel;
-using Daldarix.Presentation.BasicControls.IntelliMouseInput;
-using Daldarix.Renderer.Settings;
-using Daldarix.UI.Modeling.Command;
-using Daldarix.UI.Modeling.Commands;
-using Daldarix.UI.Palette.CATData;
 using Daldarix.Common.DataModel;
 using Daldarix.Common.DataModel.Interfaces;
-using Daldarix.Common.DataModel.Attachments;
-using Daldarix.Common.DataModel.Attributes;
-using Daldarix.Renderer.Data.Nodes;
-using Daldarix.Renderer.Data.Nodes.Container;
-using Daldarix.Renderer.Data.Nodes.Shapes;
 using Daldarix.UI.Helpers;
-using Daldarix.UI.Modeling.Commands.Event;
-using Daldarix.UI.ViewModel;
-using Daldarix.UI.ViewModel.Common;
 using Daldarix.Common.Project;
 using Daldarix.UI.CameraMatching;
-using AvalonDock;
-using AvalonDock.Layout.Serialization;
-using Daldarix.UI.Palette.ObjectPanel;
-using Daldarix.UI.Customization.DockingManager;
-using Daldarix.UI.Palette.CameraSnapshot;
 using Daldarix.Common.Interfaces;
-using Daldarix.ObjectPanarchy.Panarchy.Common.Undo;
 using System.Windows.Input;
-using Daldarix.UI.Modeling;
 using Daldarix.UI.Hotkeys;
 using Daldarix.Common;
 using Daldarix.UI.Palette.EasyMode;
-using Daldarix.Int3d.EasyMode.Common.Services;
 
 // Introduce Type Resolving aliases for Daldarix.Int3d.EasyMode...
 using Materials = Daldarix.UI.Palette.EasyMode.Materials;
@@ -106,7 +83,7 @@ namespace Daldarix.UI.Main
         /// <summary>
         /// Materials palette in EasyMode
         /// </summary>
-        public Materials EasyModeMaterialsPalette
+        public Daldarix.UI.Palette.EasyMode.Materials EasyModeMaterialsPalette
         {
             get { return easyModeMaterialsPalette; }
         }

@@ -1,8 +1,6 @@
 using System.ComponentModel;
 using System.Windows;
 using Daldarix.Common.DataModel.ViewModels;
-using Daldarix.Common.Graphics.Rendering;
-using Daldarix.Common.Project.Configuration;
 
 namespace Daldarix.UI.NodeProperties
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using Daldarix.Common.Interfaces.Options.Preferences;
 
 namespace Daldarix.UI.Options
 {

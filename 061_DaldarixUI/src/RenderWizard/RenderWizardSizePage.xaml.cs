@@ -1,6 +1,5 @@
 using Daldarix.Presentation.BasicControls;
 using Daldarix.Presentation.BasicControls.Wizard;
-using Daldarix.UI.RenderWizard.ViewModel;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -36,7 +35,7 @@ namespace Daldarix.UI.RenderWizard
         /// </summary>
         private void UpdateLinkToAspectRatio()
         {
-            var rwCustomSizingViewModel = this.DataContext?.GetType().GetProperty(nameof(RenderWizardSizeViewModel))?.GetGetMethod()?.Invoke(this.DataContext, null);
+            var rwCustomSizingViewModel = this.DataContext?.GetType().GetProperty("RenderWizardSizeViewModel")?.GetGetMethod()?.Invoke(this.DataContext, null);
             rwCustomSizingViewModel?.GetType().GetMethod(nameof(UpdateLinkToAspectRatio))?.Invoke(rwCustomSizingViewModel, null);
         }
 

@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Daldarix.Common.Base.General;
-using Daldarix.Common.Base.Items;
 using Daldarix.Common.Base.Maths;
 using Daldarix.Common.Base.Renderer;
 using Daldarix.LocalizationResources.RenderingResources;

@@ -1,4 +1,3 @@
-using Daldarix.Common.Interfaces.Rendering;
 using Daldarix.Presentation.BasicControls.Multi;
 using System.Windows;
 using System.Windows.Controls;

@@ -7,6 +7,41 @@ namespace Daldarix.Presentation.BasicControls.ContextMenuButton
 {
     public partial class ContextMenuButton : UserControl
     {
+        public static readonly DependencyProperty MenuContentProperty =
+            DependencyProperty.Register(nameof(MenuContent), typeof(ContextMenu), typeof(ContextMenuButton), new PropertyMetadata(null, OnMenuChanged));
+
+        public static readonly DependencyProperty MenuDataContextProperty =
+            DependencyProperty.Register(nameof(MenuDataContext), typeof(object), typeof(ContextMenuButton), new PropertyMetadata(null, OnMenuChanged));
+
+        /// <summary>
+        /// The menu the button opens.
+        /// </summary>
+        public ContextMenu MenuContent
+        {
+            get { return (ContextMenu)GetValue(MenuContentProperty); }
+            set { SetValue(MenuContentProperty, value); }
+        }
+
+        /// <summary>
+        /// The data context of the menu's items.
+        /// </summary>
+        public object MenuDataContext
+        {
+            get { return GetValue(MenuDataContextProperty); }
+            set { SetValue(MenuDataContextProperty, value); }
+        }
+
+        private static void OnMenuChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            var button = (ContextMenuButton)d;
+            var menu = button.MenuContent;
+            if (menu != null)
+            {
+                menu.DataContext = button.MenuDataContext;
+            }
+            button.Win.ContextMenu = menu;
+        }
+
         public ContextMenuButton()
         {
             InitializeComponent();

@@ -7,10 +7,31 @@ using System.Windows.Media.Imaging;
 namespace Daldarix.Presentation.BasicControls.Helpers
 {
     /// <summary>
-    /// Makes mouse cursors from WPF images.
+    /// Makes mouse cursors from WPF images. An instance shows its cursor over the whole
+    /// application until it is disposed.
     /// </summary>
-    public static class CursorHelper
+    public class CursorHelper : System.IDisposable
     {
+        private readonly Cursor previousCursor;
+        private bool disposed;
+
+        public CursorHelper(Cursor cursor)
+        {
+            previousCursor = Mouse.OverrideCursor;
+            Mouse.OverrideCursor = cursor;
+        }
+
+        /// <summary>
+        /// Gives back the cursor shown before this one.
+        /// </summary>
+        public void Dispose()
+        {
+            if (disposed)
+                return;
+            disposed = true;
+            Mouse.OverrideCursor = previousCursor;
+        }
+
         /// <summary>
         /// A cursor showing the image at its own size, with the hot spot (hsPot, vsPot) in pixels
         /// from its top-left corner.

@@ -2,7 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Data;
-using Daldarix.UI.ContextMenuButton;
+using Daldarix.Presentation.BasicControls.ContextMenuButton;
 using Daldarix.UI.FilesAndFolders;
 
 namespace Daldarix.UI.Palette.EasyMode

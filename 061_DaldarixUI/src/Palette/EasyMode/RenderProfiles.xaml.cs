@@ -1,5 +1,3 @@
-using Daldarix.Common.Interfaces.DataModel.Project;
-using Daldarix.Common.Interfaces.DataModel.RenderProfile;
 using Daldarix.Presentation.BasicControls;
 using System;
 using System.Windows;

@@ -1,0 +1,11 @@
+using System.Windows.Controls;
+
+namespace Daldarix.UI.Resources
+{
+    /// <summary>
+    /// Menu of a library browser's menu button.
+    /// </summary>
+    public class FileBrowserContextMenu : ContextMenu
+    {
+    }
+}
