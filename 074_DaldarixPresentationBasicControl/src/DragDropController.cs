@@ -1,5 +1,6 @@
 using System;
 using System.Windows;
+using System.Windows.Media;
 
 namespace Daldarix.Presentation.BasicControls
 {
@@ -8,6 +9,19 @@ namespace Daldarix.Presentation.BasicControls
     /// </summary>
     public class DragDropController
     {
+        public static DragDropController Instance { get; } = new DragDropController();
+
+        /// <summary>
+        /// Drags the data from the source until it is dropped or the drag is cancelled, when it
+        /// holds data of the given format; the image of the dragged data is not drawn here.
+        /// </summary>
+        public DragDropEffects BeginDragDrop(DependencyObject source, ImageSource image, DataObject data, string dataFormat, DragDropEffects allowedEffects)
+        {
+            if (!data.GetDataPresent(dataFormat))
+                return DragDropEffects.None;
+            return DragDrop.DoDragDrop(source, data, allowedEffects);
+        }
+
         /// <summary>
         /// True once the mouse has moved from the press point at least the system's minimum drag
         /// distance on either axis.

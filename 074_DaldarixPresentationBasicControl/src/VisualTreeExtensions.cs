@@ -53,6 +53,30 @@ namespace Daldarix.Presentation.BasicControls
         }
 
         /// <summary>
+        /// Every visual descendant of type T, depth first. The tree is walked anew each time the
+        /// result is enumerated.
+        /// </summary>
+        public static System.Collections.Generic.IEnumerable<T> GetVisualDescendents<T>(this DependencyObject element) where T : class
+        {
+            if (!(element is Visual))
+            {
+                yield break;
+            }
+            for (int i = 0; i < VisualTreeHelper.GetChildrenCount(element); i++)
+            {
+                var child = VisualTreeHelper.GetChild(element, i);
+                if (child is T found)
+                {
+                    yield return found;
+                }
+                foreach (var descendent in child.GetVisualDescendents<T>())
+                {
+                    yield return descendent;
+                }
+            }
+        }
+
+        /// <summary>
         /// The topmost visual above the element, e.g. a window or a popup's root.
         /// </summary>
         public static DependencyObject GetVisualRoot(DependencyObject element)

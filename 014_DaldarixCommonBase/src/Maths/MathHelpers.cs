@@ -36,7 +36,7 @@ namespace Daldarix.Common.Base.Maths
 			return Math.Abs( a - b ) <= epsilon;
 		}
 
-		public static bool IsWithinEpsilon( double a, double b, double epsilon = FloatEpsilon )
+		public static bool IsWithinEpsilon( this double a, double b, double epsilon = FloatEpsilon )
 		{
 			return Math.Abs( a - b ) <= epsilon;
 		}

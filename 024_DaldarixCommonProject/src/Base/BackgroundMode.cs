@@ -7,6 +7,7 @@ namespace Daldarix.Common.Project.Base
     public enum BackgroundMode
     {
         ImageMode,
-        PhysicalSkyMode
+        PhysicalSkyMode,
+        Sunlight
     }
 }

@@ -41,7 +41,7 @@ namespace Daldarix.UI.CameraMatching
 
         public static readonly DependencyProperty NumVanishingPointsProperty
             = DependencyProperty.Register(nameof(NumVanishingPoints), typeof(NumberOfVanishingPoints), typeof(VanishingLinesControl),
-                new PropertyMetadata(NumberOfVanishingPoints.ThreePoint, OnPerspectiveTypeChanged));
+                new PropertyMetadata(NumberOfVanishingPoints.Three, OnPerspectiveTypeChanged));
 
         /// <summary>
         /// The default array instance is shared by every control that has not set its own value,
@@ -158,7 +158,7 @@ namespace Daldarix.UI.CameraMatching
         /// All per-axis arrays are sized from this value when Initialize runs. Changing the mode
         /// therefore requires a rebuild, which OnPerspectiveTypeChanged does.
         /// </summary>
-        public int NumberOfDimensions => NumVanishingPoints == NumberOfVanishingPoints.ThreePoint ? 3 : 2;
+        public int NumberOfDimensions => NumVanishingPoints == NumberOfVanishingPoints.Three ? 3 : 2;
 
         private DpiScale Dpi { get; set; }
 

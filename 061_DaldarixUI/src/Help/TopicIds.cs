@@ -6,6 +6,11 @@ namespace Daldarix.UI.Help
     public enum TopicIds
     {
         /// <summary>
+        /// No topic: the value of an element that names none, and the one asked for then (the help's home page).
+        /// </summary>
+        Null = 0,
+        NoTopicSpecified = Null,
+        /// <summary>
         /// Topic numbers start at 1000 and rise by one. Add new topics with the next free number
         /// and leave existing values unchanged, since each number identifies a help topic.
         /// </summary>

@@ -410,9 +410,9 @@ namespace Daldarix.UI.Palette
 
             switch (e.ReorderType)
             {
-            case ReorderType.Reorder:
-            case ReorderType.Shift:
-                // Reorder and Shift run only when the target group's command allows them.
+            case ReorderType.Before:
+            case ReorderType.Below:
+                // A reorder before or below a node runs only when the target group's command allows it.
                 if (targetGroup.ReorderPartsCommand.CanExecute(e))
                 {
                     targetGroup.ReorderPartsCommand.Execute(e);
@@ -421,7 +421,7 @@ namespace Daldarix.UI.Palette
                 break;
             // Unlike the reorder case, there is no CanExecute call here. Validity was checked by
             // CanDrop while dragging.
-            case ReorderType.Drop:
+            case ReorderType.Above:
                 var items = e.Items;
 
                 if (targetGroup != null && items != null)

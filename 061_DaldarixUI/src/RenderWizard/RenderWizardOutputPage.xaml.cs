@@ -17,7 +17,7 @@ namespace Daldarix.UI.RenderWizard
         public RenderWizardOutputPage()
         {
             InitializeComponent();
-            Validation.AddErrorHandler(this.JobNameTextBox, HandleValidationError);
+            System.Windows.Controls.Validation.AddErrorHandler(this.JobNameTextBox, HandleValidationError);
         }
 
         #endregion
@@ -42,7 +42,7 @@ namespace Daldarix.UI.RenderWizard
 
         private void HandleValidationError(object sender, ValidationErrorEventArgs e)
         {
-            bool hasError = Validation.GetHasError(this.JobNameTextBox);
+            bool hasError = System.Windows.Controls.Validation.GetHasError(this.JobNameTextBox);
             // Next and Apply are both disabled while the job name has a validation error, so the
             // dialog cannot close with an invalid name.
             ApplyButtonEnabled = NextButtonEnabled = !hasError;

@@ -233,6 +233,27 @@ namespace Daldarix.Presentation.BasicControls.TreeView
         }
 
         /// <summary>
+        /// The realized tree item of a data item at any depth; null when it has none.
+        /// </summary>
+        public System.Windows.Controls.TreeViewItem ContainerFromItem(object item)
+        {
+            return ContainerFromItem(this, item);
+        }
+
+        private static System.Windows.Controls.TreeViewItem ContainerFromItem(ItemsControl parent, object item)
+        {
+            if (parent.ItemContainerGenerator.ContainerFromItem(item) is System.Windows.Controls.TreeViewItem container)
+                return container;
+            foreach (var child in parent.Items)
+            {
+                if (parent.ItemContainerGenerator.ContainerFromItem(child) is ItemsControl childContainer
+                    && ContainerFromItem(childContainer, item) is System.Windows.Controls.TreeViewItem found)
+                    return found;
+            }
+            return null;
+        }
+
+        /// <summary>
         /// Inclusive range over top-level indices only. Indices without a realized container are
         /// skipped.
         /// </summary>

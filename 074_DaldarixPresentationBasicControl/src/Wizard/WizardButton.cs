@@ -21,6 +21,10 @@ namespace Daldarix.Presentation.BasicControls.Wizard
         /// <summary>
         /// Cancel button
         /// </summary>
-        Cancel = 3
+        Cancel = 3,
+        /// <summary>
+        /// Finish button; WizardControl has none, so its states are not shown
+        /// </summary>
+        Finish = 4
     }
 }

@@ -108,6 +108,14 @@ namespace Daldarix.Presentation.BasicControls.Wizard
         }
 
 		/// <summary>
+		/// The window the page is shown in; null while it is in none.
+		/// </summary>
+		protected static Window GetWindow(DependencyObject page)
+		{
+			return Window.GetWindow(page);
+		}
+
+		/// <summary>
 		/// An empty contentOverride restores the localized default caption. A collapsed button
 		/// still gets its enabled state and caption.
 		/// </summary>
