@@ -23,7 +23,7 @@ namespace Daldarix.Presentation.BasicControls.Wizard
         /// </summary>
         Cancel = 3,
         /// <summary>
-        /// Finish button; WizardControl has none, so its states are not shown
+        /// Finish button; hidden unless a page shows it
         /// </summary>
         Finish = 4
     }

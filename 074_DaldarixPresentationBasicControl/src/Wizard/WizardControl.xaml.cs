@@ -85,6 +85,8 @@ namespace Daldarix.Presentation.BasicControls.Wizard
                     return ApplyButton;
                 case WizardButton.Cancel:
                     return CancelButton;
+                case WizardButton.Finish:
+                    return FinishButton;
                 default:
                     return null;
             }
@@ -110,6 +112,8 @@ namespace Daldarix.Presentation.BasicControls.Wizard
                     return CommonResource.C_Apply;
                 case WizardButton.Cancel:
                     return CommonResource.C_Cancel;
+                case WizardButton.Finish:
+                    return CommonResource.C_Finish;
                 default:
                     return string.Empty;
             }
@@ -297,6 +301,15 @@ namespace Daldarix.Presentation.BasicControls.Wizard
         }
 
         private void ApplyButton_Click(object sender, RoutedEventArgs e)
+        {
+            CurrentPage?.ApplyButtonClicked(sender, ref e);
+        }
+
+        /// <summary>
+        /// Finish ends a wizard whose last page hides Apply: the page's apply step runs, and the
+        /// page closes the window.
+        /// </summary>
+        private void FinishButton_Click(object sender, RoutedEventArgs e)
         {
             CurrentPage?.ApplyButtonClicked(sender, ref e);
         }
