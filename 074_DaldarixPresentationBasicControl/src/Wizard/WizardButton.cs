@@ -21,6 +21,10 @@ namespace Daldarix.Presentation.BasicControls.Wizard
         /// <summary>
         /// Cancel button
         /// </summary>
-        Cancel = 3
+        Cancel = 3,
+        /// <summary>
+        /// Finish button; hidden unless a page shows it
+        /// </summary>
+        Finish = 4
     }
 }
