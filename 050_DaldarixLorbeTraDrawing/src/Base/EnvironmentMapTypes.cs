@@ -19,6 +19,11 @@ namespace Daldarix.LorbeTra.Drawing.Base
         SHData,
         PreFiltered,
         BRDF,
-        Count
+        Count,
+
+        /// <summary>
+        /// The environment as the lat-long export reads it.
+        /// </summary>
+        AverageColor = Reflection
     }
 }

@@ -14,6 +14,14 @@ namespace Daldarix.LorbeTra.Drawing.Interfaces
         Clear,
         FrameAveraging,
         FrameBlending,
-        None
+        None,
+
+        /// <summary>
+        /// The names the project drawing controllers use: the first sample restarts the average,
+        /// later samples join it, or a fixed blend weight is used.
+        /// </summary>
+        SingleSample = Clear,
+        BlendSamples = FrameAveraging,
+        FixedBlendValue = FrameBlending
     }
 }

@@ -18,7 +18,15 @@ namespace Daldarix.LorbeTra.Drawing.Interfaces
         AccumulateDrawAndShow = 3,
         FullRedraw = 4,
         SelectionOnly = 5,
-        MouseOverDraw = 6
+        MouseOverDraw = 6,
+
+        /// <summary>
+        /// The names the project drawing controllers use for the same frames.
+        /// </summary>
+        PresentFrame = RepaintOnly,
+        AccumulationFrameNonVisible = AccumulateDraw,
+        AccumulationFrameVisible = AccumulateDrawAndShow,
+        ViewportChanged = FullRedraw
     }
  
     [System.Reflection.Obfuscation(Exclude=true)]

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Daldarix.Common.Asset.Direct3DWrapper;
 using Daldarix.Common.Base.GeometryMath;
 using Daldarix.Common.Base.Types;
-using Daldarix.Common.DataModel.CommonServices;
 using Daldarix.Common.DataModel.Currents;
 using Daldarix.Common.DataModel.DataModels;
 using Daldarix.Common.DataModel.DataProvider;
@@ -12,14 +11,8 @@ using Daldarix.Common.Graphics;
 using Daldarix.Common.Interfaces.Contexts;
 using Daldarix.Common.Interfaces.Drawing;
 using Daldarix.Common.Interfaces.Framework;
-using Daldarix.ObjectPanarchy.Interfaces.Aspecting;
 using Daldarix.LorbeTra.Drawing;
 using Daldarix.LorbeTra.Drawing.Interfaces;
-using Daldarix.LorbeTra.Drawing.Passes;
-using Daldarix.LorbeTra.Drawing.Targets;
-using Daldarix.LorbeTra.Drawing.UberShader;
-using Daldarix.LorbeTra.Drawing.UberShader.Tessellation.TessPatternGen;
-using Daldarix.LorbeTra.Drawing.UberShader.UserMaterial;
 using Daldarix.LorbeTra.ProjectDrawing.DrawingStrategy.StrategyComponents;
 using Daldarix.LorbeTra.ProjectDrawing.Interfaces;
 using Color4 = Daldarix.Common.Base.Types.Color4;
@@ -137,9 +130,9 @@ public abstract partial class AProjectDrawingStrategy : IProjectDrawingStrategy
         };
 
         // Backplate tonemapping falls back to manual tonemapping when the camera has it disabled.
-        if (postData.PostType == PostProcessingType.BackplateTonemapping && !cam.BackplateTonemappingEnabled)
+        if (postData.PostType == PostProcessingType.WhiteBalanceBackgroundMasked && !cam.BackplateTonemappingEnabled)
         {
-            postData.PostType = PostProcessingType.ManualTonemapping;
+            postData.PostType = PostProcessingType.WhiteBalance;
         }
 
         if (cam.PostProcessingData != null)
@@ -157,7 +150,7 @@ public abstract partial class AProjectDrawingStrategy : IProjectDrawingStrategy
     /// </summary>
     public virtual void BuildEnvironmentPassData(IDrawingPass pass, System.Guid environmentID)
     {
-        SceneUser.UseCurrentScene(this, pass, useEnvironmentShadows: false);
+        SceneUser.UseCurrentScene(this, pass, false);
         LightUser.UseCurrentLighting(this, pass);
         ModelVisualization.GeneratePropObjects(this, pass, null);
     }
@@ -178,7 +171,7 @@ public abstract partial class AProjectDrawingStrategy : IProjectDrawingStrategy
             entry.Model
         };
 
-        SceneUser.UseCurrentScene(this, pass, useEnvironmentShadows: false);
+        SceneUser.UseCurrentScene(this, pass, false);
         LightUser.UseCurrentLighting(this, pass);
         ModelVisualization.GenerateModelObjects(this, pass, selection);
         ModelVisualization.GeneratePropObjects(this, pass, selection);
@@ -194,7 +187,7 @@ public abstract partial class AProjectDrawingStrategy : IProjectDrawingStrategy
 
     public virtual void BuildPlanarReflectionPassData(IDrawingPass pass, System.Guid planarReflectorID)
     {
-        SceneUser.UseCurrentScene(this, pass, useEnvironmentShadows: false);
+        SceneUser.UseCurrentScene(this, pass, false);
         LightUser.UseCurrentLighting(this, pass);
         // Cut planes are applied in reflection passes so clipped geometry also disappears from
         // reflections.

@@ -1,16 +1,13 @@
 using System;
 using Daldarix.Common.DataModel.DataModels;
 using Daldarix.Common.Interfaces.Framework;
-using Daldarix.ObjectPanarchy.Interfaces.Aspecting;
 using Daldarix.LorbeTra.Drawing;
 using Daldarix.LorbeTra.Drawing.Interfaces;
-using Daldarix.LorbeTra.Drawing.Passes;
 using Daldarix.LorbeTra.ProjectDrawing.DrawingStrategy.StrategyComponents;
 using Daldarix.LorbeTra.ProjectDrawing.Interfaces;
 using Daldarix.Common.Base.GeometryMath;
 using Daldarix.Common.Base.Types;
 using Daldarix.Common.DataModel.TransformHierarchy;
-using Daldarix.Common.Interfaces.Decal;
 
 namespace Daldarix.LorbeTra.ProjectDrawing.DrawingStrategy;
 

@@ -25,7 +25,7 @@ namespace Daldarix.LorbeTra.ProjectDrawing.DrawingStrategy
             // The override is set before the base call so every drawable the base adds is drawn as
             // depth. It is never cleared afterwards, so it stays on the pass state.
             SpecialOutputMaterial sm = new SpecialOutputMaterial();
-            sm.OutputType = MaterialDescription.SpecialOutputEnum.DepthMap;
+            sm.OutputType = MaterialDescription.SpecialOutputEnum.DepthRange;
             pass.DrawingState.MaterialOverride = sm;
 
             base.BuildWorldPassData(pass, worldPassIndex);

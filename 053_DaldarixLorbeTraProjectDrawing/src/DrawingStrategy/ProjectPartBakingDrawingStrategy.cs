@@ -9,9 +9,7 @@ using Daldarix.Common.DataModel.DataModels;
 using Daldarix.Common.DataModel.Interfaces;
 using Daldarix.Common.DataModel.TransformHierarchy;
 using Daldarix.Common.Interfaces.Asset;
-using Daldarix.ObjectPanarchy.Interfaces.Aspecting;
 using Daldarix.LorbeTra.Drawing.ComputeExecutors;
-using Daldarix.LorbeTra.Drawing.Queues;
 
 namespace Daldarix.LorbeTra.ProjectDrawing.DrawingStrategy;
 

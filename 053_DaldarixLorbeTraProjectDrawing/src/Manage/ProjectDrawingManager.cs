@@ -344,7 +344,7 @@ namespace Daldarix.LorbeTra.ProjectDrawing.Manage
 
             BaseFrameContext context = new BaseFrameContext();
             // Width and height are truncated to integers, so 99.7 by 50.2 gives a 99 by 50 target.
-            context.DrawIntoOffscreenTarget(new Int32Rect(0, 0, (int)size.Width, (int)size.Height), Format.R8G8B8A8UnormPack32);
+            context.DrawIntoOffscreenTarget(new Int32Rect(0, 0, (int)size.Width, (int)size.Height), Format.R8G8B8A8_UNorm);
             context.DrawingStrategy = drawingStrategy;
             // Editor overlays, manipulators, paths and selections are turned off so only the scene
             // content appears in the thumbnail.
@@ -391,7 +391,7 @@ namespace Daldarix.LorbeTra.ProjectDrawing.Manage
             drawingStrategy.WipeMaterialsOnModels = !includeModelMaterials;
 
             BaseFrameContext context = new BaseFrameContext();
-            context.DrawIntoOffscreenTarget(new Int32Rect(0, 0, (int)size.Width, (int)size.Height), Format.R8G8B8A8UnormPack32);
+            context.DrawIntoOffscreenTarget(new Int32Rect(0, 0, (int)size.Width, (int)size.Height), Format.R8G8B8A8_UNorm);
             context.DrawingStrategy = drawingStrategy;
             context.DrawingSettings.ShowAnimationPath = false;
             context.DrawingSettings.ShowLights = false;

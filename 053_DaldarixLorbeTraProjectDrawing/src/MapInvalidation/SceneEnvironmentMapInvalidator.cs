@@ -4,7 +4,6 @@ using Daldarix.Common.DataModel.DataModels;
 using Daldarix.Common.DataModel.DataProvider;
 using Daldarix.Common.DataModel.Manage;
 using Daldarix.Common.DataModel.Project;
-using Daldarix.Common.Interfaces.Monitoring;
 using Daldarix.LorbeTra.Drawing.Interfaces;
 using Daldarix.LorbeTra.Drawing.MapStorage;
 using Daldarix.LorbeTra.ProjectDrawing.DrawingStrategy.StrategyComponents;

@@ -42,6 +42,7 @@ namespace Daldarix.Common.Graphics.Direct3DWrapper
 		FullBlack,
 		AlphaChannelTransparent,
 		GreyScaleBlackTransparent,
-		SortLowToHigh
+		SortLowToHigh,
+		Decals
 	}
 }

@@ -190,7 +190,8 @@ namespace Daldarix.Common.Graphics.Material
       OverlapBlend,
       Mipmap,
       Mipmap4x4,
-      GaussianCombined3
+      GaussianCombined3,
+      CubeToLatLon
     }
 
     /// <summary>
@@ -426,7 +427,8 @@ namespace Daldarix.Common.Graphics.Material
       DiffuseSurface,
       FrontLightReflectance,
       RenderShadowWrite,
-      RenderShadowWriteQ0
+      RenderShadowWriteQ0,
+      ClownTest
     }
   }
 }

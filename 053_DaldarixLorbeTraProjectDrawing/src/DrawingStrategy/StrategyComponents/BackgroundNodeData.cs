@@ -23,7 +23,7 @@ namespace Daldarix.LorbeTra.ProjectDrawing.DrawingStrategy.StrategyComponents
         /// </summary>
         public bool MeshEquivalent(IBackgroundDataModel dataModel)
         {
-            if (dataModel.BackgroundType == Common.Project.Base.BackgroundType.Cylinder)
+            if (dataModel.BackgroundType == Common.Project.Base.BackgroundType.Gumdrop)
             {
                 if (GumDropMesh == null ) return false;
                 // Exact float equality: any change to these values, however small, counts as a

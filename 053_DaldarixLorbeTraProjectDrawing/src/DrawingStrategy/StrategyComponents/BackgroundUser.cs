@@ -296,7 +296,7 @@ public class BackgroundUser : IDisposable
         var aspectMatrix = Matrix34.Identity;
 
         var imageRatio = (float)texUsage.Resolution.X / texUsage.Resolution.Y;
-        var viewportRatio = (float)pass.FrameContext.FullViewportSize.Width / pass.FrameContext.FullViewportSize.Height;
+        var viewportRatio = (float)pass.FrameContext.FullViewportSize.Width / (float)pass.FrameContext.FullViewportSize.Height;
         if (fitToWhole)
         {
             imageRatio = viewportRatio;
@@ -385,15 +385,15 @@ public class BackgroundUser : IDisposable
         // With physical sky, the image center height is forced to 1 for a dome and 0 for a sphere,
         // otherwise the model's value is used. The entry records the model's value, not the one
         // passed to the mesh.
-        var imageCenterHeight = backgroundDataModel.EnablePhysicalSky ? (backgroundDataModel.BackgroundType == BackgroundType.Dome ? 1 : 0) : backgroundDataModel.ImageCenterHeight;
+        var imageCenterHeight = backgroundDataModel.EnablePhysicalSky ? (backgroundDataModel.BackgroundType == BackgroundType.Gumdrop ? 1 : 0) : backgroundDataModel.ImageCenterHeight;
 
         // Background types other than Dome and Sphere get materials only, with no mesh, and draw
         // nothing in BuildBackgroundWithData.
-        if (backgroundDataModel.BackgroundType == BackgroundType.Dome)
+        if (backgroundDataModel.BackgroundType == BackgroundType.Gumdrop)
         {
             var gumDropData = new ProceduralGumdropData(imageCenterHeight, backgroundDataModel.Radius, backgroundDataModel.ArcBegin, backgroundDataModel.ArcEnd);
             newData.GumDropMesh = new MeshWrapper();
-            _ = newData.GumDropMesh.InitializeProceduralMesh(ProceduralMeshType.DomeBackground, gumDropData);
+            newData.GumDropMesh.InitializeProceduralMesh(ProceduralMeshType.Gumdrop, gumDropData);
             newData.ArcBegin = backgroundDataModel.ArcBegin;
             newData.ArcEnd = backgroundDataModel.ArcEnd;
             newData.ImageCenterHeight = backgroundDataModel.ImageCenterHeight;
@@ -405,7 +405,7 @@ public class BackgroundUser : IDisposable
         {
             var sphereData = new ProceduralSphereData(backgroundDataModel.Radius, true, imageCenterHeight);
             newData.SphereMesh = new MeshWrapper();
-            _ = newData.SphereMesh.InitializeProceduralMesh(ProceduralMeshType.Sphere, sphereData);
+            newData.SphereMesh.InitializeProceduralMesh(ProceduralMeshType.Sphere, sphereData);
             newData.Radius = backgroundDataModel.Radius;
             newData.ImageCenterHeight = backgroundDataModel.ImageCenterHeight;
         }
@@ -424,7 +424,7 @@ public class BackgroundUser : IDisposable
         backgroundData.ShadowMaterial.Reflectivity = backgroundDataModel.Reflectivity;
         var pickable = new BackgroundPickable { Data = backgroundDataModel };
 
-        if (backgroundDataModel.BackgroundType == BackgroundType.Dome)
+        if (backgroundDataModel.BackgroundType == BackgroundType.Gumdrop)
         {
             var textureUsageSet = new TextureUsageSet();
             var drawableSubListCategory = DrawableSubListCategories.BackgroundShadow;
@@ -477,7 +477,7 @@ public class BackgroundUser : IDisposable
                     backgroundData.SunSkyTexture?.Dispose();
                     backgroundData.SunSkyCreatedData = psData;
                     backgroundData.SunSkyTexture = new TextureWrapper();
-                    backgroundData.SunSkyTexture.InitializeProcedural(this.deviceAdapterContext, ProceduralTextureType.SunSky, psData, pass.FrameContext.DeviceContext);
+                    backgroundData.SunSkyTexture.InitializeProcedural(this.deviceAdapterContext, ProceduralTextureType.SunSkyEnvironment, psData, pass.FrameContext.DeviceContext);
                 }
 
                 var tw = backgroundData.SunSkyTexture;
@@ -508,7 +508,7 @@ public class BackgroundUser : IDisposable
             var drawArgs = new DrawState
             {
                 TransparencySortingOrder = 0,
-                VisibilityMode = Visibility.AlwaysDrawn,
+                VisibilityMode = Visibility.All,
                 EnableCuttingPlanes = false
             };
 
@@ -571,7 +571,7 @@ public class BackgroundUser : IDisposable
                     backgroundData.SunSkyTexture?.Dispose();
                     backgroundData.SunSkyCreatedData = psData;
                     backgroundData.SunSkyTexture = new TextureWrapper();
-                    backgroundData.SunSkyTexture.InitializeProcedural(this.deviceAdapterContext, ProceduralTextureType.SunSky, psData, pass.FrameContext.DeviceContext);
+                    backgroundData.SunSkyTexture.InitializeProcedural(this.deviceAdapterContext, ProceduralTextureType.SunSkyEnvironment, psData, pass.FrameContext.DeviceContext);
                 }
 
                 var tw = backgroundData.SunSkyTexture;
@@ -602,7 +602,7 @@ public class BackgroundUser : IDisposable
 
             var drawArgs = new DrawState
             {
-                VisibilityMode = Visibility.AlwaysDrawn,
+                VisibilityMode = Visibility.All,
                 TransparencySortingOrder = 0,
                 EnableCuttingPlanes = false
             };
@@ -660,7 +660,7 @@ public class BackgroundUser : IDisposable
             this.groundPlane = new MeshWrapper();
             // The ground plane is shared with the reflection path. Whichever path creates it first
             // fixes its size (50 here, 100 there) until FlushData.
-            _ = this.groundPlane.InitializeProceduralMesh(ProceduralMeshType.GroundPlane, new ProceduralGroundPlaneData(50f));
+            this.groundPlane.InitializeProceduralMesh(ProceduralMeshType.GroundPlane, new ProceduralGroundPlaneData(50f));
         }
 
         var drawableSubListCategory = DrawableSubListCategories.BackgroundShadow;
@@ -699,7 +699,7 @@ public class BackgroundUser : IDisposable
         if (this.groundPlane == null)
         {
             this.groundPlane = new MeshWrapper();
-            _ = this.groundPlane.InitializeProceduralMesh(ProceduralMeshType.GroundPlane, new ProceduralGroundPlaneData(100f));
+            this.groundPlane.InitializeProceduralMesh(ProceduralMeshType.GroundPlane, new ProceduralGroundPlaneData(100f));
         }
 
         // With a black diffuse, full transmission and near-zero roughness, the plane only shows a
@@ -760,7 +760,7 @@ public class BackgroundUser : IDisposable
 
         // Multiplies gamma by 1/1.9 for half-float and RGBE-expanded images only; other formats
         // keep the combined gamma.
-        if (textureWrapper!.Format == Format.Red16Float || textureWrapper.Format == Format.Texture16F || texOps.EnableRGBEExpansion)
+        if (textureWrapper!.Format == Format.R16_Float || textureWrapper.Format == Format.R16G16B16A16_Float || texOps.EnableRGBEExpansion)
         {
             texOps.GammaCorrection *= 0.5263158f;
         }
@@ -799,7 +799,7 @@ public class BackgroundUser : IDisposable
         }
 
         var imageRatio = textureWrapper.AspectRatio;
-        var viewportRatio = (float)pass.FrameContext.FullViewportSize.Width / pass.FrameContext.FullViewportSize.Height;
+        var viewportRatio = (float)pass.FrameContext.FullViewportSize.Width / (float)pass.FrameContext.FullViewportSize.Height;
 
         if (plateDataModel.FillBackground)
         {
@@ -864,7 +864,7 @@ public class BackgroundUser : IDisposable
         var aspectMatrix = Matrix34.Identity;
 
         var imageRatio = (float)textureUsage.Resolution.X / textureUsage.Resolution.Y;
-        var viewportRatio = (float)pass.FrameContext.FullViewportSize.Width / pass.FrameContext.FullViewportSize.Height;
+        var viewportRatio = (float)pass.FrameContext.FullViewportSize.Width / (float)pass.FrameContext.FullViewportSize.Height;
 
         if (imageRatio > viewportRatio)
         {

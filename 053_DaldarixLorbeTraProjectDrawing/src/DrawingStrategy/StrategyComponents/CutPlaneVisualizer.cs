@@ -109,7 +109,7 @@ namespace Daldarix.LorbeTra.ProjectDrawing.DrawingStrategy.StrategyComponents
                 // sorts with other translucent geometry.
                 var material = new ColorMaterial() { Color = new Common.Base.Types.Color4F(1f, 1f, 1f, 0.2f) };
                 pass.DrawList.AddDrawable(material, toolKit.FlatSquare, displayMatrix, null, null, false,
-                    Guid.Empty, Guid.Empty, drawState, DrawableSubListCategories.GetTransparencySubListCategory(Common.Graphics.Direct3DWrapper.TransparencySortingOrder.StandardAlpha));
+                    Guid.Empty, Guid.Empty, drawState, DrawableSubListCategories.GetTransparencySubListCategory(Common.Graphics.Direct3DWrapper.TransparencySortingOrder.Normal));
             }
         }
 

@@ -17,7 +17,6 @@ using Daldarix.LorbeTra.Drawing.Manage;
 using Daldarix.LorbeTra.Drawing.Pass;
 using Daldarix.LorbeTra.ProjectDrawing.Interfaces;
 using Daldarix.LorbeTra.ProjectDrawing.Manage;
-using Daldarix.Common.Graphics.Manage;
 using Daldarix.Common.DataModel.TransformHierarchy;
 
 namespace Daldarix.LorbeTra.ProjectDrawing.DrawingStrategy.StrategyComponents
@@ -154,7 +153,7 @@ namespace Daldarix.LorbeTra.ProjectDrawing.DrawingStrategy.StrategyComponents
 			// traditional alpha blending
 			drawable.DrawState.BlendOperation = BlendOperation.Add;
 			drawable.DrawState.SourceBlend = Blend.SourceAlpha;
-			drawable.DrawState.DestinationBlend = Blend.InverseSourceAlpha;
+			drawable.DrawState.DestinationBlend = Blend.InvSourceAlpha;
 
 			drawable.DrawState.DepthFunction = Compare.LessEqual;
 			drawable.DrawState.ControlDepthTest = true;
@@ -185,10 +184,10 @@ namespace Daldarix.LorbeTra.ProjectDrawing.DrawingStrategy.StrategyComponents
 				drawable.DrawState.OpacityMultiplier *= decalDataModel.Part.Model?.Opacity ?? 1.0f;
 			}
 
-			if(decalDataModel.Winding == Winding.OnlyFront)
-				drawable.DrawState.VisibilityMode = Visibility.Front;
-			else if( decalDataModel.Winding == Winding.OnlyBack)
-				drawable.DrawState.VisibilityMode = Visibility.Back;
+			if(decalDataModel.Winding == Winding.Clockwise)
+				drawable.DrawState.VisibilityMode = Visibility.Clockwise;
+			else if( decalDataModel.Winding == Winding.CounterClockwise)
+				drawable.DrawState.VisibilityMode = Visibility.CounterClockwise;
 
 			// use material from decal to preserve properties such as emissive
 			var decalMaterialDataModel = decalDataModel.Material;
@@ -210,7 +209,7 @@ namespace Daldarix.LorbeTra.ProjectDrawing.DrawingStrategy.StrategyComponents
 				// parts in SetupDecalNode.
 				decalTextureOperations.EnableTransparentBorder = true;
 				drawable.TextureUsageSet.BumpMap = BuildTextureUsageForTexture(decalAsset, decalTexture.AssetHandle, decalTextureOperations, decalTexture.TextureSettings);
-				decalTextureOperations.EnableTransparencyFromAlpha = decalDataModel.DecalImageMaskType != DecalMaskType.Alpha;
+				decalTextureOperations.EnableTransparencyFromAlpha = decalDataModel.DecalImageMaskType != DecalMaskType.EmbeddedAlphaMask;
 				// Passes a clone, so the alpha setting below this line cannot change the bump map
 				// usage.
 				drawable.TextureUsageSet.DecalTransparencyMap = BuildTextureUsageForTexture(toolkit.White2DTexture, decalTexture.AssetHandle, (TextureOperations)decalTextureOperations.Clone(), decalTexture.TextureSettings);
@@ -229,12 +228,12 @@ namespace Daldarix.LorbeTra.ProjectDrawing.DrawingStrategy.StrategyComponents
 
 				var decalTextureOperationsAlt = (TextureOperations)decalTextureOperations.Clone();
 				decalTextureOperationsAlt.EnableTransparentBorder = true;
-				decalTextureOperationsAlt.EnableTransparencyFromAlpha = decalDataModel.DecalImageMaskType != DecalMaskType.Alpha;
+				decalTextureOperationsAlt.EnableTransparencyFromAlpha = decalDataModel.DecalImageMaskType != DecalMaskType.EmbeddedAlphaMask;
 				decalTextureOperationsAlt.EnableInversion = decalDataModel.InvertTransparencyTexture;
 				// A separate mask image is used only when one is given, and it then supplies
 				// transparency without the alpha channel. Otherwise the decal image is its own
 				// mask.
-				if (decalDataModel.DecalImageMaskType == DecalMaskType.SeparateImage && decalDataModel.TransparencyTexture != null)
+				if (decalDataModel.DecalImageMaskType == DecalMaskType.AlphaMaskFromFile && decalDataModel.TransparencyTexture != null)
 				{
 					decalTextureOperationsAlt.EnableTransparencyFromAlpha = false;
 					drawable.TextureUsageSet.DecalTransparencyMap = BuildTextureUsageForTexture(decalTranspAsset, decalDataModel.TransparencyTexture.AssetHandle, decalTextureOperationsAlt, decalTexture.TextureSettings);
@@ -256,9 +255,9 @@ namespace Daldarix.LorbeTra.ProjectDrawing.DrawingStrategy.StrategyComponents
 
 				var decalTextureOperationsAlt = (TextureOperations)decalTextureOperations.Clone();
 				decalTextureOperationsAlt.EnableTransparentBorder = true;
-				decalTextureOperationsAlt.EnableTransparencyFromAlpha = decalDataModel.DecalImageMaskType != DecalMaskType.Alpha;
+				decalTextureOperationsAlt.EnableTransparencyFromAlpha = decalDataModel.DecalImageMaskType != DecalMaskType.EmbeddedAlphaMask;
 				decalTextureOperationsAlt.EnableInversion = decalDataModel.InvertTransparencyTexture;
-				if ( decalDataModel.DecalImageMaskType == DecalMaskType.SeparateImage && decalDataModel.TransparencyTexture != null)
+				if ( decalDataModel.DecalImageMaskType == DecalMaskType.AlphaMaskFromFile && decalDataModel.TransparencyTexture != null)
 				{
 					decalTextureOperationsAlt.EnableTransparencyFromAlpha = false;
 					drawable.TextureUsageSet.DecalTransparencyMap = BuildTextureUsageForTexture(decalTranspAsset, decalDataModel.TransparencyTexture.AssetHandle, decalTextureOperationsAlt, decalTexture.TextureSettings);
@@ -281,9 +280,9 @@ namespace Daldarix.LorbeTra.ProjectDrawing.DrawingStrategy.StrategyComponents
 
 				var decalTextureOperationsAlt = (TextureOperations)decalTextureOperations.Clone();
 				decalTextureOperationsAlt.EnableTransparentBorder = true;
-				decalTextureOperationsAlt.EnableTransparencyFromAlpha = decalDataModel.DecalImageMaskType != DecalMaskType.Alpha;
+				decalTextureOperationsAlt.EnableTransparencyFromAlpha = decalDataModel.DecalImageMaskType != DecalMaskType.EmbeddedAlphaMask;
 				decalTextureOperationsAlt.EnableInversion = decalDataModel.InvertTransparencyTexture;
-				if ( decalDataModel.DecalImageMaskType == DecalMaskType.SeparateImage && decalDataModel.TransparencyTexture != null)
+				if ( decalDataModel.DecalImageMaskType == DecalMaskType.AlphaMaskFromFile && decalDataModel.TransparencyTexture != null)
 				{
 					decalTextureOperationsAlt.EnableTransparencyFromAlpha = false;
 					drawable.TextureUsageSet.DecalTransparencyMap = BuildTextureUsageForTexture(decalTranspAsset, decalDataModel.TransparencyTexture.AssetHandle, decalTextureOperationsAlt, decalTexture.TextureSettings);
@@ -312,20 +311,20 @@ namespace Daldarix.LorbeTra.ProjectDrawing.DrawingStrategy.StrategyComponents
 			TextureCoordinateMapping textureCoordinatesMapping = new TextureCoordinateMappingOrtho();
 			switch (decalDataModel.DecalCoordinateMapping)
 			{
-				case TextureCoordinateGenerationEnum.Cylinder:
+				case TextureCoordinateGenerationEnum.Cylindrical:
 					// The Y scale makes the cylinder height span the texture once. A height of 4
 					// gives a Y scale of 0.25.
 					textureCoordinatesMapping = new TextureCoordinateMappingCylinder(
 						Matrix34.Scale(new Float3(1.0f, 1.0f / decalDataModel.ProjectionMappingHeight, 1.0f)) *
 						Matrix34.Translation(0.0f, 0.0f, 0.0f));
 					break;
-				case TextureCoordinateGenerationEnum.Sphere:
+				case TextureCoordinateGenerationEnum.Spherical:
 					textureCoordinatesMapping = new TextureCoordinateMappingSphere();
 					break;
-				case TextureCoordinateGenerationEnum.Cube:
+				case TextureCoordinateGenerationEnum.Boxmap:
 					textureCoordinatesMapping = new TextureCoordinateMappingBox();
 					break;
-				case TextureCoordinateGenerationEnum.OrthoEnvironmentMap:
+				case TextureCoordinateGenerationEnum.Ortho:
 					textureCoordinatesMapping = new TextureCoordinateMappingOrtho();
 					break;
 				// None clears the mapping, so the mesh's own texture coordinates are used.

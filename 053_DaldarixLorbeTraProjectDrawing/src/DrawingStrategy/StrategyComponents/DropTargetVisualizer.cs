@@ -1,6 +1,5 @@
 using Daldarix.Common.Asset.Direct3DWrapper;
 using Daldarix.Common.DataModel.DataModels;
-using Daldarix.Common.Graphics.Manage;
 using Daldarix.Common.Graphics.Material;
 using Daldarix.LorbeTra.Drawing.Interfaces;
 using Daldarix.LorbeTra.ProjectDrawing.Interfaces;

@@ -84,7 +84,7 @@ namespace Daldarix.LorbeTra.ProjectDrawing.DrawingStrategy.StrategyComponents
                 lightData.LightDirection = world.c;
                 lightData.LightPosition = world.c;
             }
-            else if (lightDataModel.LightType == Common.Project.Base.LightTypes.Point && lightDataModel.AreaLightShape == Common.Project.Base.AreaLightShapes.Directional)
+            else if (lightDataModel.LightType == Common.Project.Base.LightTypes.Area && lightDataModel.AreaLightShape == Common.Project.Base.AreaLightShapes.Point)
             {
                 lightData.LightType = Drawing.Shader.Base.LightType.Point;
                 lightData.LightPosition = world.d;
@@ -101,7 +101,7 @@ namespace Daldarix.LorbeTra.ProjectDrawing.DrawingStrategy.StrategyComponents
                 lightData.SpotLightMinAngle = lightDataModel.SpotLightMinAngle;
                 lightData.SpotLightMaxAngle = lightDataModel.SpotLightMaxAngle;
             }
-            else if ((lightDataModel.LightType == Common.Project.Base.LightTypes.Point && lightDataModel.AreaLightShape == Common.Project.Base.AreaLightShapes.Rectangule) ||
+            else if ((lightDataModel.LightType == Common.Project.Base.LightTypes.Area && lightDataModel.AreaLightShape == Common.Project.Base.AreaLightShapes.Rectangle) ||
                 lightDataModel.LightType == Common.Project.Base.LightTypes.Area)
             {
                 Matrix34 world2 = lightDataModel.GetAimTargetMatrixWithMotionOffset(strategy.MotionBlurSampleTime);
@@ -109,14 +109,14 @@ namespace Daldarix.LorbeTra.ProjectDrawing.DrawingStrategy.StrategyComponents
                 lightData.LightPosition = world.d;
                 lightData.LightDirection = (world2.d - world.d).Normalize();
             }
-            else if (lightDataModel.LightType == Common.Project.Base.LightTypes.Point && lightDataModel.AreaLightShape == Common.Project.Base.AreaLightShapes.Disc)
+            else if (lightDataModel.LightType == Common.Project.Base.LightTypes.Area && lightDataModel.AreaLightShape == Common.Project.Base.AreaLightShapes.Disc)
             {
                 Matrix34 world2 = lightDataModel.GetAimTargetMatrixWithMotionOffset(strategy.MotionBlurSampleTime);
                 lightData.LightType = Drawing.Shader.Base.LightType.Disc;
                 lightData.LightPosition = world.d;
                 lightData.LightDirection = (world2.d - world.d).Normalize();
             }
-            else if (lightDataModel.LightType == Common.Project.Base.LightTypes.Point && lightDataModel.AreaLightShape == Common.Project.Base.AreaLightShapes.Cylinder)
+            else if (lightDataModel.LightType == Common.Project.Base.LightTypes.Area && lightDataModel.AreaLightShape == Common.Project.Base.AreaLightShapes.Cylinder)
             {
                 Matrix34 world2 = lightDataModel.GetAimTargetMatrixWithMotionOffset(strategy.MotionBlurSampleTime);
 

@@ -71,13 +71,13 @@ namespace Daldarix.LorbeTra.ProjectDrawing.DrawingStrategy.StrategyComponents
             Common.Asset.Direct3DWrapper.MeshWrapper mesh;
             if (light.LightType == LightTypes.Directional)
                 mesh = toolkit.LightDirectionMesh;
-            else if (light.LightType == LightTypes.Point && light.AreaLightShape == AreaLightShapes.Directional)
+            else if (light.LightType == LightTypes.Area && light.AreaLightShape == AreaLightShapes.Point)
                 mesh = toolkit.LightMesh;
-            else if (light.LightType == LightTypes.Point && light.AreaLightShape == AreaLightShapes.Rectangule)
+            else if (light.LightType == LightTypes.Area && light.AreaLightShape == AreaLightShapes.Rectangle)
                 mesh = toolkit.LightRectangleMesh;
-            else if (light.LightType == LightTypes.Point && light.AreaLightShape == AreaLightShapes.Disc)
+            else if (light.LightType == LightTypes.Area && light.AreaLightShape == AreaLightShapes.Disc)
                 mesh = toolkit.LightDiscMesh;
-            else if (light.LightType == LightTypes.Point && light.AreaLightShape == AreaLightShapes.Cylinder)
+            else if (light.LightType == LightTypes.Area && light.AreaLightShape == AreaLightShapes.Cylinder)
                 mesh = toolkit.LightCylinderMesh;
             else
             {
@@ -110,19 +110,19 @@ namespace Daldarix.LorbeTra.ProjectDrawing.DrawingStrategy.StrategyComponents
             Float3 scale = new Float3();
             // Directional lights keep a zero scale vector, and so do area lights that match no
             // branch.
-            if ((light.LightType == LightTypes.Point && light.AreaLightShape == AreaLightShapes.Directional) ||
+            if ((light.LightType == LightTypes.Area && light.AreaLightShape == AreaLightShapes.Point) ||
                 light.LightType == LightTypes.Spot)
             {
                 scale.Z = scale.Y = scale.X = adjustedScale;
             }
-            else if (light.LightType == LightTypes.Point && light.AreaLightShape == AreaLightShapes.Disc)
+            else if (light.LightType == LightTypes.Area && light.AreaLightShape == AreaLightShapes.Disc)
             {
                 scale.X = adjustedScale;
                 scale.Y = adjustedScale;
                 // A zero Z flattens the marker into a plane.
                 scale.Z = 0;
             }
-            else if (light.LightType == LightTypes.Point && light.AreaLightShape == AreaLightShapes.Rectangule)
+            else if (light.LightType == LightTypes.Area && light.AreaLightShape == AreaLightShapes.Rectangle)
             {
                 // Halving the width and length suggests a mesh that spans -1 to 1, so the marker
                 // matches the light's real size.
@@ -130,7 +130,7 @@ namespace Daldarix.LorbeTra.ProjectDrawing.DrawingStrategy.StrategyComponents
                 scale.Y = light.AreaLightLength / 2.0f;
                 scale.Z = 0;
             }
-            else if (light.LightType == LightTypes.Point && light.AreaLightShape == AreaLightShapes.Cylinder)
+            else if (light.LightType == LightTypes.Area && light.AreaLightShape == AreaLightShapes.Cylinder)
             {
                 scale.X = light.AreaLightLengthCylinder * 2.0f;
                 scale.Y = light.AreaLightRadiusCylinder;

@@ -5,8 +5,6 @@ namespace Daldarix.LorbeTra.ProjectDrawing.DrawingStrategy.StrategyComponents
     using System.Collections.Generic;
     using System.Linq;
     using Daldarix.Common.Base.GeometryMath;
-    using Daldarix.Common.Base.Profiler;
-    using Daldarix.Common.Base.Wrapper;
     using Daldarix.Common.DataModel.TransformHierarchy;
     using Daldarix.Common.DataModel.Project;
     using Daldarix.Common.DataModel.Base;
@@ -403,7 +401,7 @@ namespace Daldarix.LorbeTra.ProjectDrawing.DrawingStrategy.StrategyComponents
             dsGround.EnableDepthWrite = false;
 
             pass.DrawList.AddDrawable(toolkit.ColorMaterial, toolkit.FlatSquare, mat1, null, textArgs, false, Guid.Empty, Guid.Empty, dsGround,
-                DrawableSubListCategories.GetTransparencySubListCategory(TransparencySortingOrder.LowestSorted));
+                DrawableSubListCategories.GetTransparencySubListCategory(TransparencySortingOrder.SystemFirst));
         }
 
         public void SetupModelComponents(IProjectDrawingStrategy strategy, IDrawingPass pass, IBaseDataModel componentDataModel)
@@ -748,7 +746,7 @@ namespace Daldarix.LorbeTra.ProjectDrawing.DrawingStrategy.StrategyComponents
                 AddressU = TextureAddress.Wrap,
                 AddressV = TextureAddress.Wrap,
                 AddressW = TextureAddress.Wrap,
-                Filter = TextureFilter.MipLinearAnisotropic
+                Filter = TextureFilter.Anisotropic
             };
 
             currBakeData.BakeIntensity = partInstance.BakedMapIntensity;

@@ -77,7 +77,7 @@ namespace Daldarix.LorbeTra.ProjectDrawing.DrawingStrategy.StrategyComponents
             multiLayer.BlendSequence.Add(BlendOperation.Add);
             // Destination blends differ per layer: SourceAlpha for the base and InverseSourceAlpha
             // for the reflection.
-            multiLayer.DestinationBlend.Add(Blend.InverseSourceAlpha);
+            multiLayer.DestinationBlend.Add(Blend.InvSourceAlpha);
 
             return multiLayer;
         }

@@ -6,7 +6,6 @@ using Daldarix.Common.Graphics.Material;
 using Daldarix.Common.Graphics.Physics;
 using Daldarix.Common.Interfaces.Contexts;
 using Daldarix.Common.Interfaces.Framework;
-using Daldarix.Common.Interfaces.Hashing;
 using Daldarix.LorbeTra.Drawing.Interfaces;
 using Daldarix.LorbeTra.Drawing.Low;
 using Daldarix.LorbeTra.ProjectDrawing.Interfaces;
@@ -59,7 +58,7 @@ namespace Daldarix.LorbeTra.ProjectDrawing.DrawingStrategy.StrategyComponents
             {
                 return;
             }
-            if(carPhysics.Behavior != AutoDrivingBehavior.PhysicsPath)
+            if(carPhysics.Behavior != AutoDrivingBehavior.Path)
             {
                 return;
             }
