@@ -7,9 +7,7 @@ using Daldarix.Common.DataModel.DataModels;
 using Daldarix.Common.DataModel.DataProvider;
 using Daldarix.Common.DataModel.Manage;
 using Daldarix.Common.Interfaces.Manipulate;
-using Daldarix.ManipulateWithChange.Clipboard.Manage;
 using Daldarix.ObjectPanarchy.Panarchy;
-using Daldarix.LorbeTra.ManipulateWithChange.Clipboard.Manage;
 
 namespace Daldarix.LorbeTra.Clipboard.Manage
 {

@@ -81,7 +81,7 @@ namespace Daldarix.LorbeTra.Clipboard.Manage
                 // unique name; other names are left as duplicated.
                 if (duplicatedAnimation.Name.Contains(cutPlane.Name))
                 {
-                    duplicatedAnimation.Name = duplicatedAnimation.Name.Replace(cutPlane.Name, name);
+                    ((BaseDataModel)duplicatedAnimation).Name = duplicatedAnimation.Name.Replace(cutPlane.Name, name);
                 }
 
                 cutPlane.AddAnimation(duplicatedAnimation);

@@ -49,7 +49,7 @@ namespace Daldarix.LorbeTra.Clipboard.Manage
             changer.AddReference(targetViewContext.Get<IProjectCurrents>().Writeable().CurrentScene, "ForegroundPlates", newFgPlateDataModel);
 
             string name = objectNameManager.CreateName(newFgPlateDataModel.GetType(), newFgPlateDataModel.Name);
-            newFgPlateDataModel.Name = name;
+            ((BaseDataModel)newFgPlateDataModel).Name = name;
 
             return dataModel;
         }

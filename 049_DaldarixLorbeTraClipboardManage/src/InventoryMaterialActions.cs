@@ -179,7 +179,7 @@ namespace Daldarix.LorbeTra.Clipboard.Manage
 
                 if (duplicatedAnimation.Name.Contains(data.Name))
                 {
-                    duplicatedAnimation.Name = duplicatedAnimation.Name.Replace(data.Name, name);
+                    ((BaseDataModel)duplicatedAnimation).Name = duplicatedAnimation.Name.Replace(data.Name, name);
                 }
 
                 data.AddAnimation(duplicatedAnimation);

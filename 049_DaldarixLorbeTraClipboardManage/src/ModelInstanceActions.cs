@@ -9,7 +9,6 @@ namespace Daldarix.LorbeTra.Clipboard.Manage
     using Daldarix.Common.DataModel.DataModels.Interfaces;
     using Daldarix.Common.DataModel.DataProvider;
     using Daldarix.Common.DataModel.Manage;
-    using Daldarix.Common.DataModel.Utility;
     using Daldarix.Common.Interfaces;
     using Daldarix.ObjectPanarchy.Panarchy;
 

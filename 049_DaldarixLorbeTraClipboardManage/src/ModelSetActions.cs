@@ -63,8 +63,6 @@ namespace Daldarix.LorbeTra.Clipboard.Manage
             // and decal is cloned separately and gets its thumbnail copied.
             newModelSet.ClearModels();
             newModelSet.ClearDecals();
-            // The cloned models are not added to newModelSet and are not registered through the
-            // changer.
             foreach (IModelInstanceDataModel childModel in (modelSetDataModel).Models)
             {
                 ModelInstanceDataModel newModel = (ModelInstanceDataModel)((ICloneableWithGuids)childModel).Clone(true);
@@ -80,6 +78,7 @@ namespace Daldarix.LorbeTra.Clipboard.Manage
                     newModel.AddPart(newPart);
                 }
 
+                newModelSet.AddModel(newModel);
             }
 
             foreach (IDecalDataModel childDecal in (IEnumerable<IDecalDataModel>)modelSetDataModel.Decals)

@@ -152,6 +152,27 @@ namespace Daldarix.LorbeTra.Clipboard.Manage
             }
         }
 
+        /// <summary>
+        /// Copies the asset file of the source model into the target document's asset store,
+        /// under the target model's handle. Skipped like the thumbnail when either side has no
+        /// package store, when the source store lacks the asset, or the target already holds it.
+        /// </summary>
+        protected static void CopyAssetAcrossDocuments(IContext sourceViewContext, IContext targetViewContext, IAssetHandleDataModel sourceDataModel, IAssetHandleDataModel targetDataModel)
+        {
+            var sourcePackageDataStoreProvider = sourceViewContext.Get<IProjectPackageDataStoreProvider>();
+            var targetPackageDataStoreProvider = targetViewContext.Get<IProjectPackageDataStoreProvider>();
+
+            if (sourcePackageDataStoreProvider == null || targetPackageDataStoreProvider == null || sourceDataModel.AssetHandle == null || targetDataModel.AssetHandle == null)
+                return;
+
+            var sourceAssetStore = sourcePackageDataStoreProvider.ProjectDataStore.AssetStore;
+            var targetAssetStore = targetPackageDataStoreProvider.ProjectDataStore.AssetStore;
+            if (sourceAssetStore.ContainsKey(sourceDataModel.AssetHandle) && !targetAssetStore.ContainsKey(targetDataModel.AssetHandle))
+            {
+                targetAssetStore.UpdateValue(targetDataModel.AssetHandle, sourceAssetStore.GetValue(sourceDataModel.AssetHandle));
+            }
+        }
+
         #endregion Static helpers
 
         #region Generic methods to find associated data layer DataModels

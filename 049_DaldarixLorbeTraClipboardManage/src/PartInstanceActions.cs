@@ -125,7 +125,7 @@ namespace Daldarix.LorbeTra.Clipboard.Manage
                     // The part is first added to the model's Parts and only then moved beside the
                     // cloned parent; its Parent is set last.
                     changer.AddReference(dataLayerModel, "Parts", clonedPart);
-                    changer.MoveReference(dataLayerModel, "Parts", clonedPart, dataLayerclonedParent);
+                    changer.MoveReference(dataLayerModel, "Parts", clonedPart, dataLayerclonedParent, ReorderType.Below);
                     changer.ChangeProperty<IPartInstanceDataModel>(clonedPart, "Parent", dataLayerclonedParent);
 
                     var childrenofChild = child.GetChildJoints().ToList();

@@ -274,6 +274,16 @@ namespace Daldarix.Common.DataModel.DataModels
             animations.Remove(animation);
         }
 
+        /// <summary>
+        /// The clone gets its own animation list, holding the same animations.
+        /// </summary>
+        public override object Clone(bool replaceGuid)
+        {
+            var result = (PartInstanceDataModel) base.Clone(replaceGuid);
+            result.animations = (ObservableList<IAnimationDataModel>) animations.Clone();
+            return result;
+        }
+
         #endregion
 
         #region Baked Lighting

@@ -44,7 +44,7 @@ namespace Daldarix.Common.DataModel.Project
 
             // Selection and currents belong to the UI thread; events raised on another thread are
             // marshalled synchronously, so the handler returns only after reachability is updated.
-            if (Dispatcher.CheckAccess())
+            if (Dispatcher == null || Dispatcher.CheckAccess())
             {
                 UpdateReachability(eventArgs.Referent);
             }
@@ -63,7 +63,7 @@ namespace Daldarix.Common.DataModel.Project
                 eventArgs.Referent is IInventoryTextureDataModel)
                 return;
 
-            if (Dispatcher.CheckAccess())
+            if (Dispatcher == null || Dispatcher.CheckAccess())
             {
                 UpdateReachability(eventArgs.Referent);
             }
