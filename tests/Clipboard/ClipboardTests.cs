@@ -1,5 +1,8 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.ExceptionServices;
+using System.Threading;
 using Daldarix.Common.AppFramework.Contexts;
 using Daldarix.Common.Base.Types;
 using Daldarix.Common.DataModel.Asset;
@@ -44,16 +47,42 @@ namespace Daldarix.Tests.Clipboard
 	/// </summary>
 	public class ClipboardTests
 	{
-		private readonly IClipboardTestDocumentContext document;
-		private readonly IClipboardTestViewContext view;
+		private IClipboardTestDocumentContext document;
+		private IClipboardTestViewContext view;
 		private readonly ProjectDataModel project = new ProjectDataModel { Name = "Showroom", Inventory = new InventoryDataModel() };
 		private readonly ModelSetDataModel cars = new ModelSetDataModel { Name = "Cars" };
 		private readonly ModelSetDataModel trucks = new ModelSetDataModel { Name = "Trucks" };
 		private readonly AnimationSetDataModel motion = new AnimationSetDataModel { Name = "Motion" };
-		private readonly ModelInstanceDataModel coupe;
-		private readonly ModelInstanceDataModel van;
+		private ModelInstanceDataModel coupe;
+		private ModelInstanceDataModel van;
 
-		public ClipboardTests()
+		/// <summary>
+		/// Opens the document on a thread of its own and runs the test there. Mono's DispatcherObject.VerifyAccess
+		/// throws on a thread that has a dispatcher (other tests leave one on the runner's threads); a new thread has
+		/// none, so the selection and currents skip their thread check, as they do wherever no dispatcher is attached.
+		/// </summary>
+		private void InOpenDocument(Action test)
+		{
+			Exception error = null;
+			var thread = new Thread(() =>
+			{
+				try
+				{
+					OpenDocument();
+					test();
+				}
+				catch (Exception e)
+				{
+					error = e;
+				}
+			});
+			thread.Start();
+			thread.Join();
+			if (error != null)
+				ExceptionDispatchInfo.Capture(error).Throw();
+		}
+
+		private void OpenDocument()
 		{
 			var shell = ContextManager.CreateStandaloneManager().PromoteDefault<IAppFrameworkBootstrapContext>().CreateChildContext<IClipboardTestShellContext>();
 			shell.RegisterService(Mock.Of<INotifications>());
@@ -90,7 +119,7 @@ namespace Daldarix.Tests.Clipboard
 		}
 
 		[Fact]
-		public void TwoModelsCopied_ArePastedIntoTheSelectedModelSet_AsNewNodesWithTheSameContent()
+		public void TwoModelsCopied_ArePastedIntoTheSelectedModelSet_AsNewNodesWithTheSameContent() => InOpenDocument(() =>
 		{
 			var selection = view.Get<IProjectSelection>();
 			var copyPaste = view.Get<ICopyPasteManager>();
@@ -125,10 +154,10 @@ namespace Daldarix.Tests.Clipboard
 			document.Get<IUndoRedoManager>().Undo();
 			Assert.Empty(trucks.Models);
 			Assert.Equal(new[] { turn }, motion.Animations);
-		}
+		});
 
 		[Fact]
-		public void DuplicatedModelSet_HoldsCopiesOfItsModels()
+		public void DuplicatedModelSet_HoldsCopiesOfItsModels() => InOpenDocument(() =>
 		{
 			var copy = (IModelSetDataModel)document.Get<INodeActionsManager>().GetActionForNode(cars).Duplicate(cars, view);
 
@@ -137,10 +166,10 @@ namespace Daldarix.Tests.Clipboard
 			Assert.Equal(new[] { "Coupe", "Van" }, copy.Models.Select(m => m.Name));
 			Assert.Empty(copy.Models.Intersect(cars.Models));
 			Assert.Empty(copy.Models.SelectMany(m => m.Parts).Intersect(cars.Models.SelectMany(m => m.Parts)));
-		}
+		});
 
 		[Fact]
-		public void SelectedModels_AreDeletedWithTheirAnimations_AndUndoBringsThemBack()
+		public void SelectedModels_AreDeletedWithTheirAnimations_AndUndoBringsThemBack() => InOpenDocument(() =>
 		{
 			var selection = view.Get<IProjectSelection>();
 			selection.Select(new List<IBaseDataModel> { coupe, van });
@@ -153,6 +182,6 @@ namespace Daldarix.Tests.Clipboard
 			document.Get<IUndoRedoManager>().Undo();
 			Assert.Equal(new[] { coupe, van }, cars.Models);
 			Assert.Single(motion.Animations);
-		}
+		});
 	}
 }
