@@ -1,3 +1,4 @@
+// Stand-in for the CAD host's interop types (sldworks): the host's interfaces and event delegates the add-ins call, as the add-in embedded them, in one interop assembly.
 namespace SolidWorks.Interop.sldworks
 {
   using System;
@@ -5,90 +6,69 @@ namespace SolidWorks.Interop.sldworks
   using System.Runtime.InteropServices;
 
   /// <summary>
-  /// Each delegate here carries only the name and signature of an event handler type from the type
-  /// library GUID given, so handlers can be matched to the host's events by that identity rather
-  /// than by a referenced interop assembly.
+  /// Each delegate here carries only the name and signature of an event handler type of the host's
+  /// type library.
   /// </summary>
-  [TypeIdentifier("83A33D31-27C5-11CE-BFD4-00400513BB57", "SolidWorks.Interop.sldworks.DAssemblyDocEvents_ComponentDisplayStateChangeNotifyEventHandler")]
   public delegate int DAssemblyDocEvents_ComponentDisplayStateChangeNotifyEventHandler([MarshalAs(UnmanagedType.IDispatch)] object Component);
 
   /// <summary>
   /// The component name arrives as a BSTR, and both states are 16-bit shorts, so wider values
   /// cannot be passed through this signature.
   /// </summary>
-  [TypeIdentifier("83A33D31-27C5-11CE-BFD4-00400513BB57", "SolidWorks.Interop.sldworks.DAssemblyDocEvents_ComponentStateChangeNotify2EventHandler")]
   public delegate int DAssemblyDocEvents_ComponentStateChangeNotify2EventHandler([MarshalAs(UnmanagedType.IDispatch)] object componentModel, [MarshalAs(UnmanagedType.BStr)] string CompName, short oldCompState, short newCompState);
 
-  [TypeIdentifier("83A33D31-27C5-11CE-BFD4-00400513BB57", "SolidWorks.Interop.sldworks.DAssemblyDocEvents_ComponentStateChangeNotifyEventHandler")]
   public delegate int DAssemblyDocEvents_ComponentStateChangeNotifyEventHandler([MarshalAs(UnmanagedType.IDispatch)] object componentModel, short oldCompState, short newCompState);
 
-  [TypeIdentifier("83A33D31-27C5-11CE-BFD4-00400513BB57", "SolidWorks.Interop.sldworks.DAssemblyDocEvents_ComponentVisualPropertiesChangeNotifyEventHandler")]
   public delegate int DAssemblyDocEvents_ComponentVisualPropertiesChangeNotifyEventHandler([MarshalAs(UnmanagedType.IDispatch)] object Component);
 
-  [TypeIdentifier("83A33D31-27C5-11CE-BFD4-00400513BB57", "SolidWorks.Interop.sldworks.DAssemblyDocEvents_DestroyNotifyEventHandler")]
   public delegate int DAssemblyDocEvents_DestroyNotifyEventHandler();
 
-  [TypeIdentifier("83A33D31-27C5-11CE-BFD4-00400513BB57", "SolidWorks.Interop.sldworks.DAssemblyDocEvents_NewSelectionNotifyEventHandler")]
   public delegate int DAssemblyDocEvents_NewSelectionNotifyEventHandler();
 
-  [TypeIdentifier("83A33D31-27C5-11CE-BFD4-00400513BB57", "SolidWorks.Interop.sldworks.DDrawingDocEvents_DestroyNotifyEventHandler")]
   public delegate int DDrawingDocEvents_DestroyNotifyEventHandler();
 
-  [TypeIdentifier("83A33D31-27C5-11CE-BFD4-00400513BB57", "SolidWorks.Interop.sldworks.DDrawingDocEvents_NewSelectionNotifyEventHandler")]
   public delegate int DDrawingDocEvents_NewSelectionNotifyEventHandler();
 
   /// <summary>
   /// DestroyType is an int passed straight from the host, with no range checked here.
   /// </summary>
-  [TypeIdentifier("83A33D31-27C5-11CE-BFD4-00400513BB57", "SolidWorks.Interop.sldworks.DModelViewEvents_DestroyNotify2EventHandler")]
   public delegate int DModelViewEvents_DestroyNotify2EventHandler(int DestroyType);
 
-  [TypeIdentifier("83A33D31-27C5-11CE-BFD4-00400513BB57", "SolidWorks.Interop.sldworks.DModelViewEvents_RepaintNotifyEventHandler")]
   public delegate int DModelViewEvents_RepaintNotifyEventHandler(int paintType);
 
-  [TypeIdentifier("83A33D31-27C5-11CE-BFD4-00400513BB57", "SolidWorks.Interop.sldworks.DPartDocEvents_DestroyNotifyEventHandler")]
   public delegate int DPartDocEvents_DestroyNotifyEventHandler();
 
-  [TypeIdentifier("83A33D31-27C5-11CE-BFD4-00400513BB57", "SolidWorks.Interop.sldworks.DPartDocEvents_NewSelectionNotifyEventHandler")]
   public delegate int DPartDocEvents_NewSelectionNotifyEventHandler();
 
-  [TypeIdentifier("83A33D31-27C5-11CE-BFD4-00400513BB57", "SolidWorks.Interop.sldworks.DSldWorksEvents_ActiveDocChangeNotifyEventHandler")]
   public delegate int DSldWorksEvents_ActiveDocChangeNotifyEventHandler();
 
-  [TypeIdentifier("83A33D31-27C5-11CE-BFD4-00400513BB57", "SolidWorks.Interop.sldworks.DSldWorksEvents_ActiveModelDocChangeNotifyEventHandler")]
   public delegate int DSldWorksEvents_ActiveModelDocChangeNotifyEventHandler();
 
   /// <summary>
   /// Command and reason are plain ints whose meaning is defined by the host.
   /// </summary>
-  [TypeIdentifier("83A33D31-27C5-11CE-BFD4-00400513BB57", "SolidWorks.Interop.sldworks.DSldWorksEvents_CommandCloseNotifyEventHandler")]
   public delegate int DSldWorksEvents_CommandCloseNotifyEventHandler(int Command, int reason);
 
-  [TypeIdentifier("83A33D31-27C5-11CE-BFD4-00400513BB57", "SolidWorks.Interop.sldworks.DSldWorksEvents_CommandOpenPreNotifyEventHandler")]
   public delegate int DSldWorksEvents_CommandOpenPreNotifyEventHandler(int Command, int UserCommand);
 
   /// <summary>
   /// Title and path arrive as BSTRs marshaled to managed strings.
   /// </summary>
-  [TypeIdentifier("83A33D31-27C5-11CE-BFD4-00400513BB57", "SolidWorks.Interop.sldworks.DSldWorksEvents_DocumentLoadNotify2EventHandler")]
   public delegate int DSldWorksEvents_DocumentLoadNotify2EventHandler([MarshalAs(UnmanagedType.BStr)] string docTitle, [MarshalAs(UnmanagedType.BStr)] string docPath);
 
   /// <summary>
   /// NewDoc is late-bound through IDispatch, and DocType is an int code the host defines.
   /// </summary>
-  [TypeIdentifier("83A33D31-27C5-11CE-BFD4-00400513BB57", "SolidWorks.Interop.sldworks.DSldWorksEvents_FileNewNotify2EventHandler")]
   public delegate int DSldWorksEvents_FileNewNotify2EventHandler([MarshalAs(UnmanagedType.IDispatch)] object NewDoc, int DocType, [MarshalAs(UnmanagedType.BStr)] string TemplateName);
 
-  [TypeIdentifier("83A33D31-27C5-11CE-BFD4-00400513BB57", "SolidWorks.Interop.sldworks.DSldWorksEvents_FileOpenPostNotifyEventHandler")]
   public delegate int DSldWorksEvents_FileOpenPostNotifyEventHandler([MarshalAs(UnmanagedType.BStr)] string FileName);
 
   /// <summary>
-  /// ComImport with TypeIdentifier declares only the members this code calls, and the Guid must
+  /// ComImport declares only the members this code calls, and the Guid must
   /// match the host's interface for the cast to succeed.
   /// </summary>
   [ComImport]
   [Guid("FF545450-B559-400D-964C-A3811F209148")]
-  [TypeIdentifier]
   public interface ICommandGroup
   {
     /// <summary>
@@ -135,17 +115,11 @@ namespace SolidWorks.Interop.sldworks
     int AddSpacer2([In] int Position, [In] int MenuTBOption);
 
     /// <summary>
-    /// IndexerName gives the indexer the COM name CommandID, and it maps a command index to a
-    /// command ID.
+    /// The getter of the COM indexed property CommandID: it maps a command index to a command ID.
     /// </summary>
+    [MethodImpl(MethodImplOptions.InternalCall)]
     [DispId(20)]
-    [IndexerName("CommandID")]
-    int this[[In] int CommandIndex]
-    {
-      [MethodImpl(MethodImplOptions.InternalCall)]
-      [DispId(20)]
-      get;
-    }
+    int get_CommandID([In] int CommandIndex);
 
     /// <summary>
     /// The icon lists are marshaled as VARIANTs, so any type the host accepts can be assigned.
@@ -181,7 +155,6 @@ namespace SolidWorks.Interop.sldworks
   /// </summary>
   [ComImport]
   [Guid("F61069CF-2E42-4AC4-A517-6A95B79E45EE")]
-  [TypeIdentifier]
   public interface ICommandManager
   {
     [MethodImpl(MethodImplOptions.InternalCall)]
@@ -223,7 +196,6 @@ namespace SolidWorks.Interop.sldworks
   /// DispIds in the 65xxx range are copied as they are, and a wrong value calls a different host
   /// method.
   /// </summary>
-  [TypeIdentifier]
   [Guid("B90793FB-EF3D-4B80-A5C4-99959CDB6CEB")]
   [ComImport]
   public interface IModelDoc2
@@ -257,7 +229,7 @@ namespace SolidWorks.Interop.sldworks
     [MethodImpl(MethodImplOptions.InternalCall)]
     [DispId(65985)]
     [return: MarshalAs(UnmanagedType.IDispatch)]
-    object GetNext();
+    dynamic GetNext();
 
     [MethodImpl(MethodImplOptions.InternalCall)]
     [DispId(65986)]
@@ -274,7 +246,6 @@ namespace SolidWorks.Interop.sldworks
     ModelDocExtension Extension { [MethodImpl(MethodImplOptions.InternalCall)] [DispId(66306)] [return: MarshalAs(UnmanagedType.Interface)] get; }
   }
 
-  [TypeIdentifier]
   [Guid("83A33D4C-27C5-11CE-BFD4-00400513BB57")]
   [ComImport]
   public interface IModelView
@@ -291,11 +262,10 @@ namespace SolidWorks.Interop.sldworks
   /// </summary>
   [Guid("83A33D22-27C5-11CE-BFD4-00400513BB57")]
   [ComImport]
-  [TypeIdentifier]
   public interface ISldWorks
   {
     [DispId(1)]
-    object ActiveDoc
+    dynamic ActiveDoc
     {
       [MethodImpl(MethodImplOptions.InternalCall)]
       [DispId(1)]
@@ -310,7 +280,7 @@ namespace SolidWorks.Interop.sldworks
     [DispId(85)]
     [MethodImpl(MethodImplOptions.InternalCall)]
     [return: MarshalAs(UnmanagedType.IDispatch)]
-    object GetFirstDocument();
+    dynamic GetFirstDocument();
 
     [DispId(94)]
     [MethodImpl(MethodImplOptions.InternalCall)]

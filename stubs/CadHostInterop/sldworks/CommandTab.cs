@@ -3,5 +3,8 @@ namespace SolidWorks.Interop.sldworks
 {
   public interface CommandTab
   {
+    CommandTabBox AddCommandTabBox();
+
+    bool AddSeparator(CommandTabBox Box, int CommandID);
   }
 }

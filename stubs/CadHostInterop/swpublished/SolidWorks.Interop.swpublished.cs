@@ -1,3 +1,4 @@
+// Stand-in for the CAD host's interop types (swpublished): the add-in interface the host calls on connect and disconnect.
 namespace SolidWorks.Interop.swpublished
 {
   using System;
@@ -7,7 +8,6 @@ namespace SolidWorks.Interop.swpublished
   /// <summary>
   /// InterfaceIsIUnknown makes this a vtable interface, so the members must stay in this order.
   /// </summary>
-  [TypeIdentifier]
   [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
   [Guid("DA306A0D-EAC5-4406-8610-B1DA805D9270")]
   [ComImport]

@@ -1,3 +1,4 @@
+// Stand-in for the CAD host's interop types (swconst): the enumerations the add-ins pass to the host.
 namespace SolidWorks.Interop.swconst
 {
   using System;
@@ -7,7 +8,6 @@ namespace SolidWorks.Interop.swconst
   /// <summary>
   /// These values are sent to the host as they are, so each must keep its number.
   /// </summary>
-  [TypeIdentifier("4687F359-55D0-4CD3-B6CF-2EB42C11F989", "SolidWorks.Interop.swconst.swAnimationPlayMode_e")]
   [Guid("D624F71E-0FA9-485F-868A-C4C15F2DEE96")]
   public enum swAnimationPlayMode_e
   {
