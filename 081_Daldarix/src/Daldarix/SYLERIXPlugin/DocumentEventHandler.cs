@@ -53,13 +53,14 @@ namespace Daldarix.SYLERIXPlugin
       {
         if (!openModelViews.Contains(view))
         {
+          ModelView connected = view;
           DModelViewEvents_DestroyNotify2EventHandler onDestroy = destroyType =>
           {
-            DisconnectModelView(view);
+            DisconnectModelView(connected);
             return 0;
           };
-          view.DestroyNotify2 += onDestroy;
-          openModelViews.Add(view, onDestroy);
+          connected.DestroyNotify2 += onDestroy;
+          openModelViews.Add(connected, onDestroy);
         }
         view = (ModelView)view.GetNext();
       }
