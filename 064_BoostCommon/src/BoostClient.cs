@@ -94,7 +94,12 @@ namespace Boost.Common
         /// <summary>
         ///     The client encountered an error whilst performing the last requested frame
         /// </summary>
-        Error
+        Error,
+
+        /// <summary>
+        ///     The last requested frame has been rendered
+        /// </summary>
+        Completed
     }
 
     /// <summary>

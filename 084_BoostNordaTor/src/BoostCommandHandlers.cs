@@ -8,7 +8,6 @@ using Boost.NordaTor.UI.About;
 using Boost.NordaTor.UI.Settings;
 using Daldarix.Common.AppFramework.CommandHandlers;
 using Daldarix.Common.Base.Diagnostics;
-using Daldarix.Common.Base.Licensing;
 using Daldarix.Common.Interfaces;
 using Daldarix.Common.Interfaces.PelbeTecWrapper;
 using Daldarix.Common.Interfaces.System;
@@ -96,7 +95,7 @@ namespace Boost.NordaTor
         {
             // Cancel is offered only when the cluster is ready, a render is running, and the
             // render's invoker has reported that cancelling is allowed.
-            e.CanExecute = _hubManager.ClusterConnectionStatus == ClusterConnectionStatus.Ready &&
+            e.CanExecute = _hubManager.ClusterConnectionStatus == ClusterConnectionStatus.Connected &&
                            _hubManager.ClusterRenderingStatus == ClusterRenderingStatus.Rendering &&
                            _hubManager.IsCancelEnabled;
         }

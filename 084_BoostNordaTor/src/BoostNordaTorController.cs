@@ -1,5 +1,4 @@
 using System.Windows.Threading;
-using Daldarix.Common.Base.Licensing;
 using Microsoft.Practices.ObjectBuilder;
 
 namespace Boost.NordaTor

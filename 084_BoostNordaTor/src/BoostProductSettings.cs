@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Reflection;
 using Daldarix.Common.Base.Diagnostics;
-using Daldarix.Common.Base.Licensing;
 using Daldarix.Common.Interfaces.Licensing;
 using Daldarix.Common.Interfaces.System;
 

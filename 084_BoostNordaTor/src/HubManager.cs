@@ -239,7 +239,7 @@ namespace Boost.NordaTor
 
             Application.Current.Dispatcher.Invoke(() =>
             {
-                RenderDetails.Add(new RenderDetails(machineName, fileName, userName, DateTime.Now, RenderHistoryItemStatus.InProgress));
+                RenderDetails.Add(new RenderDetails(machineName, fileName, userName, DateTime.Now, RenderHistoryItemStatus.Rendering));
             });
 
             LastRenderInvokerConnectionId = connectionId;
