@@ -31,7 +31,7 @@ namespace Daldarix.Common.Base.Maths
 			return Math.Abs( a - b ) <= DoubleEpsilon;
 		}
 
-		public static bool IsWithinEpsilon( float a, float b, float epsilon = FloatEpsilon )
+		public static bool IsWithinEpsilon( this float a, float b, float epsilon = FloatEpsilon )
 		{
 			return Math.Abs( a - b ) <= epsilon;
 		}

@@ -129,7 +129,9 @@ namespace Daldarix.Common.Base.Types
         Panoramic,
 
         [Description("RenderingResources.RenderingOptionsResource.RO_Capture_Mode_Interactive")]
-        Interactive
+        Interactive,
+
+        Panoturntable
     }
 
     /// <summary>

@@ -11,5 +11,6 @@ namespace Daldarix.Common.Interfaces.System
         Raster,
         Hybrid,
         Render,
+        Disk,
     }
 }

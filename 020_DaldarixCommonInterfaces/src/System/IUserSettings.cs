@@ -533,6 +533,7 @@ namespace Daldarix.Common.Interfaces.System
 		[global::System.ComponentModel.Description("CommonResources.CommonResource.C_Preview")]
 		Raster,
 		[global::System.ComponentModel.Description("CommonResources.CommonResource.C_Boost")]
-		Cluster
+		Cluster,
+		Unknown
 	}
 }

@@ -19,6 +19,22 @@ namespace Daldarix.Common.Interfaces.Texture
 		Roughness,
 		Mono,
 		Tint,
-		NormalState
+		NormalState,
+		Diffuse,
+		Opacity,
+		BumpMap,
+		Normal,
+		Metalness,
+		Emissive,
+		IsLandVariance,
+		GroundTerrainBrightness,
+		SurfaceTerrainRoughness,
+		DiffuseLookup,
+		SpecularLookup,
+		BumpLookup,
+		AlphaLookup,
+		RoughLookup,
+		AnisotropyLookup,
+		AnisotropyRotationLookup
 	}
 }

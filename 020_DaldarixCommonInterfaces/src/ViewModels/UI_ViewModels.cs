@@ -179,7 +179,8 @@ namespace Daldarix.Common.Interfaces.ViewModels
         Single,
         DualHorizontal,
         QuadOrtho,
-        Quad
+        Quad,
+        FixedBoundsPerspective
     }
 
     /// <summary>

@@ -13,5 +13,6 @@ namespace Daldarix.Common.Project.Nodes
         Color = 0,
         Bump,
         Metallic,
+        SpecularSheenPower,
     }
 }

@@ -2,9 +2,7 @@ using Daldarix.Common.Base.Diagnostics;
 using Daldarix.Common.Base.Types;
 using Daldarix.Common.DataModel.DataModels;
 using Daldarix.Common.DataModel.TransformHierarchy;
-using Daldarix.Common.Interfaces.Data;
 using Daldarix.Common.Interfaces.Draw;
-using Daldarix.Common.Interfaces.Eval;
 using Daldarix.Common.Interfaces.Raytrace;
 using Daldarix.Common.Interfaces.Raytrace.Data;
 using Daldarix.Raytrace.RendererApi.Mapper.Interfaces;
@@ -124,22 +122,22 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
 			var mapping = (TextureCoordinateMapping)new TextureCoordinateMappingOrtho();
 			switch (DecalDataModel.DecalCoordinateMapping)
 			{
-				case TextureCoordinateGenerationEnum.Uvw_Cylindrical:
+				case TextureCoordinateGenerationEnum.Cylindrical:
 					// Scaling the second axis by 1/height normalises the cylinder's height; for
 					// example, a height of 4 gives a factor of 0.25. A height of zero gives an
 					// infinite scale.
 					mapping = new TextureCoordinateMappingCylinder(Matrix34.Scale(new Float3(1.0f, 1.0f / DecalDataModel.ProjectionMappingHeight, 1.0f)));
 					break;
-				case TextureCoordinateGenerationEnum.Uvw_Spherical:
+				case TextureCoordinateGenerationEnum.Spherical:
 					mapping = new TextureCoordinateMappingSphere();
 					break;
-				case TextureCoordinateGenerationEnum.Uvw_Cubic:
+				case TextureCoordinateGenerationEnum.Boxmap:
 					mapping = new TextureCoordinateMappingBox();
 					break;
-				case TextureCoordinateGenerationEnum.Uvw_Decal:
+				case TextureCoordinateGenerationEnum.Ortho:
 					mapping = new TextureCoordinateMappingOrtho();
 					break;
-				case TextureCoordinateGenerationEnum.Uvw_Planar:
+				case TextureCoordinateGenerationEnum.MeshLookupTC_0:
 					mapping = null;
 					break;
 			}
@@ -356,7 +354,7 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
 			ddecal.BoundsMin = new Float3(-100, -100, -100);
 			ddecal.BoundsMax = new Float3(100, 100, 100);
 
-			if (decal.DecalCoordinateMapping == TextureCoordinateGenerationEnum.Uvw_Decal)
+			if (decal.DecalCoordinateMapping == TextureCoordinateGenerationEnum.Ortho)
 			{
 				ddecal.BoundsMin = new Float3(-2.0f, -decal.MaximumProjectionDepth, -2.0f);
 				ddecal.BoundsMax = new Float3(2.0f, decal.MaximumProjectionDepth, 2.0f);
@@ -381,7 +379,7 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
 			ddecal.Faces = Decal.DecalFaceTypes.FrontFace;
 			if (decal.DecalFacingType == DecalFaceType.Back)
 				ddecal.Faces = Decal.DecalFaceTypes.BackFace;
-			if (decal.DecalFacingType == DecalFaceType.Both)
+			if (decal.DecalFacingType == DecalFaceType.FrontAndBack)
 				ddecal.Faces = Decal.DecalFaceTypes.Both;
 
 			return ddecal;

@@ -388,7 +388,7 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
             IMesh projectedMesh;
             // Only orthographic projection cuts the mesh to the box and bakes UVs; other mappings
             // keep the whole part mesh and take coordinates from the projection shader.
-            if (DecalDataModel.DecalCoordinateMapping == TextureCoordinateGenerationEnum.Orthographic)
+            if (DecalDataModel.DecalCoordinateMapping == TextureCoordinateGenerationEnum.Ortho)
             {
                 projectedMesh = MeshBoundsSplitter.SplitBoundingBoxFromMesh(mesh, decalBounds);
                 OffsetByNormalAndEstablishUVsFromOBB(projectedMesh, decalBounds);
@@ -548,7 +548,7 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
             TextureCoordinateMapping mapping = new TextureCoordinateMappingOrtho();
             switch (DecalDataModel.DecalCoordinateMapping)
             {
-                case TextureCoordinateGenerationEnum.Cylinder:
+                case TextureCoordinateGenerationEnum.Cylindrical:
                     // Dividing y by ProjectionMappingHeight makes one texture repeat span that
                     // height along the cylinder axis.
                     mapping = new TextureCoordinateMappingCylinder(Matrix34.Scale(new Float3(1.0f, 1.0f / DecalDataModel.ProjectionMappingHeight, 1.0f)));
@@ -556,13 +556,13 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
                 case TextureCoordinateGenerationEnum.Spherical:
                     mapping = new TextureCoordinateMappingSphere();
                     break;
-                case TextureCoordinateGenerationEnum.Cube:
+                case TextureCoordinateGenerationEnum.Boxmap:
                     mapping = new TextureCoordinateMappingBox();
                     break;
-                case TextureCoordinateGenerationEnum.Orthographic:
+                case TextureCoordinateGenerationEnum.Ortho:
                     mapping = new TextureCoordinateMappingOrtho();
                     break;
-                case TextureCoordinateGenerationEnum.Explicit:
+                case TextureCoordinateGenerationEnum.MeshLookupTC_0:
                     mapping = null;
                     break;
             }

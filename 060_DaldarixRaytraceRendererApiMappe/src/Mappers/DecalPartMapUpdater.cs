@@ -7,7 +7,6 @@ using Daldarix.ObjectPanarchy.Panarchy;
 using Daldarix.Raytrace.RendererApi.Mapper.Interfaces;
 using System;
 using System.ComponentModel;
-using Daldarix.Common.Graphics.GraphicsNodes;
 
 namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
 {

@@ -13,8 +13,6 @@ using Daldarix.Common.Interfaces.Raytrace.Data;
 using Daldarix.Common.Interfaces.System;
 using Daldarix.Common.Interfaces.Texture;
 using Daldarix.Common.Interfaces.ViewModels;
-using Daldarix.Common.LorbeTra.Core;
-using Daldarix.Common.LorbeTra.Materials;
 using Daldarix.Exchange.Imaging.Types;
 using Daldarix.ObjectPanarchy.Panarchy;
 using Daldarix.Raytrace.RendererApi.Mapper.Interfaces;
@@ -25,11 +23,6 @@ using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Media;
-using IBase = Daldarix.Common.LorbeTra.Core.IBase;
-using IMaterial = Daldarix.Common.LorbeTra.Materials.IMaterial;
-using IMaterialInstance = Daldarix.Common.LorbeTra.Materials.IMaterialInstance;
-using IMaterialInstanceGroup = Daldarix.Common.LorbeTra.Materials.IMaterialInstanceGroup;
-using ITextureMap = Daldarix.Common.LorbeTra.Materials.ITextureMap;
 
 namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
 {
@@ -300,7 +293,7 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
 		{
 			var updater = new MaterialMapUpdater(_transactor, new UniqueNamer(), _documentMapper, _context, _context?.Get<DelayedBatchOperator>(), _context?.Get<IAnimationAssetAccessor>(), _userSettings) { CacheTextures = false };
 
-			updater.Initialize(datamodel: dataModel, heroTransform: null, softSkip: false, transaction: transaction, isFinalRender: false, queueIfPending: true);
+			updater.Initialize(dataModel, null, false, transaction, false, true);
 			return updater;
 		}
 

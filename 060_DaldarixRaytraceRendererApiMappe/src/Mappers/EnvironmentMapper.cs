@@ -14,16 +14,10 @@ using Daldarix.Common.Base.ExtensionMethods;
 using Daldarix.Common.Interfaces.Asset;
 using Daldarix.Common.Interfaces.Contexts;
 using Daldarix.Common.Interfaces.Draw;
-using Daldarix.Common.Interfaces.Factories;
 using Daldarix.Common.Interfaces.Framework;
-using Daldarix.Common.Interfaces.HardwareDetection;
 using Daldarix.Common.Interfaces.Image.TextureImageConversion;
-using Daldarix.Common.Interfaces.Interop;
-using Daldarix.Common.Interfaces.Project;
 using Daldarix.Common.Interfaces.Raytrace;
 using Daldarix.Common.Interfaces.Raytrace.Data;
-using Daldarix.Common.Interfaces.Services;
-using Daldarix.Common.Interfaces.Terrain;
 using Daldarix.Common.Interfaces.Texture;
 using Daldarix.Common.Interfaces.Threading;
 using Daldarix.Common.DataModel.DataModels;
@@ -32,7 +26,6 @@ using Daldarix.Common.DataModel.Currents;
 using Daldarix.Common.Graphics;
 using Daldarix.Common.DataModel.Interfaces;
 using Daldarix.Common.Image;
-using Daldarix.Common.Image.Texture;
 using Daldarix.Common.Project.Base;
 using Daldarix.Exchange.Imaging.Types;
 using Daldarix.LocalizationResources.RenderingResources;
@@ -303,7 +296,7 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
                         };
                         this._sunSkyTexture = new TextureWrapper();
                         this._sunSkyTexture.InitializeFromImage(image, "Procedural Sun Sky");
-                        this._sunSkyTexture.InitializeProcedural(dacDrawContextForTarget, ProceduralTextureType.HDRI, this._sunSkyCreatedData, dacDrawContextForTarget.DeviceContext);
+                        this._sunSkyTexture.InitializeProcedural(dacDrawContextForTarget, ProceduralTextureType.SunSkyEnvironment, this._sunSkyCreatedData, dacDrawContextForTarget.DeviceContext);
                     }
                     textureDataModelToAssign = new InventoryTextureDataModel {Name = "Procedural_Sun_Sky", ProxyImage = this._sunSkyTexture.AssetImage};
                 }
@@ -360,7 +353,7 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
                 UriImageHandle uriImageHandle = this.BackgroundDataModel.Texture.AssetHandle as UriImageHandle;
                 // Only float HDR files loaded from a path with an HDR extension get the byte
                 // conversion flag.
-                if (uriImageHandle != null && image.PrimaryImageBuffer.Format == ImageBufferFormat.PFF_FLOAT_32 && FileExtensionAttribute.GetEnumValueFromExtension<ImageOutputFormats>(Path.GetExtension(uriImageHandle.Uri.LocalPath))
+                if (uriImageHandle != null && image.PrimaryImageBuffer.Format == ImageBufferFormat.ARGB32F && FileExtensionAttribute.GetEnumValueFromExtension<ImageOutputFormats>(Path.GetExtension(uriImageHandle.Uri.LocalPath))
                     .IsHDR())
                 {
                     type |= TextureMappingImageConversion.ApplyByteConversionToHDRImages;
@@ -1443,7 +1436,7 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
                     environmentOptions.AssignAttribute("env_hdri", this.textureMapper.ImageName);
                     environmentOptions.AssignAttribute("env_flipImageX", this.BackgroundDataModel.FlipImageX);
                     environmentOptions.AssignAttribute("env_height", this.BackgroundDataModel.ImageCenterHeight);
-                    environmentOptions.AssignAttribute("env_flatten", this.BackgroundDataModel.BackgroundType == BackgroundType.HalfSphere);
+                    environmentOptions.AssignAttribute("env_flatten", this.BackgroundDataModel.BackgroundType == BackgroundType.Gumdrop);
                 }
                 else
                 {

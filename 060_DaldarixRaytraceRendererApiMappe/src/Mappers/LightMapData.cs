@@ -7,7 +7,6 @@ using Daldarix.Common.Interfaces.Raytrace;
 using Daldarix.Common.Interfaces.Raytrace.Data;
 using Daldarix.Common.DataModel.DataModels;
 using Daldarix.Common.DataModel.DataModels.Interfaces;
-using Daldarix.Common.DataModel.DataModels.Renderables.Lights;
 using Daldarix.Common.DataModel.Interfaces;
 using Daldarix.Common.DataModel.TransformHierarchy;
 using Daldarix.Common.Project.Base;
@@ -110,7 +109,7 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
 
             Matrix34 m = LightDataModel.GetWorldMatrix();
 
-            if (LightDataModel.LightType is LightTypes.IES)
+            if (LightDataModel.LightType is LightTypes.IESProfile)
             {
                 // Profile lights are flipped 180° about X; every other type uses the world matrix
                 // unchanged.
@@ -140,7 +139,7 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
             float lightInt = Math.Max(col.Max(), 0.001f);
             Color3F lightCol = col * (1.0f / lightInt);
 
-            if (LightDataModel.LightType is LightTypes.SPOTLIGHT)
+            if (LightDataModel.LightType is LightTypes.Spot)
             {
                 // Sizes are clamped to 0.001 so the area divisor is never zero.
                 float areaSize = Math.Max(LightDataModel.AreaLightSize, 0.001f);
@@ -161,10 +160,10 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
                 lightShader.AssignAttribute("spread", LightDataModel.SpotLightMaxAngle * 2);
 
                 l.AreaSize = areaSize;
-                l.LightShape = SRT.Light.LightShapes.Sphere;
-                l.LightType = SRT.Light.LightTypes.Environment;
+                l.LightShape = SRT.Light.LightShapes.AreaSphere;
+                l.LightType = SRT.Light.LightTypes.Point;
             }
-            else if (LightDataModel.LightType is LightTypes.POINT && LightDataModel.AreaLightShape is AreaLightShapes.SPHERE)
+            else if (LightDataModel.LightType is LightTypes.Area && LightDataModel.AreaLightShape is AreaLightShapes.Point)
             {
                 float areaSize = Math.Max(LightDataModel.AreaLightSize, 0.001f);
                 float lightArea = 3.1415927f * areaSize * areaSize;
@@ -175,10 +174,10 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
                 lightShader.AssignAttribute("intensity", lightInt * 3.1415927f / lightArea);
 
                 l.AreaSize = areaSize;
-                l.LightShape = SRT.Light.LightShapes.Sphere;
-                l.LightType = SRT.Light.LightTypes.Environment;
+                l.LightShape = SRT.Light.LightShapes.AreaSphere;
+                l.LightType = SRT.Light.LightTypes.Point;
             }
-            else if (LightDataModel.LightType is LightTypes.DIRECTIONAL)
+            else if (LightDataModel.LightType is LightTypes.Directional)
             {
                 // Directional lights reuse the point shader with no area division; the Distant
                 // type gives the direction.
@@ -188,10 +187,10 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
                 lightShader.AssignAttribute("intensity", lightInt * 3.1415927f);
 
                 l.AreaSize = 0f;
-                l.LightShape = SRT.Light.LightShapes.Point;
-                l.LightType = SRT.Light.LightTypes.Distant;
+                l.LightShape = SRT.Light.LightShapes.AreaNone;
+                l.LightType = SRT.Light.LightTypes.Infinite;
             }
-            else if (LightDataModel.LightType is LightTypes.POINT && LightDataModel.AreaLightShape is AreaLightShapes.RECT)
+            else if (LightDataModel.LightType is LightTypes.Area && LightDataModel.AreaLightShape is AreaLightShapes.Rectangle)
             {
                 float x = Math.Max(LightDataModel.AreaLightWidth, 0.001f);
                 float y = Math.Max(LightDataModel.AreaLightLength, 0.001f);
@@ -207,10 +206,10 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
                 // For rectangles AreaSize carries the area x·y rather than a radius, unlike the
                 // sphere and disk branches.
                 l.AreaSize = lightArea;
-                l.LightShape = SRT.Light.LightShapes.Rectangle;
-                l.LightType = SRT.Light.LightTypes.Environment;
+                l.LightShape = SRT.Light.LightShapes.AreaRectangle;
+                l.LightType = SRT.Light.LightTypes.Point;
             }
-            else if (LightDataModel.LightType is LightTypes.POINT && LightDataModel.AreaLightShape is AreaLightShapes.DISK)
+            else if (LightDataModel.LightType is LightTypes.Area && LightDataModel.AreaLightShape is AreaLightShapes.Disc)
             {
                 float areaSize = Math.Max(LightDataModel.AreaLightSize, 0.001f);
                 float lightArea = 3.1415927f * areaSize * areaSize;
@@ -221,10 +220,10 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
                 lightShader.AssignAttribute("intensity", lightInt * 3.1415927f / lightArea);
 
                 l.AreaSize = areaSize;
-                l.LightShape = SRT.Light.LightShapes.Disk;
-                l.LightType = SRT.Light.LightTypes.Environment;
+                l.LightShape = SRT.Light.LightShapes.AreaDisc;
+                l.LightType = SRT.Light.LightTypes.Point;
             }
-            else if (LightDataModel.LightType is LightTypes.POINT && LightDataModel.AreaLightShape is AreaLightShapes.CYLINDER)
+            else if (LightDataModel.LightType is LightTypes.Area && LightDataModel.AreaLightShape is AreaLightShapes.Cylinder)
             {
                 float z = Math.Max(LightDataModel.AreaLightLengthCylinder, 0.001f);
                 float r = Math.Max(LightDataModel.AreaLightRadiusCylinder, 0.001f);
@@ -239,10 +238,10 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
 
                 l.AreaSize = r;
                 l.x = z;
-                l.LightShape = SRT.Light.LightShapes.Cylinder;
-                l.LightType = SRT.Light.LightTypes.Environment;
+                l.LightShape = SRT.Light.LightShapes.AreaCylinder;
+                l.LightType = SRT.Light.LightTypes.Point;
             }
-            else if (LightDataModel.LightType is LightTypes.IES)
+            else if (LightDataModel.LightType is LightTypes.IESProfile)
             {
                 // A fixed scale factor is used here in place of a geometric solid angle.
                 float solidangle = 0.01f;
@@ -255,8 +254,8 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
                 // UpdateShader.
                 lightShader.AssignAttribute("ies_profile", new Ref { Reference = LightProfileName });
 
-                l.LightShape = SRT.Light.LightShapes.Point;
-                l.LightType = SRT.Light.LightTypes.Environment;
+                l.LightShape = SRT.Light.LightShapes.AreaNone;
+                l.LightType = SRT.Light.LightTypes.Point;
             }
 
         }

@@ -3,6 +3,7 @@ using System.Reflection;
 using Daldarix.Common.Base.Maths;
 using Daldarix.Common.Base.Types;
 using Daldarix.Common.Graphics.Material;
+using Daldarix.Common.Interfaces.Iray;
 using Daldarix.Common.Interfaces.Raytrace;
 
 namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers

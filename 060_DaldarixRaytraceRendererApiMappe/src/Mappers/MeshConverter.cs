@@ -33,9 +33,9 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
             }
 
             TextureCoordinateMapping mapping = null;
-            if (meshAsset.TextureCoordinateMappingSet.HasChannelData(TextureCoordinateChannel.Diffuse))
+            if (meshAsset.TextureCoordinateMappingSet.HasChannelData(TextureCoordinateChannel.DiffuseSurfaceTextureCoordinateChannel))
             {
-                mapping = meshAsset.TextureCoordinateMappingSet[TextureCoordinateChannel.Diffuse];
+                mapping = meshAsset.TextureCoordinateMappingSet[TextureCoordinateChannel.DiffuseSurfaceTextureCoordinateChannel];
             }
 
             // When the engine can generate these mappings itself, per-vertex UVs are dropped and
@@ -65,7 +65,7 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
                 return false;
             }
 
-            var internalMapping = mapping.GetMaterialHashEnumerationType();
+            var internalMapping = mapping.GetMaterialHashEnumerationType(null);
 
             switch (internalMapping)
             {
@@ -120,13 +120,13 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
                 // One UV per vertex, taking only the first two components of the mapping result.
                 for (int i = 0; i < mesh.Vertices.Count; i++)
                 {
-                    mapping.GetMappingAt(i, mesh, TextureCoordinateChannel.Diffuse, ref uvz, ref dudvdw);
+                    mapping.GetMappingAt(i, mesh, TextureCoordinateChannel.DiffuseSurfaceTextureCoordinateChannel, ref uvz, ref dudvdw);
                     resultMesh.UVs.Add(new Float2(uvz.x, uvz.y));
                 }
             }
             else if (mesh.TextureCoordinates.NumberOfChannels > 0)
             {
-                resultMesh.UVs = new List<Float2>(mesh.TextureCoordinates[TextureCoordinateChannel.Diffuse].Tex2);
+                resultMesh.UVs = new List<Float2>(mesh.TextureCoordinates[TextureCoordinateChannel.DiffuseSurfaceTextureCoordinateChannel].Tex2);
             }
 
             resultMesh.AssignAttribute("shadow", true);
@@ -189,7 +189,7 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
                 resultMesh.UVs = new List<Float2>(mesh.Vertices.Count * 2);
                 for (int i = 0; i < mesh.Vertices.Count; i++)
                 {
-                    mapping.GetMappingAt(i, mesh, TextureCoordinateChannel.Diffuse, ref uvz, ref dudvdw);
+                    mapping.GetMappingAt(i, mesh, TextureCoordinateChannel.DiffuseSurfaceTextureCoordinateChannel, ref uvz, ref dudvdw);
                     resultMesh.UVs.Add(new Float2(uvz.x, uvz.y));
                 }
 
@@ -197,15 +197,15 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
                 // index i and i + vertexCount always match.
                 for (int i = 0; i < mesh.Vertices.Count; i++)
                 {
-                    mapping.GetMappingAt(i, mesh, TextureCoordinateChannel.Diffuse, ref uvz, ref dudvdw);
+                    mapping.GetMappingAt(i, mesh, TextureCoordinateChannel.DiffuseSurfaceTextureCoordinateChannel, ref uvz, ref dudvdw);
                     resultMesh.UVs.Add(new Float2(uvz.x, uvz.y));
                 }
             }
             else if (mesh.TextureCoordinates.NumberOfChannels > 0)
             {
-                resultMesh.UVs = new List<Float2>(mesh.TextureCoordinates[TextureCoordinateChannel.Diffuse].Tex2.Count * 2);
-                resultMesh.UVs.AddRange(mesh.TextureCoordinates[TextureCoordinateChannel.Diffuse].Tex2);
-                resultMesh.UVs.AddRange(mesh.TextureCoordinates[TextureCoordinateChannel.Diffuse].Tex2);
+                resultMesh.UVs = new List<Float2>(mesh.TextureCoordinates[TextureCoordinateChannel.DiffuseSurfaceTextureCoordinateChannel].Tex2.Count * 2);
+                resultMesh.UVs.AddRange(mesh.TextureCoordinates[TextureCoordinateChannel.DiffuseSurfaceTextureCoordinateChannel].Tex2);
+                resultMesh.UVs.AddRange(mesh.TextureCoordinates[TextureCoordinateChannel.DiffuseSurfaceTextureCoordinateChannel].Tex2);
             }
 
             resultMesh.AssignAttribute("shadow", true);

@@ -5,7 +5,6 @@ using Daldarix.Common.DataModel.DataModels;
 using Daldarix.Common.DataModel.DataModels.Interfaces;
 using Daldarix.Common.DataModel.Interfaces;
 using Daldarix.Common.DataModel.TransformHierarchy;
-using Daldarix.Common.Interfaces.MeshDataInterface.MeshData;
 using Daldarix.Common.Interfaces.Raytrace;
 using Daldarix.Common.Interfaces.Raytrace.Data;
 

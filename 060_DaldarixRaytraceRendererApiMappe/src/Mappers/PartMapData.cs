@@ -3,13 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using Daldarix.Common.Asset;
-using Daldarix.Common.Asset.Animation;
-using Daldarix.Common.Base.Extensions;
 using Daldarix.Common.Base.Types;
 using Daldarix.Common.DataModel.DataModels;
 using Daldarix.Common.DataModel.TransformHierarchy;
 using Daldarix.Common.DataModel.Interfaces;
-using Daldarix.Common.Draw;
 using Daldarix.Common.Interfaces.Asset;
 using Daldarix.Common.Interfaces.Draw;
 using Daldarix.Common.Interfaces.Forms;
@@ -182,7 +179,7 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
         /// </summary>
         public void AttachProjector(ITransactionApi transaction, IMeshWrapper meshAsset)
         {
-            var channelCoordMapping = meshAsset.TextureCoordinateMappingSet[TextureCoordinateChannel.Diffuse];
+            var channelCoordMapping = meshAsset.TextureCoordinateMappingSet[TextureCoordinateChannel.DiffuseSurfaceTextureCoordinateChannel];
             var coorSourceProjectionShader = TextureLookupMapper.BuildCoordinateSourceShader(channelCoordMapping, Transactor.Api.Details.ProjectorTransforms);
             CurrentCoordinateProjectionFunctionDecl = coorSourceProjectionShader.FunctionDecl;
             transaction.DeclareShader(CoordinateProjectionShaderName, coorSourceProjectionShader);
@@ -515,9 +512,9 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
                 return null;
 
             var tri = new TriangleMesh();
-            if (meshAsset.TextureCoordinateMappingSet.HasChannelData(TextureCoordinateChannel.Diffuse))
+            if (meshAsset.TextureCoordinateMappingSet.HasChannelData(TextureCoordinateChannel.DiffuseSurfaceTextureCoordinateChannel))
             {
-                var texChannelInfo = meshAsset.TextureCoordinateMappingSet[TextureCoordinateChannel.Diffuse];
+                var texChannelInfo = meshAsset.TextureCoordinateMappingSet[TextureCoordinateChannel.DiffuseSurfaceTextureCoordinateChannel];
                 meshAsset.BuildTextureCoordinates(texChannelInfo, null, false);
                 tri.UVs = meshAsset.Mesh.TextureCoordinates[0].Tex2;
             }

@@ -9,7 +9,6 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
 	using Daldarix.Common.DataModel.Interfaces;
 	using Daldarix.Common.DataModel.TransformHierarchy;
 	using Daldarix.Common.Interfaces.DataStore;
-	using Daldarix.Common.Interfaces.Project;
 	using Daldarix.Common.Interfaces.Raytrace;
 	using Daldarix.Common.Interfaces.System;
 	using Daldarix.ObjectPanarchy.Panarchy;

@@ -259,7 +259,7 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
             catch (RendererApiException)
             {
                 string engineName = null;
-                var converter = new EnumDisplayStringConverter();
+                var converter = new EnumLocalizedValueConverter();
                 if (api is IStellarApi)
                 {
                     engineName = converter.Convert(RenderEngine.Stellar);

@@ -4,7 +4,6 @@ using LANLETRA.ProRender;
 using Daldarix.Common.Base.Types;
 using Daldarix.Common.DataModel.DataModels;
 using Daldarix.Common.DataModel.DataProvider;
-using Daldarix.Common.Engine.SceneApi;
 using Daldarix.Common.Graphics.Direct3DWrapper;
 using Daldarix.Common.Interfaces.Draw;
 using Daldarix.Common.Interfaces.Image.TextureImageConversion;
@@ -549,7 +548,7 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
         lookupFunction.AssignAttribute("wrap_u", textureAddress1 == TextureAddress.Wrap ? 1 : 0);
         lookupFunction.AssignAttribute("wrap_v", textureAddress2 == TextureAddress.Wrap ? 1 : 0);
         if (!AllowDisplacement || _linkedToDisplacementParameter != "displacement")
-          lookupFunction.AssignAttribute("clip", textureAddress1 == TextureAddress.ColorBorder);
+          lookupFunction.AssignAttribute("clip", textureAddress1 == TextureAddress.Border);
       }
       else
       {
@@ -601,15 +600,15 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
         return defaultIfNotProcedural;
       switch (mapping.GetMaterialHashEnumerationType((IMesh) null))
       {
-        case TextureCoordinateGenerationEnum.TexGenOrtho:
+        case TextureCoordinateGenerationEnum.Ortho:
           return transforms.OrthoTransform;
-        case TextureCoordinateGenerationEnum.TexGenBox:
+        case TextureCoordinateGenerationEnum.Boxmap:
           return transforms.BoxTransform;
-        case TextureCoordinateGenerationEnum.TexGenSpherical:
+        case TextureCoordinateGenerationEnum.Spherical:
           return transforms.SphericalTransform;
-        case TextureCoordinateGenerationEnum.TexGenNormalizedCylindricalLegacy:
+        case TextureCoordinateGenerationEnum.CylindricalLegacy:
           return transforms.CylindricalLegacyTransform;
-        case TextureCoordinateGenerationEnum.TexGenCylindrical:
+        case TextureCoordinateGenerationEnum.Cylindrical:
           return transforms.CylindricalTransform;
         default:
           return defaultIfNotProcedural;
@@ -630,27 +629,27 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
       Matrix34 projectionMatrix = ((TextureCoordinateMappingProcedural) mapping).TexGenTransform;
       switch (mapping.GetMaterialHashEnumerationType((IMesh) null))
       {
-        case TextureCoordinateGenerationEnum.TexGenOrtho:
+        case TextureCoordinateGenerationEnum.Ortho:
           function.AssignAttribute("projection_type", 5);
           projectionMatrix *= transforms.OrthoTransform;
           break;
-        case TextureCoordinateGenerationEnum.TexGenSpherical:
+        case TextureCoordinateGenerationEnum.Spherical:
           function.AssignAttribute("projection_type", 6);
           projectionMatrix *= transforms.SphericalTransform;
           break;
-        case TextureCoordinateGenerationEnum.TexGenRadial:
+        case TextureCoordinateGenerationEnum.Radial:
           function.AssignAttribute("projection_type", 9);
           projectionMatrix *= transforms.RadialTransform;
           break;
-        case TextureCoordinateGenerationEnum.TexGenBox:
+        case TextureCoordinateGenerationEnum.Boxmap:
           function.AssignAttribute("projection_type", 1);
           projectionMatrix *= transforms.BoxTransform;
           break;
-        case TextureCoordinateGenerationEnum.TexGenNormalizedCylindricalLegacy:
+        case TextureCoordinateGenerationEnum.CylindricalLegacy:
           function.AssignAttribute("projection_type", 8);
           projectionMatrix *= transforms.CylindricalLegacyTransform;
           break;
-        case TextureCoordinateGenerationEnum.TexGenCylindrical:
+        case TextureCoordinateGenerationEnum.Cylindrical:
           function.AssignAttribute("projection_type", 8);
           projectionMatrix *= transforms.CylindricalTransform;
           break;

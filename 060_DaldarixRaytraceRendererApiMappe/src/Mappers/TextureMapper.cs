@@ -5,7 +5,6 @@ using Daldarix.Common.Image;
 using Daldarix.Common.Interfaces.DataStore;
 using Daldarix.Common.Interfaces.Framework;
 using Daldarix.Common.Asset.Direct3DWrapper;
-using Daldarix.Common.Asset.Direct3DWrapper.Wrappers;
 using Daldarix.Common.DataModel.DataModels;
 using Daldarix.Common.Interfaces.Asset;
 using Daldarix.Common.Interfaces.Drawing;

@@ -1,5 +1,4 @@
 using Daldarix.Common.DataModel.DataModels;
-using Daldarix.Common.DataModel.Relationships;
 using Daldarix.Common.Interfaces.Raytrace;
 using Daldarix.Common.Interfaces.Raytrace.Data;
 using Daldarix.Raytrace.RendererApi.Mapper.Interfaces;

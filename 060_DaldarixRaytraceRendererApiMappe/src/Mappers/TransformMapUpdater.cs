@@ -2,7 +2,6 @@ using System;
 using Daldarix.Common.Base.General;
 using Daldarix.Common.DataModel.DataModels;
 using Daldarix.Common.DataModel.DataModels.Interfaces;
-using Daldarix.Common.DataModel.Relationships;
 using Daldarix.Common.DataModel.TransformHierarchy;
 using Daldarix.Common.Interfaces.Raytrace;
 using Daldarix.ObjectPanarchy.Panarchy;

@@ -140,7 +140,7 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Offline
 
 			if (renderOutputSettings.CaptureMode == RenderOutputCaptureMode.Animation)
 			{
-				bool isotropic = renderOutputSettings.AnimationSettings.AnimationType == RenderOutputAnimationType.Isotropic;
+				bool isotropic = renderOutputSettings.AnimationSettings.AnimationType == RenderOutputAnimationType.Video;
 
 				// Turns times into frame numbers, where the start is 1-based and the end is
 				// inclusive. For example, 0 s to 2 s at 25 fps gives frames 1 to 50.
@@ -178,7 +178,7 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Offline
 				}
 			}
 			
-			if(renderOutputSettings.QualitySettings.RenderPassesOptions != RenderLayers.Invalid)
+			if(renderOutputSettings.QualitySettings.RenderPassesOptions != RenderLayers.None)
 			{
 				parameters.AppendFormat(" -outputpasses {0}", (int)renderOutputSettings.QualitySettings.RenderPassesOptions);
 			}

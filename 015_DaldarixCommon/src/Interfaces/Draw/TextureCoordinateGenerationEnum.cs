@@ -42,6 +42,12 @@ namespace Daldarix.Common.Interfaces.Draw
 		[Description( "" )] ATLAS_X,
 		[Description( "" )] ATLAS_Y,
 		[Description( "" )] ATLAS_W,
-		[Description( "" )] ATLAS_H
+		[Description( "" )] ATLAS_H,
+		[Description( "" )] CylindricalMapping,
+		[Description( "" )] ProjectionFromEye,
+		[Description( "" )] ProjectionFromBackSide,
+		[Description( "" )] Raytrace,
+		[Description( "" )] ProjectionFromBox,
+		[Description( "" )] Auto
 	}
 }

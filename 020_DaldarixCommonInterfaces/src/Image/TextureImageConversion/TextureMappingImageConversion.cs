@@ -159,5 +159,43 @@ namespace Daldarix.Common.Interfaces.Image.TextureImageConversion
         /// Converts sRGB to linear RGB
         /// </summary>
         SrgbToRgb = 1 << 27,
+
+        /// <summary>
+        /// Converts RGBE bytes to half floats
+        /// </summary>
+        ConvertRGBE8ToFP16 = 1 << 28,
+
+        /// <summary>
+        /// Converts 32-bit RGBE pixels to RGBE bytes
+        /// </summary>
+        ConvertRGBE32ToRGBE8 = 1 << 29,
+
+        /// <summary>
+        /// Copies the data unchanged
+        /// </summary>
+        CopyData = 1 << 30,
+
+        /// <summary>
+        /// Converts HDR images loaded as floats to bytes
+        /// </summary>
+        ApplyByteConversionToHDRImages = 1 << 31,
+
+        // The names the renderer mappers use for the conversions above
+        NoConversion = None,
+        Standard = None,
+        ToneMapping = FullToneMap,
+        HasToneMapping = FullToneMap,
+        ApplyToneMap = FullToneMap,
+        ConvertAlphaToMono = ExtractAlpha,
+        CopyResidentAlphaToAll = ExtractAlpha,
+        Flip = PremultiplyAlpha,
+        ConvertRGBtoPremultiplied = PremultiplyAlpha,
+        DoModifyPixels = InverseGamma,
+        CreateBordered = TransparentBorder,
+        FlipX = FlipHorizontal,
+        FlipImageX = FlipHorizontal,
+        FlipY = FlipVertical,
+        ConvertToHeightMap = HeightMap,
+        ConvertRGBEToFP16 = DecodeRGBE,
     }
 }

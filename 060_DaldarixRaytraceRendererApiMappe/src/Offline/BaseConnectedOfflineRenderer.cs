@@ -9,7 +9,8 @@ using Daldarix.Common.Base.Net;
 using Daldarix.Common.Base.Process;
 using Daldarix.Common.Base.Types;
 using Daldarix.Common.Interfaces.IO;
-using Daldarix.Common.Interfaces.Neuray;
+using Daldarix.Common.Interfaces.Raytrace;
+using Daldarix.Common.Interfaces.RenderOutputSettings;
 using Daldarix.Common.Interfaces.Offline;
 using Daldarix.Common.Interfaces.System;
 using Daldarix.Common.Base.Diagnostics;
@@ -18,10 +19,9 @@ using ImageBuffer = Daldarix.Exchange.Imaging.Types.ImageBuffer;
 using ImageBufferFormat = Daldarix.Exchange.Imaging.Types.ImageBufferFormat;
 using Daldarix.Cloud.Common;
 using Daldarix.Cloud.Common.Properties;
-using Daldarix.Exchange.Messages;
 using Daldarix.Common.Base.Exceptions;
 
-namespace Daldarix.Raytrace.Neuray.Mapper.Offline
+namespace Daldarix.Raytrace.RendererApi.Mapper.Offline
 {
     [System.Reflection.Obfuscation(Exclude = true)]
     public class BaseConnectedOfflineRenderer : DispatcherObject, IConnectedOfflineRenderer, INotifyPropertyChanged
@@ -32,7 +32,7 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Offline
         protected bool commandSent;
         protected bool renderCompleted;
         protected float currentProgress;
-        protected string currentState;
+        protected JobStatus currentState;
         protected Int2 currentResolution;
 
         protected int framesRendered;
@@ -87,7 +87,7 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Offline
             }
         }
 
-        public string CurrentState
+        public JobStatus JobStatus
         {
             get => this.currentState;
             set
@@ -112,7 +112,7 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Offline
         // Event Definitions
         public event EventHandler<RenderCompletionEventArgs> RenderComplete;
         public event EventHandler<RenderFailureEventArgs> RenderFailed;
-        public event EventHandler<RemoteThumbnailEventArgs> ThumbnailComplete;
+        public event EventHandler<RemotePreviewEventArgs> ThumbnailComplete;
         public event EventHandler RendererDisconnectedOrKilled;
         public event EventHandler<RenderCompletionEventArgs> RenderSaveRequestComplete;
 
@@ -148,8 +148,8 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Offline
             }
         }
 
-        public virtual void StartProcess(IRenderDefinition renderDefinition, IProductSettings productSettings,
-            INeurayDeviceConfiguration deviceConfiguration, ICommandLine commandLine)
+        public virtual void StartProcess(IRenderOutputSettings renderOutputSettings, IProductSettings productSettings,
+            IRenderDeviceConfiguration deviceConfiguration, ICommandLine commandLine)
         {
             int listeningPort = TCPListener.FindOpenListeningPort(12345);
 
@@ -161,10 +161,14 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Offline
             // both must use the same value.
             string offlineRendererArgs = "-tcp " + listeningPort;
 
-            if (renderDefinition.RendererSelection == RenderingMethodEnum.IrayCloud)
+            if (renderOutputSettings.QualitySettings.RenderingMethod == RenderingMethodEnum.Cluster)
             {
-                offlineRendererArgs = offlineRendererArgs + " " +
-                                        RenderPresets.AsCommandLineArgument(RenderPresets.IrayCloudOffline, renderDefinition.ClusterHeadNode);
+                string[] split = renderOutputSettings.ClusterHeadNode.Split(':');
+                int boostPort;
+                if (split.Length > 1 && int.TryParse(split[1], out boostPort))
+                {
+                    offlineRendererArgs = offlineRendererArgs + RenderPresets.BoostCommandLineArgument(split[0], boostPort);
+                }
             }
 
             IRenderingSettings renderingSettings = (productSettings as IRenderingProductSettings)?.RenderingSettings;
@@ -205,7 +209,7 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Offline
             this.monitorThread.IsBackground = true;
             // RunMonitorThread unpacks this array by position, so the order port, definition,
             // device configuration must match.
-            this.monitorThread.Start(new object[] {listeningPort, renderDefinition, deviceConfiguration});
+            this.monitorThread.Start(new object[] {listeningPort, renderOutputSettings, deviceConfiguration});
 
             // Wait until something happens
             Thread.Sleep(500);
@@ -263,7 +267,8 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Offline
 
                 InvokeRenderComplete(new RenderCompletionEventArgs
                 {
-                    YieldFilename = this.completedRenderData != null ? this.completedRenderData.OutputFilename : string.Empty
+                    YieldOutputFilenameList = this.completedRenderData?.OutputFilenames,
+                    YieldOutputDirectory = this.completedRenderData?.OutputDirectory
                 });
                 return;
             }
@@ -360,7 +365,7 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Offline
 
         // Request current data from the offline renderer.
         // The ThumbnailComplete event is fired when the data arrives.
-        public virtual void RequestThumbnail(Int2 res)
+        public virtual void RequestPreview(Int2 res)
         {
             // Same connection precondition as SaveNow; the reply is delivered through
             // ThumbnailComplete.
@@ -392,7 +397,7 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Offline
             this.RenderFailed?.Invoke(this, e);
         }
 
-        protected virtual void InvokeThumbnailComplete(RemoteThumbnailEventArgs e)
+        protected virtual void InvokeThumbnailComplete(RemotePreviewEventArgs e)
         {
             Log.Info("Going to InvokeThumbnailComplete");
             this.ThumbnailComplete?.Invoke(this, e);
@@ -451,7 +456,7 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Offline
 
         private void MonitorReceivedRenderStateChanged(CRenderStateChanged eventdata, System.Net.IPAddress sourceaddress, int sourceport)
         {
-            this.CurrentState = eventdata.CurrentState;
+            this.JobStatus = eventdata.CurrentState;
 
             Log.Info(string.Format("Received Render State hange Message '{0}'", eventdata.CurrentState));
         }
@@ -472,7 +477,7 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Offline
                     }
                 };
 
-                InvokeThumbnailComplete(new RemoteThumbnailEventArgs {ThumbnailData = thumb});
+                InvokeThumbnailComplete(new RemotePreviewEventArgs {PreviewData = thumb});
 
             }
             catch (Exception e)
@@ -497,8 +502,8 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Offline
         private void RunMonitorThread(object args)
         {
             int portNumber = (int)((object[])args)[0];
-            RenderDefinition renderDefinition = (RenderDefinition)((object[])args)[1];
-            NeurayDeviceConfiguration deviceConfiguration = (NeurayDeviceConfiguration)((object[])args)[2];
+            IRenderOutputSettings renderOutputSettings = (IRenderOutputSettings)((object[])args)[1];
+            IRenderDeviceConfiguration deviceConfiguration = (IRenderDeviceConfiguration)((object[])args)[2];
 
             this.tcpConnection = new NetGlobSocketTCP(OfflineRendererProtocol.OfflineRendererNetGlobSet);
 
@@ -581,7 +586,7 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Offline
             this.tcpConnection.GetReceiveEvent<CRenderAnimationFrameCompleted>().Event += this.MonitorReceivedAnimationFrameCompleted;            
             this.tcpConnection.SocketConnectionKilled += this.MonitorTcpConnectionKilled;
 
-            this.SetRenderDefinitionAndStart(renderDefinition, deviceConfiguration);
+            this.SetRenderDefinitionAndStart(renderOutputSettings, deviceConfiguration);
             // Set only after the send; Kill uses this to choose between a stop request and killing
             // the process.
             this.commandSent = true;
@@ -628,7 +633,7 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Offline
             System.Net.IPAddress sourceaddress,
             int sourceport)
         {
-            this.InvokeRenderSaveComplete(new RenderCompletionEventArgs { YieldFilename = eventdata.OutputFilename });
+            this.InvokeRenderSaveComplete(new RenderCompletionEventArgs { YieldOutputFilenameList = { eventdata.OutputFilename }, YieldOutputDirectory = System.IO.Path.GetDirectoryName(eventdata.OutputFilename) });
         }
 
         private void MonitorReceivedAnimationFrameCompleted(CRenderAnimationFrameCompleted eventdata, IPAddress sourceaddress, int sourceport)
@@ -637,12 +642,13 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Offline
         }
 
         private void SetRenderDefinitionAndStart(
-            RenderDefinition renderDefinition,
-            NeurayDeviceConfiguration deviceConfiguration)
+            IRenderOutputSettings renderOutputSettings,
+            IRenderDeviceConfiguration deviceConfiguration)
         {
             SSetRenderDefinitionAndStart request = new SSetRenderDefinitionAndStart
             {
-                RenderDef = renderDefinition, DeviceConfiguration = deviceConfiguration
+                RenderOutputSettings = renderOutputSettings as Daldarix.RenderOutputSettings.Settings.RenderOutputSettings,
+                DeviceConfiguration = deviceConfiguration as RenderDeviceConfiguration
             };
 
             this.tcpConnection.SendGlob(request);
