@@ -67,7 +67,7 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
                 {
                     // Blocks the calling thread until the batch has run on the dispatcher thread,
                     // then checks for entries queued meanwhile.
-                    Dispatcher.Invoke(new System.Action(() =>
+                    Dispatcher.Invoke((Delegate)new System.Action(() =>
                     {
                         foreach (var i in toinvoke)
                         {
@@ -91,7 +91,7 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
             {
                 // Re-enters on the dispatcher thread, so clearing is ordered with batches that are
                 // already running there.
-                Dispatcher.Invoke(new System.Action(ClearInvocationsEntries));
+                Dispatcher.Invoke((Delegate)new System.Action(ClearInvocationsEntries));
                 return;
             }
             lock (_entries)

@@ -191,7 +191,7 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
 
                 var proxy = WebRequest.GetSystemWebProxy() as WebProxy;
 
-                if (proxy != null)
+                if (proxy != null && proxy.Address != null)
                 {
                     config.ProxyServer = proxy.Address.ToString();
                     var cred = CredentialCache.DefaultNetworkCredentials;
@@ -277,7 +277,7 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
             // previous directory is restored afterwards.
             var currentDirectory = Directory.GetCurrentDirectory();
 
-            Environment.CurrentDirectory = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location) ?? currentDirectory;
+            Environment.CurrentDirectory = Path.GetDirectoryName(Assembly.GetEntryAssembly()?.Location) ?? currentDirectory;
 
             if (api != null)
             {
