@@ -118,7 +118,8 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
         /// </summary>
         private void Material_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (e.PropertyName.EndsWith("Map") || e.PropertyName.EndsWith("TextureOperations"))
+            var name = e.PropertyName ?? string.Empty;
+            if (name.EndsWith("Map") || name.EndsWith("TextureOperations"))
             {
                 RebuildTextures();
             }

@@ -109,7 +109,8 @@ namespace Daldarix.Raytrace.RendererApis.Scene
 
             Color4F color;
             var camera = scene == null ? null : Get<Instance>(scene.CameraInstance)?.Attached ?? scene.CameraInstance;
-            return camera != null && backplateColors.TryGetValue(camera, out color) ? color : Color4F.Black;
+            // A negative backplate colour is the one that clears it.
+            return camera != null && backplateColors.TryGetValue(camera, out color) && color.r >= 0 ? color : Color4F.Black;
         }
     }
 }
