@@ -191,7 +191,7 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
 
                 var proxy = WebRequest.GetSystemWebProxy() as WebProxy;
 
-                if (proxy != null)
+                if (proxy != null && proxy.Address != null)
                 {
                     config.ProxyServer = proxy.Address.ToString();
                     var cred = CredentialCache.DefaultNetworkCredentials;
@@ -259,7 +259,7 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
             catch (RendererApiException)
             {
                 string engineName = null;
-                var converter = new EnumDisplayStringConverter();
+                var converter = new EnumLocalizedValueConverter();
                 if (api is IStellarApi)
                 {
                     engineName = converter.Convert(RenderEngine.Stellar);
@@ -277,7 +277,7 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
             // previous directory is restored afterwards.
             var currentDirectory = Directory.GetCurrentDirectory();
 
-            Environment.CurrentDirectory = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location) ?? currentDirectory;
+            Environment.CurrentDirectory = Path.GetDirectoryName(Assembly.GetEntryAssembly()?.Location) ?? currentDirectory;
 
             if (api != null)
             {

@@ -45,6 +45,12 @@ namespace Daldarix.Common.Interfaces.Draw
 		[Description( "" )] ATLAS_H,
 		[Description( "" )] TranslateScaleUsingPackagePosition,
 		[Description( "" )] TranslateScaleUsingPositionAndSpanAlongCreasedDecalProjection,
-		[Description( "" )] TranslateScaleUniformlyUsingBoundingBoxWorldSpace
+		[Description( "" )] TranslateScaleUniformlyUsingBoundingBoxWorldSpace,
+		[Description( "" )] CylindricalMapping,
+		[Description( "" )] ProjectionFromEye,
+		[Description( "" )] ProjectionFromBackSide,
+		[Description( "" )] Raytrace,
+		[Description( "" )] ProjectionFromBox,
+		[Description( "" )] Auto
 	}
 }

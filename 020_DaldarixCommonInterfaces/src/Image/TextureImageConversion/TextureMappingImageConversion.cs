@@ -161,18 +161,44 @@ namespace Daldarix.Common.Interfaces.Image.TextureImageConversion
         SrgbToRgb = 1 << 27,
 
         /// <summary>
-        /// Tone maps, gains and inverts the colours
+        /// Converts RGBE bytes to half floats
         /// </summary>
-        ToneMapping = 1 << 28,
+        ConvertRGBE8ToFP16 = 1 << 28,
 
         /// <summary>
-        /// Expands RGBE to floating point colours
+        /// Converts 32-bit RGBE pixels to RGBE bytes
         /// </summary>
-        RgbeExpand = 1 << 29,
+        ConvertRGBE32ToRGBE8 = 1 << 29,
 
         /// <summary>
-        /// Decompresses DXT blocks
+        /// Copies the data unchanged
         /// </summary>
-        DxtDecompress = 1 << 30,
+        CopyData = 1 << 30,
+
+        /// <summary>
+        /// Converts HDR images loaded as floats to bytes
+        /// </summary>
+        ApplyByteConversionToHDRImages = 1 << 31,
+
+        // The names the renderer mappers use for the conversions above
+        NoConversion = None,
+        Standard = None,
+        ToneMapping = FullToneMap,
+        HasToneMapping = FullToneMap,
+        ApplyToneMap = FullToneMap,
+        ConvertAlphaToMono = ExtractAlpha,
+        CopyResidentAlphaToAll = ExtractAlpha,
+        Flip = PremultiplyAlpha,
+        ConvertRGBtoPremultiplied = PremultiplyAlpha,
+        DoModifyPixels = InverseGamma,
+        CreateBordered = TransparentBorder,
+        FlipX = FlipHorizontal,
+        FlipImageX = FlipHorizontal,
+        FlipY = FlipVertical,
+        ConvertToHeightMap = HeightMap,
+        ConvertRGBEToFP16 = DecodeRGBE,
+        RgbeExpand = DecodeRGBE,
+        // A DXT source is read into the ARGB8 target the exporter asks for: the data is copied
+        DxtDecompress = CopyData,
     }
 }
