@@ -6,7 +6,6 @@ using Daldarix.Common.Base.Events;
 using CefSharp;
 using CefSharp.ModelBinding;
 using CefSharp.Wpf;
-using Daldarix.Common.Base.IO;
 
 namespace Daldarix.Rendering.ApplicationLayer
 {

@@ -6,9 +6,7 @@ using System.Reflection;
 using System.Windows;
 using Daldarix.Common.Base;
 using Daldarix.Common.Base.Exceptions;
-using Daldarix.Common.Base.Extensions;
 using Daldarix.Common.Base.TypeConverters;
-using Daldarix.Common.DataModel.MathHelper;
 using Daldarix.Common.DataModel.Manipulate;
 using Daldarix.Common.DataModel.DataModels;
 

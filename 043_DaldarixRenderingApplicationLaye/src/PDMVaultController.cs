@@ -17,7 +17,6 @@ using Daldarix.LocalizationResources.PDMResources;
 using Daldarix.LocalizationResources.CommonResources;
 using System.Collections.ObjectModel;
 using Daldarix.Common.DataModel.ViewModels;
-using Daldarix.Common.Base.Utils;
 using Daldarix.ObjectPanarchy.Panarchy;
 
 namespace Daldarix.Rendering.ApplicationLayer

@@ -10,7 +10,6 @@ using Daldarix.Rendering.ApplicationLayer.ViewModels;
 using Daldarix.LorbeTra.Drawing.Interfaces;
 using Daldarix.LorbeTra.ProjectDrawing.Manage;
 using Daldarix.UI.Commands;
-using RendererNamespaces;
 using System.Windows;
 using System.Windows.Input;
 using Daldarix.Common.Interfaces.Framework;

@@ -14,7 +14,6 @@ using System.Windows.Input;
 using Daldarix.Rendering.ApplicationLayer.Controllers;
 using Daldarix.Common.DataModel.Currents;
 using Daldarix.Common.Interfaces.Asset;
-using Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes.Background;
 
 namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
 {

@@ -36,7 +36,6 @@ using Daldarix.LorbeTra.ProjectDrawing.Interfaces;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Threading;
-using Daldarix.Common.DataModel.DataModels.Concrete.DataModelChanger;
 
 namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
 {

@@ -5,7 +5,6 @@ using Daldarix.Common.Animation.Physics.Manage;
 using Daldarix.Common.DataModel;
 using Daldarix.Common.DataModel.Currents;
 using Daldarix.Common.DataModel.Interfaces;
-using Daldarix.Common.Interfaces.Base;
 using Daldarix.Common.Interfaces.System;
 using Daldarix.Common.Interfaces.Threading;
 using Daldarix.Common.Interfaces.ViewModels;

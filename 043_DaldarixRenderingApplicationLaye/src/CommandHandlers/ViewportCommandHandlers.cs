@@ -5,7 +5,6 @@ using System.Windows.Input;
 using System.Windows;
 using Daldarix.Common.Interfaces.Framework;
 using Daldarix.UI.Commands;
-using Daldarix.Common.Interfaces.Enumerations;
 using Daldarix.Common.Interfaces.Raytrace;
 using Daldarix.Rendering.ApplicationLayer.ViewModels;
 using Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes;

@@ -10,26 +10,17 @@ using Daldarix.Common.Interfaces.ViewModels;
 using Daldarix.ObjectPanarchy.Panarchy.Attributes;
 using Daldarix.Presentation.Interfaces;
 using Daldarix.Raytrace.Drawing.Viewer.Contexts;
-using Daldarix.Raytrace.RendererApi.Mapper.Commands;
 using Daldarix.Raytrace.RendererApi.Mapper.Contexts;
 using Daldarix.Rendering.ApplicationLayer.CommandHandlers;
 using Daldarix.Rendering.ApplicationLayer.Controllers;
 using Daldarix.Rendering.ApplicationLayer.LongJobs;
 using Daldarix.Rendering.ApplicationLayer.RasterRender;
-using Daldarix.Rendering.ApplicationLayer.Services;
 using Daldarix.Rendering.ApplicationLayer.ViewModels;
-using Daldarix.Rendering.ApplicationLayer.Webglue;
-using Daldarix.Rendering.ApplicationLayer.Webservices;
 using Daldarix.Rendering.RenderExecutors.Context;
 using Daldarix.LorbeTra.Clipboard.Contexts;
-using Daldarix.LorbeTra.Drawing.Manipulate.Knob;
-using Daldarix.LorbeTra.Drawing.Manipulate.Manipulator.MouseActor;
-using Daldarix.LorbeTra.Manipulate.Commands.Drawing;
 using Daldarix.LorbeTra.Manipulate.Interfaces;
 using Daldarix.LorbeTra.Manipulate.Manage;
-using Daldarix.LorbeTra.Manipulate.Materials.PaintBucket;
 using Daldarix.LorbeTra.ProjectDrawing.Interfaces;
-using Daldarix.LorbeTra.ProjectDrawing.Manipulator;
 
 namespace Daldarix.Rendering.ApplicationLayer.Contexts;
 

@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Threading;
 using AvalonDock;
 using Daldarix.Common.Animation.AnimationApplicationLayer.ViewModels;
-using Daldarix.Common.Animation.AnimationApplicationLayer.ViewModels.Enums;
 using Daldarix.Common.Animation.AnimationUi.Controllers;
 using Daldarix.Common.Animation.AnimationUi.Timeline;
 using Daldarix.Common.Base.General;
@@ -21,7 +20,6 @@ using Daldarix.Common.DataModel.ViewModels;
 using Daldarix.Common.Interfaces.Contexts;
 using Daldarix.ObjectPanarchy.Panarchy;
 using Daldarix.Rendering.ApplicationLayer.ViewModels;
-using Daldarix.LorbeTra.Clipboard.Commands;
 using Daldarix.LorbeTra.Manipulate.Interfaces;
 using Daldarix.UI.Main;
 

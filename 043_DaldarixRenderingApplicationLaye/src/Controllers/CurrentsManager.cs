@@ -4,19 +4,12 @@ using System.Reflection;
 using System.Windows.Threading;
 using Daldarix.Common.Base.General;
 using Daldarix.Common.DataModel.Currents;
-using Daldarix.Common.DataModel.DataModels.Connections;
-using Daldarix.Common.DataModel.DataModels.Core.Enums;
-using Daldarix.Common.DataModel.DataModels.IBaseElements;
-using Daldarix.Common.DataModel.DataModels.Networks;
 using Daldarix.Common.DataModel.Manage;
 using Daldarix.Common.Interfaces.Framework;
 using Daldarix.Rendering.ApplicationLayer.ViewModels;
 using Microsoft.Practices.ObjectBuilder;
 using Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes;
-using Daldarix.Common.Base.Environment;
 using Daldarix.Common.DataModel.DataModels;
-using Daldarix.Common.DataModel.DataModels.Inventory.Atlas;
-using Daldarix.Common.Interfaces.DocumentExchange;
 
 // ReSharper disable once CheckNamespace
 namespace Daldarix.Rendering.ApplicationLayer.Controllers

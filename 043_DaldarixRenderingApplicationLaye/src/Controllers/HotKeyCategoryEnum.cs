@@ -1,7 +1,6 @@
 using System.ComponentModel;
 using System.Reflection;
 using Daldarix.Common.Base.TypeConverters;
-using HotkeyKeyCommandResources;
 
 namespace Daldarix.Rendering.ApplicationLayer.Controllers;
 

@@ -4,7 +4,6 @@ using Daldarix.Common.DataModel.DataModels;
 using Daldarix.Common.DataModel.DataProvider;
 using Daldarix.Common.DataModel.Selections;
 using Daldarix.Common.DataModel.ViewModels;
-using Daldarix.Common.Interfaces.Clipboard;
 using Daldarix.Common.Interfaces.Framework;
 using Daldarix.Common.Interfaces.ViewModels;
 using Daldarix.ObjectPanarchy.Panarchy;

@@ -2,11 +2,9 @@ namespace Daldarix.Rendering.ApplicationLayer.DragDrop
 {
     using Daldarix.Common.DataModel.Currents;
     using Daldarix.Common.DataModel.Manage;
-    using Daldarix.Common.Interfaces.Analytics.Actions;
     using Daldarix.Common.Interfaces.Framework;
     using Daldarix.Common.Interfaces.Import;
     using Daldarix.Common.Interfaces.Threading;
-    using Daldarix.Common.Interfaces.TopRibbon;
     using Daldarix.Common.Interfaces.ViewModels;
     using Daldarix.LocalizationResources.ApplicationLayerResources;
     using Daldarix.Presentation.BasicControls.DragAndDrop;

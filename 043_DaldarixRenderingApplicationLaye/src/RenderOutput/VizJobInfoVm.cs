@@ -13,7 +13,6 @@ using Daldarix.Common.DataModel.DataModels;
 using Daldarix.Common.DataModel.RenderJob;
 using Daldarix.Common.Interfaces.DataStore;
 using Daldarix.Common.Interfaces.Offline;
-using Daldarix.Common.Interfaces.Properties;
 using Daldarix.Common.Interfaces.Raytrace;
 using Daldarix.Queue.ApplicationLayer.ViewModels;
 using Daldarix.Presentation.BasicControls;

@@ -3,8 +3,6 @@ using Daldarix.Common.DataModel.DataModels;
 using Daldarix.Common.DataModel.DataModels.Interfaces;
 using Daldarix.Common.DataModel.Manage;
 using Daldarix.Common.DataModel.ViewModels;
-using Daldarix.Common.Interfaces.Application.Rendering;
-using Daldarix.Common.Interfaces.Application.Rendering.ViewModels;
 using Daldarix.Common.Interfaces.Contexts;
 using Daldarix.Common.Interfaces.Manipulate;
 using Daldarix.LocalizationResources.CommonResources;

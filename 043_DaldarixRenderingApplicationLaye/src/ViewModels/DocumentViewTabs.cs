@@ -1,5 +1,4 @@
 using System.Reflection;
-using Daldarix.Rendering.ApplicationLayer.Resources;
 
 namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 {

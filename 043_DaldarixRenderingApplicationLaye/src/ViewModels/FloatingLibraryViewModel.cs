@@ -4,7 +4,6 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 	using System.Threading.Tasks;
 	using System.Windows.Threading;
 
-	using Daldarix.Common.Base.Logging;
 	using Daldarix.Common.Interfaces.System;
 	using Daldarix.Common.Interfaces.Threading;
 	using Daldarix.Common.Interfaces.UI;

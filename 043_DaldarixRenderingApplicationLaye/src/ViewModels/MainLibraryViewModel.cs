@@ -25,7 +25,6 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
     using Daldarix.Common.Project;
     using Daldarix.Presentation.BasicControls;
     using Daldarix.Rendering.ApplicationLayer.Network;
-    using Daldarix.Rendering.ApplicationLayer.ViewModels.Base;
 
     using Microsoft.Practices.ObjectBuilder;
 

@@ -11,7 +11,6 @@ using System.Windows.Media.Imaging;
 using AvalonDock;
 using Newtonsoft.Json;
 using Daldarix.Common.Base.Diagnostics;
-using Daldarix.Common.DataModel.System;
 using Daldarix.Common.Interfaces.Licensing;
 using Daldarix.Common.Interfaces.System;
 using Daldarix.Common.Interfaces.ViewModels;

@@ -2,7 +2,6 @@ using System.ComponentModel;
 using System.Reflection;
 using Daldarix.Common.Base.Attributes;
 using Daldarix.Common.Base.TypeConverters;
-using Daldarix.Rendering.ApplicationLayer.Resources;
 
 namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 {

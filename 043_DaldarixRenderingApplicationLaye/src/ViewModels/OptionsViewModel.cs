@@ -31,8 +31,6 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
     using Daldarix.Rendering.ApplicationLayer.ClusterProfiles;
     using Daldarix.Rendering.ApplicationLayer.Contexts;
     using Daldarix.LorbeTra.Manipulate.Manage;
-    using Daldarix.UI.Types;
-    using Localizer;
 
     /// <summary>
     /// Provides access to information about the application's current rendering options, and allows them to be modified.

@@ -2,8 +2,6 @@ using System;
 using System.Linq;
 using System.Windows.Input;
 using Daldarix.Common.Base.Diagnostics;
-using Daldarix.Common.DataModel.Builders;
-using Daldarix.Common.DataModel.Commands.Project;
 using Daldarix.Common.DataModel.DataModels;
 using Daldarix.Common.DataModel.DataProvider;
 using Daldarix.Common.DataModel.Manage;

@@ -8,12 +8,9 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
     using Daldarix.Cloud.Common;
     using Daldarix.Common.Base.Diagnostics;
     using Daldarix.Common.DataModel.ViewModels;
-    using Daldarix.Common.DataModel.ViewModels.Rendering;
     using Daldarix.Common.Interfaces;
-    using Daldarix.Common.ApplicationLayer.ViewModels.DataModel.Rendering;
     using Daldarix.Common.Interfaces.Framework;
     using Daldarix.Common.Interfaces.Raytrace;
-    using Daldarix.Common.Interfaces.RenderFarm;
     using Daldarix.Common.Interfaces.System;
 
     [Obfuscation(Exclude = true)]

@@ -2,8 +2,6 @@ using System.Windows.Media;
 using Daldarix.Common.Interfaces.Framework;
 using Daldarix.LorbeTra.ProjectDrawing.Interfaces;
 using Microsoft.Practices.ObjectBuilder;
-using Daldarix.Presentation.BasicControls.Commands;
-using Daldarix.Rendering.ApplicationLayer.Tools;
 
 namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 {

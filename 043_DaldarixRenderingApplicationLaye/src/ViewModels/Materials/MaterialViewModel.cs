@@ -13,7 +13,6 @@ using Daldarix.Common.DataModel.Interfaces;
 using Daldarix.Common.DataModel.Manage;
 using Daldarix.Common.DataModel.Project;
 using Daldarix.Common.DataModel.ViewModels;
-using Daldarix.Common.Graphics.Asset;
 using Daldarix.Common.Graphics.Interfaces.Asset;
 using Daldarix.Common.Graphics.Material;
 using Daldarix.Common.Interfaces;

@@ -11,7 +11,6 @@ using Daldarix.Common.Interfaces.System;
 using Daldarix.Common.Interfaces.Thumbnail;
 using Daldarix.Common.Project.Base;
 using Daldarix.Presentation.BasicControls;
-using Daldarix.Rendering.ApplicationLayer.BaseViewModels;
 using Daldarix.LorbeTra.Manipulate.Interfaces;
 using System;
 using System.Collections.Specialized;

@@ -14,7 +14,6 @@ using Daldarix.Common.DataModel.Manage;
 using Daldarix.Common.DataModel.ViewModels;
 using Daldarix.Common.Interfaces.Draw;
 using Daldarix.Common.Interfaces.System;
-using Daldarix.Common.Project.Manage;
 using Daldarix.LocalizationResources.ApplicationLayerResources;
 using Daldarix.Presentation.BasicControls;
 using Daldarix.Rendering.ApplicationLayer.Controllers;

@@ -10,7 +10,6 @@ using Daldarix.Common.Interfaces.Thumbnail;
 using Daldarix.Common.Project;
 using Daldarix.LorbeTra.Manipulate.Interfaces;
 using Daldarix.Common.DataModel.DataModels;
-using Daldarix.Common.Base.Interfaces;
 using Daldarix.Common.DataModel.Interfaces;
 using Daldarix.Common.DataModel.Manage;
 using Daldarix.Common.Image;

@@ -8,7 +8,6 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
 	using System.Windows;
 	using System.Windows.Media;
 
-	using Daldarix.Common.Animation.AnimationUi.ViewModels;
 	using Daldarix.Common.Base.Events;
 	using Daldarix.Common.Base.Types;
 	using Daldarix.Common.DataModel.DataModels;
@@ -22,11 +21,8 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
 	using Daldarix.Common.Interfaces.Manipulate;
 	using Daldarix.Common.Interfaces.System;
 	using Daldarix.Common.Interfaces.Thumbnail;
-	using Daldarix.Common.Interfaces.Thumbnail.Enum;
 	using Daldarix.ObjectPanarchy.Panarchy;
-	using Daldarix.Rendering.ApplicationLayer.ViewModels.Scene;
 	using Daldarix.LorbeTra.Manipulate.Interfaces;
-	using Daldarix.UI.Presentation.RenderExecutors.ViewModels;
 
 	[System.Reflection.Obfuscation(Exclude = true)]
 	public class BaseDataModelViewModel<TNode> : DispatcherViewModel, IBaseDataModelViewModel where TNode : class, IBaseDataModel

@@ -1,14 +1,11 @@
 using Daldarix.Common.AppFramework;
-using Daldarix.Common.AppFramework.Interfaces;
 using Daldarix.Common.DataModel;
 using Daldarix.Common.DataModel.DataModels;
 using Daldarix.Common.DataModel.Interfaces;
-using Daldarix.Common.Graphics.Assets;
 using Daldarix.Common.Interfaces;
 using Daldarix.Common.Interfaces.System;
 using Daldarix.Common.Interfaces.Thumbnail;
 using Daldarix.Rendering.ApplicationLayer.ViewModels.Materials;
-using Daldarix.Rendering.ApplicationLayer.Views;
 using Daldarix.LorbeTra.Manipulate.Interfaces;
 
 namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes {

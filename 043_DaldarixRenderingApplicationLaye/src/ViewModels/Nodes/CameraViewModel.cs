@@ -27,7 +27,6 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
     using Daldarix.Common.Interfaces.Thumbnail;
     using Daldarix.Common.Interfaces.ViewModels;
     using Daldarix.LocalizationResources.NodePropertiesResources;
-    using Daldarix.ObjectPanarchy.Panarchy.Extensions;
     using Daldarix.Presentation.BasicControls;
     using Daldarix.Presentation.BasicControls.Helpers;
     using Daldarix.Raytrace.Drawing.Viewer.Interfaces;

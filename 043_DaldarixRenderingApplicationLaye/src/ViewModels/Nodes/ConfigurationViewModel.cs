@@ -1,6 +1,4 @@
-using Daldarix.Common.AppFramework.UserExperience;
 using Daldarix.Common.Base;
-using Daldarix.Common.DataModel.Controllers;
 using Daldarix.Common.DataModel.DataModels;
 using Daldarix.Common.DataModel.DataModels.Interfaces;
 using Daldarix.Common.DataModel.DataProvider;
@@ -12,7 +10,6 @@ using Daldarix.Common.Interfaces.Controls;
 using Daldarix.Common.Interfaces.System;
 using Daldarix.Common.Interfaces.Thumbnail;
 using Daldarix.Rendering.ApplicationLayer.Interfaces;
-using Daldarix.Rendering.DataModel.Config;
 using Daldarix.LorbeTra.Manipulate.Interfaces;
 using System.ComponentModel;
 using System.Windows;

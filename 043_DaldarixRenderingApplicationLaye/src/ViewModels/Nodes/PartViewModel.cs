@@ -29,11 +29,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
     using Daldarix.Common.Graphics.Geometry;
     using Daldarix.Common.Graphics.Interfaces.Asset;
     using Daldarix.Common.Graphics.Physics;
-    using Daldarix.Common.Image.Asset;
     using Daldarix.Common.Import.Asset;
-    using Daldarix.Common.Import.ImportSettings;
-    using Daldarix.Common.Import.Representation;
-    using Daldarix.Common.Import.Tessellation;
     using Daldarix.Common.Interfaces.Asset;
     using Daldarix.Common.Interfaces.DataStore;
     using Daldarix.Common.Interfaces.Draw;
@@ -43,8 +39,6 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
     using Daldarix.Common.Interfaces.Threading;
     using Daldarix.Common.Interfaces.UI;
     using Daldarix.Common.Project.Base;
-    using Daldarix.Exchange.Import;
-    using Daldarix.Exchange.Import.Derived;
     using Daldarix.Exchange.Scene;
     using Daldarix.LocalizationResources;
     using Daldarix.LocalizationResources.ApplicationLayerResources;
@@ -55,7 +49,6 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
     using Daldarix.Presentation.BasicControls;
     using Daldarix.Presentation.BasicControls.TreeView;
     using Daldarix.Rendering.ApplicationLayer.Controllers;
-    using Daldarix.Rendering.ApplicationLayer.Panels.ModelData;
     using ObjectPanarchy.Panarchy;
     using System;
     using System.Collections.Generic;

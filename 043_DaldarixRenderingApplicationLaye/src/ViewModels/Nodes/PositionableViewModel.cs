@@ -18,7 +18,6 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
     using Daldarix.Common.DataModel.Manipulate;
     using Daldarix.Common.DataModel.TransformHierarchy;
     using Daldarix.Common.DataModel.ViewModels;
-    using Daldarix.Common.DataModel.ViewModels.Nodes.Shared;
     using Daldarix.Common.Interfaces;
     using Daldarix.Common.Interfaces.System;
     using Daldarix.Common.Interfaces.Thumbnail;

@@ -6,7 +6,6 @@ using System.Reflection;
 using System.Threading;
 using System.Windows.Input;
 using System.Windows.Threading;
-using Daldarix.ApplicationLayer.ViewModels.LorbeTra;
 using Daldarix.Common.AppFramework.Modes;
 using Daldarix.Common.Base;
 using Daldarix.Common.Base.GeometryMath;
@@ -32,7 +31,6 @@ using Daldarix.LocalizationResources.NodePropertiesResources;
 using Daldarix.ObjectPanarchy.Panarchy;
 using Daldarix.Presentation.BasicControls;
 using Daldarix.LorbeTra.Manipulate.Interfaces;
-using Daldarix.ViewModels.LorbeTra;
 
 namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
 {

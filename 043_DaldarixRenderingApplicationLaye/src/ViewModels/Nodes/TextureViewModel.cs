@@ -8,7 +8,6 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
     using System.Threading;
     using System.Windows;
     using System.Windows.Input;
-    using Daldarix.Common.Animation.AnimationApplicationLayer.ViewModels.Nodes;
     using Daldarix.Common.Asset.Asset;
     using Daldarix.Common.Base.General;
     using Daldarix.Common.Base.Maths;
@@ -17,13 +16,11 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
     using Daldarix.Common.DataModel.DataModels;
     using Daldarix.Common.DataModel.Interfaces;
     using Daldarix.Common.DataModel.Manage;
-    using Daldarix.Common.DataModel.Primitives;
     using Daldarix.Common.Graphics.Direct3DWrapper;
     using Daldarix.Common.Interfaces;
     using Daldarix.Common.Interfaces.Animation;
     using Daldarix.Common.Interfaces.Asset;
     using Daldarix.Common.Interfaces.Draw;
-    using Daldarix.Common.Interfaces.Presentation;
     using Daldarix.Common.Interfaces.System;
     using Daldarix.Common.Interfaces.Thumbnail;
     using Daldarix.Presentation.BasicControls;
