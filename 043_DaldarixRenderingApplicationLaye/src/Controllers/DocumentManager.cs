@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
+using JetBrains.Annotations;
 using System.IO;
 using System.Reflection;
 using System.Text.RegularExpressions;
@@ -8,6 +9,7 @@ using System.Xml;
 using Daldarix.Cloud.Common;
 using Daldarix.Common.AppFramework;
 using Daldarix.Common.AppFramework.Modes;
+using CaptureMode = Daldarix.Common.AppFramework.Modes.CaptureMode;
 using Daldarix.Common.Base;
 using Daldarix.Common.Base.Diagnostics;
 using Daldarix.Common.Base.General;

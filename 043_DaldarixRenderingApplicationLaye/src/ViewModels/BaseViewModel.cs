@@ -1,6 +1,8 @@
 namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 {
+	using System;
 	using System.ComponentModel;
+	using System.Linq.Expressions;
 	using System.Runtime.CompilerServices;
 	using System.Windows;
 
@@ -42,6 +44,19 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
         protected void RaiseThisPropertyChanged([CallerMemberName]string propertyName = "")
         {
             this.RaisePropertyChanged(propertyName);
+        }
+
+        /// <summary>
+        /// Raises PropertyChanged for the property the lambda names, e.g. () => Name.
+        /// </summary>
+        protected void RaiseThisPropertyChanged<T>(Expression<Func<T>> property)
+        {
+            this.RaisePropertyChanged(((MemberExpression)property.Body).Member.Name);
+        }
+
+        public void RaisePropertyChanged<T>(Expression<Func<T>> property)
+        {
+            this.RaisePropertyChanged(((MemberExpression)property.Body).Member.Name);
         }
 
         protected void RaiseAllPropertiesChanged()

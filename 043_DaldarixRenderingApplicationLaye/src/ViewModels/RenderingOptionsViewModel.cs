@@ -1,4 +1,5 @@
 using Daldarix.Common.AppFramework.Modes;
+using CaptureMode = Daldarix.Common.AppFramework.Modes.CaptureMode;
 using Daldarix.Common.Base.Diagnostics;
 using Daldarix.Common.Base.General;
 using Daldarix.Common.Base.Maths;

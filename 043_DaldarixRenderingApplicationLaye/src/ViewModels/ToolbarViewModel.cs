@@ -6,6 +6,7 @@ using System.Reflection;
 using System.Windows.Input;
 using System.Windows.Media;
 using Daldarix.Common.AppFramework.Modes;
+using CaptureMode = Daldarix.Common.AppFramework.Modes.CaptureMode;
 using Daldarix.Common.DataModel.DataModels;
 using Daldarix.Common.DataModel.Selections;
 using Daldarix.Common.Interfaces.Framework;

@@ -28,6 +28,7 @@ using Daldarix.Presentation.BasicControls;
 using Daldarix.Presentation.BasicControls.Helpers;
 using Daldarix.Rendering.ApplicationLayer.ViewModels.Materials;
 using Daldarix.LorbeTra.Manipulate.Interfaces;
+using JetBrains.Annotations;
 
 namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
 {
