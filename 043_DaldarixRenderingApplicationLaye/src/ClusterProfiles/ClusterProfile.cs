@@ -5,6 +5,7 @@ using Daldarix.Common.DataModel.DataModels;
 using Daldarix.Common.Interfaces.Iray;
 using Daldarix.Raytrace.Drawing.Viewer.Interfaces;
 using Daldarix.VizBoost.Common.Config;
+using Daldarix.Common.Base.General;
 
 namespace Daldarix.Rendering.ApplicationLayer.ClusterProfiles
 {

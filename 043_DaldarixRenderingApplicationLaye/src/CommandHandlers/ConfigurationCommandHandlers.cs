@@ -21,6 +21,7 @@ using Daldarix.LorbeTra.Manipulate.Interfaces;
 using Daldarix.UI.Commands;
 using Daldarix.UI.SmartComboBox;
 using Daldarix.UI.NodeProperties;
+using Daldarix.Presentation.BasicControls.SmartComboBox;
 
 namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers {
   /// <summary>

@@ -19,6 +19,7 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
 {
     using System.Reflection;
     using System.Windows.Controls;
+    using Daldarix.Common.Base.ExtensionMethods;
     [Obfuscation(Exclude = true)]
     public class EnvironmentCommandHandlers : CommandHandlersBase
     {

@@ -38,6 +38,9 @@ using Daldarix.Rendering.ApplicationLayer.RenderJob;
 using Daldarix.Rendering.ApplicationLayer.RenderOutput;
 using Daldarix.LorbeTra.Manipulate;
 using Daldarix.UI.Commands;
+using Daldarix.Common.Base.ExtensionMethods;
+using Daldarix.Common.Base.Types;
+using RenderApplication = Daldarix.Common.Base.Types.RenderApplication;
 
 namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
 {

@@ -13,7 +13,7 @@ using Daldarix.ObjectPanarchy.Panarchy.Attributes;
 using Daldarix.Presentation.BasicControls.Notifications;
 using Daldarix.Presentation.BasicControls.UserWarnings;
 using Daldarix.Presentation.Interfaces.Notifications;
-using Daldarix.Raytrace.Iray.Adapter;
+using Daldarix.Raytrace.Neuray.Adapter;
 using Daldarix.Rendering.ApplicationLayer.ViewModels;
 using Daldarix.Rendering.RenderExecutors;
 using Daldarix.Rendering.RenderExecutors.Manage;

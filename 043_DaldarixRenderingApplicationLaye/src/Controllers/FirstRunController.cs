@@ -14,6 +14,7 @@ using Daldarix.Presentation.BasicControls.FolderBrowser;
 using LANLETRA.ProRender.Visualize.Api;
 using Daldarix.Common.Interfaces.Framework;
 using Daldarix.LocalizationResources.ApplicationLayerResources;
+using Daldarix.Common.Base.Types;
 
 namespace Daldarix.Rendering.ApplicationLayer.Controllers
 {

@@ -5,6 +5,7 @@ using System.Reflection;
 using System.Xml.Serialization;
 using Daldarix.Common.DataModel.DataModels;
 using Daldarix.Common.Interfaces.Controls;
+using Daldarix.Common.Base.General;
 
 namespace Daldarix.Rendering.ApplicationLayer.Controllers
 {

@@ -16,6 +16,7 @@ using System.Reflection;
 using Daldarix.Common.AppFramework;
 using Daldarix.Common.Base.General;
 using Daldarix.Raytrace.Drawing.Viewer.Snapshot;
+using Daldarix.Common.Base.Types;
 
 namespace Daldarix.Rendering.ApplicationLayer.Controllers
 {

@@ -12,6 +12,7 @@ using Daldarix.LocalizationResources.GlobalExceptionResources;
 using Daldarix.Rendering.ApplicationLayer.ViewModels;
 using Daldarix.Presentation.BasicControls.Dialogs;
 using Daldarix.Common.Interfaces.UI;
+using Daldarix.Common.Base.Types;
 
 namespace Daldarix.Rendering.ApplicationLayer.ImportDialog
 {

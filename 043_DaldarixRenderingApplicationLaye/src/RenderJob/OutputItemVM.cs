@@ -14,6 +14,8 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
+using Daldarix.Common.Base.ExtensionMethods;
+using Daldarix.Common.Base.Types;
 
 namespace Daldarix.Rendering.ApplicationLayer.RenderJob
 {

@@ -4,6 +4,7 @@ using System;
 using Daldarix.Common.AppFramework.Modes;
 using Daldarix.Common.Interfaces.Controls;
 using Daldarix.Common.Interfaces.DataStore;
+using Daldarix.Common.Base.General;
 
 namespace Daldarix.Rendering.ApplicationLayer.RenderOutput
 {

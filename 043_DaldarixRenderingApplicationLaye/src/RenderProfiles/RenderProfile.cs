@@ -4,6 +4,8 @@ using Daldarix.Common.Interfaces.Controls;
 using Daldarix.Cloud.Common;
 using System;
 using System.Reflection;
+using Daldarix.Common.Base.General;
+using Daldarix.Common.DataModel.DataModels.Interfaces;
 
 namespace Daldarix.Rendering.ApplicationLayer.RenderProfiles
 {

@@ -33,6 +33,7 @@ using Daldarix.LorbeTra.Manipulate.Interfaces;
 using Daldarix.LocalizationResources.ApplicationLayerResources;
 using Microsoft.Practices.ObjectBuilder;
 using System.Collections.ObjectModel;
+using Daldarix.Presentation.BasicControls.SmartComboBox;
 namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 {
     [Obfuscation(Exclude = true)]

@@ -1,6 +1,7 @@
 using Daldarix.Common.DataModel.DataModels;
 using Daldarix.Presentation.BasicControls;
 using System.Windows.Input;
+using Daldarix.Common.Base.General;
 
 namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 {

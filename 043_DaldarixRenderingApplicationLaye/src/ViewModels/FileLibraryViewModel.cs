@@ -6,6 +6,7 @@ using Daldarix.Common.Base.Types;
 using Daldarix.Common.Interfaces.System;
 using Daldarix.Common.Interfaces.ViewModels;
 using Daldarix.UI.FilesAndFolders;
+using Daldarix.Common.Base.General;
 
 namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 {

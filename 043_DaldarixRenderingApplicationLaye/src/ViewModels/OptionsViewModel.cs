@@ -31,6 +31,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
     using Daldarix.Rendering.ApplicationLayer.ClusterProfiles;
     using Daldarix.Rendering.ApplicationLayer.Contexts;
     using Daldarix.LorbeTra.Manipulate.Manage;
+    using Daldarix.Common.Base.Animation;
 
     /// <summary>
     /// Provides access to information about the application's current rendering options, and allows them to be modified.

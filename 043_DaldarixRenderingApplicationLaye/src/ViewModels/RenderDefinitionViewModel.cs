@@ -5,6 +5,7 @@ using Daldarix.Common.Base.Maths;
 using Daldarix.Common.Base.Types;
 using Daldarix.Common.DataModel.DataModels;
 using Daldarix.Common.Interfaces.Offline;
+using Daldarix.Common.Base.General;
 
 namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 {

@@ -12,6 +12,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
     using Daldarix.Common.Interfaces.Framework;
     using Daldarix.Common.Interfaces.Raytrace;
     using Daldarix.Common.Interfaces.System;
+    using Daldarix.Common.Base.Types;
 
     [Obfuscation(Exclude = true)]
     public class RenderDeviceModeViewModel : BaseViewModel

@@ -4,6 +4,7 @@ using Daldarix.Common.Base.Types.Interfaces;
 using Daldarix.Common.DataModel.DataModels;
 using Daldarix.Common.Interfaces.Framework;
 using Daldarix.Common.Interfaces.System;
+using Daldarix.Common.Base.General;
 
 namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 {

@@ -5,6 +5,7 @@ using Daldarix.Common.Interfaces.Framework;
 using Daldarix.Common.Interfaces.System;
 using Daldarix.LocalizationResources.CommonResources;
 using Daldarix.LocalizationResources.TooltipResources;
+using Daldarix.Common.Base.Types;
 
 namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 {

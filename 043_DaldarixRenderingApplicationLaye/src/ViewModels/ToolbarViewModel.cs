@@ -20,6 +20,8 @@ using Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes;
 using Daldarix.UI;
 using Daldarix.UI.Commands;
 using Daldarix.UI.Properties;
+using Daldarix.Common.Base.Types;
+using Colors = System.Windows.Media.Colors;
 
 namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 {

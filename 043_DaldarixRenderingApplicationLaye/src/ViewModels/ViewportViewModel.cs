@@ -41,6 +41,7 @@ using Daldarix.Rendering.ApplicationLayer.RenderOutput;
 using Daldarix.LorbeTra.Manipulate.Manipulator;
 using Daldarix.UI.Cursors;
 using Daldarix.Common.DataModel.ViewModels;
+using Daldarix.Common.Base.Types;
 
 namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 {

@@ -7,6 +7,7 @@ using Daldarix.Common.Interfaces.Controls;
 using Daldarix.Common.Interfaces.System;
 using Daldarix.Presentation.BasicControls;
 using Daldarix.LocalizationResources.PowerByResources;          // localization for UI
+using Daldarix.Common.Base.General;
 
 namespace PowerByConnector.UI
 {

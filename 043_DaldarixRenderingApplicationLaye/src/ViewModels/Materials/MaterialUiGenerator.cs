@@ -27,7 +27,7 @@ using Daldarix.Presentation.BasicControls.Multi;
 using Daldarix.Rendering.ApplicationLayer.Controllers;
 using Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes;
 using Daldarix.UI;
-using Daldarix.UI.ContextMenuButton;
+using Daldarix.Presentation.BasicControls.ContextMenuButton;
 using Daldarix.UI.Commands;
 using Daldarix.UI.NodeProperties;
 

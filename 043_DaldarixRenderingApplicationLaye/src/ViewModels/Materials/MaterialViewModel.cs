@@ -37,6 +37,7 @@ using Daldarix.Rendering.ApplicationLayer.ViewModels.Comparer;
 using Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes;
 using Daldarix.LorbeTra.Manipulate.Interfaces;
 using Daldarix.ObjectPanarchy.Panarchy;
+using Daldarix.Common.Base.Types;
 using IContext = Daldarix.ObjectPanarchy.Panarchy.IContext;
 using Path = System.IO.Path;
 

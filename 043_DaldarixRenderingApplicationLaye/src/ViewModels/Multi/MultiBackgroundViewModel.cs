@@ -19,6 +19,7 @@ using Daldarix.Presentation.BasicControls;
 using Daldarix.Presentation.BasicControls.FolderBrowser;
 using Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes;
 using Daldarix.LorbeTra.Manipulate.Interfaces;
+using Daldarix.Common.Base.Types;
 
 namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Multi
 {

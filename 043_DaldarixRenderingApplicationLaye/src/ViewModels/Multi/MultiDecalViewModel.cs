@@ -18,6 +18,7 @@ using Daldarix.LocalizationResources.ApplicationLayerResources;
 using Daldarix.Presentation.BasicControls;
 using Daldarix.Presentation.BasicControls.FolderBrowser;
 using Daldarix.LorbeTra.Manipulate.Interfaces;
+using Daldarix.Common.Base.Types;
 
 namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Multi
 {

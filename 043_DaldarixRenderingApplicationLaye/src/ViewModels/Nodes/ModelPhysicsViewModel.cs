@@ -29,6 +29,7 @@ using Daldarix.LorbeTra.Manipulate.Interfaces;
 using ICommand = System.Windows.Input.ICommand;
 using Daldarix.Common.Interfaces.ViewModels;
 using Daldarix.Common.DataModel.DataProvider;
+using Daldarix.Common.DataModel.Base;
 
 namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
 {

@@ -29,6 +29,7 @@ using Daldarix.Presentation.BasicControls.Helpers;
 using Daldarix.Rendering.ApplicationLayer.ViewModels.Materials;
 using Daldarix.LorbeTra.Manipulate.Interfaces;
 using JetBrains.Annotations;
+using Daldarix.Common.Graphics.Material;
 
 namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
 {
