@@ -977,7 +977,7 @@ namespace Daldarix.Rendering.ApplicationLayer
         {
             // Passed to AcquireLicense as the restricted flavours. Their effect depends on the
             // licence controller.
-            var restrictedFlavours = new[] { LicenseFlavor.Professional, LicenseFlavor.Standard };
+            var restrictedFlavours = new[] { LicenseFlavor.VizProfessional, LicenseFlavor.VizStandard };
 
             var licenseController = shellContext.Get<SylerixLicenseController>();
             bool is3DxWorks;

@@ -37,7 +37,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ClusterProfiles
             Username = string.Empty;
             Password = string.Empty;
 
-            clusterTransmissionFormat = ClusterTransmissionFormat.Jpeg;
+            clusterTransmissionFormat = ClusterTransmissionFormat.Jpg;
             clusterRenderMode = ClusterRenderMode.Progressive;
             clusterTransmissionMode = ClusterTransmissionMode.Basic;
             isVcaCluster = false;

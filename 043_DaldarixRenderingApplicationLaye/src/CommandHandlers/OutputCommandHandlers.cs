@@ -370,13 +370,13 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
             // and Offline jobs.
             switch (jobVm.JobInfo.RenderDefinition.RenderApplication)
             {
-                case RenderApplication.Inline:
+                case RenderApplication.Visualize:
                     renderOutputController = viewportContext.Get<InlineRenderOutputController>();
                     break;
-                case RenderApplication.Offline:
+                case RenderApplication.OfflineRenderer:
                     renderOutputController = viewportContext.Get<OfflineRenderOutputController>();
                     break;
-                case RenderApplication.Viset:
+                case RenderApplication.Queue:
                     throw new ArgumentOutOfRangeException();;
                 default: throw new ArgumentOutOfRangeException();
             }
@@ -407,13 +407,13 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
 
             switch (jobVm.JobInfo.RenderDefinition.RenderApplication)
             {
-                case RenderApplication.Inline:
+                case RenderApplication.Visualize:
                     renderOutputController = viewportContext.Get<InlineRenderOutputController>();
                     break;
-                case RenderApplication.Offline:
+                case RenderApplication.OfflineRenderer:
                     renderOutputController = viewportContext.Get<OfflineRenderOutputController>();
                     break;
-                case RenderApplication.Viset:
+                case RenderApplication.Queue:
                     throw new ArgumentOutOfRangeException(); ;
                 default: throw new ArgumentOutOfRangeException();
             }
@@ -449,11 +449,11 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
                 // if job is not finished and to delete that job, we have to try to cancel the running render
                 switch (jobVm.JobInfo.RenderDefinition.RenderApplication)
                 {
-                    case RenderApplication.Offline:
+                    case RenderApplication.OfflineRenderer:
                         if (!viewportContext.Get<OfflineRenderOutputController>().CancelRender())
                             return;
                         break;
-                    case RenderApplication.Inline:
+                    case RenderApplication.Visualize:
                         if (!viewportContext.Get<InlineRenderOutputController>().CancelRender())
                             return;
                         break;

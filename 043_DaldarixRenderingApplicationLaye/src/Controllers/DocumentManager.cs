@@ -975,7 +975,7 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
 
             IRenderOutputController rendererOutputController;
 
-            if (jobInfoVm.RenderApplication == RenderApplication.Inline)
+            if (jobInfoVm.RenderApplication == RenderApplication.Visualize)
             {
                 rendererOutputController = documentContext.Get<InlineRenderOutputController>();
             }
@@ -983,7 +983,7 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
             {
                 // Both the offline and queue paths render from a saved copy of the project. Only
                 // the offline flag passed to the save differs between them.
-                bool offline = jobInfoVm.RenderApplication == RenderApplication.Offline;
+                bool offline = jobInfoVm.RenderApplication == RenderApplication.OfflineRenderer;
 
                 // Save a copy of the current project
                 string tempProjectDirectory = Path.Combine(PathSettings.FolderPaths.TempViz, "RenderJob" + DateTime.Now.Ticks);
@@ -1074,7 +1074,7 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
                 // An inline render reads straight from the live project data store's root folder,
                 // so no temporary copy is saved.
                 renderDefinition = renderingOptionsViewModel.BuildRenderDefinition(Path.GetFileNameWithoutExtension(projectDocument.Filename), undoRedoProvider.ProjectDataStore.RootDirectory, false);
-                renderDefinition.RenderApplication = RenderApplication.Inline;
+                renderDefinition.RenderApplication = RenderApplication.Visualize;
                 deviceConfiguration = RenderDeviceConfiguration.CopyFromUserSettings(userSettings);
             }
             else
@@ -1108,7 +1108,7 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
 
                 renderDefinition = renderingOptionsViewModel.BuildRenderDefinition(Path.GetFileNameWithoutExtension(projectDocument.Filename),
                                                                                    tempProjectDirectory, false);
-                renderDefinition.RenderApplication = RenderApplication.Offline;
+                renderDefinition.RenderApplication = RenderApplication.OfflineRenderer;
                 // UseforOffline picks the device setup from user settings instead of the one
                 // chosen in the dialog.
                 if (renderingOptionsViewModel.RenderDeviceModeViewModel.UseforOffline)

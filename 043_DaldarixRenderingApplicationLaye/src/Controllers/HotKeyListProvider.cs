@@ -92,9 +92,9 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
                 {
                     // First throws if the embedded file has no set for the chosen flavour. Every
                     // flavour other than Professional falls back to the Standard set.
-                    _stockHotKeyProfileLicenseSet = productLicenseFlavor == LicenseFlavor.Professional
-                        ? profileList.First(x => x.LicenseFlavor == LicenseFlavor.Professional.ToString())
-                        : profileList.First(x => x.LicenseFlavor == LicenseFlavor.Standard.ToString());
+                    _stockHotKeyProfileLicenseSet = productLicenseFlavor == LicenseFlavor.VizProfessional
+                        ? profileList.First(x => x.LicenseFlavor == LicenseFlavor.VizProfessional.ToString())
+                        : profileList.First(x => x.LicenseFlavor == LicenseFlavor.VizStandard.ToString());
 
                     foreach (var profile in _stockHotKeyProfileLicenseSet.HotKeyProfiles)
                     {
@@ -273,22 +273,22 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
                                        HotKeyProfileLicenseSet targetHotkeyProfileLayout)
             {
                 // Standard to Professional
-                if (originalHotkeyProfileLayout.LicenseFlavor.Equals(LicenseFlavor.Standard.ToString()))
+                if (originalHotkeyProfileLayout.LicenseFlavor.Equals(LicenseFlavor.VizStandard.ToString()))
                 {
-                    if (targetHotkeyProfileLayout.LicenseFlavor.Equals(LicenseFlavor.Professional.ToString()))
+                    if (targetHotkeyProfileLayout.LicenseFlavor.Equals(LicenseFlavor.VizProfessional.ToString()))
                     {
-                        originalHotkeyProfileLayout.LicenseFlavor = LicenseFlavor.Professional.ToString();
+                        originalHotkeyProfileLayout.LicenseFlavor = LicenseFlavor.VizProfessional.ToString();
                         ConvertStandardToProfessional(originalHotkeyProfileLayout, targetHotkeyProfileLayout);
                         return;
                     }
                 }
 
                 // Professional to Standard
-                if (originalHotkeyProfileLayout.LicenseFlavor.Equals(LicenseFlavor.Professional.ToString()))
+                if (originalHotkeyProfileLayout.LicenseFlavor.Equals(LicenseFlavor.VizProfessional.ToString()))
                 {
-                    if (targetHotkeyProfileLayout.LicenseFlavor.Equals(LicenseFlavor.Standard.ToString()))
+                    if (targetHotkeyProfileLayout.LicenseFlavor.Equals(LicenseFlavor.VizStandard.ToString()))
                     {
-                        originalHotkeyProfileLayout.LicenseFlavor = LicenseFlavor.Standard.ToString();
+                        originalHotkeyProfileLayout.LicenseFlavor = LicenseFlavor.VizStandard.ToString();
                         ConvertProfessionalToStandard(originalHotkeyProfileLayout, targetHotkeyProfileLayout);
                         return;
                     }

@@ -140,7 +140,7 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
         {
             get
             {
-                if (_matchCameraViewModel.FirstVanishingPointAxis == VehicleBuilderOrientation.NegX)
+                if (_matchCameraViewModel.FirstVanishingPointAxis == VehicleBuilderOrientation.Nx)
                 {
                     return Float3.NegXAxis;
                 }
@@ -153,7 +153,7 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
         {
             get
             {
-                if (_matchCameraViewModel.SecondVanishingPointAxis == VehicleBuilderOrientation.NegZ)
+                if (_matchCameraViewModel.SecondVanishingPointAxis == VehicleBuilderOrientation.Nz)
                 {
                     return Float3.NegZAxis;
                 }
@@ -264,13 +264,13 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
 
         private void FlipReferenceAxes()
         {
-            if (_matchCameraViewModel.FirstVanishingPointAxis == VehicleBuilderOrientation.NegX)
+            if (_matchCameraViewModel.FirstVanishingPointAxis == VehicleBuilderOrientation.Nx)
             {
                 _matchCameraViewModel.FirstVanishingPointAxis = VehicleBuilderOrientation.X;
             }
             else if (_matchCameraViewModel.FirstVanishingPointAxis == VehicleBuilderOrientation.X)
             {
-                _matchCameraViewModel.FirstVanishingPointAxis = VehicleBuilderOrientation.NegX;
+                _matchCameraViewModel.FirstVanishingPointAxis = VehicleBuilderOrientation.Nx;
             }
         }
 

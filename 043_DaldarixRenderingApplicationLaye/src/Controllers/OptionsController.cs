@@ -177,7 +177,7 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
          var message = ApplicationLayerResource.OC_This_will_reset_all_of_your_settings_Notifications;
          var result = notifications.Show(message, NotificationButtons.OkCancel, NotificationTypes.GenericWarning);
 
-         if (result != NotificationResult.Ok)
+         if (result != NotificationResult.OK)
          {
             return;
          }
@@ -204,7 +204,7 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
          var message = ApplicationLayerResource.OC_will_erase_Auto_Paint_data_Notification;
          var result = notifications.Show(message, NotificationButtons.OkCancel, NotificationTypes.GenericWarning);
 
-         if (result != NotificationResult.Ok)
+         if (result != NotificationResult.OK)
          {
             return;
          }
@@ -224,7 +224,7 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
          e.Handled = true;
          var result = notifications.Show(PowerByResource.Delete_Cache_Warn, NotificationButtons.OkCancel,
             NotificationTypes.GenericWarning);
-         if (result == NotificationResult.Ok)
+         if (result == NotificationResult.OK)
          {
             try
             {

@@ -47,7 +47,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ImportDialog
         private List<Units> _units;
         private Units _unit;
 
-        private CoordinateAxes _verticalAxis = CoordinateAxes.Y;
+        private CoordinateAxes _verticalAxis = CoordinateAxes.Y_Axis;
 
         private bool importerProvidesGeometryData;
         private bool importerProvidesMaterialData;
@@ -1086,17 +1086,17 @@ namespace Daldarix.Rendering.ApplicationLayer.ImportDialog
             //VerticalAxes can only map to two other axes
             switch (VerticalAxis)
             {
-                case CoordinateAxes.X:
-                    availableDepthAxes.Add(CoordinateAxes.Y);
-                    availableDepthAxes.Add(CoordinateAxes.Z);
+                case CoordinateAxes.X_Axis:
+                    availableDepthAxes.Add(CoordinateAxes.Y_Axis);
+                    availableDepthAxes.Add(CoordinateAxes.Z_Axis);
                     break;
-                case CoordinateAxes.Y:
-                    availableDepthAxes.Add(CoordinateAxes.X);
-                    availableDepthAxes.Add(CoordinateAxes.Z);
+                case CoordinateAxes.Y_Axis:
+                    availableDepthAxes.Add(CoordinateAxes.X_Axis);
+                    availableDepthAxes.Add(CoordinateAxes.Z_Axis);
                     break;
-                case CoordinateAxes.Z:
-                    availableDepthAxes.Add(CoordinateAxes.X);
-                    availableDepthAxes.Add(CoordinateAxes.Y);
+                case CoordinateAxes.Z_Axis:
+                    availableDepthAxes.Add(CoordinateAxes.X_Axis);
+                    availableDepthAxes.Add(CoordinateAxes.Y_Axis);
                     break;
             }
 

@@ -134,7 +134,7 @@ namespace Daldarix.Rendering.ApplicationLayer.RenderJob
 
 				switch (jobDm.JobInfoDm.RenderDefinition.RenderApplication)
 				{
-					case Common.Interfaces.Offline.RenderApplication.Offline:
+					case Common.Interfaces.Offline.RenderApplication.OfflineRenderer:
 						// Offline and queued jobs with no output yet are handed back to their
 						// output controller to be watched again.
 						if (jobDm.RenderOutputDm.Count == 0)

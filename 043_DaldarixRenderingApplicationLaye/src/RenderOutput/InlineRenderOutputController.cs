@@ -138,7 +138,7 @@ namespace Daldarix.Rendering.ApplicationLayer.RenderOutput
             _viewContext = ((ViewportViewModel)_mainWindowViewModel.CurrentViewport).Context as IMainViewContext;
 
             // pause all other renderers -- this just includes renderers for other viewports
-            _mainWindowViewModel.PauseAllRenderers(RendererPausedReason.InlineRender);
+            _mainWindowViewModel.PauseAllRenderers(RendererPausedReason.InlineRendering);
 
             if (_viewContext == null)
                 return false;
@@ -568,7 +568,7 @@ namespace Daldarix.Rendering.ApplicationLayer.RenderOutput
 
                     _neurayRenderDriver.RevertRenderConditionsForInline();
 
-                    _mainWindowViewModel.UnpauseAllRenderers(RendererPausedReason.InlineRender);
+                    _mainWindowViewModel.UnpauseAllRenderers(RendererPausedReason.InlineRendering);
                 }
                 Mouse.OverrideCursor = Cursors.Arrow;
             }));

@@ -475,7 +475,7 @@ namespace Daldarix.Rendering.ApplicationLayer.RenderOutput
             {
                 var message = ApplicationLayerResource.Inline_Rendering_is_not_complete_Notification;
                 NotificationResult result = _notifications.Show(message, NotificationButtons.OkCancel, NotificationTypes.GenericQuestion);
-                if (result != NotificationResult.Ok)
+                if (result != NotificationResult.OK)
                 {
                     return false;
                 }

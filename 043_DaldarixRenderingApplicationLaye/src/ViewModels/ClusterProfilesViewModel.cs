@@ -201,15 +201,15 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 
         private static readonly IEnumerable<ClusterTransmissionFormat> _streamingTransmissionFormats = new List<ClusterTransmissionFormat>
         {
-            ClusterTransmissionFormat.Jpeg,
+            ClusterTransmissionFormat.Jpg,
             ClusterTransmissionFormat.Exr,
             ClusterTransmissionFormat.Daldarix,
-            ClusterTransmissionFormat.H264
+            ClusterTransmissionFormat.h264
         };
 
         private static readonly IEnumerable<ClusterTransmissionFormat> _synchronousTransmissionFormats = new List<ClusterTransmissionFormat>
         {
-            ClusterTransmissionFormat.Jpeg,
+            ClusterTransmissionFormat.Jpg,
             ClusterTransmissionFormat.Exr,
             ClusterTransmissionFormat.Daldarix
         };

@@ -129,10 +129,10 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 
         public ObservableCollection<DecalMappingMode> DecalCoordinateMappings { get; } = new ObservableCollection<DecalMappingMode>(new DecalMappingMode[]
         {
-            new DecalMappingMode {Name = CommonResource.C_Planar,  Mode=TextureCoordinateGenerationEnum.TCG_PLANAR},
-            new DecalMappingMode {Name = CommonResource.C_Spherical, Mode=TextureCoordinateGenerationEnum.TCG_SPHERICAL},
-            new DecalMappingMode {Name = CommonResource.C_Cylindrical, Mode=TextureCoordinateGenerationEnum.TCG_CYLINDRICAL},
-            new DecalMappingMode {Name = CommonResource.C_Label,  Mode=TextureCoordinateGenerationEnum.TCG_UV}
+            new DecalMappingMode {Name = CommonResource.C_Planar,  Mode=TextureCoordinateGenerationEnum.Ortho},
+            new DecalMappingMode {Name = CommonResource.C_Spherical, Mode=TextureCoordinateGenerationEnum.Spherical},
+            new DecalMappingMode {Name = CommonResource.C_Cylindrical, Mode=TextureCoordinateGenerationEnum.Cylindrical},
+            new DecalMappingMode {Name = CommonResource.C_Label,  Mode=TextureCoordinateGenerationEnum.MeshLookupTC_0}
         });
         private float _decalAspectBeforeMappingChange = -1;
 
@@ -589,7 +589,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                 var mapping = DataModel.DecalCoordinateMapping;
                 switch (mapping)
                 {
-                    case TextureCoordinateGenerationEnum.TCG_SPHERICAL:
+                    case TextureCoordinateGenerationEnum.Spherical:
                         Matrix34 xformMtx = DataModel.GetWorldMatrix();
                         Float3 w_scale = xformMtx.A;
                         var radius = w_scale.Magnitude();
@@ -603,14 +603,14 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                         }
 
                         return Math.PI / TileS;
-                    case TextureCoordinateGenerationEnum.TCG_UV:
+                    case TextureCoordinateGenerationEnum.MeshLookupTC_0:
                         var preScaleS = DataModel.TextureOperations.PreScaleS;
                         if (DataModel.TextureOperations.UvTransform == TextureOperations.UvTransformType.MetersToTexCoord)
                         {
                             return 1 / TileS / preScaleS * METERS_PER_INCH;
                         }
                         return 1 / TileS / preScaleS;
-                    case TextureCoordinateGenerationEnum.TCG_CYLINDRICAL:
+                    case TextureCoordinateGenerationEnum.Cylindrical:
                         var cylRadius = GetCylindricalMappingProjectionRadius();
                         var decalHelper2 = GetDecalHelper();
                         if (decalHelper2 != null)
@@ -641,7 +641,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 
                 switch (mapping)
                 {
-                    case TextureCoordinateGenerationEnum.TCG_SPHERICAL:
+                    case TextureCoordinateGenerationEnum.Spherical:
                         //get decal unit circumference in meters
                         Matrix34 xformMtx = DataModel.GetWorldMatrix();
                         Float3 w_scale = xformMtx.A;
@@ -666,7 +666,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                         //set value
                         TileS = newTileScale;
                         break;
-                    case TextureCoordinateGenerationEnum.TCG_UV:
+                    case TextureCoordinateGenerationEnum.MeshLookupTC_0:
 
                         var preScaleS = DataModel.TextureOperations.PreScaleS;
 
@@ -692,7 +692,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                         }
                         break;
 
-                    case TextureCoordinateGenerationEnum.TCG_CYLINDRICAL:
+                    case TextureCoordinateGenerationEnum.Cylindrical:
                         var radius2 = GetCylindricalMappingProjectionRadius();
 
                         //get new tile value from circumference constraint
@@ -780,7 +780,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                 var mapping = DataModel.DecalCoordinateMapping;
                 switch (mapping)
                 {
-                    case TextureCoordinateGenerationEnum.TCG_SPHERICAL:
+                    case TextureCoordinateGenerationEnum.Spherical:
                         //if we're doing a spherical mapping, then we'll display the arc length that represents one repeat of the decal.
                         //so in this case we'll display the arc length or pole to pole
                         Matrix34 xformMtx = DataModel.GetWorldMatrix();
@@ -796,7 +796,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                         }
 
                         return Math.PI / TileT;
-                    case TextureCoordinateGenerationEnum.TCG_UV:
+                    case TextureCoordinateGenerationEnum.MeshLookupTC_0:
                         var preScaleT = DataModel.TextureOperations.PreScaleT;
 
                         if (DataModel.TextureOperations.UvTransform == TextureOperations.UvTransformType.MetersToTexCoord)
@@ -804,7 +804,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                             return 1 / TileT / preScaleT * METERS_PER_INCH;
                         }
                         return 1 / TileT / preScaleT;
-                    case TextureCoordinateGenerationEnum.TCG_CYLINDRICAL:
+                    case TextureCoordinateGenerationEnum.Cylindrical:
                         var textureOpsCylindrical = DataModel.TextureOperations;
                         var vFlip = textureOpsCylindrical.FlipT ? -1 : 1;
                         var vPreScale = textureOpsCylindrical.PreScaleT * vFlip;
@@ -843,7 +843,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                 var mapping = DataModel.DecalCoordinateMapping;
                 switch (mapping)
                 {
-                    case TextureCoordinateGenerationEnum.TCG_SPHERICAL:
+                    case TextureCoordinateGenerationEnum.Spherical:
                         var m_world = DataModel.GetWorldMatrix();
                         Float3 w_scale = m_world.A;
                         var radius = w_scale.Magnitude();
@@ -861,7 +861,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                         }
                         TileT = newTileScale;
                         break;
-                    case TextureCoordinateGenerationEnum.TCG_UV:
+                    case TextureCoordinateGenerationEnum.MeshLookupTC_0:
                         var preScaleS = DataModel.TextureOperations.PreScaleT;
                         var decalWidth = TileS / TileT;
                         TileT = 1 / (preScaleS * (float)value);  //the y value which controls the height
@@ -875,7 +875,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                             TileS = TileT * decalWidth;
                         }
                         break;
-                    case TextureCoordinateGenerationEnum.TCG_CYLINDRICAL:
+                    case TextureCoordinateGenerationEnum.Cylindrical:
 
                         var origRatio = TileS / TileT;
                         var cylinderHeight = GetCylindricalMappingProjectionHeight();
@@ -1172,16 +1172,16 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 
                     changer.ChangeProperty(DataModel, "DecalCoordinateMapping", value.Mode);
 
-                    if (DataModel.DecalCoordinateMapping == TextureCoordinateGenerationEnum.TCG_PLANAR && DataModel.PlanarMappingInfo.projMtx.IsZero() == false)
+                    if (DataModel.DecalCoordinateMapping == TextureCoordinateGenerationEnum.Ortho && DataModel.PlanarMappingInfo.projMtx.IsZero() == false)
                         return;
 
-                    if (DataModel.DecalCoordinateMapping == TextureCoordinateGenerationEnum.TCG_SPHERICAL && DataModel.SphericalMappingInfo.projMtx.IsZero() == false)
+                    if (DataModel.DecalCoordinateMapping == TextureCoordinateGenerationEnum.Spherical && DataModel.SphericalMappingInfo.projMtx.IsZero() == false)
                         return;
 
-                    if (DataModel.DecalCoordinateMapping == TextureCoordinateGenerationEnum.TCG_CYLINDRICAL && DataModel.CylindricalMappingInfo.projMtx.IsZero() == false)
+                    if (DataModel.DecalCoordinateMapping == TextureCoordinateGenerationEnum.Cylindrical && DataModel.CylindricalMappingInfo.projMtx.IsZero() == false)
                         return;
 
-                    if (DataModel.DecalCoordinateMapping == TextureCoordinateGenerationEnum.TCG_UV && DataModel.UVMappingInfo.projMtx.IsZero() == false)
+                    if (DataModel.DecalCoordinateMapping == TextureCoordinateGenerationEnum.MeshLookupTC_0 && DataModel.UVMappingInfo.projMtx.IsZero() == false)
                         return;
 
                     FitWorldProjectionToPart(DataModel.DecalCoordinateMapping);
@@ -1193,7 +1193,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                     //Bullseye's cylindrical mapping expects the circumferande ( CO1 ) to be unity size 1.0, so the diameter must be 1/H_PI
                     //Moving from a planar to cylindrical use case, I'm reducing the scale by 1/2 to be more paractial maintaining visual parity
                     //between the two
-                    if (DataModel.DecalCoordinateMapping == TextureCoordinateGenerationEnum.TCG_SPHERICAL || DataModel.DecalCoordinateMapping == TextureCoordinateGenerationEnum.TCG_CYLINDRICAL)
+                    if (DataModel.DecalCoordinateMapping == TextureCoordinateGenerationEnum.Spherical || DataModel.DecalCoordinateMapping == TextureCoordinateGenerationEnum.Cylindrical)
                     {
                         DecalWidth *= 0.5;
                         DecalHeight *= 0.5;
@@ -1965,7 +1965,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                 if (this.Dispatcher != null)
                     this.VerifyAccess();
 
-                if (DataModel.DecalCoordinateMapping == TextureCoordinateGenerationEnum.TCG_PLANAR)
+                if (DataModel.DecalCoordinateMapping == TextureCoordinateGenerationEnum.Ortho)
                 {
                     var tempPlanarRot = planarRotation;
                     planarRotation = GetPlanarRotationFromLocalMatrix();
@@ -2800,19 +2800,19 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
             var xlation = Matrix34.Translation(newXForm.D);
             using (changer.BeginCompositeCommand())
             {
-                if (DataModel.DecalCoordinateMapping == TextureCoordinateGenerationEnum.TCG_PLANAR)
+                if (DataModel.DecalCoordinateMapping == TextureCoordinateGenerationEnum.Ortho)
                 {
                     PlanarFitToPart(param, partAABB, newXForm, xlation);
                 }
-                else if (DataModel.DecalCoordinateMapping == TextureCoordinateGenerationEnum.TCG_CYLINDRICAL)
+                else if (DataModel.DecalCoordinateMapping == TextureCoordinateGenerationEnum.Cylindrical)
                 {
                     CylindricalFitToPart(param, partAABB, newXForm, xlation);
                 }
-                else if (DataModel.DecalCoordinateMapping == TextureCoordinateGenerationEnum.TCG_SPHERICAL)
+                else if (DataModel.DecalCoordinateMapping == TextureCoordinateGenerationEnum.Spherical)
                 {
                     SphericalFitToPart(param, partAABB, newXForm, xlation);
                 }
-                else if (DataModel.DecalCoordinateMapping == TextureCoordinateGenerationEnum.TCG_UV)
+                else if (DataModel.DecalCoordinateMapping == TextureCoordinateGenerationEnum.MeshLookupTC_0)
                 {
                     LabelUVFitToPart(param, partAABB, newXForm, xlation);
                 }
@@ -3289,7 +3289,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                     {
                         var asset = animationAssetAccessor.GetAsset(DataModel.Part.InventoryPart);
                         var partWrapper = asset as IMeshWrapper;
-                        var mapping = DecalCoordinateMappings.FirstOrDefault(x => x.Mode == TextureCoordinateGenerationEnum.TCG_UV);
+                        var mapping = DecalCoordinateMappings.FirstOrDefault(x => x.Mode == TextureCoordinateGenerationEnum.MeshLookupTC_0);
                         if (mapping != null)
                         {
                             if (partWrapper != null)
@@ -3298,7 +3298,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                             }
                             if (mapping.IsSupported == false)
                             {
-                                if (CurDecalCoordMapping.Mode == TextureCoordinateGenerationEnum.TCG_UV)
+                                if (CurDecalCoordMapping.Mode == TextureCoordinateGenerationEnum.MeshLookupTC_0)
                                     CurDecalCoordMapping = DecalCoordinateMappings.First();
                             }
                         }
@@ -3453,22 +3453,22 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
             var dh = GetDecalHelper();
             //get the plane we'll be intersecting, record its Z axis
             Matrix34 plnXform = new Matrix34();
-            if (DataModel.DecalCoordinateMapping == TextureCoordinateGenerationEnum.TCG_PLANAR)
+            if (DataModel.DecalCoordinateMapping == TextureCoordinateGenerationEnum.Ortho)
             {
                 dh?.GetZNormalMatrix(DataModel, new DummyProgressState(), true, out plnXform);
             }
-            if (DataModel.DecalCoordinateMapping == TextureCoordinateGenerationEnum.TCG_CYLINDRICAL)
+            if (DataModel.DecalCoordinateMapping == TextureCoordinateGenerationEnum.Cylindrical)
             {
                 dh?.GetCylindricalAxisNormalMatrix(DataModel, new DummyProgressState(), true, out plnXform);
             }
 
             float theDot = Float3.Dot(plnXform.A.Normalize(), Float3.XAxis);
-            if (DataModel.DecalCoordinateMapping == TextureCoordinateGenerationEnum.TCG_PLANAR
+            if (DataModel.DecalCoordinateMapping == TextureCoordinateGenerationEnum.Ortho
                 && plnXform.B.Equals(Float3.NegZAxis))
             {
                 theDot = Float3.Dot(plnXform.A.Normalize(), Float3.NegXAxis);
             }
-            if (DataModel.DecalCoordinateMapping == TextureCoordinateGenerationEnum.TCG_CYLINDRICAL)
+            if (DataModel.DecalCoordinateMapping == TextureCoordinateGenerationEnum.Cylindrical)
             {
                 theDot = Float3.Dot(plnXform.C.Normalize(), Float3.ZAxis);
             }
@@ -3518,17 +3518,17 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
         {
             //get current state for prior mode
             var mappingInfo = new MappingInfo(DataModel.LocalSpaceProjection, TileS, TileT, ShiftS, ShiftT, DecalDepth, Rotation);
-            if (oldMapping == TextureCoordinateGenerationEnum.TCG_PLANAR)
+            if (oldMapping == TextureCoordinateGenerationEnum.Ortho)
                 changer.ChangeProperty(DataModel, "PlanarMappingInfo", mappingInfo);
-            else if (oldMapping == TextureCoordinateGenerationEnum.TCG_SPHERICAL)
+            else if (oldMapping == TextureCoordinateGenerationEnum.Spherical)
                 changer.ChangeProperty(DataModel, "SphericalMappingInfo", mappingInfo);
-            else if (oldMapping == TextureCoordinateGenerationEnum.TCG_CYLINDRICAL)
+            else if (oldMapping == TextureCoordinateGenerationEnum.Cylindrical)
                 changer.ChangeProperty(DataModel, "CylindricalMappingInfo", mappingInfo);
-            else if (oldMapping == TextureCoordinateGenerationEnum.TCG_UV)
+            else if (oldMapping == TextureCoordinateGenerationEnum.MeshLookupTC_0)
                 changer.ChangeProperty(DataModel, "UVMappingInfo", mappingInfo);
 
             //set state for new mode
-            if (newMapping == TextureCoordinateGenerationEnum.TCG_PLANAR
+            if (newMapping == TextureCoordinateGenerationEnum.Ortho
                 && DataModel.PlanarMappingInfo.projMtx.IsZero() == false)
             {
                 Rotation = DataModel.PlanarMappingInfo.rotation;
@@ -3541,7 +3541,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                 return;
             }
 
-            if (newMapping == TextureCoordinateGenerationEnum.TCG_SPHERICAL
+            if (newMapping == TextureCoordinateGenerationEnum.Spherical
                 && DataModel.SphericalMappingInfo.projMtx.IsZero() == false)
             {
                 Rotation = DataModel.SphericalMappingInfo.rotation;
@@ -3554,7 +3554,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                 return;
             }
 
-            if (newMapping == TextureCoordinateGenerationEnum.TCG_CYLINDRICAL
+            if (newMapping == TextureCoordinateGenerationEnum.Cylindrical
                 && DataModel.CylindricalMappingInfo.projMtx.IsZero() == false)
             {
                 Rotation = DataModel.CylindricalMappingInfo.rotation;
@@ -3566,7 +3566,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                 changer.ChangeProperty(DataModel, "LocalSpaceProjection", DataModel.CylindricalMappingInfo.projMtx);
                 return;
             }
-            if (newMapping == TextureCoordinateGenerationEnum.TCG_UV
+            if (newMapping == TextureCoordinateGenerationEnum.MeshLookupTC_0
                  && DataModel.UVMappingInfo.projMtx.IsZero() == false)
             {
                 Rotation = DataModel.UVMappingInfo.rotation;
@@ -3588,8 +3588,8 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
             xform.c = origXform.c;
             DecalDepth = 100;
 
-            if (newMapping == TextureCoordinateGenerationEnum.TCG_PLANAR
-                || oldMapping == TextureCoordinateGenerationEnum.TCG_PLANAR)
+            if (newMapping == TextureCoordinateGenerationEnum.Ortho
+                || oldMapping == TextureCoordinateGenerationEnum.Ortho)
             {
                 changer.ChangeProperty(DataModel, "LocalSpaceProjection", xform);
             }
@@ -3616,7 +3616,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 
                 var invMtx = FixAnyNullVectorsInScaleMtx(xForm);
 
-                if (mapping == TextureCoordinateGenerationEnum.TCG_CYLINDRICAL)
+                if (mapping == TextureCoordinateGenerationEnum.Cylindrical)
                 {
                     //fit to the vertical part of the subhead for height
                     if (partMeshXForm.ToMatrix33().IsIdentity() == false)
@@ -3629,7 +3629,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                     var v1 = invMtx.C; v1 = v1.Normalize();
                     invMtx.C = v1.Scale(invMtx.A.Magnitude());
                 }
-                else if (mapping == TextureCoordinateGenerationEnum.TCG_SPHERICAL)
+                else if (mapping == TextureCoordinateGenerationEnum.Spherical)
                 {
                     //since all we have is height, figure out what would fit the height of the part / uniform scale of z-relevant-axis
                     var v1 = invMtx.B; v1 = v1.Normalize();
@@ -3640,7 +3640,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 
                 DecalXformMtx = invMtx;
 
-                if (mapping == TextureCoordinateGenerationEnum.TCG_PLANAR)
+                if (mapping == TextureCoordinateGenerationEnum.Ortho)
                 {
                     var z = invMtx.B;
                     invMtx.B = invMtx.C;
@@ -3660,11 +3660,11 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                 DecalXformMtx.D = DataModel.GetWorldMatrix().D;
 
                 //automatically set parameters for these modes so they fit as expected
-                if (mapping == TextureCoordinateGenerationEnum.TCG_SPHERICAL)
+                if (mapping == TextureCoordinateGenerationEnum.Spherical)
                 {
                     TileS = 2.0f / DataModel.TextureOperations.PreScaleS / ImageAspect;                 //spherical projections would not be the expected tile factor, so user is clamped to a fit-to-part automatically
                 }
-                else if (mapping == TextureCoordinateGenerationEnum.TCG_UV)
+                else if (mapping == TextureCoordinateGenerationEnum.MeshLookupTC_0)
                 {
                     TileS = 1.0f / DataModel.TextureOperations.PreScaleS / ImageAspect;
                 }

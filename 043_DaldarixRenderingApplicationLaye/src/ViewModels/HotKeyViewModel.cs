@@ -287,7 +287,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                         // On OK, the key moves to SelectedKey and is cleared from the command that
                         // held it, so no two commands keep the same gesture. Only the cleared item
                         // goes through EditItem/CommitEdit here.
-                        if (warning == NotificationResult.Ok)
+                        if (warning == NotificationResult.OK)
                         {
                             SelectedKey.Keys = param;
                             view.EditItem(originalHotKeyCommandData);
@@ -330,7 +330,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
             if (SelectedHotKeyProfile.Locked)
             {
                 var warning = notifications.Show(HotkeyDescriptionResource.Profile_Not_Editable, NotificationButtons.OK | NotificationButtons.Cancel, NotificationTypes.GenericWarning);
-                if (warning == NotificationResult.Ok)
+                if (warning == NotificationResult.OK)
                 {
                     DuplicateProfileHandler();
                 }
@@ -797,7 +797,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 
 
                 var result = notifications.Show(HotkeyDescriptionResource.Prompt_Before_Deletion, NotificationButtons.OK | NotificationButtons.Cancel, NotificationTypes.GenericQuestion);
-                if (result == NotificationResult.Ok)
+                if (result == NotificationResult.OK)
                 {
                     RemoveSyncViewListAndManager(profile);
                     // Falls back to the first remaining profile. If the list is empty,

@@ -1984,7 +1984,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                 // engines also need a valid CUDA driver and compare the system graphics memory.
                 // Both use >=, so memory exactly equal to MinimumGraphicsMemoryForDenoiser
                 // qualifies.
-                if (this.RenderEngine == RenderEngine.ProRenderEngine)
+                if (this.RenderEngine == RenderEngine.ProRender)
                 {
                     return RprVizApi.MaxVideoMemory >= this.MinimumGraphicsMemoryForDenoiser;
                 }
@@ -2342,11 +2342,11 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
             // The ProRender hot-swap case is excluded so that choosing ProRender as the pending
             // engine under -hotswaprenderengine, while another engine is still active, does not
             // raise a restart request from device-mode notifications.
-            var hackToFixProRenderActionPropertyChanged = this.hotSwapRenderEngine && this.PendingRenderEngine == RenderEngine.ProRenderEngine && this.RenderEngine != RenderEngine.ProRenderEngine;
+            var hackToFixProRenderActionPropertyChanged = this.hotSwapRenderEngine && this.PendingRenderEngine == RenderEngine.ProRender && this.RenderEngine != RenderEngine.ProRender;
             // A restart is requested only for a change to the RenderDeviceMode property itself,
             // only after construction, only with a live renderer, and only when ProRender is the
             // pending engine.
-            if (!this.initializing && this.rendererActive && !hackToFixProRenderActionPropertyChanged && this.PendingRenderEngine == RenderEngine.ProRenderEngine && e.PropertyName == "RenderDeviceMode")
+            if (!this.initializing && this.rendererActive && !hackToFixProRenderActionPropertyChanged && this.PendingRenderEngine == RenderEngine.ProRender && e.PropertyName == "RenderDeviceMode")
             {
                 this.RestartModification = true;
             }
@@ -2822,7 +2822,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
         {
             get
             {
-                return this.PendingRenderEngine == RenderEngine.ProRenderEngine;
+                return this.PendingRenderEngine == RenderEngine.ProRender;
             }
         }
         private void LocateQueueOutputDirectory(object obj)

@@ -86,16 +86,16 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                 }
                 if (IsCpuEnabled && IsGpuEnabled)
                 {
-                    return RenderDeviceMode.CpuAndGpu;
+                    return RenderDeviceMode.Hybrid;
                 }
                 else if( !IsGpuEnabled )
                 {
                     // If neither the CPU nor the GPU is enabled, this still reports CpuOnly.
-                    return RenderDeviceMode.CpuOnly;
+                    return RenderDeviceMode.CPUOnly;
                 }
                 else
                 {
-                    return RenderDeviceMode.GpuOnly;
+                    return RenderDeviceMode.GPUOnly;
                 }
             }
         }

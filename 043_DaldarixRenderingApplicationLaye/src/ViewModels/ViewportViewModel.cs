@@ -333,7 +333,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                 var gpu = r.IsGpuEnabled();
 
                 if (cpu && gpu)
-                    return RenderDeviceMode.CpuAndGpu;
+                    return RenderDeviceMode.Hybrid;
                 if (cpu)
                     return RenderDeviceMode.Cpu;
                 if (gpu)
@@ -1838,7 +1838,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                         ClusterToolTip = _statistics.Exception.Message;
                         HandleClusterException();
                     }
-                    ClusterState = ClusterStateEnum.ClusterError;
+                    ClusterState = ClusterStateEnum.Error;
                 }
                 else
                 {
@@ -1959,7 +1959,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
             if (_statistics.Exception != null)
             {
                 ClusterToolTip = _statistics.Exception.Message;
-                ClusterState = ClusterStateEnum.ClusterError;
+                ClusterState = ClusterStateEnum.Error;
             }
         }
 
@@ -1982,15 +1982,15 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                     break;
                 case ConnectionStatus.Error:
                     ClusterToolTip = TooltipResource.VP_Cluster_NotConnected;
-                    ClusterState = ClusterStateEnum.ClusterError;
+                    ClusterState = ClusterStateEnum.Error;
                     break;
                 case ConnectionStatus.Refused:
                     ClusterToolTip = TooltipResource.VP_Cluster_Connect_Refused;
-                    ClusterState = ClusterStateEnum.ClusterError;
+                    ClusterState = ClusterStateEnum.Error;
                     break;
                 case ConnectionStatus.Timeout:
                     ClusterToolTip = TooltipResource.VP_Cluster_Connect_Timeout;
-                    ClusterState = ClusterStateEnum.ClusterError;
+                    ClusterState = ClusterStateEnum.Error;
                     break;
                 case ConnectionStatus.Uploading:
                 case ConnectionStatus.Downloading:

@@ -111,7 +111,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
         [SuppressMessage("ReSharper", "CollectionNeverUpdated.Global")]
         public bool IsCylinderLight
         {
-            get { return LightType == LightTypes.AreaLight && AreaLightShape == AreaLightShapes.Cylinder; }
+            get { return LightType == LightTypes.Area && AreaLightShape == AreaLightShapes.Cylinder; }
         }
 
         /// <summary>
@@ -119,7 +119,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
         /// </summary>
         public bool IsDirectionalLight
         {
-            get { return LightType == LightTypes.DirectionalLight; }
+            get { return LightType == LightTypes.Directional; }
         }
 
         /// <summary>
@@ -127,7 +127,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
         /// </summary>
         public bool IsDiscLight
         {
-            get { return LightType == LightTypes.AreaLight && AreaLightShape == AreaLightShapes.Disc; }
+            get { return LightType == LightTypes.Area && AreaLightShape == AreaLightShapes.Disc; }
         }
 
         /// <summary>
@@ -135,7 +135,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
         /// </summary>
         public bool IsPointLight
         {
-            get { return LightType == LightTypes.AreaLight && AreaLightShape == AreaLightShapes.Sphere; }
+            get { return LightType == LightTypes.Area && AreaLightShape == AreaLightShapes.Sphere; }
         }
 
         /// <summary>
@@ -143,7 +143,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
         /// </summary>
         public bool IsRectangleLight
         {
-            get { return LightType == LightTypes.AreaLight && AreaLightShape == AreaLightShapes.Rectangle; }
+            get { return LightType == LightTypes.Area && AreaLightShape == AreaLightShapes.Rectangle; }
         }
 
         /// <summary>
@@ -151,7 +151,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
         /// </summary>
         public bool IsSpotLight
         {
-            get { return LightType == LightTypes.SpotLight; }
+            get { return LightType == LightTypes.Spot; }
         }
 
         /// <summary>
@@ -159,7 +159,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
         /// </summary>
         public bool LightTypeSupportsGeometry
         {
-            get { return LightType == LightTypes.AreaLight || LightType == LightTypes.SpotLight; }
+            get { return LightType == LightTypes.Area || LightType == LightTypes.Spot; }
         }
 
         /// <summary>
@@ -194,7 +194,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
                     // special case munging: area light with "Mesh" shape doesn't really make much sense to us,
                     // so if we transition to area light, and the shape is currently mesh; toggle the shape back
                     // down to Rectangle
-                    if (value == LightTypes.AreaLight && this.AreaLightShape == AreaLightShapes.Mesh)
+                    if (value == LightTypes.Area && this.AreaLightShape == AreaLightShapes.Mesh)
                         changer.ChangeProperty(DataModel, "AreaLightShape", AreaLightShapes.Rectangle);
 
                     changer.ChangeProperty(DataModel, "LightType", value);
@@ -329,9 +329,9 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
         /// </summary>
         private static List<LightTypes> lightTypesModes = new List<LightTypes>()
                                                           {
-                                                              LightTypes.AreaLight,
-                                                              LightTypes.DirectionalLight,
-                                                              LightTypes.SpotLight,
+                                                              LightTypes.Area,
+                                                              LightTypes.Directional,
+                                                              LightTypes.Spot,
                                                               LightTypes.ImageBased
                                                           };
 

@@ -3872,7 +3872,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
                             new NotificationOptions(showDontAskAgain));
 
                         ChangeNameAskUser = !result.DontShowAgain;
-                        ChangeName = result.NotificationResult == NotificationResult.Ok;
+                        ChangeName = result.NotificationResult == NotificationResult.OK;
                     }
                     
                     ChangeAnimationNameInTimeline(ChangeName);                
