@@ -1,7 +1,7 @@
 using System;
 using Daldarix.Common.DataModel.Currents;
 using Daldarix.Common.DataModel.Manage;
-using Daldarix.Common.Graphics.Material.MaterialDescription;
+using static Daldarix.Common.Graphics.Material.MaterialDescription;
 using Daldarix.Common.Interfaces;
 using Daldarix.Common.Interfaces.System;
 using Daldarix.ObjectPanarchy.Panarchy;

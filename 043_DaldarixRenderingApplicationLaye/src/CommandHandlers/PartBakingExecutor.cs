@@ -30,7 +30,7 @@ using Daldarix.LorbeTra.Drawing.Interfaces;
 using Daldarix.LorbeTra.Drawing.Low;
 using Daldarix.LorbeTra.Drawing.MapStorage;
 using Daldarix.LorbeTra.Drawing.Pass;
-using Daldarix.LorbeTra.Drawing.PassConstruction.GeometryBakingPassGenerator;
+using static Daldarix.LorbeTra.Drawing.PassConstruction.GeometryBakingPassGenerator;
 using Daldarix.LorbeTra.ProjectDrawing.DrawingStrategy;
 using Daldarix.LorbeTra.ProjectDrawing.Interfaces;
 using System.Windows;

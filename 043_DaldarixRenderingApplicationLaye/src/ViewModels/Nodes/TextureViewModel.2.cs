@@ -16,7 +16,7 @@ using Daldarix.Common.DataModel.DataModels;
 using Daldarix.Common.DataModel.Interfaces;
 using Daldarix.Common.Graphics;
 using Daldarix.Common.Graphics.Direct3DWrapper;
-using Daldarix.Common.Graphics.Material.GenericMdlMaterial;
+using static Daldarix.Common.Graphics.Material.GenericMdlMaterial;
 using Daldarix.Common.Image;
 using Daldarix.Common.Interfaces;
 using Daldarix.Common.Interfaces.Asset;
