@@ -120,7 +120,7 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
         {
             // A command parameter overrides the localized default name; a parameter that is blank
             // after trimming cancels creation before anything is added.
-            var name = e.Parameter ?? MainResources.MainResource.M_New_Camera;
+            var name = e.Parameter ?? LocalizationResources.MainResources.MainResource.M_New_Camera;
 
             if (string.IsNullOrEmpty(name.ToString().Trim()))
                 return;

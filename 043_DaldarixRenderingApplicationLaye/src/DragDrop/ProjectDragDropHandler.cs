@@ -91,11 +91,11 @@ namespace Daldarix.Rendering.ApplicationLayer.DragDrop
                 // treated as a project to open.
                 if (importDataSourceManager.FileLoadSupportInfo.SupportsFilePath(filePathBeingDragged))
                 {
-                    mainWindowController.CursorAdorner.Content = ApplicationLayerResources.ApplicationLayerResource.PDDH_New_Project_with_Model_Content;
+                    mainWindowController.CursorAdorner.Content = LocalizationResources.ApplicationLayerResources.ApplicationLayerResource.PDDH_New_Project_with_Model_Content;
                 }
                 else
                 {
-                    mainWindowController.CursorAdorner.Content = UICommandResources.UICommandResource.MainCommands_Open_Project_Command;
+                    mainWindowController.CursorAdorner.Content = LocalizationResources.UICommandResources.UICommandResource.MainCommands_Open_Project_Command;
                 }
 
                 return DragDropEffects.Link;
@@ -118,11 +118,11 @@ namespace Daldarix.Rendering.ApplicationLayer.DragDrop
                         string path = fileBeingDragged.FullPath;
                         if (importDataSourceManager.FileLoadSupportInfo.SupportsFilePath(path))
                         {
-                            mainWindowController.CursorAdorner.Content = ApplicationLayerResources.ApplicationLayerResource.PDDH_New_Project_with_Model_Content;
+                            mainWindowController.CursorAdorner.Content = LocalizationResources.ApplicationLayerResources.ApplicationLayerResource.PDDH_New_Project_with_Model_Content;
                         }
                         else
                         {
-                            mainWindowController.CursorAdorner.Content = UICommandResources.UICommandResource.MainCommands_Open_Project_Command;
+                            mainWindowController.CursorAdorner.Content = LocalizationResources.UICommandResources.UICommandResource.MainCommands_Open_Project_Command;
                         }
                     }
                     return DragDropEffects.Link; 
@@ -153,7 +153,7 @@ namespace Daldarix.Rendering.ApplicationLayer.DragDrop
                 if (fileBeingDragged.IsDownloading)
                 {
                     IMainWindowContext context = mainWindowController.FindVisibleViewportViewContext();
-                    context.Get<Common.Interfaces.UI.INotifications>().Show(ApplicationLayerResources.ApplicationLayerResource.PAL_Asset_Download, Common.Interfaces.UI.NotificationButtons.Ok, Common.Interfaces.UI.NotificationTypes.AssetInformation);
+                    context.Get<Common.Interfaces.UI.INotifications>().Show(LocalizationResources.ApplicationLayerResources.ApplicationLayerResource.PAL_Asset_Download, Common.Interfaces.UI.NotificationButtons.Ok, Common.Interfaces.UI.NotificationTypes.AssetInformation);
                 }
                 else
                 {

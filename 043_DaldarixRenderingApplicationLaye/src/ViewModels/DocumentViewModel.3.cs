@@ -655,7 +655,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 				// Choosing the configuration whose name equals the base-configuration text leaves
 				// no current configuration, but that view model still has IsCurrent set to true. A
 				// later change compares against null, so it never clears that flag.
-				if (value?.DataModel.Name == ToolbarResources.ToolbarResource.PT_Base_Configuration_TextBlock)
+				if (value?.DataModel.Name == LocalizationResources.ToolbarResources.ToolbarResource.PT_Base_Configuration_TextBlock)
 				{
 					currentConfiguration = null;
 				}
