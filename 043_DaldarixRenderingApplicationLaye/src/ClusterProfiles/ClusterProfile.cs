@@ -5,6 +5,7 @@ using Daldarix.Common.DataModel.DataModels;
 using Daldarix.Common.Interfaces.Iray;
 using Daldarix.Raytrace.Drawing.Viewer.Interfaces;
 using Daldarix.VizBoost.Common.Config;
+using Daldarix.Common.Base.General;
 
 namespace Daldarix.Rendering.ApplicationLayer.ClusterProfiles
 {
@@ -36,7 +37,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ClusterProfiles
             Username = string.Empty;
             Password = string.Empty;
 
-            clusterTransmissionFormat = ClusterTransmissionFormat.Jpeg;
+            clusterTransmissionFormat = ClusterTransmissionFormat.Jpg;
             clusterRenderMode = ClusterRenderMode.Progressive;
             clusterTransmissionMode = ClusterTransmissionMode.Basic;
             isVcaCluster = false;

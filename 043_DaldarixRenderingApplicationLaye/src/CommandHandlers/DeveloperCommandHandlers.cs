@@ -1,7 +1,7 @@
 using System;
 using Daldarix.Common.DataModel.Currents;
 using Daldarix.Common.DataModel.Manage;
-using Daldarix.Common.Graphics.Material.MaterialDescription;
+using static Daldarix.Common.Graphics.Material.MaterialDescription;
 using Daldarix.Common.Interfaces;
 using Daldarix.Common.Interfaces.System;
 using Daldarix.ObjectPanarchy.Panarchy;
@@ -10,7 +10,6 @@ using Daldarix.Rendering.ApplicationLayer.ViewModels;
 using Daldarix.LorbeTra.Drawing.Interfaces;
 using Daldarix.LorbeTra.ProjectDrawing.Manage;
 using Daldarix.UI.Commands;
-using RendererNamespaces;
 using System.Windows;
 using System.Windows.Input;
 using Daldarix.Common.Interfaces.Framework;

@@ -14,12 +14,12 @@ using System.Windows.Input;
 using Daldarix.Rendering.ApplicationLayer.Controllers;
 using Daldarix.Common.DataModel.Currents;
 using Daldarix.Common.Interfaces.Asset;
-using Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes.Background;
 
 namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
 {
     using System.Reflection;
     using System.Windows.Controls;
+    using Daldarix.Common.Base.ExtensionMethods;
     [Obfuscation(Exclude = true)]
     public class EnvironmentCommandHandlers : CommandHandlersBase
     {

@@ -18,38 +18,29 @@ using Daldarix.Common.DataModel;
 using Daldarix.Common.DataModel.Base;
 using Daldarix.Common.DataModel.Currents;
 using Daldarix.Common.DataModel.DataProvider;
-using Daldarix.Common.DataModel.DataModels.AnimationItem;
 using Daldarix.Common.DataModel.RenderJob;
 using Daldarix.Common.Interfaces;
 using Daldarix.Common.Interfaces.Contexts;
-using Daldarix.Common.Interfaces.Data;
-using Daldarix.Common.Interfaces.Occurrences;
 using Daldarix.Common.Interfaces.Offline;
 using Daldarix.Common.Interfaces.Progress;
 using Daldarix.Common.Interfaces.System;
 using Daldarix.Common.Interfaces.Threading;
 using Daldarix.Common.Interfaces.UI;
-using Daldarix.LocalizationResources.ApplicationResources;
 using Daldarix.LocalizationResources.ApplicationLayerResources;
 using Daldarix.LocalizationResources.CommonResources;
-using Daldarix.LocalizationResources.ExchangeResources;
 using Daldarix.LocalizationResources.PowerByResources;
-using Daldarix.LocalizationResources.QueueingResources;
 using Daldarix.LocalizationResources.RenderingResources;
 using Daldarix.ObjectPanarchy.Panarchy;
 using Daldarix.Queue.Client;
 using Daldarix.Rendering.ApplicationLayer.Controllers;
-using Daldarix.Rendering.ApplicationLayer.Jobs;
 using Daldarix.Rendering.ApplicationLayer.Properties;
 using Daldarix.Rendering.ApplicationLayer.RenderJob;
 using Daldarix.Rendering.ApplicationLayer.RenderOutput;
-using Daldarix.RenderingClient.Common;
 using Daldarix.LorbeTra.Manipulate;
 using Daldarix.UI.Commands;
-using Daldarix.VizBoost.Common.Messages;
-using Daldarix.VizBoost.Common.Messages.Messages.Configuration;
-using Daldarix.VizBoost.Common.Messages.Messages.Data;
-using Daldarix.VizBoost.Common.Messages.Messages.Jobs;
+using Daldarix.Common.Base.ExtensionMethods;
+using Daldarix.Common.Base.Types;
+using RenderApplication = Daldarix.Common.Base.Types.RenderApplication;
 
 namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
 {
@@ -379,13 +370,13 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
             // and Offline jobs.
             switch (jobVm.JobInfo.RenderDefinition.RenderApplication)
             {
-                case RenderApplication.Inline:
+                case RenderApplication.Visualize:
                     renderOutputController = viewportContext.Get<InlineRenderOutputController>();
                     break;
-                case RenderApplication.Offline:
+                case RenderApplication.OfflineRenderer:
                     renderOutputController = viewportContext.Get<OfflineRenderOutputController>();
                     break;
-                case RenderApplication.Viset:
+                case RenderApplication.Queue:
                     throw new ArgumentOutOfRangeException();;
                 default: throw new ArgumentOutOfRangeException();
             }
@@ -416,13 +407,13 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
 
             switch (jobVm.JobInfo.RenderDefinition.RenderApplication)
             {
-                case RenderApplication.Inline:
+                case RenderApplication.Visualize:
                     renderOutputController = viewportContext.Get<InlineRenderOutputController>();
                     break;
-                case RenderApplication.Offline:
+                case RenderApplication.OfflineRenderer:
                     renderOutputController = viewportContext.Get<OfflineRenderOutputController>();
                     break;
-                case RenderApplication.Viset:
+                case RenderApplication.Queue:
                     throw new ArgumentOutOfRangeException(); ;
                 default: throw new ArgumentOutOfRangeException();
             }
@@ -458,11 +449,11 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
                 // if job is not finished and to delete that job, we have to try to cancel the running render
                 switch (jobVm.JobInfo.RenderDefinition.RenderApplication)
                 {
-                    case RenderApplication.Offline:
+                    case RenderApplication.OfflineRenderer:
                         if (!viewportContext.Get<OfflineRenderOutputController>().CancelRender())
                             return;
                         break;
-                    case RenderApplication.Inline:
+                    case RenderApplication.Visualize:
                         if (!viewportContext.Get<InlineRenderOutputController>().CancelRender())
                             return;
                         break;

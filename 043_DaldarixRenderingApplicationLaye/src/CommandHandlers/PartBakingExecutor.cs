@@ -30,13 +30,12 @@ using Daldarix.LorbeTra.Drawing.Interfaces;
 using Daldarix.LorbeTra.Drawing.Low;
 using Daldarix.LorbeTra.Drawing.MapStorage;
 using Daldarix.LorbeTra.Drawing.Pass;
-using Daldarix.LorbeTra.Drawing.PassConstruction.GeometryBakingPassGenerator;
+using static Daldarix.LorbeTra.Drawing.PassConstruction.GeometryBakingPassGenerator;
 using Daldarix.LorbeTra.ProjectDrawing.DrawingStrategy;
 using Daldarix.LorbeTra.ProjectDrawing.Interfaces;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Threading;
-using Daldarix.Common.DataModel.DataModels.Concrete.DataModelChanger;
 
 namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
 {

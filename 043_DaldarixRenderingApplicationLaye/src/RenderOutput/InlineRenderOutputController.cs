@@ -4,12 +4,9 @@ using Daldarix.Common.DataModel.Currents;
 using Daldarix.Common.DataModel.DataModels;
 using Daldarix.Common.DataModel.DataModels.Interfaces;
 using Daldarix.Common.DataModel.DataProvider;
-using Daldarix.Common.DataModel.DataStore.Stores;
 using Daldarix.Common.DataModel.Interfaces;
 using Daldarix.Common.DataModel.Manage;
 using Daldarix.Common.DataModel.RenderJob;
-using Daldarix.Common.DataModel.Scene;
-using Daldarix.Common.Interfaces.DataDistribution.Progress;
 using Daldarix.Common.Interfaces.Image;
 using Daldarix.Common.Interfaces.Offline;
 using Daldarix.Common.Interfaces.Progress;
@@ -141,7 +138,7 @@ namespace Daldarix.Rendering.ApplicationLayer.RenderOutput
             _viewContext = ((ViewportViewModel)_mainWindowViewModel.CurrentViewport).Context as IMainViewContext;
 
             // pause all other renderers -- this just includes renderers for other viewports
-            _mainWindowViewModel.PauseAllRenderers(RendererPausedReason.InlineRender);
+            _mainWindowViewModel.PauseAllRenderers(RendererPausedReason.InlineRendering);
 
             if (_viewContext == null)
                 return false;
@@ -571,7 +568,7 @@ namespace Daldarix.Rendering.ApplicationLayer.RenderOutput
 
                     _neurayRenderDriver.RevertRenderConditionsForInline();
 
-                    _mainWindowViewModel.UnpauseAllRenderers(RendererPausedReason.InlineRender);
+                    _mainWindowViewModel.UnpauseAllRenderers(RendererPausedReason.InlineRendering);
                 }
                 Mouse.OverrideCursor = Cursors.Arrow;
             }));

@@ -7,107 +7,31 @@ using System.Windows;
 using System.Windows.Interop;
 using System.Windows.Threading;
 using Daldarix.Cloud.Common.Server;
-using Daldarix.Common.BaseFunctions;
-using Daldarix.Common.BaseFunctions.Stateful;
 using Daldarix.Common.DataModel.Currents;
 using Daldarix.Common.DataModel.DataModels;
-using Daldarix.Common.DataModel.DataModels.AssetResources;
 using Daldarix.Common.DataModel.DataModels.Interfaces;
-using Daldarix.Common.DataModel.Precomputes;
 using Daldarix.Common.DataModel.Selections;
-using Daldarix.Common.DataModel.Services;
 using Daldarix.Common.DataModel.ViewModels;
-using Daldarix.Common.DataModel.ViewModels.BaseClasses.Arguments;
-using Daldarix.Common.DataModel.ViewModels.Handlers;
-using Daldarix.Common.DataModel.ViewModels.Palettes;
-using Daldarix.Common.Dragging;
-using Daldarix.Common.Eventing.Changes;
-using Daldarix.Common.Eventing.Changes.Handlers;
-using Daldarix.Common.Exchange.DataExchange;
-using Daldarix.Common.Framework;
-using Daldarix.Common.Insights.Insighting;
 using Daldarix.Common.Interaction;
 using Daldarix.Common.Interfaces;
 using Daldarix.Common.Interfaces.Asset;
 using Daldarix.Common.Interfaces.Framework;
-using Daldarix.Common.Interfaces.Logging;
-using Daldarix.Common.Interfaces.Manipulation.Objects;
-using Daldarix.Common.Interfaces.Mapper;
-using Daldarix.Common.Interfaces.ModelLibrary;
-using Daldarix.Common.Interfaces.MoleDecomposition;
-using Daldarix.Common.Interfaces.PartLibrary;
-using Daldarix.Common.Interfaces.Presentation;
-using Daldarix.Common.Interfaces.Project;
-using Daldarix.Common.Interfaces.Property;
-using Daldarix.Common.Interfaces.PropertyPanel;
-using Daldarix.Common.Interfaces.Rendering;
-using Daldarix.Common.Interfaces.ResourceLibrary;
-using Daldarix.Common.Interfaces.ResourcePalette;
-using Daldarix.Common.Interfaces.Server;
 using Daldarix.Common.Interfaces.System;
-using Daldarix.Common.Layout;
-using Daldarix.Common.Licensing.Common;
 using Daldarix.Common.Project;
-using Daldarix.Common.Project.Events;
-using Daldarix.Common.ProjectManagement.Events;
-using Daldarix.Common.Projects;
-using Daldarix.Common.Serialization;
-using Daldarix.Common.Services;
-using Daldarix.Common.SolidWorks.Services;
-using Daldarix.Common.Utilities;
 using Daldarix.LocalizationResources;
 using Daldarix.ObjectPanarchy.Panarchy;
-using Daldarix.Presentation.BasicControls.ScalableImaging;
 using Daldarix.Rendering.ApplicationLayer.Controllers;
-using Daldarix.Rendering.ApplicationLayer.Projects;
-using Daldarix.Rendering.ApplicationLayer.StateMachines;
-using Daldarix.Rendering.ApplicationLayer.ViewModels.Cloud;
-using Daldarix.Rendering.ApplicationLayer.ViewModels.Interfaces;
 using Daldarix.Rendering.ApplicationLayer.ViewModels.Materials;
 using Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes;
-using Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes.BlueSlip;
-using Daldarix.Rendering.ApplicationLayer.Views;
-using Daldarix.UI.LicensingSolidWorks;
-using Daldarix.Common.DataModel.DataModels.ModelDataModels;
-using Daldarix.Rendering.ApplicationLayer.ViewModels.Materials.DecalEditor;
-using Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes.BlueSlip.Events;
-using Daldarix.Rendering.ApplicationLayer.Views.Materials;
-using Daldarix.Rendering.ApplicationLayer.Views.SLDLayer;
-using Daldarix.Interaction.Drawing.Picking;
 using System.ComponentModel.Design;
-using Daldarix.Common.Goodies.JobInformation;
-using Daldarix.Common.Goodies.Rendering;
-using Daldarix.Common.Base.StateMachines;
-using Daldarix.Common.Resources;
-using Daldarix.Common.Services.Interaction;
-using Daldarix.Rendering.ApplicationLayer.ViewModels.State;
-using Daldarix.Common.Base.Threads;
-using Daldarix.Common.Framework.Bootstrap;
 using System.Windows.Media.Media3D;
-using Daldarix.Common.Images;
 using Daldarix.Common.Interfaces.Drawing;
-using Daldarix.Common.Product;
-using Daldarix.Common.Properties;
-using Daldarix.Common.Services.Processes;
 using Daldarix.Queue.Client;
 using Optix.cx;
-using Daldarix.Common.Services.Projects;
-using Daldarix.ObjectPanarchy.Messaging;
 using Daldarix.Presentation.BasicControls;
-using Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes.ArrangeOnPlane;
-using Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes.BlueSlip.SiiCommands;
-using Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes.Labels;
-using Daldarix.Rendering.ApplicationLayer.Views.Sii;
-using LANLETRA.ProRender.Configuration;
 using LANLETRA.ProRender.Visualize;
 using Daldarix.Cloud.Common;
-using Daldarix.Common.DataModel.Attachments;
-using Daldarix.Common.DataModel.Attachments.Impl;
 using Daldarix.Common.Graphics;
-using Daldarix.Common.Interfaces.Drawing.Source;
-using Daldarix.Common.Services.Cloud.Assets;
-using Daldarix.Common.Services.Environments;
-using Daldarix.Inifinity.DataModel;
 
 namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 {
@@ -731,7 +655,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 				// Choosing the configuration whose name equals the base-configuration text leaves
 				// no current configuration, but that view model still has IsCurrent set to true. A
 				// later change compares against null, so it never clears that flag.
-				if (value?.DataModel.Name == ToolbarResources.ToolbarResource.PT_Base_Configuration_TextBlock)
+				if (value?.DataModel.Name == LocalizationResources.ToolbarResources.ToolbarResource.PT_Base_Configuration_TextBlock)
 				{
 					currentConfiguration = null;
 				}

@@ -8,13 +8,11 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
     using Daldarix.Cloud.Common;
     using Daldarix.Common.Base.Diagnostics;
     using Daldarix.Common.DataModel.ViewModels;
-    using Daldarix.Common.DataModel.ViewModels.Rendering;
     using Daldarix.Common.Interfaces;
-    using Daldarix.Common.ApplicationLayer.ViewModels.DataModel.Rendering;
     using Daldarix.Common.Interfaces.Framework;
     using Daldarix.Common.Interfaces.Raytrace;
-    using Daldarix.Common.Interfaces.RenderFarm;
     using Daldarix.Common.Interfaces.System;
+    using Daldarix.Common.Base.Types;
 
     [Obfuscation(Exclude = true)]
     public class RenderDeviceModeViewModel : BaseViewModel
@@ -88,16 +86,16 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                 }
                 if (IsCpuEnabled && IsGpuEnabled)
                 {
-                    return RenderDeviceMode.CpuAndGpu;
+                    return RenderDeviceMode.Hybrid;
                 }
                 else if( !IsGpuEnabled )
                 {
                     // If neither the CPU nor the GPU is enabled, this still reports CpuOnly.
-                    return RenderDeviceMode.CpuOnly;
+                    return RenderDeviceMode.CPUOnly;
                 }
                 else
                 {
-                    return RenderDeviceMode.GpuOnly;
+                    return RenderDeviceMode.GPUOnly;
                 }
             }
         }

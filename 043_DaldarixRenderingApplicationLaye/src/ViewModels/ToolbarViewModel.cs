@@ -6,6 +6,7 @@ using System.Reflection;
 using System.Windows.Input;
 using System.Windows.Media;
 using Daldarix.Common.AppFramework.Modes;
+using CaptureMode = Daldarix.Common.AppFramework.Modes.CaptureMode;
 using Daldarix.Common.DataModel.DataModels;
 using Daldarix.Common.DataModel.Selections;
 using Daldarix.Common.Interfaces.Framework;
@@ -19,6 +20,8 @@ using Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes;
 using Daldarix.UI;
 using Daldarix.UI.Commands;
 using Daldarix.UI.Properties;
+using Daldarix.Common.Base.Types;
+using Colors = System.Windows.Media.Colors;
 
 namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 {

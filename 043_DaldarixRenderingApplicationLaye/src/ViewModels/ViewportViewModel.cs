@@ -13,10 +13,7 @@ using Daldarix.Common.AppFramework.Modes;
 using Daldarix.Common.Base.Diagnostics;
 using Daldarix.Common.Base.Exceptions;
 using Daldarix.Common.Base.General;
-using Daldarix.Common.Base.Input;
-using Daldarix.Common.Base.Linq;
 using Daldarix.Common.Base.Renderer;
-using Daldarix.Common.Base.Serialization;
 using Daldarix.Common.Base.TypeConverters;
 using Daldarix.Common.DataModel.Base;
 using Daldarix.Common.Interfaces.Contexts;
@@ -44,6 +41,7 @@ using Daldarix.Rendering.ApplicationLayer.RenderOutput;
 using Daldarix.LorbeTra.Manipulate.Manipulator;
 using Daldarix.UI.Cursors;
 using Daldarix.Common.DataModel.ViewModels;
+using Daldarix.Common.Base.Types;
 
 namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 {
@@ -335,7 +333,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                 var gpu = r.IsGpuEnabled();
 
                 if (cpu && gpu)
-                    return RenderDeviceMode.CpuAndGpu;
+                    return RenderDeviceMode.Hybrid;
                 if (cpu)
                     return RenderDeviceMode.Cpu;
                 if (gpu)
@@ -1840,7 +1838,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                         ClusterToolTip = _statistics.Exception.Message;
                         HandleClusterException();
                     }
-                    ClusterState = ClusterStateEnum.ClusterError;
+                    ClusterState = ClusterStateEnum.Error;
                 }
                 else
                 {
@@ -1961,7 +1959,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
             if (_statistics.Exception != null)
             {
                 ClusterToolTip = _statistics.Exception.Message;
-                ClusterState = ClusterStateEnum.ClusterError;
+                ClusterState = ClusterStateEnum.Error;
             }
         }
 
@@ -1984,15 +1982,15 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                     break;
                 case ConnectionStatus.Error:
                     ClusterToolTip = TooltipResource.VP_Cluster_NotConnected;
-                    ClusterState = ClusterStateEnum.ClusterError;
+                    ClusterState = ClusterStateEnum.Error;
                     break;
                 case ConnectionStatus.Refused:
                     ClusterToolTip = TooltipResource.VP_Cluster_Connect_Refused;
-                    ClusterState = ClusterStateEnum.ClusterError;
+                    ClusterState = ClusterStateEnum.Error;
                     break;
                 case ConnectionStatus.Timeout:
                     ClusterToolTip = TooltipResource.VP_Cluster_Connect_Timeout;
-                    ClusterState = ClusterStateEnum.ClusterError;
+                    ClusterState = ClusterStateEnum.Error;
                     break;
                 case ConnectionStatus.Uploading:
                 case ConnectionStatus.Downloading:

@@ -13,7 +13,6 @@ using Daldarix.Common.DataModel.Interfaces;
 using Daldarix.Common.DataModel.Manage;
 using Daldarix.Common.DataModel.Project;
 using Daldarix.Common.DataModel.ViewModels;
-using Daldarix.Common.Graphics.Asset;
 using Daldarix.Common.Graphics.Interfaces.Asset;
 using Daldarix.Common.Graphics.Material;
 using Daldarix.Common.Interfaces;
@@ -38,6 +37,7 @@ using Daldarix.Rendering.ApplicationLayer.ViewModels.Comparer;
 using Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes;
 using Daldarix.LorbeTra.Manipulate.Interfaces;
 using Daldarix.ObjectPanarchy.Panarchy;
+using Daldarix.Common.Base.Types;
 using IContext = Daldarix.ObjectPanarchy.Panarchy.IContext;
 using Path = System.IO.Path;
 
