@@ -79,13 +79,13 @@ namespace Daldarix.Common.Animation.Physics.Manage
             _vehicleBuilder.TurnFrontWheels(_model, 0);
             switch (UserPhysics.Behavior)
             {
-                case AutoDrivingBehavior.Animation:
+                case AutoDrivingBehavior.Controller:
                     _drivingController = BuildDrivingController(_model);
                     break;
-                case AutoDrivingBehavior.DriveForward:
+                case AutoDrivingBehavior.Straight:
                     _drivingController = new SimpleBehaviorDrivingController(false);
                     break;
-                case AutoDrivingBehavior.DriveForwardAndBack:
+                case AutoDrivingBehavior.Turn:
                     _drivingController = new SimpleBehaviorDrivingController(true);
                     break;
                 case AutoDrivingBehavior.Path:
@@ -133,14 +133,14 @@ namespace Daldarix.Common.Animation.Physics.Manage
                 switch (joint.JointType)
                 {
                     case Project.Base.JointTypes.Body:
-                    case Project.Base.JointTypes.LeftWheel:
-                    case Project.Base.JointTypes.RightWheel:
+                    case Project.Base.JointTypes.FrontLeftWheel:
+                    case Project.Base.JointTypes.FrontRightWheel:
                     case Project.Base.JointTypes.RearLeftWheel:
                     case Project.Base.JointTypes.RearRightWheel:
-                    case Project.Base.JointTypes.LeftBrakeCaliper:
-                    case Project.Base.JointTypes.RightBrakeCaliper:
-                    case Project.Base.JointTypes.RearLeftBrakeCaliper:
-                    case Project.Base.JointTypes.RearRightBrakeCaliper:
+                    case Project.Base.JointTypes.FrontLeftCaliper:
+                    case Project.Base.JointTypes.FrontRightCaliper:
+                    case Project.Base.JointTypes.RearLeftCaliper:
+                    case Project.Base.JointTypes.RearRightCaliper:
                         // Parts are stored by their joint type value. The code below reads indices
                         // 2–5 as wheels and 6–9 as calipers, so those values must fall there. A
                         // missing part leaves its slot null.
@@ -396,10 +396,10 @@ namespace Daldarix.Common.Animation.Physics.Manage
                     case Project.Base.JointTypes.Body:
                         includesJoint[0] = true;
                         break;
-                    case Project.Base.JointTypes.LeftWheel:
+                    case Project.Base.JointTypes.FrontLeftWheel:
                         includesJoint[1] = true;
                         break;
-                    case Project.Base.JointTypes.RightWheel:
+                    case Project.Base.JointTypes.FrontRightWheel:
                         includesJoint[2] = true;
                         break;
                     case Project.Base.JointTypes.RearLeftWheel:

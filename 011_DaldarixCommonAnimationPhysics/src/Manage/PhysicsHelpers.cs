@@ -15,6 +15,7 @@ using Daldarix.Common.Graphics.Geometry;
 using Daldarix.Common.Graphics.Physics;
 using Daldarix.Common.Interfaces.Asset;
 using PhysX;
+using Quaternion = System.Numerics.Quaternion;
 
 namespace Daldarix.Common.Animation.Physics.Manage
 {
@@ -56,7 +57,7 @@ namespace Daldarix.Common.Animation.Physics.Manage
             {
                 if (childPart.InventoryPart != null)
                 {
-                    var collisionsourcetype = PhysicsCollisionSourceType.VertexFile;
+                    var collisionsourcetype = PhysicsCollisionSourceType.Mesh;
                     // A child without its own physics settings (null or NullUserPhysics) inherits
                     // the collision type from the top-level model or part passed in.
                     if (childPart.UserPhysics is NullUserPhysics || childPart.UserPhysics == null)
@@ -152,7 +153,7 @@ namespace Daldarix.Common.Animation.Physics.Manage
                 AxisAlignedBoundingBox aabb = new AxisAlignedBoundingBox();
                 // Only VertexFile collision gets the mesh's bounds. Other types pass a default box
                 // to the cooker.
-                if (collisionSourceType == PhysicsCollisionSourceType.VertexFile)
+                if (collisionSourceType == PhysicsCollisionSourceType.Mesh)
                 {
                     aabb = modelHelpers.Compute3DBoundingBox(meshWrapper.Mesh, Matrix34.Identity);
                 }

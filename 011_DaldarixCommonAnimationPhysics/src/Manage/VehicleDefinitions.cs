@@ -1,5 +1,3 @@
-using Daldarix.Common.Animation.Physics.Manage.Control;
-using Daldarix.Common.Base.Log;
 using Daldarix.Common.Base.Types;
 using Daldarix.Common.DataModel.DataModels;
 using Daldarix.Common.DataModel.DataModels.Interfaces;

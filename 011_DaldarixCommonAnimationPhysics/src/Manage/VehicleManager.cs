@@ -49,7 +49,7 @@ namespace Daldarix.Common.Animation.Physics.Manage
             _sqWheelRaycastBatchQuery = null;
         }
 
-        public void Init(Physics physics, Material[] standardSurfaceMaterials, int[] vehicleDrivableSurfaceTypes, CarPhysics userPhysics)
+        public void Init(PhysX.Physics physics, Material[] standardSurfaceMaterials, int[] vehicleDrivableSurfaceTypes, CarPhysics userPhysics)
         {
             // Up is +Y and forward is -Z. Meshes and wheel offsets must follow this basis, and it
             // is set before any vehicle is built.
@@ -381,20 +381,20 @@ namespace Daldarix.Common.Animation.Physics.Manage
                 // Rear wheels brake for ALL or REAR, and front wheels brake for ALL or FRONT. The
                 // handbrake torque of 1500 applies to all four wheels either way.
                 wheels[(int)VehicleDrive4WWheelOrder.REAR_LEFT].MaxBrakeTorque = 
-                    ((WheelAssignment)_userPhysics.BrakeWheels == WheelAssignment.ALL
-                    || (WheelAssignment)_userPhysics.BrakeWheels == WheelAssignment.REAR)
+                    ((WheelAssignment)_userPhysics.BrakeWheels == WheelAssignment.Both
+                    || (WheelAssignment)_userPhysics.BrakeWheels == WheelAssignment.Rear)
                     ? maxBrakeTorque : 0.0f;
                 wheels[(int)VehicleDrive4WWheelOrder.REAR_RIGHT].MaxBrakeTorque = 
-                    ((WheelAssignment)_userPhysics.BrakeWheels == WheelAssignment.ALL
-                    || (WheelAssignment)_userPhysics.BrakeWheels == WheelAssignment.REAR)
+                    ((WheelAssignment)_userPhysics.BrakeWheels == WheelAssignment.Both
+                    || (WheelAssignment)_userPhysics.BrakeWheels == WheelAssignment.Rear)
                     ? maxBrakeTorque : 0.0f;
                 wheels[(int)VehicleDrive4WWheelOrder.FRONT_LEFT].MaxBrakeTorque = 
-                    ((WheelAssignment)_userPhysics.BrakeWheels == WheelAssignment.ALL
-                    || (WheelAssignment)_userPhysics.BrakeWheels == WheelAssignment.FRONT)
+                    ((WheelAssignment)_userPhysics.BrakeWheels == WheelAssignment.Both
+                    || (WheelAssignment)_userPhysics.BrakeWheels == WheelAssignment.Front)
                     ? maxBrakeTorque : 0.0f;
                 wheels[(int)VehicleDrive4WWheelOrder.FRONT_RIGHT].MaxBrakeTorque = 
-                    ((WheelAssignment)_userPhysics.BrakeWheels == WheelAssignment.ALL
-                    || (WheelAssignment)_userPhysics.BrakeWheels == WheelAssignment.FRONT)
+                    ((WheelAssignment)_userPhysics.BrakeWheels == WheelAssignment.Both
+                    || (WheelAssignment)_userPhysics.BrakeWheels == WheelAssignment.Front)
                     ? maxBrakeTorque : 0.0f;
 
 		        // only steer with front wheels (back for slow tunings)
@@ -403,7 +403,7 @@ namespace Daldarix.Common.Animation.Physics.Manage
                 int rightAngleMultiplier = -1;
 
                 //if steering is reversed
-                if (_userPhysics.SteerWheels == WheelAssignment.ALL)
+                if (_userPhysics.SteerWheels == WheelAssignment.Both)
                 {
                     leftAngleMultiplier = rightAngleMultiplier = 1;
                 }
@@ -412,20 +412,20 @@ namespace Daldarix.Common.Animation.Physics.Manage
                 // the front limit is negative (30° gives about -0.524 rad). For REAR, the rear
                 // limit is positive. ALL makes both positive.
                 wheels[(int)VehicleDrive4WWheelOrder.FRONT_LEFT].MaxSteer = 
-                    ((WheelAssignment)_userPhysics.SteerWheels == WheelAssignment.ALL
-                    || (WheelAssignment)_userPhysics.SteerWheels == WheelAssignment.FRONT)
+                    ((WheelAssignment)_userPhysics.SteerWheels == WheelAssignment.Both
+                    || (WheelAssignment)_userPhysics.SteerWheels == WheelAssignment.Front)
                     ? MathHelpers.DegreesToRadians(maxSteerAngle) * rightAngleMultiplier : 0.0f;
                 wheels[(int)VehicleDrive4WWheelOrder.FRONT_RIGHT].MaxSteer = 
-                    ((WheelAssignment)_userPhysics.SteerWheels == WheelAssignment.ALL
-                    || (WheelAssignment)_userPhysics.SteerWheels == WheelAssignment.FRONT)
+                    ((WheelAssignment)_userPhysics.SteerWheels == WheelAssignment.Both
+                    || (WheelAssignment)_userPhysics.SteerWheels == WheelAssignment.Front)
                     ? MathHelpers.DegreesToRadians(maxSteerAngle) * rightAngleMultiplier : 0.0f;                
                 wheels[(int)VehicleDrive4WWheelOrder.REAR_LEFT].MaxSteer = 
-                    ((WheelAssignment)_userPhysics.SteerWheels == WheelAssignment.ALL
-                    || (WheelAssignment)_userPhysics.SteerWheels == WheelAssignment.REAR)
+                    ((WheelAssignment)_userPhysics.SteerWheels == WheelAssignment.Both
+                    || (WheelAssignment)_userPhysics.SteerWheels == WheelAssignment.Rear)
                     ? MathHelpers.DegreesToRadians(maxSteerAngle) * leftAngleMultiplier : 0.0f;
                 wheels[(int)VehicleDrive4WWheelOrder.REAR_RIGHT].MaxSteer = 
-                    ((WheelAssignment)_userPhysics.SteerWheels == WheelAssignment.ALL
-                    || (WheelAssignment)_userPhysics.SteerWheels == WheelAssignment.REAR)
+                    ((WheelAssignment)_userPhysics.SteerWheels == WheelAssignment.Both
+                    || (WheelAssignment)_userPhysics.SteerWheels == WheelAssignment.Rear)
                     ? MathHelpers.DegreesToRadians(maxSteerAngle) * leftAngleMultiplier : 0.0f;                
 
 		        
@@ -541,10 +541,10 @@ namespace Daldarix.Common.Animation.Physics.Manage
             diff.Type = VehicleDifferentialType.LS_4W;
 
 	        //Front vs rear split
-            if(_userPhysics.DriveWheels == WheelAssignment.ALL)
+            if(_userPhysics.DriveWheels == WheelAssignment.Both)
                 diff.FrontRearSplit = 0.5f;
             else
-                diff.FrontRearSplit = _userPhysics.DriveWheels != WheelAssignment.REAR? 1.0f : 0.0f;
+                diff.FrontRearSplit = _userPhysics.DriveWheels != WheelAssignment.Rear? 1.0f : 0.0f;
 
 	        //Left vs right split.
             diff.FrontLeftRightSplit = 0.5f;

@@ -4,11 +4,9 @@ using System.Linq;
 using Daldarix.Common.Base.Types;
 using Daldarix.Common.DataModel.DataModels;
 using Daldarix.Common.DataModel.TransformHierarchy;
-using Daldarix.Common.Graphics.Nodes;
 using Daldarix.Common.Graphics.Physics;
 using Daldarix.Common.Interaction.Input;
 using Daldarix.Common.Interfaces.Input;
-using Daldarix.Common.Interfaces.Models.Selection;
 
 namespace Daldarix.Common.Animation.Physics.Manage.Control
 {
