@@ -73,7 +73,7 @@ namespace Daldarix.QueueServer.Common
                 DreamParser.UnwrapProjectName(doc, out projectName);
                 XDoc manifest;
                 DreamParser.UnwrapManifest(doc, out manifest);
-                RenderOutputSettings.IRenderOutputSettings renderDefinition;
+                Daldarix.Common.Interfaces.RenderOutputSettings.IRenderOutputSettings renderDefinition;
                 QueueEngineDreamParser.UnwrapRenderDefinition(doc, out renderDefinition);
                 RenderDeviceConfiguration deviceConfiguration;
                 QueueEngineDreamParser.UnwrapDeviceConfiguration(doc, out deviceConfiguration);

@@ -81,7 +81,7 @@ namespace Daldarix.QueueServer.Common
                     UpdateRenderDefinitionForRetry();
                 }
 
-                connectedOfflineRenderer.StartProcess(job.RenderOutputSettings, ProcessorScheduler.ProductSettings, job.DeviceConfiguration);
+                connectedOfflineRenderer.StartProcess(job.RenderOutputSettings, ProcessorScheduler.ProductSettings, job.DeviceConfiguration, null);
             }
             catch (Exception ex)
             {
