@@ -3,7 +3,8 @@ namespace Daldarix.Cloud.Common
     /// <summary>
     /// Status of a job. Each status is one bit: <see cref="JobStatusState"/> tests a value against
     /// the mask of the running statuses (New, Submitted, WaitingForFiles, Pending, InProgress,
-    /// Rendering, Paused, Starting, Processing).
+    /// Rendering, Paused, Starting, Processing). The statuses a queue processor leaves on a job
+    /// when its step ends share the value the scheduler requeues the job under.
     /// </summary>
     public enum JobStatus
     {
@@ -37,9 +38,9 @@ namespace Daldarix.Cloud.Common
         AbortedByEnvironment = 262144,
         AbortedByMaster = 524288,
         StepCompleted = 1048576,
-        Rendered = 2097152,
-        Yield = 4194304,
-        CopyToLocalStorage = 8388608,
+        Rendered = Completed,
+        Yield = Completed,
+        CopyToLocalStorage = Pending,
         Output = 16777216
     }
 }

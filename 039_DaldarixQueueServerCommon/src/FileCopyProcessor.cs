@@ -182,9 +182,9 @@ namespace Daldarix.QueueServer.Common
             else
             {
                 // Keep the relative path of the source.
-                var separator = "bif\\";
-                // Expects a "bif\" segment in the source path and keeps what follows its first
-                // occurrence; with no such segment, index 1 throws.
+                var separator = "bif" + Path.DirectorySeparatorChar;
+                // Expects a "bif" folder segment in the source path and keeps what follows its
+                // first occurrence; with no such segment, index 1 throws.
                 var relPath = sourceHashFile.Directory.FullName.Split(new[] { separator }, StringSplitOptions.None)[1];
                 targetDir = Path.Combine(currentBifDirectory, relPath);
             }

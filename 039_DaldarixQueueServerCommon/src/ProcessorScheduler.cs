@@ -661,6 +661,7 @@ namespace Daldarix.QueueServer.Common
                                     {
                                         // if this happens, then something's wrong and this should have been returned above.
                                         Logger.ErrorFormat("Expected to find a job to process with a next step of {0} but didn't. *** Reload here? ***", nextStep);
+                                        jobProcessorManager.ReleaseJobProcessor(jobProcessor);
                                     }
 
                                 }
@@ -909,9 +910,9 @@ namespace Daldarix.QueueServer.Common
 
             }
 
-            // When the id does not appear in Filename, this deletes Filename itself when it is a
-            // directory.
-            if (Directory.Exists(filename))
+            // When the id does not appear in Filename, this deletes Filename itself when it is an
+            // empty directory.
+            if (Directory.Exists(filename) && !Directory.EnumerateFileSystemEntries(filename).Any())
             {
                 Directory.Delete(filename, true);
             }

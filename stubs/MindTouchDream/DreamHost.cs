@@ -16,10 +16,13 @@ namespace MindTouch.Dream
         private readonly HttpListener listener = new HttpListener();
         private readonly Dictionary<string, DreamService> services = new Dictionary<string, DreamService>(StringComparer.OrdinalIgnoreCase);
 
-        /// <param name="baseUri">For example http://127.0.0.1:8030/</param>
-        public DreamHost(string baseUri)
+        /// <param name="baseUris">For example http://127.0.0.1:8030/; a request is served under any of them</param>
+        public DreamHost(params string[] baseUris)
         {
-            listener.Prefixes.Add(baseUri.TrimEnd('/') + "/");
+            foreach (var baseUri in baseUris)
+            {
+                listener.Prefixes.Add(baseUri.TrimEnd('/') + "/");
+            }
             listener.Start();
             new Thread(Listen) { IsBackground = true }.Start();
         }

@@ -1,0 +1,254 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Threading;
+using System.Xml.Linq;
+using Daldarix.Cloud.Common;
+using Daldarix.Cloud.Common.Server;
+using Daldarix.Common.DataModel.RenderJob;
+using Daldarix.Common.Interfaces.Progress;
+using Daldarix.Common.Interfaces.System;
+using Daldarix.Common.Interfaces.UI;
+using Daldarix.Queue.Client.Manage;
+using Daldarix.QueueServer.Common;
+using Daldarix.Tests.Cloud;
+using MindTouch.Dream;
+using MindTouch.Tasking;
+using Moq;
+using Xunit;
+using OutputSettings = Daldarix.RenderOutputSettings.Settings.RenderOutputSettings;
+
+namespace Daldarix.Tests.Queue
+{
+	/// <summary>
+	/// The queue server program, started with the README's command from the build folder after
+	/// its configuration file is given these values. Its storage is the tests' queue storage,
+	/// which StorageEngine finds beside its assembly.
+	/// </summary>
+	internal sealed class QueueServerProcess : IDisposable
+	{
+		private static readonly string Exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "VelroRo.Queue.Server.exe");
+		internal readonly int Port = FreePort();
+		private readonly int processorPort = FreePort();
+		private Process process;
+
+		internal QueueServerProcess(bool testOnly, bool isLocalQueue)
+		{
+			Assert.NotNull(QueueStorage.BasePath);
+			XDocument config = XDocument.Load(Exe + ".config");
+			var values = new Dictionary<string, object>
+			{
+				{ "PowerboostClusterHeadNodePort", Port }, { "IsLocalQueue", isLocalQueue }, { "QueueEndpoint", Url + "/Queue" },
+				{ "JobProcessorServicePort", processorPort }, { "IsTestOnly", testOnly }, { "MaxRenderInactivityInSeconds", 1 }
+			};
+			foreach (XElement setting in config.Descendants("setting").Where(s => values.ContainsKey((string)s.Attribute("name"))))
+			{
+				setting.Element("value").Value = values[(string)setting.Attribute("name")].ToString();
+			}
+			config.Save(Exe + ".config");
+			Start();
+		}
+
+		internal string Url => "http://localhost:" + Port;
+
+		private static int FreePort()
+		{
+			var probe = new TcpListener(IPAddress.Loopback, 0);
+			probe.Start();
+			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+			probe.Stop();
+			return port;
+		}
+
+		private void Start()
+		{
+			process = Process.Start(new ProcessStartInfo("mono", "\"" + Exe + "\"") { UseShellExecute = false, RedirectStandardOutput = true });
+			process.OutputDataReceived += (sender, e) => { };
+			process.BeginOutputReadLine();
+			QueueServerTests.WaitUntil(() => QueueServiceProxy.GetPublicMonitor(Url));
+		}
+
+		/// <summary>
+		/// Killed as an ended process is, without a clean stop.
+		/// </summary>
+		internal void Restart()
+		{
+			Dispose();
+			Start();
+		}
+
+		public void Dispose()
+		{
+			process.Kill();
+			process.WaitForExit();
+			process.Dispose();
+		}
+	}
+
+	public class QueueServerTests
+	{
+		internal static void WaitUntil(Func<bool> condition)
+		{
+			DateTime end = DateTime.UtcNow + TimeSpan.FromSeconds(60);
+			while (!condition())
+			{
+				Assert.True(DateTime.UtcNow < end, "timed out");
+				Thread.Sleep(500);
+			}
+		}
+
+		private static JobInfo Info(QueueServerProcess server, Guid jobId)
+		{
+			DreamStatus status;
+			return QueueServiceProxy.TryGetJobInfo(server.Url, jobId, out status);
+		}
+
+		/// <summary>
+		/// The application's queue client uploads a saved project to the server (behind its check of
+		/// the queue's Windows service, which cannot run here) and returns the job's id.
+		/// </summary>
+		private static Guid SendProject(QueueServerProcess server)
+		{
+			var shared = new Mock<ISharedApplicationSettings>();
+			shared.SetupProperty(s => s.LocalQueuePort, server.Port);
+			var queued = new Dictionary<Guid, string>();
+			shared.Setup(s => s.QueuedJobs).Returns(queued);
+			var client = new QueueClient(Mock.Of<INotifications>(), shared.Object, Dispatcher.CurrentDispatcher, new DummyProgressManager(), Mock.Of<IProductSettings>(), Mock.Of<IUserSettings>());
+			var settings = new OutputSettings { Filename = ProjectFolder.Create(), ProjectName = "House" };
+			settings.SizeSettings.ReferenceWidthPixels = 640;
+			settings.SizeSettings.ReferenceHeightPixels = 480;
+			settings.OutputSettings.OutputFolder = "renders";
+			var job = new RenderJobDm { JobInfoDm = new VizJobInfoDm("alice", Guid.NewGuid(), settings, new RenderDeviceConfiguration()) };
+
+			typeof(QueueClient).GetMethod("SetupServer", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(client, new object[] { "local" });
+			typeof(QueueClient).GetMethod("HandleEnqueueFileInQueue", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(client, new object[] { new object[] { job, "local" } });
+
+			Assert.Equal(server.Url, queued.Values.Single());
+			return queued.Keys.Single();
+		}
+
+		/// <summary>
+		/// Whether the scheduler's state file lists the job as given to a processor.
+		/// </summary>
+		private static bool Working(Guid jobId)
+		{
+			string working = StorageEngine.GetFullyQualifiedStateFileName("processorscheduler");
+			return File.Exists(working) && File.ReadAllText(working).Contains(jobId.ToString());
+		}
+
+		private static bool Finished(QueueServerProcess server, Guid jobId, JobStatus status)
+		{
+			JobInfo info = Info(server, jobId);
+			return info != null && info.JobStatus == status && info.CurrentStep == WorkFlowStep.LastStep;
+		}
+
+		[Fact]
+		public void QueuedProjectRunsThroughTheTestWorkflow()
+		{
+			using (var server = new QueueServerProcess(testOnly: true, isLocalQueue: true))
+			{
+				Assert.Equal(QueueStatus.Paused, QueueServiceProxy.GetQueueStatus("http://127.0.0.1:" + server.Port));
+				Guid jobId = SendProject(server);
+				Guid removedId = SendProject(server);
+				JobInfo queued = Info(server, jobId);
+
+				Assert.Null(new StorageEngine().GetMissingFilesList(jobId));
+				Assert.Equal(WorkFlowStep.CopyToJobFolder, queued.CurrentStep);
+				Assert.Equal(new[] { jobId, removedId }, QueueServiceProxy.GetJobList(server.Url, queued).Intersect(new[] { jobId, removedId }));
+				QueueServiceProxy.RemoveJob(server.Url, removedId);
+				WaitUntil(() => !QueueServiceProxy.GetJobList(server.Url, queued).Contains(removedId));
+
+				QueueServiceProxy.PauseJob(server.Url, jobId);
+				QueueServiceProxy.SetQueueStatus(server.Url, QueueStatus.Running);
+				Thread.Sleep(2500);
+				Assert.True(QueueServiceProxy.GetJobPosition(server.Url, jobId).IsPausedForEditing);
+				QueueServiceProxy.UnPauseJob(server.Url, queued);
+				var steps = new List<WorkFlowStep>();
+				WaitUntil(() =>
+				{
+					steps.Add(Info(server, jobId)?.CurrentStep ?? WorkFlowStep.None);
+					return Finished(server, jobId, JobStatus.Completed);
+				});
+
+				Assert.Contains(WorkFlowStep.Rendering, steps);
+				Assert.DoesNotContain(jobId, QueueServiceProxy.GetJobList(server.Url, queued));
+			}
+		}
+
+		[Fact]
+		public void RequestWithoutTheInternalHeadersOrForAnotherHostIsRefused()
+		{
+			using (var server = new QueueServerProcess(testOnly: true, isLocalQueue: false))
+			{
+				string otherHost = "http://127.0.0.1:" + server.Port;
+				DreamMessage unauthenticated = Plug.New(server.Url).At("Queue").At("QueueStatus").Get(new Result<DreamMessage>()).Wait();
+				var settings = new OutputSettings { Filename = ProjectFolder.Create(), ProjectName = "House" };
+
+				Assert.Equal(DreamStatus.Forbidden, unauthenticated.Status);
+				Assert.Equal(QueueStatus.Running, QueueServiceProxy.GetQueueStatus(server.Url));
+				Assert.Equal(QueueStatus.Unspecified, QueueServiceProxy.GetQueueStatus(otherHost));
+				Assert.Null(QueueServiceProxy.CreateJob(otherHost, "alice", settings, new RenderDeviceConfiguration(), Guid.NewGuid()));
+				Assert.True(QueueServiceProxy.GetPublicMonitor(otherHost));
+			}
+		}
+
+		[Fact]
+		public void JobWorkingWhenTheServerEndsRunsAfterItsRestart()
+		{
+			using (var server = new QueueServerProcess(testOnly: true, isLocalQueue: false))
+			{
+				Guid jobId = SendProject(server);
+				WaitUntil(() => Working(jobId));
+
+				server.Restart();
+
+				WaitUntil(() => Finished(server, jobId, JobStatus.Completed));
+			}
+		}
+
+		[Fact]
+		public void RenderWithoutTheOfflineRendererFailsAfterItsAttempts()
+		{
+			using (var server = new QueueServerProcess(testOnly: false, isLocalQueue: false))
+			{
+				Guid jobId = SendProject(server);
+
+				JobInfo info = null;
+				WaitUntil(() => (info = Info(server, jobId))?.JobStatus == JobStatus.Failed && info.CurrentJobAttemptNumber == 3
+					&& !Working(jobId) && !QueueServiceProxy.GetJobList(server.Url, info).Contains(jobId));
+
+				Assert.Equal(WorkFlowStep.Rendering, info.CurrentStep);
+				Assert.True(File.Exists(Path.Combine(StorageEngine.GetHashedJobBifPath(info.UserName, "House", jobId), ProjectFolder.TexturePath)));
+			}
+		}
+
+		[Fact]
+		public void OutputStepCopiesTheRendersToThePublicFolderAndZipsThem()
+		{
+			Assert.NotNull(QueueStorage.BasePath);
+			var job = new JobInfo("alice", "House", Guid.NewGuid(), new OutputSettings(), new RenderDeviceConfiguration());
+			string output = StorageEngine.GetHashedJobOutputPath("alice", "House", job.JobId);
+			Directory.CreateDirectory(Path.Combine(output, "frames"));
+			File.WriteAllBytes(Path.Combine(output, "front.png"), new byte[] { 1 });
+			File.WriteAllBytes(Path.Combine(output, "frames", "0001.png"), new byte[] { 2 });
+			JobInfo completed = null;
+
+			new LocalDiskOutputProcessor { ProcessComplete = j => completed = j }.Start(job);
+
+			string share = StorageEngine.GetPublicJobOutputPath(job.JobId);
+			Assert.Equal(JobStatus.Completed, completed.JobStatus);
+			Assert.Equal(new byte[] { 2 }, File.ReadAllBytes(Path.Combine(share, "frames", "0001.png")));
+			using (ZipArchive zip = ZipFile.OpenRead(StorageEngine.GetJobOutputZipAbsoluteFilename(job.JobId)))
+			{
+				Assert.Equal(new[] { "frames/0001.png", "front.png" }, zip.Entries.Select(e => e.FullName).OrderBy(n => n, StringComparer.Ordinal));
+			}
+		}
+	}
+}
