@@ -52,7 +52,7 @@ namespace Daldarix.Cloud.Common.Server
         {
             random = new Random();
 
-            var sxelement = ProductSettingsExtensions.LoadConfiguration("SWVisualize.Queue.Server")?.Descendants("setting").Where(s => s.FirstAttribute.Value.Equals("StorageEngineBasePath")).FirstOrDefault();
+            var sxelement = ProductSettingsExtensions.LoadConfiguration("VelroRo.Queue.Server")?.Descendants("setting").Where(s => s.FirstAttribute.Value.Equals("StorageEngineBasePath")).FirstOrDefault();
             if (sxelement == null)
             {
                 BasePath = Settings.Default.StorageEngineBasePath;

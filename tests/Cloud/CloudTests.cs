@@ -58,14 +58,11 @@ namespace Daldarix.Tests.Cloud
 		{
 			string basePath = Path.Combine(Path.GetTempPath(), "DaldarixQueueStorage", Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(basePath);
-			string configFile = Path.Combine(Path.GetDirectoryName(typeof(ProductSettingsExtensions).Assembly.Location), "SWVisualize.Queue.Server.exe.config");
-			new XDocument(
-				new XElement("configuration",
-					new XElement("applicationSettings",
-						new XElement("Daldarix.Cloud.Common.Server.Properties.Settings",
-							new XElement("setting", new XAttribute("name", "StorageEngineBasePath"), new XAttribute("serializeAs", "String"),
-								new XElement("value", basePath))))))
-				.Save(configFile);
+			// The queue server program's own configuration, which the tests' build lays beside 020.
+			string configFile = Path.Combine(Path.GetDirectoryName(typeof(ProductSettingsExtensions).Assembly.Location), "VelroRo.Queue.Server.exe.config");
+			XDocument config = XDocument.Load(configFile);
+			config.Descendants("setting").Single(s => (string)s.Attribute("name") == "StorageEngineBasePath").Element("value").Value = basePath;
+			config.Save(configFile);
 			Assert.Equal(Path.Combine(basePath, "admin"), StorageEngine.GetAdminPath());
 			return basePath;
 		}
