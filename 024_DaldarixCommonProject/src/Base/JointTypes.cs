@@ -27,12 +27,5 @@ namespace Daldarix.Common.Project.Base
         RightFrontDoor,
         RightRearDoor,
         Trailer,
-        HINGE_REVOLUTE,
-        HINGE_CHAIN,
-        HINGE_SLIDER,
-        HINGE_SCREW,
-        HINGE_SPRING,
-        SUSPENSION,
-        CALIPER,
     }
 }

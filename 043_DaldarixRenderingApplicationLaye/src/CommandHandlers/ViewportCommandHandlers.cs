@@ -42,11 +42,11 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
 		/// </summary>
 		private readonly List<ManipulateModes> cameraModes = new List<ManipulateModes>
 		{
-			ManipulateModes.ManipulatePan,
-			ManipulateModes.ManipulateRollZoom,
-			ManipulateModes.ManipulateRotate,
-			ManipulateModes.ManipulateWalk,
-			ManipulateModes.ManipulateZoomRotate
+			ManipulateModes.ShiftCamera,
+			ManipulateModes.TwistCamera,
+			ManipulateModes.PolarCamera,
+			ManipulateModes.LookAtCamera,
+			ManipulateModes.ZoomCamera
 		};
 
 		public ViewportCommandHandlers(ViewportViewModel viewportViewModel, MainWindowViewModel mainWindowViewModel, ISelectingMode selectingMode, ISnapshotManager snapshotManager, IDocumentManager documentManager, ToolbarViewModel toolbarViewModel, IGlobalDrawingSettings globalDrawingSettings, IProjectCurrents projectCurrents, MainSubViewportController mainSubViewportController, IComposerProductSettings productSettings)
@@ -140,7 +140,7 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
 			// and the viewport render method in step.
 			switch (renderingMethodMode)
 			{
-				case RenderingMethodEnum.RealTime:
+				case RenderingMethodEnum.Raster:
 					// With raster blending on, the raytracer flag is set to null rather than true,
 					// so the third state of the nullable flag is used for blended output.
 					viewportViewModel.EnableRaytracer = enableRasterBlending ? default(bool?) : true;
@@ -148,24 +148,24 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
 					// goes to Hybrid, which the next toggle then moves to Synced.
 					if (isUsingGpu)
 					{
-						toolbarViewModel.RenderingMethodViewModel.RenderingMethodMode = RenderingMethodEnum.Synced;
-						viewportViewModel.RenderMethod = RenderingMethodEnum.Synced;
+						toolbarViewModel.RenderingMethodViewModel.RenderingMethodMode = RenderingMethodEnum.Accurate;
+						viewportViewModel.RenderMethod = RenderingMethodEnum.Accurate;
 					}
 					else
 					{
-						toolbarViewModel.RenderingMethodViewModel.RenderingMethodMode = RenderingMethodEnum.Hybrid;
-						viewportViewModel.RenderMethod = RenderingMethodEnum.Hybrid;
+						toolbarViewModel.RenderingMethodViewModel.RenderingMethodMode = RenderingMethodEnum.Fast;
+						viewportViewModel.RenderMethod = RenderingMethodEnum.Fast;
 					}
 					break;
-				case RenderingMethodEnum.Hybrid:
-					toolbarViewModel.RenderingMethodViewModel.RenderingMethodMode = RenderingMethodEnum.Synced;
-					viewportViewModel.RenderMethod = RenderingMethodEnum.Synced;
+				case RenderingMethodEnum.Fast:
+					toolbarViewModel.RenderingMethodViewModel.RenderingMethodMode = RenderingMethodEnum.Accurate;
+					viewportViewModel.RenderMethod = RenderingMethodEnum.Accurate;
 					break;
-				case RenderingMethodEnum.Synced:
+				case RenderingMethodEnum.Accurate:
 					// Only the toolbar mode is set back to RealTime here;
 					// viewportViewModel.RenderMethod keeps the value from the Synced step. Any
 					// other RenderingMethodEnum value falls through the switch with no change.
-					toolbarViewModel.RenderingMethodViewModel.RenderingMethodMode = RenderingMethodEnum.RealTime;
+					toolbarViewModel.RenderingMethodViewModel.RenderingMethodMode = RenderingMethodEnum.Raster;
 					viewportViewModel.EnableRaytracer = false;
 					break;
 			}
@@ -277,21 +277,21 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
 		{
 			// Cycles Move -> Pull -> Rotate2d -> Move. Any other current transform mode restarts
 			// the cycle at Move.
-			if (toolbarViewModel.CurrentTransformMode == ManipulateModes.ManipulateMove)
+			if (toolbarViewModel.CurrentTransformMode == ManipulateModes.Move)
 			{
-				toolbarViewModel.ManipulationMode = ManipulateModes.ManipulatePull;
+				toolbarViewModel.ManipulationMode = ManipulateModes.Scale;
 			}
-			else if (toolbarViewModel.CurrentTransformMode == ManipulateModes.ManipulatePull)
+			else if (toolbarViewModel.CurrentTransformMode == ManipulateModes.Scale)
 			{
-				toolbarViewModel.ManipulationMode = ManipulateModes.ManipulateRotate2d;
+				toolbarViewModel.ManipulationMode = ManipulateModes.Pivot;
 			}
-			else if (toolbarViewModel.CurrentTransformMode == ManipulateModes.ManipulateRotate2d)
+			else if (toolbarViewModel.CurrentTransformMode == ManipulateModes.Pivot)
 			{
-				toolbarViewModel.ManipulationMode = ManipulateModes.ManipulateMove;
+				toolbarViewModel.ManipulationMode = ManipulateModes.Move;
 			}
 			else
 			{
-				toolbarViewModel.ManipulationMode = ManipulateModes.ManipulateMove;
+				toolbarViewModel.ManipulationMode = ManipulateModes.Move;
 			}
 		}
 
@@ -299,21 +299,21 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
 		{
 			// Reverse of the next-transform cycle. Any unlisted current mode starts from Rotate2d,
 			// the last entry.
-			if (toolbarViewModel.CurrentTransformMode == ManipulateModes.ManipulateRotate2d)
+			if (toolbarViewModel.CurrentTransformMode == ManipulateModes.Pivot)
 			{
-				toolbarViewModel.ManipulationMode = ManipulateModes.ManipulatePull;
+				toolbarViewModel.ManipulationMode = ManipulateModes.Scale;
 			}
-			else if (toolbarViewModel.CurrentTransformMode == ManipulateModes.ManipulatePull)
+			else if (toolbarViewModel.CurrentTransformMode == ManipulateModes.Scale)
 			{
-				toolbarViewModel.ManipulationMode = ManipulateModes.ManipulateMove;
+				toolbarViewModel.ManipulationMode = ManipulateModes.Move;
 			}
-			else if (toolbarViewModel.CurrentTransformMode == ManipulateModes.ManipulateMove)
+			else if (toolbarViewModel.CurrentTransformMode == ManipulateModes.Move)
 			{
-				toolbarViewModel.ManipulationMode = ManipulateModes.ManipulateRotate2d;
+				toolbarViewModel.ManipulationMode = ManipulateModes.Pivot;
 			}
 			else
 			{
-				toolbarViewModel.ManipulationMode = ManipulateModes.ManipulateRotate2d;
+				toolbarViewModel.ManipulationMode = ManipulateModes.Pivot;
 			}
 		}
 
@@ -338,9 +338,9 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
 			// Three-step cycle: RealTime -> Synced with blending -> Synced without blending ->
 			// RealTime. Any mode other than RealTime counts as Synced, so a Hybrid mode with
 			// blending off also goes to RealTime.
-			if (toolbarViewModel.RenderingMethodViewModel.RenderingMethodMode == RenderingMethodEnum.RealTime)
+			if (toolbarViewModel.RenderingMethodViewModel.RenderingMethodMode == RenderingMethodEnum.Raster)
 			{
-				toolbarViewModel.RenderingMethodViewModel.RenderingMethodMode = RenderingMethodEnum.Synced;
+				toolbarViewModel.RenderingMethodViewModel.RenderingMethodMode = RenderingMethodEnum.Accurate;
 				toolbarViewModel.EnableRasterBlending = true;
 			}
 			else if (toolbarViewModel.EnableRasterBlending)
@@ -351,7 +351,7 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
 			{
 				// EnableRasterBlending is already false on this path, so it stays false when
 				// returning to RealTime.
-				toolbarViewModel.RenderingMethodViewModel.RenderingMethodMode = RenderingMethodEnum.RealTime;
+				toolbarViewModel.RenderingMethodViewModel.RenderingMethodMode = RenderingMethodEnum.Raster;
 			}
 		}
 

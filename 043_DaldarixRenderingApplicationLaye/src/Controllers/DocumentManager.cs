@@ -916,7 +916,7 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
                 return;
             }
 
-            if (renderingOptionsViewModel.RenderingMethodViewModel.RenderingMethodMode == RenderingMethodEnum.RasterOnly)
+            if (renderingOptionsViewModel.RenderingMethodViewModel.RenderingMethodMode == RenderingMethodEnum.Raster)
             {
                 IContext activeViewContext = mainWindowController.FindVisibleViewportViewContext();
 

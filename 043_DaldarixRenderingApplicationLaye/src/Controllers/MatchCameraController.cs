@@ -517,9 +517,9 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
             // Captures the modes before the match-camera mode overrides them so UnlockUi can
             // restore them.
             _cameraModeBackup = ToolbarViewModel?.CurrentCameraMode ?? ManipulateModes.None;
-            _manipulateModeBackup = ToolbarViewModel?.ManipulationMode ?? ManipulateModes.Nothing;
+            _manipulateModeBackup = ToolbarViewModel?.ManipulationMode ?? ManipulateModes.None;
 
-            _matchCameraViewModel.CameraMode = ManipulateModes.Nothing;
+            _matchCameraViewModel.CameraMode = ManipulateModes.None;
 
             HandleLockUnlockUi(true);
         }

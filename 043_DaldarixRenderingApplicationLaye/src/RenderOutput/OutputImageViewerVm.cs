@@ -82,7 +82,7 @@ namespace Daldarix.Rendering.ApplicationLayer.RenderOutput
             // changed.
             if (_userSettings.RendererSelection == RenderingMethodEnum.Cluster && RenderDef.RendererSelection == RenderingMethodEnum.Cluster && _userSettings.ClusterAddress == RenderDef.ClusterHeadNode)
             {
-                _userSettings.RendererSelection = RenderingMethodEnum.Cpu;
+                _userSettings.RendererSelection = RenderingMethodEnum.Accurate;
             }
 
             // The node count is queried only for a cluster job that is not a VCA cluster. The

@@ -242,9 +242,9 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
         {
             switch (mode)
             {
-                case ManipulateModes.Pan:
-                case ManipulateModes.Walk:
-                case ManipulateModes.Drive:
+                case ManipulateModes.ShiftCamera:
+                case ManipulateModes.PolarCamera:
+                case ManipulateModes.ZoomCamera:
                     return true;
             }
             return false;

@@ -50,9 +50,9 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                 }
                 // This assumes the selected part is an IPartParentViewModel whose parent wraps an
                 // IPartInstanceDataModel. Any other type throws InvalidCastException.
-                if (((IPartInstanceDataModel)((IBaseDataModelWrapper)((IPartParentViewModel)this._selectedPartViewModel).Parent).BaseDataModel).JointType != JointTypes.Standard)
+                if (((IPartInstanceDataModel)((IBaseDataModelWrapper)((IPartParentViewModel)this._selectedPartViewModel).Parent).BaseDataModel).JointType != JointTypes.None)
                 {
-                    return ((IPartInstanceDataModel)((IBaseDataModelWrapper)((IPartParentViewModel)this._selectedPartViewModel).Parent).BaseDataModel).JointType == JointTypes.Suspension;
+                    return ((IPartInstanceDataModel)((IBaseDataModelWrapper)((IPartParentViewModel)this._selectedPartViewModel).Parent).BaseDataModel).JointType == JointTypes.Body;
                 }
                 return true;
             }

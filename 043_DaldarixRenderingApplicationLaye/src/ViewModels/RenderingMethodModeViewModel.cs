@@ -59,16 +59,16 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
             {
                 // The guards come before the equality check, so reassigning the same value is
                 // still validated. A forbidden Interactive or ClusterRender request becomes Iray.
-                if (value == RenderingMethodEnum.Interactive && !AllowIrtRenderingMode)
+                if (value == RenderingMethodEnum.Fast && !AllowIrtRenderingMode)
                 {
-                    renderingMethodMode = RenderingMethodEnum.Iray;
+                    renderingMethodMode = RenderingMethodEnum.Accurate;
                     RaisePropertyChanged("RenderingMethodMode");
                     return;
                 }
 
-                if (value == RenderingMethodEnum.ClusterRender && !AllowClusterRenderingMode)
+                if (value == RenderingMethodEnum.Cluster && !AllowClusterRenderingMode)
                 {
-                    renderingMethodMode = RenderingMethodEnum.Iray;
+                    renderingMethodMode = RenderingMethodEnum.Accurate;
                     RaisePropertyChanged("RenderingMethodMode");
                     return;
                 }
@@ -93,7 +93,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                 // Withdrawing the currently selected mode moves the selection to another mode.
                 if (!value && renderingMethodMode == RenderingMethodEnum.Raster)
                 {
-                    RenderingMethodMode = RenderingMethodEnum.Iray;
+                    RenderingMethodMode = RenderingMethodEnum.Accurate;
                 }
             }
         }
@@ -111,7 +111,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                 RaisePropertyChanged("AllowIrtRenderingMode");
                 // ButtonWidth counts this flag, so its binding is refreshed too.
                 RaisePropertyChanged("ButtonWidth");
-                if (!value && renderingMethodMode == RenderingMethodEnum.Interactive)
+                if (!value && renderingMethodMode == RenderingMethodEnum.Fast)
                 {
                     RenderingMethodMode = RenderingMethodEnum.Raster;
                 }
@@ -127,7 +127,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                     return;
                 allowIrayRenderingMode = value;
                 RaisePropertyChanged("AllowIrayRenderingMode");
-                if (!value && renderingMethodMode == RenderingMethodEnum.Iray)
+                if (!value && renderingMethodMode == RenderingMethodEnum.Accurate)
                 {
                     RenderingMethodMode = RenderingMethodEnum.Raster;
                 }
@@ -149,9 +149,9 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                 if (allowClusterRenderingMode == value)
                     return;
                 allowClusterRenderingMode = value;
-                if (!value && renderingMethodMode == RenderingMethodEnum.ClusterRender)
+                if (!value && renderingMethodMode == RenderingMethodEnum.Cluster)
                 {
-                    RenderingMethodMode = RenderingMethodEnum.Iray;
+                    RenderingMethodMode = RenderingMethodEnum.Accurate;
                 }
                 RaisePropertyChanged("AllowClusterRenderingMode");
                 RaisePropertyChanged("ButtonWidth");
@@ -170,9 +170,9 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                 if (allowPowerBoostRenderingMode == value)
                     return;
                 allowPowerBoostRenderingMode = value;
-                if (!value && renderingMethodMode == RenderingMethodEnum.ClusterRender)
+                if (!value && renderingMethodMode == RenderingMethodEnum.Cluster)
                 {
-                    RenderingMethodMode = RenderingMethodEnum.Iray;
+                    RenderingMethodMode = RenderingMethodEnum.Accurate;
                 }
                 RaisePropertyChanged("AllowPowerBoostRenderingMode");
                 RaisePropertyChanged("ButtonWidth");
@@ -200,11 +200,11 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                 {
                     case RenderingMethodEnum.Raster:
                         return CommonResource.C_Preview;
-                    case RenderingMethodEnum.Iray:
+                    case RenderingMethodEnum.Accurate:
                         return CommonResource.C_Accurate;
-                    case RenderingMethodEnum.Interactive:
+                    case RenderingMethodEnum.Fast:
                         return TooltipResource.XML_ToolbarRenderFastButton;
-                    case RenderingMethodEnum.ClusterRender:
+                    case RenderingMethodEnum.Cluster:
                         return "Boost";
                     default:
                         // Unmapped enum values show a placeholder rather than throwing.

@@ -543,7 +543,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                 {
                     return false;
                 }
-                if(SelectedRenderProfile != null && SelectedRenderProfile.RenderDefinition.RendererSelection == RenderingMethodEnum.RadeonProRender)
+                if(SelectedRenderProfile != null && SelectedRenderProfile.RenderDefinition.RendererSelection == RenderingMethodEnum.Raster)
                 {
                     return false;
                 }
@@ -2140,13 +2140,13 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
             }
         }
 
-        public bool IsRasterRender => renderingMethodViewModel.RenderingMethodMode == RenderingMethodEnum.RadeonProRender;
+        public bool IsRasterRender => renderingMethodViewModel.RenderingMethodMode == RenderingMethodEnum.Raster;
 
-        public bool IsIRayRender => renderingMethodViewModel.RenderingMethodMode == RenderingMethodEnum.IrayOffline;
+        public bool IsIRayRender => renderingMethodViewModel.RenderingMethodMode == RenderingMethodEnum.Accurate;
 
-        public bool IsIRTRender => renderingMethodViewModel.RenderingMethodMode == RenderingMethodEnum.IrayRealtime;
+        public bool IsIRTRender => renderingMethodViewModel.RenderingMethodMode == RenderingMethodEnum.Fast;
 
-        public bool IsClusterRender => renderingMethodViewModel.RenderingMethodMode == RenderingMethodEnum.IrayCluster;
+        public bool IsClusterRender => renderingMethodViewModel.RenderingMethodMode == RenderingMethodEnum.Cluster;
 
         public bool SupportsQualityControl => IsIRayRender || IsIRTRender || IsClusterRender;
 
@@ -2194,7 +2194,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                 {
                     return userSettings.DenoiserInitialized;
                 }
-                return renderingMethodViewModel.RenderingMethodMode != RenderingMethodEnum.RadeonProRender && _renderDeviceModeViewModel.IsGpuEnabled && userSettings.DenoiserInitialized;
+                return renderingMethodViewModel.RenderingMethodMode != RenderingMethodEnum.Raster && _renderDeviceModeViewModel.IsGpuEnabled && userSettings.DenoiserInitialized;
             }
         }
 
@@ -2469,7 +2469,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                 RenderPassesOptions = RenderLayers.None,
                 RenderEngine = RenderEngine.IRay,
                 EnableStellar = false,
-                RendererSelection = RenderingMethodEnum.IrayOffline,
+                RendererSelection = RenderingMethodEnum.Accurate,
 
                 EnableFinalThumbnail = false,
                 ThumbnailResolution = new Int2(128, 72),
@@ -3474,25 +3474,25 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 
         private static readonly IEnumerable<RenderingMethodEnum> All = new List<RenderingMethodEnum>
         {
-            RenderingMethodEnum.IrayRealtime,
-            RenderingMethodEnum.IrayOffline,
-            RenderingMethodEnum.RadeonProRender,
-            RenderingMethodEnum.IrayCluster
+            RenderingMethodEnum.Fast,
+            RenderingMethodEnum.Accurate,
+            RenderingMethodEnum.Raster,
+            RenderingMethodEnum.Cluster
         };
         private static readonly IEnumerable<RenderingMethodEnum> AllIray = new List<RenderingMethodEnum>
         {
-            RenderingMethodEnum.IrayRealtime,
-            RenderingMethodEnum.IrayOffline,
-            RenderingMethodEnum.IrayCluster
+            RenderingMethodEnum.Fast,
+            RenderingMethodEnum.Accurate,
+            RenderingMethodEnum.Cluster
         };
         private static readonly IEnumerable<RenderingMethodEnum> IrtAndRaster = new List<RenderingMethodEnum>
         {
-            RenderingMethodEnum.IrayRealtime,
-            RenderingMethodEnum.RadeonProRender
+            RenderingMethodEnum.Fast,
+            RenderingMethodEnum.Raster
         };
         private static readonly IEnumerable<RenderingMethodEnum> OnlyIrt = new List<RenderingMethodEnum>
         {
-            RenderingMethodEnum.IrayRealtime
+            RenderingMethodEnum.Fast
         };
 
         private void OnSnapshotFileNameChanged(object s, EventArgs e) => RaisePropertyChanged(nameof(SnapshotFileName));

@@ -49,7 +49,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
         /// These defaults are what the first activation of transform mode or camera mode selects.
         /// </summary>
         private ManipulateModes currentTransformMode = ManipulateModes.Move;
-        private ManipulateModes currentCameraMode = ManipulateModes.Rotate;
+        private ManipulateModes currentCameraMode = ManipulateModes.PolarCamera;
 
         /// <summary>
         /// Starts from the persisted capture mode, stored as an int in the settings.
@@ -261,7 +261,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
         /// </summary>
         public bool IsTransformModeActive
         {
-            get { return ManipulationMode == ManipulateModes.Move || ManipulationMode == ManipulateModes.Scale || ManipulationMode == ManipulateModes.Edit; }
+            get { return ManipulationMode == ManipulateModes.Move || ManipulationMode == ManipulateModes.Scale || ManipulationMode == ManipulateModes.Pivot; }
             set { ChangeManipulationModeTo(currentTransformMode); }
         }
 
@@ -282,7 +282,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                     case ManipulateModes.Scale:
                         modeName = Daldarix.LocalizationResources.CommonResources.CommonResource.C_Scale;
                         break;
-                    case ManipulateModes.Edit:
+                    case ManipulateModes.Pivot:
                         modeName = Daldarix.LocalizationResources.CommonResources.CommonResource.C_Pivot;
                         break;
                 }
@@ -325,19 +325,19 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 
                 switch(currentCameraMode)
                 {
-                    case ManipulateModes.Rotate:
+                    case ManipulateModes.PolarCamera:
                         modeName = Daldarix.LocalizationResources.CommonResources.CommonResource.C_Rotate;
                         break;
-                    case ManipulateModes.Zoom:
+                    case ManipulateModes.ZoomCamera:
                         modeName = Daldarix.LocalizationResources.CommonResources.CommonResource.C_Zoom;
                         break;
-                    case ManipulateModes.Pan:
+                    case ManipulateModes.ShiftCamera:
                         modeName = Daldarix.LocalizationResources.CommonResources.CommonResource.C_Pan;
                         break;
-                    case ManipulateModes.Twist:
+                    case ManipulateModes.TwistCamera:
                         modeName = Daldarix.LocalizationResources.CommonResources.CommonResource.C_Twist;
                         break;
-                    case ManipulateModes.LookAt:
+                    case ManipulateModes.LookAtCamera:
                         modeName = Daldarix.LocalizationResources.CommonResources.CommonResource.C_Look_At;
                         break;
                 }
@@ -354,8 +354,8 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
         {
             get
             {
-                return ManipulationMode == ManipulateModes.Rotate || ManipulationMode == ManipulateModes.Zoom || ManipulationMode == ManipulateModes.Pan
-                       || ManipulationMode == ManipulateModes.Twist || ManipulationMode == ManipulateModes.LookAt;
+                return ManipulationMode == ManipulateModes.PolarCamera || ManipulationMode == ManipulateModes.ZoomCamera || ManipulationMode == ManipulateModes.ShiftCamera
+                       || ManipulationMode == ManipulateModes.TwistCamera || ManipulationMode == ManipulateModes.LookAtCamera;
             }
             set { ChangeManipulationModeTo(currentCameraMode); }
         }
@@ -438,8 +438,8 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                 // FastRenderer, and ProRender. Example: GpuRender with ProRender and interactive
                 // mode on stays enabled.
                 return userSettings.DenoiserInitialized &&
-                       RenderingMethodMode != RenderingMethodEnum.Preview &&
-                       (!userSettings.IRTInteractiveMode || RenderingMethodMode != RenderingMethodEnum.FastRenderer ||
+                       RenderingMethodMode != RenderingMethodEnum.Raster &&
+                       (!userSettings.IRTInteractiveMode || RenderingMethodMode != RenderingMethodEnum.Fast ||
                         !(userSettings.RenderEngine == RenderEngine.ProRender));
             }
         }
@@ -509,18 +509,18 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
         {
             switch (RenderingMethodViewModel.RenderingMethodMode)
             {
-                case RenderingMethodEnum.Preview:
+                case RenderingMethodEnum.Raster:
                     viewportViewModel.EnableRaytracer = false;
                     break;
-                case RenderingMethodEnum.FastRenderer:
+                case RenderingMethodEnum.Fast:
                     viewportViewModel.RenderMethod = RenderingMethodViewModel.RenderingMethodMode;
                     viewportViewModel.EnableRaytracer = enableRasterBlending ? null as bool? : true;
                     break;
-                case RenderingMethodEnum.GpuRender:
+                case RenderingMethodEnum.Accurate:
                     viewportViewModel.RenderMethod = RenderingMethodViewModel.RenderingMethodMode;
                     viewportViewModel.EnableRaytracer = enableRasterBlending ? null as bool? : true;
                     break;
-                case RenderingMethodEnum.ClusterRenderer:
+                case RenderingMethodEnum.Cluster:
                     viewportViewModel.RenderMethod = RenderingMethodViewModel.RenderingMethodMode;
                     viewportViewModel.EnableRaytracer = true;
                     break;
@@ -539,22 +539,22 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
             switch (viewportViewModel.DisplayMethod)
             {
                 case DisplayMethodEnum.Raster:
-                    RenderingMethodViewModel.RenderingMethodMode = RenderingMethodEnum.Preview;
+                    RenderingMethodViewModel.RenderingMethodMode = RenderingMethodEnum.Raster;
                     break;
                 case DisplayMethodEnum.Mixed:
                     // Any method other than GpuRender, ClusterRenderer included, is shown as
                     // FastRenderer while the viewport is mixed.
-                    RenderingMethodViewModel.RenderingMethodMode = viewportViewModel.RenderMethod == RenderingMethodEnum.GpuRender
-                                                                       ? RenderingMethodEnum.GpuRender
-                                                                       : RenderingMethodEnum.FastRenderer;
+                    RenderingMethodViewModel.RenderingMethodMode = viewportViewModel.RenderMethod == RenderingMethodEnum.Accurate
+                                                                       ? RenderingMethodEnum.Accurate
+                                                                       : RenderingMethodEnum.Fast;
                     EnableRasterBlending = true;
                     break;
                 case DisplayMethodEnum.Raytrace:
                     // A raytraced viewport whose RenderMethod is still Preview is shown as
                     // GpuRender. Any other method passes through unchanged. Raster leaves
                     // EnableRasterBlending at its current value.
-                    RenderingMethodViewModel.RenderingMethodMode = viewportViewModel.RenderMethod == RenderingMethodEnum.Preview
-                                                                       ? RenderingMethodEnum.GpuRender
+                    RenderingMethodViewModel.RenderingMethodMode = viewportViewModel.RenderMethod == RenderingMethodEnum.Raster
+                                                                       ? RenderingMethodEnum.Accurate
                                                                        : viewportViewModel.RenderMethod;
                     EnableRasterBlending = false;
                     break;
@@ -666,7 +666,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                 if (pivotManipulationModeCommand == null)
                 {
                     pivotManipulationModeCommand = new RelayCommand(param =>
-                                     { ChangeManipulationModeTo(ManipulateModes.Edit); });
+                                     { ChangeManipulationModeTo(ManipulateModes.Pivot); });
 
                 }
                 return pivotManipulationModeCommand;
@@ -688,7 +688,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                 if (polarCameraModeCommand == null)
                 {
                     polarCameraModeCommand = new RelayCommand(param =>
-                                     { ChangeManipulationModeTo(ManipulateModes.Rotate); });
+                                     { ChangeManipulationModeTo(ManipulateModes.PolarCamera); });
                 }
                 return polarCameraModeCommand;
             }
@@ -702,7 +702,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                 if (shiftCameraModeCommand == null)
                 {
                     shiftCameraModeCommand = new RelayCommand(param =>
-                                     { ChangeManipulationModeTo(ManipulateModes.Pan); });
+                                     { ChangeManipulationModeTo(ManipulateModes.ShiftCamera); });
                 }
                 return shiftCameraModeCommand;
             }
@@ -716,7 +716,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                 if (zoomCameraModeCommand == null)
                 {
                     zoomCameraModeCommand = new RelayCommand(param =>
-                                     { ChangeManipulationModeTo(ManipulateModes.Zoom); });
+                                     { ChangeManipulationModeTo(ManipulateModes.ZoomCamera); });
                 }
                 return zoomCameraModeCommand;
             }
@@ -730,7 +730,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                 if (twistCameraModeCommand == null)
                 {
                     twistCameraModeCommand = new RelayCommand(param =>
-                                     { ChangeManipulationModeTo(ManipulateModes.Twist); });
+                                     { ChangeManipulationModeTo(ManipulateModes.TwistCamera); });
                 }
                 return twistCameraModeCommand;
             }
@@ -744,7 +744,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                 if (lookAtCameraModeCommand == null)
                 {
                     lookAtCameraModeCommand = new RelayCommand(param =>
-                                     { ChangeManipulationModeTo(ManipulateModes.LookAt); });
+                                     { ChangeManipulationModeTo(ManipulateModes.LookAtCamera); });
                 }
                 return lookAtCameraModeCommand;
             }
@@ -763,7 +763,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                 if (partSplittingModeCommand == null)
                 {
                     partSplittingModeCommand = new RelayCommand(param =>
-                    { ChangeManipulationModeTo(ManipulateModes.Split); });
+                    { ChangeManipulationModeTo(ManipulateModes.PartSplitting); });
                 }
                 return partSplittingModeCommand;
             }
@@ -794,7 +794,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                 if (previewRenderModeCommand == null)
                 {
                     previewRenderModeCommand = new RelayCommand(param =>
-                    { ChangeRenderModeTo(RenderingMethodEnum.Preview); });
+                    { ChangeRenderModeTo(RenderingMethodEnum.Raster); });
                 }
                 return previewRenderModeCommand;
             }
@@ -808,7 +808,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                 if (fastRenderModeCommand == null)
                 {
                     fastRenderModeCommand = new RelayCommand(param =>
-                    { ChangeRenderModeTo(RenderingMethodEnum.FastRenderer); });
+                    { ChangeRenderModeTo(RenderingMethodEnum.Fast); });
                 }
                 return fastRenderModeCommand;
             }
@@ -825,7 +825,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                 if (accurateRenderModeCommand == null)
                 {
                     accurateRenderModeCommand = new RelayCommand(param =>
-                    { ChangeRenderModeTo(RenderingMethodEnum.GpuRender); });
+                    { ChangeRenderModeTo(RenderingMethodEnum.Accurate); });
                 }
                 return accurateRenderModeCommand;
             }
@@ -839,7 +839,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                 if (clusterRenderModeCommand == null)
                 {
                     clusterRenderModeCommand = new RelayCommand(param =>
-                    { ChangeRenderModeTo(RenderingMethodEnum.ClusterRenderer); });
+                    { ChangeRenderModeTo(RenderingMethodEnum.Cluster); });
                 }
                 return clusterRenderModeCommand;
             }
@@ -870,7 +870,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
         private void ChangeManipulationModeTo(ManipulateModes mode)
         {
             if (ManipulationMode == mode)
-                ManipulationMode = ManipulateModes.Interact;
+                ManipulationMode = ManipulateModes.None;
             else
                 ManipulationMode = mode;
         }
@@ -1036,8 +1036,8 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                 case ManipulateModes.Scale:
                     CurrentTransformMode = ManipulateModes.Scale;
                     return;
-                case ManipulateModes.Edit:
-                    CurrentTransformMode = ManipulateModes.Edit;
+                case ManipulateModes.Pivot:
+                    CurrentTransformMode = ManipulateModes.Pivot;
                     return;
             }
         }
@@ -1046,23 +1046,23 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
         {
             switch (manipulateMode.CurrentMode)
             {
-                case ManipulateModes.Rotate:
-                    CurrentCameraMode = ManipulateModes.Rotate;
+                case ManipulateModes.PolarCamera:
+                    CurrentCameraMode = ManipulateModes.PolarCamera;
                     return;
-                case ManipulateModes.Zoom:
-                    CurrentCameraMode = ManipulateModes.Zoom;
+                case ManipulateModes.ZoomCamera:
+                    CurrentCameraMode = ManipulateModes.ZoomCamera;
                     return;
-                case ManipulateModes.Pan:
-                    CurrentCameraMode = ManipulateModes.Pan;
+                case ManipulateModes.ShiftCamera:
+                    CurrentCameraMode = ManipulateModes.ShiftCamera;
                     return;
-                case ManipulateModes.Twist:
-                    CurrentCameraMode = ManipulateModes.Twist;
+                case ManipulateModes.TwistCamera:
+                    CurrentCameraMode = ManipulateModes.TwistCamera;
                     return;
-                case ManipulateModes.LookAt:
-                    CurrentCameraMode = ManipulateModes.LookAt;
+                case ManipulateModes.LookAtCamera:
+                    CurrentCameraMode = ManipulateModes.LookAtCamera;
                     return;
-                case ManipulateModes.Split:
-                    CurrentCameraMode = ManipulateModes.Split;
+                case ManipulateModes.PartSplitting:
+                    CurrentCameraMode = ManipulateModes.PartSplitting;
                     return;
             }
         }

@@ -115,7 +115,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
         private readonly Dictionary<RenderingMethodEnum, List<RenderLayers>> _supportedRenderLayers = new Dictionary<RenderingMethodEnum, List<RenderLayers>>
         {
             {
-                RenderingMethodEnum.IrayPhotoreal, new List<RenderLayers>
+                RenderingMethodEnum.Accurate, new List<RenderLayers>
                 {
                     RenderLayers.DIFFUSE,
                     RenderLayers.EMISSION,
@@ -131,7 +131,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                 }
             },
             {
-                RenderingMethodEnum.Pursuit, new List<RenderLayers>
+                RenderingMethodEnum.Fast, new List<RenderLayers>
                 {
                     RenderLayers.DIFFUSE,
                     RenderLayers.EMISSION,
@@ -149,13 +149,13 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                 }
             },
             {
-                RenderingMethodEnum.Wildfire, new List<RenderLayers>
+                RenderingMethodEnum.Raster, new List<RenderLayers>
                 {
                     RenderLayers.NONE
                 }
             },
             {
-                RenderingMethodEnum.RadeonProRender, new List<RenderLayers>
+                RenderingMethodEnum.Cluster, new List<RenderLayers>
                 {
                     RenderLayers.DIFFUSE,
                     RenderLayers.EMISSION,
@@ -220,7 +220,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
         /// In Interactive display mode the chosen renderer is ignored and Wildfire is used, so
         /// every layer lookup then sees only NONE.
         /// </summary>
-        private RenderingMethodEnum CurrentRenderSelection() => _userSettings.DisplayMethod != DisplayMethodEnum.Interactive ? _userSettings.RendererSelection : RenderingMethodEnum.Wildfire;
+        private RenderingMethodEnum CurrentRenderSelection() => _userSettings.DisplayMethod != DisplayMethodEnum.Interactive ? _userSettings.RendererSelection : RenderingMethodEnum.Raster;
 
         private void OnRenderSelectionChanged(RenderingMethodEnum renderingMethod)
         {

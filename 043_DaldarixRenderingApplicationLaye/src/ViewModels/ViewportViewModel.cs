@@ -175,9 +175,9 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
         private void UserCancelled()
         {
             // if user cancelled the download, switch back to accurate mode
-            if (userSettings.RendererSelection == RenderingMethodEnum.PowerBoostRenderMode)
+            if (userSettings.RendererSelection == RenderingMethodEnum.Cluster)
             {
-                userSettings.RendererSelection = RenderingMethodEnum.AccurateRenderMode;
+                userSettings.RendererSelection = RenderingMethodEnum.Accurate;
             }
         }
 
@@ -373,16 +373,16 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 
                 switch (RenderMethod)
                 {
-                    case RenderingMethodEnum.PowerBoostRenderMode:
+                    case RenderingMethodEnum.Cluster:
                         return TooltipResource.VP_PowerBoost;
 
-                    case RenderingMethodEnum.AccurateRenderMode:
+                    case RenderingMethodEnum.Accurate:
                         return CommonResource.C_Accurate + " - " + converter.ConvertToString(CurrentRenderDeviceMode);
 
-                    case RenderingMethodEnum.FastRenderMode:
+                    case RenderingMethodEnum.Fast:
                         return TooltipResource.XML_ToolbarRenderFastButton + " - " + converter.ConvertToString(CurrentRenderDeviceMode);
 
-                    case RenderingMethodEnum.OpenGLRenderMode:
+                    case RenderingMethodEnum.Raster:
                         return CommonResource.C_Preview;
                     default:
                         return CommonResource.C_Unknown;
@@ -648,10 +648,10 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
             {
                 switch (RenderMethod)
                 {
-                    case RenderingMethodEnum.AccurateRenderMode:
-                    case RenderingMethodEnum.PowerBoostRenderMode:
+                    case RenderingMethodEnum.Accurate:
+                    case RenderingMethodEnum.Cluster:
                         return IraySampleCount;
-                    case RenderingMethodEnum.FastRenderMode:
+                    case RenderingMethodEnum.Fast:
                         return IRTSampleCount;
                     default:
                         return 0;
@@ -661,11 +661,11 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
             {
                 switch (RenderMethod)
                 {
-                    case RenderingMethodEnum.AccurateRenderMode:
-                    case RenderingMethodEnum.PowerBoostRenderMode:
+                    case RenderingMethodEnum.Accurate:
+                    case RenderingMethodEnum.Cluster:
                         IraySampleCount = value;
                         break;
-                    case RenderingMethodEnum.FastRenderMode:
+                    case RenderingMethodEnum.Fast:
                         IRTSampleCount = value;
                         break;
                 }
@@ -680,10 +680,10 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
             {
                 switch (RenderMethod)
                 {
-                    case RenderingMethodEnum.AccurateRenderMode:
-                    case RenderingMethodEnum.PowerBoostRenderMode:
+                    case RenderingMethodEnum.Accurate:
+                    case RenderingMethodEnum.Cluster:
                         return OptionsResource.OW_Iray_Render_Passes_Tooltip;
-                    case RenderingMethodEnum.FastRenderMode:
+                    case RenderingMethodEnum.Fast:
                         return OptionsResource.OW_Irt_Render_Passes_Tooltip;
                     default:
                         return string.Empty;
@@ -1226,15 +1226,15 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                 if(cursorOverride != null)
                     return cursorOverride;
 
-                if (manipulateMode.CurrentMode == ManipulateModes.Model_Orbit)
+                if (manipulateMode.CurrentMode == ManipulateModes.PolarCamera)
                     return CustomCursors.CameraRotateCursor;
-                if (manipulateMode.CurrentMode == ManipulateModes.Model_Shift)
+                if (manipulateMode.CurrentMode == ManipulateModes.ShiftCamera)
                     return CustomCursors.CameraShiftCursor;
-                if (manipulateMode.CurrentMode == ManipulateModes.Model_ZoomDolly)
+                if (manipulateMode.CurrentMode == ManipulateModes.ZoomCamera)
                     return CustomCursors.CameraZoomCursor;
-                if (manipulateMode.CurrentMode == ManipulateModes.Model_PhotoSphereTwist)
+                if (manipulateMode.CurrentMode == ManipulateModes.TwistCamera)
                     return CustomCursors.CameraTwistCursor;
-                if (manipulateMode.CurrentMode == ManipulateModes.Model_TurntableDial)
+                if (manipulateMode.CurrentMode == ManipulateModes.LookAtCamera)
                     return System.Windows.Input.Cursors.Cross;
 
                 return System.Windows.Input.Cursors.Arrow;
@@ -1392,9 +1392,9 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
             userSettings.FirstRun = false;
 
             //Fix saved render mode on load
-            if (userSettings.RendererSelection == RenderingMethodEnum.PowerBoostRenderMode)
+            if (userSettings.RendererSelection == RenderingMethodEnum.Cluster)
             {
-                userSettings.RendererSelection = RenderingMethodEnum.AccurateRenderMode;
+                userSettings.RendererSelection = RenderingMethodEnum.Accurate;
             }
 
             neurayRenderDriver.ClusterStatusChanged += neurayRenderDriver_ClusterStatusChanged;
@@ -1826,7 +1826,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                 // Exceptions are routed by mode. Outside power boost they are shown through
                 // Exception. In power boost they only drive the cluster tooltip and state, and a
                 // null exception resets the cluster to normal.
-                if (userSettings.RendererSelection != RenderingMethodEnum.PowerBoostRenderMode)
+                if (userSettings.RendererSelection != RenderingMethodEnum.Cluster)
                 {
                     Exception = _statistics.Exception;
                 }
@@ -1916,7 +1916,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
             // Fast mode, or a target that equals the Iray sample count, is labelled complete.
             // Otherwise the label grows with the target: up to 500 is OK, up to 2000 is Normal,
             // and anything above is Good.
-            if (RenderMethod == RenderingMethodEnum.FastRenderMode)
+            if (RenderMethod == RenderingMethodEnum.Fast)
                 builder.Append(" (" + CommonResource.C_Complete + ") ");
             else if (framesToGuessFor == IraySampleCount)
                 builder.Append(" (" + CommonResource.C_Complete + ") ");
@@ -1936,7 +1936,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
         /// </summary>
         private int GetFrameToGuessFor()
         {
-            if (RenderMethod == RenderingMethodEnum.FastRenderMode)
+            if (RenderMethod == RenderingMethodEnum.Fast)
                 return IRTSampleCount;
             else
             {

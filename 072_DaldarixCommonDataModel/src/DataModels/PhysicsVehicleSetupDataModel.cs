@@ -97,14 +97,14 @@ namespace Daldarix.Common.DataModel.DataModels
             // Every joint type starts with an empty list, so callers can index by any of these
             // keys without a missing-key check.
             UserSelectedParts = new Dictionary<JointTypes, ObservableCollection<IPartViewModel>>{
-                { JointTypes.HINGE_REVOLUTE, new ObservableCollection<IPartViewModel>() },
-                { JointTypes.HINGE_CHAIN, new ObservableCollection<IPartViewModel>() },
-                { JointTypes.HINGE_SLIDER, new ObservableCollection<IPartViewModel>() },
-                { JointTypes.HINGE_SCREW, new ObservableCollection<IPartViewModel>() },
-                { JointTypes.HINGE_SPRING, new ObservableCollection<IPartViewModel>() },
-                { JointTypes.SUSPENSION, new ObservableCollection<IPartViewModel>() },
-                { JointTypes.CALIPER, new ObservableCollection<IPartViewModel>() },
-                { JointTypes.SteeringWheel, new ObservableCollection<IPartViewModel>() }
+                { JointTypes.FrontLeftWheel, new ObservableCollection<IPartViewModel>() },
+                { JointTypes.FrontRightWheel, new ObservableCollection<IPartViewModel>() },
+                { JointTypes.RearLeftWheel, new ObservableCollection<IPartViewModel>() },
+                { JointTypes.RearRightWheel, new ObservableCollection<IPartViewModel>() },
+                { JointTypes.FrontLeftCaliper, new ObservableCollection<IPartViewModel>() },
+                { JointTypes.FrontRightCaliper, new ObservableCollection<IPartViewModel>() },
+                { JointTypes.RearLeftCaliper, new ObservableCollection<IPartViewModel>() },
+                { JointTypes.RearRightCaliper, new ObservableCollection<IPartViewModel>() }
             };
             AutoModeProcessedWheels = new List<Dictionary<JointTypes, IVehicleSplitPartData>>();
             AutoModeProcessedCalipers = new List<Dictionary<JointTypes, IVehicleSplitPartData>>();

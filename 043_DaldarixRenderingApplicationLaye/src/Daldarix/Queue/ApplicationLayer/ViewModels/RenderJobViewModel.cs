@@ -150,7 +150,7 @@ namespace Daldarix.Queue.ApplicationLayer.ViewModels
             // Boost jobs show the cluster head node instead of a device mode. This check runs
             // before the device configuration is read, so a null configuration does not matter
             // here.
-            if (RendererSelection == RenderingMethodEnum.Boost)
+            if (RendererSelection == RenderingMethodEnum.Cluster)
             {
                 return $"{"Boost"}: ({renderDef.ClusterHeadNode})";
             }

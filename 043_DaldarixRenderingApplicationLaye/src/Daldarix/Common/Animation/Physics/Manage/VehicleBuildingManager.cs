@@ -136,8 +136,8 @@ namespace Daldarix.Common.Animation.Physics.Manage
             // joint types are contiguous in the enum.
             var splitPartsMapWheel = this.GetSplitPartsByJointType(
                 dataModel.AutoModeProcessedWheels,
-                JointTypes.TireA,
-                JointTypes.Hub);
+                JointTypes.FrontLeftWheel,
+                JointTypes.RearRightWheel);
 
             // Every joint type from TireA to Hub must end up with the same number of split parts,
             // so exactly one distinct count is expected. For example, four wheels giving 4 TireA,
@@ -155,7 +155,7 @@ namespace Daldarix.Common.Animation.Physics.Manage
             // passes.
             var splitPartsMapCaliper = this.GetSplitPartsByJointType(
                 dataModel.AutoModeProcessedCalipers,
-                JointTypes.BrakeRotor, JointTypes.Caliper);
+                JointTypes.FrontLeftCaliper, JointTypes.RearRightCaliper);
 
             splitPartsCountList = splitPartsMapCaliper.Values.Select(item => item.Count).Distinct().ToList();
             if (splitPartsCountList.Count != 1)
@@ -216,14 +216,14 @@ namespace Daldarix.Common.Animation.Physics.Manage
         /// <returns></returns>
         private bool CheckIfPartsInCorrectContainers(IPhysicsVehicleSetupDataModel dataModel, bool isCalipers)
         {
-            var jointIndex = new[] { JointTypes.TireA, JointTypes.Rim, JointTypes.TireB, JointTypes.Hub };
+            var jointIndex = new[] { JointTypes.FrontLeftWheel, JointTypes.FrontRightWheel, JointTypes.RearLeftWheel, JointTypes.RearRightWheel };
 
             if (isCalipers)
             {
-                jointIndex[0] = JointTypes.BrakeRotor;
-                jointIndex[1] = JointTypes.BrakePad;
-                jointIndex[2] = JointTypes.CaliperBracket;
-                jointIndex[3] = JointTypes.Caliper;
+                jointIndex[0] = JointTypes.FrontLeftCaliper;
+                jointIndex[1] = JointTypes.FrontRightCaliper;
+                jointIndex[2] = JointTypes.RearLeftCaliper;
+                jointIndex[3] = JointTypes.RearRightCaliper;
             }
 
             // The indexer lookups below throw if UserSelectedParts lacks any of the four joint
@@ -303,15 +303,15 @@ namespace Daldarix.Common.Animation.Physics.Manage
 
                 // This walks every joint type by integer value from TireA to Caliper. Each of
                 // those keys must exist in UserSelectedParts, or the indexer throws.
-                for (int jointType = (int)JointTypes.TireA; jointType <= (int)JointTypes.Caliper; jointType++)
+                for (int jointType = (int)JointTypes.FrontLeftWheel; jointType <= (int)JointTypes.RearRightCaliper; jointType++)
                 {
                     this.MovePartsToGroup(dataModel.UserSelectedParts[(JointTypes)jointType], (JointTypes)jointType);
                 }
 
                 // Set Model Pivot Point
                 var jointAabb = this.ComputeAabb(dataModel.UserSelectedParts);
-                Float3 positionCenterPoint = jointAabb[JointTypes.Hub].GetCenter();
-                Float3 centerCarPoint = jointAabb[JointTypes.Rim].GetCenter();
+                Float3 positionCenterPoint = jointAabb[JointTypes.RearRightWheel].GetCenter();
+                Float3 centerCarPoint = jointAabb[JointTypes.FrontRightWheel].GetCenter();
                 // The direction from the rim centre to the hub centre becomes the c axis. After it
                 // is combined with the normalised model pivot, it is turned into a rotation that
                 // keeps Y as up.
@@ -399,7 +399,7 @@ namespace Daldarix.Common.Animation.Physics.Manage
                     var part = (PartInstanceDataModel)((IBaseDataModelWrapper)jointAssets).BaseDataModel;
                     // Base-joint parts are measured with the last flag false, and all other parts
                     // with it true.
-                    var jointBoundingBox = this.modelHelpers.GetJointBoundingBoxInModelSpace(part, true, part.JointType != JointTypes.Base);
+                    var jointBoundingBox = this.modelHelpers.GetJointBoundingBoxInModelSpace(part, true, part.JointType != JointTypes.Body);
 
                     if (jointBoundingBox.GetVolume() > 0)
                     {
@@ -442,9 +442,9 @@ namespace Daldarix.Common.Animation.Physics.Manage
 
             var jointsToLookFor = new[]
                                       {
-                                          JointTypes.TireA, JointTypes.Rim, JointTypes.TireB, JointTypes.Hub,
-                                          JointTypes.BrakeRotor, JointTypes.BrakePad, JointTypes.CaliperBracket,
-                                          JointTypes.Caliper
+                                          JointTypes.FrontLeftWheel, JointTypes.FrontRightWheel, JointTypes.RearLeftWheel, JointTypes.RearRightWheel,
+                                          JointTypes.FrontLeftCaliper, JointTypes.FrontRightCaliper, JointTypes.RearLeftCaliper,
+                                          JointTypes.RearRightCaliper
                                       };
 
             foreach (IPartInstanceDataModel part in physicsVehicleSetupModel.Parts)
@@ -492,8 +492,8 @@ namespace Daldarix.Common.Animation.Physics.Manage
             {
                 case SetupMode.Automatic:
                 {
-                    var wheelJoints = new[] { JointTypes.TireA, JointTypes.Rim, JointTypes.TireB, JointTypes.Hub };
-                    var caliperJoints = new[] { JointTypes.BrakeRotor, JointTypes.BrakePad, JointTypes.CaliperBracket, JointTypes.Caliper };
+                    var wheelJoints = new[] { JointTypes.FrontLeftWheel, JointTypes.FrontRightWheel, JointTypes.RearLeftWheel, JointTypes.RearRightWheel };
+                    var caliperJoints = new[] { JointTypes.FrontLeftCaliper, JointTypes.FrontRightCaliper, JointTypes.RearLeftCaliper, JointTypes.RearRightCaliper };
 
                     // In automatic mode the existing parts are only split into the wheel list and
                     // the caliper list. Joint types outside both sets are ignored.
@@ -846,15 +846,15 @@ namespace Daldarix.Common.Animation.Physics.Manage
             {
                 switch (part.JointType)
                 {
-                    case JointTypes.Base:
-                    case JointTypes.TireA:
-                    case JointTypes.Rim:
-                    case JointTypes.TireB:
-                    case JointTypes.Hub:
-                    case JointTypes.BrakeRotor:
-                    case JointTypes.BrakePad:
-                    case JointTypes.CaliperBracket:
-                    case JointTypes.Caliper:
+                    case JointTypes.Body:
+                    case JointTypes.FrontLeftWheel:
+                    case JointTypes.FrontRightWheel:
+                    case JointTypes.RearLeftWheel:
+                    case JointTypes.RearRightWheel:
+                    case JointTypes.FrontLeftCaliper:
+                    case JointTypes.FrontRightCaliper:
+                    case JointTypes.RearLeftCaliper:
+                    case JointTypes.RearRightCaliper:
                     {
                         // If several parts share a joint type, the last one found wins.
                         targetJoints[(int)part.JointType] = part;
@@ -935,8 +935,8 @@ namespace Daldarix.Common.Animation.Physics.Manage
             // For example, TireA, Rim, TireB and Hub once each make 4 and pass. So do four Rim
             // parts alone.
             return modelInstanceDataModel.Parts.Where(x =>
-                        x.JointType == JointTypes.TireA || x.JointType == JointTypes.Rim
-                        || x.JointType == JointTypes.TireB || x.JointType == JointTypes.Hub).ToList().Count >= 4;
+                        x.JointType == JointTypes.FrontLeftWheel || x.JointType == JointTypes.FrontRightWheel
+                        || x.JointType == JointTypes.RearLeftWheel || x.JointType == JointTypes.RearRightWheel).ToList().Count >= 4;
         }
 
         #endregion
