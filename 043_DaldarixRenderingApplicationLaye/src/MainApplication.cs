@@ -397,7 +397,7 @@ namespace Daldarix.Rendering.ApplicationLayer
                 var recommendedResolution = ViewportResolutionSelector.DetermineRecommendedResolution(systemInfo, cudaInfo);
                 userSettings.MaximumResolutionWidth = recommendedResolution.X;
                 userSettings.MaximumResolutionHeight = recommendedResolution.Y;
-                userSettings.DisplayMethod = DisplayMethodEnum.CpuGdiPlus;
+                userSettings.DisplayMethod = DisplayMethodEnum.Render;
                 userSettings.Save();
             }
         }
@@ -767,7 +767,7 @@ namespace Daldarix.Rendering.ApplicationLayer
             }
             catch (Exception)
             {
-                notifications.ShowException(ExceptionNotificationTypes.Exit);
+                notifications.ShowException(ExceptionNotificationTypes.GeneralError);
                 throw;
             }
 

@@ -48,7 +48,7 @@ namespace Daldarix.Rendering.ApplicationLayer
             // Material is the start tab, and it is found by type, not by index, so SetupTabs must
             // already have run and the order of Libraries does not matter. With no material
             // library the current library stays as it was.
-            var materialLibrary = viewModel.Libraries.FirstOrDefault(x => x.LibraryType == LibraryType.Material);
+            var materialLibrary = viewModel.Libraries.FirstOrDefault(x => x.LibraryType == LibraryType.Appearances);
 
             if (materialLibrary != null)
             {
@@ -175,7 +175,7 @@ namespace Daldarix.Rendering.ApplicationLayer
                 // on the other side.
                 currentLibraryType = viewModel.Libraries.Count > 0
                                          ? viewModel.Libraries.First().LibraryType
-                                         : LibraryType.Material;
+                                         : LibraryType.Appearances;
             }
 
             ILibraryBrowserViewModel newLibrary;
@@ -287,35 +287,35 @@ namespace Daldarix.Rendering.ApplicationLayer
             // Each local library type gets its own Open handler on its browser control.
             // ApplicationCommands.Open raised inside a tab is therefore handled by that tab's
             // library. A type not listed here gets no Open binding.
-            if (fileViewModel.LibraryType == LibraryType.Project)
+            if (fileViewModel.LibraryType == LibraryType.Projects)
             {
                 fileBrowserControl.CommandBindings.Add(new CommandBinding(ApplicationCommands.Open, ExecuteProjectLibraryOpen));
             }
-            else if (fileViewModel.LibraryType == LibraryType.Model)
+            else if (fileViewModel.LibraryType == LibraryType.Models)
             {
                 fileBrowserControl.CommandBindings.Add(new CommandBinding(ApplicationCommands.Open, ExecuteModelLibraryOpen));
             }
-            else if (fileViewModel.LibraryType == LibraryType.Material)
+            else if (fileViewModel.LibraryType == LibraryType.Appearances)
             {
                 fileBrowserControl.CommandBindings.Add(new CommandBinding(ApplicationCommands.Open, ExecuteMaterialLibraryOpen));
             }
-            else if (fileViewModel.LibraryType == LibraryType.Camera)
+            else if (fileViewModel.LibraryType == LibraryType.Cameras)
             {
                 fileBrowserControl.CommandBindings.Add(new CommandBinding(ApplicationCommands.Open, ExecuteCameraLibraryOpen));
             }
-            else if (fileViewModel.LibraryType == LibraryType.Environment)
+            else if (fileViewModel.LibraryType == LibraryType.Environments)
             {
                 fileBrowserControl.CommandBindings.Add(new CommandBinding(ApplicationCommands.Open, ExecuteEnvironmentLibraryOpen));
             }
-            else if (fileViewModel.LibraryType == LibraryType.Backplate)
+            else if (fileViewModel.LibraryType == LibraryType.Plates)
             {
                 fileBrowserControl.CommandBindings.Add(new CommandBinding(ApplicationCommands.Open, ExecutePlateLibraryOpen));
             }
-            else if (fileViewModel.LibraryType == LibraryType.Texture)
+            else if (fileViewModel.LibraryType == LibraryType.Textures)
             {
                 fileBrowserControl.CommandBindings.Add(new CommandBinding(ApplicationCommands.Open, ExecuteTextureLibraryOpen));
             }
-            else if (fileViewModel.LibraryType == LibraryType.Image)
+            else if (fileViewModel.LibraryType == LibraryType.Images)
             {
                 fileBrowserControl.CommandBindings.Add(new CommandBinding(ApplicationCommands.Open, ExecuteImageLibraryOpen));
             }

@@ -196,7 +196,7 @@ namespace Daldarix.Rendering.ApplicationLayer
                 }
                 else
                 {
-                    _notifications.ShowException(ExceptionNotificationTypes.Defect, PowerByResource.PM_3DExperience_Connection_Error_Message);
+                    _notifications.ShowException(ExceptionNotificationTypes.GeneralError, PowerByResource.PM_3DExperience_Connection_Error_Message);
                     Log.Error("Registry entry for SpaceUrl not present.");
                 }
             }
@@ -242,7 +242,7 @@ namespace Daldarix.Rendering.ApplicationLayer
                         {
                             Application.Current.Dispatcher.Invoke(() =>
                             {
-                                _notifications.ShowException(ExceptionNotificationTypes.Defect, PowerByResource.PM_3DExperience_Connection_Error_Message);
+                                _notifications.ShowException(ExceptionNotificationTypes.GeneralError, PowerByResource.PM_3DExperience_Connection_Error_Message);
                             });
                         }
 
@@ -578,21 +578,21 @@ namespace Daldarix.Rendering.ApplicationLayer
                     }
                     catch (Exception)
                     {
-                        _notifications.ShowException(ExceptionNotificationTypes.Defect, PowerByResource.PM_Error_While_Saving_Message);
+                        _notifications.ShowException(ExceptionNotificationTypes.GeneralError, PowerByResource.PM_Error_While_Saving_Message);
 
                         Monitor.Exit(_lockObject);
                         _browser.IsEnabled = true;
                     }
                 }, exception =>
                 {
-                    _notifications.ShowException(ExceptionNotificationTypes.Defect, PowerByResource.PM_Error_While_Saving_Message);
+                    _notifications.ShowException(ExceptionNotificationTypes.GeneralError, PowerByResource.PM_Error_While_Saving_Message);
                     Monitor.Exit(_lockObject);
                     _browser.IsEnabled = true;
                 });
             }
             catch (PowerByException)
             {
-                _notifications.ShowException(ExceptionNotificationTypes.Defect, PowerByResource.PM_Error_While_Saving_Message);
+                _notifications.ShowException(ExceptionNotificationTypes.GeneralError, PowerByResource.PM_Error_While_Saving_Message);
                 Monitor.Exit(_lockObject);
                 _browser.IsEnabled = true;
             }
@@ -672,7 +672,7 @@ namespace Daldarix.Rendering.ApplicationLayer
                     _browser.IsEnabled = true;
                     _projectDocument.Saved -= ProjectDocumentSavedFromPlatform;
                     _projectDocument.SetEventArgs(null);
-                    _notifications.ShowException(ExceptionNotificationTypes.Defect, PowerByResource.PM_Error_While_Saving_Message);
+                    _notifications.ShowException(ExceptionNotificationTypes.GeneralError, PowerByResource.PM_Error_While_Saving_Message);
                     return;
                 }
 
@@ -788,13 +788,13 @@ namespace Daldarix.Rendering.ApplicationLayer
                     _browser.IsEnabled = true;
                 }, exception =>
                 {
-                    _notifications.ShowException(ExceptionNotificationTypes.Defect, PowerByResource.PM_Error_While_Reserve_Message);
+                    _notifications.ShowException(ExceptionNotificationTypes.GeneralError, PowerByResource.PM_Error_While_Reserve_Message);
                     Monitor.Exit(_lockObject);
                     _browser.IsEnabled = true;
                 });
             }, exception =>
             {
-                _notifications.ShowException(ExceptionNotificationTypes.Defect, PowerByResource.PM_Error_While_Reserve_Message);
+                _notifications.ShowException(ExceptionNotificationTypes.GeneralError, PowerByResource.PM_Error_While_Reserve_Message);
                 Monitor.Exit(_lockObject);
                 _browser.IsEnabled = true;
             });
@@ -885,7 +885,7 @@ namespace Daldarix.Rendering.ApplicationLayer
                 }
                 else
                 {
-                    _notifications.ShowException(ExceptionNotificationTypes.Defect, PowerByResource.PM_Error_While_Reserve_Message);
+                    _notifications.ShowException(ExceptionNotificationTypes.GeneralError, PowerByResource.PM_Error_While_Reserve_Message);
                 }
             }
         }
@@ -909,7 +909,7 @@ namespace Daldarix.Rendering.ApplicationLayer
                 _browser.IsEnabled = true;
             }, exception =>
             {
-                _notifications.ShowException(ExceptionNotificationTypes.Defect, PowerByResource.PM_Error_While_Reserve_Message);
+                _notifications.ShowException(ExceptionNotificationTypes.GeneralError, PowerByResource.PM_Error_While_Reserve_Message);
                 Monitor.Exit(_lockObject);
                 _browser.IsEnabled = true;
             });
@@ -1202,7 +1202,7 @@ namespace Daldarix.Rendering.ApplicationLayer
             }
             catch (Exception)
             {
-                _notifications.ShowException(ExceptionNotificationTypes.Defect, PowerByResource.PM_Error_While_Loading_Data_Message);
+                _notifications.ShowException(ExceptionNotificationTypes.GeneralError, PowerByResource.PM_Error_While_Loading_Data_Message);
             }
             finally
             {
@@ -1276,7 +1276,7 @@ namespace Daldarix.Rendering.ApplicationLayer
                 }
 
                 // Abortion is a no-op, so the download cannot be cancelled from the progress UI.
-                ProgressJob job = new ProgressJob { AbortionDelegate = delegate { }, Category = ProgressCategories.Undetermined };
+                ProgressJob job = new ProgressJob { AbortionDelegate = delegate { }, Category = ProgressCategories.Unspecified };
 
                 using (IProgressState progress = _progressManager.CreateJob(job))
                 {
@@ -1404,7 +1404,7 @@ namespace Daldarix.Rendering.ApplicationLayer
                 }
             }, (Exception e) =>
             {
-                _notifications.ShowException(ExceptionNotificationTypes.Defect, PowerByResource.PM_Error_While_Loading_Data_Message);
+                _notifications.ShowException(ExceptionNotificationTypes.GeneralError, PowerByResource.PM_Error_While_Loading_Data_Message);
             }, () => { });
         }
 
@@ -1453,7 +1453,7 @@ namespace Daldarix.Rendering.ApplicationLayer
                     {
                         Application.Current.Dispatcher.Invoke(() =>
                         {
-                            _notifications.ShowException(ExceptionNotificationTypes.Defect, PowerByResource.PM_3DExperience_Connection_Error_Message);
+                            _notifications.ShowException(ExceptionNotificationTypes.GeneralError, PowerByResource.PM_3DExperience_Connection_Error_Message);
                         });
                         _webClass.LoadConnectPage();
                         return;
@@ -1493,7 +1493,7 @@ namespace Daldarix.Rendering.ApplicationLayer
                     {
                         Application.Current.Dispatcher.Invoke(() =>
                         {
-                            _notifications.ShowException(ExceptionNotificationTypes.Defect, PowerByResource.PM_3DExperience_Connection_Error_Message);
+                            _notifications.ShowException(ExceptionNotificationTypes.GeneralError, PowerByResource.PM_3DExperience_Connection_Error_Message);
                         });
                     }
 
@@ -1633,7 +1633,7 @@ namespace Daldarix.Rendering.ApplicationLayer
                     var fileInfoReload = _iec.GetFileInfo(fileName, dir, installFromContent, false);
                     if (fileInfoReload == null || string.IsNullOrEmpty(fileInfoReload.Oid))
                     {
-                        _notifications.ShowException(ExceptionNotificationTypes.Defect, PowerByResource.PM_Error_While_Loading_Data_Message);
+                        _notifications.ShowException(ExceptionNotificationTypes.GeneralError, PowerByResource.PM_Error_While_Loading_Data_Message);
                         Monitor.Exit(_lockObject);
                         _browser.IsEnabled = true;
                         return;
@@ -1646,7 +1646,7 @@ namespace Daldarix.Rendering.ApplicationLayer
 
                 }, (Exception exception) =>
                 {
-                    _notifications.ShowException(ExceptionNotificationTypes.Defect, PowerByResource.PM_Error_While_Loading_Data_Message);
+                    _notifications.ShowException(ExceptionNotificationTypes.GeneralError, PowerByResource.PM_Error_While_Loading_Data_Message);
                     Monitor.Exit(_lockObject);
                     _browser.IsEnabled = true;
                 });
@@ -1705,7 +1705,7 @@ namespace Daldarix.Rendering.ApplicationLayer
                         var fileInfoReload = _iec.GetFileInfo(fileName, dir, installFromContent, false);
                         if (fileInfoReload == null || string.IsNullOrEmpty(fileInfoReload.Oid))
                         {
-                            _notifications.ShowException(ExceptionNotificationTypes.Defect, PowerByResource.PM_Error_While_Loading_Data_Message);
+                            _notifications.ShowException(ExceptionNotificationTypes.GeneralError, PowerByResource.PM_Error_While_Loading_Data_Message);
                             Monitor.Exit(_lockObject);
                             _browser.IsEnabled = true;
                             return;
@@ -1732,14 +1732,14 @@ namespace Daldarix.Rendering.ApplicationLayer
 
                     }, (Exception exception) =>
                     {
-                        _notifications.ShowException(ExceptionNotificationTypes.Defect, PowerByResource.PM_Error_While_Loading_Data_Message);
+                        _notifications.ShowException(ExceptionNotificationTypes.GeneralError, PowerByResource.PM_Error_While_Loading_Data_Message);
                         Monitor.Exit(_lockObject);
                         _browser.IsEnabled = true;
                     });
                 }
                 catch (PowerByException)
                 {
-                    _notifications.ShowException(ExceptionNotificationTypes.Defect, PowerByResource.PM_Error_While_Loading_Data_Message);
+                    _notifications.ShowException(ExceptionNotificationTypes.GeneralError, PowerByResource.PM_Error_While_Loading_Data_Message);
                 }
                 finally
                 {
@@ -1816,7 +1816,7 @@ namespace Daldarix.Rendering.ApplicationLayer
             }
             catch (PowerByException)
             {
-                _notifications.ShowException(ExceptionNotificationTypes.Defect, PowerByResource.PM_Error_While_Loading_Data_Message);
+                _notifications.ShowException(ExceptionNotificationTypes.GeneralError, PowerByResource.PM_Error_While_Loading_Data_Message);
             }
             finally
             {

@@ -85,6 +85,9 @@ namespace Daldarix.Common.Interfaces.Framework
         Rotation = 0x0020,
         Scale = 0x0040,
 
+        Light = 0x0080,
+        Camera = 0x0100,
+
         /// <summary>
         /// All is 15, the four defined bits together.
         /// </summary>

@@ -219,7 +219,7 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
 
             // A selected camera or light always brings in the rotation-animation check, even in
             // part-instance mode.
-            if (this.selectingMode.CurrentMode != SelectingModes.PartInstance || this.animationSelections.OfType<ICameraDataModel>().Any() || this.animationSelections.OfType<ILightDataModel>().Any())
+            if (this.selectingMode.CurrentMode != SelectingModes.Material || this.animationSelections.OfType<ICameraDataModel>().Any() || this.animationSelections.OfType<ILightDataModel>().Any())
             {
                 e.CanExecute = e.CanExecute && !this.animationSelections.OfType<IAnimatableDataModel>().Any(
                                    x => x.Animations.OfType<IRotationAnimationDataModel>().Any(
@@ -243,7 +243,7 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
                     (from selected in this.animationSelections where selected is IPartInstanceDataModel where(selected as IPartInstanceDataModel).Material != null select (selected as IPartInstanceDataModel).Material)
                     ).Distinct();
             }
-            else if (this.selectingMode.CurrentMode == SelectingModes.PartInstance)
+            else if (this.selectingMode.CurrentMode == SelectingModes.Material)
             {
                 if (this.animationSelections != null)
                 {

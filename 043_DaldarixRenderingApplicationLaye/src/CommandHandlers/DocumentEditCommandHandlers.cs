@@ -280,13 +280,13 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
             // Modes other than the four listed fall through the switch without deleting anything.
             switch (this.selectingMode.CurrentMode)
             {
-                case SelectingModes.Mesh:
-                case SelectingModes.NURBS:
-                case SelectingModes.NURBMS:
+                case SelectingModes.Model:
+                case SelectingModes.Part:
+                case SelectingModes.PartGroup:
                     this.deletionManager.DeleteSelected();
                     break;
 
-                case SelectingModes.Group:
+                case SelectingModes.Material:
                     // In Group mode everything selected that is not a part instance is deleted as
                     // is, while each selected part instance contributes only its Material; the
                     // part instance itself is not in the deleted set.
@@ -369,7 +369,7 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
         {
             // Select all replaces the selection with every matching object in every world of the
             // project; in Mesh mode these are the models of each model set.
-            if (this.selectingMode.CurrentMode == SelectingModes.Mesh)
+            if (this.selectingMode.CurrentMode == SelectingModes.Model)
             {
                 // The world and model set are carried in anonymous objects but never used; only
                 // the final model or part reaches the selection.
@@ -382,7 +382,7 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
                 .SelectMany(a => a.modelSet.Models, (a, model) => model);
                 this.projectSelection.Selection = new List<IBaseDataModel>(selectedInstances);
             }
-            else if (this.selectingMode.CurrentMode == SelectingModes.NURBMS)
+            else if (this.selectingMode.CurrentMode == SelectingModes.PartGroup)
             {
                 // In NURBMS mode only parts with no InventoryPart are selected, and in NURBS mode
                 // only parts that have one, so the two modes split the parts between them.
@@ -406,7 +406,7 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
                 .Select(a => a.part);
                 this.projectSelection.Selection = new List<IBaseDataModel>(selectedInstances);
             }
-            else if (this.selectingMode.CurrentMode == SelectingModes.NURBS)
+            else if (this.selectingMode.CurrentMode == SelectingModes.Part)
             {
                 IEnumerable<IPartInstanceDataModel> selectedInstances = this.dataProvider.Project.Worlds
                 .SelectMany(world => world.ModelSets, (world, modelSet) => new
@@ -428,7 +428,7 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
                 .Select(a => a.part);
                 this.projectSelection.Selection = new List<IBaseDataModel>(selectedInstances);
             }
-            else if (this.selectingMode.CurrentMode == SelectingModes.Group)
+            else if (this.selectingMode.CurrentMode == SelectingModes.Material)
             {
                 // In Group mode every part of every model is selected, whatever its InventoryPart.
                 IEnumerable<IPartInstanceDataModel> selectedInstances = this.dataProvider.Project.Worlds
@@ -465,10 +465,10 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
         private void ExecuteDeselectAll(object sender, ExecutedRoutedEventArgs e)
         {
             // Other selecting modes leave the selection unchanged.
-            if (this.selectingMode.CurrentMode == SelectingModes.Mesh || 
-                this.selectingMode.CurrentMode == SelectingModes.NURBS ||
-                this.selectingMode.CurrentMode == SelectingModes.NURBMS ||
-                this.selectingMode.CurrentMode == SelectingModes.Group)
+            if (this.selectingMode.CurrentMode == SelectingModes.Model || 
+                this.selectingMode.CurrentMode == SelectingModes.Part ||
+                this.selectingMode.CurrentMode == SelectingModes.PartGroup ||
+                this.selectingMode.CurrentMode == SelectingModes.Material)
             {
                 // Deselect all assigns a new empty list rather than null.
                 IList<IBaseDataModel> selectedInstances = new List<IBaseDataModel>();

@@ -219,7 +219,7 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
                         // Any exception from the export is logged and shown as a program error,
                         // and the success notification is skipped by returning.
                         Log.Error("Error exporting scene!", exception);
-                        notifications.ShowException(ExceptionNotificationTypes.Program);
+                        notifications.ShowException(ExceptionNotificationTypes.Export);
                         return;
                     }
                 }

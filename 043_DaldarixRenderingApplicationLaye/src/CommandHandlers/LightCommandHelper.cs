@@ -185,7 +185,7 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
             if (drawControl == null)
                 return null;
 
-            using (IProgressState state = context.Get<IProgressManager>().CreateJob("Picking", ProgressCategories.DrawControl))
+            using (IProgressState state = context.Get<IProgressManager>().CreateJob("Picking", ProgressCategories.Drawing))
             {
                 cameraManipulationManager.DoPick(viewport, location, state, out pick);
                 var currents = context.Get<IAnimationCurrents>();

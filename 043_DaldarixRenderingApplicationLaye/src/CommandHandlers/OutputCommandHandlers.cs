@@ -161,7 +161,7 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
                     var job = new ProgressJob
                     {
                         Description = RenderingOptionsResource.ROVM_PlatformPush_ProgressDescription,
-                        Category = ProgressCategories.ExternalCommunication,
+                        Category = ProgressCategories.Export,
                         AbortionDelegate = () => { }
                     };
 
@@ -309,7 +309,7 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
                 var job = new ProgressJob
                 {
                     Description = RenderingOptionsResource.ROVM_3DSwymPush_ProgressDescription,
-                    Category = ProgressCategories.ExternalCommunication,
+                    Category = ProgressCategories.Export,
                     AbortionDelegate = () => { }
                 };
 
@@ -854,7 +854,7 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
             }
             catch (Exception ex)
             {
-                _notifications.ShowException(ExceptionNotificationTypes.GeneralException, PowerByResource.Delete_Cache_Error);
+                _notifications.ShowException(ExceptionNotificationTypes.GeneralError, PowerByResource.Delete_Cache_Error);
                 Log.Error(ex.Message);
                 return false;
             }

@@ -413,7 +413,7 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
                 ProgressJob job = new ProgressJob
                 {
                     AbortionDelegate = () => {},
-                    Category = ProgressCategories.Unknown,
+                    Category = ProgressCategories.Unspecified,
                     Description = ApplicationLayerResource.PBE_Building_Texture_Atlas_ProgressState
                 };
 
@@ -471,7 +471,7 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
                 job = new ProgressJob
                 {
                     AbortionDelegate = () => {},
-                    Category = ProgressCategories.Unknown,
+                    Category = ProgressCategories.Unspecified,
                     Description = ApplicationLayerResource.PBE_Texture_Part_Baking_ProgressTask
                 };
 
@@ -1110,7 +1110,7 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
             ProgressJob job = new ProgressJob
             {
                 AbortionDelegate = () => {},
-                Category = ProgressCategories.Unknown,
+                Category = ProgressCategories.Unspecified,
                 Description = ApplicationLayerResource.PBE_Vertex_Part_Baking_ProgressState
             };
             using (new FunctionTimer("MultiPart Vertex Baking"))

@@ -272,7 +272,7 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
 			if (!mainWindowViewModel.LibraryVisible)
 				mainWindowViewModel.LibraryVisible = true;
 
-			libraryViewModel.CurrentLibrary = libraryViewModel.Libraries.First(x => x.LibraryType == LibraryType.EnvironmentObject);
+			libraryViewModel.CurrentLibrary = libraryViewModel.Libraries.First(x => x.LibraryType == LibraryType.Models);
 		}
 
 		private void ExecuteMaterialLibrary(object sender, ExecutedRoutedEventArgs e)
@@ -280,7 +280,7 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
 			if (!mainWindowViewModel.LibraryVisible)
 				mainWindowViewModel.LibraryVisible = true;
 
-			libraryViewModel.CurrentLibrary = libraryViewModel.Libraries.First(x => x.LibraryType == LibraryType.Material);
+			libraryViewModel.CurrentLibrary = libraryViewModel.Libraries.First(x => x.LibraryType == LibraryType.Appearances);
 		}
 
 		private void ExecuteTextureLibrary(object sender, ExecutedRoutedEventArgs e)
@@ -288,7 +288,7 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
 			if (!mainWindowViewModel.LibraryVisible)
 				mainWindowViewModel.LibraryVisible = true;
 
-			libraryViewModel.CurrentLibrary = libraryViewModel.Libraries.First(x => x.LibraryType == LibraryType.Texture);
+			libraryViewModel.CurrentLibrary = libraryViewModel.Libraries.First(x => x.LibraryType == LibraryType.Textures);
 		}
 
 		private void ExecuteEnvironmentLibrary(object sender, ExecutedRoutedEventArgs e)
@@ -296,7 +296,7 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
 			if (!mainWindowViewModel.LibraryVisible)
 				mainWindowViewModel.LibraryVisible = true;
 
-			libraryViewModel.CurrentLibrary = libraryViewModel.Libraries.First(x => x.LibraryType == LibraryType.Environment);
+			libraryViewModel.CurrentLibrary = libraryViewModel.Libraries.First(x => x.LibraryType == LibraryType.Environments);
 		}
 
 		private void ExecutePlateLibrary(object sender, ExecutedRoutedEventArgs e)
@@ -304,7 +304,7 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
 			if (!mainWindowViewModel.LibraryVisible)
 				mainWindowViewModel.LibraryVisible = true;
 
-			libraryViewModel.CurrentLibrary = libraryViewModel.Libraries.First(x => x.LibraryType == LibraryType.Plate);
+			libraryViewModel.CurrentLibrary = libraryViewModel.Libraries.First(x => x.LibraryType == LibraryType.Plates);
 		}
 
 		private void ExecuteTogglePaletteOrientation(object sender, ExecutedRoutedEventArgs e)

@@ -217,9 +217,9 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
 			}
 			else if (selectingMode.CurrentMode == SelectingModes.Model)
 			{
-				toolbarViewModel.ChangeSelectionModeTo(SelectingModes.Panel);
+				toolbarViewModel.ChangeSelectionModeTo(SelectingModes.PartGroup);
 			}
-			else if (selectingMode.CurrentMode == SelectingModes.Panel)
+			else if (selectingMode.CurrentMode == SelectingModes.PartGroup)
 			{
 				toolbarViewModel.ChangeSelectionModeTo(SelectingModes.Material);
 			}
@@ -239,9 +239,9 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
 			}
 			else if (selectingMode.CurrentMode == SelectingModes.Material)
 			{
-				toolbarViewModel.ChangeSelectionModeTo(SelectingModes.Panel);
+				toolbarViewModel.ChangeSelectionModeTo(SelectingModes.PartGroup);
 			}
-			else if (selectingMode.CurrentMode == SelectingModes.Panel)
+			else if (selectingMode.CurrentMode == SelectingModes.PartGroup)
 			{
 				toolbarViewModel.ChangeSelectionModeTo(SelectingModes.Model);
 			}
@@ -492,7 +492,7 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
 			var defaultOutputFolder = documentManager.GetOutputFolderFromRenderingOptions();
 			// In both rendering display methods the render output is captured; in every other
 			// display method the drawing is captured.
-			if(viewportViewModel.DisplayMethod == DisplayMethodEnum.Rendering || viewportViewModel.DisplayMethod == DisplayMethodEnum.RenderFromDrawing)
+			if(viewportViewModel.DisplayMethod == DisplayMethodEnum.Render || viewportViewModel.DisplayMethod == DisplayMethodEnum.Hybrid)
 			{
 				snapshotManager.TakeRenderSnapshot(defaultOutputFolder);
 			}

@@ -129,7 +129,7 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
             var progressJob = new ProgressJob
             {
                 Description = string.Format(ApplicationLayerResource.WLCH_Downloading_files_ProgressState, totalFiles),
-                Category = ProgressCategories.LibraryDownload,
+                Category = ProgressCategories.Load,
                 AbortionDelegate = canceledDelegate
             };
 
@@ -153,7 +153,7 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
         private void DownloadFailed(Exception exception)
         {
             Log.Error("Error downloading weblibrary file!", exception);
-            notifications.ShowException(ExceptionNotificationTypes.MindTouchInvalidUrlError, null);
+            notifications.ShowException(ExceptionNotificationTypes.Download, null);
         }
 
 

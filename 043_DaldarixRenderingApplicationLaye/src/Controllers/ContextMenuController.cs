@@ -71,7 +71,7 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
             {
                 hitDataModel = drawControlPicker.PickPart(location);
             }
-            else if (selectingMode.CurrentMode == SelectingModes.Assembly)
+            else if (selectingMode.CurrentMode == SelectingModes.PartGroup)
             {
                 hitDataModel = drawControlPicker.PickPartGroup(location);
             }

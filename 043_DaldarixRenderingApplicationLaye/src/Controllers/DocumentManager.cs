@@ -244,7 +244,7 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
             ProgressJob job = new ProgressJob
                               {
                                   Description = ApplicationLayerResource.DM_Downloading_and_Opening_Project_ProgressState,
-                                  Category = ProgressCategories.DownloadAndOpen,
+                                  Category = ProgressCategories.Load,
                                   AbortionDelegate = delegate
                                                      {
                                                          ProjectDownloadCanceled(projectFile);
@@ -279,7 +279,7 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
             ProgressJob job = new ProgressJob
             {
                 Description = ApplicationLayerResource.DM_Downloading_and_Opening_Project_ProgressState,
-                Category = ProgressCategories.DownloadAndOpen,
+                Category = ProgressCategories.Load,
                 AbortionDelegate = delegate
                 {
                     ProjectDownloadCanceled(projectFile);
@@ -309,7 +309,7 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
         private void DownloadFailed(Exception exception)
         {
             Log.Error("Error downloading document!", exception);
-            notifications.ShowException(ExceptionNotificationTypes.ExceptionFileDownload, null);
+            notifications.ShowException(ExceptionNotificationTypes.Download, null);
         }
 
         private void ProjectDownloadCanceled(IWebFileViewModel webFile)
@@ -878,7 +878,7 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
 
             // Live renderers are paused while the options dialog is open and while the render is
             // being set up.
-            mainWindowViewModel.PauseAllRenderers(RendererPausedReason.RenderOptions);
+            mainWindowViewModel.PauseAllRenderers(RendererPausedReason.Rendering);
 
             RenderingOptionsViewModel renderingOptionsViewModel = null;
             renderingOptionsViewModel = GetRenderingUserOptionsFromDialog(showOptionsDialog);
@@ -886,12 +886,12 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
             // A null result means the user cancelled the dialog.
             if (renderingOptionsViewModel == null)
             {
-                mainWindowViewModel.UnpauseAllRenderers(RendererPausedReason.RenderOptions);
+                mainWindowViewModel.UnpauseAllRenderers(RendererPausedReason.Rendering);
                 return;
             }
             if (renderingOptionsViewModel.SaveSettingsOnly)
             {
-                mainWindowViewModel.UnpauseAllRenderers(RendererPausedReason.RenderOptions);
+                mainWindowViewModel.UnpauseAllRenderers(RendererPausedReason.Rendering);
                 return;
             }
 
@@ -903,8 +903,8 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
                 IContext activeViewContext = mainWindowController.FindVisibleViewportViewContext();
                 var snapshotManager = activeViewContext.Get<ISnapshotManager>();
                 var viewportVm = activeViewContext.Get<ViewportViewModel>();
-                if (viewportVm.DisplayMethod == DisplayMethodEnum.RayTracing ||
-                    (viewportVm.DisplayMethod == DisplayMethodEnum.RasterAndRayTracing))
+                if (viewportVm.DisplayMethod == DisplayMethodEnum.Render ||
+                    (viewportVm.DisplayMethod == DisplayMethodEnum.Hybrid))
                 {
                     snapshotManager.TakeRenderSnapshot(renderingOptionsViewModel.OutputFolder);
                 }
@@ -912,7 +912,7 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
                 {
                     snapshotManager.TakeDrawingSnapshot(renderingOptionsViewModel.OutputFolder);
                 }
-                mainWindowViewModel.UnpauseAllRenderers(RendererPausedReason.RenderOptions);
+                mainWindowViewModel.UnpauseAllRenderers(RendererPausedReason.Rendering);
                 return;
             }
 
@@ -930,7 +930,7 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
 
                 activeViewContext.Get<IRasterRenderer>().DoRasterRendering(renderingOptionsViewModel, () =>
                 {
-                    mainWindowViewModel.UnpauseAllRenderers(RendererPausedReason.RenderOptions);
+                    mainWindowViewModel.UnpauseAllRenderers(RendererPausedReason.Rendering);
                     neurayDocumentManager.PauseUpdates = false;
                     rasterDisplayController.EnableDrawing = true;
                 });
@@ -938,7 +938,7 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
             }
 
             //resume our normal renderers
-            mainWindowViewModel.UnpauseAllRenderers(RendererPausedReason.RenderOptions);
+            mainWindowViewModel.UnpauseAllRenderers(RendererPausedReason.Rendering);
 
             RenderInNewViewport(renderingOptionsViewModel, projectCurrents);
         }
@@ -1245,7 +1245,7 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
         private void SaveFailed(Exception exception)
         {
             Log.Error("Error saving document!", exception);
-            notifications.ShowException(ExceptionNotificationTypes.ExceptionFileSave, null);
+            notifications.ShowException(ExceptionNotificationTypes.Saving, null);
         }
 
         public void SaveProjectAs(bool synchronous = false)

@@ -351,7 +351,7 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
 				new ProgressJob
 				{
 					Description = ApplicationLayerResource.EM_Downloading_and_Applying_ProgressState,
-					Category = ProgressCategories.AssetCreationLoading,
+					Category = ProgressCategories.Load,
 					AbortionDelegate = () => EnvironmentDownloadCanceled(environmentFile)
 				};
 
@@ -394,7 +394,7 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
 				new ProgressJob
 				{
 					Description = ApplicationLayerResource.EM_Downloading_Environment_ProgressState,
-					Category = ProgressCategories.AssetCreationLoading,
+					Category = ProgressCategories.Load,
 					AbortionDelegate = () => EnvironmentDownloadCanceled(environmentFile)
 				};
 
@@ -439,7 +439,7 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
 				new ProgressJob
 				{
 					Description = ApplicationLayerResource.EM_Downloading_and_Applying_Backplate_ProgressState,
-					Category = ProgressCategories.AssetCreationLoading,
+					Category = ProgressCategories.Load,
 					AbortionDelegate = () => BackgroundPlateDownloadCanceled(backplateFile)
 				};
 
@@ -483,7 +483,7 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
 				new ProgressJob
 				{
 					Description = ApplicationLayerResource.EM_Downloading_and_Applying_Backplate_ProgressState,
-					Category = ProgressCategories.AssetCreationLoading,
+					Category = ProgressCategories.Load,
 					AbortionDelegate = () => BackgroundPlateDownloadCanceled(backplateFile)
 				};
 
@@ -515,7 +515,7 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
 		private void DownloadFailed(Exception exception)
 		{
 			Log.Error("Error downloading environment!", exception);
-			notifications.ShowException(ExceptionNotificationTypes.ResourceLoadError, null);
+			notifications.ShowException(ExceptionNotificationTypes.Download, null);
 		}
 
 		/// <summary>

@@ -141,7 +141,7 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
             }
             catch (Exception e)
             {
-                _notifications.ShowException(ExceptionNotificationTypes.DeveloperOnly, null);
+                _notifications.ShowException(ExceptionNotificationTypes.Saving, null);
                 Log.Error("Error exporting user - ShotcutProfile: " + e.Message);
             }
         }
@@ -168,7 +168,7 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
                 }
                 catch (Exception e)
                 {
-                    _notifications.ShowException(ExceptionNotificationTypes.DeveloperOnly, null);
+                    _notifications.ShowException(ExceptionNotificationTypes.Export, null);
                     Log.Error("Error exporting ShotcutProfile: " + fileName + " - " + e);
                 }
             }
@@ -203,7 +203,7 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
             }
             catch (Exception e)
             {
-                _notifications.ShowException(ExceptionNotificationTypes.UserOnly, null);
+                _notifications.ShowException(ExceptionNotificationTypes.Import, null);
                 Log.Error("Error importing hotkey file: " + e.Message);
             }
 

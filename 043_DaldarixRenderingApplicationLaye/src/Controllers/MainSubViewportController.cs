@@ -181,7 +181,7 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
             // In non-interactive display modes the index is handed over only after OnFrameReady
             // sees a new render start. Until then every sub-view has switching blocked, so a
             // second click cannot overwrite _viewportSelIndex or add a second FrameReady handler.
-            if (lightTracingDisplayMethod != DisplayMethodEnum.Interactive)
+            if (lightTracingDisplayMethod != DisplayMethodEnum.Raster)
             {
                 foreach (SubViewportViewModel subViewportViewModel in subViewportViewModels)
                 {

@@ -86,7 +86,7 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
                 // In materials mode a selected part instance stands for its material; a part with
                 // no material adds nothing. The HashSet keeps a material once even when several
                 // parts share it.
-                if (dataModel is IPartInstanceDataModel && selectingMode.CurrentMode == SelectingModes.Materials) //change selected part instances to their inventory material dm
+                if (dataModel is IPartInstanceDataModel && selectingMode.CurrentMode == SelectingModes.Material) //change selected part instances to their inventory material dm
                 {
                     var material = ((IPartInstanceDataModel)dataModel).Material;
                     if (material != null)

@@ -233,7 +233,7 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
 			// context.
 			if (processorEntry.Level >= SystemRequirementMetLevel.WarningLow)
 			{
-				this.userSettings.DisplayMethod = DisplayMethodEnum.OnlyResultViewer;
+				this.userSettings.DisplayMethod = DisplayMethodEnum.Render;
 				this.userSettings.AutoPauseRendering = true;
 			}
 		}

@@ -86,7 +86,7 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
             var job = new ProgressJob
             {
                 Description = ApplicationLayerResource.TM_Downloading_Texture_ProgressState,
-                Category = ProgressCategories.Cloud,
+                Category = ProgressCategories.Load,
                 AbortionDelegate = () => DownloadCanceled(textureFile)
             };
 
@@ -120,7 +120,7 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
             var job = new ProgressJob
             {
                 Description = ApplicationLayerResource.TM_Downloading_Texture_ProgressState,
-                Category = ProgressCategories.Cloud,
+                Category = ProgressCategories.Load,
                 AbortionDelegate = () => DownloadCanceled(textureFile)
             };
 

@@ -219,7 +219,7 @@ namespace Daldarix.Rendering.ApplicationLayer.LongJobs
             }
 
             // LongJob and ImportMapping jobs are never shown here.
-            if (eventArgs.ProgressJob.Category == ProgressCategories.LongJob || eventArgs.ProgressJob.Category == ProgressCategories.ImportMapping)
+            if (eventArgs.ProgressJob.Category == ProgressCategories.Suppressed || eventArgs.ProgressJob.Category == ProgressCategories.ExternalImporter)
             {
                 return;
             }

@@ -112,7 +112,7 @@ namespace Daldarix.Rendering.ApplicationLayer.RasterRender
 
             // Only cancellation checks are requested for this job's progress.
             Daldarix.Common.Interfaces.Progress.ProgressCategories progressCalls =
-                Daldarix.Common.Interfaces.Progress.ProgressCategories.CancellationChecks;
+                Daldarix.Common.Interfaces.Progress.ProgressCategories.Render;
 
             using (var ps = progressManager.CreateJob(Daldarix.LocalizationResources.ApplicationLayerResources.ApplicationLayerResource.RR_Raster_Render_Notification, progressCalls))
             {

@@ -71,7 +71,7 @@ namespace Daldarix.Rendering.ApplicationLayer.Thumbnails
                 // Render views take a render snapshot. Other displays take a drawing snapshot
                 // sized to the viewport control when one exists, or else to the requested
                 // resolution.
-                if (displayMethod == Common.Interfaces.System.DisplayMethodEnum.Render2D || context.ViewportViewModel.DisplayMethod == Common.Interfaces.System.DisplayMethodEnum.Render3D)
+                if (displayMethod == Common.Interfaces.System.DisplayMethodEnum.Render || context.ViewportViewModel.DisplayMethod == Common.Interfaces.System.DisplayMethodEnum.Hybrid)
                 {
                     source = manager.Snapshot(progressState);
                 }

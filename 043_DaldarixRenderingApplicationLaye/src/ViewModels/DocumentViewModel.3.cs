@@ -326,14 +326,14 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 				// alone.
 				if (currentTab == DocumentViewTabs.RenderTab)
 				{
-					if (selectingMode.CurrentMode == SelectingModes.ScenesOnly)
+					if (selectingMode.CurrentMode == SelectingModes.Material)
 					{
-						selectingMode.CurrentMode = SelectingModes.Normal;
+						selectingMode.CurrentMode = SelectingModes.Part;
 					}
 				}
 				else if (currentTab == DocumentViewTabs.MaterialTab)
 				{
-					selectingMode.CurrentMode = SelectingModes.ScenesOnly;
+					selectingMode.CurrentMode = SelectingModes.Material;
 				}
 			}
 		}

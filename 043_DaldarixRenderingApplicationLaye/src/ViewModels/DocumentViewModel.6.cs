@@ -153,7 +153,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                     var updateProgressJob = new ProgressJob
                     {
                         Description = ApplicationLayerResource.DVM_Updating_file_Description,
-                        Category = ProgressCategories.DataLoading
+                        Category = ProgressCategories.Load
                     };
 
                     using (var updateProgress = progressManager.CreateJob(updateProgressJob))

@@ -90,7 +90,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 
             if( Materials == null )
             {
-                Materials = new FileLibraryViewModel( libraryFileTypesProvider, userFolders, userSettings, LibraryType.Materials );
+                Materials = new FileLibraryViewModel( libraryFileTypesProvider, userFolders, userSettings, LibraryType.Appearances );
                 createdBoth = true;
             }
 
@@ -250,7 +250,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
         private void LoadWebLibs()
         {
             var appSettings = new SharedApplicationSettings( userApplicationDataFolders );
-            WebMaterials = new WebLibraryViewModel( appSettings, userSettings, LibraryType.Materials, longJobManager, notifications );
+            WebMaterials = new WebLibraryViewModel( appSettings, userSettings, LibraryType.Appearances, longJobManager, notifications );
             WebMaterials.NavigateTo( "Appearances" );
 
             WebEnvironments = new WebLibraryViewModel( appSettings, userSettings, LibraryType.Environments, longJobManager, notifications );

@@ -490,15 +490,15 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
         {
             Stopwatch stopwatch = Stopwatch.StartNew();
 
-            var objects = new FileLibraryViewModel(this.libraryFileTypesProvider, this.userFolders, this.userSettings, LibraryType.Objects3D);
-            var images = new FileLibraryViewModel(this.libraryFileTypesProvider, this.userFolders, this.userSettings, LibraryType.HdrLightmaps);
-            var backgrounds = new FileLibraryViewModel(this.libraryFileTypesProvider, this.userFolders, this.userSettings, LibraryType.Backgrounds);
+            var objects = new FileLibraryViewModel(this.libraryFileTypesProvider, this.userFolders, this.userSettings, LibraryType.Models);
+            var images = new FileLibraryViewModel(this.libraryFileTypesProvider, this.userFolders, this.userSettings, LibraryType.Images);
+            var backgrounds = new FileLibraryViewModel(this.libraryFileTypesProvider, this.userFolders, this.userSettings, LibraryType.Lights);
             var lots = new FileLibraryViewModel(this.libraryFileTypesProvider, this.userFolders, this.userSettings, LibraryType.Environments);
-            var materials = new FileLibraryViewModel(this.libraryFileTypesProvider, this.userFolders, this.userSettings, LibraryType.Materials);
-            var modelClips = new FileLibraryViewModel(this.libraryFileTypesProvider, this.userFolders, this.userSettings, LibraryType.ModelClips);
-            var decals = new FileLibraryViewModel(this.libraryFileTypesProvider, this.userFolders, this.userSettings, LibraryType.Decals);
-            var backplates = new FileLibraryViewModel(this.libraryFileTypesProvider, this.userFolders, this.userSettings, LibraryType.Backplates);
-            var robots = new FileLibraryViewModel(this.libraryFileTypesProvider, this.userFolders, this.userSettings, LibraryType.Robots);
+            var materials = new FileLibraryViewModel(this.libraryFileTypesProvider, this.userFolders, this.userSettings, LibraryType.Appearances);
+            var modelClips = new FileLibraryViewModel(this.libraryFileTypesProvider, this.userFolders, this.userSettings, LibraryType.Cameras);
+            var decals = new FileLibraryViewModel(this.libraryFileTypesProvider, this.userFolders, this.userSettings, LibraryType.Textures);
+            var backplates = new FileLibraryViewModel(this.libraryFileTypesProvider, this.userFolders, this.userSettings, LibraryType.Plates);
+            var robots = new FileLibraryViewModel(this.libraryFileTypesProvider, this.userFolders, this.userSettings, LibraryType.Projects);
 
             stopwatch.Stop();
 
@@ -517,15 +517,15 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 
             var userSharedSettings = new SharedApplicationSettings(this.userApplicationDataFolders);
 
-            new WebLibraryViewModel(userSharedSettings, this.userSettings, LibraryType.Objects3D, this.longJobManager, this.notifications);
-            var webObjects = new WebLibraryViewModel(userSharedSettings, this.userSettings, LibraryType.Objects3D, this.longJobManager, this.notifications);
-            var webImages = new WebLibraryViewModel(userSharedSettings, this.userSettings, LibraryType.HdrLightmaps, this.longJobManager, this.notifications);
-            var webBackgrounds = new WebLibraryViewModel(userSharedSettings, this.userSettings, LibraryType.Backgrounds, this.longJobManager, this.notifications);
+            new WebLibraryViewModel(userSharedSettings, this.userSettings, LibraryType.Models, this.longJobManager, this.notifications);
+            var webObjects = new WebLibraryViewModel(userSharedSettings, this.userSettings, LibraryType.Models, this.longJobManager, this.notifications);
+            var webImages = new WebLibraryViewModel(userSharedSettings, this.userSettings, LibraryType.Images, this.longJobManager, this.notifications);
+            var webBackgrounds = new WebLibraryViewModel(userSharedSettings, this.userSettings, LibraryType.Lights, this.longJobManager, this.notifications);
             var webLots = new WebLibraryViewModel(userSharedSettings, this.userSettings, LibraryType.Environments, this.longJobManager, this.notifications);
-            var webMaterials = new WebLibraryViewModel(userSharedSettings, this.userSettings, LibraryType.Materials, this.longJobManager, this.notifications);
-            var webModelClips = new WebLibraryViewModel(userSharedSettings, this.userSettings, LibraryType.ModelClips, this.longJobManager, this.notifications);
-            var webDecals = new WebLibraryViewModel(userSharedSettings, this.userSettings, LibraryType.Decals, this.longJobManager, this.notifications);
-            var webBackplates = new WebLibraryViewModel(userSharedSettings, this.userSettings, LibraryType.Backplates, this.longJobManager, this.notifications);
+            var webMaterials = new WebLibraryViewModel(userSharedSettings, this.userSettings, LibraryType.Appearances, this.longJobManager, this.notifications);
+            var webModelClips = new WebLibraryViewModel(userSharedSettings, this.userSettings, LibraryType.Cameras, this.longJobManager, this.notifications);
+            var webDecals = new WebLibraryViewModel(userSharedSettings, this.userSettings, LibraryType.Textures, this.longJobManager, this.notifications);
+            var webBackplates = new WebLibraryViewModel(userSharedSettings, this.userSettings, LibraryType.Plates, this.longJobManager, this.notifications);
 
             // Uses the same ordering as the local libraries, without a robots entry.
             var weblibs = new WebLibraryViewModel[] { webBackplates, webLots, webDecals, webImages, webBackgrounds, webMaterials, webObjects, webModelClips };

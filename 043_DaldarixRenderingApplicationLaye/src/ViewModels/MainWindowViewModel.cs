@@ -112,11 +112,11 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 
       userSettings.PropertyChanged += OnUserSettingsPropertyChanged;
 
-      if (userSettings.DisplayMethod == DisplayMethodEnum.MainWindow)
+      if (userSettings.DisplayMethod == DisplayMethodEnum.Raster)
       {
         // This is seeded straight into the dictionary while it is still empty, so Add cannot hit a
         // duplicate key. No viewport Pause calls or change notification are made here.
-        pausedReasons.Add(RendererPausedReason.DisplayMethod, true);
+        pausedReasons.Add(RendererPausedReason.NotRaytrace, true);
       }
 
       // The backing field is written directly so that loading the setting does not save it back.
@@ -852,11 +852,11 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
         // still hold rendering paused when the user resumes.
         if (userPausedRendering)
         {
-          this.PauseAllRenderers(RendererPausedReason.GuiEvent);
+          this.PauseAllRenderers(RendererPausedReason.User);
         }
         else
         {
-          this.UnpauseAllRenderers(RendererPausedReason.GuiEvent);
+          this.UnpauseAllRenderers(RendererPausedReason.User);
         }
 
         this.RaiseThisPropertyChanged("UserPausedRendering");

@@ -563,7 +563,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
             catch (Exception ex)
             {
                 log.Error("Error analyzing project!", ex);
-                notifications.ShowException(ExceptionNotificationTypes.Generic);
+                notifications.ShowException(ExceptionNotificationTypes.GeneralError);
             }
             finally
             {
@@ -763,7 +763,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
             catch (Exception ex)
             {
                 log.Error("Error cleaning project!", ex);
-                notifications.ShowException(ExceptionNotificationTypes.Generic);
+                notifications.ShowException(ExceptionNotificationTypes.GeneralError);
             }
             finally
             {

@@ -541,7 +541,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                 case DisplayMethodEnum.Raster:
                     RenderingMethodViewModel.RenderingMethodMode = RenderingMethodEnum.Raster;
                     break;
-                case DisplayMethodEnum.Mixed:
+                case DisplayMethodEnum.Hybrid:
                     // Any method other than GpuRender, ClusterRenderer included, is shown as
                     // FastRenderer while the viewport is mixed.
                     RenderingMethodViewModel.RenderingMethodMode = viewportViewModel.RenderMethod == RenderingMethodEnum.Accurate
@@ -549,7 +549,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                                                                        : RenderingMethodEnum.Fast;
                     EnableRasterBlending = true;
                     break;
-                case DisplayMethodEnum.Raytrace:
+                case DisplayMethodEnum.Render:
                     // A raytraced viewport whose RenderMethod is still Preview is shown as
                     // GpuRender. Any other method passes through unchanged. Raster leaves
                     // EnableRasterBlending at its current value.

@@ -220,7 +220,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
         /// In Interactive display mode the chosen renderer is ignored and Wildfire is used, so
         /// every layer lookup then sees only NONE.
         /// </summary>
-        private RenderingMethodEnum CurrentRenderSelection() => _userSettings.DisplayMethod != DisplayMethodEnum.Interactive ? _userSettings.RendererSelection : RenderingMethodEnum.Raster;
+        private RenderingMethodEnum CurrentRenderSelection() => _userSettings.DisplayMethod != DisplayMethodEnum.Raster ? _userSettings.RendererSelection : RenderingMethodEnum.Raster;
 
         private void OnRenderSelectionChanged(RenderingMethodEnum renderingMethod)
         {

@@ -193,7 +193,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                     .Get<IProgressManager>()
                     .CreateJob(new ProgressJob
                     {
-                        Category = ProgressCategories.Rendering,
+                        Category = ProgressCategories.Raytracing,
                         AbortionDelegate = UserCancelled,
                         Description = label
                     });
@@ -364,7 +364,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
         {
             get
             {
-                if (DisplayMethod == DisplayMethodEnum.PreviewMode)
+                if (DisplayMethod == DisplayMethodEnum.Raster)
                 {
                     return CommonResource.C_Preview;
                 }
@@ -699,9 +699,9 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
         {
             get
             {
-                if (userSettings.DisplayMethod == DisplayMethodEnum.OpenGLMode)
+                if (userSettings.DisplayMethod == DisplayMethodEnum.Hybrid)
                     return null;
-                if (userSettings.DisplayMethod == DisplayMethodEnum.HybridMode)
+                if (userSettings.DisplayMethod == DisplayMethodEnum.Render)
                     return true;
                 return false;
             }
@@ -709,9 +709,9 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
             {
                 DisplayMethodEnum newSetting;
                 if (value.HasValue)
-                    newSetting = value.Value ? DisplayMethodEnum.HybridMode : DisplayMethodEnum.PreviewMode;
+                    newSetting = value.Value ? DisplayMethodEnum.Render : DisplayMethodEnum.Raster;
                 else
-                    newSetting = DisplayMethodEnum.OpenGLMode;
+                    newSetting = DisplayMethodEnum.Hybrid;
                 
                 if (userSettings.DisplayMethod == newSetting)
                     return;
@@ -725,18 +725,18 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 
                 // Only moves into or out of preview pause or unpause the renderers. A switch
                 // between hybrid and OpenGL leaves the pause state alone.
-                if (newSetting == DisplayMethodEnum.PreviewMode)
+                if (newSetting == DisplayMethodEnum.Raster)
                 {
                     IsInitializing = false;
-                    mainWindowViewModel.PauseAllRenderers(RendererPausedReason.PreviewMode);
+                    mainWindowViewModel.PauseAllRenderers(RendererPausedReason.NotRaytrace);
                 }
-                else if (oldSetting == DisplayMethodEnum.PreviewMode)
+                else if (oldSetting == DisplayMethodEnum.Raster)
                 {
                     IsInitializing = true;
-                    mainWindowViewModel.UnpauseAllRenderers(RendererPausedReason.PreviewMode);
+                    mainWindowViewModel.UnpauseAllRenderers(RendererPausedReason.NotRaytrace);
                 }
                 // Lights are drawn only in preview mode.
-                globalDrawingSettings.ShowLights = (newSetting == DisplayMethodEnum.PreviewMode);
+                globalDrawingSettings.ShowLights = (newSetting == DisplayMethodEnum.Raster);
 
                 RaiseThisPropertyChanged(() => EnableRaytracer);
                 RaisePropertyChanged(() => DisplayMethod);
@@ -1478,7 +1478,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
             // Optix in preview mode starts without the busy state. Every other combination shows
             // initializing and unpauses the viewport manager.
             if (userSettings.RenderEngine == RenderEngine.Optix &&
-                userSettings.DisplayMethod == DisplayMethodEnum.PreviewMode)
+                userSettings.DisplayMethod == DisplayMethodEnum.Raster)
             {
                 IsInitializing = false;
             }
@@ -1889,7 +1889,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
             }
             // This runs after every branch except the connection-status one, which returns early.
             // In preview mode it blanks any pass or estimate text set above.
-            if (DisplayMethod == DisplayMethodEnum.PreviewMode)
+            if (DisplayMethod == DisplayMethodEnum.Raster)
             {
                 NextEstimate = string.Empty;
                 FramesText = string.Empty;
@@ -2037,11 +2037,11 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
         /// </summary>
         private void UpdateFramesPerSecondText()
         {
-            if (userSettings.DisplayMethod == DisplayMethodEnum.PreviewMode)
+            if (userSettings.DisplayMethod == DisplayMethodEnum.Raster)
             {
                 FramesPerSecondText = string.Format(ApplicationLayerResource.VVM_Frames_per_second_Text, rasterFramesPerSecond);
             }
-            else if (userSettings.DisplayMethod == DisplayMethodEnum.HybridMode)
+            else if (userSettings.DisplayMethod == DisplayMethodEnum.Render)
             {
                 if (_renderViewportManager.IsPaused)
                 {
@@ -2056,7 +2056,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                     FramesPerSecondText = string.Format(ApplicationLayerResource.VVM_Passes_per_second_Text, framesPerSecond);
                 }
             }
-            else if (userSettings.DisplayMethod == DisplayMethodEnum.OpenGLMode)
+            else if (userSettings.DisplayMethod == DisplayMethodEnum.Hybrid)
             {
                 FramesPerSecondText = string.Format(ApplicationLayerResource.VVM_FPS_Text, framesPerSecond, rasterFramesPerSecond);
             }

@@ -928,7 +928,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                 Log.Error(e.Error.Message);
                 // The failure is logged and shown as an ignorable notification. The children
                 // collection simply stays empty.
-                this.notifications.ShowException(ExceptionNotificationTypes.Ignorable, null);
+                this.notifications.ShowException(ExceptionNotificationTypes.Download, null);
                 return;
             }
 

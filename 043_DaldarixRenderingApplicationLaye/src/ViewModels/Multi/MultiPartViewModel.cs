@@ -1175,7 +1175,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Multi
 				ProgressJob job = new ProgressJob
 				{
 					Description = string.Format("Re-Tessellate Selected Parts"),
-					Category = ProgressCategories.Asset,
+					Category = ProgressCategories.Geometry,
 					AbortionDelegate = delegate
 					{
 						MultiPartReTessellationCanceledHandle(reTesselatablePartViewModels, originalTessellationSettings);

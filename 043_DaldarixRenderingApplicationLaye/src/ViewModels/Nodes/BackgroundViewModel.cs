@@ -1046,7 +1046,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
 					viewportViewModel.PropertyChanged += OnViewportViewModelPropertyChanged;
 				}
 
-				return viewportViewModel.DisplayMethod == DisplayMethodEnum.RaytraceGpu;
+				return viewportViewModel.DisplayMethod == DisplayMethodEnum.Render;
 			}
 		}
 
@@ -2136,7 +2136,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
 				var projectDrawingManager = viewContext.Get<IProjectDrawingManager>();
 				var currents = viewContext.Get<IAnimationCurrents>();
 
-				using var progressState = progressManager.CreateJob("Picking", ProgressCategories.UserAction | ProgressCategories.Drawing);
+				using var progressState = progressManager.CreateJob("Picking", ProgressCategories.UI | ProgressCategories.Drawing);
 				var pickingResults = projectDrawingManager.Pick(currents, animationAssetAccessor, drawControl, mouseLocation, progressState);
 				if (pickingResults.HitSomething)
 				{

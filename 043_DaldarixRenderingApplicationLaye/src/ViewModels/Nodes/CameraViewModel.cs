@@ -1268,7 +1268,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
         {
             get
             {
-                if (this.DataModel.StereoMode == CameraStereoTypes.StereoTwoUp && this.userSettings.DisplayMethod != DisplayMethodEnum.Mono)
+                if (this.DataModel.StereoMode == CameraStereoTypes.StereoTwoUp && this.userSettings.DisplayMethod != DisplayMethodEnum.Raster)
                 {
                     // Side by side stereo puts two eyes in one frame, so each half has half the
                     // aspect ratio when the display is not mono. Example: 16:9 ≈ 1.78 becomes

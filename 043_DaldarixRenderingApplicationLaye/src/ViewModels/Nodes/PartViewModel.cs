@@ -2867,7 +2867,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
         /// <param name="inventoryPart">The inventoryPart.</param>
         private void ReimportDelegate(IInventoryPartDataModel inventoryPart)
         {
-            using (IProgressState job = progressManager.CreateJob("Re-importing geometry", ProgressCategories.RenderingProjectLoading))
+            using (IProgressState job = progressManager.CreateJob("Re-importing geometry", ProgressCategories.Import))
             {
                 var assetAquisitionManager = context.GetService<IProjectAssetAcquisitionManager>();
 
@@ -3080,7 +3080,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
             var progressJob = new ProgressJob
             {
                 Description = $"Re-Tessellate part",
-                Category = ProgressCategories.FileTranslation,
+                Category = ProgressCategories.Geometry,
                 AbortionDelegate = () => PartReTessellationCanceledHandle(originalAssetHandle)
             };
             
