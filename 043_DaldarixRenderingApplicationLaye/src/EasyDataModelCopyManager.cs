@@ -197,7 +197,7 @@ namespace Daldarix.Rendering.ApplicationLayer
 
                             var bacgroundViewModel = _selectedObject as BackgroundViewModel;
                             // The sunlight tab is captured only for backgrounds in SkyLight mode.
-                            if (bacgroundViewModel != null && bacgroundViewModel.BackgroundMode == BackgroundMode.SkyLight)
+                            if (bacgroundViewModel != null && bacgroundViewModel.BackgroundMode == BackgroundMode.PhysicalSkyMode)
                             {
                                 _propertyNameValueMapping.Clear();
                                 var sunlightTabItem = FindChild<TabItem>(Application.Current.MainWindow, "SunlightTab");
@@ -280,7 +280,7 @@ namespace Daldarix.Rendering.ApplicationLayer
                 var source = _selectedObject as BackgroundViewModel;
                 // For SkyLight backgrounds, month and time of day are copied directly before the
                 // general tab values.
-                if (source != null && source.BackgroundMode == BackgroundMode.SkyLight)
+                if (source != null && source.BackgroundMode == BackgroundMode.PhysicalSkyMode)
                 {
                     var target = _targetObject as BackgroundViewModel;
                     target.LocationMonth.Month = source.LocationMonth.Month;

@@ -781,7 +781,7 @@ namespace Daldarix.Rendering.ApplicationLayer
             // The engine is settled after first run, so a choice made in that dialog decides
             // whether the CUDA driver check runs.
             ProRenderUtil.PopulateUserSettingsRenderEngine(userSettings);
-            if (userSettings.PendingRenderEngine == RenderEngine.Iray)
+            if (userSettings.PendingRenderEngine == RenderEngine.Stellar)
             {
                 CheckCudaVersion(systemInfo, notifications);
             }

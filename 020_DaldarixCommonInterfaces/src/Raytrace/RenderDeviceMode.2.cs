@@ -27,6 +27,10 @@ namespace Daldarix.Common.Interfaces.Raytrace
         ConfigFile,
         [Description("EnumResources.EnumResource.RenderDeviceMode_Stellar")]
         Stellar,
+        [Description("EnumResources.EnumResource.RenderDeviceMode_Hybrid")]
+        Hybrid,
+        [Description("OptionsResources.OptionsResource.OW_Render_Engine_ProRender")]
+        ProRender,
     }
 
     public static class RenderDeviceModeExtensions

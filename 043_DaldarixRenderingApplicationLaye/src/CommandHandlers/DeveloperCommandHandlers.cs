@@ -85,34 +85,34 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
                 case 0:
                     // The change goes through the IChanger taken from the application context, by
                     // property name, while currents come from the selected viewport's own context.
-                    changer.ChangeProperty(currents.CurrentCamera, "PostProcessingType", PostProcessingType.CombinedAa715);
+                    changer.ChangeProperty(currents.CurrentCamera, "PostProcessingType", PostProcessingType.HDR);
                     break;
                 case 1:
                     changer.ChangeProperty(currents.CurrentCamera, "PostProcessingType", PostProcessingType.None);
                     break;
                 case 2:
-                    changer.ChangeProperty(currents.CurrentCamera, "PostProcessingType", PostProcessingType.NdDenoiser);
+                    changer.ChangeProperty(currents.CurrentCamera, "PostProcessingType", PostProcessingType.Bloom);
                     break;
                 case 3:
-                    changer.ChangeProperty(currents.CurrentCamera, "PostProcessingType", PostProcessingType.ExDenoiser);
+                    changer.ChangeProperty(currents.CurrentCamera, "PostProcessingType", PostProcessingType.WhiteBalance);
                     break;
                 case 4:
-                    changer.ChangeProperty(currents.CurrentCamera, "PostProcessingType", PostProcessingType.DetectorSuperSample4k);
+                    changer.ChangeProperty(currents.CurrentCamera, "PostProcessingType", PostProcessingType.WhiteBalanceBackgroundMasked);
                     break;
                 case 5:
-                    changer.ChangeProperty(currents.CurrentCamera, "PostProcessingType", PostProcessingType.DetectorSuperSample2k);
+                    changer.ChangeProperty(currents.CurrentCamera, "PostProcessingType", PostProcessingType.EdgeDetect);
                     break;
                 case 6:
-                    changer.ChangeProperty(currents.CurrentCamera, "PostProcessingType", PostProcessingType.LuminosityEquation);
+                    changer.ChangeProperty(currents.CurrentCamera, "PostProcessingType", PostProcessingType.LineDrawing);
                     break;
                 case 7:
-                    changer.ChangeProperty(currents.CurrentCamera, "PostProcessingType", PostProcessingType.DetectorSuperSample8k);
+                    changer.ChangeProperty(currents.CurrentCamera, "PostProcessingType", PostProcessingType.Clown);
                     break;
                 case 8:
-                    changer.ChangeProperty(currents.CurrentCamera, "PostProcessingType", PostProcessingType.PathContinuation);
+                    changer.ChangeProperty(currents.CurrentCamera, "PostProcessingType", PostProcessingType.HalfTone);
                     break;
                 case 9:
-                    changer.ChangeProperty(currents.CurrentCamera, "PostProcessingType", PostProcessingType.CytoPrime);
+                    changer.ChangeProperty(currents.CurrentCamera, "PostProcessingType", PostProcessingType.AlphaOut);
                     break;
             }
         }

@@ -81,8 +81,8 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
         /// </summary>
         private readonly string[] _supportedMovieFormats = {
             ImageOutputFormatsExtensions.GetAnimExtension(AnimationOutputFormats.MP4),
-            ImageOutputFormatsExtensions.GetAnimExtension(AnimationOutputFormats.GIF),
-            ImageOutputFormatsExtensions.GetAnimExtension(AnimationOutputFormats.AVI)
+            ImageOutputFormatsExtensions.GetAnimExtension(AnimationOutputFormats.FLV),
+            ImageOutputFormatsExtensions.GetAnimExtension(AnimationOutputFormats.MKV)
         };
 
         #endregion Private Variables
@@ -511,7 +511,7 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
                 else
                 {
                     string msg = string.Format(ApplicationLayerResource.DM_Delete_All_Files_With_Job_Notification, job.Name);
-                    NotificationResult notificationResult = _notifications.Show(msg, NotificationButtons.YesNoToAllCancel, NotificationTypes.GenericQuestion);
+                    NotificationResult notificationResult = _notifications.Show(msg, NotificationButtons.YesNoNoToAllCancel, NotificationTypes.GenericQuestion);
                     // Cancel returns at once, so the remaining jobs keep both their project entry
                     // and their files.
                     if (notificationResult == NotificationResult.Cancel)

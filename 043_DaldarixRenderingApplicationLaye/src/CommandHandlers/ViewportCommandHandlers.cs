@@ -135,7 +135,7 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
 		{
 			var renderingMethodMode = toolbarViewModel.RenderingMethodViewModel.RenderingMethodMode;
 			var enableRasterBlending = toolbarViewModel.EnableRasterBlending;
-			var isUsingGpu = this.viewportViewModel.CurrentRenderDeviceMode == RenderDeviceMode.Gpu;
+			var isUsingGpu = this.viewportViewModel.CurrentRenderDeviceMode == RenderDeviceMode.GPU;
 			// Cycles RealTime -> Hybrid (CPU only) -> Synced -> RealTime, keeping the toolbar mode
 			// and the viewport render method in step.
 			switch (renderingMethodMode)

@@ -1052,7 +1052,7 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
                 // Save a copy of the current project
                 string tempProjectDirectory = Path.Combine(PathSettings.FolderPaths.TempViz, "RenderJob" + DateTime.Now.Ticks);
                 projectDocument.SaveUnpackagedProjectData(projectCurrents, tempProjectDirectory, true,
-                                                          isAnimationRender, renderingOptionsViewModel.CurrentRenderMode == CaptureMode.Iray360VR,
+                                                          isAnimationRender, renderingOptionsViewModel.CurrentRenderMode == CaptureMode.Panoramic,
                                                           true); // offline = true
                 rendererOutputController = ((IHierarchicalContext)mainWindowViewModel.CurrentViewport.Context).Get<QueueRenderOutputController>();
                 renderDefinition = renderingOptionsViewModel.BuildRenderDefinition(renderingOptionsViewModel.OutputFilenamePrefix, tempProjectDirectory, false);
@@ -1103,7 +1103,7 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
                 Directory.CreateDirectory(tempProjectDirectory);
                 projectDocument.SaveUnpackagedProjectData(projectCurrents, tempProjectDirectory, true,
                                                           isAnimationRender,
-                                                          renderingOptionsViewModel.CurrentRenderMode == CaptureMode.Iray360VR,
+                                                          renderingOptionsViewModel.CurrentRenderMode == CaptureMode.Panoramic,
                                                           false);
 
                 renderDefinition = renderingOptionsViewModel.BuildRenderDefinition(Path.GetFileNameWithoutExtension(projectDocument.Filename),

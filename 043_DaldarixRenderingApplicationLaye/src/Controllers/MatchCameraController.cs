@@ -266,9 +266,9 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
         {
             if (_matchCameraViewModel.FirstVanishingPointAxis == VehicleBuilderOrientation.Nx)
             {
-                _matchCameraViewModel.FirstVanishingPointAxis = VehicleBuilderOrientation.X;
+                _matchCameraViewModel.FirstVanishingPointAxis = VehicleBuilderOrientation.Px;
             }
-            else if (_matchCameraViewModel.FirstVanishingPointAxis == VehicleBuilderOrientation.X)
+            else if (_matchCameraViewModel.FirstVanishingPointAxis == VehicleBuilderOrientation.Px)
             {
                 _matchCameraViewModel.FirstVanishingPointAxis = VehicleBuilderOrientation.Nx;
             }

@@ -141,7 +141,7 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
             {
                 log.Error("Could not save Snapshot!",ex);
                 notifications.Show(String.Format(ApplicationLayerResource.SM_Could_Not_Save_Snapshot_Message,
-                    ex.Message), NotificationButtons.OkayOnly, NotificationTypes.GenericError);
+                    ex.Message), NotificationButtons.OK, NotificationTypes.GenericError);
             }
         }
 
@@ -185,7 +185,7 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
             {
                 log.Error("Could not save Snapshot!",ex);
                 notifications.Show(String.Format(ApplicationLayerResource.SM_Could_Not_Save_Snapshot_Message,
-                    ex.Message), NotificationButtons.OkayOnly, NotificationTypes.GenericError);
+                    ex.Message), NotificationButtons.OK, NotificationTypes.GenericError);
             }
         }
 

@@ -16,11 +16,11 @@ namespace Daldarix.Rendering.ApplicationLayer.ImportDialog
         {
             {ImportMaterialMappingGroupingTypes.Automatic,              TooltipResource.IMMGT_Automatic},
             {ImportMaterialMappingGroupingTypes.Flatten,                TooltipResource.IMMGT_Flatten},
-            {ImportMaterialMappingGroupingTypes.GeometrySetup,          TooltipResource.IMMGT_GroupAndApperance},
+            {ImportMaterialMappingGroupingTypes.GroupAndMaterial,          TooltipResource.IMMGT_GroupAndApperance},
             {ImportMaterialMappingGroupingTypes.Layer,                  TooltipResource.IMMGT_Layer},
-            {ImportMaterialMappingGroupingTypes.LayerAndAppearance,     TooltipResource.IMMGT_LayerAndApperance},
-            {ImportMaterialMappingGroupingTypes.AppearanceAndLayer,     TooltipResource.IMMGT_AppearanceAndLayer},
-            {ImportMaterialMappingGroupingTypes.RetainStructure,        TooltipResource.IMMGT_RetainStructure},
+            {ImportMaterialMappingGroupingTypes.LayerAndMaterial,     TooltipResource.IMMGT_LayerAndApperance},
+            {ImportMaterialMappingGroupingTypes.MaterialAndLayer,     TooltipResource.IMMGT_AppearanceAndLayer},
+            {ImportMaterialMappingGroupingTypes.Retain_Structure,        TooltipResource.IMMGT_RetainStructure},
             {ImportMaterialMappingGroupingTypes.Material,               TooltipResource.IMMGT_Material}
         };
 
@@ -32,11 +32,11 @@ namespace Daldarix.Rendering.ApplicationLayer.ImportDialog
         {
             {ImportMaterialMappingGroupingTypes.Automatic,              TooltipResource.IMMGT_SWAutomatic},
             {ImportMaterialMappingGroupingTypes.Flatten,                TooltipResource.IMMGT_SWNotRecommended},
-            {ImportMaterialMappingGroupingTypes.GeometrySetup,          TooltipResource.IMMGT_SWGroupAndApperance},
+            {ImportMaterialMappingGroupingTypes.GroupAndMaterial,          TooltipResource.IMMGT_SWGroupAndApperance},
             {ImportMaterialMappingGroupingTypes.Layer,                  TooltipResource.IMMGT_SWNotRecommended},
-            {ImportMaterialMappingGroupingTypes.LayerAndAppearance,     TooltipResource.IMMGT_SWNotRecommended},
-            {ImportMaterialMappingGroupingTypes.AppearanceAndLayer,     TooltipResource.IMMGT_SWNotRecommended},
-            {ImportMaterialMappingGroupingTypes.RetainStructure,        TooltipResource.IMMGT_SWRetainStructure},
+            {ImportMaterialMappingGroupingTypes.LayerAndMaterial,     TooltipResource.IMMGT_SWNotRecommended},
+            {ImportMaterialMappingGroupingTypes.MaterialAndLayer,     TooltipResource.IMMGT_SWNotRecommended},
+            {ImportMaterialMappingGroupingTypes.Retain_Structure,        TooltipResource.IMMGT_SWRetainStructure},
             {ImportMaterialMappingGroupingTypes.Material,               TooltipResource.IMMGT_SWMaterial }
         };
 
@@ -46,8 +46,8 @@ namespace Daldarix.Rendering.ApplicationLayer.ImportDialog
         /// </summary>
         private readonly Dictionary<ImportMaterialMappingGroupingTypes, ImportMaterialMappingGroupingTypes> _nameOverrideSW = new Dictionary<ImportMaterialMappingGroupingTypes, ImportMaterialMappingGroupingTypes>
         {
-            { ImportMaterialMappingGroupingTypes.Automatic,         ImportMaterialMappingGroupingTypes.SWAutomaticShow},
-            { ImportMaterialMappingGroupingTypes.GeometrySetup,     ImportMaterialMappingGroupingTypes.GeometrySetupVisualStyles}
+            { ImportMaterialMappingGroupingTypes.Automatic,         ImportMaterialMappingGroupingTypes.SWAutomatic},
+            { ImportMaterialMappingGroupingTypes.GroupAndMaterial,     ImportMaterialMappingGroupingTypes.SWGroupAndMaterial}
         };
 
         public ImportMaterialMappingGroupingTypeWithToolTip(ImportMaterialMappingGroupingTypes importMaterialMappingGroupingType, bool isSWImport)

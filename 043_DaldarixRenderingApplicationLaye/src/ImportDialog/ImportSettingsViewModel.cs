@@ -358,7 +358,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ImportDialog
 
         public bool AppeareanceMaterialGroupingSelected
         {
-            get { return MaterialGroupingMode == ImportMaterialMappingGroupingTypes.AppearanceName; }
+            get { return MaterialGroupingMode == ImportMaterialMappingGroupingTypes.Material; }
         }
 
         public double TessellationQuality

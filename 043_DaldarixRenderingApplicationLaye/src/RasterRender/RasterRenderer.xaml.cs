@@ -123,7 +123,7 @@ namespace Daldarix.Rendering.ApplicationLayer.RasterRender
                 // kinds of output.
                 switch (renderOptions.CurrentCaptureMode)
                 {
-                    case CaptureMode.SkyStudy:
+                    case CaptureMode.SunStudy:
                         this.DoSunStudyRaster(jobOutputPath, renderOptions, renderDef, ps);
                         success = false;
                         break;
@@ -146,7 +146,7 @@ namespace Daldarix.Rendering.ApplicationLayer.RasterRender
                     switch (renderOptions.CurrentRenderMode)
                     {
                         // A single frame takes no progress state; it renders exactly one image.
-                        case CaptureMode.Current:
+                        case CaptureMode.Render:
                             this.DoSingleFrameRaster(jobOutputPath, renderOptions, renderDef);
                             break;
 
@@ -162,7 +162,7 @@ namespace Daldarix.Rendering.ApplicationLayer.RasterRender
                             this.DoPanoramicRaster(jobOutputPath, renderOptions, renderDef, ps);
                             break;
 
-                        case CaptureMode.VR:
+                        case CaptureMode.PanoTurntable:
                             this.DoVRRaster(jobOutputPath, renderOptions, renderDef, ps);
                             break;
                     }

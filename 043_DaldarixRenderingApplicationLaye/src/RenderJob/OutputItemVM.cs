@@ -48,9 +48,9 @@ namespace Daldarix.Rendering.ApplicationLayer.RenderJob
     /// </summary>
     private static List<string> VideoExtensions { get; } = new List<string>
     {
-      ImageOutputFormatsExtensions.GetAnimExtension(AnimationOutputFormats.AVI),
-      ImageOutputFormatsExtensions.GetAnimExtension(AnimationOutputFormats.BunkMov),
-      ImageOutputFormatsExtensions.GetAnimExtension(AnimationOutputFormats.Mov)
+      ImageOutputFormatsExtensions.GetAnimExtension(AnimationOutputFormats.MP4),
+      ImageOutputFormatsExtensions.GetAnimExtension(AnimationOutputFormats.FLV),
+      ImageOutputFormatsExtensions.GetAnimExtension(AnimationOutputFormats.MKV)
     };
 
     /// <summary>
@@ -147,8 +147,8 @@ namespace Daldarix.Rendering.ApplicationLayer.RenderJob
       {
         if (!_imageViewerUnSupportedExtensions.Any())
         {
-          _imageViewerUnSupportedExtensions.Add(ImageOutputFormatsExtensions.GetAnimExtension(AnimationOutputFormats.BunkMov));
-          _imageViewerUnSupportedExtensions.Add(ImageOutputFormatsExtensions.GetAnimExtension(AnimationOutputFormats.Mov));
+          _imageViewerUnSupportedExtensions.Add(ImageOutputFormatsExtensions.GetAnimExtension(AnimationOutputFormats.FLV));
+          _imageViewerUnSupportedExtensions.Add(ImageOutputFormatsExtensions.GetAnimExtension(AnimationOutputFormats.MKV));
           _imageViewerUnSupportedExtensions.AddRange(UnsupportedExtensions);
         }
         return _imageViewerUnSupportedExtensions;

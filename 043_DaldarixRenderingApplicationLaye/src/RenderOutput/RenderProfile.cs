@@ -91,7 +91,7 @@ namespace Daldarix.Rendering.ApplicationLayer.RenderOutput
             {
                 // A null value reads as Export. A stored value that is not a CaptureMode throws
                 // InvalidCastException here.
-                return CaptureMode != null ? (CaptureMode) CaptureMode : Common.AppFramework.Modes.CaptureMode.Export;
+                return CaptureMode != null ? (CaptureMode) CaptureMode : Common.AppFramework.Modes.CaptureMode.Render;
             }
             set { CaptureMode = value; }
         }

@@ -67,7 +67,7 @@ namespace Daldarix.Rendering.ApplicationLayer.RenderProfiles
                     return (CaptureMode)CaptureMode;
                 }
 
-                return Common.AppFramework.Modes.CaptureMode.ShowReport;
+                return Common.AppFramework.Modes.CaptureMode.Render;
             }
             set
             {
@@ -76,9 +76,9 @@ namespace Daldarix.Rendering.ApplicationLayer.RenderProfiles
                 // turn encoding on.
                 CaptureMode = value;
 
-                if (value == Common.AppFramework.Modes.CaptureMode.Movie
-                  || value == Common.AppFramework.Modes.CaptureMode.Filmstrip
-                  || value == Common.AppFramework.Modes.CaptureMode.HighResImageSequence)
+                if (value == Common.AppFramework.Modes.CaptureMode.Animation
+                  || value == Common.AppFramework.Modes.CaptureMode.Turntable
+                  || value == Common.AppFramework.Modes.CaptureMode.SunStudy)
                     DoMovieEncoding = true;
                 else
                     DoMovieEncoding = false;

@@ -205,8 +205,8 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 
                 var notifications = context.GetService<INotifications>();
                 var message = ApplicationLayerResource.DVM_Do_you_also_want_to_Message;
-                if (notifications.Show(message, NotificationButtons.AllButtons,
-                                       NotificationTypes.AssetQuestion) == NotificationResult.AdditionalButton1)
+                if (notifications.Show(message, NotificationButtons.YesNo,
+                                       NotificationTypes.AssetQuestion) == NotificationResult.Yes)
                 {
                     ReimportSpecificModel();
                 }
@@ -441,9 +441,9 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
             _changedFilesQueue.Clear();
             sb.AppendLine(ApplicationLayerResource.DVM_Do_you_want_to_reimport_Message);
 
-            var result = notifications.Show(sb.ToString(), NotificationButtons.AllButtons,
+            var result = notifications.Show(sb.ToString(), NotificationButtons.YesNo,
                                             NotificationTypes.AssetQuestion);
-            if (result == NotificationResult.AdditionalButton1)
+            if (result == NotificationResult.Yes)
             {
                 reloadables.Reload(this.context, this, _fileWatcher);
             }
@@ -495,9 +495,9 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
             }
             sb.AppendLine(ApplicationLayerResource.DVM_Do_you_want_to_reimport_Message);
 
-            var result = notifications.Show(sb.ToString(), NotificationButtons.AllButtons,
+            var result = notifications.Show(sb.ToString(), NotificationButtons.YesNo,
                                             NotificationTypes.AssetQuestion);
-            if (result == NotificationResult.AdditionalButton1)
+            if (result == NotificationResult.Yes)
             {
                 reloadables.Reload(this.context, this, _fileWatcher);
             }

@@ -191,14 +191,14 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                                 // in the model's settings can be selected below.
                                 importSettings.MaterialGroupingModes = new List<ImportMaterialMappingGroupingTypes>()
                                 {
-                                    ImportMaterialMappingGroupingTypes.MapDefault,
-                                    ImportMaterialMappingGroupingTypes.ByMaterialName,
-                                    ImportMaterialMappingGroupingTypes.ByColor,
-                                    ImportMaterialMappingGroupingTypes.ByVisualLayerId,
-                                    ImportMaterialMappingGroupingTypes.ByMaterialAndColor,
-                                    ImportMaterialMappingGroupingTypes.ByMaterialAndScaled,
-                                    ImportMaterialMappingGroupingTypes.ByMaterialAndColorAndScaled,
-                                    ImportMaterialMappingGroupingTypes.NoMapping
+                                    ImportMaterialMappingGroupingTypes.Automatic,
+                                    ImportMaterialMappingGroupingTypes.Material,
+                                    ImportMaterialMappingGroupingTypes.GroupAndMaterial,
+                                    ImportMaterialMappingGroupingTypes.Layer,
+                                    ImportMaterialMappingGroupingTypes.MaterialAndLayer,
+                                    ImportMaterialMappingGroupingTypes.LayerAndMaterial,
+                                    ImportMaterialMappingGroupingTypes.Retain_Structure,
+                                    ImportMaterialMappingGroupingTypes.Flatten
                                 };
 
                                 // When the model has no ImportSettings, every content flag
@@ -212,7 +212,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                                 importSettings.ImportBackplates = item.Model.ImportSettings?.ImportBackplates ?? true;
                                 importSettings.ImportLights = item.Model.ImportSettings?.ImportLights ?? true;
                                 importSettings.ImportDecals = item.Model.ImportSettings?.ImportDecals ?? true;
-                                importSettings.MaterialGroupingMode = item.Model.ImportSettings?.ImportMapping ?? ImportMaterialMappingGroupingTypes.MapDefault;
+                                importSettings.MaterialGroupingMode = item.Model.ImportSettings?.ImportMapping ?? ImportMaterialMappingGroupingTypes.Automatic;
                                 importSettings.EnableInstancing = item.Model.ImportSettings?.EnableInstancing ?? false;
                                 importSettings.IsPlatformImport = item.Model.ImportSettings?.IsPlatformImport ?? false;
                                 // Tessellation quality is always 0.1 and is not taken from the

@@ -281,7 +281,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                         KeyGestureConverters keyGestureConverters = new KeyGestureConverters();
                         var warning = notifications.Show(string.Format(HotkeyDescriptionResource.Key_combination_Replace,
                                 string.Join("+", keyGestureConverters.GetLocalizedKeyGestureText(null, CultureInfo.DefaultThreadCurrentUICulture, param)),
-                                originalHotKeyCommandData.LocalizedText, SelectedKey.LocalizedText), NotificationButtons.OK | NotificationButtons.Cancel,
+                                originalHotKeyCommandData.LocalizedText, SelectedKey.LocalizedText), NotificationButtons.OKCancel,
                             NotificationTypes.GenericWarning);
 
                         // On OK, the key moves to SelectedKey and is cleared from the command that
@@ -329,7 +329,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
             // and the unlocked copy becomes the selected one.
             if (SelectedHotKeyProfile.Locked)
             {
-                var warning = notifications.Show(HotkeyDescriptionResource.Profile_Not_Editable, NotificationButtons.OK | NotificationButtons.Cancel, NotificationTypes.GenericWarning);
+                var warning = notifications.Show(HotkeyDescriptionResource.Profile_Not_Editable, NotificationButtons.OKCancel, NotificationTypes.GenericWarning);
                 if (warning == NotificationResult.OK)
                 {
                     DuplicateProfileHandler();
@@ -796,7 +796,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                 }
 
 
-                var result = notifications.Show(HotkeyDescriptionResource.Prompt_Before_Deletion, NotificationButtons.OK | NotificationButtons.Cancel, NotificationTypes.GenericQuestion);
+                var result = notifications.Show(HotkeyDescriptionResource.Prompt_Before_Deletion, NotificationButtons.OKCancel, NotificationTypes.GenericQuestion);
                 if (result == NotificationResult.OK)
                 {
                     RemoveSyncViewListAndManager(profile);

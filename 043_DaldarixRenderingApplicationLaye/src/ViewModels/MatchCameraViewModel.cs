@@ -150,7 +150,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 
         public VehicleBuilderOrientation FirstVanishingPointAxis
         {
-            get { return _userSettings?.FirstVanishingPointAxis ?? VehicleBuilderOrientation.Left; }
+            get { return _userSettings?.FirstVanishingPointAxis ?? VehicleBuilderOrientation.Nx; }
             set
             {
                 if (_userSettings != null)
@@ -163,7 +163,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 
         public VehicleBuilderOrientation SecondVanishingPointAxis
         {
-            get { return _userSettings?.SecondVanishingPointAxis ?? VehicleBuilderOrientation.Back; }
+            get { return _userSettings?.SecondVanishingPointAxis ?? VehicleBuilderOrientation.Nz; }
             set
             {
                 if (_userSettings != null)

@@ -2806,7 +2806,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
             {
                 // The Boost UI is shown only for a pending OptiX engine with a cluster view model.
                 // ShowBoostOpenProjectMessage covers the same engine without one.
-                return this.ClusterProfilesViewModel != null && this.PendingRenderEngine == RenderEngine.OptiXEngine;
+                return this.ClusterProfilesViewModel != null && this.PendingRenderEngine == RenderEngine.Stellar;
             }
         }
 
@@ -2814,7 +2814,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
         {
             get
             {
-                return this.ClusterProfilesViewModel == null && this.PendingRenderEngine == RenderEngine.OptiXEngine;
+                return this.ClusterProfilesViewModel == null && this.PendingRenderEngine == RenderEngine.Stellar;
             }
         }
 

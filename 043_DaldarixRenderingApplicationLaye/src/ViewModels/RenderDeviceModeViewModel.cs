@@ -69,7 +69,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
             {
                 // BsPlus relies on the detected hardware capabilities, while ProRender only needs
                 // at least one ProRender GPU. No other engine ever allows GPU mode.
-                return (RenderEngine == RenderEngine.BsPlus
+                return (RenderEngine == RenderEngine.Stellar
                         && _hardwareCapabilities.AllowGpuRenderingMode)
                         || (RenderEngine == RenderEngine.ProRender && ProRenderGpuDevices.Count > 0);
             }
@@ -91,11 +91,11 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                 else if( !IsGpuEnabled )
                 {
                     // If neither the CPU nor the GPU is enabled, this still reports CpuOnly.
-                    return RenderDeviceMode.CPUOnly;
+                    return RenderDeviceMode.CPU;
                 }
                 else
                 {
-                    return RenderDeviceMode.GPUOnly;
+                    return RenderDeviceMode.GPU;
                 }
             }
         }

@@ -178,7 +178,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
         private readonly IEnumerable<AnimationOutputFormats> animationExtensions = new[]
         {
             AnimationOutputFormats.MP4,
-            AnimationOutputFormats.avi,
+            AnimationOutputFormats.MKV,
             AnimationOutputFormats.FLV
         };
         private AnimationOutputFormats selectedAnimationExtension;
@@ -457,7 +457,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
             }
             if (!featureSettings.SupportsSkyFeatures)
             {
-                renderProfiles = FilterRenderProfilesByCaptureMode(renderProfiles, CaptureMode.Skystudy);
+                renderProfiles = FilterRenderProfilesByCaptureMode(renderProfiles, CaptureMode.SunStudy);
             }
             if (!featureSettings.SupportsConfigurations)
             {
@@ -565,13 +565,13 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 
         public CaptureMode CurrentCaptureMode
         {
-            get => SelectedRenderProfile?.CaptureModeVal ?? CaptureMode.NotSet;
+            get => SelectedRenderProfile?.CaptureModeVal ?? CaptureMode.Undefined;
             set
             {
                 // Modes the edition does not support are ignored silently. Otherwise the mode is
                 // saved and then the format lists are updated for it.
                 if((!productSettings.FeatureSettings.SupportsTurntables && value == CaptureMode.Turntable) ||
-                    (!productSettings.FeatureSettings.SupportsSkyFeatures && value == CaptureMode.Skystudy) ||
+                    (!productSettings.FeatureSettings.SupportsSkyFeatures && value == CaptureMode.SunStudy) ||
                     (!productSettings.FeatureSettings.SupportsAnimation && value == CaptureMode.Animation) ||
                     (!productSettings.FeatureSettings.SupportsPanoramic && value == CaptureMode.Panoramic) ||
                     (!productSettings.FeatureSettings.SupportsPanoramic && value == CaptureMode.PanoTurntable) ||
@@ -592,7 +592,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 
         public CaptureMode CurrentRenderMode
         {
-            get => SelectedRenderProfile?.RenderMode ?? CaptureMode.NotSet;
+            get => SelectedRenderProfile?.RenderMode ?? CaptureMode.Undefined;
             set
             {
                 if (SelectedRenderProfile == null || SelectedRenderProfile.RenderMode == value)
@@ -1755,7 +1755,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                     {
                         TurntableDuration = TurntableDuration.TruncateMilliseconds();
                     }
-                    else if (CurrentCaptureMode == CaptureMode.Skystudy)
+                    else if (CurrentCaptureMode == CaptureMode.SunStudy)
                     {
                         SunstudyDuration = SunstudyDuration.TruncateMilliseconds();
                     }
@@ -2190,7 +2190,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
         {
             get
             {
-                if (userSettings.RenderEngine == RenderEngine.OpenCL)
+                if (userSettings.RenderEngine == RenderEngine.Stellar)
                 {
                     return userSettings.DenoiserInitialized;
                 }
@@ -2347,7 +2347,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
             }
             switch (CurrentCaptureMode)
             {
-                case CaptureMode.Snapshot:
+                case CaptureMode.Render:
                     switch (CurrentRenderMode)
                     {
                         case CaptureMode.AllCameras:
@@ -2431,7 +2431,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                         renderDefinition.Command = command;
                         break;
                     }
-                case CaptureMode.Skystudy:
+                case CaptureMode.SunStudy:
                     {
                         var command = new SkyStudyRenderDefinitionCommand
                         {
@@ -2467,7 +2467,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                 PrintDPI = 96,
                 EnableRenderPasses = false,
                 RenderPassesOptions = RenderLayers.None,
-                RenderEngine = RenderEngine.IRay,
+                RenderEngine = RenderEngine.Stellar,
                 EnableStellar = false,
                 RendererSelection = RenderingMethodEnum.Accurate,
 
@@ -2750,7 +2750,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 
             if(CurrentRenderMode == CaptureMode.Panoramic || CurrentRenderMode == CaptureMode.PanoTurntable)
             {
-                if (CurrentCaptureMode == CaptureMode.Snapshot || CurrentCaptureMode == CurrentRenderMode)
+                if (CurrentCaptureMode == CaptureMode.Render || CurrentCaptureMode == CurrentRenderMode)
                 {
                     foreach (var item in OutputRenderPassesOptions)
                     {
@@ -2784,16 +2784,16 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                         case CaptureMode.Animation:
                             IsAnimationEnabled = true;
                             break;
-                        case CaptureMode.Snapshot:
+                        case CaptureMode.Render:
                             IsRenderEnabled = true;
                             break;
-                        case CaptureMode.Screenshot:
+                        case CaptureMode.Snapshot:
                             IsSnapshotEnabled = true;
                             break;
                         case CaptureMode.Turntable:
                             IsTurntableEnabled = true;
                             break;
-                        case CaptureMode.Skystudy:
+                        case CaptureMode.SunStudy:
                             IsSunStudyEnabled = true;
                             break;
                         default:
@@ -3044,7 +3044,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 
         private static bool SupportsAnimation(CaptureMode mode)
         {
-            return mode == CaptureMode.Turntable || mode == CaptureMode.Skystudy || mode == CaptureMode.Animation;
+            return mode == CaptureMode.Turntable || mode == CaptureMode.SunStudy || mode == CaptureMode.Animation;
         }
         private Int2 FixAnimationResolution(Int2 resolution)
         {

@@ -238,12 +238,12 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 
             if (!featureSettings.SupportsSkyFeatures)
             {
-                renderProfiles = FilterRenderProfilesByCaptureMode(renderProfiles, CaptureMode.IBL);
+                renderProfiles = FilterRenderProfilesByCaptureMode(renderProfiles, CaptureMode.SunStudy);
             }
 
             if (!featureSettings.SupportsConfigurations)
             {
-                renderProfiles = FilterRenderProfilesByCaptureMode(renderProfiles, CaptureMode.Configurations);
+                renderProfiles = FilterRenderProfilesByCaptureMode(renderProfiles, CaptureMode.AllConfigurations);
             }
 
             if (!featureSettings.SupportsHdrOutput)
@@ -263,7 +263,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
             // Also drops profiles with no capture mode, matching the constructor's own validity
             // rule.
             return renderProfiles.Where(x => x.CaptureMode != null
-                && x.CaptureMode != captureMode);
+                && x.CaptureModeVal != captureMode);
         }
     }
 }

@@ -375,10 +375,10 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                 if (currentCaptureMode == value)
                     return;
 
-                if (!productSettings.FeatureSettings.SupportsTurntables && value == CaptureMode.Product)
+                if (!productSettings.FeatureSettings.SupportsTurntables && value == CaptureMode.Turntable)
                     return;
 
-                if (!productSettings.FeatureSettings.SupportsSkyFeatures && value == CaptureMode.SkyObject)
+                if (!productSettings.FeatureSettings.SupportsSkyFeatures && value == CaptureMode.SunStudy)
                     return;
 
                 currentCaptureMode = value;

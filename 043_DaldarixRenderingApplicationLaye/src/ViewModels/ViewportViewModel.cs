@@ -325,8 +325,8 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
         {
             get
             {
-                if (userSettings.RenderEngine == RenderEngine.Optix)
-                    return RenderDeviceMode.Optix;
+                if (userSettings.RenderEngine == RenderEngine.Stellar)
+                    return RenderDeviceMode.Stellar;
 
                 var r = RenderDeviceConfiguration.CopyFromUserSettings(userSettings) as RenderDeviceConfiguration;
                 var cpu = r.IsCpuEnabled;
@@ -335,11 +335,11 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                 if (cpu && gpu)
                     return RenderDeviceMode.Hybrid;
                 if (cpu)
-                    return RenderDeviceMode.Cpu;
+                    return RenderDeviceMode.CPU;
                 if (gpu)
-                    return RenderDeviceMode.Gpu;
+                    return RenderDeviceMode.GPU;
 
-                return RenderDeviceMode.Cpu;
+                return RenderDeviceMode.CPU;
             }
         }
 
@@ -590,7 +590,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 
                 if (neurayRenderDriver != null)
                 {
-                    if (userSettings.RenderEngine == RenderEngine.Optix && (neurayRenderDriver.Renderer != null))
+                    if (userSettings.RenderEngine == RenderEngine.Stellar && (neurayRenderDriver.Renderer != null))
                     {
                         _renderViewportManager.Shutdown(recreateRenderTargets: false);
                         _renderViewportManager.Initialize(recreateRenderTargets: false);
@@ -1477,7 +1477,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 
             // Optix in preview mode starts without the busy state. Every other combination shows
             // initializing and unpauses the viewport manager.
-            if (userSettings.RenderEngine == RenderEngine.Optix &&
+            if (userSettings.RenderEngine == RenderEngine.Stellar &&
                 userSettings.DisplayMethod == DisplayMethodEnum.Raster)
             {
                 IsInitializing = false;

@@ -38,8 +38,8 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Comparer
             // modes where either is outside these throws.
             _backgroundOrder = new Dictionary<BackgroundMode, int>
                 {
-                    { BackgroundMode.Hdr, 0 },
-                    { BackgroundMode.Color, 1 }
+                    { BackgroundMode.ImageMode, 0 },
+                    { BackgroundMode.PhysicalSkyMode, 1 }
                 };
 
             SortOrder = ListSortDirection.Ascending;
@@ -97,7 +97,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Comparer
 
             if (x.BackgroundMode == y.BackgroundMode)
             {
-                if (x.BackgroundMode == BackgroundMode.Hdr)
+                if (x.BackgroundMode == BackgroundMode.ImageMode)
                 {
                     // Among HDR backgrounds, those with HdrHasProject sort after those without,
                     // before names are compared.

@@ -64,7 +64,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Multi
     {
       get
       {
-        return _collisionType == PhysicsCollisionSourceType.NoCollision;
+        return _collisionType == PhysicsCollisionSourceType.MultiSelectionNull;
       }
     }
 
@@ -114,7 +114,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Multi
       get
       {
         _collisionType =
-          GetMultiNodeStructProperty<PhysicsCollisionSourceType>(nameof(CollisionType)) ?? PhysicsCollisionSourceType.NoCollision;
+          GetMultiNodeStructProperty<PhysicsCollisionSourceType>(nameof(CollisionType)) ?? PhysicsCollisionSourceType.MultiSelectionNull;
         RaisePropertyChanged("CollisionTypesDiffer");
         return _collisionType.Value;
       }

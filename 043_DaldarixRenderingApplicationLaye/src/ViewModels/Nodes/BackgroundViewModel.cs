@@ -1404,7 +1404,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
 		{
 			if (DataModel.EnablePhysicalSky)
 			{
-				BackgroundMode = BackgroundMode.PhysicalSky;
+				BackgroundMode = BackgroundMode.PhysicalSkyMode;
 				// The flag keeps these LocationTime updates from writing Time back. Switching to
 				// the physical sky also stops file watching.
 				isLocallySettingTime = true;
@@ -1421,7 +1421,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
 			}
 			else
 			{
-				BackgroundMode = BackgroundMode.StaticImage;
+				BackgroundMode = BackgroundMode.ImageMode;
 			}
 
 			watchFileForChangesCommand?.Invalidate();
@@ -1555,7 +1555,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
 
 		private ProjectViewModel hookedProjectViewModel;
 		private ViewportViewModel viewportViewModel;
-		private BackgroundMode backgroundMode = BackgroundMode.StaticImage;
+		private BackgroundMode backgroundMode = BackgroundMode.ImageMode;
 		private bool isLocallySettingTime;
 		private bool isSunInclineValid;
 		private double sunIncline;

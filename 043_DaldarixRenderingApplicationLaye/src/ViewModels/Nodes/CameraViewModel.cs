@@ -200,13 +200,13 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
             //Preset 1
             NameValueCollection newSettings = new NameValueCollection();
             newSettings.Add("ToonEdgeColor", Color3F.Black.ToString());
-            newSettings.Add("ToonShadingStyle", ToonShadingStyles.Standard.ToString());
+            newSettings.Add("ToonShadingStyle", ToonShadingStyles.Normal.ToString());
             newSettings.Add("ToonDetailLevel", "0");
             newSettings.Add("ToonShadingColorOverrideChecked", "False");
             newSettings.Add("ToonShadingOverrideColor", Color3F.White.ToString());
 
             ToonPresetSettings newPresetDef = new ToonPresetSettings();
-            newPresetDef.presetName = ToonPresets.Dark.ToString();
+            newPresetDef.presetName = ToonPresets.BlackEdges.ToString();
 
             newPresetDef.presetSettings = newSettings;
 
@@ -219,13 +219,13 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
             //Preset 2
             NameValueCollection newSettings2 = new NameValueCollection();
             newSettings2.Add("ToonEdgeColor", Color3F.White.ToString());
-            newSettings2.Add("ToonShadingStyle", ToonShadingStyles.Multi.ToString());
+            newSettings2.Add("ToonShadingStyle", ToonShadingStyles.ToonShaded.ToString());
             newSettings2.Add("ToonDetailLevel", "0");
             newSettings2.Add("ToonShadingColorOverrideChecked", "True");
             newSettings2.Add("ToonShadingOverrideColor", Color3F.Black.ToString());
 
             ToonPresetSettings newPresetDef2 = new ToonPresetSettings();
-            newPresetDef2.presetName = ToonPresets.Multi_Light.ToString();
+            newPresetDef2.presetName = ToonPresets.WhiteOnBlack.ToString();
 
             newPresetDef2.presetSettings = newSettings2;
 
@@ -234,13 +234,13 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
             //Preset 3
             NameValueCollection newSettings3 = new NameValueCollection();
             newSettings3.Add("ToonEdgeColor", Color3F.Black.ToString());
-            newSettings3.Add("ToonShadingStyle", ToonShadingStyles.Multi.ToString());
+            newSettings3.Add("ToonShadingStyle", ToonShadingStyles.ToonShaded.ToString());
             newSettings3.Add("ToonDetailLevel", "0");
             newSettings3.Add("ToonShadingColorOverrideChecked", "True");
             newSettings3.Add("ToonShadingOverrideColor", Color3F.White.ToString());
 
             ToonPresetSettings newPresetDef3 = new ToonPresetSettings();
-            newPresetDef3.presetName = ToonPresets.Multi_Dark.ToString();
+            newPresetDef3.presetName = ToonPresets.BlackOnWhite.ToString();
 
             newPresetDef3.presetSettings = newSettings3;
 
@@ -250,13 +250,13 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
             //Preset 4
             NameValueCollection newSettings4 = new NameValueCollection();
             newSettings4.Add("ToonEdgeColor", Color3F.Black.ToString());
-            newSettings4.Add("ToonShadingStyle", ToonShadingStyles.Monochrome.ToString());
+            newSettings4.Add("ToonShadingStyle", ToonShadingStyles.PlainShaded.ToString());
             newSettings4.Add("ToonDetailLevel", "0");
             newSettings4.Add("ToonShadingColorOverrideChecked", "True");
             newSettings4.Add("ToonShadingOverrideColor", Color3F.White.ToString());
 
             ToonPresetSettings newPresetDef4 = new ToonPresetSettings();
-            newPresetDef4.presetName = ToonPresets.Mono_Dark.ToString();
+            newPresetDef4.presetName = ToonPresets.AmbientOcclussion.ToString();
 
             newPresetDef4.presetSettings = newSettings4;
 
@@ -265,7 +265,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
             //Preset 5
             NameValueCollection newSettings5 = new NameValueCollection();
             newSettings5.Add("ToonEdgeColor", Color3F.Black.ToString());
-            newSettings5.Add("ToonShadingStyle", ToonShadingStyles.Standard.ToString());
+            newSettings5.Add("ToonShadingStyle", ToonShadingStyles.Normal.ToString());
             newSettings5.Add("ToonDetailLevel", "0");
             newSettings5.Add("ToonShadingColorOverrideChecked", "False");
             newSettings5.Add("ToonShadingOverrideColor", Color3F.White.ToString());
@@ -273,7 +273,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
             ToonPresetSettings newPresetDef5 = new ToonPresetSettings();
             // Custom1 holds the same values as Dark. FindMatchingPreset tests Dark first, so these
             // settings report Dark, and Custom1 serves as the fallback.
-            newPresetDef5.presetName = ToonPresets.Custom1.ToString();
+            newPresetDef5.presetName = ToonPresets.Custom.ToString();
 
             newPresetDef5.presetSettings = newSettings5;
 
@@ -620,12 +620,12 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
                 // Monochrome always uses an override colour and Standard never does. The checkbox
                 // is set before the style is written, so the matching that follows sees a
                 // consistent pair.
-                if (value == ToonShadingStyles.Monochrome)
+                if (value == ToonShadingStyles.PlainShaded)
                 {
                     this.ToonShadingColorOverrideChecked = true;
                 }
 
-                if (value == ToonShadingStyles.Standard)
+                if (value == ToonShadingStyles.Normal)
                 {
                     this.ToonShadingColorOverrideChecked = false;
                 }
@@ -696,7 +696,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
             get
             {
                 //only support color overide on the monochrome and multi
-                return (this.ToonShadingStyle == ToonShadingStyles.Monochrome || this.ToonShadingStyle == ToonShadingStyles.Multi);
+                return (this.ToonShadingStyle == ToonShadingStyles.PlainShaded || this.ToonShadingStyle == ToonShadingStyles.ToonShaded);
                 
             }
         }
@@ -712,25 +712,25 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
             //i am using the text works off the values of the individual settings to detect which set of stings matches.
 
             
-            if (this.CurrentSettingsMatchPreset(ToonPresets.Mono_Dark))
+            if (this.CurrentSettingsMatchPreset(ToonPresets.AmbientOcclussion))
             {
-                this.UpdateToonPresetValue(ToonPresets.Mono_Dark, false);
+                this.UpdateToonPresetValue(ToonPresets.AmbientOcclussion, false);
             }
-            else if (this.CurrentSettingsMatchPreset(ToonPresets.Dark))
+            else if (this.CurrentSettingsMatchPreset(ToonPresets.BlackEdges))
             {
-                this.UpdateToonPresetValue(ToonPresets.Dark, false);
+                this.UpdateToonPresetValue(ToonPresets.BlackEdges, false);
             }
-            else if (this.CurrentSettingsMatchPreset(ToonPresets.Multi_Dark))
+            else if (this.CurrentSettingsMatchPreset(ToonPresets.BlackOnWhite))
             {
-                this.UpdateToonPresetValue(ToonPresets.Multi_Dark, false);
+                this.UpdateToonPresetValue(ToonPresets.BlackOnWhite, false);
             }
-            else if (this.CurrentSettingsMatchPreset(ToonPresets.Multi_Light))
+            else if (this.CurrentSettingsMatchPreset(ToonPresets.WhiteOnBlack))
             {
-                this.UpdateToonPresetValue(ToonPresets.Multi_Light, false);
+                this.UpdateToonPresetValue(ToonPresets.WhiteOnBlack, false);
             }
             else
             {
-                this.UpdateToonPresetValue(ToonPresets.Custom1, false);
+                this.UpdateToonPresetValue(ToonPresets.Custom, false);
             }
         }
 

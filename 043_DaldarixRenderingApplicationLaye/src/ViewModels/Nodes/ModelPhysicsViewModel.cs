@@ -315,7 +315,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
 
         public WheelAssignment SteerWheels
         {
-            get => (DataModel.UserPhysics as CarPhysics)?.SteerWheels ?? WheelAssignment.Front;
+            get => (DataModel.UserPhysics as CarPhysics)?.SteerWheels ?? WheelAssignment.Both;
             set
             {
                 var cp = GetCarPhysicsToModify();
@@ -332,7 +332,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
         {
             get
             {
-                return new[] { WheelAssignment.None, WheelAssignment.Rear, WheelAssignment.Front };
+                return new[] { WheelAssignment.Front, WheelAssignment.Rear, WheelAssignment.Both };
             }
         }
 
@@ -500,8 +500,8 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
                         PeakTorque = 800,
                         Rpm = 8000,
                         DriveWheels = WheelAssignment.Rear,
-                        BrakeWheels = WheelAssignment.Front,
-                        SteerWheels = WheelAssignment.None,
+                        BrakeWheels = WheelAssignment.Both,
+                        SteerWheels = WheelAssignment.Front,
                         MaxSteerAngle = 60.0f,
                         WheelFriction = 0.5f,
                         WheelDampingRate = 0.05f,
@@ -523,8 +523,8 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
                         PeakTorque = 300,
                         Rpm = 5000,
                         DriveWheels = WheelAssignment.Rear,
-                        BrakeWheels = WheelAssignment.Front,
-                        SteerWheels = WheelAssignment.None,
+                        BrakeWheels = WheelAssignment.Both,
+                        SteerWheels = WheelAssignment.Front,
                         MaxSteerAngle = 60.0f,
                         WheelFriction = 0.5f,
                         WheelDampingRate = 0.05f,
@@ -546,8 +546,8 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
                         PeakTorque = 400,
                         Rpm = 6000,
                         DriveWheels = WheelAssignment.Rear,
-                        BrakeWheels = WheelAssignment.Front,
-                        SteerWheels = WheelAssignment.None,
+                        BrakeWheels = WheelAssignment.Both,
+                        SteerWheels = WheelAssignment.Front,
                         MaxSteerAngle = 60.0f,
                         WheelFriction = 0.5f,
                         WheelDampingRate = 0.05f,
@@ -568,9 +568,9 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
                         Acceleration = 0.4f,
                         PeakTorque = 500,
                         Rpm = 5000,
-                        DriveWheels = WheelAssignment.Front,
-                        BrakeWheels = WheelAssignment.Front,
-                        SteerWheels = WheelAssignment.None,
+                        DriveWheels = WheelAssignment.Both,
+                        BrakeWheels = WheelAssignment.Both,
+                        SteerWheels = WheelAssignment.Front,
                         MaxSteerAngle = 60.0f,
                         WheelFriction = 0.5f,
                         WheelDampingRate = 0.05f,
@@ -591,9 +591,9 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
                         Acceleration = 0.3f,
                         PeakTorque = 800,
                         Rpm = 5000,
-                        DriveWheels = WheelAssignment.Front,
-                        BrakeWheels = WheelAssignment.Front,
-                        SteerWheels = WheelAssignment.None,
+                        DriveWheels = WheelAssignment.Both,
+                        BrakeWheels = WheelAssignment.Both,
+                        SteerWheels = WheelAssignment.Front,
                         MaxSteerAngle = 60.0f,
                         WheelFriction = 0.5f,
                         WheelDampingRate = 0.05f,
@@ -615,8 +615,8 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
                         PeakTorque = 600,
                         Rpm = 4000,
                         DriveWheels = WheelAssignment.Rear,
-                        BrakeWheels = WheelAssignment.Front,
-                        SteerWheels = WheelAssignment.None,
+                        BrakeWheels = WheelAssignment.Both,
+                        SteerWheels = WheelAssignment.Front,
                         MaxSteerAngle = 60.0f,
                         WheelFriction = 0.5f,
                         WheelDampingRate = 0.05f,
@@ -637,9 +637,9 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
                         Acceleration = 0.8f,
                         PeakTorque = 600,
                         Rpm = 6000,
-                        DriveWheels = WheelAssignment.Front,
-                        BrakeWheels = WheelAssignment.Front,
-                        SteerWheels = WheelAssignment.None,
+                        DriveWheels = WheelAssignment.Both,
+                        BrakeWheels = WheelAssignment.Both,
+                        SteerWheels = WheelAssignment.Front,
                         MaxSteerAngle = 60.0f,
                         WheelFriction = 0.5f,
                         WheelDampingRate = 0.05f,

@@ -157,7 +157,7 @@ public abstract class PhysicsViewModel<T> : BaseDataModelViewModel<T>, IPhysicsV
                 case PhysicsTypeEnum.Car:
                     SetPhysicsTo(new CarPhysics
                     {
-                        CollisionType = PhysicsCollisionSourceType.Native
+                        CollisionType = PhysicsCollisionSourceType.Mesh
                     });
 
                     break;
@@ -175,14 +175,14 @@ public abstract class PhysicsViewModel<T> : BaseDataModelViewModel<T>, IPhysicsV
         {
             // Cars offer only Native; all other types offer Native and Convex.
             return PhysicsType == PhysicsTypeEnum.Car
-                ? new[] { PhysicsCollisionSourceType.Native }
-                : [PhysicsCollisionSourceType.Native, PhysicsCollisionSourceType.Convex];
+                ? new[] { PhysicsCollisionSourceType.Mesh }
+                : [PhysicsCollisionSourceType.Mesh, PhysicsCollisionSourceType.CompoundCollider];
         }
     }
 
     public PhysicsCollisionSourceType CollisionType
     {
-        get => DataModel?.UserPhysics?.CollisionType ?? PhysicsCollisionSourceType.Native;
+        get => DataModel?.UserPhysics?.CollisionType ?? PhysicsCollisionSourceType.Mesh;
         set
         {
             if (DataModel?.UserPhysics == null)
@@ -287,12 +287,12 @@ public abstract class PhysicsViewModel<T> : BaseDataModelViewModel<T>, IPhysicsV
     public bool ConvexEnabled
     {
         // Reads true only while the collision type is Convex and the stored flag is set.
-        get => CollisionType == PhysicsCollisionSourceType.Convex && DataModel.UserPhysics.ConvexEnabled;
+        get => CollisionType == PhysicsCollisionSourceType.CompoundCollider && DataModel.UserPhysics.ConvexEnabled;
         set
         {
             // The flag can only be changed while the collision type is Convex; otherwise the value
             // is ignored.
-            if (CollisionType != PhysicsCollisionSourceType.Convex)
+            if (CollisionType != PhysicsCollisionSourceType.CompoundCollider)
             {
                 return;
             }
@@ -342,7 +342,7 @@ public abstract class PhysicsViewModel<T> : BaseDataModelViewModel<T>, IPhysicsV
         get
         {
             // Visible only for a static body whose collision type is Convex.
-            if (DataModel.UserPhysics is StaticBodyPhysics && CollisionType == PhysicsCollisionSourceType.Convex)
+            if (DataModel.UserPhysics is StaticBodyPhysics && CollisionType == PhysicsCollisionSourceType.CompoundCollider)
             {
                 return Visibility.Visible;
             }

@@ -800,7 +800,7 @@ namespace Daldarix.Common.Animation.Physics.Manage
             var orientation = Matrix34.Identity;
             switch (vehicleBuilderOrientation)
             {
-                case VehicleBuilderOrientation.Front:
+                case VehicleBuilderOrientation.Pz:
                     {
                         // Each case keeps Y as the up axis and only turns the other two axes.
                         // Right is the identity. An unlisted value also falls back to the
@@ -809,19 +809,19 @@ namespace Daldarix.Common.Animation.Physics.Manage
                         break;
                     }
 
-                case VehicleBuilderOrientation.Back:
+                case VehicleBuilderOrientation.Nz:
                     {
                         orientation = new Matrix34(Float3.NegZAxis, Float3.YAxis, Float3.XAxis, Float3.Origin);
                         break;
                     }
 
-                case VehicleBuilderOrientation.Left:
+                case VehicleBuilderOrientation.Nx:
                     {
                         orientation = new Matrix34(Float3.NegXAxis, Float3.YAxis, Float3.NegZAxis, Float3.Origin);
                         break;
                     }
 
-                case VehicleBuilderOrientation.Right:
+                case VehicleBuilderOrientation.Px:
                     {
                         orientation = new Matrix34(Float3.XAxis, Float3.YAxis, Float3.ZAxis, Float3.Origin);
                         break;
