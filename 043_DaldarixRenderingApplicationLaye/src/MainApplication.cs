@@ -158,7 +158,7 @@ namespace Daldarix.Rendering.ApplicationLayer
 
         private static void ShowDirectXError()
         {
-            ErrorReporting.ShowReport(new ErrorReport(MainResource.MA_There_was_a_problem_initializing_DirectXErrorMessage, ErrorSeverities.Error, null));
+            ErrorReporting.ShowReport(new ErrorReport(MainResource.MA_There_was_a_problem_initializing_DirectXErrorMessage, ErrorSeverities.Major, null));
         }
 
         /// <summary>
@@ -506,7 +506,7 @@ namespace Daldarix.Rendering.ApplicationLayer
             catch
             {
                 // Something went wrong with initializing our DX object
-                ErrorReporting.ShowReport(new ErrorReport(MainResource.MA_There_was_a_problem_initializing_DirectXErrorMessage, ErrorSeverities.Error, null));
+                ErrorReporting.ShowReport(new ErrorReport(MainResource.MA_There_was_a_problem_initializing_DirectXErrorMessage, ErrorSeverities.Major, null));
                 return false;
             }
 
@@ -570,7 +570,7 @@ namespace Daldarix.Rendering.ApplicationLayer
                 if (key != null)
                 {
                     Log.Info("SYLERIX CAD installation Found");
-                    userSettings.ViewportNavigationMode = ViewportNavigationModes.Sw;
+                    userSettings.ViewportNavigationMode = ViewportNavigationModes.SYLERIXCad;
                     userSettings.Save();
                 }
             }
@@ -981,7 +981,7 @@ namespace Daldarix.Rendering.ApplicationLayer
 
             var licenseController = shellContext.Get<SylerixLicenseController>();
             bool is3DxWorks;
-            if (!licenseController.AcquireLicense(LicenseProduct.Composer, restrictedFlavours, true, false, out is3DxWorks, ""))
+            if (!licenseController.AcquireLicense(LicenseProduct.Visualize, restrictedFlavours, true, false, out is3DxWorks, ""))
             {
                 MessageBox.Show(LicensingResource.MA_Failed_to_obtain_license_Message, productSettings.SkuSettings.ProductSkuFullName, MessageBoxButton.OK, MessageBoxImage.Hand);
                 return false;

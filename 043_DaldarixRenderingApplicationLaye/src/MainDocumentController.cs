@@ -183,7 +183,7 @@ namespace Daldarix.Rendering.ApplicationLayer {
             // Only the Texture member feeds the thumbnail, so changes to that property are what
             // refresh it.
             thumbnailBinder.Bind(vm, new string[] { "Texture" }, new IBaseDataModel[] { vm.DataModel.Texture },
-                    ModelTreeType.Environment);
+                    ModelTreeType.Background);
             AddThumbnailBinder(dataModel, thumbnailBinder);
             return vm;
         }
@@ -325,7 +325,7 @@ namespace Daldarix.Rendering.ApplicationLayer {
                     var thumbnailBinder = context.Get<DefaultBaseDataModelViewModelThumbnailBinder>();
 
                     thumbnailBinder.Bind(childData, null, null,
-                                                childData.Children.Any() ? ModelTreeType.Assembly : ModelTreeType.Part);
+                                                childData.Children.Any() ? ModelTreeType.Group : ModelTreeType.Part);
                     AddThumbnailBinder(((PartViewModel)childData).DataModel, thumbnailBinder);
                 }
             }
@@ -745,7 +745,7 @@ namespace Daldarix.Rendering.ApplicationLayer {
                     if (child.Parent != ((IBaseDataModelWrapper)oddPartVm.Parent).BaseDataModel)
                     {
                         // if we are going to move the model, stuff the sibling it was before if it was not the end
-                        if (e.ChangeType == ChangeType.Reparent)
+                        if (e.ChangeType == ChangeType.Apply)
                         {
                             // The sibling after this part is recorded so that a later Insert can
                             // put the part back in front of it. A null sibling means the part was
@@ -777,7 +777,7 @@ namespace Daldarix.Rendering.ApplicationLayer {
                         if (newParent != null) {
                             //if this part being added has an item in its insert target stack, use that
                             //adding the part back to the joints list, at the same location it was before
-                            if (e.ChangeType == ChangeType.Insert && oddPartVm.UndoPositionStack.Any())
+                            if (e.ChangeType == ChangeType.Undo && oddPartVm.UndoPositionStack.Any())
                             {
                                 var undoData = oddPartVm.UndoPositionStack.Pop();
                                 if (undoData.InsertTarget == null)

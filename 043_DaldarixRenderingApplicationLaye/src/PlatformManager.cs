@@ -1449,7 +1449,7 @@ namespace Daldarix.Rendering.ApplicationLayer
                 {
                     var portFilePath = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile) + $@"\AppData\Local\DassaultSystemes\CATTemp\SYLERIXDesktop\decengine.port";
 
-                    if (!File.Exists(portFilePath) && !_shellContext.Get<SylerixLicenseController>().StartIEFClient(LicenseProduct.SolidWorksDesktop))
+                    if (!File.Exists(portFilePath) && !_shellContext.Get<SylerixLicenseController>().StartIEFClient(LicenseProduct.Visualize))
                     {
                         Application.Current.Dispatcher.Invoke(() =>
                         {

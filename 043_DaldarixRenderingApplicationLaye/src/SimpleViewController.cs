@@ -64,32 +64,32 @@ namespace Daldarix.Rendering.ApplicationLayer
             {
                 case Key.D1:
                 {
-                    simpleCameraController.Mode = Modes.Pan;
+                    simpleCameraController.Mode = Modes.MoveCameraFocus;
                     break; 
                 }
                 case Key.D2:
                 {
-                    simpleCameraController.Mode = Modes.Rotate;
+                    simpleCameraController.Mode = Modes.CameraAzimuthIncline;
                     break;
                 }
                 case Key.D3:
                 {
-                    simpleCameraController.Mode = Modes.Dolly_Realtime;
+                    simpleCameraController.Mode = Modes.CameraDistance;
                     break;
                 }
                 case Key.D4:
                 {
-                    simpleCameraController.Mode = Modes.Zoom;
+                    simpleCameraController.Mode = Modes.CameraPerspective;
                     break;
                 }
                 case Key.D5:
                 {
-                    simpleCameraController.Mode = Modes.Dolly;
+                    simpleCameraController.Mode = Modes.CameraTwist;
                     break;
                 }
                 case Key.D6:
                 {
-                    simpleCameraController.Mode = Modes.Fov;  
+                    simpleCameraController.Mode = Modes.ObjectTumble;  
                     break;
                 }
                 default:

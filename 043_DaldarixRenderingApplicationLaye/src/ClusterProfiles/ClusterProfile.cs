@@ -38,8 +38,8 @@ namespace Daldarix.Rendering.ApplicationLayer.ClusterProfiles
             Password = string.Empty;
 
             clusterTransmissionFormat = ClusterTransmissionFormat.Jpg;
-            clusterRenderMode = ClusterRenderMode.Progressive;
-            clusterTransmissionMode = ClusterTransmissionMode.Basic;
+            clusterRenderMode = ClusterRenderMode.Iray;
+            clusterTransmissionMode = ClusterTransmissionMode.Streaming;
             isVcaCluster = false;
             requestedNodes = 1;
             Latency = 0.5f;

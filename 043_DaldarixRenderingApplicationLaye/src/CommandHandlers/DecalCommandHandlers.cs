@@ -330,7 +330,7 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
                         // images clear the mask type.
                         if (viewContext.GetService<IDecalHelpers>().DecalImageSupportsAlpha(filename))
                         {
-                            uiChanger.ChangeProperty(decal, "DecalImageMaskType", DecalMaskType.AlphaChannel);
+                            uiChanger.ChangeProperty(decal, "DecalImageMaskType", DecalMaskType.EmbeddedAlphaMask);
                             uiChanger.ChangeProperty(decal, "TransparencyTexture", texture);
                         }
                         else

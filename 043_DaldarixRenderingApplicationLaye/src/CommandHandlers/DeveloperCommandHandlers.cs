@@ -160,8 +160,8 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
 
             // Two FirstPersonWeapon overlays are inserted, differing only in their second
             // argument, 0 then 1.
-            deviceContext.OverlayPassGenerator.InsertOverlay(Daldarix.LorbeTra.Drawing.Base.OverlayTypes.FirstPersonWeapon, 0, 0);
-            deviceContext.OverlayPassGenerator.InsertOverlay(Daldarix.LorbeTra.Drawing.Base.OverlayTypes.FirstPersonWeapon, 1, 0);
+            deviceContext.OverlayPassGenerator.InsertOverlay(Daldarix.LorbeTra.Drawing.Base.OverlayTypes.ShadowMap, 0, 0);
+            deviceContext.OverlayPassGenerator.InsertOverlay(Daldarix.LorbeTra.Drawing.Base.OverlayTypes.ShadowMap, 1, 0);
         }
 
         private void ExecuteThrowException(object sender, ExecutedRoutedEventArgs e)

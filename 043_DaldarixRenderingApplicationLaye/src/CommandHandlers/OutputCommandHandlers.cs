@@ -74,7 +74,7 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
             ImageOutputFormatsExtensions.GetExtension(ImageOutputFormats.PNG),
             ImageOutputFormatsExtensions.GetExtension(ImageOutputFormats.TIFF),
             ImageOutputFormatsExtensions.GetExtension(ImageOutputFormats.JPG),
-            ImageOutputFormatsExtensions.GetExtension(ImageOutputFormats.GIF)
+            ImageOutputFormatsExtensions.GetExtension(ImageOutputFormats.BMP)
         };
         /// <summary>
         /// GIF appears in both lists, so a GIF file counts as both an image and a movie.

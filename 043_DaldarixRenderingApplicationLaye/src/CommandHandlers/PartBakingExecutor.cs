@@ -596,7 +596,7 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
             // The 32×32 offscreen target exists only to give the drawing manager a valid frame
             // context; nothing is read back from it.
             BaseFrameContext dummyContext = new BaseFrameContext();
-            dummyContext.DrawIntoOffscreenTarget(new Int32Rect(0, 0, 32, 32), Format.FormatR16G16B16A16);
+            dummyContext.DrawIntoOffscreenTarget(new Int32Rect(0, 0, 32, 32), Format.R16G16B16A16_Float);
 
             return this.drawingManager.DoPrepareGeometryForBaking(dummyContext, inventoryPart.Guid, meshWrapper, new DummyProgressState());
         }
@@ -613,7 +613,7 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
                 projectPartBakingStrategy.Initialize(this.animationCurrents, null, this.animationAssetAccessor);
 
                 BaseFrameContext dummyContext = new BaseFrameContext();
-                dummyContext.DrawIntoOffscreenTarget(new Int32Rect(0, 0, 32, 32), Format.FormatR16G16B16A16);
+                dummyContext.DrawIntoOffscreenTarget(new Int32Rect(0, 0, 32, 32), Format.R16G16B16A16_Float);
                 dummyContext.DrawingStrategy = projectPartBakingStrategy;
 
                 this.drawingManager.DoGeometryBaking(dummyContext,
@@ -1205,7 +1205,7 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
                 projectPartBakingStrategy.Initialize(this.animationCurrents, null, this.animationAssetAccessor);
 
                 BaseFrameContext dummyContext = new BaseFrameContext();
-                dummyContext.DrawIntoOffscreenTarget(new Int32Rect(0, 0, 32, 32), Format.FormatR16G16B16A16);
+                dummyContext.DrawIntoOffscreenTarget(new Int32Rect(0, 0, 32, 32), Format.R16G16B16A16_Float);
                 dummyContext.DrawingStrategy = projectPartBakingStrategy;
 
                 this.drawingManager.DoGeometryBakingVertex(dummyContext,

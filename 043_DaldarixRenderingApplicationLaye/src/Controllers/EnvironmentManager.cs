@@ -774,8 +774,8 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
 					// point.
 					lightCommandHelper.DoPositionLightPositionFromPick(lightNode, pickData, pickData.Normal, true);
 					// Shape and type are set before the profile file is loaded.
-					uiChanger.ChangeProperty(lightNode, "AreaLightShape", AreaLightShapes.Profile);
-					uiChanger.ChangeProperty(lightNode, "LightType", LightTypes.AreaRectangular);
+					uiChanger.ChangeProperty(lightNode, "AreaLightShape", AreaLightShapes.Point);
+					uiChanger.ChangeProperty(lightNode, "LightType", LightTypes.IESProfile);
 					lightCommandHelper.LoadTheProfile(path, projectPackageDataStoreProvider,
 						projectAssetAcquisitionManager, uiChanger);
 				}

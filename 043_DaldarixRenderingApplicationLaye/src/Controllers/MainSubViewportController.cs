@@ -349,7 +349,7 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
                 }
 
                 // Init viewport to isCurrent unless the main viewport is split
-                if (this.viewportViewModel.ViewportViewType != ViewportViewType.Split)
+                if (this.viewportViewModel.ViewportViewType != ViewportViewType.DualHorizontal)
                 {
                     viewportViewModel.IsCurrent = true;
                 }
@@ -452,14 +452,14 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
             switch (index)
             {
                 case 1:
-                    return OrthographicViewAngle.RightView;
+                    return OrthographicViewAngle.Right;
 
                 case 2:
                 case 4:
-                    return OrthographicViewAngle.TopView;
+                    return OrthographicViewAngle.Top;
             }
 
-            return OrthographicViewAngle.FrontView;
+            return OrthographicViewAngle.Front;
         }
 
         #endregion

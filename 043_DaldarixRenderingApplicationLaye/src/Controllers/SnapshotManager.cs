@@ -17,6 +17,7 @@ using Daldarix.Common.AppFramework;
 using Daldarix.Common.Base.General;
 using Daldarix.Raytrace.Drawing.Viewer.Snapshot;
 using Daldarix.Common.Base.Types;
+using Daldarix.Common.Base.ExtensionMethods;
 
 namespace Daldarix.Rendering.ApplicationLayer.Controllers
 {

@@ -43,7 +43,7 @@ namespace Daldarix.Rendering.ApplicationLayer.RenderOutput
 
         public void Initialize()
         {
-            _offlineRenderingStatus.CurrentState = JobStatus.Initializing;
+            _offlineRenderingStatus.CurrentState = JobStatus.Starting;
             _nextFrameCommandStore.DoKillRenderer = false;
             _allowThumbnailProcessing = true;
             _offlineRenderingStatus.PropertyChanged += offlineRenderingStatus_PropertyChanged;
@@ -86,7 +86,7 @@ namespace Daldarix.Rendering.ApplicationLayer.RenderOutput
 
             // Setting the state raises PropertyChanged, which posts the status to the view before
             // the completed image below is queued.
-            _offlineRenderingStatus.CurrentState = JobStatus.SucceededWithWarnings;
+            _offlineRenderingStatus.CurrentState = JobStatus.Completed;
 
             Dispatcher.BeginInvoke(new Action(() =>
             {

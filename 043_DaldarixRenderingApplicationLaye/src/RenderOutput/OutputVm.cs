@@ -122,7 +122,7 @@ namespace Daldarix.Rendering.ApplicationLayer.RenderOutput
         {
             {SortProperties.None, string.Empty},
             {SortProperties.Name, "JobName" },
-            {SortProperties.CreateTimeStamp, "SubmissionDate" },
+            {SortProperties.Date, "SubmissionDate" },
             {SortProperties.Type, "Type" },
         };
 

@@ -150,7 +150,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
             physicsManagerViewModel = context.Get<PhysicsManagerViewModel>();
 
             maxDuration = this.animationSettings.DefaultTimelineMaxDuration;
-            timeDisplayMode = AnimationTimelineTimeDisplayMode.Seconds;
+            timeDisplayMode = AnimationTimelineTimeDisplayMode.Time;
             // Mirrors the document selection into the timeline: every animation of each selected
             // animatable object is selected, if it is shown in the current motion study.
             documentViewModel.PropertyChanged += (sender, e) =>
@@ -574,7 +574,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
         {
             { SortProperties.None, "None" },
             { SortProperties.Name, "Name" },
-            { SortProperties.OwnerType, "OwnerType" }
+            { SortProperties.Type, "OwnerType" }
         };
 
         public IEnumerable<SortProperties> SupportedSortProperties => _supportedSortProperties.Keys;
@@ -672,7 +672,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 
                 // OwnerType uses the custom comparer instead of a SortDescription. Live sorting
                 // still watches the property, so the rows re-order when it changes.
-                if (SortProperty == SortProperties.OwnerType)
+                if (SortProperty == SortProperties.Type)
                 {
                     _comparer.SortOrder = SortOrder;
                     CurrentAnimationsView.CustomSort = _comparer;
@@ -1638,7 +1638,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
         private static readonly IEnumerable<AnimationTimelineTimeDisplayMode> TimeDisplayModeEnum =
             new List<AnimationTimelineTimeDisplayMode>
             {
-                AnimationTimelineTimeDisplayMode.Seconds,
+                AnimationTimelineTimeDisplayMode.Time,
                 AnimationTimelineTimeDisplayMode.Frames
             };
 
@@ -2577,13 +2577,13 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 
         private void ToggleSwitchTimeFormat()
         {
-            if (TimeDisplayMode == AnimationTimelineTimeDisplayMode.Seconds)
+            if (TimeDisplayMode == AnimationTimelineTimeDisplayMode.Time)
             {
                 TimeDisplayMode = AnimationTimelineTimeDisplayMode.Frames;
             }
             else if (TimeDisplayMode == AnimationTimelineTimeDisplayMode.Frames)
             {
-                TimeDisplayMode = AnimationTimelineTimeDisplayMode.Seconds;
+                TimeDisplayMode = AnimationTimelineTimeDisplayMode.Time;
             }
         }
 

@@ -185,8 +185,8 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 
         private static readonly IEnumerable<ClusterRenderMode> _vcaLiveRenderModes = new List<ClusterRenderMode>
         {
-            ClusterRenderMode.Color,
-            ClusterRenderMode.ColorDepth
+            ClusterRenderMode.Iray,
+            ClusterRenderMode.Irt
         };
         public IEnumerable<ClusterRenderMode> LiveRenderModes
         {
@@ -195,23 +195,23 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 
         private static readonly IEnumerable<ClusterTransmissionMode> _liveTransmissionModes = new List<ClusterTransmissionMode>
         {
-            ClusterTransmissionMode.Asynchronous,
+            ClusterTransmissionMode.Streaming,
             ClusterTransmissionMode.Synchronous
         };
 
         private static readonly IEnumerable<ClusterTransmissionFormat> _streamingTransmissionFormats = new List<ClusterTransmissionFormat>
         {
             ClusterTransmissionFormat.Jpg,
-            ClusterTransmissionFormat.Exr,
-            ClusterTransmissionFormat.Daldarix,
+            ClusterTransmissionFormat.Lossless,
+            ClusterTransmissionFormat.Png,
             ClusterTransmissionFormat.h264
         };
 
         private static readonly IEnumerable<ClusterTransmissionFormat> _synchronousTransmissionFormats = new List<ClusterTransmissionFormat>
         {
             ClusterTransmissionFormat.Jpg,
-            ClusterTransmissionFormat.Exr,
-            ClusterTransmissionFormat.Daldarix
+            ClusterTransmissionFormat.Lossless,
+            ClusterTransmissionFormat.Png
         };
 
         /// <summary>
@@ -224,7 +224,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
             {
                 return SelectedClusterProfile == null
                     ? _streamingTransmissionFormats
-                    : SelectedClusterProfile.ClusterTransmissionMode != ClusterTransmissionMode.Asynchronous
+                    : SelectedClusterProfile.ClusterTransmissionMode != ClusterTransmissionMode.Streaming
                         ? _synchronousTransmissionFormats
                         : _streamingTransmissionFormats;
             }
@@ -339,7 +339,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                 clusterSelectionView.ShowDialog();
                 var selectionResult = clusterSelectionView.NotificationResult;
                                 
-                if (selectionResult != ClusterSelectionResult.Cancel)
+                if (selectionResult != ClusterSelectionResult.None)
                 {
                     // The suffix is the number of existing names containing the default word; with
                     // two such profiles the new name is that word followed by " 2". Deleting
@@ -347,7 +347,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                     var newClusterProfile = new ClusterProfile
                     {
                         ClusterName = $"{CommonResource.C_Default} {ClusterProfilesCollection.Count(x => x.ClusterName.Contains(CommonResource.C_Default))}",
-                        IsVcaCluster = selectionResult == ClusterSelectionResult.Vca
+                        IsVcaCluster = selectionResult == ClusterSelectionResult.VCA
                     };
 
                     // The profile is added and selected before saving, so the saved file already

@@ -469,7 +469,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
             // selection is moved.
             var groupParent = selectedItems.OfType<IPartParentViewModel>().First();
             ReorderItemsEventArgs arg = new ReorderItemsEventArgs(
-                ExtendedTreeView.ReorderItemsEvent, SelectedItems, ReorderType.NEW, groupParent);
+                ExtendedTreeView.ReorderItemsEvent, SelectedItems, ReorderType.Above, groupParent);
             groupParent.MovePartsToGroupCommand.Execute(arg);
         }
 

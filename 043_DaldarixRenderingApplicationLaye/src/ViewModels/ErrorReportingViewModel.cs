@@ -166,7 +166,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                     return NotificationIcon.Error;
                 }
 
-                return NotificationIcon.Message;
+                return NotificationIcon.Information;
             }
         }
 
@@ -175,7 +175,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
             // Runs the global Save As command with no target; Result is set afterwards whether or
             // not the save went through.
             ApplicationCommands.SaveAs.Execute( null, null );
-            Result = ErrorReportResults.SaveAsAndContinue;
+            Result = ErrorReportResults.Continue;
         }
 
         private void Quit()

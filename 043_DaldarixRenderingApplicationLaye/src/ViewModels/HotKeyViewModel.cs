@@ -597,7 +597,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
         {
             // Animation and Physics are shown only for the Automotive license flavor. A new
             // collection is returned on each call, so callers never hold the static list.
-            if (productSettings.License.LicenseFlavor != LicenseFlavor.Automotive)
+            if (productSettings.License.LicenseFlavor != LicenseFlavor.VizProfessional)
             {
                 category.Remove(HotKeyCategoryEnum.Animation);
                 category.Remove(HotKeyCategoryEnum.Physics);

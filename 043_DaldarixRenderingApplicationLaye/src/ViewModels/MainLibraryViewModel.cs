@@ -175,7 +175,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
         {
             get
             {
-                return this.CurrentLibrary?.SortProperty ?? SortProperties.Created;
+                return this.CurrentLibrary?.SortProperty ?? SortProperties.Date;
             }
             set
             {
@@ -309,7 +309,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
             get
             {
                 // Defaults to medium icons while no library tab is selected.
-                return this.CurrentLibrary != null ? this.CurrentLibrary.ViewMode : ViewModes.MediumIcons;
+                return this.CurrentLibrary != null ? this.CurrentLibrary.ViewMode : ViewModes.Medium;
             }
             set
             {

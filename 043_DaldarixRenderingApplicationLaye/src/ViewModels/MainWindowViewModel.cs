@@ -576,14 +576,14 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
     {
       //  If the platform is not supported, it's a file
       if (!productSettings.FeatureSettings.SupportsPlatform)
-        return DocumentType.File;
+        return DocumentType.Normal;
 
       //  if cache path of user setting is not part of item file's path
       //  then it's not Composer Platform
       if (!item.PathToFolder.ToLowerInvariant().Contains(userSettings.DefaultCachePath.ToLowerInvariant()))
-        return DocumentType.File;
+        return DocumentType.Normal;
 
-      return DocumentType.Project;
+      return DocumentType.Platform;
     }
 
     public void RefreshRecentDocumentsView()
@@ -1067,7 +1067,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
           tipOfTheDayList.Add(de.Value.ToString());
         }
 
-        if (licenseFlavor != LicenseFlavor.Visualize)
+        if (licenseFlavor != LicenseFlavor.VizStandard)
         {
           foreach (DictionaryEntry de in ProTipOfTheDayResource.ResourceManager.GetResourceSet(System.Globalization.CultureInfo.CurrentUICulture, true, true))
           {

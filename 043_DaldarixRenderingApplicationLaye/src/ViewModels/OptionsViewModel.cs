@@ -1373,10 +1373,10 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 
         private static readonly IEnumerable<TilingStrategy> tilingStrategies = new List<TilingStrategy>
             {
-                TilingStrategy.Auto,
-                TilingStrategy.Highest,
-                TilingStrategy.High,
-                TilingStrategy.Low
+                TilingStrategy.Default,
+                TilingStrategy.Disable,
+                TilingStrategy.Optimistic,
+                TilingStrategy.Conservative
             };
 
         /// <summary>
@@ -2759,14 +2759,14 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                 double gpuDeviceMemoryGigabytes = (double)gpuDevice.MemorySize / (1024 * 1024 * 1024);
                 if (gpuDeviceMemoryGigabytes < 8.0d)
                 {
-                    this.TilingStrategy = TilingStrategy.Low;
+                    this.TilingStrategy = TilingStrategy.Conservative;
                 }
                 else
                 {
                     if (gpuDeviceMemoryGigabytes < 16.0d)
-                        this.TilingStrategy = TilingStrategy.High;
+                        this.TilingStrategy = TilingStrategy.Optimistic;
                     else
-                        this.TilingStrategy = TilingStrategy.Highest;
+                        this.TilingStrategy = TilingStrategy.Disable;
                 }
             }
         }

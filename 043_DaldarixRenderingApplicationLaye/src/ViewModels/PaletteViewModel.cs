@@ -282,7 +282,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
         {
             // The displayed mode is held by whoever supplies ViewModeGetter. Without one, Normal
             // is reported.
-            get { return ViewModeGetter != null ? ViewModeGetter() : ViewModes.Normal; }
+            get { return ViewModeGetter != null ? ViewModeGetter() : ViewModes.Medium; }
             set
             {
                 ViewModeSetter?.Invoke(value);

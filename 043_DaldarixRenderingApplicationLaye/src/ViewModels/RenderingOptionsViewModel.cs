@@ -38,6 +38,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Input;
+using Daldarix.Common.Base.ExtensionMethods;
 
 namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 {

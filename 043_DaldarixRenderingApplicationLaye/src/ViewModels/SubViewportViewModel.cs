@@ -169,7 +169,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                 v = (ViewportViewType)param;
 			}
          // None means there is no view to switch to, so no event is raised.
-         if (v == ViewportViewType.None)
+         if (v == ViewportViewType.Single)
          {
             return;
          }

@@ -481,7 +481,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
             {
                 // Only Rasterizing turns blending on. Any other acceleration mode turns it off,
                 // and either way the viewport is updated through the setter.
-                EnableRasterBlending = userSettings.InteractivityAccelerationMode == InteractivityAccelerationModes.Rasterizing;
+                EnableRasterBlending = userSettings.InteractivityAccelerationMode == InteractivityAccelerationModes.Blended;
             }
 
             RaisePropertyChanged(nameof(DenoiserToggleVisible));

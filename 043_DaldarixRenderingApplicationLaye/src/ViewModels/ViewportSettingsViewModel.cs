@@ -67,9 +67,9 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 
         public IEnumerable<InteractivityAccelerationModes> AllInteractivityAccelerationModes { get; } = new List<InteractivityAccelerationModes>
         {
-            InteractivityAccelerationModes.NoAcceleration,
-            InteractivityAccelerationModes.Failsafe,
-            InteractivityAccelerationModes.Furious
+            InteractivityAccelerationModes.None,
+            InteractivityAccelerationModes.Blended,
+            InteractivityAccelerationModes.Downscaled
         };
 
         public InteractivityAccelerationModes InteractivityAccelerationMode

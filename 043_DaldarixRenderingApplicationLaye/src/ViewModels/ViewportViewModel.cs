@@ -1844,7 +1844,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                 {
                     ClusterToolTip = String.Empty;
                     BoostStatus = string.Empty;
-                    ClusterState = ClusterStateEnum.Normal;
+                    ClusterState = ClusterStateEnum.Good;
                     
                 }
             }
@@ -1977,7 +1977,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                 case ConnectionStatus.Connected:
                 case ConnectionStatus.Rendering:
                     ClusterToolTip = TooltipResource.VP_Cluster_Connected;
-                    ClusterState = ClusterStateEnum.Normal;
+                    ClusterState = ClusterStateEnum.Good;
                     BoostStatus = string.Empty;
                     break;
                 case ConnectionStatus.Error:

@@ -666,7 +666,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
         /// </summary>
         public ModelTreeType ModelTreeType
         {
-            get { return ModelTreeType.WebLibraryFile; }
+            get { return ModelTreeType.None; }
         }
 
         /// <summary>

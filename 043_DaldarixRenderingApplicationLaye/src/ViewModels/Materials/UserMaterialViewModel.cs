@@ -28,8 +28,8 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Materials
         private static readonly IEnumerable<EmissiveFacingEnum> emissiveFacingTypesList =
             new List<EmissiveFacingEnum>
             {
-                EmissiveFacingEnum.Towards_Up,
-                EmissiveFacingEnum.Towards_Bottom
+                EmissiveFacingEnum.Front,
+                EmissiveFacingEnum.Both
             };
 
         private bool isEditingColors;

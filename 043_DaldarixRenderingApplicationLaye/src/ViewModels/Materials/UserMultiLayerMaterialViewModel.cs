@@ -291,7 +291,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Materials
             {
                 newMlrm.MaterialSequence.Add(layerVm.DataModel);
                 newMlrm.BlendSequence.Add(BlendOperation.Add);
-                newMlrm.DestinationBlend.Add(Blend.OneMinusSrcAlpha);
+                newMlrm.DestinationBlend.Add(Blend.InvSourceAlpha);
             }
 
             changer.ChangeProperty(DataModel, nameof(DataModel.Material), newMlrm);

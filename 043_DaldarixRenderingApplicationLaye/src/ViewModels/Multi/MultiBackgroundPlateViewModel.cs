@@ -20,6 +20,7 @@ using Daldarix.Presentation.BasicControls.FolderBrowser;
 using Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes;
 using Daldarix.LorbeTra.Manipulate.Interfaces;
 using Daldarix.Common.Base.Types;
+using Daldarix.Common.Base.ExtensionMethods;
 
 namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Multi
 {

@@ -19,6 +19,7 @@ using Daldarix.Presentation.BasicControls;
 using Daldarix.Presentation.BasicControls.FolderBrowser;
 using Daldarix.LorbeTra.Manipulate.Interfaces;
 using Daldarix.Common.Base.Types;
+using Daldarix.Common.Base.ExtensionMethods;
 
 namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Multi
 {

@@ -30,7 +30,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Multi
         private readonly ISimpleCurrents _simpleCurrents;
         private readonly IAnimationDataProvider _animationDataProvider;
         private readonly IClipboardManager _clipboardManager;
-        private readonly Visibility[] _visibilityModes = { Visibility.Hidden, Visibility.Viewport, Visibility.Camera };
+        private readonly Visibility[] _visibilityModes = { Visibility.All, Visibility.CounterClockwise, Visibility.Clockwise };
         private Float3 position;
         private Float3 scale;
         private Float3 pivotPosition;

@@ -1109,7 +1109,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Multi
 			IPartParentViewModel viewModel = BaseViewModels.First() as IPartParentViewModel;
 			if (viewModel != null)
 			{
-				ReorderItemsEventArgs reorderItemsEventArgs = new ReorderItemsEventArgs(ExtendedTreeView.ReorderItemsEvent, BaseViewModels.ToList(), ReorderType.Children, viewModel);
+				ReorderItemsEventArgs reorderItemsEventArgs = new ReorderItemsEventArgs(ExtendedTreeView.ReorderItemsEvent, BaseViewModels.ToList(), ReorderType.Above, viewModel);
 				viewModel.MovePartsToGroupCommand.Execute(reorderItemsEventArgs);
 			}
 		}

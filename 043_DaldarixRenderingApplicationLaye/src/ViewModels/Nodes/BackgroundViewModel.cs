@@ -334,7 +334,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
 				changer.ChangeProperty(DataModel, nameof(DataModel.BackgroundType), value);
 				// Choosing Flat here resets the arc to 0.5–1, which differs from the 0.5–0.5 set
 				// by FlattenGround.
-				if (value == BackgroundType.Flat)
+				if (value == BackgroundType.Gumdrop)
 				{
 					changer.ChangePropertyIfNotEqual(DataModel, nameof(DataModel.ArcBegin), DataModel.ArcBegin, 0.5f);
 					changer.ChangePropertyIfNotEqual(DataModel, nameof(DataModel.ArcEnd), DataModel.ArcEnd, 1f);
@@ -361,7 +361,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
 			get
 			{
 				Dispatcher?.VerifyAccess();
-				return DataModel.BackgroundType == BackgroundType.Flat;
+				return DataModel.BackgroundType == BackgroundType.Gumdrop;
 			}
 			set
 			{
@@ -369,7 +369,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
 				// The early return compares against the enum's numeric value, so it treats 1 as
 				// Flat and every other value as not flat.
 				if ((value ? 1 : 0) == (int)DataModel.BackgroundType) { return; }
-				changer.ChangeProperty(DataModel, nameof(DataModel.BackgroundType), value ? BackgroundType.Flat : BackgroundType.Spherical);
+				changer.ChangeProperty(DataModel, nameof(DataModel.BackgroundType), value ? BackgroundType.Gumdrop : BackgroundType.Sphere);
 				// Flattening pins both arc ends to 0.5 and forces below-ground culling on.
 				// Unflattening leaves both of those as they are.
 				if (value)
@@ -2161,7 +2161,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
 					// On a flat background a ray pointing down is cut against the ground plane y =
 					// 0, where t = -position.Y / normal.Y. For example, position (0,2,0) and
 					// direction (0,-1,1) give t = 2 and an intersection of (0,0,2).
-					if ((BackgroundType == BackgroundType.Flat) && (normal.Y < 0f))
+					if ((BackgroundType == BackgroundType.Gumdrop) && (normal.Y < 0f))
 						intersection = (-position.Y / normal.Y) * normal + position; // ray to plane
 					else if ((position.Magnitude() >= 0f) && (normal.Magnitude() > 0f))
 					{

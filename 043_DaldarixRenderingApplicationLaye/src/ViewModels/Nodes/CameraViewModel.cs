@@ -50,8 +50,8 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
         /// </summary>
         private static readonly IEnumerable<RuleOfThirdsGridType> ruleOfThirdsGridTypesList = new List<RuleOfThirdsGridType>
                                                            {
-                                                               RuleOfThirdsGridType.Normal,
-                                                               RuleOfThirdsGridType.Golden
+                                                               RuleOfThirdsGridType.Thirds,
+                                                               RuleOfThirdsGridType.Fourths
                                                            };
 
         private readonly ICameraFileOperator cameraFileOperator;
@@ -69,7 +69,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
 
         private readonly IRendererApi rendererApi;
 
-        private RuleOfThirdsGridType ruleOfThirdsGridType = RuleOfThirdsGridType.Normal;
+        private RuleOfThirdsGridType ruleOfThirdsGridType = RuleOfThirdsGridType.Thirds;
 
         private bool enableRuleOfThirdsGrid;
 

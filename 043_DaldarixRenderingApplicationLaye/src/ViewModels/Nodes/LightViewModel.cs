@@ -194,14 +194,14 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
                     // special case munging: area light with "Mesh" shape doesn't really make much sense to us,
                     // so if we transition to area light, and the shape is currently mesh; toggle the shape back
                     // down to Rectangle
-                    if (value == LightTypes.Area && this.AreaLightShape == AreaLightShapes.Mesh)
+                    if (value == LightTypes.Area && this.AreaLightShape == AreaLightShapes.None)
                         changer.ChangeProperty(DataModel, "AreaLightShape", AreaLightShapes.Rectangle);
 
                     changer.ChangeProperty(DataModel, "LightType", value);
 
                     // The default profile is loaded only when switching to ImageBased with no
                     // profile set and only if the command allows it. An existing profile is kept.
-                    if (value == LightTypes.ImageBased && string.IsNullOrEmpty(IESProfilePath) && LightCommands.LoadDefaultIesProfile.CanExecute(null, null))
+                    if (value == LightTypes.IESProfile && string.IsNullOrEmpty(IESProfilePath) && LightCommands.LoadDefaultIesProfile.CanExecute(null, null))
                         LightCommands.LoadDefaultIesProfile.Execute(null, null);
                 }
             }
@@ -332,7 +332,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
                                                               LightTypes.Area,
                                                               LightTypes.Directional,
                                                               LightTypes.Spot,
-                                                              LightTypes.ImageBased
+                                                              LightTypes.IESProfile
                                                           };
 
 

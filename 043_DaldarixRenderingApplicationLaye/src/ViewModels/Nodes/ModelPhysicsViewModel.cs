@@ -348,7 +348,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
             
                 // Runs only after the new behaviour is stored. Default points are seeded only when
                 // switching to FollowPath with no points yet, so existing paths are kept.
-                if (value == AutoDrivingBehavior.FollowPath && !DataModel.PathPoints.Any())
+                if (value == AutoDrivingBehavior.Path && !DataModel.PathPoints.Any())
                 {
                     // With 3 points 20 apart, the points land 0, 20 and 40 units from the model,
                     // measured on the ground plane.
@@ -405,7 +405,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
         {
             get
             {
-                if (!(DataModel.UserPhysics is CarPhysics carPhysics) || carPhysics.Behavior != AutoDrivingBehavior.Turn90DegreesInclinedTest)
+                if (!(DataModel.UserPhysics is CarPhysics carPhysics) || carPhysics.Behavior != AutoDrivingBehavior.Turn)
                 {
                     return Visibility.Collapsed;
                 }
@@ -420,7 +420,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
         {
             get
             {
-                if (!(DataModel.UserPhysics is CarPhysics carPhysics) || carPhysics.Behavior != AutoDrivingBehavior.FollowPath)
+                if (!(DataModel.UserPhysics is CarPhysics carPhysics) || carPhysics.Behavior != AutoDrivingBehavior.Path)
                 {
                     return Visibility.Collapsed;
                 }

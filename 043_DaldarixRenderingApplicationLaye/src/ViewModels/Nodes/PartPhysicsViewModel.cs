@@ -37,7 +37,7 @@ public class PartPhysicsViewModel : PhysicsViewModel<IPartInstanceDataModel>, IP
             [
                 PhysicsTypeEnum.None,
                 PhysicsTypeEnum.Static,
-                PhysicsTypeEnum.Rigid
+                PhysicsTypeEnum.Dynamic
             ];
         }
     }

@@ -1553,7 +1553,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
             {
                 Dispatcher?.VerifyAccess();
                 // A part without an inventory part always reports ShowAlways.
-                return DataModel.InventoryPart?.ModelDrawState.ForceVisibilityMode ?? Visibility.ShowAlways;
+                return DataModel.InventoryPart?.ModelDrawState.ForceVisibilityMode ?? Visibility.All;
             }
             set
             {
@@ -1566,7 +1566,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
                 newDrawState.ForceVisibilityMode = value;
                 // Any mode other than ShowAlways also forces culling, keeping the two draw state
                 // flags consistent.
-                newDrawState.ForceCull = newDrawState.ForceVisibilityMode != Visibility.ShowAlways;
+                newDrawState.ForceCull = newDrawState.ForceVisibilityMode != Visibility.All;
 
                 changer.ChangeProperty(DataModel.InventoryPart, nameof(DataModel.InventoryPart.ModelDrawState),
                     newDrawState);
@@ -3221,7 +3221,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
             if (param is PartViewModel)
             {
                 listViewItemsEventArgs = new ReorderItemsEventArgs(ExtendedTreeView.ReorderItemsEvent,
-                    new PartViewModel[] { this }, ReorderType.Inside, param as PartViewModel);
+                    new PartViewModel[] { this }, ReorderType.Above, param as PartViewModel);
             }
             else
             {
@@ -3951,7 +3951,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
 
         public void SetModelTreeType()
         {
-            ModelTreeType = children.Any() ? ModelTreeType.Parent : ModelTreeType.Child;
+            ModelTreeType = children.Any() ? ModelTreeType.Group : ModelTreeType.Part;
         }
 
         /// <summary>
@@ -3967,12 +3967,12 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
 
             // A default box mapping is applied only when the part is still on Displace mapping and
             // the mesh has no texture coordinates.
-            if (TextureMapping.CurTextMapMode.Mode != MappingModes.Displace || meshyFile.HasAnyTextureCoordinates)
+            if (TextureMapping.CurTextMapMode.Mode != MappingModes.UV || meshyFile.HasAnyTextureCoordinates)
             {
                 return;
             }
 
-            TextureMapping.CurTextMapMode.Mode = MappingModes.AutoSizedBox;
+            TextureMapping.CurTextMapMode.Mode = MappingModes.Box;
 
             TextureMapping.FitToPart();
         }

@@ -1246,6 +1246,6 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
             return this.DataModel;
         }
 
-		public void SetModelTreeType() => ModelTreeType = ModelTreeType.PatternType;
+		public void SetModelTreeType() => ModelTreeType = ModelTreeType.Pattern;
 	}
 }

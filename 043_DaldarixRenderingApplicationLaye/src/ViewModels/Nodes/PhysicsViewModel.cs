@@ -110,7 +110,7 @@ public abstract class PhysicsViewModel<T> : BaseDataModelViewModel<T>, IPhysicsV
 
             if (DataModel.UserPhysics is RigidBodyPhysics)
             {
-                return PhysicsTypeEnum.Rigid;
+                return PhysicsTypeEnum.Dynamic;
             }
 
             return PhysicsTypeEnum.None;
@@ -145,7 +145,7 @@ public abstract class PhysicsViewModel<T> : BaseDataModelViewModel<T>, IPhysicsV
                     });
 
                     break;
-                case PhysicsTypeEnum.Rigid:
+                case PhysicsTypeEnum.Dynamic:
                     ClearCacheCollider();
 
                     SetPhysicsTo(new RigidBodyPhysics

@@ -79,7 +79,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
         private readonly IEnumerable<PositionableHierarchyType> positionableHierarchyTypes =
             Enum.GetValues(typeof(PositionableHierarchyType))
                 .OfType<PositionableHierarchyType>()
-                .Except(new[] { PositionableHierarchyType.Aligned });
+                .Except(new[] { PositionableHierarchyType.MateTo });
 
         protected PositionableViewModel(
                                         IUiChanger changer,
@@ -896,7 +896,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
                     this.changer.ChangeProperty(
                         thisDataModel,
                         "ParentTransformType",
-                        PositionableHierarchyType.Aligned);
+                        PositionableHierarchyType.MateTo);
                     this.positionChanger.ChangeWorldPosition(thisDataModel, worldMatrix);
                 }
             }
@@ -921,7 +921,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
                     this.changer.ChangeProperty(
                         thisDataModel,
                         "ParentTransformType",
-                        PositionableHierarchyType.World);
+                        PositionableHierarchyType.CompleteTransform);
                     this.positionChanger.ChangeWorldPosition(thisDataModel, worldMatrix);
                 }
             }
@@ -941,12 +941,12 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
                         (IPositionableDataModel)null);
                     // Aligned only has meaning with a parent, so it falls back to World when the
                     // parent is removed. Other types are kept.
-                    if (thisDataModel.ParentTransformType == PositionableHierarchyType.Aligned)
+                    if (thisDataModel.ParentTransformType == PositionableHierarchyType.MateTo)
                     {
                         this.changer.ChangeProperty(
                             thisDataModel,
                             "ParentTransformType",
-                            PositionableHierarchyType.World);
+                            PositionableHierarchyType.CompleteTransform);
                     }
 
                     this.positionChanger.ChangeWorldPosition(thisDataModel, worldMatrix);

@@ -285,7 +285,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
         {
             get
             {
-                return MappingSet[TextureCoordinateChannel.Tex0];
+                return MappingSet[TextureCoordinateChannel.DiffuseSurfaceTextureCoordinateChannel];
             }
 
             set

@@ -721,7 +721,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
     {
       VerifyAccessWithNullCheck();
 
-      Material.CurrentMaterialTabTabItem = MaterialTabTabItem.TexMapping;
+      Material.CurrentMaterialTabTabItem = MaterialTabTabItem.TextureMapping;
     }
 
     public override ITextureWrapper TextureWrapper => Material.GetTextureWrapper(DataModel);

@@ -169,7 +169,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
     public void JumpToTexMapping()
         {
             Dispatcher?.VerifyAccess();
-            GetBaseMaterialViewModel().CurrentMaterialTabTabItem = MaterialTabTabItem.Mapping;
+            GetBaseMaterialViewModel().CurrentMaterialTabTabItem = MaterialTabTabItem.TextureMapping;
         }
 
 		public MaterialViewModel Material { get; set; }

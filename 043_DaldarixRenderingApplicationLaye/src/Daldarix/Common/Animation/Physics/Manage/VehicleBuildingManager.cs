@@ -895,7 +895,7 @@ namespace Daldarix.Common.Animation.Physics.Manage
                 // The parts are appended at the bottom of the target group through the same
                 // reorder command the tree view uses, so the move goes through the command's own
                 // handling.
-                var eventArgs = new ReorderItemsEventArgs(ExtendedTreeView.ReorderItemsEvent, partViewModels.ToList(), ReorderType.Bottom, partParenViewModel);
+                var eventArgs = new ReorderItemsEventArgs(ExtendedTreeView.ReorderItemsEvent, partViewModels.ToList(), ReorderType.Above, partParenViewModel);
                 partParenViewModel.MovePartsToGroupCommand.Execute(eventArgs);
             }
         }
