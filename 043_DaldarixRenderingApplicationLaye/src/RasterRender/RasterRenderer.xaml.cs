@@ -559,7 +559,7 @@ namespace Daldarix.Rendering.ApplicationLayer.RasterRender
                 {
                     switch (passValue.Value)
                     {
-                        case Daldarix.Common.Interfaces.Framework.RenderLayers.Full:
+                        case Daldarix.Common.Interfaces.Framework.RenderLayers.Beauty:
                             {
                                 this.DoActualRasteringAndSaveTo<ViewportProjectDrawingStrategy>(ops, outputpath);
                                 break;
@@ -573,25 +573,25 @@ namespace Daldarix.Rendering.ApplicationLayer.RasterRender
                                 break;
                             }
 
-                        case Daldarix.Common.Interfaces.Framework.RenderLayers.Clown:
+                        case Daldarix.Common.Interfaces.Framework.RenderLayers.ObjectId:
                             {
                                 this.DoPassRasteringAndSaveTo<ClownSnapshotDrawingStrategy>(ops, outputpath, new EnumLocalizedValueConverter().Convert(passValue.Value));
                                 break;
                             }
 
-                        case Daldarix.Common.Interfaces.Framework.RenderLayers.Reflection:
+                        case Daldarix.Common.Interfaces.Framework.RenderLayers.Specular:
                             {
                                 this.DoPassRasteringAndSaveTo<ReflectionSnapshotDrawingStrategy>(ops, outputpath, new EnumLocalizedValueConverter().Convert(passValue.Value));
                                 break;
                             }
 
-                        case Daldarix.Common.Interfaces.Framework.RenderLayers.Glossiness:
+                        case Daldarix.Common.Interfaces.Framework.RenderLayers.Glossy:
                             {
                                 this.DoPassRasteringAndSaveTo<GlossySnapshotDrawingStrategy>(ops, outputpath, new EnumLocalizedValueConverter().Convert(passValue.Value));
                                 break;
                             }
 
-                        case Daldarix.Common.Interfaces.Framework.RenderLayers.Ambient:
+                        case Daldarix.Common.Interfaces.Framework.RenderLayers.AmbientOcclusion:
                             {
                                 this.DoPassRasteringAndSaveTo<AmbientOcclusionOutputSnapshotDrawingStrategy>(ops, outputpath, new EnumLocalizedValueConverter().Convert(passValue.Value));
                                 break;

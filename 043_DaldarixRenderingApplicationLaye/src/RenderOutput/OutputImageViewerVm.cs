@@ -208,7 +208,7 @@ namespace Daldarix.Rendering.ApplicationLayer.RenderOutput
         /// This is resolved once per process from the localized name of the beauty render layer, so
         /// the match below follows the UI language that was active at first use.
         /// </summary>
-        static readonly String RenderLayerBeautyPostfix = new Daldarix.Common.Base.TypeConverters.EnumLocalizedValueConverter().Convert(Daldarix.Common.Interfaces.Framework.RenderLayers.RenderLayerBeauty) as string;
+        static readonly String RenderLayerBeautyPostfix = new Daldarix.Common.Base.TypeConverters.EnumLocalizedValueConverter().Convert(Daldarix.Common.Interfaces.Framework.RenderLayers.Beauty) as string;
         /// <summary>
         /// Returns the last file name containing the beauty layer postfix, or else the last name in
         /// the list. An empty list yields null, and a null list throws.

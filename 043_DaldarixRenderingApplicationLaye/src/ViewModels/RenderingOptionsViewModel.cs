@@ -3076,19 +3076,19 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
         {
             var options = new List<RenderPassesOptionsViewModel>
             {
-            NewRenderPassesOptionsViewModel(RenderLayers.Shader, All),
+            NewRenderPassesOptionsViewModel(RenderLayers.Beauty, All),
             NewRenderPassesOptionsViewModel(RenderLayers.Alpha, AllIray),
             NewRenderPassesOptionsViewModel(RenderLayers.Shadow, All),
-            NewRenderPassesOptionsViewModel(RenderLayers.TransparentLayer, AllIray),
-            NewRenderPassesOptionsViewModel(RenderLayers.Opacity, AllIray),
-            NewRenderPassesOptionsViewModel(RenderLayers.Reflection, All),
-            NewRenderPassesOptionsViewModel(RenderLayers.Refraction, AllIray),
-            NewRenderPassesOptionsViewModel(RenderLayers.BackgroundColor, All),
+            NewRenderPassesOptionsViewModel(RenderLayers.Diffuse, AllIray),
+            NewRenderPassesOptionsViewModel(RenderLayers.Uvw, AllIray),
+            NewRenderPassesOptionsViewModel(RenderLayers.Specular, All),
+            NewRenderPassesOptionsViewModel(RenderLayers.Glossy, AllIray),
+            NewRenderPassesOptionsViewModel(RenderLayers.Depth, All),
             NewRenderPassesOptionsViewModel(RenderLayers.AmbientOcclusion, All),
-            NewRenderPassesOptionsViewModel(RenderLayers.CryptomatteMaterial, AllIray),
-            NewRenderPassesOptionsViewModel(RenderLayers.CryptomatteObject, OnlyIrt),
-            NewRenderPassesOptionsViewModel(RenderLayers.MaterialId, IrtAndRaster),
-            NewRenderPassesOptionsViewModel(RenderLayers.Light, AllIray),
+            NewRenderPassesOptionsViewModel(RenderLayers.Albedo, AllIray),
+            NewRenderPassesOptionsViewModel(RenderLayers.Normal, OnlyIrt),
+            NewRenderPassesOptionsViewModel(RenderLayers.ObjectId, IrtAndRaster),
+            NewRenderPassesOptionsViewModel(RenderLayers.Emission, AllIray),
 
             };
             // The flag looks only at passes shown for the current rendering method.

@@ -98,7 +98,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
         /// False only when the effective renderer's list holds nothing but NONE, as it does for
         /// Wildfire.
         /// </summary>
-        public bool IsRenderLayerSupported => _supportedRenderLayers[CurrentRenderSelection()].Any(x => x != RenderLayers.NONE);
+        public bool IsRenderLayerSupported => _supportedRenderLayers[CurrentRenderSelection()].Any(x => x != RenderLayers.None);
 
         public IEnumerable<RenderLayers> AllRenderLayers => _supportedRenderLayers[CurrentRenderSelection()];
 
@@ -117,57 +117,57 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
             {
                 RenderingMethodEnum.Accurate, new List<RenderLayers>
                 {
-                    RenderLayers.DIFFUSE,
-                    RenderLayers.EMISSION,
-                    RenderLayers.GI,
-                    RenderLayers.BL_NKS_DIFF_FILTER,
-                    RenderLayers.BL_NKS_DIFF_FILTER_INITIAL_BOUNCE,
-                    RenderLayers.BL_NKS_DIFF_FILTER_MAXIMUM_BOUNCE,
-                    RenderLayers.BL_NKS_DIFF_ORIGINAL_COLOR,
-                    RenderLayers.BL_NKS_DIFF_INITIAL_BOUNCE,
-                    RenderLayers.BL_NKS_DIFF_MAXIMUM_BOUNCE,
-                    RenderLayers.BL_NKS_SHADOW_CATCHER_PASS_NO_SHADOW,
-                    RenderLayers.BL_NKS_BACKGROUND_PASS_GI
+                    RenderLayers.Beauty,
+                    RenderLayers.Alpha,
+                    RenderLayers.Depth,
+                    RenderLayers.Normal,
+                    RenderLayers.Uvw,
+                    RenderLayers.ObjectId,
+                    RenderLayers.Diffuse,
+                    RenderLayers.Specular,
+                    RenderLayers.Glossy,
+                    RenderLayers.Emission,
+                    RenderLayers.Albedo
                 }
             },
             {
                 RenderingMethodEnum.Fast, new List<RenderLayers>
                 {
-                    RenderLayers.DIFFUSE,
-                    RenderLayers.EMISSION,
-                    RenderLayers.GI,
-                    RenderLayers.BL_NKS_DIFF_FILTER,
-                    RenderLayers.BL_NKS_DIFF_FILTER_INITIAL_BOUNCE,
-                    RenderLayers.BL_NKS_DIFF_FILTER_MAXIMUM_BOUNCE,
-                    RenderLayers.BL_NKS_DIFF_ORIGINAL_COLOR,
-                    RenderLayers.BL_NKS_DIFF_INITIAL_BOUNCE,
-                    RenderLayers.BL_NKS_DIFF_MAXIMUM_BOUNCE,
-                    RenderLayers.BL_NKS_SHADOW_CATCHER_PASS_NO_SHADOW,
-                    RenderLayers.REFLECTIONS,
-                    RenderLayers.REFRACTIONS,
-                    RenderLayers.BL_NKS_BACKGROUND_PASS_GI
+                    RenderLayers.Beauty,
+                    RenderLayers.Alpha,
+                    RenderLayers.Depth,
+                    RenderLayers.Normal,
+                    RenderLayers.Uvw,
+                    RenderLayers.ObjectId,
+                    RenderLayers.Diffuse,
+                    RenderLayers.Specular,
+                    RenderLayers.Glossy,
+                    RenderLayers.Emission,
+                    RenderLayers.Shadow,
+                    RenderLayers.AmbientOcclusion,
+                    RenderLayers.Albedo
                 }
             },
             {
                 RenderingMethodEnum.Raster, new List<RenderLayers>
                 {
-                    RenderLayers.NONE
+                    RenderLayers.None
                 }
             },
             {
                 RenderingMethodEnum.Cluster, new List<RenderLayers>
                 {
-                    RenderLayers.DIFFUSE,
-                    RenderLayers.EMISSION,
-                    RenderLayers.GI,
-                    RenderLayers.BL_NKS_DIFF_FILTER,
-                    RenderLayers.BL_NKS_DIFF_FILTER_INITIAL_BOUNCE,
-                    RenderLayers.BL_NKS_DIFF_FILTER_MAXIMUM_BOUNCE,
-                    RenderLayers.BL_NKS_DIFF_ORIGINAL_COLOR,
-                    RenderLayers.BL_NKS_DIFF_INITIAL_BOUNCE,
-                    RenderLayers.BL_NKS_DIFF_MAXIMUM_BOUNCE,
-                    RenderLayers.BL_NKS_SHADOW_CATCHER_PASS_NO_SHADOW,
-                    RenderLayers.BL_NKS_BACKGROUND_PASS_GI
+                    RenderLayers.Beauty,
+                    RenderLayers.Alpha,
+                    RenderLayers.Depth,
+                    RenderLayers.Normal,
+                    RenderLayers.Uvw,
+                    RenderLayers.ObjectId,
+                    RenderLayers.Diffuse,
+                    RenderLayers.Specular,
+                    RenderLayers.Glossy,
+                    RenderLayers.Emission,
+                    RenderLayers.Albedo
                 }
             }
         };
