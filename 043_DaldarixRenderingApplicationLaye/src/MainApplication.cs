@@ -413,7 +413,7 @@ namespace Daldarix.Rendering.ApplicationLayer
             {
                 if (!RprVizApi.HasAnyCompatibleRenderDevice)
                 {
-                    userSettings.IsCpuEnabled = true;
+                    userSettings.ProRenderIsCpuEnabled = true;
                     userSettings.ProRenderGpuDevices?.Clear();
                     userSettings.Save();
                     return;
@@ -432,8 +432,8 @@ namespace Daldarix.Rendering.ApplicationLayer
 
                 if (noGpus)
                 {
-                    userSettings.IsCpuEnabled = true;
-                    userSettings.GpuDevices?.Clear();
+                    userSettings.StellarRenderIsCpuEnabled = true;
+                    userSettings.StellarGpuDevices?.Clear();
                     userSettings.Save();
                     return;
                 }
@@ -861,7 +861,7 @@ namespace Daldarix.Rendering.ApplicationLayer
                 {
                     // The survey is offered only when the launch count is exactly 25, so it
                     // appears on that one launch at most.
-                    if (userSettings.TimesAppLauched == 25)
+                    if (userSettings.TimesAppLaunched == 25)
                     {
                         var window = new SurveyNotification(surveyNotification);
                         window.ShowDialog();

@@ -125,7 +125,7 @@ namespace Daldarix.Rendering.ApplicationLayer
                 // here.
                 if (gpuList.Count == 0)
                 {
-                    userSettings.IsCpuEnabled = true;
+                    userSettings.ProRenderIsCpuEnabled = true;
                 }
 
                 userSettings.Save();

@@ -185,6 +185,12 @@ namespace Daldarix.Common.AppFramework.Environment
         [UserScopedSetting, DefaultSettingValue("1")] public int DenoiserPassCount { get => Get<int>(); set => Set(value); }
         [UserScopedSetting, DefaultSettingValue("True")] public bool DenoiserEnabled { get => Get<bool>(); set => Set(value); }
         [UserScopedSetting] public int MinimumGraphicsMemoryForDenoiser { get => Get<int>(); set => Set(value); }
+        [UserScopedSetting] public bool DenoiserInitialized { get => Get<bool>(); set => Set(value); }
+        [UserScopedSetting, DefaultSettingValue("True")] public bool DenoiserShowButton { get => Get<bool>(); set => Set(value); }
+        [UserScopedSetting] public bool IRTInteractiveMode { get => Get<bool>(); set => Set(value); }
+        [UserScopedSetting] public bool UseForOffline { get => Get<bool>(); set => Set(value); }
+        [UserScopedSetting] public bool IsVcaCluster { get => Get<bool>(); set => Set(value); }
+        [UserScopedSetting] public Interfaces.Iray.ClusterRenderMode ClusterRenderMode { get => Get<Interfaces.Iray.ClusterRenderMode>(); set => Set(value); }
         [UserScopedSetting] public bool ExportAllCameras { get => Get<bool>(); set => Set(value); }
         [UserScopedSetting, DefaultSettingValue("300")] public double PaletteSize { get => Get<double>(); set => Set(value); }
         [UserScopedSetting] public bool PresentationCameraMode { get => Get<bool>(); set => Set(value); }

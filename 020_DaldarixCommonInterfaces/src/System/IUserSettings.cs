@@ -219,6 +219,13 @@ namespace Daldarix.Common.Interfaces.System
 
 		int MinimumGraphicsMemoryForDenoiser { get; set; }
 
+		bool DenoiserInitialized { get; set; }
+		bool DenoiserShowButton { get; set; }
+		bool IRTInteractiveMode { get; set; }
+		bool UseForOffline { get; set; }
+		bool IsVcaCluster { get; set; }
+		Iray.ClusterRenderMode ClusterRenderMode { get; set; }
+
 		bool ExportAllCameras { get; set; }
 
 		double PaletteSize { get; set; }

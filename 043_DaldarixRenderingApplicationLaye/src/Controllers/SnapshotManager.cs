@@ -85,7 +85,7 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
         /// </summary>
         private string GetNextAvailableFilename(string outputFolder)
         {
-            var format = (ImageOutputFormats)Enum.Parse(typeof(ImageOutputFormats), userSettings.ScreenshotImageFormat);
+            var format = (ImageOutputFormats)Enum.Parse(typeof(ImageOutputFormats), userSettings.OutputFormat, true);
             imageFilenamePrefix = Path.GetFileNameWithoutExtension(projectDocument.Filename);
             if (string.IsNullOrEmpty(imageFilenamePrefix))
             {

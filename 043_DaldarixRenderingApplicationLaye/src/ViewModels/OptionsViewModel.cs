@@ -149,8 +149,8 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
             this.userSettings.MaximumCudaKernelTime = (float)this.MaxCudaKernelTime;
             this.userSettings.TimeoutSafetyFactor = (float)this.TimeoutSafetyFactor;
             this.userSettings.AutoOpenQueueClient = this.AutoOpenQueueClient;
-            this.userSettings.IRTSampleCount = this.IrtSampleCount;
-            this.userSettings.IraySampleCount = this.IraySampleCount;
+            this.userSettings.FastRenderingSampleCount = this.IrtSampleCount;
+            this.userSettings.AccurateRenderingSampleCount = this.IraySampleCount;
             // The persisted value is ANDed with hardware support again, so a machine below the
             // memory threshold never saves the denoiser as on.
             this.userSettings.DenoiserInitialized = this.DenoiserInitialized && this.HardwareSupportsDenoiser;

@@ -1528,7 +1528,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                 }
                 screenshotOutputFormat = value;
 
-                userSettings.ScreenshotImageFormat = screenshotOutputFormat.ToString();
+                userSettings.OutputFormat = screenshotOutputFormat.ToString();
                 if (snapshotManager != null)
                 {
                     snapshotManager.RefreshSnapshotFileName(OutputFolder);
@@ -2487,7 +2487,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 
 
                 RenderTimeInMilli = 300000,
-                FrameCount = userSettings.IraySampleCount,
+                FrameCount = userSettings.AccurateRenderingSampleCount,
 
                 MaxClusterNodesToReserve = 1,
                 RefineUntil = RefineUntils.TimeLimit,
@@ -2833,7 +2833,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                     _renderDeviceModeViewModel.UseforOffline = userSettings.UseForOffline;
                 }
             }
-            else if (e.PropertyName == nameof(userSettings.GpuDevices))
+            else if (e.PropertyName?.EndsWith("GpuDevices") == true)
             {
                 CheckUpdateGpuDevicesFromUserSettings();
             }

@@ -611,13 +611,13 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
         {
             get
             {
-                return userSettings.IRTSampleCount;
+                return userSettings.FastRenderingSampleCount;
             }
             set
             {
-                if (userSettings.IRTSampleCount == value) return;
+                if (userSettings.FastRenderingSampleCount == value) return;
 
-                userSettings.IRTSampleCount = value;
+                userSettings.FastRenderingSampleCount = value;
                 RaiseThisPropertyChanged(() => IRTSampleCount);
             }
         }
@@ -626,13 +626,13 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
         {
             get
             {
-                return userSettings.IraySampleCount;
+                return userSettings.AccurateRenderingSampleCount;
             }
             set
             {
-                if (userSettings.IraySampleCount == value) return;
+                if (userSettings.AccurateRenderingSampleCount == value) return;
 
-                userSettings.IraySampleCount = value;
+                userSettings.AccurateRenderingSampleCount = value;
                 RaiseThisPropertyChanged(() => IraySampleCount);
             }
         }
@@ -1732,17 +1732,17 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                 RaisePropertyChanged(() => SampleCount);
                 RaisePropertyChanged(() => SampleCountTooltip);
             }
-            else if (e.PropertyName == "IRTSampleCount")
+            else if (e.PropertyName == "FastRenderingSampleCount")
             {
                 RaisePropertyChanged(() => IRTSampleCount);
                 RaisePropertyChanged(() => SampleCount);
             }
-            else if (e.PropertyName == "IraySampleCount")
+            else if (e.PropertyName == "AccurateRenderingSampleCount")
             {
                 RaisePropertyChanged(() => IraySampleCount);
                 RaisePropertyChanged(() => SampleCount);
             }
-            else if (e.PropertyName == "IsCpuEnabled" || e.PropertyName == "GpuDevices")
+            else if (e.PropertyName?.EndsWith("IsCpuEnabled") == true || e.PropertyName?.EndsWith("GpuDevices") == true)
             {
                 RaisePropertyChanged(() => CurrentRenderDeviceMode);
                 RaisePropertyChanged(() => RenderDeviceName);

@@ -1835,7 +1835,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
             {
                 // Toon shading is available on GPU rendering, and on CPU only when the renderer
                 // reports CPU toon support.
-                return !this.userSettings.IsCpuEnabled || this.rendererApi.Details.SupportsCPUToonShading;
+                return !this.rendererApi.IsCpuEnabled() || this.rendererApi.Details.SupportsCPUToonShading;
             }
         }
 
