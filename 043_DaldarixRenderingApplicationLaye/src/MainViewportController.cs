@@ -622,7 +622,7 @@ namespace Daldarix.Rendering.ApplicationLayer
 
         public void ShowSnapshotFeedback(ImageSource image)
         {
-            viewportViewModel.SnapshotInfo = MainResource.MVC_Snapshot_Saved_SnapshotInfo;
+            viewportViewModel.SnapshotInfo = MainResource.MVC_Snapshot_Saved_Info;
             viewportViewModel.SnapshotImage = image;
             BeginSnapshotFeedbackAnimation();
         }

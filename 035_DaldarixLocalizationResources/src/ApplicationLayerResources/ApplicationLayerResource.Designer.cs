@@ -1242,6 +1242,12 @@ namespace Daldarix.LocalizationResources.ApplicationLayerResources {
             }
         }
         
+        public static string FRC_LANLETRA_Device_Detected_Notification {
+            get {
+                return ResourceManager.GetString("FRC_LANLETRA_Device_Detected_Notification", resourceCulture);
+            }
+        }
+        
         /// <summary>
         ///   Looks up a localized string similar to Please choose a location for the folder..
         /// </summary>

@@ -382,9 +382,27 @@ namespace Daldarix.LocalizationResources.MainResources {
             }
         }
         
+        public static string MA_CUDA_Deprecated_Device_Line_Item {
+            get {
+                return ResourceManager.GetString("MA_CUDA_Deprecated_Device_Line_Item", resourceCulture);
+            }
+        }
+        
+        public static string MA_CUDA_Deprecation_Warning {
+            get {
+                return ResourceManager.GetString("MA_CUDA_Deprecation_Warning", resourceCulture);
+            }
+        }
+        
         public static string MA_Fatal_Error_Permissions_Problem_Message {
             get {
                 return ResourceManager.GetString("MA_Fatal_Error_Permissions_Problem_Message", resourceCulture);
+            }
+        }
+        
+        public static string MA_For_GPU_or_Hybrid_rendering_DriverError_Cuda_New_2020_dot1 {
+            get {
+                return ResourceManager.GetString("MA_For_GPU_or_Hybrid_rendering_DriverError_Cuda_New_2020_dot1", resourceCulture);
             }
         }
         

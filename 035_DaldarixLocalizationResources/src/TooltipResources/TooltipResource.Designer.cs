@@ -59,9 +59,129 @@ namespace Daldarix.LocalizationResources.TooltipResources {
             }
         }
         
+        public static string IMMGT_AppearanceAndLayer {
+            get {
+                return ResourceManager.GetString("IMMGT_AppearanceAndLayer", resourceCulture);
+            }
+        }
+        
+        public static string IMMGT_Automatic {
+            get {
+                return ResourceManager.GetString("IMMGT_Automatic", resourceCulture);
+            }
+        }
+        
+        public static string IMMGT_Flatten {
+            get {
+                return ResourceManager.GetString("IMMGT_Flatten", resourceCulture);
+            }
+        }
+        
+        public static string IMMGT_GroupAndApperance {
+            get {
+                return ResourceManager.GetString("IMMGT_GroupAndApperance", resourceCulture);
+            }
+        }
+        
+        public static string IMMGT_Layer {
+            get {
+                return ResourceManager.GetString("IMMGT_Layer", resourceCulture);
+            }
+        }
+        
+        public static string IMMGT_LayerAndApperance {
+            get {
+                return ResourceManager.GetString("IMMGT_LayerAndApperance", resourceCulture);
+            }
+        }
+        
+        public static string IMMGT_Material {
+            get {
+                return ResourceManager.GetString("IMMGT_Material", resourceCulture);
+            }
+        }
+        
+        public static string IMMGT_RetainStructure {
+            get {
+                return ResourceManager.GetString("IMMGT_RetainStructure", resourceCulture);
+            }
+        }
+        
+        public static string IMMGT_SWAutomatic {
+            get {
+                return ResourceManager.GetString("IMMGT_SWAutomatic", resourceCulture);
+            }
+        }
+        
+        public static string IMMGT_SWGroupAndApperance {
+            get {
+                return ResourceManager.GetString("IMMGT_SWGroupAndApperance", resourceCulture);
+            }
+        }
+        
+        public static string IMMGT_SWMaterial {
+            get {
+                return ResourceManager.GetString("IMMGT_SWMaterial", resourceCulture);
+            }
+        }
+        
+        public static string IMMGT_SWNotRecommended {
+            get {
+                return ResourceManager.GetString("IMMGT_SWNotRecommended", resourceCulture);
+            }
+        }
+        
+        public static string IMMGT_SWRetainStructure {
+            get {
+                return ResourceManager.GetString("IMMGT_SWRetainStructure", resourceCulture);
+            }
+        }
+        
+        public static string MainViewport_Tab_While_live_Render_Tooltip {
+            get {
+                return ResourceManager.GetString("MainViewport_Tab_While_live_Render_Tooltip", resourceCulture);
+            }
+        }
+        
         public static string PTS_Search_Tooltip {
             get {
                 return ResourceManager.GetString("PTS_Search_Tooltip", resourceCulture);
+            }
+        }
+        
+        public static string VP_Cluster_Connect_Refused {
+            get {
+                return ResourceManager.GetString("VP_Cluster_Connect_Refused", resourceCulture);
+            }
+        }
+        
+        public static string VP_Cluster_Connect_Timeout {
+            get {
+                return ResourceManager.GetString("VP_Cluster_Connect_Timeout", resourceCulture);
+            }
+        }
+        
+        public static string VP_Cluster_Connected {
+            get {
+                return ResourceManager.GetString("VP_Cluster_Connected", resourceCulture);
+            }
+        }
+        
+        public static string VP_Cluster_NotConnected {
+            get {
+                return ResourceManager.GetString("VP_Cluster_NotConnected", resourceCulture);
+            }
+        }
+        
+        public static string VP_PowerBoost {
+            get {
+                return ResourceManager.GetString("VP_PowerBoost", resourceCulture);
+            }
+        }
+        
+        public static string XML_ToolbarRenderFastButton {
+            get {
+                return ResourceManager.GetString("XML_ToolbarRenderFastButton", resourceCulture);
             }
         }
     }

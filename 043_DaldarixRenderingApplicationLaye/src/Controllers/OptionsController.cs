@@ -174,7 +174,7 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
       private void HandleResetAllSettings(object sender, ExecutedRoutedEventArgs e)
       {
          e.Handled = true;
-         var message = ApplicationLayerResource.OC_This_will_reset_all_of_your_settings_Notifications;
+         var message = ApplicationLayerResource.OC_This_will_reset_all_of_your_settings_Notifications_New;
          var result = notifications.Show(message, NotificationButtons.OkCancel, NotificationTypes.GenericWarning);
 
          if (result != NotificationResult.OK)
