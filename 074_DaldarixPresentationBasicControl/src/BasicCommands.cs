@@ -15,6 +15,15 @@ namespace Daldarix.Presentation.BasicControls
         public static readonly RoutedUICommand EndedEditingCommand =
             new RoutedUICommand("Ended Editing", "EndedEditing", typeof(BasicCommands));
 
+        public static readonly RoutedUICommand DeselectAll =
+            new RoutedUICommand("Deselect All", "DeselectAll", typeof(BasicCommands));
+
+        public static readonly RoutedUICommand CopySettings =
+            new RoutedUICommand("Copy Settings", "CopySettings", typeof(BasicCommands));
+
+        public static readonly RoutedUICommand PasteSettings =
+            new RoutedUICommand("Paste Settings", "PasteSettings", typeof(BasicCommands));
+
         public static void BeginEditing()
         {
             ExecuteOnMainWindow(BeganEditingCommand);

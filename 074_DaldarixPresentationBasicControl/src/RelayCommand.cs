@@ -28,6 +28,11 @@ namespace Daldarix.Presentation.BasicControls
             this.canExecute = canExecute;
         }
 
+        /// <summary>
+        /// The text a menu item shows for the command.
+        /// </summary>
+        public string Title { get; set; }
+
         public event EventHandler CanExecuteChanged
         {
             add { CommandManager.RequerySuggested += value; }

@@ -512,7 +512,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
         {
             get
             {
-                return _editMotionStudyCommand ?? (_editMotionStudyCommand = new RelayCommand(param => CurrentMotionStudy.Name = ((UI.SmartComboBox.SmartComboBox)param).EditControlText));
+                return _editMotionStudyCommand ?? (_editMotionStudyCommand = new RelayCommand(param => CurrentMotionStudy.Name = ((Presentation.BasicControls.SmartComboBox.SmartComboBox)param).EditControlText));
             }
         }
 

@@ -13,6 +13,27 @@ namespace Daldarix.Presentation.BasicControls.ContextMenuButton
         public static readonly DependencyProperty MenuDataContextProperty =
             DependencyProperty.Register(nameof(MenuDataContext), typeof(object), typeof(ContextMenuButton), new PropertyMetadata(null, OnMenuChanged));
 
+        public static readonly DependencyProperty CommandProperty =
+            DependencyProperty.Register(nameof(Command), typeof(ICommand), typeof(ContextMenuButton));
+
+        public static readonly DependencyProperty CommandParameterProperty =
+            DependencyProperty.Register(nameof(CommandParameter), typeof(object), typeof(ContextMenuButton));
+
+        /// <summary>
+        /// The command of a button styled as a plain action button.
+        /// </summary>
+        public ICommand Command
+        {
+            get { return (ICommand)GetValue(CommandProperty); }
+            set { SetValue(CommandProperty, value); }
+        }
+
+        public object CommandParameter
+        {
+            get { return GetValue(CommandParameterProperty); }
+            set { SetValue(CommandParameterProperty, value); }
+        }
+
         /// <summary>
         /// The menu the button opens.
         /// </summary>

@@ -14,11 +14,18 @@ namespace Daldarix.Presentation.BasicControls.FolderBrowser
         public string SelectedPath { get; set; }
 
         /// <summary>
+        /// The text shown above the folder tree.
+        /// </summary>
+        public string Description { get; set; }
+
+        public bool ShowNewFolderButton { get; set; } = true;
+
+        /// <summary>
         /// True when a folder was chosen; false on cancel.
         /// </summary>
         public bool? ShowDialog(Window owner)
         {
-            using (var dialog = new System.Windows.Forms.FolderBrowserDialog { SelectedPath = SelectedPath ?? string.Empty })
+            using (var dialog = new System.Windows.Forms.FolderBrowserDialog { SelectedPath = SelectedPath ?? string.Empty, Description = Description ?? string.Empty, ShowNewFolderButton = ShowNewFolderButton })
             {
                 var ownerWindow = new System.Windows.Forms.NativeWindow();
                 if (owner != null)

@@ -1,3 +1,6 @@
+using System.Windows;
+using Daldarix.Common.Base.Types;
+
 namespace Daldarix.Presentation.BasicControls.Multi
 {
     /// <summary>
@@ -5,5 +8,13 @@ namespace Daldarix.Presentation.BasicControls.Multi
     /// </summary>
     public class LabeledColorButton : LabeledControl
     {
+        public static readonly DependencyProperty ColorProperty =
+            DependencyProperty.Register(nameof(Color), typeof(Color3F), typeof(LabeledColorButton), new FrameworkPropertyMetadata(default(Color3F), FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
+
+        public Color3F Color
+        {
+            get { return (Color3F)GetValue(ColorProperty); }
+            set { SetValue(ColorProperty, value); }
+        }
     }
 }

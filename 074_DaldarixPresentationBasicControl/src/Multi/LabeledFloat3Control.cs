@@ -1,3 +1,6 @@
+using System.Windows;
+using Daldarix.Common.Base.Types;
+
 namespace Daldarix.Presentation.BasicControls.Multi
 {
     /// <summary>
@@ -5,5 +8,13 @@ namespace Daldarix.Presentation.BasicControls.Multi
     /// </summary>
     public class LabeledFloat3Control : LabeledControl
     {
+        public static readonly DependencyProperty ValueProperty =
+            DependencyProperty.Register(nameof(Value), typeof(Float3), typeof(LabeledFloat3Control), new FrameworkPropertyMetadata(default(Float3), FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
+
+        public Float3 Value
+        {
+            get { return (Float3)GetValue(ValueProperty); }
+            set { SetValue(ValueProperty, value); }
+        }
     }
 }

@@ -1,3 +1,5 @@
+using System.Windows;
+
 namespace Daldarix.Presentation.BasicControls.Multi
 {
     /// <summary>
@@ -5,5 +7,13 @@ namespace Daldarix.Presentation.BasicControls.Multi
     /// </summary>
     public class LabeledTextAndSpinner : LabeledControl
     {
+        public static readonly DependencyProperty ValueProperty =
+            DependencyProperty.Register(nameof(Value), typeof(double), typeof(LabeledTextAndSpinner), new FrameworkPropertyMetadata(0.0, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
+
+        public double Value
+        {
+            get { return (double)GetValue(ValueProperty); }
+            set { SetValue(ValueProperty, value); }
+        }
     }
 }

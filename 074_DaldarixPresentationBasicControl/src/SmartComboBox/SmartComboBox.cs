@@ -14,6 +14,15 @@ namespace Daldarix.Presentation.BasicControls.SmartComboBox
         public event EventHandler LockUnlockClicked;
 
         /// <summary>
+        /// The text typed into the box's edit field.
+        /// </summary>
+        public string EditControlText
+        {
+            get { return Text; }
+            set { Text = value; }
+        }
+
+        /// <summary>
         /// Closes the drop-down, so it is not left open over a panel that hides the box.
         /// </summary>
         public void SetSmartComboBoxPopupIsOpenToFalse()
