@@ -454,7 +454,7 @@ namespace Daldarix.Rendering.ApplicationLayer
 
             if (!Settings.Default.HideCudaWarning)
             {
-                if ((systemInfo.GraphicsCard ?? string.Empty).ToLowerInvariant().Contains("nvidia"))
+                if (systemInfo.HasNvidiaGpus)
                 {
                     var ret = notifications.Show(MainResource.MA_For_GPU_or_Hybrid_rendering_DriverError_Cuda_New_2020_dot1, MainResource.MA_GPU_Certification_link, eula.GPU_Certification_URL, MainResource.MA_GPU_Benchmarks_link, eula.GPU_Benchmarks_URL, NotificationButtons.Ok, NotificationTypes.GenericError, new NotificationOptions(true));
 
@@ -932,7 +932,7 @@ namespace Daldarix.Rendering.ApplicationLayer
             }
 
             var deviceModeViewModel = new RenderDeviceModeViewModel(systemInfo);
-            return deviceModeViewModel.CudaDriverIsValid && systemInfo.GraphicsMaxMemory >= userSettings.MinimumGraphicsMemoryForDenoiser;
+            return deviceModeViewModel.CudaDriverIsValid && systemInfo.MaxGpuMemory >= userSettings.MinimumGraphicsMemoryForDenoiser;
         }
 
         private void MainDocumentWindowClosed(object sender, EventArgs e)

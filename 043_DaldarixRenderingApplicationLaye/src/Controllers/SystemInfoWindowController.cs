@@ -7,6 +7,7 @@ using Daldarix.Common.Interfaces.System;
 using Daldarix.LocalizationResources.CommonResources;
 using Daldarix.LocalizationResources.RenderingResources;
 using Daldarix.UI.Configuration;
+using System.Linq;
 
 namespace Daldarix.Rendering.ApplicationLayer.Controllers
 {
@@ -159,30 +160,30 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
 			entry = new SystemInfoEntry(RenderingOptionsResource.SIWC_Free_Disk_Space_Entry, info, SystemRequirements.DiskSpaceRequirement(systemInfo.DiskSpaceAvailable));
 			newEntries.Add(entry);
 
-			if (systemInfo.GraphicsMaxMemory == -1)
+			if (systemInfo.MaxGpuMemory == -1)
 			{
 				info = CommonResource.C_Unknown;
 			}
 			else
 			{
 				// Shown as is, without conversion; -1 means unknown.
-				info = systemInfo.GraphicsMaxMemory + " MB";
+				info = systemInfo.MaxGpuMemory + " MB";
 			}
 
-			entry = new SystemInfoEntry(RenderingOptionsResource.SIWC_Graphics_Memory_Entry, info, SystemRequirements.GraphicsMemoryRequirement(systemInfo.GraphicsMaxMemory));
+			entry = new SystemInfoEntry(RenderingOptionsResource.SIWC_Graphics_Memory_Entry, info, SystemRequirements.GraphicsMemoryRequirement(systemInfo.MaxGpuMemory));
 
 			newEntries.Add(entry);
 
-			if (string.IsNullOrEmpty(systemInfo.GraphicsDriverVersion))
+			if (string.IsNullOrEmpty(systemInfo.GpuInfoList.FirstOrDefault()?.DriverVersion?.ToString()))
 			{
 				info = CommonResource.C_Unknown;
 			}
 			else
 			{
-				info = systemInfo.GraphicsDriverVersion;
+				info = systemInfo.GpuInfoList.FirstOrDefault()?.DriverVersion?.ToString();
 			}
 
-			entry = new SystemInfoEntry(RenderingOptionsResource.SIWC_Graphics_Driver_Version_Entry, info, SystemRequirements.GraphicsDriverVersionRequirement(systemInfo.GraphicsDriverVersion, systemInfo.AdapterCompatibility));
+			entry = new SystemInfoEntry(RenderingOptionsResource.SIWC_Graphics_Driver_Version_Entry, info, SystemRequirements.GraphicsDriverVersionRequirement(systemInfo.GpuInfoList.FirstOrDefault()?.DriverVersion?.ToString(), systemInfo.GpuInfoList.FirstOrDefault()?.AdapterCompatibility));
 
 			// The entry stored here is the graphics driver version entry built just above, not the
 			// memory entry.

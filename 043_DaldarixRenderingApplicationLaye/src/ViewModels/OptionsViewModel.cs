@@ -1991,7 +1991,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                 else
                 {
                     return this._renderDeviceModeViewModel.CudaDriverIsValid
-                    && this.systemInfo.GraphicsMaxMemory >= this.MinimumGraphicsMemoryForDenoiser;
+                    && this.systemInfo.MaxGpuMemory >= this.MinimumGraphicsMemoryForDenoiser;
                 }
             }
         }

@@ -30,5 +30,8 @@ namespace Daldarix.Common.DataModel.ViewModels {
         IAnimationDataModel AnimationDataModel { get; }
 
         ICountableEnumerable<IKeyframeViewModel> Frames { get; }
+        bool IsVisible { get; set; }
+        Daldarix.Common.Base.Types.AnimationOwnerType OwnerType { get; }
+        bool AllowRibbonToggle { get; }
     }
 }
