@@ -41,6 +41,14 @@ namespace Daldarix.Common.Base.ExtensionMethods
         }
 
         /// <summary>
+        /// The extension of a movie format, from its FileExtensionAttribute.
+        /// </summary>
+        public static String GetAnimExtension(this AnimationOutputFormats format)
+        {
+            return FileExtensionAttribute.GetExtension(format);
+        }
+
+        /// <summary>
         /// Reverse of GetExtension; what an unknown extension yields is decided by
         /// FileExtensionAttribute.
         /// </summary>

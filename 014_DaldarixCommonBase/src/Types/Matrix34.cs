@@ -632,6 +632,14 @@ namespace Daldarix.Common.Base.Types
 			return Matches( this, other, epsilon );
 		}
 
+		/// <summary>
+		/// True when every element is 0, as in a matrix that was never set.
+		/// </summary>
+		public bool IsZero()
+		{
+			return this == default( Matrix34 );
+		}
+
 		public static bool MatchesExactly( Matrix34 m1, Matrix34 m2 )
 		{
 			return m1 == m2;

@@ -774,7 +774,7 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
                 // The extension is lowercased before the format lookup, so ".HDR" and ".hdr" are
                 // treated alike. HDR formats go to the current environment, and every other format
                 // becomes a backplate.
-                var outputFormat = Daldarix.Common.Interfaces.ImageOutputFormatsExtensions.GetOutputFormat(Path.GetExtension(filename).ToLowerInvariant());
+                var outputFormat = Daldarix.Common.Base.ExtensionMethods.ImageOutputFormatsExtensions.GetOutputFormat(Path.GetExtension(filename).ToLowerInvariant());
                 if (outputFormat.IsHDR())
                 {
                     environmentManager.LoadEnvironment((string)e.Parameter, documentController.DocumentViewModel.CurrentEnvironmentDataModel);

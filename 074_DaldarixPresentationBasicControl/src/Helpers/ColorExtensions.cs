@@ -14,5 +14,21 @@ namespace Daldarix.Presentation.BasicControls.Helpers
         {
             return new Color3F(color.R / 255f, color.G / 255f, color.B / 255f);
         }
+
+        /// <summary>
+        /// Each byte channel, alpha included, as a fraction of 255.
+        /// </summary>
+        public static Color4F ToColor4F(this System.Windows.Media.Color color)
+        {
+            return new Color4F(color.R / 255f, color.G / 255f, color.B / 255f, color.A / 255f);
+        }
+
+        /// <summary>
+        /// The byte channels as they are; alpha is dropped.
+        /// </summary>
+        public static Color3 ToColor3(this System.Windows.Media.Color color)
+        {
+            return new Color3(color.R, color.G, color.B);
+        }
     }
 }
