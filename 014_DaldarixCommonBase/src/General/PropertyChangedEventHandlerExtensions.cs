@@ -18,5 +18,13 @@ namespace Daldarix.Common.Base.General
         {
             handler?.Invoke(sender, new PropertyChangedEventArgs(propertyName));
         }
+
+        /// <summary>
+        /// An empty property name tells bindings that every property changed.
+        /// </summary>
+        public static void RaiseAllPropertiesChanged(this PropertyChangedEventHandler handler, object sender)
+        {
+            handler?.Invoke(sender, new PropertyChangedEventArgs(string.Empty));
+        }
     }
 }

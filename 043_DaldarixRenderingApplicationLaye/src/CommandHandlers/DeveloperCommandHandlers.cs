@@ -127,28 +127,28 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
             switch (combinerType)
             {
                 case 0:
-                    outputOverrideDebugDrawingExtension.OutputOverride = SpecialOutputEnum.Handling;
+                    outputOverrideDebugDrawingExtension.OutputOverride = SpecialOutputEnum.None;
                     break;
                 case 1:
-                    outputOverrideDebugDrawingExtension.OutputOverride = SpecialOutputEnum.ThreeChannelDepth;
+                    outputOverrideDebugDrawingExtension.OutputOverride = SpecialOutputEnum.DepthRange;
                     break;
                 case 2:
-                    outputOverrideDebugDrawingExtension.OutputOverride = SpecialOutputEnum.Boundry;
+                    outputOverrideDebugDrawingExtension.OutputOverride = SpecialOutputEnum.NormalCoherence;
                     break;
                 case 3:
-                    outputOverrideDebugDrawingExtension.OutputOverride = SpecialOutputEnum.Depth;
+                    outputOverrideDebugDrawingExtension.OutputOverride = SpecialOutputEnum.DepthOnly;
                     break;
                 case 4:
-                    outputOverrideDebugDrawingExtension.OutputOverride = SpecialOutputEnum.FsTextureDiffuse;
+                    outputOverrideDebugDrawingExtension.OutputOverride = SpecialOutputEnum.DiffuseSurface;
                     break;
                 case 5:
-                    outputOverrideDebugDrawingExtension.OutputOverride = SpecialOutputEnum.Instance;
+                    outputOverrideDebugDrawingExtension.OutputOverride = SpecialOutputEnum.PickId;
                     break;
                 case 6:
-                    outputOverrideDebugDrawingExtension.OutputOverride = SpecialOutputEnum.BlurMask;
+                    outputOverrideDebugDrawingExtension.OutputOverride = SpecialOutputEnum.Selection;
                     break;
                 case 7:
-                    outputOverrideDebugDrawingExtension.OutputOverride = SpecialOutputEnum.BlurMaskRendered;
+                    outputOverrideDebugDrawingExtension.OutputOverride = SpecialOutputEnum.White;
                     break;
             }
         }

@@ -828,7 +828,7 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
                 bakePointTexels.Add(bakePoint.Texel);
             }
 
-            if (bake == BakingTypeEnum.PRT)
+            if (bake == BakingTypeEnum.SphericalHarmonics)
             {
                 float[][] bakeResultsFront;
                 float[][] bakeResultsBack;
@@ -1214,7 +1214,7 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
                                                            bake,
                                                            new DummyProgressState());
 
-                if (bake == BakingTypeEnum.PRT)
+                if (bake == BakingTypeEnum.SphericalHarmonics)
                 {
                     MeshOperator.CompressPrtCoefficientsToBytes(mesh);
                 }
@@ -1262,7 +1262,7 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
                 normals.Add(normalTransform.Transform3x3(normal).Normalize());
             }
 
-            if (bake == BakingTypeEnum.PRT)
+            if (bake == BakingTypeEnum.SphericalHarmonics)
             {
                 float[][] transfer;
                 float[][] ucoeffs;

@@ -16,6 +16,7 @@ using Daldarix.LocalizationResources.ApplicationLayerResources;
 using Daldarix.LocalizationResources.ApplicationsResources;
 using Daldarix.LocalizationResources.CommonResources;
 using Forms = System.Windows.Forms;
+using Daldarix.Common.Base.ExtensionMethods;
 
 namespace Daldarix.Rendering.ApplicationLayer.Controllers
 {

@@ -16,6 +16,7 @@ using Daldarix.Presentation.BasicControls.Converters;
 using Daldarix.UI.Commands;
 using Daldarix.LocalizationResources.HotkeyDescriptionResources;
 using Daldarix.LocalizationResources.HotkeyKeyCommandResources;
+using Daldarix.Common.Base.ExtensionMethods;
 
 namespace Daldarix.Rendering.ApplicationLayer.Controllers
 {

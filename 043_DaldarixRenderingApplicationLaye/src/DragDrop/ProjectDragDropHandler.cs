@@ -61,7 +61,7 @@ namespace Daldarix.Rendering.ApplicationLayer.DragDrop
         {
             // The non-short-circuit '|' means the import support check always runs, even when the
             // path already has a project package extension.
-            return filePath.ContainsDaldarixProjectPackageFileExtension() 
+            return DaldarixFileOperations.ContainsDaldarixProjectPackageFileExtension(filePath) 
                 | importDataSourceManager.FileLoadSupportInfo.SupportsFilePath(filePath);
         }
 

@@ -6,6 +6,7 @@ using System.ComponentModel;
 using Daldarix.Common.Base.General;
 using Daldarix.LocalizationResources.CommonResources;
 using Daldarix.LocalizationResources.RenderingResources;
+using Daldarix.Common.Base.ExtensionMethods;
 
 namespace Daldarix.Rendering.ApplicationLayer.RenderJob
 {

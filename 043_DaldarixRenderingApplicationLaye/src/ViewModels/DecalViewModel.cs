@@ -605,7 +605,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                         return Math.PI / TileS;
                     case TextureCoordinateGenerationEnum.MeshLookupTC_0:
                         var preScaleS = DataModel.TextureOperations.PreScaleS;
-                        if (DataModel.TextureOperations.UvTransform == TextureOperations.UvTransformType.MetersToTexCoord)
+                        if (DataModel.TextureOperations.UvTransform == TextureOperations.UvTransformType.ScaleRotateOffset)
                         {
                             return 1 / TileS / preScaleS * METERS_PER_INCH;
                         }
@@ -672,7 +672,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 
                         var decalWidth = TileS;
                         var newDecalWidth = 1 / (preScaleS * (float)value);
-                        if (DataModel.TextureOperations.UvTransform == TextureOperations.UvTransformType.MetersToTexCoord)
+                        if (DataModel.TextureOperations.UvTransform == TextureOperations.UvTransformType.ScaleRotateOffset)
                         {
                             newDecalWidth = 1 / (preScaleS * ((float)value / METERS_PER_INCH));
                         }
@@ -799,7 +799,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                     case TextureCoordinateGenerationEnum.MeshLookupTC_0:
                         var preScaleT = DataModel.TextureOperations.PreScaleT;
 
-                        if (DataModel.TextureOperations.UvTransform == TextureOperations.UvTransformType.MetersToTexCoord)
+                        if (DataModel.TextureOperations.UvTransform == TextureOperations.UvTransformType.ScaleRotateOffset)
                         {
                             return 1 / TileT / preScaleT * METERS_PER_INCH;
                         }
@@ -865,7 +865,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                         var preScaleS = DataModel.TextureOperations.PreScaleT;
                         var decalWidth = TileS / TileT;
                         TileT = 1 / (preScaleS * (float)value);  //the y value which controls the height
-                        if (DataModel.TextureOperations.UvTransform == TextureOperations.UvTransformType.MetersToTexCoord)
+                        if (DataModel.TextureOperations.UvTransform == TextureOperations.UvTransformType.ScaleRotateOffset)
                         {
                             TileT = 1 / (preScaleS * ((float)value / METERS_PER_INCH));  //the y value which controls the height
 
@@ -2158,7 +2158,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
             {
                 if (this.Dispatcher != null)
                     this.VerifyAccess();
-                if (DataModel.TextureOperations.UvTransform == TextureOperations.UvTransformType.MetersToTexCoord)
+                if (DataModel.TextureOperations.UvTransform == TextureOperations.UvTransformType.ScaleRotateOffset)
                 {
                     float preScale = DataModel.TextureOperations.PreScaleS;
                     float shift = (1 / TileS / preScale * METERS_PER_INCH) / 2f;
@@ -2170,7 +2170,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
             {
                 if (this.Dispatcher != null)
                     this.VerifyAccess();
-                if (DataModel.TextureOperations.UvTransform == TextureOperations.UvTransformType.MetersToTexCoord)
+                if (DataModel.TextureOperations.UvTransform == TextureOperations.UvTransformType.ScaleRotateOffset)
                 {
                     float preScale = DataModel.TextureOperations.PreScaleS;
                     float shift = (1 / TileS / preScale * METERS_PER_INCH) / 2f;
@@ -2188,7 +2188,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                 if (this.Dispatcher != null)
                     this.VerifyAccess();
 
-                if (DataModel.TextureOperations.UvTransform == TextureOperations.UvTransformType.MetersToTexCoord)
+                if (DataModel.TextureOperations.UvTransform == TextureOperations.UvTransformType.ScaleRotateOffset)
                 {
                     float preScale = DataModel.TextureOperations.PreScaleT;
                     float shift = (1 / TileT / preScale * METERS_PER_INCH) / 2f;
@@ -2202,7 +2202,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                 if (this.Dispatcher != null)
                     this.VerifyAccess();
 
-                if (DataModel.TextureOperations.UvTransform == TextureOperations.UvTransformType.MetersToTexCoord)
+                if (DataModel.TextureOperations.UvTransform == TextureOperations.UvTransformType.ScaleRotateOffset)
                 {
                     float preScale = DataModel.TextureOperations.PreScaleT;
                     float shift = (1 / TileT / preScale * METERS_PER_INCH) / 2f;
@@ -2830,7 +2830,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 
             if (param == "Width")
             {
-                if (DataModel.TextureOperations.UvTransform == TextureOperations.UvTransformType.MetersToTexCoord)
+                if (DataModel.TextureOperations.UvTransform == TextureOperations.UvTransformType.ScaleRotateOffset)
                 {
                     DecalWidth = worldSpacePartAABB.aabb.GetUnitBoxTransformNonuniform().A.X * 2;
                 }
@@ -2846,7 +2846,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
             }
             else if (param == "Height")
             {
-                if (DataModel.TextureOperations.UvTransform == TextureOperations.UvTransformType.MetersToTexCoord)
+                if (DataModel.TextureOperations.UvTransform == TextureOperations.UvTransformType.ScaleRotateOffset)
                 {
                     DecalHeight = worldSpacePartAABB.aabb.GetUnitBoxTransformNonuniform().C.Z * 2;
                 }

@@ -16,6 +16,7 @@ using Daldarix.Rendering.ApplicationLayer.Contexts;
 using Daldarix.Rendering.ApplicationLayer.ViewModels.Materials;
 using Daldarix.Rendering.ApplicationLayer.ViewModels.Multi;
 using Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes;
+using Daldarix.MetadataInjector.ExtensionMethods;
 
 namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 {

@@ -29,6 +29,7 @@ using DialogResult = System.Windows.Forms.DialogResult;
 using MessageBox = System.Windows.MessageBox;
 using Path = System.IO.Path;
 using Window = System.Windows.Window;
+using Daldarix.Common.Base.ExtensionMethods;
 
 namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 {

@@ -9,6 +9,7 @@ using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.Linq;
 using System.Reflection;
+using Daldarix.Common.Base.ExtensionMethods;
 using static Daldarix.LocalizationResources.ApplicationLayerResources.ApplicationLayerResource;
 
 namespace Daldarix.Rendering.ApplicationLayer.ViewModels

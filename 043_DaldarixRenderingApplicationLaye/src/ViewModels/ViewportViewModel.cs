@@ -42,6 +42,7 @@ using Daldarix.LorbeTra.Manipulate.Manipulator;
 using Daldarix.UI.Cursors;
 using Daldarix.Common.DataModel.ViewModels;
 using Daldarix.Common.Base.Types;
+using Daldarix.Common.Base.ExtensionMethods;
 
 namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 {

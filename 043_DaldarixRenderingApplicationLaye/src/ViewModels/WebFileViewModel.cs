@@ -25,6 +25,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
     using Daldarix.Presentation.BasicControls;
     using Daldarix.Presentation.BasicControls.ListView;
     using Daldarix.UI.Commands;
+    using Daldarix.MetadataInjector.ExtensionMethods;
 
     /// <summary>
     /// The web file view model.

@@ -33,5 +33,6 @@ namespace Daldarix.Common.DataModel.ViewModels {
         bool IsVisible { get; set; }
         Daldarix.Common.Base.Types.AnimationOwnerType OwnerType { get; }
         bool AllowRibbonToggle { get; }
+        bool ShowRibbonInViewport { get; set; }
     }
 }

@@ -230,7 +230,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Materials
                 // map, so its label changes to match.
                 if (DataModel.Material is PbrMaterial)
                 {
-                    if (((PbrMaterial)DataModel.Material).Workflow != PbrMaterial.WorkflowEnum.Specular)
+                    if (((PbrMaterial)DataModel.Material).Workflow != PbrMaterial.WorkflowEnum.SpecularGlossiness)
                     {
                         return MaterialResource.M_Roughness;
                     }
@@ -1352,7 +1352,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Materials
             // The Specular workflow reads the roughness slot as glossiness and has no metallic
             // slot. The other workflows keep roughness and have no specular slot. This means
             // auto-load never fills both the metallic and specular maps.
-            if (((PbrMaterial)DataModel.Material).Workflow == PbrMaterial.WorkflowEnum.Specular)
+            if (((PbrMaterial)DataModel.Material).Workflow == PbrMaterial.WorkflowEnum.SpecularGlossiness)
             {
                 usableTextureDescriptors[RoughnessMapItem].SuffixList = userSettings.GlossinessSuffixList.Cast<string>().ToList();
                 usableTextureDescriptors[RoughnessMapItem].Label = MaterialResource.M_Glossiness;

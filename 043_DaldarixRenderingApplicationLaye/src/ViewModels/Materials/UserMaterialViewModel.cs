@@ -1078,7 +1078,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Materials
                 TextureOperations specularTxOperations = (TextureOperations)DataModel.SpecularTextureOperations.Clone();
 
                 // The roughness texture is inverted for every workflow other than MetalRough.
-                roughnessTxOperations.EnableInversion = !value.Equals(PbrMaterial.WorkflowEnum.MetalRough);
+                roughnessTxOperations.EnableInversion = !value.Equals(PbrMaterial.WorkflowEnum.MetallicRoughness);
 
                 // The texture-operation changes are grouped into one composite command, so a
                 // single undo reverts them together.
@@ -1086,7 +1086,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Materials
                 {
                     // Only one of the metallic and specular textures is enabled at a time,
                     // depending on the workflow.
-                    if (value == PbrMaterial.WorkflowEnum.MetalRough)
+                    if (value == PbrMaterial.WorkflowEnum.MetallicRoughness)
                     {
                         //metallic
                         metallicTxOperations.EnableTexturing = true;

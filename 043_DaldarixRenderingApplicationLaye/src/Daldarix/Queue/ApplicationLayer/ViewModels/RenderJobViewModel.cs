@@ -20,6 +20,7 @@ using Daldarix.LocalizationResources.QueueResources;
 using Daldarix.Presentation.BasicControls;
 using Daldarix.Presentation.BasicControls.Converters;
 using Daldarix.Rendering.ApplicationLayer.ViewModels;
+using Daldarix.Common.Base.ExtensionMethods;
 
 namespace Daldarix.Queue.ApplicationLayer.ViewModels
 {

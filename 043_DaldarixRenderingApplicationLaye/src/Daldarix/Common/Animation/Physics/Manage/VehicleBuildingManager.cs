@@ -26,6 +26,7 @@ namespace Daldarix.Common.Animation.Physics.Manage
     using Daldarix.LorbeTra.Manipulate.Operations;
 
     using Context = ObjectPanarchy.Panarchy.IContext;
+    using Daldarix.MetadataInjector.ExtensionMethods;
 
     /// <summary>
     ///     Handle vehicle build operations
