@@ -105,7 +105,7 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
 				info = CommonResource.C_Unknown;
 			}
 
-			var entry = new SystemInfoEntry(CommonResource.C_Operating_System, info, SystemRequirements.OperatingSystemRequirement(systemInfo.OperatingSystemVersionMajor, systemInfo.OperatingSystemVersionMinor, systemInfo.OperatingSystemLatestServicePack));
+			var entry = new SystemInfoEntry(CommonResource.C_Operating_System, info, null, SystemRequirements.OperatingSystemRequirement(systemInfo.OperatingSystemVersionMajor, systemInfo.OperatingSystemVersionMinor, systemInfo.OperatingSystemLatestServicePack));
 			newEntries.Add(entry);
 
 			// A major version of -1 means the version could not be read; the processor name is
@@ -113,19 +113,19 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
 			if (systemInfo.OperatingSystemVersionMajor == -1)
 			{
 				info = CommonResource.C_Unknown;
-				entry = new SystemInfoEntry(CommonResource.C_Processor, info, SystemRequirements.ProcessorRequirement("", systemInfo.ProcessorClockSpeed, systemInfo.NumberOfProcessors));
+				entry = new SystemInfoEntry(CommonResource.C_Processor, info, null, SystemRequirements.ProcessorRequirement("", systemInfo.ProcessorClockSpeed, systemInfo.NumberOfProcessors));
 			}
 			else if (systemInfo.OperatingSystemVersionMajor > 5 || (systemInfo.OperatingSystemVersionMajor == 5 && systemInfo.OperatingSystemLatestServicePack > 2))
 			{
 				// Windows Vista and Greater
 				info = systemInfo.NumberOfLogicalProcessors + " x " + systemInfo.ProcessorName;
-				entry = new SystemInfoEntry(CommonResource.C_Processor, info, SystemRequirements.ProcessorRequirement(systemInfo.ProcessorName, systemInfo.ProcessorClockSpeed, systemInfo.NumberOfLogicalProcessors));
+				entry = new SystemInfoEntry(CommonResource.C_Processor, info, null, SystemRequirements.ProcessorRequirement(systemInfo.ProcessorName, systemInfo.ProcessorClockSpeed, systemInfo.NumberOfLogicalProcessors));
 			}
 			else
 			{
 				// WindowsXP or Less
 				info = systemInfo.NumberOfProcessors + " x " + systemInfo.ProcessorName;
-				entry = new SystemInfoEntry(CommonResource.C_Processor, info, SystemRequirements.ProcessorRequirement(systemInfo.ProcessorName, systemInfo.ProcessorClockSpeed, systemInfo.NumberOfProcessors));
+				entry = new SystemInfoEntry(CommonResource.C_Processor, info, null, SystemRequirements.ProcessorRequirement(systemInfo.ProcessorName, systemInfo.ProcessorClockSpeed, systemInfo.NumberOfProcessors));
 			}
 
 			// Save this for later evaluation that occurs in automatic performance configuration.
@@ -144,7 +144,7 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
 				info = (systemInfo.SystemMemory / 1000) + " GB";
 			}
 
-			entry = new SystemInfoEntry(CommonResource.C_System_Memory, info, SystemRequirements.SystemMemoryRequirement(systemInfo.SystemMemory));
+			entry = new SystemInfoEntry(CommonResource.C_System_Memory, info, null, SystemRequirements.SystemMemoryRequirement(systemInfo.SystemMemory));
 			newEntries.Add(entry);
 
 			if (systemInfo.DiskSpaceAvailable == -1)
@@ -157,7 +157,7 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
 				info = (systemInfo.DiskSpaceAvailable / 1000) + " GB";
 			}
 
-			entry = new SystemInfoEntry(RenderingOptionsResource.SIWC_Free_Disk_Space_Entry, info, SystemRequirements.DiskSpaceRequirement(systemInfo.DiskSpaceAvailable));
+			entry = new SystemInfoEntry(RenderingOptionsResource.SIWC_Free_Disk_Space_Entry, info, null, SystemRequirements.DiskSpaceRequirement(systemInfo.DiskSpaceAvailable));
 			newEntries.Add(entry);
 
 			if (systemInfo.MaxGpuMemory == -1)
@@ -170,7 +170,7 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
 				info = systemInfo.MaxGpuMemory + " MB";
 			}
 
-			entry = new SystemInfoEntry(RenderingOptionsResource.SIWC_Graphics_Memory_Entry, info, SystemRequirements.GraphicsMemoryRequirement(systemInfo.MaxGpuMemory));
+			entry = new SystemInfoEntry(RenderingOptionsResource.SIWC_Graphics_Memory_Entry, info, null, SystemRequirements.GraphicsMemoryRequirement(systemInfo.MaxGpuMemory));
 
 			newEntries.Add(entry);
 
@@ -183,7 +183,7 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
 				info = systemInfo.GpuInfoList.FirstOrDefault()?.DriverVersion?.ToString();
 			}
 
-			entry = new SystemInfoEntry(RenderingOptionsResource.SIWC_Graphics_Driver_Version_Entry, info, SystemRequirements.GraphicsDriverVersionRequirement(systemInfo.GpuInfoList.FirstOrDefault()?.DriverVersion?.ToString(), systemInfo.GpuInfoList.FirstOrDefault()?.AdapterCompatibility));
+			entry = new SystemInfoEntry(RenderingOptionsResource.SIWC_Graphics_Driver_Version_Entry, info, null, SystemRequirements.GraphicsDriverVersionRequirement(systemInfo.GpuInfoList.FirstOrDefault()?.DriverVersion?.ToString(), systemInfo.GpuInfoList.FirstOrDefault()?.AdapterCompatibility));
 
 			// The entry stored here is the graphics driver version entry built just above, not the
 			// memory entry.
@@ -200,7 +200,7 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
 				info = cudaInfo.DeviceCount.ToString(CultureInfo.InvariantCulture);
 			}
 
-			newEntries.Add(new SystemInfoEntry(RenderingOptionsResource.SIWC_CUDA_Device_Count_Entry, info, SystemRequirements.CudaDeviceCountRequirement(cudaInfo)));
+			newEntries.Add(new SystemInfoEntry(RenderingOptionsResource.SIWC_CUDA_Device_Count_Entry, info, null, SystemRequirements.CudaDeviceCountRequirement(cudaInfo)));
 
 			if (cudaInfo == null || !cudaInfo.IsValid)
 			{
@@ -215,7 +215,7 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
 				info = major.ToString(CultureInfo.InvariantCulture) + "." + minor.ToString(CultureInfo.InvariantCulture);
 			}
 
-			newEntries.Add(new SystemInfoEntry(RenderingOptionsResource.SIWC_CUDA_Driver_Version_Entry, info, SystemRequirements.CudaDriverVersionRequirement(cudaInfo)));
+			newEntries.Add(new SystemInfoEntry(RenderingOptionsResource.SIWC_CUDA_Driver_Version_Entry, info, null, SystemRequirements.CudaDriverVersionRequirement(cudaInfo)));
 
 			return new SystemInfoDataContext(newEntries);
 		}
