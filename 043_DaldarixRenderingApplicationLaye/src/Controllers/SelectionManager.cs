@@ -158,7 +158,7 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
 
                     switch (documentViewModel.CurrentTab)
                     {
-                        case DocumentViewTabs.ModelsTab:
+                        case DocumentViewTabs.ModelTab:
                             documentViewModel.SelectedItems = documentViewModel.ModelsTreeViewModel.SelectedItems;
                             break;
                         case DocumentViewTabs.MaterialTab:

@@ -324,7 +324,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 				// Entering the render tab resets ScenesOnly to Normal but keeps any other mode;
 				// entering the material tab always forces ScenesOnly. Other tabs leave the mode
 				// alone.
-				if (currentTab == DocumentViewTabs.RenderTab)
+				if (currentTab == DocumentViewTabs.ImageTab)
 				{
 					if (selectingMode.CurrentMode == SelectingModes.Material)
 					{
