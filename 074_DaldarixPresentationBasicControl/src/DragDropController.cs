@@ -15,7 +15,7 @@ namespace Daldarix.Presentation.BasicControls
         /// Drags the data from the source until it is dropped or the drag is cancelled, when it
         /// holds data of the given format; the image of the dragged data is not drawn here.
         /// </summary>
-        public DragDropEffects BeginDragDrop(DependencyObject source, ImageSource image, DataObject data, string dataFormat, DragDropEffects allowedEffects)
+        public DragDropEffects BeginDragDrop(DependencyObject source, ImageSource image, IDataObject data, string dataFormat, DragDropEffects allowedEffects)
         {
             if (!data.GetDataPresent(dataFormat))
                 return DragDropEffects.None;

@@ -25,6 +25,7 @@ using Daldarix.Raytrace.Drawing.Viewer.Extensions;
 using Daldarix.Common.Base.Types;
 using Daldarix.LocalizationResources.NodePropertiesResources;
 using Daldarix.Rendering.ApplicationLayer.ViewModels.Multi;
+using Daldarix.Common.Project.Nodes;
 
 namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
 {
@@ -320,7 +321,7 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
                 longJobManager.RunLongJob(
                     delegate
                     {
-                        return projectDocumentHelpers.FindOrBuildTexture(filename, true, false);
+                        return projectDocumentHelpers.FindOrBuildTexture(filename, true, TextureUsage.Color);
                     },
                     delegate(IInventoryTextureDataModel texture)
                     {
@@ -376,7 +377,7 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
                     longJobManager.RunLongJob(
                         delegate
                         {
-                            return projectDocumentHelpers.FindOrBuildTexture(filename, true, false);
+                            return projectDocumentHelpers.FindOrBuildTexture(filename, true, TextureUsage.Color);
                         },
                         delegate(IInventoryTextureDataModel texture)
                         {
@@ -396,7 +397,7 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
                             longJobManager.RunLongJob(
                                 delegate
                                 {
-                                    return projectDocumentHelpers.FindOrBuildTexture(filename, true, false);
+                                    return projectDocumentHelpers.FindOrBuildTexture(filename, true, TextureUsage.Color);
                                 },
                                 delegate(IInventoryTextureDataModel texture2)
                                 {

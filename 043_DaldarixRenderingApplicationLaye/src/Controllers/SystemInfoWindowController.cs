@@ -217,7 +217,7 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
 
 			newEntries.Add(new SystemInfoEntry(RenderingOptionsResource.SIWC_CUDA_Driver_Version_Entry, info, null, SystemRequirements.CudaDriverVersionRequirement(cudaInfo)));
 
-			return new SystemInfoDataContext(newEntries);
+			return new SystemInfoDataContext(new[] { new SystemInfoSection(string.Empty, newEntries) });
 		}
 
 		/// <summary> Window send email clicked. </summary>

@@ -940,8 +940,8 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
             userSettings.ClusterPassword = newProfile.Password;
             userSettings.IsVcaCluster = newProfile.IsVcaCluster;
             userSettings.ClusterRenderMode = newProfile.ClusterRenderMode;
-            userSettings.ClusterTransmissionMode = newProfile.ClusterTransmissionMode;
-            userSettings.ClusterTransmissionFormat = newProfile.ClusterTransmissionFormat;
+            userSettings.ClusterTransmissionMode = (Common.Interfaces.Raytrace.ClusterTransmissionMode)newProfile.ClusterTransmissionMode;
+            userSettings.ClusterTransmissionFormat = (Common.Interfaces.Raytrace.ClusterTransmissionFormat)newProfile.ClusterTransmissionFormat;
             userSettings.ClusterBitrate = (float)(int)newProfile.StreamingBitrate;
             userSettings.ClusterFrameRate = newProfile.MaximumFrameRate;
             userSettings.ClusterLatency = newProfile.Latency;

@@ -40,6 +40,7 @@ using Daldarix.ObjectPanarchy.Panarchy;
 using Daldarix.Common.Base.Types;
 using IContext = Daldarix.ObjectPanarchy.Panarchy.IContext;
 using Path = System.IO.Path;
+using Daldarix.Common.Project.Nodes;
 
 namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Materials
 {
@@ -1105,7 +1106,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Materials
 
                         // The saved file is turned into a texture, which then replaces the current
                         // map through the changer so the change can be undone.
-                        return _projectDocumentHelpers.FindOrBuildTexture(file, true, false);
+                        return _projectDocumentHelpers.FindOrBuildTexture(file, true, TextureUsage.Color);
                     },
                     delegate (IInventoryTextureDataModel newTexture)
                     {
@@ -1428,7 +1429,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Materials
         {
             return load.ToDictionary(
               kvp => kvp.Key,
-              kvp => _projectDocumentHelpers.FindOrBuildTexture(kvp.Value, true, kvp.Key.Equals(BumpMapItem)));
+              kvp => _projectDocumentHelpers.FindOrBuildTexture(kvp.Value, true, kvp.Key.Equals(BumpMapItem) ? TextureUsage.Bump : TextureUsage.Color));
         }
 
         protected void DoChangeTextureProperty(IDictionary<string, IInventoryTextureDataModel> textures)

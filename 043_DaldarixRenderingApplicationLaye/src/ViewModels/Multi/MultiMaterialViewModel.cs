@@ -24,6 +24,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Multi
     using Daldarix.LorbeTra.Manipulate.Interfaces;
     using Daldarix.LocalizationResources;
     using Daldarix.LocalizationResources.ApplicationLayerResources;
+    using Daldarix.Common.Project.Nodes;
 
     /// <summary>
     /// Edits several selected appearances as one unit. Each texture slot has two flags: "one" means
@@ -388,7 +389,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Multi
         {
             longJobManager.RunLongJob(() =>
             {
-                IInventoryTextureDataModel textureDataModel = projectDocumentHelpers.FindOrBuildTexture(file, true, false);
+                IInventoryTextureDataModel textureDataModel = projectDocumentHelpers.FindOrBuildTexture(file, true, TextureUsage.Color);
                 SetDiffuseTextureNode(textureDataModel);
             });
         }
@@ -397,7 +398,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Multi
         {
             longJobManager.RunLongJob(() =>
             {
-                IInventoryTextureDataModel textureDataModel = projectDocumentHelpers.FindOrBuildTexture(file, true, false);
+                IInventoryTextureDataModel textureDataModel = projectDocumentHelpers.FindOrBuildTexture(file, true, TextureUsage.Color);
                 SetSpecularTextureNode(textureDataModel);
             });
         }
@@ -406,7 +407,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Multi
         {
             longJobManager.RunLongJob(() =>
             {
-                IInventoryTextureDataModel textureDataModel = projectDocumentHelpers.FindOrBuildTexture(file, true, false);
+                IInventoryTextureDataModel textureDataModel = projectDocumentHelpers.FindOrBuildTexture(file, true, TextureUsage.Color);
                 SetMetallicTextureNode(textureDataModel);
             });
         }
@@ -415,7 +416,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Multi
         {
             longJobManager.RunLongJob(() =>
             {
-                IInventoryTextureDataModel textureDataModel = projectDocumentHelpers.FindOrBuildTexture(file, true, false);
+                IInventoryTextureDataModel textureDataModel = projectDocumentHelpers.FindOrBuildTexture(file, true, TextureUsage.Color);
                 SetRoughnessTextureNode(textureDataModel);
             });
         }
@@ -426,7 +427,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Multi
             {
                 // Bump is the only loader that passes true as the third argument to
                 // FindOrBuildTexture; every other slot passes false.
-                IInventoryTextureDataModel textureDataModel = projectDocumentHelpers.FindOrBuildTexture(file, true, true);
+                IInventoryTextureDataModel textureDataModel = projectDocumentHelpers.FindOrBuildTexture(file, true, TextureUsage.Bump);
                 SetBumpTextureNode(textureDataModel);
             });
         }
@@ -435,7 +436,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Multi
         {
             longJobManager.RunLongJob(() =>
             {
-                IInventoryTextureDataModel textureDataModel = projectDocumentHelpers.FindOrBuildTexture(file, true, false);
+                IInventoryTextureDataModel textureDataModel = projectDocumentHelpers.FindOrBuildTexture(file, true, TextureUsage.Color);
                 SetTransparencyTextureNode(textureDataModel);
             });
         }
@@ -444,7 +445,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Multi
         {
             longJobManager.RunLongJob(() =>
             {
-                IInventoryTextureDataModel textureDataModel = projectDocumentHelpers.FindOrBuildTexture(file, true, false);
+                IInventoryTextureDataModel textureDataModel = projectDocumentHelpers.FindOrBuildTexture(file, true, TextureUsage.Color);
                 SetAnisotropicTextureNode(textureDataModel);
             });
         }

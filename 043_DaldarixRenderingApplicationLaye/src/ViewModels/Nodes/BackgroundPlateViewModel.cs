@@ -29,6 +29,7 @@ using Daldarix.LorbeTra.Manipulate.Interfaces;
 using Daldarix.Common.DataModel.Manage;
 using Daldarix.Raytrace.Drawing.Viewer.Extensions;
 using Daldarix.UI.Commands;
+using Daldarix.Common.Project.Nodes;
 
 namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
 {
@@ -489,7 +490,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
             try
             {
                 imgManager.SaveImage(image, filename, 1.0f, new DummyProgressState());
-                uiChanger.ChangeProperty(dm, "Texture", docHelpers.FindOrBuildTexture(filename, true, false));
+                uiChanger.ChangeProperty(dm, "Texture", docHelpers.FindOrBuildTexture(filename, true, TextureUsage.Color));
                 uiChanger.ChangeProperty(dm, "Name", Path.GetFileNameWithoutExtension(filename));
 
                 return true;

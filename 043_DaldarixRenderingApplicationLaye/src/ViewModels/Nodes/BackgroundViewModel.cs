@@ -54,6 +54,7 @@ using Daldarix.Exchange;
 using SaveFileDialog = System.Windows.Forms.SaveFileDialog;
 using DialogResult = System.Windows.Forms.DialogResult;
 using UriImageHandle = Daldarix.Common.Asset.Asset.UriImageHandle;
+using Daldarix.Common.Project.Nodes;
 
 namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
 {
@@ -969,7 +970,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
 				// derived from the location.
 				if (!isSunInclineValid)
 				{
-					var sunVector = SunAngleCalculator.CalculateSunVector(DataModel.PhysicalSkyData.Longitude, DataModel.PhysicalSkyData.Latitude, TimeZone.CurrentTimeZone, Time);
+					var sunVector = SunAngleCalculator.CalculateSunVector(DataModel.PhysicalSkyData.Longitude, DataModel.PhysicalSkyData.Latitude, TimeZone.CurrentTimeZone.GetUtcOffset(Time), Time);
 					sunIncline = SunAngleCalculator.CalculateSunIncline(sunVector);
 					isSunInclineValid = true;
 				}
@@ -1855,7 +1856,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
 							{
 								HdrTouchedByUnlicensedHdrls = false;
 								string imageFile = fileUpdateEventArgs.Filename;
-								var texture = helper.FindTexture(imageFile, false);
+								var texture = helper.FindTexture(imageFile, TextureUsage.Color);
 								string copyFile = null;
 								// When a texture for this path already exists, a uniquely named
 								// temp copy is used so that FindOrBuildTexture builds a new
@@ -1867,8 +1868,8 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
 									File.Copy(imageFile, copyFile);
 									imageFile = copyFile;
 								}
-								texture = helper.FindOrBuildTexture(imageFile, unique: false);
-								var linkedTextures = HdrEditor.GetLinkedTextureFilenames().Select(x => helper.FindOrBuildTexture(x, unique: false));
+								texture = helper.FindOrBuildTexture(imageFile, wrapped: false);
+								var linkedTextures = HdrEditor.GetLinkedTextureFilenames().Select(x => helper.FindOrBuildTexture(x, wrapped: false));
 								using (changer.BeginCompositeCommand())
 								{
 									changer.ChangeProperty(DataModel, nameof(DataModel.HdrlsProjectData), HdrEditor.State);
@@ -1889,7 +1890,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
 								if (DataModel.Texture != null)
 								{
 									string imageFile = fileUpdateEventArgs.Filename;
-									var texture = helper.FindTexture(imageFile, false);
+									var texture = helper.FindTexture(imageFile, TextureUsage.Color);
 									string copyFile = null;
 									if (texture != null) // found texture already exists so make a copy
 									{
@@ -1898,7 +1899,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
 										File.Copy(imageFile, copyFile);
 										imageFile = copyFile;
 									}
-									texture = helper.FindOrBuildTexture(imageFile, unique: false);
+									texture = helper.FindOrBuildTexture(imageFile, wrapped: false);
 									using (changer.BeginCompositeCommand())
 									{
 										changer.ChangeProperty(DataModel, nameof(DataModel.Texture), texture);
