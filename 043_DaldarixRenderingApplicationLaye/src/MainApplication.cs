@@ -158,7 +158,7 @@ namespace Daldarix.Rendering.ApplicationLayer
 
         private static void ShowDirectXError()
         {
-            ErrorReporting.ShowReport(new ErrorReport(MainResource.MA_There_was_a_problem_initializing_DirectXErrorMessage, ErrorSeverities.Error, null));
+            ErrorReporting.ShowReport(new ErrorReport(MainResource.MA_There_was_a_problem_initializing_DirectXErrorMessage, ErrorSeverities.Major, null));
         }
 
         /// <summary>
@@ -397,7 +397,7 @@ namespace Daldarix.Rendering.ApplicationLayer
                 var recommendedResolution = ViewportResolutionSelector.DetermineRecommendedResolution(systemInfo, cudaInfo);
                 userSettings.MaximumResolutionWidth = recommendedResolution.X;
                 userSettings.MaximumResolutionHeight = recommendedResolution.Y;
-                userSettings.DisplayMethod = DisplayMethodEnum.CpuGdiPlus;
+                userSettings.DisplayMethod = DisplayMethodEnum.Render;
                 userSettings.Save();
             }
         }
@@ -413,7 +413,7 @@ namespace Daldarix.Rendering.ApplicationLayer
             {
                 if (!RprVizApi.HasAnyCompatibleRenderDevice)
                 {
-                    userSettings.IsCpuEnabled = true;
+                    userSettings.ProRenderIsCpuEnabled = true;
                     userSettings.ProRenderGpuDevices?.Clear();
                     userSettings.Save();
                     return;
@@ -432,8 +432,8 @@ namespace Daldarix.Rendering.ApplicationLayer
 
                 if (noGpus)
                 {
-                    userSettings.IsCpuEnabled = true;
-                    userSettings.GpuDevices?.Clear();
+                    userSettings.StellarRenderIsCpuEnabled = true;
+                    userSettings.StellarGpuDevices?.Clear();
                     userSettings.Save();
                     return;
                 }
@@ -454,7 +454,7 @@ namespace Daldarix.Rendering.ApplicationLayer
 
             if (!Settings.Default.HideCudaWarning)
             {
-                if ((systemInfo.GraphicsCard ?? string.Empty).ToLowerInvariant().Contains("nvidia"))
+                if (systemInfo.HasNvidiaGpus)
                 {
                     var ret = notifications.Show(MainResource.MA_For_GPU_or_Hybrid_rendering_DriverError_Cuda_New_2020_dot1, MainResource.MA_GPU_Certification_link, eula.GPU_Certification_URL, MainResource.MA_GPU_Benchmarks_link, eula.GPU_Benchmarks_URL, NotificationButtons.Ok, NotificationTypes.GenericError, new NotificationOptions(true));
 
@@ -506,7 +506,7 @@ namespace Daldarix.Rendering.ApplicationLayer
             catch
             {
                 // Something went wrong with initializing our DX object
-                ErrorReporting.ShowReport(new ErrorReport(MainResource.MA_There_was_a_problem_initializing_DirectXErrorMessage, ErrorSeverities.Error, null));
+                ErrorReporting.ShowReport(new ErrorReport(MainResource.MA_There_was_a_problem_initializing_DirectXErrorMessage, ErrorSeverities.Major, null));
                 return false;
             }
 
@@ -570,7 +570,7 @@ namespace Daldarix.Rendering.ApplicationLayer
                 if (key != null)
                 {
                     Log.Info("SYLERIX CAD installation Found");
-                    userSettings.ViewportNavigationMode = ViewportNavigationModes.Sw;
+                    userSettings.ViewportNavigationMode = ViewportNavigationModes.SYLERIXCad;
                     userSettings.Save();
                 }
             }
@@ -767,7 +767,7 @@ namespace Daldarix.Rendering.ApplicationLayer
             }
             catch (Exception)
             {
-                notifications.ShowException(ExceptionNotificationTypes.Exit);
+                notifications.ShowException(ExceptionNotificationTypes.GeneralError);
                 throw;
             }
 
@@ -781,7 +781,7 @@ namespace Daldarix.Rendering.ApplicationLayer
             // The engine is settled after first run, so a choice made in that dialog decides
             // whether the CUDA driver check runs.
             ProRenderUtil.PopulateUserSettingsRenderEngine(userSettings);
-            if (userSettings.PendingRenderEngine == RenderEngine.Iray)
+            if (userSettings.PendingRenderEngine == RenderEngine.Stellar)
             {
                 CheckCudaVersion(systemInfo, notifications);
             }
@@ -861,7 +861,7 @@ namespace Daldarix.Rendering.ApplicationLayer
                 {
                     // The survey is offered only when the launch count is exactly 25, so it
                     // appears on that one launch at most.
-                    if (userSettings.TimesAppLauched == 25)
+                    if (userSettings.TimesAppLaunched == 25)
                     {
                         var window = new SurveyNotification(surveyNotification);
                         window.ShowDialog();
@@ -932,7 +932,7 @@ namespace Daldarix.Rendering.ApplicationLayer
             }
 
             var deviceModeViewModel = new RenderDeviceModeViewModel(systemInfo);
-            return deviceModeViewModel.CudaDriverIsValid && systemInfo.GraphicsMaxMemory >= userSettings.MinimumGraphicsMemoryForDenoiser;
+            return deviceModeViewModel.CudaDriverIsValid && systemInfo.MaxGpuMemory >= userSettings.MinimumGraphicsMemoryForDenoiser;
         }
 
         private void MainDocumentWindowClosed(object sender, EventArgs e)
@@ -981,7 +981,7 @@ namespace Daldarix.Rendering.ApplicationLayer
 
             var licenseController = shellContext.Get<SylerixLicenseController>();
             bool is3DxWorks;
-            if (!licenseController.AcquireLicense(LicenseProduct.Composer, restrictedFlavours, true, false, out is3DxWorks, ""))
+            if (!licenseController.AcquireLicense(LicenseProduct.Visualize, restrictedFlavours, true, false, out is3DxWorks, ""))
             {
                 MessageBox.Show(LicensingResource.MA_Failed_to_obtain_license_Message, productSettings.SkuSettings.ProductSkuFullName, MessageBoxButton.OK, MessageBoxImage.Hand);
                 return false;

@@ -85,34 +85,34 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
                 case 0:
                     // The change goes through the IChanger taken from the application context, by
                     // property name, while currents come from the selected viewport's own context.
-                    changer.ChangeProperty(currents.CurrentCamera, "PostProcessingType", PostProcessingType.CombinedAa715);
+                    changer.ChangeProperty(currents.CurrentCamera, "PostProcessingType", PostProcessingType.HDR);
                     break;
                 case 1:
                     changer.ChangeProperty(currents.CurrentCamera, "PostProcessingType", PostProcessingType.None);
                     break;
                 case 2:
-                    changer.ChangeProperty(currents.CurrentCamera, "PostProcessingType", PostProcessingType.NdDenoiser);
+                    changer.ChangeProperty(currents.CurrentCamera, "PostProcessingType", PostProcessingType.Bloom);
                     break;
                 case 3:
-                    changer.ChangeProperty(currents.CurrentCamera, "PostProcessingType", PostProcessingType.ExDenoiser);
+                    changer.ChangeProperty(currents.CurrentCamera, "PostProcessingType", PostProcessingType.WhiteBalance);
                     break;
                 case 4:
-                    changer.ChangeProperty(currents.CurrentCamera, "PostProcessingType", PostProcessingType.DetectorSuperSample4k);
+                    changer.ChangeProperty(currents.CurrentCamera, "PostProcessingType", PostProcessingType.WhiteBalanceBackgroundMasked);
                     break;
                 case 5:
-                    changer.ChangeProperty(currents.CurrentCamera, "PostProcessingType", PostProcessingType.DetectorSuperSample2k);
+                    changer.ChangeProperty(currents.CurrentCamera, "PostProcessingType", PostProcessingType.EdgeDetect);
                     break;
                 case 6:
-                    changer.ChangeProperty(currents.CurrentCamera, "PostProcessingType", PostProcessingType.LuminosityEquation);
+                    changer.ChangeProperty(currents.CurrentCamera, "PostProcessingType", PostProcessingType.LineDrawing);
                     break;
                 case 7:
-                    changer.ChangeProperty(currents.CurrentCamera, "PostProcessingType", PostProcessingType.DetectorSuperSample8k);
+                    changer.ChangeProperty(currents.CurrentCamera, "PostProcessingType", PostProcessingType.Clown);
                     break;
                 case 8:
-                    changer.ChangeProperty(currents.CurrentCamera, "PostProcessingType", PostProcessingType.PathContinuation);
+                    changer.ChangeProperty(currents.CurrentCamera, "PostProcessingType", PostProcessingType.HalfTone);
                     break;
                 case 9:
-                    changer.ChangeProperty(currents.CurrentCamera, "PostProcessingType", PostProcessingType.CytoPrime);
+                    changer.ChangeProperty(currents.CurrentCamera, "PostProcessingType", PostProcessingType.AlphaOut);
                     break;
             }
         }
@@ -127,28 +127,28 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
             switch (combinerType)
             {
                 case 0:
-                    outputOverrideDebugDrawingExtension.OutputOverride = SpecialOutputEnum.Handling;
+                    outputOverrideDebugDrawingExtension.OutputOverride = SpecialOutputEnum.None;
                     break;
                 case 1:
-                    outputOverrideDebugDrawingExtension.OutputOverride = SpecialOutputEnum.ThreeChannelDepth;
+                    outputOverrideDebugDrawingExtension.OutputOverride = SpecialOutputEnum.DepthRange;
                     break;
                 case 2:
-                    outputOverrideDebugDrawingExtension.OutputOverride = SpecialOutputEnum.Boundry;
+                    outputOverrideDebugDrawingExtension.OutputOverride = SpecialOutputEnum.NormalCoherence;
                     break;
                 case 3:
-                    outputOverrideDebugDrawingExtension.OutputOverride = SpecialOutputEnum.Depth;
+                    outputOverrideDebugDrawingExtension.OutputOverride = SpecialOutputEnum.DepthOnly;
                     break;
                 case 4:
-                    outputOverrideDebugDrawingExtension.OutputOverride = SpecialOutputEnum.FsTextureDiffuse;
+                    outputOverrideDebugDrawingExtension.OutputOverride = SpecialOutputEnum.DiffuseSurface;
                     break;
                 case 5:
-                    outputOverrideDebugDrawingExtension.OutputOverride = SpecialOutputEnum.Instance;
+                    outputOverrideDebugDrawingExtension.OutputOverride = SpecialOutputEnum.PickId;
                     break;
                 case 6:
-                    outputOverrideDebugDrawingExtension.OutputOverride = SpecialOutputEnum.BlurMask;
+                    outputOverrideDebugDrawingExtension.OutputOverride = SpecialOutputEnum.Selection;
                     break;
                 case 7:
-                    outputOverrideDebugDrawingExtension.OutputOverride = SpecialOutputEnum.BlurMaskRendered;
+                    outputOverrideDebugDrawingExtension.OutputOverride = SpecialOutputEnum.White;
                     break;
             }
         }
@@ -160,8 +160,8 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
 
             // Two FirstPersonWeapon overlays are inserted, differing only in their second
             // argument, 0 then 1.
-            deviceContext.OverlayPassGenerator.InsertOverlay(Daldarix.LorbeTra.Drawing.Base.OverlayTypes.FirstPersonWeapon, 0, 0);
-            deviceContext.OverlayPassGenerator.InsertOverlay(Daldarix.LorbeTra.Drawing.Base.OverlayTypes.FirstPersonWeapon, 1, 0);
+            deviceContext.OverlayPassGenerator.InsertOverlay(Daldarix.LorbeTra.Drawing.Base.OverlayTypes.ShadowMap, 0, 0);
+            deviceContext.OverlayPassGenerator.InsertOverlay(Daldarix.LorbeTra.Drawing.Base.OverlayTypes.ShadowMap, 1, 0);
         }
 
         private void ExecuteThrowException(object sender, ExecutedRoutedEventArgs e)

@@ -74,15 +74,15 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
             ImageOutputFormatsExtensions.GetExtension(ImageOutputFormats.PNG),
             ImageOutputFormatsExtensions.GetExtension(ImageOutputFormats.TIFF),
             ImageOutputFormatsExtensions.GetExtension(ImageOutputFormats.JPG),
-            ImageOutputFormatsExtensions.GetExtension(ImageOutputFormats.GIF)
+            ImageOutputFormatsExtensions.GetExtension(ImageOutputFormats.BMP)
         };
         /// <summary>
         /// GIF appears in both lists, so a GIF file counts as both an image and a movie.
         /// </summary>
         private readonly string[] _supportedMovieFormats = {
             ImageOutputFormatsExtensions.GetAnimExtension(AnimationOutputFormats.MP4),
-            ImageOutputFormatsExtensions.GetAnimExtension(AnimationOutputFormats.GIF),
-            ImageOutputFormatsExtensions.GetAnimExtension(AnimationOutputFormats.AVI)
+            ImageOutputFormatsExtensions.GetAnimExtension(AnimationOutputFormats.FLV),
+            ImageOutputFormatsExtensions.GetAnimExtension(AnimationOutputFormats.MKV)
         };
 
         #endregion Private Variables
@@ -161,7 +161,7 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
                     var job = new ProgressJob
                     {
                         Description = RenderingOptionsResource.ROVM_PlatformPush_ProgressDescription,
-                        Category = ProgressCategories.ExternalCommunication,
+                        Category = ProgressCategories.Export,
                         AbortionDelegate = () => { }
                     };
 
@@ -309,7 +309,7 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
                 var job = new ProgressJob
                 {
                     Description = RenderingOptionsResource.ROVM_3DSwymPush_ProgressDescription,
-                    Category = ProgressCategories.ExternalCommunication,
+                    Category = ProgressCategories.Export,
                     AbortionDelegate = () => { }
                 };
 
@@ -511,7 +511,7 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
                 else
                 {
                     string msg = string.Format(ApplicationLayerResource.DM_Delete_All_Files_With_Job_Notification, job.Name);
-                    NotificationResult notificationResult = _notifications.Show(msg, NotificationButtons.YesNoToAllCancel, NotificationTypes.GenericQuestion);
+                    NotificationResult notificationResult = _notifications.Show(msg, NotificationButtons.YesNoNoToAllCancel, NotificationTypes.GenericQuestion);
                     // Cancel returns at once, so the remaining jobs keep both their project entry
                     // and their files.
                     if (notificationResult == NotificationResult.Cancel)
@@ -854,7 +854,7 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
             }
             catch (Exception ex)
             {
-                _notifications.ShowException(ExceptionNotificationTypes.GeneralException, PowerByResource.Delete_Cache_Error);
+                _notifications.ShowException(ExceptionNotificationTypes.GeneralError, PowerByResource.Delete_Cache_Error);
                 Log.Error(ex.Message);
                 return false;
             }

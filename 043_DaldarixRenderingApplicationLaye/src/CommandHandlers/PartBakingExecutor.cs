@@ -413,7 +413,7 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
                 ProgressJob job = new ProgressJob
                 {
                     AbortionDelegate = () => {},
-                    Category = ProgressCategories.Unknown,
+                    Category = ProgressCategories.Unspecified,
                     Description = ApplicationLayerResource.PBE_Building_Texture_Atlas_ProgressState
                 };
 
@@ -471,7 +471,7 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
                 job = new ProgressJob
                 {
                     AbortionDelegate = () => {},
-                    Category = ProgressCategories.Unknown,
+                    Category = ProgressCategories.Unspecified,
                     Description = ApplicationLayerResource.PBE_Texture_Part_Baking_ProgressTask
                 };
 
@@ -596,7 +596,7 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
             // The 32×32 offscreen target exists only to give the drawing manager a valid frame
             // context; nothing is read back from it.
             BaseFrameContext dummyContext = new BaseFrameContext();
-            dummyContext.DrawIntoOffscreenTarget(new Int32Rect(0, 0, 32, 32), Format.FormatR16G16B16A16);
+            dummyContext.DrawIntoOffscreenTarget(new Int32Rect(0, 0, 32, 32), Format.R16G16B16A16_Float);
 
             return this.drawingManager.DoPrepareGeometryForBaking(dummyContext, inventoryPart.Guid, meshWrapper, new DummyProgressState());
         }
@@ -613,7 +613,7 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
                 projectPartBakingStrategy.Initialize(this.animationCurrents, null, this.animationAssetAccessor);
 
                 BaseFrameContext dummyContext = new BaseFrameContext();
-                dummyContext.DrawIntoOffscreenTarget(new Int32Rect(0, 0, 32, 32), Format.FormatR16G16B16A16);
+                dummyContext.DrawIntoOffscreenTarget(new Int32Rect(0, 0, 32, 32), Format.R16G16B16A16_Float);
                 dummyContext.DrawingStrategy = projectPartBakingStrategy;
 
                 this.drawingManager.DoGeometryBaking(dummyContext,
@@ -828,7 +828,7 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
                 bakePointTexels.Add(bakePoint.Texel);
             }
 
-            if (bake == BakingTypeEnum.PRT)
+            if (bake == BakingTypeEnum.SphericalHarmonics)
             {
                 float[][] bakeResultsFront;
                 float[][] bakeResultsBack;
@@ -1110,7 +1110,7 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
             ProgressJob job = new ProgressJob
             {
                 AbortionDelegate = () => {},
-                Category = ProgressCategories.Unknown,
+                Category = ProgressCategories.Unspecified,
                 Description = ApplicationLayerResource.PBE_Vertex_Part_Baking_ProgressState
             };
             using (new FunctionTimer("MultiPart Vertex Baking"))
@@ -1205,7 +1205,7 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
                 projectPartBakingStrategy.Initialize(this.animationCurrents, null, this.animationAssetAccessor);
 
                 BaseFrameContext dummyContext = new BaseFrameContext();
-                dummyContext.DrawIntoOffscreenTarget(new Int32Rect(0, 0, 32, 32), Format.FormatR16G16B16A16);
+                dummyContext.DrawIntoOffscreenTarget(new Int32Rect(0, 0, 32, 32), Format.R16G16B16A16_Float);
                 dummyContext.DrawingStrategy = projectPartBakingStrategy;
 
                 this.drawingManager.DoGeometryBakingVertex(dummyContext,
@@ -1214,7 +1214,7 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
                                                            bake,
                                                            new DummyProgressState());
 
-                if (bake == BakingTypeEnum.PRT)
+                if (bake == BakingTypeEnum.SphericalHarmonics)
                 {
                     MeshOperator.CompressPrtCoefficientsToBytes(mesh);
                 }
@@ -1262,7 +1262,7 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
                 normals.Add(normalTransform.Transform3x3(normal).Normalize());
             }
 
-            if (bake == BakingTypeEnum.PRT)
+            if (bake == BakingTypeEnum.SphericalHarmonics)
             {
                 float[][] transfer;
                 float[][] ucoeffs;

@@ -244,7 +244,7 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
             ProgressJob job = new ProgressJob
                               {
                                   Description = ApplicationLayerResource.DM_Downloading_and_Opening_Project_ProgressState,
-                                  Category = ProgressCategories.DownloadAndOpen,
+                                  Category = ProgressCategories.Load,
                                   AbortionDelegate = delegate
                                                      {
                                                          ProjectDownloadCanceled(projectFile);
@@ -279,7 +279,7 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
             ProgressJob job = new ProgressJob
             {
                 Description = ApplicationLayerResource.DM_Downloading_and_Opening_Project_ProgressState,
-                Category = ProgressCategories.DownloadAndOpen,
+                Category = ProgressCategories.Load,
                 AbortionDelegate = delegate
                 {
                     ProjectDownloadCanceled(projectFile);
@@ -309,7 +309,7 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
         private void DownloadFailed(Exception exception)
         {
             Log.Error("Error downloading document!", exception);
-            notifications.ShowException(ExceptionNotificationTypes.ExceptionFileDownload, null);
+            notifications.ShowException(ExceptionNotificationTypes.Download, null);
         }
 
         private void ProjectDownloadCanceled(IWebFileViewModel webFile)
@@ -878,7 +878,7 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
 
             // Live renderers are paused while the options dialog is open and while the render is
             // being set up.
-            mainWindowViewModel.PauseAllRenderers(RendererPausedReason.RenderOptions);
+            mainWindowViewModel.PauseAllRenderers(RendererPausedReason.Rendering);
 
             RenderingOptionsViewModel renderingOptionsViewModel = null;
             renderingOptionsViewModel = GetRenderingUserOptionsFromDialog(showOptionsDialog);
@@ -886,12 +886,12 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
             // A null result means the user cancelled the dialog.
             if (renderingOptionsViewModel == null)
             {
-                mainWindowViewModel.UnpauseAllRenderers(RendererPausedReason.RenderOptions);
+                mainWindowViewModel.UnpauseAllRenderers(RendererPausedReason.Rendering);
                 return;
             }
             if (renderingOptionsViewModel.SaveSettingsOnly)
             {
-                mainWindowViewModel.UnpauseAllRenderers(RendererPausedReason.RenderOptions);
+                mainWindowViewModel.UnpauseAllRenderers(RendererPausedReason.Rendering);
                 return;
             }
 
@@ -903,8 +903,8 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
                 IContext activeViewContext = mainWindowController.FindVisibleViewportViewContext();
                 var snapshotManager = activeViewContext.Get<ISnapshotManager>();
                 var viewportVm = activeViewContext.Get<ViewportViewModel>();
-                if (viewportVm.DisplayMethod == DisplayMethodEnum.RayTracing ||
-                    (viewportVm.DisplayMethod == DisplayMethodEnum.RasterAndRayTracing))
+                if (viewportVm.DisplayMethod == DisplayMethodEnum.Render ||
+                    (viewportVm.DisplayMethod == DisplayMethodEnum.Hybrid))
                 {
                     snapshotManager.TakeRenderSnapshot(renderingOptionsViewModel.OutputFolder);
                 }
@@ -912,11 +912,11 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
                 {
                     snapshotManager.TakeDrawingSnapshot(renderingOptionsViewModel.OutputFolder);
                 }
-                mainWindowViewModel.UnpauseAllRenderers(RendererPausedReason.RenderOptions);
+                mainWindowViewModel.UnpauseAllRenderers(RendererPausedReason.Rendering);
                 return;
             }
 
-            if (renderingOptionsViewModel.RenderingMethodViewModel.RenderingMethodMode == RenderingMethodEnum.RasterOnly)
+            if (renderingOptionsViewModel.RenderingMethodViewModel.RenderingMethodMode == RenderingMethodEnum.Raster)
             {
                 IContext activeViewContext = mainWindowController.FindVisibleViewportViewContext();
 
@@ -930,7 +930,7 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
 
                 activeViewContext.Get<IRasterRenderer>().DoRasterRendering(renderingOptionsViewModel, () =>
                 {
-                    mainWindowViewModel.UnpauseAllRenderers(RendererPausedReason.RenderOptions);
+                    mainWindowViewModel.UnpauseAllRenderers(RendererPausedReason.Rendering);
                     neurayDocumentManager.PauseUpdates = false;
                     rasterDisplayController.EnableDrawing = true;
                 });
@@ -938,7 +938,7 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
             }
 
             //resume our normal renderers
-            mainWindowViewModel.UnpauseAllRenderers(RendererPausedReason.RenderOptions);
+            mainWindowViewModel.UnpauseAllRenderers(RendererPausedReason.Rendering);
 
             RenderInNewViewport(renderingOptionsViewModel, projectCurrents);
         }
@@ -1052,7 +1052,7 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
                 // Save a copy of the current project
                 string tempProjectDirectory = Path.Combine(PathSettings.FolderPaths.TempViz, "RenderJob" + DateTime.Now.Ticks);
                 projectDocument.SaveUnpackagedProjectData(projectCurrents, tempProjectDirectory, true,
-                                                          isAnimationRender, renderingOptionsViewModel.CurrentRenderMode == CaptureMode.Iray360VR,
+                                                          isAnimationRender, renderingOptionsViewModel.CurrentRenderMode == CaptureMode.Panoramic,
                                                           true); // offline = true
                 rendererOutputController = ((IHierarchicalContext)mainWindowViewModel.CurrentViewport.Context).Get<QueueRenderOutputController>();
                 renderDefinition = renderingOptionsViewModel.BuildRenderDefinition(renderingOptionsViewModel.OutputFilenamePrefix, tempProjectDirectory, false);
@@ -1103,7 +1103,7 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
                 Directory.CreateDirectory(tempProjectDirectory);
                 projectDocument.SaveUnpackagedProjectData(projectCurrents, tempProjectDirectory, true,
                                                           isAnimationRender,
-                                                          renderingOptionsViewModel.CurrentRenderMode == CaptureMode.Iray360VR,
+                                                          renderingOptionsViewModel.CurrentRenderMode == CaptureMode.Panoramic,
                                                           false);
 
                 renderDefinition = renderingOptionsViewModel.BuildRenderDefinition(Path.GetFileNameWithoutExtension(projectDocument.Filename),
@@ -1245,7 +1245,7 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
         private void SaveFailed(Exception exception)
         {
             Log.Error("Error saving document!", exception);
-            notifications.ShowException(ExceptionNotificationTypes.ExceptionFileSave, null);
+            notifications.ShowException(ExceptionNotificationTypes.Saving, null);
         }
 
         public void SaveProjectAs(bool synchronous = false)

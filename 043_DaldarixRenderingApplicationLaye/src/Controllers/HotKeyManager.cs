@@ -16,6 +16,7 @@ using Daldarix.Presentation.BasicControls.Converters;
 using Daldarix.UI.Commands;
 using Daldarix.LocalizationResources.HotkeyDescriptionResources;
 using Daldarix.LocalizationResources.HotkeyKeyCommandResources;
+using Daldarix.Common.Base.ExtensionMethods;
 
 namespace Daldarix.Rendering.ApplicationLayer.Controllers
 {
@@ -141,7 +142,7 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
             }
             catch (Exception e)
             {
-                _notifications.ShowException(ExceptionNotificationTypes.DeveloperOnly, null);
+                _notifications.ShowException(ExceptionNotificationTypes.Saving, null);
                 Log.Error("Error exporting user - ShotcutProfile: " + e.Message);
             }
         }
@@ -168,7 +169,7 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
                 }
                 catch (Exception e)
                 {
-                    _notifications.ShowException(ExceptionNotificationTypes.DeveloperOnly, null);
+                    _notifications.ShowException(ExceptionNotificationTypes.Export, null);
                     Log.Error("Error exporting ShotcutProfile: " + fileName + " - " + e);
                 }
             }
@@ -203,7 +204,7 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
             }
             catch (Exception e)
             {
-                _notifications.ShowException(ExceptionNotificationTypes.UserOnly, null);
+                _notifications.ShowException(ExceptionNotificationTypes.Import, null);
                 Log.Error("Error importing hotkey file: " + e.Message);
             }
 

@@ -181,7 +181,7 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
             // In non-interactive display modes the index is handed over only after OnFrameReady
             // sees a new render start. Until then every sub-view has switching blocked, so a
             // second click cannot overwrite _viewportSelIndex or add a second FrameReady handler.
-            if (lightTracingDisplayMethod != DisplayMethodEnum.Interactive)
+            if (lightTracingDisplayMethod != DisplayMethodEnum.Raster)
             {
                 foreach (SubViewportViewModel subViewportViewModel in subViewportViewModels)
                 {
@@ -349,7 +349,7 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
                 }
 
                 // Init viewport to isCurrent unless the main viewport is split
-                if (this.viewportViewModel.ViewportViewType != ViewportViewType.Split)
+                if (this.viewportViewModel.ViewportViewType != ViewportViewType.DualHorizontal)
                 {
                     viewportViewModel.IsCurrent = true;
                 }
@@ -452,14 +452,14 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
             switch (index)
             {
                 case 1:
-                    return OrthographicViewAngle.RightView;
+                    return OrthographicViewAngle.Right;
 
                 case 2:
                 case 4:
-                    return OrthographicViewAngle.TopView;
+                    return OrthographicViewAngle.Top;
             }
 
-            return OrthographicViewAngle.FrontView;
+            return OrthographicViewAngle.Front;
         }
 
         #endregion

@@ -17,6 +17,7 @@ using Daldarix.Common.AppFramework;
 using Daldarix.Common.Base.General;
 using Daldarix.Raytrace.Drawing.Viewer.Snapshot;
 using Daldarix.Common.Base.Types;
+using Daldarix.Common.Base.ExtensionMethods;
 
 namespace Daldarix.Rendering.ApplicationLayer.Controllers
 {
@@ -84,7 +85,7 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
         /// </summary>
         private string GetNextAvailableFilename(string outputFolder)
         {
-            var format = (ImageOutputFormats)Enum.Parse(typeof(ImageOutputFormats), userSettings.ScreenshotImageFormat);
+            var format = (ImageOutputFormats)Enum.Parse(typeof(ImageOutputFormats), userSettings.OutputFormat, true);
             imageFilenamePrefix = Path.GetFileNameWithoutExtension(projectDocument.Filename);
             if (string.IsNullOrEmpty(imageFilenamePrefix))
             {
@@ -141,7 +142,7 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
             {
                 log.Error("Could not save Snapshot!",ex);
                 notifications.Show(String.Format(ApplicationLayerResource.SM_Could_Not_Save_Snapshot_Message,
-                    ex.Message), NotificationButtons.OkayOnly, NotificationTypes.GenericError);
+                    ex.Message), NotificationButtons.OK, NotificationTypes.GenericError);
             }
         }
 
@@ -185,7 +186,7 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
             {
                 log.Error("Could not save Snapshot!",ex);
                 notifications.Show(String.Format(ApplicationLayerResource.SM_Could_Not_Save_Snapshot_Message,
-                    ex.Message), NotificationButtons.OkayOnly, NotificationTypes.GenericError);
+                    ex.Message), NotificationButtons.OK, NotificationTypes.GenericError);
             }
         }
 

@@ -7,6 +7,7 @@ using Daldarix.Common.Interfaces.System;
 using Daldarix.LocalizationResources.CommonResources;
 using Daldarix.LocalizationResources.RenderingResources;
 using Daldarix.UI.Configuration;
+using System.Linq;
 
 namespace Daldarix.Rendering.ApplicationLayer.Controllers
 {
@@ -104,7 +105,7 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
 				info = CommonResource.C_Unknown;
 			}
 
-			var entry = new SystemInfoEntry(CommonResource.C_Operating_System, info, SystemRequirements.OperatingSystemRequirement(systemInfo.OperatingSystemVersionMajor, systemInfo.OperatingSystemVersionMinor, systemInfo.OperatingSystemLatestServicePack));
+			var entry = new SystemInfoEntry(CommonResource.C_Operating_System, info, null, SystemRequirements.OperatingSystemRequirement(systemInfo.OperatingSystemVersionMajor, systemInfo.OperatingSystemVersionMinor, systemInfo.OperatingSystemLatestServicePack));
 			newEntries.Add(entry);
 
 			// A major version of -1 means the version could not be read; the processor name is
@@ -112,19 +113,19 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
 			if (systemInfo.OperatingSystemVersionMajor == -1)
 			{
 				info = CommonResource.C_Unknown;
-				entry = new SystemInfoEntry(CommonResource.C_Processor, info, SystemRequirements.ProcessorRequirement("", systemInfo.ProcessorClockSpeed, systemInfo.NumberOfProcessors));
+				entry = new SystemInfoEntry(CommonResource.C_Processor, info, null, SystemRequirements.ProcessorRequirement("", systemInfo.ProcessorClockSpeed, systemInfo.NumberOfProcessors));
 			}
 			else if (systemInfo.OperatingSystemVersionMajor > 5 || (systemInfo.OperatingSystemVersionMajor == 5 && systemInfo.OperatingSystemLatestServicePack > 2))
 			{
 				// Windows Vista and Greater
 				info = systemInfo.NumberOfLogicalProcessors + " x " + systemInfo.ProcessorName;
-				entry = new SystemInfoEntry(CommonResource.C_Processor, info, SystemRequirements.ProcessorRequirement(systemInfo.ProcessorName, systemInfo.ProcessorClockSpeed, systemInfo.NumberOfLogicalProcessors));
+				entry = new SystemInfoEntry(CommonResource.C_Processor, info, null, SystemRequirements.ProcessorRequirement(systemInfo.ProcessorName, systemInfo.ProcessorClockSpeed, systemInfo.NumberOfLogicalProcessors));
 			}
 			else
 			{
 				// WindowsXP or Less
 				info = systemInfo.NumberOfProcessors + " x " + systemInfo.ProcessorName;
-				entry = new SystemInfoEntry(CommonResource.C_Processor, info, SystemRequirements.ProcessorRequirement(systemInfo.ProcessorName, systemInfo.ProcessorClockSpeed, systemInfo.NumberOfProcessors));
+				entry = new SystemInfoEntry(CommonResource.C_Processor, info, null, SystemRequirements.ProcessorRequirement(systemInfo.ProcessorName, systemInfo.ProcessorClockSpeed, systemInfo.NumberOfProcessors));
 			}
 
 			// Save this for later evaluation that occurs in automatic performance configuration.
@@ -143,7 +144,7 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
 				info = (systemInfo.SystemMemory / 1000) + " GB";
 			}
 
-			entry = new SystemInfoEntry(CommonResource.C_System_Memory, info, SystemRequirements.SystemMemoryRequirement(systemInfo.SystemMemory));
+			entry = new SystemInfoEntry(CommonResource.C_System_Memory, info, null, SystemRequirements.SystemMemoryRequirement(systemInfo.SystemMemory));
 			newEntries.Add(entry);
 
 			if (systemInfo.DiskSpaceAvailable == -1)
@@ -156,33 +157,33 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
 				info = (systemInfo.DiskSpaceAvailable / 1000) + " GB";
 			}
 
-			entry = new SystemInfoEntry(RenderingOptionsResource.SIWC_Free_Disk_Space_Entry, info, SystemRequirements.DiskSpaceRequirement(systemInfo.DiskSpaceAvailable));
+			entry = new SystemInfoEntry(RenderingOptionsResource.SIWC_Free_Disk_Space_Entry, info, null, SystemRequirements.DiskSpaceRequirement(systemInfo.DiskSpaceAvailable));
 			newEntries.Add(entry);
 
-			if (systemInfo.GraphicsMaxMemory == -1)
+			if (systemInfo.MaxGpuMemory == -1)
 			{
 				info = CommonResource.C_Unknown;
 			}
 			else
 			{
 				// Shown as is, without conversion; -1 means unknown.
-				info = systemInfo.GraphicsMaxMemory + " MB";
+				info = systemInfo.MaxGpuMemory + " MB";
 			}
 
-			entry = new SystemInfoEntry(RenderingOptionsResource.SIWC_Graphics_Memory_Entry, info, SystemRequirements.GraphicsMemoryRequirement(systemInfo.GraphicsMaxMemory));
+			entry = new SystemInfoEntry(RenderingOptionsResource.SIWC_Graphics_Memory_Entry, info, null, SystemRequirements.GraphicsMemoryRequirement(systemInfo.MaxGpuMemory));
 
 			newEntries.Add(entry);
 
-			if (string.IsNullOrEmpty(systemInfo.GraphicsDriverVersion))
+			if (string.IsNullOrEmpty(systemInfo.GpuInfoList.FirstOrDefault()?.DriverVersion?.ToString()))
 			{
 				info = CommonResource.C_Unknown;
 			}
 			else
 			{
-				info = systemInfo.GraphicsDriverVersion;
+				info = systemInfo.GpuInfoList.FirstOrDefault()?.DriverVersion?.ToString();
 			}
 
-			entry = new SystemInfoEntry(RenderingOptionsResource.SIWC_Graphics_Driver_Version_Entry, info, SystemRequirements.GraphicsDriverVersionRequirement(systemInfo.GraphicsDriverVersion, systemInfo.AdapterCompatibility));
+			entry = new SystemInfoEntry(RenderingOptionsResource.SIWC_Graphics_Driver_Version_Entry, info, null, SystemRequirements.GraphicsDriverVersionRequirement(systemInfo.GpuInfoList.FirstOrDefault()?.DriverVersion?.ToString(), systemInfo.GpuInfoList.FirstOrDefault()?.AdapterCompatibility));
 
 			// The entry stored here is the graphics driver version entry built just above, not the
 			// memory entry.
@@ -199,7 +200,7 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
 				info = cudaInfo.DeviceCount.ToString(CultureInfo.InvariantCulture);
 			}
 
-			newEntries.Add(new SystemInfoEntry(RenderingOptionsResource.SIWC_CUDA_Device_Count_Entry, info, SystemRequirements.CudaDeviceCountRequirement(cudaInfo)));
+			newEntries.Add(new SystemInfoEntry(RenderingOptionsResource.SIWC_CUDA_Device_Count_Entry, info, null, SystemRequirements.CudaDeviceCountRequirement(cudaInfo)));
 
 			if (cudaInfo == null || !cudaInfo.IsValid)
 			{
@@ -214,9 +215,9 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
 				info = major.ToString(CultureInfo.InvariantCulture) + "." + minor.ToString(CultureInfo.InvariantCulture);
 			}
 
-			newEntries.Add(new SystemInfoEntry(RenderingOptionsResource.SIWC_CUDA_Driver_Version_Entry, info, SystemRequirements.CudaDriverVersionRequirement(cudaInfo)));
+			newEntries.Add(new SystemInfoEntry(RenderingOptionsResource.SIWC_CUDA_Driver_Version_Entry, info, null, SystemRequirements.CudaDriverVersionRequirement(cudaInfo)));
 
-			return new SystemInfoDataContext(newEntries);
+			return new SystemInfoDataContext(new[] { new SystemInfoSection(string.Empty, newEntries) });
 		}
 
 		/// <summary> Window send email clicked. </summary>
@@ -233,7 +234,7 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
 			// context.
 			if (processorEntry.Level >= SystemRequirementMetLevel.WarningLow)
 			{
-				this.userSettings.DisplayMethod = DisplayMethodEnum.OnlyResultViewer;
+				this.userSettings.DisplayMethod = DisplayMethodEnum.Render;
 				this.userSettings.AutoPauseRendering = true;
 			}
 		}

@@ -112,7 +112,7 @@ namespace Daldarix.Rendering.ApplicationLayer.RasterRender
 
             // Only cancellation checks are requested for this job's progress.
             Daldarix.Common.Interfaces.Progress.ProgressCategories progressCalls =
-                Daldarix.Common.Interfaces.Progress.ProgressCategories.CancellationChecks;
+                Daldarix.Common.Interfaces.Progress.ProgressCategories.Render;
 
             using (var ps = progressManager.CreateJob(Daldarix.LocalizationResources.ApplicationLayerResources.ApplicationLayerResource.RR_Raster_Render_Notification, progressCalls))
             {
@@ -123,7 +123,7 @@ namespace Daldarix.Rendering.ApplicationLayer.RasterRender
                 // kinds of output.
                 switch (renderOptions.CurrentCaptureMode)
                 {
-                    case CaptureMode.SkyStudy:
+                    case CaptureMode.SunStudy:
                         this.DoSunStudyRaster(jobOutputPath, renderOptions, renderDef, ps);
                         success = false;
                         break;
@@ -146,7 +146,7 @@ namespace Daldarix.Rendering.ApplicationLayer.RasterRender
                     switch (renderOptions.CurrentRenderMode)
                     {
                         // A single frame takes no progress state; it renders exactly one image.
-                        case CaptureMode.Current:
+                        case CaptureMode.Render:
                             this.DoSingleFrameRaster(jobOutputPath, renderOptions, renderDef);
                             break;
 
@@ -162,7 +162,7 @@ namespace Daldarix.Rendering.ApplicationLayer.RasterRender
                             this.DoPanoramicRaster(jobOutputPath, renderOptions, renderDef, ps);
                             break;
 
-                        case CaptureMode.VR:
+                        case CaptureMode.PanoTurntable:
                             this.DoVRRaster(jobOutputPath, renderOptions, renderDef, ps);
                             break;
                     }
@@ -559,7 +559,7 @@ namespace Daldarix.Rendering.ApplicationLayer.RasterRender
                 {
                     switch (passValue.Value)
                     {
-                        case Daldarix.Common.Interfaces.Framework.RenderLayers.Full:
+                        case Daldarix.Common.Interfaces.Framework.RenderLayers.Beauty:
                             {
                                 this.DoActualRasteringAndSaveTo<ViewportProjectDrawingStrategy>(ops, outputpath);
                                 break;
@@ -573,25 +573,25 @@ namespace Daldarix.Rendering.ApplicationLayer.RasterRender
                                 break;
                             }
 
-                        case Daldarix.Common.Interfaces.Framework.RenderLayers.Clown:
+                        case Daldarix.Common.Interfaces.Framework.RenderLayers.ObjectId:
                             {
                                 this.DoPassRasteringAndSaveTo<ClownSnapshotDrawingStrategy>(ops, outputpath, new EnumLocalizedValueConverter().Convert(passValue.Value));
                                 break;
                             }
 
-                        case Daldarix.Common.Interfaces.Framework.RenderLayers.Reflection:
+                        case Daldarix.Common.Interfaces.Framework.RenderLayers.Specular:
                             {
                                 this.DoPassRasteringAndSaveTo<ReflectionSnapshotDrawingStrategy>(ops, outputpath, new EnumLocalizedValueConverter().Convert(passValue.Value));
                                 break;
                             }
 
-                        case Daldarix.Common.Interfaces.Framework.RenderLayers.Glossiness:
+                        case Daldarix.Common.Interfaces.Framework.RenderLayers.Glossy:
                             {
                                 this.DoPassRasteringAndSaveTo<GlossySnapshotDrawingStrategy>(ops, outputpath, new EnumLocalizedValueConverter().Convert(passValue.Value));
                                 break;
                             }
 
-                        case Daldarix.Common.Interfaces.Framework.RenderLayers.Ambient:
+                        case Daldarix.Common.Interfaces.Framework.RenderLayers.AmbientOcclusion:
                             {
                                 this.DoPassRasteringAndSaveTo<AmbientOcclusionOutputSnapshotDrawingStrategy>(ops, outputpath, new EnumLocalizedValueConverter().Convert(passValue.Value));
                                 break;

@@ -324,16 +324,16 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 				// Entering the render tab resets ScenesOnly to Normal but keeps any other mode;
 				// entering the material tab always forces ScenesOnly. Other tabs leave the mode
 				// alone.
-				if (currentTab == DocumentViewTabs.RenderTab)
+				if (currentTab == DocumentViewTabs.ImageTab)
 				{
-					if (selectingMode.CurrentMode == SelectingModes.ScenesOnly)
+					if (selectingMode.CurrentMode == SelectingModes.Material)
 					{
-						selectingMode.CurrentMode = SelectingModes.Normal;
+						selectingMode.CurrentMode = SelectingModes.Part;
 					}
 				}
 				else if (currentTab == DocumentViewTabs.MaterialTab)
 				{
-					selectingMode.CurrentMode = SelectingModes.ScenesOnly;
+					selectingMode.CurrentMode = SelectingModes.Material;
 				}
 			}
 		}

@@ -29,6 +29,7 @@ using DialogResult = System.Windows.Forms.DialogResult;
 using MessageBox = System.Windows.MessageBox;
 using Path = System.IO.Path;
 using Window = System.Windows.Window;
+using Daldarix.Common.Base.ExtensionMethods;
 
 namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 {
@@ -281,7 +282,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                         KeyGestureConverters keyGestureConverters = new KeyGestureConverters();
                         var warning = notifications.Show(string.Format(HotkeyDescriptionResource.Key_combination_Replace,
                                 string.Join("+", keyGestureConverters.GetLocalizedKeyGestureText(null, CultureInfo.DefaultThreadCurrentUICulture, param)),
-                                originalHotKeyCommandData.LocalizedText, SelectedKey.LocalizedText), NotificationButtons.OK | NotificationButtons.Cancel,
+                                originalHotKeyCommandData.LocalizedText, SelectedKey.LocalizedText), NotificationButtons.OKCancel,
                             NotificationTypes.GenericWarning);
 
                         // On OK, the key moves to SelectedKey and is cleared from the command that
@@ -329,7 +330,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
             // and the unlocked copy becomes the selected one.
             if (SelectedHotKeyProfile.Locked)
             {
-                var warning = notifications.Show(HotkeyDescriptionResource.Profile_Not_Editable, NotificationButtons.OK | NotificationButtons.Cancel, NotificationTypes.GenericWarning);
+                var warning = notifications.Show(HotkeyDescriptionResource.Profile_Not_Editable, NotificationButtons.OKCancel, NotificationTypes.GenericWarning);
                 if (warning == NotificationResult.OK)
                 {
                     DuplicateProfileHandler();
@@ -597,7 +598,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
         {
             // Animation and Physics are shown only for the Automotive license flavor. A new
             // collection is returned on each call, so callers never hold the static list.
-            if (productSettings.License.LicenseFlavor != LicenseFlavor.Automotive)
+            if (productSettings.License.LicenseFlavor != LicenseFlavor.VizProfessional)
             {
                 category.Remove(HotKeyCategoryEnum.Animation);
                 category.Remove(HotKeyCategoryEnum.Physics);
@@ -796,7 +797,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                 }
 
 
-                var result = notifications.Show(HotkeyDescriptionResource.Prompt_Before_Deletion, NotificationButtons.OK | NotificationButtons.Cancel, NotificationTypes.GenericQuestion);
+                var result = notifications.Show(HotkeyDescriptionResource.Prompt_Before_Deletion, NotificationButtons.OKCancel, NotificationTypes.GenericQuestion);
                 if (result == NotificationResult.OK)
                 {
                     RemoveSyncViewListAndManager(profile);

@@ -112,11 +112,11 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 
       userSettings.PropertyChanged += OnUserSettingsPropertyChanged;
 
-      if (userSettings.DisplayMethod == DisplayMethodEnum.MainWindow)
+      if (userSettings.DisplayMethod == DisplayMethodEnum.Raster)
       {
         // This is seeded straight into the dictionary while it is still empty, so Add cannot hit a
         // duplicate key. No viewport Pause calls or change notification are made here.
-        pausedReasons.Add(RendererPausedReason.DisplayMethod, true);
+        pausedReasons.Add(RendererPausedReason.NotRaytrace, true);
       }
 
       // The backing field is written directly so that loading the setting does not save it back.
@@ -576,14 +576,14 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
     {
       //  If the platform is not supported, it's a file
       if (!productSettings.FeatureSettings.SupportsPlatform)
-        return DocumentType.File;
+        return DocumentType.Normal;
 
       //  if cache path of user setting is not part of item file's path
       //  then it's not Composer Platform
       if (!item.PathToFolder.ToLowerInvariant().Contains(userSettings.DefaultCachePath.ToLowerInvariant()))
-        return DocumentType.File;
+        return DocumentType.Normal;
 
-      return DocumentType.Project;
+      return DocumentType.Platform;
     }
 
     public void RefreshRecentDocumentsView()
@@ -852,11 +852,11 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
         // still hold rendering paused when the user resumes.
         if (userPausedRendering)
         {
-          this.PauseAllRenderers(RendererPausedReason.GuiEvent);
+          this.PauseAllRenderers(RendererPausedReason.User);
         }
         else
         {
-          this.UnpauseAllRenderers(RendererPausedReason.GuiEvent);
+          this.UnpauseAllRenderers(RendererPausedReason.User);
         }
 
         this.RaiseThisPropertyChanged("UserPausedRendering");
@@ -1067,7 +1067,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
           tipOfTheDayList.Add(de.Value.ToString());
         }
 
-        if (licenseFlavor != LicenseFlavor.Visualize)
+        if (licenseFlavor != LicenseFlavor.VizStandard)
         {
           foreach (DictionaryEntry de in ProTipOfTheDayResource.ResourceManager.GetResourceSet(System.Globalization.CultureInfo.CurrentUICulture, true, true))
           {

@@ -149,8 +149,8 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
             this.userSettings.MaximumCudaKernelTime = (float)this.MaxCudaKernelTime;
             this.userSettings.TimeoutSafetyFactor = (float)this.TimeoutSafetyFactor;
             this.userSettings.AutoOpenQueueClient = this.AutoOpenQueueClient;
-            this.userSettings.IRTSampleCount = this.IrtSampleCount;
-            this.userSettings.IraySampleCount = this.IraySampleCount;
+            this.userSettings.FastRenderingSampleCount = this.IrtSampleCount;
+            this.userSettings.AccurateRenderingSampleCount = this.IraySampleCount;
             // The persisted value is ANDed with hardware support again, so a machine below the
             // memory threshold never saves the denoiser as on.
             this.userSettings.DenoiserInitialized = this.DenoiserInitialized && this.HardwareSupportsDenoiser;
@@ -1373,10 +1373,10 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 
         private static readonly IEnumerable<TilingStrategy> tilingStrategies = new List<TilingStrategy>
             {
-                TilingStrategy.Auto,
-                TilingStrategy.Highest,
-                TilingStrategy.High,
-                TilingStrategy.Low
+                TilingStrategy.Default,
+                TilingStrategy.Disable,
+                TilingStrategy.Optimistic,
+                TilingStrategy.Conservative
             };
 
         /// <summary>
@@ -1991,7 +1991,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                 else
                 {
                     return this._renderDeviceModeViewModel.CudaDriverIsValid
-                    && this.systemInfo.GraphicsMaxMemory >= this.MinimumGraphicsMemoryForDenoiser;
+                    && this.systemInfo.MaxGpuMemory >= this.MinimumGraphicsMemoryForDenoiser;
                 }
             }
         }
@@ -2759,14 +2759,14 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                 double gpuDeviceMemoryGigabytes = (double)gpuDevice.MemorySize / (1024 * 1024 * 1024);
                 if (gpuDeviceMemoryGigabytes < 8.0d)
                 {
-                    this.TilingStrategy = TilingStrategy.Low;
+                    this.TilingStrategy = TilingStrategy.Conservative;
                 }
                 else
                 {
                     if (gpuDeviceMemoryGigabytes < 16.0d)
-                        this.TilingStrategy = TilingStrategy.High;
+                        this.TilingStrategy = TilingStrategy.Optimistic;
                     else
-                        this.TilingStrategy = TilingStrategy.Highest;
+                        this.TilingStrategy = TilingStrategy.Disable;
                 }
             }
         }
@@ -2806,7 +2806,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
             {
                 // The Boost UI is shown only for a pending OptiX engine with a cluster view model.
                 // ShowBoostOpenProjectMessage covers the same engine without one.
-                return this.ClusterProfilesViewModel != null && this.PendingRenderEngine == RenderEngine.OptiXEngine;
+                return this.ClusterProfilesViewModel != null && this.PendingRenderEngine == RenderEngine.Stellar;
             }
         }
 
@@ -2814,7 +2814,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
         {
             get
             {
-                return this.ClusterProfilesViewModel == null && this.PendingRenderEngine == RenderEngine.OptiXEngine;
+                return this.ClusterProfilesViewModel == null && this.PendingRenderEngine == RenderEngine.Stellar;
             }
         }
 

@@ -38,6 +38,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Input;
+using Daldarix.Common.Base.ExtensionMethods;
 
 namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 {
@@ -178,7 +179,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
         private readonly IEnumerable<AnimationOutputFormats> animationExtensions = new[]
         {
             AnimationOutputFormats.MP4,
-            AnimationOutputFormats.avi,
+            AnimationOutputFormats.MKV,
             AnimationOutputFormats.FLV
         };
         private AnimationOutputFormats selectedAnimationExtension;
@@ -457,7 +458,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
             }
             if (!featureSettings.SupportsSkyFeatures)
             {
-                renderProfiles = FilterRenderProfilesByCaptureMode(renderProfiles, CaptureMode.Skystudy);
+                renderProfiles = FilterRenderProfilesByCaptureMode(renderProfiles, CaptureMode.SunStudy);
             }
             if (!featureSettings.SupportsConfigurations)
             {
@@ -543,7 +544,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                 {
                     return false;
                 }
-                if(SelectedRenderProfile != null && SelectedRenderProfile.RenderDefinition.RendererSelection == RenderingMethodEnum.RadeonProRender)
+                if(SelectedRenderProfile != null && SelectedRenderProfile.RenderDefinition.RendererSelection == RenderingMethodEnum.Raster)
                 {
                     return false;
                 }
@@ -565,13 +566,13 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 
         public CaptureMode CurrentCaptureMode
         {
-            get => SelectedRenderProfile?.CaptureModeVal ?? CaptureMode.NotSet;
+            get => SelectedRenderProfile?.CaptureModeVal ?? CaptureMode.Undefined;
             set
             {
                 // Modes the edition does not support are ignored silently. Otherwise the mode is
                 // saved and then the format lists are updated for it.
                 if((!productSettings.FeatureSettings.SupportsTurntables && value == CaptureMode.Turntable) ||
-                    (!productSettings.FeatureSettings.SupportsSkyFeatures && value == CaptureMode.Skystudy) ||
+                    (!productSettings.FeatureSettings.SupportsSkyFeatures && value == CaptureMode.SunStudy) ||
                     (!productSettings.FeatureSettings.SupportsAnimation && value == CaptureMode.Animation) ||
                     (!productSettings.FeatureSettings.SupportsPanoramic && value == CaptureMode.Panoramic) ||
                     (!productSettings.FeatureSettings.SupportsPanoramic && value == CaptureMode.PanoTurntable) ||
@@ -592,7 +593,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 
         public CaptureMode CurrentRenderMode
         {
-            get => SelectedRenderProfile?.RenderMode ?? CaptureMode.NotSet;
+            get => SelectedRenderProfile?.RenderMode ?? CaptureMode.Undefined;
             set
             {
                 if (SelectedRenderProfile == null || SelectedRenderProfile.RenderMode == value)
@@ -1527,7 +1528,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                 }
                 screenshotOutputFormat = value;
 
-                userSettings.ScreenshotImageFormat = screenshotOutputFormat.ToString();
+                userSettings.OutputFormat = screenshotOutputFormat.ToString();
                 if (snapshotManager != null)
                 {
                     snapshotManager.RefreshSnapshotFileName(OutputFolder);
@@ -1755,7 +1756,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                     {
                         TurntableDuration = TurntableDuration.TruncateMilliseconds();
                     }
-                    else if (CurrentCaptureMode == CaptureMode.Skystudy)
+                    else if (CurrentCaptureMode == CaptureMode.SunStudy)
                     {
                         SunstudyDuration = SunstudyDuration.TruncateMilliseconds();
                     }
@@ -2140,13 +2141,13 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
             }
         }
 
-        public bool IsRasterRender => renderingMethodViewModel.RenderingMethodMode == RenderingMethodEnum.RadeonProRender;
+        public bool IsRasterRender => renderingMethodViewModel.RenderingMethodMode == RenderingMethodEnum.Raster;
 
-        public bool IsIRayRender => renderingMethodViewModel.RenderingMethodMode == RenderingMethodEnum.IrayOffline;
+        public bool IsIRayRender => renderingMethodViewModel.RenderingMethodMode == RenderingMethodEnum.Accurate;
 
-        public bool IsIRTRender => renderingMethodViewModel.RenderingMethodMode == RenderingMethodEnum.IrayRealtime;
+        public bool IsIRTRender => renderingMethodViewModel.RenderingMethodMode == RenderingMethodEnum.Fast;
 
-        public bool IsClusterRender => renderingMethodViewModel.RenderingMethodMode == RenderingMethodEnum.IrayCluster;
+        public bool IsClusterRender => renderingMethodViewModel.RenderingMethodMode == RenderingMethodEnum.Cluster;
 
         public bool SupportsQualityControl => IsIRayRender || IsIRTRender || IsClusterRender;
 
@@ -2190,11 +2191,11 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
         {
             get
             {
-                if (userSettings.RenderEngine == RenderEngine.OpenCL)
+                if (userSettings.RenderEngine == RenderEngine.Stellar)
                 {
                     return userSettings.DenoiserInitialized;
                 }
-                return renderingMethodViewModel.RenderingMethodMode != RenderingMethodEnum.RadeonProRender && _renderDeviceModeViewModel.IsGpuEnabled && userSettings.DenoiserInitialized;
+                return renderingMethodViewModel.RenderingMethodMode != RenderingMethodEnum.Raster && _renderDeviceModeViewModel.IsGpuEnabled && userSettings.DenoiserInitialized;
             }
         }
 
@@ -2347,7 +2348,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
             }
             switch (CurrentCaptureMode)
             {
-                case CaptureMode.Snapshot:
+                case CaptureMode.Render:
                     switch (CurrentRenderMode)
                     {
                         case CaptureMode.AllCameras:
@@ -2431,7 +2432,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                         renderDefinition.Command = command;
                         break;
                     }
-                case CaptureMode.Skystudy:
+                case CaptureMode.SunStudy:
                     {
                         var command = new SkyStudyRenderDefinitionCommand
                         {
@@ -2467,9 +2468,9 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                 PrintDPI = 96,
                 EnableRenderPasses = false,
                 RenderPassesOptions = RenderLayers.None,
-                RenderEngine = RenderEngine.IRay,
+                RenderEngine = RenderEngine.Stellar,
                 EnableStellar = false,
-                RendererSelection = RenderingMethodEnum.IrayOffline,
+                RendererSelection = RenderingMethodEnum.Accurate,
 
                 EnableFinalThumbnail = false,
                 ThumbnailResolution = new Int2(128, 72),
@@ -2486,7 +2487,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 
 
                 RenderTimeInMilli = 300000,
-                FrameCount = userSettings.IraySampleCount,
+                FrameCount = userSettings.AccurateRenderingSampleCount,
 
                 MaxClusterNodesToReserve = 1,
                 RefineUntil = RefineUntils.TimeLimit,
@@ -2750,7 +2751,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 
             if(CurrentRenderMode == CaptureMode.Panoramic || CurrentRenderMode == CaptureMode.PanoTurntable)
             {
-                if (CurrentCaptureMode == CaptureMode.Snapshot || CurrentCaptureMode == CurrentRenderMode)
+                if (CurrentCaptureMode == CaptureMode.Render || CurrentCaptureMode == CurrentRenderMode)
                 {
                     foreach (var item in OutputRenderPassesOptions)
                     {
@@ -2784,16 +2785,16 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                         case CaptureMode.Animation:
                             IsAnimationEnabled = true;
                             break;
-                        case CaptureMode.Snapshot:
+                        case CaptureMode.Render:
                             IsRenderEnabled = true;
                             break;
-                        case CaptureMode.Screenshot:
+                        case CaptureMode.Snapshot:
                             IsSnapshotEnabled = true;
                             break;
                         case CaptureMode.Turntable:
                             IsTurntableEnabled = true;
                             break;
-                        case CaptureMode.Skystudy:
+                        case CaptureMode.SunStudy:
                             IsSunStudyEnabled = true;
                             break;
                         default:
@@ -2832,7 +2833,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                     _renderDeviceModeViewModel.UseforOffline = userSettings.UseForOffline;
                 }
             }
-            else if (e.PropertyName == nameof(userSettings.GpuDevices))
+            else if (e.PropertyName?.EndsWith("GpuDevices") == true)
             {
                 CheckUpdateGpuDevicesFromUserSettings();
             }
@@ -3044,7 +3045,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 
         private static bool SupportsAnimation(CaptureMode mode)
         {
-            return mode == CaptureMode.Turntable || mode == CaptureMode.Skystudy || mode == CaptureMode.Animation;
+            return mode == CaptureMode.Turntable || mode == CaptureMode.SunStudy || mode == CaptureMode.Animation;
         }
         private Int2 FixAnimationResolution(Int2 resolution)
         {
@@ -3075,19 +3076,19 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
         {
             var options = new List<RenderPassesOptionsViewModel>
             {
-            NewRenderPassesOptionsViewModel(RenderLayers.Shader, All),
+            NewRenderPassesOptionsViewModel(RenderLayers.Beauty, All),
             NewRenderPassesOptionsViewModel(RenderLayers.Alpha, AllIray),
             NewRenderPassesOptionsViewModel(RenderLayers.Shadow, All),
-            NewRenderPassesOptionsViewModel(RenderLayers.TransparentLayer, AllIray),
-            NewRenderPassesOptionsViewModel(RenderLayers.Opacity, AllIray),
-            NewRenderPassesOptionsViewModel(RenderLayers.Reflection, All),
-            NewRenderPassesOptionsViewModel(RenderLayers.Refraction, AllIray),
-            NewRenderPassesOptionsViewModel(RenderLayers.BackgroundColor, All),
+            NewRenderPassesOptionsViewModel(RenderLayers.Diffuse, AllIray),
+            NewRenderPassesOptionsViewModel(RenderLayers.Uvw, AllIray),
+            NewRenderPassesOptionsViewModel(RenderLayers.Specular, All),
+            NewRenderPassesOptionsViewModel(RenderLayers.Glossy, AllIray),
+            NewRenderPassesOptionsViewModel(RenderLayers.Depth, All),
             NewRenderPassesOptionsViewModel(RenderLayers.AmbientOcclusion, All),
-            NewRenderPassesOptionsViewModel(RenderLayers.CryptomatteMaterial, AllIray),
-            NewRenderPassesOptionsViewModel(RenderLayers.CryptomatteObject, OnlyIrt),
-            NewRenderPassesOptionsViewModel(RenderLayers.MaterialId, IrtAndRaster),
-            NewRenderPassesOptionsViewModel(RenderLayers.Light, AllIray),
+            NewRenderPassesOptionsViewModel(RenderLayers.Albedo, AllIray),
+            NewRenderPassesOptionsViewModel(RenderLayers.Normal, OnlyIrt),
+            NewRenderPassesOptionsViewModel(RenderLayers.ObjectId, IrtAndRaster),
+            NewRenderPassesOptionsViewModel(RenderLayers.Emission, AllIray),
 
             };
             // The flag looks only at passes shown for the current rendering method.
@@ -3474,25 +3475,25 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 
         private static readonly IEnumerable<RenderingMethodEnum> All = new List<RenderingMethodEnum>
         {
-            RenderingMethodEnum.IrayRealtime,
-            RenderingMethodEnum.IrayOffline,
-            RenderingMethodEnum.RadeonProRender,
-            RenderingMethodEnum.IrayCluster
+            RenderingMethodEnum.Fast,
+            RenderingMethodEnum.Accurate,
+            RenderingMethodEnum.Raster,
+            RenderingMethodEnum.Cluster
         };
         private static readonly IEnumerable<RenderingMethodEnum> AllIray = new List<RenderingMethodEnum>
         {
-            RenderingMethodEnum.IrayRealtime,
-            RenderingMethodEnum.IrayOffline,
-            RenderingMethodEnum.IrayCluster
+            RenderingMethodEnum.Fast,
+            RenderingMethodEnum.Accurate,
+            RenderingMethodEnum.Cluster
         };
         private static readonly IEnumerable<RenderingMethodEnum> IrtAndRaster = new List<RenderingMethodEnum>
         {
-            RenderingMethodEnum.IrayRealtime,
-            RenderingMethodEnum.RadeonProRender
+            RenderingMethodEnum.Fast,
+            RenderingMethodEnum.Raster
         };
         private static readonly IEnumerable<RenderingMethodEnum> OnlyIrt = new List<RenderingMethodEnum>
         {
-            RenderingMethodEnum.IrayRealtime
+            RenderingMethodEnum.Fast
         };
 
         private void OnSnapshotFileNameChanged(object s, EventArgs e) => RaisePropertyChanged(nameof(SnapshotFileName));

@@ -67,9 +67,9 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 
         public IEnumerable<InteractivityAccelerationModes> AllInteractivityAccelerationModes { get; } = new List<InteractivityAccelerationModes>
         {
-            InteractivityAccelerationModes.NoAcceleration,
-            InteractivityAccelerationModes.Failsafe,
-            InteractivityAccelerationModes.Furious
+            InteractivityAccelerationModes.None,
+            InteractivityAccelerationModes.Blended,
+            InteractivityAccelerationModes.Downscaled
         };
 
         public InteractivityAccelerationModes InteractivityAccelerationMode
@@ -98,7 +98,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
         /// False only when the effective renderer's list holds nothing but NONE, as it does for
         /// Wildfire.
         /// </summary>
-        public bool IsRenderLayerSupported => _supportedRenderLayers[CurrentRenderSelection()].Any(x => x != RenderLayers.NONE);
+        public bool IsRenderLayerSupported => _supportedRenderLayers[CurrentRenderSelection()].Any(x => x != RenderLayers.None);
 
         public IEnumerable<RenderLayers> AllRenderLayers => _supportedRenderLayers[CurrentRenderSelection()];
 
@@ -115,59 +115,59 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
         private readonly Dictionary<RenderingMethodEnum, List<RenderLayers>> _supportedRenderLayers = new Dictionary<RenderingMethodEnum, List<RenderLayers>>
         {
             {
-                RenderingMethodEnum.IrayPhotoreal, new List<RenderLayers>
+                RenderingMethodEnum.Accurate, new List<RenderLayers>
                 {
-                    RenderLayers.DIFFUSE,
-                    RenderLayers.EMISSION,
-                    RenderLayers.GI,
-                    RenderLayers.BL_NKS_DIFF_FILTER,
-                    RenderLayers.BL_NKS_DIFF_FILTER_INITIAL_BOUNCE,
-                    RenderLayers.BL_NKS_DIFF_FILTER_MAXIMUM_BOUNCE,
-                    RenderLayers.BL_NKS_DIFF_ORIGINAL_COLOR,
-                    RenderLayers.BL_NKS_DIFF_INITIAL_BOUNCE,
-                    RenderLayers.BL_NKS_DIFF_MAXIMUM_BOUNCE,
-                    RenderLayers.BL_NKS_SHADOW_CATCHER_PASS_NO_SHADOW,
-                    RenderLayers.BL_NKS_BACKGROUND_PASS_GI
+                    RenderLayers.Beauty,
+                    RenderLayers.Alpha,
+                    RenderLayers.Depth,
+                    RenderLayers.Normal,
+                    RenderLayers.Uvw,
+                    RenderLayers.ObjectId,
+                    RenderLayers.Diffuse,
+                    RenderLayers.Specular,
+                    RenderLayers.Glossy,
+                    RenderLayers.Emission,
+                    RenderLayers.Albedo
                 }
             },
             {
-                RenderingMethodEnum.Pursuit, new List<RenderLayers>
+                RenderingMethodEnum.Fast, new List<RenderLayers>
                 {
-                    RenderLayers.DIFFUSE,
-                    RenderLayers.EMISSION,
-                    RenderLayers.GI,
-                    RenderLayers.BL_NKS_DIFF_FILTER,
-                    RenderLayers.BL_NKS_DIFF_FILTER_INITIAL_BOUNCE,
-                    RenderLayers.BL_NKS_DIFF_FILTER_MAXIMUM_BOUNCE,
-                    RenderLayers.BL_NKS_DIFF_ORIGINAL_COLOR,
-                    RenderLayers.BL_NKS_DIFF_INITIAL_BOUNCE,
-                    RenderLayers.BL_NKS_DIFF_MAXIMUM_BOUNCE,
-                    RenderLayers.BL_NKS_SHADOW_CATCHER_PASS_NO_SHADOW,
-                    RenderLayers.REFLECTIONS,
-                    RenderLayers.REFRACTIONS,
-                    RenderLayers.BL_NKS_BACKGROUND_PASS_GI
+                    RenderLayers.Beauty,
+                    RenderLayers.Alpha,
+                    RenderLayers.Depth,
+                    RenderLayers.Normal,
+                    RenderLayers.Uvw,
+                    RenderLayers.ObjectId,
+                    RenderLayers.Diffuse,
+                    RenderLayers.Specular,
+                    RenderLayers.Glossy,
+                    RenderLayers.Emission,
+                    RenderLayers.Shadow,
+                    RenderLayers.AmbientOcclusion,
+                    RenderLayers.Albedo
                 }
             },
             {
-                RenderingMethodEnum.Wildfire, new List<RenderLayers>
+                RenderingMethodEnum.Raster, new List<RenderLayers>
                 {
-                    RenderLayers.NONE
+                    RenderLayers.None
                 }
             },
             {
-                RenderingMethodEnum.RadeonProRender, new List<RenderLayers>
+                RenderingMethodEnum.Cluster, new List<RenderLayers>
                 {
-                    RenderLayers.DIFFUSE,
-                    RenderLayers.EMISSION,
-                    RenderLayers.GI,
-                    RenderLayers.BL_NKS_DIFF_FILTER,
-                    RenderLayers.BL_NKS_DIFF_FILTER_INITIAL_BOUNCE,
-                    RenderLayers.BL_NKS_DIFF_FILTER_MAXIMUM_BOUNCE,
-                    RenderLayers.BL_NKS_DIFF_ORIGINAL_COLOR,
-                    RenderLayers.BL_NKS_DIFF_INITIAL_BOUNCE,
-                    RenderLayers.BL_NKS_DIFF_MAXIMUM_BOUNCE,
-                    RenderLayers.BL_NKS_SHADOW_CATCHER_PASS_NO_SHADOW,
-                    RenderLayers.BL_NKS_BACKGROUND_PASS_GI
+                    RenderLayers.Beauty,
+                    RenderLayers.Alpha,
+                    RenderLayers.Depth,
+                    RenderLayers.Normal,
+                    RenderLayers.Uvw,
+                    RenderLayers.ObjectId,
+                    RenderLayers.Diffuse,
+                    RenderLayers.Specular,
+                    RenderLayers.Glossy,
+                    RenderLayers.Emission,
+                    RenderLayers.Albedo
                 }
             }
         };
@@ -220,7 +220,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
         /// In Interactive display mode the chosen renderer is ignored and Wildfire is used, so
         /// every layer lookup then sees only NONE.
         /// </summary>
-        private RenderingMethodEnum CurrentRenderSelection() => _userSettings.DisplayMethod != DisplayMethodEnum.Interactive ? _userSettings.RendererSelection : RenderingMethodEnum.Wildfire;
+        private RenderingMethodEnum CurrentRenderSelection() => _userSettings.DisplayMethod != DisplayMethodEnum.Raster ? _userSettings.RendererSelection : RenderingMethodEnum.Raster;
 
         private void OnRenderSelectionChanged(RenderingMethodEnum renderingMethod)
         {

@@ -42,6 +42,7 @@ using Daldarix.LorbeTra.Manipulate.Manipulator;
 using Daldarix.UI.Cursors;
 using Daldarix.Common.DataModel.ViewModels;
 using Daldarix.Common.Base.Types;
+using Daldarix.Common.Base.ExtensionMethods;
 
 namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 {
@@ -175,9 +176,9 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
         private void UserCancelled()
         {
             // if user cancelled the download, switch back to accurate mode
-            if (userSettings.RendererSelection == RenderingMethodEnum.PowerBoostRenderMode)
+            if (userSettings.RendererSelection == RenderingMethodEnum.Cluster)
             {
-                userSettings.RendererSelection = RenderingMethodEnum.AccurateRenderMode;
+                userSettings.RendererSelection = RenderingMethodEnum.Accurate;
             }
         }
 
@@ -193,7 +194,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                     .Get<IProgressManager>()
                     .CreateJob(new ProgressJob
                     {
-                        Category = ProgressCategories.Rendering,
+                        Category = ProgressCategories.Raytracing,
                         AbortionDelegate = UserCancelled,
                         Description = label
                     });
@@ -325,8 +326,8 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
         {
             get
             {
-                if (userSettings.RenderEngine == RenderEngine.Optix)
-                    return RenderDeviceMode.Optix;
+                if (userSettings.RenderEngine == RenderEngine.Stellar)
+                    return RenderDeviceMode.Stellar;
 
                 var r = RenderDeviceConfiguration.CopyFromUserSettings(userSettings) as RenderDeviceConfiguration;
                 var cpu = r.IsCpuEnabled;
@@ -335,11 +336,11 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                 if (cpu && gpu)
                     return RenderDeviceMode.Hybrid;
                 if (cpu)
-                    return RenderDeviceMode.Cpu;
+                    return RenderDeviceMode.CPU;
                 if (gpu)
-                    return RenderDeviceMode.Gpu;
+                    return RenderDeviceMode.GPU;
 
-                return RenderDeviceMode.Cpu;
+                return RenderDeviceMode.CPU;
             }
         }
 
@@ -364,7 +365,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
         {
             get
             {
-                if (DisplayMethod == DisplayMethodEnum.PreviewMode)
+                if (DisplayMethod == DisplayMethodEnum.Raster)
                 {
                     return CommonResource.C_Preview;
                 }
@@ -373,16 +374,16 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 
                 switch (RenderMethod)
                 {
-                    case RenderingMethodEnum.PowerBoostRenderMode:
+                    case RenderingMethodEnum.Cluster:
                         return TooltipResource.VP_PowerBoost;
 
-                    case RenderingMethodEnum.AccurateRenderMode:
+                    case RenderingMethodEnum.Accurate:
                         return CommonResource.C_Accurate + " - " + converter.ConvertToString(CurrentRenderDeviceMode);
 
-                    case RenderingMethodEnum.FastRenderMode:
+                    case RenderingMethodEnum.Fast:
                         return TooltipResource.XML_ToolbarRenderFastButton + " - " + converter.ConvertToString(CurrentRenderDeviceMode);
 
-                    case RenderingMethodEnum.OpenGLRenderMode:
+                    case RenderingMethodEnum.Raster:
                         return CommonResource.C_Preview;
                     default:
                         return CommonResource.C_Unknown;
@@ -590,7 +591,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 
                 if (neurayRenderDriver != null)
                 {
-                    if (userSettings.RenderEngine == RenderEngine.Optix && (neurayRenderDriver.Renderer != null))
+                    if (userSettings.RenderEngine == RenderEngine.Stellar && (neurayRenderDriver.Renderer != null))
                     {
                         _renderViewportManager.Shutdown(recreateRenderTargets: false);
                         _renderViewportManager.Initialize(recreateRenderTargets: false);
@@ -611,13 +612,13 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
         {
             get
             {
-                return userSettings.IRTSampleCount;
+                return userSettings.FastRenderingSampleCount;
             }
             set
             {
-                if (userSettings.IRTSampleCount == value) return;
+                if (userSettings.FastRenderingSampleCount == value) return;
 
-                userSettings.IRTSampleCount = value;
+                userSettings.FastRenderingSampleCount = value;
                 RaiseThisPropertyChanged(() => IRTSampleCount);
             }
         }
@@ -626,13 +627,13 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
         {
             get
             {
-                return userSettings.IraySampleCount;
+                return userSettings.AccurateRenderingSampleCount;
             }
             set
             {
-                if (userSettings.IraySampleCount == value) return;
+                if (userSettings.AccurateRenderingSampleCount == value) return;
 
-                userSettings.IraySampleCount = value;
+                userSettings.AccurateRenderingSampleCount = value;
                 RaiseThisPropertyChanged(() => IraySampleCount);
             }
         }
@@ -648,10 +649,10 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
             {
                 switch (RenderMethod)
                 {
-                    case RenderingMethodEnum.AccurateRenderMode:
-                    case RenderingMethodEnum.PowerBoostRenderMode:
+                    case RenderingMethodEnum.Accurate:
+                    case RenderingMethodEnum.Cluster:
                         return IraySampleCount;
-                    case RenderingMethodEnum.FastRenderMode:
+                    case RenderingMethodEnum.Fast:
                         return IRTSampleCount;
                     default:
                         return 0;
@@ -661,11 +662,11 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
             {
                 switch (RenderMethod)
                 {
-                    case RenderingMethodEnum.AccurateRenderMode:
-                    case RenderingMethodEnum.PowerBoostRenderMode:
+                    case RenderingMethodEnum.Accurate:
+                    case RenderingMethodEnum.Cluster:
                         IraySampleCount = value;
                         break;
-                    case RenderingMethodEnum.FastRenderMode:
+                    case RenderingMethodEnum.Fast:
                         IRTSampleCount = value;
                         break;
                 }
@@ -680,10 +681,10 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
             {
                 switch (RenderMethod)
                 {
-                    case RenderingMethodEnum.AccurateRenderMode:
-                    case RenderingMethodEnum.PowerBoostRenderMode:
+                    case RenderingMethodEnum.Accurate:
+                    case RenderingMethodEnum.Cluster:
                         return OptionsResource.OW_Iray_Render_Passes_Tooltip;
-                    case RenderingMethodEnum.FastRenderMode:
+                    case RenderingMethodEnum.Fast:
                         return OptionsResource.OW_Irt_Render_Passes_Tooltip;
                     default:
                         return string.Empty;
@@ -699,9 +700,9 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
         {
             get
             {
-                if (userSettings.DisplayMethod == DisplayMethodEnum.OpenGLMode)
+                if (userSettings.DisplayMethod == DisplayMethodEnum.Hybrid)
                     return null;
-                if (userSettings.DisplayMethod == DisplayMethodEnum.HybridMode)
+                if (userSettings.DisplayMethod == DisplayMethodEnum.Render)
                     return true;
                 return false;
             }
@@ -709,9 +710,9 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
             {
                 DisplayMethodEnum newSetting;
                 if (value.HasValue)
-                    newSetting = value.Value ? DisplayMethodEnum.HybridMode : DisplayMethodEnum.PreviewMode;
+                    newSetting = value.Value ? DisplayMethodEnum.Render : DisplayMethodEnum.Raster;
                 else
-                    newSetting = DisplayMethodEnum.OpenGLMode;
+                    newSetting = DisplayMethodEnum.Hybrid;
                 
                 if (userSettings.DisplayMethod == newSetting)
                     return;
@@ -725,18 +726,18 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 
                 // Only moves into or out of preview pause or unpause the renderers. A switch
                 // between hybrid and OpenGL leaves the pause state alone.
-                if (newSetting == DisplayMethodEnum.PreviewMode)
+                if (newSetting == DisplayMethodEnum.Raster)
                 {
                     IsInitializing = false;
-                    mainWindowViewModel.PauseAllRenderers(RendererPausedReason.PreviewMode);
+                    mainWindowViewModel.PauseAllRenderers(RendererPausedReason.NotRaytrace);
                 }
-                else if (oldSetting == DisplayMethodEnum.PreviewMode)
+                else if (oldSetting == DisplayMethodEnum.Raster)
                 {
                     IsInitializing = true;
-                    mainWindowViewModel.UnpauseAllRenderers(RendererPausedReason.PreviewMode);
+                    mainWindowViewModel.UnpauseAllRenderers(RendererPausedReason.NotRaytrace);
                 }
                 // Lights are drawn only in preview mode.
-                globalDrawingSettings.ShowLights = (newSetting == DisplayMethodEnum.PreviewMode);
+                globalDrawingSettings.ShowLights = (newSetting == DisplayMethodEnum.Raster);
 
                 RaiseThisPropertyChanged(() => EnableRaytracer);
                 RaisePropertyChanged(() => DisplayMethod);
@@ -1226,15 +1227,15 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                 if(cursorOverride != null)
                     return cursorOverride;
 
-                if (manipulateMode.CurrentMode == ManipulateModes.Model_Orbit)
+                if (manipulateMode.CurrentMode == ManipulateModes.PolarCamera)
                     return CustomCursors.CameraRotateCursor;
-                if (manipulateMode.CurrentMode == ManipulateModes.Model_Shift)
+                if (manipulateMode.CurrentMode == ManipulateModes.ShiftCamera)
                     return CustomCursors.CameraShiftCursor;
-                if (manipulateMode.CurrentMode == ManipulateModes.Model_ZoomDolly)
+                if (manipulateMode.CurrentMode == ManipulateModes.ZoomCamera)
                     return CustomCursors.CameraZoomCursor;
-                if (manipulateMode.CurrentMode == ManipulateModes.Model_PhotoSphereTwist)
+                if (manipulateMode.CurrentMode == ManipulateModes.TwistCamera)
                     return CustomCursors.CameraTwistCursor;
-                if (manipulateMode.CurrentMode == ManipulateModes.Model_TurntableDial)
+                if (manipulateMode.CurrentMode == ManipulateModes.LookAtCamera)
                     return System.Windows.Input.Cursors.Cross;
 
                 return System.Windows.Input.Cursors.Arrow;
@@ -1392,9 +1393,9 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
             userSettings.FirstRun = false;
 
             //Fix saved render mode on load
-            if (userSettings.RendererSelection == RenderingMethodEnum.PowerBoostRenderMode)
+            if (userSettings.RendererSelection == RenderingMethodEnum.Cluster)
             {
-                userSettings.RendererSelection = RenderingMethodEnum.AccurateRenderMode;
+                userSettings.RendererSelection = RenderingMethodEnum.Accurate;
             }
 
             neurayRenderDriver.ClusterStatusChanged += neurayRenderDriver_ClusterStatusChanged;
@@ -1477,8 +1478,8 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 
             // Optix in preview mode starts without the busy state. Every other combination shows
             // initializing and unpauses the viewport manager.
-            if (userSettings.RenderEngine == RenderEngine.Optix &&
-                userSettings.DisplayMethod == DisplayMethodEnum.PreviewMode)
+            if (userSettings.RenderEngine == RenderEngine.Stellar &&
+                userSettings.DisplayMethod == DisplayMethodEnum.Raster)
             {
                 IsInitializing = false;
             }
@@ -1732,17 +1733,17 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                 RaisePropertyChanged(() => SampleCount);
                 RaisePropertyChanged(() => SampleCountTooltip);
             }
-            else if (e.PropertyName == "IRTSampleCount")
+            else if (e.PropertyName == "FastRenderingSampleCount")
             {
                 RaisePropertyChanged(() => IRTSampleCount);
                 RaisePropertyChanged(() => SampleCount);
             }
-            else if (e.PropertyName == "IraySampleCount")
+            else if (e.PropertyName == "AccurateRenderingSampleCount")
             {
                 RaisePropertyChanged(() => IraySampleCount);
                 RaisePropertyChanged(() => SampleCount);
             }
-            else if (e.PropertyName == "IsCpuEnabled" || e.PropertyName == "GpuDevices")
+            else if (e.PropertyName?.EndsWith("IsCpuEnabled") == true || e.PropertyName?.EndsWith("GpuDevices") == true)
             {
                 RaisePropertyChanged(() => CurrentRenderDeviceMode);
                 RaisePropertyChanged(() => RenderDeviceName);
@@ -1826,7 +1827,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                 // Exceptions are routed by mode. Outside power boost they are shown through
                 // Exception. In power boost they only drive the cluster tooltip and state, and a
                 // null exception resets the cluster to normal.
-                if (userSettings.RendererSelection != RenderingMethodEnum.PowerBoostRenderMode)
+                if (userSettings.RendererSelection != RenderingMethodEnum.Cluster)
                 {
                     Exception = _statistics.Exception;
                 }
@@ -1844,7 +1845,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                 {
                     ClusterToolTip = String.Empty;
                     BoostStatus = string.Empty;
-                    ClusterState = ClusterStateEnum.Normal;
+                    ClusterState = ClusterStateEnum.Good;
                     
                 }
             }
@@ -1889,7 +1890,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
             }
             // This runs after every branch except the connection-status one, which returns early.
             // In preview mode it blanks any pass or estimate text set above.
-            if (DisplayMethod == DisplayMethodEnum.PreviewMode)
+            if (DisplayMethod == DisplayMethodEnum.Raster)
             {
                 NextEstimate = string.Empty;
                 FramesText = string.Empty;
@@ -1916,7 +1917,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
             // Fast mode, or a target that equals the Iray sample count, is labelled complete.
             // Otherwise the label grows with the target: up to 500 is OK, up to 2000 is Normal,
             // and anything above is Good.
-            if (RenderMethod == RenderingMethodEnum.FastRenderMode)
+            if (RenderMethod == RenderingMethodEnum.Fast)
                 builder.Append(" (" + CommonResource.C_Complete + ") ");
             else if (framesToGuessFor == IraySampleCount)
                 builder.Append(" (" + CommonResource.C_Complete + ") ");
@@ -1936,7 +1937,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
         /// </summary>
         private int GetFrameToGuessFor()
         {
-            if (RenderMethod == RenderingMethodEnum.FastRenderMode)
+            if (RenderMethod == RenderingMethodEnum.Fast)
                 return IRTSampleCount;
             else
             {
@@ -1977,7 +1978,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                 case ConnectionStatus.Connected:
                 case ConnectionStatus.Rendering:
                     ClusterToolTip = TooltipResource.VP_Cluster_Connected;
-                    ClusterState = ClusterStateEnum.Normal;
+                    ClusterState = ClusterStateEnum.Good;
                     BoostStatus = string.Empty;
                     break;
                 case ConnectionStatus.Error:
@@ -2037,11 +2038,11 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
         /// </summary>
         private void UpdateFramesPerSecondText()
         {
-            if (userSettings.DisplayMethod == DisplayMethodEnum.PreviewMode)
+            if (userSettings.DisplayMethod == DisplayMethodEnum.Raster)
             {
                 FramesPerSecondText = string.Format(ApplicationLayerResource.VVM_Frames_per_second_Text, rasterFramesPerSecond);
             }
-            else if (userSettings.DisplayMethod == DisplayMethodEnum.HybridMode)
+            else if (userSettings.DisplayMethod == DisplayMethodEnum.Render)
             {
                 if (_renderViewportManager.IsPaused)
                 {
@@ -2056,7 +2057,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                     FramesPerSecondText = string.Format(ApplicationLayerResource.VVM_Passes_per_second_Text, framesPerSecond);
                 }
             }
-            else if (userSettings.DisplayMethod == DisplayMethodEnum.OpenGLMode)
+            else if (userSettings.DisplayMethod == DisplayMethodEnum.Hybrid)
             {
                 FramesPerSecondText = string.Format(ApplicationLayerResource.VVM_FPS_Text, framesPerSecond, rasterFramesPerSecond);
             }

@@ -25,6 +25,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
     using Daldarix.Presentation.BasicControls;
     using Daldarix.Presentation.BasicControls.ListView;
     using Daldarix.UI.Commands;
+    using Daldarix.MetadataInjector.ExtensionMethods;
 
     /// <summary>
     /// The web file view model.
@@ -666,7 +667,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
         /// </summary>
         public ModelTreeType ModelTreeType
         {
-            get { return ModelTreeType.WebLibraryFile; }
+            get { return ModelTreeType.None; }
         }
 
         /// <summary>
@@ -928,7 +929,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                 Log.Error(e.Error.Message);
                 // The failure is logged and shown as an ignorable notification. The children
                 // collection simply stays empty.
-                this.notifications.ShowException(ExceptionNotificationTypes.Ignorable, null);
+                this.notifications.ShowException(ExceptionNotificationTypes.Download, null);
                 return;
             }
 

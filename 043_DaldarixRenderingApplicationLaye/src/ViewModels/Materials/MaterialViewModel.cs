@@ -40,6 +40,7 @@ using Daldarix.ObjectPanarchy.Panarchy;
 using Daldarix.Common.Base.Types;
 using IContext = Daldarix.ObjectPanarchy.Panarchy.IContext;
 using Path = System.IO.Path;
+using Daldarix.Common.Project.Nodes;
 
 namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Materials
 {
@@ -230,7 +231,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Materials
                 // map, so its label changes to match.
                 if (DataModel.Material is PbrMaterial)
                 {
-                    if (((PbrMaterial)DataModel.Material).Workflow != PbrMaterial.WorkflowEnum.Specular)
+                    if (((PbrMaterial)DataModel.Material).Workflow != PbrMaterial.WorkflowEnum.SpecularGlossiness)
                     {
                         return MaterialResource.M_Roughness;
                     }
@@ -1105,7 +1106,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Materials
 
                         // The saved file is turned into a texture, which then replaces the current
                         // map through the changer so the change can be undone.
-                        return _projectDocumentHelpers.FindOrBuildTexture(file, true, false);
+                        return _projectDocumentHelpers.FindOrBuildTexture(file, true, TextureUsage.Color);
                     },
                     delegate (IInventoryTextureDataModel newTexture)
                     {
@@ -1352,7 +1353,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Materials
             // The Specular workflow reads the roughness slot as glossiness and has no metallic
             // slot. The other workflows keep roughness and have no specular slot. This means
             // auto-load never fills both the metallic and specular maps.
-            if (((PbrMaterial)DataModel.Material).Workflow == PbrMaterial.WorkflowEnum.Specular)
+            if (((PbrMaterial)DataModel.Material).Workflow == PbrMaterial.WorkflowEnum.SpecularGlossiness)
             {
                 usableTextureDescriptors[RoughnessMapItem].SuffixList = userSettings.GlossinessSuffixList.Cast<string>().ToList();
                 usableTextureDescriptors[RoughnessMapItem].Label = MaterialResource.M_Glossiness;
@@ -1428,7 +1429,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Materials
         {
             return load.ToDictionary(
               kvp => kvp.Key,
-              kvp => _projectDocumentHelpers.FindOrBuildTexture(kvp.Value, true, kvp.Key.Equals(BumpMapItem)));
+              kvp => _projectDocumentHelpers.FindOrBuildTexture(kvp.Value, true, kvp.Key.Equals(BumpMapItem) ? TextureUsage.Bump : TextureUsage.Color));
         }
 
         protected void DoChangeTextureProperty(IDictionary<string, IInventoryTextureDataModel> textures)

@@ -54,6 +54,7 @@ using Daldarix.Exchange;
 using SaveFileDialog = System.Windows.Forms.SaveFileDialog;
 using DialogResult = System.Windows.Forms.DialogResult;
 using UriImageHandle = Daldarix.Common.Asset.Asset.UriImageHandle;
+using Daldarix.Common.Project.Nodes;
 
 namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
 {
@@ -334,7 +335,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
 				changer.ChangeProperty(DataModel, nameof(DataModel.BackgroundType), value);
 				// Choosing Flat here resets the arc to 0.5–1, which differs from the 0.5–0.5 set
 				// by FlattenGround.
-				if (value == BackgroundType.Flat)
+				if (value == BackgroundType.Gumdrop)
 				{
 					changer.ChangePropertyIfNotEqual(DataModel, nameof(DataModel.ArcBegin), DataModel.ArcBegin, 0.5f);
 					changer.ChangePropertyIfNotEqual(DataModel, nameof(DataModel.ArcEnd), DataModel.ArcEnd, 1f);
@@ -361,7 +362,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
 			get
 			{
 				Dispatcher?.VerifyAccess();
-				return DataModel.BackgroundType == BackgroundType.Flat;
+				return DataModel.BackgroundType == BackgroundType.Gumdrop;
 			}
 			set
 			{
@@ -369,7 +370,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
 				// The early return compares against the enum's numeric value, so it treats 1 as
 				// Flat and every other value as not flat.
 				if ((value ? 1 : 0) == (int)DataModel.BackgroundType) { return; }
-				changer.ChangeProperty(DataModel, nameof(DataModel.BackgroundType), value ? BackgroundType.Flat : BackgroundType.Spherical);
+				changer.ChangeProperty(DataModel, nameof(DataModel.BackgroundType), value ? BackgroundType.Gumdrop : BackgroundType.Sphere);
 				// Flattening pins both arc ends to 0.5 and forces below-ground culling on.
 				// Unflattening leaves both of those as they are.
 				if (value)
@@ -969,7 +970,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
 				// derived from the location.
 				if (!isSunInclineValid)
 				{
-					var sunVector = SunAngleCalculator.CalculateSunVector(DataModel.PhysicalSkyData.Longitude, DataModel.PhysicalSkyData.Latitude, TimeZone.CurrentTimeZone, Time);
+					var sunVector = SunAngleCalculator.CalculateSunVector(DataModel.PhysicalSkyData.Longitude, DataModel.PhysicalSkyData.Latitude, TimeZone.CurrentTimeZone.GetUtcOffset(Time), Time);
 					sunIncline = SunAngleCalculator.CalculateSunIncline(sunVector);
 					isSunInclineValid = true;
 				}
@@ -1046,7 +1047,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
 					viewportViewModel.PropertyChanged += OnViewportViewModelPropertyChanged;
 				}
 
-				return viewportViewModel.DisplayMethod == DisplayMethodEnum.RaytraceGpu;
+				return viewportViewModel.DisplayMethod == DisplayMethodEnum.Render;
 			}
 		}
 
@@ -1404,7 +1405,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
 		{
 			if (DataModel.EnablePhysicalSky)
 			{
-				BackgroundMode = BackgroundMode.PhysicalSky;
+				BackgroundMode = BackgroundMode.PhysicalSkyMode;
 				// The flag keeps these LocationTime updates from writing Time back. Switching to
 				// the physical sky also stops file watching.
 				isLocallySettingTime = true;
@@ -1421,7 +1422,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
 			}
 			else
 			{
-				BackgroundMode = BackgroundMode.StaticImage;
+				BackgroundMode = BackgroundMode.ImageMode;
 			}
 
 			watchFileForChangesCommand?.Invalidate();
@@ -1555,7 +1556,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
 
 		private ProjectViewModel hookedProjectViewModel;
 		private ViewportViewModel viewportViewModel;
-		private BackgroundMode backgroundMode = BackgroundMode.StaticImage;
+		private BackgroundMode backgroundMode = BackgroundMode.ImageMode;
 		private bool isLocallySettingTime;
 		private bool isSunInclineValid;
 		private double sunIncline;
@@ -1855,7 +1856,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
 							{
 								HdrTouchedByUnlicensedHdrls = false;
 								string imageFile = fileUpdateEventArgs.Filename;
-								var texture = helper.FindTexture(imageFile, false);
+								var texture = helper.FindTexture(imageFile, TextureUsage.Color);
 								string copyFile = null;
 								// When a texture for this path already exists, a uniquely named
 								// temp copy is used so that FindOrBuildTexture builds a new
@@ -1867,8 +1868,8 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
 									File.Copy(imageFile, copyFile);
 									imageFile = copyFile;
 								}
-								texture = helper.FindOrBuildTexture(imageFile, unique: false);
-								var linkedTextures = HdrEditor.GetLinkedTextureFilenames().Select(x => helper.FindOrBuildTexture(x, unique: false));
+								texture = helper.FindOrBuildTexture(imageFile, wrapped: false);
+								var linkedTextures = HdrEditor.GetLinkedTextureFilenames().Select(x => helper.FindOrBuildTexture(x, wrapped: false));
 								using (changer.BeginCompositeCommand())
 								{
 									changer.ChangeProperty(DataModel, nameof(DataModel.HdrlsProjectData), HdrEditor.State);
@@ -1889,7 +1890,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
 								if (DataModel.Texture != null)
 								{
 									string imageFile = fileUpdateEventArgs.Filename;
-									var texture = helper.FindTexture(imageFile, false);
+									var texture = helper.FindTexture(imageFile, TextureUsage.Color);
 									string copyFile = null;
 									if (texture != null) // found texture already exists so make a copy
 									{
@@ -1898,7 +1899,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
 										File.Copy(imageFile, copyFile);
 										imageFile = copyFile;
 									}
-									texture = helper.FindOrBuildTexture(imageFile, unique: false);
+									texture = helper.FindOrBuildTexture(imageFile, wrapped: false);
 									using (changer.BeginCompositeCommand())
 									{
 										changer.ChangeProperty(DataModel, nameof(DataModel.Texture), texture);
@@ -2136,7 +2137,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
 				var projectDrawingManager = viewContext.Get<IProjectDrawingManager>();
 				var currents = viewContext.Get<IAnimationCurrents>();
 
-				using var progressState = progressManager.CreateJob("Picking", ProgressCategories.UserAction | ProgressCategories.Drawing);
+				using var progressState = progressManager.CreateJob("Picking", ProgressCategories.UI | ProgressCategories.Drawing);
 				var pickingResults = projectDrawingManager.Pick(currents, animationAssetAccessor, drawControl, mouseLocation, progressState);
 				if (pickingResults.HitSomething)
 				{
@@ -2161,7 +2162,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
 					// On a flat background a ray pointing down is cut against the ground plane y =
 					// 0, where t = -position.Y / normal.Y. For example, position (0,2,0) and
 					// direction (0,-1,1) give t = 2 and an intersection of (0,0,2).
-					if ((BackgroundType == BackgroundType.Flat) && (normal.Y < 0f))
+					if ((BackgroundType == BackgroundType.Gumdrop) && (normal.Y < 0f))
 						intersection = (-position.Y / normal.Y) * normal + position; // ray to plane
 					else if ((position.Magnitude() >= 0f) && (normal.Magnitude() > 0f))
 					{
