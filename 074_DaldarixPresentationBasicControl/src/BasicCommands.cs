@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Input;
+using Daldarix.LocalizationResources.UICommandResources;
 
 namespace Daldarix.Presentation.BasicControls
 {
@@ -14,6 +15,9 @@ namespace Daldarix.Presentation.BasicControls
 
         public static readonly RoutedUICommand EndedEditingCommand =
             new RoutedUICommand("Ended Editing", "EndedEditing", typeof(BasicCommands));
+
+        public static readonly RoutedUICommand DeselectAll =
+            new RoutedUICommand(UICommandResource.BasicCommands_Deselect_All_Command, "DeselectAll", typeof(BasicCommands));
 
         public static void BeginEditing()
         {

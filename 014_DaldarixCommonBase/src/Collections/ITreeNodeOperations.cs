@@ -7,7 +7,7 @@ namespace Daldarix.Common.Base.Collections
     {
         // methods
         public static ITreeNode<T> FindNode<T>(
-            ITreeNode<T> rootTreeNode, Predicate<T> predicate)
+            this ITreeNode<T> rootTreeNode, Predicate<T> predicate)
         {
             List<ITreeNode<T>> foundNodes = new List<ITreeNode<T>>();
             FindNodesInternal(foundNodes, rootTreeNode, predicate, true);

@@ -180,7 +180,7 @@ namespace Daldarix.Common.Base.Maths
 		/// Snaps to the nearest multiple of interval when it is no further than threshold away;
 		/// otherwise value is returned unchanged.
 		/// </summary>
-		public static float SnapToRepeating( float value, float interval, float threshold )
+		public static float SnapToRepeating( this float value, float interval, float threshold )
 		{
 			if (interval <= 0)
 				return value;

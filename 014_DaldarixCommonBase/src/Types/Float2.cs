@@ -107,6 +107,14 @@ namespace Daldarix.Common.Base.Types
 			return new Float2(a.x * b.x, a.y * b.y);
 		}
 
+		/// <summary>
+		/// Component-wise quotient.
+		/// </summary>
+		public static Float2 operator /(Float2 a, Float2 b)
+		{
+			return new Float2(a.x / b.x, a.y / b.y);
+		}
+
 		public static bool operator ==(Float2 a, Float2 b)
 		{
 			return a.x == b.x && a.y == b.y;

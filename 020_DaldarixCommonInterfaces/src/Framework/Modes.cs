@@ -86,6 +86,15 @@ namespace Daldarix.Common.Interfaces.Framework
         Scale = 0x0040,
 
         /// <summary>
+        /// The sub-part modes the viewport's picking and manipulator managers test for.
+        /// </summary>
+        Face = 0x0080,
+        Edge = 0x0100,
+        Mesh = 0x0200,
+        Solid = 0x0400,
+        Measure = 0x0800,
+
+        /// <summary>
         /// All is 15, the four defined bits together.
         /// </summary>
         All = (Model | Part | Material | PartGroup)

@@ -14,7 +14,7 @@ namespace Daldarix.Common.Project.Base
         /// <returns>
         /// 	<c>true</c> if the specified joint type is a wheel; otherwise, <c>false</c>.
         /// </returns>
-        public static bool IsWheel(JointTypes jointType)
+        public static bool IsWheel(this JointTypes jointType)
         {
             // True only for the four wheel joints; any other value, None included, is false.
             return (jointType == JointTypes.FrontLeftWheel) || (jointType == JointTypes.FrontRightWheel) || (jointType == JointTypes.RearLeftWheel) || (jointType == JointTypes.RearRightWheel);
@@ -27,7 +27,7 @@ namespace Daldarix.Common.Project.Base
         /// <returns>
         /// 	<c>true</c> if the specified joint type is a caliper; otherwise, <c>false</c>.
         /// </returns>
-        public static bool IsCaliper(JointTypes jointType)
+        public static bool IsCaliper(this JointTypes jointType)
         {
             // True only for the four caliper joints; wheels and None are false.
             return (jointType == JointTypes.FrontLeftCaliper) || (jointType == JointTypes.FrontRightCaliper) || (jointType == JointTypes.RearLeftCaliper) || (jointType == JointTypes.RearRightCaliper);

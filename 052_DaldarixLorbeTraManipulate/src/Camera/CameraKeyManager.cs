@@ -2,6 +2,7 @@ using System.Diagnostics;
 using System.Windows.Input;
 
 using Daldarix.Common.Interfaces.System;
+using Daldarix.Common.Base.Types;
 using Daldarix.Common.DataModel;
 using Daldarix.LorbeTra.Manipulate.Background;
 using Daldarix.LorbeTra.Manipulate.Interfaces;
@@ -114,7 +115,7 @@ namespace Daldarix.LorbeTra.Manipulate.Camera
                 return;
 
             // When userSettings is null this is false, so the camera-rotating mapping is used.
-            var isModelRotating = userSettings?.ViewportNavigationMode == ViewportNavigationModes.ModelRotating;
+            var isModelRotating = userSettings?.ViewportNavigationMode == ViewportNavigationModes.SYLERIXCad;
 
             // Keyboard.Modifiers reads the current key state, not a copy taken with the event.
             bool keyAlt = (Keyboard.Modifiers & ModifierKeys.Alt) != 0;
@@ -348,7 +349,7 @@ namespace Daldarix.LorbeTra.Manipulate.Camera
             if (mouseActorManager == null)
                 return;
 
-            var isModelRotating = userSettings?.ViewportNavigationMode == ViewportNavigationModes.ModelRotating;
+            var isModelRotating = userSettings?.ViewportNavigationMode == ViewportNavigationModes.SYLERIXCad;
 
             bool keyAlt = (Keyboard.Modifiers & ModifierKeys.Alt) != 0;
             bool keyCtrl = (Keyboard.Modifiers & ModifierKeys.Control) != 0;

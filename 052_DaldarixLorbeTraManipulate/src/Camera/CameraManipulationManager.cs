@@ -217,7 +217,7 @@ namespace Daldarix.LorbeTra.Manipulate.Camera
 			// Decals are hidden so a pick hits the part geometry underneath them.
 			DrawingSettings drawingSettings = new DrawingSettings { ShowDecals = false };
 			// Coordinates are cut down to whole pixels; for example, 10.7 becomes 10.
-			IPickable pickable = projectDrawingManager.PickNode(currentProjectCurrents, currentAssetAccessor, viewport.DrawControl, new Point((int)selectionPoint.X, (int)selectionPoint.Y), PickTarget.Parts, true, drawingSettings, progressState);
+			IPickable pickable = projectDrawingManager.PickNode(currentProjectCurrents, currentAssetAccessor, viewport.DrawControl, new Point((int)selectionPoint.X, (int)selectionPoint.Y), PickTarget.Part, true, drawingSettings, progressState);
 			// Any hit that is not a part counts as a miss.
 			DocumentPickable<IPartInstanceDataModel> partPickable = pickable as DocumentPickable<IPartInstanceDataModel>;
 			if (partPickable != null)
@@ -232,7 +232,7 @@ namespace Daldarix.LorbeTra.Manipulate.Camera
 		public bool DoPickFace(IViewport viewport, Point selectionPoint, IProgressState progressState, IPartInstanceDataModel part, out int pickedFace)
 		{
 			DrawingSettings drawingSettings = new DrawingSettings { ShowDecals = false };
-			pickedFace = projectDrawingManager.PickFace(currentProjectCurrents, currentAssetAccessor, viewport.DrawControl, new Point((int)selectionPoint.X, (int)selectionPoint.Y), PickTarget.Faces, part, true, drawingSettings, null, progressState);
+			pickedFace = projectDrawingManager.PickFace(currentProjectCurrents, currentAssetAccessor, viewport.DrawControl, new Point((int)selectionPoint.X, (int)selectionPoint.Y), PickTarget.PartFace, part, true, drawingSettings, null, progressState);
 			// -1 means no face was hit.
 			return pickedFace != -1;
 		}
@@ -240,7 +240,7 @@ namespace Daldarix.LorbeTra.Manipulate.Camera
 		public bool DoPickFaces(IViewport viewport, Point mouseMin, Point mouseMax, IProgressState progressState, IPartInstanceDataModel part, out IEnumerable<int> pickedFaces)
 		{
 			DrawingSettings drawingSettings = new DrawingSettings { ShowDecals = false };
-			pickedFaces = projectDrawingManager.PickFaces(currentProjectCurrents, currentAssetAccessor, viewport.DrawControl, new Point((int)mouseMin.X, (int)mouseMin.Y), new Point((int)mouseMax.X, (int)mouseMax.Y), PickTarget.Faces, part, drawingSettings, progressState);
+			pickedFaces = projectDrawingManager.PickFaces(currentProjectCurrents, currentAssetAccessor, viewport.DrawControl, new Point((int)mouseMin.X, (int)mouseMin.Y), new Point((int)mouseMax.X, (int)mouseMax.Y), PickTarget.PartFace, part, drawingSettings, progressState);
 			// Returns false when the rectangle covers no faces; pickedFaces is still set, just
 			// empty.
 			return pickedFaces.Any();
@@ -249,7 +249,7 @@ namespace Daldarix.LorbeTra.Manipulate.Camera
 		public bool DoPickFacesCircle(IViewport viewport, Point mouseMin, Point mouseMax, IProgressState progressState, IPartInstanceDataModel part, out IEnumerable<int> pickedFaces)
 		{
 			DrawingSettings drawingSettings = new DrawingSettings { ShowDecals = false };
-			pickedFaces = projectDrawingManager.PickFacesCircle(currentProjectCurrents, currentAssetAccessor, viewport.DrawControl, new Point((int)mouseMin.X, (int)mouseMin.Y), new Point((int)mouseMax.X, (int)mouseMax.Y), PickTarget.Faces, part, drawingSettings, progressState);
+			pickedFaces = projectDrawingManager.PickFacesCircle(currentProjectCurrents, currentAssetAccessor, viewport.DrawControl, new Point((int)mouseMin.X, (int)mouseMin.Y), new Point((int)mouseMax.X, (int)mouseMax.Y), PickTarget.PartFace, part, drawingSettings, progressState);
 			return pickedFaces.Any();
 		}
 
@@ -269,14 +269,14 @@ namespace Daldarix.LorbeTra.Manipulate.Camera
 			// The current selecting mode decides what a click picks: parts, groups, or whole
 			// models by default.
 			ISelectingMode selectingMode = CurrentViewContext.Get<ISelectingMode>();
-			PickTarget pickTarget = PickTarget.Models;
-			if (selectingMode.CurrentMode == SelectingModes.Parts)
+			PickTarget pickTarget = PickTarget.Model;
+			if (selectingMode.CurrentMode == SelectingModes.Part)
 			{
-				pickTarget = PickTarget.Parts;
+				pickTarget = PickTarget.Part;
 			}
-			else if (selectingMode.CurrentMode == SelectingModes.Groups)
+			else if (selectingMode.CurrentMode == SelectingModes.PartGroup)
 			{
-				pickTarget = PickTarget.Groups;
+				pickTarget = PickTarget.PartGroup;
 			}
 			DrawingSettings drawingSettings = new DrawingSettings { ShowDecals = false };
 			IPickable pickable = projectDrawingManager.PickNode(currentProjectCurrents, currentAssetAccessor, viewport.DrawControl, new Point((int)selectionPoint.X, (int)selectionPoint.Y), pickTarget, true, drawingSettings, progressState);
@@ -308,14 +308,14 @@ namespace Daldarix.LorbeTra.Manipulate.Camera
 		public bool FocusOnPickedObject(IViewport viewport, Point selectionPoint, IProgressState progressState)
 		{
 			ISelectingMode selectingMode = CurrentViewContext.Get<ISelectingMode>();
-			PickTarget pickTarget = PickTarget.Models;
-			if (selectingMode.CurrentMode == SelectingModes.Parts)
+			PickTarget pickTarget = PickTarget.Model;
+			if (selectingMode.CurrentMode == SelectingModes.Part)
 			{
-				pickTarget = PickTarget.Parts;
+				pickTarget = PickTarget.Part;
 			}
-			else if (selectingMode.CurrentMode == SelectingModes.Groups)
+			else if (selectingMode.CurrentMode == SelectingModes.PartGroup)
 			{
-				pickTarget = PickTarget.Groups;
+				pickTarget = PickTarget.PartGroup;
 			}
 			DrawingSettings drawingSettings = new DrawingSettings { ShowDecals = false };
 			IPickable pickable = projectDrawingManager.PickNode(currentProjectCurrents, currentAssetAccessor, viewport.DrawControl, new Point((int)selectionPoint.X, (int)selectionPoint.Y), pickTarget, true, drawingSettings, progressState);

@@ -23,7 +23,7 @@ public class DepthOfFieldCenterCameraActor : CameraMouseClickActor
         Float3 pickedPosition;
         // Unlike the look-at actor, picking runs before attaching, so a miss leaves the camera
         // unattached.
-        using (var state = ProgressManager.CreateJob("Picking", ProgressCategories.ForeGround))
+        using (var state = ProgressManager.CreateJob("Picking", ProgressCategories.UI))
         {
             success = CameraManipulationManager.DoPickPosition(viewport, mouseLocation, state, out pickedPosition);
         }

@@ -81,9 +81,9 @@ namespace Daldarix.LorbeTra.Manipulate.Camera
 		/// Sets the standard view angles, keeping the focus, then calls completed, which may be
 		/// null.
 		/// </summary>
-		void SetCameraOrthographicView(OrthographicViewAngle orthoViewAngle, VoidDelegate completed);
+		void SetCameraOrthographicView(OrthographicViewAngle orthoViewAngle, VoidDelegate completed = null);
 
-		void SetIsometricView(IsometricViewAngle isoViewAngle, VoidDelegate completed);
+		void SetIsometricView(IsometricViewAngle isoViewAngle, VoidDelegate completed = null);
 
 		void DoFocusAndZoom();
 

@@ -18,7 +18,7 @@ public class LookatAndZoomToPickedCameraActor : CameraMouseClickActor
         CameraManipulationManager.AttachToCurrentCamera();
 
         var success = false;
-        using (var state = ProgressManager.CreateJob("Picking", ProgressCategories.ForeGround))
+        using (var state = ProgressManager.CreateJob("Picking", ProgressCategories.UI))
         {
             success = CameraManipulationManager.FocusOnPickedObject(viewport, mouseLocation, state);
         }

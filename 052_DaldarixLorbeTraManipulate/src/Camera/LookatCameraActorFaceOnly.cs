@@ -1,6 +1,5 @@
 using Daldarix.Common.Interfaces.Drawing;
 using Daldarix.Common.Interfaces.Progress;
-using Daldarix.LorbeTra.Drawing.ProjectDrawing;
 using System.Windows;
 using Daldarix.Common.Base.Types;
 
@@ -21,7 +20,7 @@ namespace Daldarix.LorbeTra.Manipulate.Camera
             Float3 target;
 
             bool isPick = false;
-            using (IProgressState progress = ProgressManager.CreateJob("Picking", ProgressCategories.Foreground))
+            using (IProgressState progress = ProgressManager.CreateJob("Picking", ProgressCategories.UI))
             {
                 isPick = CameraManipulationManager.DoPickPosition(viewport, mouseLocation, progress, out target);
             }

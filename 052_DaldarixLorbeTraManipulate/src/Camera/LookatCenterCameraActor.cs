@@ -1,6 +1,5 @@
 using Daldarix.Common.Interfaces.Drawing;
 using Daldarix.Common.Interfaces.Progress;
-using Daldarix.LorbeTra.Drawing.ProjectDrawing;
 using System.Windows;
 using Daldarix.Common.Base.Types;
 
@@ -23,7 +22,7 @@ namespace Daldarix.LorbeTra.Manipulate.Camera
             // The target is read only after a successful pick.
             Float3 target = Float3.Origin;
 
-            using (IProgressState progress = ProgressManager.CreateJob("Picking", ProgressCategories.Foreground))
+            using (IProgressState progress = ProgressManager.CreateJob("Picking", ProgressCategories.UI))
             {
                 isPick = CameraManipulationManager.DoGetCenterOfPickedObject(viewport, mouseLocation, progress, out target);
             }

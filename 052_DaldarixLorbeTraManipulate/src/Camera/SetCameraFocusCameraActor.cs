@@ -1,6 +1,5 @@
 using Daldarix.Common.Interfaces.Drawing;
 using Daldarix.Common.Interfaces.Progress;
-using Daldarix.LorbeTra.Drawing.ProjectDrawing;
 using System.Windows;
 using Daldarix.Common.Base.Types;
 namespace Daldarix.LorbeTra.Manipulate.Camera
@@ -20,7 +19,7 @@ namespace Daldarix.LorbeTra.Manipulate.Camera
             bool isPick = false;
             Float3 target = Float3.Origin;
 
-            using (IProgressState progress = ProgressManager.CreateJob("Picking", ProgressCategories.Foreground))
+            using (IProgressState progress = ProgressManager.CreateJob("Picking", ProgressCategories.UI))
             {
                 isPick = CameraManipulationManager.DoPickPosition(viewport, mouseLocation, progress, out target);
             }

@@ -2,6 +2,7 @@
 
 using System.Reflection;
 using Daldarix.Common.Base;
+using Daldarix.Common.DataModel.Manage;
 using Daldarix.Common.DataModel.DataModels;
 // ReSharper restore RedundantUsingDirective
 

@@ -182,13 +182,13 @@ namespace Daldarix.LorbeTra.Manipulate.Knob
       {
          switch (_userSettings.SpacemouseNavigationMode)
          {
-            case SpacemouseNavigationModes.ObjectMode:
+            case SpacemouseNavigationModes.Object:
                HandleMoveCameraObjectMode(translationXyz, rotationXyz, period, ref cameraPosition, ref cameraTarget);
                break;
-            case SpacemouseNavigationModes.CameraMode:
+            case SpacemouseNavigationModes.Camera:
                HandleMoveCameraCameraMode(translationXyz, rotationXyz, period, ref cameraPosition, ref cameraTarget);
                break;
-            case SpacemouseNavigationModes.FlyMode:
+            case SpacemouseNavigationModes.Fly:
                HandleMoveCameraFlyMode(translationXyz, rotationXyz, period, ref cameraPosition, ref cameraTarget);
                break;
          }
@@ -346,14 +346,12 @@ namespace Daldarix.LorbeTra.Manipulate.Knob
             period);
          switch (_manipulateMode.CurrentMode)
          {
-            case ManipulateModes.MoveMode:
-            case ManipulateModes.DuplicateAndMoveMode:
-            case ManipulateModes.RotateMode:
-            case ManipulateModes.DuplicateAndRotateMode:
+            case ManipulateModes.Move:
+            case ManipulateModes.Rotate:
                return HandleMoveObjectMove(translation, deltaRotation);
-            case ManipulateModes.ScaleMode:
+            case ManipulateModes.Scale:
                return HandleMoveObjectScale(translation);
-            case ManipulateModes.PivotMode:
+            case ManipulateModes.Pivot:
                return HandleMoveObjectPivot(translation);
             default:
                return false;

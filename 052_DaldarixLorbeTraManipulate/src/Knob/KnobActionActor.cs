@@ -3,7 +3,7 @@ using System.Windows.Input;
 
 using Daldarix.Common.Base.Collections;
 using Daldarix.Common.Base.Diagnostics;
-using Daldarix.Common.Interaction.Connexion.ConnexionActionEventArgs;
+using static Daldarix.Common.Interaction.Connexion.ConnexionActionEventArgs;
 using Daldarix.Common.Interfaces.System;
 using Daldarix.Common.Interfaces.ViewModels;
 using Daldarix.LocalizationResources.CommonResources;
@@ -69,8 +69,8 @@ namespace Daldarix.LorbeTra.Manipulate.Knob
             var multiViewMenu = viewMenu.AddChild( new ActionNode( "VizViewMultiViewportsSubmenu", MainResource.MW_Multi_Viewports_Header ) );
             multiViewMenu.AddChild( CreateMultiViewportCommandAction( ViewportCommands.SelectMultiViewportViewType, ViewportViewType.Single, MainResource.MW_Single_Header ) );
             multiViewMenu.AddChild( CreateMultiViewportCommandAction( ViewportCommands.SelectMultiViewportViewType, ViewportViewType.DualHorizontal, MainResource.MW_Dual_Horizontal_Viewports_Header ) );
-            multiViewMenu.AddChild( CreateMultiViewportCommandAction( ViewportCommands.SelectMultiViewportViewType, ViewportViewType.FourOrtho, MainResource.MW_Four_Ortho_Viewports_Header ) );
-            multiViewMenu.AddChild( CreateMultiViewportCommandAction( ViewportCommands.SelectMultiViewportViewType, ViewportViewType.Four, MainResource.MW_Four_Viewports_Header ) );
+            multiViewMenu.AddChild( CreateMultiViewportCommandAction( ViewportCommands.SelectMultiViewportViewType, ViewportViewType.QuadOrtho, MainResource.MW_Four_Ortho_Viewports_Header ) );
+            multiViewMenu.AddChild( CreateMultiViewportCommandAction( ViewportCommands.SelectMultiViewportViewType, ViewportViewType.Quad, MainResource.MW_Four_Viewports_Header ) );
             viewMenu.AddChild( CreateCommandAction( ViewportCommands.ToggleShowHUD ) );
             viewMenu.AddChild( CreateCommandAction( MainCommands.ShowDocument ) );
             viewMenu.AddChild( CreateCommandAction( MainCommands.ShowTimeline ) );
@@ -128,8 +128,8 @@ namespace Daldarix.LorbeTra.Manipulate.Knob
             camerasMenu.AddChild( CreateCommandAction( CameraCommands.NewCamera, MainResource.M_New_Camera ) );
             camerasMenu.AddChild( CreateCommandAction( CameraCommands.Load ) );
             camerasMenu.AddChild( CreateCommandAction( CameraCommands.SaveCurrent, CommonResource.C_Save_Camera_File ) );
-            camerasMenu.AddChild( CreateCommandAction( CameraCommands.Next, TooltipResource.XML_PresentationNextCamera ) );
-            camerasMenu.AddChild( CreateCommandAction( CameraCommands.Previous, TooltipResource.XML_PresentationPrevCamera ) );
+            camerasMenu.AddChild( CreateCommandAction( CameraCommands.Next ) );
+            camerasMenu.AddChild( CreateCommandAction( CameraCommands.Previous ) );
             camerasMenu.AddChild( CreateCommandAction( CameraCommands.Reset, ContextMenuResource.CM_Reset_Camera ) );
             camerasMenu.AddChild( CreateCommandAction( CameraCommands.ToggleLocked ) );
             camerasMenu.AddChild( CreateCommandAction( ViewCommands.LookAtSelection ) );

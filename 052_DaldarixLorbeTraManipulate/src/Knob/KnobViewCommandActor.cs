@@ -33,7 +33,7 @@ namespace Daldarix.LorbeTra.Manipulate.Knob
         {
             switch (command)
             {
-                case ConnexionViewCommandEventArgs.ViewCommand.ZoomToFit:
+                case ConnexionViewCommandEventArgs.ViewCommand.Fit:
                     // Fits the view to every model in the current model set; the null-conditional
                     // skips the call when no focus manager was injected.
                     _cameraFocusManager?.DoFocusAndZoomOn(_animationCurrents.CurrentModelSet.Models);
@@ -47,17 +47,17 @@ namespace Daldarix.LorbeTra.Manipulate.Knob
                 case ConnexionViewCommandEventArgs.ViewCommand.Top:
                     _cameraManipulationManager?.SetCameraOrthographicView(OrthographicViewAngle.Top);
                     break;
-                case ConnexionViewCommandEventArgs.ViewCommand.Bottom:
+                case ConnexionViewCommandEventArgs.ViewCommand.Left:
                     // The Bottom button is mapped to the Left orthographic view.
                     _cameraManipulationManager?.SetCameraOrthographicView(OrthographicViewAngle.Left);
                     break;
-                case ConnexionViewCommandEventArgs.ViewCommand.LeftSpin:
+                case ConnexionViewCommandEventArgs.ViewCommand.Iso1:
                     // The spin buttons do not rotate incrementally; each one jumps to a fixed
                     // isometric view.
-                    _cameraManipulationManager?.SetIsometricView(IsometricViewAngle.RightBackTop);
+                    _cameraManipulationManager?.SetIsometricView(IsometricViewAngle.NorthEast);
                     break;
-                case ConnexionViewCommandEventArgs.ViewCommand.RightSpin:
-                    _cameraManipulationManager?.SetIsometricView(IsometricViewAngle.RightBack);
+                case ConnexionViewCommandEventArgs.ViewCommand.Iso2:
+                    _cameraManipulationManager?.SetIsometricView(IsometricViewAngle.SouthEast);
                     break;
             }
             return true; // handled

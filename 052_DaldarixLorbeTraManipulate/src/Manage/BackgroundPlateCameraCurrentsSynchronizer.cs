@@ -1,10 +1,6 @@
-using Daldarix.Common.Assets;
 using Daldarix.Common.DataModel.Currents;
 using Daldarix.Common.DataModel.DataModels;
-using Daldarix.Common.DataModel.Document;
 using Daldarix.Common.DataModel.Manage;
-using Daldarix.Common.Interfaces.Asset.Library;
-using Daldarix.Common.Interfaces.Asset.Project;
 using Daldarix.Common.Interfaces.Contexts;
 using System;
 

@@ -6,7 +6,6 @@ using Daldarix.Common.DataModel.DataModels;
 using Daldarix.Common.DataModel.Interfaces;
 using Daldarix.Common.DataModel.Manage;
 using Daldarix.Common.DataModel.TransformHierarchy;
-using Daldarix.Common.Graphics.AnimationEnvironment;
 using Daldarix.Common.Graphics.Direct3DWrapper;
 using Daldarix.Common.Interfaces.Asset;
 using Daldarix.Common.Interfaces.Progress;
@@ -25,7 +24,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manage
     /// Converts decal projections, texture tile and shift values and angles between their stored
     /// and user-facing forms for planar, cylindrical and spherical mapping.
     /// </summary>
-    public class DecalHelpers : IDecalHelpers
+    public partial class DecalHelpers : IDecalHelpers
     {
         private readonly IAnimationCurrents animationCurrents;
         private readonly IAnimationAssetAccessor assetAccessor;
@@ -194,7 +193,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manage
                 float num1;
                 float num2;
                 Float2 xy;
-                if (newOps.UvTransform == TextureOperations.UvTransformType.Object)
+                if (newOps.UvTransform == TextureOperations.UvTransformType.MidrotateOffsetScale)
                 {
                     // Object mode works in half-tile units, e.g. value 2 and currentTile 1 give
                     // num1 0.25 and num2 0.5.
@@ -232,7 +231,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manage
         /// </summary>
         public float GetShiftTAsValue(TextureOperations newOps, float currentTile, float currentShift)
         {
-            if (newOps.UvTransform == TextureOperations.UvTransformType.CameraSpace)
+            if (newOps.UvTransform == TextureOperations.UvTransformType.ScaleRotateOffset)
             {
                 float num1 = (float) ((double) currentTile / 2.0 - 0.5);
                 return currentShift + num1;
@@ -269,7 +268,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manage
         {
             float num1 = 1f / (tile * preScale);
             float num2 = num1 / 2f;
-            if (texOps.UvTransform == TextureOperations.UvTransformType.CameraSpace)
+            if (texOps.UvTransform == TextureOperations.UvTransformType.ScaleRotateOffset)
             {
                 float num3 = num1 * tile;
                 float num4 = num3 / 2f;
@@ -311,7 +310,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manage
             float num1 = 1f / (tile * preScale);
             float num2 = num1 / 2f;
             float num3 = shift / preScale;
-            if (texOps.UvTransform == TextureOperations.UvTransformType.CameraSpace)
+            if (texOps.UvTransform == TextureOperations.UvTransformType.ScaleRotateOffset)
             {
                 float num4 = num1 * tile;
                 float num5 = num4 / 2f;

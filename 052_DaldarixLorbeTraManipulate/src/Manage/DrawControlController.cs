@@ -237,7 +237,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manage
           frameContext.DrawIntoDrawControlWithoutDisplaying(drawControl);
           frameContext.DrawingStrategy = drawingStrategy;
           IPickable pickedThing;
-          using (var state = progressManager.CreateJob("Picking", ProgressCategories.Normal | ProgressCategories.View))
+          using (var state = progressManager.CreateJob("Picking", ProgressCategories.Drawing))
           {
             var mousePosition = drawControl.GetPixelPosition(eventArgs);
             pickedThing = drawingManager.PickObject(
@@ -327,7 +327,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manage
         if (leftDragging)
         {
           ICollection<IPickable> foundNodes;
-          using (var state = progressManager.CreateJob("Picking", ProgressCategories.Normal | ProgressCategories.View))
+          using (var state = progressManager.CreateJob("Picking", ProgressCategories.Drawing))
           {
             var mousePosition = eventArgs.GetPosition(drawControl);
             var pickTarget = ConvertSelectingModeToPickTarget(selectingMode.CurrentMode);
@@ -375,7 +375,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manage
             {
               IBaseDataModel model;
               var pickTarget = selectingMode.CurrentMode;
-              using (var state = progressManager.CreateJob("Picking", ProgressCategories.Normal | ProgressCategories.View))
+              using (var state = progressManager.CreateJob("Picking", ProgressCategories.Drawing))
               {
                 if (selectingMode.CurrentMode == SelectingModes.Face || selectingMode.CurrentMode == SelectingModes.Edge || selectingMode.CurrentMode == SelectingModes.Mesh)
                 {
@@ -421,7 +421,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manage
             else if ((Keyboard.Modifiers & ModifierKeys.Control) != 0)
             {
               IBaseDataModel model;
-              using (var state = progressManager.CreateJob("Picking", ProgressCategories.Normal | ProgressCategories.View))
+              using (var state = progressManager.CreateJob("Picking", ProgressCategories.Drawing))
               {
                 Point position = eventArgs.GetPosition(drawControl);
                 IPickable pickableObject = projectDrawingManager.PickNode(animationCurrents, animationAssetAccessor, drawControl, position,
@@ -440,7 +440,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manage
       else if (eventArgs.ChangedButton == MouseButton.Right)
       {
         IBaseDataModel model;
-        using (var state = progressManager.CreateJob("Picking", ProgressCategories.Normal | ProgressCategories.View))
+        using (var state = progressManager.CreateJob("Picking", ProgressCategories.Drawing))
         {
           Point position = eventArgs.GetPosition(drawControl);
           IPickable pickableObject = projectDrawingManager.PickNode(animationCurrents, animationAssetAccessor, drawControl, position,
@@ -685,11 +685,11 @@ namespace Daldarix.LorbeTra.Manipulate.Manage
       switch (selectingMode)
       {
         case SelectingModes.Face:
-          return PickTarget.Decal;
+          return PickTarget.Decals;
         case SelectingModes.Edge:
           return PickTarget.Edge;
         case SelectingModes.Part:
-          return PickTarget.Decal;
+          return PickTarget.Decals;
         case SelectingModes.Mesh:
           return PickTarget.Mesh;
       }
@@ -721,7 +721,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manage
       frameContext.DrawIntoDrawControlWithoutDisplaying(drawControl);
       frameContext.DrawingStrategy = drawingStrategy;
       IPickable pickedThing;
-      using (var state = progressManager.CreateJob("Picking", ProgressCategories.Normal | ProgressCategories.View))
+      using (var state = progressManager.CreateJob("Picking", ProgressCategories.Drawing))
       {
         var mousePosition = drawControl.GetPixelPosition(eventArgs);
         pickedThing = drawingManager.PickObject(

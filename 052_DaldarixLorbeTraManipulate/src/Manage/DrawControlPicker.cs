@@ -2,10 +2,8 @@ using Daldarix.Common.Base.Diagnostics;
 using Daldarix.Common.DataModel.Currents;
 using Daldarix.Common.DataModel.DataModels;
 using Daldarix.Common.DataModel.Interfaces;
-using Daldarix.Common.Graphics.AnimationEnvironment;
 using Daldarix.Common.Interfaces.Framework;
 using Daldarix.Common.Interfaces.Progress;
-using Daldarix.Common.Optimization.Cache;
 using Daldarix.LorbeTra.Drawing.Base;
 using Daldarix.LorbeTra.Drawing.Interfaces;
 using Daldarix.LorbeTra.Manipulate.Interfaces;
@@ -65,7 +63,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manage
         /// </summary>
         public IBaseDataModel Pick(System.Windows.Point position, SelectingModes selectingMode)
         {
-            using (IProgressState jobState = progressManager.CreateJob(LocalizationResources.DrawingResources.DrawingResource.PassSequenceDrawer_Picking_Position_ProgressState, ProgressCategories.Drawing | ProgressCategories.Resource | ProgressCategories.Database))
+            using (IProgressState jobState = progressManager.CreateJob(LocalizationResources.DrawingResources.DrawingResource.PassSequenceDrawer_Picking_Position_ProgressState, ProgressCategories.Drawing))
             {
                 using (jobState.CreateTask(0.5f, LocalizationResources.ManipulateResources.ManipulateResource.DrawControlPicker_Loading_assets_for_picking_ProgressState))
                 {

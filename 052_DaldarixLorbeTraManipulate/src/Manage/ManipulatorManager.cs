@@ -8,7 +8,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manage
 	using Daldarix.Common.DataModel.DataModels;
 	using Daldarix.Common.DataModel.Manage;
 	using Daldarix.Common.DataModel.Project;
-	using Daldarix.Common.DataModel.ProjectPackage;
+	using Daldarix.Common.DataModel.Currents;
 	using Daldarix.Common.DataModel.Selections;
 	using Daldarix.Common.Interfaces.Contexts;
 	using Daldarix.Common.Interfaces.Drawing;
@@ -262,7 +262,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manage
 			{
 				if (selectionOnly)
 				{
-					this.frameQueueing.QueueFrame(QueueFrameType.ManipulatorSelection);
+					this.frameQueueing.QueueFrame(QueueFrameType.SelectionOnly);
 				}
 				else
 				{
@@ -442,7 +442,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manage
 		private void selectingMode_ModeChanged(object sender, EventArgs e)
 		{
 			//Restart manipulation on mode change.
-			if (this.manipulateMode.CurrentMode == ManipulateModes.Move || (this.manipulateMode.CurrentMode & ManipulateModes.Rigging) != 0 || (this.manipulateMode.CurrentMode & ManipulateModes.AllAnimationModes) != 0)
+			if (this.manipulateMode.CurrentMode == ManipulateModes.Move || (this.manipulateMode.CurrentMode & ManipulateModes.None) != 0 || (this.manipulateMode.CurrentMode & ManipulateModes.None) != 0)
 			{
 				this.RestartManipulation();
 			}

@@ -25,11 +25,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Daldarix.Presentation.BasicControls.Dialogs;
 using System.IO;
-using Daldarix.Common.Interfaces.Exchange;
-using Daldarix.Common.Interfaces.Assets;
-using Daldarix.Common.Image.Types;
-using Daldarix.Raytrace.Stellar.Adapter;
-using Daldarix.Raytrace.RendererApi.Mapper;
 using Daldarix.Common.DataModel.Selections;
 using Daldarix.Common.DataModel.Currents;
 using Daldarix.LorbeTra.Manipulate.Manage.ObjectCreation;
@@ -272,7 +267,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manage
                     // ground plane.
                     matrix = Matrix34.Translation(0, 0.01f, 0);
                     break;
-                case ProceduralTypes.ComplexPlane:
+                case ProceduralTypes.PlaneHighTess:
                     description = ContextMenuResource.CM_Complex_Plane;
                     meshHandle = new ProceduralMeshHandle(ProceduralMeshType.Plane, new ProceduralPlaneData(Plane.FromNormalAndPoint(Float3.YAxis, Float3.Origin), new Float2(-5f, 5f), 50));
                     matrix = Matrix34.Translation(0, 0.01f, 0);
@@ -282,7 +277,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manage
                     meshHandle = new ProceduralMeshHandle(ProceduralMeshType.Plane, new ProceduralPlaneData(Plane.FromNormalAndPoint(Float3.ZAxis, Float3.Origin), new Float2(-1f, 1f), 1));
                     matrix = Matrix34.Translation(0, 0.5f, 0);
                     break;
-                case ProceduralTypes.ComplexWall:
+                case ProceduralTypes.WallHighTess:
                     description = ContextMenuResource.CM_Complex_Wall;
                     meshHandle = new ProceduralMeshHandle(ProceduralMeshType.Plane, new ProceduralPlaneData(Plane.FromNormalAndPoint(Float3.ZAxis, Float3.Origin), new Float2(-1f, 1f), 50));
                     matrix = Matrix34.Translation(0, 0.5f, 0);
@@ -306,7 +301,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manage
                     // it. The two-argument overload passes 1.
                     gumdropData.ArcEnd = param;
                     description = ContextMenuResource.CM_Gumdrop;
-                    meshHandle = new ProceduralMeshHandle(ProceduralMeshType.Bubble, gumdropData);
+                    meshHandle = new ProceduralMeshHandle(ProceduralMeshType.Gumdrop, gumdropData);
                     matrix = Matrix34.Identity;
                     break;
                 case ProceduralTypes.Cone:
@@ -328,7 +323,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manage
                     break;
                 case ProceduralTypes.LineSquare:
                     description = ContextMenuResource.CM_LineSquare;
-                    meshHandle = new ProceduralMeshHandle(ProceduralMeshType.Square, null);
+                    meshHandle = new ProceduralMeshHandle(ProceduralMeshType.LineSquare, null);
                     matrix = Matrix34.Identity;
                     break;
                 case ProceduralTypes.Line:
@@ -346,9 +341,9 @@ namespace Daldarix.LorbeTra.Manipulate.Manage
                     meshHandle = new ProceduralMeshHandle(ProceduralMeshType.Grid, new ProceduralGridData(1, new Int2(100, 100)));
                     matrix = Matrix34.Translation(0, 0.01f, 0);
                     break;                
-                case ProceduralTypes.Group:
+                case ProceduralTypes.Empty:
                     description = ContextMenuResource.CM_Group;
-                    meshHandle = new ProceduralMeshHandle(ProceduralMeshType.Group, null);
+                    meshHandle = new ProceduralMeshHandle(ProceduralMeshType.Combination, null);
                     matrix = Matrix34.Identity;
                     break;      
                 default:
@@ -415,7 +410,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manage
         {
             List<IInventoryPartDataModel> inventoryParts = modelHelpers.CreateInventoryParts(description, meshHandlesAndSettings);
 
-            ModelInstanceTypes modelInstanceType = ModelInstanceTypes.ModelSetMember;
+            ModelInstanceTypes modelInstanceType = ModelInstanceTypes.Model;
             if (asProp)
             {
                 modelInstanceType = ModelInstanceTypes.Prop;

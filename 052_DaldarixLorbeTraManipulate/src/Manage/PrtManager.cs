@@ -138,6 +138,19 @@ namespace Daldarix.LorbeTra.Manipulate.Manage
         }
 
         /// <summary>
+        /// Smooths the prt data of every part of the baked models and parts.
+        /// </summary>
+        private void DoSmoothing(IList<IBaseDataModel> bakeNodes)
+        {
+            var parts = bakeNodes.SelectMany(node => node is IModelInstanceDataModel model ? (IEnumerable<IPartInstanceDataModel>)model.Parts : node is IPartInstanceDataModel part ? new[] { part } : Enumerable.Empty<IPartInstanceDataModel>()).ToList();
+            var progressState = new DummyProgressState();
+            for (int partCounter = 0; partCounter < parts.Count; partCounter++)
+            {
+                this.SmoothPrtData(parts[partCounter], progressState, partCounter, parts.Count);
+            }
+        }
+
+        /// <summary>
         /// Smooths the prt data for IMeshWrapper
         /// </summary>
         /// <param name="part">PartInstance</param>

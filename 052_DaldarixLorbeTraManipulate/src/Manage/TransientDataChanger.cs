@@ -4,7 +4,6 @@ using System.Linq;
 using Daldarix.Common.DataModel.DataModels;
 using Daldarix.Common.DataModel.Manage;
 using Daldarix.Common.Base.Types;
-using Daldarix.Common.Base.Types.Geometry;
 using Daldarix.Common.DataModel.DataModels.Interfaces;
 using System.Reflection;
 using Daldarix.Common.Base;

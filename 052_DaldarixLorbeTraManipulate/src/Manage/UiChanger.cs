@@ -1,4 +1,3 @@
-using Daldarix.Common.Assets;
 using Daldarix.Common.Base;
 using Daldarix.Common.Base.Diagnostics;
 using Daldarix.Common.Base.General;
@@ -8,11 +7,7 @@ using Daldarix.Common.DataModel.DataModels;
 using Daldarix.Common.DataModel.DataProvider;
 using Daldarix.Common.DataModel.Interfaces;
 using Daldarix.Common.DataModel.Manage;
-using Daldarix.Common.Interfaces.Asset.Library;
-using Daldarix.Common.Interfaces.Asset.Project;
 using Daldarix.Common.Interfaces.Contexts;
-using Daldarix.Common.Interfaces.Modes;
-using Daldarix.Common.Interfaces.SceneGraph;
 using Daldarix.Common.Interfaces.System;
 using Daldarix.Common.Interfaces.UI;
 using Daldarix.Common.Interfaces.Playback;

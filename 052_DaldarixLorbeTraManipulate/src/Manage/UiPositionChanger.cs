@@ -1,7 +1,6 @@
 using Daldarix.Common.Graphics;
 using Daldarix.Common.DataModel.DataProvider;
 using Daldarix.LorbeTra.Manipulate.Interfaces;
-using Daldarix.Common.DataModel.Camera;
 using Daldarix.Common.DataModel.Manage;
 using Daldarix.Common.DataModel;
 using Daldarix.Common.Base;

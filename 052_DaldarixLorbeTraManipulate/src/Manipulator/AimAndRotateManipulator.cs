@@ -63,7 +63,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator
         {
             // The connecting line is drawn only when both focal handles, the aim target and the
             // object, exist, and only in the main draw pass.
-            if (FocalPointHandles.Count == 2 && pass.DrawingPassType == DrawingPassTypes.Draw)
+            if (FocalPointHandles.Count == 2 && pass.DrawingPassType == DrawingPassTypes.World)
             {
                 var toolkit = deviceAdapterContext.GetService<IToolKit>();
                 var a = FocalPointHandles[0].Position.d;

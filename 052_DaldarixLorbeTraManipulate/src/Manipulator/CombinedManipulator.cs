@@ -11,16 +11,13 @@ using Daldarix.Common.DataModel.DataModels.Interfaces;
 using Daldarix.LorbeTra.Drawing.Interfaces;
 using Daldarix.Common.Interfaces.Drawing;
 using Daldarix.Common.Interfaces.System;
-using Daldarix.Common.DataModel.Utilities;
 using Daldarix.LocalizationResources.ManipulateResources;
 using Daldarix.Common.Interfaces.Progress;
-using Daldarix.Common.DataModel.Undo;
 using Daldarix.LorbeTra.ProjectDrawing.Interfaces;
 using Daldarix.Common.DataModel.TransformHierarchy;
 using Daldarix.Common.Interfaces.Contexts;
 using Daldarix.ObjectPanarchy.Panarchy;
 using Daldarix.LorbeTra.Manipulate.Manipulator.Handles;
-using Daldarix.Common.DataModel.DataModels.Context;
 
 namespace Daldarix.LorbeTra.Manipulate.Manipulator
 {

@@ -1,26 +1,20 @@
-using Daldarix.Common.AppFramework.Factories;
 using Daldarix.Common.Asset.Direct3DWrapper;
-using Daldarix.Common.Base.Geometry;
 using Daldarix.Common.Base.GeometryMath;
 using Daldarix.Common.Base.Types;
 using Daldarix.Common.Interfaces.Contexts;
 using Daldarix.Common.Interfaces.Drawing;
-using Daldarix.Raytrace.RendererApi.Mapper;
 using Daldarix.LorbeTra.Drawing;
 using Daldarix.LorbeTra.Drawing.Interfaces;
 using Daldarix.LorbeTra.Manipulate.Manipulator.Handles;
-using Microsoft.Practices.ObjectBuilder2;
 using System;
 using System.Windows.Input;
 using Daldarix.Common.DataModel.DataModels;
-using Daldarix.Common.DataModel.Utilities;
 using Daldarix.Common.DataModel.Manage;
 using Daldarix.LorbeTra.ProjectDrawing.Interfaces;
 using Daldarix.LorbeTra.Manipulate.Interfaces;
 using Daldarix.Common.AppFramework.Modes;
 using Daldarix.ObjectPanarchy.Panarchy;
 using System.Windows.Media;
-using Daldarix.Common.Base.Utils;
 
 namespace Daldarix.LorbeTra.Manipulate.Manipulator
 {

@@ -388,7 +388,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator
             if (!(dataModel is IDecalDataModel) ||
                 (dataModel as IDecalDataModel).DetachedDecal ||
                 (dataModel as IDecalDataModel).Part == null ||
-                (dataModel as IDecalDataModel).DecalCoordinateMapping != TextureCoordinateGenerationEnum.Projected)
+                (dataModel as IDecalDataModel).DecalCoordinateMapping != TextureCoordinateGenerationEnum.Ortho)
                 return false;
             return true;
         }
@@ -428,10 +428,10 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator
 
                     SetPosition();
                     // only re-project mold for mulitple (lockfit) parts.
-                    if (data.EnableMultiplePartProjection && data.EnableAutomaticReprojection && data.DecalCoordinateMapping == TextureCoordinateGenerationEnum.Projected)
+                    if (data.EnableMultiplePartProjection && data.EnableAutomaticReprojection && data.DecalCoordinateMapping == TextureCoordinateGenerationEnum.Ortho)
                     {
                         var decalHelpers = CurrentViewContext.Get<IDecalHelpers>();
-                        using (var progressState = progressManager.CreateJob("Picking", ProgressCategories.DecalHandling))
+                        using (var progressState = progressManager.CreateJob("Picking", ProgressCategories.Drawing))
                         {
                             decalHelpers.DoMultiplePartDecalProjection(data, progressState);
                         }
@@ -466,10 +466,10 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator
                     SetPosition();
 
                     // only re-project mold for mulitple (lockfit) parts.
-                    if (data.EnableMultiplePartProjection && data.EnableAutomaticReprojection && data.DecalCoordinateMapping == TextureCoordinateGenerationEnum.Projected)
+                    if (data.EnableMultiplePartProjection && data.EnableAutomaticReprojection && data.DecalCoordinateMapping == TextureCoordinateGenerationEnum.Ortho)
                     {
                         var decalHelpers = CurrentViewContext.Get<IDecalHelpers>();
-                        using (var progressState = progressManager.CreateJob("Picking", ProgressCategories.DecalHandling))
+                        using (var progressState = progressManager.CreateJob("Picking", ProgressCategories.Drawing))
                         {
                             decalHelpers.DoMultiplePartDecalProjection(data, progressState);
                         }
@@ -508,10 +508,10 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator
                     SetPosition();
 
                     // only re-project mold for mulitple (lockfit) parts.
-                    if (data.EnableMultiplePartProjection && data.EnableAutomaticReprojection && data.DecalCoordinateMapping == TextureCoordinateGenerationEnum.Projected)
+                    if (data.EnableMultiplePartProjection && data.EnableAutomaticReprojection && data.DecalCoordinateMapping == TextureCoordinateGenerationEnum.Ortho)
                     {
                         var decalHelpers = CurrentViewContext.Get<IDecalHelpers>();
-                        using (var progressState = progressManager.CreateJob("Picking", ProgressCategories.DecalHandling))
+                        using (var progressState = progressManager.CreateJob("Picking", ProgressCategories.Drawing))
                         {
                             decalHelpers.DoMultiplePartDecalProjection(data, progressState);
                         }
@@ -547,10 +547,10 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator
 
                     SetPosition();
                     // only re-project mold for mulitple (lockfit) parts.
-                    if (data.EnableMultiplePartProjection && data.EnableAutomaticReprojection && data.DecalCoordinateMapping == TextureCoordinateGenerationEnum.Projected)
+                    if (data.EnableMultiplePartProjection && data.EnableAutomaticReprojection && data.DecalCoordinateMapping == TextureCoordinateGenerationEnum.Ortho)
                     {
                         var decalHelpers = CurrentViewContext.Get<IDecalHelpers>();
-                        using (var progressState = progressManager.CreateJob("Picking", ProgressCategories.DecalHandling))
+                        using (var progressState = progressManager.CreateJob("Picking", ProgressCategories.Drawing))
                         {
                             decalHelpers.DoMultiplePartDecalProjection(data, progressState);
                         }
@@ -584,10 +584,10 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator
                     CurrentUiChanger.ChangeProperty(data, "LocalSpaceProjection", originalLocalSpace);
 
                     // only re-project mold for mulitple (lockfit) parts.
-                    if (data.EnableMultiplePartProjection && data.EnableAutomaticReprojection && data.DecalCoordinateMapping == TextureCoordinateGenerationEnum.Projected)
+                    if (data.EnableMultiplePartProjection && data.EnableAutomaticReprojection && data.DecalCoordinateMapping == TextureCoordinateGenerationEnum.Ortho)
                     {
                         var decalHelpers = CurrentViewContext.Get<IDecalHelpers>();
-                        using (var progressState = progressManager.CreateJob("Picking", ProgressCategories.DecalHandling))
+                        using (var progressState = progressManager.CreateJob("Picking", ProgressCategories.Drawing))
                         {
                             decalHelpers.DoMultiplePartDecalProjection(data, progressState);
                         }
@@ -658,7 +658,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator
                 {
                     IDecalHelpers decalHelpers = CurrentViewContext.Get<IDecalHelpers>();
                     bool found;
-                    using (var projectProgress = progressManager.CreateJob("Picking", ProgressCategories.DecalHandling))
+                    using (var projectProgress = progressManager.CreateJob("Picking", ProgressCategories.Drawing))
                     {
                         found = decalHelpers.DoPickingToComputeNewDecalProjection(lastControl, targetPoint, decalToPick, true, projectProgress, false);
                         // Only the last decal visited decides whether the handle frame is rebuilt;
@@ -679,7 +679,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator
         public override void OnDraw(IDrawingPass pass, IDeviceAdapterBaseContext deviceAdapterContext)
         {
             base.OnDraw(pass, deviceAdapterContext);
-            if (pass.DrawingPassType == DrawingPassTypes.Beauty)
+            if (pass.DrawingPassType == DrawingPassTypes.World)
             {
                 if (CurrentAnimationSelection.Count() == 1)
                 {
@@ -698,8 +698,8 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator
                         Float3 scaledNormal = Float3.Scale(xf.B, decal.MaximumProjectionDepth);
                         xf.B = scaledNormal;
 
-                        pass.DrawList.AddDrawable(ManipulatorDrawingToolkit.OutlineMaterial, ManipulatorDrawingToolkit.UnitLineBox, xf, null, null, false, Guid.Empty, Guid.Empty, new DrawState(), DrawableSubListCategories.GetTransparencySubListCategory(TransparencySortingOrder.DeepOverlayBack));
-                        pass.DrawList.AddDrawable(ManipulatorDrawingToolkit.FadedOutlineMaterial, ManipulatorDrawingToolkit.UnitBox, xf, null, null, false, Guid.Empty, Guid.Empty, new DrawState(), DrawableSubListCategories.GetTransparencySubListCategory(TransparencySortingOrder.DeepOverlayBack));
+                        pass.DrawList.AddDrawable(ManipulatorDrawingToolkit.OutlineMaterial, ManipulatorDrawingToolkit.UnitLineBox, xf, null, null, false, Guid.Empty, Guid.Empty, new DrawState(), DrawableSubListCategories.GetTransparencySubListCategory(TransparencySortingOrder.Last));
+                        pass.DrawList.AddDrawable(ManipulatorDrawingToolkit.FadedOutlineMaterial, ManipulatorDrawingToolkit.UnitBox, xf, null, null, false, Guid.Empty, Guid.Empty, new DrawState(), DrawableSubListCategories.GetTransparencySubListCategory(TransparencySortingOrder.Last));
 
                     }
                 }

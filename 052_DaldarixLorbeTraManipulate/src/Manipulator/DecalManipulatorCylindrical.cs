@@ -12,14 +12,12 @@ using  Daldarix.Common.Interfaces.Contexts;
 using  Daldarix.Common.Interfaces.Draw;
 using  Daldarix.Common.Interfaces.Drawing;
 using  Daldarix.Common.Interfaces.Progress;
-using  Daldarix.Common.Interfaces.Settings;
 using  Daldarix.ObjectPanarchy.Panarchy;
 using Daldarix.LorbeTra.Drawing.Base;
 using  Daldarix.LorbeTra.Drawing.Interfaces;
 using  Daldarix.LorbeTra.Drawing.Low;
 using  Daldarix.LorbeTra.Drawing.Pass;
 using  Daldarix.LorbeTra.Manipulate.Manipulator.Handles;
-using Daldarix.UI.Drawing;
 
 namespace Daldarix.LorbeTra.Manipulate.Manipulator
 {
@@ -316,7 +314,7 @@ IManipulateMode manipulateMode)
             if ((dataModel as IDecalDataModel).Part == null)
                 return false;
 
-            if ((dataModel as IDecalDataModel).DecalCoordinateMapping != TextureCoordinateGenerationEnum.CylinderPositionMapping)
+            if ((dataModel as IDecalDataModel).DecalCoordinateMapping != TextureCoordinateGenerationEnum.Cylindrical)
                 return false;
 
             return true;
@@ -361,7 +359,7 @@ IManipulateMode manipulateMode)
                     if (decal.EnableMultiplePartProjection && decal.EnableAutomaticReprojection)
                     {
                         var decalHelpers = CurrentViewContext.Get<IDecalHelpers>();
-                        using (var state = progressManager.CreateJob("Picking", ProgressCategories.VisibilityBakedRendering))
+                        using (var state = progressManager.CreateJob("Picking", ProgressCategories.Drawing))
                         {
                             decalHelpers.DoMultiplePartDecalProjection(decal, state);
                         }
@@ -392,7 +390,7 @@ IManipulateMode manipulateMode)
                     if (decal.EnableMultiplePartProjection && decal.EnableAutomaticReprojection)
                     {
                         var decalHelpers = CurrentViewContext.Get<IDecalHelpers>();
-                        using (var state = progressManager.CreateJob("Picking", ProgressCategories.VisibilityBakedRendering))
+                        using (var state = progressManager.CreateJob("Picking", ProgressCategories.Drawing))
                         {
                             decalHelpers.DoMultiplePartDecalProjection(decal, state);
                         }
@@ -455,7 +453,7 @@ IManipulateMode manipulateMode)
                     SetPosition();
                     if (decal.EnableMultiplePartProjection && decal.EnableAutomaticReprojection)
                     {
-                        using (var state = progressManager.CreateJob("Picking", ProgressCategories.VisibilityBakedRendering))
+                        using (var state = progressManager.CreateJob("Picking", ProgressCategories.Drawing))
                         {
                             decalManage.DoMultiplePartDecalProjection(decal, state);
                         }
@@ -513,7 +511,7 @@ IManipulateMode manipulateMode)
                     SetPosition();
                     if (decal.EnableMultiplePartProjection && decal.EnableAutomaticReprojection)
                     {
-                        using (var state = progressManager.CreateJob("Picking", ProgressCategories.VisibilityBakedRendering))
+                        using (var state = progressManager.CreateJob("Picking", ProgressCategories.Drawing))
                         {
                             decalManage.DoMultiplePartDecalProjection(decal, state);
                         }
@@ -564,7 +562,7 @@ IManipulateMode manipulateMode)
                     SetPosition();
                     if (decal.EnableMultiplePartProjection && decal.EnableAutomaticReprojection)
                     {
-                        using (var state = progressManager.CreateJob("Picking", ProgressCategories.VisibilityBakedRendering))
+                        using (var state = progressManager.CreateJob("Picking", ProgressCategories.Drawing))
                         {
                             decalManage.DoMultiplePartDecalProjection(decal, state);
                         }
@@ -596,7 +594,7 @@ IManipulateMode manipulateMode)
                     if (decal.EnableMultiplePartProjection && decal.EnableAutomaticReprojection)
                     {
                         var decalHelpers = CurrentViewContext.Get<IDecalHelpers>();
-                        using (var state = progressManager.CreateJob("Picking", ProgressCategories.VisibilityBakedRendering))
+                        using (var state = progressManager.CreateJob("Picking", ProgressCategories.Drawing))
                         {
                             decalHelpers.DoMultiplePartDecalProjection(decal, state);
                         }
@@ -648,9 +646,9 @@ IManipulateMode manipulateMode)
                             System.Guid.Empty,
                             new DrawState()
                             {
-                                VisibilityMode = Visibility.AlwaysVisible
+                                VisibilityMode = Visibility.All
                             },
-                            DrawableSubListCategories.GetTransparencySubListCategory(TransparencySortingOrder.DecalMinus2));
+                            DrawableSubListCategories.GetTransparencySubListCategory(TransparencySortingOrder.Decals));
 
                     // The same transform is drawn a second time as a faded solid cylinder under
                     // the line outline. Both are always visible, even when other geometry covers
@@ -665,9 +663,9 @@ IManipulateMode manipulateMode)
                             System.Guid.Empty,
                             new DrawState()
                             {
-                                VisibilityMode = Visibility.AlwaysVisible
+                                VisibilityMode = Visibility.All
                             },
-                            DrawableSubListCategories.GetTransparencySubListCategory(TransparencySortingOrder.DecalMinus2));
+                            DrawableSubListCategories.GetTransparencySubListCategory(TransparencySortingOrder.Decals));
                 }
             }
         }

@@ -3,7 +3,6 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator
     using System;
     using System.Linq;
     using Daldarix.Common.AppFramework.Modes;
-    using Daldarix.Common.Asset.MeshHandling;
     using Daldarix.Common.Base.Types;
     using Daldarix.Common.DataModel.DataModels;
     using Daldarix.Common.DataModel.Manage;
@@ -80,7 +79,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator
                     decalData.DetachedDecal && 
                     decalData.EnableMultiplePartProjection && 
                     decalData.EnableAutomaticReprojection &&
-                    decalData.DecalCoordinateMapping == TextureCoordinateGenerationEnum.Planar)
+                    decalData.DecalCoordinateMapping == TextureCoordinateGenerationEnum.Ortho)
                 {
                     using (var progressState = ProgressManager.CreateJob("Multi-part decal Projection"))
                     {
@@ -134,7 +133,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator
 
             switch (decal.DecalCoordinateMapping)
             {
-                case TextureCoordinateGenerationEnum.Planar:
+                case TextureCoordinateGenerationEnum.Ortho:
                     pass.DrawList.AddDrawable(
                         ManipulatorDrawingToolkit.FadedOutlineMaterial,
                         ManipulatorDrawingToolkit.UnitPlane,
@@ -145,9 +144,9 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator
                         Guid.Empty,
                         Guid.Empty,
                         new DrawState(),
-                        DrawableSubListCategories.GetTransparencySubListCategory(TransparencySortingOrder.BaseTransparent4));
+                        DrawableSubListCategories.GetTransparencySubListCategory(TransparencySortingOrder.Normal));
                     break;
-                case TextureCoordinateGenerationEnum.Sphere:
+                case TextureCoordinateGenerationEnum.Spherical:
                     var drawState = new DrawState();
 
                     pass.DrawList.AddDrawable(
@@ -160,7 +159,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator
                         Guid.Empty,
                         Guid.Empty,
                         drawState,
-                        DrawableSubListCategories.GetTransparencySubListCategory(TransparencySortingOrder.BaseTransparent4));
+                        DrawableSubListCategories.GetTransparencySubListCategory(TransparencySortingOrder.Normal));
 
                     // The circles sit at 1.6666666 times the enlarged sphere, which is about 1.683
                     // times the world scale in total.
@@ -177,35 +176,35 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator
                         Guid.Empty,
                         Guid.Empty,
                         new DrawState(),
-                        DrawableSubListCategories.GetTransparencySubListCategory(TransparencySortingOrder.BaseTransparent4));
+                        DrawableSubListCategories.GetTransparencySubListCategory(TransparencySortingOrder.Normal));
 
                     // y axis
                     pass.DrawList.AddDrawable(
                         ManipulatorDrawingToolkit.OutlineMaterial,
                         ManipulatorDrawingToolkit.FullArc,
-                        Matrix34.RotationX(MathS.PI / 2) * worldInnerAxis,
+                        Matrix34.RotationX(BasicMath.PiHalfF) * worldInnerAxis,
                         null,
                         null,
                         false,
                         Guid.Empty,
                         Guid.Empty,
                         new DrawState(),
-                        DrawableSubListCategories.GetTransparencySubListCategory(TransparencySortingOrder.BaseTransparent4));
+                        DrawableSubListCategories.GetTransparencySubListCategory(TransparencySortingOrder.Normal));
 
                     // z axis
                     pass.DrawList.AddDrawable(
                         ManipulatorDrawingToolkit.OutlineMaterial,
                         ManipulatorDrawingToolkit.FullArc,
-                        Matrix34.RotationZ(MathS.PI / 2) * worldInnerAxis,
+                        Matrix34.RotationZ(BasicMath.PiHalfF) * worldInnerAxis,
                         null,
                         null,
                         false,
                         Guid.Empty,
                         Guid.Empty,
                         new DrawState(),
-                        DrawableSubListCategories.GetTransparencySubListCategory(TransparencySortingOrder.BaseTransparent4));
+                        DrawableSubListCategories.GetTransparencySubListCategory(TransparencySortingOrder.Normal));
                     break;
-                case TextureCoordinateGenerationEnum.SolidCylinder:
+                case TextureCoordinateGenerationEnum.Cylindrical:
                     // The radius is 0.501 and the height is the projection height plus 0.001.
                     // These margins keep the line and fill drawings slightly outside the
                     // projection volume. The Y offset of -0.5 comes before the scale.
@@ -222,8 +221,8 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator
                         false,
                         Guid.Empty,
                         Guid.Empty,
-                        new DrawState { VisibilityMode = Visibility.Hiding },
-                        DrawableSubListCategories.GetTransparencySubListCategory(TransparencySortingOrder.BaseTransparent4));
+                        new DrawState { VisibilityMode = Visibility.All },
+                        DrawableSubListCategories.GetTransparencySubListCategory(TransparencySortingOrder.Normal));
                     pass.DrawList.AddDrawable(
                         ManipulatorDrawingToolkit.FadedOutlineMaterial,
                         ManipulatorDrawingToolkit.UnitCylinder,
@@ -233,10 +232,10 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator
                         false,
                         Guid.Empty,
                         Guid.Empty,
-                        new DrawState { VisibilityMode = Visibility.Hiding },
-                        DrawableSubListCategories.GetTransparencySubListCategory(TransparencySortingOrder.BaseTransparent4));
+                        new DrawState { VisibilityMode = Visibility.All },
+                        DrawableSubListCategories.GetTransparencySubListCategory(TransparencySortingOrder.Normal));
                     break;
-                case TextureCoordinateGenerationEnum.Box:
+                case TextureCoordinateGenerationEnum.Boxmap:
                     // Drawn with the same 0.2 scale that the scale manipulator uses for the box.
                     pass.DrawList.AddDrawable(
                         ManipulatorDrawingToolkit.FadedOutlineMaterial,
@@ -247,8 +246,8 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator
                         false,
                         Guid.Empty,
                         Guid.Empty,
-                        new DrawState { VisibilityMode = Visibility.Hiding },
-                        DrawableSubListCategories.GetTransparencySubListCategory(TransparencySortingOrder.BaseTransparent4));
+                        new DrawState { VisibilityMode = Visibility.All },
+                        DrawableSubListCategories.GetTransparencySubListCategory(TransparencySortingOrder.Normal));
                     break;
                 case TextureCoordinateGenerationEnum.ProjectionMultiplePart:
                     pass.DrawList.AddDrawable(
@@ -261,7 +260,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator
                         Guid.Empty,
                         Guid.Empty,
                         new DrawState(),
-                        DrawableSubListCategories.GetTransparencySubListCategory(TransparencySortingOrder.BaseTransparent4));
+                        DrawableSubListCategories.GetTransparencySubListCategory(TransparencySortingOrder.Normal));
                     break;
             }
         }

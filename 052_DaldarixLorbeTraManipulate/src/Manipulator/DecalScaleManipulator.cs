@@ -3,7 +3,6 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator
     using System;
     using System.Linq;
     using Daldarix.Common.AppFramework.Modes;
-    using Daldarix.Common.Asset.MeshHandling;
     using Daldarix.Common.Base.Types;
     using Daldarix.Common.DataModel.DataModels;
     using Daldarix.Common.DataModel.Manage;
@@ -88,7 +87,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator
                     decalData.DetachedDecal && 
                     decalData.EnableMultiplePartProjection && 
                     decalData.EnableAutomaticReprojection &&
-                    decalData.DecalCoordinateMapping == TextureCoordinateGenerationEnum.Planar)
+                    decalData.DecalCoordinateMapping == TextureCoordinateGenerationEnum.Ortho)
                 {
                     // A separate progress job is created for each decal and disposed when that
                     // decal's projection finishes.
@@ -132,7 +131,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator
                       // Mappings that are not listed here get no shape drawn.
                       switch (decalDataModel.DecalCoordinateMapping)
                       {
-                          case TextureCoordinateGenerationEnum.Planar:
+                          case TextureCoordinateGenerationEnum.Ortho:
                               // The plane is drawn at the decal's world matrix with no extra
                               // scale.
                               pass.DrawList.AddDrawable(
@@ -145,9 +144,9 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator
                                   Guid.Empty,
                                   Guid.Empty,
                                   new DrawState(),
-                                  DrawableSubListCategories.GetTransparencySubListCategory(TransparencySortingOrder.BaseTransparent4));
+                                  DrawableSubListCategories.GetTransparencySubListCategory(TransparencySortingOrder.Normal));
                               break;
-                          case TextureCoordinateGenerationEnum.Sphere:
+                          case TextureCoordinateGenerationEnum.Spherical:
                               // Drawn at 0.2 scale. The hiding visibility mode is used so the
                               // shape is hidden where other geometry covers it.
                               pass.DrawList.AddDrawable(
@@ -159,10 +158,10 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator
                                   false,
                                   Guid.Empty,
                                   Guid.Empty,
-                                  new DrawState { VisibilityMode = Visibility.Hiding },
-                                  DrawableSubListCategories.GetTransparencySubListCategory(TransparencySortingOrder.BaseTransparent4));
+                                  new DrawState { VisibilityMode = Visibility.All },
+                                  DrawableSubListCategories.GetTransparencySubListCategory(TransparencySortingOrder.Normal));
                               break;
-                          case TextureCoordinateGenerationEnum.SolidCylinder:
+                          case TextureCoordinateGenerationEnum.Cylindrical:
                               pass.DrawList.AddDrawable(
                                   manipulatorDrawingToolkit.FadedOutlineMaterial,
                                   manipulatorDrawingToolkit.UnitCylinder,
@@ -172,10 +171,10 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator
                                   false,
                                   Guid.Empty,
                                   Guid.Empty,
-                                  new DrawState { VisibilityMode = Visibility.Hiding },
-                                  DrawableSubListCategories.GetTransparencySubListCategory(TransparencySortingOrder.BaseTransparent4));
+                                  new DrawState { VisibilityMode = Visibility.All },
+                                  DrawableSubListCategories.GetTransparencySubListCategory(TransparencySortingOrder.Normal));
                               break;
-                          case TextureCoordinateGenerationEnum.Box:
+                          case TextureCoordinateGenerationEnum.Boxmap:
                               // Drawn at the same 0.2 scale as the sphere.
                               pass.DrawList.AddDrawable(
                                   manipulatorDrawingToolkit.FadedOutlineMaterial,
@@ -186,8 +185,8 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator
                                   false,
                                   Guid.Empty,
                                   Guid.Empty,
-                                  new DrawState { VisibilityMode = Visibility.Hiding },
-                                  DrawableSubListCategories.GetTransparencySubListCategory(TransparencySortingOrder.BaseTransparent4));
+                                  new DrawState { VisibilityMode = Visibility.All },
+                                  DrawableSubListCategories.GetTransparencySubListCategory(TransparencySortingOrder.Normal));
                               break;
                           case TextureCoordinateGenerationEnum.ProjectionMultiplePart:
                               // Uses a flat circle at 0.2 scale, with the default draw state.
@@ -201,7 +200,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator
                                   Guid.Empty,
                                   Guid.Empty,
                                   new DrawState(),
-                                  DrawableSubListCategories.GetTransparencySubListCategory(TransparencySortingOrder.BaseTransparent4));
+                                  DrawableSubListCategories.GetTransparencySubListCategory(TransparencySortingOrder.Normal));
                               break;
                       }
                   }

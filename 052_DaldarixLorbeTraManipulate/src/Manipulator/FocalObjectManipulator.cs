@@ -227,7 +227,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator
             if (!FocalPointHandles.Select(h => h.MouseOver).SequenceEqual(hoverOver))
             {
                 // Forces a redraw so the hover highlight is added or removed right away.
-                CurrentViewContext.Get<IFrameQueueing>().QueueFrame(QueueFrameType.ForceWaitForV3DOBJRender);
+                CurrentViewContext.Get<IFrameQueueing>().QueueFrame(QueueFrameType.FullRedraw);
             }
             // The base class still handles the hover for its own handles.
             base.OnMouseOver(pickableUnderMouse);

@@ -149,7 +149,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator
 
                 var data = new ProceduralConeData(ConeRadius, ConeHeight, ConeOffset);
                 this.moveLineArrowCone = new MeshWrapper();
-                this.moveLineArrowCone.InitializeProceduralMesh(ProceduralMeshType.BoundedCone, data);
+                this.moveLineArrowCone.InitializeProceduralMesh(ProceduralMeshType.LineCone, data);
                 return this.moveLineArrowCone;
             }
         }
@@ -185,7 +185,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator
                 // same size, so its wireframe matches this box.
                 var data = new ProceduralBoxData(new Float3(2 * 0.05f, 2 * 0.05f, 2 * 0.05f));
                 this.solidBox = new MeshWrapper();
-                this.solidBox.InitializeProceduralMesh(ProceduralMeshType.SolidBox, data);
+                this.solidBox.InitializeProceduralMesh(ProceduralMeshType.Box, data);
                 return this.solidBox;
             }
         }
@@ -202,7 +202,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator
                 this.unitPlaneOutline = new MeshWrapper();
                 // A 1 by 1 rectangle in the plane through the origin with normal +Y. UnitPlane
                 // uses the same plane data, so this outline matches it.
-                this.unitPlaneOutline.InitializeProceduralMesh(ProceduralMeshType.WireframeTwoSidedRectangle, new ProceduralPlaneData(Plane.FromNormalAndPoint(Daldarix.Common.Base.Types.Float3.YAxis, Float3.Origin), new Float2(1, 1)));
+                this.unitPlaneOutline.InitializeProceduralMesh(ProceduralMeshType.LineSquare, new ProceduralPlaneData(Plane.FromNormalAndPoint(Daldarix.Common.Base.Types.Float3.YAxis, Float3.Origin), new Float2(1, 1)));
                 return this.unitPlaneOutline;
             }
         }
@@ -218,7 +218,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator
 
                 var data = new ProceduralSphereData(0.06f, false);
                 this.solidSphere = new MeshWrapper();
-                this.solidSphere.InitializeProceduralMesh(ProceduralMeshType.SolidSphere, data);
+                this.solidSphere.InitializeProceduralMesh(ProceduralMeshType.Sphere, data);
                 return this.solidSphere;
             }
         }
@@ -236,7 +236,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator
                 // SolidSphere's radius.
                 var data = new ProceduralBoxData(new Float3(2 * 0.06f, 2 * 0.06f, 2 * 0.06f));
                 this.pickBox = new MeshWrapper();
-                this.pickBox.InitializeProceduralMesh(ProceduralMeshType.SolidBox, data);
+                this.pickBox.InitializeProceduralMesh(ProceduralMeshType.Box, data);
                 return this.pickBox;
             }
         }
@@ -253,7 +253,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator
                 var data = new ProceduralBoxData(new Float3(2 * 0.05f, 2 * 0.05f, 2 * 0.05f));
 
                 this.lineBox = new MeshWrapper();
-                this.lineBox.InitializeProceduralMesh(ProceduralMeshType.WireframeBox, data);
+                this.lineBox.InitializeProceduralMesh(ProceduralMeshType.LineBox, data);
 
                 return this.lineBox;
             }
@@ -288,7 +288,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator
 
                 var data = new ProceduralArcData(0.6f, 0.0f, BasicMath.PiTimesTwoF);
                 this.fullArc = new MeshWrapper();
-                this.fullArc.InitializeProceduralMesh(ProceduralMeshType.WireframeArc, data);
+                this.fullArc.InitializeProceduralMesh(ProceduralMeshType.Arc, data);
                 return this.fullArc;
             }
         }
@@ -306,7 +306,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator
                 // (0.01), so the ring matches the arrow shafts in thickness.
                 var data = new ProceduralTorusData(0.6f, CylinderRadius, -BasicMath.PiHalfF, BasicMath.PiHalfF);
                 this.halfTorus = new MeshWrapper();
-                this.halfTorus.InitializeProceduralMesh(ProceduralMeshType.SolidTorus, data);
+                this.halfTorus.InitializeProceduralMesh(ProceduralMeshType.Torus, data);
 
                 return this.halfTorus;
             }
@@ -324,7 +324,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator
                 // Same radius and tube as HalfTorus, swept through the full 0 to 2*pi.
                 var data = new ProceduralTorusData(0.6f, CylinderRadius, 0.0f, BasicMath.PiTimesTwoF);
                 this.fullTorus = new MeshWrapper();
-                this.fullTorus.InitializeProceduralMesh(ProceduralMeshType.SolidTorus, data);
+                this.fullTorus.InitializeProceduralMesh(ProceduralMeshType.Torus, data);
 
                 return this.fullTorus;
             }
@@ -340,7 +340,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator
                 }
 
                 this.unitPlane = new MeshWrapper();
-                this.unitPlane.InitializeProceduralMesh(ProceduralMeshType.Rectangle, new ProceduralPlaneData(Plane.FromNormalAndPoint(Daldarix.Common.Base.Types.Float3.YAxis, Float3.Origin), new Float2(1, 1)));
+                this.unitPlane.InitializeProceduralMesh(ProceduralMeshType.Plane, new ProceduralPlaneData(Plane.FromNormalAndPoint(Daldarix.Common.Base.Types.Float3.YAxis, Float3.Origin), new Float2(1, 1)));
                 return this.unitPlane;
             }
         }
@@ -358,7 +358,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator
                 // the other unit shapes.
                 var data = new ProceduralBoxData(new Float3(2f, 2f, 2f));
                 this.unitBox = new MeshWrapper();
-                this.unitBox.InitializeProceduralMesh(ProceduralMeshType.SolidBox, data);
+                this.unitBox.InitializeProceduralMesh(ProceduralMeshType.Box, data);
                 return this.unitBox;
             }
         }
@@ -374,7 +374,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator
 
                 var data = new ProceduralBoxData(new Float3(2f, 2f, 2f));
                 this.unitLineBox = new MeshWrapper();
-                this.unitLineBox.InitializeProceduralMesh(ProceduralMeshType.WireframeBox, data);
+                this.unitLineBox.InitializeProceduralMesh(ProceduralMeshType.LineBox, data);
                 return this.unitLineBox;
             }
         }
@@ -388,7 +388,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator
                     return this.unitCylinder;
                 }
 
-                var data = new ProceduralCylinderData(radius: 1.0f, height: 1.0f);
+                var data = new ProceduralCylinderData(1.0f, 1.0f);
                 this.unitCylinder = new MeshWrapper();
                 this.unitCylinder.InitializeProceduralMesh(ProceduralMeshType.Cylinder, data);
                 return this.unitCylinder;
@@ -417,8 +417,8 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator
                 var line4 = new ProceduralLineData(new Float3(0.0f, 0.0f, -1.0f), new Float3(0.0f, 1.0f, -1.0f));
 
                 var data = new ProceduralCombinationData();
-                data.AddProcedural(ProceduralMeshType.WireframeArc, topCircle);
-                data.AddProcedural(ProceduralMeshType.WireframeArc, bottomCircle);
+                data.AddProcedural(ProceduralMeshType.Arc, topCircle);
+                data.AddProcedural(ProceduralMeshType.Arc, bottomCircle);
                 data.AddProcedural(ProceduralMeshType.Line, line1);
                 data.AddProcedural(ProceduralMeshType.Line, line2);
                 data.AddProcedural(ProceduralMeshType.Line, line3);
@@ -458,9 +458,9 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator
                     return this.unitArc;
                 }
 
-                var data = new ProceduralArcData(radius: 1.0f, 0.0f, BasicMath.PiTimesTwoF);
+                var data = new ProceduralArcData(1.0f, 0.0f, BasicMath.PiTimesTwoF);
                 this.unitArc = new MeshWrapper();
-                this.unitArc.InitializeProceduralMesh(ProceduralMeshType.WireframeArc, data);
+                this.unitArc.InitializeProceduralMesh(ProceduralMeshType.Arc, data);
                 return this.unitArc;
             }
         }
@@ -476,7 +476,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator
 
                 var data = new ProceduralSphereData(1.0f, false);
                 this.unitSphere = new MeshWrapper();
-                this.unitSphere.InitializeProceduralMesh(ProceduralMeshType.SolidSphere, data);
+                this.unitSphere.InitializeProceduralMesh(ProceduralMeshType.Sphere, data);
                 return this.unitSphere;
             }
         }
@@ -577,7 +577,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator
                 // Radius 0.605 is 0.005 larger than the 0.6 rings and arcs, so the grey circle
                 // sits just outside them.
                 var arcData = new ProceduralArcData(0.605f, 0.0f, BasicMath.PiTimesTwoF);
-                greyCircle.DrawSolidMesh.InitializeProceduralMesh(ProceduralMeshType.WireframeArc, arcData);
+                greyCircle.DrawSolidMesh.InitializeProceduralMesh(ProceduralMeshType.Arc, arcData);
 
                 var color = new Daldarix.Common.Base.Types.Color4F(0.5f, 0.5f, 0.5f, 1.0f);
                 // Both colour slots get the same grey, so the circle looks the same whichever one

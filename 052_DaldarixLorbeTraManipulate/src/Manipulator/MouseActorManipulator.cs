@@ -31,7 +31,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator {
             if (mouseActorManager != null) {
                 // The binding runs inside a progress job that is disposed as soon as the actors
                 // are set.
-                using (var progressState = ProgressManager.CreateJob(ManipulateResources.MouseActorManipulator_Activating_Manipulators_ProgressState, ProgressCategories.Manipulation)) {
+                using (var progressState = ProgressManager.CreateJob(ManipulateResources.MouseActorManipulator_Activating_Manipulators_ProgressState, ProgressCategories.UI)) {
                     SetMouseActors(mouseActorManager, progressState);
                 }
             }

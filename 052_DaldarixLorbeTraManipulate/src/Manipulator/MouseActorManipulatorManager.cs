@@ -85,22 +85,22 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator {
         public Manipulator AcquireManipulator(ManipulateModes manipulateMode) {
             Manipulator selectedManipulator = null;
             switch (manipulateMode) {
-                case ManipulateModes.CameraShift:
+                case ManipulateModes.ShiftCamera:
                     selectedManipulator = cameraShiftManipulator;
                     break;
-                case ManipulateModes.CameraRotate:
+                case ManipulateModes.PolarCamera:
                     selectedManipulator = cameraPolarManipulator;
                     break;
-                case ManipulateModes.CameraZoom:
+                case ManipulateModes.ZoomCamera:
                     selectedManipulator = cameraZoomManipulator;
                     break;
-                case ManipulateModes.CameraTwist:
+                case ManipulateModes.TwistCamera:
                     selectedManipulator = cameraTwistManipulator;
                     break;
-                case ManipulateModes.CameraLookAt:
+                case ManipulateModes.LookAtCamera:
                     selectedManipulator = cameraLookAtManipulator;
                     break;
-                case ManipulateModes.Paint:
+                case ManipulateModes.PartSplitting:
                     selectedManipulator = partSplittingManipulator;
                     break;
 

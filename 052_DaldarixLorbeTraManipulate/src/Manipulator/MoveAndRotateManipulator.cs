@@ -1,5 +1,4 @@
 using Daldarix.Common.AppFramework.Modes;
-using Daldarix.Common.Base.MathLibrary;
 using Daldarix.Common.Base.Types;
 using Daldarix.Common.DataModel.DataModels;
 using Daldarix.Common.DataModel.DataModels.Interfaces;

@@ -11,7 +11,6 @@ using Daldarix.Common.Base.ExtensionMethods;
 using Daldarix.Common.Base.Types;
 using Daldarix.Common.DataModel.DataModels;
 using Daldarix.Common.DataModel.DataModels.Interfaces;
-using Daldarix.Common.DataModel.Factories;
 using Daldarix.Common.DataModel.Interfaces;
 using Daldarix.Common.DataModel.Manage;
 using Daldarix.Common.DataModel.TransformHierarchy;
@@ -21,14 +20,12 @@ using Daldarix.Common.Interfaces.Draw;
 using Daldarix.Common.Interfaces.Drawing;
 using Daldarix.Common.Interfaces.Framework;
 using Daldarix.Common.Interfaces.Manipulate;
-using Daldarix.Common.Interfaces.Serializer;
 using Daldarix.Common.Interfaces.UI;
 using Daldarix.ObjectPanarchy.Panarchy;
 using Daldarix.LorbeTra.Drawing.Interfaces;
 using Daldarix.LorbeTra.Manipulate.Interfaces;
 using Daldarix.LorbeTra.Manipulate.Manipulator.Handles;
 using Daldarix.UI.Main;
-using IRenderCommand = Daldarix.LorbeTra.Drawing.Interfaces.IRenderCommand;
 
 namespace Daldarix.LorbeTra.Manipulate.Manipulator
 {
@@ -408,7 +405,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator
             {
                 CurrentKeyState = ScaleKeyState;
             }
-            else if (_manipulateMode.CurrentMode == ManipulateModes.Selection)
+            else if (_manipulateMode.CurrentMode == ManipulateModes.Select)
             {
                 CurrentKeyState = null;
             }
@@ -610,7 +607,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator
                     if (this.CurrentAnimationAssetAccessor.GetAsset(sceneAccessor) is IMeshWrapper meshWrapper)
                     {
                         TextureCoordinateMapping texCoordMapping = meshWrapper.TextureCoordinateMappingSet
-                            .GetChannel(meshWrapper.TextureCoordinateMappingSet.GetChannelData(TextureCoordinateChannel.BaseTexture));
+                            .GetChannel(meshWrapper.TextureCoordinateMappingSet.GetChannelData(TextureCoordinateChannel.DiffuseSurfaceTextureCoordinateChannel));
                         result = ((TextureCoordinateMappingProcedural)texCoordMapping).TexGenTransformInverse;
                     }
                 }
@@ -691,7 +688,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator
 
             if (!Handles.Select(h => h.MouseOver).SequenceEqual(oldResult))
             {
-                this.CurrentViewContext.Get<IFrameQueueing>().QueueFrame(QueueFrameType.Dirty);
+                this.CurrentViewContext.Get<IFrameQueueing>().QueueFrame(QueueFrameType.FullRedraw);
             }
         }
 

@@ -13,25 +13,19 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator
 	using Daldarix.Common.Interfaces.Input;
 	using Daldarix.Common.Interfaces.Manipulate;
 	using Daldarix.Common.AppFramework.Modes;
-	using Daldarix.Common.Interfaces.Undo;
 	using Daldarix.Common.DataModel.Selections;
-	using Daldarix.Common.Interfaces.Framework.Events;
 	using Daldarix.Common.Interfaces.Progress;
 	using Daldarix.Common.Interfaces.Drawing;
 	using Daldarix.Common.Interfaces.Contexts;
-	using Daldarix.Common.DataModel.ContextData;
-	using Daldarix.Common.Interfaces.Predicates;
 
 	using Daldarix.ObjectPanarchy.Panarchy;
 
-	using Daldarix.LorbeTra.Manipulate.Controller;
 	using Daldarix.LorbeTra.Manipulate.Interfaces;
 	using Daldarix.LorbeTra.Drawing.Interfaces;
 	using Daldarix.LorbeTra.ProjectDrawing.Interfaces;
 
 	using Daldarix.LorbeTra.Manipulate.Manipulator;
 	using Daldarix.LorbeTra.Manipulate.Manipulator.Handles;
-	using Daldarix.Common.Interfaces.UI.Displays.Actions;
 
 	/// <summary>
 	/// Chooses which manipulator serves a manipulate mode and selecting mode, from the selection in
@@ -243,7 +237,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator
 								return decalMoveAndRotateManipulator;
 							}
 						}
-						if (selectingMode == SelectingModes.Texture)
+						if (selectingMode == SelectingModes.Material)
 						{
 							if (CanSelectTextureManipulator(context))
 							{
@@ -304,7 +298,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator
 						// Unlike Move, Rotate tries texture handles before decal handles. When
 						// neither matches, it falls through to the object handles whatever the
 						// selecting mode.
-						if (selectingMode == SelectingModes.Texture && CanSelectTextureManipulator(context))
+						if (selectingMode == SelectingModes.Material && CanSelectTextureManipulator(context))
 						{
 							if (CanManipulatorUseAnySelectedNodes(tcmOrthoManipulator))
 							{
@@ -372,7 +366,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator
 				case ManipulateModes.Scale:
 					{
 
-						if (selectingMode == SelectingModes.Texture)
+						if (selectingMode == SelectingModes.Material)
 						{
 							if (CanSelectTextureManipulator(context))
 							{
@@ -442,9 +436,9 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator
 						return null;
 					}
 
-				case ManipulateModes.Yaw:
+				case ManipulateModes.XZYaw:
 					{
-						if (selectingMode == SelectingModes.Texture && CanSelectTextureManipulator(context))
+						if (selectingMode == SelectingModes.Material && CanSelectTextureManipulator(context))
 						{
 							if (CanManipulatorUseAnySelectedNodes(tcmOrthoManipulator))
 							{

@@ -10,19 +10,14 @@ using Daldarix.Common.DataModel.Clipboard;
 using Daldarix.Common.DataModel.DataModels;
 using Daldarix.Common.DataModel.DataProvider;
 using Daldarix.Common.DataModel.Selections;
-using Daldarix.Common.DataModel.VersionFramework;
 using Daldarix.Common.Graphics.Framework;
-using Daldarix.Common.Graphics.Manipulate;
 using Daldarix.Common.Interfaces.Drawing;
 using Daldarix.Common.Interfaces.Progress;
-using Daldarix.ModelFramework.ModelInchworm;
-using Daldarix.ModelFramework.ModelInchworm.Interfaces;
 using Daldarix.ObjectPanarchy.Panarchy;
 using Daldarix.LorbeTra.Drawing.Base;
 using Daldarix.LorbeTra.Drawing.Interfaces;
 using Daldarix.LorbeTra.ProjectDrawing.Interfaces;
 using Daldarix.LorbeTra.ProjectDrawing.Manage;
-using Daldarix.LorbeTra.ProjectDrawing.Pick;
 using Daldarix.LorbeTra.Manipulate.Interfaces;
 using Daldarix.LorbeTra.Manipulate.Manipulator.Handles;
 using Daldarix.LorbeTra.Manipulate.Mouse;
@@ -137,7 +132,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator
 
             using (var state = ProgressManager.CreateJob(ManipulateResource.PaintBucketManipulator_Painting_Manipulator_ProgressState))
             {
-                var node = projectDrawingManager.PickNode(CurrentAnimationCurrents, CurrentAnimationAssetAccessor, viewport.DrawControl, point, PickTarget.Part | PickTarget.Model, drawUnavailableFragments: true, drawingSettings: null, progressState: state);
+                var node = projectDrawingManager.PickNode(CurrentAnimationCurrents, CurrentAnimationAssetAccessor, viewport.DrawControl, point, PickTarget.Part | PickTarget.Model, allowClosestPicked: true, drawingSettings: null, progressState: state);
                 // A miss, or a hit that has no document data model, still counts as handled.
                 // Nothing is painted in that case.
                 if (node is null || !(node is IDocumentPickable))
@@ -167,7 +162,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator
                 // Picking takes half of this job's progress.
                 using (state.CreateTask(0.5f))
                 {
-                    var node = projectDrawingManager.PickNode(CurrentAnimationCurrents, CurrentAnimationAssetAccessor, viewport.DrawControl, currentLoc, PickTarget.Part | PickTarget.Model, drawUnavailableFragments: true, drawingSettings: null, progressState: state);
+                    var node = projectDrawingManager.PickNode(CurrentAnimationCurrents, CurrentAnimationAssetAccessor, viewport.DrawControl, currentLoc, PickTarget.Part | PickTarget.Model, allowClosestPicked: true, drawingSettings: null, progressState: state);
 
                     if (node is IDocumentPickable)
                                         selectedNode = (node as IDocumentPickable).DataModel;

@@ -13,13 +13,11 @@ using Daldarix.Common.Interfaces.Contexts;
 using Daldarix.Common.Interfaces.Drawing;
 using Daldarix.Common.Interfaces.Selection;
 using Daldarix.Common.Interfaces.System;
-using Daldarix.Common.ObjectModel;
 using Daldarix.Common.Project.Base;
 using Daldarix.LorbeTra.Drawing.Base;
 using Daldarix.LorbeTra.Drawing.Interfaces;
 using Daldarix.LorbeTra.Drawing.Pass;
 using Daldarix.Common.Base.Types;
-using Daldarix.LorbeTra.Manipulate.Manipulator.Drawing;
 using Daldarix.LorbeTra.Manipulate.Manipulator.Handles;
 using Daldarix.ObjectPanarchy.Panarchy;
 using Daldarix.Common.Graphics.Material;
@@ -560,8 +558,8 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator
                 }
 
                 var xfm = currentPivotBounds.aabb.GetUnitBoxTransformNonuniform() * currentPivotBounds.matrix;
-                pass.DrawList.AddDrawable(manipulatorDrawingToolkit.OutlineMaterial, manipulatorDrawingToolkit.UnitLineBox, xfm, null, null, false, Guid.Empty, Guid.Empty, new DrawState(), DrawableSubListCategories.GetTransparencySubListCategory(Daldarix.Common.Graphics.Direct3DWrapper.TransparencySortingOrder.Floor));
-                pass.DrawList.AddDrawable(manipulatorDrawingToolkit.FadedOutlineMaterial, manipulatorDrawingToolkit.UnitBox, xfm, null, null, false, Guid.Empty, Guid.Empty, new DrawState(), DrawableSubListCategories.GetTransparencySubListCategory(Daldarix.Common.Graphics.Direct3DWrapper.TransparencySortingOrder.Floor));
+                pass.DrawList.AddDrawable(manipulatorDrawingToolkit.OutlineMaterial, manipulatorDrawingToolkit.UnitLineBox, xfm, null, null, false, Guid.Empty, Guid.Empty, new DrawState(), DrawableSubListCategories.GetTransparencySubListCategory(Daldarix.Common.Graphics.Direct3DWrapper.TransparencySortingOrder.First));
+                pass.DrawList.AddDrawable(manipulatorDrawingToolkit.FadedOutlineMaterial, manipulatorDrawingToolkit.UnitBox, xfm, null, null, false, Guid.Empty, Guid.Empty, new DrawState(), DrawableSubListCategories.GetTransparencySubListCategory(Daldarix.Common.Graphics.Direct3DWrapper.TransparencySortingOrder.First));
 
                 manipulatorDrawingToolkit.DrawGreyCircle(pass, centerPosition.d);
             }

@@ -136,7 +136,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator
         {
             // The outline is added only in the default pass, so other passes draw just what the
             // base class draws.
-            if (pass.DrawingPassType == DrawingPassTypes.Default)
+            if (pass.DrawingPassType == DrawingPassTypes.World)
             {
                 // TexCoordMatrix maps the unit box onto the current mapping box, including any
                 // skew, so the unit meshes need no rebuild after an edit.

@@ -8,6 +8,7 @@ using Daldarix.Common.Interfaces.Draw;
 using Daldarix.Common.Interfaces.Progress;
 using Daldarix.ObjectPanarchy.Panarchy;
 using Daldarix.LorbeTra.Drawing.Interfaces;
+using Daldarix.LorbeTra.Drawing.Base;
 using Daldarix.LorbeTra.Drawing.Low;
 using Daldarix.LorbeTra.Drawing.Pass;
 using Daldarix.LorbeTra.ProjectDrawing.Interfaces;
@@ -73,7 +74,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator
         /// </summary>
         public override void OnDraw(IDrawingPass drawingPass, IDeviceAdapterBaseContext deviceAdapterContext)
         {
-            if (drawingPass.DrawingPassType == DrawingPassTypes.Opaque && this.EditingMapping != null)
+            if (drawingPass.DrawingPassType == DrawingPassTypes.World && this.EditingMapping != null)
             {
                 Matrix34 t = this.TexCoordMatrix;
                 // Shifts the origin back by half the B axis, which centres the unit cylinder on
@@ -83,9 +84,9 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator
 
                 // The line outline and the faded surface share the shifted matrix so the two stay
                 // aligned.
-                drawingPass.DrawList.AddDrawable(manipulatorDrawingToolkit.OutlineMaterial, manipulatorDrawingToolkit.UnitLineCylinder, t, null, null, false, Guid.Empty, Guid.Empty, new DrawState(), DrawableSubListCategories.GetTransparencySubListCategory(TransparencySortingOrder.Manipulator));
+                drawingPass.DrawList.AddDrawable(manipulatorDrawingToolkit.OutlineMaterial, manipulatorDrawingToolkit.UnitLineCylinder, t, null, null, false, Guid.Empty, Guid.Empty, new DrawState(), DrawableSubListCategories.GetTransparencySubListCategory(TransparencySortingOrder.SystemLast));
 
-                drawingPass.DrawList.AddDrawable(manipulatorDrawingToolkit.FadedOutlineMaterial, manipulatorDrawingToolkit.UnitCylinder, t, null, null, false, Guid.Empty, Guid.Empty, new DrawState(), DrawableSubListCategories.GetTransparencySubListCategory(TransparencySortingOrder.Manipulator));
+                drawingPass.DrawList.AddDrawable(manipulatorDrawingToolkit.FadedOutlineMaterial, manipulatorDrawingToolkit.UnitCylinder, t, null, null, false, Guid.Empty, Guid.Empty, new DrawState(), DrawableSubListCategories.GetTransparencySubListCategory(TransparencySortingOrder.SystemLast));
             }
 
             // The base class draws its handles after the guides, in every pass.

@@ -11,7 +11,6 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator
 
 	using Daldarix.ObjectPanarchy.Panarchy;
 	using Daldarix.LorbeTra.Drawing.Interfaces;
-	using Daldarix.LorbeTra.Manipulate.Controller;
 	using Daldarix.LorbeTra.Manipulate.Interfaces;
 	using Daldarix.LorbeTra.Manipulate.Manipulator.Handles;
 	using Daldarix.LorbeTra.ProjectDrawing.Interfaces;
@@ -47,7 +46,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator
 				{
 					return null;
 				}
-				int index = editingPartDataModel.MeshSettings.TextureCoordinateMappingSet.GetChannelData(TextureCoordinateChannel.TexCoords0);
+				int index = editingPartDataModel.MeshSettings.TextureCoordinateMappingSet.GetChannelData(TextureCoordinateChannel.DiffuseSurfaceTextureCoordinateChannel);
 				return editingPartDataModel.MeshSettings.TextureCoordinateMappingSet.GetChannel(index) as TextureCoordinateMappingProcedural;
 			}
 		}
@@ -56,7 +55,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator
 			get
 			{
 				var tcmth = CurrentViewContext.Get<ITextureCoordinateMappingTransformHelpers>();
-				return tcmth.GetWorldSpaceTextureMappingProceduralMatrix(EditingPart, editingPartDataModel, TextureCoordinateChannel.TexCoords0);
+				return tcmth.GetWorldSpaceTextureMappingProceduralMatrix(EditingPart, editingPartDataModel, TextureCoordinateChannel.DiffuseSurfaceTextureCoordinateChannel);
 			}
 			set
 			{
@@ -67,7 +66,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator
 					return;
 				}
 				var tcmth = CurrentViewContext.Get<ITextureCoordinateMappingTransformHelpers>();
-				tcmth.SetWorldSpaceTextureMappingProceduralMatrix(value, EditingPart, editingPartDataModel, TextureCoordinateChannel.TexCoords0);
+				tcmth.SetWorldSpaceTextureMappingProceduralMatrix(value, EditingPart, editingPartDataModel, TextureCoordinateChannel.DiffuseSurfaceTextureCoordinateChannel);
 			}
 		}
 
@@ -202,7 +201,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator
 				return false;
 			}
 
-			int index = pidm.InventoryPart.MeshSettings.TextureCoordinateMappingSet.GetChannelData(TextureCoordinateChannel.TexCoords0);
+			int index = pidm.InventoryPart.MeshSettings.TextureCoordinateMappingSet.GetChannelData(TextureCoordinateChannel.DiffuseSurfaceTextureCoordinateChannel);
 			// GetChannelData returns -1 when there is no mapping for TexCoords0.
 			if(index == -1)
 			{

@@ -1,26 +1,21 @@
 namespace Daldarix.LorbeTra.Manipulate.Manipulator
 {
-	using Asset.Interfaces.Manipulators;
 	using ObjectPanarchy.Panarchy;
-	using Interfaces.Drawing.Settings;
-	using AppFramework.Modes;
+	using Common.AppFramework.Modes;
 	using Common.Base.Types;
 	using Common.DataModel.DataModels;
 	using Common.Graphics.Material;
 	using Common.Interfaces.Contexts;
 	using Common.Interfaces.Draw;
-	using Common.Interfaces.Drawing.Surface;
 	using Common.Interfaces.Asset;
 	using Common.Interfaces.Progress;
 	using Common.Interfaces.System;
-	using DataModel.Observables;
-	using DataModel.TransformHierarchy;
+	using Common.DataModel.TransformHierarchy;
 	using Drawing.Base;
 	using Drawing.Interfaces;
 	using Drawing.Low;
 	using Drawing.Pass;
 	using Handles;
-	using Projections.Interfaces;
 	using ProjectDrawing.Interfaces;
 	using System;
 
@@ -136,7 +131,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator
 		/// </summary>
 		public override void OnDraw(IDrawingPass drawingPass, IDeviceAdapterBaseContext deviceAdapterContext)
 		{
-			if (drawingPass.DrawingPassType == DrawingPassTypes.ManipulatorPass)
+			if (drawingPass.DrawingPassType == DrawingPassTypes.World)
 			{
 				// The unit plane is drawn through the mapping matrix, so the outline matches the
 				// projected area.
@@ -154,7 +149,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator
 					Guid.Empty,
 					Guid.Empty,
 					new DrawState(),
-					DrawableSubListCategories.GetTransparencySubListCategory(Common.Graphics.Direct3DWrapper.TransparencySortingOrder.Manipulator));
+					DrawableSubListCategories.GetTransparencySubListCategory(Common.Graphics.Direct3DWrapper.TransparencySortingOrder.SystemLast));
 			}
 
 			// Runs for every pass type, not only the manipulator pass.

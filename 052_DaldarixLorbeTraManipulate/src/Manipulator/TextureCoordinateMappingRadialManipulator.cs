@@ -8,6 +8,7 @@ using Daldarix.Common.Interfaces.Draw;
 using Daldarix.Common.Interfaces.Progress;
 using Daldarix.ObjectPanarchy.Panarchy;
 using Daldarix.LorbeTra.Drawing.Interfaces;
+using Daldarix.LorbeTra.Drawing.Base;
 using Daldarix.LorbeTra.Drawing.Low;
 using Daldarix.LorbeTra.Drawing.Pass;
 using Daldarix.LorbeTra.ProjectDrawing.Interfaces;
@@ -79,11 +80,11 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator
         /// </summary>
         public override void OnDraw(IDrawingPass pass, IDeviceAdapterBaseContext deviceAdapterContext)
         {
-            if (pass.DrawingPassType == DrawingPassTypes.Opaque && this.EditingMapping != null)
+            if (pass.DrawingPassType == DrawingPassTypes.World && this.EditingMapping != null)
             {
                 var t = this.TexCoordMatrix;
-                pass.DrawList.AddDrawable(manipulatorDrawingToolkit.OutlineMaterial, manipulatorDrawingToolkit.UnitArc, t, null, null, false, Guid.Empty, Guid.Empty, new DrawState(), DrawableSubListCategories.GetTransparencySubListCategory(TransparencySortingOrder.Manipulator));
-                pass.DrawList.AddDrawable(manipulatorDrawingToolkit.FadedOutlineMaterial, manipulatorDrawingToolkit.UnitCircle, t, null, null, false, Guid.Empty, Guid.Empty, new DrawState(), DrawableSubListCategories.GetTransparencySubListCategory(TransparencySortingOrder.Manipulator));
+                pass.DrawList.AddDrawable(manipulatorDrawingToolkit.OutlineMaterial, manipulatorDrawingToolkit.UnitArc, t, null, null, false, Guid.Empty, Guid.Empty, new DrawState(), DrawableSubListCategories.GetTransparencySubListCategory(TransparencySortingOrder.SystemLast));
+                pass.DrawList.AddDrawable(manipulatorDrawingToolkit.FadedOutlineMaterial, manipulatorDrawingToolkit.UnitCircle, t, null, null, false, Guid.Empty, Guid.Empty, new DrawState(), DrawableSubListCategories.GetTransparencySubListCategory(TransparencySortingOrder.SystemLast));
             }
             // The base class draws its handles after the guides, in every pass.
             base.OnDraw(pass, deviceAdapterContext);

@@ -8,6 +8,7 @@ using Daldarix.Common.Interfaces.Draw;
 using Daldarix.Common.Interfaces.Progress;
 using Daldarix.ObjectPanarchy.Panarchy;
 using Daldarix.LorbeTra.Drawing.Interfaces;
+using Daldarix.LorbeTra.Drawing.Base;
 using Daldarix.LorbeTra.Drawing.Low;
 using Daldarix.LorbeTra.Drawing.Pass;
 using Daldarix.LorbeTra.ProjectDrawing.Interfaces;
@@ -90,20 +91,20 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator
         /// </summary>
         public override void OnDraw(IDrawingPass drawingPass, IDeviceAdapterBaseContext deviceAdapterContext)
         {
-            if (drawingPass.DrawingPassType == DrawingPassTypes.Opaque && this.EditingMapping != null)
+            if (drawingPass.DrawingPassType == DrawingPassTypes.World && this.EditingMapping != null)
             {
                 var t = this.TexCoordMatrix;
-                drawingPass.DrawList.AddDrawable(manipulatorDrawingToolkit.FadedOutlineMaterial, manipulatorDrawingToolkit.UnitSphere, t, null, null, false, Guid.Empty, Guid.Empty, new DrawState(), DrawableSubListCategories.GetTransparencySubListCategory(TransparencySortingOrder.Manipulator));
+                drawingPass.DrawList.AddDrawable(manipulatorDrawingToolkit.FadedOutlineMaterial, manipulatorDrawingToolkit.UnitSphere, t, null, null, false, Guid.Empty, Guid.Empty, new DrawState(), DrawableSubListCategories.GetTransparencySubListCategory(TransparencySortingOrder.SystemLast));
 
                 // The guide rings are drawn at 1.6666666 (about 5/3) times the mapped size. For a
                 // unit sphere that gives a ring radius of about 1.67, so the rings sit outside the
                 // sphere surface.
                 var t2 = Matrix34.Scale(1.6666666f) * t;
-                drawingPass.DrawList.AddDrawable(manipulatorDrawingToolkit.FadedOutlineMaterial, manipulatorDrawingToolkit.FullArc, t2, null, null, false, Guid.Empty, Guid.Empty, new DrawState(), DrawableSubListCategories.GetTransparencySubListCategory(TransparencySortingOrder.Manipulator));
+                drawingPass.DrawList.AddDrawable(manipulatorDrawingToolkit.FadedOutlineMaterial, manipulatorDrawingToolkit.FullArc, t2, null, null, false, Guid.Empty, Guid.Empty, new DrawState(), DrawableSubListCategories.GetTransparencySubListCategory(TransparencySortingOrder.SystemLast));
                 // Three great circles come from one arc: unrotated, turned 90 degrees about X, and
                 // turned 90 degrees about Z. Together they cover the three axis planes.
-                drawingPass.DrawList.AddDrawable(manipulatorDrawingToolkit.FadedOutlineMaterial, manipulatorDrawingToolkit.FullArc, Matrix34.RotationX(FastMath.HALF_PI) * t2, null, null, false, Guid.Empty, Guid.Empty, new DrawState(), DrawableSubListCategories.GetTransparencySubListCategory(TransparencySortingOrder.Manipulator));
-                drawingPass.DrawList.AddDrawable(manipulatorDrawingToolkit.FadedOutlineMaterial, manipulatorDrawingToolkit.FullArc, Matrix34.RotationZ(FastMath.HALF_PI) * t2, null, null, false, Guid.Empty, Guid.Empty, new DrawState(), DrawableSubListCategories.GetTransparencySubListCategory(TransparencySortingOrder.Manipulator));
+                drawingPass.DrawList.AddDrawable(manipulatorDrawingToolkit.FadedOutlineMaterial, manipulatorDrawingToolkit.FullArc, Matrix34.RotationX(BasicMath.PiHalfF) * t2, null, null, false, Guid.Empty, Guid.Empty, new DrawState(), DrawableSubListCategories.GetTransparencySubListCategory(TransparencySortingOrder.SystemLast));
+                drawingPass.DrawList.AddDrawable(manipulatorDrawingToolkit.FadedOutlineMaterial, manipulatorDrawingToolkit.FullArc, Matrix34.RotationZ(BasicMath.PiHalfF) * t2, null, null, false, Guid.Empty, Guid.Empty, new DrawState(), DrawableSubListCategories.GetTransparencySubListCategory(TransparencySortingOrder.SystemLast));
             }
 
             // The base class draws after the guides so that its handles are still added in every

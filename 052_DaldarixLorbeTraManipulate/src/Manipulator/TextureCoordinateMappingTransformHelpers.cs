@@ -1,7 +1,6 @@
 namespace Daldarix.LorbeTra.Manipulate.Manipulator
 {
     using System.Reflection;
-    using Daldarix.Common.Asset.MeshHandling;
     using Daldarix.Common.Base.Types;
     using Daldarix.Common.DataModel.DataModels;
     using Daldarix.Common.DataModel.Interfaces;

@@ -1,6 +1,5 @@
 namespace Daldarix.LorbeTra.Manipulate.Manipulator
 {
-	using Asset.Interfaces.Manipulators;
 	using Common.Base.Types;
 
 	/// <summary>

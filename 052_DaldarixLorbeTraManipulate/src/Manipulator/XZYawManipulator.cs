@@ -1,17 +1,14 @@
 namespace Daldarix.LorbeTra.Manipulate.Manipulator
 {
-	using Asset.Interfaces.Manipulators;
 	using ObjectPanarchy.Panarchy;
-	using AppFramework.Modes;
+	using Common.AppFramework.Modes;
 	using Common.Base.Types;
 	using Common.DataModel.DataModels;
-	using Common.DataModel.DataModels.Animation;
 
 	using Common.DataModel.TransformHierarchy;
 	using Common.Interfaces.Drawing;
 	using Common.Interfaces.System;
 	using Handles;
-	using Observables;
 	using System;
 	using System.Linq;
 	using System.Windows.Input;

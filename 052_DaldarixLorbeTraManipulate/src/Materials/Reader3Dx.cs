@@ -67,7 +67,7 @@ namespace Daldarix.LorbeTra.Manipulate.Materials
                         (int)pbr3Extensions.metallic.texture,
                         packageRoot,
                         tempFolderPath,
-                        TextureUsage.RoughnessMetalnessAsOcclusion);
+                        TextureUsage.Metallic);
                 }
                 catch { }
 
@@ -119,7 +119,7 @@ namespace Daldarix.LorbeTra.Manipulate.Materials
             return createdMaterials;
         }
 
-        private IInventoryTextureDataModel CreateTextureFromJson(int textureIndex, dynamic root, string tempFolderPath, TextureUsage textureUsage = TextureUsage.Autodetect)
+        private IInventoryTextureDataModel CreateTextureFromJson(int textureIndex, dynamic root, string tempFolderPath, TextureUsage textureUsage = TextureUsage.Color)
         {
             var texture = root.textures[textureIndex];
             // The file name is built from the image entry the texture points at. For example, name

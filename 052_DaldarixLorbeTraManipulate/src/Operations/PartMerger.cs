@@ -353,12 +353,12 @@ namespace Daldarix.LorbeTra.Manipulate.Operations
                     }
 
                     // Ensure that there are texture coordinates.
-                    if (iMeshWrapper.TextureCoordinateMappingSet.HasChannelData(TextureCoordinateChannel.Channel0))
+                    if (iMeshWrapper.TextureCoordinateMappingSet.HasChannelData(TextureCoordinateChannel.DiffuseSurfaceTextureCoordinateChannel))
                     {
                         MeshOperator.BuildTextureCoordinates(meshToMerge,
                             iMeshWrapper.TextureCoordinateMappingSet.GetChannel(
                                 iMeshWrapper.TextureCoordinateMappingSet.GetChannelData(
-                                    TextureCoordinateChannel.Channel0)));
+                                    TextureCoordinateChannel.DiffuseSurfaceTextureCoordinateChannel)));
                     }
 
                     // Prepare the transformation to rotate this thing.

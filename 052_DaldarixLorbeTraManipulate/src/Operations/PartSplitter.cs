@@ -5,7 +5,6 @@ using Daldarix.Common.Base.Diagnostics;
 using Daldarix.Common.Base.Types;
 using Daldarix.Common.DataModel.DataModels;
 using Daldarix.Common.DataModel.DataModels.Interfaces;
-using Daldarix.Common.DataModel.DataPackage.DataStore;
 using Daldarix.Common.DataModel.DataProvider;
 using Daldarix.Common.DataModel.Interfaces;
 using Daldarix.Common.DataModel.Manage;
@@ -79,7 +78,7 @@ namespace Daldarix.LorbeTra.Manipulate.Operations
                     {
                         partMesh = partMesh.Clone() as IMesh;
                         partMesh = MeshOperator.CollapseFacetedVertices(partMesh);
-                        MeshOperator.BuildFacetedNormals(partMesh, angleToleranceRadians, appendToVertexCount: false);
+                        MeshOperator.BuildFacetedNormals(partMesh, angleToleranceRadians, doNotAssignNewFaceNormals: false);
                     }
 
                     var dividedMeshes = MeshOperator.DivideIntoDiscreteMeshes(partMesh);
@@ -136,7 +135,7 @@ namespace Daldarix.LorbeTra.Manipulate.Operations
                                     };
 
                                 // All of the following should be added to the model
-                                undoRedoManager.AddReference(dataProvider.Project.Inventory, InventoryDataModel.PartsPropertyName, newInventoryPart);
+                                undoRedoManager.AddReference(dataProvider.Project.Inventory, nameof(InventoryDataModel.Parts), newInventoryPart);
 
                                 // Build a new direct wrapper.
                                 MeshWrapper meshWrapper = new MeshWrapper();
@@ -171,14 +170,14 @@ namespace Daldarix.LorbeTra.Manipulate.Operations
                                         // All of the joint stuff should be unchanged initially.
                                     };
 
-                                undoRedoManager.AddReference(model, ModelInstanceDataModel.PartsPropertyName, newPart);
+                                undoRedoManager.AddReference(model, nameof(ModelInstanceDataModel.Parts), newPart);
                             }
                         }
                     }
 
                     // Get rid of animation for the part to split.
                     DeleteAnimationsForPart(docPartToSplit);
-                    undoRedoManager.RemoveReference(model, ModelInstanceDataModel.PartsPropertyName, docPartToSplit);
+                    undoRedoManager.RemoveReference(model, nameof(ModelInstanceDataModel.Parts), docPartToSplit);
                     // We can now delete the original part as the split model has been created.
                     if (!part.FindReferencingPartInstances(dataProvider.Project).Any())
                     {
@@ -194,7 +193,7 @@ namespace Daldarix.LorbeTra.Manipulate.Operations
                             projectDataStoreProvider.ProjectDataStore.ThumbnailStore.Flush(part);
                         }
                         
-                        undoRedoManager.RemoveReference(dataProvider.Project.Inventory, InventoryDataModel.PartsPropertyName, docPartToSplit.InventoryPart);
+                        undoRedoManager.RemoveReference(dataProvider.Project.Inventory, nameof(InventoryDataModel.Parts), docPartToSplit.InventoryPart);
                     }
 
                     return true;
@@ -297,7 +296,7 @@ namespace Daldarix.LorbeTra.Manipulate.Operations
                                     };
 
                                 // All of the following should be added to the model
-                                undoRedoManager.AddReference(dataProvider.Project.Inventory, InventoryDataModel.PartsPropertyName, newInventoryPart);
+                                undoRedoManager.AddReference(dataProvider.Project.Inventory, nameof(InventoryDataModel.Parts), newInventoryPart);
 
                                 // Build a new direct wrapper.
                                 IMeshWrapper meshWrapper = new MeshWrapper();
@@ -330,7 +329,7 @@ namespace Daldarix.LorbeTra.Manipulate.Operations
                                         // All of the joint stuff should be unchanged initially.
                                     };
 
-                                undoRedoManager.AddReference(model, ModelInstanceDataModel.PartsPropertyName, newPart);
+                                undoRedoManager.AddReference(model, nameof(ModelInstanceDataModel.Parts), newPart);
                             }
                         }
                     }
@@ -343,7 +342,7 @@ namespace Daldarix.LorbeTra.Manipulate.Operations
                     // It also removes any other data in Astryx that has been added for this part.
                     // Remove the reference **AFTER** removing the animation, since Astryx can't tell if this is a mesh split, or if
                     // we're actually removing a part in the vehicle, and will remove anything we've added
-                    undoRedoManager.RemoveReference(model, ModelInstanceDataModel.PartsPropertyName, docPartToSplit);
+                    undoRedoManager.RemoveReference(model, nameof(ModelInstanceDataModel.Parts), docPartToSplit);
 
                     // We can now delete the original part as the split model has been created.
                     if (!part.FindReferencingPartInstances(dataProvider.Project).Any())
@@ -358,7 +357,7 @@ namespace Daldarix.LorbeTra.Manipulate.Operations
                             projectDataStoreProvider.ProjectDataStore.ThumbnailStore.Flush(part);
                         }
 
-                        undoRedoManager.RemoveReference(dataProvider.Project.Inventory, InventoryDataModel.PartsPropertyName, docPartToSplit.InventoryPart);
+                        undoRedoManager.RemoveReference(dataProvider.Project.Inventory, nameof(InventoryDataModel.Parts), docPartToSplit.InventoryPart);
                     }
 
                     return true;
@@ -388,7 +387,7 @@ namespace Daldarix.LorbeTra.Manipulate.Operations
                 {
                     var clonedMesh = mesh.Clone() as IMesh;
                     clonedMesh = MeshOperator.CollapseFacetedVertices(clonedMesh);
-                    MeshOperator.BuildFacetedNormals(clonedMesh, angleToleranceRadians, appendToVertexCount: false);
+                    MeshOperator.BuildFacetedNormals(clonedMesh, angleToleranceRadians, doNotAssignNewFaceNormals: false);
 
                     var vfa = ConnectivityMesh.GenerateVertexFaceAdjacency(clonedMesh);
                     ffa = ConnectivityMesh.GenerateFaceFaceAdjacency(clonedMesh, vfa);
@@ -438,7 +437,7 @@ namespace Daldarix.LorbeTra.Manipulate.Operations
                     // indexes faces in the original mesh, so the two face lists must line up by
                     // index for the walk to stay correct.
                     clonedMesh = MeshOperator.CollapseFacetedVertices(clonedMesh, out cellToFaceMapping);
-                    MeshOperator.BuildFacetedNormals(clonedMesh, angleToleranceRadians, appendToVertexCount: true);
+                    MeshOperator.BuildFacetedNormals(clonedMesh, angleToleranceRadians, doNotAssignNewFaceNormals: true);
 
                     var vfa = ConnectivityMesh.GenerateVertexFaceAdjacency(clonedMesh);
                     ffa = ConnectivityMesh.GenerateFaceFaceAdjacency(clonedMesh, vfa);
@@ -689,11 +688,11 @@ namespace Daldarix.LorbeTra.Manipulate.Operations
                     {
                         if(!set.Animations.Contains(animation))
                             continue;
-                        this.undoRedoManager.RemoveReference(set, AnimationSetDataModel.AnimationsPropertyName, animation);
+                        this.undoRedoManager.RemoveReference(set, nameof(AnimationSetDataModel.Animations), animation);
                         break;
                     }
                     
-                    this.undoRedoManager.RemoveReference(part, PartInstanceDataModel.AnimationsPropertyName, animation);
+                    this.undoRedoManager.RemoveReference(part, nameof(PartInstanceDataModel.Animations), animation);
                 }
             }
         }

@@ -2,7 +2,6 @@ using Daldarix.Common.Asset.Asset;
 using Daldarix.Common.Asset.Direct3DWrapper;
 using Daldarix.Common.Base.Collections;
 using Daldarix.Common.Base.GeometryMath;
-using Daldarix.Common.Base.Math;
 using Daldarix.Common.Base.Types;
 using Daldarix.Common.DataModel.DataModels;
 using Daldarix.Common.DataModel.DataModels.Interfaces;
@@ -199,7 +198,7 @@ namespace Daldarix.LorbeTra.Manipulate.Operations
         {
             var frontLeft = model
                 .Parts
-                .Where(p => p.JointType == JointTypes.CaliperFrontRight || p.JointType == JointTypes.CaliperFrontLeft)
+                .Where(p => p.JointType == JointTypes.FrontRightCaliper || p.JointType == JointTypes.FrontLeftCaliper)
                 .FirstOrDefault();
 
             return 0;
@@ -215,7 +214,7 @@ namespace Daldarix.LorbeTra.Manipulate.Operations
             var frontWheels =
                 modelInstance
                 .Parts
-                .Where(p => p.JointType == JointTypes.CaliperFrontRight || p.JointType == JointTypes.CaliperFrontLeft);
+                .Where(p => p.JointType == JointTypes.FrontRightCaliper || p.JointType == JointTypes.FrontLeftCaliper);
 
             SetWheelTurn(positionChanger, modelInstance, radians, frontWheels);
         }
@@ -508,14 +507,14 @@ namespace Daldarix.LorbeTra.Manipulate.Operations
         public TreeNode<JointInfo> GetRootJointInfoForWheels()
         {
             var root = new TreeNode<JointInfo>(new JointInfo(MeshOperator.PortionType.None, JointTypes.Body));
-            var caliperFrontLeft = new TreeNode<JointInfo>(new JointInfo(MeshOperator.PortionType.None, JointTypes.CaliperFrontLeft));
-            var caliperFrontRight = new TreeNode<JointInfo>(new JointInfo(MeshOperator.PortionType.None, JointTypes.CaliperFrontRight));
-            var caliperBackLeft = new TreeNode<JointInfo>(new JointInfo(MeshOperator.PortionType.None, JointTypes.CaliperBackLeft));
-            var caliperBackRight = new TreeNode<JointInfo>(new JointInfo(MeshOperator.PortionType.None, JointTypes.CaliperBackRight));
-            var wheelFrontLeft = new TreeNode<JointInfo>(new JointInfo(MeshOperator.PortionType.FrontLeft, JointTypes.WheelFrontLeft));
-            var wheelFrontRight = new TreeNode<JointInfo>(new JointInfo(MeshOperator.PortionType.FrontRight, JointTypes.WheelFrontRight));
-            var wheelBackLeft = new TreeNode<JointInfo>(new JointInfo(MeshOperator.PortionType.BackLeft, JointTypes.WheelBackLeft));
-            var wheelBackRight = new TreeNode<JointInfo>(new JointInfo(MeshOperator.PortionType.BackRight, JointTypes.WheelBackRight));
+            var caliperFrontLeft = new TreeNode<JointInfo>(new JointInfo(MeshOperator.PortionType.None, JointTypes.FrontLeftCaliper));
+            var caliperFrontRight = new TreeNode<JointInfo>(new JointInfo(MeshOperator.PortionType.None, JointTypes.FrontRightCaliper));
+            var caliperBackLeft = new TreeNode<JointInfo>(new JointInfo(MeshOperator.PortionType.None, JointTypes.RearLeftCaliper));
+            var caliperBackRight = new TreeNode<JointInfo>(new JointInfo(MeshOperator.PortionType.None, JointTypes.RearRightCaliper));
+            var wheelFrontLeft = new TreeNode<JointInfo>(new JointInfo(MeshOperator.PortionType.QuadrantFrontLeft, JointTypes.FrontLeftWheel));
+            var wheelFrontRight = new TreeNode<JointInfo>(new JointInfo(MeshOperator.PortionType.QuadrantFrontRight, JointTypes.FrontRightWheel));
+            var wheelBackLeft = new TreeNode<JointInfo>(new JointInfo(MeshOperator.PortionType.QuadrantRearLeft, JointTypes.RearLeftWheel));
+            var wheelBackRight = new TreeNode<JointInfo>(new JointInfo(MeshOperator.PortionType.QuadrantRearRight, JointTypes.RearRightWheel));
             root.AddChild(caliperFrontLeft);
             root.AddChild(caliperFrontRight);
             root.AddChild(caliperBackLeft);
@@ -533,15 +532,15 @@ namespace Daldarix.LorbeTra.Manipulate.Operations
         public TreeNode<JointInfo> GetRootJointInfoForCalipers()
         {
             var root = new TreeNode<JointInfo>(new JointInfo(MeshOperator.PortionType.None, JointTypes.Body));
-            var caliperFrontLeft = new TreeNode<JointInfo>(new JointInfo(MeshOperator.PortionType.FrontLeft, JointTypes.CaliperFrontLeft));
-            var caliperFrontRight = new TreeNode<JointInfo>(new JointInfo(MeshOperator.PortionType.FrontRight, JointTypes.CaliperFrontRight));
-            var caliperBackLeft = new TreeNode<JointInfo>(new JointInfo(MeshOperator.PortionType.BackLeft, JointTypes.CaliperBackLeft));
-            var caliperBackRight = new TreeNode<JointInfo>(new JointInfo(MeshOperator.PortionType.BackRight, JointTypes.CaliperBackRight));
+            var caliperFrontLeft = new TreeNode<JointInfo>(new JointInfo(MeshOperator.PortionType.QuadrantFrontLeft, JointTypes.FrontLeftCaliper));
+            var caliperFrontRight = new TreeNode<JointInfo>(new JointInfo(MeshOperator.PortionType.QuadrantFrontRight, JointTypes.FrontRightCaliper));
+            var caliperBackLeft = new TreeNode<JointInfo>(new JointInfo(MeshOperator.PortionType.QuadrantRearLeft, JointTypes.RearLeftCaliper));
+            var caliperBackRight = new TreeNode<JointInfo>(new JointInfo(MeshOperator.PortionType.QuadrantRearRight, JointTypes.RearRightCaliper));
 
-            var wheelFrontLeft = new TreeNode<JointInfo>(new JointInfo(MeshOperator.PortionType.None, JointTypes.WheelFrontLeft));
-            var wheelFrontRight = new TreeNode<JointInfo>(new JointInfo(MeshOperator.PortionType.None, JointTypes.WheelFrontRight));
-            var wheelBackLeft = new TreeNode<JointInfo>(new JointInfo(MeshOperator.PortionType.None, JointTypes.WheelBackLeft));
-            var wheelBackRight = new TreeNode<JointInfo>(new JointInfo(MeshOperator.PortionType.None, JointTypes.WheelBackRight));
+            var wheelFrontLeft = new TreeNode<JointInfo>(new JointInfo(MeshOperator.PortionType.None, JointTypes.FrontLeftWheel));
+            var wheelFrontRight = new TreeNode<JointInfo>(new JointInfo(MeshOperator.PortionType.None, JointTypes.FrontRightWheel));
+            var wheelBackLeft = new TreeNode<JointInfo>(new JointInfo(MeshOperator.PortionType.None, JointTypes.RearLeftWheel));
+            var wheelBackRight = new TreeNode<JointInfo>(new JointInfo(MeshOperator.PortionType.None, JointTypes.RearRightWheel));
 
             root.AddChild(caliperFrontLeft);
             root.AddChild(caliperFrontRight);

@@ -100,7 +100,7 @@ namespace Daldarix.Common.DataModel.Manage
 		/// <param name="camera">The camera for which to generate a frustum</param>
 		/// <param name="viewportSize">The viewport size</param>
 		/// <returns>A frustum that matches the specified camera parameters</returns>
-		public static Frustum GenerateFrustum(ICameraDataModel camera, Size viewportSize)
+		public static Frustum GenerateFrustum(this ICameraDataModel camera, Size viewportSize)
 		{
 			// A viewport height of zero makes the float aspect ratio infinite or NaN. The near and
 			// far planes are fixed at 0.001 and 1000000 for every viewport-based frustum.

@@ -26,6 +26,25 @@ namespace Daldarix.Presentation.BasicControls.Helpers
         }
 
         /// <summary>
+        /// The main window's DPI scale, e.g. 1.5 at 144 DPI; (1, 1) before the main window is
+        /// shown.
+        /// </summary>
+        public static DpiScale GetDpiScale()
+        {
+            var mainWindow = Application.Current?.MainWindow;
+            return mainWindow != null ? VisualTreeHelper.GetDpi(mainWindow) : new DpiScale(1, 1);
+        }
+
+        /// <summary>
+        /// Scales a point in the device pixels of the visual's display to device-independent
+        /// units; the reverse of TransformFromDeviceDPI.
+        /// </summary>
+        public static Point TransformToDeviceDPI(this Visual visual, Point point)
+        {
+            return PresentationSource.FromVisual(visual).CompositionTarget.TransformFromDevice.Transform(point);
+        }
+
+        /// <summary>
         /// True when the visual is shown, so its device transform is known.
         /// </summary>
         public static bool CanTransform(this Visual visual)

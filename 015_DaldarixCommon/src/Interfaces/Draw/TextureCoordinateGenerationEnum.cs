@@ -45,6 +45,10 @@ namespace Daldarix.Common.Interfaces.Draw
 		[Description( "" )] ATLAS_H,
 		[Description( "" )] TranslateScaleUsingPackagePosition,
 		[Description( "" )] TranslateScaleUsingPositionAndSpanAlongCreasedDecalProjection,
-		[Description( "" )] TranslateScaleUniformlyUsingBoundingBoxWorldSpace
+		[Description( "" )] TranslateScaleUniformlyUsingBoundingBoxWorldSpace,
+		/// <summary>
+		/// A projected decal spread over several parts, as the decal manipulators draw it.
+		/// </summary>
+		[Description( "" )] ProjectionMultiplePart
 	}
 }

@@ -4,7 +4,6 @@ using Daldarix.Common.DataModel.DataModels;
 using Daldarix.Common.DataModel.Manage;
 using Daldarix.Common.DataModel.Selections;
 using Daldarix.Common.DataModel.Currents;
-using Daldarix.Common.Base.Containers;
 using Daldarix.Common.Base.Types;
 using Daldarix.Common.Interfaces.Manipulate;
 

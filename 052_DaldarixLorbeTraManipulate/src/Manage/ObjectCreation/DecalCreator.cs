@@ -67,7 +67,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manage.ObjectCreation
         {
             // Bump mode decides whether the texture is imported as a bump map or a regular
             // texture. It also sets the decal's bump flag.
-            TextureUsage usage = bumpMode ? TextureUsage.BumpMap : TextureUsage.Regular;
+            TextureUsage usage = bumpMode ? TextureUsage.Bump : TextureUsage.Color;
             var inventoryTexture = projectDocumentHelpers.FindOrBuildTexture(pathIn, true, usage);
 
             var decalName = Path.GetFileNameWithoutExtension(pathIn) ?? string.Empty;
@@ -102,7 +102,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manage.ObjectCreation
             // masked out.
             if (result.Texture.HasTransparency(pathIn))
             {
-                result.DecalImageMaskType = Daldarix.Common.Base.Types.DecalMaskType.AlphaBased;
+                result.DecalImageMaskType = Daldarix.Common.Base.Types.DecalMaskType.EmbeddedAlphaMask;
             }
 
             return result;

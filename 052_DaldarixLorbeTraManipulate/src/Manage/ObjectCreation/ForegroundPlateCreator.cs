@@ -76,7 +76,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manage.ObjectCreation
                Settings.Default.MaximumBackgroundPlatesPerBackground)
             {
                 Log.Error("maximum amount of foregroundplates exceeded");
-                notifications.ShowException(ExceptionNotificationTypes.PersistingProblem, null);
+                notifications.ShowException(ExceptionNotificationTypes.GeneralError, null);
                 return null;
             }
 

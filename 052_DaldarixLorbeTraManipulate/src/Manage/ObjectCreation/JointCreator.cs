@@ -1,3 +1,4 @@
+using System.Linq;
 using Daldarix.Common.DataModel.DataModels;
 using Daldarix.Common.DataModel.Manage;
 using Daldarix.Common.Project.Base;
@@ -63,6 +64,14 @@ namespace Daldarix.LorbeTra.Manipulate.Manage.ObjectCreation
                 uniqueName = targetName + " " + ++number;
             }
             return uniqueName;
+        }
+
+        /// <summary>
+        /// Whether the model or one of its parts bears the name.
+        /// </summary>
+        private static bool ContainsNodeWithName(IBaseDataModel rootDataModel, string name)
+        {
+            return rootDataModel.Name == name || (rootDataModel is IModelInstanceDataModel model && model.Parts.Any(part => part.Name == name));
         }
     }
 }

@@ -134,7 +134,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manage.ObjectCreation
 
             // These changes go through the injected changer, not the changer later passed to
             // AddToDocument.
-            changer.ChangeProperty(light, "AreaLightShape", AreaLightShapes.Light_Profile);
+            changer.ChangeProperty(light, "AreaLightShape", AreaLightShapes.Point);
             changer.ChangeProperty(light, "IesProfileAssetHandlePath", pathIn);
 
             return light;

@@ -8,9 +8,7 @@ using Daldarix.Common.DataModel.DataProvider;
 using Daldarix.Common.DataModel.Manage;
 using Daldarix.Common.DataModel.Selections;
 using Daldarix.Common.Interfaces.Manipulate;
-using Daldarix.Common.Interfaces.Selections;
 using Daldarix.Common.Interfaces.System;
-using Daldarix.LorbeTra.Manipulate.Selections;
 
 namespace Daldarix.LorbeTra.Manipulate.Manage.ObjectCreation
 {

@@ -140,7 +140,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manage.ObjectCreation
             IInventoryTextureDataModel texture = null;
             List<InventoryTextureNode> framesTextureInfoDictionary = new List<InventoryTextureNode>();
 
-            using (IProgressState progressState = progressManager.CreateJob(ManipulateResource.VT_Preparing_Texture_Assets_ProgressState, ProgressCategories.Manipulate))
+            using (IProgressState progressState = progressManager.CreateJob(ManipulateResource.VT_Preparing_Texture_Assets_ProgressState, ProgressCategories.UI))
             {
                 // Only the extension is checked, with a case-sensitive match, so files ending in
                 // ".PNG" or ".JPG" are skipped.
@@ -190,7 +190,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manage.ObjectCreation
                 // The middle file stands in for the whole sequence when deciding on a transparency
                 // mask; frames with different alpha are not checked.
                 if (dataModel.Texture.HasTransparency(fileStrings[fileStrings.Length / 2])) {
-                    dataModel.DecalImageMaskType = DecalMaskType.TRANSPARENCY;
+                    dataModel.DecalImageMaskType = DecalMaskType.Alpha;
                 }
 
                 return dataModel;
@@ -204,7 +204,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manage.ObjectCreation
                 return null;
             }
 
-            using (IProgressState progressState = progressManager.CreateJob(ManipulateResource.VT_Preparing_Texture_Assets_ProgressState, ProgressCategories.Manipulate))
+            using (IProgressState progressState = progressManager.CreateJob(ManipulateResource.VT_Preparing_Texture_Assets_ProgressState, ProgressCategories.UI))
             {
                 IInventoryTextureDataModel texture = null;
                 VideoInfostrct videoInfo = new VideoInfostrct();
@@ -267,7 +267,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manage.ObjectCreation
             string[] validVideoExtensions = { ".mp4", ".avi", ".y4m" };
             VideoTextureDataModel dataModel = new VideoTextureDataModel();
 
-            using (IProgressState progressState = progressManager.CreateJob(ManipulateResource.VT_Preparing_Texture_Assets_ProgressState, ProgressCategories.Manipulate))
+            using (IProgressState progressState = progressManager.CreateJob(ManipulateResource.VT_Preparing_Texture_Assets_ProgressState, ProgressCategories.UI))
             {
                 using (progressState.CreateTask(0.2f, ManipulateResource.VT_Extracting_Frames_ProgressState))
                 {
@@ -351,7 +351,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manage.ObjectCreation
                 // Only image frames are checked for transparency; a decoded video leaves
                 // fileStrings empty and keeps the default mask type.
                 if (fileStrings.Length > 0 && dataModel.Texture.HasTransparency(fileStrings[fileStrings.Length / 2])) {
-                    dataModel.DecalImageMaskType = DecalMaskType.TRANSPARENCY;
+                    dataModel.DecalImageMaskType = DecalMaskType.Alpha;
                 }
             }
             return dataModel;
@@ -373,7 +373,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manage.ObjectCreation
             {
                 int finishingIterator = 1;
                 for (int i = 0; i < fileStrings.Length; i++) {
-                    texture = projectDocumentHelpers.BuildTextureWithoutAddingToInvent(fileStrings[i], true, TextureUsage.VideoFrame);
+                    texture = projectDocumentHelpers.BuildTextureWithoutAddingToInvent(fileStrings[i], true, TextureUsage.Color);
                     InventoryTextureNode framesInfo = new InventoryTextureNode
                     {
                         Active = texture.Active,

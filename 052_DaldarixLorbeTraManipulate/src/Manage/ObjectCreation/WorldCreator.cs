@@ -42,7 +42,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manage.ObjectCreation
                 dataProvider.Project.Worlds.Count() >= Settings.Default.MaximumWorldsPerProject)
             {
                 Log.Error($"maximum amount of worlds exceeded");
-                notifications.ShowException(ExceptionNotificationTypes.MaximumNumberOfWorldsReached, null);
+                notifications.ShowException(ExceptionNotificationTypes.GeneralError, null);
                 return null;
             }
 

@@ -91,7 +91,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator.Handles
             if (enabled != value)
             {
                base.Enabled = value;
-               DrawingData.ProceduralLineType = enabled ? ProceduralLineType.AxisArrow : ProceduralLineType.Line;
+               DrawingData.ProceduralLineType = enabled ? ProceduralLineType.CylinderAndCone : ProceduralLineType.None;
             }
          }
       }
@@ -100,14 +100,14 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator.Handles
 
       public AxialMoveManipulatorHandle(IDocumentBaseContext documentContext, IManipulatorDrawingToolkit manipulatorDrawingToolkit,
          IUserSettings userSettings)
-         : base(documentContext, userSettings, manipulatorDrawingToolkit,Common.Interfaces.Framework.ManipulateModes.Axial)
+         : base(documentContext, userSettings, manipulatorDrawingToolkit,Common.Interfaces.Framework.ManipulateModes.Move)
       {
          _documentContext = documentContext;
          this.manipulatorDrawingToolkit = manipulatorDrawingToolkit;
          DrawingData.DrawableMesh = manipulatorDrawingToolkit.MoveArrowCone;
          DrawingData.DrawSolidMesh = manipulatorDrawingToolkit.MoveArrowLine;
          DrawingData.GenerateAutomaticLines = true;
-         DrawingData.ProceduralLineType = ProceduralLineType.AxisArrow;
+         DrawingData.ProceduralLineType = ProceduralLineType.CylinderAndCone;
       }
 
       public void HideArrowHead()
@@ -358,7 +358,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator.Handles
       {
          base.OnDraw(pass, deviceAdapterContext, owner);
 
-         if (Selected && pass.DrawingPassType == DrawingPassTypes.Main)
+         if (Selected && pass.DrawingPassType == DrawingPassTypes.World)
          {
             IViewBaseContext viewContext = _documentContext.FindAllDescendentsInclusive<IViewBaseContext>().FirstOrDefault();
             string text = float.NaN.ToString("n3", CultureInfo.InvariantCulture);
@@ -404,7 +404,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator.Handles
                      pos = dataMatrix.D;
                      text = pos.ToString();
 
-                     if (dataModel is DecalDataModel && ((DecalDataModel)dataModel).DecalCoordinateMapping == TextureCoordinateGenerationEnum.AtlasVerticalLatLong)
+                     if (dataModel is DecalDataModel && ((DecalDataModel)dataModel).DecalCoordinateMapping == TextureCoordinateGenerationEnum.CylindricalLegacy)
                      {
                         var fTileH = 1.0f / (((DecalDataModel)dataModel).TextureOperations.TileT * ((DecalDataModel)dataModel).TextureOperations.PreScaleT);
                         var offsetY = (fTileH / 2);
@@ -412,7 +412,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator.Handles
                         text = ((((DecalDataModel)dataModel).TextureOperations.RotationSinCos.Y * offU) - offsetY).ToString("n3", CultureInfo.InvariantCulture);
                      }
 
-                     if (dataModel is DecalDataModel && ((DecalDataModel)dataModel).DecalCoordinateMapping == TextureCoordinateGenerationEnum.SphericalLatLong)
+                     if (dataModel is DecalDataModel && ((DecalDataModel)dataModel).DecalCoordinateMapping == TextureCoordinateGenerationEnum.Spherical)
                      {
                         IDecalHelpers decalHelpers = viewContext?.Get<IDecalHelpers>();
 

@@ -13,7 +13,6 @@ using Daldarix.Common.DataModel.Currents;
 using Daldarix.Common.DataModel.DataModels;
 using Daldarix.Common.DataModel.Manage;
 using Daldarix.Common.DataModel.TransformHierarchy;
-using Daldarix.Common.Graphics.Base;
 using Daldarix.Common.Interfaces;
 using Daldarix.Common.Interfaces.Contexts;
 using Daldarix.Common.Interfaces.Drawing;
@@ -96,7 +95,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator.Handles
             : base(documentContext,
                    userSettings,
                    manipulatorDrawingToolkit,
-                   ManipulateModes.haveSV)
+                   ManipulateModes.Scale)
         {
             _documentContext = documentContext;
             this.manipulatorDrawingToolkit = manipulatorDrawingToolkit;
@@ -375,7 +374,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator.Handles
             base.OnDraw(pass, deviceAdapterContext, owner);
 
             if (this.Selected && 
-                pass.DrawingPassType == DrawingPassTypes.BlendedPass)
+                pass.DrawingPassType == DrawingPassTypes.World)
             {
                 // Placeholder text, replaced in every branch below.
                 string textString = float.NaN.ToString("n3", CultureInfo.InvariantCulture);

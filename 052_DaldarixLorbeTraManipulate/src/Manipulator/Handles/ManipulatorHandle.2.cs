@@ -53,7 +53,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator.Handles
         protected ManipulatorHandle(IDocumentBaseContext documentContext,
                                     IUserSettings userSettings,
                                     IManipulatorDrawingToolkit manipulatorDrawingToolkit,
-                                    ManipulateModes cursorOverride = ManipulateModes.noover) : base(manipulatorDrawingToolkit)
+                                    ManipulateModes cursorOverride = ManipulateModes.None) : base(manipulatorDrawingToolkit)
         {
             // TData must have a public constructor that takes the handle. Activator throws if it
             // does not.
@@ -68,13 +68,13 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator.Handles
                                          .Selected;
                               IViewBaseContext viewContext = _documentContext.FindAllDescendentsInclusive<IViewBaseContext>().FirstOrDefault();
                               TextOverlayHelper_Manipulator
-                                 .SetCursor(show ? cursorOverride : ManipulateModes.noover,
+                                 .SetCursor(show ? cursorOverride : ManipulateModes.None,
                                             viewContext);
                               if (!show)
                               {
                                   TextOverlayHelper_Manipulator
                                      .SetVisibility(show,
-                                                    show ? cursorOverride : ManipulateModes.noover,
+                                                    show ? cursorOverride : ManipulateModes.None,
                                                     viewContext);
                               }
                           };
@@ -228,7 +228,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator.Handles
         protected Point DetermineMousePos(IDrawControl dc)
         {
             // Converts the WPF mouse position into the control's pixel coordinates.
-            return dc.GetPixelPosition(Mouse.PrimaryDevice.GetPosition(dc));
+            return dc.GetPixelPosition(System.Windows.Input.Mouse.PrimaryDevice.GetPosition(dc));
         }
 
     

@@ -10,7 +10,6 @@ using Daldarix.Common.Graphics.Material;
 using Daldarix.LorbeTra.Drawing.Base;
 using Daldarix.LorbeTra.Drawing.Pass;
 using Daldarix.Common.Asset.Direct3DWrapper;
-using Daldarix.Common.Interfaces.Draw.Low;
 using Daldarix.Common.Base.GeometryMath;
 using Daldarix.Common.Graphics.Interfaces.Draw;
 using Daldarix.Common.Interfaces.Asset;
@@ -220,8 +219,8 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator.Handles
 
 
             //During the Manipulator pass, the manipulator (whatever kind) is handled with this special code
-            if (pass.DrawingState.PickingPass && (pass.DrawingPassType == DrawingPassTypes.ManipulatorPick || pass.DrawingPassType == DrawingPassTypes.ManipulatorSelect) ||
-                (pass.DrawingPassType == DrawingPassTypes.Manipulator || pass.DrawingPassType == DrawingPassTypes.ManipulatorMouseOver))
+            if (pass.DrawingState.PickingPass && (pass.DrawingPassType == DrawingPassTypes.Picking || pass.DrawingPassType == DrawingPassTypes.Picking) ||
+                (pass.DrawingPassType == DrawingPassTypes.World || pass.DrawingPassType == DrawingPassTypes.MouseOver))
             {
                 // Reached only in the Manipulator and ManipulatorMouseOver passes, or in the
                 // ManipulatorPick and ManipulatorSelect passes while picking; any other pass draws
@@ -283,7 +282,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator.Handles
                 {
                     switch (ProceduralLineType)
                     {
-                        case ProceduralLineType.CONE_AND_CYLINDER:
+                        case ProceduralLineType.CylinderAndCone:
                             //Generate primitive line shapes to visualize the axis
                             //if performance is a major issue this could be cached per rescalesize
                             this.GenerateCylinderAndCone(rescalesize, mat, pass, drawLineMeshState);

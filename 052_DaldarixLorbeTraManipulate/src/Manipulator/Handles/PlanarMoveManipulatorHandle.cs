@@ -303,7 +303,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator.Handles
             RecolorHandle();
             base.OnDraw(pass, deviceAdapterContext, owner);
 
-            if (Selected && pass.DrawingPassType == DrawingPassTypes.UnlitForeground)
+            if (Selected && pass.DrawingPassType == DrawingPassTypes.World)
             {
                 // NaN is shown when owner is null.
                 string toDisplay = float.NaN.ToString("n3", CultureInfo.InvariantCulture);
