@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Runtime.ExceptionServices;
-using System.Threading;
 using Daldarix.Common.AppFramework.Contexts;
 using Daldarix.Common.Base.Types;
 using Daldarix.Common.DataModel.Asset;
@@ -57,29 +55,15 @@ namespace Daldarix.Tests.Clipboard
 		private ModelInstanceDataModel van;
 
 		/// <summary>
-		/// Opens the document on a thread of its own and runs the test there. Mono's DispatcherObject.VerifyAccess
-		/// throws on a thread that has a dispatcher (other tests leave one on the runner's threads); a new thread has
-		/// none, so the selection and currents skip their thread check, as they do wherever no dispatcher is attached.
+		/// Opens the document on a thread of its own and runs the test there.
 		/// </summary>
 		private void InOpenDocument(Action test)
 		{
-			Exception error = null;
-			var thread = new Thread(() =>
+			FreshThread.Run(() =>
 			{
-				try
-				{
-					OpenDocument();
-					test();
-				}
-				catch (Exception e)
-				{
-					error = e;
-				}
+				OpenDocument();
+				test();
 			});
-			thread.Start();
-			thread.Join();
-			if (error != null)
-				ExceptionDispatchInfo.Capture(error).Throw();
 		}
 
 		private void OpenDocument()

@@ -239,7 +239,7 @@ public class ReaderSvg : ISwatchPaletteImporter
         mc = Regex.Matches(rawCSSString, tempPatternG);
         foreach (Match m2 in mc)
         {
-            string tempMatchG = m2.Value.Substring(8);
+            string tempMatchG = m2.Value.Substring(7);
             tempMatchG = tempMatchG.Remove(tempMatchG.Length - 1, 1);
             if (myKnownColors.Contains(tempMatchG, StringComparer.OrdinalIgnoreCase))
             {
@@ -325,7 +325,7 @@ public class ReaderSvg : ISwatchPaletteImporter
         mc = Regex.Matches(rawCSSString, tempPatternM);
         foreach (Match m2 in mc)
         {
-            string tempMatchM = m2.Value.Substring(9);
+            string tempMatchM = m2.Value.Substring(8);
             tempMatchM = tempMatchM.Remove(tempMatchM.Length - 1, 1);
             if (myKnownColors.Contains(tempMatchM, StringComparer.OrdinalIgnoreCase))
             {
