@@ -15,6 +15,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator {
     public class PartSplittingManipulator : MouseActorManipulator {
 
         private readonly DelegatedMouseDragActor paintActor;
+        private IViewport boundViewport;
 
         public PartSplittingManipulator(IHierarchicalContext context) : base(context) {
             paintActor = new DelegatedMouseDragActor(Paint);
@@ -27,7 +28,10 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator {
             if (viewportData == null || !viewportData.Enabled) {
                 return false;
             }
-            viewportData.InitializeOnViewport(viewport);
+            if (boundViewport != viewport) {
+                viewportData.InitializeOnViewport(viewport);
+                boundViewport = viewport;
+            }
             viewportData.MouseLocationChanged(viewport, currentLoc, newLoc);
             return true;
         }
@@ -49,6 +53,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator {
             mouseActorManager.RemoveMouseActor(MouseButton.Right, 1);
             mouseActorManager.RemoveWheelActor(1);
             var viewportData = ViewportData;
+            boundViewport = null;
             if (viewportData != null) {
                 viewportData.Reset();
                 viewportData.Enabled = false;
