@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Input;
+using Daldarix.LocalizationResources.UICommandResources;
 
 namespace Daldarix.Presentation.BasicControls
 {
@@ -16,7 +17,7 @@ namespace Daldarix.Presentation.BasicControls
             new RoutedUICommand("Ended Editing", "EndedEditing", typeof(BasicCommands));
 
         public static readonly RoutedUICommand DeselectAll =
-            new RoutedUICommand("Deselect All", "DeselectAll", typeof(BasicCommands));
+            new RoutedUICommand(UICommandResource.BasicCommands_Deselect_All_Command, "DeselectAll", typeof(BasicCommands));
 
         public static readonly RoutedUICommand CopySettings =
             new RoutedUICommand("Copy Settings", "CopySettings", typeof(BasicCommands));

@@ -51,6 +51,10 @@ namespace Daldarix.Common.Interfaces.Draw
 		[Description( "" )] ProjectionFromBackSide,
 		[Description( "" )] Raytrace,
 		[Description( "" )] ProjectionFromBox,
-		[Description( "" )] Auto
+		[Description( "" )] Auto,
+		/// <summary>
+		/// A projected decal spread over several parts, as the decal manipulators draw it.
+		/// </summary>
+		[Description( "" )] ProjectionMultiplePart
 	}
 }
