@@ -4,6 +4,7 @@ namespace Daldarix.Cloud.Common
     using System.Collections.Generic;
     using System.ComponentModel;
     using System.Configuration;
+    using Daldarix.Common.Interfaces.Neuray;
     using Daldarix.Common.Interfaces.Raytrace;
 
     /// <summary>
@@ -12,7 +13,7 @@ namespace Daldarix.Cloud.Common
     [Serializable]
     [TypeConverter(typeof(GpuDeviceConverter))]
     [SettingsSerializeAs(SettingsSerializeAs.String)]
-    public class GpuDevice : IGpuDevice, ICloneable
+    public class GpuDevice : IGpuDevice, INeurayGpuDevice, ICloneable
     {
         #region Constructor
 

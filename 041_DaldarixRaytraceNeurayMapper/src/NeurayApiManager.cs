@@ -8,7 +8,7 @@ using LANLETRA.ProRender.Visualize.Api;
 using Daldarix.Cloud.Common;
 using Daldarix.Common.Interfaces.IO;
 using Daldarix.Common.Interfaces.Neuray;
-using Daldarix.Common.Interfaces.Neuray.Data;
+using Daldarix.Common.Interfaces.Raytrace.Data;
 using Daldarix.Common.Interfaces.Plugins;
 using Daldarix.Common.Interfaces.System;
 using Daldarix.Common.Interfaces.UI;
@@ -170,9 +170,9 @@ namespace Daldarix.Raytrace.Neuray.Mapper
 			InitializeNeuray(false);
 		}
 
-		private static GpuDevice[] GetGpuDevicesFromDeviceConfiguration(INeurayDeviceConfiguration config, bool enableProRender)
+		private static List<Common.Interfaces.Raytrace.IGpuDevice> GetGpuDevicesFromDeviceConfiguration(INeurayDeviceConfiguration config, bool enableProRender)
 		{
-			var list = new List<GpuDevice>();
+			var list = new List<Common.Interfaces.Raytrace.IGpuDevice>();
 
 			if (config != null)
 			{
@@ -181,12 +181,12 @@ namespace Daldarix.Raytrace.Neuray.Mapper
 				{
 					if (neurayGpuDevice != null)
 					{
-						list.Add(new GpuDevice {Enabled = neurayGpuDevice.IsEnabled, GpuId = neurayGpuDevice.Id});
+						list.Add(new Cloud.Common.GpuDevice {IsEnabled = neurayGpuDevice.IsEnabled, Id = neurayGpuDevice.Id});
 					}
 				}
 			}
 
-			return list.ToArray();
+			return list;
 		}
 
 		/// <summary>
@@ -289,7 +289,7 @@ namespace Daldarix.Raytrace.Neuray.Mapper
 			{
 				// A NeurayApiException is shown as a missing-licence notice, and the code after it
 				// still runs and marks the manager as initialized.
-				notifications.Show(RenderingOptionsResource.NeurayApiManager_Cannot_find_neuray_license_NotificationText,
+				notifications.Show(RenderingOptionsResource.OROC_No_license_available,
 					NotificationButtons.Ok, NotificationTypes.GenericError);
 			}
 

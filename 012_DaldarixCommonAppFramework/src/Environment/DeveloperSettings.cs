@@ -8,5 +8,7 @@ namespace Daldarix.Common.AppFramework.Environment
     public class DeveloperSettings : IDeveloperSettings
     {
         public bool IsDeveloper { get; set; }
+
+        public string NeurayLogFile { get; set; }
     }
 }

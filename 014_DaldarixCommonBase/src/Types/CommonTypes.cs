@@ -148,7 +148,9 @@ namespace Daldarix.Common.Base.Types
         Stellar,
 
         [Description("OptionsResources.OptionsResource.OW_Render_Engine_ProRender")]
-        ProRender
+        ProRender,
+
+        Iray
     }
 
     /// <summary>
@@ -166,7 +168,9 @@ namespace Daldarix.Common.Base.Types
         Stellar,
 
         [Description("OptionsResources.OptionsResource.OW_Render_Engine_Shortened_ProRender")]
-        ProRender
+        ProRender,
+
+        Iray
     }
 
     /// <summary>

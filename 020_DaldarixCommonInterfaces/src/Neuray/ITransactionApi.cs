@@ -100,7 +100,7 @@ namespace Daldarix.Common.Interfaces.Neuray
         /// <summary>
         /// Links the result of functionName to the parameterLinked input of targetFunction.
         /// </summary>
-        void CreateShaderConnection(string functionName, string targetFunction, string parameterLinked, string resultParameter);
+        void CreateShaderConnection(string functionName, string targetFunction, string parameterLinked, string resultParameter = "");
         void RemoveShaderConnection(string targetFunction, string parameterLinked);
 
         /// <summary>

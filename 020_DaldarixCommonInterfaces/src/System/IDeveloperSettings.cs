@@ -9,5 +9,10 @@ namespace Daldarix.Common.Interfaces.System
     public interface IDeveloperSettings
     {
         bool IsDeveloper { get; set; }
+
+        /// <summary>
+        /// The file the neuray library logs to; none when empty.
+        /// </summary>
+        string NeurayLogFile { get; set; }
     }
 }

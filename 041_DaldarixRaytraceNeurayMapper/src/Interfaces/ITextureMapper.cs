@@ -5,6 +5,7 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Interfaces
     using Daldarix.Common.Base.Types;
     using Daldarix.Common.DataModel.DataModels;
     using Daldarix.Common.Interfaces.Neuray;
+    using TextureMappingImageConversionToneMappingData = Daldarix.Common.Interfaces.Image.TextureImageConversion.TextureMappingImageConversionToneMappingData;
 
     /// <summary>
     /// Interface for texture set map to a neuray texture.

@@ -8,6 +8,7 @@ using Daldarix.Common.DataModel.DataModels.Interfaces;
 using Daldarix.Common.Interfaces.Neuray;
 using Daldarix.ObjectPanarchy.Panarchy;
 using Daldarix.Raytrace.Neuray.Mapper.Interfaces;
+using IDelayedBatchOperator = Daldarix.Raytrace.RendererApi.Mapper.Interfaces.IDelayedBatchOperator;
 
 namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
 {

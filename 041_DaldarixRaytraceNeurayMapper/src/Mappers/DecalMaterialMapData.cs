@@ -3,7 +3,7 @@ using Daldarix.Common.Base.Types;
 using Daldarix.Common.DataModel.DataModels;
 using Daldarix.Common.Graphics.Material;
 using Daldarix.Common.Interfaces.Neuray;
-using Daldarix.Common.Interfaces.Neuray.Data;
+using Daldarix.Common.Interfaces.Raytrace.Data;
 using Daldarix.Raytrace.Neuray.Mapper.Interfaces;
 
 namespace Daldarix.Raytrace.Neuray.Mapper.Mappers

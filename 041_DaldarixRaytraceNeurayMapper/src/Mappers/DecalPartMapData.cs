@@ -8,9 +8,8 @@ using Daldarix.Common.Graphics.Geometry;
 using Daldarix.Common.Interfaces.Asset;
 using Daldarix.Common.Interfaces.Draw;
 using Daldarix.Common.Interfaces.Neuray;
-using Daldarix.Common.Interfaces.Neuray.Data;
+using Daldarix.Common.Interfaces.Raytrace.Data;
 using Daldarix.Raytrace.Neuray.Mapper.Interfaces;
-using Material = Daldarix.Common.DataModel.DataModels.Material;
 
 namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
 {

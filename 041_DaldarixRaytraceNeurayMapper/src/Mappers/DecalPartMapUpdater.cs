@@ -5,6 +5,7 @@ using Daldarix.Common.Base.General;
 using Daldarix.Common.DataModel.DataModels;
 using Daldarix.Common.Interfaces.Neuray;
 using Daldarix.Raytrace.Neuray.Mapper.Interfaces;
+using IDelayedBatchOperator = Daldarix.Raytrace.RendererApi.Mapper.Interfaces.IDelayedBatchOperator;
 using Daldarix.ObjectPanarchy.Panarchy;
 using Daldarix.Common.DataModel.TransformHierarchy;
 

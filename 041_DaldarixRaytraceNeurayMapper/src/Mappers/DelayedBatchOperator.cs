@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Windows.Threading;
 using Daldarix.Common.Base.General;
 using Daldarix.Raytrace.Neuray.Mapper.Interfaces;
+using IDelayedBatchOperator = Daldarix.Raytrace.RendererApi.Mapper.Interfaces.IDelayedBatchOperator;
 
 #endregion
 

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using Daldarix.Common.DataModel.DataModels;
 using Daldarix.Common.Interfaces.Neuray;
 using Daldarix.Raytrace.Neuray.Mapper.Interfaces;
+using TextureMappingImageConversionToneMappingData = Daldarix.Common.Interfaces.Image.TextureImageConversion.TextureMappingImageConversionToneMappingData;
 using Daldarix.ObjectPanarchy.Panarchy;
 using Daldarix.Common.DataModel.DataProvider;
 

@@ -3,21 +3,21 @@ using System.ComponentModel;
 using System.Windows.Threading;
 using Daldarix.Common.Base.GeometryMath;
 using Daldarix.Common.Base.General;
-using Daldarix.Common.Base.Math;
 using Daldarix.Common.Base.Types;
 using Daldarix.Common.DataModel.Currents;
 using Daldarix.Common.DataModel.DataModels;
-using Daldarix.Common.Graphics.Colors;
 using Daldarix.Common.Graphics.Direct3DWrapper;
 using Daldarix.Common.Interfaces.Draw;
 using Daldarix.Common.Interfaces.Neuray;
-using Daldarix.Common.Interfaces.Neuray.Data;
+using Daldarix.Common.Interfaces.Raytrace.Data;
 using Daldarix.Common.Interfaces.System;
 using Daldarix.Common.Interfaces.Texture;
 using Daldarix.Common.Interfaces.Threading;
 using Daldarix.Common.Project.Base;
 using Daldarix.LocalizationResources.RenderingResources;
 using Daldarix.Raytrace.Neuray.Mapper.Interfaces;
+using TextureMappingImageConversionToneMappingData = Daldarix.Common.Interfaces.Image.TextureImageConversion.TextureMappingImageConversionToneMappingData;
+using IDelayedBatchOperator = Daldarix.Raytrace.RendererApi.Mapper.Interfaces.IDelayedBatchOperator;
 using Microsoft.Practices.ObjectBuilder;
 
 namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
@@ -287,7 +287,7 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
 
             //note the 'using ProRender' is actually false here, as the background plate does not need to participate consistently for reflections or lighting for the photo match mode to be effective
             backplateLookupMapper = new TextureLookupMapper(Transactor, UniqueNamer, documentMapper, userSettings);
-            backplateLookupMapper.MapTextureAssignment(BackgroundPlateDataModel.Texture, null, new TextureOperations(), TextureLookupType.None, null, null, Color3F.White, false, trans);
+            backplateLookupMapper.MapTextureAssignment(BackgroundPlateDataModel.Texture, null, new TextureOperations(), TextureLookupType.Color, null, null, Color3F.White, false, trans);
             backplateLookupMapper.StartMapping();
 
             //important--if the background plate fills the width of the viewport exactly, then we don't want to wrap the texture lookup operation
@@ -301,11 +301,11 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
             // the static border colour rather than repeat the image.
             if (BackgroundPlateDataModel.FillBackground || Math.Abs(bgPlateAspectRatio - viewportAspectRatio) < 0.001f)
             {
-                backplateLookupMapper.SetOverrideAddressingMode(TextureAddress.ClampToEdge);
+                backplateLookupMapper.SetOverrideAddressingMode(TextureAddress.Clamp);
             }
             else
             {
-                backplateLookupMapper.SetOverrideAddressingMode(TextureAddress.ClampToBorderWithStaticBorderColor);
+                backplateLookupMapper.SetOverrideAddressingMode(TextureAddress.Border);
             }
             backplateLookupMapper.UpdateMaterialTextureOperations(BuildBackplateTextureOperations());
 
@@ -687,7 +687,7 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
             // The sun position is derived from latitude, longitude, the machine's current time
             // zone and the stored time. The same data gives different skies on machines in
             // different zones.
-            Float3 sunVec = SunAngleCalculator.CalculateSunVector(longitude, latitude, timeZone, BackgroundDataModel.PhysicalSkyData.Time);
+            Float3 sunVec = SunAngleCalculator.CalculateSunVector(longitude, latitude, timeZone.GetUtcOffset(BackgroundDataModel.PhysicalSkyData.Time), BackgroundDataModel.PhysicalSkyData.Time);
 
             Function physicalSkyFunction = new Function
             {
@@ -774,7 +774,7 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
             modifyOptions.AssignAttribute("environment_dome_position", Float3.Origin); ;
             modifyOptions.AssignAttribute("environment_dome_orientation", Float3.YAxis);
             modifyOptions.AssignAttribute("environment_dome_radius", (float)BackgroundDataModel.Radius);
-            modifyOptions.AssignAttribute("environment_dome_mode", BackgroundDataModel.BackgroundType == BackgroundType.BgSpherical ? "sphere" : "hemisphere");
+            modifyOptions.AssignAttribute("environment_dome_mode", BackgroundDataModel.BackgroundType == BackgroundType.Sphere ? "sphere" : "hemisphere");
             var attr = BackgroundDataModel.EnablePhysicalSky ? 1.0f : BackgroundDataModel.Brightness;//For physical sky (sun & sky), set environment function intensity to 1.0f
             modifyOptions.AssignAttribute("environment_function_intensity", attr);
             modifyOptions.AssignAttribute("environment_dome_ground", BackgroundDataModel.EnableGroundShadow);
@@ -1291,7 +1291,7 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
                         options.AssignAttribute("env_flipImageX", BackgroundDataModel.FlipImageX);
                         options.AssignAttribute("env_matte", BackgroundDataModel.ShowInEnvironmentOnly);
                         options.AssignAttribute("env_height", BackgroundDataModel.ImageCenterHeight);
-                        options.AssignAttribute("env_flatten", BackgroundDataModel.BackgroundType == BackgroundType.BgFlatten);
+                        options.AssignAttribute("env_flatten", BackgroundDataModel.BackgroundType == BackgroundType.Gumdrop);
                     }
                     else
                     {

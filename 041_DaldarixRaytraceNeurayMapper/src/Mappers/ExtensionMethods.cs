@@ -1,5 +1,6 @@
 using Daldarix.Common.Graphics.Direct3DWrapper;
 using Daldarix.Raytrace.Neuray.Mapper.Interfaces;
+using TextureMappingImageConversionToneMappingData = Daldarix.Common.Interfaces.Image.TextureImageConversion.TextureMappingImageConversionToneMappingData;
 
 namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
 {

@@ -113,7 +113,7 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
         Interfaces.INeurayStatistics NeurayStatistics { get; }
         
         [ObjectPanarchy.Panarchy.Attributes.Implementation(typeof (DelayedBatchOperator))]
-        Interfaces.IDelayedBatchOperator DelayedBatchOperator
+        RendererApi.Mapper.Interfaces.IDelayedBatchOperator DelayedBatchOperator
         {
             get;
         }

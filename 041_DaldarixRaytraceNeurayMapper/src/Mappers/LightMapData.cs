@@ -7,7 +7,7 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
     using Daldarix.Common.DataModel.DataModels.Interfaces;
     using Daldarix.Common.DataModel.TransformHierarchy;
     using Daldarix.Common.Interfaces.Neuray;
-    using Daldarix.Common.Interfaces.Neuray.Data;
+    using Daldarix.Common.Interfaces.Raytrace.Data;
     using Daldarix.Common.Project.Base;
     using Interfaces;
     using System.IO;
@@ -134,7 +134,7 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
             // all others get the plain world matrix.
             var instanceMatrix = Matrix34.Multiply(currentWorldMatrix, rotationMatrix);
             instanceMatrix.D = currentWorldMatrix.D;
-            if (this.LightDataModel.LightType == LightTypes.IES)
+            if (this.LightDataModel.LightType == LightTypes.IESProfile)
                 instanceTransform.Transform = instanceMatrix;
             else
                 instanceTransform.Transform = currentWorldMatrix;
@@ -158,7 +158,7 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
             Color3F mult = lightIntensity * (1.0f / defaultIntensity);
 
 
-            if (this.LightDataModel.LightType == LightTypes.SPOT)
+            if (this.LightDataModel.LightType == LightTypes.Spot)
             {
                 // All size inputs are floored at 0.001 so the area divisor below is never zero.
                 float size = (float)Math.Max(this.LightDataModel.AreaLightSize, 0.001);
@@ -177,12 +177,12 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
                 lightShader.AssignAttribute("spread", this.LightDataModel.SpotLightMaxAngle * 2);
                 
                 l.AreaSize = size;
-                l.LightShape = Light.LightShapes.SPHERICAL;
+                l.LightShape = Light.LightShapes.AreaSphere;
                 // The renderer light stays a point light with a spherical shape; the cone comes
                 // from the Light_spot shader.
-                l.LightType = Light.LightTypes.POINTLIGHT; // spotlight actually //
+                l.LightType = Light.LightTypes.Point; // spotlight actually //
             }
-            else if (this.LightDataModel.LightType == LightTypes.POINTLIGHT && this.LightDataModel.AreaLightShape == AreaLightShapes.SPHERE)
+            else if (this.LightDataModel.LightType == LightTypes.Area && this.LightDataModel.AreaLightShape == AreaLightShapes.Sphere)
             {
                 float size = (float)Math.Max(this.LightDataModel.AreaLightSize, 0.001);
                 float area = (float)(Math.PI * size * size);
@@ -196,10 +196,10 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
                 lightShader.AssignAttribute("intensity", defaultIntensity * (float)Math.PI / area);
 
                 l.AreaSize = size;
-                l.LightShape = Light.LightShapes.SPHERICAL;
-                l.LightType = Light.LightTypes.POINTLIGHT;
+                l.LightShape = Light.LightShapes.AreaSphere;
+                l.LightType = Light.LightTypes.Point;
             }
-            else if (this.LightDataModel.LightType == LightTypes.DIRECTIONAL)
+            else if (this.LightDataModel.LightType == LightTypes.Directional)
             {
 
                 lightShader.ShaderGraphDecl = "mdl::lights::Light_point";    
@@ -208,10 +208,10 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
                 lightShader.AssignAttribute("intensity", defaultIntensity * (float)Math.PI);
 
                 l.AreaSize = 0;
-                l.LightShape = Light.LightShapes.POINT;
-                l.LightType = Light.LightTypes.DISTANTLIGHT;
+                l.LightShape = Light.LightShapes.AreaNone;
+                l.LightType = Light.LightTypes.Infinite;
             }
-            else if (this.LightDataModel.LightType == LightTypes.POINTLIGHT && this.LightDataModel.AreaLightShape == AreaLightShapes.RECTANGLE)
+            else if (this.LightDataModel.LightType == LightTypes.Area && this.LightDataModel.AreaLightShape == AreaLightShapes.Rectangle)
             {
                 float width = (float)Math.Max(this.LightDataModel.AreaLightWidth, 0.001);
                 float length = (float)Math.Max(this.LightDataModel.AreaLightLength, 0.001);
@@ -227,11 +227,11 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
                 // For rectangles AreaSize holds the area width × length, whereas the sphere and
                 // disk branches store the radius.
                 l.AreaSize = area;
-                l.LightShape = Light.LightShapes.PLANE;
-                l.LightType = Light.LightTypes.POINTLIGHT;
+                l.LightShape = Light.LightShapes.AreaRectangle;
+                l.LightType = Light.LightTypes.Point;
 
             }
-            else if (this.LightDataModel.LightType == LightTypes.POINTLIGHT && this.LightDataModel.AreaLightShape == AreaLightShapes.DISK)
+            else if (this.LightDataModel.LightType == LightTypes.Area && this.LightDataModel.AreaLightShape == AreaLightShapes.Disc)
             {
                 float diskSize = (float)Math.Max(this.LightDataModel.AreaLightSize, 0.001);
                 float area = (float)(Math.PI * diskSize * diskSize);
@@ -243,10 +243,10 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
                 lightShader.AssignAttribute("intensity", defaultIntensity * (float)Math.PI / area);
 
                 l.AreaSize = diskSize;
-                l.LightShape = Light.LightShapes.CIRCULAR;
-                l.LightType = Light.LightTypes.POINTLIGHT;
+                l.LightShape = Light.LightShapes.AreaDisc;
+                l.LightType = Light.LightTypes.Point;
             }
-            else if (this.LightDataModel.LightType == LightTypes.POINTLIGHT && this.LightDataModel.AreaLightShape == AreaLightShapes.CYLINDER)
+            else if (this.LightDataModel.LightType == LightTypes.Area && this.LightDataModel.AreaLightShape == AreaLightShapes.Cylinder)
             {
                 float length = (float)Math.Max(this.LightDataModel.AreaLightLengthCylinder, 0.001);
                 float radius = (float)Math.Max(this.LightDataModel.AreaLightRadiusCylinder, 0.001);
@@ -261,10 +261,10 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
 
                 l.AreaSize = radius;
                 l.x = length;
-                l.LightShape = Light.LightShapes.CYLINDRICAL;
-                l.LightType = Light.LightTypes.POINTLIGHT;
+                l.LightShape = Light.LightShapes.AreaCylinder;
+                l.LightType = Light.LightTypes.Point;
             }
-            else if (this.LightDataModel.LightType == LightTypes.IES)
+            else if (this.LightDataModel.LightType == LightTypes.IESProfile)
             {
                 // Fixed scale factor, not a geometric area. The light is a point, and the emission
                 // shape comes from the referenced IES profile.
@@ -276,8 +276,8 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
                 lightShader.AssignAttribute("intensity", defaultIntensity * area);
                 lightShader.AssignAttribute("ies_profile", new Ref { Reference = LightProfileName });
 
-                l.LightShape = Light.LightShapes.POINT;
-                l.LightType = Light.LightTypes.POINTLIGHT;
+                l.LightShape = Light.LightShapes.AreaNone;
+                l.LightType = Light.LightTypes.Point;
             }
         }
 

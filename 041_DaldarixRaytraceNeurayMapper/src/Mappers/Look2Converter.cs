@@ -1,8 +1,9 @@
 using Daldarix.Common.Base.Maths;
 using Daldarix.Common.Base.Types;
 using Daldarix.Common.Graphics.Material;
+using Daldarix.Common.Interfaces.Iray;
 using Daldarix.Common.Interfaces.Neuray;
-using Daldarix.Common.Interfaces.Neuray.Data;
+using Daldarix.Common.Interfaces.Raytrace.Data;
 using System;
 using System.IO;
 using System.Reflection;

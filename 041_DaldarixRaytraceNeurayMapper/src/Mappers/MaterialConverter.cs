@@ -5,11 +5,10 @@ using System.Reflection;
 using Daldarix.Common.Asset;
 using Daldarix.Common.Base.Diagnostics;
 using Daldarix.Common.Base.Maths;
-using Daldarix.Common.Base.Platform.Windows.Utility;
 using Daldarix.Common.Base.Types;
 using Daldarix.Common.DataModel.DataModels;
 using Daldarix.Common.Graphics.Material;
-using Daldarix.Common.Interfaces.Neuray.Data;
+using Daldarix.Common.Interfaces.Raytrace.Data;
 using Daldarix.ObjectPanarchy.Panarchy;
 
 namespace Daldarix.Raytrace.Neuray.Mapper.Mappers

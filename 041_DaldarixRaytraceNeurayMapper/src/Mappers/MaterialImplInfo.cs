@@ -1,13 +1,11 @@
 namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
 {
-    using Daldarix.Common.Base.Interfaces.Collections;
     using Daldarix.Common.Base.Types;
     using Daldarix.Common.DataModel.Base;
     using Daldarix.Common.DataModel.DataModels;
     using Daldarix.Common.DataModel.DataModels.Interfaces;
-    using Daldarix.Common.DataModel.Neuray.Settings;
     using Daldarix.Common.Interfaces.Neuray;
-    using Daldarix.Common.Interfaces.Neuray.Data;
+    using Daldarix.Common.Interfaces.Raytrace.Data;
     using Daldarix.LocalizationResources;
 
     /// <summary>

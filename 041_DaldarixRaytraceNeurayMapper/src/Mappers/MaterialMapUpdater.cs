@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows;
 using Daldarix.Common.Base.Types;
-using Daldarix.Common.Base.UndoRedo;
 using Daldarix.Common.DataModel.DataModels;
 using Daldarix.Common.DataModel.Interfaces;
 using Daldarix.Common.DataModel.TransformHierarchy;
@@ -13,13 +12,14 @@ using Daldarix.Common.Graphics.Material;
 using Daldarix.Common.Interfaces.Asset;
 using Daldarix.Common.Interfaces.Draw;
 using Daldarix.Common.Interfaces.Neuray;
-using Daldarix.Common.Interfaces.Neuray.Data;
+using Daldarix.Common.Interfaces.Raytrace.Data;
 using Daldarix.Common.Interfaces.System;
 using Daldarix.Common.Interfaces.Texture;
 using Daldarix.Cloud.Common;
 using Daldarix.Common.Image;
 using Daldarix.ObjectPanarchy.Panarchy;
 using Daldarix.Raytrace.Neuray.Mapper.Interfaces;
+using IDelayedBatchOperator = Daldarix.Raytrace.RendererApi.Mapper.Interfaces.IDelayedBatchOperator;
 using Daldarix.Raytrace.Neuray.Mapper.Mappers;
 using LANLETRA.ProRender.Visualize.Api;
 using Daldarix.Rendering.ApplicationLayer.Controllers;
@@ -710,7 +710,7 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
                         if (MaterialDataModel.Material is GenericMdlMaterial material)
                         {
                             string matParam = kvp.Value.MaterialOperations.ParameterName;
-                            GenericMdlMaterial.MaterialParameterItem matParamItem = null;
+                            MaterialParameterItem matParamItem = null;
                             foreach (var param in material.MaterialParameterItemList)
                             {
                                 if (param.ParameterName.Equals(matParam))
@@ -1106,7 +1106,7 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
                 {
                     case SimpleTextureInfo _:
                         newTextureLookupMapper.MapTextureAssignment(textureDataModel, GetCurrentTextureCoordinateMapping(),
-                            textureOperations, TextureLookupType.Texture1, MaterialName, modulatedParameterItem.ParameterName,
+                            textureOperations, TextureLookupType.Diffuse, MaterialName, modulatedParameterItem.ParameterName,
                             Color3F.White, MaterialDataModel.BumpAsDisplacement && EnableDisplacement, transaction, MaterialData.CurrentMaterialImpl.shaderGraph);
 
                         break;
@@ -1122,17 +1122,17 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
                         break;
                     case Float3 _:
                         newTextureLookupMapper.MapTextureAssignment(textureDataModel, GetCurrentTextureCoordinateMapping(),
-                            textureOperations, TextureLookupType.Texture1, MaterialName, modulatedParameterItem.ParameterName,
+                            textureOperations, TextureLookupType.Diffuse, MaterialName, modulatedParameterItem.ParameterName,
                             Color3F.White, MaterialDataModel.BumpAsDisplacement && EnableDisplacement, transaction);
                         break;
                     case SimpleFunction _:
                         newTextureLookupMapper.MapTextureAssignment(textureDataModel, GetCurrentTextureCoordinateMapping(),
-                            textureOperations, TextureLookupType.MdlTexture, MaterialName, modulatedParameterItem.ParameterName,
+                            textureOperations, TextureLookupType.Diffuse, MaterialName, modulatedParameterItem.ParameterName,
                             Color3F.White, MaterialDataModel.BumpAsDisplacement && EnableDisplacement, transaction);
                         break;
                     case Color3F colorScale:
                         newTextureLookupMapper.MapTextureAssignment(textureDataModel, GetCurrentTextureCoordinateMapping(),
-                            textureOperations, TextureLookupType.Texture1, MaterialName, modulatedParameterItem.ParameterName,
+                            textureOperations, TextureLookupType.Diffuse, MaterialName, modulatedParameterItem.ParameterName,
                             colorScale, MaterialDataModel.BumpAsDisplacement && EnableDisplacement, transaction);
                         break;
                 }
@@ -1279,7 +1279,7 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
             RoughnessLookupMapper = new TextureLookupMapper(Transactor, UniqueNamer, documentMapper, userSettings);
             RoughnessLookupMapper.RequiresMaterialUpdate += TextureMapper_RequiresMaterialUpdate;
             RoughnessLookupMapper.MapTextureAssignment(MaterialDataModel.RoughnessMap, GetCurrentTextureCoordinateMapping(),
-                MaterialDataModel.RoughnessTextureOperations, TextureLookupType.Texture3, MaterialName,
+                MaterialDataModel.RoughnessTextureOperations, TextureLookupType.Roughness, MaterialName,
                 MaterialData.CurrentMaterialImpl.roughnessTextureParameter,
                 MaterialData.CurrentMaterialImpl.shaderGraph.GetAttributeAsColor(
                     MaterialData.CurrentMaterialImpl.roughnessTextureParameter), MaterialDataModel.BumpAsDisplacement && EnableDisplacement, transaction);
@@ -1320,7 +1320,7 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
             this.TransparencyLookupMapper = new TextureLookupMapper(Transactor, this.UniqueNamer, this.documentMapper, this.userSettings);
             this.TransparencyLookupMapper.RequiresMaterialUpdate += this.TextureMapper_RequiresMaterialUpdate;
             this.TransparencyLookupMapper.MapTextureAssignment(this.MaterialDataModel.TransparencyMap, this.GetCurrentTextureCoordinateMapping(),
-                this.MaterialDataModel.TransparencyTextureOperations, TextureLookupType.Transparency,
+                this.MaterialDataModel.TransparencyTextureOperations, TextureLookupType.Opacity,
                 this.MaterialName, this.MaterialData.CurrentMaterialImpl.transparencyTextureParameter,
                 this.MaterialData.CurrentMaterialImpl.shaderGraph.GetAttributeAsColor(this.MaterialData.CurrentMaterialImpl.transparencyTextureParameter), MaterialDataModel.BumpAsDisplacement && EnableDisplacement, transaction);
             this.TransparencyLookupMapper.StartMapping();
@@ -1355,9 +1355,9 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
             // bump map is used only when the material allows bump mapping.
             if (MaterialDataModel.BumpMap == null && this.Transactor.Api is RprVizApi && TransactionIsProRender(transaction))
             {
-                if (MaterialDataModel.DistTextures.ContainsKey(TextureLookupType.Normal))
+                if (MaterialDataModel.DistTextures.ContainsKey(TextureLookupType.Bump))
                 {
-                    ITextureWrapper textureWrapper = MaterialDataModel.DistTextures[TextureLookupType.Normal];
+                    ITextureWrapper textureWrapper = MaterialDataModel.DistTextures[TextureLookupType.Bump];
                     var name = this.UniqueNamer.MakeUnique(System.Text.Encoding.ASCII.GetString(System.Text.Encoding.ASCII.GetBytes(MaterialDataModel.Name + "_texSpec")));
                     texture = new InventoryTextureDataModel()
                     {
@@ -1385,7 +1385,7 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
                 this.BumpLookupMapper = new TextureLookupMapper(Transactor, this.UniqueNamer, this.documentMapper, this.userSettings);
                 this.BumpLookupMapper.RequiresMaterialUpdate += this.TextureMapper_RequiresMaterialUpdate;
                 this.BumpLookupMapper.MapTextureAssignment(texture, this.GetCurrentTextureCoordinateMapping(),
-                    this.MaterialDataModel.BumpTextureOperations,TextureLookupType.Normal, this.MaterialName, "bump", Color3F.White, MaterialDataModel.BumpAsDisplacement && EnableDisplacement, transaction);
+                    this.MaterialDataModel.BumpTextureOperations,TextureLookupType.BumpMap, this.MaterialName, "bump", Color3F.White, MaterialDataModel.BumpAsDisplacement && EnableDisplacement, transaction);
                 this.BumpLookupMapper.StartMapping();
             }
         }
@@ -1443,7 +1443,7 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
             this.AnisoLookupMapper.RequiresMaterialUpdate +=
                  this.TextureMapper_RequiresMaterialUpdate;
             this.AnisoLookupMapper.MapTextureAssignment(this.MaterialDataModel.AnisotropicMap, this.GetCurrentTextureCoordinateMapping(),
-                this.MaterialDataModel.AnisotropicTextureOperations, TextureLookupType.Texture2,
+                this.MaterialDataModel.AnisotropicTextureOperations, TextureLookupType.Anisotropy,
                 this.MaterialName, this.MaterialData.CurrentMaterialImpl.anisoTextureParameter,
                 this.MaterialData.CurrentMaterialImpl.shaderGraph.GetAttributeAsColor(
                     this.MaterialData.CurrentMaterialImpl.anisoTextureParameter), MaterialDataModel.BumpAsDisplacement && EnableDisplacement, transaction);
@@ -1469,7 +1469,7 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
                 return null;
             }
 
-            return meshWrapper.TextureCoordinateMappingSet.GetChannel(meshWrapper.TextureCoordinateMappingSet.GetChannelData(TextureCoordinateChannel.TextureCoordinate));
+            return meshWrapper.TextureCoordinateMappingSet.GetChannel(meshWrapper.TextureCoordinateMappingSet.GetChannelData(TextureCoordinateChannel.DiffuseSurfaceTextureCoordinateChannel));
         }
 
         /// <summary>
@@ -1552,9 +1552,9 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
                 {
                     new Tuple<TextureChannel, TextureLookupMapper>(TextureChannel.Diffuse, DiffuseLookupMapper),
                     new Tuple<TextureChannel, TextureLookupMapper>(TextureChannel.Specular, SpecularLookupMapper),
-                    new Tuple<TextureChannel, TextureLookupMapper>(TextureChannel.Opacity, TransparencyLookupMapper),
-                    new Tuple<TextureChannel, TextureLookupMapper>(TextureChannel.Normal, BumpLookupMapper),
-                    new Tuple<TextureChannel, TextureLookupMapper>(TextureChannel.Texture2, AnisoLookupMapper),
+                    new Tuple<TextureChannel, TextureLookupMapper>(TextureChannel.Alpha, TransparencyLookupMapper),
+                    new Tuple<TextureChannel, TextureLookupMapper>(TextureChannel.Bump, BumpLookupMapper),
+                    new Tuple<TextureChannel, TextureLookupMapper>(TextureChannel.Anisotropy, AnisoLookupMapper),
                     new Tuple<TextureChannel, TextureLookupMapper>(TextureChannel.Metallic, MetallicLookupMapper),
                     new Tuple<TextureChannel, TextureLookupMapper>(TextureChannel.Roughness, RoughnessLookupMapper)
                 };
@@ -1572,15 +1572,15 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
                             Operations = i.Item2.MaterialOperations,
                             Settings = i.Item2.AssignedTextureMapper.TextureDataModel.TextureSettings,
                             Texture = i.Item2.ImageName,
-                            IsHeightMap = i.Item1 == TextureChannel.Normal && !i.Item2.AssignedTextureMapper.DetermineIsNormalMap(),
-                            IsDisplacement = i.Item1 == TextureChannel.Normal && i.Item2.IsCurrentDisplacement,
+                            IsHeightMap = i.Item1 == TextureChannel.Bump && !i.Item2.AssignedTextureMapper.DetermineIsNormalMap(),
+                            IsDisplacement = i.Item1 == TextureChannel.Bump && i.Item2.IsCurrentDisplacement,
                         });
 
                 // Initialize and DoRebuildShader pass create as true; the event handlers pass
                 // false, so a material must be declared before any property change reaches here.
                 if (create)
                 {
-                    transaction.DeclareMaterial(MaterialName, new Data.Material
+                    transaction.DeclareMaterial(MaterialName, new Common.Interfaces.Raytrace.Data.Material
                     {
                         UserMaterial = material,
                         Textures = textures
@@ -1588,7 +1588,7 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
                 }
                 else
                 {
-                    transaction.ModifyMaterial(MaterialName, new Data.Material
+                    transaction.ModifyMaterial(MaterialName, new Common.Interfaces.Raytrace.Data.Material
                     {
                         UserMaterial = material,
                         Textures = textures

@@ -7,7 +7,7 @@ using Daldarix.Common.Graphics.Geometry;
 using Daldarix.Common.Interfaces.Asset;
 using Daldarix.Common.Interfaces.Draw;
 using Daldarix.Common.Interfaces.Neuray;
-using Daldarix.Common.Interfaces.Neuray.Data;
+using Daldarix.Common.Interfaces.Raytrace.Data;
 using Daldarix.Raytrace.Neuray.Mapper.Interfaces;
 using System.Reflection;
 
@@ -42,9 +42,9 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
 			}
 
 			TextureCoordinateMapping textCoordMapping = null;
-			if (meshAsset.TextureCoordinateMappingSet.HasChannelData(TextureCoordinateChannel.DIFFUSE))
+			if (meshAsset.TextureCoordinateMappingSet.HasChannelData(TextureCoordinateChannel.DiffuseSurfaceTextureCoordinateChannel))
 			{
-				textCoordMapping = meshAsset.TextureCoordinateMappingSet[TextureCoordinateChannel.DIFFUSE];
+				textCoordMapping = meshAsset.TextureCoordinateMappingSet[TextureCoordinateChannel.DiffuseSurfaceTextureCoordinateChannel];
 			}
 
 			// The Stellar and ProRender engines keep the mapping, since they implement the procedural mapping calls themselves
@@ -82,15 +82,15 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
 				return false; // no need for more code path complexity...
 			}
 
-			TextureCoordinateGenerationEnum textCoordType = mapping.GetMaterialHashEnumerationType();
+			TextureCoordinateGenerationEnum textCoordType = mapping.GetMaterialHashEnumerationType(null);
 
 			switch (textCoordType)
 			{
-				case TextureCoordinateGenerationEnum.Simple:
-				case TextureCoordinateGenerationEnum.Cube:
-				case TextureCoordinateGenerationEnum.Cylinder:
-				case TextureCoordinateGenerationEnum.Sphere:
-				case TextureCoordinateGenerationEnum.Procedural:
+				case TextureCoordinateGenerationEnum.Ortho:
+				case TextureCoordinateGenerationEnum.Boxmap:
+				case TextureCoordinateGenerationEnum.Cylindrical:
+				case TextureCoordinateGenerationEnum.Spherical:
+				case TextureCoordinateGenerationEnum.CylindricalLegacy:
 					return true;
 				default:
 					return false;
@@ -141,7 +141,7 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
 				triangleMesh.UVs = new List<Float2>(mesh.Vertices.Count);
 				for(int pointId = 0; pointId < mesh.Vertices.Count; pointId++)
 				{
-					mapping.GetMappingAt(pointId, mesh, TextureCoordinateChannel.DIFFUSE, ref textureMap, ref textureRotation);
+					mapping.GetMappingAt(pointId, mesh, TextureCoordinateChannel.DiffuseSurfaceTextureCoordinateChannel, ref textureMap, ref textureRotation);
 					triangleMesh.UVs.Add(new Float2(textureMap.x, textureMap.y));
 				}
 			}
@@ -219,7 +219,7 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
 				triangleMesh.UVs = new List<Float2>(mesh.Vertices.Count * 2);
 				for (int pointId = 0; pointId < mesh.Vertices.Count; pointId++)
 				{
-					mapping.GetMappingAt(pointId, mesh, TextureCoordinateChannel.DIFFUSE, ref textureMap, ref textureRotation);
+					mapping.GetMappingAt(pointId, mesh, TextureCoordinateChannel.DiffuseSurfaceTextureCoordinateChannel, ref textureMap, ref textureRotation);
 					triangleMesh.UVs.Add(new Float2(textureMap.x, textureMap.y));
 				}
 
@@ -227,7 +227,7 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
 				// matches vertex i + vc.
 				for (int pointId = 0; pointId < mesh.Vertices.Count; pointId++)
 				{
-					mapping.GetMappingAt(pointId, mesh, TextureCoordinateChannel.DIFFUSE, ref textureMap, ref textureRotation);
+					mapping.GetMappingAt(pointId, mesh, TextureCoordinateChannel.DiffuseSurfaceTextureCoordinateChannel, ref textureMap, ref textureRotation);
 					triangleMesh.UVs.Add(new Float2(textureMap.x, textureMap.y));
 				}
 			}

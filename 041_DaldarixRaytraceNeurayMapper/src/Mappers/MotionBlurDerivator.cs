@@ -4,7 +4,7 @@ using Daldarix.Common.DataModel.Interfaces;
 using Daldarix.Common.DataModel.TransformHierarchy;
 using Daldarix.Common.Base.Types;
 using Daldarix.Common.DataModel.DataProvider;
-using Daldarix.Common.Interfaces.Neuray.Data;
+using Daldarix.Common.Interfaces.Raytrace.Data;
 
 
 namespace Daldarix.Raytrace.Neuray.Mapper.Mappers

@@ -9,15 +9,12 @@ using Daldarix.Common.DataModel.Interfaces;
 using Daldarix.Common.DataModel.TransformHierarchy;
 using Daldarix.Common.Interfaces.Asset;
 using Daldarix.Common.Interfaces.Draw;
-using Daldarix.Common.Interfaces.Exceptions;
 using Daldarix.Common.Interfaces.Forms;
 using Daldarix.Common.Interfaces.Neuray;
-using Daldarix.Common.Interfaces.Neuray.Data;
+using Daldarix.Common.Interfaces.Raytrace.Data;
 using Daldarix.Common.Interfaces.Progress;
 using Daldarix.LocalizationResources.RenderingResources;
 using Daldarix.Raytrace.Neuray.Mapper.Interfaces;
-using Daldarix.Raytrace.Neuray.Mapper.Utils;
-using Daldarix.Raytrace.Neuray.Mapper.Visitors;
 
 namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
 {
@@ -195,7 +192,7 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
         {
             // Always reads the Reserved1 channel; the projection shader feeds the transform
             // shader, whose name the projector uses.
-            TextureCoordinateMapping usedMapping = meshAsset.TextureCoordinateMappingSet[TextureCoordinateChannel.Reserved1];
+            TextureCoordinateMapping usedMapping = meshAsset.TextureCoordinateMappingSet[TextureCoordinateChannel.DiffuseSurfaceTextureCoordinateChannel];
 
             Function coordinateShader = TextureLookupMapper.BuildCoordinateSourceShader(usedMapping);
             CurrentCoordinateProjectionFunctionDecl = coordinateShader.FunctionDecl;
@@ -510,11 +507,11 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
 
             TriangleMesh triObject = new TriangleMesh();
             
-            if(meshAsset.TextureCoordinateMappingSet.HasChannelData(TextureCoordinateChannel.Reserved1) )
+            if(meshAsset.TextureCoordinateMappingSet.HasChannelData(TextureCoordinateChannel.DiffuseSurfaceTextureCoordinateChannel) )
             {
-                TextureCoordinateMapping texCoord = meshAsset.TextureCoordinateMappingSet[TextureCoordinateChannel.Reserved1];
+                TextureCoordinateMapping texCoord = meshAsset.TextureCoordinateMappingSet[TextureCoordinateChannel.DiffuseSurfaceTextureCoordinateChannel];
 
-                meshAsset.BuildTextureCoordinates(texCoord);
+                meshAsset.BuildTextureCoordinates(texCoord, null, false);
 
                 triObject.UVs = meshAsset.Mesh.TextureCoordinates[0].Tex2;
             }

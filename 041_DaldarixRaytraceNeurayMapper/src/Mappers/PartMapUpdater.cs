@@ -9,6 +9,7 @@ using Daldarix.Common.Interfaces.Neuray;
 using Daldarix.Common.Interfaces.System;
 using Daldarix.ObjectPanarchy.Panarchy;
 using Daldarix.Raytrace.Neuray.Mapper.Interfaces;
+using IDelayedBatchOperator = Daldarix.Raytrace.RendererApi.Mapper.Interfaces.IDelayedBatchOperator;
 
 namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
 {

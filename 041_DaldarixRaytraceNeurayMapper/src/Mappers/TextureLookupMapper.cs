@@ -1,13 +1,12 @@
 using System;
 using System.ComponentModel;
 using System.Linq;
-using Daldarix.Common.Base.IList;
 using Daldarix.Common.Base.Types;
 using Daldarix.Common.DataModel.DataModels;
 using Daldarix.Common.Graphics.Direct3DWrapper;
 using Daldarix.Common.Interfaces.Draw;
 using Daldarix.Common.Interfaces.Neuray;
-using Daldarix.Common.Interfaces.Neuray.Data;
+using Daldarix.Common.Interfaces.Raytrace.Data;
 using Daldarix.Common.Interfaces.System;
 using Daldarix.Common.Interfaces.Texture;
 using Daldarix.Raytrace.Neuray.Mapper.Interfaces;
@@ -186,7 +185,7 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
             previousTextureConversion = DetermineTextureConversionRequirements(combinedOps);
 
             //if this is a bumped map, we need to override the amplification assigned from material to 1.0f
-            if (texture != null && texture.BumpMapTexture)
+            if (texture != null && texture.TextureSettings.DoNormalMapConversion)
             {
                 combinedOps.Amplification = 1.0f;
             }
@@ -269,7 +268,7 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
         private bool RequiresTextureParamShader()
         {
             if (LookupType != TextureLookupType.BumpMap &&
-                LookupType != TextureLookupType.ClearcoatBumpMap)
+                LookupType != TextureLookupType.Normal)
             {
                 return true;
             }
@@ -302,10 +301,10 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
 
                     break;
                 case TextureLookupType.Opacity:
-                case TextureLookupType.AnisotropicMap:
-                case TextureLookupType.MetallicColor:
-                case TextureLookupType.RoughnessMap:
-                case TextureLookupType.EmissionObjectValue:
+                case TextureLookupType.Anisotropy:
+                case TextureLookupType.Metallic:
+                case TextureLookupType.Roughness:
+                case TextureLookupType.Emissive:
                     resultParameter = "mono";
                     break;
             }
@@ -433,8 +432,8 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
         {
             // these lookups do not include a source color
             if (LookupType == TextureLookupType.BumpMap ||
-                LookupType == TextureLookupType.ClearcoatBumpMap ||
-                LookupType == TextureLookupType.AnisotropicMap)
+                LookupType == TextureLookupType.Normal ||
+                LookupType == TextureLookupType.Anisotropy)
             {
                 return;
             }
@@ -648,14 +647,14 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
 
             Function textureLookupFunction = new Function();
 
-            if (LookupType == TextureLookupType.DiffuseColor ||
-                LookupType == TextureLookupType.SpecularColor ||
+            if (LookupType == TextureLookupType.Diffuse ||
+                LookupType == TextureLookupType.Specular ||
                 LookupType == TextureLookupType.Opacity ||
-                LookupType == TextureLookupType.MetallicColor ||
-                LookupType == TextureLookupType.RoughnessMap ||
-                LookupType == TextureLookupType.AnisotropicMap ||
-                LookupType == TextureLookupType.EmissionObjectValue ||
-                LookupType == TextureLookupType.EmissionLookupValue)
+                LookupType == TextureLookupType.Metallic ||
+                LookupType == TextureLookupType.Roughness ||
+                LookupType == TextureLookupType.Anisotropy ||
+                LookupType == TextureLookupType.Emissive ||
+                LookupType == TextureLookupType.Emissive)
             {
                 //texture 2d lookup shader
                 textureLookupFunction.FunctionDecl = "mdl::base::file_texture(texture_2d,color,color,::base::mono_mode,::base::texture_coordinate_info,float2,float2,::tex::wrap_mode,::tex::wrap_mode,bool)";
@@ -680,7 +679,7 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
                     textureLookupFunction.AssignAttribute("color_offset", Color3F.Black);
                 }
 
-                if (LookupType == TextureLookupType.AnisotropicMap)
+                if (LookupType == TextureLookupType.Anisotropy)
                 {
                     // The values 2 and 3 are mono_mode enumerator indices passed as plain
                     // integers; anisotropic maps use a different channel from other scalar
@@ -812,15 +811,15 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
 
             switch (mapping.GetMaterialHashEnumerationType(null))
             {
-                case TextureCoordinateGenerationEnum.TEXGEN_CYLINDRICAL:
+                case TextureCoordinateGenerationEnum.Ortho:
                     return Matrix23.Translation(0.5f, -0.5f) * Matrix23.Scale(1.0f, -1.0f);
-                case TextureCoordinateGenerationEnum.TEXGEN_SCREEN:
+                case TextureCoordinateGenerationEnum.Boxmap:
                     return Matrix23.Translation(0.5f, -0.5f) * Matrix23.Scale(1.0f, -1.0f);
-                case TextureCoordinateGenerationEnum.TEXGEN_SPHERICAL:
+                case TextureCoordinateGenerationEnum.Spherical:
                     return Matrix23.Translation(-1.0f, 0.5f) * Matrix23.Scale(-0.5f, 1.0f);
-                case TextureCoordinateGenerationEnum.TEXGEN_CYLINDRICAL_Z:
+                case TextureCoordinateGenerationEnum.CylindricalLegacy:
                     return Matrix23.Translation(-1.0f, 0.0f) * Matrix23.Scale(-0.5f, -2.0f);
-                case TextureCoordinateGenerationEnum.TEXGEN_SPHERICAL_WORLD:
+                case TextureCoordinateGenerationEnum.Cylindrical:
                     return Matrix23.Translation(-1.0f, 1.5f) * Matrix23.Scale(-0.5f, 0.5f);
                 default:
                     return defaultIfNotProcedural;
@@ -846,25 +845,25 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
 
             switch (mapping.GetMaterialHashEnumerationType(null))
             {
-                case TextureCoordinateGenerationEnum.TEXGEN_CYLINDRICAL:
+                case TextureCoordinateGenerationEnum.Ortho:
                     functionCoordSource.AssignAttribute("projection_type", 5);
                     texGenTransform = texGenTransform * Matrix34.Scale(0.5f) * Matrix34.RotationX((float)Math.PI / 2.0f);
                     break;
-                case TextureCoordinateGenerationEnum.TEXGEN_SPHERICAL:
+                case TextureCoordinateGenerationEnum.Spherical:
                     functionCoordSource.AssignAttribute("projection_type", 6);
                     texGenTransform = texGenTransform * Matrix34.Scale(0.5f) * Matrix34.RotationX((float)-Math.PI / 2.0f) * Matrix34.RotationZ((float)-Math.PI / 2.0f); ;
                     break;
-                case TextureCoordinateGenerationEnum.TEXGEN_LAT_LONG_PANO:
+                case TextureCoordinateGenerationEnum.Radial:
                     return BuildUVSourceShader();
-                case TextureCoordinateGenerationEnum.TEXGEN_SCREEN:
+                case TextureCoordinateGenerationEnum.Boxmap:
                     functionCoordSource.AssignAttribute("projection_type", 1);
                     texGenTransform = texGenTransform * Matrix34.Scale(0.5f) * Matrix34.RotationX((float)Math.PI / 2.0f);
                     break;
-                case TextureCoordinateGenerationEnum.TEXGEN_CYLINDRICAL_Z:
+                case TextureCoordinateGenerationEnum.CylindricalLegacy:
                     functionCoordSource.AssignAttribute("projection_type", 8);
                     texGenTransform = texGenTransform * Matrix34.Scale(0.5f) * Matrix34.RotationX((float)-Math.PI / 2.0f) * Matrix34.RotationZ((float)-Math.PI / 2.0f); ;
                     break;
-                case TextureCoordinateGenerationEnum.TEXGEN_SPHERICAL_WORLD:
+                case TextureCoordinateGenerationEnum.Cylindrical:
                     functionCoordSource.AssignAttribute("projection_type", 8);
                     texGenTransform = texGenTransform * Matrix34.RotationX((float)-Math.PI / 2.0f) * Matrix34.RotationZ((float)-Math.PI / 2.0f); ;
                     break;

@@ -12,10 +12,11 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
     using Daldarix.Common.Interfaces.DataStore;
     using Daldarix.Common.Interfaces.Image;
     using Daldarix.Common.Interfaces.Neuray;
-    using Daldarix.Common.Interfaces.Neuray.Data;
+    using Daldarix.Common.Interfaces.Raytrace.Data;
     using Daldarix.Exchange.Imaging.Types;
     using Daldarix.Raytrace.Neuray.Mapper.Interfaces;
-    using Image = Daldarix.Common.Interfaces.Neuray.Data.Image;
+    using TextureMappingImageConversionToneMappingData = Daldarix.Common.Interfaces.Image.TextureImageConversion.TextureMappingImageConversionToneMappingData;
+    using Image = Daldarix.Common.Interfaces.Raytrace.Data.Image;
 
     public class TextureMapper : ANodeMapper, ITextureMapper
     {
@@ -302,7 +303,7 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
 
             // Settings on the animated texture take precedence over the base texture whenever an
             // animated texture is present.
-            var isBumpMap = this.AnimTextureDataModel?.BumpMapTexture ?? this.TextureDataModel.BumpMapTexture;
+            var isBumpMap = this.AnimTextureDataModel?.TextureSettings.DoNormalMapConversion ?? this.TextureDataModel.TextureSettings.DoNormalMapConversion;
 
             if (!isBumpMap)
             {

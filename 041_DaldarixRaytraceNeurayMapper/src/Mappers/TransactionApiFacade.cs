@@ -1,6 +1,6 @@
 using System;
 using Daldarix.Common.Interfaces.Neuray;
-using Daldarix.Common.Interfaces.Neuray.Data;
+using Daldarix.Common.Interfaces.Raytrace.Data;
 using Daldarix.Raytrace.Neuray.Mapper.Interfaces;
 
 namespace Daldarix.Raytrace.Neuray.Mapper.Mappers

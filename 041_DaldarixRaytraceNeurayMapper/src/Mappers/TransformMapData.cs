@@ -1,7 +1,6 @@
 using Daldarix.Common.DataModel.DataModels;
-using Daldarix.Common.DataModel.Prerender;
 using Daldarix.Common.Interfaces.Neuray;
-using Daldarix.Common.Interfaces.Neuray.Data;
+using Daldarix.Common.Interfaces.Raytrace.Data;
 using Daldarix.Raytrace.Neuray.Mapper.Interfaces;
 using LANLETRA.ProRender.Visualize.Api;
 

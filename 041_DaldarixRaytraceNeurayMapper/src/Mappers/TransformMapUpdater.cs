@@ -5,11 +5,11 @@ using Daldarix.Common.Base.General;
 using Daldarix.Common.DataModel;
 using Daldarix.Common.DataModel.DataModels;
 using Daldarix.Common.DataModel.DataModels.Interfaces;
-using Daldarix.Common.DataModel.Prerender;
 using Daldarix.Common.DataModel.TransformHierarchy;
 using Daldarix.Common.Interfaces.Neuray;
 using Daldarix.ObjectPanarchy.Panarchy;
 using Daldarix.Raytrace.Neuray.Mapper.Interfaces;
+using IDelayedBatchOperator = Daldarix.Raytrace.RendererApi.Mapper.Interfaces.IDelayedBatchOperator;
 
 namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
 {

@@ -1,5 +1,6 @@
 using System;
 using Daldarix.Raytrace.Neuray.Mapper.Interfaces;
+using IOutputRenderDriver = Daldarix.Raytrace.RendererApi.Mapper.Interfaces.IOutputRenderDriver;
 using Daldarix.Common.Base.Renderer;
 
 namespace Daldarix.Raytrace.Neuray.Mapper.Offline

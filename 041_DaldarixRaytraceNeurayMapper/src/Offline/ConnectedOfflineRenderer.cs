@@ -109,7 +109,7 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Offline
             // 12346, the trial watermark and the multigpu option, this gives "-tcp 12346 -trial
             // -multigpu".
             var startString = "-tcp " + openPort;
-            if (renderDefinition.RendererSelection == RenderingMethodEnum.CloudInterop)
+            if (renderDefinition.RendererSelection == RenderingMethodEnum.Cluster)
             {
                 startString += " " + RenderPresets.AsCommandLineArgument(RenderPresets.IrayCloudOffline, renderDefinition.ClusterHeadNode);
             }

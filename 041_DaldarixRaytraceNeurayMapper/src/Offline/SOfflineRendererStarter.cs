@@ -7,13 +7,13 @@ using System.Text;
 using System.Windows;
 
 using Daldarix.Cloud.Common;
-using Daldarix.Cloud.Common.dto;
 using Daldarix.Exchange.Imaging.Types;
 using Daldarix.Common.Interfaces;
 using Daldarix.Common.Interfaces.IO;
 using Daldarix.Common.Interfaces.System;
 using Daldarix.Common.Interfaces.Framework;
 using Daldarix.Common.Base.Net;
+using Daldarix.Common.Base.Types;
 using Image = Daldarix.Exchange.Imaging.Types.Image;
 using Daldarix.Raytrace.Neuray.Mapper.Mappers;
 using Daldarix.Common.Interfaces.Offline;
@@ -132,7 +132,7 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Offline
 
 			parameters.Append(" -renderer " + def.RendererSelection.ToRendererName());
 
-			if (def.RendererSelection == RenderingMethodEnum.CloudDistributed)
+			if (def.RendererSelection == RenderingMethodEnum.Cluster)
 			{
 				// The distributed option needs the cluster head node in addition to the preset.
 				parameters.Append(" " + RenderPresets.AsCommandLineArgument(RenderPresets.IrayCloudOffline, def.ClusterHeadNode)); 								

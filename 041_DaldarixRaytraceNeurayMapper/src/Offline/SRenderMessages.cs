@@ -12,9 +12,7 @@ using Daldarix.Common.Interfaces.Neuray;
 using Daldarix.Common.Base.Net;
 using Daldarix.Exchange.Imaging.Types;
 using Daldarix.Common.Graphics;
-using Daldarix.Cloud.Common.dto;
 using Daldarix.Common.Base.Types;
-using Daldarix.Common.Interfaces.Serialization;
 
 namespace Daldarix.Raytrace.Neuray.Mapper.Offline
 {

@@ -1,4 +1,4 @@
-using Daldarix.Common.Interfaces.Neuray.Data;
+using Daldarix.Common.Interfaces.Raytrace.Data;
 
 namespace Daldarix.Raytrace.Neuray.Mapper.Render
 {

@@ -6,6 +6,7 @@ using Daldarix.Exchange.Imaging.Types;
 using Daldarix.Raytrace.Neuray.Mapper.Interfaces;
 using Daldarix.Raytrace.Neuray.Mapper.Properties;
 using Microsoft.Practices.ObjectBuilder;
+using Image = Daldarix.Exchange.Imaging.Types.Image;
 
 namespace Daldarix.Raytrace.Neuray.Mapper.Render
 {

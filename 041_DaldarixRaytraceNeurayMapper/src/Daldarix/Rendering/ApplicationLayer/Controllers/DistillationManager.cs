@@ -15,7 +15,7 @@ using Daldarix.Common.DataModel.Manage;
 using Daldarix.Common.Graphics.Material;
 using Daldarix.Common.Interfaces.Framework;
 using Daldarix.Common.Interfaces.Neuray;
-using Daldarix.Common.Interfaces.Neuray.Data;
+using Daldarix.Common.Interfaces.Raytrace.Data;
 using Daldarix.Common.Interfaces.System;
 using Daldarix.Common.Interfaces.Texture;
 using Daldarix.Common.Interfaces.ViewModels;
@@ -123,8 +123,8 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
                     // In Neuray display mode with a Fusion viewport, distillation only runs while
                     // Iray is the render engine; otherwise the queue is left untouched for a later
                     // tick.
-                    if (_userSettings.DisplayMethod == DisplayMethodEnum.Neuray)
-                        if (_mainWindowViewModel?.CurrentViewport?.ViewportViewType == ViewportViewType.Fusion)
+                    if (_userSettings.DisplayMethod == DisplayMethodEnum.Render)
+                        if (_mainWindowViewModel?.CurrentViewport?.ViewportViewType == ViewportViewType.FixedBoundsPerspective)
                             if (_userSettings.RenderEngine != RenderEngine.Iray)
                                 return;
 
@@ -196,10 +196,10 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
                 new Dictionary<TextureLookupType, TextureWrapper>();
 
             LoadDistillationTexture(mdlDistillerData.DiffuseTextureData, TextureLookupType.Diffuse, matDmDistTextures);
-            LoadDistillationTexture(mdlDistillerData.GlossyTextureData, TextureLookupType.GlossyReflect,
+            LoadDistillationTexture(mdlDistillerData.GlossyTextureData, TextureLookupType.Specular,
                 matDmDistTextures);
             LoadDistillationTexture(mdlDistillerData.BumpMapTextureData, TextureLookupType.Bump, matDmDistTextures);
-            LoadDistillationTexture(mdlDistillerData.RoughnessTextureData, TextureLookupType.GlossyReflectExponent,
+            LoadDistillationTexture(mdlDistillerData.RoughnessTextureData, TextureLookupType.Roughness,
                 matDmDistTextures);
 
             // CurrentDispatcher belongs to the calling thread. On a timer thread this is not the
@@ -287,7 +287,7 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
                 PixelData = bgraValues
             };
 
-            var image = new Image { PrimaryImageBuffer = imageBuffer };
+            var image = new Exchange.Imaging.Types.Image { PrimaryImageBuffer = imageBuffer };
 
             var textureWrapper = new TextureWrapper();
             textureWrapper.InitializeFromImage(image, textureLookupType.ToString());
