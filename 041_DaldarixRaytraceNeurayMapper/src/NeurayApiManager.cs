@@ -223,7 +223,7 @@ namespace Daldarix.Raytrace.Neuray.Mapper
 				};
                
 				var proxy = WebRequest.GetSystemWebProxy() as WebProxy;
-				if (proxy != null)
+				if (proxy != null && proxy.Address != null)
 				{
 					// The system proxy and the current user's default credentials are passed to
 					// the engine.
@@ -298,7 +298,7 @@ namespace Daldarix.Raytrace.Neuray.Mapper
 			var workingDirectory = Directory.GetCurrentDirectory();
 			// The working directory is changed temporarily and restored below; an exception from
 			// LoadShaders would leave it changed.
-			Environment.CurrentDirectory = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location) ?? workingDirectory;
+			Environment.CurrentDirectory = Path.GetDirectoryName(Assembly.GetEntryAssembly()?.Location) ?? workingDirectory;
 
 			neurayApi?.LoadShaders();
 

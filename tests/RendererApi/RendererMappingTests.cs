@@ -110,7 +110,7 @@ namespace Daldarix.Tests.RendererApi
 			document.RegisterService(Mock.Of<IViewportInformation>(v => v.CurrentPixelDimensions == new Int2(320, 200) && v.CurrentSize == new Int2(320, 200)));
 			document.RegisterService(Mock.Of<ISlowFrameManager>());
 
-			OpenProject();
+			OpenProject(document, folder);
 			view = document.CreateChildContext<IRendererTestViewContext>();
 			currents = view.Get<IAnimationCurrents>();
 		}
@@ -124,7 +124,7 @@ namespace Daldarix.Tests.RendererApi
 		/// Two models with a material each, a light, a camera and a background, saved and opened again; the
 		/// meshes are acquired as the asset acquisition manager does.
 		/// </summary>
-		private void OpenProject()
+		internal static void OpenProject(IHierarchicalContext document, string folder)
 		{
 			var project = new ProjectDataModel { Name = "Showroom", Inventory = new InventoryDataModel() };
 			var world = new WorldDataModel { Name = "World" };

@@ -23,5 +23,10 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Interfaces
         /// Gets Iray, which serves the MDL materials beside another renderer.
         /// </summary>
         INeurayApi IRayApi { get; }
+
+        /// <summary>
+        /// Gets a value indicating whether ProRender is the chosen renderer.
+        /// </summary>
+        bool EnableProRender { get; }
     }
 }

@@ -79,7 +79,7 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
                 {
                     // When called from another thread, the batch runs synchronously on the
                     // dispatcher thread, and the caller waits.
-                    Dispatcher.Invoke(new Action(() =>
+                    Dispatcher.Invoke((Delegate)new Action(() =>
                     {                       
                             foreach (Entry e in toinvoke)
                             {
@@ -102,7 +102,7 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
         {
             if (!CheckAccess())
             {
-                Dispatcher.Invoke(new Action(ClearInvocationsEntries));
+                Dispatcher.Invoke((Delegate)new Action(ClearInvocationsEntries));
                 return;
             }
 

@@ -4,9 +4,10 @@ using Daldarix.Raytrace.Neuray.Mapper.Interfaces;
 namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
 {
     /// <summary>
-    /// Maps the open document into the renderer: every model set and scene of the project's worlds is written
-    /// through the document builder, so each instance container holds its instances in the scene contents and
-    /// a view composes the containers it shows. The updaters started follow their own data models.
+    /// Maps the open document into the renderer: every model set and scene of the worlds of its animated project
+    /// (the copy of the document that the mappers follow) is written through the document builder, so each
+    /// instance container holds its instances in the scene contents and a view composes the containers it
+    /// shows. The updaters started follow their own data models.
     /// </summary>
     public class NeurayDocumentManager : INeurayDocumentManager
     {
@@ -14,10 +15,10 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
         private readonly DocumentToNeurayBuilder builder;
         private readonly IDocumentMapUpdater documentMapUpdater;
         private readonly IDocumentMapper documentMapper;
-        private readonly IUndoRedoDataProvider dataProvider;
+        private readonly IAnimationDataProvider dataProvider;
 
         public NeurayDocumentManager(ITransactor transactor, DocumentToNeurayBuilder builder, IDocumentMapUpdater documentMapUpdater,
-            IDocumentMapper documentMapper, IUndoRedoDataProvider dataProvider)
+            IDocumentMapper documentMapper, IAnimationDataProvider dataProvider)
         {
             this.transactor = transactor;
             this.builder = builder;
