@@ -9,10 +9,8 @@ namespace Daldarix.Common.DataModel.ViewModels {
     /// <summary>
     /// The view model of one data model node of the tree.
     /// </summary>
-    public interface IBaseDataModelViewModel : INotifyPropertyChanged {
+    public interface IBaseDataModelViewModel : IBaseDataModelWrapper, INotifyPropertyChanged {
         ICollection<IBaseDataModelViewModel> Children { get; }
-
-        IBaseDataModel BaseDataModel { get; }
 
         string Name { get; set; }
 
