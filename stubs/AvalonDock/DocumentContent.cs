@@ -1,9 +1,11 @@
 // Stand-in for AvalonDock 1.x (not served): a document shown in a document pane; here a plain tab item.
-using System.Windows.Controls;
-
 namespace AvalonDock
 {
-    public class DocumentContent : TabItem
+    public class DocumentContent : ManagedContent
     {
+        /// <summary>
+        /// What kind of document the content holds, e.g. "Viewport".
+        /// </summary>
+        public string ContentTypeDescription { get; set; }
     }
 }
