@@ -12,7 +12,7 @@ namespace Daldarix.Presentation.BasicControls.DragAndDrop
     /// </summary>
     public class DragDropManagerBase
     {
-        private readonly IList<IDragDropHandler> dragDropHandlers = new List<IDragDropHandler>();
+        protected readonly IList<IDragDropHandler> dragDropHandlers = new List<IDragDropHandler>();
         private FrameworkElement view;
         private IDragDropHandler currentDragDropHandler;
         private bool dragInProgress;
