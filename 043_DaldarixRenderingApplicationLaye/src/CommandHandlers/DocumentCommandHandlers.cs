@@ -28,6 +28,7 @@ using Daldarix.UI.Commands;
 using Daldarix.UI.Helpers;
 using Daldarix.UI.ProjectCleaner;
 using System.Linq;
+using PathSettings = Daldarix.Common.Base.PathSettings;
 
 namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
 {

@@ -42,6 +42,7 @@ using Daldarix.UI.Rendering;
 using System.Windows;
 using System.Windows.Input;
 using System.Linq;
+using PathSettings = Daldarix.Common.Base.PathSettings;
 
 namespace Daldarix.Rendering.ApplicationLayer.Controllers
 {

@@ -13,6 +13,7 @@ using Daldarix.Queue.Client.Manage;
 using Daldarix.Raytrace.Neuray.Viewer.Interfaces;
 using Daldarix.Rendering.ApplicationLayer.LongJobs;
 using Daldarix.Rendering.ApplicationLayer.ViewModels;
+using PathSettings = Daldarix.Common.Base.PathSettings;
 
 namespace Daldarix.Rendering.ApplicationLayer.Controllers
 {

@@ -25,6 +25,7 @@ using Daldarix.Cloud.Common.Models;
 using System.Windows.Media.Imaging;
 using Newtonsoft.Json;
 using Microsoft.Practices.ObjectBuilder;
+using PathSettings = Daldarix.Common.Base.PathSettings;
 
 namespace Daldarix.Rendering.ApplicationLayer.Controllers
 {

@@ -18,6 +18,7 @@ using System.Windows.Threading;
 namespace Daldarix.Rendering.ApplicationLayer.Controllers
 {
     using Daldarix.Cloud.Common;
+    using PathSettings = Daldarix.Common.Base.PathSettings;
 
     /// <summary>
     /// One welcome screen entry: a recent document, a SolidWorks file or an online sample, with pin

@@ -11,6 +11,7 @@ using Daldarix.LocalizationResources.ApplicationsResources;
 using Daldarix.LocalizationResources.GlobalExceptionResources;
 using Daldarix.Presentation.BasicControls.Dialogs;
 using Daldarix.Presentation.BasicControls.FolderBrowser;
+using PathSettings = Daldarix.Common.Base.PathSettings;
 
 namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 {

@@ -54,6 +54,7 @@ using Daldarix.Exchange;
 using SaveFileDialog = System.Windows.Forms.SaveFileDialog;
 using DialogResult = System.Windows.Forms.DialogResult;
 using UriImageHandle = Daldarix.Common.Asset.Asset.UriImageHandle;
+using PathSettings = Daldarix.Common.Base.PathSettings;
 
 namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
 {
