@@ -93,7 +93,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                 {
                     // Clearing the selection empties the current folder, and UpdateCollectionView
                     // then sets FilesCollectionView to null.
-                    currentFolder = null;
+                    SetCurrentFolder(null);
                     fileViewModel = null;
                     UpdateCollectionView();
                     RaisePropertyChanged(nameof(CurrentFolder));
@@ -543,28 +543,28 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 
         private void SetCurrentFolderInternal(string folder)
         {
-            currentFolder = folder;
+            SetCurrentFolder(folder);
 
             // With no view model for the current folder, the path is treated as a new root folder,
             // and one is created and added to rootFolders.
             if (fileViewModel != null)
             {
                 var parent = fileViewModel.Parent as WebFileViewModel;
-                parentFolder = parent != null ? parent.BaseModel.Path : null;
+                SetParentFolder(parent != null ? parent.BaseModel.Path : null);
             }
             else // Add a new root folder
             {
-                parentFolder = null;
+                SetParentFolder(null);
 
                 var model = new PathModel
                 {
-                    DisplayName = currentFolder,
+                    DisplayName = CurrentFolder,
                     IsFolder = true,
-                    Path = currentFolder,
+                    Path = CurrentFolder,
                     RootFolder = string.Empty
                 };
 
-                fileViewModel = new WebFileViewModel(null, model, sharedApplicationSettings, userSettings,
+                fileViewModel = new WebFileViewModel(null, model, sharedApplicationSettings, UserSettings,
                     notifications)
                 { IsSelected = true };
 
@@ -580,7 +580,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 
         private void UpdateCollectionView()
         {
-            if (string.IsNullOrEmpty(currentFolder))
+            if (string.IsNullOrEmpty(CurrentFolder))
             {
                 FilesCollectionView = null;
                 RaisePropertyChanged(nameof(FilesCollectionView));
@@ -636,11 +636,11 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
         }
         private bool CanRefreshSelectedFiles()
         {
-            return selectedFiles != null && selectedFiles.Count > 0;
+            return SelectedFiles != null && SelectedFiles.Count > 0;
         }
         private void RefreshSelectedFilesHandler()
         {
-            var webFiles = selectedFiles.OfType<IWebFileViewModel>().Where(x => x.IsAFile);
+            var webFiles = SelectedFiles.OfType<IWebFileViewModel>().Where(x => x.IsAFile);
             foreach (var webFile in webFiles)
             {
                 webFile.Refresh();
