@@ -31,6 +31,7 @@ using Daldarix.UI.Commands;
 using Daldarix.UI.Configuration;
 using Daldarix.UI.Main;
 using Daldarix.UI.Options;
+using Daldarix.UI.WebBrowsing;
 
 namespace Daldarix.Rendering.ApplicationLayer
 {
@@ -45,6 +46,7 @@ namespace Daldarix.Rendering.ApplicationLayer
         private const string ViewportContentType = "Viewport";
         private const string RenderOutputContentType = "RenderOutput";
         private const string ImageViewerContentType = "ImageViewer";
+        private const string WebBrowserContentType = "WebBrowser";
 
         private readonly IMainDocumentContext documentContext;
         private readonly IMainWindowProvider mainWindowProvider;
@@ -199,6 +201,8 @@ namespace Daldarix.Rendering.ApplicationLayer
                 (sender, e) => documentContext.Get<OptionsController>(new OptionsWindow()).Start()));
             Window.CommandBindings.Add(new CommandBinding(MainCommands.ShowImageViewer,
                 (sender, e) => OpenImageViewer(e.Parameter as string)));
+            Window.CommandBindings.Add(new CommandBinding(MainCommands.OpenWebBrowser,
+                (sender, e) => OpenWebBrowser(e.Parameter as Uri ?? (e.Parameter is string address ? new Uri(address) : null))));
             Window.CommandBindings.Add(new CommandBinding(MainCommands.ShowOutputViewer, (sender, e) => ShowRenderOutputView()));
             Window.CommandBindings.Add(new CommandBinding(MainCommands.ShowLibrary,
                 (sender, e) => mainWindowViewModel.LibraryVisible = !mainWindowViewModel.LibraryVisible));
@@ -450,6 +454,25 @@ namespace Daldarix.Rendering.ApplicationLayer
             mainWindowViewModel.CurrentImageViewerViewModel = viewModel;
             var document = AddDocumentContent(view, string.IsNullOrEmpty(filename) ? ImageViewerContentType : Path.GetFileName(filename), ImageViewerContentType, true);
             document.Closing += (sender, args) => mainWindowViewModel.ImageViewerViewModels.Remove(viewModel);
+        }
+
+        /// <summary>
+        /// Opens a web browser document, on the address when one is given.
+        /// </summary>
+        private void OpenWebBrowser(Uri address)
+        {
+            var viewModel = new WebBrowserViewModel();
+            var view = new WebBrowserControl();
+            var controller = new WebBrowserController(view, viewModel);
+            if (address != null)
+            {
+                controller.Navigate(address);
+            }
+
+            mainWindowViewModel.WebBrowserViewModels.Add(viewModel);
+            mainWindowViewModel.CurrentWebBrowserViewModel = viewModel;
+            var document = AddDocumentContent(view, address?.Host ?? WebBrowserContentType, WebBrowserContentType, true);
+            document.Closing += (sender, args) => mainWindowViewModel.WebBrowserViewModels.Remove(viewModel);
         }
 
         #endregion
