@@ -72,7 +72,7 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
             LoadSamplesAndRecentDocuments();
 
             mainWindowViewModel.SelectedWelcomeWindowView =
-                            recentDocuments.Count > 0 ? WelcomeWindowView.Prameters : WelcomeWindowView.Presets;
+                            recentDocuments.Count > 0 ? WelcomeWindowView.RecentViz : WelcomeWindowView.Samples;
 
         }
 

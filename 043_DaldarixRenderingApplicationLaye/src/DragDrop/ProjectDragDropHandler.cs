@@ -152,7 +152,7 @@ namespace Daldarix.Rendering.ApplicationLayer.DragDrop
                 // user is told to wait instead of opening a partial file.
                 if (fileBeingDragged.IsDownloading)
                 {
-                    IMainWindowContext context = mainWindowController.FindVisibleViewportViewContext();
+                    var context = mainWindowController.FindVisibleViewportViewContext();
                     context.Get<Common.Interfaces.UI.INotifications>().Show(LocalizationResources.ApplicationLayerResources.ApplicationLayerResource.PAL_Asset_Download, Common.Interfaces.UI.NotificationButtons.Ok, Common.Interfaces.UI.NotificationTypes.AssetInformation);
                 }
                 else
