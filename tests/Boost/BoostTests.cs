@@ -134,6 +134,37 @@ namespace Daldarix.Tests.Boost
 				Assert.Equal("head-b", answer.ClusterHeadHostname);
 			}
 		}
+
+		private static string AskStatus(WebUi webUi, out BoostIrayStatus status)
+		{
+			BoostIrayStatus received = null;
+			string error = null;
+			using (var answered = new ManualResetEventSlim())
+			{
+				BoostStatusProxy.TryGetStatus(webUi.Client.BaseAddress.ToString(), s => { received = s; answered.Set(); }, e => { error = e; answered.Set(); });
+				Assert.True(answered.Wait(TimeSpan.FromSeconds(20)));
+			}
+			status = received;
+			return error;
+		}
+
+		[Fact]
+		public void ClusterStatusIsAskedOfTheWebUi_AndRefusedWithoutLicence()
+		{
+			var running = new BoostIrayStatus { ListeningPort = 8300, RenderingState = "Rendering", ConnectedMachines = 3 };
+			using (var webUi = new WebUi(Mock.Of<IBoostIrayAdapter>(a => a.GetCurrentStatus() == running), WebUi.Licensed()))
+			{
+				Assert.Null(AskStatus(webUi, out var status));
+				Assert.Equal(3, status.ConnectedMachines);
+				Assert.Equal("Rendering", status.RenderingState);
+			}
+
+			using (var webUi = new WebUi(Mock.Of<IBoostIrayAdapter>(a => a.GetCurrentStatus() == running), new SylerixLicenseController(null)))
+			{
+				Assert.Contains("403", AskStatus(webUi, out var status));
+				Assert.Null(status);
+			}
+		}
 	}
 
 	public class LicensingTests
