@@ -7,6 +7,7 @@ namespace Daldarix.Cloud.Common
     /// Base of the render definition commands: what a render job renders.
     /// </summary>
     [Serializable]
+    [XmlInclude(typeof(SingleFrameRenderDefinitionCommand))]
     [XmlInclude(typeof(AllCamerasRenderDefinitionCommand))]
     [XmlInclude(typeof(AllConfigurationsRenderDefinitionCommand))]
     [XmlInclude(typeof(PanoramicRenderDefinitionCommand))]
