@@ -26,6 +26,7 @@ using System.Windows.Media.Imaging;
 using Newtonsoft.Json;
 using Microsoft.Practices.ObjectBuilder;
 using Daldarix.MetadataInjector.ExtensionMethods;
+using PathSettings = Daldarix.Common.Base.PathSettings;
 
 namespace Daldarix.Rendering.ApplicationLayer.Controllers
 {
@@ -72,7 +73,7 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
             LoadSamplesAndRecentDocuments();
 
             mainWindowViewModel.SelectedWelcomeWindowView =
-                            recentDocuments.Count > 0 ? WelcomeWindowView.Prameters : WelcomeWindowView.Presets;
+                            recentDocuments.Count > 0 ? WelcomeWindowView.RecentViz : WelcomeWindowView.Samples;
 
         }
 

@@ -55,6 +55,7 @@ using SaveFileDialog = System.Windows.Forms.SaveFileDialog;
 using DialogResult = System.Windows.Forms.DialogResult;
 using UriImageHandle = Daldarix.Common.Asset.Asset.UriImageHandle;
 using Daldarix.Common.Project.Nodes;
+using PathSettings = Daldarix.Common.Base.PathSettings;
 
 namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
 {
