@@ -13,6 +13,7 @@ using Daldarix.Rendering.ApplicationLayer.ViewModels;
 using Daldarix.Presentation.BasicControls.Dialogs;
 using Daldarix.Common.Interfaces.UI;
 using Daldarix.Common.Base.Types;
+using Daldarix.Exchange.Tessellation.Types;
 
 namespace Daldarix.Rendering.ApplicationLayer.ImportDialog
 {
@@ -380,7 +381,8 @@ namespace Daldarix.Rendering.ApplicationLayer.ImportDialog
                 RaiseThisPropertyChanged("TessellationQuality");
                 // Each advanced setter below compares against its own field, so setting one to the
                 // value it already holds raises nothing.
-                var tessSettings = TessellationSettings.CalcAdvancedFromTq((float)value);
+                var tessSettings = new MeshRefinementData();
+                tessSettings.CalcAdvancedFromTq(value);
                 DistTolerance = tessSettings.DistTolerance;
                 MaxEdgeLength = tessSettings.MaxEdgeLength;
                 NormalAngleTolerance = tessSettings.NormalAngleTolerance;
@@ -404,7 +406,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ImportDialog
                 // equality check compares the raw input, so repeating 0.001 clamps and recomputes
                 // again.
                 distTolerance = Math.Max(0.002f, value);
-                var customTessSetting = new TessellationSettings.AdvancedTessellationSettings
+                var customTessSetting = new MeshRefinementData
                 {
                     DistTolerance = distTolerance,
                     MaxEdgeLength = maxEdgeLength,
@@ -415,7 +417,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ImportDialog
                 // yields a quality DoubleEqual to the stored one. Because distTolerance is
                 // assigned first, the recomputation can overwrite it again before DistTolerance is
                 // raised.
-                TessellationQuality = TessellationSettings.CalcTqFromAdvanced(customTessSetting);
+                TessellationQuality = customTessSetting.CalcTqFromAdvanced();
                 RaiseThisPropertyChanged("DistTolerance");
             }
         }

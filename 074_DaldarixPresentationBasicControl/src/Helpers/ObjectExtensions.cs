@@ -1,7 +1,7 @@
 namespace Daldarix.Presentation.BasicControls.Helpers
 {
     /// <summary>
-    /// Reads public properties of an object by name.
+    /// Reads and writes public properties of an object by name.
     /// </summary>
     public static class ObjectExtensions
     {
@@ -25,6 +25,15 @@ namespace Daldarix.Presentation.BasicControls.Helpers
         public static T GetPropertyValue<T>(this object obj, string propertyName)
         {
             return obj.GetPropertyValue(propertyName) is T value ? value : default(T);
+        }
+
+        /// <summary>
+        /// Writes the property through its setter; an object without such a property is left as it
+        /// is.
+        /// </summary>
+        public static void SetPropertyValue(this object obj, string propertyName, object value)
+        {
+            obj.GetType().GetProperty(propertyName)?.SetValue(obj, value, null);
         }
     }
 }

@@ -18,6 +18,7 @@ using Daldarix.LocalizationResources.ApplicationLayerResources;
 using Daldarix.Presentation.BasicControls;
 using Daldarix.Rendering.ApplicationLayer.Controllers;
 using Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes;
+using Daldarix.LorbeTra.Manipulate.Interfaces;
 using FormationType = Daldarix.Common.Base.Types.FormationType;
 using Visibility = Daldarix.Common.Interfaces.Draw.Visibility;
 
@@ -58,6 +59,23 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Multi
         private RelayCommand mateToModelCommand;
         private RelayCommand mergeModelsCommand;
         private RelayCommand pasteMaterialCommand;
+
+        public MultiModelViewModel(IUiChanger changer,
+                                   IUserSettings userSettings,
+                                   IModelHelpers modelHelpers,
+                                   ISimpleCurrents simpleCurrents,
+                                   IAnimationDataProvider animationDataProvider,
+                                   IClipboardManager clipboardManager,
+                                   IComposerProductSettings productSettings)
+            : base(changer, userSettings)
+        {
+            _modelHelpers = modelHelpers;
+            _simpleCurrents = simpleCurrents;
+            _animationDataProvider = animationDataProvider;
+            _clipboardManager = clipboardManager;
+            FeatureSettings = productSettings.FeatureSettings;
+            MultiPhysicsViewModel = new MultiPhysicsViewModel<IModelPhysicsViewModel>(changer, userSettings);
+        }
 
         /// <summary>
         /// Replacing the selection also updates the summary text and rebinds the physics editor to
@@ -435,6 +453,11 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Multi
         }
 
         public bool IsSingleSelection => false;
+
+        /// <summary>
+        /// True while the selection holds plain models only, no copies made by a pattern.
+        /// </summary>
+        public bool ShowOnlyInModels => viewModels != null && viewModels.All(viewModel => !(viewModel is PatternedInstanceVm));
 
         public void Reset()
         {

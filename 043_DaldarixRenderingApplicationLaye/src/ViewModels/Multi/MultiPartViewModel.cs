@@ -25,12 +25,14 @@ using Daldarix.Common.Interfaces.System;
 using Daldarix.Common.Interfaces.Threading;
 using Daldarix.Common.Interfaces.UI;
 using Daldarix.Common.Project.Base;
+using Daldarix.Exchange.Tessellation.Types;
 using Daldarix.LocalizationResources.ApplicationLayerResources;
 using Daldarix.Presentation.BasicControls;
 using Daldarix.Rendering.ApplicationLayer.Controllers;
 using Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes;
 using Daldarix.LorbeTra.Drawing.Interfaces;
 using Daldarix.LorbeTra.Manipulate;
+using Daldarix.LorbeTra.Manipulate.Interfaces;
 using Daldarix.LorbeTra.ProjectDrawing;
 using Daldarix.ObjectPanarchy.Panarchy;
 using SR = Daldarix.LocalizationResources.ApplicationLayerResources.ApplicationLayerResource;
@@ -115,6 +117,24 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Multi
 		private Float3 pivotRotation;
 
 		private Float3 scale;
+
+		public MultiPartViewModel(IUiChanger changer, IUserSettings userSettings, IClipboardManager clipboardManager, INotifications notifications, IAnimationDataProvider animationDataProvider, IObjectNameManager objectNameManager, IPartMerger partMerger, IProgressManager progressManager, IFrameQueueing frameQueueing, IContext context, ILongJobManager longJobManager, IModelHelpers modelHelpers, IComposerProductSettings productSettings)
+			: base(changer, userSettings)
+		{
+			_clipboardManager = clipboardManager;
+			_notifications = notifications;
+			_animationDataProvider = animationDataProvider;
+			_objectNameManager = objectNameManager;
+			_partMerger = partMerger;
+			_progressManager = progressManager;
+			_frameQueueing = frameQueueing;
+			_context = context;
+			_longJobManager = longJobManager;
+			_modelHelpers = modelHelpers;
+			FeatureSettings = productSettings.FeatureSettings;
+			MultiPhysicsViewModel = new MultiPhysicsViewModel<IPartPhysicsViewModel>(changer, userSettings);
+		}
+
         public delegate void CloseParentPopup();
         public CloseParentPopup ClosePopup;
 
@@ -738,7 +758,8 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Multi
 					// Changing the quality derives all three advanced values from it. Each of
 					// those setters calls back into TessellationQuality, and the inequality check
 					// above ends the loop.
-					TessellationSettings.AdvancedTessellationSettings newAdvancedTessellations = TessellationSettings.CalcAdvancedFromTq((float)value);
+					MeshRefinementData newAdvancedTessellations = new MeshRefinementData();
+					newAdvancedTessellations.CalcAdvancedFromTq(value);
 					DistTolerance = newAdvancedTessellations.DistTolerance;
 					MaxEdgeLength = newAdvancedTessellations.MaxEdgeLength;
 					NormalAngleTolerance = newAdvancedTessellations.NormalAngleTolerance;
@@ -760,7 +781,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Multi
 					// Distance tolerance has a lower bound. Changing it recomputes the overall
 					// quality from the three advanced values.
 					_distTolerance = Math.Max(0.0020000000949949026, value);
-					TessellationSettings.AdvancedTessellationSettings advancedSettings = new TessellationSettings.AdvancedTessellationSettings
+					MeshRefinementData advancedSettings = new MeshRefinementData
 					{
 						DistTolerance = _distTolerance,
 						MaxEdgeLength = _maxEdgeLength,
@@ -768,7 +789,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Multi
 					};
 					// Uses the old _maxEdgeLength and _normalAngleTolerance, because those fields
 					// are only updated later in the quality-to-advanced path.
-					TessellationQuality = TessellationSettings.CalcTqFromAdvanced(advancedSettings);
+					TessellationQuality = advancedSettings.CalcTqFromAdvanced();
 					RaiseThisPropertyChanged("DistTolerance");
 				}
 			}
@@ -1171,7 +1192,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Multi
 				// below is then skipped.
 				List<PartViewModel> reTesselatablePartViewModels = viewModels as List<PartViewModel>;
 				IList<IPartInstanceDataModel> assetHandlePartInstances = new List<IPartInstanceDataModel>();
-				IList<TessellationSettings> originalTessellationSettings = new List<TessellationSettings>();
+				IList<MeshRefinementData> originalTessellationSettings = new List<MeshRefinementData>();
 				ProgressJob job = new ProgressJob
 				{
 					Description = string.Format("Re-Tessellate Selected Parts"),
@@ -1191,14 +1212,13 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Multi
 							// Records the values being applied, not each part's previous values.
 							// The abort handler restores from this list, indexed in parallel with
 							// the parts.
-							TessellationSettings oldTessellationSettings = new TessellationSettings((float)TessellationQuality);
-							TessellationSettings.AdvancedTessellationSettings advancedSettings = new TessellationSettings.AdvancedTessellationSettings
+							MeshRefinementData oldTessellationSettings = new MeshRefinementData
 							{
+								TessellationQuality = (float)TessellationQuality,
 								DistTolerance = _distTolerance,
 								NormalAngleTolerance = _normalAngleTolerance,
 								MaxEdgeLength = _maxEdgeLength
 							};
-							oldTessellationSettings.UseAdvancedSettings(advancedSettings);
 							originalTessellationSettings.Add(oldTessellationSettings);
 							viewModel.TessellationQuality = (float)TessellationQuality;
 							viewModel.DistTolerance = DistTolerance;
@@ -1240,16 +1260,16 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Multi
 			}
 		}
 
-		private void MultiPartReTessellationCanceledHandle(List<PartViewModel> partViewModels, IList<TessellationSettings> originalTessellationSettings)
+		private void MultiPartReTessellationCanceledHandle(List<PartViewModel> partViewModels, IList<MeshRefinementData> originalTessellationSettings)
 		{
 			// Assumes originalTessellationSettings has an entry for every part, which is only true
 			// when no part failed during collection.
 			for (int i = 0; i < partViewModels.Count; i++)
 			{
 				partViewModels[i].TessellationQuality = originalTessellationSettings[i].TessellationQuality;
-				partViewModels[i].DistTolerance = originalTessellationSettings[i].GetAdvancedSettings().DistTolerance;
-				partViewModels[i].MaxEdgeLength = originalTessellationSettings[i].GetAdvancedSettings().MaxEdgeLength;
-				partViewModels[i].NormalAngleTolerance = originalTessellationSettings[i].GetAdvancedSettings().NormalAngleTolerance;
+				partViewModels[i].DistTolerance = originalTessellationSettings[i].DistTolerance;
+				partViewModels[i].MaxEdgeLength = originalTessellationSettings[i].MaxEdgeLength;
+				partViewModels[i].NormalAngleTolerance = originalTessellationSettings[i].NormalAngleTolerance;
 			}
 		}
 

@@ -30,16 +30,20 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
     using Daldarix.Common.Graphics.Interfaces.Asset;
     using Daldarix.Common.Graphics.Physics;
     using Daldarix.Common.Import.Asset;
+    using Daldarix.Common.Interfaces;
     using Daldarix.Common.Interfaces.Asset;
     using Daldarix.Common.Interfaces.DataStore;
     using Daldarix.Common.Interfaces.Draw;
     using Daldarix.Common.Interfaces.Import;
     using Daldarix.Common.Interfaces.Manipulate;
     using Daldarix.Common.Interfaces.Progress;
+    using Daldarix.Common.Interfaces.System;
+    using Daldarix.Common.Interfaces.Thumbnail;
     using Daldarix.Common.Interfaces.Threading;
     using Daldarix.Common.Interfaces.UI;
     using Daldarix.Common.Project.Base;
     using Daldarix.Exchange.Scene;
+    using Daldarix.Exchange.Tessellation.Types;
     using Daldarix.LocalizationResources;
     using Daldarix.LocalizationResources.ApplicationLayerResources;
     using Daldarix.LocalizationResources.CommonResources;
@@ -49,6 +53,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
     using Daldarix.Presentation.BasicControls;
     using Daldarix.Presentation.BasicControls.TreeView;
     using Daldarix.Rendering.ApplicationLayer.Controllers;
+    using Daldarix.LorbeTra.Manipulate.Interfaces;
     using ObjectPanarchy.Panarchy;
     using System;
     using System.Collections.Generic;
@@ -284,6 +289,8 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
         /// </summary>
         private bool? _isPartiallyVisible;
 
+        private bool isFadedShadowCatcher;
+
         /// <summary>
         /// The hide command
         /// </summary>
@@ -378,6 +385,59 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
         /// The center command
         /// </summary>
         private RelayCommand centerCommand;
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="PartViewModel"/> class.
+        /// </summary>
+        public PartViewModel(IUiChanger changer,
+                             IProjectPackageDataStoreProvider projectDataStoreProvider,
+                             ICurrentViewportContextProvider currentViewportContextProvider,
+                             IThumbnailQueue<IBaseDataModel> nodeThumbnailQueue,
+                             IUserSettings userSettings,
+                             IComposerProductSettings productSettings,
+                             IUiPositionChanger positionChanger,
+                             IAnimationAssetAccessor animationAssetAccessor,
+                             IDeveloperSettings developerSettings,
+                             FollowableViewModelProvider followableViewModelProvider,
+                             IContext context,
+                             IClipboardManager clipboardManager,
+                             INotifications notifications,
+                             IAssetWrapperBuilder assetWrapperBuilder,
+                             ICameraFocusManager cameraFocusManager,
+                             IAnimationDataProvider animationDataProvider,
+                             IObjectNameManager objectNameManager,
+                             IPartSplitter partSplitter,
+                             IProgressManager progressManager,
+                             IModelHelpers modelHelpers,
+                             Daldarix.LorbeTra.Drawing.Interfaces.IFrameQueueing frameQueueing,
+                             IDataProvider dataProvider,
+                             IMainWindowController mainWindowController,
+                             IProjectCurrents projectCurrents,
+                             DocumentViewModel documentViewModel)
+            : base(changer, projectDataStoreProvider, currentViewportContextProvider, nodeThumbnailQueue,
+                   userSettings, positionChanger, animationAssetAccessor, developerSettings, followableViewModelProvider, productSettings)
+        {
+            this.context = context;
+            this.clipboardManager = clipboardManager;
+            this.notifications = notifications;
+            this.assetWrapperBuilder = assetWrapperBuilder;
+            this.cameraFocusManager = cameraFocusManager;
+            this.animationDataProvider = animationDataProvider;
+            this.objectNameManager = objectNameManager;
+            this.partSplitter = partSplitter;
+            this.progressManager = progressManager;
+            this.modelHelpers = modelHelpers;
+            this.frameQueueing = frameQueueing;
+            this.dataProvider = dataProvider;
+            this.mainWindowController = mainWindowController;
+            this.projectCurrents = projectCurrents;
+            this.documentViewModel = documentViewModel;
+
+            // The rename prompt offers "don't ask again"; ChangeNameAskUser keeps the answer.
+            showDontAskAgain = true;
+            visibilityModes = (Visibility[])Enum.GetValues(typeof(Visibility));
+            UndoPositionStack = new Stack<ListUndoHistoryData>();
+        }
 
         /// <summary>
         /// Gets or sets the data model.
@@ -1591,7 +1651,8 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
                 // Setting the quality recalculates all three advanced values. DistTolerance in
                 // turn recalculates the quality. The equality guard at the top ends that loop once
                 // the values agree.
-                var advancedSettings = TessellationSettings.CalcAdvancedFromTq((float)value);
+                var advancedSettings = new MeshRefinementData();
+                advancedSettings.CalcAdvancedFromTq(value);
 
                 DistTolerance = advancedSettings.DistTolerance;
                 MaxEdgeLength = advancedSettings.MaxEdgeLength;
@@ -1618,12 +1679,12 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
                 // 0.002.
                 distTolerance = Math.Max(0.002f, value);
 
-                var advancedSettings = new TessellationSettings.AdvancedTessellationSettings
+                var advancedSettings = new MeshRefinementData
                     { DistTolerance = distTolerance, MaxEdgeLength = maxEdgeLength, NormalAngleTolerance = normalAngleTolerance };
 
                 // This writes through the property, so a quality derived from the new tolerance
                 // refreshes the other advanced values as well.
-                TessellationQuality = TessellationSettings.CalcTqFromAdvanced(advancedSettings);
+                TessellationQuality = advancedSettings.CalcTqFromAdvanced();
 
                 RaiseThisPropertyChanged(nameof(DistTolerance));
             }
@@ -3029,7 +3090,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
 
             // Without tessellation settings the source cannot be retessellated, and null is
             // returned.
-            if (originalAssetHandle.ImportDataProcessorSettings.TessellationSettings != null)
+            if (originalAssetHandle.ImportDataProcessorSettings.MeshRefinementSettings != null)
             {
                 // Deep clones are made so the original part and handle stay intact until the swap,
                 // and cancelling leaves them in use.
@@ -3044,19 +3105,20 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
                 {
                     // The quality and the advanced values currently shown in the view are written
                     // to the cloned handle's settings.
-                    newImportedMeshHandle.ImportDataProcessorSettings.TessellationSettings.TessellationQuality =
+                    newImportedMeshHandle.ImportDataProcessorSettings.MeshRefinementSettings.TessellationQuality =
                         (float)tessellationQuality;
-                    //clear the advanced settings! This way we can check if a file has been re-tessellated.
-                    newImportedMeshHandle.ImportDataProcessorSettings.TessellationSettings.ClearAdvancedSettings();
 
-                    var advancedTessellationSettings = new TessellationSettings.AdvancedTessellationSettings
+                    var advancedTessellationSettings = new MeshRefinementData
                     {
                         DistTolerance = distTolerance,
                         NormalAngleTolerance = normalAngleTolerance,
-                        MaxEdgeLength = maxEdgeLength
+                        MaxEdgeLength = maxEdgeLength,
+                        UseMaxEdgeLength = maxEdgeLength > 0,
+                        TessellationQuality = tessellationQuality,
+                        MeshRefinement = MeshRefinementMode.Advanced
                     };
 
-                    newImportedMeshHandle.ImportDataProcessorSettings.TessellationSettings.UseAdvancedSettings(advancedTessellationSettings);
+                    newImportedMeshHandle.ImportDataProcessorSettings.MeshRefinementSettings.CopyFrom(advancedTessellationSettings);
 
                     inventoryPart.AssetHandle = newImportedMeshHandle;
 
@@ -3134,15 +3196,15 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
                 // After a cancel, the view's tessellation fields are reset from the original
                 // handle, so they match the geometry that is still in use.
                 TessellationQuality =
-                    tmpImportMeshHandle.ImportDataProcessorSettings.TessellationSettings.TessellationQuality;
+                    tmpImportMeshHandle.ImportDataProcessorSettings.MeshRefinementSettings.TessellationQuality;
                 DistTolerance =
-                    tmpImportMeshHandle.ImportDataProcessorSettings.TessellationSettings.GetAdvancedSettings()
+                    tmpImportMeshHandle.ImportDataProcessorSettings.MeshRefinementSettings
                         .DistTolerance;
                 MaxEdgeLength =
-                    tmpImportMeshHandle.ImportDataProcessorSettings.TessellationSettings.GetAdvancedSettings()
+                    tmpImportMeshHandle.ImportDataProcessorSettings.MeshRefinementSettings
                         .MaxEdgeLength;
                 NormalAngleTolerance =
-                    tmpImportMeshHandle.ImportDataProcessorSettings.TessellationSettings.GetAdvancedSettings()
+                    tmpImportMeshHandle.ImportDataProcessorSettings.MeshRefinementSettings
                         .NormalAngleTolerance;
             }
         }
@@ -3689,11 +3751,11 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
             {
                 // The backing fields are written directly, so the setters' recalculation and
                 // notifications do not run during setup.
-                tessellationQuality = importedMeshHandle.ImportDataProcessorSettings.TessellationSettings.TessellationQuality;
-                distTolerance = importedMeshHandle.ImportDataProcessorSettings.TessellationSettings.GetAdvancedSettings().DistTolerance;
-                maxEdgeLength = importedMeshHandle.ImportDataProcessorSettings.TessellationSettings.GetAdvancedSettings().MaxEdgeLength;
+                tessellationQuality = importedMeshHandle.ImportDataProcessorSettings.MeshRefinementSettings.TessellationQuality;
+                distTolerance = importedMeshHandle.ImportDataProcessorSettings.MeshRefinementSettings.DistTolerance;
+                maxEdgeLength = importedMeshHandle.ImportDataProcessorSettings.MeshRefinementSettings.MaxEdgeLength;
                 normalAngleTolerance =
-                    importedMeshHandle.ImportDataProcessorSettings.TessellationSettings.GetAdvancedSettings().NormalAngleTolerance;
+                    importedMeshHandle.ImportDataProcessorSettings.MeshRefinementSettings.NormalAngleTolerance;
             }
             else
             {
@@ -3711,8 +3773,8 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
 
             if (importedMeshHandle != null && importedMeshHandle.ImportDataProcessorSettings != null)
             {
-                IsTessellationAvailable = importedMeshHandle.ImportDataProcessorSettings.TessellationSettings != null;
-                IsTessellationInternal = importedMeshHandle.ImportDataProcessorSettings.UseInternalTessellation;
+                IsTessellationAvailable = importedMeshHandle.ImportDataProcessorSettings.MeshRefinementSettings != null;
+                IsTessellationInternal = importedMeshHandle.ImportDataProcessorSettings.ImporterHint == ImporterHint.DisplayList;
             }
             else
             {
@@ -3975,6 +4037,58 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
             TextureMapping.CurTextMapMode.Mode = MappingModes.AutoSizedBox;
 
             TextureMapping.FitToPart();
+        }
+
+        /// <summary>
+        /// Every node of the tree except the given one and what lies below it.
+        /// </summary>
+        public IEnumerable<IPartParentViewModel> GetSelfAndDescendentsExcept(IPartParentViewModel thiss)
+        {
+            var excluded = new HashSet<IPartParentViewModel>(thiss?.GetSelfAndDescendents() ?? Enumerable.Empty<IPartParentViewModel>());
+            return GetSelfAndDescendents().Where(vm => !excluded.Contains(vm));
+        }
+
+        /// <summary>
+        /// Gets or sets a value indicating whether the shadow catcher fades out.
+        /// </summary>
+        public bool IsFadedShadowCatcher
+        {
+            get { return isFadedShadowCatcher; }
+            set
+            {
+                if (isFadedShadowCatcher == value)
+                {
+                    return;
+                }
+                isFadedShadowCatcher = value;
+                RaiseThisPropertyChanged(nameof(IsFadedShadowCatcher));
+            }
+        }
+
+        /// <summary>
+        /// Parts are refined through their tessellation settings; there is no refinement view model.
+        /// </summary>
+        public IPartMeshRefinementViewModel MeshRefinementViewModel => null;
+
+        /// <summary>
+        /// Stops listening to the part and its model.
+        /// </summary>
+        public void Dispose()
+        {
+            if (DataModel == null)
+            {
+                return;
+            }
+            DataModel.PropertyChanged -= PartDataModelPropertyChanged;
+            if (DataModel.Model != null)
+            {
+                DataModel.Model.PropertyChanged -= ModelDataModelPropertyChanged;
+            }
+            if (partVisibilityWatcher != null)
+            {
+                partVisibilityWatcher.VisibilityResolvedChanged -= PartVisibilityWatcherOnVisibilityResolvedChanged;
+                partVisibilityWatcher = null;
+            }
         }
 
         /// <summary>
