@@ -34,7 +34,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Threading;
 using IInventoryMaterialDataModel = Daldarix.Common.DataModel.DataModels.IInventoryMaterialDataModel;
-using IMainWindowController = Daldarix.Rendering.ApplicationLayer.Controllers.IMainWindowController;
+using IMainWindowController = Daldarix.Rendering.ApplicationLayer.IMainWindowController;
 using IPartInstanceDataModel = Daldarix.Common.DataModel.DataModels.IPartInstanceDataModel;
 
 namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Materials

@@ -746,6 +746,14 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
         public virtual void Save(string file){}
         #endregion
         #region Implementations
+        /// <summary>
+        /// Checks the calling thread only where the view model has a dispatcher.
+        /// </summary>
+        protected void VerifyAccessWithNullCheck()
+        {
+            Dispatcher?.VerifyAccess();
+        }
+
         protected virtual TextureOperations GetTextureOperations()
         {
             return materialDataModel.GetValue<TextureOperations>(textureOperationsPropertyPath);
