@@ -138,7 +138,7 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
                     // below for the state it has now.
                     ViewModel.CurrentModelSetDataModel = _documentViewModel.CurrentModelSetDataModel;
                 }
-                else if (e.PropertyName.Equals(nameof(ViewModel.CurrentCamera)))
+                else if (e.PropertyName.Equals(nameof(_documentViewModel.CurrentCamera)))
                 {
                     ViewModel.CreateAutoKeyframeForCameraSequence();
                 }

@@ -3,6 +3,7 @@ namespace Daldarix.Common.DataModel.ViewModels {
     using System.ComponentModel;
     using System.Reflection;
 
+    using Daldarix.Common.Base.Types.Interfaces;
     using Daldarix.Common.DataModel.DataModels;
     using Daldarix.Common.Interfaces;
 
@@ -10,7 +11,7 @@ namespace Daldarix.Common.DataModel.ViewModels {
     /// One animation row of the timeline.
     /// </summary>
     [Obfuscation(Exclude = true)]
-    public interface IAnimationViewModel : INotifyPropertyChanged, IDisposable {
+    public interface IAnimationViewModel : ISelectable, INotifyPropertyChanged, IDisposable {
         string Name { get; set; }
 
         Guid Guid { get; }
