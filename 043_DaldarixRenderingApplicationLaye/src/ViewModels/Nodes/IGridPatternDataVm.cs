@@ -1,0 +1,14 @@
+namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
+{
+    using System.Reflection;
+
+    using Daldarix.Common.DataModel.ViewModels;
+
+    /// <summary>
+    /// View model of a grid pattern's settings.
+    /// </summary>
+    [Obfuscation(Exclude = true)]
+    public interface IGridPatternDataVm : IPatternDataVm
+    {
+    }
+}
