@@ -28,11 +28,6 @@ namespace Daldarix.Presentation.BasicControls
             this.canExecute = canExecute;
         }
 
-        /// <summary>
-        /// The text a menu shows for the command; a view model may change it as its state changes.
-        /// </summary>
-        public string Title { get; set; }
-
         public event EventHandler CanExecuteChanged
         {
             add { CommandManager.RequerySuggested += value; }

@@ -88,6 +88,14 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
             return title;
         }
 
+        /// <summary>
+        /// Opens the library in the folder.
+        /// </summary>
+        public void SetInitialFolder( string folder )
+        {
+            NavigateTo( folder );
+        }
+
         public bool IsExpanded
         {
             get => isExpanded;

@@ -30,14 +30,6 @@ namespace Daldarix.UI.FilesAndFolders
         }
 
         /// <summary>
-        /// The view model of a root path, which has no parent.
-        /// </summary>
-        public static IFileViewModel Get(string path, IUserSettings settings)
-        {
-            return Get(path, null, settings);
-        }
-
-        /// <summary>
         /// Forgets the view model and disposes it; a later Get of its path makes a new one.
         /// </summary>
         public static void Remove(IFileViewModel viewModel)
