@@ -284,8 +284,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
 
         public IEnumerable<IPartParentViewModel> GetSelfAndDescendentsExcept(IPartParentViewModel thiss)
         {
-            var excluded = new HashSet<IPartParentViewModel>(thiss?.GetSelfAndDescendents() ?? Enumerable.Empty<IPartParentViewModel>());
-            return GetSelfAndDescendents().Where(vm => !excluded.Contains(vm));
+            return this.SelfAndDescendentsExcept(thiss);
         }
 
         protected override void ChildrenChanged(object sender, NotifyCollectionChangedEventArgs e)

@@ -4044,8 +4044,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
         /// </summary>
         public IEnumerable<IPartParentViewModel> GetSelfAndDescendentsExcept(IPartParentViewModel thiss)
         {
-            var excluded = new HashSet<IPartParentViewModel>(thiss?.GetSelfAndDescendents() ?? Enumerable.Empty<IPartParentViewModel>());
-            return GetSelfAndDescendents().Where(vm => !excluded.Contains(vm));
+            return this.SelfAndDescendentsExcept(thiss);
         }
 
         /// <summary>

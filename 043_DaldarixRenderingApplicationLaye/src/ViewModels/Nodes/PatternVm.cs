@@ -475,7 +475,17 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
         }
 
 
-        public bool IsShadowCatcher => false;
+        public bool IsShadowCatcher
+        {
+            get { return false; }
+            set { }
+        }
+
+        public bool IsFadedShadowCatcher
+        {
+            get { return false; }
+            set { }
+        }
 
 
 
@@ -1221,6 +1231,24 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
         /// <summary>
         /// Yields depth-first, parent before its children.
         /// </summary>
+        public IEnumerable<IPartParentViewModel> GetSelfAndDescendentsExcept(IPartParentViewModel thiss)
+        {
+            return this.SelfAndDescendentsExcept(thiss);
+        }
+
+        /// <summary>
+        /// Stops listening to the pattern and lets go of its formation view model.
+        /// </summary>
+        public void Dispose()
+        {
+            if (base.DataModel != null)
+            {
+                base.DataModel.PropertyChanged -= PatternInstanceDmPropertyChanged;
+                base.DataModel.Models.CollectionChanged -= ModelsCollectionChanged;
+            }
+            PatternDataVm?.Dispose();
+        }
+
         public IEnumerable<IPartParentViewModel> GetSelfAndDescendents()
         {
             yield return this;
