@@ -136,6 +136,34 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
       get { return pdmVaultViewModel; }
     }
 
+    public bool Is3DxWorkOffline => ProductSettings.License?.Is3DxWorkOffline ?? false;
+
+    public bool Is3DXPlatformOffline => ProductSettings.License?.Is3DxPlatformOffline ?? false;
+
+    public bool EnableUvEditing => userSettings.EnableUvEditing;
+
+    private bool uvEditorVisible;
+    public bool UVEditorVisible
+    {
+      get { return uvEditorVisible; }
+      set
+      {
+        uvEditorVisible = value;
+        RaiseThisPropertyChanged("UVEditorVisible");
+      }
+    }
+
+    private bool useOldAppearanceSystem;
+    public bool UseOldAppearanceSystem
+    {
+      get { return useOldAppearanceSystem; }
+      set
+      {
+        useOldAppearanceSystem = value;
+        RaiseThisPropertyChanged("UseOldAppearanceSystem");
+      }
+    }
+
     private bool interfaceLocked = true;
     public bool InterfaceLocked
     {

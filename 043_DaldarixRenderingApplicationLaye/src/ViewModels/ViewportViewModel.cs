@@ -86,6 +86,12 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
         private string snapshotInfo;
         private ImageSource snapshotImage;
         private System.Windows.Input.Cursor cursorOverride;
+        private ManipulateModes? manipulatorCursorOverride;
+        private bool showManipulatorLabel;
+        private string manipulatorLabelText;
+        private Point manipulatorLabelPosition;
+        private bool manipulatorLabelPositionIsLeft;
+        private string snapshotFilename;
         private ToolbarViewModel toolbarViewModel;
         private TurntablePresentationViewModel turntablePresentationViewModel;
         private PropertyObserver<DocumentViewModel> documentViewModelObserver;
@@ -1226,15 +1232,16 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                 if(cursorOverride != null)
                     return cursorOverride;
 
-                if (manipulateMode.CurrentMode == ManipulateModes.Model_Orbit)
+                var cursorMode = manipulatorCursorOverride ?? manipulateMode.CurrentMode;
+                if (cursorMode == ManipulateModes.Model_Orbit)
                     return CustomCursors.CameraRotateCursor;
-                if (manipulateMode.CurrentMode == ManipulateModes.Model_Shift)
+                if (cursorMode == ManipulateModes.Model_Shift)
                     return CustomCursors.CameraShiftCursor;
-                if (manipulateMode.CurrentMode == ManipulateModes.Model_ZoomDolly)
+                if (cursorMode == ManipulateModes.Model_ZoomDolly)
                     return CustomCursors.CameraZoomCursor;
-                if (manipulateMode.CurrentMode == ManipulateModes.Model_PhotoSphereTwist)
+                if (cursorMode == ManipulateModes.Model_PhotoSphereTwist)
                     return CustomCursors.CameraTwistCursor;
-                if (manipulateMode.CurrentMode == ManipulateModes.Model_TurntableDial)
+                if (cursorMode == ManipulateModes.Model_TurntableDial)
                     return System.Windows.Input.Cursors.Cross;
 
                 return System.Windows.Input.Cursors.Arrow;
@@ -1251,6 +1258,63 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
             {
                 cursorOverride = value;
                 RaisePropertyChanged(() => Cursor);
+            }
+        }
+
+        /// <summary>
+        /// A manipulator shows the cursor of this mode instead of the current mode's while it
+        /// works; None gives the current mode's cursor back.
+        /// </summary>
+        public ManipulateModes ManipulatorCursorOverride
+        {
+            set
+            {
+                manipulatorCursorOverride = value == ManipulateModes.None ? (ManipulateModes?)null : value;
+                RaisePropertyChanged(() => Cursor);
+            }
+        }
+
+        /// <summary>
+        /// The label a manipulator shows beside the mouse while it works: its text, where it
+        /// stands and on which side of that point.
+        /// </summary>
+        public bool ShowManipulatorLabel
+        {
+            get { return showManipulatorLabel; }
+            set
+            {
+                showManipulatorLabel = value;
+                RaiseThisPropertyChanged(() => ShowManipulatorLabel);
+            }
+        }
+
+        public string ManipulatorLabelText
+        {
+            get { return manipulatorLabelText; }
+            set
+            {
+                manipulatorLabelText = value;
+                RaiseThisPropertyChanged(() => ManipulatorLabelText);
+            }
+        }
+
+        public Point ManipualtorLabelPosition
+        {
+            get { return manipulatorLabelPosition; }
+            set
+            {
+                manipulatorLabelPosition = value;
+                RaiseThisPropertyChanged(() => ManipualtorLabelPosition);
+            }
+        }
+
+        public bool ManipulatorLabelPositionIsLeft
+        {
+            get { return manipulatorLabelPositionIsLeft; }
+            set
+            {
+                manipulatorLabelPositionIsLeft = value;
+                RaiseThisPropertyChanged(() => ManipulatorLabelPositionIsLeft);
             }
         }
 
@@ -1625,6 +1689,19 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
             {
                 snapshotInfo = value;
                 RaiseThisPropertyChanged(() => SnapshotInfo);
+            }
+        }
+
+        public string SnapshotFilename
+        {
+            get
+            {
+                return snapshotFilename;
+            }
+            set
+            {
+                snapshotFilename = value;
+                RaiseThisPropertyChanged(() => SnapshotFilename);
             }
         }
 

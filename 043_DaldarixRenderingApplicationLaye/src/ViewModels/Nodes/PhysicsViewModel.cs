@@ -169,6 +169,11 @@ public abstract class PhysicsViewModel<T> : BaseDataModelViewModel<T>, IPhysicsV
         }
     }
 
+    /// <summary>
+    /// Every physics type; a part narrows the list.
+    /// </summary>
+    public virtual IEnumerable<PhysicsTypeEnum> AllPhysicsTypes => (PhysicsTypeEnum[])System.Enum.GetValues(typeof(PhysicsTypeEnum));
+
     public IEnumerable<PhysicsCollisionSourceType> AllCollisionTypes
     {
         get
