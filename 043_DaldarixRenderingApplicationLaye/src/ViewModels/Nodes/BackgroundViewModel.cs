@@ -2001,7 +2001,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
 				// After a successful save, the node points at the saved file and takes its name.
 				// Any failure is logged and returns false.
 				uiChanger.ChangeProperty(dm, nameof(IBackgroundDataModel.Texture), docHelpers.FindOrBuildTexture(filename, true));
-				uiChanger.ChangeProperty(dm, nameof(INameable.Name), Path.GetFileNameWithoutExtension(filename));
+				uiChanger.ChangeProperty(dm, nameof(IBackgroundDataModel.Name), Path.GetFileNameWithoutExtension(filename));
 				return true;
 			}
 			catch (Exception e)
