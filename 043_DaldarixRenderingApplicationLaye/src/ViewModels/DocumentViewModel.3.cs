@@ -27,7 +27,6 @@ using System.ComponentModel.Design;
 using System.Windows.Media.Media3D;
 using Daldarix.Common.Interfaces.Drawing;
 using Daldarix.Queue.Client;
-using Optix.cx;
 using Daldarix.Presentation.BasicControls;
 using LANLETRA.ProRender.Visualize;
 using Daldarix.Cloud.Common;

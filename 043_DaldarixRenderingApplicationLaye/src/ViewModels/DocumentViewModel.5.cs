@@ -22,11 +22,8 @@ using Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes;
 using Daldarix.Common.Base;
 using Daldarix.Exchange;
 using Daldarix.LocalizationResources.ApplicationLayerResources;
-using Microsoft.Practices.ObjectBuilder2;
 using Newtonsoft.Json.Linq;
-using WPF = Daldarix.Common.Interfaces.WPF.Contracts.WPF;
 using Daldarix.Cloud.Common.Models;
-using EnumLib = Daldarix.LocalizationResources.ApplicationLayerResources.EnumLib;
 using Daldarix.ObjectPanarchy.Panarchy;
 
 namespace Daldarix.Rendering.ApplicationLayer.ViewModels

@@ -11,7 +11,6 @@ using Daldarix.Common.Base.Types;
 using Daldarix.Common.DataModel;
 using Daldarix.Common.DataModel.Currents;
 using Daldarix.Common.DataModel.DataModels;
-using Daldarix.Common.DataModel.DataModels.Inventory;
 using Daldarix.Common.DataModel.DataModels.Interfaces;
 using Daldarix.Common.DataModel.DataProvider;
 using Daldarix.Common.DataModel.Interfaces;
@@ -32,9 +31,6 @@ using Daldarix.LorbeTra.Export;
 using Daldarix.LorbeTra.Manipulate;
 using Daldarix.LorbeTra.ProjectDrawing;
 using Daldarix.VizBoost.Common;
-using Microsoft.Practices.ObjectBuilder2;
-using mindtouch.dream;
-using Optix.cx;
 
 namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 {
@@ -211,7 +207,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                         // A new camera keeps the animations it arrived with. These are only
                         // registered with the current animation set, not added to the camera
                         // again.
-                        undoRedoManager.AddReference(projectCurrents.CurrentWorld, nameof(ICameraParentDataModel.Cameras), newCameraDm);
+                        undoRedoManager.AddReference(projectCurrents.CurrentWorld, nameof(IWorldDataModel.Cameras), newCameraDm);
                         foreach (var animationDm in newCameraDm.Animations)
                         {
                             ImportAnimationData(animationDm, projectAssetAcquisitionManager, importSession);
@@ -274,7 +270,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 
                 // The material is added to the inventory only after all of its texture maps have
                 // been acquired and added.
-                undoRedoManager.AddReference(dataProvider.Project.Inventory, nameof(IProjectItemInventoryDataModel.Materials), material);
+                undoRedoManager.AddReference(dataProvider.Project.Inventory, nameof(IInventoryDataModel.Materials), material);
             }
 
             /// <summary>
@@ -288,7 +284,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                 {
                     projectAssetAcquisitionManager.AcquireAssets(importSession,
                         new List<IInventoryTextureDataModel> { texture }, new DummyProgressState());
-                    undoRedoManager.AddReference(dataProvider.Project.Inventory, nameof(IProjectItemInventoryDataModel.Textures), texture);
+                    undoRedoManager.AddReference(dataProvider.Project.Inventory, nameof(IInventoryDataModel.Textures), texture);
                 }
             }
 
