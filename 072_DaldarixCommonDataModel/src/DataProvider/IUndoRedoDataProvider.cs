@@ -6,7 +6,7 @@ using Daldarix.Common.DataModel.DataStore;
 namespace Daldarix.Common.DataModel.DataProvider
 {
     [Obfuscation(Exclude = true)]
-    public interface IUndoRedoDataProvider : IProjectPackageDataStoreProvider
+    public interface IUndoRedoDataProvider : IProjectPackageDataStoreProvider, IDataProvider
     {
         /// <summary>
         /// Hides the inherited read-only members to add setters, so undo and redo can swap the
