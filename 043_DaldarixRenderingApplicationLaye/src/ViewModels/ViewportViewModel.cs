@@ -86,7 +86,6 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
         private string snapshotInfo;
         private ImageSource snapshotImage;
         private System.Windows.Input.Cursor cursorOverride;
-        private ManipulateModes? manipulatorCursorOverride;
         private bool showManipulatorLabel;
         private string manipulatorLabelText;
         private Point manipulatorLabelPosition;
@@ -1232,16 +1231,15 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                 if(cursorOverride != null)
                     return cursorOverride;
 
-                var cursorMode = manipulatorCursorOverride ?? manipulateMode.CurrentMode;
-                if (cursorMode == ManipulateModes.Model_Orbit)
+                if (manipulateMode.CurrentMode == ManipulateModes.Model_Orbit)
                     return CustomCursors.CameraRotateCursor;
-                if (cursorMode == ManipulateModes.Model_Shift)
+                if (manipulateMode.CurrentMode == ManipulateModes.Model_Shift)
                     return CustomCursors.CameraShiftCursor;
-                if (cursorMode == ManipulateModes.Model_ZoomDolly)
+                if (manipulateMode.CurrentMode == ManipulateModes.Model_ZoomDolly)
                     return CustomCursors.CameraZoomCursor;
-                if (cursorMode == ManipulateModes.Model_PhotoSphereTwist)
+                if (manipulateMode.CurrentMode == ManipulateModes.Model_PhotoSphereTwist)
                     return CustomCursors.CameraTwistCursor;
-                if (cursorMode == ManipulateModes.Model_TurntableDial)
+                if (manipulateMode.CurrentMode == ManipulateModes.Model_TurntableDial)
                     return System.Windows.Input.Cursors.Cross;
 
                 return System.Windows.Input.Cursors.Arrow;
@@ -1262,15 +1260,38 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
         }
 
         /// <summary>
-        /// A manipulator shows the cursor of this mode instead of the current mode's while it
-        /// works; None gives the current mode's cursor back.
+        /// A manipulator shows the cursor of this mode, as Cursor gives it for the camera modes,
+        /// instead of the current mode's while it works; None gives the current mode's cursor
+        /// back.
         /// </summary>
         public ManipulateModes ManipulatorCursorOverride
         {
             set
             {
-                manipulatorCursorOverride = value == ManipulateModes.None ? (ManipulateModes?)null : value;
-                RaisePropertyChanged(() => Cursor);
+                switch (value)
+                {
+                    case ManipulateModes.None:
+                        CursorOverride = null;
+                        break;
+                    case ManipulateModes.PolarCamera:
+                        CursorOverride = CustomCursors.CameraRotateCursor;
+                        break;
+                    case ManipulateModes.ShiftCamera:
+                        CursorOverride = CustomCursors.CameraShiftCursor;
+                        break;
+                    case ManipulateModes.ZoomCamera:
+                        CursorOverride = CustomCursors.CameraZoomCursor;
+                        break;
+                    case ManipulateModes.TwistCamera:
+                        CursorOverride = CustomCursors.CameraTwistCursor;
+                        break;
+                    case ManipulateModes.LookAtCamera:
+                        CursorOverride = System.Windows.Input.Cursors.Cross;
+                        break;
+                    default:
+                        CursorOverride = System.Windows.Input.Cursors.Arrow;
+                        break;
+                }
             }
         }
 
