@@ -21,7 +21,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                 { SelectingModes.PartGroup, new SelectingModeViewModel { Name = CommonResource.C_Group, Mode = SelectingModes.PartGroup, AllowsManipulate = true } },
                 { SelectingModes.Material, new SelectingModeViewModel { Name = CommonResource.C_Appearance, Mode = SelectingModes.Material, AllowsManipulate = false } }
             };
-            transformModes = new[] { ManipulateModes.Move, ManipulateModes.Scale, ManipulateModes.Edit };
+            transformModes = new[] { ManipulateModes.Move, ManipulateModes.Scale, ManipulateModes.Pivot };
             irtRenderingModeList = (IrtRenderingModeEnum[])Enum.GetValues(typeof(IrtRenderingModeEnum));
 
             RenderingMethodViewModel = new RenderingMethodModeViewModel(userSettings, productSettings.FeatureSettings);
