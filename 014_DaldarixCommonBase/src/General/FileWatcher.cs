@@ -1,22 +1,24 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Threading;
 
 namespace Daldarix.Common.Base.General
 {
     /// <summary>
-    /// Watches files for changes on disk. The first change after the events were (re)activated
-    /// runs the action, on the thread that made the watcher where that thread has a
-    /// synchronization context; later changes are only collected until ReactivateEvents is called.
-    /// PopChangedFiles hands over the files collected so far.
+    /// Watches files for changes on disk. The first change runs the action, on the thread that
+    /// made the watcher where it has a synchronization context; further changes are only
+    /// collected until ReactivateEvents, so one save that touches a file several times is
+    /// reported once.
     /// </summary>
-    public sealed class FileWatcher : IDisposable
+    public class FileWatcher : IDisposable
     {
-        private readonly object sync = new object();
+        private readonly object lockObject = new object();
+        private readonly SynchronizationContext synchronizationContext = SynchronizationContext.Current;
         private readonly Dictionary<string, FileSystemWatcher> watchers = new Dictionary<string, FileSystemWatcher>(StringComparer.OrdinalIgnoreCase);
+        private readonly HashSet<string> watchedFiles = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
         private readonly List<string> changedFiles = new List<string>();
-        private readonly SynchronizationContext context = SynchronizationContext.Current;
         private Action action;
         private bool eventsActive = true;
 
@@ -37,33 +39,28 @@ namespace Daldarix.Common.Base.General
         }
 
         /// <summary>
-        /// Starts watching the file; a file in a folder that does not exist is not watched.
+        /// Starts watching a file; a file watched already is not watched twice.
         /// </summary>
         public void Watch(string file)
         {
-            if (string.IsNullOrEmpty(file))
+            var fullPath = Path.GetFullPath(file);
+            var directory = Path.GetDirectoryName(fullPath);
+            lock (lockObject)
             {
-                return;
-            }
-
-            string fullPath = Path.GetFullPath(file);
-            string directory = Path.GetDirectoryName(fullPath);
-            lock (sync)
-            {
-                if (watchers.ContainsKey(fullPath) || !Directory.Exists(directory))
+                if (!watchedFiles.Add(fullPath) || watchers.ContainsKey(directory))
                 {
                     return;
                 }
 
-                var watcher = new FileSystemWatcher(directory, Path.GetFileName(fullPath))
+                var watcher = new FileSystemWatcher(directory)
                 {
-                    NotifyFilter = NotifyFilters.LastWrite | NotifyFilters.FileName | NotifyFilters.Size
+                    NotifyFilter = NotifyFilters.LastWrite | NotifyFilters.Size | NotifyFilters.FileName
                 };
-                watcher.Changed += (sender, e) => OnChanged(fullPath);
-                watcher.Created += (sender, e) => OnChanged(fullPath);
-                watcher.Renamed += (sender, e) => OnChanged(fullPath);
+                watcher.Changed += OnChanged;
+                watcher.Created += OnChanged;
+                watcher.Renamed += (sender, e) => OnChanged(sender, new FileSystemEventArgs(WatcherChangeTypes.Changed, directory, e.Name));
                 watcher.EnableRaisingEvents = true;
-                watchers.Add(fullPath, watcher);
+                watchers.Add(directory, watcher);
             }
         }
 
@@ -72,9 +69,9 @@ namespace Daldarix.Common.Base.General
         /// </summary>
         public List<string> PopChangedFiles()
         {
-            lock (sync)
+            lock (lockObject)
             {
-                var files = new List<string>(changedFiles);
+                var files = changedFiles.ToList();
                 changedFiles.Clear();
                 return files;
             }
@@ -85,54 +82,67 @@ namespace Daldarix.Common.Base.General
         /// </summary>
         public void ReactivateEvents()
         {
-            lock (sync)
+            lock (lockObject)
             {
                 eventsActive = true;
             }
         }
 
         /// <summary>
-        /// Stops watching every file; files watched afterwards are watched anew.
+        /// Stops watching every file; the watcher can be given files to watch again.
         /// </summary>
         public void Dispose()
         {
-            lock (sync)
+            lock (lockObject)
             {
                 foreach (var watcher in watchers.Values)
                 {
                     watcher.EnableRaisingEvents = false;
                     watcher.Dispose();
                 }
+
                 watchers.Clear();
+                watchedFiles.Clear();
+                changedFiles.Clear();
+                eventsActive = true;
             }
         }
 
-        private void OnChanged(string fullPath)
+        private void OnChanged(object sender, FileSystemEventArgs e)
         {
-            Action changedAction;
-            lock (sync)
+            Action toRun = null;
+            lock (lockObject)
             {
-                if (!changedFiles.Contains(fullPath))
-                {
-                    changedFiles.Add(fullPath);
-                }
-
-                if (!eventsActive || action == null)
+                var fullPath = Path.GetFullPath(e.FullPath);
+                if (!watchedFiles.Contains(fullPath))
                 {
                     return;
                 }
 
-                eventsActive = false;
-                changedAction = action;
+                if (!changedFiles.Contains(fullPath, StringComparer.OrdinalIgnoreCase))
+                {
+                    changedFiles.Add(fullPath);
+                }
+
+                if (eventsActive && action != null)
+                {
+                    eventsActive = false;
+                    toRun = action;
+                }
             }
 
-            if (context != null)
+            if (toRun == null)
             {
-                context.Post(state => changedAction(), null);
+                return;
+            }
+
+            if (synchronizationContext != null)
+            {
+                synchronizationContext.Post(state => toRun(), null);
             }
             else
             {
-                changedAction();
+                toRun();
             }
         }
     }
