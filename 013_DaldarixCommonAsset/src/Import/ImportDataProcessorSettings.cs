@@ -16,8 +16,6 @@ namespace Daldarix.Common.Asset.Import
     public float MeshOptimizationTolerance { get; set; }
     public MeshRefinementData MeshRefinementSettings { get; set; }
     public ImporterHint ImporterHint { get; set; }
-    [System.Xml.Serialization.XmlIgnore]
-    public TessellationSettings TessellationSettings { get; set; }
     public bool ProvidesTessellatableGeometryData { get { return MeshRefinementSettings != null; } }
 
     public ImportDataProcessorSettings() { }
