@@ -12,6 +12,11 @@ namespace Daldarix.Presentation.BasicControls
         public static DragDropController Instance { get; } = new DragDropController();
 
         /// <summary>
+        /// True while a drag started through BeginDragDrop runs.
+        /// </summary>
+        public bool DragDropInProgress { get; private set; }
+
+        /// <summary>
         /// Drags the data from the source until it is dropped or the drag is cancelled, when it
         /// holds data of the given format; the image of the dragged data is not drawn here.
         /// </summary>
@@ -19,7 +24,15 @@ namespace Daldarix.Presentation.BasicControls
         {
             if (!data.GetDataPresent(dataFormat))
                 return DragDropEffects.None;
-            return DragDrop.DoDragDrop(source, data, allowedEffects);
+            DragDropInProgress = true;
+            try
+            {
+                return DragDrop.DoDragDrop(source, data, allowedEffects);
+            }
+            finally
+            {
+                DragDropInProgress = false;
+            }
         }
 
         /// <summary>

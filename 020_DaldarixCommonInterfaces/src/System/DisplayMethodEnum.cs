@@ -12,5 +12,15 @@ namespace Daldarix.Common.Interfaces.System
         Hybrid,
         Render,
         Disk,
+
+        /// <summary>
+        /// The ray-traced display modes of the neuray viewport (042): the renderer delivers frames
+        /// itself, frames are queued one after another up to the sample count, or they are queued once
+        /// the scene has stopped changing; and drawing without the renderer.
+        /// </summary>
+        Interactive,
+        ProgressiveSamples,
+        FastIterations,
+        SoftwareDrawing,
     }
 }

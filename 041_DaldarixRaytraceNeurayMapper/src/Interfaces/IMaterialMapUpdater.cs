@@ -23,6 +23,11 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Interfaces
 
         IMaterialMapData MaterialData { get; }
 
+        /// <summary>
+        /// Gets the name the material is declared under.
+        /// </summary>
+        string MaterialName { get; }
+
         bool IsDisplaced { get; }
 
         void Initialize(IInventoryMaterialDataModel materialDataModel, IPartInstanceDataModel partDataModel, bool enableDisplacement, ITransactionApi transaction, bool forIesThumb, bool forDistill = false);

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using Daldarix.Common.Asset.Asset;
 using Daldarix.Common.Asset.Direct3DWrapper;
-using Daldarix.Common.Base.Optimized;
 using Daldarix.Common.Base.Types;
 using Daldarix.Common.DataModel.DataModels;
 using Daldarix.Common.Graphics.Direct3DWrapper;
@@ -116,7 +115,7 @@ namespace Daldarix.Raytrace.Neuray.Viewer.Drawing
 
             var copyMaterial = new PostProcessMaterial
                                {
-                                   PostProcessFilter = MaterialDescription.PostProcessFilterEnum.ColorMapping_None,
+                                   PostProcessFilter = MaterialDescription.PostProcessFilterEnum.Copy,
                                    PostProcessMap = txt,
                                    OutputGammaCorrection = SimpleCurrents.CurrentCamera.GammaCorrection,
                                    OutputBrightness = SimpleCurrents.CurrentCamera.OutputBrightness
@@ -125,7 +124,7 @@ namespace Daldarix.Raytrace.Neuray.Viewer.Drawing
             // The surface copy is only added once its render target has been written. Before that,
             // no drawable is added, and the cleared colour shows through.
             if (txt != null && txt.IsWrittenRenderTarget())
-                pass.DrawList.AddDrawable(copyMaterial, toolkit.ScreenQuad, Matrix34.Identity, null, new TextureUsageSet(), skipContainerExtensionFiltering: false, containerGuid: Guid.Empty, parentContainerGuid: Guid.Empty, drawState: new DrawState(), subListCategory: DrawableSubListCategories.NeurayDisplay);
+                pass.DrawList.AddDrawable(copyMaterial, toolkit.ScreenQuad, Matrix34.Identity, null, new TextureUsageSet(), useLocalLighting: false, environmentMapSource: Guid.Empty, partGuid: Guid.Empty, drawState: new DrawState(), sublistCategory: DrawableSubListCategories.RenderDisplay);
 
             // Order matters: the opaque raster copy goes first, then the blended ray-traced image
             // and the watermark, then the extensions, which draw on top.
@@ -144,11 +143,11 @@ namespace Daldarix.Raytrace.Neuray.Viewer.Drawing
                             {
                                 AlphaBlendOperation = BlendOperation.Add,
                                 AlphaSourceBlend = Blend.SourceAlpha,
-                                AlphaDestinationBlend = Blend.InverseSourceAlpha,
+                                AlphaDestinationBlend = Blend.InvSourceAlpha,
 
                                 BlendOperation = BlendOperation.Add,
                                 SourceBlend = Blend.SourceAlpha,
-                               DestinationBlend = Blend.InverseSourceAlpha,
+                               DestinationBlend = Blend.InvSourceAlpha,
                                 EnableDepthTest = false,
                             };
 
@@ -164,12 +163,12 @@ namespace Daldarix.Raytrace.Neuray.Viewer.Drawing
                 // coefficient last passed to AssignNeurayTextures.
                 var copyMaterial = new PostProcessMaterial
                                    {
-                                       PostProcessFilter = MaterialDescription.PostProcessFilterEnum.OpacityColorMapping,
+                                       PostProcessFilter = MaterialDescription.PostProcessFilterEnum.CopyBlend,
                                        CopyBlendValue = neurayTextureBlendCoefficient,
                                        PostProcessMap = textureAsset,
                                    };
 
-                pass.DrawList.AddDrawable(copyMaterial, toolkit.ScreenQuad, Matrix34.Identity, null, new TextureUsageSet(), skipContainerExtensionFiltering: false, containerGuid: Guid.Empty, parentContainerGuid: Guid.Empty, drawState: drawState, subListCategory: DrawableSubListCategories.NeurayDisplayBlended);
+                pass.DrawList.AddDrawable(copyMaterial, toolkit.ScreenQuad, Matrix34.Identity, null, new TextureUsageSet(), useLocalLighting: false, environmentMapSource: Guid.Empty, partGuid: Guid.Empty, drawState: drawState, sublistCategory: DrawableSubListCategories.RenderDisplayBlended);
             }
 
             var watermarkWrapper = neurayDrawingToolkit.WatermarkWrapper;
@@ -198,7 +197,7 @@ namespace Daldarix.Raytrace.Neuray.Viewer.Drawing
                 // -1 to 1. With scale (0.5, 0.1667) the translation is (0.5, -0.8333), so the quad
                 // spans x 0..1 and y -1..-0.6667. This assumes toolkit.ScreenQuad covers -1..1.
                 var translation = new Float3(1 - scale.x, -1 + scale.y, 0 );
-                pass.DrawList.AddDrawable(toolkit.WhiteMaterial, toolkit.ScreenQuad, Matrix34.Compose(translation,scale,Float3.Origin), null, usageSet, skipContainerExtensionFiltering: false, containerGuid: Guid.Empty, parentContainerGuid: Guid.Empty, drawState: new DrawState(), subListCategory: DrawableSubListCategories.FullscreenNoise);
+                pass.DrawList.AddDrawable(toolkit.WhiteMaterial, toolkit.ScreenQuad, Matrix34.Compose(translation,scale,Float3.Origin), null, usageSet, useLocalLighting: false, environmentMapSource: Guid.Empty, partGuid: Guid.Empty, drawState: new DrawState(), sublistCategory: DrawableSubListCategories.FullscreenNoise);
             }
         }
 
@@ -253,7 +252,7 @@ namespace Daldarix.Raytrace.Neuray.Viewer.Drawing
                     if (SimpleCurrents.CurrentModelSet.Models.Any(x => x.Guid == model.Guid))
                     {
                         drawingPass.DrawingState.PickTarget = PickTarget.Model;
-                        modelVisualization.SetupModelComponents(this, drawingPass, model);
+                        ModelVisualization.SetupModelComponents(this, drawingPass, model);
                         drawingPass.DrawingState.ObjectSelectionColor = globalDrawingSettings.ObjectModelSelectionColor;
                     }
                 }
@@ -268,10 +267,10 @@ namespace Daldarix.Raytrace.Neuray.Viewer.Drawing
                                            from part in model.Parts
                                            where part.Material == dataModel
                                            select part).Distinct();
-                    drawingPass.DrawingState.PickTarget = PickTarget.ObjectMaterial;
+                    drawingPass.DrawingState.PickTarget = PickTarget.Material;
                     foreach (var matchingPart in allMatchingParts)
                     {
-                        modelVisualization.SetupModelComponents(this, drawingPass, matchingPart);
+                        ModelVisualization.SetupModelComponents(this, drawingPass, matchingPart);
                     }
                     drawingPass.DrawingState.ObjectSelectionColor = globalDrawingSettings.ObjectMaterialSelectionColor;
                 }
@@ -305,15 +304,15 @@ namespace Daldarix.Raytrace.Neuray.Viewer.Drawing
                             drawingPass.DrawingState.PickTarget = PickTarget.Part;
                             foreach (var parentPart in part.FindAllRecursiveChildPartsAndSelf())
                             {
-                                modelVisualization.SetupModelComponents(this, drawingPass, parentPart);
+                                ModelVisualization.SetupModelComponents(this, drawingPass, parentPart);
                             }
                             drawingPass.DrawingState.ObjectSelectionColor = globalDrawingSettings.ObjectPartSelectionColor;
                             break;
-                        case SelectingModes.Joint:
-                            drawingPass.DrawingState.PickTarget = PickTarget.Joint;
+                        case SelectingModes.PartGroup:
+                            drawingPass.DrawingState.PickTarget = PickTarget.PartGroup;
                             foreach (var parentPart in part.FindAllRecursiveChildPartsAndSelf())
                             {
-                                modelVisualization.SetupModelComponents(this, drawingPass, parentPart);
+                                ModelVisualization.SetupModelComponents(this, drawingPass, parentPart);
                             }
                             drawingPass.DrawingState.ObjectSelectionColor = globalDrawingSettings.ObjectJointSelectionColor;
                             break;
@@ -321,7 +320,7 @@ namespace Daldarix.Raytrace.Neuray.Viewer.Drawing
                             drawingPass.DrawingState.PickTarget = PickTarget.Part;
                             foreach (var parentPart in part.FindAllRecursiveChildPartsAndSelf())
                             {
-                                modelVisualization.SetupModelComponents(this, drawingPass, parentPart);
+                                ModelVisualization.SetupModelComponents(this, drawingPass, parentPart);
                             }
                             drawingPass.DrawingState.ObjectSelectionColor = globalDrawingSettings.ObjectMaterialSelectionColor;
                             break;
@@ -330,7 +329,7 @@ namespace Daldarix.Raytrace.Neuray.Viewer.Drawing
                 else if (data is IDecalDataModel)
                 {
                     drawingPass.DrawingState.PickTarget = PickTarget.Part;
-                    decalUser.SetupDecalNode(this, drawingPass, data as IDecalDataModel);
+                    decalUser.SetupDecalNode(this, drawingPass, data as IDecalDataModel, null);
                     // A decal takes the material colour in material mode and the part colour in
                     // every other mode.
                     if (selectingMode.CurrentMode == SelectingModes.Material)
@@ -378,6 +377,10 @@ namespace Daldarix.Raytrace.Neuray.Viewer.Drawing
         }
 
         public override void BuildPickingPassData(IDrawingPass pass)
+        {
+        }
+
+        public override void BuildFacePickingPassData(IDrawingPass pass, IPartInstanceDataModel part)
         {
         }
 

@@ -1,12 +1,11 @@
 using Daldarix.Common.Asset.Direct3DWrapper;
-using Daldarix.Common.Asset.Tools;
 using Daldarix.LocalizationResources;
 using Daldarix.Common.Base.Maths;
 using Daldarix.Common.Base.Types;
 using Daldarix.Common.DataModel.DataModels;
 using Daldarix.Common.DataModel.Manage;
 using Daldarix.Common.Graphics.Material;
-using Daldarix.Common.Graphics.Material.MaterialDescription;
+using static Daldarix.Common.Graphics.Material.MaterialDescription;
 using Daldarix.Common.Interfaces.Asset;
 using Daldarix.Common.Interfaces.Draw;
 using Daldarix.Common.Interfaces.Framework;
@@ -16,7 +15,7 @@ using Daldarix.LorbeTra.Drawing.Interfaces;
 using Daldarix.LorbeTra.Drawing.Low;
 using Daldarix.LorbeTra.Drawing.Manage;
 using Daldarix.LorbeTra.Drawing.Pass;
-using Daldarix.LorbeTra.ProjectDrawing.DrawingStrategy.AProjectDrawingStrategy;
+using Daldarix.LorbeTra.ProjectDrawing.DrawingStrategy;
 using Daldarix.LorbeTra.ProjectDrawing.DrawingStrategy.StrategyComponents;
 using Daldarix.LorbeTra.ProjectDrawing.Interfaces;
 using System;
@@ -122,10 +121,10 @@ namespace Daldarix.Raytrace.Neuray.Viewer.Drawing {
             // Overlapping quads keep the larger value per channel instead of overwriting each
             // other.
             var drawState = new DrawState {
-                AlphaBlendOperation = BlendOperation.BlendOperationMax,
+                AlphaBlendOperation = BlendOperation.Max,
                 AlphaSourceBlend = Blend.One,
                 AlphaDestinationBlend = Blend.Zero,
-                BlendOperation = BlendOperation.BlendOperationMax,
+                BlendOperation = BlendOperation.Max,
                 SourceBlend = Blend.One,
                 DestinationBlend = Blend.Zero
             };
@@ -142,7 +141,7 @@ namespace Daldarix.Raytrace.Neuray.Viewer.Drawing {
                 // The four corner rays of a 70 degree perspective frustum are rotated by the
                 // inverse camera orientation. The filter uses them to look up an undistorted
                 // preview window in the equirectangular image.
-                filterMaterial.PostProcessFilter = (PostProcessFilterEnum.SphericalExpandedEquirectangularProjection | PostProcessFilterEnum.SetAlpha);
+                filterMaterial.PostProcessFilter = PostProcessFilterEnum.LatLonToProjection;
 
                 // The clip range 0.001 to 100000 is only needed to build the frustum; only the ray
                 // directions are used afterwards.
@@ -161,7 +160,7 @@ namespace Daldarix.Raytrace.Neuray.Viewer.Drawing {
                 filterMaterial.ViewVector01 = matrix.Transform3x3(frustum.CalculateRay(new Float2(-1, -1)).Direction);
                 filterMaterial.ViewVector11 = matrix.Transform3x3(frustum.CalculateRay(new Float2(1, -1)).Direction);
             } else {
-                filterMaterial.PostProcessFilter = PostProcessFilterEnum.InpaintDilate;
+                filterMaterial.PostProcessFilter = PostProcessFilterEnum.Copy;
             }
 
             switch(stereo) {
@@ -171,7 +170,7 @@ namespace Daldarix.Raytrace.Neuray.Viewer.Drawing {
                     if(neurayTextures.GetTextureAsset(0,0).BufferIsInitialized()) {
                         
                         filterMaterial.PostProcessMap = neurayTextures.GetTextureAsset(0, 0);
-                        pass.DrawList.AddDrawable(filterMaterial, toolkit.ScreenQuad, Matrix34.Identity, null, new TextureUsageSet(), false, Guid.Empty, Guid.Empty, drawState, DrawableSubListCategories.NeurayDisplay);
+                        pass.DrawList.AddDrawable(filterMaterial, toolkit.ScreenQuad, Matrix34.Identity, null, new TextureUsageSet(), false, Guid.Empty, Guid.Empty, drawState, DrawableSubListCategories.RenderDisplay);
                     }
                     break;
                 case CameraStereoTypes.StereoTwoUp:
@@ -187,7 +186,7 @@ namespace Daldarix.Raytrace.Neuray.Viewer.Drawing {
                                                        0, 0, 1,
                                                        0, -.5f, 0);
 
-                        pass.DrawList.AddDrawable(part0, toolkit.ScreenQuad, transform, null, new TextureUsageSet(),false, Guid.Empty, Guid.Empty, drawState, DrawableSubListCategories.NeurayDisplay);
+                        pass.DrawList.AddDrawable(part0, toolkit.ScreenQuad, transform, null, new TextureUsageSet(),false, Guid.Empty, Guid.Empty, drawState, DrawableSubListCategories.RenderDisplay);
                         
                         // GetLayerCount is checked before layer 1 is read, so a target with one
                         // layer shows only the lower half and leaves the upper half at the clear
@@ -204,7 +203,7 @@ namespace Daldarix.Raytrace.Neuray.Viewer.Drawing {
                                                            0, 0, 1,
                                                            0, 0.5f, 0);
 
-                            pass.DrawList.AddDrawable(part1, toolkit.ScreenQuad, transform2, null, new TextureUsageSet(), false, Guid.Empty, Guid.Empty, drawState, DrawableSubListCategories.NeurayDisplay);
+                            pass.DrawList.AddDrawable(part1, toolkit.ScreenQuad, transform2, null, new TextureUsageSet(), false, Guid.Empty, Guid.Empty, drawState, DrawableSubListCategories.RenderDisplay);
                         }
                     }
                     break;
@@ -219,19 +218,19 @@ namespace Daldarix.Raytrace.Neuray.Viewer.Drawing {
                             // PostProcessLuminance, both at identity transform. Nothing in this
                             // file splits the screen into halves.
                             var part1 = (filterMaterial.Clone() as PostProcessMaterial);
-                            if(part1.PostProcessFilter == (PostProcessFilterEnum.SphericalExpandedEquirectangularProjection | PostProcessFilterEnum.SetAlpha)) {
-                                part1.PostProcessFilter = (PostProcessFilterEnum.SphericalExpandedEquirectangularProjection | PostProcessFilterEnum.SampleAlpha | PostProcessFilterEnum.SetAlpha);
+                            if(part1.PostProcessFilter == PostProcessFilterEnum.LatLonToProjection) {
+                                part1.PostProcessFilter = PostProcessFilterEnum.LatLonToProjectionAnaglyph;
                             } else {
-                                part1.PostProcessFilter = (PostProcessFilterEnum.SampleAlpha | PostProcessFilterEnum.SetAlpha);
+                                part1.PostProcessFilter = PostProcessFilterEnum.Anaglyph;
                             }
 
                             part1.PostProcessMap = eye;
                             part1.PostProcessLuminance = lum;
 
-                            pass.DrawList.AddDrawable(part1, toolkit.ScreenQuad, Matrix34.Identity, null, new TextureUsageSet(), false, Guid.Empty, Guid.Empty, drawState, DrawableSubListCategories.NeurayDisplay);
+                            pass.DrawList.AddDrawable(part1, toolkit.ScreenQuad, Matrix34.Identity, null, new TextureUsageSet(), false, Guid.Empty, Guid.Empty, drawState, DrawableSubListCategories.RenderDisplay);
                         } else {
                             filterMaterial.PostProcessMap = eye;
-                            pass.DrawList.AddDrawable(filterMaterial, toolkit.ScreenQuad, Matrix34.Identity, null, new TextureUsageSet(), false, Guid.Empty, Guid.Empty, drawState, DrawableSubListCategories.NeurayDisplay);
+                            pass.DrawList.AddDrawable(filterMaterial, toolkit.ScreenQuad, Matrix34.Identity, null, new TextureUsageSet(), false, Guid.Empty, Guid.Empty, drawState, DrawableSubListCategories.RenderDisplay);
                         }
                     }
                     break;
@@ -332,7 +331,7 @@ namespace Daldarix.Raytrace.Neuray.Viewer.Drawing {
                     // Selected models that are not in the current model set are ignored.
                     if (SimpleCurrents.CurrentModelSet.Models.Any(x => @x.Guid == model.Guid)) {
                         drawingPass.DrawingState.PickTarget = PickTarget.Model;
-                        modelVisualization.SetupModelComponents(this, drawingPass, model);
+                        ModelVisualization.SetupModelComponents(this, drawingPass, model);
                         drawingPass.DrawingState.ObjectSelectionColor = globalDrawingSettings.ObjectModelSelectionColor;
                     }
                 } else if (selected is IInventoryMaterialDataModel) {
@@ -340,9 +339,9 @@ namespace Daldarix.Raytrace.Neuray.Viewer.Drawing {
                     // Distinct keeps a part that appears through several models from being queued
                     // twice.
                     var parts = (SimpleCurrents.CurrentModelSet.Models.SelectMany(model => model.Parts, (model, part) => new {model, part}).Where(b => b.part.Material == material).Select(b => b.part)).Distinct();
-                    drawingPass.DrawingState.PickTarget = PickTarget.MaterialAssignment;
+                    drawingPass.DrawingState.PickTarget = PickTarget.Material;
                     foreach(var part in parts) {
-                        modelVisualization.SetupModelComponents(this, drawingPass, part);
+                        ModelVisualization.SetupModelComponents(this, drawingPass, part);
                     }
                     drawingPass.DrawingState.ObjectSelectionColor = globalDrawingSettings.ObjectMaterialSelectionColor;
 
@@ -369,26 +368,26 @@ namespace Daldarix.Raytrace.Neuray.Viewer.Drawing {
                     // The pick target and colour depend on the selecting mode. Any mode other than
                     // Parts, Joints or Materials draws nothing for a selected part.
                     switch (selectingMode.CurrentMode) {
-                        case SelectingModes.Parts: {
+                        case SelectingModes.Part: {
                             drawingPass.DrawingState.PickTarget = PickTarget.PartInstance;
                             foreach (var child in part.FindAllRecursiveChildPartsAndSelf()) {
-                                modelVisualization.SetupModelComponents(this, drawingPass, child);
+                                ModelVisualization.SetupModelComponents(this, drawingPass, child);
                             }
                             drawingPass.DrawingState.ObjectSelectionColor = globalDrawingSettings.ObjectPartSelectionColor;
                             break;
                         }
-                        case SelectingModes.Joints: {
-                            drawingPass.DrawingState.PickTarget = PickTarget.PartInstanceJoints;
+                        case SelectingModes.PartGroup: {
+                            drawingPass.DrawingState.PickTarget = PickTarget.PartGroup;
                             foreach (var child in part.FindAllRecursiveChildPartsAndSelf()) {
-                                modelVisualization.SetupModelComponents(this, drawingPass, child);
+                                ModelVisualization.SetupModelComponents(this, drawingPass, child);
                             }
                             drawingPass.DrawingState.ObjectSelectionColor = globalDrawingSettings.ObjectJointSelectionColor;
                             break;
                         }
-                        case SelectingModes.Materials: {
+                        case SelectingModes.Material: {
                             drawingPass.DrawingState.PickTarget = PickTarget.PartInstance;
                             foreach (var child in part.FindAllRecursiveChildPartsAndSelf()) {
-                                modelVisualization.SetupModelComponents(this, drawingPass, child);
+                                ModelVisualization.SetupModelComponents(this, drawingPass, child);
                             }
                             drawingPass.DrawingState.ObjectSelectionColor = globalDrawingSettings.ObjectMaterialSelectionColor;
                             break;
@@ -401,7 +400,7 @@ namespace Daldarix.Raytrace.Neuray.Viewer.Drawing {
                     decalUser.SetupDecalNode(this, drawingPass, selected as IDecalDataModel, null);
                     // A decal uses the material colour in Materials mode and the part colour in
                     // every other mode.
-                    if (selectingMode.CurrentMode == SelectingModes.Materials) {
+                    if (selectingMode.CurrentMode == SelectingModes.Material) {
                         drawingPass.DrawingState.ObjectSelectionColor = globalDrawingSettings.ObjectMaterialSelectionColor;
                     } else {
                         drawingPass.DrawingState.ObjectSelectionColor = globalDrawingSettings.ObjectPartSelectionColor;
@@ -440,6 +439,9 @@ namespace Daldarix.Raytrace.Neuray.Viewer.Drawing {
         }
 
         public override void BuildPickingPassData(IDrawingPass pass) {
+        }
+
+        public override void BuildFacePickingPassData(IDrawingPass pass, IPartInstanceDataModel part) {
         }
 
         #endregion Pass Data Builders

@@ -31,7 +31,7 @@ namespace Daldarix.Raytrace.Neuray.Viewer.Drawing {
                 // Radius 1 from angle 0 to 2π, so the arc closes into a full unit circle.
                 var proceduralMeshData = new ProceduralArcData(1f, 0f, 2f * (float)Math.PI);
                 fullArc = new Common.Asset.Direct3DWrapper.MeshWrapper();
-                fullArc.InitializeProceduralMesh(ProceduralMeshType.ArcHighPrecision, proceduralMeshData);
+                fullArc.InitializeProceduralMesh(ProceduralMeshType.Arc, proceduralMeshData);
                 return fullArc;
             }
         }

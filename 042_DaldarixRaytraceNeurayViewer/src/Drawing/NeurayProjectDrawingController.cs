@@ -188,7 +188,7 @@ namespace Daldarix.Raytrace.Neuray.Viewer.Drawing
             {
                 currentState = NeurayDisplayState.Rastering;
             }
-            else if (userSettings.DisplayMethod == DisplayMethodEnum.Rendering)
+            else if (userSettings.DisplayMethod == DisplayMethodEnum.Render)
             {
                 currentState = NeurayDisplayState.Rendering;
                 // In pure render mode nothing is drawn until the ray tracer has produced its first
@@ -362,7 +362,7 @@ namespace Daldarix.Raytrace.Neuray.Viewer.Drawing
                             context.AccumulationFrame = this.CurrentAccumulationFrame;
                             // Frame 0 starts a fresh accumulation buffer; every later frame is
                             // added to it.
-                            context.AccumulationMode = this.CurrentAccumulationFrame == 0 ? AccumulationModes.FirstFrame : AccumulationModes.Accumulate;
+                            context.AccumulationMode = this.CurrentAccumulationFrame == 0 ? AccumulationModes.Clear : AccumulationModes.FrameAveraging;
                             // The final argument is true only for the last frame of the batch.
                             drawingManager.DrawFrame(context, progressState, CurrentAccumulationFrame == lastframe - 1);
                         }

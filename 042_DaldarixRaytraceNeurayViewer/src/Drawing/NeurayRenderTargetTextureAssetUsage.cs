@@ -84,7 +84,7 @@ namespace Daldarix.Raytrace.Neuray.Viewer.Drawing
 			texSet.AddressU = TextureAddress.Clamp;
 			texSet.AddressV = TextureAddress.Clamp;
 			texSet.BorderColor = Daldarix.Common.Base.Types.Color4.Black;
-			texSet.Filter = TextureFilter.Bilinear;
+			texSet.Filter = TextureFilter.MinMagLinearMipPoint;
 			texSet.MipBias = -1;
 
 			texOps.EnableTransparencyFromAlpha = true;

@@ -38,7 +38,7 @@ namespace Daldarix.Raytrace.Neuray.Viewer.Drawing
 		private readonly IInterfaceEditingState interfaceEditingState;
 		private readonly IProjectAssetAcquisitionManager projectAssetAcquisitionManager;
 		private readonly IAnimationCurrents animationCurrents;
-		private readonly Common.DataModel.Selections.IAnimationSelections animationSelections;
+		private readonly IAnimationSelections animationSelections;
 		private readonly IAnimationAssetAccessor animationAssetAccessor;
 		private readonly IComposerProductSettings productSettings;
 		private bool d3dImageBackbufferInitialized;
@@ -46,7 +46,7 @@ namespace Daldarix.Raytrace.Neuray.Viewer.Drawing
 		public RasterProjectDrawingController(IDrawingManager drawingManager, IFrameQueueing frameQueueing, IProjectDrawingManager projectDrawingManager,
 			IProjectCurrents projectCurrents, IProjectDocument projectDocument, IChanges changes, IInterfaceEditingState interfaceEditingState,
 			IProjectAssetAcquisitionManager projectAssetAcquisitionManager, IAnimationCurrents animationCurrents,
-			Common.DataModel.Selections.IAnimationSelections animationSelections, IAnimationAssetAccessor animationAssetAccessor,
+			IAnimationSelections animationSelections, IAnimationAssetAccessor animationAssetAccessor,
 			IAnimationChanges animationChanges, IComposerProductSettings productSettings)
 		{
 			this.productSettings = productSettings;

@@ -10,6 +10,7 @@ using Daldarix.Raytrace.Neuray.Mapper.Interfaces;
 using Daldarix.Raytrace.Neuray.Viewer.Render;
 using Daldarix.Raytrace.Neuray.Viewer.View;
 using Daldarix.Raytrace.Neuray.Mapper.Mappers;
+using IOutputRenderDriver = Daldarix.Raytrace.RendererApi.Mapper.Interfaces.IOutputRenderDriver;
 
 #endregion
 

@@ -1,7 +1,5 @@
-using Daldarix.Common.Base.Constants;
 using Daldarix.Common.Base.Events;
 using Daldarix.Common.Base.Types;
-using Daldarix.Common.DataModel.Appearance;
 using Daldarix.Common.Asset;
 using Daldarix.Common.DataModel.Currents;
 using Daldarix.Common.DataModel.DataModels;
@@ -9,31 +7,19 @@ using Daldarix.Common.DataModel.DataProvider;
 using Daldarix.Common.DataModel.Interfaces;
 using Daldarix.Common.DataModel.Project;
 using Daldarix.Common.Graphics;
-using Daldarix.Common.Graphics.Camera;
 using Daldarix.Common.Graphics.Material;
-using Daldarix.Common.Graphics.Model;
 using Daldarix.Common.Image;
 using Daldarix.Common.Interfaces;
 using Daldarix.Common.Interfaces.Asset;
-using Daldarix.Common.Interfaces.Controller;
 using Daldarix.Common.Interfaces.System;
 using Daldarix.Common.Interfaces.Thumbnail;
 using Daldarix.Common.Interfaces.ViewModels;
-using Daldarix.Common.Interfaces.Ui;
-using Daldarix.Common.Interfaces.View;
 using Daldarix.ObjectPanarchy.Panarchy;
-using Daldarix.Raytrace.Neuray.Mapper.Appearance;
 using Daldarix.Raytrace.Neuray.Mapper.Interfaces;
-using Daldarix.Raytrace.Neuray.Mapper.Translator;
-using Daldarix.Raytrace.Neuray.Viewer.Manager;
 using Daldarix.Rendering.ApplicationLayer.Controllers;
-using Daldarix.LorbeTra.Drawing.Types;
-using Daldarix.LorbeTra.Manipulate.Commands;
-using Daldarix.LorbeTra.Manipulate.Types;
 using Daldarix.LorbeTra.ProjectDrawing.Interfaces;
 using Daldarix.Exchange;
 using Daldarix.Exchange.Imaging.Types;
-using Microsoft.Practices.ObjectBuilder2;
 using SlimDX;
 using System;
 using System.IO;
@@ -391,7 +377,7 @@ namespace Daldarix.Raytrace.Neuray.Viewer.Thumbnail
             // This changes the buffer format on the shared asset image, not on a copy.
             if (dataModel.TextureOperations.EnableRGBEExpansion)
             {
-                img.PrimaryImageBuffer.Format = ImageBufferFormat.FormatFloatRgba;
+                img.PrimaryImageBuffer.Format = ImageBufferFormat.RGBE8;
             }
             float aspect = wrapper.AspectRatio;
             // The box is shrunk on one side to match the texture's aspect. For example, 128x128

@@ -5,12 +5,12 @@ using Daldarix.Common.DataModel.Interfaces;
 using Daldarix.Common.Graphics.Geometry;
 using Daldarix.Common.Interfaces;
 using Daldarix.Common.Interfaces.Draw;
-using Daldarix.Common.Interfaces.Neuray.Data;
+using Daldarix.Common.Interfaces.Raytrace.Data;
 using Daldarix.ObjectPanarchy.Panarchy;
 using Daldarix.Raytrace.Neuray.Mapper.Interfaces;
 using System;
 using System.Windows.Media.Imaging;
-using Ref = Daldarix.Common.Interfaces.Neuray.Data.Ref;
+using Ref = Daldarix.Common.Interfaces.Raytrace.Data.Ref;
 
 namespace Daldarix.Raytrace.Neuray.Viewer.Thumbnail {
     /// <summary>
@@ -85,7 +85,7 @@ namespace Daldarix.Raytrace.Neuray.Viewer.Thumbnail {
                 // A fresh material updater is taken for every render and bound to this transaction
                 // before its material name is used.
                 materialUpdater = context.Get<IMaterialMapUpdater>();
-                materialUpdater.Initialize(null, null, isForViewport: false, trans: trans, allowHandleChanges: true, skipDependencies: false);
+                materialUpdater.Initialize(null, null, enableDisplacement: false, transaction: trans, forIesThumb: true, forDistill: false);
 
                 Instance objectInstance = new Instance {
                     Attached = objectName
@@ -221,8 +221,8 @@ namespace Daldarix.Raytrace.Neuray.Viewer.Thumbnail {
                 lightShader.ShaderGraphDecl = "mdl::lights::Light_ies";
                 lightShader.DeclSourceFile = "${shader}/lights.mdl";
                 lightShader.AssignAttribute("ies_profile", new Ref { Reference = lightProfileName });
-                light.LightShape = Light.LightShapes.Point;
-                light.LightType = Light.LightTypes.Omni;
+                light.LightShape = Light.LightShapes.AreaNone;
+                light.LightType = Light.LightTypes.Point;
                 lightShader.AssignAttribute("light_color", normalizedColor);
                 // With the 0.005 scale, an intensity of 4 is passed to the shader as 0.02.
                 lightShader.AssignAttribute("intensity", intensityVal * abitraryScaleFactor);
@@ -299,7 +299,7 @@ namespace Daldarix.Raytrace.Neuray.Viewer.Thumbnail {
             sceneRenderer = neuray.CreateRenderer(sceneName, neuray.Name, true, sceneName);
 
             // create a render target for the thumbnail
-            renderTarget = neuray.CreateRenderTarget(Common.Interfaces.Neuray.RenderTargetOptions.Default, sceneName);
+            renderTarget = neuray.CreateRenderTarget(Common.Interfaces.Raytrace.RenderTargetOptions.Default, sceneName);
             // Must match the camera resolution declared above.
             renderTarget.SetSize(THUMBNAIL_RESOLUTION, THUMBNAIL_RESOLUTION);
         }
@@ -332,8 +332,8 @@ namespace Daldarix.Raytrace.Neuray.Viewer.Thumbnail {
             lightShader.ShaderGraphDecl = "mdl::lights::Light_ies";
             lightShader.DeclSourceFile = "${shader}/lights.mdl";
             lightShader.AssignAttribute("ies_profile", new Ref { Reference = lightProfileName });
-            light.LightShape = Light.LightShapes.Point;
-            light.LightType = Light.LightTypes.Omni;
+            light.LightShape = Light.LightShapes.AreaNone;
+            light.LightType = Light.LightTypes.Point;
             lightShader.AssignAttribute("light_color", normalizedColor);
             lightShader.AssignAttribute("intensity", intensityVal * abitraryScaleFactor);
 

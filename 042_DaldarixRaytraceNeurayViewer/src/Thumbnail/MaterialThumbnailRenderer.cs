@@ -10,13 +10,14 @@ using Daldarix.Common.DataModel.Interfaces;
 using Daldarix.Common.Graphics.Geometry;
 using Daldarix.Common.Interfaces;
 using Daldarix.Common.Interfaces.Neuray;
-using Daldarix.Common.Interfaces.Neuray.Data;
+using Daldarix.Common.Interfaces.Raytrace.Data;
 using Daldarix.Common.Interfaces.Image;
 using Daldarix.Raytrace.Neuray.Mapper.Interfaces;
 using Daldarix.Raytrace.Neuray.Mapper.Mappers;
 using Daldarix.LorbeTra.Drawing.Manage;
 using Daldarix.Common.Interfaces.Draw;
 using Daldarix.Common.Interfaces.Progress;
+using RenderTargetOptions = Daldarix.Common.Interfaces.Raytrace.RenderTargetOptions;
 
 namespace Daldarix.Raytrace.Neuray.Viewer.Thumbnail
 {
@@ -216,7 +217,7 @@ namespace Daldarix.Raytrace.Neuray.Viewer.Thumbnail
             var api = neurayProvider.Neuray;
             using (var transaction = api.CreateTransaction(this.sceneName))
             {
-                var mesh2 = new Daldarix.Common.Interfaces.Neuray.Data.TriangleMesh();
+                var mesh2 = new Daldarix.Common.Interfaces.Raytrace.Data.TriangleMesh();
                 mesh2.Faces = mesh.Faces;
                 mesh2.Vertices = mesh.Vertices;
                 mesh2.Normals = mesh.Normals;

@@ -9,14 +9,16 @@ namespace Daldarix.Raytrace.Neuray.Viewer.View
     using Daldarix.Common.Base.General;
     using Daldarix.Common.Base.Maths;
     using Daldarix.Common.Base.Renderer;
+    using Daldarix.Common.Base.Types;
     using Daldarix.Common.Interfaces.Framework;
     using Daldarix.Common.Interfaces.Neuray;
-    using Daldarix.Common.Interfaces.Neuray.Data;
+    using Daldarix.Common.Interfaces.Raytrace.Data;
     using Daldarix.Common.Interfaces.Progress;
     using Daldarix.Common.Interfaces.System;
     using Daldarix.LocalizationResources.RenderingResources;
     using Daldarix.Raytrace.Neuray.Mapper.Interfaces;
     using Daldarix.Raytrace.Neuray.Mapper.Mappers;
+    using IDelayedBatchOperator = Daldarix.Raytrace.RendererApi.Mapper.Interfaces.IDelayedBatchOperator;
     using Daldarix.Raytrace.Neuray.Mapper.Render;
     using Daldarix.Raytrace.Neuray.Viewer.Interfaces;
     using Daldarix.LorbeTra.Drawing.Interfaces;
@@ -168,9 +170,8 @@ namespace Daldarix.Raytrace.Neuray.Viewer.View
                 // and a renderer other than the cluster or network remote render, besides the
                 // local allow flag.
                 return _previewModeAllowed &&
-                    userSettings.InteractivityAccelerationMode == InteractivityAccelerationModes.InteractivityAccelerationModeGPU &&
-                    userSettings.RendererSelection != RenderingMethodEnum.IRTCluster &&
-                    userSettings.RendererSelection != RenderingMethodEnum.NetworkRemoteRender &&
+                    userSettings.InteractivityAccelerationMode == InteractivityAccelerationModes.Downscaled &&
+                    userSettings.RendererSelection != RenderingMethodEnum.Cluster &&
                     userSettings.DisplayMethod == DisplayMethodEnum.ProgressiveSamples;
             }
             set
@@ -202,7 +203,7 @@ namespace Daldarix.Raytrace.Neuray.Viewer.View
             if (e.PropertyName == "RendererSelection")
             {
                 // Interactive rendering happens through a custom render driver
-                if( userSettings.RenderEngine != RenderEngine.InteractiveRenderSdk )
+                if( userSettings.RenderEngine != RenderEngine.Stellar )
                 {
                     // Dropping the renderer makes the next DoRender create one for the new
                     // selection through ValidateRenderer.
@@ -215,7 +216,7 @@ namespace Daldarix.Raytrace.Neuray.Viewer.View
             {
                 // We will cancel the render here, but not destroy it.
                 // This will allow the sample buffer to persist between frames.
-                if (Renderer != null) Renderer.Cancel(cancelBusyChecking: true);
+                if (Renderer != null) Renderer.Cancel(quickStop: true);
                 Invalidate();
             }
             else if (e.PropertyName.StartsWith("Cluster"))
@@ -245,7 +246,7 @@ namespace Daldarix.Raytrace.Neuray.Viewer.View
                 }
                 QueueRender();
             }
-            else if(e.PropertyName == "IRTSampleCount" || e.PropertyName == "IraySampleCount")
+            else if(e.PropertyName == "FastRenderingSampleCount" || e.PropertyName == "AccurateRenderingSampleCount")
             {
                 UpdateSampleCount();
                 QueueRender();
@@ -269,9 +270,9 @@ namespace Daldarix.Raytrace.Neuray.Viewer.View
             }
             renderOptionsChanged = false;
 
-            if (userSettings.RendererSelection == RenderingMethodEnum.IRTCluster)
+            if (userSettings.RendererSelection == RenderingMethodEnum.Cluster)
             {
-                if (_cluster != null && _cluster.Status == ClusterStatus.Valid)
+                if (_cluster != null && _cluster.Status == ClusterStatus.Connected)
                 {
                     Renderer.SetOption("video_mode", userSettings.ClusterTransmissionMode.ToString().ToLower());
                     Renderer.SetOption("video_bitrate", userSettings.ClusterBitrate);
@@ -363,7 +364,7 @@ namespace Daldarix.Raytrace.Neuray.Viewer.View
             _isInlineRendering = true; // must set this before changing anything else to prevent it from determining it needs to start rendering
 
             // Shut down the irt render if it was running. Reason: IRT thinks it needs to be rendering for its UpdateCamera function to actually be able to update the camera view.
-            if (userSettings.RenderEngine != RenderEngine.InteractiveRenderSdk)
+            if (userSettings.RenderEngine != RenderEngine.Stellar)
             {
                 DestroyRenderer();
             }
@@ -707,9 +708,9 @@ namespace Daldarix.Raytrace.Neuray.Viewer.View
 
             // A cluster render is not cancelled on data change; the remote session picks up the
             // change without a restart.
-            if (Renderer != null && !_isInlineRendering && userSettings.RendererSelection != RenderingMethodEnum.IRTCluster)
+            if (Renderer != null && !_isInlineRendering && userSettings.RendererSelection != RenderingMethodEnum.Cluster)
             {
-                Renderer.Cancel(cancelBusyChecking: true);
+                Renderer.Cancel(quickStop: true);
             }
 
             neurayStats.Restart();
@@ -906,7 +907,7 @@ namespace Daldarix.Raytrace.Neuray.Viewer.View
 
         private void ValidateRenderer()
         {
-            if (userSettings.RendererSelection == RenderingMethodEnum.IRTCluster)
+            if (userSettings.RendererSelection == RenderingMethodEnum.Cluster)
             {
                 // The cluster is only rebuilt while cluster settings are marked changed;
                 // InitializeClusterFromUserSettings clears the mark when the API is available.
@@ -942,7 +943,7 @@ namespace Daldarix.Raytrace.Neuray.Viewer.View
                 // Cancel is called with busy checking before Dispose so the renderer is stopped
                 // before its resources are released; the state then drops to Idle so the next
                 // QueueRender can start a fresh renderer.
-                Renderer.Cancel(cancelBusyChecking: true);
+                Renderer.Cancel(quickStop: true);
                 Renderer.Dispose();
                 Renderer = null;
                 CurrentState = RenderingState.Idle;
@@ -1063,7 +1064,7 @@ namespace Daldarix.Raytrace.Neuray.Viewer.View
                         {
                             if (boostUploadProgressState == null)
                             {
-                                boostUploadProgressState = progressManager.CreateJob(RenderingOptionsResource.NRD_BoostUpload, ProgressCategories.Rendering);
+                                boostUploadProgressState = progressManager.CreateJob(RenderingOptionsResource.NRD_BoostUpload, ProgressCategories.Render);
                                 boostUploadProgressMasterTask = boostUploadProgressState.CreateTask(1.0f, RenderingOptionsResource.NRD_BoostUpload);
                                 boostUploadProgressMasterTask.SuppressSubtaskDescriptions = true;
                             }
@@ -1274,11 +1275,11 @@ namespace Daldarix.Raytrace.Neuray.Viewer.View
                 // status gathered from render events.
                 switch (_cluster.Status)
                 {
-                    case ClusterStatus.Valid:
+                    case ClusterStatus.Connected:
                         return neurayStats.ConnectionStatus;
-                    case ClusterStatus.Timeout:
+                    case ClusterStatus.Error:
                         return ConnectionStatus.Error;
-                    case ClusterStatus.Invalid:
+                    case ClusterStatus.NotConnected:
                         return ConnectionStatus.Connecting;
                 }
                 return ConnectionStatus.Error;

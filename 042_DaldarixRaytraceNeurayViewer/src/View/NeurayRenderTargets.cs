@@ -18,6 +18,7 @@ namespace Daldarix.Raytrace.Neuray.Viewer.View
     using Daldarix.Raytrace.Neuray.Viewer.Interfaces;
 
     using Microsoft.Practices.ObjectBuilder;
+    using RenderTargetOptions = Daldarix.Common.Interfaces.Raytrace.RenderTargetOptions;
 
     #endregion
 
@@ -378,7 +379,7 @@ namespace Daldarix.Raytrace.Neuray.Viewer.View
             this.UpdatePixelScale();
 
             // Notify
-            PropertyChangedExtensionMethods.RaisePropertyChanged(this.PropertyChanged, this, "CurrentSize");
+            PropertyChangedEventHandlerExtensions.RaisePropertyChanged(this.PropertyChanged, this, "CurrentSize");
         }
 
         /// <summary>
@@ -571,7 +572,7 @@ namespace Daldarix.Raytrace.Neuray.Viewer.View
 
             // This is raised even without a target, so listeners still see the new scale in
             // CurrentPixelDimensions.
-            PropertyChangedExtensionMethods.RaisePropertyChanged(this.PropertyChanged, this, "CurrentPixelDimensions");
+            PropertyChangedEventHandlerExtensions.RaisePropertyChanged(this.PropertyChanged, this, "CurrentPixelDimensions");
         }
 
         #endregion

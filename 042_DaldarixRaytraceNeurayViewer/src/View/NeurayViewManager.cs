@@ -14,7 +14,7 @@ using Daldarix.Common.DataModel.Interfaces;
 using Daldarix.Common.Graphics.Interfaces.Asset;
 using Daldarix.Common.Interfaces.IO;
 using Daldarix.Common.Interfaces.Neuray;
-using Daldarix.Common.Interfaces.Neuray.Data;
+using Daldarix.Common.Interfaces.Raytrace.Data;
 using Daldarix.Common.Interfaces.Progress;
 using Daldarix.Common.Interfaces.System;
 using Daldarix.Common.Interfaces.Threading;
@@ -22,10 +22,13 @@ using Daldarix.ObjectPanarchy.Panarchy;
 using Daldarix.Raytrace.Neuray.Mapper.Interfaces;
 using Daldarix.Raytrace.Neuray.Viewer.Interfaces;
 using Microsoft.Practices.ObjectBuilder;
-using AttributeSet = Daldarix.Common.Interfaces.Neuray.Data.AttributeSet;
-using Group = Daldarix.Common.Interfaces.Neuray.Data.Group;
-using Options = Daldarix.Common.Interfaces.Neuray.Data.Options;
-using Scene = Daldarix.Common.Interfaces.Neuray.Data.Scene;
+using Daldarix.Common.DataModel.DataModels.Interfaces;
+using IDelayedBatchOperator = Daldarix.Raytrace.RendererApi.Mapper.Interfaces.IDelayedBatchOperator;
+using InstanceListChangedEventArgs = Daldarix.Raytrace.RendererApi.Mapper.Interfaces.InstanceListChangedEventArgs;
+using AttributeSet = Daldarix.Common.Interfaces.Raytrace.Data.AttributeSet;
+using Group = Daldarix.Common.Interfaces.Raytrace.Data.Group;
+using Options = Daldarix.Common.Interfaces.Raytrace.Data.Options;
+using Scene = Daldarix.Common.Interfaces.Raytrace.Data.Scene;
 #endregion
 
 namespace Daldarix.Raytrace.Neuray.Viewer.View
@@ -237,11 +240,10 @@ namespace Daldarix.Raytrace.Neuray.Viewer.View
         {
             switch(userSettings.RendererSelection)
             {
-                case RenderingMethodEnum.Iray:
-                case RenderingMethodEnum.Iray2:
-                    return userSettings.IraySampleCount;
-                case RenderingMethodEnum.IRT:
-                    return userSettings.IRTSampleCount;
+                case RenderingMethodEnum.Accurate:
+                    return userSettings.AccurateRenderingSampleCount;
+                case RenderingMethodEnum.Fast:
+                    return userSettings.FastRenderingSampleCount;
                 default:
                     return 0;
             }

@@ -1,4 +1,5 @@
 using System.Reflection;
+using Daldarix.Common.Base.General;
 using Daldarix.Common.Base.Types;
 using Daldarix.Common.DataModel.DataModels;
 using Daldarix.Common.Interfaces.System;

@@ -21,6 +21,13 @@ namespace Daldarix.LorbeTra.Drawing.Interfaces
         MouseOverDraw = 6,
 
         /// <summary>
+        /// The neuray viewport's frames after a selection change (042): one drawn even when no new
+        /// ray-traced frame has come, for objects shown only while selected, and one that is not.
+        /// </summary>
+        KeepUpdatingStatistics = 7,
+        KeepLowStatistics = 8,
+
+        /// <summary>
         /// The names the project drawing controllers use for the same frames.
         /// </summary>
         PresentFrame = RepaintOnly,

@@ -9,7 +9,7 @@ namespace Daldarix.Common.Interfaces.Draw
     /// <summary>
     /// Conversion methods for Direct X enums.
     /// </summary>
-    public static class DirectXConversionHelpers
+    public static partial class DirectXConversionHelpers
     {
         /// <summary>
         /// Converts the specified value into a Direct x SDK enum.
