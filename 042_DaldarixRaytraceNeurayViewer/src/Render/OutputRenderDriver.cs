@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Reflection;
 using Daldarix.Common.Base.Renderer;
+using Daldarix.Common.DataModel.Currents;
 using RefineUntils = Daldarix.Common.Interfaces.Offline.RefineUntils;
 using Daldarix.Common.Interfaces.Neuray;
 using Daldarix.Common.Interfaces.Raytrace.Data;
@@ -29,12 +30,13 @@ namespace Daldarix.Raytrace.Neuray.Viewer.Render
         private readonly IOutputSettings outputSettings;
         private readonly IViewportTransactor viewportTransactor;
         private readonly IUserSettings userSettings;
+        private readonly IAnimationCurrents animationCurrents;
         private readonly Stopwatch renderingTime = new Stopwatch();
         private int renderedFrameCount;
         private bool isComplete;
 
         public OutputRenderDriver(INeurayProvider neurayProvider, OutputRenderTargets outputTargets, INeurayViewManager viewManager,
-            IOutputSettings outputSettings, IViewportTransactor viewportTransactor, IUserSettings userSettings)
+            IOutputSettings outputSettings, IViewportTransactor viewportTransactor, IUserSettings userSettings, IAnimationCurrents animationCurrents)
         {
             this.neurayProvider = neurayProvider;
             this.outputTargets = outputTargets;
@@ -42,6 +44,7 @@ namespace Daldarix.Raytrace.Neuray.Viewer.Render
             this.outputSettings = outputSettings;
             this.viewportTransactor = viewportTransactor;
             this.userSettings = userSettings;
+            this.animationCurrents = animationCurrents;
         }
 
         public event EventHandler<FrameReadyEventArgs> FrameRendered;
@@ -78,11 +81,12 @@ namespace Daldarix.Raytrace.Neuray.Viewer.Render
         }
 
         /// <summary>
-        /// Creates the target and the renderer of the view's scene, applies the limits and starts,
-        /// unless startPaused.
+        /// Declares the view's scene for the currents, creates the target and the renderer of that scene,
+        /// applies the limits and starts, unless startPaused.
         /// </summary>
         public void Initialize(bool startPaused)
         {
+            viewManager.Initialize(animationCurrents);
             outputTargets.InitializeTargets();
             Renderer = neurayProvider.Neuray.CreateRenderer(viewManager.SceneName, userSettings.RendererSelection.ToRendererName(), false);
             Renderer.FrameReady += RendererOnFrameReady;
@@ -112,6 +116,7 @@ namespace Daldarix.Raytrace.Neuray.Viewer.Render
                 Renderer = null;
             }
             outputTargets.Shutdown();
+            viewManager.Shutdown();
         }
 
         public void Pause()
