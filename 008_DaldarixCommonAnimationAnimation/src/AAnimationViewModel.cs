@@ -9,6 +9,7 @@ using Daldarix.Common.Base.Animation;
 using Daldarix.Common.Base.General;
 using Daldarix.Common.Base.Types;
 using Daldarix.Common.Base.Types.Interfaces;
+using Daldarix.Common.DataModel;
 using Daldarix.Common.DataModel.Currents;
 using Daldarix.Common.DataModel.DataModels;
 using Daldarix.Common.DataModel.DataProvider;
@@ -21,6 +22,7 @@ using Daldarix.Presentation.BasicControls;
 using Daldarix.Presentation.BasicControls.Helpers;
 using Daldarix.LorbeTra.Drawing.Interfaces;
 using Daldarix.LorbeTra.Manipulate.Interfaces;
+using AnimationOwnerType = Daldarix.Common.Base.Types.AnimationOwnerType;
 
 namespace Daldarix.Common.Animation.AnimationApplicationLayer.ViewModels
 {

@@ -14,6 +14,8 @@ namespace Daldarix.Common.Animation.AnimationApplicationLayer.ViewModels
     using Daldarix.Common.DataModel.Interfaces;
     using Daldarix.Common.DataModel.ViewModels;
     using Daldarix.Common.Interfaces.Playback;
+    using Daldarix.LorbeTra.Manipulate.Interfaces;
+    using AnimationOwnerType = Daldarix.Common.Base.Types.AnimationOwnerType;
 
     [Obfuscation(Exclude = true)]
     public class AnimationEditorViewModel : BaseEditorViewModel<IAnimationDataModel>
@@ -49,6 +51,14 @@ namespace Daldarix.Common.Animation.AnimationApplicationLayer.ViewModels
         private bool? visualizationDisplaySegmentOrientation;
 
         private Float3? _axisOfRotation, _centerOfRotation;
+
+        public AnimationEditorViewModel(IUiChanger uiChanger, IAnimationPlaybackManager playbackManager)
+            : base(uiChanger)
+        {
+            this.playbackManager = playbackManager;
+            this.playbackManager.PropertyChanged += this.OnPlaybackManagerPropertyChanged;
+            this.LoopMethods = Enum.GetValues(typeof(AnimationLoopingEnum)).Cast<AnimationLoopingEnum>().ToList();
+        }
 
         public int EditCount => this.animationViewModels.Count;
 

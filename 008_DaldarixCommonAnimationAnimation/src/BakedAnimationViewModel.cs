@@ -108,7 +108,7 @@ namespace Daldarix.Common.Animation.AnimationApplicationLayer.ViewModels
                 var firstSample = bakedAnimationData.GetSampleByIndex(0);
                 // Only the first sample is checked. Location data is detected from channel ids
                 // that begin with the Position name.
-                bakedAnimationDataContainsLocationData = firstSample.GetChannelIds().Any(channelId => channelId.StartsWith(nameof(PositionQuaternionAngle.Position)));
+                bakedAnimationDataContainsLocationData = firstSample.GetChannelIds().Any(channelId => channelId.StartsWith("Position"));
             }
             // Raised after the keyframes point at the new model, so bindings read the new start
             // and duration.

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using Daldarix.Common.DataModel.DataModels;
-using Daldarix.Common.DataModel.ModelHelpers;
+using Daldarix.Common.DataModel;
 using Daldarix.Common.Interfaces.Contexts;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
@@ -134,7 +134,7 @@ namespace Daldarix.Common.Animation.AnimationApplicationLayer.ViewModels
         {
             // A time change moves the path bounds and the segment midpoints, so both are
             // refreshed.
-            if (e.PropertyName == nameof(ICameraSequenceKeyframeViewModel.FrameTime))
+            if (e.PropertyName == nameof(CameraSwitchKeyframeVm.FrameTime))
             {
                 RaisePropertyChanged(nameof(AKeyframeAnimationVm.PathStart));
                 RaisePropertyChanged(nameof(AKeyframeAnimationVm.PathDuration));

@@ -11,6 +11,7 @@ using Daldarix.Common.Base.Maths;
 using Daldarix.Common.DataModel.DataModels;
 using Daldarix.Common.DataModel.DataProvider;
 using Daldarix.Common.DataModel.ViewModels;
+using Daldarix.LorbeTra.Manipulate.Interfaces;
 
 #endregion
 
@@ -33,6 +34,14 @@ public class KeyframeEditorViewModel : BaseEditorViewModel<IAnimationKeyframeDat
   private float? tensionOut;
   private float? easeIn;
   private float? easeOut;
+
+  public KeyframeEditorViewModel(IUiChanger uiChanger, IAnimationDataProvider dataProvider) : base(uiChanger)
+  {
+    _dataProvider = dataProvider;
+    keyframeViewModels = new List<IKeyframeViewModel>();
+    CameraCollection = new ObservableCollection<CameraNode>();
+    TangentRules = Enum.GetValues(typeof(AnimationKeyframeTangentRule)).Cast<AnimationKeyframeTangentRule>().ToList();
+  }
 
   public int EditCount => keyframeViewModels.Count;
 

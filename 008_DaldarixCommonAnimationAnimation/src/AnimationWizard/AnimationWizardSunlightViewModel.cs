@@ -194,7 +194,7 @@ namespace Daldarix.Common.Animation.AnimationApplicationLayer.ViewModels.Animati
         /// </summary>
         public string LocationCoordinates => DataModel == null ?
             "" :
-            new LatitudeLongitude(DataModel.PhysicalSkyData.Latitude, DataModel.PhysicalSkyData.Longitude).ToString("DMS");
+            new LatitudeLongitude(Base.Maths.MathHelpers.RadiansToDegrees(DataModel.PhysicalSkyData.Latitude), Base.Maths.MathHelpers.RadiansToDegrees(DataModel.PhysicalSkyData.Longitude)).ToString("DMS");
 
         private RelayCommand _setTimeToNowCommand;
         /// <summary>
@@ -297,7 +297,7 @@ namespace Daldarix.Common.Animation.AnimationApplicationLayer.ViewModels.Animati
             return _documentContext
                 .Get<IAnimationTimelineViewModel>()
                 .Animations
-                .Where(a => a.OwnerType == Base.Animation.AnimationOwnerType.SunlightProperties);
+                .Where(a => a.OwnerType == Base.Types.AnimationOwnerType.PhysicalSky);
         }
 
         private void TimeZoneViewModel_PropertyChanged(object sender, PropertyChangedEventArgs e)

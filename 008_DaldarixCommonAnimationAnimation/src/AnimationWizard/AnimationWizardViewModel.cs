@@ -13,12 +13,8 @@ using Daldarix.Common.DataModel.TransformHierarchy;
 using Daldarix.Common.DataModel.ViewModels;
 using Daldarix.Common.Interfaces.Contexts;
 using Daldarix.Common.Interfaces.System;
-using Daldarix.Common.Project.Elements.ModelElements;
-using Daldarix.Common.Project.Elements.ModelElements.Base;
-using Daldarix.Common.Project.ProjectInfo;
 using Daldarix.ObjectPanarchy.Panarchy;
 using Daldarix.Presentation.BasicControls;
-using Daldarix.LorbeTra.Manipulate.Commands.LightCommands;
 using Daldarix.LorbeTra.Manipulate.Interfaces;
 
 namespace Daldarix.Common.Animation.AnimationApplicationLayer.ViewModels.AnimationWizard
@@ -198,12 +194,12 @@ namespace Daldarix.Common.Animation.AnimationApplicationLayer.ViewModels.Animati
                 CreateNewAnimationSet();
             }
 
-            if (AnimationType == AnimationWizardType.WeatherAnimation)
+            if (AnimationType == AnimationWizardType.Sunlight)
             {
                 CreateSunlightAnimation();
             }
 
-            else if (AnimationType == AnimationWizardType.RotationAnimation)
+            else if (AnimationType == AnimationWizardType.Rotation)
             {
                 CreateRotationAnimation();
             }
@@ -217,11 +213,15 @@ namespace Daldarix.Common.Animation.AnimationApplicationLayer.ViewModels.Animati
             // to the user settings.
             if (AnimationWizardSunlightViewModel.DataModel == null)
             {
-                AnimationType = AnimationWizardType.RotationAnimation;
+                AnimationType = AnimationWizardType.Rotation;
             }
             
             // Check current animation set
             _createNewAnimationSet = CurrentAnimationSetHasAnimations();
+        }
+
+        protected override void ResetAllProperties()
+        {
         }
     }
 }

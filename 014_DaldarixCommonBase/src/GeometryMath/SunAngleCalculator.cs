@@ -56,6 +56,34 @@ namespace Daldarix.Common.Base.GeometryMath
 
 			return Float3.Normalize(new Float3(east, up, -north));
 		}
+
+		/// <summary>
+		/// Local clock times of sunrise and sunset on that date, in a zone utcOffset ahead of UTC;
+		/// longitude (east positive) and latitude in radians. Where the sun does not set both lie
+		/// 12 hours from noon, where it does not rise both are noon.
+		/// </summary>
+		public static (TimeSpan Sunrise, TimeSpan Sunset) GetSunriseSunset(float longitude, float latitude, TimeSpan utcOffset, DateTime date)
+		{
+			double dayAngle = 2.0 * Math.PI / 365.0 * (date.DayOfYear - 1 - utcOffset.TotalHours / 24.0);
+			double declination = 0.006918 - 0.399912 * Math.Cos(dayAngle) + 0.070257 * Math.Sin(dayAngle)
+								 - 0.006758 * Math.Cos(2 * dayAngle) + 0.000907 * Math.Sin(2 * dayAngle)
+								 - 0.002697 * Math.Cos(3 * dayAngle) + 0.00148 * Math.Sin(3 * dayAngle);
+			double equationOfTimeMinutes = 229.18 * (0.000075 + 0.001868 * Math.Cos(dayAngle) - 0.032077 * Math.Sin(dayAngle)
+													 - 0.014615 * Math.Cos(2 * dayAngle) - 0.040849 * Math.Sin(2 * dayAngle));
+
+			// The sun's centre 0.833 degrees below the horizon (refraction and the sun's radius).
+			double cosHourAngle = Math.Cos(90.833 * Math.PI / 180.0) / (Math.Cos(latitude) * Math.Cos(declination))
+								  - Math.Tan(latitude) * Math.Tan(declination);
+			double hourAngleMinutes = Math.Acos(Math.Max(-1.0, Math.Min(1.0, cosHourAngle))) * 180.0 / Math.PI * 4.0;
+			double noonMinutes = 720.0 - 4.0 * longitude * 180.0 / Math.PI - equationOfTimeMinutes + utcOffset.TotalMinutes;
+
+			return (TimeOfDay(noonMinutes - hourAngleMinutes), TimeOfDay(noonMinutes + hourAngleMinutes));
+		}
+
+		private static TimeSpan TimeOfDay(double minutes)
+		{
+			return TimeSpan.FromMinutes(((minutes % 1440.0) + 1440.0) % 1440.0);
+		}
 	
 	}
 }

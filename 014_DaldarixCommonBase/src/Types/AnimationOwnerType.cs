@@ -55,6 +55,16 @@ namespace Daldarix.Common.Base.Types
         /// <summary>
         /// Invalid has no Description, so it carries no display-name key.
         /// </summary>
-        Invalid
+        Invalid,
+
+        PartInstance,
+
+        Material,
+
+        PhysicalSky,
+
+        Studio,
+
+        Project
     }
 }

@@ -68,6 +68,11 @@ namespace Daldarix.Common.DataModel.ViewModels {
 
         ICommand CreateNewMotionStudyCommand { get; }
 
+        /// <summary>
+        /// A generated name for a new motion study.
+        /// </summary>
+        string NewMotionStudyName { get; }
+
         void InitializeFilter();
 
         void InvalidateCommands();

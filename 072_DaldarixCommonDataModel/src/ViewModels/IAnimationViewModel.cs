@@ -24,7 +24,7 @@ namespace Daldarix.Common.DataModel.ViewModels {
 
         IAnimationViewModel Parent { get; }
 
-        uint Level { get; }
+        uint Level { get; set; }
 
         IAnimatableDataModel AnimatableDataModel { get; }
 
@@ -35,5 +35,7 @@ namespace Daldarix.Common.DataModel.ViewModels {
         Daldarix.Common.Base.Types.AnimationOwnerType OwnerType { get; }
         bool AllowRibbonToggle { get; }
         bool ShowRibbonInViewport { get; set; }
+        bool EnableQuaternionRotation { get; set; }
+        System.Windows.Media.Color ElementColor { get; set; }
     }
 }
