@@ -12,6 +12,11 @@ namespace Daldarix.Common.Base.Exceptions
     public enum RendererErrorCodeEnum
     {
         /**
+        * The render was interrupted by a cancel or stop; not a failure.
+        */
+        Interrupted = -1,
+
+        /**
         * An error occured in a rendering thread. This is probably a serious
         * bug in the renderer and should be reported.
         */

@@ -39,7 +39,7 @@ namespace Daldarix.Common.Base.General
         /// Copies input from inputPosition (when input can seek) to its end onto output at
         /// output's current position.
         /// </summary>
-        public static void WriteStreamToStream(Stream input, Stream output, long inputPosition = 0)
+        public static void WriteStreamToStream(this Stream input, Stream output, long inputPosition = 0)
         {
             if (input.CanSeek)
             {

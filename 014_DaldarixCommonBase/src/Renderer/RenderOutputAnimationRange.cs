@@ -30,6 +30,9 @@ namespace Daldarix.Common.Base.Renderer
         /// Limits are given as times, not frame numbers.
         /// </summary>
         [Description("EnumResources.EnumResource.Render_Wizard_Animation_TimeRange")]
-        TimeRange
+        TimeRange,
+
+        // The entire timeline under the name the animation executor uses.
+        Complete = EntireTimeline
     }
 }

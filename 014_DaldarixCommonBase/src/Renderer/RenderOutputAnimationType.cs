@@ -20,6 +20,10 @@ namespace Daldarix.Common.Base.Renderer
         /// Writes one image file per frame.
         /// </summary>
         [Description("CommonResources.CommonResource.C_Image_Sequence")]
-        ImageSequence
+        ImageSequence,
+
+        // Video under the names the render executors use.
+        Movie = Video,
+        AnimationSequence = Video
     }
 }

@@ -131,7 +131,16 @@ namespace Daldarix.Common.Base.Types
         [Description("RenderingResources.RenderingOptionsResource.RO_Capture_Mode_Interactive")]
         Interactive,
 
-        Panoturntable
+        Panoturntable,
+
+        // The same modes under the names the render executors use.
+        Desktop = Animation,
+        BakeAnimation = Animation,
+        Spherical = Panoramic,
+        UseImages = Panoramic,
+        PanoramicTurntable = Panoturntable,
+        PanoTurntableHtml = Panoturntable,
+        Glasses = Panoturntable
     }
 
     /// <summary>

@@ -86,6 +86,11 @@ namespace Daldarix.Common.Interfaces.Framework
 
         [Description("EnumResources.EnumResource.RenderLayers_Toon")]
         Toon = 0x2000,
+
+        /// <summary>
+        /// The beauty pass of a camera without toon shading.
+        /// </summary>
+        NonToon = Beauty,
     }
 
     /// <summary>

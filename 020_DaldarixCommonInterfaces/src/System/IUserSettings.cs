@@ -539,6 +539,10 @@ namespace Daldarix.Common.Interfaces.System
 		/// </summary>
 		[global::System.ComponentModel.Description("CommonResources.CommonResource.C_Preview")]
 		Raster,
+		/// <summary>
+		/// The preview (previz) renderer under the name the render output helpers use.
+		/// </summary>
+		GpuProgressive = Raster,
 		[global::System.ComponentModel.Description("CommonResources.CommonResource.C_Boost")]
 		Cluster,
 		Unknown

@@ -4,7 +4,6 @@ using Daldarix.Common.DataModel;
 using Daldarix.Common.DataModel.Currents;
 using Daldarix.Common.DataModel.DataModels;
 using Daldarix.Common.DataModel.RenderJob;
-using Daldarix.Common.Interfaces.Drawing.Viewer;
 using Daldarix.Exchange.Imaging.Types;
 using Daldarix.Raytrace.RendererApi.Mapper.Interfaces;
 using Daldarix.Rendering.RenderExecutors.Executors;

@@ -147,7 +147,7 @@ namespace Daldarix.Rendering.RenderExecutors.Executors
 							previousCamera = ProjectCurrents.CurrentCamera;
 							_frameRenderer.AdjustToon(previousCamera);
 							_frameRenderer.UpdatePostprocessing(previousCamera);
-							_frameRenderer.AdjustMainTargetAspectRatio(RenderOutputSettings,aspect,previousCamera.StereoMode != CameraStereoMode.Mono);
+							_frameRenderer.AdjustMainTargetAspectRatio(RenderOutputSettings,aspect,previousCamera.StereoMode != CameraStereoTypes.Mono);
 						}
 						string outputFilename =
 								RenderOutputNamingHelper.BuildAnimationFrameOutputFilename(JobOutputPath, RenderOutputSettings, currentFrameRendering, animationSet.Name);

@@ -13,7 +13,6 @@ using Daldarix.Raytrace.RendererApi.Mapper.Interfaces;
 using Daldarix.Common.Base.ExtensionMethods;
 using Daldarix.Common.Base.Renderer;
 using Daldarix.Common.DataModel.DataProvider;
-using Daldarix.Common.Image.OfflineRendering;
 using Daldarix.Common.Interfaces.Raytrace;
 using Daldarix.Rendering.RenderExecutors.Helpers;
 using Daldarix.Common.Interfaces.RenderOutputSettings;

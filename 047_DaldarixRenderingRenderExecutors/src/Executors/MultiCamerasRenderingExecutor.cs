@@ -8,7 +8,7 @@ namespace Daldarix.Rendering.RenderExecutors.Executors
     using Common.Interfaces.Image;
     using Common.DataModel.DataModels;
     using Common.DataModel.RenderJob;
-    using LocalizationResources;
+    using OfflineRendererResources = LocalizationResources.OfflineRendererResources;
     using Raytrace.RendererApi.Mapper.Interfaces;
     using Manage;
     using Context;
@@ -81,7 +81,7 @@ namespace Daldarix.Rendering.RenderExecutors.Executors
                 _currentCameraRendering = camera.Name;
 
                 _frameRenderer.AdjustMainTargetAspectRatio(RenderOutputSettings, camera.AspectRatio, 
-                    camera.StereoMode != Ocio.Types.EFormerCameraModel.stereoOff);
+                    camera.StereoMode != CameraStereoTypes.Mono);
 
                 ViewContext.OutputCompositionHandler.Initialize();
 

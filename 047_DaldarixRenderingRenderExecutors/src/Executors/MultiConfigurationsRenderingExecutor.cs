@@ -7,7 +7,7 @@ namespace Daldarix.Rendering.RenderExecutors.Executors
     using Common.DataModel.DataProvider;
     using Common.Interfaces.Image;
     using Common.DataModel.RenderJob;
-    using LocalizationResources;
+    using OfflineRendererResources = LocalizationResources.OfflineRendererResources;
     using Raytrace.RendererApi.Mapper.Interfaces;
     using Manage;
     using Context;
@@ -81,7 +81,7 @@ namespace Daldarix.Rendering.RenderExecutors.Executors
                 viewport.SetCameraAspectRatio(camera.AspectRatio);
 
                 frameRenderer.AdjustMainTargetAspectRatio(RenderOutputSettings, camera.AspectRatio,
-                    camera.StereoMode != Ocio.Types.EFormerCameraModel.stereoOff);
+                    camera.StereoMode != CameraStereoTypes.Mono);
                 frameRenderer.AdjustToon(camera);
 
                 frameRenderer.UpdatePostprocessing(camera);

@@ -7,6 +7,7 @@ using Daldarix.Common.DataModel.Currents;
 using Daldarix.Common.DataModel.DataModels;
 using Daldarix.Common.DataModel.DataProvider;
 using Daldarix.Common.DataModel.Interfaces;
+using Daldarix.Common.DataModel.RenderJob;
 using Daldarix.Common.Interfaces.Image;
 using Daldarix.LocalizationResources.OfflineRendererResources;
 using Daldarix.Raytrace.RendererApi.Mapper.Interfaces;
@@ -115,7 +116,7 @@ public class MultiModelSetsRenderingExecutor : CommonRenderingExecutor
                     _frameRenderer.AdjustMainTargetAspectRatio(
                         RenderOutputSettings,
                         camera.AspectRatio,
-                        camera.StereoMode != StereoModes.None
+                        camera.StereoMode != CameraStereoTypes.Mono
                     );
 
                     // Reset for every image so the composition of the previous camera or model set

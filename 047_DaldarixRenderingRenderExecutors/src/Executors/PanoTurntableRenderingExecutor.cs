@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using Daldarix.Common.Base.Types;
-using Daldarix.Common.Base.Utility;
 using Daldarix.Common.DataModel.Currents;
 using Daldarix.Common.DataModel.DataProvider;
 using Daldarix.Common.DataModel.Manage;
@@ -13,7 +12,6 @@ using Daldarix.Raytrace.RendererApi.Mapper.Interfaces;
 using Daldarix.Rendering.RenderExecutors.Context;
 using Daldarix.Rendering.RenderExecutors.Helpers;
 using Daldarix.Rendering.RenderExecutors.Manage;
-using Daldarix.Common.DataModel.DataModels.Cameras.Interfaces;
 
 namespace Daldarix.Rendering.RenderExecutors.Executors
 {

@@ -241,7 +241,7 @@ public class PanoramicRenderingExecutor : CommonRenderingExecutor
         BitmapSource resized = ImageManager.DoResize(image, new DummyProgressState(), 200, out Size size);
         // Fixed name, so a thumbnail from an earlier job in the same folder is overwritten.
         string thumbnailPath = Path.Combine(JobOutputPath, "thumbnail" + Path.GetExtension(inputPath));
-        _ = ImageManager.SaveBitmapSource(resized, thumbnailPath, 1.0f, new DummyProgressState());
+        ImageManager.SaveBitmapSource(resized, thumbnailPath, 1.0f, new DummyProgressState());
         return true;
     }
 }

@@ -1,11 +1,8 @@
 using System;
 using System.Diagnostics;
 using Daldarix.Common.DataModel.Currents;
-using Daldarix.Common.DataModel.DataModels.Cameras.Interfaces;
 using Daldarix.Common.DataModel.DataProvider;
-using Daldarix.Common.DataModel.ProjectContext;
 using Daldarix.Common.DataModel.RenderJob;
-using Daldarix.Common.Interfaces.Drawing.Viewer;
 using Daldarix.Common.Interfaces.Image;
 using Daldarix.LocalizationResources.OfflineRendererResources;
 using Daldarix.Raytrace.Drawing.Viewer.Render;

@@ -8,7 +8,6 @@ using Daldarix.Common.DataModel.Currents;
 using Daldarix.Common.DataModel.DataProvider;
 using Daldarix.Common.DataModel.Manage;
 using Daldarix.Common.DataModel.RenderJob;
-using Daldarix.Common.Interfaces.Drawing.Viewer;
 using Daldarix.Common.Interfaces.Image;
 using Daldarix.Common.Interfaces.UI;
 using Daldarix.LocalizationResources.OfflineRendererResources;

@@ -2,7 +2,6 @@ using Daldarix.Common.Base.Types;
 using Daldarix.Common.DataModel.RenderJob;
 using Daldarix.Exchange.Imaging.Types;
 using System.Collections.Generic;
-using Color = Daldarix.Exchange.Common.Types.Color;
 using BitmapMetadata = System.Windows.Media.Imaging.BitmapMetadata;
 
 namespace Daldarix.Rendering.RenderExecutors.Manage

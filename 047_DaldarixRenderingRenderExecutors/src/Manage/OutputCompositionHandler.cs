@@ -222,7 +222,7 @@ public class OutputCompositionHandler {
       List<string> savedFilenames = new List<string>();
       int dpi = (int)Math.Round(this._renderDefinitionProv.RenderOutputSettings.SizeSettings.PrintResolutionDpi);
       CameraStereoTypes stereoType = this.projectCurrents.CurrentCamera.StereoMode;
-      bool renderPasses = this._renderDefinitionProv.RenderOutputSettings.QualitySettings.RenderPassesOptions != RenderPassesOptions.None;
+      bool renderPasses = this._renderDefinitionProv.RenderOutputSettings.QualitySettings.RenderPassesOptions != RenderLayers.None;
 
       foreach (IComposedPixelData composedPixelData in pixelDataList) {
         string postfixedFilename = renderPasses ? OutputCompositionHandler.GetFilenameWithEnumPostfix(filename, composedPixelData.RenderLayer) : filename;
