@@ -43,5 +43,16 @@ namespace Daldarix.Cloud.Common
         /// The stereo type of the rendering camera.
         /// </summary>
         public CameraStereoTypes CameraStereoType { get; set; }
+
+        /// <summary>
+        /// The folder the frame images are written to.
+        /// </summary>
+        public string AnimationOutputFolder { get; set; }
+
+        /// <summary>
+        /// Whether the movie is encoded within the render itself; otherwise it is encoded when the
+        /// job completes.
+        /// </summary>
+        public bool SynchronousEncoding { get; set; }
     }
 }

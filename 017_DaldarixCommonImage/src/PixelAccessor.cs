@@ -137,7 +137,7 @@ namespace Daldarix.Common.Image
 		/// <param name="y">The y.</param>
 		/// <param name="pixel">The pixel.</param>
 		/// <exception cref="System.NotSupportedException"></exception>
-		public static void SetPixel(ImageBuffer imageBuffer, int x, int y, Color4F pixel)
+		public static void SetPixel(this ImageBuffer imageBuffer, int x, int y, Color4F pixel)
 		{
 			var pixelData = imageBuffer.PixelData;
 			switch (imageBuffer.Format)

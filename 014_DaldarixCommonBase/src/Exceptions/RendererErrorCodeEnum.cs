@@ -121,6 +121,11 @@ namespace Daldarix.Common.Base.Exceptions
         * A general exception, not covered above, as occured.
         */
         [Description("GlobalExceptionResources.GlobalExceptionResource.GlobalException_Rendering_Other")]
-        Other = -999
+        Other = -999,
+
+        /**
+        * The render was interrupted before it finished.
+        */
+        OperationInterrupted
     }
 }

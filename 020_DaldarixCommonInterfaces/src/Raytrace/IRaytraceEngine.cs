@@ -45,6 +45,21 @@ namespace Daldarix.Common.Interfaces.Raytrace
         /// A high dynamic range render target option.
         /// </value>
         public static RenderTargetOptions Hdr => new RenderTargetOptions { Type = RenderTargetType.Hdr };
+
+        /// <summary>
+        /// Gets a label (object id) render target option.
+        /// </summary>
+        public static RenderTargetOptions Label => new RenderTargetOptions { Type = RenderTargetType.Label };
+
+        /// <summary>
+        /// Gets an alpha render target option.
+        /// </summary>
+        public static RenderTargetOptions Alpha => new RenderTargetOptions { Type = RenderTargetType.Alpha };
+
+        /// <summary>
+        /// Gets a depth render target option.
+        /// </summary>
+        public static RenderTargetOptions Depth => new RenderTargetOptions { Type = RenderTargetType.Depth };
     }
 
     /// <summary>

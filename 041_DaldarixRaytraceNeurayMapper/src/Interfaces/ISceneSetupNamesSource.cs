@@ -11,5 +11,9 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Interfaces
         string SceneName { get; }
 
         string OptionsName { get; }
+
+        ICameraMapper CurrentCameraMapper { get; }
+
+        IEnvironmentMapper CurrentEnvironmentMapper { get; }
     }
 }

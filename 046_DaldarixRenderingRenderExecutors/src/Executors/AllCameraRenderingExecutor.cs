@@ -10,6 +10,7 @@ using Daldarix.Common.DataModel.Manage;
 using Daldarix.Common.Interfaces.Image;
 using Daldarix.LocalizationResources.OfflineRendererResources;
 using Daldarix.Raytrace.Neuray.Mapper.Interfaces;
+using IDelayedBatchOperator = Daldarix.Raytrace.RendererApi.Mapper.Interfaces.IDelayedBatchOperator;
 using Daldarix.Rendering.RenderExecutors.Context;
 using Daldarix.Rendering.RenderExecutors.Manage;
 using Daldarix.Cloud.Common;
@@ -100,7 +101,7 @@ namespace Daldarix.Rendering.RenderExecutors.Executors
                 // A non-monoscopic camera adjusts the target for stereo.
                 ProjectCurrents.CurrentCamera = camera;
                 currentCameraRendering = camera.Name;
-                frameRenderer.AdjustMainTargetAspectRatio(camera.AspectRatio, camera.StereoMode != StereoMode.Monoscopic);
+                frameRenderer.AdjustMainTargetAspectRatio(camera.AspectRatio, camera.StereoMode != CameraStereoTypes.Mono);
 
                 var outputFilename = BuildCameraOutputFilename(currentAnimationOutputPath, camera.Name);
                 var statusMessage = string.Format(OfflineRendererResource.AllCameraRenderingExecutor_Rendering_camera_StatusMsg, current, count, camera.Name);

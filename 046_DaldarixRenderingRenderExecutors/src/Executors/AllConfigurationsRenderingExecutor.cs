@@ -11,6 +11,7 @@ using Daldarix.Common.DataModel.Manage;
 using Daldarix.Common.Interfaces.Image;
 using Daldarix.LocalizationResources.OfflineRendererResources;
 using Daldarix.Raytrace.Neuray.Mapper.Interfaces;
+using IDelayedBatchOperator = Daldarix.Raytrace.RendererApi.Mapper.Interfaces.IDelayedBatchOperator;
 using Daldarix.Rendering.RenderExecutors.Context;
 using Daldarix.Rendering.RenderExecutors.Manage;
 using Daldarix.Raytrace.Neuray.Viewer.Render;
@@ -108,7 +109,7 @@ namespace Daldarix.Rendering.RenderExecutors.Executors
                 // The camera is the same for every pass, but the target is still adjusted to it
                 // each time.
                 var camera = ProjectCurrents.CurrentCamera;
-                frameRenderer.AdjustMainTargetAspectRatio(camera.AspectRatio, camera.StereoMode != StereoMode.Monoscopic);
+                frameRenderer.AdjustMainTargetAspectRatio(camera.AspectRatio, camera.StereoMode != CameraStereoTypes.Mono);
 
                 var outputFilename = BuildConfigurationOutputFilename(currentAnimationOutputPath, currentConfigurationsRendering);
                 // current is one-based in the message and one lower as the render index.

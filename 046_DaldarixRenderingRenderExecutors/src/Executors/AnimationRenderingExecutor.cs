@@ -4,6 +4,7 @@ using System.IO;
 
 using Daldarix.Cloud.Common;
 using Daldarix.Common.Base.Diagnostics;
+using Daldarix.Common.Base.ExtensionMethods;
 using Daldarix.Common.Base.Types;
 using Daldarix.Common.DataModel.DataProvider;
 using Daldarix.Common.DataModel.Interfaces;
@@ -16,6 +17,7 @@ using Daldarix.LocalizationResources.ApplicationLayerResources;
 using Daldarix.LocalizationResources.OfflineRendererResources;
 using Daldarix.Raytrace.Neuray.Viewer.Render;
 using Daldarix.Raytrace.Neuray.Mapper.Interfaces;
+using IDelayedBatchOperator = Daldarix.Raytrace.RendererApi.Mapper.Interfaces.IDelayedBatchOperator;
 using Daldarix.Rendering.RenderExecutors.Context;
 using Daldarix.Rendering.RenderExecutors.Manage;
 using Daldarix.Common.DataModel.Currents;
@@ -115,7 +117,7 @@ namespace Daldarix.Rendering.RenderExecutors.Executors
             };
 
             // On failure the user is notified and an empty string is returned.
-            if (!new MovieEncoder(ImageManager).EncodeMovie(mes))
+            if (!new MovieEncoder().EncodeMovie(mes))
             {
                 notifications.Show(ApplicationLayerResource.RR_Failed_to_create_movie_Notification,
                     NotificationButtons.Ok, NotificationTypes.GenericError);
@@ -195,7 +197,7 @@ namespace Daldarix.Rendering.RenderExecutors.Executors
                     Inject360Metadata = Write360MovieMetadata(),
                     Is3DTopBottom = Is3DTopBottom()
                 };
-                if (!new MovieEncoder(ImageManager).EncodeMovie(mes))
+                if (!new MovieEncoder().EncodeMovie(mes))
                 {
                     notifications.Show(ApplicationLayerResource.RR_Failed_to_create_movie_Notification, NotificationButtons.Ok, NotificationTypes.GenericError);
 

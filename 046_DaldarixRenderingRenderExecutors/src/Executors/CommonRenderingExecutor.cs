@@ -11,7 +11,6 @@ using Daldarix.Common.Base.TypeConverters;
 using Daldarix.Common.DataModel.Currents;
 using Daldarix.Common.DataModel.DataModels;
 using Daldarix.Common.DataModel.DataProvider;
-using Daldarix.Common.DataModel.DataSnapshot;
 using Daldarix.Common.DataModel.Manage;
 using Daldarix.Common.Image;
 using Daldarix.Common.Interfaces;
@@ -25,6 +24,9 @@ using Daldarix.LocalizationResources.RenderingResources;
 using Daldarix.Rendering.RenderExecutors.Context;
 using Daldarix.Rendering.RenderExecutors.Manage;
 using Daldarix.Raytrace.Neuray.Mapper.Interfaces;
+using IDelayedBatchOperator = Daldarix.Raytrace.RendererApi.Mapper.Interfaces.IDelayedBatchOperator;
+using RefineUntils = Daldarix.Common.Interfaces.Offline.RefineUntils;
+using StereoPostfix = Daldarix.Common.Base.Types.StereoPostfix;
 
 namespace Daldarix.Rendering.RenderExecutors.Executors
 {
@@ -124,7 +126,7 @@ namespace Daldarix.Rendering.RenderExecutors.Executors
             var rt = viewContext.FrameRenderer.CurrentRenderTarget;
             var sz = new Int2(rt.Width, rt.Height);
 
-            bool useManualTiling = RenderDef.RenderEngine == RenderEngine.NEIRay;
+            bool useManualTiling = RenderDef.RenderEngine == RenderEngine.Iray;
             // Only NEIRay requests manual tiling. Other engines use the splitter's defaults.
             var splitter = useManualTiling ? new TileSplitter(3840 * 960) : new TileSplitter();
             var tiles = splitter.SplitTiles(sz, useManualTiling);
@@ -336,7 +338,7 @@ namespace Daldarix.Rendering.RenderExecutors.Executors
                     {
                         // An interrupted render is treated like a finished frame. sawFinishedEvent
                         // keeps its initial true, so the loop continues.
-                        if (ex.ErrorCode != Neuray.ExceptionStatus.OperationInterrupted) throw;
+                        if (ex.ErrorCode != RendererErrorCodeEnum.OperationInterrupted) throw;
                     }
                     var end = DateTime.Now;
                     
@@ -400,7 +402,7 @@ namespace Daldarix.Rendering.RenderExecutors.Executors
                     }
                     catch (RendererException ex)
                     {
-                        if (ex.ErrorCode != Neuray.ExceptionStatus.OperationInterrupted) throw;
+                        if (ex.ErrorCode != RendererErrorCodeEnum.OperationInterrupted) throw;
                     }
                     var end = DateTime.Now;
 
@@ -470,7 +472,7 @@ namespace Daldarix.Rendering.RenderExecutors.Executors
         private bool Write360Metadata()
         {
             // 360 metadata applies only to spherical cameras not rendered with NewViewport.
-            return IsSpherical() && !(renderDefinitionProvider.RenderDefinition.RendererSelection == RenderingMethodEnum.NewViewport);
+            return IsSpherical() && !(renderDefinitionProvider.RenderDefinition.RendererSelection == RenderingMethodEnum.Raster);
         }
 
         private static string PrintFloat3(Float3 vec)

@@ -8,7 +8,6 @@ using System.Linq;
 using System.Reflection;
 using Daldarix.Cloud.Common;
 using Daldarix.Common.Base.General;
-using Daldarix.Common.Base.Logging;
 using Daldarix.Common.Base.Types;
 using Daldarix.Common.DataModel.Currents;
 using Daldarix.Common.DataModel.DataModels;
@@ -18,6 +17,7 @@ using Daldarix.Common.DataModel.TransformHierarchy;
 using Daldarix.Common.Interfaces.Image;
 using Daldarix.Common.Interfaces.System;
 using Daldarix.Raytrace.Neuray.Mapper.Interfaces;
+using IDelayedBatchOperator = Daldarix.Raytrace.RendererApi.Mapper.Interfaces.IDelayedBatchOperator;
 using Daldarix.Rendering.RenderExecutors.Context;
 using Daldarix.Rendering.RenderExecutors.Manage;
 

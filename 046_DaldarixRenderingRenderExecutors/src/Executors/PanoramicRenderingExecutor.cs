@@ -6,7 +6,6 @@ using System.Net.Mime;
 using System.Reflection;
 using Daldarix.Common.Base.Diagnostics;
 using Daldarix.Common.Base.General;
-using Daldarix.Common.Base.Logging;
 using Daldarix.Common.Base.Types;
 using Daldarix.Common.DataModel.Currents;
 using Daldarix.Common.DataModel.DataModels;
@@ -18,6 +17,7 @@ using Daldarix.Common.Interfaces.System;
 using Daldarix.LocalizationResources.CommonResources;
 using Daldarix.LocalizationResources.OfflineRendererResources;
 using Daldarix.Raytrace.Neuray.Mapper.Interfaces;
+using IDelayedBatchOperator = Daldarix.Raytrace.RendererApi.Mapper.Interfaces.IDelayedBatchOperator;
 using Daldarix.Rendering.RenderExecutors.Context;
 using Daldarix.Rendering.RenderExecutors.Manage;
 

@@ -5,6 +5,7 @@ using System.IO;
 using Daldarix.Cloud.Common;
 using Daldarix.Common.Animation.AnimationCore.Manage;
 using Daldarix.Common.Base.Diagnostics;
+using Daldarix.Common.Base.ExtensionMethods;
 using Daldarix.Common.DataModel.DataProvider;
 using Daldarix.Common.DataModel.Manage;
 using Daldarix.Common.Image.MovieWriter;
@@ -13,6 +14,7 @@ using Daldarix.Common.Interfaces.Image;
 using Daldarix.Common.Interfaces.System;
 using Daldarix.Common.Interfaces.UI;
 using Daldarix.Raytrace.Neuray.Mapper.Interfaces;
+using IDelayedBatchOperator = Daldarix.Raytrace.RendererApi.Mapper.Interfaces.IDelayedBatchOperator;
 using Daldarix.Rendering.RenderExecutors.Manage;
 using Daldarix.Rendering.RenderExecutors.Context;
 using Daldarix.Raytrace.Neuray.Viewer.Render;
@@ -112,7 +114,7 @@ namespace Daldarix.Rendering.RenderExecutors.Executors
                                                             Is3DTopBottom = this.Is3DTopBottom(),
                                                          };
 
-            MovieEncoder encoder = new MovieEncoder(this.ImageManager);
+            MovieEncoder encoder = new MovieEncoder();
             if (!encoder.EncodeMovie(settings))
             {
                notifications.Show(ApplicationLayerResource.RR_Failed_to_create_movie_Notification, NotificationButtons.OK, NotificationTypes.GenericError);
@@ -192,7 +194,7 @@ namespace Daldarix.Rendering.RenderExecutors.Executors
                                                             Inject360Metadata = this.Write360MovieMetadata(),
                                                             Is3DTopBottom = this.Is3DTopBottom()
                                                          };
-            MovieEncoder encoder = new MovieEncoder(this.ImageManager);
+            MovieEncoder encoder = new MovieEncoder();
             if (!encoder.EncodeMovie(settings))
             {
                notifications.Show(ApplicationLayerResource.RR_Failed_to_create_movie_Notification, NotificationButtons.OK, NotificationTypes.GenericError);

@@ -12,6 +12,7 @@ namespace Daldarix.Rendering.RenderExecutors.Executors
    using Daldarix.Common.DataModel.Manage;
    using Daldarix.Common.Interfaces.Image;
    using Daldarix.Raytrace.Neuray.Mapper.Interfaces;
+   using IDelayedBatchOperator = Daldarix.Raytrace.RendererApi.Mapper.Interfaces.IDelayedBatchOperator;
    using Daldarix.Raytrace.Neuray.Viewer.Render;
    using Manage;
 

@@ -8,6 +8,7 @@ namespace Daldarix.Rendering.RenderExecutors.Executors
    using Cloud.Common;
    using Common.Animation.AnimationCore.Manage;
    using Common.Base.Diagnostics;
+   using Common.Base.ExtensionMethods;
    using Common.DataModel.Currents;
    using Common.DataModel.DataProvider;
    using Common.DataModel.Manage;
@@ -20,6 +21,7 @@ namespace Daldarix.Rendering.RenderExecutors.Executors
    using LocalizationResources.ApplicationLayerResources;
    using LocalizationResources.OfflineRendererResources;
    using Raytrace.Neuray.Mapper.Interfaces;
+   using IDelayedBatchOperator = Daldarix.Raytrace.RendererApi.Mapper.Interfaces.IDelayedBatchOperator;
    using Context;
    using Manage;
 
@@ -111,7 +113,7 @@ namespace Daldarix.Rendering.RenderExecutors.Executors
                                                             Is3DTopBottom = this.Is3DTopBottom()
                                                          };
 
-            MovieEncoder encoder = new MovieEncoder(this.ImageManager);
+            MovieEncoder encoder = new MovieEncoder();
             if (!encoder.EncodeMovie(settings))
             {
                notifications.Show(ApplicationLayerResource.RR_Failed_to_create_movie_Notification, NotificationButtons.OK, NotificationTypes.GenericError);
@@ -185,7 +187,7 @@ namespace Daldarix.Rendering.RenderExecutors.Executors
                                                             Is3DTopBottom = this.Is3DTopBottom()
                                                          };
 
-            MovieEncoder encoder = new MovieEncoder(this.ImageManager);
+            MovieEncoder encoder = new MovieEncoder();
             if (!encoder.EncodeMovie(settings))
             {
                notifications.Show(ApplicationLayerResource.RR_Failed_to_create_movie_Notification, NotificationButtons.OK, NotificationTypes.GenericError);

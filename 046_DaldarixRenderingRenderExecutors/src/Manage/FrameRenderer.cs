@@ -10,11 +10,12 @@ using Daldarix.Common.DataModel.Currents;
 using Daldarix.Common.Graphics;
 using Daldarix.Common.Image;
 using Daldarix.Common.Interfaces.Neuray;
-using Daldarix.Common.Interfaces.Neuray.Data;
+using Daldarix.Common.Interfaces.Raytrace.Data;
 using Float2 = Daldarix.Common.Base.Types.Float2;
 using Daldarix.Raytrace.Neuray.Mapper;
 using Daldarix.Raytrace.Neuray.Mapper.Interfaces;
 using Daldarix.Raytrace.Neuray.Viewer.View;
+using RenderTargetOptions = Daldarix.Common.Interfaces.Raytrace.RenderTargetOptions;
 using Daldarix.Rendering.RenderExecutors.Context;
 
 namespace Daldarix.Rendering.RenderExecutors.Manage
@@ -191,16 +192,16 @@ namespace Daldarix.Rendering.RenderExecutors.Manage
 					renderDefinition.RendererSelection.ToRendererName(),
 					true);
 				// The batch update interval and video format are set only for PickandSave.
-				if (renderDefinition.RendererSelection == Daldarix.Common.Interfaces.System.RenderingMethodEnum.PickandSave)
+				if (renderDefinition.RendererSelection == Daldarix.Common.Interfaces.System.RenderingMethodEnum.Cluster)
 				{
 					rendererIray.SetOption("batch_update_interval", renderDefinition.UpdateInterval);
 					if (renderDefinitionProvider.RenderDefinition.ShowAlpha)
 					{
-						rendererIray.SetOption("video_format", ClusterTransmissionFormat.RGBA.ToString().ToLower());
+						rendererIray.SetOption("video_format", "rgba");
 					}
 					else
 					{
-						rendererIray.SetOption("video_format", ClusterTransmissionFormat.RGB.ToString().ToLower());
+						rendererIray.SetOption("video_format", "rgb");
 					}
 				}
 

@@ -40,7 +40,7 @@ namespace Daldarix.Rendering.RenderExecutors.Manage
 
 				currentState = value;
 
-				PropertyChangedExtensionMethods.RaiseThisPropertyChanged(PropertyChanged, this, "CurrentState");
+				PropertyChangedEventHandlerExtensions.RaiseThisPropertyChanged(PropertyChanged, this, "CurrentState");
 			}
 		}
 
@@ -54,7 +54,7 @@ namespace Daldarix.Rendering.RenderExecutors.Manage
 
 				currentSeriesState = value;
 
-				PropertyChangedExtensionMethods.RaiseThisPropertyChanged(PropertyChanged, this, "CurrentSeriesState");
+				PropertyChangedEventHandlerExtensions.RaiseThisPropertyChanged(PropertyChanged, this, "CurrentSeriesState");
 			}
 		}
 
@@ -68,7 +68,7 @@ namespace Daldarix.Rendering.RenderExecutors.Manage
 
 				currentResolution = value;
 
-				PropertyChangedExtensionMethods.RaiseThisPropertyChanged(PropertyChanged, this, "CurrentResolution");
+				PropertyChangedEventHandlerExtensions.RaiseThisPropertyChanged(PropertyChanged, this, "CurrentResolution");
 			}
 		}
 
@@ -87,9 +87,9 @@ namespace Daldarix.Rendering.RenderExecutors.Manage
 
 				renderProgress = value;
 
-				PropertyChangedExtensionMethods.RaiseThisPropertyChanged(PropertyChanged, this, "RenderProgress");
+				PropertyChangedEventHandlerExtensions.RaiseThisPropertyChanged(PropertyChanged, this, "RenderProgress");
 				// The estimate is derived from progress, so its listeners are told too.
-				PropertyChangedExtensionMethods.RaisePropertyChanged(PropertyChanged, this, "RemainingTimeEstimate");
+				PropertyChangedEventHandlerExtensions.RaisePropertyChanged(PropertyChanged, this, "RemainingTimeEstimate");
 			}
 		}
 
@@ -103,8 +103,8 @@ namespace Daldarix.Rendering.RenderExecutors.Manage
 
 				uploadProgress = value;
 
-				PropertyChangedExtensionMethods.RaiseThisPropertyChanged(PropertyChanged, this, "UploadProgress");
-				PropertyChangedExtensionMethods.RaisePropertyChanged(PropertyChanged, this, "RemainingTimeEstimate");
+				PropertyChangedEventHandlerExtensions.RaiseThisPropertyChanged(PropertyChanged, this, "UploadProgress");
+				PropertyChangedEventHandlerExtensions.RaisePropertyChanged(PropertyChanged, this, "RemainingTimeEstimate");
 			}
 		}
 
@@ -116,8 +116,8 @@ namespace Daldarix.Rendering.RenderExecutors.Manage
 			{
 				elaspedTime = value;
 
-				PropertyChangedExtensionMethods.RaiseThisPropertyChanged(PropertyChanged, this, "ElapsedTime");
-				PropertyChangedExtensionMethods.RaisePropertyChanged(PropertyChanged, this, "RemainingTimeEstimate");
+				PropertyChangedEventHandlerExtensions.RaiseThisPropertyChanged(PropertyChanged, this, "ElapsedTime");
+				PropertyChangedEventHandlerExtensions.RaisePropertyChanged(PropertyChanged, this, "RemainingTimeEstimate");
 			}
 		}
 
@@ -151,7 +151,7 @@ namespace Daldarix.Rendering.RenderExecutors.Manage
 			{
 				frames = value;
 
-				PropertyChangedExtensionMethods.RaiseThisPropertyChanged(PropertyChanged, this, "Frames");
+				PropertyChangedEventHandlerExtensions.RaiseThisPropertyChanged(PropertyChanged, this, "Frames");
 			}
 		}
 
@@ -162,7 +162,7 @@ namespace Daldarix.Rendering.RenderExecutors.Manage
 			{
 				animationFrameComplete = value;
 
-				PropertyChangedExtensionMethods.RaiseThisPropertyChanged(PropertyChanged, this, "AnimationFrameComplete");
+				PropertyChangedEventHandlerExtensions.RaiseThisPropertyChanged(PropertyChanged, this, "AnimationFrameComplete");
 			}
 		}
 
@@ -176,7 +176,7 @@ namespace Daldarix.Rendering.RenderExecutors.Manage
 
 				isPaused = value;
 
-				PropertyChangedExtensionMethods.RaiseThisPropertyChanged(PropertyChanged, this, "IsPaused");
+				PropertyChangedEventHandlerExtensions.RaiseThisPropertyChanged(PropertyChanged, this, "IsPaused");
 			}
 		}
 

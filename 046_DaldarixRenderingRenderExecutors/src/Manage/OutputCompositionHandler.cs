@@ -7,11 +7,13 @@ using Daldarix.Common.Base.Types;
 using Daldarix.Common.DataModel.Currents;
 using Daldarix.Common.Image;
 using Daldarix.Common.Interfaces.Image;
-using Daldarix.Common.Interfaces.Neuray.Data;
+using Daldarix.Common.Interfaces.Raytrace.Data;
 using Daldarix.Common.Interfaces.Offline;
 using Daldarix.Common.Interfaces.Progress;
 using Daldarix.Exchange.Imaging.Types;
 using Daldarix.Raytrace.Neuray.Viewer.Interfaces;
+using StereoPostfix = Daldarix.Common.Base.Types.StereoPostfix;
+using Image = Daldarix.Exchange.Imaging.Types.Image;
 
 namespace Daldarix.Rendering.RenderExecutors.Manage
 {

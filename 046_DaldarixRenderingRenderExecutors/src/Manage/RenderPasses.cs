@@ -10,7 +10,7 @@ using Daldarix.Common.DataModel.DataProvider;
 using Daldarix.Common.DataModel.DataModels;
 using Daldarix.Common.DataModel.Currents;
 using Daldarix.Common.DataModel.Manage;
-using Daldarix.Common.Interfaces.Neuray.Data;
+using Daldarix.Common.Interfaces.Raytrace.Data;
 using Daldarix.Exchange.Imaging.Types;
 using Daldarix.Common.Interfaces.Offline;
 using Daldarix.Raytrace.Neuray.Viewer.Interfaces;
@@ -46,18 +46,18 @@ namespace Daldarix.Rendering.RenderExecutors.Manage
             passes =
                 new[]
                 {
-                    new Pass("", RenderBeautyPass, RenderPassesOptions.RenderBeauty),
-                    new Pass("_Gloss", RenderGlossPass, RenderPassesOptions.RenderGloss),
-                    new Pass("_Specular", RenderSpecularPass, RenderPassesOptions.RenderSpecular),
-                    new Pass("_BlackPaint", RenderBlackPaintPass, RenderPassesOptions.RenderBlackPaint),
-                    new Pass("_Roughness", RenderRoughnessPass, RenderPassesOptions.RenderRoughness),
-                    new Pass("_Incandescence", RenderIncandescencePass, RenderPassesOptions.RenderIncandescence),
-                    new Pass("_AmbientOcclusion", RenderAmbientOcclusionPass, RenderPassesOptions.RenderAmbientOcclusion),
-                    new Pass("_FloorShadow", RenderGroundShadowPass, RenderPassesOptions.RenderGroundShadow),
-                    new Pass("_GlobalIllumination", RenderGlobalIlluminationPass,  RenderPassesOptions.RenderGlobalIllumination),
-                    new Pass("_Object", RenderObjectPass,  RenderPassesOptions.RenderObject),
-                    new Pass("_Depth", RenderObjectPass,  RenderPassesOptions.RenderDepth),
-                    new Pass("_Clown", RenderClownPass,  RenderPassesOptions.RenderClown)
+                    new Pass("", RenderBeautyPass, RenderPassesOptions.Beauty),
+                    new Pass("_Gloss", RenderGlossPass, RenderPassesOptions.Gloss),
+                    new Pass("_Specular", RenderSpecularPass, RenderPassesOptions.Specular),
+                    new Pass("_BlackPaint", RenderBlackPaintPass, RenderPassesOptions.BlackPaint),
+                    new Pass("_Roughness", RenderRoughnessPass, RenderPassesOptions.Roughness),
+                    new Pass("_Incandescence", RenderIncandescencePass, RenderPassesOptions.Incandescence),
+                    new Pass("_AmbientOcclusion", RenderAmbientOcclusionPass, RenderPassesOptions.AmbientOcclusion),
+                    new Pass("_FloorShadow", RenderGroundShadowPass, RenderPassesOptions.GroundShadow),
+                    new Pass("_GlobalIllumination", RenderGlobalIlluminationPass,  RenderPassesOptions.GlobalIllumination),
+                    new Pass("_Object", RenderObjectPass,  RenderPassesOptions.Object),
+                    new Pass("_Depth", RenderObjectPass,  RenderPassesOptions.Depth),
+                    new Pass("_Clown", RenderClownPass,  RenderPassesOptions.Clown)
                 };
 
             // This 2x2 white image replaces the background texture's proxy image during the
@@ -139,7 +139,7 @@ namespace Daldarix.Rendering.RenderExecutors.Manage
                 var currentRenderTime = renderDefinitionProvider.RenderDefinition.RenderTime;
                 var currentFrameCount = renderDefinitionProvider.RenderDefinition.FrameCount;
 
-                if (option == RenderPassesOptions.RenderClown)
+                if (option == RenderPassesOptions.Clown)
                 {
                     renderDefinitionProvider.RenderDefinition.RenderTime = TimeSpan.FromSeconds(2.0);
                     renderDefinitionProvider.RenderDefinition.FrameCount = 16;
@@ -147,7 +147,7 @@ namespace Daldarix.Rendering.RenderExecutors.Manage
                     // Label colours are rendered without alpha.
                     frameRenderer.InitializeLabelTarget();
                 }
-                else if (option == RenderPassesOptions.RenderObject)
+                else if (option == RenderPassesOptions.Object)
                 {
                     renderDefinitionProvider.RenderDefinition.RenderTime = TimeSpan.FromSeconds(2.0);
                     renderDefinitionProvider.RenderDefinition.FrameCount = 16;
@@ -156,7 +156,7 @@ namespace Daldarix.Rendering.RenderExecutors.Manage
                     // instead.
                     renderOutputComposer.FloatTargetResolver = RenderOutputComposer.FloatTargetResolver_Linear;
                 }
-                else if (option == RenderPassesOptions.RenderDepth)
+                else if (option == RenderPassesOptions.Depth)
                 {
                     renderDefinitionProvider.RenderDefinition.RenderTime = TimeSpan.FromSeconds(2.0);
                     renderDefinitionProvider.RenderDefinition.FrameCount = 16;
@@ -205,7 +205,7 @@ namespace Daldarix.Rendering.RenderExecutors.Manage
 
                 // The matte flag is set through the transactor, not the undo manager, so Undo does
                 // not revert it and it has to be cleared here.
-                if (option == RenderPassesOptions.RenderDepth)
+                if (option == RenderPassesOptions.Depth)
                 {
                     // Hide matte in aux canvas
                     using (var t = transactor.PushTransaction())
