@@ -1,73 +1,64 @@
+using System;
+using Daldarix.Common.Base.GeometryMath;
+using Daldarix.Common.DataModel.Currents;
+using Daldarix.Common.DataModel.DataModels;
+using Daldarix.Common.DataModel.Manage;
+using Daldarix.Common.Project.Base;
+
 namespace Daldarix.Common.Animation.AnimationCore.Manage
 {
-    using System;
-
-    using Daldarix.Common.DataModel.Currents;
-    using Daldarix.Common.DataModel.DataModels;
-    using Daldarix.Common.DataModel.Manage;
-    using Daldarix.Common.Project.Base;
-
     /// <summary>
-    /// Poses the document for one frame of a sky (sun) study: the current background's physical
-    /// sky is set to the frame's hour of the day it holds, which moves the sun. Shutdown puts the
-    /// sky back as Initialize found it.
+    /// Moves the physical sky of the current background through the hours of its day for the
+    /// frames of a sun study; Shutdown puts the sky back. The changes are not recorded for undo.
     /// </summary>
     public class SkyStudyAnimator
     {
-        #region Member Variables
-
         private readonly IProjectCurrents projectCurrents;
-        private readonly IUndoRedoManager changer;
-
+        private readonly IAnimationChanger changer;
         private IBackgroundDataModel background;
         private EnvironmentPhysicalSkyData originalSky;
 
-        #endregion
-
-        #region Construction
-
-        public SkyStudyAnimator(IProjectCurrents projectCurrents, IUndoRedoManager changer)
+        public SkyStudyAnimator(IProjectCurrents projectCurrents, IAnimationChanger changer)
         {
             this.projectCurrents = projectCurrents;
             this.changer = changer;
         }
 
-        #endregion
-
-        #region Public Methods
-
+        /// <summary>
+        /// Remembers the sky of the current background, whose date, place and settings every frame
+        /// keeps.
+        /// </summary>
         public void Initialize()
         {
             background = projectCurrents.CurrentBackground;
-            originalSky = background == null ? null : (EnvironmentPhysicalSkyData)background.PhysicalSkyData.Clone();
+            originalSky = background?.PhysicalSkyData == null ? null : (EnvironmentPhysicalSkyData)background.PhysicalSkyData.Clone();
         }
 
         /// <summary>
-        /// Hour of the day, fractions are minutes: 13.5 is half past one in the afternoon.
+        /// Sets the sky to the hour of its day (6.5 is 6:30) and points the sun where it stands then.
         /// </summary>
-        public void SetupFrame(float hour)
+        public void SetupFrame(float hours)
         {
-            if (background == null)
+            if (originalSky == null)
             {
                 return;
             }
 
             var sky = (EnvironmentPhysicalSkyData)originalSky.Clone();
-            sky.Time = originalSky.Time.Date + TimeSpan.FromHours(hour);
-            changer.ChangeProperty(background, "PhysicalSkyData", sky);
+            sky.Time = originalSky.Time.Date + TimeSpan.FromHours(hours);
+            sky.SunDirection = SunAngleCalculator.CalculateSunVector(sky.Longitude, sky.Latitude, sky.TimeZoneUtcOffset(), sky.Time);
+            changer.ChangeProperty(background, "PhysicalSkyData", sky, false);
         }
 
         public void Shutdown()
         {
-            if (background == null)
+            if (originalSky != null)
             {
-                return;
+                changer.ChangeProperty(background, "PhysicalSkyData", originalSky, false);
             }
 
-            changer.ChangeProperty(background, "PhysicalSkyData", originalSky);
+            originalSky = null;
             background = null;
         }
-
-        #endregion
     }
 }

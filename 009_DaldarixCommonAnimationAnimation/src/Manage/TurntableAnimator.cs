@@ -1,76 +1,67 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Daldarix.Common.Base.Types;
+using Daldarix.Common.DataModel.Currents;
+using Daldarix.Common.DataModel.DataModels;
+using Daldarix.Common.DataModel.Manage;
+
 namespace Daldarix.Common.Animation.AnimationCore.Manage
 {
-    using Daldarix.Common.Base.Types;
-    using Daldarix.Common.DataModel.Currents;
-    using Daldarix.Common.DataModel.DataModels;
-    using Daldarix.Common.DataModel.Manage;
-    using Daldarix.Common.DataModel.TransformHierarchy;
-
     /// <summary>
-    /// Poses the document for one frame of a turntable output: the current camera orbits its aim
-    /// target about the vertical axis by the frame's angle (radians), so the scene turns in front
-    /// of it. Shutdown puts the camera back where Initialize found it.
+    /// Turns the turntable models of the current model set about their own vertical axis for the
+    /// frames of a turntable render; Shutdown puts them back. The changes are not recorded for undo.
     /// </summary>
     public class TurntableAnimator
     {
-        #region Member Variables
-
         private readonly IProjectCurrents projectCurrents;
-        private readonly IPositionChanger posChanger;
+        private readonly IAnimationChanger changer;
+        private readonly Dictionary<IModelInstanceDataModel, Matrix34> originalPositions = new Dictionary<IModelInstanceDataModel, Matrix34>();
 
-        private ICameraDataModel camera;
-        private Matrix34 originalWorld;
-        private Matrix34 originalTarget;
-
-        #endregion
-
-        #region Construction
-
-        public TurntableAnimator(IProjectCurrents projectCurrents, IPositionChanger posChanger)
+        public TurntableAnimator(IProjectCurrents projectCurrents, IAnimationChanger changer)
         {
             this.projectCurrents = projectCurrents;
-            this.posChanger = posChanger;
+            this.changer = changer;
         }
 
-        #endregion
-
-        #region Public Methods
-
+        /// <summary>
+        /// Remembers the position of every turntable model, the one angle 0 stands for.
+        /// </summary>
         public void Initialize()
         {
-            camera = projectCurrents.CurrentCamera;
-            if (camera != null)
+            originalPositions.Clear();
+            if (projectCurrents.CurrentModelSet == null)
             {
-                originalWorld = camera.GetWorldMatrix();
-                originalTarget = camera.GetAimTargetMatrix();
+                return;
+            }
+
+            foreach (IModelInstanceDataModel model in projectCurrents.CurrentModelSet.Models.Where(m => m.IsTurntable))
+            {
+                originalPositions[model] = model.Position;
             }
         }
 
         /// <summary>
-        /// The angle is absolute: each frame turns the pose Initialize found, not the last frame's.
+        /// Turns each turntable model by the angle, in degrees, from its remembered position.
         /// </summary>
         public void SetupFrame(float angle)
         {
-            if (camera == null)
+            float radians = angle / 180f * (float)Math.PI;
+            foreach (KeyValuePair<IModelInstanceDataModel, Matrix34> original in originalPositions)
             {
-                return;
+                Matrix34 position = original.Value * Matrix34.RotationAroundPoint(radians, Float3.YAxis, original.Value.d);
+                changer.ChangeProperty(original.Key, "Position", position, false);
             }
-
-            Matrix34 rotation = Matrix34.RotationAroundPoint(angle, Float3.YAxis, originalTarget.d);
-            posChanger.ChangeWorldPosition(camera, originalWorld * rotation);
         }
 
         public void Shutdown()
         {
-            if (camera == null)
+            foreach (KeyValuePair<IModelInstanceDataModel, Matrix34> original in originalPositions)
             {
-                return;
+                changer.ChangeProperty(original.Key, "Position", original.Value, false);
             }
 
-            posChanger.ChangeWorldPosition(camera, originalWorld);
-            camera = null;
+            originalPositions.Clear();
         }
-
-        #endregion
     }
 }
