@@ -22,7 +22,6 @@ using Daldarix.Presentation.BasicControls;
 using Daldarix.Presentation.BasicControls.Helpers;
 using Daldarix.LorbeTra.Drawing.Interfaces;
 using Daldarix.LorbeTra.Manipulate.Interfaces;
-using AnimationOwnerType = Daldarix.Common.Base.Types.AnimationOwnerType;
 
 namespace Daldarix.Common.Animation.AnimationApplicationLayer.ViewModels
 {

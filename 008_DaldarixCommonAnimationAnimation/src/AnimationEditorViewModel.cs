@@ -15,7 +15,6 @@ namespace Daldarix.Common.Animation.AnimationApplicationLayer.ViewModels
     using Daldarix.Common.DataModel.ViewModels;
     using Daldarix.Common.Interfaces.Playback;
     using Daldarix.LorbeTra.Manipulate.Interfaces;
-    using AnimationOwnerType = Daldarix.Common.Base.Types.AnimationOwnerType;
 
     [Obfuscation(Exclude = true)]
     public class AnimationEditorViewModel : BaseEditorViewModel<IAnimationDataModel>
@@ -568,7 +567,7 @@ namespace Daldarix.Common.Animation.AnimationApplicationLayer.ViewModels
         /// <summary>
         /// This is also true for an empty selection, since All returns true for an empty sequence.
         /// </summary>
-        public bool IsSunlightAnimation => animationViewModels.All(vm => vm.OwnerType == AnimationOwnerType.Sunlight);
+        public bool IsSunlightAnimation => animationViewModels.All(vm => vm.OwnerType == AnimationOwnerType.PhysicalSky);
         
         /// <summary>
         /// Each added animation is subscribed before the editor reloads, so changes made to it

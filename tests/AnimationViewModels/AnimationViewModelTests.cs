@@ -88,6 +88,8 @@ namespace Daldarix.Tests.AnimationViewModels
 				currents.CurrentBackground = sky;
 				currents.CurrentCamera = camera;
 				currents.CurrentAnimationSet = motion;
+				// The open viewport's controllers hold the view's animation currents before any wizard opens.
+				view.Get<IAnimationCurrents>();
 				test();
 			});
 		}
@@ -113,9 +115,9 @@ namespace Daldarix.Tests.AnimationViewModels
 			Assert.Equal(new IAnimationDataModel[] { animation }, motion.Animations);
 			var keys = animation.AnimationKeyframes.OrderBy(k => k.Time).ToList();
 			Assert.Equal(new[] { 2f, 7f }, keys.Select(k => k.Time));
-			// An end time before the start time falls on the next day.
-			Assert.Equal(new DateTime(2024, 6, 21, 20, 0, 0), keys[0].ChannelData.GetTime(default));
-			Assert.Equal(new DateTime(2024, 6, 22, 6, 0, 0), keys[1].ChannelData.GetTime(default));
+			// An end time before the start time falls on the next day; the channels keep the time to seconds.
+			Assert.Equal(new DateTime(2024, 6, 21, 20, 0, 0), keys[0].ChannelData.GetTime(default), TimeSpan.FromSeconds(2));
+			Assert.Equal(new DateTime(2024, 6, 22, 6, 0, 0), keys[1].ChannelData.GetTime(default), TimeSpan.FromSeconds(2));
 			Assert.Equal(2, Animated(animation).AnimationKeyframes.Count);
 
 			document.Get<IUndoRedoManager>().Undo();
