@@ -125,5 +125,41 @@ namespace Daldarix.Tests.Base
 			Assert.Equal(1f, camera.Project(new Float3(0, 10, -10)).Y, 4);
 			Assert.Equal(-1f, camera.Project(new Float3(-10, 0, -10)).X, 4);
 		}
+
+		[Fact]
+		public void TimeFromSunInclineGivesThatInclineBackOnTheSameSideOfNoon()
+		{
+			// Boston, 21 June, on its summer clock.
+			float longitude = (float)(-71.06 * Math.PI / 180), latitude = (float)(42.36 * Math.PI / 180);
+			TimeZone zone = new FixedZone(TimeSpan.FromHours(-4));
+			DateTime morning = new DateTime(2024, 6, 21, 9, 0, 0);
+			DateTime afternoon = new DateTime(2024, 6, 21, 17, 0, 0);
+
+			DateTime found = SunAngleCalculator.CalculateTimeFromIncline(longitude, latitude, zone, morning, 20.0);
+			DateTime foundLate = SunAngleCalculator.CalculateTimeFromIncline(longitude, latitude, zone, afternoon, 20.0);
+			double incline = SunAngleCalculator.CalculateSunIncline(SunAngleCalculator.CalculateSunVector(longitude, latitude, zone.GetUtcOffset(found), found));
+
+			Assert.Equal(morning.Date, found.Date);
+			Assert.InRange(incline, 19.8, 20.2);
+			Assert.True(found < foundLate, found + " / " + foundLate);
+		}
+	
+		private class FixedZone : TimeZone
+		{
+			private readonly TimeSpan offset;
+
+			public FixedZone(TimeSpan offset)
+			{
+				this.offset = offset;
+			}
+
+			public override string StandardName => "Fixed";
+
+			public override string DaylightName => "Fixed";
+
+			public override System.Globalization.DaylightTime GetDaylightChanges(int year) => new System.Globalization.DaylightTime(DateTime.MinValue, DateTime.MinValue, TimeSpan.Zero);
+
+			public override TimeSpan GetUtcOffset(DateTime time) => offset;
+		}
 	}
 }

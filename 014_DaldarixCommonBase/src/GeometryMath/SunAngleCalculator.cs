@@ -9,7 +9,7 @@ namespace Daldarix.Common.Base.GeometryMath
 	/// Angles of the sun over the earth.
 	/// </summary>
 	[Obfuscation(Exclude = true)]
-	public static class SunAngleCalculator
+	public static partial class SunAngleCalculator
 	{
 		/// <summary>
 		/// Tilt of the earth's axis in degrees; the tropics lie at this latitude and the polar circles at 90 degrees less it.

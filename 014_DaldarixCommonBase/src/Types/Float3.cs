@@ -150,6 +150,11 @@ namespace Daldarix.Common.Base.Types
 			return new Float3(a.x + b.x, a.y + b.y, a.z + b.z);
 		}
 
+		public Float3 Subtract(Float3 v)
+		{
+			return new Float3(x - v.x, y - v.y, z - v.z);
+		}
+
 		public static Float3 Subtract(Float3 a, Float3 b)
 		{
 			return new Float3(a.x - b.x, a.y - b.y, a.z - b.z);

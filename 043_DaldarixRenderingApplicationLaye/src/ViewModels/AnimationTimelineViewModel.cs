@@ -19,6 +19,7 @@ using Daldarix.Common.DataModel.DataProvider;
 using Daldarix.Common.DataModel.Interfaces;
 using Daldarix.Common.DataModel.Selections;
 using Daldarix.Common.DataModel.ViewModels;
+using Daldarix.Common.Interfaces;
 using Daldarix.Common.Interfaces.Animation;
 using Daldarix.Common.Interfaces.Contexts;
 using Daldarix.Common.Interfaces.Controls;

@@ -26,6 +26,7 @@ using Daldarix.LocalizationResources.OptionsResources;
 using Microsoft.Practices.ObjectBuilder;
 using Daldarix.Presentation.BasicControls;
 using Daldarix.Raytrace.RendererApi.Mapper.Interfaces;
+using Daldarix.Raytrace.Neuray.Viewer.Interfaces;
 using Daldarix.Rendering.ApplicationLayer.ClusterProfiles;
 using Daldarix.UI.Options;
 using Daldarix.VizBoost.Common.Communication;
@@ -43,12 +44,12 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
         private readonly INotifications notifications;
         private readonly IUserSettings userSettings;
         private readonly IRendererApiManager rendererApiManager;
-        private readonly IRenderDriver neurayRenderDriver;
+        private readonly INeurayRenderDriver neurayRenderDriver;
         private readonly IFileDialogManager fileDialogManager;
         private readonly IComposerProductSettings productSettings;
         private readonly string logFileLocation;
 
-        public ClusterProfilesViewModel(ClusterProfilesXMLDataProvider clusterProfilesDataProvider, IRenderDriver neurayRenderDriver, IUserSettings userSettings,
+        public ClusterProfilesViewModel(ClusterProfilesXMLDataProvider clusterProfilesDataProvider, INeurayRenderDriver neurayRenderDriver, IUserSettings userSettings,
             INotifications notifications, IRendererApiManager rendererApiManager, IRendererApiProvider rendererApiProvider, IFileDialogManager fileDialogManager,
             IComposerProductSettings productSettings)
         {
@@ -292,7 +293,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
             }
         }
 
-        public IEnumerable<IClusterNode> VcaNodePool
+        public IEnumerable<Daldarix.Common.Interfaces.Neuray.IClusterNode> VcaNodePool
         {
             get { return neurayRenderDriver.GetReservedVcaNodes(); }
         }

@@ -3140,7 +3140,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                 imgManager.SaveImage(image, filename, 1f, new DummyProgressState());
 
                 //change the feed to the newly saved image
-                uiChanger.ChangeProperty(dm, "Texture", docHelpers.FindOrBuildTexture(filename));
+                uiChanger.ChangeProperty(dm, "Texture", docHelpers.FindOrBuildTexture(filename, true, Daldarix.Common.Project.Nodes.TextureUsage.Color));
                 uiChanger.ChangeProperty(dm, "Name", Path.GetFileNameWithoutExtension(filename));
                 return true;
             }

@@ -93,12 +93,12 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
             if (wasActive)
             {
                 // deactivate branch 
-                viewModel.ToolbarViewModel.DeactivateCameraPost();
+                ((ToolbarViewModel)viewModel.ToolbarViewModel).DeactivateCameraPost();
             }
             else
             {
                 // activate branch
-                viewModel.ToolbarViewModel.ActivateCameraPost(button.Name);
+                ((ToolbarViewModel)viewModel.ToolbarViewModel).ActivateCameraPost(button.Name);
             }
 
             // The old highlight is always cleared first, so at most one button is ever
@@ -159,7 +159,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 
         private void DuplicateItem(object obj)
         {
-            if (CurrentTab == LeftPanelTabs.ModelSets)
+            if (CurrentTab == DocumentViewTabs.ModelTab)
             {
                 DuplicateModelSet(obj);
             }
@@ -231,7 +231,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                         // 1.B The rest (Camera, Environment, Model, etc.) should try to find animatable root and work with it
                         else
                         {
-                            newAnim = (IAnimationDataModel)nodeActions.Duplicate(animation);
+                            newAnim = (IAnimationDataModel)nodeActions.Duplicate(animation, documentContext);
                             // This searches the whole project for the object that owns the
                             // original animation. If that owner is outside the original model set,
                             // the copy is skipped and never reaches the new set. If no owner is
@@ -435,7 +435,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 
             // Update current Model Set
             var modelSetNodeViewModel = obj as ModelSetNodeViewModel;
-            if (CurrentTab == LeftPanelTabs.ModelSets && modelSetNodeViewModel != null)
+            if (CurrentTab == DocumentViewTabs.ModelTab && modelSetNodeViewModel != null)
             {
                 CurrentModelSet = modelSetNodeViewModel;
             }

@@ -199,11 +199,11 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 				SelectionViewModel = selectedItems[0];
 				if (SelectionViewModel is ModelViewModel || SelectionViewModel is PartViewModel || SelectionViewModel is CutPlaneViewModel)
 				{
-					SetCurrentTab(DocumentViewTabs.ModelTab, setModelTabInMediaPaletteToo: false);
+					SetCurrentTab(DocumentViewTabs.ModelTab, updateSelectionMode: false);
 				}
 				else if (SelectionViewModel is BaseMaterialViewModel || SelectionViewModel is DecalViewModel)
 				{
-					SetCurrentTab(DocumentViewTabs.MaterialTab, setModelTabInMediaPaletteToo: false);
+					SetCurrentTab(DocumentViewTabs.MaterialTab, updateSelectionMode: false);
 				}
 			}
 			else
@@ -235,7 +235,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 						MultiModelViewModel obj = mainViewContext.Get<MultiModelViewModel>();
 						obj.ViewModels = models;
 						SelectionViewModel = obj;
-						SetCurrentTab(DocumentViewTabs.ModelTab, setModelTabInMediaPaletteToo: false);
+						SetCurrentTab(DocumentViewTabs.ModelTab, updateSelectionMode: false);
 					}
 					else if (type2 == typeof(PartViewModel))
 					{
@@ -245,7 +245,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 						MultiPartViewModel   obj2 = documentContext.Get<MultiPartViewModel>();
 						obj2.ViewModels = mpvm;
 						SelectionViewModel = obj2;
-						SetCurrentTab(DocumentViewTabs.ModelTab, setModelTabInMediaPaletteToo: false);
+						SetCurrentTab(DocumentViewTabs.ModelTab, updateSelectionMode: false);
 					}
 					else if (type2 == typeof(BaseMaterialViewModel) || type2.IsSubclassOf(typeof(BaseMaterialViewModel)))
 					{
@@ -258,7 +258,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 						MultiMaterialViewModel multiMaterialViewModel = mainViewContext2.Get<MultiMaterialViewModel>();
 						multiMaterialViewModel.ViewModels = items;
 						SelectionViewModel = multiMaterialViewModel;
-						SetCurrentTab(DocumentViewTabs.MaterialTab, setModelTabInMediaPaletteToo: false);
+						SetCurrentTab(DocumentViewTabs.MaterialTab, updateSelectionMode: false);
 					}
 					else if (type2 == typeof(DecalViewModel))
 					{
@@ -271,7 +271,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 						MultiDecalViewModel multiDecalViewModel = mainViewContext3.Get<MultiDecalViewModel>();
 						multiDecalViewModel.ViewModels = items2;
 						SelectionViewModel = multiDecalViewModel;
-						SetCurrentTab(DocumentViewTabs.MaterialTab, setModelTabInMediaPaletteToo: false);
+						SetCurrentTab(DocumentViewTabs.MaterialTab, updateSelectionMode: false);
 					}
 					else if (type2 == typeof(BackgroundPlateViewModel))
 					{
@@ -284,7 +284,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 						MultiBackgroundPlateViewModel multiBackgroundPlateViewModel = mainViewContext4.Get<MultiBackgroundPlateViewModel>();
 						multiBackgroundPlateViewModel.ViewModels = items3;
 						SelectionViewModel = multiBackgroundPlateViewModel;
-						SetCurrentTab(DocumentViewTabs.SceneTab, setModelTabInMediaPaletteToo: false);
+						SetCurrentTab(DocumentViewTabs.SceneTab, updateSelectionMode: false);
 					}
 					else if (type2 == typeof(BackgroundViewModel))
 					{
@@ -297,7 +297,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 						MultiBackgroundViewModel multiBackgroundViewModel = mainViewContext5.Get<MultiBackgroundViewModel>();
 						multiBackgroundViewModel.ViewModels = items4;
 						SelectionViewModel = multiBackgroundViewModel;
-						SetCurrentTab(DocumentViewTabs.SceneTab, setModelTabInMediaPaletteToo: false);
+						SetCurrentTab(DocumentViewTabs.SceneTab, updateSelectionMode: false);
 					}
 					else if (type2 == typeof(CameraViewModel))
 					{
@@ -311,7 +311,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 						multiCameraViewModel.ViewModels = items5;
 						MultiCameraViewModel obj3 = multiCameraViewModel;
 						SelectionViewModel = obj3;
-						SetCurrentTab(DocumentViewTabs.CameraTab, setModelTabInMediaPaletteToo: false);
+						SetCurrentTab(DocumentViewTabs.CameraTab, updateSelectionMode: false);
 					}
 					else
 					{

@@ -35,7 +35,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
             if (currentModelSet == null) return;
 
             var currentDataModels = currentModelSet.DataModel.Models
-                .Concat(currentModelSet.DataModel.CutPlanes)
+                .Concat<IBaseDataModel>(currentModelSet.DataModel.CutPlanes)
                 .Concat(currentModelSet.DataModel.Patterns);
             // The query is lazy, so it is re-run for every Contains check. The list is built fresh
             // each time, not updated.
@@ -43,7 +43,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 
             var models = allModels
                 .Where(x => currentGuids.Contains(x.BaseDataModel.Guid))
-                .Concat(cutPlanes
+                .Concat<IBaseDataModelViewModel>(cutPlanes
                     .Where(x => currentGuids.Contains(x.BaseDataModel.Guid)))
                 .Concat(_allPatterns.Where(pattern => currentGuids.Contains(pattern.DataModel.Guid)));
 
@@ -96,7 +96,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 
         private void HandleModelsOrCutPlanesCollectionChanged(NotifyCollectionChangedEventArgs e)
         {
-            var currentDataModels = currentModelSet.DataModel.Models.Concat(currentModelSet.DataModel.CutPlanes);
+            var currentDataModels = currentModelSet.DataModel.Models.Concat<IBaseDataModel>(currentModelSet.DataModel.CutPlanes);
             var currentGuids = currentDataModels.Select(model => model.Guid);
 
             var models =

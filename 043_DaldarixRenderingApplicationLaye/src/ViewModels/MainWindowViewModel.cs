@@ -27,7 +27,6 @@ using Microsoft.Win32;
 using System.Net.Http;
 using System.IO;
 using System.Reflection;
-using CefSharp;
 
 namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 {

@@ -58,8 +58,8 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
             this.MaxCudaKernelTime = this.userSettings.MaximumCudaKernelTime;
             this.TimeoutSafetyFactor = this.userSettings.TimeoutSafetyFactor;
             this.AutoOpenQueueClient = this.userSettings.AutoOpenQueueClient;
-            this.IrtSampleCount = this.userSettings.IRTSampleCount;
-            this.IraySampleCount = this.userSettings.IraySampleCount;
+            this.IrtSampleCount = this.userSettings.FastRenderingSampleCount;
+            this.IraySampleCount = this.userSettings.AccurateRenderingSampleCount;
             this.DenoiserPassCount = this.userSettings.DenoiserPassCount;
             this.DenoiserShowButton = this.userSettings.DenoiserShowButton;
             this.MinimumGraphicsMemoryForDenoiser = this.userSettings.MinimumGraphicsMemoryForDenoiser;

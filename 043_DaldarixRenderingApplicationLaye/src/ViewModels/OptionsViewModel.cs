@@ -268,7 +268,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
             this.sharedSettings.UserUICulture = this.currentCulture;
 
             // Added for cloud rendeirng
-            RenderDeviceConfiguration.CopyToUserSettings(this._renderDeviceModeViewModel.DeviceConfiguration, this.userSettings);
+            RenderDeviceConfiguration.CopyToUserSettings(this._renderDeviceModeViewModel.DeviceConfiguration, this.userSettings, this.documentContext.Get<Daldarix.Raytrace.RendererApi.Mapper.Interfaces.IRendererApiManager>().RendererApi);
 
             this.userSettings.UseForOffline = this._renderDeviceModeViewModel.UseforOffline;
             this.userSettings.RenderEngine = this._renderEngine;

@@ -39,6 +39,7 @@ using System.Linq;
 using System.Reflection;
 using System.Windows.Input;
 using Daldarix.Common.Base.ExtensionMethods;
+using Daldarix.Raytrace.RendererApi.Mapper.Interfaces;
 
 namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 {
@@ -81,6 +82,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 
         private readonly INotifications notifications;
         private readonly ICommandLine commandLine;
+        private readonly IRendererApiProvider rendererApiProvider;
 
         private SnapshotManager snapshotManager;
         private ImageOutputFormats previousOutputFormat;
@@ -249,7 +251,8 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
             IAnimationPlaybackManager animationPlaybackManager,
             RenderProfilesDataProvider renderProfilesDataProvider,
             INotifications notifications,
-            ICommandLine commandLine)
+            ICommandLine commandLine,
+            IRendererApiProvider rendererApiProvider)
         {
             this.documentViewModel = documentViewModel;
             this.animationPlaybackManager = animationPlaybackManager;
@@ -259,6 +262,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
             this.mainWindowController = mainWindowController;
             this.productSettings = productSettings;
             this.commandLine = commandLine;
+            this.rendererApiProvider = rendererApiProvider;
 
             _maxSizes = new Dictionary<SizeUnits, Float2>();
 
@@ -275,7 +279,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
             maximumResolution = productSettings.RenderingSettings.MaximumRenderSize;
             _renderDeviceModeViewModel = new RenderDeviceModeViewModel(systemInfo)
             {
-                DeviceConfiguration = RenderDeviceConfiguration.CopyFromUserSettings(userSettings),
+                DeviceConfiguration = RenderDeviceConfiguration.CopyFromUserSettings(userSettings, rendererApiProvider.RendererApi),
                 UseforOffline = userSettings.UseForOffline
             };
             _renderDeviceModeViewModel.PropertyChanged += RenderDeviceModeViewModel_PropertyChanged;
@@ -3156,7 +3160,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
             // it as it is.
             if (RenderDeviceModeViewModel?.GpuDevices?.Count == 0)
             {
-                RenderDeviceModeViewModel.DeviceConfiguration = RenderDeviceConfiguration.CopyFromUserSettings(userSettings);
+                RenderDeviceModeViewModel.DeviceConfiguration = RenderDeviceConfiguration.CopyFromUserSettings(userSettings, rendererApiProvider.RendererApi);
             }
 
         }

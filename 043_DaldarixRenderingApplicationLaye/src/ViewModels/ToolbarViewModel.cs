@@ -1204,7 +1204,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                     curCamera.Cm2Factor = 2.5f;
                     curCamera.OutputBrightness = 1f;
                     curCamera.GammaCorrection = 2f;
-                    curCamera.WhitePoint = ColorUtilities.HsvToRgb(hue: 11, saturation: 0.9, value: 1);
+                    curCamera.WhitePoint = ColorUtilities.HsvToRgb(h: 11, s: 0.9, v: 1);
                     break;
                 case "Antique":
                     curCamera.Vignette = 20f;
@@ -1214,7 +1214,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                     curCamera.Cm2Factor = 3f;
                     curCamera.OutputBrightness = 1f;
                     curCamera.GammaCorrection = 1.8f;
-                    curCamera.WhitePoint = ColorUtilities.HsvToRgb(hue: 50, saturation: 0.8, value: 1);
+                    curCamera.WhitePoint = ColorUtilities.HsvToRgb(h: 50, s: 0.8, v: 1);
                     break;
                 case "Sunset":
                     curCamera.Vignette = 0f;
@@ -1224,7 +1224,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                     curCamera.Cm2Factor = 2.2f;
                     curCamera.OutputBrightness = 1f;
                     curCamera.GammaCorrection = 1.75f;
-                    curCamera.WhitePoint = ColorUtilities.HsvToRgb(hue: 28.5, saturation: 0.65, value: 1);
+                    curCamera.WhitePoint = ColorUtilities.HsvToRgb(h: 28.5, s: 0.65, v: 1);
                     break;
                 case "Fade":
                     curCamera.Vignette = 5f;

@@ -334,7 +334,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                 if (userSettings.RenderEngine == RenderEngine.Stellar)
                     return RenderDeviceMode.Stellar;
 
-                var r = RenderDeviceConfiguration.CopyFromUserSettings(userSettings) as RenderDeviceConfiguration;
+                var r = RenderDeviceConfiguration.CopyFromUserSettings(userSettings, context.Get<IRendererApiProvider>().RendererApi) as RenderDeviceConfiguration;
                 var cpu = r.IsCpuEnabled;
                 var gpu = r.IsGpuEnabled();
 

@@ -23,7 +23,7 @@ namespace Daldarix.Presentation.BasicControls.FolderBrowser
         /// <summary>
         /// True when a folder was chosen; false on cancel.
         /// </summary>
-        public bool? ShowDialog(Window owner)
+        public bool? ShowDialog(Window owner = null)
         {
             using (var dialog = new System.Windows.Forms.FolderBrowserDialog { SelectedPath = SelectedPath ?? string.Empty, Description = Description ?? string.Empty, ShowNewFolderButton = ShowNewFolderButton })
             {

@@ -498,6 +498,12 @@ namespace Daldarix.Common.Graphics.Material
             return result;
         }
 
+        public static GenericMdlMaterial ConvertToGenericMdlMaterial(UserMaterial mat)
+        {
+            GenericMdlMaterial result = new GenericMdlMaterial();
+            return result;
+        }
+
         /// <summary>
         /// Builds a thin-film material. The branches mirror ConvertToGlassMaterial, except that a
         /// glass source copies every glass field, including Fresnel0 and the outside index.

@@ -63,7 +63,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Materials
 
 			// Found on the clone, so the switch below compares the expando value against the
 			// current stored value before writing.
-			GenericMdlMaterial.MaterialParameterItem parameterItem = cloneMaterial.FindMaterialParameterItem(e.PropertyName);
+			MaterialParameterItem parameterItem = cloneMaterial.FindMaterialParameterItem(e.PropertyName);
 
 			// Must be reset on every path; an exception in a cast below would leave it false.
 			AllowDataModelUpdate = false;
@@ -199,7 +199,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Materials
 
 		public static object GetProperty(ExpandoObject expando, string propertyName)
 		{
-			return expando.TryGetValue(propertyName, null);
+			return ((System.Collections.Generic.IDictionary<string, object>)expando).TryGetValue(propertyName, out var value) ? value : null;
 		}
 
 		public FrameworkElement ControlContent { get; set; }

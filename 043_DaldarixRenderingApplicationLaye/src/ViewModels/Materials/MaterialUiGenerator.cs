@@ -25,6 +25,7 @@ using Daldarix.Presentation.BasicControls.Converters;
 using Daldarix.Presentation.BasicControls.Helpers;
 using Daldarix.Presentation.BasicControls.Multi;
 using Daldarix.Rendering.ApplicationLayer.Controllers;
+using Daldarix.Rendering.ApplicationLayer.ImportDialog;
 using Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes;
 using Daldarix.UI;
 using Daldarix.Presentation.BasicControls.ContextMenuButton;
@@ -284,7 +285,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Materials
                 if (tmpMaterialParameterItem == null)
                 {
                     tmpMaterialParameterItem = tmpMaterialParameterItem ??
-                        new GenericMdlMaterial.MaterialParameterItem(attribute.Key, attribute.Value.Value);
+                        new MaterialParameterItem(attribute.Key, attribute.Value.Value);
                     genericMdlMaterial.MaterialParameterItemList.Add(tmpMaterialParameterItem);
                 }
 
@@ -827,7 +828,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Materials
             }
 
             int textureViewModelIndex = material.MaterialParameterItemList.FindIndex(
-                new Predicate<GenericMdlMaterial.MaterialParameterItem>(
+                new Predicate<MaterialParameterItem>(
                     // ReSharper disable once ArrangeDefaultValueWhenTypeNotEvident
                     x => x.ParameterName == textureViewModel.MappedParameterItem.ParameterName));
 
@@ -846,7 +847,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Materials
                 }
 
                 int itemParameterIndex = material.MaterialParameterItemList.FindIndex(
-                    new Predicate<GenericMdlMaterial.MaterialParameterItem>(
+                    new Predicate<MaterialParameterItem>(
                         x => x.ParameterName == itemParameterName));
 
                 // The first tab whose parameter comes later in the list marks the insert point.

@@ -1393,7 +1393,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Materials
 
         private void RemoveTextureGeneric(string mapItem)
         {
-            changer.ChangeProperty(DataModel, TextureDescriptors[mapItem].DataModelName, null);
+            changer.ChangeProperty<IInventoryTextureDataModel>(DataModel, TextureDescriptors[mapItem].DataModelName, null);
         }
 
         /// <summary>

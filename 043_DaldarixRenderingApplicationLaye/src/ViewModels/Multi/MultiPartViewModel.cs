@@ -1243,7 +1243,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Multi
 					};
 					// Sequential, forced reprocessing that reuses cached NURBS data. Completion is
 					// tracked by the outer job rather than by this call.
-					assetAcquisitionManager.BatchAcquireRelevantAssets(assetHandlePartInstances, forceReprocess: true, meshAcquisitionStrategy, new DummyProgressState());
+					assetAcquisitionManager.BatchAcquireRelevantAssets(assetHandlePartInstances, allowImport: true, meshAcquisitionStrategy, new DummyProgressState());
 					for (int i = 0; i < assetHandlePartInstances.Count; i++)
 					{
 						if (reTesselatablePartViewModels != null)
@@ -2021,7 +2021,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Multi
 				{
 					// The merged result takes the name of the first part in the set's enumeration
 					// order.
-					_partMerger.MergeParts(partDataModelsToMerge, partDataModelsToMerge.First().Name, makeItCompositeChange: true, progressState);
+					_partMerger.MergeParts(partDataModelsToMerge, partDataModelsToMerge.First().Name, autoFindParent: true, progressState);
 				}
 			}
 			ClosePopup?.Invoke();

@@ -46,6 +46,7 @@ using Daldarix.Rendering.ApplicationLayer.Controllers;
 using Daldarix.Raytrace.Drawing.Viewer.Extensions;
 using Daldarix.LorbeTra.Manipulate;
 using Daldarix.LorbeTra.Manipulate.Interfaces;
+using Daldarix.LorbeTra.Manipulate.Manipulator;
 using Daldarix.LorbeTra.Manipulate.Mouse;
 using Daldarix.LorbeTra.ProjectDrawing.Interfaces;
 using Daldarix.UI;
@@ -411,7 +412,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
 			get
 			{
 				Dispatcher?.VerifyAccess();
-				return DataModel == null ? Colors.Black : DataModel.BackgroundColor.ToMediaColor();
+				return DataModel == null ? System.Windows.Media.Colors.Black : DataModel.BackgroundColor.ToMediaColor();
 			}
 			set
 			{
@@ -1925,12 +1926,12 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
 
 		private void SetHdrMouseActor()
 		{
-			mouseActorManager.SetMouseActor(MouseButton.Left, MouseModifier.Ctrl, new DelegatedMouseClickActor(
+			mouseActorManager.SetMouseActor(MouseButton.Left, ManipulatorToolCategory.Overlay, new DelegatedMouseClickActor(
 				(viewport, location) => MouseClick(viewport, location, false),
 				(viewport, location) => HdrEditorLivePainting
 				)
 			);
-			mouseActorManager.SetMouseActor(MouseButton.Right, MouseModifier.Ctrl, new DelegatedMouseClickActor(
+			mouseActorManager.SetMouseActor(MouseButton.Right, ManipulatorToolCategory.Overlay, new DelegatedMouseClickActor(
 				(viewport, location) => MouseClick(viewport, location, true),
 				(viewport, location) => HdrEditorLivePainting
 				)
@@ -1939,14 +1940,14 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
 
 		private void RemoveHdrMouseActor()
 		{
-			mouseActorManager.RemoveMouseActor(MouseButton.Left, MouseModifier.Ctrl);
-			mouseActorManager.RemoveMouseActor(MouseButton.Right, MouseModifier.Ctrl);
+			mouseActorManager.RemoveMouseActor(MouseButton.Left, ManipulatorToolCategory.Overlay);
+			mouseActorManager.RemoveMouseActor(MouseButton.Right, ManipulatorToolCategory.Overlay);
 		}
 
 		private bool HasHdrMouseActor()
 		{
-			return mouseActorManager.HasMouseActor(MouseButton.Left, MouseModifier.Ctrl) &&
-				   mouseActorManager.HasMouseActor(MouseButton.Right, MouseModifier.Ctrl);
+			return mouseActorManager.HasMouseActor(MouseButton.Left, ManipulatorToolCategory.Overlay) &&
+				   mouseActorManager.HasMouseActor(MouseButton.Right, ManipulatorToolCategory.Overlay);
 		}
 
 		private IHdrEditor _hdrEditor;
