@@ -18,7 +18,7 @@ using Daldarix.ObjectPanarchy.Panarchy;
 using Daldarix.Presentation.BasicControls;
 using Daldarix.Presentation.BasicControls.ListView;
 using Daldarix.Presentation.BasicControls.TreeView;
-using Daldarix.Raytrace.Drawing.Viewer.Thumbnail;
+using Daldarix.Raytrace.Neuray.Viewer.Thumbnail;
 using Daldarix.Rendering.ApplicationLayer.Controllers;
 using Daldarix.Rendering.ApplicationLayer.ViewModels;
 using Daldarix.Rendering.ApplicationLayer.ViewModels.Materials;

@@ -23,7 +23,7 @@ using Daldarix.Presentation.BasicControls.Adorners;
 using Daldarix.Presentation.BasicControls.ContentControls;
 using Daldarix.Presentation.BasicControls.Helpers;
 using Daldarix.Presentation.BasicControls.ListView;
-using Daldarix.Raytrace.Drawing.Viewer.Interfaces;
+using Daldarix.Raytrace.Neuray.Viewer.Interfaces;
 using Daldarix.Rendering.ApplicationLayer.Controllers;
 using Daldarix.Rendering.ApplicationLayer.DragDrop;
 using Daldarix.Rendering.ApplicationLayer.ViewModels;

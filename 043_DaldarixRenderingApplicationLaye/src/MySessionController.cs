@@ -85,7 +85,7 @@ namespace Daldarix.Rendering.ApplicationLayer
         /// <summary>
         /// Update the current session.
         /// </summary>
-        public void UpdateMySession(string filePath, List<string> dependentFilePaths, bool updateFromServer, bool updateChildren)
+        public void UpdateMySession(string filePath, List<string> dependentFilePaths, bool updateFromServer, bool updateChildren = false)
         {
             List<string> scripts;
             // Pending objects are flushed without clearing the dictionary only when the session

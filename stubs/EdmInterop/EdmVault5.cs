@@ -13,6 +13,8 @@ namespace EPDM.Interop.epdm
 
         public bool IsLoggedIn => false;
 
+        public int RootFolderID => 0;
+
         public void LoginAuto(string bsVaultName, int hParentWnd)
         {
             throw new InvalidOperationException("No vault client.");
@@ -22,5 +24,19 @@ namespace EPDM.Interop.epdm
         {
             throw new InvalidOperationException("No vault client.");
         }
+
+        public string GetVaultNameFromPath(string bsPath)
+        {
+            throw new InvalidOperationException("No vault client.");
+        }
+
+        public object CreateUtility(EdmUtility eType)
+        {
+            throw new InvalidOperationException("No vault client.");
+        }
+    }
+
+    public class EdmVault5Class : EdmVault5
+    {
     }
 }

@@ -21,7 +21,7 @@ using System.Reflection;
 using System.Collections.Generic;
 using System.Collections;
 using System.IO;
-using Daldarix.Raytrace.Drawing.Viewer.Extensions;
+using Daldarix.Raytrace.Neuray.Viewer.Extensions;
 using Daldarix.Common.Base.Types;
 using Daldarix.LocalizationResources.NodePropertiesResources;
 using Daldarix.Rendering.ApplicationLayer.ViewModels.Multi;

@@ -27,7 +27,7 @@ using Daldarix.Common.Interfaces.ViewModels;
 using Daldarix.Common.Project.Contexts;
 using Daldarix.ObjectPanarchy.Panarchy;
 using Daldarix.ObjectPanarchy.Panarchy.Attributes;
-using Daldarix.Raytrace.Drawing.Viewer.Thumbnail;
+using Daldarix.Raytrace.Neuray.Viewer.Thumbnail;
 using Daldarix.Raytrace.RendererApi.Mapper.Mappers;
 using Daldarix.Rendering.ApplicationLayer.Controllers;
 using Daldarix.Rendering.ApplicationLayer.ImportDialog;
@@ -65,7 +65,7 @@ namespace Daldarix.Rendering.ApplicationLayer.Contexts
         IHyperImportDocumentContext,
         IProjectDrawingDocumentContext,
         INeurayManipulateDocumentContext,
-        IRenderThumbnailContext,
+        INeurayThumbnailContext,
         IAppFrameworkDocumentContext,
         IClipboardDocumentContext,
         IExportDocumentContext,

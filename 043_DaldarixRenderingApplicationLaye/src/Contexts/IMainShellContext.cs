@@ -22,7 +22,7 @@ using Daldarix.Common.PlugIns;
 using Daldarix.Common.Project.Contexts;
 using Daldarix.ObjectPanarchy.Panarchy.Attributes;
 using Daldarix.Presentation.BasicControls;
-using Daldarix.Raytrace.Drawing.Viewer.Contexts;
+using Daldarix.Raytrace.Neuray.Viewer.Contexts;
 using Daldarix.Raytrace.RendererApi.Mapper.Contexts;
 using Daldarix.Rendering.ApplicationLayer.Contexts;
 using Daldarix.Rendering.ApplicationLayer.Controllers;
@@ -48,7 +48,7 @@ public interface IMainShellContext : IShellBaseContext,
     IProjectContext,
     IAssetContext,
     IImageShellContext,
-    IRenderContext,
+    INeurayContext,
     IRendererMapperContext,
     IImportContext,
     IHyperImportContext,

@@ -1,7 +1,7 @@
 using System.Reflection;
 using Daldarix.Common.DataModel.Contexts;
 using Daldarix.ObjectPanarchy.Panarchy.Attributes;
-using Daldarix.Raytrace.Drawing.Viewer.Contexts;
+using Daldarix.Raytrace.Neuray.Viewer.Contexts;
 using Daldarix.Rendering.ApplicationLayer.Controllers;
 using Daldarix.Rendering.ApplicationLayer.ViewModels;
 

@@ -9,7 +9,7 @@ using Daldarix.Common.Interfaces.Threading;
 using Daldarix.Common.Interfaces.ViewModels;
 using Daldarix.ObjectPanarchy.Panarchy.Attributes;
 using Daldarix.Presentation.Interfaces;
-using Daldarix.Raytrace.Drawing.Viewer.Contexts;
+using Daldarix.Raytrace.Neuray.Viewer.Contexts;
 using Daldarix.Raytrace.RendererApi.Mapper.Contexts;
 using Daldarix.Rendering.ApplicationLayer.CommandHandlers;
 using Daldarix.Rendering.ApplicationLayer.Controllers;
@@ -32,7 +32,7 @@ namespace Daldarix.Rendering.ApplicationLayer.Contexts;
 public interface IMainViewContext : IViewBaseContext,
     IDataModelViewContext,
     IDataModelSubViewContext,
-    IRenderViewContext,
+    INeurayViewContext,
     IRendererMapperViewContext,
     INeurayManipulateViewContext,
     IClipboardViewContext,

@@ -32,7 +32,7 @@ using Daldarix.LocalizationResources.MainResources;
 using Daldarix.ObjectPanarchy.Panarchy;
 using Daldarix.Presentation.BasicControls.Helpers;
 using Daldarix.Presentation.BasicControls.Notifications;
-using Daldarix.Raytrace.Drawing.Viewer.Drawing;
+using Daldarix.Raytrace.Neuray.Viewer.Drawing;
 using Daldarix.Raytrace.RendererApi.Mapper.Mappers;
 using Daldarix.Rendering.ApplicationLayer.RasterRender;
 using Daldarix.Rendering.ApplicationLayer.RenderJob;
@@ -926,7 +926,7 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
                 // whole raster render. The callback below restores both along with the renderer
                 // pause.
                 neurayDocumentManager.PauseUpdates = true;
-                RenderProjectDrawingController rasterDisplayController = activeViewContext.GetService<RenderProjectDrawingController>();
+                NeurayProjectDrawingController rasterDisplayController = activeViewContext.GetService<NeurayProjectDrawingController>();
                 rasterDisplayController.EnableDrawing = false;
 
                 activeViewContext.Get<IRasterRenderer>().DoRasterRendering(renderingOptionsViewModel, () =>

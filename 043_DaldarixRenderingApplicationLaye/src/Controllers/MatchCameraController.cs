@@ -13,7 +13,7 @@ using Daldarix.Common.Interfaces.Raytrace;
 using Daldarix.Common.Interfaces.ViewModels;
 using Daldarix.ObjectPanarchy.Panarchy;
 using Daldarix.Presentation.BasicControls;
-using Daldarix.Raytrace.Drawing.Viewer.Interfaces;
+using Daldarix.Raytrace.Neuray.Viewer.Interfaces;
 using Daldarix.Rendering.ApplicationLayer.ViewModels;
 using Daldarix.LorbeTra.Manipulate.Camera;
 using Daldarix.LorbeTra.Manipulate.Interfaces;
@@ -29,7 +29,7 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
         private readonly IAnimationChanger _animationChanger;
         private readonly IUiPositionChanger _uiPositionChanger;
         private readonly IUiChanger _uiChanger;
-        private readonly IRenderTargets _neurayRenderTargets;
+        private readonly INeurayRenderTargets _neurayRenderTargets;
         private readonly MatchCameraViewModel _matchCameraViewModel;
         private readonly IMainWindowProvider _mainWindowProvider;
         private readonly ICameraManipulationManager _cameraManipulationManager;
@@ -46,7 +46,7 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
                                      IAnimationChanger animationChanger, 
                                      IUiPositionChanger uiPositionChanger,
                                      IUiChanger uiChanger, 
-                                     IRenderTargets neurayRenderTargets, 
+                                     INeurayRenderTargets neurayRenderTargets, 
                                      MatchCameraViewModel matchCameraViewModel,
                                      IMainWindowProvider mainWindowProvider, 
                                      ICameraManipulationManager cameraManipulationManager)

@@ -15,7 +15,7 @@ using Daldarix.Rendering.ApplicationLayer.ViewModels;
 using System.Reflection;
 using Daldarix.Common.AppFramework;
 using Daldarix.Common.Base.General;
-using Daldarix.Raytrace.Drawing.Viewer.Snapshot;
+using Daldarix.Raytrace.Neuray.Viewer.Snapshot;
 using Daldarix.Common.Base.Types;
 using Daldarix.Common.Base.ExtensionMethods;
 
@@ -28,7 +28,7 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
     [Obfuscation(Exclude = true)]
     public class SnapshotManager : ISnapshotManager
     {
-        private readonly IRenderSnapshotManager _renderSnapshotManager;
+        private readonly INeuraySnapshotManager _renderSnapshotManager;
         private readonly IUserFolders userFolders;
         private readonly IProjectDocument projectDocument;
         private readonly IProgressManager progressManager;
@@ -54,7 +54,7 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
             }
         }
 
-        public SnapshotManager(IRenderSnapshotManager renderSnapshotManager, 
+        public SnapshotManager(INeuraySnapshotManager renderSnapshotManager, 
             IUserFolders userFolders, IProgressManager progressManager, IImageManager imageManager,
             IProjectDocument projectDocument, MainViewportController viewportController, IUserSettings userSettings,
             DocumentViewModel documentViewModel,INotifications notifications)
@@ -157,7 +157,7 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
                     // camera and feedback to 1.0.
                     using(progressState.CreateTask(0.3f))
                     {
-                        compositedImage = _renderSnapshotManager.CompositedSnapshot(progressState);
+                        compositedImage = _renderSnapshotManager.NeurayCompositedSnapshot(progressState);
                     }
 
                     string outputFile = GetNextAvailableFilename(outputFolder);

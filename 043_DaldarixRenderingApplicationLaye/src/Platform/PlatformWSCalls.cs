@@ -111,7 +111,7 @@ namespace Daldarix.Rendering.ApplicationLayer.Platform
         /// Returns null when CEF is not ready or has no cookies, and an empty string on a
         /// non-success status or HttpRequestException; callers must handle both.
         /// </summary>
-        public static async Task<string> SendRequest(string url, HttpMethod requestMethod, string contentType, byte[] byteData, Dictionary<string, string> multiHeaders)
+        public static async Task<string> SendRequest(string url, HttpMethod requestMethod, string contentType, byte[] byteData, Dictionary<string, string> multiHeaders = null)
         {
             string response = string.Empty;            
             try

@@ -28,7 +28,7 @@ using Daldarix.Rendering.ApplicationLayer.LongJobs;
 using Daldarix.Rendering.ApplicationLayer.RenderOutput;
 using Daldarix.Rendering.ApplicationLayer.Properties;
 using Daldarix.Rendering.RenderExecutors.Helpers;
-using Daldarix.Raytrace.Drawing.Viewer.Interfaces;
+using Daldarix.Raytrace.Neuray.Viewer.Interfaces;
 using Daldarix.ObjectPanarchy.Panarchy;
 using MindTouch.Dream;
 using MindTouch.Xml;

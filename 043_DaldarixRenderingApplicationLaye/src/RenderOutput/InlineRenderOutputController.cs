@@ -26,7 +26,7 @@ using Daldarix.Rendering.RenderExecutors.Context;
 using Daldarix.Rendering.RenderExecutors.Executors;
 using Daldarix.Rendering.RenderExecutors.Manage;
 using Daldarix.Rendering.ApplicationLayer.ViewModels;
-using Daldarix.Raytrace.Drawing.Viewer.Interfaces;
+using Daldarix.Raytrace.Neuray.Viewer.Interfaces;
 using Daldarix.Raytrace.RendererApi.Mapper.Offline;
 using System;
 using System.Collections.Generic;
@@ -66,7 +66,7 @@ namespace Daldarix.Rendering.ApplicationLayer.RenderOutput
         private RenderJobDm _renderJobDm;
         private Guid _currentGuid;
         private readonly IAnimationPlaybackManager _animationPlaybackManager;
-        private IRenderViewManager _viewManager;
+        private INeurayViewManager _viewManager;
         private IMainViewContext _viewContext;
         private RenderDeviceConfiguration _renderDeviceConfig;
         private readonly IRenderDefinitionProv _renderDefinitionProv;
@@ -288,7 +288,7 @@ namespace Daldarix.Rendering.ApplicationLayer.RenderOutput
             if (_viewContext == null)
                 return;
 
-            var viewportManager = _viewContext.Get<IRenderViewportManager>();
+            var viewportManager = _viewContext.Get<INeurayViewportManager>();
             viewportManager.InitializeViewportRendering();
 
             // Playback is paused and moved to the definition's time, so the rendered frame matches
@@ -299,7 +299,7 @@ namespace Daldarix.Rendering.ApplicationLayer.RenderOutput
             _neurayRenderDriver = _viewContext.Get<IRenderDriver>();
             _neurayRenderDriver.SetRenderConditionsForInline(_renderDefinition.IrtInteractiveMode, _renderDefinition.DenoiserEnabled);
 
-            _viewManager = _viewContext.Get<IRenderViewManager>();
+            _viewManager = _viewContext.Get<INeurayViewManager>();
             using (var transaction = _transactor.PushNonBroadcastTransaction())
             {
                 var options = new Options();

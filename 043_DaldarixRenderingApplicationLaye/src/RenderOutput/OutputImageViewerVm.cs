@@ -24,7 +24,7 @@ using Daldarix.Common.Project;
 using Daldarix.LocalizationResources.RenderingResources;
 using Daldarix.ObjectPanarchy.Panarchy;
 using Daldarix.Presentation.BasicControls;
-using Daldarix.Raytrace.Drawing.Viewer.Interfaces;
+using Daldarix.Raytrace.Neuray.Viewer.Interfaces;
 using Daldarix.Raytrace.RendererApi.Mapper.Interfaces;
 using Daldarix.Rendering.ApplicationLayer.RenderJob;
 using Daldarix.VizBoost.Common.Communication;

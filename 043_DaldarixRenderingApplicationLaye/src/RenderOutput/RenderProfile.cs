@@ -14,7 +14,7 @@ namespace Daldarix.Rendering.ApplicationLayer.RenderOutput
     /// </summary>
     [Serializable]
     [System.Reflection.Obfuscation(Exclude = true)]
-    public class RenderProfile : Common.DataModel.DataModels.BindableObject, IRenderProfile, ISmartComboBoxItem
+    public class RenderProfile : BindableObject, IRenderProfile, ISmartComboBoxItem
     {
         private string name;
         private RenderDefinition renderDefinition;

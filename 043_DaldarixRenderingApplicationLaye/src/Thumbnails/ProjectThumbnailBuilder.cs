@@ -9,9 +9,9 @@ using Daldarix.Common.Base.Diagnostics;
 using Daldarix.Common.DataModel.Project;
 using Daldarix.Common.Interfaces.Progress;
 using Daldarix.Common.Interfaces.Raytrace;
-using Daldarix.Raytrace.Drawing.Viewer.Interfaces;
+using Daldarix.Raytrace.Neuray.Viewer.Interfaces;
 using Daldarix.Raytrace.Drawing.Viewer.Render;
-using Daldarix.Raytrace.Drawing.Viewer.Snapshot;
+using Daldarix.Raytrace.Neuray.Viewer.Snapshot;
 
 namespace Daldarix.Rendering.ApplicationLayer.Thumbnails
 {
@@ -59,7 +59,7 @@ namespace Daldarix.Rendering.ApplicationLayer.Thumbnails
                     return null;
                 }
                 
-                IRenderSnapshotManager manager = context.Get<IRenderSnapshotManager>();
+                INeuraySnapshotManager manager = context.Get<INeuraySnapshotManager>();
                 if(manager == null)
                 {
                     // this context support no 2D or 3D rendering
@@ -73,7 +73,7 @@ namespace Daldarix.Rendering.ApplicationLayer.Thumbnails
                 // resolution.
                 if (displayMethod == Common.Interfaces.System.DisplayMethodEnum.Render || context.ViewportViewModel.DisplayMethod == Common.Interfaces.System.DisplayMethodEnum.Hybrid)
                 {
-                    source = manager.Snapshot(progressState);
+                    source = manager.NeuraySnapshot(progressState);
                 }
                 else
                 {

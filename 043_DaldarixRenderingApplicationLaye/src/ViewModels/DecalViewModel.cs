@@ -44,7 +44,7 @@ using Daldarix.LocalizationResources.CommonResources;
 using Daldarix.LocalizationResources.DecalResources;
 using Daldarix.Rendering.ApplicationLayer.ViewModels.Materials;
 using Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes;
-using Daldarix.Raytrace.Drawing.Viewer.Extensions;
+using Daldarix.Raytrace.Neuray.Viewer.Extensions;
 using Daldarix.Presentation.BasicControls;
 using Daldarix.Rendering.ApplicationLayer.Contexts;
 using Daldarix.LorbeTra.Manipulate.Interfaces;

@@ -34,7 +34,7 @@ using Daldarix.LocalizationResources.RenderingResources;
 using Daldarix.LocalizationResources.TooltipResources;
 using Daldarix.ObjectPanarchy.Panarchy;
 using Daldarix.Presentation.BasicControls;
-using Daldarix.Raytrace.Drawing.Viewer.Interfaces;
+using Daldarix.Raytrace.Neuray.Viewer.Interfaces;
 using Daldarix.Raytrace.RendererApi.Mapper.Interfaces;
 using Daldarix.Rendering.ApplicationLayer.Network;
 using Daldarix.Rendering.ApplicationLayer.RenderOutput;
@@ -51,10 +51,10 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
     {
         private readonly IContext context;
         private readonly DocumentViewModel documentViewModel;
-        private readonly Daldarix.Raytrace.Drawing.Viewer.Interfaces.IRenderViewportManager _renderViewportManager;
+        private readonly Daldarix.Raytrace.Neuray.Viewer.Interfaces.INeurayViewportManager _renderViewportManager;
         private readonly IRenderDriver neurayRenderDriver;
         private readonly IStatistics _statistics;
-        private readonly IRenderTargets neurayRenderTargets;
+        private readonly INeurayRenderTargets neurayRenderTargets;
         private readonly IUserSettings userSettings;
         private readonly IManipulateMode manipulateMode;
         private readonly ISlowFrameManager slowFrameManager;
@@ -117,7 +117,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
         private ClusterStateEnum _clusterState;
         private string _clusterTooltip;
 
-        public Daldarix.Raytrace.Drawing.Viewer.Interfaces.IRenderViewportManager RenderViewportManager
+        public Daldarix.Raytrace.Neuray.Viewer.Interfaces.INeurayViewportManager RenderViewportManager
         {
             get
             {
@@ -1419,8 +1419,8 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
             ISlowFrameManager slowFrameManager,
             IManipulateMode manipulateMode,
             IComposerProductSettings productSettings,
-            IRenderTargets neurayRenderTargets,
-            IRenderViewportManager renderViewportManager,
+            INeurayRenderTargets neurayRenderTargets,
+            INeurayViewportManager renderViewportManager,
             IPartSplittingViewportData partSplittingViewportData,
             IMainWindowViewModel mainWindowViewModel,
             IGlobalDrawingSettings globalDrawingSettings,

@@ -27,7 +27,7 @@ using Daldarix.ObjectPanarchy.Panarchy;
 using Daldarix.Presentation.BasicControls;
 using Daldarix.LorbeTra.Manipulate.Interfaces;
 using Daldarix.Common.DataModel.Manage;
-using Daldarix.Raytrace.Drawing.Viewer.Extensions;
+using Daldarix.Raytrace.Neuray.Viewer.Extensions;
 using Daldarix.UI.Commands;
 using Daldarix.Common.Project.Nodes;
 

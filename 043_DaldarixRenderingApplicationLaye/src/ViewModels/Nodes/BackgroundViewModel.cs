@@ -43,7 +43,7 @@ using Daldarix.Presentation.BasicControls.Helpers;
 using Daldarix.Presentation.BasicControls.ViewModels;
 using Daldarix.Rendering.ApplicationLayer.ViewModels.Comparer;
 using Daldarix.Rendering.ApplicationLayer.Controllers;
-using Daldarix.Raytrace.Drawing.Viewer.Extensions;
+using Daldarix.Raytrace.Neuray.Viewer.Extensions;
 using Daldarix.LorbeTra.Manipulate;
 using Daldarix.LorbeTra.Manipulate.Interfaces;
 using Daldarix.LorbeTra.Manipulate.Mouse;

@@ -29,7 +29,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
     using Daldarix.LocalizationResources.NodePropertiesResources;
     using Daldarix.Presentation.BasicControls;
     using Daldarix.Presentation.BasicControls.Helpers;
-    using Daldarix.Raytrace.Drawing.Viewer.Interfaces;
+    using Daldarix.Raytrace.Neuray.Viewer.Interfaces;
     using Daldarix.Raytrace.RendererApi.Mapper.Interfaces;
     using Daldarix.Rendering.ApplicationLayer.ViewModels.Comparer;
     using Daldarix.LorbeTra.Manipulate.Camera;

@@ -26,7 +26,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
     using Daldarix.Presentation.BasicControls;
     using Daldarix.Presentation.BasicControls.Helpers;
     using Daldarix.Rendering.ApplicationLayer.ViewModels.Materials;
-    using Daldarix.Raytrace.Drawing.Viewer.Extensions;
+    using Daldarix.Raytrace.Neuray.Viewer.Extensions;
     using Daldarix.LorbeTra.Manipulate.Interfaces;
     using Daldarix.UI.Commands;
 #pragma warning disable 1591

@@ -75,6 +75,16 @@ namespace Daldarix.Rendering.ApplicationLayer.Platform.WSCalls.CheckinLinkWithRe
         public object[] children { get; set; }
     }
 
+    public class Dataelements
+    {
+        public string title { get; set; }
+    }
+
+    public class Dataelements1
+    {
+        public string title { get; set; }
+    }
+
     /// <summary>
     /// Dataelements2, 3 and 4 hold the same three fields; they are separate types, so code cannot
     /// pass one for another.
