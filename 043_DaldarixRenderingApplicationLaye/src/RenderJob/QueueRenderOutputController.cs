@@ -466,6 +466,27 @@ namespace Daldarix.Rendering.ApplicationLayer.RenderJob
             return true;
         }
 
+        /// <summary>
+        /// A queued job is paused and saved by the queue server, not from the output panel.
+        /// </summary>
+        public void PauseResumeRendering()
+        {
+            throw new NotSupportedException();
+        }
+
+        public void SaveCurrentState()
+        {
+            throw new NotSupportedException();
+        }
+
+        /// <summary>
+        /// The queue server keeps rendering a job after its document is closed, so nothing holds
+        /// the close.
+        /// </summary>
+        public void ClosingDocument(object sender, CancelEventArgs args)
+        {
+        }
+
         #endregion
     }
 }

@@ -6,7 +6,6 @@ using System.Windows.Threading;
 using Daldarix.Cloud.Common;
 using Daldarix.Common.Base.Diagnostics;
 using Daldarix.Common.Base.Types;
-using Daldarix.Common.DataModel.RenderApplication;
 using Daldarix.Common.DataModel.RenderJob;
 using Daldarix.Common.Image;
 using Daldarix.Exchange.Imaging.Types;
@@ -199,7 +198,7 @@ namespace Daldarix.Rendering.ApplicationLayer.RenderOutput
             var renderDefinition = _renderDefinitionProv.RenderDefinition;
 
             Int2 imageSize;
-            if (_outputController.OutputVm.OutputImageViewerVm.ScalingMode == OutputScalingMode.OriginalSize)
+            if (_outputController.OutputVm.OutputImageViewerVm.ScalingMode == ScalingModes.ActualSize)
             {
                 imageSize = renderDefinition.Resolution;
             }

@@ -282,7 +282,7 @@ namespace Daldarix.Rendering.ApplicationLayer.RenderOutput
 
             Int2 previewSize;
             var vm = _mainDocumentContext.OutputController.OutputVm.OutputImageViewerVm;
-            if (vm.ScalingMode == OutputImageViewerVm.ImageScalingMode.OneToOne)
+            if (vm.ScalingMode == ScalingModes.ActualSize)
             {
                 previewSize = _renderDefinition.Resolution;
             }

@@ -124,7 +124,7 @@ namespace Daldarix.Rendering.ApplicationLayer.Thumbnails
                                                    targetProvider.RenderTargetBuffer.Height,
                                                    72,
                                                    72,
-                                                   PixelFormats.Bgr32,
+                                                   System.Windows.Media.PixelFormats.Bgr32,
                                                    null,
                                                    ImageOutputHelper.ConvertIntPtrToBytesAndFlipRB(targetProvider.RenderTargetBuffer), targetProvider.RenderTargetBuffer.Width * 4);
 

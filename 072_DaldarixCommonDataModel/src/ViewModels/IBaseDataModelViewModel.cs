@@ -16,9 +16,9 @@ namespace Daldarix.Common.DataModel.ViewModels {
 
         bool IsVisible { get; set; }
 
-        ModelTreeType ModelTreeType { get; }
+        ModelTreeType ModelTreeType { get; set; }
 
-        ImageSource Thumbnail { get; }
+        ImageSource Thumbnail { get; set; }
 
         void NodeDeleted();
 

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 
 namespace Daldarix.Common.DataModel.RenderJob
@@ -21,5 +22,15 @@ namespace Daldarix.Common.DataModel.RenderJob
         /// The checksum of this item
         /// </summary>
         string Checksum { get; }
+
+        /// <summary>
+        /// Whether the file still matches its checksum
+        /// </summary>
+        bool IsChecksumValid { get; }
+
+        /// <summary>
+        /// Identity of the item
+        /// </summary>
+        Guid Guid { get; }
     }
 }
