@@ -28,7 +28,7 @@ using Daldarix.Rendering.ApplicationLayer.LongJobs;
 using Daldarix.Rendering.ApplicationLayer.RenderOutput;
 using Daldarix.Rendering.ApplicationLayer.Properties;
 using Daldarix.Rendering.RenderExecutors.Helpers;
-using Daldarix.Raytrace.Drawing.Viewer.Interfaces;
+using Daldarix.Raytrace.Neuray.Viewer.Interfaces;
 using Daldarix.ObjectPanarchy.Panarchy;
 using MindTouch.Dream;
 using MindTouch.Xml;
@@ -464,6 +464,27 @@ namespace Daldarix.Rendering.ApplicationLayer.RenderJob
         public bool CheckOfflineRunning()
         {
             return true;
+        }
+
+        /// <summary>
+        /// A queued job is paused and saved by the queue server, not from the output panel.
+        /// </summary>
+        public void PauseResumeRendering()
+        {
+            throw new NotSupportedException();
+        }
+
+        public void SaveCurrentState()
+        {
+            throw new NotSupportedException();
+        }
+
+        /// <summary>
+        /// The queue server keeps rendering a job after its document is closed, so nothing holds
+        /// the close.
+        /// </summary>
+        public void ClosingDocument(object sender, CancelEventArgs args)
+        {
         }
 
         #endregion
