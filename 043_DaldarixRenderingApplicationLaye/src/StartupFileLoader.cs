@@ -29,6 +29,25 @@ namespace Daldarix.Rendering.ApplicationLayer
         }
 
         /// <summary>
+        /// The files named on the command line: the default arguments, then those of the import option.
+        /// </summary>
+        public IEnumerable<string> FilesToLoad
+        {
+            get
+            {
+                return (commandLine.GetDefaultOption() ?? new List<string>()).Concat(commandLine.GetOption("import") ?? new List<string>());
+            }
+        }
+
+        /// <summary>
+        /// Loads the command line's files, with the import settings dialog unless the command line suppresses it.
+        /// </summary>
+        public void LoadFiles()
+        {
+            LoadFiles(FilesToLoad.ToList(), commandLine.GetOption("suppress_import_dialog") == null, null);
+        }
+
+        /// <summary>
         /// When the 3dcc output option is present this runs unattended. It exits the process with a
         /// code for each outcome: 601 bad option, 602 project open failure, 603 import failure, 604
         /// save failure, 666 success.

@@ -170,6 +170,15 @@ namespace Daldarix.LorbeTra.Clipboard.Manage
 
 
         /// <summary>
+        /// The same without the caller keeping the original-to-clone mapping.
+        /// </summary>
+        public static IPatternedModelInstanceDm CloneModelInstanceIntoPatternModelInstance(IModelInstanceDataModel docLayerModel, IContext viewContext, IChanger changer, IDataProvider dataProvider, bool ignoreVisibility = true)
+        {
+            var mapping = new DoubleDictionary<IBaseDataModel, IBaseDataModel>();
+            return CloneModelInstanceIntoPatternModelInstance(docLayerModel, viewContext, changer, dataProvider, ref mapping, ignoreVisibility);
+        }
+
+        /// <summary>
         /// Turns a model instance into a patterned instance: it deep-clones the model, copies its
         /// public properties across by reflection, and moves the cloned parts and path points onto
         /// the new instance. With ignoreVisibility true, Active and ShowInEnvironmentPassesOnly

@@ -7,5 +7,10 @@ namespace System
         {
             return text.IndexOf(value, StringComparison.OrdinalIgnoreCase);
         }
+
+        public static int CompareInvariantIgnoreCase(string left, string right)
+        {
+            return string.Compare(left, right, StringComparison.InvariantCultureIgnoreCase);
+        }
     }
 }

@@ -7,7 +7,7 @@ namespace Daldarix.Common.Base.Diagnostics
         /// <summary>
         /// The exception itself or the first of its inner exceptions that is a T; null when none is.
         /// </summary>
-        public static T FindExceptionTypeUnderRootException<T>(Exception exception) where T : Exception
+        public static T FindExceptionTypeUnderRootException<T>(this Exception exception) where T : Exception
         {
             for (var current = exception; current != null; current = current.InnerException)
             {

@@ -58,5 +58,76 @@ namespace Daldarix.Common.Base.Services
                 Logger.ErrorFormat("Cannot start the queue service {0} ({1}): {2}", QUEUE_SERVICE_NAME, exePath, ex.Message);
             }
         }
+
+        /// <summary>
+        /// Stops the service and waits until it has stopped. A failure is logged.
+        /// </summary>
+        public static void StopService(string serviceName)
+        {
+            try
+            {
+                using (var controller = new ServiceController(serviceName))
+                {
+                    controller.Stop();
+                    controller.WaitForStatus(ServiceControllerStatus.Stopped, StartTimeout);
+                }
+            }
+            catch (Exception ex) when (ex is InvalidOperationException || ex is NotImplementedException || ex is System.ServiceProcess.TimeoutException)
+            {
+                Logger.ErrorFormat("Cannot stop the service {0}: {1}", serviceName, ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// Starts the queue service at exePath unless it runs already; true when it runs afterwards.
+        /// </summary>
+        public static bool HandleQueueService(string exePath)
+        {
+            if (!IsServiceRunning(QUEUE_SERVICE_NAME))
+            {
+                StartQueueService(exePath, null);
+            }
+            return IsServiceRunning(QUEUE_SERVICE_NAME);
+        }
+
+        /// <summary>
+        /// Starts the queue service through the service control program run as administrator (the user is asked).
+        /// 0 when it succeeded, -1 when it failed or the user refused.
+        /// </summary>
+        public static int PromptForAdminToStartQueueService()
+        {
+            return RunServiceControlAsAdmin("start");
+        }
+
+        /// <summary>
+        /// Stops the queue service the same way; 0 when it succeeded, -1 otherwise.
+        /// </summary>
+        public static int PromptForAdminToStopQueueService()
+        {
+            return RunServiceControlAsAdmin("stop");
+        }
+
+        private static int RunServiceControlAsAdmin(string command)
+        {
+            try
+            {
+                var startInfo = new System.Diagnostics.ProcessStartInfo("sc.exe", command + " " + QUEUE_SERVICE_NAME)
+                {
+                    UseShellExecute = true,
+                    Verb = "runas",
+                    WindowStyle = System.Diagnostics.ProcessWindowStyle.Hidden
+                };
+                using (var process = System.Diagnostics.Process.Start(startInfo))
+                {
+                    process.WaitForExit();
+                    return process.ExitCode == 0 ? 0 : -1;
+                }
+            }
+            catch (Exception ex) when (ex is System.ComponentModel.Win32Exception || ex is InvalidOperationException)
+            {
+                Logger.ErrorFormat("Cannot {0} the queue service: {1}", command, ex.Message);
+                return -1;
+            }
+        }
     }
 }

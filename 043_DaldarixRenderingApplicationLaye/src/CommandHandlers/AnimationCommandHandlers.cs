@@ -276,7 +276,7 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
                 {
                     // The keyframe is recorded at the playback time at the moment of execution,
                     // not at zero.
-                    this.keyframeCreator.UpdateAnimatedDataModelAtTime(dataModel, this.animationPlaybackManager.CurrentTime);
+                    this.keyframeCreator.UpdateAnimatedDataModelAtTime(dataModel, this.animationPlaybackManager.CurrentTime, out _);
                 }
             }
             // The timeline is shown after creation so the new keyframes are visible. It is only
@@ -350,7 +350,7 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
             // same way as a selection keyframe.
             using (this.uiChanger.BeginCompositeCommand())
             {                
-                this.keyframeCreator.UpdateAnimatedDataModelAtTime(this.animationCurrents.CurrentCamera, this.animationPlaybackManager.CurrentTime);
+                this.keyframeCreator.UpdateAnimatedDataModelAtTime(this.animationCurrents.CurrentCamera, this.animationPlaybackManager.CurrentTime, out _);
             }
             if (!this.mainWindowViewModel.TimelineVisible)
             {

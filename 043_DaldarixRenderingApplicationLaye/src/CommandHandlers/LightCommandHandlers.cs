@@ -176,14 +176,14 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
             // Installs a one-shot left-click actor. Its accept predicate always returns true. The
             // false argument means a new light is created on the hit, rather than the selected one
             // being moved.
-            mouseActorManager.SetMouseActor(MouseButton.Left, MouseAction.Click, new DelegatedMouseClickActor((viewport, location) => MouseClickTarget(viewport, location, false), (viewport, location) => true));
+            mouseActorManager.SetMouseActor(MouseButton.Left, 1, new DelegatedMouseClickActor((viewport, location) => MouseClickTarget(viewport, location, false), (viewport, location) => true));
             viewportViewModel.CursorOverride = Cursors.Cross;
         }
 
         private void ExecuteNewLightPositionFromPick(object sender, ExecutedRoutedEventArgs e)
         {
             isNewLight = true;
-            mouseActorManager.SetMouseActor(MouseButton.Left, MouseAction.Click, new DelegatedMouseClickActor((viewport, location) => MouseClickPosition(viewport, location, false), (viewport, location) => true));
+            mouseActorManager.SetMouseActor(MouseButton.Left, 1, new DelegatedMouseClickActor((viewport, location) => MouseClickPosition(viewport, location, false), (viewport, location) => true));
             viewportViewModel.CursorOverride = Cursors.Cross;
         }
         #endregion
@@ -211,14 +211,14 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
             isNewLight = false;
             // The true argument means the selected light is moved, not a new one created. The
             // target is set from the clicked point.
-            mouseActorManager.SetMouseActor(MouseButton.Left, MouseAction.Click, new DelegatedMouseClickActor((viewport, location) => MouseClickTarget(viewport, location, true), (viewport, location) => true));
+            mouseActorManager.SetMouseActor(MouseButton.Left, 1, new DelegatedMouseClickActor((viewport, location) => MouseClickTarget(viewport, location, true), (viewport, location) => true));
             viewportViewModel.CursorOverride = Cursors.Cross;
         }
 
         private void ExecutePositionLightPositionFromPick(object sender, ExecutedRoutedEventArgs e)
         {
             isNewLight = false;
-            mouseActorManager.SetMouseActor(MouseButton.Left, MouseAction.Click, new DelegatedMouseClickActor((viewport, location) => MouseClickPosition(viewport, location, true), (viewport, location) => true));
+            mouseActorManager.SetMouseActor(MouseButton.Left, 1, new DelegatedMouseClickActor((viewport, location) => MouseClickPosition(viewport, location, true), (viewport, location) => true));
             viewportViewModel.CursorOverride = Cursors.Cross;
         }
         #endregion
@@ -332,7 +332,7 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
                 }
             }
 
-            mouseActorManager.RemoveMouseActor(MouseButton.Left, MouseAction.Click);
+            mouseActorManager.RemoveMouseActor(MouseButton.Left, 1);
             viewportViewModel.CursorOverride = null;
             return true;
         }

@@ -18,7 +18,7 @@ using Daldarix.Rendering.ApplicationLayer.ViewModels;
 using Daldarix.Rendering.RenderExecutors;
 using Daldarix.Rendering.RenderExecutors.Manage;
 using IErrorReporter = Daldarix.Common.Interfaces.System.IErrorReporter;
-using ErrorReporter = Daldarix.Common.DataModel.Manage.ErrorReporter;
+using ErrorReporter = Daldarix.Rendering.ApplicationLayer.ErrorReporter;
 
 namespace Daldarix.Rendering.ApplicationLayer.Contexts
 {

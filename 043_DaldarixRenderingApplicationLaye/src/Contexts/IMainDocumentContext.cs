@@ -47,6 +47,7 @@ using Daldarix.LorbeTra.Manipulate.Materials;
 using Daldarix.LorbeTra.ProjectDrawing.Interfaces;
 using Daldarix.UI.Import;
 using IErrorReporter = Daldarix.Common.Interfaces.System.IErrorReporter;
+using IImportSettingsViewModel = Daldarix.Common.DataModel.ViewModels.IImportSettingsViewModel;
 
 namespace Daldarix.Rendering.ApplicationLayer.Contexts
 {

@@ -15,6 +15,7 @@ using Daldarix.Common.Interfaces.UI;
 using Daldarix.LocalizationResources.ApplicationLayerResources;
 using Daldarix.LocalizationResources.ApplicationsResources;
 using Daldarix.LocalizationResources.CommonResources;
+using Daldarix.LocalizationResources.UICommandResources;
 using Forms = System.Windows.Forms;
 using Daldarix.Common.Base.ExtensionMethods;
 
@@ -34,6 +35,7 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
         private Forms.OpenFileDialog openBoostConfigurationFileDialog;
         private Forms.OpenFileDialog openHotKeyFileDialog;
         private Forms.OpenFileDialog openIESProfileDialog;
+        private Forms.OpenFileDialog openSwatchPaletteFileDialog;
 
         private Forms.SaveFileDialog saveProjectFileDialog;
         private Forms.SaveFileDialog saveImageFileDialog;
@@ -46,6 +48,8 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
         private Forms.SaveFileDialog saveEnvironmentFileDialog;
         private Forms.SaveFileDialog saveBoostConfigurationFileDialog;
         private Forms.SaveFileDialog saveHotKeyFileDialog;
+        private Forms.SaveFileDialog saveSunLightInfoFileDialog;
+        private Forms.SaveFileDialog exportSwatchPaletteFileDialog;
         private Forms.OpenFileDialog importFileDialog;
         private Forms.SaveFileDialog exportFileDialog;
         private readonly IUserFolders userFolders;
@@ -453,6 +457,50 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
                 }));
             }
         }
+
+        public Forms.OpenFileDialog OpenSwatchPaletteFileDialog
+        {
+            get
+            {
+                return openSwatchPaletteFileDialog ?? (openSwatchPaletteFileDialog = (new Forms.OpenFileDialog
+                {
+                    Filter = SwatchPaletteFilter + ApplicationLayerResource.FDM_All_Files_FilterString,
+                    Title = UICommandResource.ColorPickerCommands_Import_SwatchPalette_Command,
+                    InitialDirectory = userFolders.DocumentsFolder
+                }));
+            }
+        }
+
+        public Forms.SaveFileDialog ExportSwatchPaletteFileDialog
+        {
+            get
+            {
+                return exportSwatchPaletteFileDialog ?? (exportSwatchPaletteFileDialog = (new Forms.SaveFileDialog()
+                {
+                    DefaultExt = "sldclr",
+                    Title = UICommandResource.ColorPickerCommands_Export_SwatchPalette_Command,
+                    Filter = SwatchPaletteFilter + ApplicationLayerResource.FDM_All_Files_FilterString,
+                    InitialDirectory = userFolders.DocumentsFolder
+                }));
+            }
+        }
+
+        public Forms.SaveFileDialog SaveSunLightInfoFileDialog
+        {
+            get
+            {
+                return saveSunLightInfoFileDialog ?? (saveSunLightInfoFileDialog = (new Forms.SaveFileDialog()
+                {
+                    Filter = ApplicationLayerResource.FDM_SunLightInfo_Save_FilterString,
+                    InitialDirectory = userFolders.DocumentsFolder
+                }));
+            }
+        }
+
+        /// <summary>
+        /// Swatch palettes are saved as .sldclr files.
+        /// </summary>
+        private const string SwatchPaletteFilter = "*.sldclr|*.sldclr|";
 
         public Forms.SaveFileDialog ExportFileDialog
         {

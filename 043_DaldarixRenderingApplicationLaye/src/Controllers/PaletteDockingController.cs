@@ -7,6 +7,7 @@ using AvalonDock;
 using Daldarix.Presentation.BasicControls;
 using Daldarix.Presentation.BasicControls.Helpers;
 using Daldarix.UI.Main;
+using Touch = Daldarix.Presentation.BasicControls.Touch;
 
 namespace Daldarix.Rendering.ApplicationLayer.Controllers
 {

@@ -232,7 +232,7 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
 		{
 			// Needs processorEntry, so it throws if called before the window has built its data
 			// context.
-			if (processorEntry.Level >= SystemRequirementMetLevel.WarningLow)
+			if (processorEntry.Level >= CapabilityLevel.Attention)
 			{
 				this.userSettings.DisplayMethod = DisplayMethodEnum.Render;
 				this.userSettings.AutoPauseRendering = true;

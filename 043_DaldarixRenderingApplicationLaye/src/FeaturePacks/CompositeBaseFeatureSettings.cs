@@ -166,6 +166,11 @@ namespace Daldarix.Rendering.ApplicationLayer.FeaturePacks
         /// </summary>
         public virtual bool SupportsCameraMatching { get; protected set; }
 
+        /// <summary>
+        /// Has no pack; it is false until a subclass sets it.
+        /// </summary>
+        public virtual bool SupportsUvEditing { get; protected set; }
+
         public virtual bool SupportsWheelBuilding
         {
             get

@@ -22,7 +22,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ImportDialog
     /// well.
     /// </summary>
     [Obfuscation(Exclude = true)]
-    public class ImportSettingsViewModel : BaseViewModel, IImportSettingsViewModel
+    public class ImportSettingsViewModel : BaseViewModel, IImportSettingsViewModel, Daldarix.Common.DataModel.ViewModels.IImportSettingsViewModel
     {
         private static readonly ILog Log = LogManager.GetLogger();
 
@@ -85,6 +85,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ImportDialog
         private bool isPlatformImport;
         private bool _enableInstancing = true;
         private bool _allowEnableInstancing = true;
+        private bool _disableRetessellation;
         private bool _isSWImport;
 
         /// <summary>
@@ -782,6 +783,23 @@ namespace Daldarix.Rendering.ApplicationLayer.ImportDialog
                 RaiseThisPropertyChanged("EnableInstancing");
             }
         }
+
+        public bool DisableRetessellation {
+            get {
+                return _disableRetessellation;
+            }
+            set {
+                if (_disableRetessellation == value) return;
+
+                _disableRetessellation = value;
+                RaiseThisPropertyChanged("DisableRetessellation");
+            }
+        }
+
+        /// <summary>
+        /// The dialog has no per-model refinement panel; the tessellation values are its own properties.
+        /// </summary>
+        public Daldarix.Common.DataModel.ViewModels.IMeshRefinementViewModel MeshRefinementViewModel => null;
 
         public bool AllowEnableInstancing {
             get {

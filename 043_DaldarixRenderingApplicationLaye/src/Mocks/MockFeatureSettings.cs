@@ -444,6 +444,14 @@ namespace Daldarix.Rendering.ApplicationLayer.Mocks
             }
         }
 
+        public bool SupportsUvEditing
+        {
+            get
+            {
+                return false;
+            }
+        }
+
         public virtual bool SupportsCameraAimAndFollow
         {
             get

@@ -20,6 +20,18 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
         private static readonly ILog log = LogManager.GetLogger();
 
         /// <summary>
+        /// How materials of older projects are defined; the shared application settings keep it as a number.
+        /// </summary>
+        public enum LegacyMaterialDefinition
+        {
+        }
+
+        /// <summary>
+        /// Set from the shared application settings at start.
+        /// </summary>
+        public static LegacyMaterialDefinition LegacyMaterialMode { get; set; }
+
+        /// <summary>
         /// The parameter types a generic material hands on to the renderer.
         /// </summary>
         private static readonly List<Type> supportedGenericTypes = new List<Type>

@@ -7,6 +7,11 @@ namespace Daldarix.UI.Configuration {
         /// </summary>
         public event System.EventHandler CopyToClipboardClicked;
 
+        /// <summary>
+        /// Raised when the send-by-email button is clicked; the window sends nothing itself.
+        /// </summary>
+        public event System.EventHandler SendEmailClicked;
+
         public SystemInfoWindow() {
             InitializeComponent();
         }
@@ -25,6 +30,10 @@ namespace Daldarix.UI.Configuration {
         /// </summary>
         private void copyToClipboard_Clicked(object sender, System.Windows.RoutedEventArgs args) {
             CopyToClipboardClicked?.Invoke(this, System.EventArgs.Empty);
+        }
+
+        private void sendEmail_Clicked(object sender, System.Windows.RoutedEventArgs args) {
+            SendEmailClicked?.Invoke(this, System.EventArgs.Empty);
         }
     }
 

@@ -16,7 +16,19 @@ namespace Daldarix.Presentation.BasicControls.Helpers
         /// </summary>
         public static void OnMainDispatcher(VoidDelegate action, TimeSpan delay)
         {
-            var dispatcher = Application.Current?.Dispatcher ?? Dispatcher.CurrentDispatcher;
+            On(Application.Current?.Dispatcher ?? Dispatcher.CurrentDispatcher, action, delay);
+        }
+
+        /// <summary>
+        /// Runs the action on the calling thread's dispatcher after the delay.
+        /// </summary>
+        public static void OnCurrentDispatcher(VoidDelegate action, TimeSpan delay)
+        {
+            On(Dispatcher.CurrentDispatcher, action, delay);
+        }
+
+        private static void On(Dispatcher dispatcher, VoidDelegate action, TimeSpan delay)
+        {
             var timer = new DispatcherTimer(DispatcherPriority.Normal, dispatcher) { Interval = delay };
             timer.Tick += (sender, args) =>
             {

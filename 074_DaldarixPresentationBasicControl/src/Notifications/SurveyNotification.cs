@@ -17,6 +17,14 @@ namespace Daldarix.Presentation.BasicControls.Notifications
             InitializeComponent();
         }
 
+        /// <summary>
+        /// The survey window whose answer the controller records.
+        /// </summary>
+        public SurveyNotification(SurveyNotificationController controller) : this()
+        {
+            Closed += (sender, e) => controller.Answered(DialogResult);
+        }
+
         private void NoThanksButton_Click(object sender, RoutedEventArgs e)
         {
             DialogResult = false;
