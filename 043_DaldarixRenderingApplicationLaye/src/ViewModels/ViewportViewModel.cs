@@ -87,6 +87,11 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
         private string snapshotInfo;
         private ImageSource snapshotImage;
         private System.Windows.Input.Cursor cursorOverride;
+        private bool showManipulatorLabel;
+        private string manipulatorLabelText;
+        private Point manipulatorLabelPosition;
+        private bool manipulatorLabelPositionIsLeft;
+        private string snapshotFilename;
         private ToolbarViewModel toolbarViewModel;
         private TurntablePresentationViewModel turntablePresentationViewModel;
         private PropertyObserver<DocumentViewModel> documentViewModelObserver;
@@ -1255,6 +1260,86 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
             }
         }
 
+        /// <summary>
+        /// A manipulator shows the cursor of this mode, as Cursor gives it for the camera modes,
+        /// instead of the current mode's while it works; None gives the current mode's cursor
+        /// back.
+        /// </summary>
+        public ManipulateModes ManipulatorCursorOverride
+        {
+            set
+            {
+                switch (value)
+                {
+                    case ManipulateModes.None:
+                        CursorOverride = null;
+                        break;
+                    case ManipulateModes.PolarCamera:
+                        CursorOverride = CustomCursors.CameraRotateCursor;
+                        break;
+                    case ManipulateModes.ShiftCamera:
+                        CursorOverride = CustomCursors.CameraShiftCursor;
+                        break;
+                    case ManipulateModes.ZoomCamera:
+                        CursorOverride = CustomCursors.CameraZoomCursor;
+                        break;
+                    case ManipulateModes.TwistCamera:
+                        CursorOverride = CustomCursors.CameraTwistCursor;
+                        break;
+                    case ManipulateModes.LookAtCamera:
+                        CursorOverride = System.Windows.Input.Cursors.Cross;
+                        break;
+                    default:
+                        CursorOverride = System.Windows.Input.Cursors.Arrow;
+                        break;
+                }
+            }
+        }
+
+        /// <summary>
+        /// The label a manipulator shows beside the mouse while it works: its text, where it
+        /// stands and on which side of that point.
+        /// </summary>
+        public bool ShowManipulatorLabel
+        {
+            get { return showManipulatorLabel; }
+            set
+            {
+                showManipulatorLabel = value;
+                RaiseThisPropertyChanged(() => ShowManipulatorLabel);
+            }
+        }
+
+        public string ManipulatorLabelText
+        {
+            get { return manipulatorLabelText; }
+            set
+            {
+                manipulatorLabelText = value;
+                RaiseThisPropertyChanged(() => ManipulatorLabelText);
+            }
+        }
+
+        public Point ManipualtorLabelPosition
+        {
+            get { return manipulatorLabelPosition; }
+            set
+            {
+                manipulatorLabelPosition = value;
+                RaiseThisPropertyChanged(() => ManipualtorLabelPosition);
+            }
+        }
+
+        public bool ManipulatorLabelPositionIsLeft
+        {
+            get { return manipulatorLabelPositionIsLeft; }
+            set
+            {
+                manipulatorLabelPositionIsLeft = value;
+                RaiseThisPropertyChanged(() => ManipulatorLabelPositionIsLeft);
+            }
+        }
+
         public bool ShowDarkeningMask
         {
             get
@@ -1626,6 +1711,19 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
             {
                 snapshotInfo = value;
                 RaiseThisPropertyChanged(() => SnapshotInfo);
+            }
+        }
+
+        public string SnapshotFilename
+        {
+            get
+            {
+                return snapshotFilename;
+            }
+            set
+            {
+                snapshotFilename = value;
+                RaiseThisPropertyChanged(() => SnapshotFilename);
             }
         }
 
