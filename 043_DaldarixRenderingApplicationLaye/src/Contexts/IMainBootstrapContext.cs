@@ -28,7 +28,7 @@ namespace Daldarix.Rendering.ApplicationLayer.Contexts
     /// </summary>
     [Obfuscation(Exclude = true)]
     [Parent(typeof(IRootContext))]
-    public interface IMainBootstrapContext : IAssetBootstrapContext
+    public interface IMainBootstrapContext : IAssetBootstrapContext, IAppFrameworkBootstrapContext
     {
         [Implementation(typeof(FalseSystemTrayIcon))]
         ISystemTrayIcon SystemTrayIcon { get; }

@@ -11,7 +11,6 @@ using Daldarix.Common.DataModel.Contexts;
 using Daldarix.Common.DataModel.Interfaces;
 using Daldarix.Common.DataModel.Manage;
 using Daldarix.Common.DataModel.Manipulate;
-using Daldarix.Common.DataModel.Manipulate.Data.Keyframe;
 using Daldarix.Common.DataModel.Material;
 using Daldarix.Common.DataModel.Project;
 using Daldarix.Common.DataModel.ViewModels;

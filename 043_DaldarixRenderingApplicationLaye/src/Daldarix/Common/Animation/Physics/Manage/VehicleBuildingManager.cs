@@ -290,17 +290,17 @@ namespace Daldarix.Common.Animation.Physics.Manage
                 // Build, Gather and Assign jointTypeModels for wheels
                 this.vehicleBuilder.BuildAndGatherJointVariantNodes(
                     userSelectedPartDataModel as IModelInstanceDataModel,
+                    parts,
                     this.vehicleBuilder.GetRootJointInfoForWheels(),
-                    hideJointInstances: true,
-                    out assignedJointsMap,
-                    assignModelAttributes: true);
+                    true,
+                    out assignedJointsMap);
 
                 this.vehicleBuilder.BuildAndGatherJointVariantNodes(
                     userSelectedPartDataModel as IModelInstanceDataModel,
+                    parts,
                     this.vehicleBuilder.GetRootJointInfoForCalipers(),
-                    hideJointInstances: true,
-                    out assignedJointsMap,
-                    assignModelAttributes: true);
+                    true,
+                    out assignedJointsMap);
 
                 // This walks every joint type by integer value from TireA to Caliper. Each of
                 // those keys must exist in UserSelectedParts, or the indexer throws.
