@@ -18,7 +18,7 @@ using Daldarix.Rendering.ApplicationLayer.ViewModels;
 using Daldarix.Rendering.RenderExecutors;
 using Daldarix.Rendering.RenderExecutors.Manage;
 using IErrorReporter = Daldarix.Common.Interfaces.System.IErrorReporter;
-using ErrorReporter = Daldarix.Common.DataModel.Manage.ErrorReporter;
+using ErrorReporter = Daldarix.Rendering.ApplicationLayer.ErrorReporter;
 
 namespace Daldarix.Rendering.ApplicationLayer.Contexts
 {
@@ -28,7 +28,7 @@ namespace Daldarix.Rendering.ApplicationLayer.Contexts
     /// </summary>
     [Obfuscation(Exclude = true)]
     [Parent(typeof(IRootContext))]
-    public interface IMainBootstrapContext : IAssetBootstrapContext
+    public interface IMainBootstrapContext : IAssetBootstrapContext, IAppFrameworkBootstrapContext
     {
         [Implementation(typeof(FalseSystemTrayIcon))]
         ISystemTrayIcon SystemTrayIcon { get; }

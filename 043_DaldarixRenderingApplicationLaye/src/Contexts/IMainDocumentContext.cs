@@ -11,7 +11,6 @@ using Daldarix.Common.DataModel.Contexts;
 using Daldarix.Common.DataModel.Interfaces;
 using Daldarix.Common.DataModel.Manage;
 using Daldarix.Common.DataModel.Manipulate;
-using Daldarix.Common.DataModel.Manipulate.Data.Keyframe;
 using Daldarix.Common.DataModel.Material;
 using Daldarix.Common.DataModel.Project;
 using Daldarix.Common.DataModel.ViewModels;
@@ -47,6 +46,7 @@ using Daldarix.LorbeTra.Manipulate.Materials;
 using Daldarix.LorbeTra.ProjectDrawing.Interfaces;
 using Daldarix.UI.Import;
 using IErrorReporter = Daldarix.Common.Interfaces.System.IErrorReporter;
+using IImportSettingsViewModel = Daldarix.Common.DataModel.ViewModels.IImportSettingsViewModel;
 
 namespace Daldarix.Rendering.ApplicationLayer.Contexts
 {
