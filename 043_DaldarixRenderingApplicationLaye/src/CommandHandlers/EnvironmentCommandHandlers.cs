@@ -20,6 +20,7 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
     using System.Reflection;
     using System.Windows.Controls;
     using Daldarix.Common.Base.ExtensionMethods;
+    using Asset = Daldarix.Common.Asset.Asset;
     [Obfuscation(Exclude = true)]
     public class EnvironmentCommandHandlers : CommandHandlersBase
     {

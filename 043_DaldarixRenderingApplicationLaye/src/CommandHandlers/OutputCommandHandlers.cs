@@ -368,7 +368,7 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
 
             // Viset and unknown render applications throw, so saving state works only for Inline
             // and Offline jobs.
-            switch (jobVm.JobInfo.RenderDefinition.RenderApplication)
+            switch (jobVm.JobInfo.RenderOutputSettings.RenderApplication)
             {
                 case RenderApplication.Visualize:
                     renderOutputController = viewportContext.Get<InlineRenderOutputController>();
@@ -405,7 +405,7 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
 
             IRenderOutputController renderOutputController;
 
-            switch (jobVm.JobInfo.RenderDefinition.RenderApplication)
+            switch (jobVm.JobInfo.RenderOutputSettings.RenderApplication)
             {
                 case RenderApplication.Visualize:
                     renderOutputController = viewportContext.Get<InlineRenderOutputController>();
@@ -444,10 +444,10 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
             // An unfinished job must first have its render cancelled. If cancelling fails, the job
             // stays in the project. Its files are never deleted on this path, and no question is
             // asked.
-            if (jobVm.ProcessorStatusVm.JobStatus != RenderJobStatus.Finished) //job is not finished
+            if (jobVm.ProcessorStatusVm.JobStatus != Daldarix.Cloud.Common.JobStatus.Finished) //job is not finished
             {
                 // if job is not finished and to delete that job, we have to try to cancel the running render
-                switch (jobVm.JobInfo.RenderDefinition.RenderApplication)
+                switch (jobVm.JobInfo.RenderOutputSettings.RenderApplication)
                 {
                     case RenderApplication.OfflineRenderer:
                         if (!viewportContext.Get<OfflineRenderOutputController>().CancelRender())

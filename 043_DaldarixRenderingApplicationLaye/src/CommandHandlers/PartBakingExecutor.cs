@@ -576,8 +576,7 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
                 new MeshInstanceInfo(MeshAtlasCalculator.GenerateAtlasMeshFor(meshWrapper.Mesh, progress));
             this.projectPackageDataStoreProvider.ProjectDataStore.AssetStore.UpdateValue(partInstance.InventoryPart.AssetHandle, atlassedInstanceInfo);
 
-            // forceVisualUpdate is false: only the UV layout changes, not the visible shape.
-            IAssetWrapper atlassedAssetWrapper = this.assetWrapperBuilder.BuildAssetWrapper(partInstance.InventoryPart, atlassedInstanceInfo, forceVisualUpdate: false);
+            IAssetWrapper atlassedAssetWrapper = this.assetWrapperBuilder.BuildAssetWrapper(partInstance.InventoryPart, atlassedInstanceInfo);
             this.projectPackageDataStoreProvider.ProjectDataStore.AssetWrapperStore.UpdateValue(partInstance.InventoryPart, atlassedAssetWrapper);
 
             return true;
@@ -587,7 +586,7 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
         {
             IMeshWrapper meshWrapper = (IMeshWrapper)this.assetAccessor.GetAsset(inventoryPart);
 
-            IDeviceAdapterContext adapterContext = this.deviceManager.GetDeviceContextForTarget();
+            IDeviceAdapterContext adapterContext = this.deviceManager.GetDeviceContextForTarget(null);
             if (adapterContext == null)
             {
                 return false;
@@ -606,7 +605,7 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
         {
             using (new FunctionTimer("Texture Bake Timing"))
             {
-                ProjectPartBakingDrawingStrategy projectPartBakingStrategy = this.projectDrawingManager.ConstructStrategyInBridgeContext<ProjectPartBakingDrawingStrategy>();
+                ProjectPartBakingDrawingStrategy projectPartBakingStrategy = this.projectDrawingManager.ConstructStrategyInBridgeContext<ProjectPartBakingDrawingStrategy>(null);
                 projectPartBakingStrategy.LocalModelOnly = false;
                 projectPartBakingStrategy.TargetPart = this.animationDataProvider.GetMappedDataModelDocumentToAnimation(partInstanceDataModel);
 
@@ -623,7 +622,7 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
                                                      res,
                                                      bake,
                                                      new DummyProgressState());
-                IDeviceAdapterContext adapterContext = this.deviceManager.GetDeviceContextForTarget();
+                IDeviceAdapterContext adapterContext = this.deviceManager.GetDeviceContextForTarget(null);
 
                 GeometryBakingMapCacheEntry cacheEntry = adapterContext.GeometryBakingMapStorage.AcquireCacheEntry(partInstanceDataModel.Guid);
                 if (cacheEntry != null)
@@ -799,7 +798,7 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
                 return null;
             }
 
-            IDeviceAdapterContext adapterContext = this.deviceManager.GetDeviceContextForTarget();
+            IDeviceAdapterContext adapterContext = this.deviceManager.GetDeviceContextForTarget(null);
             if (adapterContext == null)
             {
                 return null;
@@ -810,7 +809,7 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
             BakePointGenerator bakePointGenerator = new BakePointGenerator(meshWrapper.Mesh, res, cacheEntry.GetCurrentResolutionBakingPoints(res));
             // Fills texels that no face covers, so edge sampling in the finished texture does not
             // pick up unbaked values.
-            bakePointGenerator.FillBakepointGaps(fromFaceEdge: false);
+            bakePointGenerator.FillBakepointGaps(overwriteIfInsideTriangle: false);
             var myBakepoints = bakePointGenerator.BakePoints.ToList();
 
             List<Float3> positions = new List<Float3>(myBakepoints.Count());
@@ -1197,7 +1196,7 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
             {
                 IMesh mesh = meshWrapper.Mesh.Clone() as IMesh;
 
-                ProjectPartBakingDrawingStrategy projectPartBakingStrategy = this.projectDrawingManager.ConstructStrategyInBridgeContext<ProjectPartBakingDrawingStrategy>();
+                ProjectPartBakingDrawingStrategy projectPartBakingStrategy = this.projectDrawingManager.ConstructStrategyInBridgeContext<ProjectPartBakingDrawingStrategy>(null);
                 projectPartBakingStrategy.LocalModelOnly = false;
                 projectPartBakingStrategy.TargetPart =
                     this.animationDataProvider.GetMappedDataModelDocumentToAnimation(partInstanceDataModel);

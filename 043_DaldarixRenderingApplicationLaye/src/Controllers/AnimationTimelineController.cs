@@ -436,7 +436,7 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
                     }
                 }
             }
-            else if (e.PropertyName == nameof(IPathAnimationDm.PathEnd))
+            else if (e.PropertyName == nameof(IKeyframeAnimationViewModel.PathEnd))
             {
                 // A change to the path end alters the loop end segments, so their durations are
                 // worked out again.

@@ -34,6 +34,7 @@ using Daldarix.Presentation.BasicControls.Helpers;
 using Daldarix.Presentation.BasicControls.Notifications;
 using Daldarix.Raytrace.Drawing.Viewer.Drawing;
 using Daldarix.Raytrace.RendererApi.Mapper.Mappers;
+using Daldarix.Raytrace.RendererApi.Mapper.Interfaces;
 using Daldarix.Rendering.ApplicationLayer.RasterRender;
 using Daldarix.Rendering.ApplicationLayer.RenderJob;
 using Daldarix.Rendering.ApplicationLayer.RenderOutput;
@@ -982,16 +983,17 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
             }
             else
             {
-                // Both the offline and queue paths render from a saved copy of the project. Only
-                // the offline flag passed to the save differs between them.
+                // Both the offline and queue paths render from a saved copy of the project.
                 bool offline = jobInfoVm.RenderApplication == RenderApplication.OfflineRenderer;
 
                 // Save a copy of the current project
                 string tempProjectDirectory = Path.Combine(PathSettings.FolderPaths.TempViz, "RenderJob" + DateTime.Now.Ticks);
 
                 projectDocument.SaveUnpackagedProjectData(projectCurrents, tempProjectDirectory, true,
-                                                          jobInfoVm.RenderDefinition.AllCameras,
-                                                          jobInfoVm.RenderDefinition.AllConfigurations, offline);
+                                                          jobInfoVm.JobInfo.RenderOutputSettings.OutputSettings.Cameras,
+                                                          jobInfoVm.JobInfo.RenderOutputSettings.OutputSettings.Configurations,
+                                                          jobInfoVm.JobInfo.RenderOutputSettings.OutputSettings.ModelSets,
+                                                          jobInfoVm.JobInfo.RenderOutputSettings.OutputSettings.AnimationSets, false);
                 renderDefinition.Filename = tempProjectDirectory;
 
                 // Get the RenderOutputController 
@@ -1046,15 +1048,13 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
                 ? true
                 : Enumerable.Any<ICameraSequenceAnimationDataModel>(projectCurrents.CurrentAnimationSet.Animations.OfType<ICameraSequenceAnimationDataModel>());
 
-            // Queued renders work from a saved copy of the project in a new temporary folder. The
-            // save is done with offline set to true.
+            // Queued renders work from a saved copy of the project in a new temporary folder.
             if (renderingOptionsViewModel.IsForQueuedRender)
             {
                 // Save a copy of the current project
                 string tempProjectDirectory = Path.Combine(PathSettings.FolderPaths.TempViz, "RenderJob" + DateTime.Now.Ticks);
                 projectDocument.SaveUnpackagedProjectData(projectCurrents, tempProjectDirectory, true,
-                                                          isAnimationRender, renderingOptionsViewModel.CurrentRenderMode == CaptureMode.Panoramic,
-                                                          true); // offline = true
+                                                          null, null, null, null, false);
                 rendererOutputController = ((IHierarchicalContext)mainWindowViewModel.CurrentViewport.Context).Get<QueueRenderOutputController>();
                 renderDefinition = renderingOptionsViewModel.BuildRenderDefinition(renderingOptionsViewModel.OutputFilenamePrefix, tempProjectDirectory, false);
                 renderDefinition.RenderApplication = RenderApplication.Queue;
@@ -1076,7 +1076,7 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
                 // so no temporary copy is saved.
                 renderDefinition = renderingOptionsViewModel.BuildRenderDefinition(Path.GetFileNameWithoutExtension(projectDocument.Filename), undoRedoProvider.ProjectDataStore.RootDirectory, false);
                 renderDefinition.RenderApplication = RenderApplication.Visualize;
-                deviceConfiguration = RenderDeviceConfiguration.CopyFromUserSettings(userSettings);
+                deviceConfiguration = RenderDeviceConfiguration.CopyFromUserSettings(userSettings, documentContext.Get<IRendererApiManager>().RendererApi);
             }
             else
             {
@@ -1103,9 +1103,7 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
                 // it.
                 Directory.CreateDirectory(tempProjectDirectory);
                 projectDocument.SaveUnpackagedProjectData(projectCurrents, tempProjectDirectory, true,
-                                                          isAnimationRender,
-                                                          renderingOptionsViewModel.CurrentRenderMode == CaptureMode.Panoramic,
-                                                          false);
+                                                          null, null, null, null, false);
 
                 renderDefinition = renderingOptionsViewModel.BuildRenderDefinition(Path.GetFileNameWithoutExtension(projectDocument.Filename),
                                                                                    tempProjectDirectory, false);
@@ -1114,7 +1112,7 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
                 // chosen in the dialog.
                 if (renderingOptionsViewModel.RenderDeviceModeViewModel.UseforOffline)
                 {
-                    deviceConfiguration = RenderDeviceConfiguration.CopyFromUserSettings(userSettings);
+                    deviceConfiguration = RenderDeviceConfiguration.CopyFromUserSettings(userSettings, documentContext.Get<IRendererApiManager>().RendererApi);
                 }
                 else
                 {

@@ -24,7 +24,7 @@ namespace Daldarix.Common.DataModel.ViewModels {
 
         IAnimationViewModel Parent { get; }
 
-        uint Level { get; }
+        uint Level { get; set; }
 
         IAnimatableDataModel AnimatableDataModel { get; }
 

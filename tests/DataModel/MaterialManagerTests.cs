@@ -1,0 +1,69 @@
+using System.Linq;
+using Daldarix.Common.Base.Types;
+using Daldarix.Common.DataModel.Asset;
+using Daldarix.Common.DataModel.Contexts;
+using Daldarix.Common.DataModel.DataModels;
+using Daldarix.Common.DataModel.Interfaces;
+using Daldarix.Common.DataModel.Manage;
+using Daldarix.Common.DataModel.Material;
+using Daldarix.Common.Graphics.Material;
+using Daldarix.ObjectPanarchy.Panarchy;
+using Daldarix.ObjectPanarchy.Panarchy.Attributes;
+using Daldarix.Tests.Project;
+using Moq;
+using Xunit;
+
+namespace Daldarix.Tests.DataModel
+{
+	/// <summary>
+	/// A document with the material manager, as the main application's document context names it.
+	/// </summary>
+	public interface IMaterialTestDocumentContext : IDataModelDocumentContext
+	{
+		[Implementation(typeof(MaterialManager))]
+		IMaterialManager MaterialManager { get; }
+	}
+
+	public class MaterialManagerTests
+	{
+		private static InventoryMaterialDataModel Plastic(string name, Color3F color)
+		{
+			return new InventoryMaterialDataModel { Name = name, Material = new PlasticMaterial { DiffuseColor = color } };
+		}
+
+		[Fact]
+		public void IdenticalAppearances_BecomeOne_AndUndoSplitsThemAgain()
+		{
+			var shell = ContextManager.CreateStandaloneManager().PromoteDefault<IDocumentTestShellContext>();
+			shell.RegisterService(Mock.Of<IProjectAssetAcquisitionManager>());
+			shell.RegisterService(Mock.Of<IMaterialFileOperator>());
+			var document = shell.CreateChildContext<IMaterialTestDocumentContext>();
+			var project = new ProjectDataModel { Name = "Showroom", Inventory = new InventoryDataModel() };
+			var red = Plastic("Red", new Color3F(0.8f, 0.1f, 0.1f));
+			var redCopy = Plastic("Red (2)", new Color3F(0.8f, 0.1f, 0.1f));
+			var blue = Plastic("Blue", new Color3F(0.1f, 0.1f, 0.8f));
+			project.Inventory.AddMaterial(red);
+			project.Inventory.AddMaterial(redCopy);
+			project.Inventory.AddMaterial(blue);
+			var crate = new ModelInstanceDataModel { Name = "Crate" };
+			var lid = new PartInstanceDataModel { Name = "Lid", Model = crate, Material = redCopy };
+			crate.AddPart(new PartInstanceDataModel { Name = "Box", Model = crate, Material = red });
+			crate.AddPart(lid);
+			crate.AddPart(new PartInstanceDataModel { Name = "Label", Model = crate, Material = blue });
+			var modelSet = new ModelSetDataModel { Name = "Crates" };
+			modelSet.AddModel(crate);
+			var world = new WorldDataModel { Name = "World" };
+			world.AddModelSet(modelSet);
+			project.AddWorld(world);
+			document.Get<IProjectDocument>().Initialize(project);
+
+			document.MaterialManager.UnifyIdenticalMaterials();
+
+			Assert.Equal(new[] { red, blue }, project.Inventory.Materials);
+			Assert.Same(red, lid.Material);
+			document.Get<IUndoRedoManager>().Undo();
+			Assert.Equal(new[] { red, blue, redCopy }.OrderBy(m => m.Name), project.Inventory.Materials.OrderBy(m => m.Name));
+			Assert.Same(redCopy, lid.Material);
+		}
+	}
+}
