@@ -9,7 +9,13 @@ namespace Hardcodet.Wpf.TaskbarNotification
     {
         public Icon Icon { get; set; }
 
+        public string ToolTipText { get; set; }
+
         public void ShowBalloonTip(string title, string message, Icon customIcon, bool largeIcon = false)
+        {
+        }
+
+        public void ShowBalloonTip(string title, string message, BalloonIcon symbol)
         {
         }
 

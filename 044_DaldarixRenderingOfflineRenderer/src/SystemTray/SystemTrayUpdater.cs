@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.Reflection;
 using System.Windows.Input;
 using Daldarix.Common.Base.General;
+using Daldarix.Common.Base.ExtensionMethods;
 using Daldarix.LocalizationResources.OfflineRendererResources;
 using Daldarix.LocalizationResources.QueueResources;
 using Daldarix.Presentation.BasicControls;
