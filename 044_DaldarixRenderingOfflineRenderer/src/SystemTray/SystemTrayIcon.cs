@@ -61,17 +61,17 @@ namespace Daldarix.Rendering.OfflineRenderer.UI.SystemTray
         {
             // All public setters marshal to the icon's dispatcher with BeginInvoke, so callers on
             // the render thread never block and updates run in call order.
-            TaskbarIcon?.Dispatcher.BeginInvoke(new StringDelegate(HandleSetTooltipText), txt);
+            TaskbarIcon.Dispatcher.BeginInvoke(new StringDelegate(HandleSetTooltipText), txt);
         }
 
         public void SetBalloon(String txt)
         {
-            TaskbarIcon?.Dispatcher.BeginInvoke(new StringDelegate(HandleSetBalloonText), txt);
+            TaskbarIcon.Dispatcher.BeginInvoke(new StringDelegate(HandleSetBalloonText), txt);
         }
 
         public void SetIconFromLocalResource(string resource)
         {
-            TaskbarIcon?.Dispatcher.BeginInvoke(new StringDelegate(HandleSetIconFromLocalResource), resource);
+            TaskbarIcon.Dispatcher.BeginInvoke(new StringDelegate(HandleSetIconFromLocalResource), resource);
         }
 
         private void HandleSetTooltipText(String txt)
@@ -117,7 +117,7 @@ namespace Daldarix.Rendering.OfflineRenderer.UI.SystemTray
 
         public void AddCommandBindings(ArrayList bindings)
         {
-            TaskbarIcon?.Dispatcher.BeginInvoke(new ArrayListDelegate(HandleAddCommandBindings), bindings);
+            TaskbarIcon.Dispatcher.BeginInvoke(new ArrayListDelegate(HandleAddCommandBindings), bindings);
         }
 
         private void HandleAddCommandBindings(ArrayList bindings)
@@ -138,7 +138,7 @@ namespace Daldarix.Rendering.OfflineRenderer.UI.SystemTray
 
         public void SetDataContext(object context)
         {
-            TaskbarIcon?.Dispatcher.BeginInvoke(new SetDataCotnextDelegateSNOW(HandleSetDataContext), context);
+            TaskbarIcon.Dispatcher.BeginInvoke(new SetDataCotnextDelegateSNOW(HandleSetDataContext), context);
         }
 
         private delegate void ArrayListDelegate(ArrayList arg);
