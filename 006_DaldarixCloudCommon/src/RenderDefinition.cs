@@ -6,6 +6,7 @@ using Daldarix.Common.Base.Types;
 using Daldarix.Common.Interfaces.Framework;
 using Daldarix.Common.Interfaces.Offline;
 using RenderLocation = Daldarix.Common.Interfaces.Offline.RenderLocation;
+using RenderApplication = Daldarix.Common.Interfaces.Offline.RenderApplication;
 using Daldarix.Common.Interfaces.System;
 using Daldarix.Common.Base.General;
 
@@ -89,6 +90,7 @@ namespace Daldarix.Cloud.Common
             RenderPassesOptions = renderDef.RenderPassesOptions;
             EnableFinalThumbnail = renderDef.EnableFinalThumbnail;
             ThumbnailResolution = renderDef.ThumbnailResolution;
+            RenderApplication = renderDef.RenderApplication;
             IrtInteractiveMode = renderDef.IrtInteractiveMode;
             PrintDPI = renderDef.PrintDPI;
 
@@ -171,6 +173,7 @@ namespace Daldarix.Cloud.Common
 
         public bool EnableFinalThumbnail { get; set; }
         public Int2 ThumbnailResolution { get; set; }
+        public RenderApplication RenderApplication { get; set; }
         /// <summary>
         /// Command is never set by the default constructor, so this throws a NullReferenceException
         /// until a command is assigned.

@@ -73,5 +73,10 @@ namespace Daldarix.Common.Interfaces.Offline
         bool EnableFinalThumbnail { get; set; }
 
         Int2 ThumbnailResolution { get; set; }
+
+        /// <summary>
+        /// Where the job renders: in the application, in the offline renderer or on the queue.
+        /// </summary>
+        RenderApplication RenderApplication { get; set; }
     }
 }

@@ -11,10 +11,10 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Offline
     /// </summary>
     public class ConnectedOfflineOutputRenderDriver : IOutputRenderDriver
     {
-        private readonly ConnectedOfflineRenderer connectedOfflineRenderer;
+        private readonly RendererApi.Mapper.Offline.IConnectedOfflineRenderer connectedOfflineRenderer;
         private bool isPaused;
 
-        public ConnectedOfflineOutputRenderDriver(ConnectedOfflineRenderer connectedOfflineRenderer)
+        public ConnectedOfflineOutputRenderDriver(RendererApi.Mapper.Offline.IConnectedOfflineRenderer connectedOfflineRenderer)
         {
             this.connectedOfflineRenderer = connectedOfflineRenderer;
         }

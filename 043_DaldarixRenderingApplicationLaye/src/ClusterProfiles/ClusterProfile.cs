@@ -2,7 +2,7 @@ using System;
 
 using Daldarix.Common.Base.Maths;
 using Daldarix.Common.DataModel.DataModels;
-using Daldarix.Common.Interfaces.Iray;
+using Daldarix.Common.Interfaces.Neuray;
 using Daldarix.Raytrace.Neuray.Viewer.Interfaces;
 using Daldarix.VizBoost.Common.Config;
 using Daldarix.Common.Base.General;

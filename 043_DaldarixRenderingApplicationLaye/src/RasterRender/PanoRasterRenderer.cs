@@ -3,6 +3,7 @@ using Daldarix.Common.Base.Types;
 using Daldarix.Common.DataModel.DataModels;
 using Daldarix.Common.DataModel.Manage;
 using Daldarix.Common.Interfaces.Progress;
+using Daldarix.Rendering.ApplicationLayer.RenderOutput;
 using Daldarix.Rendering.ApplicationLayer.ViewModels;
 using Daldarix.Rendering.RenderExecutors.Helpers;
 using Daldarix.LorbeTra.Manipulate.Interfaces;
@@ -50,12 +51,12 @@ namespace Daldarix.Rendering.ApplicationLayer.RasterRender
         /// </summary>
         protected virtual void Perform()
         {
-            RenderPanoHelper.PrepareCamera(transientChanger, camera);
+            RenderPanoHelper.PrepareCamera(transientChanger, camera, camera.CameraType);
 
             RenderFrames();
 
             // create html
-            var success = RenderPanoHelper.CreateWebPage(jobOutputPath, renderDef, camera);
+            var success = RenderPanoHelper.CreateWebPage(jobOutputPath, renderDef.ToRenderOutputSettings(), camera.StereoMode);
 
             // The viewer is launched only when page creation reports success.
             if (success)
@@ -68,7 +69,7 @@ namespace Daldarix.Rendering.ApplicationLayer.RasterRender
             var center = camera.Position.D;
             // The total passed for progress is the number of expected face files, while six faces
             // are always rendered.
-            var numFrames = RenderPanoHelper.FileNames.Length;
+            var numFrames = 6;
 
             // Each face looks along one axis from the same point; up is Y for the four side faces
             // and ±Z for the top and bottom, where Y would be parallel to the view direction.
@@ -90,7 +91,7 @@ namespace Daldarix.Rendering.ApplicationLayer.RasterRender
 
             // Face indices are 1-based for progress but file names are 0-based, so face 1 writes
             // pano output 0.
-            RenderAndSave(RenderOutputNamingHelper.BuildPanoOutputFilename(jobOutputPath, current - 1));
+            RenderAndSave(Path.Combine(jobOutputPath, RenderOutputNamingHelper.BuildPanoOutputFilename(renderDef.ToRenderOutputSettings(), (current - 1).ToString())));
         }
 
         protected void RenderAndSave(string outputFilename)

@@ -3,6 +3,7 @@ using Daldarix.Common.AppFramework.Modes;
 using Daldarix.Common.Base.TypeConverters;
 using Daldarix.Common.Interfaces.Offline;
 using Daldarix.LorbeTra.ProjectDrawing.DrawingStrategy;
+using Daldarix.Rendering.ApplicationLayer.RenderOutput;
 
 namespace Daldarix.Rendering.ApplicationLayer.RasterRender
 {
@@ -108,7 +109,7 @@ namespace Daldarix.Rendering.ApplicationLayer.RasterRender
 
             // Every image of this job is written under this single path, so all modes share one
             // output location.
-            string jobOutputPath = Daldarix.Rendering.RenderExecutors.Helpers.RenderOutputNamingHelper.BuildJobOutputPath(renderDef);
+            string jobOutputPath = Daldarix.Rendering.RenderExecutors.Helpers.RenderOutputNamingHelper.BuildJobOutputPath(renderDef.ToRenderOutputSettings());
 
             // Only cancellation checks are requested for this job's progress.
             Daldarix.Common.Interfaces.Progress.ProgressCategories progressCalls =
@@ -302,7 +303,7 @@ namespace Daldarix.Rendering.ApplicationLayer.RasterRender
                         animationPlaybackManager.CurrentTime = animTime;
 
                         // Calculate the frame output path
-                        string frameOutputPath = Daldarix.Rendering.RenderExecutors.Helpers.RenderOutputNamingHelper.BuildAnimationFrameOutputFilename(jobOutputPath, renderDef, frame);
+                        string frameOutputPath = Daldarix.Rendering.RenderExecutors.Helpers.RenderOutputNamingHelper.BuildAnimationFrameOutputFilename(jobOutputPath, renderDef.ToRenderOutputSettings(), frame);
 
                         // Run rendering on main thread (all render passes use UI objects)
                         this.Dispatcher.Invoke(new DoRasterSnapshotDelegate(this.DoRasterSnapshotTo), System.Windows.Threading.DispatcherPriority.Normal, renderOptions, frameOutputPath);
@@ -320,7 +321,7 @@ namespace Daldarix.Rendering.ApplicationLayer.RasterRender
 
             // Encoding runs after the state has been restored, once all frame files have been
             // written.
-            Daldarix.Rendering.RenderExecutors.Helpers.RenderAnimHelper.DoMovieEncoding(jobOutputPath, renderDef, imageManager, notifications, null);
+            Daldarix.Rendering.RenderExecutors.Helpers.RenderAnimHelper.DoMovieEncoding(jobOutputPath, renderDef.ToRenderOutputSettings(), notifications, null);
         }
 
         /// <summary>
@@ -356,7 +357,7 @@ namespace Daldarix.Rendering.ApplicationLayer.RasterRender
                         // and 36 frames, frame 9 gives 0 + 360 * 9/36 = 90.
                         turnTableAnimator.SetupFrame(turntableAngle);
 
-                        string frameOutputPath = Daldarix.Rendering.RenderExecutors.Helpers.RenderOutputNamingHelper.BuildAnimationFrameOutputFilename(jobOutputPath, renderDef, frame);
+                        string frameOutputPath = Daldarix.Rendering.RenderExecutors.Helpers.RenderOutputNamingHelper.BuildAnimationFrameOutputFilename(jobOutputPath, renderDef.ToRenderOutputSettings(), frame);
 
                         // Run rendering on main thread (all render passes use UI objects)
                         this.Dispatcher.Invoke(new DoRasterSnapshotDelegate(this.DoRasterSnapshotTo), System.Windows.Threading.DispatcherPriority.Normal, renderOptions, frameOutputPath);
@@ -367,7 +368,7 @@ namespace Daldarix.Rendering.ApplicationLayer.RasterRender
             // The animator is shut down before encoding starts, once every frame has been
             // rendered.
             turnTableAnimator.Shutdown();
-            Daldarix.Rendering.RenderExecutors.Helpers.RenderAnimHelper.DoMovieEncoding(jobOutputPath, renderDef, imageManager, notifications, null);
+            Daldarix.Rendering.RenderExecutors.Helpers.RenderAnimHelper.DoMovieEncoding(jobOutputPath, renderDef.ToRenderOutputSettings(), notifications, null);
         }
 
         /// <summary>
@@ -408,7 +409,7 @@ namespace Daldarix.Rendering.ApplicationLayer.RasterRender
 
                         sunStudyAnimator.SetupFrame(angle);
 
-                        string frameOutputPath = Daldarix.Rendering.RenderExecutors.Helpers.RenderOutputNamingHelper.BuildAnimationFrameOutputFilename(jobOutputPath, renderDef, frame);
+                        string frameOutputPath = Daldarix.Rendering.RenderExecutors.Helpers.RenderOutputNamingHelper.BuildAnimationFrameOutputFilename(jobOutputPath, renderDef.ToRenderOutputSettings(), frame);
                         // Dispatcher.Invoke blocks until the frame is saved, so the next hour is
                         // set only after this frame has been rendered.
                         this.Dispatcher.Invoke(new DoRasterSnapshotDelegate(this.DoRasterSnapshotTo), System.Windows.Threading.DispatcherPriority.Normal, renderOptions, frameOutputPath);
@@ -418,7 +419,7 @@ namespace Daldarix.Rendering.ApplicationLayer.RasterRender
 
             // The animator is shut down before encoding, matching the Initialize call above.
             sunStudyAnimator.Shutdown();
-            Daldarix.Rendering.RenderExecutors.Helpers.RenderAnimHelper.DoMovieEncoding(jobOutputPath, renderDef, imageManager, notifications, null);
+            Daldarix.Rendering.RenderExecutors.Helpers.RenderAnimHelper.DoMovieEncoding(jobOutputPath, renderDef.ToRenderOutputSettings(), notifications, null);
         }
 
         /// <summary>
@@ -451,7 +452,7 @@ namespace Daldarix.Rendering.ApplicationLayer.RasterRender
                             System.Threading.Thread.Sleep(1);
 
                             // Name of the render with camera name
-                            string cameraOutputPath = Daldarix.Rendering.RenderExecutors.Helpers.RenderOutputNamingHelper.BuildCameraOutputFilename(jobOutputPath, renderDef, camera.Name);
+                            string cameraOutputPath = Daldarix.Rendering.RenderExecutors.Helpers.RenderOutputNamingHelper.BuildCameraOutputFilename(jobOutputPath, renderDef.ToRenderOutputSettings(), camera.Name);
 
                             // Change to current camera in rendering
                             animationCurrents.CurrentCamera = camera;
@@ -493,7 +494,7 @@ namespace Daldarix.Rendering.ApplicationLayer.RasterRender
                     // Change to null means demo version of the project
                     animationCurrents.CurrentConfiguration = null;
 
-                    string configOutputPath = Daldarix.Rendering.RenderExecutors.Helpers.RenderOutputNamingHelper.BuildConfigurationOutputFilename(jobOutputPath, renderDef, string.Empty);
+                    string configOutputPath = Daldarix.Rendering.RenderExecutors.Helpers.RenderOutputNamingHelper.BuildConfigurationOutputFilename(jobOutputPath, renderDef.ToRenderOutputSettings(), string.Empty);
 
                     // Run rendering on main thread (all render passes use UI objects)
                     this.Dispatcher.Invoke(new DoRasterSnapshotDelegate(this.DoRasterSnapshotTo), System.Windows.Threading.DispatcherPriority.Normal, renderOptions, configOutputPath);
@@ -509,7 +510,7 @@ namespace Daldarix.Rendering.ApplicationLayer.RasterRender
                             System.Threading.Thread.Sleep(1);
 
                             // Name of the render with configuration name
-                            string configOutputPath = Daldarix.Rendering.RenderExecutors.Helpers.RenderOutputNamingHelper.BuildConfigurationOutputFilename(jobOutputPath, renderDef, configuration.Name);
+                            string configOutputPath = Daldarix.Rendering.RenderExecutors.Helpers.RenderOutputNamingHelper.BuildConfigurationOutputFilename(jobOutputPath, renderDef.ToRenderOutputSettings(), configuration.Name);
 
                             // Change to current configuration in rendering
                             animationCurrents.CurrentConfiguration = configuration;
@@ -681,7 +682,7 @@ namespace Daldarix.Rendering.ApplicationLayer.RasterRender
                 // A null bitmap means the render failed. The device removed reason separates
                 // out-of-memory from all other failures for the message shown.
                 if (string.Compare(
-                               deviceContext.DeviceContext.Device.DeviceRemovedReason.Name, // The reason why rendering failed
+                               SharpDX.ResultDescriptor.Find(deviceContext.DeviceContext.Device.DeviceRemovedReason).NativeApiCode, // The reason why rendering failed
                                "E_OUTOFMEMORY") == 0)
                 {
                     // Notify user that rendering ran out of memory

@@ -5,6 +5,7 @@ using Daldarix.Common.DataModel.DataModels.Interfaces;
 using Daldarix.Common.DataModel.Manage;
 using Daldarix.Common.DataModel.TransformHierarchy;
 using Daldarix.Common.Interfaces.Progress;
+using Daldarix.Rendering.ApplicationLayer.RenderOutput;
 using Daldarix.Rendering.ApplicationLayer.ViewModels;
 using Daldarix.Rendering.RenderExecutors.Helpers;
 using Daldarix.LorbeTra.Manipulate.Interfaces;
@@ -27,7 +28,7 @@ namespace Daldarix.Rendering.ApplicationLayer.RasterRender
             ((IChanger)transientChanger).ChangeProperty(camera, "IsAimable", false);
             RenderFrames(d, startPosition);
             // The result is only shown when the web page was built.
-            if (RenderVrHelper.CreateWebPage(base.jobOutputPath, base.renderDef))
+            if (RenderVrHelper.CreateWebPage(base.jobOutputPath, base.renderDef.ToRenderOutputSettings()))
             {
                 ViewResult(RenderVrHelper.HtmlName);
             }
@@ -72,7 +73,7 @@ namespace Daldarix.Rendering.ApplicationLayer.RasterRender
                 Float3 float3 = offset.RotateAroundY(num3) + target;
                 ((IPositionChanger)transientChanger).ChangeAimTargetPosition(camera, Matrix34.Translation(target));
                 ((IPositionChanger)transientChanger).ChangeWorldPosition(camera, Matrix34.LookAt(float3, target));
-                string path = RenderOutputNamingHelper.BuildVrOutputFilename(base.jobOutputPath, num);
+                string path = RenderOutputNamingHelper.BuildVrOutputFilename(base.jobOutputPath, base.renderDef.ToRenderOutputSettings(), num);
                 RenderAndSave(path);
                 num++;
             }

@@ -132,9 +132,9 @@ namespace Daldarix.Rendering.ApplicationLayer.RenderJob
 				// Null is passed through when a job is not a RenderJobDm.
 				OutputVm.AddJobInfoVm(jobDm as RenderJobDm);
 
-				switch (jobDm.JobInfoDm.RenderDefinition.RenderApplication)
+				switch (jobDm.JobInfoDm.RenderOutputSettings.RenderApplication)
 				{
-					case Common.Interfaces.Offline.RenderApplication.OfflineRenderer:
+					case Common.Base.Types.RenderApplication.OfflineRenderer:
 						// Offline and queued jobs with no output yet are handed back to their
 						// output controller to be watched again.
 						if (jobDm.RenderOutputDm.Count == 0)
@@ -144,7 +144,7 @@ namespace Daldarix.Rendering.ApplicationLayer.RenderJob
 												.ReWatchJob(jobDm);
 						}
 						break;
-					case Common.Interfaces.Offline.RenderApplication.Queue:
+					case Common.Base.Types.RenderApplication.Queue:
 						if (jobDm.RenderOutputDm.Count == 0)
 						{
 							_mainDocumentContext.MainWindowController.FindVisibleViewportViewContext()

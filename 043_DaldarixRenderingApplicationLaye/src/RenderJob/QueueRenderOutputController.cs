@@ -20,6 +20,10 @@ using Daldarix.Common.Interfaces.Image;
 using Daldarix.Common.Interfaces.Offline;
 using Daldarix.Common.Interfaces.Progress;
 using Daldarix.Common.Interfaces.Raytrace;
+using Daldarix.Common.Interfaces.RenderOutputSettings;
+using Daldarix.Common.Base.ExtensionMethods;
+using Daldarix.Common.Base.Renderer;
+using Daldarix.Common.Base.Types;
 using Daldarix.Common.Interfaces.System;
 using Daldarix.Common.Interfaces.UI;
 using Daldarix.Queue.Client.Manage;
@@ -115,7 +119,7 @@ namespace Daldarix.Rendering.ApplicationLayer.RenderJob
 
             RenderJobDm renderJob;
 
-            var jobData = new VizJobInfoDm(Environment.UserName, default(Guid), _renderDefinition, _renderDeviceConfig)
+            var jobData = new VizJobInfoDm(Environment.UserName, default(Guid), _renderDefinition.ToRenderOutputSettings(_undoRedoDataProvider.Project), _renderDeviceConfig)
             {
                 OriginalSubmissionDate = DateTime.UtcNow,
             };
@@ -348,7 +352,7 @@ namespace Daldarix.Rendering.ApplicationLayer.RenderJob
         /// </summary>
         public static bool CreateRenderOutputDmFromOutputPath(RenderJobDm renderJob, string outputDir, Dispatcher dispatcher, bool setStatusUnknown = false)
         {
-            var rjDefCmd = renderJob?.JobInfoDm?.RenderDefinition?.Command;
+            var rjDefCmd = renderJob?.JobInfoDm?.RenderOutputSettings;
             if (rjDefCmd == null)
             {
                 return false;
@@ -383,16 +387,16 @@ namespace Daldarix.Rendering.ApplicationLayer.RenderJob
         //
         // filter filenames in output dir accoring to command
         //
-        private static IEnumerable<string> FilterBasedOnCommand(string[] filePaths, RenderDefinitionCommand command)
+        private static IEnumerable<string> FilterBasedOnCommand(string[] filePaths, IRenderOutputSettings command)
         {
-            switch (command)
+            switch (command.CaptureMode)
             {
-                case AnimatedRenderDefinitionCommand animCmd
-                    when animCmd.DoMovieEncoding:
-                    return FilterBasedOnPredicate(filePaths, (x) => File.Exists(x) && RenderAnimHelper.IsMovieFile(x, animCmd));
-                case PanoramicRenderDefinitionCommand _:
+                case RenderOutputCaptureMode.BakeAnimation
+                    when command.AnimationSettings.AnimationType == RenderOutputAnimationType.AnimationSequence:
+                    return FilterBasedOnPredicate(filePaths, (x) => File.Exists(x) && RenderAnimHelper.IsMovieFile(x, command.MediaSettings.VideoFormat.GetExtension()));
+                case RenderOutputCaptureMode.Panoramic:
                     return FilterBasedOnPredicate(filePaths, x => File.Exists(x) && RenderPanoHelper.IsPanoExecutable(x));
-                case PanoTurntableRenderDefinitionCommand _:
+                case RenderOutputCaptureMode.PanoTurntableHtml:
                     return FilterBasedOnPredicate(filePaths, x => File.Exists(x) && RenderVrHelper.IsPanoTurntableHtml(x));
             }
             return FilterBasedOnPredicate(filePaths, File.Exists);
@@ -413,12 +417,12 @@ namespace Daldarix.Rendering.ApplicationLayer.RenderJob
 
         private JobInfo LoadRegularJobInfo(RenderJobDm rj)
         {
-            return LoadJobInfoFromPath(StorageEngine.GetJobInfoAbsoluteFilename(Environment.UserName, rj.JobInfoDm.JobName, rj.Guid));
+            return LoadJobInfoFromPath(StorageEngine.GetJobInfoAbsoluteFilename(rj.Guid));
         }
 
         private JobInfo LoadBifJobInfo(RenderJobDm rj)
         {
-            return LoadJobInfoFromPath(StorageEngine.GetJobInfoBifPath(Environment.UserName, rj.JobInfoDm.JobName, rj.Guid));
+            return LoadJobInfoFromPath(StorageEngine.GetHashedJobInfoBifPath(Environment.UserName, rj.JobInfoDm.JobName, rj.Guid));
         }
 
         /// <summary>

@@ -80,7 +80,7 @@ namespace Daldarix.Rendering.ApplicationLayer.RenderOutput
 
             Dispatcher.BeginInvoke(new Action(() =>
             {
-                _outputController.OutputVm.OutputImageViewerVm.OutputDirectory = _renderDefinitionProv.RenderDefinition.OutputPath;
+                _outputController.OutputVm.OutputImageViewerVm.OutputDirectory = _renderDefinitionProv.RenderOutputSettings.OutputSettings.OutputFolder;
             }));
 
             // Setting the state raises PropertyChanged, which posts the status to the view before
@@ -195,28 +195,29 @@ namespace Daldarix.Rendering.ApplicationLayer.RenderOutput
             // from.
             if(_outputController?.OutputVm == null) return;
 
-            var renderDefinition = _renderDefinitionProv.RenderDefinition;
+            var renderDefinition = _renderDefinitionProv.RenderOutputSettings;
+            var resolution = new Int2((int)renderDefinition.SizeSettings.ReferenceWidthPixels, (int)renderDefinition.SizeSettings.ReferenceHeightPixels);
 
             Int2 imageSize;
             if (_outputController.OutputVm.OutputImageViewerVm.ScalingMode == ScalingModes.ActualSize)
             {
-                imageSize = renderDefinition.Resolution;
+                imageSize = resolution;
             }
             else
             {
                 // In fit mode the thumbnail matches the viewer height in device pixels and keeps
                 // the render's aspect ratio. For example, a 1920x1080 render in a 540-unit-high
                 // viewer at a DPI scale of 1.5 gives 1440x810.
-                var requestedAspectRatio = (double)renderDefinition.Resolution.X / renderDefinition.Resolution.Y;
+                var requestedAspectRatio = (double)resolution.X / resolution.Y;
 
                 var requestedHeight = _outputController.OutputVm.OutputImageViewerVm.Size.Height * _outputController.OutputVm.OutputImageViewerVm.Dpi.DpiScaleY;
                 imageSize = new Int2((int)(requestedHeight * requestedAspectRatio), (int)requestedHeight);
 
                 // The thumbnail is never larger than the render itself. A viewer taller than the
                 // render falls back to full resolution.
-                if (imageSize.y > renderDefinition.Resolution.Y)
+                if (imageSize.y > resolution.Y)
                 {
-                    imageSize = renderDefinition.Resolution;
+                    imageSize = resolution;
                 }
             }
 

@@ -37,7 +37,6 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Threading;
 using Daldarix.Common.Interfaces.System;
-using Daldarix.Raytrace.Drawing.Viewer.Manage;
 using Daldarix.Raytrace.RendererApi.Mapper.Interfaces;
 using IMainDocumentContext = Daldarix.Rendering.ApplicationLayer.Contexts.IMainDocumentContext;
 using Daldarix.Common.Image;
@@ -151,7 +150,7 @@ namespace Daldarix.Rendering.ApplicationLayer.RenderOutput
             _renderDefinition.FrameComplexityEstimate = _viewComplexityHeuristicAnalyzer.EstimateCurrentViewComplexity();
             // Published here because DoRenderingSetup reads the sample and time limits from the
             // provider, not from the field.
-            _renderDefinitionProv.RenderDefinition = _renderDefinition;
+            _renderDefinitionProv.RenderOutputSettings = _renderDefinition.ToRenderOutputSettings(_undoRedoDataProvider.Project);
 
             return true;
         }
@@ -235,8 +234,8 @@ namespace Daldarix.Rendering.ApplicationLayer.RenderOutput
                 // The main viewport tab is disabled for the whole render; PostRenderCleanup
                 // re-enables it and clears the tooltip.
                 viewportOutputDocument.IsEnabled = false;
-                PropertyExtensions.SetPropertyValue(viewportOutputDocument, "IsEnabledProperty", true);
-                PropertyExtensions.SetPropertyValue(viewportOutputDocument, "ShowOnDisabledProperty", true);
+                System.Windows.Controls.ToolTipService.SetIsEnabled(viewportOutputDocument, true);
+                System.Windows.Controls.ToolTipService.SetShowOnDisabled(viewportOutputDocument, true);
                 viewportOutputDocument.ToolTip = TooltipResource.MainViewport_Tab_While_live_Render_Tooltip;
             }
 
@@ -245,7 +244,7 @@ namespace Daldarix.Rendering.ApplicationLayer.RenderOutput
             {
                 var renderDocument = _mainWindowController.ShowRenderOutputView();
 
-                var vizJobInfoDm = new VizJobInfoDm(Environment.UserName, _currentGuid, _renderDefinition, _renderDeviceConfig) {OriginalSubmissionDate = DateTime.UtcNow};
+                var vizJobInfoDm = new VizJobInfoDm(Environment.UserName, _currentGuid, _renderDefinitionProv.RenderOutputSettings, _renderDeviceConfig) {OriginalSubmissionDate = DateTime.UtcNow};
                 _renderJobDm = new RenderJobDm { JobInfoDm = vizJobInfoDm };
                 _undoRedoDataProvider.Project.RenderJobs.Add(_renderJobDm);
 
@@ -297,7 +296,7 @@ namespace Daldarix.Rendering.ApplicationLayer.RenderOutput
             _animationPlaybackManager.CurrentTime = _renderDefinition.AnimationTime;
 
             _neurayRenderDriver = _viewContext.Get<IRenderDriver>();
-            _neurayRenderDriver.SetRenderConditionsForInline(_renderDefinition.IrtInteractiveMode, _renderDefinition.DenoiserEnabled);
+            _neurayRenderDriver.SetRenderConditionsForInline(_renderDefinition.DenoiserEnabled);
 
             _viewManager = _viewContext.Get<INeurayViewManager>();
             using (var transaction = _transactor.PushNonBroadcastTransaction())
@@ -306,10 +305,10 @@ namespace Daldarix.Rendering.ApplicationLayer.RenderOutput
                 // Only the chosen criterion gets a real limit; the other is set to 100000.
                 // Example: RefineUntil = Samples with FrameCount 500 gives 500 max samples and
                 // 100000 max seconds.
-                options.AssignAttribute("progressive_rendering_max_samples", (_renderDefinitionProv.RenderDefinition.RefineUntil == RefineUntils.FrameCount ? _renderDefinitionProv.RenderDefinition.FrameCount : 100000));
+                options.AssignAttribute("progressive_rendering_max_samples", (_renderDefinitionProv.RenderOutputSettings.QualitySettings.TerminationCriterion == Common.Base.Renderer.RefineUntils.FrameCount ? (int)_renderDefinitionProv.RenderOutputSettings.QualitySettings.FrameCount : 100000));
                 // Seconds are truncated to whole seconds: a RenderTime of 90.7 s gives a limit of
                 // 90.
-                options.AssignAttribute("progressive_rendering_max_time", (_renderDefinitionProv.RenderDefinition.RefineUntil == RefineUntils.TimeLimit ? (int)_renderDefinitionProv.RenderDefinition.RenderTime.TotalSeconds : 100000));
+                options.AssignAttribute("progressive_rendering_max_time", (_renderDefinitionProv.RenderOutputSettings.QualitySettings.TerminationCriterion == Common.Base.Renderer.RefineUntils.TimeLimit ? (int)TimeSpan.FromMilliseconds(_renderDefinitionProv.RenderOutputSettings.QualitySettings.RenderMilliseconds).TotalSeconds : 100000));
                 transaction.ModifyOptions(_viewManager.OptionsName, options);
                 _viewManager.ViewportCamera.ResetCameraResolution(true);
             }
@@ -463,13 +462,13 @@ namespace Daldarix.Rendering.ApplicationLayer.RenderOutput
             if (command is SkyStudyRenderDefinitionCommand)
                 return _viewContext.SkyStudyExecutor;
             if (command is AllCamerasRenderDefinitionCommand)
-                return _viewContext.AllCamerasExecutor;
+                return _viewContext.MultiCamerasExecutor;
             if (command is PanoramicRenderDefinitionCommand)
                 return _viewContext.PanoramicExecutor;
             if (command is PanoTurntableRenderDefinitionCommand)
                 return _viewContext.PanoTurntableExecutor;
             if (command is AllConfigurationsRenderDefinitionCommand)
-                return _viewContext.AllConfigurationsExecutor;
+                return _viewContext.MultiConfigurationsExecutor;
             return _viewContext.SingleFrameExecutor;
         }
 

@@ -23,6 +23,7 @@ using Daldarix.LocalizationResources.ApplicationLayerResources;
 using Daldarix.LocalizationResources.ApplicationsResources;
 using Daldarix.LocalizationResources.RenderingResources;
 using Daldarix.Raytrace.RendererApi.Mapper.Offline;
+using ConnectedOfflineOutputRenderDriver = Daldarix.Raytrace.Neuray.Mapper.Offline.ConnectedOfflineOutputRenderDriver;
 using Daldarix.Rendering.ApplicationLayer.Contexts;
 using Daldarix.Rendering.ApplicationLayer.ViewModels;
 using Daldarix.Rendering.ApplicationLayer.RenderJob;
@@ -142,7 +143,7 @@ namespace Daldarix.Rendering.ApplicationLayer.RenderOutput
         {
             try
             {
-                while (Directory.Exists(_renderJobDm.JobInfoDm.RenderDefinition.Filename))
+                while (Directory.Exists(_renderJobDm.JobInfoDm.RenderOutputSettings.Filename))
                 {
                     Thread.Sleep(2000);
                 }
@@ -234,10 +235,12 @@ namespace Daldarix.Rendering.ApplicationLayer.RenderOutput
             
             new ConnectedOfflineOutputRenderDriver(_connectedOfflineRenderer).Initialize();
 
+            var renderOutputSettings = _renderDefinition.ToRenderOutputSettings(_undoRedoDataProvider.Project);
+
             if (renderJobDm == null)
             {
                 _currentGuid = System.Guid.NewGuid();
-                var vizJobInfoDm = new VizJobInfoDm("username", _currentGuid, _renderDefinition, _deviceConfiguration);
+                var vizJobInfoDm = new VizJobInfoDm("username", _currentGuid, renderOutputSettings, _deviceConfiguration);
                 vizJobInfoDm.OriginalSubmissionDate = DateTime.UtcNow;
                 _renderJobDm = new RenderJobDm();
                 _renderJobDm.JobInfoDm = vizJobInfoDm;
@@ -255,7 +258,7 @@ namespace Daldarix.Rendering.ApplicationLayer.RenderOutput
             _progressAtLastThumbnail = -1;
             _connectedOfflineRenderer.JobStatus = JobStatus.Started;
             _mainDocumentContext.OutputController.OutputVm.RenderingInProgress = true;
-            _connectedOfflineRenderer.StartProcess(_renderDefinition, _productSettings, _deviceConfiguration, _commandLine);
+            _connectedOfflineRenderer.StartProcess(renderOutputSettings, _productSettings, _deviceConfiguration, _commandLine);
         }
 
         /// <summary>

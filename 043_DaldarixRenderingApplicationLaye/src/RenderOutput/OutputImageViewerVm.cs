@@ -11,6 +11,7 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Shapes;
 using Daldarix.Cloud.Common;
+using Daldarix.Common.Interfaces.RenderOutputSettings;
 using Daldarix.Common.DataModel.Base;
 using Daldarix.Common.DataModel.DataModels;
 using Daldarix.Common.DataModel.ViewModels;
@@ -80,14 +81,14 @@ namespace Daldarix.Rendering.ApplicationLayer.RenderOutput
             // When the saved settings point at the same cluster head node this job was rendered
             // on, the setting is switched back to CPU. The job's own RenderDefinition is not
             // changed.
-            if (_userSettings.RendererSelection == RenderingMethodEnum.Cluster && RenderDef.RendererSelection == RenderingMethodEnum.Cluster && _userSettings.ClusterAddress == RenderDef.ClusterHeadNode)
+            if (_userSettings.RendererSelection == RenderingMethodEnum.Cluster && RenderDef.QualitySettings.RenderingMethod == RenderingMethodEnum.Cluster && _userSettings.ClusterAddress == RenderDef.ClusterHeadNode)
             {
                 _userSettings.RendererSelection = RenderingMethodEnum.Accurate;
             }
 
             // The node count is queried only for a cluster job that is not a VCA cluster. The
             // reply arrives through the callbacks, which marshal onto the dispatcher.
-            if (RenderDef.RendererSelection == RenderingMethodEnum.Cluster && !_userSettings.IsVcaCluster)
+            if (RenderDef.QualitySettings.RenderingMethod == RenderingMethodEnum.Cluster && !_userSettings.IsVcaCluster)
             {
                 try
                 {
@@ -365,7 +366,7 @@ namespace Daldarix.Rendering.ApplicationLayer.RenderOutput
         /// This throws when RenderJobDm is null, and so do RendererSelection and the checks in
         /// Initialize.
         /// </summary>
-        private RenderDefinition RenderDef => RenderJobDm.JobInfoDm.RenderDefinition;
+        private IRenderOutputSettings RenderDef => RenderJobDm.JobInfoDm.RenderOutputSettings;
 
         // does the selected item's checksum match the one that was sent
         public bool IsSelectedOutputItemValid => SelectedOutputItemVm?.IsChecksumValid ?? true;
@@ -399,7 +400,7 @@ namespace Daldarix.Rendering.ApplicationLayer.RenderOutput
             }
         }
 
-        public RenderingMethodEnum RendererSelection => RenderDef.RendererSelection;
+        public RenderingMethodEnum RendererSelection => RenderDef.QualitySettings.RenderingMethod;
 
         private bool _isInitializing = true;
 

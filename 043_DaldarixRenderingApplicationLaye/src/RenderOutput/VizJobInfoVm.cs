@@ -14,6 +14,7 @@ using Daldarix.Common.DataModel.RenderJob;
 using Daldarix.Common.Interfaces.DataStore;
 using Daldarix.Common.Interfaces.Offline;
 using Daldarix.Common.Interfaces.Raytrace;
+using Daldarix.Common.Interfaces.RenderOutputSettings;
 using Daldarix.Queue.ApplicationLayer.ViewModels;
 using Daldarix.Presentation.BasicControls;
 using Daldarix.Rendering.ApplicationLayer.RenderJob;
@@ -58,7 +59,7 @@ namespace Daldarix.Rendering.ApplicationLayer.RenderOutput
             }
         }
 
-        public override RenderDefinition RenderDefinition => JobInfo?.RenderDefinition;
+        public override IRenderOutputSettings RenderOutputSettings => JobInfo?.RenderOutputSettings;
 
         public override IRenderDeviceConfiguration DeviceConfiguration => JobInfo?.DeviceConfiguration;
 
@@ -101,11 +102,11 @@ namespace Daldarix.Rendering.ApplicationLayer.RenderOutput
         /// <summary>
         /// Returns the application used for rendering
         /// </summary>
-        public RenderApplication RenderApplication => JobInfo.RenderDefinition.RenderApplication;
+        public RenderApplication RenderApplication => (RenderApplication)JobInfo.RenderOutputSettings.RenderApplication;
         /// <summary>
         /// Render Type
         /// </summary>
-        public string Type => JobInfo?.RenderDefinition?.RenderType??string.Empty;
+        public string Type => JobInfo?.RenderOutputSettings?.CaptureMode.ToString()??string.Empty;
         public event EventHandler<RenderJobCommandHandlerArgs> RenderJobCommandEvent;
 
         #region Commands
@@ -170,7 +171,7 @@ namespace Daldarix.Rendering.ApplicationLayer.RenderOutput
 
             // Only a FileInfo change reloads the thumbnail and re-evaluates AnyReferenceMissing,
             // because both are derived from the job's output files.
-            if (e.PropertyName.Equals(nameof(RenderJob.FileInfo)))
+            if (e.PropertyName.Equals(nameof(OutputItemDm.FileInfo)))
             {
                 Thumbnail = undoRedoDataProvider.ProjectDataStore.ThumbnailStore.GetValue(RenderJob);
                 RaisePropertyChanged(nameof(AnyReferenceMissing));

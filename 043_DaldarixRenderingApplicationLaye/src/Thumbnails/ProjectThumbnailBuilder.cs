@@ -120,16 +120,16 @@ namespace Daldarix.Rendering.ApplicationLayer.Thumbnails
         /// </summary>
         private static BitmapSource GetBitmapSourceFromNeurayTarget(ICopiedRenderTargetProvider targetProvider, Size resolution)
         {
-            var bitmapSource = BitmapSource.Create(targetProvider.RenderTargetBuffer.Width,
-                                                   targetProvider.RenderTargetBuffer.Height,
+            var bitmapSource = BitmapSource.Create(targetProvider.NeurayTargetBuffer.Width,
+                                                   targetProvider.NeurayTargetBuffer.Height,
                                                    72,
                                                    72,
                                                    System.Windows.Media.PixelFormats.Bgr32,
                                                    null,
-                                                   ImageOutputHelper.ConvertIntPtrToBytesAndFlipRB(targetProvider.RenderTargetBuffer), targetProvider.RenderTargetBuffer.Width * 4);
+                                                   ImageOutputHelper.ConvertIntPtrToBytesAndFlipRB(targetProvider.NeurayTargetBuffer), targetProvider.NeurayTargetBuffer.Width * 4);
 
-            double widthScale = (double)resolution.Width / (double)targetProvider.RenderTargetBuffer.Width;
-            double heightScale = (double)resolution.Height / (double)targetProvider.RenderTargetBuffer.Height;
+            double widthScale = (double)resolution.Width / (double)targetProvider.NeurayTargetBuffer.Width;
+            double heightScale = (double)resolution.Height / (double)targetProvider.NeurayTargetBuffer.Height;
             double scale = Math.Min(widthScale, heightScale);
             var transform = new TransformGroup();
             transform.Children.Add(new ScaleTransform(scale, -scale));

@@ -34,6 +34,9 @@ using Daldarix.VizBoost.Common.Config;
 using Application = System.Windows.Application;
 using DialogResult = System.Windows.Forms.DialogResult;
 using Point = System.Windows.Point;
+using ClusterRenderMode = Daldarix.Common.Interfaces.Neuray.ClusterRenderMode;
+using ClusterTransmissionFormat = Daldarix.Common.Interfaces.Neuray.ClusterTransmissionFormat;
+using ClusterTransmissionMode = Daldarix.Common.Interfaces.Neuray.ClusterTransmissionMode;
 
 namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 {
@@ -940,7 +943,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
             userSettings.ClusterUsername = newProfile.Username;
             userSettings.ClusterPassword = newProfile.Password;
             userSettings.IsVcaCluster = newProfile.IsVcaCluster;
-            userSettings.ClusterRenderMode = newProfile.ClusterRenderMode;
+            userSettings.ClusterRenderMode = (Common.Interfaces.Iray.ClusterRenderMode)newProfile.ClusterRenderMode;
             userSettings.ClusterTransmissionMode = (Common.Interfaces.Raytrace.ClusterTransmissionMode)newProfile.ClusterTransmissionMode;
             userSettings.ClusterTransmissionFormat = (Common.Interfaces.Raytrace.ClusterTransmissionFormat)newProfile.ClusterTransmissionFormat;
             userSettings.ClusterBitrate = (float)(int)newProfile.StreamingBitrate;

@@ -10,6 +10,7 @@ using Daldarix.Common.Base.General;
 using Daldarix.Common.DataModel.DataModels;
 using Daldarix.Common.Interfaces.Offline;
 using Daldarix.Common.Interfaces.Raytrace;
+using Daldarix.Common.Interfaces.RenderOutputSettings;
 using Daldarix.Cloud.Common;
 using Daldarix.Common.Interfaces.System;
 using Daldarix.LocalizationResources.CommonResources;
@@ -65,35 +66,35 @@ namespace Daldarix.Queue.ApplicationLayer.ViewModels
             }
         }
 
-        public abstract RenderDefinition RenderDefinition { get; }
+        public abstract IRenderOutputSettings RenderOutputSettings { get; }
 
         /// <summary>
         /// Formats the size as width x height, for example 1920x1080.
         /// </summary>
-        public string ResolutionInfo => RenderDefinition.Resolution.X + "x" + RenderDefinition.Resolution.Y;
+        public string ResolutionInfo => RenderOutputSettings.SizeSettings.ReferenceWidthPixels + "x" + RenderOutputSettings.SizeSettings.ReferenceHeightPixels;
 
-        public RenderLocation RenderLocation => RenderDefinition.RenderLocation;
+        public Daldarix.Common.Base.Types.RenderLocation RenderLocation => RenderOutputSettings.RenderLocation;
 
-        public string RenderMode => GetRenderModeString(RenderDefinition);
+        public string RenderMode => GetRenderModeString(RenderOutputSettings);
 
         public TimeSpan RenderTime
         {
             // A null definition reads as zero. The setter ignores a null definition and an
             // unchanged value, and in both cases it raises no event.
-            get => RenderDefinition?.RenderTime ?? TimeSpan.Zero;
+            get => RenderOutputSettings == null ? TimeSpan.Zero : TimeSpan.FromMilliseconds(RenderOutputSettings.QualitySettings.RenderMilliseconds);
             set
             {
-                if (RenderDefinition == null || RenderDefinition.RenderTime == value)
+                if (RenderOutputSettings == null || RenderTime == value)
                 {
                     return;
                 }
 
-                RenderDefinition.RenderTime = value;
+                RenderOutputSettings.QualitySettings.RenderMilliseconds = (long)value.TotalMilliseconds;
                 RaiseThisPropertyChanged(nameof(RenderTime));
             }
         }
 
-        public RenderingMethodEnum RendererSelection => RenderDefinition.RendererSelection;
+        public RenderingMethodEnum RendererSelection => RenderOutputSettings.QualitySettings.RenderingMethod;
 
         public string RenderModeDisplayString => $"{OptionsResource.OW_RenderDevice_Header}: {RenderMode}";
 
@@ -146,7 +147,7 @@ namespace Daldarix.Queue.ApplicationLayer.ViewModels
             RaisePropertyChanged(nameof(ResolutionInfo));
         }
 
-        private string GetRenderModeString(IRenderDefinition renderDef)
+        private string GetRenderModeString(IRenderOutputSettings renderDef)
         {
             // Boost jobs show the cluster head node instead of a device mode. This check runs
             // before the device configuration is read, so a null configuration does not matter
@@ -217,7 +218,7 @@ namespace Daldarix.Queue.ApplicationLayer.ViewModels
             this.jobInfo = jobInfo;
         }
 
-        public override RenderDefinition RenderDefinition => JobInfo?.RenderDefinition;
+        public override IRenderOutputSettings RenderOutputSettings => JobInfo?.RenderOutputSettings;
 
         public override IRenderDeviceConfiguration DeviceConfiguration => JobInfo?.DeviceConfiguration;
 

@@ -1,7 +1,7 @@
 using System.IO;
 using System.Runtime.InteropServices;
 using Daldarix.Common.Base.General;
-using Daldarix.Common.Interfaces.Raytrace;
+using Daldarix.Common.Interfaces.Neuray;
 
 namespace Daldarix.Raytrace.Drawing.Viewer.Render
 {

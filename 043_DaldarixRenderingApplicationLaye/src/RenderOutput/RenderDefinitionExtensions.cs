@@ -1,0 +1,96 @@
+using System;
+using System.Linq;
+using Daldarix.Cloud.Common;
+using Daldarix.Common.Base.ExtensionMethods;
+using Daldarix.Common.Base.Renderer;
+using Daldarix.Common.Base.Types;
+using Daldarix.Common.DataModel.DataModels.Interfaces;
+using Daldarix.Common.Interfaces.RenderOutputSettings;
+
+namespace Daldarix.Rendering.ApplicationLayer.RenderOutput
+{
+    public static class RenderDefinitionExtensions
+    {
+        /// <summary>
+        /// Builds the render output settings that the executors read from a render definition built
+        /// by the rendering options: the output prefix becomes the job name, the output path the
+        /// output folder, and the command the capture mode. For the all-cameras and
+        /// all-configurations commands every camera or configuration of the given project is listed.
+        /// </summary>
+        public static IRenderOutputSettings ToRenderOutputSettings(this RenderDefinition renderDefinition, IProjectDataModel project = null)
+        {
+            var settings = new Daldarix.RenderOutputSettings.Settings.RenderOutputSettings
+            {
+                FrameComplexityEstimate = renderDefinition.FrameComplexityEstimate,
+                AnimationTime = renderDefinition.AnimationTime,
+                Filename = renderDefinition.Filename,
+                ProjectName = renderDefinition.ProjectName,
+                DeleteFileWhenComplete = renderDefinition.DeleteFileWhenComplete,
+                RenderEngine = renderDefinition.RenderEngine,
+                ClusterHeadNode = renderDefinition.ClusterHeadNode,
+                MaterialsFile = renderDefinition.MaterialsFile,
+                MaterialsLocation = renderDefinition.MaterialsLocation,
+                MaterialsTarget = renderDefinition.MaterialsTarget,
+                EnableFinalThumbnail = renderDefinition.EnableFinalThumbnail,
+                ThumbnailResolution = renderDefinition.ThumbnailResolution,
+                RenderLocation = (RenderLocation)renderDefinition.RenderLocation,
+                RenderApplication = (RenderApplication)renderDefinition.RenderApplication,
+                UpdateInterval = renderDefinition.UpdateInterval
+            };
+
+            settings.OutputSettings.JobName = renderDefinition.OutputPrefix;
+            settings.OutputSettings.OutputFolder = renderDefinition.OutputPath;
+            if (!string.IsNullOrEmpty(renderDefinition.OutputExtension))
+            {
+                settings.MediaSettings.ImageFormat = renderDefinition.OutputExtension.GetOutputFormat();
+            }
+            settings.MediaSettings.IncludeAlpha = renderDefinition.ShowAlpha;
+
+            settings.QualitySettings.RenderingMethod = renderDefinition.RendererSelection;
+            settings.QualitySettings.TerminationCriterion = (RefineUntils)renderDefinition.RefineUntil;
+            settings.QualitySettings.RenderMilliseconds = (long)renderDefinition.RenderTime.TotalMilliseconds;
+            settings.QualitySettings.FrameCount = (uint)renderDefinition.FrameCount;
+            settings.QualitySettings.DenoiserEnabled = renderDefinition.DenoiserEnabled;
+
+            var sizeSettings = (Daldarix.RenderOutputSettings.Settings.RenderOutputSizeSettings)settings.SizeSettings;
+            sizeSettings.ReferenceWidthPixels = (uint)renderDefinition.Resolution.X;
+            sizeSettings.ReferenceHeightPixels = (uint)renderDefinition.Resolution.Y;
+            sizeSettings.PrintResolutionDpi = renderDefinition.PrintDPI;
+
+            switch (renderDefinition.Command)
+            {
+                case AnimatedRenderDefinitionCommand animated:
+                    settings.CaptureMode = RenderOutputCaptureMode.Animation;
+                    settings.AnimationFramesPerSecond = animated.OutputFPS;
+                    settings.AnimationSettings.AnimationType = animated.DoMovieEncoding ? RenderOutputAnimationType.Video : RenderOutputAnimationType.ImageSequence;
+                    settings.MediaSettings.VideoFormat = animated.AnimationExtension;
+                    if (animated.OutputFPS > 0)
+                    {
+                        // Frames are 1-based: the start time is the start of the first frame.
+                        settings.AnimationSettings.AnimationStartTime = TimeSpan.FromSeconds((Math.Max(1, animated.StartFrame) - 1) / animated.OutputFPS);
+                        settings.AnimationSettings.AnimationEndTime = TimeSpan.FromSeconds(Math.Max(1, animated.EndFrame) / animated.OutputFPS);
+                    }
+                    break;
+                case PanoramicRenderDefinitionCommand _:
+                    settings.CaptureMode = RenderOutputCaptureMode.Panoramic;
+                    break;
+                case PanoTurntableRenderDefinitionCommand panoTurntable:
+                    settings.CaptureMode = RenderOutputCaptureMode.PanoTurntableHtml;
+                    var interactiveSettings = (Daldarix.RenderOutputSettings.Settings.RenderOutputInteractiveSettings)settings.InteractiveSettings;
+                    interactiveSettings.NumOrbits = (ushort)panoTurntable.NumOrbits;
+                    interactiveSettings.NumImagesPerOrbit = (uint)panoTurntable.NumOrbitalImages;
+                    interactiveSettings.StartAngle = panoTurntable.StartAngle;
+                    interactiveSettings.EndAngle = panoTurntable.EndAngle;
+                    break;
+                case AllCamerasRenderDefinitionCommand _ when project != null:
+                    settings.OutputSettings.Cameras.AddRange(project.Worlds.SelectMany(world => world.Cameras).Where(camera => camera != null).Select(camera => camera.Guid));
+                    break;
+                case AllConfigurationsRenderDefinitionCommand _ when project != null:
+                    settings.OutputSettings.Configurations.AddRange(project.Configurations.Where(configuration => configuration != null).Select(configuration => configuration.Guid));
+                    break;
+            }
+
+            return settings;
+        }
+    }
+}
