@@ -960,7 +960,7 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
 
             // The render definition and device configuration are cloned, so the changes below
             // leave the original job's settings untouched.
-            IRenderDefinition renderDefinition = (IRenderDefinition) jobInfoVm.RenderDefinition.Clone();
+            IRenderDefinition renderDefinition = jobInfoVm.RenderOutputSettings.ToRenderDefinition();
 
             IRenderDeviceConfiguration deviceConfig =
                     (IRenderDeviceConfiguration) jobInfoVm.DeviceConfiguration.Clone();

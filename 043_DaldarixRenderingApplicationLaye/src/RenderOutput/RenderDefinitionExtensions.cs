@@ -92,5 +92,78 @@ namespace Daldarix.Rendering.ApplicationLayer.RenderOutput
 
             return settings;
         }
+            /// <summary>
+        /// The render definition of a job's output settings, for rendering the job again through the
+        /// output controllers, which start from a render definition: the reverse of
+        /// <see cref="ToRenderOutputSettings"/>, the capture mode giving the command.
+        /// </summary>
+        public static RenderDefinition ToRenderDefinition(this IRenderOutputSettings settings)
+        {
+            var sizeSettings = (Daldarix.RenderOutputSettings.Settings.RenderOutputSizeSettings)settings.SizeSettings;
+            var renderDefinition = new RenderDefinition
+            {
+                FrameComplexityEstimate = settings.FrameComplexityEstimate,
+                AnimationTime = settings.AnimationTime,
+                Filename = settings.Filename,
+                ProjectName = settings.ProjectName,
+                DeleteFileWhenComplete = settings.DeleteFileWhenComplete,
+                RenderEngine = settings.RenderEngine,
+                ClusterHeadNode = settings.ClusterHeadNode,
+                MaterialsFile = settings.MaterialsFile,
+                MaterialsLocation = settings.MaterialsLocation,
+                MaterialsTarget = settings.MaterialsTarget,
+                EnableFinalThumbnail = settings.EnableFinalThumbnail,
+                ThumbnailResolution = settings.ThumbnailResolution,
+                RenderLocation = (Daldarix.Common.Interfaces.Offline.RenderLocation)settings.RenderLocation,
+                RenderApplication = (Daldarix.Common.Interfaces.Offline.RenderApplication)settings.RenderApplication,
+                UpdateInterval = settings.UpdateInterval,
+                OutputPrefix = settings.OutputSettings.JobName,
+                OutputPath = settings.OutputSettings.OutputFolder,
+                OutputExtension = settings.MediaSettings.ImageFormat.GetExtension(),
+                ShowAlpha = settings.MediaSettings.IncludeAlpha,
+                RendererSelection = settings.QualitySettings.RenderingMethod,
+                RefineUntil = (Daldarix.Common.Interfaces.Offline.RefineUntils)settings.QualitySettings.TerminationCriterion,
+                RenderTime = TimeSpan.FromMilliseconds(settings.QualitySettings.RenderMilliseconds),
+                FrameCount = (int)settings.QualitySettings.FrameCount,
+                DenoiserEnabled = settings.QualitySettings.DenoiserEnabled,
+                Resolution = new Int2((int)sizeSettings.ReferenceWidthPixels, (int)sizeSettings.ReferenceHeightPixels),
+                PrintDPI = sizeSettings.PrintResolutionDpi
+            };
+
+            switch (settings.CaptureMode)
+            {
+                case RenderOutputCaptureMode.Animation:
+                    float fps = settings.AnimationFramesPerSecond;
+                    renderDefinition.Command = new AnimationRenderDefinitionCommand
+                    {
+                        OutputFPS = fps,
+                        DoMovieEncoding = settings.AnimationSettings.AnimationType == RenderOutputAnimationType.Video,
+                        AnimationExtension = settings.MediaSettings.VideoFormat,
+                        StartFrame = (int)Math.Round(settings.AnimationSettings.AnimationStartTime.TotalSeconds * fps) + 1,
+                        EndFrame = (int)Math.Round(settings.AnimationSettings.AnimationEndTime.TotalSeconds * fps)
+                    };
+                    break;
+                case RenderOutputCaptureMode.Panoramic:
+                    renderDefinition.Command = new PanoramicRenderDefinitionCommand();
+                    break;
+                case RenderOutputCaptureMode.Panoturntable:
+                    var interactiveSettings = (Daldarix.RenderOutputSettings.Settings.RenderOutputInteractiveSettings)settings.InteractiveSettings;
+                    renderDefinition.Command = new PanoTurntableRenderDefinitionCommand
+                    {
+                        NumOrbits = interactiveSettings.NumOrbits,
+                        NumOrbitalImages = (int)interactiveSettings.NumImagesPerOrbit,
+                        StartAngle = interactiveSettings.StartAngle,
+                        EndAngle = interactiveSettings.EndAngle
+                    };
+                    break;
+                default:
+                    renderDefinition.Command = settings.OutputSettings.Cameras.Count > 1 ? new AllCamerasRenderDefinitionCommand()
+                        : settings.OutputSettings.Configurations.Count > 1 ? new AllConfigurationsRenderDefinitionCommand()
+                        : (RenderDefinitionCommand)new SingleFrameRenderDefinitionCommand();
+                    break;
+            }
+
+            return renderDefinition;
+        }
     }
 }
