@@ -36,6 +36,23 @@ namespace Daldarix.Presentation.BasicControls
         }
 
         /// <summary>
+        /// Drags the data from the source until it is dropped or the drag is cancelled; the visual
+        /// of the dragged data is not drawn here.
+        /// </summary>
+        public DragDropEffects BeginDragDrop(DependencyObject source, FrameworkElement dragVisual, IDataObject data, DragDropEffects allowedEffects)
+        {
+            DragDropInProgress = true;
+            try
+            {
+                return DragDrop.DoDragDrop(source, data, allowedEffects);
+            }
+            finally
+            {
+                DragDropInProgress = false;
+            }
+        }
+
+        /// <summary>
         /// True once the mouse has moved from the press point at least the system's minimum drag
         /// distance on either axis.
         /// </summary>
@@ -43,6 +60,15 @@ namespace Daldarix.Presentation.BasicControls
         {
             return Math.Abs(current.X - start.X) >= SystemParameters.MinimumHorizontalDragDistance
                 || Math.Abs(current.Y - start.Y) >= SystemParameters.MinimumVerticalDragDistance;
+        }
+
+        /// <summary>
+        /// True once the mouse has moved from the press point at least the system's minimum
+        /// horizontal drag distance.
+        /// </summary>
+        public static bool IsMovementBigEnoughToDragHorizontally(Point start, Point current)
+        {
+            return Math.Abs(current.X - start.X) >= SystemParameters.MinimumHorizontalDragDistance;
         }
     }
 }

@@ -18,7 +18,7 @@ namespace Daldarix.Presentation.BasicControls
     [TemplatePart(Name = PART_THUMB_NAME, Type = typeof(Thumb))]
     [TemplatePart(Name = PART_UPBUTTON_NAME, Type = typeof(RepeatButton))]
     [TemplatePart(Name = PART_DOWNBUTTON_NAME, Type = typeof(RepeatButton))]
-    public class NumericTextBox : Control
+    public partial class NumericTextBox : Control
     {
         private const string PART_TEXTBOX_NAME = "PART_TextBox";
         private const string PART_THUMB_NAME = "PART_Thumb";

@@ -8,6 +8,7 @@ using System.Windows;
 using System.Windows.Input;
 using Daldarix.Presentation.BasicControls;
 using Daldarix.UI.Main;
+using Touch = Daldarix.Presentation.BasicControls.Touch;
 
 namespace Daldarix.Common.Animation.AnimationUi.Controllers
 {

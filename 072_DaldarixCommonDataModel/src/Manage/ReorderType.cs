@@ -10,5 +10,7 @@ namespace Daldarix.Common.DataModel.Manage
         On = 2,
         Below = 3,
         Before = 4,
+        After = 5,
+        Inside = 6,
     }
 }

@@ -52,6 +52,14 @@ namespace Daldarix.Presentation.BasicControls.Helpers
             return null;
         }
 
+        /// <summary>
+        /// Every visual descendant of type T, depth first (GetVisualDescendents).
+        /// </summary>
+        public static System.Collections.Generic.IEnumerable<T> FindChildren<T>(this DependencyObject parent) where T : DependencyObject
+        {
+            return parent.GetVisualDescendents<T>();
+        }
+
         private static DependencyObject GetParent(DependencyObject child)
         {
             var parent = child is Visual ? VisualTreeHelper.GetParent(child) : null;

@@ -21,6 +21,7 @@ namespace Daldarix.Presentation.BasicControls.Multi
         public static readonly DependencyProperty MinContentWidthProperty;
         public static readonly DependencyProperty LabelTextWrappingWidthProperty;
         public static readonly DependencyProperty IsHorizontalLayoutProperty;
+        public static readonly DependencyProperty LabelTextBlockWidthProperty;
 
         /// <summary>
         /// Registration happens once per type, before any instance exists, so each field is set
@@ -47,6 +48,7 @@ namespace Daldarix.Presentation.BasicControls.Multi
             MinContentWidthProperty = DependencyProperty.Register(nameof(MinContentWidth), typeof(int), typeof(LabeledControl));
             LabelTextWrappingWidthProperty = DependencyProperty.Register(nameof(LabelTextWrappingWidth), typeof(int), typeof(LabeledControl), new PropertyMetadata(200));
             IsHorizontalLayoutProperty = DependencyProperty.Register(nameof(IsHorizontalLayout), typeof(bool), typeof(LabeledControl));
+            LabelTextBlockWidthProperty = DependencyProperty.Register(nameof(LabelTextBlockWidth), typeof(double), typeof(LabeledControl), new PropertyMetadata(double.NaN));
 
             // Without this override, WPF would apply the inherited ContentControl style, and this
             // type's own default template would not be used.
@@ -111,6 +113,45 @@ namespace Daldarix.Presentation.BasicControls.Multi
         {
             get { return (bool)GetValue(IsHorizontalLayoutProperty); }
             set { SetValue(IsHorizontalLayoutProperty, value); }
+        }
+
+        /// <summary>
+        /// The caption under the name the animation wizard's pages use (the same value as Label).
+        /// </summary>
+        public string Text
+        {
+            get { return Label; }
+            set { Label = value; }
+        }
+
+        /// <summary>
+        /// The labelled control under the name the animation wizard's pages use (the Content).
+        /// </summary>
+        public object Control
+        {
+            get { return Content; }
+            set { Content = value; }
+        }
+
+        /// <summary>
+        /// Horizontal puts the label beside the control (IsHorizontalLayout), Vertical above it.
+        /// </summary>
+        public Orientation Orientation
+        {
+            get { return IsHorizontalLayout ? Orientation.Horizontal : Orientation.Vertical; }
+            set { IsHorizontalLayout = value == Orientation.Horizontal; }
+        }
+
+        public double LabelTextBlockWidth
+        {
+            get { return (double)GetValue(LabelTextBlockWidthProperty); }
+            set { SetValue(LabelTextBlockWidthProperty, value); }
+        }
+
+        public double TextLabelWidth
+        {
+            get { return LabelTextBlockWidth; }
+            set { LabelTextBlockWidth = value; }
         }
     }
 }

@@ -25,6 +25,14 @@ namespace Daldarix.Presentation.BasicControls.Wizard
         /// <summary>
         /// Finish button; hidden unless a page shows it
         /// </summary>
-        Finish = 4
+        Finish = 4,
+        /// <summary>
+        /// The same buttons under the names the animation wizard's pages use
+        /// </summary>
+        Previous = Back,
+        BackButton = Back,
+        NextButton = Next,
+        ApplyButton = Apply,
+        CancelButton = Cancel
     }
 }

@@ -1,0 +1,19 @@
+using System.Windows;
+
+namespace Daldarix.Presentation.BasicControls.Multi
+{
+    /// <summary>
+    /// A labeled number box; its parts come from its template.
+    /// </summary>
+    public class LabeledNumericTextBox : LabeledControl
+    {
+        public static readonly DependencyProperty ValueProperty =
+            DependencyProperty.Register(nameof(Value), typeof(double), typeof(LabeledNumericTextBox), new FrameworkPropertyMetadata(0.0, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
+
+        public double Value
+        {
+            get { return (double)GetValue(ValueProperty); }
+            set { SetValue(ValueProperty, value); }
+        }
+    }
+}
