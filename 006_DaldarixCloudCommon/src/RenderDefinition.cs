@@ -52,7 +52,7 @@ namespace Daldarix.Cloud.Common
             AnimationTime = 0;
             ShowAlpha = true;
             EnableRenderPasses = false;
-            RenderPassesOptions = RenderPassesOptions.None;
+            RenderPassesOptions = RenderLayers.None;
             EnableFinalThumbnail = false;
             ThumbnailResolution = new Int2(128, 72);
             IrtInteractiveMode = false;
@@ -169,11 +169,14 @@ namespace Daldarix.Cloud.Common
         public float AnimationTime { get; set; }
         public bool EnableRenderPasses { get; set; }
         // Not a comprehensive list, just those we need to know remotely
-        public RenderPassesOptions RenderPassesOptions { get; set; }
+        public RenderLayers RenderPassesOptions { get; set; }
 
         public bool EnableFinalThumbnail { get; set; }
         public Int2 ThumbnailResolution { get; set; }
         public RenderApplication RenderApplication { get; set; }
+        public bool AllCameras { get; set; }
+        public bool AllConfigurations { get; set; }
+        public TilingStrategy TilingStrategy { get; set; }
         /// <summary>
         /// Command is never set by the default constructor, so this throws a NullReferenceException
         /// until a command is assigned.

@@ -23,6 +23,7 @@ namespace Daldarix.Cloud.Common
             CpuLoad = 0;
             MaximumCpuLoad = 1;
             GpuDevices = new List<IGpuDevice>();
+            ProRenderGpuDevices = new List<IGpuDevice>();
         }
         public bool IsCpuEnabled { get; set; }
         public float CpuLoad { get; set; }
@@ -43,6 +44,9 @@ namespace Daldarix.Cloud.Common
             }
         }
         public List<GpuDevice> GpuImpl { get; set; }
+
+        [XmlIgnore]
+        public List<IGpuDevice> ProRenderGpuDevices { get; set; }
 
         private static bool IsGpuEnabled(List<IGpuDevice> gpus)
         {
@@ -89,6 +93,7 @@ namespace Daldarix.Cloud.Common
         {
             var clonedConfig = (RenderDeviceConfiguration) MemberwiseClone();
             clonedConfig.GpuDevices = GpuDevices.DeepClone();
+            clonedConfig.ProRenderGpuDevices = ProRenderGpuDevices.DeepClone();
             return clonedConfig;
         }
 
@@ -103,6 +108,7 @@ namespace Daldarix.Cloud.Common
             userSettings.GetType().GetProperty(renderer.Details.UserSettingsIsCpuEnabledPropertyName)?.SetValue(userSettings, config.IsCpuEnabled);
             userSettings.GetType().GetProperty(renderer.Details.UserSettingsCpuLoadPropertyName)?.SetValue(userSettings, config.CpuLoad);
             userSettings.GetType().GetProperty(renderer.Details.UserSettingsGpuDevicesPropertyName)?.SetValue(userSettings, config.GpuDevices.ToStringCollection());
+            userSettings.ProRenderGpuDevices = config.ProRenderGpuDevices.ToStringCollection();
         }
         
         public static IRenderDeviceConfiguration CopyFromUserSettings(IUserSettings userSettings, IRendererApi renderer)
@@ -114,6 +120,7 @@ namespace Daldarix.Cloud.Common
             config.IsCpuEnabled = (bool?)userSettings.GetType().GetProperty(renderer.Details.UserSettingsIsCpuEnabledPropertyName)?.GetValue(userSettings) ?? true;
             config.CpuLoad = (float?)userSettings.GetType().GetProperty(renderer.Details.UserSettingsCpuLoadPropertyName)?.GetValue(userSettings) ?? 0;
             config.GpuDevices = ((System.Collections.Specialized.StringCollection)userSettings.GetType().GetProperty(renderer.Details.UserSettingsGpuDevicesPropertyName)?.GetValue(userSettings)).FromStringCollection();
+            config.ProRenderGpuDevices = userSettings.ProRenderGpuDevices.FromStringCollection();
             return config;
         }
         

@@ -1,8 +1,10 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.ComponentModel;
+using System.Linq;
 using System.Windows.Data;
 using System.Windows.Input;
 using Daldarix.Common.Base.Types;
@@ -99,6 +101,12 @@ public class GroupedAnimationVm : AKeyframeAnimationVm
     }
 
     public override bool AllowRibbonToggle => false;
+
+    /// <summary>
+    /// Every row below the group: each child, followed by the rows below it when it is a group.
+    /// </summary>
+    public IEnumerable<IAnimationViewModel> AllChildrenRecursive =>
+        ChildrenVms.SelectMany(child => new[] { child }.Concat((child as GroupedAnimationVm)?.AllChildrenRecursive ?? Enumerable.Empty<IAnimationViewModel>()));
 
     /// <summary>
     /// The child rows as shown; null until <see cref="PostInitialized"/>.
@@ -207,6 +215,11 @@ public class GroupedAnimationVm : AKeyframeAnimationVm
         _childrenAnimationsView = new ListCollectionView(ChildrenVms) { Filter = ShowsChild };
         UpdateSortDescription();
         RaisePropertyChanged(nameof(ChildrenAnimationsView));
+    }
+
+    public bool HasDescendant(IAnimationViewModel animation)
+    {
+        return AllChildrenRecursive.Contains(animation);
     }
 
     private bool ShowsChild(object item)

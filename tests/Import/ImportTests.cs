@@ -138,6 +138,7 @@ namespace Daldarix.Tests.Import
 		public List<Units> Units { get; set; }
 		public Units Unit { get; set; }
 		public string FileExtention { get; set; }
+		public double TessellationQuality { get; set; }
 		public bool AutomaticallyReimportFile { get; set; }
 		public bool SnapToFloor { get; set; }
 		public bool IgnoreTextureReferences { get; set; }

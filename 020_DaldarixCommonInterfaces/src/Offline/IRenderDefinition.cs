@@ -68,7 +68,7 @@ namespace Daldarix.Common.Interfaces.Offline
         /// <summary>
         /// Read only when EnableRenderPasses is true.
         /// </summary>
-        RenderPassesOptions RenderPassesOptions { get; set; }
+        RenderLayers RenderPassesOptions { get; set; }
 
         bool EnableFinalThumbnail { get; set; }
 

@@ -23,6 +23,11 @@ namespace Daldarix.Common.Interfaces.Raytrace
         List<IGpuDevice> GpuDevices { get; set; }
 
         /// <summary>
+        /// The GPUs chosen for ProRender, kept apart from the current renderer's GpuDevices.
+        /// </summary>
+        List<IGpuDevice> ProRenderGpuDevices { get; set; }
+
+        /// <summary>
         /// A method rather than a property, so it is worked out from GpuDevices on each call.
         /// </summary>
         bool IsGpuEnabled();

@@ -75,7 +75,7 @@ namespace Daldarix.Queue.UI.DesignTime
 
         public bool EnableRenderPasses { get; set; }
 
-        public RenderPassesOptions RenderPassesOptions { get; set; }
+        public RenderLayers RenderPassesOptions { get; set; }
 
         /// <summary>
         /// Reads always report false; setting it throws, so bindings to this member must be

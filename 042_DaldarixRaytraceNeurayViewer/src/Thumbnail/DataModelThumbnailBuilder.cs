@@ -6,11 +6,13 @@ using Daldarix.Common.DataModel.DataModels;
 using Daldarix.Common.DataModel.DataProvider;
 using Daldarix.Common.DataModel.Interfaces;
 using Daldarix.Common.DataModel.Project;
+using Daldarix.Common.DataModel.ViewModels;
 using Daldarix.Common.Graphics;
 using Daldarix.Common.Graphics.Material;
 using Daldarix.Common.Image;
 using Daldarix.Common.Interfaces;
 using Daldarix.Common.Interfaces.Asset;
+using Daldarix.Common.Interfaces.Contexts;
 using Daldarix.Common.Interfaces.System;
 using Daldarix.Common.Interfaces.Thumbnail;
 using Daldarix.Common.Interfaces.ViewModels;
@@ -53,6 +55,7 @@ namespace Daldarix.Raytrace.Neuray.Viewer.Thumbnail
         private readonly INeurayProvider neurayProvider;
         private readonly IAnimationDataProvider animationDataProvider;
         private BitmapToBitmapSourceTranslator bitmapSourceConverter;
+        private string dynamicThumbnailFile;
         private const int DefaultDPI = 96;
 		// Used to apply material overlay
 		private System.Drawing.Bitmap multiLayerOverlay;
@@ -355,6 +358,37 @@ namespace Daldarix.Raytrace.Neuray.Viewer.Thumbnail
             }
 
             return null;
+        }
+
+        /// <summary>
+        /// Shows, as the view model's thumbnail, the image-sequence frame due at this moment at the
+        /// texture's frame rate, so a caller ticking on a timer plays the sequence in the palette.
+        /// A video file, or a sequence whose frame file is gone, keeps its thumbnail.
+        /// </summary>
+        public void CreateDynamicThumbnailForVideoTexture(IDocumentBaseContext context, IBaseDataModelViewModel viewModel)
+        {
+            var videoTexture = viewModel?.BaseDataModel as IVideoTextureDataModel;
+            if (videoTexture == null || !videoTexture.IsImageSequence || videoTexture.Files == null || videoTexture.Files.Length == 0)
+            {
+                return;
+            }
+
+            int frame = (int)(DateTime.Now.TimeOfDay.TotalSeconds * videoTexture.FPS) % videoTexture.Files.Length;
+            string frameFile = videoTexture.Files[frame];
+            if (frameFile == dynamicThumbnailFile || !File.Exists(frameFile))
+            {
+                return;
+            }
+
+            var thumbnail = new BitmapImage();
+            thumbnail.BeginInit();
+            thumbnail.CacheOption = BitmapCacheOption.OnLoad;
+            thumbnail.DecodePixelWidth = 128;
+            thumbnail.UriSource = new Uri(frameFile);
+            thumbnail.EndInit();
+            thumbnail.Freeze();
+            dynamicThumbnailFile = frameFile;
+            viewModel.Thumbnail = thumbnail;
         }
 
         private BitmapImage BuildThumbnailForTextureNode(IInventoryTextureDataModel dataModel, Size sz, Common.Interfaces.Progress.IProgressState progressState)

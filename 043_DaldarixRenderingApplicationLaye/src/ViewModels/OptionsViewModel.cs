@@ -81,7 +81,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
             {
                 // The renderer counts as active only when a main view context exists and its
                 // driver is present and initialized. Without a main view context this stays false.
-                this.rendererActive = mainViewContext.RenderDriver != null && mainViewContext.RenderDriver.IsInitialized;
+                this.rendererActive = mainViewContext.NeurayRenderDriver != null && mainViewContext.NeurayRenderDriver.IsInitialized;
             }
 
             // This command line argument is hidden and a developer option (so we know)

@@ -40,6 +40,7 @@ using System.Reflection;
 using System.Windows.Input;
 using Daldarix.Common.Base.ExtensionMethods;
 using Daldarix.Raytrace.RendererApi.Mapper.Interfaces;
+using RenderLocation = Daldarix.Common.Interfaces.Offline.RenderLocation;
 
 namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 {
@@ -2127,7 +2128,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
             }
         }
 
-        public bool IsStereoCamera => documentViewModel.CurrentCamera != null && documentViewModel.CurrentCamera.StereoMode != StereoCameraStereoTypes.Off;
+        public bool IsStereoCamera => documentViewModel.CurrentCamera != null && documentViewModel.CurrentCamera.StereoMode != CameraStereoTypes.Mono;
 
         public bool Is360Camera => documentViewModel.CurrentCamera != null && documentViewModel.CurrentCamera.IsSpherical;
 
@@ -2767,6 +2768,64 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                     RaisePropertyChanged(nameof(AllImageOutputFormats));
                 }               
             }
+        }
+
+        /// <summary>
+        /// Builds the lists the dialog offers: the browsable image formats (HDR ones only when the
+        /// edition writes HDR), the capture modes the edition supports, the render passes and the
+        /// render modes.
+        /// </summary>
+        private void Initialize()
+        {
+            allImageOutputFormats = Enum.GetValues(typeof(ImageOutputFormats)).Cast<ImageOutputFormats>()
+                .Where(format => format.IsBrowsable() && (FeatureSettings.SupportsHdrOutput || !format.IsHDR())).ToList();
+            ldrImageOutputFormats = allImageOutputFormats.Where(format => !format.IsHDR()).ToList();
+            imageOutputFormats = allImageOutputFormats;
+
+            var modes = new List<CaptureMode> { CaptureMode.Snapshot, CaptureMode.Render };
+            if (FeatureSettings.SupportsAnimation)
+            {
+                modes.Add(CaptureMode.Animation);
+            }
+            if (FeatureSettings.SupportsTurntables)
+            {
+                modes.Add(CaptureMode.Turntable);
+            }
+            if (FeatureSettings.SupportsSkyFeatures)
+            {
+                modes.Add(CaptureMode.SunStudy);
+            }
+            captureModes = modes;
+            supportedCaptureModesCount = modes.Count;
+
+            _outputRenderPassesOptions = new List<RenderPassesOptionsViewModel>(GetInitialRenderPassesOptions());
+            CreateandUpdateRendermodes();
+        }
+
+        /// <summary>
+        /// The modes of a still render: one frame, every camera when there is more than one,
+        /// every configuration and the panoramic outputs when the edition supports them.
+        /// </summary>
+        private void CreateandUpdateRendermodes()
+        {
+            var modes = new List<CaptureMode> { CaptureMode.Render };
+            if (CameraCount > 1)
+            {
+                modes.Add(CaptureMode.AllCameras);
+            }
+            if (FeatureSettings.SupportsConfigurations)
+            {
+                modes.Add(CaptureMode.AllConfigurations);
+            }
+            if (FeatureSettings.SupportsPanoramic)
+            {
+                modes.Add(CaptureMode.Panoramic);
+                modes.Add(CaptureMode.PanoTurntable);
+            }
+            _multiRenderOutputModes = modes;
+            ShowMultiRenderOutputModes = modes.Count > 1;
+            RaisePropertyChanged(nameof(MultiRenderOutputModes));
+            RaisePropertyChanged(nameof(ShowMultiRenderOutputModes));
         }
 
         /// <summary>

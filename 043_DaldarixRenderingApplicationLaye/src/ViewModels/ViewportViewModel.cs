@@ -584,7 +584,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                 return userSettings.RendererSelection;
             }
             // Any change clears the boost status and is saved at once. With Optix and an existing
-            // renderer, the viewport manager is restarted but keeps its render targets. In every
+            // renderer, the viewport manager is restarted and keeps the animation currents. In every
             // other case the driver is only invalidated.
             set
             {
@@ -598,8 +598,8 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                 {
                     if (userSettings.RenderEngine == RenderEngine.Stellar && (neurayRenderDriver.Renderer != null))
                     {
-                        _renderViewportManager.Shutdown(recreateRenderTargets: false);
-                        _renderViewportManager.Initialize(recreateRenderTargets: false);
+                        _renderViewportManager.Shutdown(clearAnimationCurrents: false);
+                        _renderViewportManager.Initialize(startPaused: false);
                     }
                     else
                     {

@@ -80,6 +80,7 @@ namespace Daldarix.Common.DataModel.ViewModels {
         /// The member name is spelled this way, and bindings refer to it by that exact name.
         /// </summary>
         string FileExtention { get; set; }
+        double TessellationQuality { get; set; }
         bool AutomaticallyReimportFile { get; set; }
         bool SnapToFloor { get; set; }
         bool IgnoreTextureReferences { get; set; }
