@@ -34,6 +34,11 @@ namespace CadHost
 
     public HostCommandManager CommandManager => commandManager;
 
+    /// <summary>
+    /// The kind of host (swApplicationType_e): 0, the desktop program.
+    /// </summary>
+    public int ApplicationType { get; set; }
+
     public event DSldWorksEvents_ActiveDocChangeNotifyEventHandler ActiveDocChangeNotify;
 
     public event DSldWorksEvents_ActiveModelDocChangeNotifyEventHandler ActiveModelDocChangeNotify;

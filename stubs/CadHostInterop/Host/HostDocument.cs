@@ -1,6 +1,8 @@
-// Stand-in for the CAD host program (not rebuilt): an open document (part, assembly or drawing) with one view; what it saves is its Data as text.
+// Stand-in for the CAD host program (not rebuilt): an open document (part, assembly or drawing) with one view, one configuration, the bodies, appearances, decals, cameras and lights it is given; what it saves is its Data as text.
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using SolidWorks.Interop.sldworks;
 using SolidWorks.Interop.swconst;
 
@@ -9,6 +11,7 @@ namespace CadHost
   public class HostDocument : ModelDoc2, PartDoc, AssemblyDoc, DrawingDoc
   {
     private readonly HostModelView view = new HostModelView();
+    private readonly HostConfiguration configuration = new HostConfiguration();
     private DPartDocEvents_DestroyNotifyEventHandler partDestroyNotify;
     private DAssemblyDocEvents_DestroyNotifyEventHandler assemblyDestroyNotify;
     private DDrawingDocEvents_DestroyNotifyEventHandler drawingDestroyNotify;
@@ -43,6 +46,40 @@ namespace CadHost
     public HostApplication Application { get; internal set; }
 
     public ModelDocExtension Extension { get; }
+
+    public List<HostBody> Bodies { get; } = new List<HostBody>();
+
+    /// <summary>
+    /// The appearances of the document, each with the entities (document, bodies, faces) it is applied to.
+    /// </summary>
+    public List<HostRenderMaterial> Appearances { get; } = new List<HostRenderMaterial>();
+
+    public List<HostDecal> Decals { get; } = new List<HostDecal>();
+
+    public List<HostCamera> Cameras { get; } = new List<HostCamera>();
+
+    /// <summary>
+    /// The light sources, each as the host's array of light values (type, colour, position, direction, ...).
+    /// </summary>
+    public List<double[]> Lights { get; } = new List<double[]>();
+
+    public HostScene Scene => configuration.Scene;
+
+    public ConfigurationManager ConfigurationManager => configuration;
+
+    /// <summary>
+    /// No feature tree: assemblies are not walked by this stand-in.
+    /// </summary>
+    public FeatureManager FeatureManager => null;
+
+    public dynamic ActiveView => view;
+
+    public bool Visible { get; set; } = true;
+
+    /// <summary>
+    /// The light values of a light source by its index.
+    /// </summary>
+    public double[] this[int index] => Lights[index];
 
     event DPartDocEvents_DestroyNotifyEventHandler PartDoc.DestroyNotify
     {
@@ -85,6 +122,53 @@ namespace CadHost
       partDestroyNotify?.Invoke();
       assemblyDestroyNotify?.Invoke();
       drawingDestroyNotify?.Invoke();
+    }
+
+    public dynamic GetActiveConfiguration()
+    {
+      return configuration;
+    }
+
+    public dynamic GetModelViewNames()
+    {
+      return new string[0];
+    }
+
+    public int GetLightSourceCount()
+    {
+      return Lights.Count;
+    }
+
+    public bool ShowConfiguration2(string ConfigurationName)
+    {
+      return ConfigurationName == configuration.Name;
+    }
+
+    public dynamic GetBodies2(int BodyType, bool BVisibleOnly)
+    {
+      return Bodies.Count == 0 ? null : Bodies.Cast<object>().ToArray();
+    }
+
+    /// <summary>
+    /// The box around the faces of all bodies: min x, y, z then max x, y, z.
+    /// </summary>
+    public dynamic GetPartBox(bool RetInMeters)
+    {
+      var positions = Bodies.SelectMany(body => body.Faces).SelectMany(face => face.Positions).ToArray();
+      if (positions.Length == 0)
+        return new double[6];
+      var axes = Enumerable.Range(0, 3).Select(axis => positions.Where((value, index) => index % 3 == axis).ToArray()).ToArray();
+      return axes.Select(values => (double)values.Min()).Concat(axes.Select(values => (double)values.Max())).ToArray();
+    }
+
+    public dynamic GetBox(int Options)
+    {
+      return GetPartBox(true);
+    }
+
+    public int ResolveAllLightWeightComponents(bool WarnUser)
+    {
+      return 0;
     }
 
     public string GetTitle()

@@ -1,5 +1,7 @@
-// Stand-in for the CAD host program (not rebuilt): the extension of a document (save as, host commands, motion studies).
+// Stand-in for the CAD host program (not rebuilt): the extension of a document (save as, host commands, motion studies, appearances, decals, cameras; no sun, no named views).
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using SolidWorks.Interop.sldworks;
 using SolidWorks.Interop.swconst;
 
@@ -39,6 +41,85 @@ namespace CadHost
     public object GetMotionStudyManager()
     {
       return document.MotionStudies;
+    }
+
+    public Texture GetTexture(string ConfigurationName)
+    {
+      return null;
+    }
+
+    public int GetDecalsCount()
+    {
+      return document.Decals.Count;
+    }
+
+    public dynamic GetDecals()
+    {
+      return document.Decals.Cast<object>().ToArray();
+    }
+
+    public dynamic GetRenderMaterials2(int DisplayStateOption, object DisplayStateNames)
+    {
+      return document.Appearances.Count == 0 ? null : document.Appearances.Cast<object>().ToArray();
+    }
+
+    public RenderMaterial CreateRenderMaterial(string FileName)
+    {
+      return new HostRenderMaterial(FileName) { PrimaryColor = 0xC0C0C0 };
+    }
+
+    public DisplayStateSetting GetDisplayStateSetting(int Option)
+    {
+      return new HostDisplayStateSetting { Option = Option };
+    }
+
+    /// <summary>
+    /// No display-state appearance values: every query answers none.
+    /// </summary>
+    public dynamic DisplayStateSpecMaterialPropertyValues => new Dictionary<DisplayStateSetting, object>();
+
+    public dynamic GetNamedViewRotation(string ViewName)
+    {
+      return null;
+    }
+
+    public int GetCameraCount()
+    {
+      return document.Cameras.Count;
+    }
+
+    public dynamic GetCameraById(int Id)
+    {
+      return Id < document.Cameras.Count ? document.Cameras[Id] : null;
+    }
+
+    public bool GetSunLightSourcePropertyValues(out MathVector Direction, out double NorthLatitude, out double EastLongitude, out double TimeZoneUtcOffset, out string DateTime)
+    {
+      Direction = null;
+      NorthLatitude = EastLongitude = TimeZoneUtcOffset = 0;
+      DateTime = null;
+      return false;
+    }
+
+    public bool GetSunLightAdvancedPropertyValues(out double Haze, out double SunDiameter, out int GroundColor, out double SkyGamma)
+    {
+      Haze = SunDiameter = SkyGamma = 0;
+      GroundColor = 0;
+      return false;
+    }
+
+    public bool GetLightEnabledInRender(int Index)
+    {
+      return true;
+    }
+
+    /// <summary>
+    /// No images are embedded in the documents of this stand-in.
+    /// </summary>
+    public bool ExtractImageData(string ImagePath, out object ImageData)
+    {
+      ImageData = null;
+      return false;
     }
   }
 }

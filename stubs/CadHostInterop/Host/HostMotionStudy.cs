@@ -53,6 +53,14 @@ namespace CadHost
       return true;
     }
 
+    /// <summary>
+    /// Plays nothing: the time stays where it is and the study never reports that it is playing.
+    /// </summary>
+    public bool PlayFromStart()
+    {
+      return true;
+    }
+
     public MotionStudyResults GetResults(int StudyType)
     {
       return this;

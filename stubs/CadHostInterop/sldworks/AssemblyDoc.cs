@@ -1,8 +1,12 @@
-// Stand-in for the CAD host's interop types: the events of an assembly document.
+// Stand-in for the CAD host's interop types: an assembly document: its components' state, box and events.
 namespace SolidWorks.Interop.sldworks
 {
   public interface AssemblyDoc
   {
     event DAssemblyDocEvents_DestroyNotifyEventHandler DestroyNotify;
+
+    int ResolveAllLightWeightComponents(bool WarnUser);
+
+    dynamic GetBox(int Options);
   }
 }

@@ -4,5 +4,12 @@ namespace SolidWorks.Interop.sldworks
   public interface ModelView : IModelView
   {
     event DModelViewEvents_DestroyNotify2EventHandler DestroyNotify2;
+
+    /// <summary>
+    /// The view's orientation and placement as an array of doubles; elements 0 to 8 are the rotation.
+    /// </summary>
+    dynamic Xform { get; }
+
+    ICamera Camera { get; }
   }
 }

@@ -242,6 +242,11 @@ namespace SolidWorks.Interop.sldworks
     [MethodImpl(MethodImplOptions.InternalCall)]
     bool Save3([In] int Options, [In, Out] ref int Errors, [In, Out] ref int Warnings);
 
+    /// <summary>
+    /// The active configuration comes back late-bound and is cast by the caller.
+    /// </summary>
+    dynamic GetActiveConfiguration();
+
     [DispId(66306)]
     ModelDocExtension Extension { [MethodImpl(MethodImplOptions.InternalCall)] [DispId(66306)] [return: MarshalAs(UnmanagedType.Interface)] get; }
   }
@@ -306,5 +311,12 @@ namespace SolidWorks.Interop.sldworks
     [DispId(220)]
     [return: MarshalAs(UnmanagedType.Interface)]
     CommandManager GetCommandManager([In] int Cookie);
+
+    /// <summary>
+    /// swApplicationType_e names the values 0, 1 and 2 that this read-only int is compared
+    /// against.
+    /// </summary>
+    [DispId(330)]
+    int ApplicationType { [MethodImpl(MethodImplOptions.InternalCall)] [DispId(330)] get; }
   }
 }

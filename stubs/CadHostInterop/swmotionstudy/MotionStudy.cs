@@ -19,6 +19,8 @@ namespace SolidWorks.Interop.swmotionstudy
 
     bool Calculate();
 
+    bool PlayFromStart();
+
     MotionStudyResults GetResults(int StudyType);
 
     MotionStudyProperties GetProperties(int StudyType);

@@ -18,6 +18,7 @@ using Daldarix.Common.DataModel.Currents;
 using Daldarix.LocalizationResources.OptionsResources;
 using Daldarix.Rendering.ApplicationLayer;
 using SolidWorks.Interop.sldworks;
+using SolidWorks.Interop.swconst;
 using SolidWorks.Visualize.Interfaces;
 
 namespace SolidWorks.Visualize.Implementation.Build

@@ -113,14 +113,14 @@ namespace SolidWorks.Visualize.Implementation.Utils
                 return pathName;
             }
             Log.Error("SaveCurrentModel : FAILED TO SAVE.  errors = " + errors + " warnings = " + warnings, new object[0]);
-            swApp.SendMsgToUser2(SldWorksPlugInResources.SldWorksPlugInResources.SWA_SaveFail_Message, 1, 2);
+            swApp.SendMsgToUser2(Daldarix.LocalizationResources.SldWorksPlugInResources.SldWorksPlugInResources.SWA_SaveFail_Message, 1, 2);
             return "";
         }
 
 
         public static string GetVisualizeExePath()
         {
-            string text = VisualizeAddin.VisExe;
+            string text = VisualizeAddin.VisualizeAddin.VisExe;
             // The executable path is asked for only while none is stored, and a chosen path is
             // written back to VisualizeAddin.VisExe so later calls skip the dialog; a cancelled
             // dialog returns null.
@@ -136,7 +136,7 @@ namespace SolidWorks.Visualize.Implementation.Utils
                 if (fileDialog.ShowDialog() == DialogResult.OK)
                 {
                     string fileName = fileDialog.FileName;
-                    VisualizeAddin.VisExe = fileName;
+                    VisualizeAddin.VisualizeAddin.VisExe = fileName;
                     text = fileName;
                 }
             }
@@ -167,7 +167,7 @@ namespace SolidWorks.Visualize.Implementation.Utils
                 // appearance settings.
                 if (importModeIn.HasValue)
                 {
-                    string text2 = Path.Combine(VisualizeAddin.AssemblyDirectory, "ImportSettings");
+                    string text2 = Path.Combine(VisualizeAddin.VisualizeAddin.AssemblyDirectory, "ImportSettings");
                     switch (importModeIn.Value)
                     {
                         case VisualizeAddin.ImportMode.APPEARANCE_FAST:
@@ -214,7 +214,7 @@ namespace SolidWorks.Visualize.Implementation.Utils
             int studyType = motionStudyToPlay.StudyType;
             // Asks the user only when results are out of date, and recalculates only when the
             // message box returns 6; any other answer plays the stale results.
-            if (motionStudyToPlay.GetResults(studyType).IsOutOfDate() && SwApp.SendMsgToUser2(SldWorksPlugInResources.SldWorksPlugInResources.SWA_Recalculate_Motion_Study_Msg, 3, 5) == 6)
+            if (motionStudyToPlay.GetResults(studyType).IsOutOfDate() && SwApp.SendMsgToUser2(Daldarix.LocalizationResources.SldWorksPlugInResources.SldWorksPlugInResources.SWA_Recalculate_Motion_Study_Msg, 3, 5) == 6)
             {
                 motionStudyToPlay.Calculate();
             }
@@ -317,7 +317,7 @@ namespace SolidWorks.Visualize.Implementation.Utils
             string filename = Path.Combine(GetSwInstallDir(), "data\\graphics\\materials\\color.p2m");
             IRenderMaterial renderMaterial = swModel.Extension.CreateRenderMaterial(filename);
             renderMaterial.AddEntity(swModel as PartDoc);
-            Array entities = renderMaterial.GetEntities();
+            Array entities = (Array)renderMaterial.GetEntities();
             IAppearanceSetting appearanceSetting = GetAppearanceSetting(swModel, entities);
             return new SwRenderMaterial(renderMaterial, appearanceSetting);
         }

@@ -1,3 +1,4 @@
+// Stand-in for the CAD host's interop types: a vertex of a facet as the add-in embedded it.
 namespace SolidWorks.Interop.sldworks
 {
     using System;

@@ -1,3 +1,4 @@
+// Stand-in for the CAD host's interop types: a render material (appearance or decal) as the add-in embedded it.
 namespace SolidWorks.Interop.sldworks
 {
     using System;

@@ -1,3 +1,4 @@
+// Stand-in for the CAD host's interop types (swconst): the kinds of host application, as the add-in embedded them.
 namespace SolidWorks.Interop.swconst
 {
     using System;

@@ -1,3 +1,4 @@
+// Stand-in for the CAD host's interop types: the texture mapping of an entity as the add-in embedded it.
 namespace SolidWorks.Interop.sldworks
 {
     using System;

@@ -1,0 +1,8 @@
+// Stand-in for the CAD host's interop types: a point.
+namespace SolidWorks.Interop.sldworks
+{
+  public interface MathPoint
+  {
+    dynamic ArrayData { get; }
+  }
+}
