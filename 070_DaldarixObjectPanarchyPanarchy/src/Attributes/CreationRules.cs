@@ -44,6 +44,8 @@ namespace Daldarix.ObjectPanarchy.Panarchy.Attributes
         Single = OnDemand,
         SingleChild = OnDemand,
         SingleInstancePerParent = OnDemand,
+        AllInScope = OnDemand,
+        AngularChildren = OnDemand,
 
         /// <summary>
         /// Built together with the context, even when nothing asks for it.

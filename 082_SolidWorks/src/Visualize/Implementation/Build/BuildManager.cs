@@ -18,6 +18,7 @@ using Daldarix.Common.DataModel.Currents;
 using Daldarix.LocalizationResources.OptionsResources;
 using Daldarix.Rendering.ApplicationLayer;
 using SolidWorks.Interop.sldworks;
+using PathSettings = Daldarix.Common.Base.PathSettings;
 using SolidWorks.Interop.swconst;
 using SolidWorks.Visualize.Interfaces;
 

@@ -2,6 +2,7 @@ using System.IO;
 using Daldarix.Common.Base;
 using Daldarix.Exchange.SolidWorksUtils;
 using SolidWorks.Interop.sldworks;
+using PathSettings = Daldarix.Common.Base.PathSettings;
 
 namespace SolidWorks.Visualize.Implementation.Build
 {
