@@ -4,6 +4,7 @@ using System.Windows;
 
 using Daldarix.Rendering.ApplicationLayer.ViewModels;
 using Daldarix.Presentation.BasicControls;
+using Daldarix.Queue.UI.ViewModels;
 
 #endregion
 
@@ -21,10 +22,10 @@ public partial class QueueOptionsWindow
 
 	private void okButton_Click(object sender, RoutedEventArgs e)
 	{
-		// Settings are copied only when the DataContext is an OptionsViewModel. Otherwise OK just
+		// Settings are copied only when the DataContext is a QueueOptionsViewModel. Otherwise OK just
 		// closes.
 		DialogResult = true;
-		if (DataContext is OptionsViewModel viewModel)
+		if (DataContext is QueueOptionsViewModel viewModel)
 		{
 			viewModel.CopyViewModelToDataModel();
 		}
@@ -40,7 +41,7 @@ public partial class QueueOptionsWindow
 
 	private void applyButton_Click(object sender, RoutedEventArgs e)
 	{
-		if (DataContext is OptionsViewModel viewModel)
+		if (DataContext is QueueOptionsViewModel viewModel)
 		{
 			viewModel.CopyViewModelToDataModel();
 		}

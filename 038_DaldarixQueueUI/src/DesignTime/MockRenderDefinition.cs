@@ -6,6 +6,8 @@ using Daldarix.Common.Base.Types;
 using Daldarix.Common.Interfaces.Framework;
 using Daldarix.Common.Interfaces.Offline;
 using Daldarix.Common.Interfaces.System;
+using RenderApplication = Daldarix.Common.Interfaces.Offline.RenderApplication;
+using RenderLocation = Daldarix.Common.Interfaces.Offline.RenderLocation;
 
 namespace Daldarix.Queue.UI.DesignTime
 {
@@ -23,6 +25,7 @@ namespace Daldarix.Queue.UI.DesignTime
         public int MaxClusterNodesToReserve { get; set; }
         public float UpdateInterval { get; set; }
         public RenderLocation RenderLocation { get; set; }
+        public RenderApplication RenderApplication { get; set; }
         
         // Refine until parameters
         public RefineUntils RefineUntil { get; set; }
