@@ -1,7 +1,6 @@
 using System.Windows;
 using Daldarix.Common.AppFramework;
 using Daldarix.Common.Base;
-using Daldarix.Common.Services;
 using Daldarix.Presentation.BasicControls.DragAndDrop;
 using Daldarix.Queue.ApplicationLayer.Interfaces;
 
@@ -27,7 +26,7 @@ namespace Daldarix.Queue.ApplicationLayer
 
         public bool CanHandleFile(string file)
         {
-            return file.ContainsDaldarixProjectPackageFileExtension();
+            return DaldarixFileOperations.ContainsDaldarixProjectPackageFileExtension(file);
         }
 
         /// <summary>

@@ -2,12 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows;
+using Daldarix.Cloud.Common;
 using Daldarix.Common.AppFramework;
-using Daldarix.Common.AppFramework.ViewModels;
 using Daldarix.Common.Base;
-using Daldarix.Common.Interfaces.Services;
 using Daldarix.Common.Interfaces.System;
-using Daldarix.Common.Services;
 using Daldarix.LocalizationResources;
 using Daldarix.Presentation.BasicControls.Dialogs;
 using Daldarix.Queue.ApplicationLayer.Interfaces;
@@ -60,15 +58,13 @@ namespace Daldarix.Queue.ApplicationLayer
         (
             QueueMainWindow queueMainWindow,
             QueueViewModel queueViewModel,
-            QueueDragDropManager queueDragDropManager,
             QueueSystemTrayIcon queueSystemTrayIcon,
-            QueueCommandHandlers queueCommandHandlers,
             IProductSettings productSettings)
         {
             _queueMainWindow = queueMainWindow;
-            this.queueCommandHandlers = queueCommandHandlers;
+            this.queueCommandHandlers = new QueueCommandHandlers(this);
             this.queueSystemTrayIcon = queueSystemTrayIcon;
-            this.queueDragDropManager = queueDragDropManager;
+            this.queueDragDropManager = new QueueDragDropManager(new ProjectDragDropHandler(this));
             this.queueViewModel = queueViewModel;
             // Settings go onto the view model before it becomes the DataContext, so bindings see
             // them on first evaluation.
@@ -133,10 +129,23 @@ namespace Daldarix.Queue.ApplicationLayer
 
         public void AddProjectFileToQueue(string filename)
         {
+            queueViewModel.AddProjectFile(filename);
         }
 
+        /// <summary>
+        /// The job waits, paused for editing, while the dialog is open; saved edits go to its
+        /// server before it goes on.
+        /// </summary>
         public void ShowRenderJobEditDialog(JobVM jobVm)
         {
+            QueueServiceProxy.PauseJob(jobVm.Server, jobVm.JobId);
+            var renderJobEditWindow = new RenderJobEditWindow { DataContext = jobVm, Owner = _queueMainWindow };
+            if (renderJobEditWindow.ShowDialog() == true)
+            {
+                QueueServiceProxy.EditJob(jobVm.Server, jobVm.JobInfo);
+            }
+
+            QueueServiceProxy.UnPauseJob(jobVm.Server, jobVm.JobInfo);
         }
 
         #endregion

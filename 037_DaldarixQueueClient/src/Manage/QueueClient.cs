@@ -429,8 +429,8 @@ namespace Daldarix.Queue.Client.Manage
                 Process[] pList = null;
                 string path = string.Empty;
 
-                pList = Process.GetProcessesByName("SWVisualize.Queue");
-                path = Path.Combine(assemblyLocation, "SWVisualize.Queue.exe");
+                pList = Process.GetProcessesByName("VelroRo.Queue");
+                path = Path.Combine(assemblyLocation, "VelroRo.Queue.exe");
 
                 // The viewer is launched only when no process with that name exists; if one is
                 // already running nothing is done.
