@@ -170,9 +170,9 @@ namespace Daldarix.Queue.ApplicationLayer.ViewModels
             switch (CurrentQueueFilter)
             {
                 case QueueFilter.OnlyLocal:
-                    return job.RenderLocation == Common.Interfaces.Offline.RenderLocation.Local;
+                    return job.RenderLocation == Common.Base.Types.RenderLocation.Local;
                 case QueueFilter.OnlyRemote:
-                    return job.RenderLocation == Common.Interfaces.Offline.RenderLocation.Remote;
+                    return job.RenderLocation == Common.Base.Types.RenderLocation.Remote;
                 default:
                     return true;
             }
