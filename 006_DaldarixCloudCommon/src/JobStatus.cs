@@ -26,6 +26,7 @@ namespace Daldarix.Cloud.Common
         Failed = 256,
         Canceled = 512,
         LocalCancelled = Canceled,
+        Cancelled = Canceled,
         Aborted = 1024,
         NotFound = 2048,
         Deleted = 4096,
@@ -41,6 +42,8 @@ namespace Daldarix.Cloud.Common
         Rendered = Completed,
         Yield = Completed,
         CopyToLocalStorage = Pending,
-        Output = 16777216
+        Output = 16777216,
+        Preparing = 33554432,
+        Initializing = 67108864
     }
 }

@@ -10,7 +10,6 @@ using Daldarix.Common.DataModel.Currents;
 using Daldarix.Common.DataModel.DataModels;
 using Daldarix.Common.DataModel.DataStore;
 using Daldarix.Common.DataModel.Interfaces;
-using Daldarix.Common.Graphics.Interfaces.Image;
 using Daldarix.Common.Image.DirectDraw;
 using Daldarix.Common.Interfaces.Asset;
 using Daldarix.Common.Interfaces.DataStore;
@@ -336,7 +335,7 @@ namespace Daldarix.Rendering.OfflineRendererApplication
 
                 var sourceMaterial = materialsPath + "\\Materials";
                 var destinationMaterials = _tempMdlPath + "\\Assets\\Materials";
-                ProjectPackageDataStore.CopyDirectoryRecursively(sourceMaterial, destinationMaterials, true, null, null, null);
+                FileHelpers.CopyDirectory(sourceMaterial, destinationMaterials);
             }
 
             // Rebases the tail under the temp folder, e.g. temp + "\Assets\Materials\Wood\a.mdl",

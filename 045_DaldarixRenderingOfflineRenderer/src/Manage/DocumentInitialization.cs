@@ -1,14 +1,22 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 
+using Daldarix.Cloud.Common;
 using Daldarix.Common.AppFramework.Environment;
+using Daldarix.Common.Base.ExtensionMethods;
+using Daldarix.Common.Base.Renderer;
+using Daldarix.Common.Base.Types;
 using Daldarix.Common.DataModel.DataModels;
 using Daldarix.Common.DataModel.DataModels.Interfaces;
 using Daldarix.Common.DataModel.DataProvider;
 using Daldarix.Common.DataModel.Interfaces;
 using Daldarix.Common.DataModel.Manage;
+using Daldarix.Common.Interfaces.Framework;
 using Daldarix.Common.Interfaces.Playback;
+using Daldarix.Common.Interfaces.Raytrace;
+using Daldarix.Common.Interfaces.System;
 using Daldarix.Rendering.RenderExecutors.Manage;
 
 
@@ -24,7 +32,7 @@ namespace Daldarix.Rendering.OfflineRendererApplication.Manage
         #region Constructors (1)
 
         /// <summary>
-        /// The communication manager and log are stored but not used by the methods shown here.
+        /// The communication manager is used only when the render definition comes over -tcp.
         /// </summary>
         public DocumentInitialization(CommandLine commandLine, IProjectDocument projectDocument, IRenderDefinitionProv renderDefinitionProv, OfflineCommunicationManagement offlineCommunicationManagement, IAnimationPlaybackManager animationPlaybackManager, IDataProvider dataProvider)
         {
@@ -38,9 +46,9 @@ namespace Daldarix.Rendering.OfflineRendererApplication.Manage
 
         #endregion Constructors
 
-        #region Methods (2)
+        #region Methods (3)
 
-        // Public Methods (1) 
+        // Public Methods (2) 
 
         public bool DoDocumentLoading()
         {
@@ -95,6 +103,134 @@ namespace Daldarix.Rendering.OfflineRendererApplication.Manage
                 // As with cameras, every configuration is appended after any already listed,
                 // without removing duplicates.
                 _renderDefinitionProv.RenderOutputSettings.OutputSettings.Configurations.AddRange(_dataProvider.Project.Configurations.Select(c => c.Guid));
+            }
+
+            return true;
+        }
+
+        /// <summary>
+        /// Fills the render definition: with -tcp from the dispatcher that connects to that port,
+        /// else from the command line. Without either a -file, the usage is printed.
+        /// </summary>
+        public bool DoInitialization()
+        {
+            var tcp = commandLine.GetOption("tcp");
+            if (tcp != null)
+            {
+                int port;
+                if (tcp.Count == 0 || !int.TryParse(tcp[0], out port))
+                {
+                    SpewUsage();
+                    return false;
+                }
+
+                log.Info("Waiting for the render definition on port " + port + ".");
+                return _offlineCommunicationManagement.InitializeListeningOnTcpPort(port)
+                       && _offlineCommunicationManagement.HandlePreRenderingEventsBlocking();
+            }
+
+            var file = commandLine.GetOption("file");
+            if (file == null || file.Count == 0)
+            {
+                SpewUsage();
+                return false;
+            }
+
+            var settings = _renderDefinitionProv.RenderOutputSettings;
+            var device = _renderDefinitionProv.DeviceConfiguration;
+            settings.Filename = file[0];
+            settings.ProjectName = Path.GetFileNameWithoutExtension(file[0]);
+            settings.OutputSettings.JobName = settings.ProjectName;
+
+            var option = commandLine.GetOption("out");
+            if (option != null && option.Count > 0)
+            {
+                settings.OutputSettings.OutputFolder = Path.GetDirectoryName(Path.GetFullPath(option[0]));
+                settings.OutputSettings.JobName = Path.GetFileNameWithoutExtension(option[0]);
+                if (Path.HasExtension(option[0]))
+                    settings.MediaSettings.ImageFormat = Path.GetExtension(option[0]).ToLowerInvariant().GetOutputFormat();
+            }
+
+            if ((option = commandLine.GetOption("res")) != null && option.Count > 1)
+            {
+                settings.SizeSettings.ReferenceWidthPixels = uint.Parse(option[0], CultureInfo.InvariantCulture);
+                settings.SizeSettings.ReferenceHeightPixels = uint.Parse(option[1], CultureInfo.InvariantCulture);
+            }
+
+            if ((option = commandLine.GetOption("frames")) != null && option.Count > 0)
+            {
+                settings.QualitySettings.TerminationCriterion = RefineUntils.FrameCount;
+                settings.QualitySettings.FrameCount = uint.Parse(option[0], CultureInfo.InvariantCulture);
+            }
+            else if ((option = commandLine.GetOption("time")) != null && option.Count > 0)
+            {
+                settings.QualitySettings.TerminationCriterion = RefineUntils.TimeLimit;
+                settings.QualitySettings.RenderMilliseconds = long.Parse(option[0], CultureInfo.InvariantCulture) * 1000;
+            }
+
+            if (commandLine.GetOption("stellar") != null)
+                settings.RenderEngine = RenderEngine.Stellar;
+            if (commandLine.GetOption("prorender") != null)
+                settings.RenderEngine = RenderEngine.ProRender;
+
+            if ((option = commandLine.GetOption("renderer")) != null && option.Count > 0)
+                settings.QualitySettings.RenderingMethod = (RenderingMethodEnum)Enum.Parse(typeof(RenderingMethodEnum), option[0], true);
+            if ((option = commandLine.GetOption("tilingStrategy")) != null && option.Count > 0)
+                settings.TilingStrategy = (TilingStrategy)Enum.Parse(typeof(TilingStrategy), option[0], true);
+
+            settings.DeleteFileWhenComplete = commandLine.GetOption("delWhenDone") != null;
+            if ((option = commandLine.GetOption("attime")) != null && option.Count > 0)
+                settings.AnimationTime = float.Parse(option[0], CultureInfo.InvariantCulture);
+
+            // -animation <first frame> <last frame> <video y/n> <frames per second>, the first frame counted from 1.
+            if ((option = commandLine.GetOption("animation")) != null && option.Count > 3)
+            {
+                var fps = float.Parse(option[3], CultureInfo.InvariantCulture);
+                settings.CaptureMode = RenderOutputCaptureMode.Animation;
+                settings.AnimationFramesPerSecond = fps;
+                settings.AnimationSettings.AnimationStartTime = TimeSpan.FromSeconds((int.Parse(option[0], CultureInfo.InvariantCulture) - 1) / fps);
+                settings.AnimationSettings.AnimationEndTime = TimeSpan.FromSeconds(int.Parse(option[1], CultureInfo.InvariantCulture) / fps);
+                settings.AnimationSettings.AnimationType = option[2] == "y" ? RenderOutputAnimationType.Video : RenderOutputAnimationType.ImageSequence;
+                if ((option = commandLine.GetOption("animExtension")) != null && option.Count > 0)
+                    settings.MediaSettings.VideoFormat = (AnimationOutputFormats)Enum.Parse(typeof(AnimationOutputFormats), option[0], true);
+            }
+            else if (commandLine.GetOption("panoramic") != null)
+            {
+                settings.CaptureMode = RenderOutputCaptureMode.Panoramic;
+            }
+            else if (commandLine.GetOption("panoturntable") != null)
+            {
+                settings.CaptureMode = RenderOutputCaptureMode.Panoturntable;
+            }
+
+            if ((option = commandLine.GetOption("outputpasses")) != null && option.Count > 0)
+                settings.QualitySettings.RenderPassesOptions = (RenderLayers)int.Parse(option[0], CultureInfo.InvariantCulture);
+            if (commandLine.GetOption("denoise") != null)
+                settings.QualitySettings.DenoiserEnabled = true;
+            if (commandLine.GetOption("includeAlpha") != null)
+                settings.MediaSettings.IncludeAlpha = true;
+
+            if ((option = commandLine.GetOption("materials")) != null && option.Count > 2)
+            {
+                settings.MaterialsFile = option[0];
+                settings.MaterialsLocation = option[1];
+                settings.MaterialsTarget = option[2];
+            }
+
+            if (commandLine.GetOption("nocpu") != null)
+                device.IsCpuEnabled = false;
+            if ((option = commandLine.GetOption("cpuload")) != null && option.Count > 0)
+                device.CpuLoad = float.Parse(option[0], CultureInfo.InvariantCulture);
+            if ((option = commandLine.GetOption("maxCpuload")) != null && option.Count > 0)
+                device.MaximumCpuLoad = float.Parse(option[0], CultureInfo.InvariantCulture);
+
+            var enabledGpus = commandLine.GetOption("enabledGpus");
+            var disabledGpus = commandLine.GetOption("disabledGpus");
+            if (enabledGpus != null || disabledGpus != null)
+            {
+                device.GpuDevices = (enabledGpus ?? new string[0]).Select(id => new GpuDevice { Id = uint.Parse(id, CultureInfo.InvariantCulture), IsEnabled = true })
+                    .Concat((disabledGpus ?? new string[0]).Select(id => new GpuDevice { Id = uint.Parse(id, CultureInfo.InvariantCulture), IsEnabled = false }))
+                    .Cast<IGpuDevice>().ToList();
             }
 
             return true;

@@ -19,7 +19,6 @@ using Daldarix.Rendering.ApplicationLayer.Boost;
 using Daldarix.Rendering.ApplicationLayer.Controllers;
 using Daldarix.Rendering.OfflineRendererApplication.Mocks;
 using Daldarix.LorbeTra.Manipulate.Interfaces;
-using Daldarix.Common.Project.Asset.Project;
 using Daldarix.Rendering.RenderExecutors.Context;
 
 namespace Daldarix.Rendering.OfflineRendererApplication.Manage

@@ -20,6 +20,7 @@ using Daldarix.Raytrace.Stellar.Adapter.Api;
 using Daldarix.Raytrace.RendererApi.Mapper.Interfaces;
 using Daldarix.Common.AppFramework.IO;
 using Daldarix.Cloud.Common;
+using Daldarix.Common.DataModel.Interfaces;
 using Daldarix.Common.DataModel.Manage;
 using Daldarix.Common.DataModel.RenderJob;
 using System.Windows;
@@ -189,7 +190,7 @@ namespace Daldarix.Rendering.OfflineRendererApplication.Manage
 
                             // Clustered rendering overrides the requested rendering method before
                             // the view is initialized.
-                            _renderDefinitionProv.RenderOutputSettings.QualitySettings.RenderingMethod = RenderingMethodEnum.DaldarixGlobalIllumination;
+                            _renderDefinitionProv.RenderOutputSettings.QualitySettings.RenderingMethod = RenderingMethodEnum.Cluster;
                             if (!_boostConnectionManager.Connected)
                             {
                                 // Blocks on the async connect with .Result. If the call faults,
@@ -221,7 +222,7 @@ namespace Daldarix.Rendering.OfflineRendererApplication.Manage
                                     
                                     // The case for animations is tricky, since the Boost "job" cloud be several frames.  This could
                                     // conceivably hose someone.  We just need to prevent the cancel from happening from Boost.
-                                    if (_renderDefinitionProv.RenderOutputSettings.RenderApplication == RenderApplication.Animation)
+                                    if (_renderDefinitionProv.RenderOutputSettings.CaptureMode == RenderOutputCaptureMode.Animation)
                                     {
                                         // Boost cancellation is turned off for animations because
                                         // one Boost job can cover several frames.
@@ -348,7 +349,7 @@ namespace Daldarix.Rendering.OfflineRendererApplication.Manage
                         // Boost is told only when a cluster was actually joined.
                         if (clusterManager is not null)
                         {
-                            _boostConnectionManager.FinalizeRender((uint)RenderCallbackType.RenderCancelled);
+                            _boostConnectionManager.FinalizeRender((int)RenderCallbackType.RenderCancelled);
                             _boostConnectionManager.UpdateRenderJobStatus(BoostJobStatusFailed);
                         }
 
@@ -361,7 +362,7 @@ namespace Daldarix.Rendering.OfflineRendererApplication.Manage
                     // Cleanup the cluster pieces.
                     if (clusterManager is not null)
                     {
-                        _boostConnectionManager.FinalizeRender((uint)RenderCallbackType.RenderFinished);
+                        _boostConnectionManager.FinalizeRender((int)RenderCallbackType.RenderFinished);
 
                         _boostConnectionManager.UpdateRenderJobStatus(BoostJobStatusRendered);
                     }
@@ -481,13 +482,13 @@ namespace Daldarix.Rendering.OfflineRendererApplication.Manage
             _status.CurrentState = JobStatus.Rendering;
 
             // The executor type is picked from the capture mode, whether cameras, configurations
-            // or model sets are listed, and whether the interactive type is Offline2D.
+            // or model sets are listed, and whether the interactive output follows the animation.
             var rendering = CommonRenderingExecutor.GetRenderingExecutor(_viewContext,
                   _renderDefinitionProv.RenderOutputSettings.CaptureMode,
                   _renderDefinitionProv.RenderOutputSettings.OutputSettings.Cameras.Any(),
                   _renderDefinitionProv.RenderOutputSettings.OutputSettings.Configurations.Any(),
                   _renderDefinitionProv.RenderOutputSettings.OutputSettings.ModelSets.Any(),
-                  _renderDefinitionProv.RenderOutputSettings.InteractiveSettings.InteractiveType == RenderOutputInteractiveType.Offline2D
+                  _renderDefinitionProv.RenderOutputSettings.InteractiveSettings.InteractiveType == RenderOutputInteractiveType.Animation
                 );
             var result = rendering.DoRender();
            
@@ -507,7 +508,7 @@ namespace Daldarix.Rendering.OfflineRendererApplication.Manage
             _viewContext.RendererViewInitialization.InitializeView();
 
             // Force "CPU" rendering (RenderMode), if it's in CPU format and it's not supported on the current device config.
-            if (_renderDefinitionProv.RenderOutputSettings.QualitySettings.RenderingMethod == RenderingMethodEnum.DaldarixClassic
+            if (_renderDefinitionProv.RenderOutputSettings.QualitySettings.RenderingMethod == RenderingMethodEnum.Accurate
                 && _rendererApiManager.EnableStellar
                 && !_rendererApiManager.RendererApi.SupportsAccurateRenderModeWithActiveConfiguration())
             {
