@@ -5,9 +5,11 @@ using Daldarix.Common.AppFramework.Contexts;
 using Daldarix.Common.AppFramework.Environment;
 using Daldarix.Common.Asset.Asset;
 using Daldarix.Common.Base.Diagnostics;
+using Daldarix.Common.DataModel.Asset;
 using Daldarix.Common.DataModel.Currents;
 using Daldarix.Common.DataModel.DataModels;
 using Daldarix.Common.DataModel.DataProvider;
+using Daldarix.Common.DataModel.Interfaces;
 using Daldarix.Common.DataModel.Manage;
 using Daldarix.Common.Interfaces.Forms;
 using Daldarix.Common.Interfaces.System;
@@ -70,7 +72,7 @@ namespace Daldarix.Tests.OfflineRenderer
 			shell.RegisterService(Mock.Of<IMaterialFileOperator>());
 			var scratch = shell.CreateChildContext<IRendererTestDocumentContext>();
 			RendererMappingTests.OpenProject(scratch, folder);
-			scratch.Get<IUndoRedoDataProvider>().Project.Worlds.First().AddCamera(new CameraDataModel { Name = "Side" });
+			((WorldDataModel)scratch.Get<IUndoRedoDataProvider>().Project.Worlds.First()).AddCamera(new CameraDataModel { Name = "Side" });
 			project = Path.Combine(folder, "Showroom.svpj");
 			scratch.Get<IProjectDocument>().SaveProjectFile(scratch.CreateChildContext<Common.DataModel.Contexts.IDataModelViewContext>().Get<IProjectCurrents>(), project, false);
 		}

@@ -30,6 +30,7 @@ namespace Daldarix.Rendering.OfflineRendererApplication.Manage
     /// </summary>
     [Obfuscation(Exclude = true)]
     public interface IOfflineRendererDocumentContext : 
+        IDocumentBaseContext,
         IDataModelDocumentContext, 
         IProjectDocumentContext,
         IAssetDocumentContext,
