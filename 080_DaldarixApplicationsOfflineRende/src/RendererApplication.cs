@@ -66,7 +66,7 @@ namespace Daldarix.Applications.OfflineRendererConsole
 				// Perform Licensing //
 				/////////////////////////
 				LicenseProduct licenseProduct = LicenseProduct.Visualize;
-				LicenseFlavor[] licenseFlavors = new LicenseFlavor[] { LicenseFlavor.Professional };
+				LicenseFlavor[] licenseFlavors = new LicenseFlavor[] { LicenseFlavor.VizProfessional };
 				
 				bool didDisplayLicenseErrors;
 				ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT UserName FROM Win32_ComputerSystem");
