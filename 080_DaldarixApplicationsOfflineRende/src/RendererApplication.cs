@@ -70,7 +70,16 @@ namespace Daldarix.Applications.OfflineRendererConsole
 				
 				bool didDisplayLicenseErrors;
 				ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT UserName FROM Win32_ComputerSystem");
-				var user = searcher.Get();
+				ManagementObjectCollection user;
+				try
+				{
+					user = searcher.Get();
+				}
+				catch (NotImplementedException)
+				{
+					// No WMI (Mono): the user name comes from the environment, as when WMI names none.
+					user = null;
+				}
 				var username = user != null
 					? (string)user.Cast<ManagementBaseObject>().First()["UserName"]
 					: null;
