@@ -1,4 +1,5 @@
 using System.Reflection;
+using Daldarix.Common.AppFramework.Contexts;
 using Daldarix.Common.Asset.Asset;
 using Daldarix.Common.Base.Diagnostics;
 using Daldarix.Common.Interfaces.Forms;
@@ -20,7 +21,7 @@ namespace Daldarix.Applications.OfflineRenderer
 	/// and settings that do not relay on an asset bundle (such as a DocumentContext does).
 	/// </summary> 
 	[Obfuscation(Exclude = true)]
-	public interface IOfflineRendererBootstrapContext : IAssetBootstrapContext
+	public interface IOfflineRendererBootstrapContext : IAssetBootstrapContext, IAppFrameworkBootstrapContext
 	{
 		/// <summary>
 		/// Resolved through the interface; the launcher downcasts it to SystemTrayIcon before

@@ -89,14 +89,14 @@ namespace Daldarix.Applications.OfflineRenderer
 				// them to the rendering settings.
 				rs.SharedApplicationSettings = shared;
 
-				var licenseProduct = LicenseProduct.SylerixVisualize;
+				var licenseProduct = LicenseProduct.Visualize;
 
 				bool isStandAlone;
 				// Either CPU or GPU flavour is accepted; failure gives exit code -2, which sets it
 				// apart from the other failures that return -1.
 				if (!licenseController.AcquireLicense(
 					licenseProduct,
-					new List<LicenseFlavor> {LicenseFlavor.CPU, LicenseFlavor.GPU}
+					new List<LicenseFlavor> {LicenseFlavor.VizProfessional, LicenseFlavor.VizStandard}
 					, true, false, out isStandAlone))
 				{
 					MessageBox.Show("Unable to obtain license for Offline renderer!", 
