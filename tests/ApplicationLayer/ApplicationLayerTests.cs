@@ -1,0 +1,169 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Daldarix.Applications.Visualize;
+using Daldarix.Common.AppFramework.ProductSettings;
+using Daldarix.Common.AppFramework.Contexts;
+using Daldarix.Common.DataModel.Asset;
+using Daldarix.Common.DataModel.Interfaces;
+using Daldarix.Common.DataModel.Currents;
+using Daldarix.Common.DataModel.DataModels;
+using Daldarix.Common.DataModel.Manage;
+using Daldarix.Common.Interfaces.IO;
+using Daldarix.Common.Interfaces.System;
+using Daldarix.Common.Interfaces.UI;
+using Daldarix.LocalizationResources.RenderingResources;
+using Daldarix.ObjectPanarchy.Panarchy;
+using Daldarix.Rendering.ApplicationLayer.ClusterProfiles;
+using Daldarix.Rendering.ApplicationLayer.Controllers;
+using Daldarix.Rendering.ApplicationLayer.RenderOutput;
+using Daldarix.Rendering.ApplicationLayer.ViewModels;
+using Daldarix.Tests.Manipulate;
+using Moq;
+using Xunit;
+
+namespace Daldarix.Tests.ApplicationLayer
+{
+	/// <summary>
+	/// The main application's settings files, its edition's features and the document jobs of its
+	/// controllers that need no window.
+	/// </summary>
+	public class ApplicationLayerTests : IDisposable
+	{
+		private readonly string _dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "app-" + Guid.NewGuid().ToString("N"))).FullName;
+
+		public void Dispose()
+		{
+			Directory.Delete(_dir, true);
+		}
+
+		private IUserApplicationDataFolders ProductFolder => Mock.Of<IUserApplicationDataFolders>(f => f.ProductFolder == _dir);
+
+		[Fact]
+		public void RenderProfiles_FirstReadSeedsThePresets_LaterReadsTheSavedFile()
+		{
+			var userSettings = Mock.Of<IUserSettings>(u => u.ImagesFolder == _dir);
+
+			var preset = Assert.Single(new RenderProfilesDataProvider(ProductFolder, userSettings).GetRenderProfiles());
+			Assert.Equal(RenderingOptionsResource.RO_RenderProfile, preset.Name);
+			Assert.False(preset.Locked);
+			Assert.Equal(_dir, preset.RenderDefinition.OutputPath);
+
+			preset.Name = "Studio";
+			new RenderProfilesDataProvider(ProductFolder, userSettings).SaveRenderProfiles(new[] { preset, new RenderProfile { Name = "Night", Locked = true } });
+			var read = new RenderProfilesDataProvider(ProductFolder, userSettings).GetRenderProfiles().ToList();
+
+			Assert.Equal(new[] { "Studio", "Night" }, read.Select(p => p.Name));
+			Assert.Equal(new[] { false, true }, read.Select(p => p.Locked));
+		}
+
+		[Fact]
+		public void ClusterProfiles_SavedInTheProductFolder_ReadBackAndResolveTheirAddresses()
+		{
+			var provider = new ClusterProfilesXMLDataProvider(ProductFolder);
+			Assert.Empty(provider.GetClusterProfiles());
+
+			provider.SaveClusterProfiles(new[]
+			{
+				new ClusterProfile { ClusterName = "Farm", Address = "render-host", IsVcaCluster = true, RequestedNodes = 4, StreamingBitrate = 20 },
+				new ClusterProfile { ClusterName = "Office", Address = "render-host:9000/cluster" }
+			});
+			var read = provider.GetClusterProfiles().ToList();
+
+			Assert.Equal(new[] { "Farm", "Office" }, read.Select(p => p.ClusterName));
+			Assert.Equal(4, read[0].RequestedNodes);
+			Assert.Equal(20f, read[0].StreamingBitrate);
+			Assert.Equal("wss://render-host:443", read[0].GetResolvedAddress());
+			Assert.Equal("wss://render-host:9000/cluster", read[1].GetResolvedAddress());
+			Assert.Equal("wss://render-host:8998/vizboost", ClusterProfile.GetResolvedAddressFrom(false, "render-host"));
+		}
+
+		[Fact]
+		public void LocalQueueSettings_AreReadFromTheQueueServersExeConfig()
+		{
+			var relatedProducts = new List<IProductSettings>();
+			Assert.True(RelatedProductsHelper.CheckAndAddQueueService(relatedProducts));
+
+			var settings = new LocalQueueSettings(Mock.Of<IProductSettings>(p => p.RelatedProducts == relatedProducts));
+
+			Assert.Equal("8030", settings.QueuePort);
+			// The config's storage path, not the program data default.
+			Assert.Equal(@"C:\ProgramData\Daldarix\Queue", settings.QueueOutputDirectory);
+			Assert.Equal(60, settings.DeleteAfterDays);
+			Assert.Equal(10, settings.DeleteBelowPercent);
+			Assert.Equal(720, settings.RenderTimeout);
+		}
+
+		[Fact]
+		public void ProductFeatures_HaveTheProPacksWithoutTheDrivePack()
+		{
+			IFeatureSettings features = new VisualizeProductSettings(Mock.Of<ICommandLine>()).FeatureSettings;
+
+			Assert.True(features.SupportsAnimation && features.SupportsConfigurations && features.SupportsLights);
+			Assert.True(features.SupportsQueue);
+			Assert.False(features.SupportsStellar);
+			Assert.True(features.SupportsMultiViewports);
+			Assert.False(features.SupportsQuadViewports);
+			Assert.False(features.SupportsPhysics || features.SupportsAutomobileModes);
+		}
+
+		/// <summary>
+		/// An open document of one world with a camera, an empty model set and a scene, and a view
+		/// on it with those current.
+		/// </summary>
+		private static (IManipulateTestDocumentContext document, IManipulateTestViewContext view) OpenDocument()
+		{
+			var project = Showroom();
+			var shell = ContextManager.CreateStandaloneManager().PromoteDefault<IAppFrameworkBootstrapContext>().CreateChildContext<IManipulateTestShellContext>();
+			shell.RegisterService(Mock.Of<INotifications>());
+			shell.RegisterService(Mock.Of<IProjectAssetAcquisitionManager>());
+			shell.RegisterService(Mock.Of<IMaterialFileOperator>());
+			shell.RegisterService(Mock.Of<IKeyframeCreator>());
+			var world = project.Worlds.Single();
+			var document = shell.CreateChildContext<IManipulateTestDocumentContext>();
+			document.Get<IProjectDocument>().Initialize(project);
+			var view = document.CreateChildContext<IManipulateTestViewContext>();
+			var currents = view.Get<IProjectCurrents>();
+			currents.CurrentWorld = world;
+			currents.CurrentCamera = world.Cameras.Single();
+			currents.CurrentModelSet = world.ModelSets.Single();
+			currents.CurrentScene = world.Scenes.Single();
+			return (document, view);
+		}
+
+		private static ProjectDataModel Showroom()
+		{
+			var world = new WorldDataModel { Name = "World" };
+			world.AddCamera(new CameraDataModel { Name = "Front" });
+			world.AddModelSet(new ModelSetDataModel { Name = "Cars" });
+			world.AddScene(new SceneDataModel { Name = "Studio" });
+			var project = new ProjectDataModel { Name = "Showroom", Inventory = new InventoryDataModel() };
+			project.AddWorld(world);
+			return project;
+		}
+
+		[Fact]
+		public void SaveProject_OfAnOpenedFile_WritesItsChangesToThatFile() => FreshThread.Run(() =>
+		{
+			var (document, view) = OpenDocument();
+			var projectDocument = document.Get<IProjectDocument>();
+			var undoRedo = document.Get<IUndoRedoManager>();
+			string file = Path.Combine(_dir, "Showroom.svpj");
+			projectDocument.SaveProjectFile(view.Get<IProjectCurrents>(), file, false);
+			projectDocument.LoadProjectFile(file, false);
+			var provider = document.Get<Daldarix.Common.DataModel.DataProvider.IUndoRedoDataProvider>();
+			undoRedo.ChangeProperty(provider.Project.Worlds.Single().Cameras.Single(), "Name", "Side");
+
+			// The window's parts (main window, its view model, recent files, long jobs) are not
+			// on the synchronous save path.
+			var documentManager = new DocumentManager(projectDocument, document, null, document.Get<INotifications>(), null, Mock.Of<IDataModelImporter>(),
+				document.Get<IUserSettings>(), null, null, undoRedo, null, null, null);
+			documentManager.SaveProject(true);
+			projectDocument.LoadProjectFile(file, false);
+
+			Assert.Equal("Side", provider.Project.Worlds.Single().Cameras.Single().Name);
+			Assert.False(documentManager.IsCurrentDocumentDirty);
+		});
+	}
+}
