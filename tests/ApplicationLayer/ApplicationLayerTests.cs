@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Xml.Linq;
 using Daldarix.Applications.Visualize;
 using Daldarix.Common.AppFramework.ProductSettings;
 using Daldarix.Common.AppFramework.Contexts;
@@ -82,17 +83,26 @@ namespace Daldarix.Tests.ApplicationLayer
 		[Fact]
 		public void LocalQueueSettings_AreReadFromTheQueueServersExeConfig()
 		{
-			var relatedProducts = new List<IProductSettings>();
-			Assert.True(RelatedProductsHelper.CheckAndAddQueueService(relatedProducts));
+			// The queue server's product settings name its exe; its config is read beside the
+			// application's assemblies while the program data folder holds none.
+			string exeName = "QueueServer-" + Guid.NewGuid().ToString("N");
+			string config = Path.Combine(Path.GetDirectoryName(typeof(IProductSettings).Assembly.Location), exeName + ".exe.config");
+			var values = new Dictionary<string, object> { { "PowerboostClusterHeadNodePort", 8123 }, { "StorageEngineBasePath", _dir }, { "DeleteFilesOlderThanXDays", 30 },
+				{ "DeleteFilesIfLessThanXPercentOfDiskSpaceAvailable", 5 }, { "MaxRenderInactivityInSeconds", 600 } };
+			new XDocument(new XElement("configuration", new XElement("applicationSettings", new XElement("Settings",
+				values.Select(v => new XElement("setting", new XAttribute("name", v.Key), new XElement("value", v.Value))))))).Save(config);
+			var queueServer = Mock.Of<IProductSettings>(p => p.ProductName == RelatedProductsHelper.QUEUE_PRODUCT_NAME && p.ExeName == exeName);
+			try
+			{
+				var settings = new LocalQueueSettings(Mock.Of<IProductSettings>(p => p.RelatedProducts == new List<IProductSettings> { queueServer }));
 
-			var settings = new LocalQueueSettings(Mock.Of<IProductSettings>(p => p.RelatedProducts == relatedProducts));
-
-			Assert.Equal("8030", settings.QueuePort);
-			// The config's storage path, not the program data default.
-			Assert.Equal(@"C:\ProgramData\Daldarix\Queue", settings.QueueOutputDirectory);
-			Assert.Equal(60, settings.DeleteAfterDays);
-			Assert.Equal(10, settings.DeleteBelowPercent);
-			Assert.Equal(720, settings.RenderTimeout);
+				Assert.Equal(new object[] { "8123", _dir, 30, 5, 600 },
+					new object[] { settings.QueuePort, settings.QueueOutputDirectory, settings.DeleteAfterDays, settings.DeleteBelowPercent, settings.RenderTimeout });
+			}
+			finally
+			{
+				File.Delete(config);
+			}
 		}
 
 		[Fact]
