@@ -901,7 +901,13 @@ namespace Daldarix.Exchange.SolidWorksUtils
         DiamondHoles = 17,
         CircularHoles = 18,
         FromFileHoles = 19,
-        Undefined = 20
+        Undefined = 20,
+        Faceted = 21,
+        PCB = 22,
+        Spiral = 23,
+        Streaked = 24,
+        Leather = 25,
+        Marble = 26
     }
 
     #endregion

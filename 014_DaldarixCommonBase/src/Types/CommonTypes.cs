@@ -140,7 +140,9 @@ namespace Daldarix.Common.Base.Types
         UseImages = Panoramic,
         PanoramicTurntable = Panoturntable,
         PanoTurntableHtml = Panoturntable,
-        Glasses = Panoturntable
+        Glasses = Panoturntable,
+
+        CaptureModeRoomNAS = Panoturntable + 1
     }
 
     /// <summary>

@@ -38,5 +38,11 @@ namespace Daldarix.Common.DataModel.Base
 		/// IList.
 		/// </summary>
 		new int Count { get; }
+
+		/// <summary>
+		/// Redeclared with new so that Clear is not ambiguous between ICollection&lt;T&gt; and
+		/// IList.
+		/// </summary>
+		new void Clear();
 	}
 }

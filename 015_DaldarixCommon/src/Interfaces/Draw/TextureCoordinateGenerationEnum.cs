@@ -55,6 +55,7 @@ namespace Daldarix.Common.Interfaces.Draw
 		/// <summary>
 		/// A projected decal spread over several parts, as the decal manipulators draw it.
 		/// </summary>
-		[Description( "" )] ProjectionMultiplePart
+		[Description( "" )] ProjectionMultiplePart,
+		[Description( "" )] AxisymmetricMapping
 	}
 }

@@ -78,6 +78,8 @@ namespace Daldarix.Exchange.Scene.Types
             [EnumMember] FollowPackageYAxis,
             [EnumMember] FollowProjection,
             [EnumMember] FollowPart,
+            [EnumMember] Planar,
+            [EnumMember] Axisymmetric,
         };
 
         /// <summary>

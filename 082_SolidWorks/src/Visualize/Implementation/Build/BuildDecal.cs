@@ -94,7 +94,7 @@ namespace SolidWorks.Visualize.Implementation.Build
             };
             // A fresh DataModelSet is passed on each call, so any reuse of an existing texture
             // model comes from the material builder's own lookup.
-            IInventoryTextureDataModel decalTexture = _swMaterialBuilder.RetrieveOrCreateTextureDataModel(new DataModelSet(), decalTextureData);
+            IInventoryTextureDataModel decalTexture = _swMaterialBuilder.RetrieveOrCreateTextureDataModel(new DataModelSet(), decalTextureData, TextureUsage.Color);
             decalDataModel.Texture = decalTexture;
             AddToInventory(decalTexture);
             if (decalProps.AlphaTexture != null)
@@ -103,12 +103,12 @@ namespace SolidWorks.Visualize.Implementation.Build
                     Source = ImageUtils.TryResolveImage(decalProps.AlphaTexture.OriginalString, 
                     Path.GetFileName(decalProps.Texture.OriginalString), SwHelpers.GetSwInstallDir(), false, Path.GetFullPath(swModel.GetPathName()))
                 };
-                IInventoryTextureDataModel transparencyTexture = _swMaterialBuilder.RetrieveOrCreateTextureDataModel(new DataModelSet(), decalTransparencyData);
+                IInventoryTextureDataModel transparencyTexture = _swMaterialBuilder.RetrieveOrCreateTextureDataModel(new DataModelSet(), decalTransparencyData, TextureUsage.Color);
                 decalDataModel.TransparencyTexture = transparencyTexture;
                 decalDataModel.InvertTransparencyTexture = decalProps.InvertAlphaMask;
 
                 //Set default image mask type to alpha channel
-                decalDataModel.DecalImageMaskType = DecalMaskType.AlphaMap;
+                decalDataModel.DecalImageMaskType = DecalMaskType.AlphaMaskFromFile;
 
                 AddToInventory(transparencyTexture);
             }
@@ -169,7 +169,7 @@ namespace SolidWorks.Visualize.Implementation.Build
 
             DecalProps decalProps = new DecalProps();
             decalProps.ProceduralMapping = DecalUtils.ConvertTextureMappingMode(decalRenderMaterial.MappingType);
-            decalProps.UvTransform = TextureData.UvTransformType.V1;
+            decalProps.UvTransform = TextureData.UvTransformType.ScaleRotateOffset;
             decalProps.TileS = (float)swFaceDecalProperties.TextureUScale;
             decalProps.TileT = (float)swFaceDecalProperties.TextureVScale;
             decalProps.ShiftS = (float)swFaceDecalProperties.TextureTranslationX;
@@ -200,20 +200,20 @@ namespace SolidWorks.Visualize.Implementation.Build
             // left without any such update.
             switch (decalProps.ProceduralMapping)
             {
-                case TextureData.ProceduralMappingType.Cubic:
+                case TextureData.ProceduralMappingType.Ortho:
                     DecalUtils.UpdateDecalPropsForProjectionMapping(decalProps);
                     break;
-                case TextureData.ProceduralMappingType.Spherical:
+                case TextureData.ProceduralMappingType.Sphere:
                     //For Spherical Projection it's the height that determines the size of the projected decal, not the width.
                     decalProps.FaceWidth = modelBoundingBox.max.Y;
                     SetDecalUV(decalProps, decalRenderMaterial);
                     DecalUtils.UpdateDecalPropsForSphericalMapping(decalProps);
                     break;
-                case TextureData.ProceduralMappingType.Cylindrical:
+                case TextureData.ProceduralMappingType.Cylinder:
                     SetDecalUV(decalProps, decalRenderMaterial);
                     DecalUtils.UpdateDecalPropsForCylindricalMapping(decalProps);
                     break;
-                case TextureData.ProceduralMappingType.UV:
+                case TextureData.ProceduralMappingType.None:
                 case TextureData.ProceduralMappingType.Planar:
                 case TextureData.ProceduralMappingType.Axisymmetric:
                     // Setting this to 1 keeps the UV update from scaling a second time by the face
@@ -236,7 +236,7 @@ namespace SolidWorks.Visualize.Implementation.Build
             Float3 decalDir1 = decalProps.Udir;
             Float3 decalDir2 = decalProps.Vdir;
 
-            if (decalProps.ProceduralMapping == TextureData.ProceduralMappingType.Spherical)
+            if (decalProps.ProceduralMapping == TextureData.ProceduralMappingType.Sphere)
             {
                 // For spherical mapping the second axis becomes U cross V, which is perpendicular
                 // to both. It uses the original V, not a rotated one.
@@ -250,7 +250,7 @@ namespace SolidWorks.Visualize.Implementation.Build
                 decalDir1 = Matrix34.Transform(rotation2Matrix, decalDir1);
                 decalDir2 = Matrix34.Transform(rotation2Matrix, decalDir2);
             }
-            else if (decalProps.ProceduralMapping == TextureData.ProceduralMappingType.Cylindrical)
+            else if (decalProps.ProceduralMapping == TextureData.ProceduralMappingType.Cylinder)
             {
                 //Handle Rotation angle
                 Matrix34 rotation1Matrix = Matrix34.BuildRotationMatrix(-(float)(MathHelpers.DegreesToRadians(decalRenderMaterial.Direction1RotationAngle)), decalProps.Vdir);
@@ -277,24 +277,24 @@ namespace SolidWorks.Visualize.Implementation.Build
 
             switch (decalProps.ProceduralMapping)
             {
-                case TextureData.ProceduralMappingType.Cubic:
-                    decalDataModel.DecalCoordinateMapping = TextureCoordinateGenerationEnum.ProjectionMapping;
+                case TextureData.ProceduralMappingType.Ortho:
+                    decalDataModel.DecalCoordinateMapping = TextureCoordinateGenerationEnum.Ortho;
                     break;
-                case TextureData.ProceduralMappingType.Spherical:
-                    decalDataModel.DecalCoordinateMapping = TextureCoordinateGenerationEnum.SphericalMapping;
+                case TextureData.ProceduralMappingType.Sphere:
+                    decalDataModel.DecalCoordinateMapping = TextureCoordinateGenerationEnum.Spherical;
                     break;
                 case TextureData.ProceduralMappingType.Planar:
-                    decalDataModel.DecalCoordinateMapping = TextureCoordinateGenerationEnum.PlanarMapping;
+                    decalDataModel.DecalCoordinateMapping = TextureCoordinateGenerationEnum.Ortho;
                     break;
-                case TextureData.ProceduralMappingType.Cylindrical:
+                case TextureData.ProceduralMappingType.Cylinder:
                     decalDataModel.DecalCoordinateMapping = TextureCoordinateGenerationEnum.CylindricalMapping;
                     decalDataModel.ProjectionMappingHeight = 1.0f;
                     break;
                 case TextureData.ProceduralMappingType.Axisymmetric:
                     decalDataModel.DecalCoordinateMapping = TextureCoordinateGenerationEnum.AxisymmetricMapping;
                     break;
-                case TextureData.ProceduralMappingType.UV:
-                    decalDataModel.DecalCoordinateMapping = TextureCoordinateGenerationEnum.StandardUV;
+                case TextureData.ProceduralMappingType.None:
+                    decalDataModel.DecalCoordinateMapping = TextureCoordinateGenerationEnum.MeshLookupTC_0;
                     break;
             }
 
@@ -312,16 +312,22 @@ namespace SolidWorks.Visualize.Implementation.Build
             textureOperations.Rotation = decalProps.Rotation;
             // Only V0 and V1 are carried over. Any other value leaves the default UvTransform in
             // place.
-            if (decalProps.UvTransform == TextureData.UvTransformType.V0)
+            if (decalProps.UvTransform == TextureData.UvTransformType.MidrotateOffsetScale)
             {
-                textureOperations.UvTransform = TextureOperations.UvTransformType.V0;
+                textureOperations.UvTransform = TextureOperations.UvTransformType.MidrotateOffsetScale;
             }
-            else if (decalProps.UvTransform == TextureData.UvTransformType.V1)
+            else if (decalProps.UvTransform == TextureData.UvTransformType.ScaleRotateOffset)
             {
-                textureOperations.UvTransform = TextureOperations.UvTransformType.V1;
+                textureOperations.UvTransform = TextureOperations.UvTransformType.ScaleRotateOffset;
             }
             decalDataModel.TextureOperations = textureOperations;
-            decalDataModel.DecalImageMaskType = decalProps.AlphaMaskType;
+            decalDataModel.DecalImageMaskType = decalProps.AlphaMaskType switch
+            {
+                DecalData.DecalMaskType.Alpha => DecalMaskType.EmbeddedAlphaMask,
+                DecalData.DecalMaskType.Luminance => DecalMaskType.BrightnessAsOpacity,
+                DecalData.DecalMaskType.Transparency => DecalMaskType.AlphaMaskFromFile,
+                _ => DecalMaskType.None
+            };
             return decalDataModel;
         }
 

@@ -68,7 +68,7 @@ namespace SolidWorks.Visualize.Implementation.Build
                 case 2:
                 {
                     lightProp.LightName = "Spot";
-                    lightProp.LightType = LightData.LightType.eSpotLight;
+                    lightProp.LightType = LightData.LightType.Spot;
                     lightProp.LightPosition = new Float3((float)vLightProp[5], (float)vLightProp[6], (float)vLightProp[7]);
                     lightProp.LightFocalPoint = new Float3((float)vLightProp[8], (float)vLightProp[9], (float)vLightProp[10]);
                     lightProp.SpotAngleMax = (float)vLightProp[11];
@@ -77,7 +77,7 @@ namespace SolidWorks.Visualize.Implementation.Build
                 case 3:
                 {
                     lightProp.LightName = "Point";
-                    lightProp.LightType = LightData.LightType.ePointLight;
+                    lightProp.LightType = LightData.LightType.Point;
                     lightProp.LightPosition = new Float3((float)vLightProp[5], (float)vLightProp[6], (float)vLightProp[7]);
                     lightProp.LightFocalPoint = new Float3(0.0f, 0.0f, 0.0f);
                     return lightProp;
@@ -85,7 +85,7 @@ namespace SolidWorks.Visualize.Implementation.Build
                 case 4:
                 {
                     lightProp.LightName = "Directional";
-                    lightProp.LightType = LightData.LightType.eDirectionalLight;
+                    lightProp.LightType = LightData.LightType.Directional;
                     // A directional light has no position in the input, so it is placed 10 units
                     // along its normalized direction from the origin. For example, (0,0,2) gives
                     // direction (0,0,1) and position (0,0,10).

@@ -12,7 +12,6 @@ using Daldarix.Exchange.SolidWorksUtils;
 using Daldarix.Common.DataModel.DataModels;
 using Daldarix.Common.DataModel.Manage;
 using Daldarix.Common.DataModel.Interfaces;
-using Daldarix.Common.DataModel.Interfaces.Meta;
 using Daldarix.Common.DataModel.DataProvider;
 using Daldarix.Common.Import.Builders;
 
@@ -220,7 +219,7 @@ namespace SolidWorks.Visualize.Implementation.Build
                         _undoRedoDataManager.AddReference(_undoRedoDataProvider.Project.Inventory,
                             "Textures", t);
 
-                        _projectAssetAcquisitionManager.AcquireAssets(t);
+                        _projectAssetAcquisitionManager.AcquireAssets(new[] { t });
                     }
                 }
             }
@@ -262,7 +261,7 @@ namespace SolidWorks.Visualize.Implementation.Build
 
             // For every mode except facet mapping, the translation is shifted so rotation is about
             // the texture centre instead of its corner.
-            if (textureProps.MappingMode != TextureMappingMode.FacetMapped)
+            if (textureProps.MappingMode != TextureMappingMode.Uv)
             {
                 var rotationAngle = textureProps.Angle.DegreesToRadians();
 
@@ -284,13 +283,13 @@ namespace SolidWorks.Visualize.Implementation.Build
                 textureProps.Trans = new Float2(translationXOffset, translationYOffset);
             }
 
-            if (textureProps.MappingMode == TextureMappingMode.DirectionMapped ||
-                textureProps.MappingMode == TextureMappingMode.CylinderMapped)
+            if (textureProps.MappingMode == TextureMappingMode.Project ||
+                textureProps.MappingMode == TextureMappingMode.Cylinder)
             {
                 var uDir = textureProps.UDir;
                 var vDir = textureProps.VDir;
 
-                if (textureProps.MappingMode == TextureMappingMode.DirectionMapped)
+                if (textureProps.MappingMode == TextureMappingMode.Project)
                 {
                     // cross product to form texture projection vectors ensure perpendicular
                     vDir = Float3.Cross(uDir, textureProps.VDir);
@@ -311,7 +310,7 @@ namespace SolidWorks.Visualize.Implementation.Build
                     vDir = Matrix34.Transform(rotationMatrix2, vDir);
                 }
 
-                if (textureProps.MappingMode == TextureMappingMode.CylinderMapped)
+                if (textureProps.MappingMode == TextureMappingMode.Cylinder)
                 {
                     // The cylinder case turns U about V by the About Axis angle and leaves V
                     // unchanged.

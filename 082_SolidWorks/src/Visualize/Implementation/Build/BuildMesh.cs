@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Daldarix.Interfaces.Common;
 using SolidWorks.Interop.sldworks;
 using SolidWorks.Visualize.Implementation.Utils;
 using SolidWorks.Visualize.Interfaces;
@@ -88,7 +87,7 @@ namespace SolidWorks.Visualize.Implementation.Build
 
                 foreach (Float3 v in vertices)
                 {
-                    mesh.AddVertex(v);
+                    mesh.AddVertex(v, true);
                     mesh.AddNormal(normal);
                 }
 
@@ -235,7 +234,7 @@ namespace SolidWorks.Visualize.Implementation.Build
             for (int i = vertexCount + 1; i < triStrips.Length; i += 3)
             {
                 Float3 v = new Float3(triStrips[i], triStrips[i + 1], triStrips[i + 2]);
-                mesh.AddVertex(v);
+                mesh.AddVertex(v, true);
             }
             mesh.AddTriangles(triangleIndices);
 

@@ -24,6 +24,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using Float3 = Daldarix.Exchange.Common.Types.Float3;
+using Matrix34 = Daldarix.Common.Base.Types.Matrix34;
 
 namespace SolidWorks.Visualize.Implementation.Build;
 
@@ -1088,7 +1090,7 @@ public class BuildParts
         // Only parts with geometry are registered in the inventory for undo; groups are not.
         if (_undoRedoDataProvider?.Project?.Inventory != null && inventoryPartDataModel != null)
         {
-            _ = ((IChanger)_undoRedoManager).AddReference(_undoRedoDataProvider.Project.Inventory, "Parts", inventoryPartDataModel);
+            ((IChanger)_undoRedoManager).AddReference(_undoRedoDataProvider.Project.Inventory, "Parts", inventoryPartDataModel);
         }
         return partDataModel;
     }

@@ -8,11 +8,9 @@ using Daldarix.Common.Image;
 using Daldarix.Common.Interfaces.IO;
 using Daldarix.Common.Interfaces.Progress;
 using Daldarix.Common.Interfaces.System;
-using Daldarix.Common.Panarchy;
 using Daldarix.Exchange;
 using Daldarix.Raytrace.RendererApi.Mapper.Offline;
 using Daldarix.Rendering.ApplicationLayer;
-using Daldarix.Rendering.ApplicationLayer.Settings;
 using SolidWorks.Visualize.Implementation.Utils;
 using SolidWorks.Visualize.Interfaces;
 using ImageOutputFormats = Daldarix.Common.Base.Types.ImageOutputFormats;
@@ -197,6 +195,28 @@ namespace SolidWorks.Visualize.Implementation.Render
         }
         
         /// <summary>
+        /// The renderer's job status as the add-in API names it; a status without a counterpart
+        /// there reads as none.
+        /// </summary>
+        private RenderJobStatus_e JobStatus
+        {
+            get
+            {
+                switch (_connectedOfflineRenderer.JobStatus)
+                {
+                    case Daldarix.Cloud.Common.JobStatus.Completed:
+                        return RenderJobStatus_e.eRenderStoppedJobFinished;
+                    case Daldarix.Cloud.Common.JobStatus.Failed:
+                    case Daldarix.Cloud.Common.JobStatus.FailedNoLicense:
+                    case Daldarix.Cloud.Common.JobStatus.Error:
+                        return RenderJobStatus_e.eRenderStopFailed;
+                    default:
+                        return RenderJobStatus_e.eRenderJobStatusNone;
+                }
+            }
+        }
+
+        /// <summary>
         /// True only when the JobStatus change is final; result is true only for a normally
         /// finished job. Restart, save failure and stop failure all count as ended but
         /// unsuccessful.
@@ -209,16 +229,16 @@ namespace SolidWorks.Visualize.Implementation.Render
                 return false;
             }
             
-            if (_connectedOfflineRenderer.JobStatus == RenderJobStatus_e.eRenderStoppedJobFinished)
+            if (JobStatus == RenderJobStatus_e.eRenderStoppedJobFinished)
             {
                 result = true;
                 return true;
             }
             // These three statuses, together with JobFinished, are the final set; keep this list
             // in step with the one in ConnectedOfflineRendererPropertyChanged.
-            if (_connectedOfflineRenderer.JobStatus == RenderJobStatus_e.eRenderStoppedForRestart ||
-                _connectedOfflineRenderer.JobStatus == RenderJobStatus_e.eRenderStoppedSaveFailed ||
-                _connectedOfflineRenderer.JobStatus == RenderJobStatus_e.eRenderStopFailed)
+            if (JobStatus == RenderJobStatus_e.eRenderStoppedForRestart ||
+                JobStatus == RenderJobStatus_e.eRenderStoppedSaveFailed ||
+                JobStatus == RenderJobStatus_e.eRenderStopFailed)
             {
                 result = false;
                 return true;
@@ -265,16 +285,16 @@ namespace SolidWorks.Visualize.Implementation.Render
                 }
                 case "JobStatus":
                 {
-                    var status = new RendererPropertiesStatus(_connectedOfflineRenderer.JobStatus);
+                    var status = new RendererPropertiesStatus(JobStatus);
                     RenderNotificationHandler?.RendererPropertyChangedNotify(RenderProperty_e.eRenderProperty_JobStatus, status);
                     RenderNotificationHandler2?.RendererPropertyChangedNotify(RenderProperty_e.eRenderProperty_JobStatus, status);
 
                     // On a final status the handlers are detached so a finished job cannot receive
                     // stop or preview requests aimed at a later one.
-                    if (_connectedOfflineRenderer.JobStatus == RenderJobStatus_e.eRenderStoppedJobFinished ||
-                        _connectedOfflineRenderer.JobStatus == RenderJobStatus_e.eRenderStoppedForRestart ||
-                        _connectedOfflineRenderer.JobStatus == RenderJobStatus_e.eRenderStoppedSaveFailed ||
-                        _connectedOfflineRenderer.JobStatus == RenderJobStatus_e.eRenderStopFailed)
+                    if (JobStatus == RenderJobStatus_e.eRenderStoppedJobFinished ||
+                        JobStatus == RenderJobStatus_e.eRenderStoppedForRestart ||
+                        JobStatus == RenderJobStatus_e.eRenderStoppedSaveFailed ||
+                        JobStatus == RenderJobStatus_e.eRenderStopFailed)
                     {
                         if (RenderNotificationHandler != null)
                         {

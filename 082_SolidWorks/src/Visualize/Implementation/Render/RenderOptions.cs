@@ -87,7 +87,7 @@ namespace SolidWorks.Visualize.Implementation.Render
         /// </summary>
         public IRenderOutputSettings RenderOutputSettings { get; } = new RenderOutputSettings
         {
-            RenderEngine = RenderEngineConst.UNBIASEDCUDA,
+            RenderEngine = RenderEngineConst.Iray,
             CaptureMode = RenderOutputCaptureMode.CaptureModeRoomNAS,
             OverwriteExistingOutput = true
         };

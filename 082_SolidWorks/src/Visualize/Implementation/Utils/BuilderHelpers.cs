@@ -2,14 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Dynamic;
 using Daldarix.Common.Base.GeometryMath;
-using Daldarix.Common.Base.Logging;
 using Daldarix.Common.Base.Types;
-using Daldarix.Exchange.Common.Base;
 using Daldarix.Exchange.Common.Types;
-using Daldarix.Exchange.Common.Utils;
 using Daldarix.Exchange.SolidWorksUtils;
 using Int3 = Daldarix.Common.Base.Types.Int3;
 using Float3 = Daldarix.Common.Base.Types.Float3;
+using Matrix34 = Daldarix.Common.Base.Types.Matrix34;
 using SolidWorks.Interop.sldworks;
 using SolidWorks.Interop.swconst;
 
@@ -20,28 +18,28 @@ namespace SolidWorks.Visualize.Implementation.Utils
         public delegate void Double3Getter(out double x, out double y, out double z);
         public delegate void Int2Getter(out int id1, out int id2);
 
-        public static Daldarix.Exchange.Common.Types.Float3 ConvertColor(int color)
+        public static Daldarix.Exchange.Common.Types.Float3 ConvertColor(this int color)
         {
             // The low byte is red, the next green, the third blue; 0x0000FF gives (1, 0, 0), and
             // bits above 23 are ignored.
             return new Daldarix.Exchange.Common.Types.Float3((color & 0xFF) / 255.0f, (color >> 8 & 0xFF) / 255.0f, (color >> 16 & 0xFF) / 255.0f);
         }
 
-        public static TextureMappingMode ConvertMapping(int mappingType)
+        public static TextureMappingMode ConvertMapping(this int mappingType)
         {
             switch (mappingType)
             {
                 case 0:
-                    return TextureMappingMode.Normal;
+                    return TextureMappingMode.Uv;
                 case 1:
-                    return TextureMappingMode.Spherical;
+                    return TextureMappingMode.Sphere;
                 case 2:
-                    return TextureMappingMode.Tubular;
+                    return TextureMappingMode.Cylinder;
                 case 3:
-                    return TextureMappingMode.Planar;
+                    return TextureMappingMode.Project;
                 // Every value outside 0 to 3, including negatives, maps to Cubic.
                 default:
-                    return TextureMappingMode.Cubic;
+                    return TextureMappingMode.Box;
             }
         }
 
@@ -90,7 +88,7 @@ namespace SolidWorks.Visualize.Implementation.Utils
                 case 8:
                     return SurfaceFinishShaderType.Marble;
                 default:
-                    return SurfaceFinishShaderType.Unset;
+                    return SurfaceFinishShaderType.Default;
             }
         }
 

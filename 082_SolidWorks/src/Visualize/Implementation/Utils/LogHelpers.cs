@@ -1,6 +1,5 @@
 using System;
 using System.Diagnostics;
-using Daldarix.Common.Base.Paths;
 using Daldarix.Common.Base.Diagnostics;
 
 namespace SolidWorks.Visualize.Implementation.Utils
