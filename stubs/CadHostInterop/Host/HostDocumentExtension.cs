@@ -1,5 +1,5 @@
 // Stand-in for the CAD host program (not rebuilt): the extension of a document (save as, host commands, motion studies, appearances, decals, cameras; no sun, no named views).
-using System.Collections.Generic;
+using System.Collections;
 using System.IO;
 using System.Linq;
 using SolidWorks.Interop.sldworks;
@@ -76,7 +76,7 @@ namespace CadHost
     /// <summary>
     /// No display-state appearance values: every query answers none.
     /// </summary>
-    public dynamic DisplayStateSpecMaterialPropertyValues => new Dictionary<DisplayStateSetting, object>();
+    public dynamic DisplayStateSpecMaterialPropertyValues => new Hashtable();
 
     public dynamic GetNamedViewRotation(string ViewName)
     {

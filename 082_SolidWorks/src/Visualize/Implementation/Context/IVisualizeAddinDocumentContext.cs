@@ -9,6 +9,7 @@ using Daldarix.Common.DataModel.Manage;
 using Daldarix.Common.Import.Asset;
 using Daldarix.Common.Interfaces.Animation;
 using Daldarix.Common.Interfaces.Asset;
+using Daldarix.Common.Interfaces.Contexts;
 using Daldarix.ObjectPanarchy.Panarchy;
 using Daldarix.ObjectPanarchy.Panarchy.Attributes;
 using Daldarix.LorbeTra.Manipulate.Interfaces;
@@ -22,7 +23,7 @@ using SolidWorks.Visualize.Interfaces;
 namespace SolidWorks.Visualize.Implementation.Context
 {
     [Obfuscation(Exclude = true)]
-    public interface IVisualizeAddinDocumentContext : IDataModelDocumentContext
+    public interface IVisualizeAddinDocumentContext : IDocumentBaseContext, IDataModelDocumentContext
     {
         #region Properties
 
