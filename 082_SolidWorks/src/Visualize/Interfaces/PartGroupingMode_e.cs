@@ -10,13 +10,13 @@ namespace SolidWorks.Visualize.Interfaces
         /// </summary>
         Auto,
         /// <summary>
-        /// Groups follow the document's component tree.
+        /// Groups follow the document's component tree; meshes merged per appearance and component.
         /// </summary>
         Hierarchical,
         /// <summary>
-        /// Meshes merged per appearance and component.
+        /// The mesh builder's name of Hierarchical.
         /// </summary>
-        PerComponent,
+        PerComponent = Hierarchical,
         /// <summary>
         /// Meshes merged per appearance; the package without its metadata (temporary render jobs).
         /// </summary>
