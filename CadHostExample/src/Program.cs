@@ -16,7 +16,7 @@ namespace CadHostExample
             var projectFile = Path.GetFullPath(args.Length > 0 ? args[0] : "Bracket.svpj");
 
             var host = new HostApplication();
-            var part = new HostDocument(swDocumentTypes_e.swDocPART, "Bracket", string.Empty, string.Empty);
+            var part = new HostDocument(swDocumentTypes_e.swDocPART, "Bracket", Path.GetFullPath("Bracket.sldprt"), string.Empty);
             var plate = new HostBody("Plate", Quad(0, 0.1f, 0), Quad(0, 0.1f, 0.01f));
             var pin = new HostBody("Pin", Quad(0.04f, 0.06f, 0.02f), Quad(0.04f, 0.06f, 0.05f));
             part.Bodies.Add(plate);
