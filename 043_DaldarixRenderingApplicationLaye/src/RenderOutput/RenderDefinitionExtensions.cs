@@ -51,6 +51,8 @@ namespace Daldarix.Rendering.ApplicationLayer.RenderOutput
             settings.QualitySettings.RenderMilliseconds = (long)renderDefinition.RenderTime.TotalMilliseconds;
             settings.QualitySettings.FrameCount = (uint)renderDefinition.FrameCount;
             settings.QualitySettings.DenoiserEnabled = renderDefinition.DenoiserEnabled;
+            settings.QualitySettings.RenderPassesOptions = renderDefinition.RenderPassesOptions;
+            settings.TilingStrategy = renderDefinition.TilingStrategy;
 
             var sizeSettings = (Daldarix.RenderOutputSettings.Settings.RenderOutputSizeSettings)settings.SizeSettings;
             sizeSettings.ReferenceWidthPixels = (uint)renderDefinition.Resolution.X;
@@ -126,6 +128,8 @@ namespace Daldarix.Rendering.ApplicationLayer.RenderOutput
                 RenderTime = TimeSpan.FromMilliseconds(settings.QualitySettings.RenderMilliseconds),
                 FrameCount = (int)settings.QualitySettings.FrameCount,
                 DenoiserEnabled = settings.QualitySettings.DenoiserEnabled,
+                RenderPassesOptions = settings.QualitySettings.RenderPassesOptions,
+                TilingStrategy = settings.TilingStrategy,
                 Resolution = new Int2((int)sizeSettings.ReferenceWidthPixels, (int)sizeSettings.ReferenceHeightPixels),
                 PrintDPI = sizeSettings.PrintResolutionDpi
             };
