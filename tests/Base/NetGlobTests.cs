@@ -224,14 +224,14 @@ namespace Daldarix.Tests.Base
 				int cut = split >= 0 ? split : both.Length + split;
 				int expectedAfterFirstRead = cut >= first.Length ? 1 : 0;
 
+				// Another test's network listener thread may read in our place; a poll after the
+				// bytes are counted waits for that read to be handled.
 				raw.Send(both, 0, cut, SocketFlags.None);
-				WaitUntil(() => server.Socket.Available >= cut);
-				Assert.True(server.PollReceives());
+				WaitUntil(() => server.PollReceives() && server.TotalBytesReceived >= cut && server.PollReceives());
 				Assert.Equal(expectedAfterFirstRead, received.Count);
 
 				raw.Send(both, cut, both.Length - cut, SocketFlags.None);
-				WaitUntil(() => server.Socket.Available >= both.Length - cut);
-				Assert.True(server.PollReceives());
+				WaitUntil(() => server.PollReceives() && server.TotalBytesReceived >= both.Length && server.PollReceives());
 
 				Assert.Equal(2, received.Count);
 				Assert.Equal("first", received[0].Text);
