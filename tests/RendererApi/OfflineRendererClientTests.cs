@@ -84,7 +84,7 @@ namespace Daldarix.Tests.RendererApi
 			listening.Start();
 			// The offline renderer's process: it stays up while the test answers in its place.
 			var process = Path.Combine(folder, "OfflineRenderer.sh");
-			File.WriteAllText(process, "#!/bin/sh\nsleep 30\n");
+			File.WriteAllText(process, "#!/bin/sh\nexec sleep 30\n");
 			Process.Start("chmod", "+x " + process).WaitForExit();
 
 			var client = new ConnectedOfflineRenderer { DispatchEvents = false };
@@ -115,8 +115,12 @@ namespace Daldarix.Tests.RendererApi
 			}
 			finally
 			{
+				// The monitor thread holds the network listener until it sees the process end, and
+				// a disposed process never does: it is waited for before the client is disposed.
+				var monitor = client.MonitorThread;
 				if (!client.OfflineRendererProcess.HasExited)
 					client.OfflineRendererProcess.Kill();
+				Assert.True(monitor == null || monitor.Join(Timeout));
 				client.Dispose();
 				rendererSide?.Dispose();
 			}
