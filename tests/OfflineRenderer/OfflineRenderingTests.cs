@@ -1,10 +1,16 @@
 using System;
 using System.IO;
+using System.Diagnostics;
 using System.Linq;
+using System.Threading;
+using Daldarix.Cloud.Common;
 using Daldarix.Common.AppFramework.Contexts;
 using Daldarix.Common.AppFramework.Environment;
 using Daldarix.Common.Asset.Asset;
 using Daldarix.Common.Base.Diagnostics;
+using Daldarix.Common.Base.Net;
+using Daldarix.Common.Base.Renderer;
+using Daldarix.Common.Base.Types;
 using Daldarix.Common.DataModel.Asset;
 using Daldarix.Common.DataModel.Currents;
 using Daldarix.Common.DataModel.DataModels;
@@ -15,6 +21,7 @@ using Daldarix.Common.Interfaces.Forms;
 using Daldarix.Common.Interfaces.System;
 using Daldarix.Common.Interfaces.UI;
 using Daldarix.ObjectPanarchy.Panarchy;
+using Daldarix.Raytrace.RendererApi.Mapper.Offline;
 using Daldarix.ObjectPanarchy.Panarchy.Attributes;
 using Daldarix.Rendering.OfflineRendererApplication.Manage;
 using Daldarix.Rendering.RenderExecutors;
@@ -24,6 +31,7 @@ using Daldarix.Tests.RendererApi;
 using Moq;
 using Xunit;
 using Bitmap = System.Drawing.Bitmap;
+using OutputSettings = Daldarix.RenderOutputSettings.Settings.RenderOutputSettings;
 
 namespace Daldarix.Tests.OfflineRenderer
 {
@@ -84,12 +92,29 @@ namespace Daldarix.Tests.OfflineRenderer
 
 		private int Render(params string[] arguments)
 		{
+			return Launch(arguments, out document);
+		}
+
+		private static int Launch(string[] arguments, out IOfflineRenderingConsoleDocumentContext document)
+		{
 			var boot = ContextManager.CreateStandaloneManager().PromoteDefault<IOfflineRendererTestBootstrapContext>();
 			boot.RegisterService(new CommandLine(new Arguments { CommandLineArguments = arguments }));
 			boot.RegisterService(Mock.Of<IRenderingProductSettings>(p => p.RenderingSettings == Mock.Of<IRenderingSettings>()));
 			var shell = boot.CreateChildContext<IOfflineRendererShellContext>();
 			document = shell.CreateChildContext<IOfflineRenderingConsoleDocumentContext>();
 			return document.GetService<RenderingExecutor>().DoOfflineRendering();
+		}
+
+		/// <summary>
+		/// The renderer in an application domain of its own, as in a process of its own: each side
+		/// of a -tcp link then has its own network listener thread, as the two programs do.
+		/// </summary>
+		public class SeparateRenderer : MarshalByRefObject
+		{
+			public int Render(params string[] arguments)
+			{
+				return Launch(arguments, out _);
+			}
 		}
 
 		private string Out => Path.Combine(folder, "out", "Job.png");
@@ -133,6 +158,55 @@ namespace Daldarix.Tests.OfflineRenderer
 			Assert.Equal(-1, Render("-res", "320", "200", "-out", Out));
 			Assert.Equal(-1, Render("-file", Path.Combine(folder, "Absent.svpj"), "-out", Out));
 			Assert.False(Directory.Exists(Path.Combine(folder, "out")));
+		}
+
+		[Fact]
+		public void Tcp_RendersTheDefinitionSentByTheConnectedRenderer_AndReportsTheFinishedJob()
+		{
+			var settings = new OutputSettings { Filename = project, RenderEngine = RenderEngine.Stellar };
+			settings.OutputSettings.OutputFolder = Path.Combine(folder, "out");
+			settings.OutputSettings.JobName = "Job";
+			settings.QualitySettings.TerminationCriterion = RefineUntils.FrameCount;
+			settings.QualitySettings.FrameCount = 4;
+			settings.SizeSettings.ReferenceWidthPixels = 320;
+			settings.SizeSettings.ReferenceHeightPixels = 200;
+
+			int port = TCPListener.FindOpenListeningPort(34567);
+			int exitCode = 1;
+			var domain = AppDomain.CreateDomain("OfflineRenderer", null, AppDomain.CurrentDomain.SetupInformation);
+			var renderer = (SeparateRenderer)domain.CreateInstanceAndUnwrap(typeof(SeparateRenderer).Assembly.FullName, typeof(SeparateRenderer).FullName);
+			var rendering = new Thread(() => exitCode = renderer.Render("-tcp", port.ToString()));
+			rendering.Start();
+			// The process the client watches; the renderer runs on the thread above.
+			var process = Path.Combine(folder, "OfflineRenderer.sh");
+			File.WriteAllText(process, "#!/bin/sh\nexec sleep 60\n");
+			Process.Start("chmod", "+x " + process).WaitForExit();
+
+			var client = new ConnectedOfflineRenderer { DispatchEvents = false };
+			RenderCompletionEventArgs completion = null;
+			client.RenderComplete += (sender, e) => completion = e;
+			try
+			{
+				client.ProcessStartAndInitiateMonitoreThread(port, settings, null, null, process, new RenderDeviceConfiguration { IsCpuEnabled = true });
+
+				Assert.True(rendering.Join(TimeSpan.FromSeconds(120)));
+				Assert.Equal(0, exitCode);
+				for (var waited = 0; completion == null && waited < 20000; waited += 10)
+					Thread.Sleep(10);
+				using (var image = new Bitmap(Assert.Single(completion.YieldOutputFilenameList)))
+				{
+					Assert.Equal(new System.Drawing.Size(320, 200), image.Size);
+				}
+			}
+			finally
+			{
+				var monitor = client.MonitorThread;
+				if (!client.OfflineRendererProcess.HasExited)
+					client.OfflineRendererProcess.Kill();
+				Assert.True(monitor == null || monitor.Join(TimeSpan.FromSeconds(20)));
+				client.Dispose();
+				AppDomain.Unload(domain);
+			}
 		}
 	}
 }
