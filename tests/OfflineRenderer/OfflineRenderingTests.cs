@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Diagnostics;
 using System.Linq;
 using System.Threading;
 using Daldarix.Cloud.Common;
@@ -177,17 +176,13 @@ namespace Daldarix.Tests.OfflineRenderer
 			var renderer = (SeparateRenderer)domain.CreateInstanceAndUnwrap(typeof(SeparateRenderer).Assembly.FullName, typeof(SeparateRenderer).FullName);
 			var rendering = new Thread(() => exitCode = renderer.Render("-tcp", port.ToString()));
 			rendering.Start();
-			// The process the client watches; the renderer runs on the thread above.
-			var process = Path.Combine(folder, "OfflineRenderer.sh");
-			File.WriteAllText(process, "#!/bin/sh\nexec sleep 60\n");
-			Process.Start("chmod", "+x " + process).WaitForExit();
 
 			var client = new ConnectedOfflineRenderer { DispatchEvents = false };
 			RenderCompletionEventArgs completion = null;
 			client.RenderComplete += (sender, e) => completion = e;
 			try
 			{
-				client.ProcessStartAndInitiateMonitoreThread(port, settings, null, null, process, new RenderDeviceConfiguration { IsCpuEnabled = true });
+				client.ProcessStartAndInitiateMonitoreThread(port, settings, null, null, OfflineRendererClientTests.RendererProcess(folder), new RenderDeviceConfiguration { IsCpuEnabled = true });
 
 				Assert.True(rendering.Join(TimeSpan.FromSeconds(120)));
 				Assert.Equal(0, exitCode);
@@ -200,11 +195,7 @@ namespace Daldarix.Tests.OfflineRenderer
 			}
 			finally
 			{
-				var monitor = client.MonitorThread;
-				if (!client.OfflineRendererProcess.HasExited)
-					client.OfflineRendererProcess.Kill();
-				Assert.True(monitor == null || monitor.Join(TimeSpan.FromSeconds(20)));
-				client.Dispose();
+				OfflineRendererClientTests.Stop(client);
 				AppDomain.Unload(domain);
 			}
 		}

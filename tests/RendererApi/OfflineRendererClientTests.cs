@@ -82,17 +82,12 @@ namespace Daldarix.Tests.RendererApi
 			};
 			var listening = new Thread(() => listener.AwaitConnectionsOn(port, true));
 			listening.Start();
-			// The offline renderer's process: it stays up while the test answers in its place.
-			var process = Path.Combine(folder, "OfflineRenderer.sh");
-			File.WriteAllText(process, "#!/bin/sh\nexec sleep 30\n");
-			Process.Start("chmod", "+x " + process).WaitForExit();
-
 			var client = new ConnectedOfflineRenderer { DispatchEvents = false };
 			RenderCompletionEventArgs completion = null;
 			client.RenderComplete += (sender, e) => completion = e;
 			try
 			{
-				client.ProcessStartAndInitiateMonitoreThread(port, Settings(), null, null, process, new RenderDeviceConfiguration { IsCpuEnabled = true });
+				client.ProcessStartAndInitiateMonitoreThread(port, Settings(), null, null, RendererProcess(folder), new RenderDeviceConfiguration { IsCpuEnabled = true });
 
 				Assert.True(listening.Join(Timeout));
 				WaitUntil(() => definition != null);
@@ -115,15 +110,33 @@ namespace Daldarix.Tests.RendererApi
 			}
 			finally
 			{
-				// The monitor thread holds the network listener until it sees the process end, and
-				// a disposed process never does: it is waited for before the client is disposed.
-				var monitor = client.MonitorThread;
-				if (!client.OfflineRendererProcess.HasExited)
-					client.OfflineRendererProcess.Kill();
-				Assert.True(monitor == null || monitor.Join(Timeout));
-				client.Dispose();
+				Stop(client);
 				rendererSide?.Dispose();
 			}
+		}
+
+		/// <summary>
+		/// The offline renderer's process: it stays up while the test answers in its place.
+		/// </summary>
+		internal static string RendererProcess(string folder)
+		{
+			var process = Path.Combine(folder, "OfflineRenderer.sh");
+			File.WriteAllText(process, "#!/bin/sh\nexec sleep 60\n");
+			Process.Start("chmod", "+x " + process).WaitForExit();
+			return process;
+		}
+
+		/// <summary>
+		/// The monitor thread holds the network listener until it sees the process end, and a
+		/// disposed process never does: it is waited for before the client is disposed.
+		/// </summary>
+		internal static void Stop(ConnectedOfflineRenderer client)
+		{
+			var monitor = client.MonitorThread;
+			if (!client.OfflineRendererProcess.HasExited)
+				client.OfflineRendererProcess.Kill();
+			Assert.True(monitor == null || monitor.Join(Timeout));
+			client.Dispose();
 		}
 
 		/// <summary>
