@@ -47,6 +47,7 @@ using Daldarix.LorbeTra.Manipulate.Operations;
 using Daldarix.LorbeTra.Manipulate.SwatchPalettes;
 using Daldarix.LorbeTra.ProjectDrawing.Interfaces;
 using Daldarix.ObjectPanarchy.Panarchy;
+using Daldarix.Presentation.BasicControls.ColorControls;
 using Daldarix.ObjectPanarchy.Panarchy.Attributes;
 using Moq;
 using Xunit;
@@ -379,6 +380,33 @@ namespace Daldarix.Tests.Manipulate
 
 			File.WriteAllText(sldclr, "FF0000");
 			Assert.Throws<XmlException>(() => document.Get<ReaderSldclr>().ImportColors(sldclr));
+		});
+
+		/// <summary>
+		/// A palette exported to .sldclr and read again keeps its colour names. The operator exports
+		/// the colour picker's selected palette; the picker (a WPF view model) is set up without its
+		/// view here.
+		/// </summary>
+		[Fact]
+		public void SwatchPalette_ExportedToSldclr_IsReadBackWithItsNames() => InOpenDocument(() =>
+		{
+			var palette = new SwatchPalette(true) { Name = "Paints" };
+			palette.AddSwatchToPallet(Swatch.FromColorAndName(Color.FromRgb(255, 0, 0), "Signal red"));
+			var picker = (ColorPickerControlSharedStateManager)System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(ColorPickerControlSharedStateManager));
+			typeof(ColorPickerControlSharedStateManager).GetField("_selectedSwatchPalette", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(picker, palette);
+			typeof(ColorPickerControlSharedStateManager).GetField("instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, picker);
+			var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".sldclr");
+			try
+			{
+				document.Get<SwatchPaletteFileOperator>().ExportSwatchPalette(path);
+				var read = document.Get<ReaderSldclr>().ImportColors(path);
+				Assert.Equal("Signal red", read.Swatches.Skip(1).Single().Name);
+			}
+			finally
+			{
+				typeof(ColorPickerControlSharedStateManager).GetField("instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+				File.Delete(path);
+			}
 		});
 
 		private static MeshWrapper Box()

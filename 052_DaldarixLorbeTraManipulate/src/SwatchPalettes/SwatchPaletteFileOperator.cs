@@ -82,7 +82,7 @@ public class SwatchPaletteFileOperator : ISwatchPaletteFileOperator
                 {
                     solidWorksXmlWriter.WriteStartElement("Color");
                     solidWorksXmlWriter.WriteAttributeString("RGB", Swatch.ColorToHexColorString(sldSwatchToWrite.Color));
-                    solidWorksXmlWriter.WriteAttributeString("ColorName", sldSwatchToWrite.Name);
+                    solidWorksXmlWriter.WriteAttributeString("NAME", sldSwatchToWrite.Name);
                     solidWorksXmlWriter.WriteEndElement();
                 }
             }
