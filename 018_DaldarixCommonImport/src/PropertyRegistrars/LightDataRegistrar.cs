@@ -13,7 +13,7 @@ using ExchangeUtil = Daldarix.Common.Import.Utility.ExchangeBasicTypesConverter;
 namespace Daldarix.Common.Import.PropertyRegistrars
 {
     /// <summary>
-    /// Maps imported lights onto the light model. Spot becomes Point, Directional stays
+    /// Maps imported lights onto the light model. Spot stays Spot, Directional stays
     /// Directional, and every other type becomes a rectangular area light.
     /// </summary>
     public static class LightDataRegistrar

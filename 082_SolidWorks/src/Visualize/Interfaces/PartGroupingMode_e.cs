@@ -6,7 +6,7 @@ namespace SolidWorks.Visualize.Interfaces
     public enum PartGroupingMode_e
     {
         /// <summary>
-        /// One group of all parts, meshes merged per appearance and per component name.
+        /// One group of all parts, meshes merged per appearance.
         /// </summary>
         Auto,
         /// <summary>
