@@ -3,7 +3,7 @@ using System.Windows;
 namespace Boost.NordaTor
 {
     /// <summary>
-    /// The main window: the menu, the cluster's nodes and Visualize clients, and the connection and
+    /// The main window: the menu, the cluster's nodes and the application's clients, and the connection and
     /// rendering status of the hub manager.
     /// </summary>
     public partial class BoostMainWindow : Window

@@ -3,7 +3,7 @@ using System.Collections.ObjectModel;
 namespace Boost.NordaTor
 {
     /// <summary>
-    /// A Visualize client connected to the coordinator, with the connection ids of the background
+    /// An application's client connected to the coordinator, with the connection ids of the background
     /// processes attached to it.
     /// </summary>
     public class VisualizeSystemData

@@ -3,7 +3,7 @@ using System;
 namespace Daldarix.Exchange.Exceptions
 {
     /// <summary>
-    /// A failure in talking to the 3DEXPERIENCE platform (a connector or web-service call that did
+    /// A failure in talking to the platform (a connector or web-service call that did
     /// not succeed).
     /// </summary>
     [Serializable]
