@@ -91,8 +91,12 @@ namespace Daldarix.Rendering.RenderExecutors.Executors
             if (RenderDef.EnableRenderPasses)
             {
                 // RenderAndSaveImage is passed as the callback, so each pass goes through the same
-                // render-and-save path.
-                return (renderPasses.Render(outframeFilename, current, total, RenderDef.RenderPassesOptions, RenderAndSaveImage));
+                // render-and-save path. The definition names render layers; each selects the pass
+                // of the same name.
+                var passOptions = Enum.GetValues(typeof(RenderPassesOptions)).Cast<RenderPassesOptions>()
+                    .Where(x => Enum.IsDefined(typeof(RenderLayers), x.ToString()) && RenderDef.RenderPassesOptions.HasFlag((RenderLayers)Enum.Parse(typeof(RenderLayers), x.ToString())))
+                    .Aggregate(RenderPassesOptions.None, (all, x) => all | x);
+                return (renderPasses.Render(outframeFilename, current, total, passOptions, RenderAndSaveImage));
             }
             else
             {
