@@ -21,7 +21,14 @@ namespace Daldarix.Common.Interfaces.UI
         /// <summary>
         /// No button was pressed, e.g. the window was closed from its title bar.
         /// </summary>
-        None
+        None,
+        /// <summary>
+        /// The buttons of the step-by-step sets (Next, Previous, Close, Finish).
+        /// </summary>
+        Next,
+        Previous,
+        Close,
+        Finish
     }
 
     /// <summary>
@@ -46,6 +53,14 @@ namespace Daldarix.Common.Interfaces.UI
         YesYesToAllNoNoToAllCancel,
         YesCancel,
         /// <summary>
+        /// Step-by-step sets, as the notification button converter names them.
+        /// </summary>
+        NextCancel,
+        PreviousCancel,
+        NextPreviousCancel,
+        NextCloseCancel,
+        Finish,
+        /// <summary>
         /// Other names of the sets above, as the notification window names them.
         /// </summary>
         Ok = OK,
@@ -64,7 +79,13 @@ namespace Daldarix.Common.Interfaces.UI
         Error,
         Warning,
         Information,
-        Queue
+        Queue,
+        /// <summary>
+        /// Icons as the notification icon converters name them; Info is Information.
+        /// </summary>
+        Hint,
+        None,
+        Info = Information
     }
 
     /// <summary>
