@@ -1,4 +1,3 @@
-using Boost;
 
 // This class is the wrapper for the C interface of the renderer (that C++ library)
 
