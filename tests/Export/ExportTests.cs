@@ -156,6 +156,17 @@ namespace Daldarix.Tests.Export
 		}
 
 		[Fact]
+		public void FailedFbxExport_DoesNotSpoilTheNextExportOfTheDocument()
+		{
+			var models = OpenShowroom();
+			Assert.Throws<IOException>(() => Export(Path.Combine(_dir, "showroom.fbx"), models));
+
+			Export(Path.Combine(_dir, "showroom.obj"), models);
+
+			Assert.Equal(new[] { "g Root|Box|Box_body", "g Root|Floor|Floor_body" }, File.ReadAllLines(Path.Combine(_dir, "showroom.obj")).Where(l => l.StartsWith("g ")));
+		}
+
+		[Fact]
 		public void UnknownExtension_IsRefused()
 		{
 			var exporterManager = _shell.Get<ISceneExporterManager>();

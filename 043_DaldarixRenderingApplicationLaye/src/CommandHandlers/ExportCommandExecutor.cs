@@ -210,9 +210,6 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
                     try
                     {
                         exporterManager.Export(fileUri, sceneProvider, sceneExporterInfo, progressController);
-                        // Cleanup runs only after a successful export; when Export throws, it is
-                        // skipped.
-                        exchangeSceneBuilder.Cleanup();
                     }
                     catch (Exception exception)
                     {
@@ -221,6 +218,10 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
                         Log.Error("Error exporting scene!", exception);
                         notifications.ShowException(ExceptionNotificationTypes.Export);
                         return;
+                    }
+                    finally
+                    {
+                        exchangeSceneBuilder.Cleanup();
                     }
                 }
 

@@ -76,6 +76,8 @@ namespace Daldarix.LorbeTra.Export.SceneAssembly
 
         private ISceneProvider BuildSceneProviderFromProjectData(IEnumerable<IBaseDataModel> rootDataModelsToExport, SceneExporterInfo sceneExporterInfo, IProgressState progressState)
         {
+            // Starts from empty maps even when the last build or export failed before Cleanup.
+            this.Cleanup();
             ExchangeSceneProvider sceneProvider = new ExchangeSceneProvider();
             SceneNode rootSceneNode = sceneProvider.CreateRootSceneNode();
 
