@@ -48,10 +48,12 @@ namespace Daldarix.Tests.Animation
 		private readonly IAnimationPlaybackManager _playback;
 		private readonly CameraDataModel _camera = new CameraDataModel { Name = "Front" };
 		private readonly ModelInstanceDataModel _car = new ModelInstanceDataModel { Name = "Coupe", Position = Matrix34.Translation(new Float3(3, 0, 0)) };
+		private readonly ModelInstanceDataModel _van = new ModelInstanceDataModel { Name = "Van" };
+		private readonly AnimationSetDataModel _set = new AnimationSetDataModel { Name = "Study", Duration = 6 };
 
 		/// <summary>
 		/// A camera keyframed from x = 0 to x = 4 over the first 2 s, a car turning once about its own
-		/// centre over 4 s, both in an animation set of 6 s.
+		/// centre over 4 s, both in an animation set of 6 s; a van stands still at the origin.
 		/// </summary>
 		public AnimationPlaybackTests()
 		{
@@ -68,20 +70,20 @@ namespace Daldarix.Tests.Animation
 			_camera.AddAnimation(move);
 			var turntable = new RotationAnimationDataModel { Name = "Turntable", Duration = 4 };
 			_car.AddAnimation(turntable);
-			var set = new AnimationSetDataModel { Name = "Study", Duration = 6 };
-			set.AddAnimation(move);
-			set.AddAnimation(turntable);
+			_set.AddAnimation(move);
+			_set.AddAnimation(turntable);
 			var world = new WorldDataModel();
 			world.AddCamera(_camera);
 			var modelSet = new ModelSetDataModel();
 			modelSet.AddModel(_car);
+			modelSet.AddModel(_van);
 			world.AddModelSet(modelSet);
-			world.AddAnimationSet(set);
+			world.AddAnimationSet(_set);
 			var project = new ProjectDataModel { Inventory = new InventoryDataModel() };
 			project.AddWorld(world);
 			_document.Get<IProjectDocument>().Initialize(project);
 			_playback = _document.Get<IAnimationPlaybackManager>();
-			_document.Get<AnimationPlaybackDocumentWatcher>().InitializeOnAnimationSet(set);
+			_document.Get<AnimationPlaybackDocumentWatcher>().InitializeOnAnimationSet(_set);
 		}
 
 		private AnimationKeyframeDataModel Keyframe(float time)
@@ -114,6 +116,23 @@ namespace Daldarix.Tests.Animation
 			Assert.Equal(4f, Posed(_camera).Position.d.X, 3);
 			Assert.Equal(1f, Posed(_car).Position.a.X, 3);
 			Assert.Equal(6f, _playback.MaxTime);
+		}
+
+		[Fact]
+		public void TurntableAddedToTheOpenDocument_TurnsTheModelWhenTheTimeMoves()
+		{
+			var turntable = new RotationAnimationDataModel { Name = "Van Turntable", Duration = 4 };
+			var changer = _document.Get<IUndoRedoManager>();
+			using (changer.BeginCompositeCommand())
+			{
+				changer.AddReference(_set, "Animations", turntable);
+				changer.AddReference(_van, "Animations", turntable);
+			}
+
+			_playback.CurrentTime = 1;
+
+			Assert.Equal(0f, Posed(_van).Position.a.X, 3);
+			Assert.Equal(1f, Math.Abs(Posed(_van).Position.a.Z), 3);
 		}
 
 		[Fact]

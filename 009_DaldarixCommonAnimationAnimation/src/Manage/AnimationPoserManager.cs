@@ -38,6 +38,7 @@ namespace Daldarix.Common.Animation.AnimationCore.Manage
         private readonly IProjectDocumentHelpers projectDocumentHelper;
         private readonly IAnimationDataProvider animationDataProvider;
         private readonly IUndoRedoDataProvider undoRedoDataProvider;
+        private readonly IUndoRedoChanges undoRedoChanges;
         private readonly IMiscPluginManager<IFFmpegDecoder> _ffmpegDecoderManager;
         private readonly VideoTextureRefManager videoTextureRefManager;
 
@@ -53,7 +54,7 @@ namespace Daldarix.Common.Animation.AnimationCore.Manage
 
         public AnimationPoserManager(IDocumentBaseContext documentContext, IProjectDocument projectDocument, IDataProvider documentDataProvider,
           IProjectPackageDataStoreProvider projectPackageDataStoreProvider, IProjectDocumentHelpers projectDocumentHelper, IAnimationDataProvider animationDataProvider,
-          IUndoRedoDataProvider undoRedoDataProvider, IMiscPluginManager<IFFmpegDecoder> ffmpegDecoderManager, VideoTextureRefManager videoTextureRefManager)
+          IUndoRedoDataProvider undoRedoDataProvider, IUndoRedoChanges undoRedoChanges, IMiscPluginManager<IFFmpegDecoder> ffmpegDecoderManager, VideoTextureRefManager videoTextureRefManager)
         {
             this._documentContext = documentContext;
             this.projectPackageDataStoreProvider = projectPackageDataStoreProvider;
@@ -63,6 +64,7 @@ namespace Daldarix.Common.Animation.AnimationCore.Manage
             this.animationDataProvider = animationDataProvider;
 
             this.undoRedoDataProvider = undoRedoDataProvider;
+            this.undoRedoChanges = undoRedoChanges;
             this._ffmpegDecoderManager = ffmpegDecoderManager;
             this.videoTextureRefManager = videoTextureRefManager;
         }
@@ -223,6 +225,37 @@ namespace Daldarix.Common.Animation.AnimationCore.Manage
         }
 
         /// <summary>
+        /// An animation added to the document gets its poser; a keyframe added to an animation
+        /// renews the animation's poser.
+        /// </summary>
+        private void undoRedoChanges_ReferenceAdded(object sender, ReferenceAddedEventArgs e)
+        {
+            IAnimationDataModel animation = e.Referent as IAnimationDataModel ?? e.Referrer as IAnimationDataModel;
+            if (animation != null)
+                this.UpdatePoserFor(animation);
+        }
+
+        private void undoRedoChanges_ReferenceRemoved(object sender, ReferenceRemovedEventArgs e)
+        {
+            if (e.Referent is IAnimationDataModel)
+                this.RemovePoserFor((IAnimationDataModel)e.Referent);
+            else if (e.Referrer is IAnimationDataModel)
+                this.UpdatePoserFor((IAnimationDataModel)e.Referrer);
+        }
+
+        /// <summary>
+        /// An edited animation, or the animation of an edited keyframe, gets its poser built again.
+        /// </summary>
+        private void undoRedoChanges_PropertyChanged(object sender, DataModelPropertyChangedEventArgs e)
+        {
+            if (e.DataModel is IAnimationDataModel)
+                this.UpdatePoserFor((IAnimationDataModel)e.DataModel);
+            else if (e.DataModel is IAnimationKeyframeDataModel keyframe)
+                foreach (IKeyframedAnimationDataModel animation in this.documentDataProvider.Project.Traverse().OfType<IKeyframedAnimationDataModel>().Where(a => a.AnimationKeyframes.Contains(keyframe)).ToList())
+                    this.UpdatePoserFor(animation);
+        }
+
+        /// <summary>
         /// Document events are wired when the builder finishes constructing this object and unwired
         /// on teardown, not in the constructor.
         /// </summary>
@@ -230,12 +263,18 @@ namespace Daldarix.Common.Animation.AnimationCore.Manage
         {
             this.projectDocument.Initialized += this.projectDocument_Initialized;
             this.projectDocument.ShuttingDown += this.projectDocument_ShuttingDown;
+            this.undoRedoChanges.ReferenceAdded += this.undoRedoChanges_ReferenceAdded;
+            this.undoRedoChanges.ReferenceRemoved += this.undoRedoChanges_ReferenceRemoved;
+            this.undoRedoChanges.PropertyChanged += this.undoRedoChanges_PropertyChanged;
         }
 
         public void OnTearingDown()
         {
             this.projectDocument.Initialized -= this.projectDocument_Initialized;
             this.projectDocument.ShuttingDown -= this.projectDocument_ShuttingDown;
+            this.undoRedoChanges.ReferenceAdded -= this.undoRedoChanges_ReferenceAdded;
+            this.undoRedoChanges.ReferenceRemoved -= this.undoRedoChanges_ReferenceRemoved;
+            this.undoRedoChanges.PropertyChanged -= this.undoRedoChanges_PropertyChanged;
         }
 
         #endregion
