@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Xml.Linq;
 using Daldarix.Applications.Visualize;
+using Daldarix.Common.AppFramework.Modes;
 using Daldarix.Common.AppFramework.ProductSettings;
 using Daldarix.Common.AppFramework.Contexts;
 using Daldarix.Common.DataModel.Asset;
@@ -57,6 +58,18 @@ namespace Daldarix.Tests.ApplicationLayer
 
 			Assert.Equal(new[] { "Studio", "Night" }, read.Select(p => p.Name));
 			Assert.Equal(new[] { false, true }, read.Select(p => p.Locked));
+		}
+
+		[Fact]
+		public void RenderProfiles_TheSeededDefaultProfileIsListed()
+		{
+			var provider = new RenderProfilesDataProvider(ProductFolder, Mock.Of<IUserSettings>(u => u.ImagesFolder == _dir));
+			IFeatureSettings features = new VisualizeProductSettings(Mock.Of<ICommandLine>()).FeatureSettings;
+
+			var profile = Assert.Single(new RenderingProfilesViewModel(provider, features, Mock.Of<INotifications>()).RenderProfilesView);
+
+			Assert.Equal(RenderingOptionsResource.RO_RenderProfile, profile.Name);
+			Assert.Equal(CaptureMode.Render, profile.CaptureModeVal);
 		}
 
 		[Fact]
