@@ -35,6 +35,8 @@ using Daldarix.Common.Interfaces.Threading;
 using Daldarix.Common.Project.Base;
 using Daldarix.Common.Interfaces.UI;
 using Daldarix.Exchange.FFmpeg;
+using Daldarix.LocalizationResources.ApplicationLayerResources;
+using Daldarix.LorbeTra.Clipboard.Contexts;
 using Daldarix.LorbeTra.Drawing.Shell;
 using Daldarix.LorbeTra.Manipulate.Camera;
 using Daldarix.LorbeTra.Manipulate.Contexts;
@@ -99,7 +101,7 @@ namespace Daldarix.Tests.Manipulate
 		ICameraFileOperator CameraFileOperator { get; }
 	}
 
-	public interface IManipulateTestViewContext : IViewBaseContext, IDataModelViewContext, IManipulateViewContext
+	public interface IManipulateTestViewContext : IViewBaseContext, IDataModelViewContext, IManipulateViewContext, IClipboardViewContext
 	{
 	}
 
@@ -432,6 +434,36 @@ namespace Daldarix.Tests.Manipulate
 			var empty = new Mesh();
 			empty.CreateVertexList();
 			Assert.False(new Mesh2Obj().Write(empty, path));
+		});
+
+		/// <summary>
+		/// Merge Models as the multi-model selection runs it: each model mapped from the animation
+		/// to the document, then merged by the model helpers into the current model set.
+		/// </summary>
+		[Fact]
+		public void MergedModels_BecomeOneModelOfTheCurrentSet_WithThePartsInPlace_AndOneUndoSplitsThem() => InOpenDocument(() =>
+		{
+			var creation = view.Get<IObjectCreationManager>();
+			var undo = document.Get<IUndoRedoManager>();
+			var cube = creation.CreateProceduralModel(ProceduralTypes.Cube, false);
+			var sphere = creation.CreateProceduralModel(ProceduralTypes.Sphere, false);
+			undo.ChangeProperty(sphere, nameof(sphere.Position), Matrix34.Translation(3, 0.5f, 0));
+			// The selected view models hold the animation copies of the models.
+			var animations = document.Get<IAnimationDataProvider>();
+			var selected = new[] { cube, sphere }.Select(m => animations.GetMappedDataModelDocumentToAnimation<IBaseDataModel>(m));
+			var models = selected.Select(m => (IModelInstanceDataModel)animations.GetMappedDataModelAnimationToDocument(m)).ToList();
+
+			document.Get<IModelHelpers>().MergeModelsByInstances(models, ApplicationLayerResource.MCH_Merged_Model_MergedModelName, view.Get<ISimpleCurrents>().CurrentModelSet);
+
+			var merged = Assert.Single(cars.Models);
+			Assert.Equal("Merged Model", merged.Name);
+			var parts = merged.Parts.Where(p => p.InventoryPart != null).ToList();
+			Assert.Equal(new[] { cube, sphere }.Select(m => m.Parts.Single(p => p.InventoryPart != null).InventoryPart), parts.Select(p => p.InventoryPart));
+			AssertNear(new Float3(0, 0.5f, 0), parts[0].GetWorldMatrix().d);
+			AssertNear(new Float3(3, 0.5f, 0), parts[1].GetWorldMatrix().d);
+
+			undo.Undo();
+			Assert.Equal(new[] { cube, sphere }, cars.Models);
 		});
 
 		[Fact]
