@@ -60,16 +60,16 @@ namespace Daldarix.Common.Image
                 for (int y = bl.y; y < tr.y; y++)
                     for (int x = bl.x; x < tr.x; x++)
                     {
-                        // 8-byte pixels hold four 2-byte channels. The channels at bytes 2-3 and
-                        // 6-7 are swapped as whole pairs, which keeps each value's byte order
+                        // 8-byte pixels hold four 2-byte channels. The channels at bytes 0-1 and
+                        // 4-5 are swapped as whole pairs, which keeps each value's byte order
                         // intact.
                         int voffset = ((y * image.Width) + x) * 8;
-                        byte ivaluelow = image.PrimaryImageBuffer.PixelData[voffset + 2];
-                        byte ivaluehigh = image.PrimaryImageBuffer.PixelData[voffset + 3];
-                        image.PrimaryImageBuffer.PixelData[voffset + 2] = image.PrimaryImageBuffer.PixelData[voffset + 6];
-                        image.PrimaryImageBuffer.PixelData[voffset + 3] = image.PrimaryImageBuffer.PixelData[voffset + 7];
-                        image.PrimaryImageBuffer.PixelData[voffset + 6] = ivaluelow;
-                        image.PrimaryImageBuffer.PixelData[voffset + 7] = ivaluehigh;
+                        byte ivaluelow = image.PrimaryImageBuffer.PixelData[voffset + 0];
+                        byte ivaluehigh = image.PrimaryImageBuffer.PixelData[voffset + 1];
+                        image.PrimaryImageBuffer.PixelData[voffset + 0] = image.PrimaryImageBuffer.PixelData[voffset + 4];
+                        image.PrimaryImageBuffer.PixelData[voffset + 1] = image.PrimaryImageBuffer.PixelData[voffset + 5];
+                        image.PrimaryImageBuffer.PixelData[voffset + 4] = ivaluelow;
+                        image.PrimaryImageBuffer.PixelData[voffset + 5] = ivaluehigh;
                     }
             }
             else

@@ -115,11 +115,11 @@ namespace Daldarix.Common.Image
 				case ImageBufferFormat.ARGB16F:
 				{
 					Color4F color = default(Color4F);
-					// Each pixel is 8 bytes, four half floats stored in B, G, R, A order.
+					// Each pixel is 8 bytes, four half floats stored in R, G, B, A order.
 					var offset = (y * imageBuffer.Width + x) * 8;
-					color.B = BitConverterHalf.ToSingle(pixelData, offset + 0);
+					color.R = BitConverterHalf.ToSingle(pixelData, offset + 0);
 					color.G = BitConverterHalf.ToSingle(pixelData, offset + 2);
-					color.R = BitConverterHalf.ToSingle(pixelData, offset + 4);
+					color.B = BitConverterHalf.ToSingle(pixelData, offset + 4);
 					color.A = BitConverterHalf.ToSingle(pixelData, offset + 6);
 					return color;
 				}
@@ -171,11 +171,11 @@ namespace Daldarix.Common.Image
 				case ImageBufferFormat.ARGB16F:
 					{
 						var offset = (y * imageBuffer.Width + x) * 8;
-						// The B, G, R, A half-float order must match the ARGB16F branch of
+						// The R, G, B, A half-float order must match the ARGB16F branch of
 						// GetPixel.
-						CopyBytes(BitConverterHalf.GetBytes(pixel.B), pixelData, offset + 0);
+						CopyBytes(BitConverterHalf.GetBytes(pixel.R), pixelData, offset + 0);
 						CopyBytes(BitConverterHalf.GetBytes(pixel.G), pixelData, offset + 2);
-						CopyBytes(BitConverterHalf.GetBytes(pixel.R), pixelData, offset + 4);
+						CopyBytes(BitConverterHalf.GetBytes(pixel.B), pixelData, offset + 4);
 						CopyBytes(BitConverterHalf.GetBytes(pixel.A), pixelData, offset + 6);
 						break;
 					}

@@ -129,7 +129,8 @@ namespace Daldarix.Common.Image
 
 		/// <summary>
 		/// All four input bytes, alpha included, pass through a 1/2.2 power before storing, so 0.5
-		/// becomes about 0.73. The output half order is g, r, a, b.
+		/// becomes about 0.73. ARGB8's B, G, R, A bytes are read into a, r, g, b, so the halves
+		/// are written R, G, B, A.
 		/// </summary>
 		public static byte[] ARGB8ToARGB16F(byte[] pixelData, int width, int height)
 		{
@@ -176,14 +177,14 @@ namespace Daldarix.Common.Image
 					int inputBufferIndex = (y * width + x) * 16;
 					int outputBufferIndex = (y * width + x) * 8;
 
-					var b = BitConverter.ToSingle(pixelData, inputBufferIndex); // blue
+					var r = BitConverter.ToSingle(pixelData, inputBufferIndex); // red
 					var g = BitConverter.ToSingle(pixelData, inputBufferIndex + 4); // green
-					var r = BitConverter.ToSingle(pixelData, inputBufferIndex + 8); // red
+					var b = BitConverter.ToSingle(pixelData, inputBufferIndex + 8); // blue
 					var a = BitConverter.ToSingle(pixelData, inputBufferIndex + 12); // alpha
 
-					BitConverterHalf.GetBytes(b).CopyTo(data, outputBufferIndex);
+					BitConverterHalf.GetBytes(r).CopyTo(data, outputBufferIndex);
 					BitConverterHalf.GetBytes(g).CopyTo(data, outputBufferIndex + 2);
-					BitConverterHalf.GetBytes(r).CopyTo(data, outputBufferIndex + 4);
+					BitConverterHalf.GetBytes(b).CopyTo(data, outputBufferIndex + 4);
 					BitConverterHalf.GetBytes(a).CopyTo(data, outputBufferIndex + 6);
 				}
 			}
@@ -252,8 +253,7 @@ namespace Daldarix.Common.Image
 		}
 
 		/// <summary>
-		/// Rows are flipped, the first three halves are written in reverse order, and the fourth is
-		/// dropped.
+		/// Rows are flipped, the first three halves are kept in order, and the fourth is dropped.
 		/// </summary>
 		public static float[] RGBA16FToRGB32FAndFlip(byte[] pixelData, int width, int height)
 		{
@@ -266,9 +266,9 @@ namespace Daldarix.Common.Image
 				for (var x = 0; x < width; x++)
 				{
 					int outputBufferIndex = ((height - 1 - y) * width + x) * numcomponents;
-					data[outputBufferIndex] = BitConverterHalf.ToSingle(pixelData, inputBufferIndex + 4);
+					data[outputBufferIndex] = BitConverterHalf.ToSingle(pixelData, inputBufferIndex);
 					data[outputBufferIndex + 1] = BitConverterHalf.ToSingle(pixelData, inputBufferIndex + 2);
-					data[outputBufferIndex + 2] = BitConverterHalf.ToSingle(pixelData, inputBufferIndex);
+					data[outputBufferIndex + 2] = BitConverterHalf.ToSingle(pixelData, inputBufferIndex + 4);
 
 					inputBufferIndex += 8;
 				}

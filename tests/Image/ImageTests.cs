@@ -206,5 +206,18 @@ namespace Daldarix.Tests.Images
 				Assert.Equal(image.PrimaryImageBuffer.PixelData, back.PrimaryImageBuffer.PixelData);
 			}
 		}
+
+		[Fact]
+		public void ConvertToArgb16F_ThenTranslateToBitmap_KeepsRedAndBlue()
+		{
+			var image = ImageManagerTests.Argb8(1, 1, (x, y) => 0xFFD28C32u);
+
+			using (var bitmap = new ImageTranslatorBitmap().Translate(image.Convert(ImageBufferFormat.ARGB16F), new DummyProgressState(), 96))
+			{
+				var pixel = bitmap.GetPixel(0, 0);
+				Assert.InRange(pixel.R, 209, 210);
+				Assert.InRange(pixel.B, 49, 50);
+			}
+		}
 	}
 }
