@@ -12,11 +12,13 @@ using System.Windows.Threading;
 using System.Xml.Linq;
 using Daldarix.Cloud.Common;
 using Daldarix.Cloud.Common.Server;
+using Daldarix.Common.Base.Services;
 using Daldarix.Common.DataModel.RenderJob;
 using Daldarix.Common.Interfaces.Progress;
 using Daldarix.Common.Interfaces.System;
 using Daldarix.Common.Interfaces.UI;
 using Daldarix.Queue.Client.Manage;
+using Daldarix.Queue.Server;
 using Daldarix.QueueServer.Common;
 using Daldarix.Tests.Cloud;
 using MindTouch.Dream;
@@ -29,8 +31,8 @@ namespace Daldarix.Tests.Queue
 {
 	/// <summary>
 	/// The queue server program, started with the README's command from the build folder after
-	/// its configuration file is given these values. Its storage is the tests' queue storage,
-	/// which StorageEngine finds beside its assembly.
+	/// its configuration file is given these values (or left for the queue service to start).
+	/// Its storage is the tests' queue storage, which StorageEngine finds beside its assembly.
 	/// </summary>
 	internal sealed class QueueServerProcess : IDisposable
 	{
@@ -39,7 +41,7 @@ namespace Daldarix.Tests.Queue
 		private readonly int processorPort = FreePort();
 		private Process process;
 
-		internal QueueServerProcess(bool testOnly, bool isLocalQueue)
+		internal QueueServerProcess(bool testOnly, bool isLocalQueue, bool start = true)
 		{
 			Assert.NotNull(QueueStorage.BasePath);
 			XDocument config = XDocument.Load(Exe + ".config");
@@ -53,7 +55,10 @@ namespace Daldarix.Tests.Queue
 				setting.Element("value").Value = values[(string)setting.Attribute("name")].ToString();
 			}
 			config.Save(Exe + ".config");
-			Start();
+			if (start)
+			{
+				Start();
+			}
 		}
 
 		internal string Url => "http://localhost:" + Port;
@@ -86,6 +91,10 @@ namespace Daldarix.Tests.Queue
 
 		public void Dispose()
 		{
+			if (process == null)
+			{
+				return;
+			}
 			process.Kill();
 			process.WaitForExit();
 			process.Dispose();
@@ -116,22 +125,35 @@ namespace Daldarix.Tests.Queue
 		/// </summary>
 		private static Guid SendProject(QueueServerProcess server)
 		{
-			var shared = new Mock<ISharedApplicationSettings>();
-			shared.SetupProperty(s => s.LocalQueuePort, server.Port);
 			var queued = new Dictionary<Guid, string>();
-			shared.Setup(s => s.QueuedJobs).Returns(queued);
-			var client = new QueueClient(Mock.Of<INotifications>(), shared.Object, Dispatcher.CurrentDispatcher, new DummyProgressManager(), Mock.Of<IProductSettings>(), Mock.Of<IUserSettings>());
-			var settings = new OutputSettings { Filename = ProjectFolder.Create(), ProjectName = "House" };
-			settings.SizeSettings.ReferenceWidthPixels = 640;
-			settings.SizeSettings.ReferenceHeightPixels = 480;
-			settings.OutputSettings.OutputFolder = "renders";
-			var job = new RenderJobDm { JobInfoDm = new VizJobInfoDm("alice", Guid.NewGuid(), settings, new RenderDeviceConfiguration()) };
+			QueueClient client = Client(server, queued, Dispatcher.CurrentDispatcher, Mock.Of<IProductSettings>());
+			RenderJobDm job = Project();
 
 			typeof(QueueClient).GetMethod("SetupServer", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(client, new object[] { "local" });
 			typeof(QueueClient).GetMethod("HandleEnqueueFileInQueue", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(client, new object[] { new object[] { job, "local" } });
 
 			Assert.Equal(server.Url, queued.Values.Single());
 			return queued.Keys.Single();
+		}
+
+		/// <summary>
+		/// The application's queue client for the server's port; the jobs it queued are kept in queued.
+		/// </summary>
+		private static QueueClient Client(QueueServerProcess server, Dictionary<Guid, string> queued, Dispatcher mainDispatcher, IProductSettings product)
+		{
+			var shared = new Mock<ISharedApplicationSettings>();
+			shared.SetupProperty(s => s.LocalQueuePort, server.Port);
+			shared.Setup(s => s.QueuedJobs).Returns(queued);
+			return new QueueClient(Mock.Of<INotifications>(), shared.Object, mainDispatcher, new DummyProgressManager(), product, Mock.Of<IUserSettings>());
+		}
+
+		private static RenderJobDm Project()
+		{
+			var settings = new OutputSettings { Filename = ProjectFolder.Create(), ProjectName = "House" };
+			settings.SizeSettings.ReferenceWidthPixels = 640;
+			settings.SizeSettings.ReferenceHeightPixels = 480;
+			settings.OutputSettings.OutputFolder = "renders";
+			return new RenderJobDm { JobInfoDm = new VizJobInfoDm("alice", Guid.NewGuid(), settings, new RenderDeviceConfiguration()) };
 		}
 
 		/// <summary>
@@ -179,6 +201,43 @@ namespace Daldarix.Tests.Queue
 
 				Assert.Contains(WorkFlowStep.Rendering, steps);
 				Assert.DoesNotContain(jobId, QueueServiceProxy.GetJobList(server.Url, queued));
+			}
+		}
+
+		/// <summary>
+		/// With no queue server running, the application's queue client has the queue service
+		/// started (the server program beside it) and sends the project to it; notifications go to
+		/// a dispatcher of their own, as the application's main one.
+		/// </summary>
+		[Fact]
+		public void ProjectQueuedWithNoServerRunningStartsTheQueueServer()
+		{
+			Assert.False(ServicesUtility.IsServiceRunning(ServicesUtility.QUEUE_SERVICE_NAME));
+			Dispatcher dispatcher = null;
+			new Thread(() => { dispatcher = Dispatcher.CurrentDispatcher; Dispatcher.Run(); }) { IsBackground = true }.Start();
+			WaitUntil(() => dispatcher != null);
+			using (var server = new QueueServerProcess(testOnly: true, isLocalQueue: true, start: false))
+			{
+				try
+				{
+					var queued = new Dictionary<Guid, string>();
+					var product = new Mock<IProductSettings>();
+					product.Setup(p => p.RelatedProducts).Returns(new List<IProductSettings> { new QueueServerProductSettings() });
+
+					Client(server, queued, dispatcher, product.Object).DoEnqueueFileInQueueInParallel(Project(), "local");
+
+					WaitUntil(() => queued.Count == 1);
+					JobInfo job = Info(server, queued.Keys.Single());
+					Assert.Equal(server.Url, queued.Values.Single());
+					Assert.Contains(job.JobId, QueueServiceProxy.GetJobList(server.Url, job));
+				}
+				finally
+				{
+					ServicesUtility.StopService(ServicesUtility.QUEUE_SERVICE_NAME);
+					dispatcher.InvokeShutdown();
+				}
+				Assert.False(ServicesUtility.IsServiceRunning(ServicesUtility.QUEUE_SERVICE_NAME));
+				Assert.False(QueueServiceProxy.GetPublicMonitor(server.Url));
 			}
 		}
 

@@ -1,12 +1,14 @@
 using System;
 using System.ServiceProcess;
 using Daldarix.Common.Base.Diagnostics;
+using WindowsServices;
 
 namespace Daldarix.Common.Base.Services
 {
     /// <summary>
     /// State and start of Windows services through the service control manager. A service that is
-    /// not installed, or a system without the service control manager, reports Stopped.
+    /// not installed reports Stopped. Where System.ServiceProcess has no service control manager
+    /// (Mono throws NotImplementedException), the services are run by its stand-in.
     /// </summary>
     public static class ServicesUtility
     {
@@ -33,9 +35,13 @@ namespace Daldarix.Common.Base.Services
                     return controller.Status == ServiceControllerStatus.Running ? WindowsServiceState.Running : WindowsServiceState.Stopped;
                 }
             }
-            catch (Exception ex) when (ex is InvalidOperationException || ex is NotImplementedException)
+            catch (InvalidOperationException)
             {
                 return WindowsServiceState.Stopped;
+            }
+            catch (Exception ex) when (LacksServiceControlManager(ex))
+            {
+                return ServiceControlManager.IsRunning(serviceName) ? WindowsServiceState.Running : WindowsServiceState.Stopped;
             }
         }
 
@@ -53,9 +59,17 @@ namespace Daldarix.Common.Base.Services
                     controller.WaitForStatus(ServiceControllerStatus.Running, StartTimeout);
                 }
             }
-            catch (Exception ex) when (ex is InvalidOperationException || ex is NotImplementedException || ex is System.ServiceProcess.TimeoutException)
+            catch (Exception ex) when (ex is InvalidOperationException || ex is System.ServiceProcess.TimeoutException)
             {
                 Logger.ErrorFormat("Cannot start the queue service {0} ({1}): {2}", QUEUE_SERVICE_NAME, exePath, ex.Message);
+            }
+            catch (Exception ex) when (LacksServiceControlManager(ex))
+            {
+                ServiceControlManager.Register(QUEUE_SERVICE_NAME, exePath);
+                if (!ServiceControlManager.Start(QUEUE_SERVICE_NAME))
+                {
+                    Logger.ErrorFormat("Cannot start the queue service {0} ({1})", QUEUE_SERVICE_NAME, exePath);
+                }
             }
         }
 
@@ -72,9 +86,16 @@ namespace Daldarix.Common.Base.Services
                     controller.WaitForStatus(ServiceControllerStatus.Stopped, StartTimeout);
                 }
             }
-            catch (Exception ex) when (ex is InvalidOperationException || ex is NotImplementedException || ex is System.ServiceProcess.TimeoutException)
+            catch (Exception ex) when (ex is InvalidOperationException || ex is System.ServiceProcess.TimeoutException)
             {
                 Logger.ErrorFormat("Cannot stop the service {0}: {1}", serviceName, ex.Message);
+            }
+            catch (Exception ex) when (LacksServiceControlManager(ex))
+            {
+                if (!ServiceControlManager.Stop(serviceName))
+                {
+                    Logger.ErrorFormat("Cannot stop the service {0}", serviceName);
+                }
             }
         }
 
@@ -109,6 +130,21 @@ namespace Daldarix.Common.Base.Services
 
         private static int RunServiceControlAsAdmin(string command)
         {
+            // Without a service control manager there is no service control program either; the
+            // stand-in starts and stops the service then.
+            try
+            {
+                using (var controller = new ServiceController(QUEUE_SERVICE_NAME))
+                {
+                    controller.Refresh();
+                }
+            }
+            catch (Exception ex) when (LacksServiceControlManager(ex))
+            {
+                bool done = command == "start" ? ServiceControlManager.Start(QUEUE_SERVICE_NAME) : ServiceControlManager.Stop(QUEUE_SERVICE_NAME);
+                return done ? 0 : -1;
+            }
+
             try
             {
                 var startInfo = new System.Diagnostics.ProcessStartInfo("sc.exe", command + " " + QUEUE_SERVICE_NAME)
@@ -128,6 +164,14 @@ namespace Daldarix.Common.Base.Services
                 Logger.ErrorFormat("Cannot {0} the queue service: {1}", command, ex.Message);
                 return -1;
             }
+        }
+
+        /// <summary>
+        /// Whether the exception says System.ServiceProcess has no service control manager here.
+        /// </summary>
+        private static bool LacksServiceControlManager(Exception ex)
+        {
+            return ex is NotImplementedException || ex is PlatformNotSupportedException;
         }
     }
 }
