@@ -1,4 +1,5 @@
 // Stand-in for MindTouch Dream (MindTouch.Xml): XDoc from an XmlSerializer or a file.
+using System.IO;
 using System.Xml;
 using System.Xml.Serialization;
 using MindTouch.Dream;
@@ -24,7 +25,10 @@ namespace MindTouch.Xml
         public static XDoc LoadFrom(string path, MimeType mime)
         {
             var document = new XmlDocument();
-            document.Load(path);
+            using (var stream = File.OpenRead(path))
+            {
+                document.Load(stream);
+            }
             return new XDoc(document);
         }
     }

@@ -30,23 +30,27 @@ namespace Daldarix.Tests.Queue
 	/// <summary>
 	/// The queue server program, started with the README's command from the build folder after
 	/// its configuration file is given these values. Its storage is the tests' queue storage,
-	/// which StorageEngine finds beside its assembly.
+	/// which StorageEngine finds beside its assembly, unless it is given one of its own.
 	/// </summary>
 	internal sealed class QueueServerProcess : IDisposable
 	{
 		private static readonly string Exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "VelroRo.Queue.Server.exe");
 		internal readonly int Port = FreePort();
 		private readonly int processorPort = FreePort();
+		private readonly string storage;
 		private Process process;
 
-		internal QueueServerProcess(bool testOnly, bool isLocalQueue)
+		/// <param name="storage">A storage folder of its own, on which the server runs without MONO_IOMAP.</param>
+		internal QueueServerProcess(bool testOnly, bool isLocalQueue, string storage = null)
 		{
 			Assert.NotNull(QueueStorage.BasePath);
+			this.storage = storage;
 			XDocument config = XDocument.Load(Exe + ".config");
 			var values = new Dictionary<string, object>
 			{
 				{ "PowerboostClusterHeadNodePort", Port }, { "IsLocalQueue", isLocalQueue }, { "QueueEndpoint", Url + "/Queue" },
-				{ "JobProcessorServicePort", processorPort }, { "IsTestOnly", testOnly }, { "MaxRenderInactivityInSeconds", 1 }
+				{ "JobProcessorServicePort", processorPort }, { "IsTestOnly", testOnly }, { "MaxRenderInactivityInSeconds", 1 },
+				{ "StorageEngineBasePath", storage ?? QueueStorage.BasePath }
 			};
 			foreach (XElement setting in config.Descendants("setting").Where(s => values.ContainsKey((string)s.Attribute("name"))))
 			{
@@ -69,7 +73,12 @@ namespace Daldarix.Tests.Queue
 
 		private void Start()
 		{
-			process = Process.Start(new ProcessStartInfo("mono", "\"" + Exe + "\"") { UseShellExecute = false, RedirectStandardOutput = true });
+			var start = new ProcessStartInfo("mono", "\"" + Exe + "\"") { UseShellExecute = false, RedirectStandardOutput = true };
+			if (storage != null)
+			{
+				start.EnvironmentVariables.Remove("MONO_IOMAP");
+			}
+			process = Process.Start(start);
 			process.OutputDataReceived += (sender, e) => { };
 			process.BeginOutputReadLine();
 			QueueServerTests.WaitUntil(() => QueueServiceProxy.GetPublicMonitor(Url));
@@ -226,6 +235,22 @@ namespace Daldarix.Tests.Queue
 
 				Assert.Equal(WorkFlowStep.Rendering, info.CurrentStep);
 				Assert.True(File.Exists(Path.Combine(StorageEngine.GetHashedJobBifPath(info.UserName, "House", jobId), ProjectFolder.TexturePath)));
+			}
+		}
+
+		/// <summary>
+		/// The storage folder's name holds backslashes, as the default C:\ProgramData\Daldarix\Queue does here;
+		/// without MONO_IOMAP the folder keeps that name on disk.
+		/// </summary>
+		[Fact]
+		public void JobInAStorageFolderWhoseNameHoldsBackslashesIsCopiedToItsJobFolder()
+		{
+			string storage = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"), @"C:\ProgramData\Daldarix\Queue");
+			using (var server = new QueueServerProcess(testOnly: false, isLocalQueue: false, storage: storage))
+			{
+				Guid jobId = SendProject(server);
+
+				WaitUntil(() => Info(server, jobId)?.CurrentStep == WorkFlowStep.Rendering);
 			}
 		}
 
