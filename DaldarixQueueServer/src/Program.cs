@@ -1,7 +1,9 @@
 using System;
+using System.Linq;
 using System.Threading;
 using Daldarix.Cloud.Common;
 using Daldarix.Common.Base.Diagnostics;
+using Daldarix.Common.Interfaces.System;
 using Daldarix.Queue.Server.Properties;
 using Daldarix.QueueServer.Common;
 using MindTouch.Dream;
@@ -22,7 +24,10 @@ namespace Daldarix.Queue.Server
         {
             LogManager.EnableConsoleOutput("INFO");
 
-            int port = Settings.Default.PowerboostClusterHeadNodePort;
+            // The port is read where the Queue UI writes it: the program data copy of this program's
+            // configuration, else its own.
+            var portSetting = new QueueServerProductSettings().LoadConfiguration()?.Descendants("setting").Where(s => s.FirstAttribute.Value.Equals("PowerboostClusterHeadNodePort")).FirstOrDefault();
+            int port = portSetting == null ? Settings.Default.PowerboostClusterHeadNodePort : int.Parse(portSetting.Value);
             var config = new XDoc("config")
                 .Start("mode").Value("console").End()
                 .Start("isLocalQueue").Value(Settings.Default.IsLocalQueue).End()

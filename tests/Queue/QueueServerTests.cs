@@ -17,6 +17,8 @@ using Daldarix.Common.Interfaces.Progress;
 using Daldarix.Common.Interfaces.System;
 using Daldarix.Common.Interfaces.UI;
 using Daldarix.Queue.Client.Manage;
+using Daldarix.Queue.Server;
+using Daldarix.Queue.UI.ViewModels;
 using Daldarix.QueueServer.Common;
 using Daldarix.Tests.Cloud;
 using MindTouch.Dream;
@@ -40,8 +42,9 @@ namespace Daldarix.Tests.Queue
 		private readonly string storage;
 		private Process process;
 
+		/// <param name="queueOptions">Given another port once the configuration file is written, sets it in the Queue UI's options.</param>
 		/// <param name="storage">A storage folder of its own, on which the server runs without MONO_IOMAP.</param>
-		internal QueueServerProcess(bool testOnly, bool isLocalQueue, string storage = null)
+		internal QueueServerProcess(bool testOnly, bool isLocalQueue, Action<int> queueOptions = null, string storage = null)
 		{
 			Assert.NotNull(QueueStorage.BasePath);
 			this.storage = storage;
@@ -57,6 +60,11 @@ namespace Daldarix.Tests.Queue
 				setting.Element("value").Value = values[(string)setting.Attribute("name")].ToString();
 			}
 			config.Save(Exe + ".config");
+			if (queueOptions != null)
+			{
+				Port = FreePort();
+				queueOptions(Port);
+			}
 			Start();
 		}
 
@@ -235,6 +243,31 @@ namespace Daldarix.Tests.Queue
 
 				Assert.Equal(WorkFlowStep.Rendering, info.CurrentStep);
 				Assert.True(File.Exists(Path.Combine(StorageEngine.GetHashedJobBifPath(info.UserName, "House", jobId), ProjectFolder.TexturePath)));
+			}
+		}
+
+		/// <summary>
+		/// The Queue UI's options are written into the program data copy of the server's configuration
+		/// (the message box that reports it afterwards is WPF, which does not run here).
+		/// </summary>
+		[Fact]
+		public void ServerListensOnThePortSetInTheQueueOptions()
+		{
+			string written = ProductSettingsExtensions.GetTargetConfigurationPathForWriting(new QueueServerProductSettings().ExeName);
+			Directory.CreateDirectory(Path.GetDirectoryName(written));
+			var product = new Mock<IProductSettings>();
+			product.Setup(p => p.RelatedProducts).Returns(new List<IProductSettings> { new QueueServerProductSettings() });
+			try
+			{
+				using (var server = new QueueServerProcess(testOnly: true, isLocalQueue: false,
+					port => Record.Exception(() => new QueueOptionsViewModel(Mock.Of<ISharedApplicationSettings>(), product.Object) { QueuePort = port.ToString() }.CopyViewModelToDataModel())))
+				{
+					Assert.Equal(QueueStatus.Running, QueueServiceProxy.GetQueueStatus(server.Url));
+				}
+			}
+			finally
+			{
+				File.Delete(written);
 			}
 		}
 
