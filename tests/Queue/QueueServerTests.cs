@@ -19,6 +19,7 @@ using Daldarix.Common.Interfaces.System;
 using Daldarix.Common.Interfaces.UI;
 using Daldarix.Queue.Client.Manage;
 using Daldarix.Queue.Server;
+using Daldarix.Queue.UI.ViewModels;
 using Daldarix.QueueServer.Common;
 using Daldarix.Tests.Cloud;
 using MindTouch.Dream;
@@ -32,29 +33,40 @@ namespace Daldarix.Tests.Queue
 	/// <summary>
 	/// The queue server program, started with the README's command from the build folder after
 	/// its configuration file is given these values (or left for the queue service to start).
-	/// Its storage is the tests' queue storage, which StorageEngine finds beside its assembly.
+	/// Its storage is the tests' queue storage, which StorageEngine finds beside its assembly,
+	/// unless it is given one of its own.
 	/// </summary>
 	internal sealed class QueueServerProcess : IDisposable
 	{
 		private static readonly string Exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "VelroRo.Queue.Server.exe");
 		internal readonly int Port = FreePort();
 		private readonly int processorPort = FreePort();
+		private readonly string storage;
 		private Process process;
 
-		internal QueueServerProcess(bool testOnly, bool isLocalQueue, bool start = true)
+		/// <param name="queueOptions">Given another port once the configuration file is written, sets it in the Queue UI's options.</param>
+		/// <param name="storage">A storage folder of its own, on which the server runs without MONO_IOMAP.</param>
+		internal QueueServerProcess(bool testOnly, bool isLocalQueue, Action<int> queueOptions = null, string storage = null, bool start = true)
 		{
 			Assert.NotNull(QueueStorage.BasePath);
+			this.storage = storage;
 			XDocument config = XDocument.Load(Exe + ".config");
 			var values = new Dictionary<string, object>
 			{
 				{ "PowerboostClusterHeadNodePort", Port }, { "IsLocalQueue", isLocalQueue }, { "QueueEndpoint", Url + "/Queue" },
-				{ "JobProcessorServicePort", processorPort }, { "IsTestOnly", testOnly }, { "MaxRenderInactivityInSeconds", 1 }
+				{ "JobProcessorServicePort", processorPort }, { "IsTestOnly", testOnly }, { "MaxRenderInactivityInSeconds", 1 },
+				{ "StorageEngineBasePath", storage ?? QueueStorage.BasePath }
 			};
 			foreach (XElement setting in config.Descendants("setting").Where(s => values.ContainsKey((string)s.Attribute("name"))))
 			{
 				setting.Element("value").Value = values[(string)setting.Attribute("name")].ToString();
 			}
 			config.Save(Exe + ".config");
+			if (queueOptions != null)
+			{
+				Port = FreePort();
+				queueOptions(Port);
+			}
 			if (start)
 			{
 				Start();
@@ -74,7 +86,12 @@ namespace Daldarix.Tests.Queue
 
 		private void Start()
 		{
-			process = Process.Start(new ProcessStartInfo("mono", "\"" + Exe + "\"") { UseShellExecute = false, RedirectStandardOutput = true });
+			var start = new ProcessStartInfo("mono", "\"" + Exe + "\"") { UseShellExecute = false, RedirectStandardOutput = true };
+			if (storage != null)
+			{
+				start.EnvironmentVariables.Remove("MONO_IOMAP");
+			}
+			process = Process.Start(start);
 			process.OutputDataReceived += (sender, e) => { };
 			process.BeginOutputReadLine();
 			QueueServerTests.WaitUntil(() => QueueServiceProxy.GetPublicMonitor(Url));
@@ -285,6 +302,47 @@ namespace Daldarix.Tests.Queue
 
 				Assert.Equal(WorkFlowStep.Rendering, info.CurrentStep);
 				Assert.True(File.Exists(Path.Combine(StorageEngine.GetHashedJobBifPath(info.UserName, "House", jobId), ProjectFolder.TexturePath)));
+			}
+		}
+
+		/// <summary>
+		/// The Queue UI's options are written into the program data copy of the server's configuration
+		/// (the message box that reports it afterwards is WPF, which does not run here).
+		/// </summary>
+		[Fact]
+		public void ServerListensOnThePortSetInTheQueueOptions()
+		{
+			string written = ProductSettingsExtensions.GetTargetConfigurationPathForWriting(new QueueServerProductSettings().ExeName);
+			Directory.CreateDirectory(Path.GetDirectoryName(written));
+			var product = new Mock<IProductSettings>();
+			product.Setup(p => p.RelatedProducts).Returns(new List<IProductSettings> { new QueueServerProductSettings() });
+			try
+			{
+				using (var server = new QueueServerProcess(testOnly: true, isLocalQueue: false,
+					port => Record.Exception(() => new QueueOptionsViewModel(Mock.Of<ISharedApplicationSettings>(), product.Object) { QueuePort = port.ToString() }.CopyViewModelToDataModel())))
+				{
+					Assert.Equal(QueueStatus.Running, QueueServiceProxy.GetQueueStatus(server.Url));
+				}
+			}
+			finally
+			{
+				File.Delete(written);
+			}
+		}
+
+		/// <summary>
+		/// The storage folder's name holds backslashes, as the default C:\ProgramData\Daldarix\Queue does here;
+		/// without MONO_IOMAP the folder keeps that name on disk.
+		/// </summary>
+		[Fact]
+		public void JobInAStorageFolderWhoseNameHoldsBackslashesIsCopiedToItsJobFolder()
+		{
+			string storage = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"), @"C:\ProgramData\Daldarix\Queue");
+			using (var server = new QueueServerProcess(testOnly: false, isLocalQueue: false, storage: storage))
+			{
+				Guid jobId = SendProject(server);
+
+				WaitUntil(() => Info(server, jobId)?.CurrentStep == WorkFlowStep.Rendering);
 			}
 		}
 
