@@ -137,8 +137,8 @@ namespace Daldarix.Tests.Queue
 		}
 
 		/// <summary>
-		/// The application's queue client uploads a saved project to the server (behind its check of
-		/// the queue's Windows service, which cannot run here) and returns the job's id.
+		/// The application's queue client uploads a saved project to the server (past its check of
+		/// the queue's Windows service) and returns the job's id.
 		/// </summary>
 		private static Guid SendProject(QueueServerProcess server)
 		{

@@ -18,7 +18,7 @@ namespace Daldarix.QueueServer.Common.Properties {
         [global::System.Configuration.DefaultSettingValueAttribute("http://localhost:8030/Queue")]
         public string QueueEndpoint {
             get {
-                return ((string)(this["QueueEndpoint"]));
+                return ((string)(this.Configured("QueueEndpoint")));
             }
         }
         
@@ -54,7 +54,7 @@ namespace Daldarix.QueueServer.Common.Properties {
         [global::System.Configuration.DefaultSettingValueAttribute("720")]
         public int MaxRenderInactivityInSeconds {
             get {
-                return ((int)(this["MaxRenderInactivityInSeconds"]));
+                return ((int)(this.Configured("MaxRenderInactivityInSeconds")));
             }
         }
         
