@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Reflection;
+using Daldarix.Common.AppFramework.ProductSettings;
 using Daldarix.Common.Base.Diagnostics;
 using Daldarix.Common.Interfaces.IO;
 using Daldarix.Common.Interfaces.Licensing;
@@ -12,6 +13,7 @@ namespace Daldarix.Applications.Visualize
 	/// <summary>
 	/// The main application's product settings: its names, the licence the launch acquires, the
 	/// rendering settings, the SKU and the feature set. "-trial" on the command line is the trial mode.
+	/// Its related products hold the queue server's, when that program lies beside it.
 	/// </summary>
 	[Obfuscation(Exclude = true)]
 	public class VisualizeProductSettings : IComposerProductSettings
@@ -24,6 +26,7 @@ namespace Daldarix.Applications.Visualize
 			renderingSettings = new RenderingSettings(InTrialMode, int.MaxValue);
 			SkuSettings = new VisualizeSkuSettings();
 			FeatureSettings = new VisualizeFeatureSettings(InTrialMode);
+			RelatedProductsHelper.CheckAndAddQueueService(RelatedProducts);
 		}
 
 		public void SetAcquiredLicense(ILicense acquiredLicense)

@@ -10,10 +10,12 @@ using System.Reflection;
 using System.Threading;
 using System.Windows.Threading;
 using System.Xml.Linq;
+using Daldarix.Applications.Visualize;
 using Daldarix.Cloud.Common;
 using Daldarix.Cloud.Common.Server;
 using Daldarix.Common.Base.Services;
 using Daldarix.Common.DataModel.RenderJob;
+using Daldarix.Common.Interfaces.IO;
 using Daldarix.Common.Interfaces.Progress;
 using Daldarix.Common.Interfaces.System;
 using Daldarix.Common.Interfaces.UI;
@@ -222,9 +224,9 @@ namespace Daldarix.Tests.Queue
 		}
 
 		/// <summary>
-		/// With no queue server running, the application's queue client has the queue service
-		/// started (the server program beside it) and sends the project to it; notifications go to
-		/// a dispatcher of their own, as the application's main one.
+		/// With no queue server running, the application's queue client, given the application's own
+		/// product settings, has the queue service started (the server program beside it) and sends
+		/// the project to it; notifications go to a dispatcher of their own, as the application's main one.
 		/// </summary>
 		[Fact]
 		public void ProjectQueuedWithNoServerRunningStartsTheQueueServer()
@@ -238,10 +240,9 @@ namespace Daldarix.Tests.Queue
 				try
 				{
 					var queued = new Dictionary<Guid, string>();
-					var product = new Mock<IProductSettings>();
-					product.Setup(p => p.RelatedProducts).Returns(new List<IProductSettings> { new QueueServerProductSettings() });
+					var product = new VisualizeProductSettings(Mock.Of<ICommandLine>());
 
-					Client(server, queued, dispatcher, product.Object).DoEnqueueFileInQueueInParallel(Project(), "local");
+					Client(server, queued, dispatcher, product).DoEnqueueFileInQueueInParallel(Project(), "local");
 
 					WaitUntil(() => queued.Count == 1);
 					JobInfo job = Info(server, queued.Keys.Single());
