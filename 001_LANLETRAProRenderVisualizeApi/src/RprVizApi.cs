@@ -237,12 +237,12 @@ namespace LANLETRA.ProRender.Visualize.Api
         }
 
         /// <summary>
-        /// The GetContext call below creates the main context itself when it is missing, so the
-        /// main context exists after this check.
+        /// The main context is created once both configurations are present and it does not yet
+        /// exist.
         /// </summary>
         private void CreateMainContext()
         {
-            if (VisualizeConfig == null || GetContext() != null)
+            if (VisualizeConfig == null || Config == null || _contexts.ContainsKey(MainContextId))
             {
                 return;
             }
