@@ -22,6 +22,7 @@ namespace LANLETRA.ProRender.Visualize.Api
         BackgroundData _data;
         BackgroundData _newData;
         RprVizSunSky _sunSky;
+        bool _sunSkyRequested;
 
         const string EnvHdri = "env_hdri";
         const string EnvBrightness = "env_brightness";
@@ -85,6 +86,7 @@ namespace LANLETRA.ProRender.Visualize.Api
                     // not (see SetEnvironmentSunSky).
                     SetEnvironmentImageFlipY(true);
                     _newData.SunSkyEnabled = false;
+                    _sunSkyRequested = false;
                 }
             }
 
@@ -157,6 +159,8 @@ namespace LANLETRA.ProRender.Visualize.Api
                 options.HasEntry(EnvDomeMode) &&
                 options.HasEntry(EnvFuncIntensity))
             {
+                _sunSkyRequested = true;
+
                 // Until a sky image has finished generating, only the environment type is
                 // switched; Handle applies the image when generation completes.
                 if (_sunSky.EnvImage != null && !_sunSky.GenerationInProgress())
@@ -208,6 +212,11 @@ namespace LANLETRA.ProRender.Visualize.Api
         /// </summary>
         public void Handle(SunSkyGenerationFinished message)
         {
+            if (!_sunSkyRequested)
+            {
+                return;
+            }
+
             _newData = _data.Copy();
             SetEnvironmentSunSky();
             UpdateData();
