@@ -164,9 +164,9 @@ namespace LANLETRA.ProRender.Visualize.Api
         private void UpdateVisibility()
         {
             if (!Renderer.IsInitialized) return;
-            // Visible only when a material is assigned and it is not completely transparent;
+            // Visible only when a material with data is assigned and it is not completely transparent;
             // Active hides it further.
-            bool willBeVisible = Material != null && !Material.Data.IsCompletelyTransparent;
+            bool willBeVisible = Material != null && Material.Data != null && !Material.Data.IsCompletelyTransparent;
             bool willBeEnabled = Enabled;
             bool renderEnabled = Enabled;
             bool renderVisible = Active && willBeVisible;

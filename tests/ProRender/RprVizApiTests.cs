@@ -61,5 +61,36 @@ namespace Daldarix.Tests.ProRender
             Marshal.Copy(IntPtr.Add(data, (320 * 200 - 1) * 4), last, 0, 4);
             Assert.Equal(new byte[] { 255, 0, 55, 255 }, last);
         }
+
+        [Fact]
+        public void AnInstanceMayReferToAMaterialDeclaredAfterIt()
+        {
+            var api = new RprVizApi();
+            api.InitializeNeuray();
+            api.Configure(new Configuration { GpuDevices = new List<IGpuDevice>() });
+
+            using (var transaction = api.CreateTransaction())
+            {
+                var mesh = new TriangleMesh();
+                mesh.Vertices.AddRange(new[] { new Float3(0, 0, 0), new Float3(1, 0, 0), new Float3(0, 1, 0) });
+                mesh.Normals.AddRange(new[] { Float3.ZAxis, Float3.ZAxis, Float3.ZAxis });
+                mesh.Faces.Add(new Int3(0, 1, 2));
+                transaction.DeclareTriangleMesh("mesh", mesh);
+                var part = new Instance { Attached = "mesh" };
+                part.AssignAttribute("material", new Ref { Reference = "matte" });
+
+                Assert.Null(Record.Exception(() =>
+                {
+                    transaction.DeclareInstance("part", part);
+                    var root = new Group();
+                    root.Attached.Add("part");
+                    transaction.DeclareGroup("root", root);
+                    transaction.DeclareScene("scene", new Scene { RootGroup = "root" });
+                }));
+                transaction.DeclareMaterial("matte", new Material { UserMaterial = new MatteMaterial(), Textures = new Dictionary<TextureChannel, TextureData>() });
+                transaction.Commit();
+            }
+        }
+
     }
 }
