@@ -85,9 +85,9 @@ namespace LANLETRA.ProRender.Visualize.Api
                 // An out-of-range layer index is clamped to the first or last layer instead of
                 // failing.
                 layerIndex = Math.Max(0, Math.Min(layerIndex, _layerCount - 1));
-                // The offset assumes 4 bytes per pixel. With Width 640 and Height 480, layer 1
-                // starts at 4 * 640 * 480 = 1,228,800 bytes.
-                return layerIndex <= 0 ? _data : IntPtr.Add(_data, layerIndex * 4 * Width * Height);
+                // The offset uses the buffer's bytes per pixel. With 4 bytes per pixel, Width 640
+                // and Height 480, layer 1 starts at 4 * 640 * 480 = 1,228,800 bytes.
+                return layerIndex <= 0 ? _data : IntPtr.Add(_data, layerIndex * _bytesPerPixel * Width * Height);
             }
         }
 
