@@ -114,6 +114,7 @@ namespace LANLETRA.ProRender.Visualize.Api
                 if (item.Delete())
                 {
                     _items.Remove(name);
+                    _groups.Remove(name);
                 }
                 return;
             }
@@ -332,7 +333,9 @@ namespace LANLETRA.ProRender.Visualize.Api
                 return;
             }
             RprVizItem item = GetInstanceItem(name, instance.Attached);
-            i.SetItem(item);
+            // As in AddInstance, an instance that references another instance places that
+            // instance's item.
+            i.SetItem(item ?? GetInstance(instance.Attached, false)?.Item);
             RprVizMaterial m = GetMaterial(instance);
             i.SetMaterial(m);
         }

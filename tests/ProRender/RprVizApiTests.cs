@@ -92,5 +92,22 @@ namespace Daldarix.Tests.ProRender
             }
         }
 
+        [Fact]
+        public void AGroupDeletedAndDeclaredAgainUnderItsNameIsAccepted()
+        {
+            var api = new RprVizApi();
+            api.InitializeNeuray();
+            api.Configure(new Configuration { GpuDevices = new List<IGpuDevice>() });
+
+            using (var transaction = api.CreateTransaction())
+            {
+                transaction.DeclareGroup("root", new Group());
+                transaction.Delete("root");
+
+                Assert.Null(Record.Exception(() => transaction.DeclareGroup("root", new Group())));
+                transaction.DeclareScene("scene", new Scene { RootGroup = "root" });
+                transaction.Commit();
+            }
+        }
     }
 }
