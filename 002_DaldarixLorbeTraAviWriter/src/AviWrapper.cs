@@ -61,6 +61,7 @@ namespace Daldarix.LorbeTra.AviWriter
             AviEncodingInformation* ptr = Module1.hv(encodingOptions);
 
             bool result = Module1.ho(avi, aviPath2, width, height, framesPerSecond, ptr);
+            Marshal.FreeHGlobal(aviPathHandle);
 
             // A null result means nothing was allocated for these options. Otherwise it is freed
             // whatever Create returns.
@@ -80,7 +81,14 @@ namespace Daldarix.LorbeTra.AviWriter
 
             sbyte* path2 = (sbyte*)(void*)pathHandle;
 
-            return Module1.hq(avi, path2);
+            try
+            {
+                return Module1.hq(avi, path2);
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(pathHandle);
+            }
         }
 
         public unsafe void Close()
