@@ -28,7 +28,7 @@ namespace com.daldarix.biparser.dalifile.dalelements {
                 }
             } catch (Exception ioe) {
                 // Any failure while opening or writing is turned into an application error.
-                ErrorUtils.CreateAppError("Error writing binary buffer", ioe);
+                throw ErrorUtils.CreateAppError("Error writing binary buffer", ioe);
             }
         }
 
