@@ -57,9 +57,10 @@ namespace com.daldarix.biparser.dalifile.dalformat {
 				startReadingAt = 0;
 			}
 
-			// Past the end, the position is pinned to the length and no buffer is made.
+			// Past the end, a non-peek read pins the position to the length and no buffer is made.
 			if (startReadingAt > GetLength()) {
-				position = GetLength();
+				if (!peek)
+					position = GetLength();
 				return null;
 			}
 
