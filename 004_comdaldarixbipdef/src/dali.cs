@@ -50,7 +50,7 @@ namespace com.daldarix.bipdef
 			// open or parse it falls back silently to the resource.
 			if (File.Exists (p)) {
 				try {
-					using (var fs = new FileStream (p, FileMode.Open)) {
+					using (var fs = new FileStream (p, FileMode.Open, FileAccess.Read)) {
 						var ser = new XmlSerializer (typeof(FileDescription), (string)null);
 						fd = (FileDescription)ser.Deserialize (fs);
 					}

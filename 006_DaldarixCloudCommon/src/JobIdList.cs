@@ -19,7 +19,7 @@ namespace Daldarix.Cloud.Common
             {
                 if (File.Exists(filename))
                 { 
-                    using (FileStream fileStream = new FileStream(filename, FileMode.Open))
+                    using (FileStream fileStream = new FileStream(filename, FileMode.Open, FileAccess.Read))
                     {
                         jobs = (JobIdList)JobIdListSerializer.Deserialize(fileStream);
                     }
