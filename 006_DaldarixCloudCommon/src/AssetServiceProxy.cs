@@ -77,8 +77,8 @@ namespace Daldarix.Cloud.Common
         }
 
         /// <summary>
-        /// This overload returns false only when the inner call throws. The inner call catches its
-        /// own exceptions and reports them through its return value.
+        /// This overload returns false when the inner call throws or reports failure. The inner call
+        /// catches its own exceptions and reports them through its return value.
         /// </summary>
         public static bool TryGetAssetMetadata(string serviceUrl, string filePath, out FileMetaDataModel metaData)
         {
@@ -86,7 +86,8 @@ namespace Daldarix.Cloud.Common
 
             try
             {
-                TryGetAssetMetadata(serviceUrl, filePath, false, out metaData);
+                if (!TryGetAssetMetadata(serviceUrl, filePath, false, out metaData))
+                    return false;
             }
             catch (Exception)
             {
@@ -255,14 +256,14 @@ namespace Daldarix.Cloud.Common
 
         private void ReadStream(DreamMessage message, Action<Int64> onProgress, Action<byte[]> onCompletion)
         {
-            // The result array is sized from the declared content length. If more bytes arrive
-            // than were declared, Array.Copy throws.
+            // The result is collected from the bytes actually read, whatever the declared content
+            // length.
             var totalBytesToRead = message.ContentLength;
             var s = message.ToStream();
 
             const int WINDOW_SIZE = 4096;
             var buffer = new byte[WINDOW_SIZE];
-            var response = new byte[totalBytesToRead];
+            var response = new System.IO.MemoryStream();
 
             long bytesRead = 0;
             // loop until nothing more is read
@@ -282,12 +283,12 @@ namespace Daldarix.Cloud.Common
                 // break when nothing is read
                 if (count == 0)
                 {
-                    onCompletion(response);
+                    onCompletion(response.ToArray());
                     break;
                 }
 
                 // copy the read content into the right place in overall content
-                Array.Copy(buffer, 0, response, bytesRead, count);
+                response.Write(buffer, 0, count);
 
                 bytesRead += count;
                 
