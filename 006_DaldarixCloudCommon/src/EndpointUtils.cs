@@ -72,8 +72,8 @@ namespace Daldarix.Cloud.Common
                                         .FirstOrDefault();
 
             System.Console.WriteLine("thisHost = {0}", thisHost);
-            // Throws NullReferenceException when no address matches the filter.
-            return thisHost.ToString();
+            // Returns an empty string when no address matches the filter.
+            return thisHost != null ? thisHost.ToString() : string.Empty;
         }
 
         /// <summary>
