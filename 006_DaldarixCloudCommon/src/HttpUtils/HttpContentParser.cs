@@ -104,7 +104,7 @@ namespace HttpUtils
         {
             if (!string.IsNullOrWhiteSpace(name) && !string.IsNullOrWhiteSpace(value))
             {
-                Parameters.Add(name.Trim(), value.Trim());
+                Parameters[name.Trim()] = value.Trim();
             }
         }
 
