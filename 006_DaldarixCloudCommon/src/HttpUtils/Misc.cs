@@ -25,7 +25,7 @@ namespace HttpUtils
                     }
                     else
                     {
-                        startPos = Array.IndexOf<byte>(searchWithin, serachFor[0], startPos + index);
+                        startPos = Array.IndexOf<byte>(searchWithin, serachFor[0], startPos + 1);
                         if (startPos == -1)
                         {
                             return -1;
