@@ -1,4 +1,6 @@
 using System;
+using System.Xml;
+using System.Xml.Serialization;
 
 namespace Daldarix.Cloud.Common
 {
@@ -30,6 +32,17 @@ namespace Daldarix.Cloud.Common
 
         public DateTime LastJobDispatchTime { get; set; }
 
+        [XmlIgnore]
         public TimeSpan AverageJobTime { get; set; }
+
+        /// <summary>
+        /// XmlSerializer cannot write a TimeSpan, so AverageJobTime travels under its own element name as a duration string.
+        /// </summary>
+        [XmlElement("AverageJobTime")]
+        public string AverageJobTimeXml
+        {
+            get { return XmlConvert.ToString(AverageJobTime); }
+            set { AverageJobTime = string.IsNullOrEmpty(value) ? TimeSpan.Zero : XmlConvert.ToTimeSpan(value); }
+        }
     }
 }
