@@ -85,9 +85,8 @@ namespace Daldarix.Cloud.Common
                         }
 
                         manifestDoc.Start("file-hash");
-                        // Relativized against the path as passed, not the full path, so a relative
-                        // argument works only if it appears inside the full file path.
-                        manifestDoc.Attr("file-name", RelativizeFilePathFromRoot(file, directoryPath));
+                        // Relativized against the full path, so a relative argument also works.
+                        manifestDoc.Attr("file-name", RelativizeFilePathFromRoot(file, fullDir));
                         manifestDoc.Value(fileHash);
                         manifestDoc.End();
                     } // foreach

@@ -130,6 +130,19 @@ namespace Daldarix.Tests.Cloud
 		}
 
 		[Fact]
+		public void ManifestOfARelativeFolderNamesTheFilesFromTheFolder()
+		{
+			string project = ProjectFolder.Create();
+			Uri here = new Uri(Environment.CurrentDirectory + Path.DirectorySeparatorChar);
+			string relative = Uri.UnescapeDataString(here.MakeRelativeUri(new Uri(project)).ToString()).Replace('/', Path.DirectorySeparatorChar);
+
+			XDoc manifest = UploadEngine.GenerateManifest(relative);
+
+			Dictionary<string, string> hashes = manifest["file-hashes/file-hash"].ToDictionary(h => h["@file-name"].AsText, h => h.AsInnerText);
+			Assert.Equal(new[] { "House.bif", ProjectFolder.TexturePath }.OrderBy(n => n), hashes.Keys.OrderBy(n => n));
+		}
+
+		[Fact]
 		public void FolderWithoutAssetsGivesNoManifest()
 		{
 			string project = ProjectFolder.Create();
