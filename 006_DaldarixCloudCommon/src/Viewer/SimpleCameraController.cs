@@ -85,9 +85,8 @@ namespace Daldarix.Cloud.Common.Viewer
             Float3 scale;
             Matrix34.Decompose(worldMatrix, out translation, out scale, out var rotation);
 
-            // Distance is taken from the translation's length, measured from the origin, not from
-            // the focus.
-            Distance = translation.Magnitude();
+            // Distance is taken from the translation's offset from the focus.
+            Distance = translation.Subtract(focus).Magnitude();
             Azimuth = -rotation.Y;
             Incline = -rotation.X;
             Twist = rotation.Z;
@@ -278,10 +277,15 @@ namespace Daldarix.Cloud.Common.Viewer
                         Point screenCenter = new Point(Width / 2, Height / 2);
 
                         // Angle between the previous and current cursor directions around the
-                        // screen center. At the exact center, normalizing a zero vector is
-                        // undefined.
+                        // screen center. At the exact center there is no direction, so the move
+                        // does not twist.
                         Float3 toMouseDown = new Float3(lastMouseLocation.X - screenCenter.X, lastMouseLocation.Y - screenCenter.Y, 0);
                         Float3 toMouse = new Float3(position.X - screenCenter.X, position.Y - screenCenter.Y, 0.0f);
+
+                        if(toMouseDown.Magnitude() == 0 || toMouse.Magnitude() == 0)
+                        {
+                            break;
+                        }
 
                         toMouseDown = toMouseDown.Normalize();
                         toMouse = toMouse.Normalize();
