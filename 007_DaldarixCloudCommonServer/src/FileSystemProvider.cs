@@ -56,6 +56,11 @@ namespace Daldarix.Cloud.Common.Server
 
         public double GetFileLength(string fileName)
         {
+            if (Directory.Exists(fileName))
+            {
+                return new DirectoryInfo(fileName).GetFiles("*", SearchOption.AllDirectories).Sum(f => (double)f.Length);
+            }
+
             var file = new FileInfo(fileName);
 
             return file.Length;
