@@ -90,10 +90,19 @@ namespace Daldarix.Cloud.Common.Server
 
 		public void ClearJob(Guid jobId)
 		{
-			// The id stays in the shared inclusionList after this call, so every later ClearJob
-			// also deletes every job added before it.
-			inclusionList.Add(jobId);
-			Process(inclusionList, ClearJobsIncluding);
+			// The id is held in the shared inclusionList only for the duration of this call.
+			lock (inclusionList)
+			{
+				inclusionList.Add(jobId);
+				try
+				{
+					Process(inclusionList, ClearJobsIncluding);
+				}
+				finally
+				{
+					inclusionList.Remove(jobId);
+				}
+			}
 		}
 
 		public void ClearJobsInclusive(IList<Guid> jobs)
@@ -156,11 +165,6 @@ namespace Daldarix.Cloud.Common.Server
 
 		public void Stop()
 		{
-			if (currentTaskTimer != null)
-			{
-				currentTaskTimer.Cancel();
-			}
-
 			// Waits for an in-flight sweep to finish so running is not cleared while folders are
 			// still being deleted.
 			while (busy)
@@ -168,6 +172,10 @@ namespace Daldarix.Cloud.Common.Server
 				Thread.Sleep(100);
 			}
 			running = false;
+			if (currentTaskTimer != null)
+			{
+				currentTaskTimer.Cancel();
+			}
 		}
 
 		public void Start()
@@ -177,7 +185,7 @@ namespace Daldarix.Cloud.Common.Server
 				running = true;
 				// First sweep runs 90 minutes after Start; RunCleanerThread then reschedules
 				// itself every DISK_MONITOR_INTERVAL_MINUTES.
-				TaskTimerFactory.Current.New(TimeSpan.FromMinutes(90), RunCleanerThread, null, TaskEnv.None);
+				currentTaskTimer = TaskTimerFactory.Current.New(TimeSpan.FromMinutes(90), RunCleanerThread, null, TaskEnv.None);
 			}
 		}
 
@@ -218,11 +226,14 @@ namespace Daldarix.Cloud.Common.Server
 			}
 			finally
 			{
+				// Rescheduled after Poll returns or throws, unless stopped, so sweeps are spaced
+				// from the end of one run to the start of the next.
+				if (running)
+				{
+					timer.Change(TimeSpan.FromMinutes(DISK_MONITOR_INTERVAL_MINUTES), TaskEnv.None);
+				}
 				busy = false;
 			}
-			// Rescheduled after Poll returns or throws normally, so sweeps are spaced from the end
-			// of one run to the start of the next.
-			timer.Change(TimeSpan.FromMinutes(DISK_MONITOR_INTERVAL_MINUTES), TaskEnv.None);
 		}
 
 		private void PurgeJob(string projectName, string jobId)
@@ -353,12 +364,12 @@ namespace Daldarix.Cloud.Common.Server
 					try
 					{
 						// Lines shorter than 36 characters, the length of a hyphenated Guid
-						// string, are dropped; read errors are ignored and leave the job
-						// unprotected.
+						// string, are dropped; read errors abort the sweep.
 						exclusions.AddRange(File.ReadAllLines(queueStateFileName).Where(l => !(string.IsNullOrEmpty(l) || l.Length < 36)));
 					}
 					catch
 					{
+						throw;
 					}
 				}
 				if (File.Exists(processorSchedulerStateFileName))
@@ -369,6 +380,7 @@ namespace Daldarix.Cloud.Common.Server
 					}
 					catch
 					{
+						throw;
 					}
 				}
 			}
