@@ -303,6 +303,7 @@ namespace Daldarix.Cloud.Common.Server
             catch (Exception ex)
             {
                 log.ErrorFormat("UploadReference (Copy) on {0} Exception: {1}", paths.ProjectFileName, ex.ToString());
+                return false;
             }
 
             // Compute the hash from the file and save it to the hash bif.
@@ -357,6 +358,7 @@ namespace Daldarix.Cloud.Common.Server
             catch (Exception ex)
             {
                 log.ErrorFormat("UploadReference (WriteAllBytes) on {0} Exception: {1}", paths.ProjectFileName, ex.ToString());
+                return false;
             }
 
             // Compute the hash from the file and save it to the hash bif.
@@ -585,6 +587,8 @@ namespace Daldarix.Cloud.Common.Server
         public static string GetJobRenderProgressAbsoluteFilename(Guid jobId)
         {
             var jobInfo = RebuildJobInfoFromId(jobId);
+            if (jobInfo == null)
+                return null;
             return GetUnfinishedJobOutputFile(jobInfo.UserName, jobInfo.ProjectName, jobId, jobInfo.RenderOutputSettings.MediaSettings.ImageFormat.GetExtension());
         }
 
