@@ -98,15 +98,14 @@ public abstract class AKeyframeAnimationVm : AAnimationViewModel
     /// <remarks>Not persisted. Used for preview purposes only.</remarks>
     public override double PathStart
     {
-        // With no keyframes the start reads as 0; the setter below has no such guard and needs at
-        // least one frame.
+        // With no keyframes the start reads as 0; the setter below does nothing without a frame.
         get { return StartFrame?.FrameTime ?? 0; }
         set
         {
             var start = StartFrame;
             // Setting the current start is a no-op, so no changing event is raised and no frame
             // moves.
-            if (start.FrameTime == value) return;
+            if (start == null || start.FrameTime == value) return;
             // Every frame shifts by the same offset, keeping the duration fixed; a start of 2 set
             // to 5 moves frames at 2, 4 and 7 to 5, 7 and 10.
             var move = (value - start.FrameTime);
