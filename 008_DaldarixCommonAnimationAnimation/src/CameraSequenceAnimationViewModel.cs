@@ -100,13 +100,14 @@ namespace Daldarix.Common.Animation.AnimationApplicationLayer.ViewModels
         public override IAnimatableDataModel AnimatableDataModel { get; }
 
         /// <summary>
-        /// With fewer than two visible camera keyframes the old labels are left in place rather
-        /// than cleared, since no segment can be formed.
+        /// With fewer than two visible camera keyframes the old labels are cleared and none are
+        /// added, since no segment can be formed.
         /// </summary>
         private void AdjustCameraLabels()
         {
             if (Frames.OfType<CameraSwitchKeyframeVm>().Count(frame => !frame.Hidden) < 2)
             {
+                CameraLabels.Clear();
                 return;
             }
 
