@@ -154,6 +154,14 @@ namespace Daldarix.Common.Animation.AnimationApplicationLayer.ViewModels
             {
                 RaisePropertyChanged(nameof(ElementColor));
             }
+            else if (e.PropertyName == nameof(LoopEndSegmentLength))
+            {
+                RaisePropertyChanged(nameof(LoopEndSegmentLength));
+            }
+            else if (e.PropertyName == nameof(EnableQuaternionRotation))
+            {
+                RaisePropertyChanged(nameof(EnableQuaternionRotation));
+            }
         }
 
         protected override void Dispose(bool disposing)
