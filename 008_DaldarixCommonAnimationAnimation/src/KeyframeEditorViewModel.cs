@@ -84,9 +84,9 @@ public class KeyframeEditorViewModel : BaseEditorViewModel<IAnimationKeyframeDat
     {
       if (!CameraCollection.Any() || !keyframeViewModels.OfType<CameraSwitchKeyframeVm>().Any()) return null;
       var tmp = keyframeViewModels.OfType<CameraSwitchKeyframeVm>().First();
-      // Throws if the keyframe's target camera is not in CameraCollection, e.g. when that camera
+      // Returns null if the keyframe's target camera is not in CameraCollection, e.g. when that camera
       // is no longer part of the project.
-      return CameraCollection.First(node => node.CameraDataModel == tmp.CameraToSwitch);
+      return CameraCollection.FirstOrDefault(node => node.CameraDataModel == tmp.CameraToSwitch);
     }
     set
     {
@@ -143,7 +143,7 @@ public class KeyframeEditorViewModel : BaseEditorViewModel<IAnimationKeyframeDat
       if (tangentRuleIn.HasValue)
         foreach (var item in keyframeViewModels)
           if (item is IChannelSetKeyframeViewModel viewModel)
-            viewModel.TangentRuleIn = tangentRuleIn.Value;
+            viewModel.TangentRuleIn = value.Value;
       RaiseThisPropertyChanged();
     }
   }
@@ -158,7 +158,7 @@ public class KeyframeEditorViewModel : BaseEditorViewModel<IAnimationKeyframeDat
       if (tangentRuleOut.HasValue)
         foreach (var item in keyframeViewModels)
           if (item is IChannelSetKeyframeViewModel viewModel)
-            viewModel.TangentRuleOut = tangentRuleOut.Value;
+            viewModel.TangentRuleOut = value.Value;
       RaiseThisPropertyChanged();
     }
   }
@@ -179,9 +179,10 @@ public class KeyframeEditorViewModel : BaseEditorViewModel<IAnimationKeyframeDat
             var dataModel = viewModel.AnimationKeyframeDataModel;
             // Each keyframe gets a cloned channel set that is then assigned through UiChanger, so
             // the change goes through the data model's ChannelData property rather than mutating
-            // the existing instance in place.
+            // the existing instance in place. Each change re-reads tensionIn from a selection that
+            // is only partly updated, so value is pushed rather than the field.
             var dataModelClone = (AnimationKeyframeChannelSet)dataModel.ChannelData.Clone();
-            dataModelClone.SetAllTensionIn(tensionIn.Value);
+            dataModelClone.SetAllTensionIn(value.Value);
             UiChanger.ChangeProperty(dataModel, "ChannelData", dataModelClone);
           }
 
@@ -202,7 +203,7 @@ public class KeyframeEditorViewModel : BaseEditorViewModel<IAnimationKeyframeDat
           {
             var dataModel = viewModel.AnimationKeyframeDataModel;
             var dataModelClone = (AnimationKeyframeChannelSet)dataModel.ChannelData.Clone();
-            dataModelClone.SetAllTensionOut(tensionOut.Value);
+            dataModelClone.SetAllTensionOut(value.Value);
             UiChanger.ChangeProperty(dataModel, "ChannelData", dataModelClone);
           }
 
@@ -223,7 +224,7 @@ public class KeyframeEditorViewModel : BaseEditorViewModel<IAnimationKeyframeDat
           {
             var dataModel = viewModel.AnimationKeyframeDataModel;
             var dataModelClone = (AnimationKeyframeChannelSet)dataModel.ChannelData.Clone();
-            dataModelClone.SetAllEaseIn(easeIn.Value);
+            dataModelClone.SetAllEaseIn(value.Value);
             UiChanger.ChangeProperty(dataModel, "ChannelData", dataModelClone);
           }
 
@@ -244,7 +245,7 @@ public class KeyframeEditorViewModel : BaseEditorViewModel<IAnimationKeyframeDat
           {
             var dataModel = viewModel.AnimationKeyframeDataModel;
             var dataModelClone = (AnimationKeyframeChannelSet)dataModel.ChannelData.Clone();
-            dataModelClone.SetAllEaseOut(easeOut.Value);
+            dataModelClone.SetAllEaseOut(value.Value);
             UiChanger.ChangeProperty(dataModel, "ChannelData", dataModelClone);
           }
 
@@ -357,6 +358,8 @@ public class KeyframeEditorViewModel : BaseEditorViewModel<IAnimationKeyframeDat
     EaseIn = null;
     EaseOut = null;
     AllKeyframesAreChannelSetKeyframes = false;
+    IsCameraSwitchingControlVisible = false;
+    IsCameraSwitchEditingEnabled = false;
   }
 
   /// <summary>
@@ -403,16 +406,16 @@ public class KeyframeEditorViewModel : BaseEditorViewModel<IAnimationKeyframeDat
         break;
       case "ChannelData":
       {
-        // Values are refreshed from the first channel-set keyframe only, without comparing the
-        // rest of the selection.
+        // Values are refreshed from the first channel-set keyframe and kept only if the rest of
+        // the selection agrees.
         var firstKeyframeViewModel = keyframeViewModels.OfType<ChannelSetKeyframeViewModel>().First();
         var dataModelChannelSet = (AnimationKeyframeChannelSet)firstKeyframeViewModel.AnimationKeyframeDataModel.ChannelData;
-        tangentRuleIn = firstKeyframeViewModel.TangentRuleIn;
-        tangentRuleOut = firstKeyframeViewModel.TangentRuleOut;
-        tensionIn = dataModelChannelSet.GetPredominantTensionIn();
-        tensionOut = dataModelChannelSet.GetPredominantTensionOut();
-        easeIn = dataModelChannelSet.GetPredominantEaseIn();
-        easeOut = dataModelChannelSet.GetPredominantEaseOut();
+        tangentRuleIn = GetInitialViewModelPropertyValue(firstKeyframeViewModel.TangentRuleIn, x => x.TangentRuleIn);
+        tangentRuleOut = GetInitialViewModelPropertyValue(firstKeyframeViewModel.TangentRuleOut, x => x.TangentRuleOut);
+        tensionIn = GetInitialPropertyValue(dataModelChannelSet.GetPredominantTensionIn(), x => x.GetPredominantTensionIn());
+        tensionOut = GetInitialPropertyValue(dataModelChannelSet.GetPredominantTensionOut(), x => x.GetPredominantTensionOut());
+        easeIn = GetInitialPropertyValue(dataModelChannelSet.GetPredominantEaseIn(), x => x.GetPredominantEaseIn());
+        easeOut = GetInitialPropertyValue(dataModelChannelSet.GetPredominantEaseOut(), x => x.GetPredominantEaseOut());
         RaisePropertyChanged(() => TangentRuleIn);
         RaisePropertyChanged(() => TangentRuleOut);
         RaisePropertyChanged(() => TensionIn);
@@ -424,10 +427,12 @@ public class KeyframeEditorViewModel : BaseEditorViewModel<IAnimationKeyframeDat
       }
       case "CameraToSwitch":
       {
-        var keyFrame = keyframeViewModels.OfType<CameraSwitchKeyframeVm>().First();
-        var currentNode = CameraCollection.First(n => n.CameraDataModel == keyFrame.CameraToSwitch);
-        // Mirrors a camera change made elsewhere into the picker; this throws if the camera is not
-        // listed.
+        var keyFrame = keyframeViewModels.OfType<CameraSwitchKeyframeVm>().FirstOrDefault();
+        var currentNode = keyFrame == null
+          ? null
+          : CameraCollection.FirstOrDefault(n => n.CameraDataModel == keyFrame.CameraToSwitch);
+        // Mirrors a camera change made elsewhere into the picker; an unlisted camera yields null,
+        // which the setter ignores.
         CurrentCamera = currentNode;
         break;
       }

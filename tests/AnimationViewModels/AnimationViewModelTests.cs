@@ -196,6 +196,32 @@ namespace Daldarix.Tests.AnimationViewModels
 		});
 
 		/// <summary>
+		/// Two keyframes of different tensions leave the field blank, also after one of them is
+		/// changed elsewhere; entering that keyframe's tension then reaches the other one too.
+		/// </summary>
+		[Fact]
+		public void KeyframeEditor_KeepsADifferingTensionBlankWhenOneKeyframeChanges() => InOpenDocument(() =>
+		{
+			var dolly = Keyed(coupe, 2f);
+			var drive = Keyed(van, 2f);
+			var uiChanger = document.Get<IUiChanger>();
+			var editor = new KeyframeEditorViewModel(uiChanger, document.Get<IAnimationDataProvider>());
+			var first = Row(uiChanger, dolly, 0);
+			editor.AddKeyframeToEdit(first);
+			editor.TensionIn = 0.5f;
+			editor.AddKeyframeToEdit(Row(uiChanger, drive, 0));
+			Assert.Null(editor.TensionIn);
+
+			var eased = (AnimationKeyframeChannelSet)first.AnimationKeyframeDataModel.ChannelData.Clone();
+			eased.SetAllEaseIn(0.25f);
+			uiChanger.ChangeProperty(first.AnimationKeyframeDataModel, "ChannelData", eased);
+			Assert.Null(editor.TensionIn);
+
+			editor.TensionIn = 0.5f;
+			Assert.Equal(0.5f, ((AnimationKeyframeChannelSet)drive.AnimationKeyframes.ElementAt(0).ChannelData).GetPredominantTensionIn());
+		});
+
+		/// <summary>
 		/// A keyframed animation of the model in the animation set, keyed at those times.
 		/// </summary>
 		private KeyframedAnimationDataModel Keyed(ModelInstanceDataModel model, params float[] times)
