@@ -35,8 +35,9 @@ namespace Daldarix.Common.Animation.AnimationApplicationLayer.ViewModels
             {
                 if (disposing)
                 {
-                    // Throws if the data model was never assigned before dispose.
-                    VideoAnimationDataModel.PropertyChanged -= DataModelPropertyChanged;
+                    // The data model may never have been assigned before dispose.
+                    if (VideoAnimationDataModel != null)
+                        VideoAnimationDataModel.PropertyChanged -= DataModelPropertyChanged;
                 }
 
                 _disposedValue = true;
