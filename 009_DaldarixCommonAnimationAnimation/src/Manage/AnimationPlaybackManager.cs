@@ -80,6 +80,7 @@ namespace Daldarix.Common.Animation.AnimationCore.Manage
             // Only removals of an animation reachable from the active set matter; the document
             // object then gets its animated copy's channel values back.
             if (e.Referrer is IAnimatableDataModel && e.Referent is IAnimationDataModel
+                && this.ActiveAnimationSet != null
                 && this.ActiveAnimationSet.CanReach((IAnimationDataModel)e.Referent))
             {
                 IBaseDataModel animatedDataModel = this.animationDataProvider.GetMappedDataModelDocumentToAnimation<IBaseDataModel>(e.Referrer);
@@ -360,7 +361,12 @@ namespace Daldarix.Common.Animation.AnimationCore.Manage
                             // An animation with no cached poser, such as a group or a baked clip
                             // whose asset is missing, is skipped here, which also skips the
                             // formation step below.
-                            if (poser == null) continue;
+                            if (poser == null)
+                            {
+                                if (resetAutoKeyframing)
+                                    animationChanger.ChangeProperty(animation, "EnableAutoKeyframing", true);
+                                continue;
+                            }
                             var VideoPoser = poser as VideoAnimationPoser;
                             if (VideoPoser != null)
                             {
