@@ -134,6 +134,10 @@ namespace Daldarix.Common.Animation.AnimationCore.Manage
             // silently.
             if (this.posers.ContainsKey(animation.Guid))
             {
+                if (this.posers[animation.Guid] is VideoAnimationPoser)
+                {
+                    ((VideoAnimationPoser)this.posers[animation.Guid]).AbortBackThred();
+                }
                 IPoser poser = this.BuildPoser(animation);
                 this.posers[animation.Guid] = poser;
                 this.InvokePoserChanged(animation);
@@ -221,6 +225,10 @@ namespace Daldarix.Common.Animation.AnimationCore.Manage
 
         private void projectDocument_ShuttingDown(object sender, EventArgs e)
         {
+            foreach (VideoAnimationPoser videoPoser in this.posers.Values.OfType<VideoAnimationPoser>())
+            {
+                videoPoser.AbortBackThred();
+            }
             this.posers.Clear();
         }
 
