@@ -18,7 +18,7 @@ namespace Daldarix.Common.Animation.AnimationUi.AnimationWizard
             SetButtonStates(WizardButton.CancelButton, true, true);
             SetButtonStates(WizardButton.ApplyButton, true, true);
             SetButtonStates(WizardButton.BackButton, PreviousPage != null, true);
-            SetButtonStates(WizardButton.NextButton, false, true);
+            SetButtonStates(WizardButton.NextButton, NextPage != null, true);
             // Links the next page's Back to this page. NextPage must not be null, or this throws.
             NextPage.PreviousPage = this;
         }
