@@ -19,7 +19,7 @@ namespace Daldarix.Common.Animation.AnimationUi.AnimationWizard
             SetButtonStates(WizardButton.CancelButton, true, true);
             SetButtonStates(WizardButton.ApplyButton, true, true);
             SetButtonStates(WizardButton.BackButton, PreviousPage != null, true);
-            SetButtonStates(WizardButton.NextButton, false, true);
+            SetButtonStates(WizardButton.NextButton, NextPage != null, true);
         }
 
         public WizardPage NextIsFixedTimePage { get; set; }
