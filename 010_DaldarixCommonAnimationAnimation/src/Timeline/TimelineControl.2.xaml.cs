@@ -188,12 +188,15 @@ namespace Daldarix.Common.Animation.AnimationUi.Timeline
 
             // Minimizing closes the edit panel and clears both selections, and zooms to the whole
             // timeline only when there is at least one animation.
-            this.viewModel.IsEditPanelOpen = false;
-            this.viewModel.SelectedAnimations.Clear();
-            this.viewModel.SelectedKeyframes.Clear();
-            if (this.viewModel.Animations.Count > 0)
+            if (this.viewModel != null)
             {
-                this.viewModel.ZoomToTimeline(true);
+                this.viewModel.IsEditPanelOpen = false;
+                this.viewModel.SelectedAnimations.Clear();
+                this.viewModel.SelectedKeyframes.Clear();
+                if (this.viewModel.Animations.Count > 0)
+                {
+                    this.viewModel.ZoomToTimeline(true);
+                }
             }
 
             // Equal min and max pin the minimized control to a 40 pixel strip; normal state lifts
@@ -993,9 +996,9 @@ namespace Daldarix.Common.Animation.AnimationUi.Timeline
                         {
                             viewModel.SelectedAnimations.Clear();
                         }
-                        // Keyframes that were already selected when the band started toggle off
-                        // when the band covers them, giving Shift-band toggle behaviour; removing
-                        // them from the snapshot makes the toggle happen only once per band.
+                        // Keyframes that were already selected when the band started stay
+                        // selected when the band covers them; removing them from the snapshot
+                        // makes them count as band-selected from then on.
                         if (this.previouslySelectedKeyframes.Contains(keyframeViewModel))
                         {
                             this.previouslySelectedKeyframes.Remove(keyframeViewModel);
