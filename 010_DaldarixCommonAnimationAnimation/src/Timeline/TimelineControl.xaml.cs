@@ -439,7 +439,7 @@ namespace Daldarix.Common.Animation.AnimationUi.Timeline
 
             IAnimationViewModel dropSourceGroup = (IAnimationViewModel)e.Data.GetData(typeof(IAnimationViewModel));
 
-            if (dropSourceGroup.IsNameBeingEdited)
+            if (dropSourceGroup == null || dropSourceGroup.IsNameBeingEdited)
                 return;
 
             DecideDropTarget(sender, e);
