@@ -41,6 +41,7 @@ namespace Daldarix.Common.Animation.Physics.Manage.Control
         public void AssignPath(IModelInstanceDataModel path)
         {
             _model = path;
+            _targetPathPointReached = false;
 
             var allPoints = _model.PathPoints.ToList();
             if (allPoints != null)
@@ -56,6 +57,7 @@ namespace Daldarix.Common.Animation.Physics.Manage.Control
         /// </summary>
         public void FirstUpdate()
         {
+            _targetPathPointReached = false;
             var allPoints = _model.PathPoints.ToList();
             if (allPoints == null)
                 return;
@@ -84,8 +86,8 @@ namespace Daldarix.Common.Animation.Physics.Manage.Control
 
         private void GetToTarget(CarPhysicsBridge car)
         {
-            // Set once the last point is reached with StopOnLastPathPoint, and never cleared, so
-            // the car brakes from then on.
+            // Set once the last point is reached with StopOnLastPathPoint, and cleared when the
+            // path is assigned or rewound, so the car brakes until then.
             if (_targetPathPointReached)
             {
                 _drivingDeviceState.Throttle = 0.0f;
