@@ -5,6 +5,7 @@ using System.Reflection;
 using Daldarix.Common.Animation.Physics.Contexts;
 using Daldarix.Common.Animation.Physics.Manage;
 using Daldarix.Common.AppFramework.Contexts;
+using Daldarix.Common.Base.GeometryMath;
 using Daldarix.Common.Base.Types;
 using Daldarix.Common.DataModel.Asset;
 using Daldarix.Common.DataModel.Contexts;
@@ -163,6 +164,22 @@ namespace Daldarix.Tests.Physics
 			Assert.Equal(new Float3(0, 2, 0), _crate.Position.d);
 			manager.DeleteSimulationState(manager.SimulationStates.Single());
 			Assert.Empty(manager.SimulationStates);
+		}
+
+		/// <summary>
+		/// A flat box (a floor) gets a quad before its eight corners; the box's triangles use its
+		/// own corners, not the quad's.
+		/// </summary>
+		[Fact]
+		public void FlatBox_TrianglesUseTheBoxCorners()
+		{
+			var vertices = new List<Float3>();
+			var indices = new List<int>();
+			_document.PhysicsHelpers.ExtractPhysicsMeshFromBox(new AxisAlignedBoundingBox(new Float3(0, 0, 0), new Float3(2, 0, 2)), Matrix34.Identity, ref vertices, ref indices);
+
+			Assert.Equal(12, vertices.Count);
+			Assert.Equal(42, indices.Count);
+			Assert.All(indices.Skip(6), index => Assert.InRange(index, 4, 11));
 		}
 
 		/// <summary>

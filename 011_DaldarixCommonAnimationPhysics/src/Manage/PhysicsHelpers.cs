@@ -232,6 +232,7 @@ namespace Daldarix.Common.Animation.Physics.Manage
                 IMeshWrapper meshWrapper = animationAssetAccessor.GetAsset(part.InventoryPart) as IMeshWrapper;
                 if (meshWrapper != null && meshWrapper.HasMesh())
                 {
+                    int baseIndex = vertexPositions.Count;
                     foreach (Float3 vertex in meshWrapper.Mesh.Vertices)
                     {
                         vertexPositions.Add(transformationMatrix34.Transform(vertex));
@@ -240,22 +241,22 @@ namespace Daldarix.Common.Animation.Physics.Manage
                     {
                         foreach (Int3 face in meshWrapper.Mesh.Faces)
                         {
-                            indices.Add(face.x);
-                            indices.Add(face.y);
-                            indices.Add(face.z);
+                            indices.Add(baseIndex + face.x);
+                            indices.Add(baseIndex + face.y);
+                            indices.Add(baseIndex + face.z);
                             // Collision is 2-sided
-                            indices.Add(face.x);
-                            indices.Add(face.z);
-                            indices.Add(face.y);
+                            indices.Add(baseIndex + face.x);
+                            indices.Add(baseIndex + face.z);
+                            indices.Add(baseIndex + face.y);
                         }
                     }
                     else if (meshWrapper.HasMesh() && meshWrapper.Mesh.HasFacesStrip)
                     {
                         foreach (Int3 face in MeshOperator.BuildFacesFromFacesStrip(meshWrapper.Mesh.FacesStrip))
                         {
-                            indices.Add(face.x);
-                            indices.Add(face.z);
-                            indices.Add(face.y);
+                            indices.Add(baseIndex + face.x);
+                            indices.Add(baseIndex + face.z);
+                            indices.Add(baseIndex + face.y);
                         }
                     }
                 }
@@ -276,21 +277,23 @@ namespace Daldarix.Common.Animation.Physics.Manage
                 Float3 bottomLeftFront = new Float3(aabb.min.X, aabb.max.Y, aabb.max.Z);
                 Float3 bottomRightFront = new Float3(aabb.max.X, aabb.max.Y, aabb.max.Z);
 
+                int quadBase = vertexPositions.Count;
                 vertexPositions.Add(matrix.Transform(bottomLeftBack));
                 vertexPositions.Add(matrix.Transform(bottomRightBack));
                 vertexPositions.Add(matrix.Transform(bottomLeftFront));
                 vertexPositions.Add(matrix.Transform(bottomRightFront));
 
-                indices.Add(0);
-                indices.Add(3);
-                indices.Add(1);
-                indices.Add(0);
-                indices.Add(2);
-                indices.Add(3);
+                indices.Add(quadBase + 0);
+                indices.Add(quadBase + 3);
+                indices.Add(quadBase + 1);
+                indices.Add(quadBase + 0);
+                indices.Add(quadBase + 2);
+                indices.Add(quadBase + 3);
             }
 
             // Corners 0 to 3 lie on the max Z face and corners 4 to 7 on the min Z face, each
             // listed counter-clockwise in XY. The index table below depends on this order.
+            int boxBase = vertexPositions.Count;
             vertexPositions.Add(matrix.Transform(new Float3(aabb.min.x, aabb.min.y, aabb.max.z)));
             vertexPositions.Add(matrix.Transform(new Float3(aabb.max.x, aabb.min.y, aabb.max.z)));
             vertexPositions.Add(matrix.Transform(new Float3(aabb.max.x, aabb.max.y, aabb.max.z)));
@@ -316,7 +319,7 @@ namespace Daldarix.Common.Animation.Physics.Manage
                     3, 2, 6,
                     6, 7, 3
                };
-            indices.AddRange(inds);
+            indices.AddRange(inds.Select(i => i + boxBase));
         }
 
 
