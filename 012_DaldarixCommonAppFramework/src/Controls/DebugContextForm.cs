@@ -172,6 +172,8 @@ namespace Daldarix.Common.AppFramework.Controls
 
         protected override void Dispose(bool disposing)
         {
+            if (disposing && this.rootContext != null)
+                this.rootContext.ContextsChanged -= this.events_ContextsChanged;
             if (disposing && this.components != null)
                 this.components.Dispose();
             base.Dispose(disposing);
