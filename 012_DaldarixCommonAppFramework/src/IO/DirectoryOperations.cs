@@ -43,7 +43,7 @@ namespace Daldarix.Common.AppFramework.IO
         }
         
         /// <summary>
-        /// False when the folder is missing or a read or write permission demand fails; other
+        /// False when the folder is missing or read or write access is denied; other
         /// exceptions propagate.
         /// </summary>
         public bool CanReadAndWrite(string path)
@@ -59,12 +59,20 @@ namespace Daldarix.Common.AppFramework.IO
                 // Test to see if the folder is readable
                 var fp = new FileIOPermission(FileIOPermissionAccess.Read, path);
                 fp.Demand();
+                Directory.GetFileSystemEntries( path );
 
                 // Test to see if the folder is writeable
                 var fp1 = new FileIOPermission(FileIOPermissionAccess.Write, path);
                 fp1.Demand();
+                using( File.Create( Path.Combine( path, Path.GetRandomFileName() ), 1, FileOptions.DeleteOnClose ) )
+                {
+                }
             }
             catch (SecurityException)
+            {
+                return false;
+            }
+            catch (global::System.UnauthorizedAccessException)
             {
                 return false;
             }
