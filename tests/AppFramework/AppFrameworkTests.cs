@@ -5,6 +5,7 @@ using System.IO;
 using Daldarix.Common.AppFramework;
 using Daldarix.Common.AppFramework.Contexts;
 using Daldarix.Common.AppFramework.Environment;
+using Daldarix.Common.AppFramework.Modes;
 using Daldarix.Common.Interfaces.IO;
 using Daldarix.Common.Interfaces.System;
 using Daldarix.Common.Interfaces.ViewModels;
@@ -144,6 +145,24 @@ namespace Daldarix.Tests.AppFramework
 			Assert.True(DaldarixFileOperations.ContainsDaldarixHotKeyFileExtension("keys.XML"));
 			Assert.False(DaldarixFileOperations.ContainsDaldarixPackageFileExtension("car.obj"));
 			Assert.False(DaldarixFileOperations.ContainsDaldarixPackageFileExtension("svpj"));
+		}
+	}
+
+	public class ModeTests
+	{
+		[Fact]
+		public void ManipulateMode_RemovedHandlerIsNoLongerCalled()
+		{
+			var mode = new ManipulateMode();
+			int calls = 0;
+			EventHandler<EventArgs> handler = (sender, e) => calls++;
+			mode.ModeChanged += handler;
+			mode.NextMode();
+
+			mode.ModeChanged -= handler;
+			mode.NextMode();
+
+			Assert.Equal(1, calls);
 		}
 	}
 }

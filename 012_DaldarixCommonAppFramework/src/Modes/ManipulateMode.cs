@@ -31,10 +31,10 @@ namespace Daldarix.Common.AppFramework.Modes
             add 
             {
                 // Subscribers are held weakly; the removal delegate detaches the wrapper once the
-                // target is gone, which is why remove does nothing.
+                // target is gone; remove detaches the wrapper of the handler.
                 internalModeChanged += EventHandlerUtils.MakeWeak(value, eh => { internalModeChanged -= eh; });
             }
-            remove { }
+            remove { internalModeChanged -= internalModeChanged.FindWeak(value); }
         }
 
         private event EventHandler<EventArgs> internalModeChanged;       

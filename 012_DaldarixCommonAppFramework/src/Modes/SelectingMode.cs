@@ -37,7 +37,7 @@ namespace Daldarix.Common.AppFramework.Modes
             {
                 internalModeChanged += EventHandlerUtils.MakeWeak(value, (eh) => { internalModeChanged -= eh; });
             }
-            remove { }
+            remove { internalModeChanged -= internalModeChanged.FindWeak(value); }
         }
 
         private event EventHandler<EventArgs> internalModeChanged;

@@ -182,13 +182,13 @@ namespace Daldarix.ObjectPanarchy.Panarchy.Container
         private event EventHandler<EventArgs> internalContextsChanged; 
 
         /// <summary>
-        /// Handlers are held weakly; remove does nothing, so a handler stays until its target is
-        /// collected and the weak wrapper unhooks itself.
+        /// Handlers are held weakly; the weak wrapper unhooks itself once its target is collected,
+        /// and remove detaches the wrapper of the handler.
         /// </summary>
         public event EventHandler<EventArgs> ContextsChanged
         {
             add { internalContextsChanged += value.MakeWeak((eh) =>{ internalContextsChanged -= eh; });}
-            remove { } // unnecessary, i've weakreferenced around it. relies on eh being called which is true in this implementation;
+            remove { internalContextsChanged -= internalContextsChanged.FindWeak(value); }
         }
 
         /// <summary>

@@ -22,5 +22,19 @@ namespace Daldarix.ObjectPanarchy.Panarchy.Misc
             IWeakEventHandler<E> wideh = (IWeakEventHandler<E>)wehConstructor.Invoke(new object[] { eventHandler, unregister });
             return wideh.Handler;
         }
+
+        /// <summary>
+        /// The wrapper MakeWeak made for the handler among the event's handlers, or null.
+        /// </summary>
+        public static System.EventHandler<E> FindWeak<E>(this System.EventHandler<E> subscribed, System.EventHandler<E> eventHandler) where E : System.EventArgs
+        {
+            foreach (System.EventHandler<E> weak in subscribed == null ? new Delegate[0] : subscribed.GetInvocationList())
+            {
+                var wideh = weak.Target as IWeakEventHandler<E>;
+                if (wideh != null && wideh.Wraps(eventHandler))
+                    return weak;
+            }
+            return null;
+        }
     }
 }

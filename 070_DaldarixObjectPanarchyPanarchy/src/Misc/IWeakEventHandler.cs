@@ -4,6 +4,8 @@ namespace Daldarix.ObjectPanarchy.Panarchy.Misc
     public interface IWeakEventHandler<E> where E : EventArgs
     {
         EventHandler<E> Handler { get; }
+
+        bool Wraps(EventHandler<E> eventHandler);
     }
 
     /// <summary>

@@ -11,6 +11,7 @@ namespace Daldarix.ObjectPanarchy.Panarchy.Misc
 
         private readonly WeakReference targetReference;
         private readonly OpenEventHandler openHandler;
+        private readonly System.Reflection.MethodInfo method;
         private readonly EventHandler<E> handler;
         private UnregisterCallback<E> unregister;
 
@@ -18,6 +19,7 @@ namespace Daldarix.ObjectPanarchy.Panarchy.Misc
         {
             targetReference = new WeakReference(eventHandler.Target);
             openHandler = (OpenEventHandler)Delegate.CreateDelegate(typeof(OpenEventHandler), eventHandler.Method);
+            method = eventHandler.Method;
             handler = Invoke;
             this.unregister = unregister;
         }
@@ -25,6 +27,11 @@ namespace Daldarix.ObjectPanarchy.Panarchy.Misc
         public EventHandler<E> Handler
         {
             get { return handler; }
+        }
+
+        public bool Wraps(EventHandler<E> eventHandler)
+        {
+            return eventHandler != null && eventHandler.Method == method && ReferenceEquals(eventHandler.Target, targetReference.Target);
         }
 
         public void Invoke(object sender, E e)
