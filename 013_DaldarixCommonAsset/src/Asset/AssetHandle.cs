@@ -194,7 +194,7 @@ namespace Daldarix.Common.Asset.Asset
             {
                 // Building a new Uri from its string keeps the clone from sharing the original's
                 // Uri instance.
-                clone.Uri = new Uri(Uri.ToString());
+                clone.Uri = new Uri(Uri.OriginalString, Uri.IsAbsoluteUri ? UriKind.Absolute : UriKind.Relative);
             }
 
             return clone;
