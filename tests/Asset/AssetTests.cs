@@ -62,6 +62,17 @@ namespace Daldarix.Tests.Asset
 		}
 
 		[Fact]
+		public void UriImageHandle_CloneKeepsARelativeUri()
+		{
+			var handle = new UriImageHandle { Uri = new Uri("textures/oak floor.png", UriKind.Relative) };
+
+			var clone = (UriImageHandle)handle.Clone(false);
+
+			Assert.Equal(handle.Uri, clone.Uri);
+			Assert.NotSame(handle.Uri, clone.Uri);
+		}
+
+		[Fact]
 		public void ImportSettings_MappingsRoundTrip()
 		{
 			var file = new Uri("file:///cad/engine.step");

@@ -50,12 +50,12 @@ namespace Daldarix.Common.Asset.Asset
         public override AssetHandle Clone(bool changeHandleGuid)
         {
             // The copy is rebuilt from the URI string so the clone gets its own Uri instance. A
-            // relative Uri would fail here, because the one-argument constructor expects an
-            // absolute URI.
+            // relative Uri is rebuilt with UriKind.Relative, because the one-argument constructor
+            // expects an absolute URI.
             UriImageHandle newAsset = (UriImageHandle)base.Clone(changeHandleGuid);
             if (Uri != null)
             {
-                newAsset.Uri = new Uri(Uri.ToString());
+                newAsset.Uri = Uri.IsAbsoluteUri ? new Uri(Uri.ToString()) : new Uri(Uri.OriginalString, UriKind.Relative);
             }
             return newAsset;
         }
