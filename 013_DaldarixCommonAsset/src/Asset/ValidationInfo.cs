@@ -244,7 +244,13 @@ namespace Daldarix.Common.Asset.Asset
 
 		public void ReadXml ( XmlReader reader )
 		{
+			reader.MoveToContent();
+			bool isEmptyElement = reader.IsEmptyElement;
 			reader.ReadStartElement();
+			if ( isEmptyElement )
+			{
+				return;
+			}
 			while ( reader.IsStartElement( "Entry" ) )
 			{
 				Uri lastUri        = new Uri( reader.GetAttribute( "Uri"          ) );
