@@ -150,7 +150,7 @@ namespace Daldarix.Common.Asset.Direct3DWrapper
                 if (mesh != null)
                 {
                     if (mesh.HasVertices && mesh.HasNormals && settings.ForcedPlane == null)
-                        settings.ForcedPlane = Plane.FromNormalAndPoint(mesh.Vertices[0], mesh.Normals[0]);
+                        settings.ForcedPlane = Plane.FromNormalAndPoint(mesh.Normals[0], mesh.Vertices[0]);
                 }
             }
         }
