@@ -353,12 +353,16 @@ namespace Daldarix.Common.Asset.Direct3DWrapper
         public object Clone()
         {
             // The clone shares the image and texture objects and keeps the same Guid. Resolution,
-            // format, description and IsRgbe are not copied and stay at their defaults.
+            // format, description and IsRgbe are copied as well.
             return new TextureWrapper()
             {
                 guid = this.guid,
                 assetImage = this.AssetImage,
                 assetTexture = this.AssetTexture,
+                imageResolution = this.imageResolution,
+                imageFormat = this.imageFormat,
+                description = this.description,
+                IsRgbe = this.IsRgbe,
                 doNormalMapConversion = this.doNormalMapConversion,
                 doNormalMapHeuristic = this.doNormalMapHeuristic
             };
