@@ -36,7 +36,7 @@ namespace Daldarix.Common.Asset.IO
         /// <summary>
         /// Constructor
         /// </summary>
-        public UriPathWrapper() : this(new Uri("")) 
+        public UriPathWrapper() : this(new Uri("", UriKind.Relative)) 
         {}
 
         /// <summary>
