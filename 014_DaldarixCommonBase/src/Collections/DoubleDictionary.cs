@@ -33,8 +33,12 @@ namespace Daldarix.Common.Base.Collections
 
             public void Add(TCKey key, TCValue value)
             {
-                // The forward side is written first; if the value already exists in reverse, that
-                // Add throws after the forward entry was stored and the two sides drift apart.
+                // A value that already exists in reverse is rejected before anything is stored,
+                // so the two sides stay in step.
+                if(reverse.dictionary.ContainsKey(value))
+                {
+                    throw new ArgumentException("The value is already held by another key.", "value");
+                }
                 dictionary.Add(key, value);
                 reverse.dictionary.Add(value, key);
             }
@@ -54,9 +58,13 @@ namespace Daldarix.Common.Base.Collections
 
             public bool Remove(TCKey key)
             {
-                // The key's value is read before removal; a missing key throws
-                // KeyNotFoundException here rather than returning false.
-                reverse.dictionary.Remove(dictionary[key]);
+                // The key's value is read before removal; a missing key returns false.
+                TCValue value;
+                if(!dictionary.TryGetValue(key, out value))
+                {
+                    return false;
+                }
+                reverse.dictionary.Remove(value);
                 return dictionary.Remove(key);
             }
 
@@ -83,13 +91,17 @@ namespace Daldarix.Common.Base.Collections
                 {
                     if(dictionary.ContainsKey(key))
                     {
+                        TCKey holder;
+                        if(reverse.dictionary.TryGetValue(value, out holder) && !dictionary.Comparer.Equals(holder, key))
+                        {
+                            throw new ArgumentException("The value is already held by another key.", "value");
+                        }
                         // The old value's reverse entry is removed first, so the old value no
                         // longer maps back to this key.
                         reverse.dictionary.Remove(dictionary[key]);
                         dictionary[key] = value;
-                        // Assigning through the reverse indexer silently takes over a value that
-                        // another key already holds, leaving that other key's forward entry
-                        // pointing at a value that no longer maps back to it.
+                        // A value held by another key was rejected above, so the reverse entry
+                        // only ever maps back to this key.
                         reverse.dictionary[value] = key;
                     }
                     else
@@ -105,8 +117,7 @@ namespace Daldarix.Common.Base.Collections
 
             public void Add(KeyValuePair<TCKey, TCValue> item)
             {
-                dictionary.Add(item.Key, item.Value);
-                reverse.dictionary.Add(item.Value, item.Key);
+                Add(item.Key, item.Value);
             }
 
             public void Clear()
@@ -153,8 +164,12 @@ namespace Daldarix.Common.Base.Collections
 
             public bool Remove(KeyValuePair<TCKey, TCValue> item)
             {
-                // A missing key throws KeyNotFoundException, and a key that holds another value
-                // throws ApplicationException instead of returning false.
+                // A missing key returns false; a key that holds another value throws
+                // ApplicationException instead of returning false.
+                if(!dictionary.ContainsKey(item.Key))
+                {
+                    return false;
+                }
                 if(dictionary[item.Key].Equals(item.Value))
                 {
                     return Remove(item.Key);
