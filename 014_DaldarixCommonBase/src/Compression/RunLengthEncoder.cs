@@ -72,7 +72,7 @@ namespace Daldarix.Common.Base.Compression
                 // see if we can find a run
                 for (int i = currentObjectIndex; i < objects.Count - 1; i++)
                 {
-                    if (objects[i].Equals(objects[i + 1]))
+                    if (object.Equals(objects[i], objects[i + 1]))
                     {
                         // A run is only recorded once it reaches the minimum length. Shorter equal
                         // stretches keep counting but stay unrecorded.
