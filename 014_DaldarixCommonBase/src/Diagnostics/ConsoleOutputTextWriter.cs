@@ -34,7 +34,6 @@ namespace Daldarix.Common.Base.Diagnostics
             // Whole strings are printed at once and bypass the line buffer, so they appear before
             // any pending partial line.
             ConsoleOutput.Print(value);
-            base.Write(value);
         }
     }
 }
