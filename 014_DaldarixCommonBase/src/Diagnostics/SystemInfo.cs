@@ -252,9 +252,9 @@ public class SystemInfo : ISystemInfo
 			}
 			sysMemory = -1L;
 			IList<ManagementObject> computerSystemInfo = GetComponentInfo(SystemComponent.ComputerSystem);
-			// This indexes [0] without the null and count check used for the other queries, so an
-			// empty or failed ComputerSystem query throws here.
-			if (computerSystemInfo[0]["TotalPhysicalMemory"] != null)
+			// This applies the same null and count check used for the other queries, so an
+			// empty or failed ComputerSystem query leaves the memory at -1.
+			if (computerSystemInfo != null && computerSystemInfo.Count > 0 && computerSystemInfo[0]["TotalPhysicalMemory"] != null)
 			{
 				if (!long.TryParse(computerSystemInfo[0]["TotalPhysicalMemory"].ToString(), out var totalMemory))
 				{
