@@ -15,14 +15,19 @@ namespace Daldarix.Common.Base.ExtensionMethods
 
         public static String Replace(this String source, String oldString, String newString, StringComparison comp)
         {
+            if (oldString != null && oldString.Length == 0)
+            {
+                throw new ArgumentException("String cannot be of zero length.", "oldString");
+            }
+
             // The next search starts after the inserted text, so a replacement containing
             // oldString is not matched again.
             for (var index = source.IndexOf(oldString, comp);
                  index > -1;
                  index = source.IndexOf(oldString, index + newString.Length, comp))
             {
-                // A null or empty oldString throws from IndexOf; empty is rejected by the
-                // framework.
+                // A null oldString throws from IndexOf; an empty one is rejected before the
+                // loop.
                 source = source.Remove(index, oldString.Length);
                 source = source.Insert(index, newString);
             }
