@@ -55,7 +55,7 @@ namespace Daldarix.Common.Base.GeometryMath
 			{
 				if (IsXAxisSplit)
 				{
-					if (bounds.min.x < SplitAt) // i.e. If our box bounds extend past our XAxis split
+					if (bounds.min.x < SplitAt || bounds.max.x <= SplitAt) // i.e. If our box bounds extend past our XAxis split
 					{
 						if (LChild.IntersectAny( geo, bounds ))
 							return true;
@@ -68,7 +68,7 @@ namespace Daldarix.Common.Base.GeometryMath
 				}
 				else
 				{
-					if (bounds.min.y < SplitAt)
+					if (bounds.min.y < SplitAt || bounds.max.y <= SplitAt)
 					{
 						if (LChild.IntersectAny( geo, bounds ))
 							return true;
@@ -103,13 +103,13 @@ namespace Daldarix.Common.Base.GeometryMath
 					// and hit, more than once.
 					if (bounds.max.x > SplitAt)
 						GChild.Insert( geo, bounds );
-					if (bounds.min.x < SplitAt)
+					if (bounds.min.x < SplitAt || bounds.max.x <= SplitAt)
 						LChild.Insert( geo, bounds );
 				} else
 				{
 					if (bounds.max.y > SplitAt)
 						GChild.Insert( geo, bounds );
-					if (bounds.min.y < SplitAt)
+					if (bounds.min.y < SplitAt || bounds.max.y <= SplitAt)
 						LChild.Insert( geo, bounds );
 				}
 			}
