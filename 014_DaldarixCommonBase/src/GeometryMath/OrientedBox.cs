@@ -97,9 +97,8 @@ namespace Daldarix.Common.Base.GeometryMath
 
 		public Float3[] GetSides()
 		{
-			// c is already in world space yet is fed through matrix again below, so the face
-			// points only line up when matrix leaves the box centre fixed.
-			Float3 c = this.GetCenter();
+			// c is in box space; each face point is carried through matrix below.
+			Float3 c = aabb.GetCenter();
 			Float3[] sidesTransformed = new Float3[6]
 				{
 				matrix.Transform(new Float3(c.X, c.Y, aabb.min.Z)),
@@ -224,7 +223,7 @@ namespace Daldarix.Common.Base.GeometryMath
 		public void Normalize()
 		{
 			//
-			// first scale the bounding box around its center
+			// first scale the bounding box, its center included
 			//
 			Float3 center = aabb.GetCenter();
 			// Despite the name this is the half extent of the box, e.g. min -1 and max 3 give
@@ -236,12 +235,12 @@ namespace Daldarix.Common.Base.GeometryMath
 			// Each half extent is multiplied by its axis length, e.g. half extent 2 with axis
 			// length 3 becomes 6, so the box keeps its world size once the axes are normalized
 			// below.
-			aabb.min.X = center.X - localCenter.X * scaleX;
-			aabb.max.X = center.X + localCenter.X * scaleX;
-			aabb.min.Y = center.Y - localCenter.Y * scaleY;
-			aabb.max.Y = center.Y + localCenter.Y * scaleY;
-			aabb.min.Z = center.Z - localCenter.Z * scaleZ;
-			aabb.max.Z = center.Z + localCenter.Z * scaleZ;
+			aabb.min.X = center.X * scaleX - localCenter.X * scaleX;
+			aabb.max.X = center.X * scaleX + localCenter.X * scaleX;
+			aabb.min.Y = center.Y * scaleY - localCenter.Y * scaleY;
+			aabb.max.Y = center.Y * scaleY + localCenter.Y * scaleY;
+			aabb.min.Z = center.Z * scaleZ - localCenter.Z * scaleZ;
+			aabb.max.Z = center.Z * scaleZ + localCenter.Z * scaleZ;
 
 			// Must come after the rescale above, which reads the axis lengths before they become
 			// 1.
