@@ -79,6 +79,14 @@ namespace Daldarix.Tests.Base
 		}
 
 		[Fact]
+		public void ClosestPointOnARayWithALongDirectionIsTheFootOfThePerpendicular()
+		{
+			Ray ray = new Ray(new Float3(1, 0, 0), new Float3(2, 0, 0));
+
+			AssertNear(new Float3(4, 0, 0), ray.CalcClosestPointUnbounded(new Float3(4, 3, 0)));
+		}
+
+		[Fact]
 		public void InvertUndoesScaleRotationAndTranslation()
 		{
 			Matrix34 m = Matrix34.Compose(new Float3(1, -2, 3), new Float3(2, 0.5f, 3), new Float3(0.3f, -0.7f, 1.1f));

@@ -65,8 +65,8 @@ namespace Daldarix.Common.Base.GeometryMath
 			// project the point on to the direction vector of the ray to get the "closest point"
 			//  the ray points in the direction of the direction.
 			//  the projection of the point on the ray equals the dot product
-			//  "T" is immediately returned as the value of the above dot product -- t was the "scale" of the ray (distance)
-			float ret = Float3.Dot( pointToRayStart, Direction );
+			//  "T" is the above dot product divided by the squared length of the direction -- t was the "scale" of the ray (distance)
+			float ret = Float3.Dot( pointToRayStart, Direction ) / Direction.Magnitude2();
 			// Equals the distance along the ray only when Direction is unit length.
 			return ret;
 		}
