@@ -15,6 +15,7 @@ namespace Daldarix.Common.Base.Net
 			socket = null;
 
 		private bool isServing = false;
+		private int servingClientPort = 0;
 
 		public delegate void BroadcasterNewDelegate(IPEndPoint address, string payload);
 		public event BroadcasterNewDelegate NewBroadcasterEvent;
@@ -75,6 +76,7 @@ namespace Daldarix.Common.Base.Net
 			}
 
 			socket.GetReceiveEvent<CDiscoveryQuery>().Event += Recv_DiscoveryQuery;
+			servingClientPort = clientPort;
 
 			isServing = true;
 		}
@@ -129,7 +131,8 @@ namespace Daldarix.Common.Base.Net
 			if (isServing)
 			{
 				SDiscoveryShutdown outdata = new SDiscoveryShutdown();
-				socket.SendGlob(outdata, IPAddress.Broadcast, socket.ReceivePort);
+				outdata.TargetPort = socket.ReceivePort;
+				socket.SendGlob(outdata, IPAddress.Broadcast, servingClientPort);
 				isServing = false;
 			}
 
