@@ -365,7 +365,12 @@ namespace Daldarix.Common.Base.Net
 			readstream.Seek(currentoffset, SeekOrigin.Begin);
 			int type = reader.ReadInt32();
 			int size = reader.ReadInt32();
-			if (size + 8 > remainingbytes)
+			if (size < 0)
+			{
+				// Corrupt header -> drop the remaining bytes
+				return false;
+			}
+			if (size > remainingbytes - 8)
 			{
 				// Not enough space for the rest of the glob -> save everything remaining for later
 				Unusedbuffer.SetLength(0);
@@ -387,6 +392,11 @@ namespace Daldarix.Common.Base.Net
 			IPEndPoint outendpoint, int type, int size)
 		{
 			NetGlobTypeEntry entry = GlobSet.GetType(type);
+			if (entry == null)
+			{
+				ConsoleOutput.Error("Network glob of unknown type " + type.ToString() + " received!");
+				return;
+			}
 			try
 			{
 				object deserializedObject = null;
