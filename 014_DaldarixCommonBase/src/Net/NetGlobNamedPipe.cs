@@ -11,6 +11,7 @@ namespace Daldarix.Common.Base.Net
 	public class NetGlobNamedPipe : NetGlobSocket, IDisposable
 	{
 		PipeStream pipeStream = null;
+		IAsyncResult pendingRead = null;
 		private const int BufferSize = 65536;
 
 		public NetGlobNamedPipe(NetGlobSet globSet) : base(globSet)
@@ -110,8 +111,16 @@ namespace Daldarix.Common.Base.Net
 				{
 					nRead = 0;
 
-					Recvbuffer.SetLength(NetGlobSocket.BUFFER_SIZE);
-					nRead = pipeStream.Read(Recvbuffer.GetBuffer(), 0, (int)Recvbuffer.Length);
+					if (pendingRead == null)
+					{
+						Recvbuffer.SetLength(NetGlobSocket.BUFFER_SIZE);
+						pendingRead = pipeStream.BeginRead(Recvbuffer.GetBuffer(), 0, (int)Recvbuffer.Length, null, null);
+					}
+					if (!pendingRead.IsCompleted)
+						break; // No data yet
+					IAsyncResult completedRead = pendingRead;
+					pendingRead = null;
+					nRead = pipeStream.EndRead(completedRead);
 					Recvbuffer.SetLength(nRead);
 
 					ConsoleOutput.Print("Net: Pipe Received " + nRead + " bytes.");
