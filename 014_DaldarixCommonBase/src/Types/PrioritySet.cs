@@ -20,8 +20,7 @@ namespace Daldarix.Common.Base.Types
 
         private readonly SortedList<int, T> list = new SortedList<int, T>();
         /// <summary>
-        /// -1 means empty; priorities below 0 added first will not become maxpriority, so
-        /// GetTopActor then throws.
+        /// -1 means empty; the first entry added to an empty set always becomes maxpriority.
         /// </summary>
         private int maxpriority = -1;
 
@@ -60,7 +59,7 @@ namespace Daldarix.Common.Base.Types
             {
                 // A new lower priority leaves the top unchanged and raises nothing.
                 list.Add(priority, actor);
-                if (priority > maxpriority)
+                if (list.Count == 1 || priority > maxpriority)
                 {
                     maxpriority = priority;
                     OnHighestPriorityChanged();
