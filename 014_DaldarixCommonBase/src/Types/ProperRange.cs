@@ -66,6 +66,7 @@ namespace Daldarix.Common.Base.Types
     {
         SteppedRange _range;
         float _current;
+        int _step;
         readonly float _iterVal;
 
         public SteppedRangeIterator(SteppedRange steppedRange)
@@ -77,14 +78,14 @@ namespace Daldarix.Common.Base.Types
 
         /// <summary>
         /// Current holds Min until the first call, which moves to Min plus one step. Iteration
-        /// stops once the next value would pass Max.
+        /// stops after the step that reaches Max.
         /// </summary>
         public bool MoveNext()
         {
-            var val = _current + _iterVal;
-            if (val <= _range.Max)
+            if (_step + 1 < _range.Steps)
             {
-                _current = val;
+                _step++;
+                _current = _range.GetValueAtStep(_step);
                 return true;
             }
 
@@ -93,6 +94,7 @@ namespace Daldarix.Common.Base.Types
 
         public void Reset()
         {
+            _step = 0;
             _current = _range.Min;
         }
 
