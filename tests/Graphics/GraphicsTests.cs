@@ -441,6 +441,18 @@ namespace Daldarix.Tests.Graphics
 		}
 	}
 
+	public class ProceduralTextureDataTests
+	{
+		[Fact]
+		public void SunSkyDataOfAnotherSizeIsNotTheSameTexture()
+		{
+			var small = new Daldarix.Common.Graphics.Direct3DWrapper.ProceduralSunSkyEnvironmentTextureData(new Int2(1024, 512));
+			var large = new Daldarix.Common.Graphics.Direct3DWrapper.ProceduralSunSkyEnvironmentTextureData(new Int2(4096, 2048));
+
+			Assert.False(small.Equals(large));
+		}
+	}
+
 	public class GraphicsMaterialTests
 	{
 		[Fact]

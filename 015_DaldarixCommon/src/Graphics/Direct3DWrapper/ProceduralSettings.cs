@@ -31,6 +31,16 @@ namespace Daldarix.Common.Graphics.Direct3DWrapper
                 return false;
             if (!(obj is ProceduralGaussPointTextureData))
                 return false;
+            var other = (ProceduralGaussPointTextureData)obj;
+            if (other.Points.Count != Points.Count)
+                return false;
+            for (int i = 0; i < Points.Count; i++)
+            {
+                var a = Points[i];
+                var b = other.Points[i];
+                if (!a.Dir.Equals(b.Dir) || !a.Color.Equals(b.Color) || a.Rho != b.Rho)
+                    return false;
+            }
             return true;
         }
 
@@ -64,10 +74,11 @@ namespace Daldarix.Common.Graphics.Direct3DWrapper
         public SkySettings Settings { get; set; }
 
         /// <summary>
-        /// Equality compares only Settings.
+        /// Equality compares the base data and Settings.
         /// </summary>
         public override bool Equals(object obj)
         {
+            if (!base.Equals(obj)) return false;
             if (!(obj is ProceduralSunSkyEnvironmentTextureData)) return false;
             return Settings.Equals((obj as ProceduralSunSkyEnvironmentTextureData).Settings);
         }
