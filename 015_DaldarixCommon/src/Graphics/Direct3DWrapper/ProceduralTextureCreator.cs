@@ -157,7 +157,7 @@ namespace Daldarix.Common.Graphics.Direct3DWrapper
                 SharpDX.DataRectangle[] dr = new SharpDX.DataRectangle[td.MipLevels * 6];
                 for (int i = 0; i < td.MipLevels; i++)
                 {
-                    dr[i] = FillFlatColor(data, i);
+                    dr[i] = FillFlatColor(new ProceduralFlatColorData(data.Color, new Int2(data.Res.x, data.Res.x)), i);
                     dr[i + td.MipLevels] = dr[i];
                     dr[i + td.MipLevels * 2] = dr[i];
                     dr[i + td.MipLevels * 3] = dr[i];
@@ -366,7 +366,7 @@ namespace Daldarix.Common.Graphics.Direct3DWrapper
                     }
                 }
                 ds.Seek(0, SeekOrigin.Begin);
-                DataBox db = new DataBox(ds.DataPointer, 4 * data.Res.x, 4 * data.Res.x * data.Res.y);
+                DataBox db = new DataBox(ds.DataPointer, 4 * res, 4 * res * res);
                 Texture3D tex = new Texture3D(deviceContext.Device, td, new DataBox[] { db });
                 return new Texture3DAdapter() { TextureResource = tex };
             }
