@@ -230,8 +230,18 @@ namespace Daldarix.Common.Graphics.Direct3DWrapper
 		///<inheritdoc/>
 		public override int GetHashCode()
 		{
-			// Uses the reference hash, so equal settings can give different hash codes.
-			return base.GetHashCode();
+			// Built from fields that take part in equality, so equal settings share a hash code.
+			unchecked
+			{
+				int hash = 17;
+				hash = hash * 31 + this.addressU.GetHashCode();
+				hash = hash * 31 + this.addressV.GetHashCode();
+				hash = hash * 31 + this.addressW.GetHashCode();
+				hash = hash * 31 + this.filter.GetHashCode();
+				hash = hash * 31 + this.doNormalMapConversion.GetHashCode();
+				hash = hash * 31 + this.doNormalMapHeuristic.GetHashCode();
+				return hash;
+			}
 		}
 		#endregion
 
