@@ -75,6 +75,11 @@ namespace Daldarix.Common.Graphics.Framework
 
                 RasterizerState raster = new RasterizerState(deviceContext.Device, rasterDesc);
                 deviceContext.ImmediateContext.Rasterizer.State = raster;
+                if (rasterState != null)
+                {
+                    rasterState.Dispose();
+                }
+                rasterState = raster;
 
                 rasterStateDirty = false;
             }
@@ -91,16 +96,27 @@ namespace Daldarix.Common.Graphics.Framework
                     IsStencilEnabled = false,
                     FrontFace = new DepthStencilOperationDescription
                     {
-                        Comparison = ZBufferFunction
+                        Comparison = ZBufferFunction,
+                        FailOperation = StencilOperation.Keep,
+                        DepthFailOperation = StencilOperation.Keep,
+                        PassOperation = StencilOperation.Keep
                     },
                     BackFace = new DepthStencilOperationDescription
                     {
-                        Comparison = ZBufferFunction
+                        Comparison = ZBufferFunction,
+                        FailOperation = StencilOperation.Keep,
+                        DepthFailOperation = StencilOperation.Keep,
+                        PassOperation = StencilOperation.Keep
                     },
                 };
 
                 DepthStencilState depth = new DepthStencilState(deviceContext.Device, depthDesc);
                 deviceContext.ImmediateContext.OutputMerger.DepthStencilState = depth;
+                if (depthStencilState != null)
+                {
+                    depthStencilState.Dispose();
+                }
+                depthStencilState = depth;
                 depthStencilStateDirty = false;
             }
 
@@ -125,6 +141,11 @@ namespace Daldarix.Common.Graphics.Framework
 
                 BlendState blend = new BlendState(deviceContext.Device, blendDesc);
                 deviceContext.ImmediateContext.OutputMerger.BlendState = blend;
+                if (blendState != null)
+                {
+                    blendState.Dispose();
+                }
+                blendState = blend;
                 blendStateDirty = false;
             }
 
@@ -501,6 +522,9 @@ namespace Daldarix.Common.Graphics.Framework
         private Comparison zBufferFunction;
         private ColorWriteMaskFlags enableColorWrite;
         private int depthBias;
+        private RasterizerState rasterState;
+        private DepthStencilState depthStencilState;
+        private BlendState blendState;
 
         /// <summary>
         /// Starting dirty makes the first apply push every group even if InitializeStateToDefaults
