@@ -64,9 +64,17 @@ namespace Daldarix.Common.Graphics.Framework
         /// </summary>
         public void ComputeNormalMap(IDeviceContext deviceContext)
         {
-            // The previous TextureResource reference is replaced without being disposed here, and
-            // a cached shaderView still points at the old resource.
+            // The previous TextureResource is disposed once replaced, and the cached shaderView
+            // is released so it is regenerated for the new resource.
+            var oldTexture = TextureResource;
             TextureResource = Texture2DUtils.ComputeNormalMap(deviceContext.Device, deviceContext.ImmediateContext, TextureResource, 0, SharpDX.Direct3D9.Channel.Red, 1.0f);
+            if (shaderView != null)
+            {
+                shaderView.Dispose();
+                shaderView = null;
+            }
+            if (oldTexture != null)
+                oldTexture.Dispose();
         }
 
         /// <summary>
