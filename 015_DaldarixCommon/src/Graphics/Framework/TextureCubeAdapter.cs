@@ -34,12 +34,15 @@ namespace Daldarix.Common.Graphics.Framework
             if (shaderView == null)
             {
                 // Without the TextureCube dimension the view would expose the faces as a plain 2D
-                // array, and shaders could not sample it as a cube. Only the dimension is set
-                // here.
+                // array, and shaders could not sample it as a cube. Format and mip range follow
+                // the texture.
                 ShaderResourceViewDescription desc = new ShaderResourceViewDescription()
                 {
+                    Format = TextureResource.Description.Format,
                     Dimension = ShaderResourceViewDimension.TextureCube
                 };
+                desc.TextureCube.MostDetailedMip = 0;
+                desc.TextureCube.MipLevels = TextureResource.Description.MipLevels;
                 shaderView = new ShaderResourceView(deviceContext.Device, TextureResource, desc);
             }
             return shaderView;
