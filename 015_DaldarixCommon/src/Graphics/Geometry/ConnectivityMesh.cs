@@ -258,6 +258,8 @@ namespace Daldarix.Common.Graphics.Geometry
         {
             foreach (var face1 in vfa.VertexAdjacency[v1].Faces)
             {
+                if (!mesh.HasFaces || face1 >= mesh.Faces.Count)
+                    continue;
                 var f1 = mesh.Faces[face1];
                 // Matches the directed edge v1 to v2 in the face winding, and nextVert is the
                 // third vertex that completes it.
