@@ -265,6 +265,21 @@ namespace Daldarix.Tests.Graphics
 		}
 
 		[Fact]
+		public void TangentsFollowTheSurfaceWhenTheMeshIsStretched()
+		{
+			Mesh floor = TestMeshes.Floor();
+			float s = (float)Math.Sqrt(0.5);
+			floor.CreateTangentList();
+			for (int i = 0; i < floor.Vertices.Count; i++)
+				floor.AddTangent(new Float3(s, 0, s));
+
+			floor.Transform(Matrix34.Scale(new Float3(2, 1, 1)));
+
+			Float3 stretched = new Float3(2, 0, 1).Normalize();
+			Assert.All(floor.Tangents, t => TestMeshes.AssertNear(stretched, t));
+		}
+
+		[Fact]
 		public void NormalsAgainstTheWindingAreTurnedAndCleanupDropsDegenerateFaces()
 		{
 			Mesh floor = TestMeshes.Floor();

@@ -919,11 +919,10 @@ namespace Daldarix.Common.Graphics.Geometry
 
             if (HasTangents)
             {
-                // Tangents get the same inverse-transpose matrix as the normals and are
-                // renormalised in the same way.
-                Matrix34 n = Matrix34.Transpose(transform).Invert();
+                // Tangents lie in the surface, so they get the transform itself without its
+                // translation, and are renormalised in the same way as the normals.
                 for (int i = firstvert; i < firstvert + numverts; i++)
-                    _tangents[i] = n.Transform(_tangents[i]).Normalize();
+                    _tangents[i] = transform.Transform3x3(_tangents[i]).Normalize();
             }
 
             // A negative determinant means the transform mirrors the mesh, so swapping y and z in
@@ -1088,7 +1087,7 @@ namespace Daldarix.Common.Graphics.Geometry
             {
                 // Each vertex owns 9 one-sided PRT values and 9 compressed bytes. The source data
                 // for a vertex starts at index * 9. For example, vertex 4 covers entries 36 to 44.
-                if (_prtData.CompressedSelfShadowCoeffs != null)
+                if (_prtData.CompressedSelfShadowCoeffs != null && _prtData.CompressedSelfShadowCoeffs.Count > 0)
                 {
                     // init dest buffer if it's not already there
                     if (destinationMesh._prtData.CompressedSelfShadowCoeffs == null)
@@ -1099,7 +1098,7 @@ namespace Daldarix.Common.Graphics.Geometry
                         destinationMesh._prtData.CompressedSelfShadowCoeffs.Add(_prtData.CompressedSelfShadowCoeffs[index * 9 + i]);
                     }
                 }
-                if (_prtData.SelfShadowCoeffs != null)
+                if (_prtData.SelfShadowCoeffs != null && _prtData.SelfShadowCoeffs.Count > 0)
                 {
                     // init dest buffer if it's not already there
                     if (destinationMesh._prtData.SelfShadowCoeffs == null)
@@ -1342,9 +1341,9 @@ namespace Daldarix.Common.Graphics.Geometry
             }
             if (HasFacesStrip)
             {
-                // The strip list is handed over as the same list object, not copied, so the clone
-                // and this mesh share strip data.
-                clonemesh.CreateFacesStripList(_facesStrip);
+                // The strip list is copied into a new list, so the clone and this mesh do not
+                // share strip data.
+                clonemesh.CreateFacesStripList(new List<int>(_facesStrip));
             }
             if (HasLines)
             {
