@@ -406,6 +406,8 @@ namespace Daldarix.Common.Graphics.Geometry
 			}
 			catch (EndOfStreamException)
 			{
+				ConsoleOutput.Error("LuxT load: Aborting!: File ended before chunk data was complete");
+				return null;
 			}
 			return mesh;
 		}
