@@ -356,6 +356,20 @@ namespace Daldarix.Tests.Graphics
 		}
 
 		[Fact]
+		public void QuadrantKeepsTheBakedOcclusionOfItsVertices()
+		{
+			Mesh floor = TestMeshes.Floor();
+			floor.CreateTwoSidedAOCoeffList();
+			for (int i = 0; i < floor.Vertices.Count; i++)
+				floor.AddTwoSidedAOCoeffs(new[] { i * 0.1f, i * 0.1f + 0.05f });
+
+			IMesh corner = MeshOperator.GetMeshSectionInQuadrant(floor, MeshOperator.PlaneType.XZ, MeshOperator.QuadrantType.PosPos, false, null, 0, 0);
+
+			Assert.Equal(new Float3(1, 0, 1), corner.Vertices.Single());
+			Assert.Equal(new[] { 0.2f, 0.25f }, corner.TwoSidedAOData.AOCoeffs);
+		}
+
+		[Fact]
 		public void SplitKeepsEveryPartUnderTheFaceLimit()
 		{
 			IMesh torus = ProceduralMeshCreator.GenerateTorus(new ProceduralTorusData(1, 0.2f));

@@ -551,7 +551,7 @@ namespace Daldarix.Common.Graphics.Geometry
 
         public void AddTwoSidedCompressedAOCoeffsAtVertex(int vert, IMesh sourceMesh)
         {
-            if (sourceMesh.TwoSidedAOData.CompressedAOCoeffs == null)
+            if (sourceMesh.TwoSidedAOData.CompressedAOCoeffs == null || sourceMesh.TwoSidedAOData.CompressedAOCoeffs.Count == 0)
             {
                 return;
             }
@@ -561,7 +561,7 @@ namespace Daldarix.Common.Graphics.Geometry
 
         public void AddTwoSidedAOCoeffsAtVertex(int vert, IMesh sourceMesh)
         {
-            if (sourceMesh.TwoSidedAOData.AOCoeffs == null)
+            if (sourceMesh.TwoSidedAOData.AOCoeffs == null || sourceMesh.TwoSidedAOData.AOCoeffs.Count == 0)
             {
                 return;
             }

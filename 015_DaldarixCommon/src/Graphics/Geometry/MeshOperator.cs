@@ -1124,8 +1124,12 @@ namespace Daldarix.Common.Graphics.Geometry
 						finalMesh.AddTwoSidedPRTCoeffsAtVertex(i, reflectedMesh);
 					}
 
-					if (reflectedMesh.HasTwoSidedAOCoeffs && reflectedMesh.TwoSidedAOData.CompressedAOCoeffs != null)
-						finalMesh.AddTwoSidedCompressedAOCoeffsAtVertex(i, reflectedMesh);
+					if (reflectedMesh.HasTwoSidedAOCoeffs)
+					{
+						if (reflectedMesh.TwoSidedAOData.CompressedAOCoeffs != null)
+							finalMesh.AddTwoSidedCompressedAOCoeffsAtVertex(i, reflectedMesh);
+						finalMesh.AddTwoSidedAOCoeffsAtVertex(i, reflectedMesh);
+					}
 				}
 			}
 

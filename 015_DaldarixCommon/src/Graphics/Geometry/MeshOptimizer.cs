@@ -54,6 +54,8 @@ namespace Daldarix.Common.Graphics.Geometry
                 {
                     projected.CreateTwoSidedAOCoeffList(projected.Vertices.Count);
                     projected.CreateTwoSidedCompressedAOCoeffList(projected.Vertices.Count);
+                    projected.TwoSidedAOData.AoCoeffBias = mesh.TwoSidedAOData.AoCoeffBias;
+                    projected.TwoSidedAOData.AoCoeffScale = mesh.TwoSidedAOData.AoCoeffScale;
                 }
                 // Only the channel layout is copied here; coordinates are appended per kept
                 // vertex, so each channel stays the same length as the vertex list.
@@ -182,6 +184,12 @@ namespace Daldarix.Common.Graphics.Geometry
                         projected.AddTwoSidedPRTCoeffsAtVertex(mappedvertindex, mesh);
                     }
 
+                    if (mesh.HasTwoSidedAOCoeffs)
+                    {
+                        projected.AddTwoSidedAOCoeffsAtVertex(mappedvertindex, mesh);
+                        projected.AddTwoSidedCompressedAOCoeffsAtVertex(mappedvertindex, mesh);
+                    }
+
                     for (int textureChannel = 0; textureChannel < mesh.TextureCoordinates.NumberOfChannels; textureChannel++)
                     {
                         projected.TextureCoordinates[textureChannel].
@@ -278,6 +286,8 @@ namespace Daldarix.Common.Graphics.Geometry
                 {
                     projected.CreateTwoSidedAOCoeffList(projected.Vertices.Count);
                     projected.CreateTwoSidedCompressedAOCoeffList(projected.Vertices.Count);
+                    projected.TwoSidedAOData.AoCoeffBias = mesh.TwoSidedAOData.AoCoeffBias;
+                    projected.TwoSidedAOData.AoCoeffScale = mesh.TwoSidedAOData.AoCoeffScale;
                 }
                 projected.TextureCoordinates.CopyChannelTypesOnly(mesh.TextureCoordinates);
                 
@@ -380,6 +390,12 @@ namespace Daldarix.Common.Graphics.Geometry
                         {
                             projected.AddTwoSidedPRTCoeffsAtVertex(mappedvertindex, mesh);
                         }
+                    }
+
+                    if (mesh.HasTwoSidedAOCoeffs)
+                    {
+                        projected.AddTwoSidedAOCoeffsAtVertex(mappedvertindex, mesh);
+                        projected.AddTwoSidedCompressedAOCoeffsAtVertex(mappedvertindex, mesh);
                     }
 
                     for (int textureChannel = 0;
