@@ -386,7 +386,7 @@ namespace Daldarix.Common.Graphics.Geometry
                             projected.TwoSidedPrtData.PrtCoeffScale = mesh.TwoSidedPrtData.PrtCoeffScale;
                             projected.AddTwoSidedCompressedPRTCoeffsAtVertex(mappedvertindex, mesh);
                         }
-                        else if (mesh.TwoSidedPrtData.SelfShadowCoeffs != null)
+                        if (mesh.TwoSidedPrtData.SelfShadowCoeffs != null)
                         {
                             projected.AddTwoSidedPRTCoeffsAtVertex(mappedvertindex, mesh);
                         }
