@@ -79,9 +79,8 @@ namespace Daldarix.Common.Graphics.Material
 
             var enumEntries = enumParam.Entries;
 
-            // An index at or past the entry count is ignored. A negative index is not rejected
-            // here and reaches ElementAt.
-            if (enumEntries.Count <= value)
+            // An index at or past the entry count, or a negative index, is ignored.
+            if (value < 0 || enumEntries.Count <= value)
                 return;
 
             // The enum keeps its entry list and switches only the selected string representation.
