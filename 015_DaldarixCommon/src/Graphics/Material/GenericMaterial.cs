@@ -235,7 +235,17 @@ namespace Daldarix.Common.Graphics.Material
 
 		public override int GetHashCode()
 		{
-			return base.GetHashCode();
+			unchecked
+			{
+				int hash = 17;
+				hash = hash * 31 + this.roughness.GetHashCode();
+				hash = hash * 31 + this.insideRoughness.GetHashCode();
+				hash = hash * 31 + this.indexOfRefraction.GetHashCode();
+				hash = hash * 31 + this.colorDensity.GetHashCode();
+				hash = hash * 31 + this.useFresnelTransparency.GetHashCode();
+				hash = hash * 31 + this.twoSidedRendering.GetHashCode();
+				return hash;
+			}
 		}
 
 		#endregion //Boilerplate
