@@ -496,6 +496,15 @@ namespace Daldarix.Tests.Graphics
 		}
 
 		[Fact]
+		public void MetalBecomesAReflectingLook2Material()
+		{
+			Look2Material look = MaterialConverter.ConvertToLook2Material(new MetalMaterial());
+
+			Assert.True(look.ReflectionIsActive);
+			Assert.Equal(1f, look.Reflectivity);
+		}
+
+		[Fact]
 		public void DsPbrMaterialTakesTheCatalogueDefaultsAndClonesItsParameters()
 		{
 			var metal = new DsPbrMaterial { IsPredefined = true, MaterialSubType = "metal", MaterialDefinitionInfo = DsPbrMaterialDefinitionParser.GetMaterialDefinitionInfo("metal") };

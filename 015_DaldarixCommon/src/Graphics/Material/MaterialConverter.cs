@@ -359,6 +359,7 @@ namespace Daldarix.Common.Graphics.Material
                 // CookTorranceFresnel0, not Fresnel0.
                 result.FresnelParameters = new Float3(m.CookTorranceFresnel0, 1.0f - m.CookTorranceFresnel0, 5.0f);
                 result.Reflectivity = 1.0f;
+                result.ReflectionIsActive = true;
                 result.ReflectionIsColored = true;
             }
 
