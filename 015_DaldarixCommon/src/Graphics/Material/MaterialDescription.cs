@@ -317,7 +317,9 @@ namespace Daldarix.Common.Graphics.Material
     /// </summary>
     public override int GetHashCode()
     {
-      return ((((((((((((0 << 1 | (this.EnableEmissive ? 1 : 0)) << 1 | (this.EnableDiffuse ? 1 : 0)) << 1 | (this.EnableSpecular ? 1 : 0)) << 1 | (this.EnableIBLDiffuse ? 1 : 0)) << 1 | (this.EnableTransparency ? 1 : 0)) << 1 | (this.EnableIBLSpecular ? 1 : 0)) << 1 | (this.EnablePBR ? 1 : 0)) << 1 | (this.EnablePBRMetallicFlakes ? 1 : 0)) << 1 | (this.EnableGroundShadow ? 1 : 0)) << 1 | (this.EnableLightingShadow ? 1 : 0)) << 8 | (int)this.PostProcessFilter) << 3 | (int)this.SpecialOutput) << 6 | this.PostProcessStage;
+      // Lighting flags only count when Equals compares them.
+      bool lLit = (this.SpecialOutput == SpecialOutputEnum.None) && (this.PostProcessFilter == PostProcessFilterEnum.None);
+      return ((((((((((((0 << 1 | (lLit && this.EnableEmissive ? 1 : 0)) << 1 | (lLit && this.EnableDiffuse ? 1 : 0)) << 1 | (lLit && this.EnableSpecular ? 1 : 0)) << 1 | (lLit && this.EnableIBLDiffuse ? 1 : 0)) << 1 | (this.EnableTransparency ? 1 : 0)) << 1 | (lLit && this.EnableIBLSpecular ? 1 : 0)) << 1 | (lLit && this.EnablePBR ? 1 : 0)) << 1 | (lLit && this.EnablePBRMetallicFlakes ? 1 : 0)) << 1 | (lLit && this.EnableGroundShadow ? 1 : 0)) << 1 | (lLit && this.EnableLightingShadow ? 1 : 0)) << 8 | (int)this.PostProcessFilter) << 3 | (int)this.SpecialOutput) << 6 | this.PostProcessStage;
     }
 
     /// <summary>
