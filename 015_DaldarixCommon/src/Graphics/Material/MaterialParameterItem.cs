@@ -69,7 +69,11 @@ namespace Daldarix.Common.Graphics.Material
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            // The value is left out because floating values match within a tolerance.
+            unchecked
+            {
+                return (StringComparer.OrdinalIgnoreCase.GetHashCode(ParameterName) * 397) ^ TextureReferenceGuid.GetHashCode();
+            }
         }
     }
 }
