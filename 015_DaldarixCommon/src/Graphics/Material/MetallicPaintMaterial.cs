@@ -386,7 +386,7 @@ namespace Daldarix.Common.Graphics.Material
         return false;
       }
       MetallicPaintMaterial lMat = (MetallicPaintMaterial)obj;
-      return lMat.clearCoat == this.clearCoat && lMat.baseColor == this.baseColor && lMat.baseEdgeColor == this.baseEdgeColor && lMat.baseEdgeBias == this.baseEdgeBias && lMat.metalColor == this.metalColor && lMat.metalCoverage == this.metalCoverage && lMat.showClearcoatHighlight == this.showClearcoatHighlight && lMat.clearCoatRoughness == this.clearCoatRoughness && lMat.metalDistribution == this.metalDistribution && lMat.metalFlakeAngleDistribution == this.metalFlakeAngleDistribution && lMat.enableFlakes == this.enableFlakes;
+      return lMat.clearCoat == this.clearCoat && lMat.baseColor == this.baseColor && lMat.baseEdgeColor == this.baseEdgeColor && lMat.baseEdgeBias == this.baseEdgeBias && lMat.metalColor == this.metalColor && lMat.metalCoverage == this.metalCoverage && lMat.metalRoughness == this.metalRoughness && lMat.clearCoatColor == this.clearCoatColor && lMat.showClearcoatHighlight == this.showClearcoatHighlight && lMat.clearCoatRoughness == this.clearCoatRoughness && lMat.metalDistribution == this.metalDistribution && lMat.metalFlakeAngleDistribution == this.metalFlakeAngleDistribution && lMat.enableFlakes == this.enableFlakes;
     }
 
     public override int GetHashCode()
