@@ -361,13 +361,13 @@ namespace Daldarix.Common.Graphics.Material
                 return false;
             }
 
-            // Film thickness and film IOR are not compared, so materials that differ only in those
-            // count as equal.
+            // Film thickness and film IOR are compared along with the other behavior fields.
             var mat = (ThinFilmMaterial)obj;
             return mat.glassColor == glassColor && mat.roughness == roughness && mat.indexOfRefraction == indexOfRefraction
                                                 && mat.indexOfRefractionOut == indexOfRefractionOut && mat.twoSidedRendering == twoSidedRendering
                                                 && mat.colorDensity == colorDensity && mat.filmThicknessNoiseScale == filmThicknessNoiseScale
-                                                && mat.filmthicknessminmultiplier == filmthicknessminmultiplier;
+                                                && mat.filmthicknessminmultiplier == filmthicknessminmultiplier
+                                                && mat.filmthickness == filmthickness && mat.filmIOR == filmIOR;
         }
 
         public override int GetHashCode()
