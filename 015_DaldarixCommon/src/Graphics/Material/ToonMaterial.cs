@@ -133,7 +133,10 @@ namespace Daldarix.Common.Graphics.Material
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            unchecked
+            {
+                return (diffuseColor.GetHashCode() * 397) ^ ramp;
+            }
         }
     }
 }
