@@ -63,10 +63,19 @@ namespace Daldarix.Common.Interfaces.Asset
         protected AssetException(SerializationInfo serializationInfo, StreamingContext streamingContext)
             : base(serializationInfo, streamingContext)
         {
-            // Reads a value named "AssetHandle". The types shown never write that name in their
-            // own GetObjectData, so a plain round trip can lack it, in which case GetValue throws
-            // SerializationException.
+            // Reads the value named "AssetHandle" written by GetObjectData.
             AssetHandle = (IAssetHandle)serializationInfo.GetValue("AssetHandle", typeof(IAssetHandle));
+        }
+
+        /// <summary>
+        /// Sets the serialization info with the asset handle.
+        /// </summary>
+        /// <param name="info">The serialization info.</param>
+        /// <param name="context">The streaming context.</param>
+        public override void GetObjectData(SerializationInfo info, StreamingContext context)
+        {
+            base.GetObjectData(info, context);
+            info.AddValue("AssetHandle", AssetHandle, typeof(IAssetHandle));
         }
     }
 }
