@@ -79,6 +79,19 @@ namespace Daldarix.Common.Interfaces.Asset
         {
             // Reads "Uri" with the Uri type, while UriException writes it as a string.
             Uri = (Uri)serializationInfo.GetValue("Uri", typeof(Uri));
+            ReferencingUri = (Uri)serializationInfo.GetValue("ReferencingUri", typeof(Uri));
+        }
+
+        /// <summary>
+        /// Sets the <see cref="SerializationInfo"/> with information about the exception.
+        /// </summary>
+        /// <param name="info">The serialization info.</param>
+        /// <param name="context">The streaming context.</param>
+        public override void GetObjectData(SerializationInfo info, StreamingContext context)
+        {
+            base.GetObjectData(info, context);
+            info.AddValue("Uri", Uri, typeof(Uri));
+            info.AddValue("ReferencingUri", ReferencingUri, typeof(Uri));
         }
 
     }
