@@ -73,9 +73,10 @@ namespace Daldarix.Common.Interfaces.Asset
         protected UriException(
             SerializationInfo info,
             StreamingContext context)
+            : base(info, context)
         {
-            // This constructor does not chain to the base serialization constructor, so base
-            // exception data is not read back. The Uri is rebuilt from its stored string.
+            // Base exception data is read back by the base serialization constructor. The Uri
+            // is rebuilt from its stored string.
             Uri = new Uri(info.GetString("Uri"));
             string referencingUriString = info.GetString("ReferencingUri");
 
