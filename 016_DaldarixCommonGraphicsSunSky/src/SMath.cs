@@ -112,10 +112,12 @@ namespace Daldarix.Common.Graphics.SunSky
             // Inputs at or near ±1 return ±pi/2 directly instead of evaluating the rational curve.
             if (Math.Abs(x) >= 0.999f) return 1.5707964f * Math.Sign(x); // NaN fix
 
+            float sign = x < 0 ? -1f : 1f;
+            x = Math.Abs(x);
             float y = 2 * x - 1;
             float y2 = y * y;
             float y3 = y2 * y;
-            return ((((0.56891114f - (0.2644381f * x)) - (0.42126116f * y2)) +
+            return sign * ((((0.56891114f - (0.2644381f * x)) - (0.42126116f * y2)) +
                      (0.14756224f * y3)) /
                     ((((2.0060222f - (2.3436852f * x)) + (0.33164066f * y2)) + (0.026071357f * y3))));
         }
