@@ -369,7 +369,7 @@ public class SkyBuilder
 			bool canInterpolate = false;
 			int left = 0;
 			int right = 0;
-			float blockInvArea = invBlockArea;
+			float blockInvArea = 1f / (float)(skyStep * (bottom - top));
 			for (int j = 0; j < width; j++)
 			{
 				if (j % skyStep == 0)
@@ -383,7 +383,8 @@ public class SkyBuilder
 						right = width - 1;
 						blockInvArea = 1f / (float)((right - left) * (bottom - top));
 					}
-					canInterpolate = true;
+					// A last block row of a single texel has no height to interpolate over.
+					canInterpolate = bottom > top;
 					canInterpolate &= !topSpecial;
 					canInterpolate &= !bottomSpecial;
 					topSpecial = IsSunDiskOrHorizon(right, top, texelWidth, texelHeight);
@@ -398,9 +399,12 @@ public class SkyBuilder
 						bottomRight = GenerateColor(right, bottom, texelWidth, texelHeight);
 						SetColor(topRight, topOffset + right * 3, data);
 						SetColor(bottomRight, bottomOffset + right * 3, data);
-						// On corner-computing rows the first texel of each block is skipped, since
+						// On a block's first row the first texel of each block is skipped, since
 						// it is itself a corner already written.
-						continue;
+						if (rowInBlock == 0)
+						{
+							continue;
+						}
 					}
 					topRight = GetColor(topOffset + right * 3, data);
 					bottomRight = GetColor(bottomOffset + right * 3, data);
@@ -481,8 +485,8 @@ public class SkyBuilder
 		// Normalises the summed samples by the step area and by pi (0.04 / pi ≈ 0.012732).
 		skyIrradiance *= 0.012732395f;
 		// Ground is lit by the sky plus direct sun scaled by its elevation; a sun below the
-		// horizon already gives a zero sun colour.
-		_groundColor *= (skyIrradiance + sunColor * sunDir.z) * _rgbUnitScale;
+		// horizon adds no direct light.
+		_groundColor *= (skyIrradiance + sunColor * Math.Max(sunDir.z, 0f)) * _rgbUnitScale;
 		_groundColor *= sunScale;
 	}
 

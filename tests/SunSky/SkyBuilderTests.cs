@@ -23,6 +23,38 @@ namespace Daldarix.Tests.SunSky
 			Assert.True(lowHorizonRedness > noonHorizonRedness, "low sun " + lowHorizonRedness + ", noon " + noonHorizonRedness);
 		}
 
+		[Fact]
+		public void ProgressiveFillInTwoBandsMatchesTheExactSkyRowByRow()
+		{
+			SkyBuilder builder = new SkyBuilder();
+			builder.SetSettings(new SkySettings { SunDirection = new Float3(0.2f, 1f, 0.1f) });
+			float[] exact = new float[Width * Height * 3];
+			builder.GenerateDataHDR(Width, Height, exact);
+			float[] progressive = new float[Width * Height * 3];
+			for (int i = 0; i < progressive.Length; i++)
+			{
+				progressive[i] = -1f;
+			}
+
+			// The second band starts inside a block, as the worker bands of the texture creator may.
+			builder.GenerateDataHDR(0, 5, 2, Width, Height, progressive, () => false);
+			builder.GenerateDataHDR(5, Height, 2, Width, Height, progressive, () => false);
+
+			for (int y = 0; y < Height; y++)
+			{
+				float exactRow = 0f;
+				float progressiveRow = 0f;
+				for (int x = 0; x < Width; x++)
+				{
+					int i = (y * Width + x) * 3;
+					Assert.True(progressive[i] >= 0f && progressive[i + 1] >= 0f && progressive[i + 2] >= 0f, "texel " + x + ", " + y + " is " + progressive[i]);
+					exactRow += Sum(exact, i);
+					progressiveRow += Sum(progressive, i);
+				}
+				Assert.InRange(progressiveRow, exactRow * 0.95f, exactRow * 1.05f);
+			}
+		}
+
 		/// <summary>
 		/// Generates the equirectangular HDR image (x = azimuth from 0 to 2 pi, y = elevation from
 		/// +pi/2 down to -pi/2), checks it, and returns red over blue along the row 3 degrees above
