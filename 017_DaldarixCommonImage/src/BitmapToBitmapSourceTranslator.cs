@@ -61,13 +61,18 @@ namespace Daldarix.Common.Image
             var bitmapFrame = BitmapFrame.Create(bitmapSource);
             pngBitmapEncoder.Frames.Add(bitmapFrame);
 
-            // The Bitmap is built from this stream, which is disposed on leaving the block.
+            // The Bitmap is decoded from this stream and copied, since the stream is disposed on leaving the block.
             using (var stream = new MemoryStream())
             {
                 try
                 {
                     pngBitmapEncoder.Save(stream);
-                    return new Bitmap(stream);
+                    using (var decoded = new Bitmap(stream))
+                    {
+                        var copy = new Bitmap(decoded);
+                        copy.SetResolution(decoded.HorizontalResolution, decoded.VerticalResolution);
+                        return copy;
+                    }
                 }
                 catch (COMException)
                 {
