@@ -53,7 +53,7 @@ namespace Daldarix.Common.Image.ICMProfile
                 case FormulaTypes.LinearAndPowerWithBias:
                     if (input >= LinearResponseThreshold)
                         return (float)Math.Pow(input * InputGain + InputBias, Power) + PostPowerBias;
-                    return LinearResponseBias;
+                    return PostPowerBias;
                 case FormulaTypes.LinearAndPowerWithLinearBias:
                     if (input >= LinearResponseThreshold)
                         return (float)Math.Pow(input * InputGain + InputBias, Power);
