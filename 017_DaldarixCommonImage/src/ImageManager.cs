@@ -199,7 +199,7 @@ namespace Daldarix.Common.Image
             // Need to do this to require whole file.
             var bitmapImage = new BitmapImage();
             bitmapImage.BeginInit();
-            bitmapImage.UriSource = new Uri(filename);
+            bitmapImage.UriSource = new Uri(Path.GetFullPath(filename));
             // OnLoad reads the whole file during EndInit, so the file is not kept open or locked
             // afterwards and can be replaced or deleted.
             bitmapImage.CacheOption = BitmapCacheOption.OnLoad;
@@ -276,10 +276,11 @@ namespace Daldarix.Common.Image
                 // A width-only decode size lets WPF keep the aspect ratio while decoding.
                 // LoadImageData returns null for a missing file, and that null is passed on to the
                 // MemoryStream here.
-                var img = CreateImage(LoadImageData(filename), targetResolutionWidth, 0);
-                // On this path the original dimensions are never read, so callers get 0x0 instead
-                // of the real size.
-                originalSize = new Size(0, 0);
+                var imageData = LoadImageData(filename);
+                var img = CreateImage(imageData, targetResolutionWidth, 0);
+                // The original dimensions are read from the frame header without a full decode.
+                var frame = BitmapFrame.Create(new MemoryStream(imageData), BitmapCreateOptions.DelayCreation, BitmapCacheOption.None);
+                originalSize = new Size(frame.PixelWidth, frame.PixelHeight);
                 return img;
             }
 
@@ -381,15 +382,16 @@ namespace Daldarix.Common.Image
             bitmap.UnlockBits(bmpdata);
 
             // Create directory if need be
-            if (!Directory.Exists(filename))
+            var directoryName = Path.GetDirectoryName(filename);
+            if (!string.IsNullOrEmpty(directoryName) && !Directory.Exists(directoryName))
             {
-                Directory.CreateDirectory(Path.GetDirectoryName(filename));
+                Directory.CreateDirectory(directoryName);
             }
 
             var imageCodecInfo = GetEncoderInfo(filename);
             Encoder anEncoder = System.Drawing.Imaging.Encoder.Quality;
             // The quality parameter is fixed at 100 whatever value the caller requested.
-            EncoderParameter anEncodeParameter = new EncoderParameter(anEncoder, (byte)100);
+            EncoderParameter anEncodeParameter = new EncoderParameter(anEncoder, 100L);
             EncoderParameters anEncodeParameters = new EncoderParameters(1);
             anEncodeParameters.Param[0] = anEncodeParameter;
 
@@ -580,7 +582,7 @@ namespace Daldarix.Common.Image
             {
                 // progressReportDelegate is never called, and decoding always uses the default
                 // DPI.
-                var bitmapImage = new BitmapImage(new Uri(filename));
+                var bitmapImage = new BitmapImage(new Uri(Path.GetFullPath(filename)));
                 return bitmapSourceToImageTranslator.Translate(bitmapImage, new DummyProgressState(), DefaultDPI);
             }
 
@@ -605,9 +607,10 @@ namespace Daldarix.Common.Image
                                        : BitmapFrame.Create(bitmapSource));
 
                 // Create directory if need be
-                if (!Directory.Exists(Path.GetDirectoryName(filename)))
+                var directoryName = Path.GetDirectoryName(filename);
+                if (!string.IsNullOrEmpty(directoryName) && !Directory.Exists(directoryName))
                 {
-                    Directory.CreateDirectory(Path.GetDirectoryName(filename));
+                    Directory.CreateDirectory(directoryName);
                 }
 
                 // FileMode.Create truncates an existing file.

@@ -84,6 +84,24 @@ namespace Daldarix.Tests.Images
 		}
 
 		[Fact]
+		public void SaveImage_Png_ToAFileNameWithoutFolder_SavesInTheWorkingFolder()
+		{
+			var workingFolder = Environment.CurrentDirectory;
+			Environment.CurrentDirectory = _dir;
+			try
+			{
+				_manager.SaveImage(Argb8(2, 2, (x, y) => 0xFF102030u), "plain.png", 1f, null);
+			}
+			finally
+			{
+				Environment.CurrentDirectory = workingFolder;
+			}
+
+			using (var bitmap = new Bitmap(Path.Combine(_dir, "plain.png")))
+				Assert.Equal(Color.FromArgb(255, 0x10, 0x20, 0x30), bitmap.GetPixel(1, 1));
+		}
+
+		[Fact]
 		public void CreateImageFromColor_StoresTheColorAsArgb8()
 		{
 			var image = _manager.CreateImageFromColor(new Color4F(1, 0, 0, 1));
