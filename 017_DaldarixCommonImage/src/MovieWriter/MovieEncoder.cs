@@ -85,9 +85,9 @@ namespace Daldarix.Common.Image.MovieWriter
                     LongFile.Copy(f, newDest);
                 }
 
-                // Produces tempMovieProject_%6d<ext>, the pattern x264 uses to read the renamed
+                // Produces tempMovieProject_%06d<ext>, the pattern x264 uses to read the renamed
                 // frames.
-                string filterString = string.Format("{0}_%{1}d{2}", "tempMovieProject", NumberOfDigits, ext);
+                string filterString = string.Format("{0}_%0{1}d{2}", "tempMovieProject", NumberOfDigits, ext);
                 string cmdString;
 
                 if (settings.Is3DTopBottom)
