@@ -47,7 +47,7 @@ namespace Daldarix.Common.Image
         private static float CalculateNormalMapHeuristicValue(Daldarix.Common.Base.Types.Color4F texel)
         {
             // Convert from TS space [0,1] to [-1,1].
-            Float3 v = new Float3((texel.r - 0.5f) * 2.0f, texel.g, (texel.b - 0.5f) * 2.0f);
+            Float3 v = new Float3((texel.r - 0.5f) * 2.0f, (texel.g - 0.5f) * 2.0f, (texel.b - 0.5f) * 2.0f);
 
             // This value is the range of discrepancy from a unit vector,
             // where closer to zero is it being more accurate as a normal map.

@@ -235,8 +235,8 @@ namespace Daldarix.ImportExport.GltfExporter
         // returns > 0 and <= 1 if we are not sure it comes from a height map
         public static float CalculateNormalMapHeuristicValue(Float3 texel)
         {
-            // Only X and Z are remapped from 0..1 to -1..1; Y is used raw.
-            Float3 normalvec = new Float3((texel.X - 0.5f) * 2.0f, texel.Y, (texel.Z - 0.5f) * 2.0f);
+            // X, Y and Z are remapped from 0..1 to -1..1.
+            Float3 normalvec = new Float3((texel.X - 0.5f) * 2.0f, (texel.Y - 0.5f) * 2.0f, (texel.Z - 0.5f) * 2.0f);
             return Math.Abs(normalvec.Magnitude() - 1.0f);
         }
 

@@ -211,6 +211,15 @@ namespace Daldarix.Tests.Images
 		}
 
 		[Fact]
+		public void NormalMapHeuristic_NormalMapOfASlopeFacingDown_NeedsNoConversion()
+		{
+			// Every texel holds the unit normal (0, -0.8, 0.6).
+			var normalMap = ImageManagerTests.Argb8(8, 8, (x, y) => 0xFF801ACCu);
+
+			Assert.False(NormalMapHeuristicAnalyzer.DoesRequireNormalConversion(normalMap));
+		}
+
+		[Fact]
 		public void Translate_ImageToBitmapAndBack()
 		{
 			var translator = new ImageTranslatorBitmap();
