@@ -147,8 +147,8 @@ namespace Daldarix.Common.Import.Builders
       return rv;
     }
     /// <summary>
-    /// Runs the float, bool and integer channels separately through the same builder and merges the
-    /// three results into one map keyed by animation set name.
+    /// Gathers the float, bool and integer channels into one map and runs it through the builder
+    /// once, giving one model per animation set name.
     /// </summary>
     public IDictionary<string, IAnimationDataModel> BuildAnimationSetNameDictionary(AnimatablePropertyDictionaries propertyDictionaries,
                                                                                    string animationNameFormatString,
@@ -159,15 +159,22 @@ namespace Daldarix.Common.Import.Builders
 
       Func<KeyValuePair<string, AnimatableFloat>,string> KeyValuePairAnimatableFloatToStringKeySelector = (KeyValuePair<string, AnimatableFloat> kvp) => { return kvp.Key; };
       Func<KeyValuePair<string, AnimatableFloat>,IAnimatableDataType> KeyValuePairAnimatableFloatToAnimatableValueSelector = (KeyValuePair<string, AnimatableFloat> kvp) => { return kvp.Value; };
-      animationSetNameToIAnimationDataModelDictionary.Merge(AnimationCommonDataModels(propertyDictionaries.ChannelIdToFloat.ToDictionary(KeyValuePairAnimatableFloatToStringKeySelector, KeyValuePairAnimatableFloatToAnimatableValueSelector), animationNameFormatString, sceneNodeId, importSettingsViewModel));
+      Dictionary<string, IAnimatableDataType> channelIdToAnimatableDictionary = propertyDictionaries.ChannelIdToFloat.ToDictionary(KeyValuePairAnimatableFloatToStringKeySelector, KeyValuePairAnimatableFloatToAnimatableValueSelector);
 
       Func<KeyValuePair<string, AnimatableBool>, string> KeyValuePairAnimatableBoolToStringKeySelector = (KeyValuePair<string, AnimatableBool> kvp) => { return kvp.Key; };
       Func<KeyValuePair<string, AnimatableBool>, IAnimatableDataType> KeyValuePairAnimatableBoolToAnimatableValueSelector = (KeyValuePair<string, AnimatableBool> kvp) => { return kvp.Value; };
-      animationSetNameToIAnimationDataModelDictionary.Merge(AnimationCommonDataModels(propertyDictionaries.ChannelIdToBool.ToDictionary(KeyValuePairAnimatableBoolToStringKeySelector, KeyValuePairAnimatableBoolToAnimatableValueSelector), animationNameFormatString, sceneNodeId, importSettingsViewModel));
+      foreach (KeyValuePair<string, AnimatableBool> kvp in propertyDictionaries.ChannelIdToBool)
+      {
+        channelIdToAnimatableDictionary[KeyValuePairAnimatableBoolToStringKeySelector(kvp)] = KeyValuePairAnimatableBoolToAnimatableValueSelector(kvp);
+      }
 
       Func<KeyValuePair<string, AnimatableInteger>, string> KeyValuePairAnimatableIntegerToStringKeySelector = (KeyValuePair<string, AnimatableInteger> kvp) => { return kvp.Key; };
       Func<KeyValuePair<string, AnimatableInteger>, IAnimatableDataType> KeyValuePairAnimatableIntegerToAnimatableValueSelector = (KeyValuePair<string, AnimatableInteger> kvp) => { return kvp.Value; };
-      animationSetNameToIAnimationDataModelDictionary.Merge(AnimationCommonDataModels(propertyDictionaries.ChannelIdToInteger.ToDictionary(KeyValuePairAnimatableIntegerToStringKeySelector, KeyValuePairAnimatableIntegerToAnimatableValueSelector), animationNameFormatString, sceneNodeId, importSettingsViewModel));
+      foreach (KeyValuePair<string, AnimatableInteger> kvp in propertyDictionaries.ChannelIdToInteger)
+      {
+        channelIdToAnimatableDictionary[KeyValuePairAnimatableIntegerToStringKeySelector(kvp)] = KeyValuePairAnimatableIntegerToAnimatableValueSelector(kvp);
+      }
+      animationSetNameToIAnimationDataModelDictionary.Merge(AnimationCommonDataModels(channelIdToAnimatableDictionary, animationNameFormatString, sceneNodeId, importSettingsViewModel));
 
       return animationSetNameToIAnimationDataModelDictionary;
     }
