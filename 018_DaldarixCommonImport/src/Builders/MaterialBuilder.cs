@@ -148,12 +148,12 @@ namespace Daldarix.Common.Import.Builders
 
                 // A flipped V axis is handled by mirroring T: TileT is negated and ShiftT set to
                 // 1, so a T coordinate of 0.25 with TileT 1 maps to 1 - 0.25 = 0.75. This writes
-                // to the cached texture data model, so every material sharing that cached texture
-                // sees the change.
+                // to this material's own operations, so the cached texture data model is left as
+                // it is.
                 if (texData.FlipSourceVCoordinates)
                 {
-                    textureDataModel.TextureOperations.ShiftT = 1.0f;
-                    textureDataModel.TextureOperations.TileT = -textureDataModel.TextureOperations.TileT;
+                    texOps.ShiftT = 1.0f;
+                    texOps.TileT = -texOps.TileT;
                 }
 
                 //Apply texture data to the material.
