@@ -416,6 +416,34 @@ namespace Daldarix.Tests.Import
 		}
 	}
 
+	public class GeometryImportDataProcessorTests
+	{
+		[Fact]
+		public void MeshOfTheSecondMaterial_TakesTheUVsOfItsOwnCorners()
+		{
+			// Two triangles, the first red and the second blue, with one UV per polygon corner.
+			var meshData = new MeshData();
+			for (int i = 0; i < 4; i++)
+				meshData.Vertices.Add(new Daldarix.Exchange.Common.Types.Float4(i % 2, i / 2, 0, 1));
+			meshData.Polygons.Add(new PolygonData { VertexIndices = { 0, 1, 2 } });
+			meshData.Polygons.Add(new PolygonData { VertexIndices = { 1, 3, 2 } });
+			var layer = new GeometryLayerData
+			{
+				Materials = new LayerElementData<MaterialData>(LayerMappingModeType.Polygon, LayerReferenceModeType.Direct),
+				TextureCoordinates = new LayerElementData<Daldarix.Exchange.Common.Types.Float2>(LayerMappingModeType.PolygonVertex, LayerReferenceModeType.Direct)
+			};
+			layer.Materials.Data.Add(new Daldarix.Exchange.Scene.Types.Materials.PhongMaterialData { Name = "red" });
+			layer.Materials.Data.Add(new Daldarix.Exchange.Scene.Types.Materials.PhongMaterialData { Name = "blue" });
+			for (int corner = 0; corner < 6; corner++)
+				layer.TextureCoordinates.Data.Add(new Daldarix.Exchange.Common.Types.Float2(corner / 10f, 0));
+			meshData.GeometryLayerData.Add(layer);
+
+			var blue = GeometryImportDataProcessor.BuildMeshFromFacesWithMaterial(meshData, "blue", 0);
+
+			Assert.Equal(new[] { 0.3f, 0.4f, 0.5f }, blue.TextureCoordinates.GetChannel(0).Tex2.Select(t => t.X));
+		}
+	}
+
 	public class OpenDocument : IDataProvider
 	{
 		public event PropertyChangedEventHandler PropertyChanged { add { } remove { } }

@@ -140,6 +140,11 @@ namespace Daldarix.Common.Import.Processors
           // shared space.
           MeshTranslator.TranslateMesh(mesh2, geometryTransformationMatrix, false);
           mesh2.RecalculateBoundingBox();
+          if (sceneNodeData.MeshData.ComputeTangents)
+          {
+            MeshOperator.BuildTangentsFromUVs(mesh2);
+          }
+
           if (mesh == null)
           {
             mesh = mesh2;
@@ -154,11 +159,6 @@ namespace Daldarix.Common.Import.Processors
             // Reflects only this node's mesh, mesh2, which is already transformed, not the
             // accumulated result.
             MeshCombiner.Assimilate(mesh, MeshOperator.GetReflection(mesh2, ExchangeBasicTypesConverter.Convert(sceneNodeData.MeshData.SymmetryPlane)));
-          }
-
-          if (sceneNodeData.MeshData.ComputeTangents)
-          {
-            MeshOperator.BuildTangentsFromUVs(mesh2);
           }
         }
 
@@ -429,6 +429,12 @@ namespace Daldarix.Common.Import.Processors
         }
       }
       int num = 0;
+      int[] cornerOffsets = new int[meshData.Polygons.Count];
+      for (int p = 1; p < cornerOffsets.Length; p++)
+      {
+        cornerOffsets[p] = cornerOffsets[p - 1] + meshData.Polygons[p - 1].VertexIndices.Count;
+      }
+
       Dictionary<int, int> dictionary = new Dictionary<int, int>();
       foreach (Int2 item in list)
       {
@@ -443,6 +449,7 @@ namespace Daldarix.Common.Import.Processors
           }
 
           PolygonData polygonData = meshData.Polygons[i];
+          int corner = cornerOffsets[i];
           foreach (int vertexIndex in polygonData.VertexIndices)
           {
             // With no per-corner data each source vertex is emitted once and reused through the
@@ -461,7 +468,7 @@ namespace Daldarix.Common.Import.Processors
             Float4 float3 = meshData.Vertices[vertexIndex];
             mesh.AddVertex(new Float3(float3.X, float3.Y, float3.Z), false);
             // The guards compare against the source vertex index even in PolygonVertex mode, where
-            // the list is read at num instead. An attribute is skipped whenever the list is
+            // the list is read at the polygon corner index instead. An attribute is skipped whenever the list is
             // shorter than that source index.
             if (list2.Count > vertexIndex)
             {
@@ -472,7 +479,7 @@ namespace Daldarix.Common.Import.Processors
               }
               else if (geometryLayerData.Normals.MappingMode == LayerMappingModeType.PolygonVertex)
               {
-                Float4 float5 = list2[num];
+                Float4 float5 = list2[corner];
                 mesh.AddNormal(new Float3(float5.X, float5.Y, float5.Z));
               }
             }
@@ -486,7 +493,7 @@ namespace Daldarix.Common.Import.Processors
               }
               else if (geometryLayerData.Tangents.MappingMode == LayerMappingModeType.PolygonVertex)
               {
-                Float4 float7 = list3[num];
+                Float4 float7 = list3[corner];
                 mesh.AddTangent(new Float3(float7.X, float7.Y, float7.Z));
               }
             }
@@ -501,12 +508,13 @@ namespace Daldarix.Common.Import.Processors
               }
               else if (geometryLayerData.TextureCoordinates.MappingMode == LayerMappingModeType.PolygonVertex)
               {
-                Float2 float9 = list4[num];
+                Float2 float9 = list4[corner];
                 channel.Tex2.Add(ExchangeBasicTypesConverter.Convert(float9));
               }
             }
 
             num++;
+            corner++;
           }
 
           if (!flag2)
