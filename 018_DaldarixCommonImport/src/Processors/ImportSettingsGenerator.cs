@@ -355,6 +355,7 @@ namespace Daldarix.Common.Import.Processors
             // Keys are material name, group (layer) name and file Uri. A node appears once for
             // each material and group pair on its first geometry layer.
             IntersectionTableThreeKey<string, string, Uri, SceneNodeId> meshMaterialGeometryMap = new IntersectionTableThreeKey<string, string, Uri, SceneNodeId>();
+            List<DecalData> decals = new List<DecalData>();
             foreach (SceneNodeId nodeId in sceneNodeIds)
             {
                 SceneNodeData nodeData = dataSource.GetData(nodeId);
@@ -441,6 +442,14 @@ namespace Daldarix.Common.Import.Processors
                 }
                 
 
+                if (decal != null)
+                {
+                    decals.Add(decal);
+                }
+            }
+
+            foreach (DecalData decal in decals)
+            {
                 // Each mapped geometry node is moved to a key made of material, decal name and the
                 // node's full name with "|" replaced by spaces, which gives it its own material
                 // group. Only the first entry's group key is kept.
@@ -449,8 +458,7 @@ namespace Daldarix.Common.Import.Processors
 
                     foreach (SceneNodeId sn in decal.MappedGeometryNodes)
                     {
-                        // The check skips mapped nodes that are not yet in the table. A node whose
-                        // entry comes later in the scene node list is therefore missed.
+                        // The check skips mapped nodes that are not in the table.
                         if (meshMaterialGeometryMap.GetAllValues().Contains(sn))
                         {
                             IList<IntersectionTableThreeKey<string, string, Uri, SceneNodeId>.Entry<string, string, Uri>> result = meshMaterialGeometryMap.GetEntries(sn);
