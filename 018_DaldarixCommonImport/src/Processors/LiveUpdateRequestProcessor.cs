@@ -333,7 +333,7 @@ namespace Daldarix.Common.Import.Processors
         {
           if (_newParts.ContainsKey(newPart))
           {
-            _newParts[newPart].SceneNodeIds.Add(sid);
+            (_newParts[newPart].SceneNodeIds ?? (_newParts[newPart].SceneNodeIds = new List<SceneNodeId>())).Add(sid);
           }
           else
           {
@@ -346,6 +346,10 @@ namespace Daldarix.Common.Import.Processors
             (newPart as PartInstanceDataModel).Parent = containingPart;
             _newParts.Add(newPart, new FoundPartNode { SceneNodeIds = new List<SceneNodeId> { sid }, NewPartNode = newPart, IsNewPart = true });
           }
+        }
+        else if (_newParts.ContainsKey(newPart))
+        {
+          (_newParts[newPart].SceneNodeIds ?? (_newParts[newPart].SceneNodeIds = new List<SceneNodeId>())).Add(sid);
         }
         else
         {
