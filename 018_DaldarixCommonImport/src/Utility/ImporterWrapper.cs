@@ -68,7 +68,10 @@ namespace Daldarix.Common.Import.Utility
             }
 
             var sceneNodes = new List<SceneNode>();
-            GatherSceneNodesRecursively(sceneNodes, rootNode);
+            if (rootNode != null)
+            {
+                GatherSceneNodesRecursively(sceneNodes, rootNode);
+            }
 
             sceneNodeIdToSceneNodeDataDictionary = importer.FetchData(sceneNodes); 
             ContainsNURBS = sceneNodeIdToSceneNodeDataDictionary.Values.Any(nodeData => nodeData.NurbsSurfaceData != null);
