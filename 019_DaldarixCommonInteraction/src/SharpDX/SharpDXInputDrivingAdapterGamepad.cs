@@ -18,6 +18,10 @@ namespace Daldarix.Common.Interaction.SharpDX
         public override void Update()
         {
             var rawState = InputDevice.State;
+            if (rawState == null)
+            {
+                return;
+            }
 
             // Full 16-bit axis range mapped to -1..1, then rounded to one decimal so small stick
             // noise near the center reads as 0.

@@ -21,12 +21,16 @@ namespace Daldarix.Common.Interaction.SharpDX
         }
 
         /// <summary>
-        /// Reads State once; a null state from a failed read would throw here, and fixed button
-        /// indices up to 9 assume at least ten buttons.
+        /// Reads State once; a null state from a failed read keeps the last values, and fixed
+        /// button indices up to 9 assume at least ten buttons.
         /// </summary>
         private void UpdateLogitechCordlessAction()
         {
             var rawState = InputDevice.State;
+            if (rawState == null)
+            {
+                return;
+            }
 
             // Maps axis 0..65534 to -1..1, e.g. X = 32767 gives 0 and X = 0 gives -1.
             DrivingDeviceState.Steering = (rawState.X / 32767f) - 1.0f;

@@ -38,8 +38,8 @@ namespace Daldarix.Common.Interaction.SharpDX
         }
 
         /// <summary>
-        /// Returns null when there is no device or the state cannot be read, and an empty state
-        /// when the second read fails; callers must handle both.
+        /// Returns null when there is no device or the state cannot be read, including
+        /// when the second read fails; callers must handle null.
         /// </summary>
         public JoystickState GetState()
         {
@@ -68,7 +68,7 @@ namespace Daldarix.Common.Interaction.SharpDX
             try
             {
                 // Reads the state twice: the second read into the same instance is guarded
-                // separately, and its failure yields a default state instead of null.
+                // separately, and its failure also yields null.
                 var toReturn = Device.GetCurrentState();
                 try
                 {
@@ -77,7 +77,7 @@ namespace Daldarix.Common.Interaction.SharpDX
                 }
                 catch(SharpDXException)
                 {
-                    return new JoystickState();
+                    return null;
                 }
                 return toReturn;
             }

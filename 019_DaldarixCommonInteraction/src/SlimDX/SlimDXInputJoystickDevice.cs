@@ -43,8 +43,8 @@ namespace Daldarix.Common.Interaction.SlimDX
         }
 
         /// <summary>
-        /// Returns null if there is no device or if reading throws DirectInputException, and an
-        /// empty default state if the read reports failure. Callers must handle both cases.
+        /// Returns null if there is no device, if reading throws DirectInputException or if the
+        /// read reports failure. Callers must handle null.
         /// </summary>
         public JoystickState GetState()
         {
@@ -76,8 +76,7 @@ namespace Daldarix.Common.Interaction.SlimDX
 
                 if (result.IsFailure)
                 {
-                    var x = new JoystickState();
-                    return x; 
+                    return null;
                 }
 
                 return state;
