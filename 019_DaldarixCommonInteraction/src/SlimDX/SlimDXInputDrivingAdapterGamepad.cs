@@ -17,6 +17,10 @@ namespace Daldarix.Common.Interaction.SlimDX
         public override void Update()
         {
             JoystickState joystickState  = inputDevice.State;
+            if (joystickState == null)
+            {
+                return;
+            }
 
             //
             // Steering: Left Stick X Axis

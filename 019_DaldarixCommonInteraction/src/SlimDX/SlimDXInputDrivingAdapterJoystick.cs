@@ -21,6 +21,10 @@ namespace Daldarix.Common.Interaction.SlimDX
         private void UpdateLogitechCordlessAction()
         {
             JoystickState joystickState = inputDevice.State;
+            if (joystickState == null)
+            {
+                return;
+            }
 
             // P1+LEFT_X, no units, 0 to 65535, left 0, right 65535, center 32765 on first controller?
             drivingDeviceState.Steering = (joystickState.X / 32767f) - 1;
