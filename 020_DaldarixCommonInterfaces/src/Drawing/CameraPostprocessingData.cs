@@ -96,6 +96,9 @@ namespace Daldarix.Common.Interfaces.Drawing
                    Math.Abs(data.FNumber - FNumber) < Epsilon &&
                    Math.Abs(data.Vignette - Vignette) < Epsilon &&
                    Math.Abs(data.Saturation - Saturation) < Epsilon &&
+                   Math.Abs(data.WhitePoint.R - WhitePoint.R) < Epsilon &&
+                   Math.Abs(data.WhitePoint.G - WhitePoint.G) < Epsilon &&
+                   Math.Abs(data.WhitePoint.B - WhitePoint.B) < Epsilon &&
                    data.EnableBloomFilter == EnableBloomFilter &&
                    Math.Abs(data.BloomIntensity - BloomIntensity) < Epsilon &&
                    Math.Abs(data.BloomRadius - BloomRadius) < Epsilon &&
