@@ -52,7 +52,7 @@ namespace Daldarix.Common.Interfaces.Image.TextureImageConversion
                 OutputBlack == item.OutputBlack &&
                 OutputWhite == item.OutputWhite &&
                 ContrastFactor == item.ContrastFactor &&
-                ColorGain == new Float3(1f, 1f, 1f);
+                ColorGain == item.ColorGain;
         }
 
         /// <summary>
