@@ -57,7 +57,11 @@ namespace Daldarix.Common.Interfaces.Raytrace.Data
                 return false;
             if (GpuDetectionEnabled != other.GpuDetectionEnabled)
                 return false;
-            // RendererOptions are not compared here, although they take part in the hash.
+            // RendererOptions are compared in key order, matching the order used by the hash.
+            if ((RendererOptions == null) != (other.RendererOptions == null))
+                return false;
+            if (RendererOptions != null && !RendererOptions.OrderBy(kv => kv.Key).SequenceEqual(other.RendererOptions.OrderBy(kv => kv.Key)))
+                return false;
             if (!GpuDevices.AreEqual(other.GpuDevices))
                 return false;
             return true;
