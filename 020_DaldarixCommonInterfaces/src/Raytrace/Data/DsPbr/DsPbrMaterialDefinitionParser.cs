@@ -196,7 +196,7 @@ namespace Daldarix.Common.Interfaces.Raytrace.Data.DsPbr
 
             // Both keys are checked separately, so a pair that was never added together could
             // still reach GetValues.
-            return MaterialIdToParameterRefMapping.GetValues(materialId, parameterId).First().FirstOrDefault();
+            return MaterialIdToParameterRefMapping.GetValues(materialId, parameterId).FirstOrDefault()?.FirstOrDefault();
         }
         
 
@@ -375,7 +375,8 @@ namespace Daldarix.Common.Interfaces.Raytrace.Data.DsPbr
                         {
                             if (MaterialIdToParameterRefMapping.ContainsKeyA(materialPair.Key))
                             {
-                                if (MaterialIdToParameterRefMapping.ContainsKeyB(parameterPair.Key))
+                                if (MaterialIdToParameterRefMapping.ContainsKeyB(parameterPair.Key) &&
+                                    MaterialIdToParameterRefMapping.GetValues(materialPair.Key, parameterPair.Key).Any())
                                 {
                                     MaterialIdToParameterRefMapping.GetValues(materialPair.Key, parameterPair.Key)
                                         .First().Add(refOutStr);
