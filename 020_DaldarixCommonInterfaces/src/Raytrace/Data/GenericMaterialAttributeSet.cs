@@ -29,20 +29,19 @@ namespace Daldarix.Common.Interfaces.Raytrace.Data
         public void AssignAttribute<T>(string attname, T value, bool isUniform)
         {
             // Arrays of Ref are rejected; a single Ref must be passed instead.
-            if (typeof(T).IsAssignableFrom(typeof(Ref[])))
+            if (typeof(Ref[]).IsAssignableFrom(typeof(T)))
             {
                 throw new ArgumentException("Use Ref, not Ref[]");
             }
 
-            // Replacing an existing name builds a fresh entry, so display name, group, range and
-            // order on the old entry are lost.
+            // Replacing an existing name copies the entry, so display name, group, range and
+            // order on the old entry are kept, and a clone sharing the old entry is left alone.
             if (Attributes.ContainsKey(attname))
             {
-                Attributes[attname] = new GenericMaterialParameterAttributeEntry
-                {
-                    Value = value,
-                    IsUniform = isUniform
-                };
+                var entry = (GenericMaterialParameterAttributeEntry)Attributes[attname].Clone();
+                entry.Value = value;
+                entry.IsUniform = isUniform;
+                Attributes[attname] = entry;
             }
             else
             {
