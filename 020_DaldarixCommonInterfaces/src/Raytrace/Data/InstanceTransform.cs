@@ -205,10 +205,11 @@ namespace Daldarix.Common.Interfaces.Raytrace.Data
             unchecked
             {
                 var hashCode = SrtCount;
-                // The array's reference hash is used, so instances that are Equal but hold
-                // separate arrays can hash differently.
-                hashCode = (hashCode * 397) ^ (SrtData != null ? SrtData.GetHashCode() : 0);
-                hashCode = (hashCode * 397) ^ (Transform.GetHashCode());
+                // The array contents are hashed. Transform is left out because Equals compares it
+                // within a tolerance.
+                if (SrtData != null)
+                    foreach (var d in SrtData)
+                        hashCode = (hashCode * 397) ^ d.GetHashCode();
                 return hashCode;
             }
         }
