@@ -266,6 +266,10 @@ namespace Daldarix.Common.Interfaces.System
                     Application.Current.Shutdown();
                 }
             }
+            finally
+            {
+                insideHandleRecoverableException = false;
+            }
         }
 
         #endregion DispatcherUnhandledException
