@@ -206,6 +206,7 @@ namespace Daldarix.Common.PlugIns
 				return;
 			}
 
+			pluginsDirectory = Path.GetFullPath(pluginsDirectory);
 			AppDomain appDomain = BuildAppDomainForPlugInDiscovery();
 			string text = Directory.GetCurrentDirectory();
 			// The working directory is switched to the scanned folder so that modules can find
@@ -302,15 +303,21 @@ namespace Daldarix.Common.PlugIns
 
 		private static bool BuildAppDomainAndLoadAssembly(Evidence evidence, AppDomainSetup ads, string assemblyName, out AppDomain domain)
 		{
+			AppDomain created = null;
 			try
 			{
 				// A GUID keeps each temporary domain name unique.
-				domain = AppDomain.CreateDomain("TempDom" + Guid.NewGuid(), evidence, ads);
-				domain.Load(assemblyName);
+				created = AppDomain.CreateDomain("TempDom" + Guid.NewGuid(), evidence, ads);
+				created.Load(assemblyName);
+				domain = created;
 				return true;
 			}
 			catch (FileNotFoundException)
 			{
+				if (created != null)
+				{
+					AppDomain.Unload(created);
+				}
 			}
 			domain = null;
 			return false;

@@ -66,6 +66,24 @@ namespace Daldarix.Tests.PlugIns
 			Assert.Equal(new[] { "SGI RGB Image PlugIn", "Targa Image PlugIn" }, found);
 		}
 
+		[Fact]
+		public void FindPlugIns_InAFolderGivenRelativeToTheWorkingFolder_FindsItsPlugIns()
+		{
+			Copy("Daldarix.Imaging.Targa", "Targa.plugin", "Targa.bplugin");
+			var workingFolder = Environment.CurrentDirectory;
+			Environment.CurrentDirectory = Path.GetDirectoryName(_dir);
+			try
+			{
+				var found = PlugInStore.FindPlugIns(typeof(IImagePlugin), Path.GetFileName(_dir)).Select(t => t.FriendlyName);
+
+				Assert.Equal(new[] { "Targa Image PlugIn" }, found);
+			}
+			finally
+			{
+				Environment.CurrentDirectory = workingFolder;
+			}
+		}
+
 		private void Copy(string assembly, string folder, string fileName)
 		{
 			var target = Path.Combine(_dir, folder);
