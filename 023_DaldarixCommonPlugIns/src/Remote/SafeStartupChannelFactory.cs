@@ -53,6 +53,12 @@ namespace Daldarix.Common.PlugIns.Remote {
 			}
 		}
 
+		private static void RaiseMaxItemsInObjectGraph(ChannelFactory<TContract> channelFactory) {
+			foreach (DataContractSerializerOperationBehavior behavior in channelFactory.Endpoint.Contract.Operations.Select(operation => operation.Behaviors.Find<DataContractSerializerOperationBehavior>())) {
+				behavior.MaxItemsInObjectGraph = int.MaxValue;
+			}
+		}
+
 		public TContract CreateChannel() {
 			Log.Debug("Connecting to " + endpointAddress.Uri + " ...");
 
@@ -80,6 +86,7 @@ namespace Daldarix.Common.PlugIns.Remote {
 						// Recreate the channel; ChannelFactory seems to be broken when it comes to "Reset".
 						factory.Abort(); // -> ChannelFactory cannot be "reset"!
 						factory = isDuplex ? new DuplexChannelFactory<TContract>(callbackObject, binding, endpointAddress) : new ChannelFactory<TContract>(binding, endpointAddress);
+						RaiseMaxItemsInObjectGraph(factory);
 					}
 				}
 
@@ -92,6 +99,10 @@ namespace Daldarix.Common.PlugIns.Remote {
 
 				Log.Debug("Waiting for Service to come up...");
 				Thread.Sleep(333); // Wait for Service...
+			}
+
+			if (channel == null) {
+				channel = factory.CreateChannel();
 			}
 
 			Log.Debug("Connected.");
