@@ -424,4 +424,33 @@ namespace Daldarix.Tests.Project
 			Assert.Equal("E", commands["ManipulationScaleSelection"]);
 		}
 	}
+
+	public class ProjectXmlTests
+	{
+		[Fact]
+		public void SequenceSavedUnderACommaCulture_OpensWithTheSameTimes()
+		{
+			var sequence = new Daldarix.Common.Project.Animation.GuidSequenceAnimationData();
+			Guid first = Guid.NewGuid(), second = Guid.NewGuid();
+			sequence.AddKey(0.5f, first);
+			sequence.AddKey(1.25f, second);
+			var serializer = new System.Xml.Serialization.XmlSerializer(typeof(Daldarix.Common.Project.Animation.GuidSequenceAnimationData));
+			var xml = new StringWriter();
+			CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+			try
+			{
+				System.Threading.Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+				serializer.Serialize(xml, sequence);
+				System.Threading.Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US");
+				sequence = (Daldarix.Common.Project.Animation.GuidSequenceAnimationData)serializer.Deserialize(new StringReader(xml.ToString()));
+			}
+			finally
+			{
+				System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+			}
+
+			Assert.Equal(new[] { 0.5f, 1.25f }, sequence.GetAllKeys());
+			Assert.Equal(second, sequence.GetValue(1.25f));
+		}
+	}
 }

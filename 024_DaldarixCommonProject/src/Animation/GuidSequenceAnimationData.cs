@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Xml;
 using System.Xml.Schema;
 using System.Xml.Serialization;
@@ -46,9 +47,9 @@ namespace Daldarix.Common.Project.Animation
 			foreach (float key in channelKeys)
 			{
 				writer.WriteStartElement("Entry");
-				// The time is formatted with the current culture, and ReadXml parses it with the
-				// same culture.
-				writer.WriteAttributeString("Time", key.ToString());
+				// The time is formatted round-trip with the invariant culture; ReadXml also accepts
+				// times written with the current culture.
+				writer.WriteAttributeString("Time", key.ToString("R", CultureInfo.InvariantCulture));
 				writer.WriteAttributeString("Guid", GetValue(key).ToString());
 				writer.WriteEndElement();
 			}
@@ -67,7 +68,7 @@ namespace Daldarix.Common.Project.Animation
 				float time;
 				// An entry missing either attribute, or with a time that does not parse, is
 				// skipped without an error; a malformed Guid still throws.
-				if (!string.IsNullOrEmpty(timeString) && !string.IsNullOrEmpty(valueString) && float.TryParse(timeString, out time))
+				if (!string.IsNullOrEmpty(timeString) && !string.IsNullOrEmpty(valueString) && (float.TryParse(timeString, NumberStyles.Float, CultureInfo.InvariantCulture, out time) || float.TryParse(timeString, out time)))
 				{
 					AddKey(time, new System.Guid(valueString));
 				}
