@@ -18,7 +18,6 @@ namespace Daldarix.Common.Project.Nodes
             TextureOperations = new TextureOperations {EnableTextureModulation = true};
             // A 1 by 1 scale leaves the plate unscaled in both directions.
             BackplateScale = new Float2(1.0f, 1.0f);
-            TextureOperations = new TextureOperations();
         }
         /// <summary>
         /// The texture used for the background (nodes must exist in the scene graph).
