@@ -264,7 +264,7 @@ namespace Daldarix.Common.Project.Nodes
             min.ParentTransformType = ParentTransformType;
             // Copies the private field, not the inherited property, so the copy keeps the same
             // reference that GetAllReferencedNodes reports.
-            min.ParentTransformGuid = _parentTransformGuid;
+            min._parentTransformGuid = _parentTransformGuid;
 
             // copy user physics info
             if (UserPhysics != null)
