@@ -428,6 +428,18 @@ namespace Daldarix.Tests.Project
 	public class ProjectXmlTests
 	{
 		[Fact]
+		public void EmptySubtree_OpensAgain()
+		{
+			var serializer = new System.Xml.Serialization.XmlSerializer(typeof(Daldarix.Common.Project.Types.ProjectSubtree));
+			var xml = new StringWriter();
+			serializer.Serialize(xml, new Daldarix.Common.Project.Types.ProjectSubtree());
+
+			var subtree = (Daldarix.Common.Project.Types.ProjectSubtree)serializer.Deserialize(new StringReader(xml.ToString()));
+
+			Assert.Null(subtree.RootNode);
+		}
+
+		[Fact]
 		public void SequenceSavedUnderACommaCulture_OpensWithTheSameTimes()
 		{
 			var sequence = new Daldarix.Common.Project.Animation.GuidSequenceAnimationData();

@@ -240,13 +240,22 @@ namespace Daldarix.Common.Project.Types
         }
 
         /// <summary>
-        /// Expects exactly one root TreeNode inside the outer element; an empty outer element will
-        /// fail here.
+        /// Expects at most one root TreeNode inside the outer element; an empty outer element
+        /// leaves the subtree without a root.
         /// </summary>
         public void ReadXml(XmlReader reader)
         {
+            reader.MoveToContent();
+            bool isEmptyElement = reader.IsEmptyElement;
             reader.ReadStartElement();
-            this.rootNode = ReadXmlRecursively(null, BaseNodeSerializer, reader);
+            if (isEmptyElement)
+            {
+                return;
+            }
+            if (reader.IsStartElement(XmlTreeNode))
+            {
+                this.rootNode = ReadXmlRecursively(null, BaseNodeSerializer, reader);
+            }
             reader.ReadEndElement();
         }
 
