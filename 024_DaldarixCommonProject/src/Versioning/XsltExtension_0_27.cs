@@ -218,8 +218,10 @@ namespace Daldarix.Common.Project.Versioning
                     return Matrix34.Identity;
                 }
 
-                nodePath.MoveToParent();
-                nodePath.MoveToParent();
+                if (!nodePath.MoveToParent() || !nodePath.MoveToParent())
+                {
+                    break;
+                }
                 nodePath.MoveToChild("BaseNode", "");
             }
 
