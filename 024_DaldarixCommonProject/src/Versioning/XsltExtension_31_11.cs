@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Xml;
 using System.Xml.XPath;
 
@@ -294,9 +295,9 @@ namespace Daldarix.Common.Project.Versioning
             frameRateFps.InnerText = fps;
             // Frames are 1-based and the start time is the start of that frame. For example,
             // StartFrame 31 at 30 fps gives (31-1)/30 = 1 s, and EndFrame 300 gives 300/30 = 10 s.
-            // Values below 1 are clamped to 1, and parsing uses the current culture.
-            animationStartTime.InnerText = XmlConvert.ToString(TimeSpan.FromSeconds((Math.Max(1, int.Parse(startFrame)) - 1) / float.Parse(fps)));
-            animationEndTime.InnerText = XmlConvert.ToString(TimeSpan.FromSeconds((Math.Max(1, int.Parse(endFrame))) / float.Parse(fps)));
+            // Values below 1 are clamped to 1, and parsing uses the invariant culture.
+            animationStartTime.InnerText = XmlConvert.ToString(TimeSpan.FromSeconds((Math.Max(1, int.Parse(startFrame, CultureInfo.InvariantCulture)) - 1) / float.Parse(fps, CultureInfo.InvariantCulture)));
+            animationEndTime.InnerText = XmlConvert.ToString(TimeSpan.FromSeconds((Math.Max(1, int.Parse(endFrame, CultureInfo.InvariantCulture))) / float.Parse(fps, CultureInfo.InvariantCulture)));
 
             XmlNodeList rdClusterHeadNode = renderDefDoc.GetElementsByTagName("ClusterHeadNode");
             if (rdClusterHeadNode.Count > 0)
