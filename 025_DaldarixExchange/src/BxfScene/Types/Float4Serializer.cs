@@ -1,5 +1,6 @@
 using System;
 using System.Xml;
+using System.Globalization;
 
 namespace Daldarix.Exchange.BxfScene.Types
 {
@@ -9,7 +10,7 @@ namespace Daldarix.Exchange.BxfScene.Types
 		{
 			xmlWriter.WriteStartElement(attributeName);
 			{
-				xmlWriter.WriteAttributeString("Value", String.Format("{0} {1} {2} {3}", float4.X, float4.Y, float4.Z, float4.W));
+				xmlWriter.WriteAttributeString("Value", String.Format(CultureInfo.InvariantCulture, "{0} {1} {2} {3}", float4.X, float4.Y, float4.Z, float4.W));
 			}
 			xmlWriter.WriteEndElement();
 		}
@@ -25,10 +26,10 @@ namespace Daldarix.Exchange.BxfScene.Types
 			xmlReader.ReadStartElement(attributeName);
 			float4 = new Common.Types.Float4
 			{
-				X = float.Parse(xyzw[0]),
-				Y = float.Parse(xyzw[1]),
-				Z = float.Parse(xyzw[2]),
-				W = float.Parse(xyzw[3])
+				X = float.Parse(xyzw[0], CultureInfo.InvariantCulture),
+				Y = float.Parse(xyzw[1], CultureInfo.InvariantCulture),
+				Z = float.Parse(xyzw[2], CultureInfo.InvariantCulture),
+				W = float.Parse(xyzw[3], CultureInfo.InvariantCulture)
 			};
 
 			return float4;
