@@ -1,6 +1,7 @@
 namespace Daldarix.Exchange.BxfScene.Types
 {
     using System;
+    using System.Globalization;
     using System.Text;
     using System.Xml;
     using Daldarix.Exchange.Common;
@@ -35,7 +36,7 @@ namespace Daldarix.Exchange.BxfScene.Types
                     knotStringBuilder.Append(' ');
                 }
 
-                knotStringBuilder.Append(knotData.ToString());
+                knotStringBuilder.Append(knotData.ToString(CultureInfo.InvariantCulture));
             }
 
             xmlWriter.WriteStartElement(attributeName);
@@ -80,7 +81,7 @@ namespace Daldarix.Exchange.BxfScene.Types
             int i = 0;
             foreach (string knot in knotString.Split(' '))
             {
-                nurbsCurveData.Knots[i++] = float.Parse(knot);
+                nurbsCurveData.Knots[i++] = float.Parse(knot, CultureInfo.InvariantCulture);
             }
 
             xmlReader.ReadStartElement("CVs");
