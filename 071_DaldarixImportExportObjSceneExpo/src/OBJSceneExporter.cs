@@ -546,9 +546,13 @@ namespace Daldarix.ImportExport.ObjSceneExporter
             if (textureData != null && textureData.Source != null && File.Exists(textureData.Source.LocalPath))
             {
                 string textureFileName = Path.GetFileName(textureData.Source.LocalPath);
-                // Textures are copied next to the OBJ under their original file name, so two
-                // sources with the same file name map to one output path.
+                // Textures are copied next to the OBJ under their original file name; a different
+                // file of the same name already there gets the next free numbered name instead.
                 string outputTextureFilePath = Path.Combine(Path.GetDirectoryName(outputFilename), textureFileName);
+                for (int i = 1; File.Exists(outputTextureFilePath) && !File.ReadAllBytes(outputTextureFilePath).SequenceEqual(File.ReadAllBytes(textureData.Source.LocalPath)); i++)
+                {
+                    outputTextureFilePath = Path.Combine(Path.GetDirectoryName(outputFilename), Path.GetFileNameWithoutExtension(textureFileName) + "_" + i + Path.GetExtension(textureFileName));
+                }
                 try {
                     // File.Copy without overwrite throws when the target exists, so a texture
                     // shared by several materials is copied only once. Any other copy error is

@@ -88,6 +88,25 @@ namespace Daldarix.Tests.ObjExport
 		}
 
 		[Fact]
+		public void TexturesOfOneNameFromTwoFoldersAreBothExported()
+		{
+			Directory.CreateDirectory(Path.Combine(folder, "other"));
+			File.WriteAllBytes(Path.Combine(folder, "other", "red.png"), new byte[] { 1, 2, 3 });
+			string objPath = Path.Combine(folder, "scene.obj");
+			File.WriteAllText(objPath, TwoGroupObj);
+			File.WriteAllText(Path.Combine(folder, "scene.mtl"), TwoMaterialMtl + "map_Kd other/red.png\n");
+			var source = new ObjImporter();
+			Assert.True(source.Load(objPath, null, null));
+
+			new ObjExporter().Save(Path.Combine(folder, "out", "export.obj"), source, (fraction, message) => { });
+
+			string mtl = File.ReadAllText(Path.Combine(folder, "out", "export.mtl"));
+			Assert.Contains("map_Kd " + Path.Combine(folder, "out", "red.png"), mtl);
+			Assert.Contains("map_Kd " + Path.Combine(folder, "out", "red_1.png"), mtl);
+			Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(Path.Combine(folder, "out", "red_1.png")));
+		}
+
+		[Fact]
 		public void VerticesAreWrittenInWorldSpaceThroughTheParentChain()
 		{
 			var scene = new TestSceneProvider();

@@ -1,5 +1,7 @@
 using System;
+using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Xml;
 using Daldarix.Exchange.Common.Types;
 
@@ -16,9 +18,7 @@ namespace Daldarix.Exchange.BxfScene.Types
 				// Source
 				if ((textureData.Source != null) && (!String.IsNullOrEmpty(textureData.Source.LocalPath)))
 				{
-					string fileName = Path.GetFileName(textureData.Source.LocalPath);
-					string destSourcePath = Path.Combine(assetDirectoryPath, fileName);
-					if (!File.Exists(destSourcePath)) File.Copy(textureData.Source.LocalPath, destSourcePath);
+					string fileName = CopyAssetFile(textureData.Source.LocalPath, assetDirectoryPath);
 
 					xmlWriter.WriteAttributeString("FileName", fileName);
 				}
@@ -27,7 +27,7 @@ namespace Daldarix.Exchange.BxfScene.Types
 				xmlWriter.WriteAttributeString("AddressU", textureData.AddressU.ToString());
 				xmlWriter.WriteAttributeString("AddressV", textureData.AddressV.ToString());
 				xmlWriter.WriteAttributeString("AddressW", textureData.AddressW.ToString());
-				xmlWriter.WriteAttributeString("Amplification", textureData.Amplification.ToString());
+				xmlWriter.WriteAttributeString("Amplification", textureData.Amplification.ToString("R", CultureInfo.InvariantCulture));
 				xmlWriter.WriteAttributeString("DoNormalMapConversion", textureData.DoNormalMapConversion.ToString());
 				xmlWriter.WriteAttributeString("DoNormalMapHeuristicCheck", textureData.DoNormalMapHeuristicCheck.ToString());
 				xmlWriter.WriteAttributeString("EnableAlphaToColor", textureData.EnableAlphaToColor.ToString());
@@ -36,17 +36,17 @@ namespace Daldarix.Exchange.BxfScene.Types
 				xmlWriter.WriteAttributeString("EnableModulation", textureData.EnableModulation.ToString());
 				xmlWriter.WriteAttributeString("EnableTransparencyFromAlpha", textureData.EnableTransparencyFromAlpha.ToString());
 				xmlWriter.WriteAttributeString("EnableTransparentBorder", textureData.EnableTransparentBorder.ToString());
-				xmlWriter.WriteAttributeString("GammaCorrection", textureData.GammaCorrection.ToString());
+				xmlWriter.WriteAttributeString("GammaCorrection", textureData.GammaCorrection.ToString("R", CultureInfo.InvariantCulture));
 				xmlWriter.WriteAttributeString("MagFilter", textureData.MagFilter.ToString());
 				xmlWriter.WriteAttributeString("MinFilter", textureData.MinFilter.ToString());
-				xmlWriter.WriteAttributeString("MipBias", textureData.MipBias.ToString());
+				xmlWriter.WriteAttributeString("MipBias", textureData.MipBias.ToString("R", CultureInfo.InvariantCulture));
 				xmlWriter.WriteAttributeString("MipFilter", textureData.MipFilter.ToString());
 				xmlWriter.WriteAttributeString("ProceduralMapping", textureData.ProceduralMapping.ToString());
 				xmlWriter.WriteAttributeString("ProceduralMappingInWorldSpace", textureData.ProceduralMappingInWorldSpace.ToString());
-				xmlWriter.WriteAttributeString("ShiftS", textureData.ShiftS.ToString());
-				xmlWriter.WriteAttributeString("ShiftT", textureData.ShiftT.ToString());
-				xmlWriter.WriteAttributeString("TileS", textureData.TileS.ToString());
-				xmlWriter.WriteAttributeString("TileT", textureData.TileT.ToString());
+				xmlWriter.WriteAttributeString("ShiftS", textureData.ShiftS.ToString("R", CultureInfo.InvariantCulture));
+				xmlWriter.WriteAttributeString("ShiftT", textureData.ShiftT.ToString("R", CultureInfo.InvariantCulture));
+				xmlWriter.WriteAttributeString("TileS", textureData.TileS.ToString("R", CultureInfo.InvariantCulture));
+				xmlWriter.WriteAttributeString("TileT", textureData.TileT.ToString("R", CultureInfo.InvariantCulture));
 
 				// Complex types
 				Float4Serializer.SerializeFloat4(xmlWriter, textureData.BorderColorRgba, "BorderColorRgba");
@@ -70,7 +70,7 @@ namespace Daldarix.Exchange.BxfScene.Types
 				textureData.AddressU = (Scene.Types.TextureData.AddressType)Enum.Parse(typeof(Scene.Types.TextureData.AddressType), xmlReader.GetAttribute("AddressU"));
 				textureData.AddressV = (Scene.Types.TextureData.AddressType)Enum.Parse(typeof(Scene.Types.TextureData.AddressType), xmlReader.GetAttribute("AddressV"));
 				textureData.AddressW = (Scene.Types.TextureData.AddressType)Enum.Parse(typeof(Scene.Types.TextureData.AddressType), xmlReader.GetAttribute("AddressW"));
-				textureData.Amplification = float.Parse(xmlReader.GetAttribute("Amplification"));
+				textureData.Amplification = float.Parse(xmlReader.GetAttribute("Amplification"), CultureInfo.InvariantCulture);
 				textureData.DoNormalMapConversion = bool.Parse(xmlReader.GetAttribute("DoNormalMapConversion"));
 				textureData.DoNormalMapHeuristicCheck = bool.Parse(xmlReader.GetAttribute("DoNormalMapHeuristicCheck"));
 				textureData.EnableAlphaToColor = bool.Parse(xmlReader.GetAttribute("EnableAlphaToColor"));
@@ -79,17 +79,17 @@ namespace Daldarix.Exchange.BxfScene.Types
 				textureData.EnableModulation = bool.Parse(xmlReader.GetAttribute("EnableModulation"));
 				textureData.EnableTransparencyFromAlpha = bool.Parse(xmlReader.GetAttribute("EnableTransparencyFromAlpha"));
 				textureData.EnableTransparentBorder = bool.Parse(xmlReader.GetAttribute("EnableTransparentBorder"));
-				textureData.GammaCorrection = float.Parse(xmlReader.GetAttribute("GammaCorrection"));
+				textureData.GammaCorrection = float.Parse(xmlReader.GetAttribute("GammaCorrection"), CultureInfo.InvariantCulture);
 				textureData.MagFilter = (Scene.Types.TextureData.FilterType)Enum.Parse(typeof(Scene.Types.TextureData.FilterType), xmlReader.GetAttribute("MagFilter"));
 				textureData.MinFilter = (Scene.Types.TextureData.FilterType)Enum.Parse(typeof(Scene.Types.TextureData.FilterType), xmlReader.GetAttribute("MinFilter"));
-				textureData.MipBias = float.Parse(xmlReader.GetAttribute("MipBias"));
+				textureData.MipBias = float.Parse(xmlReader.GetAttribute("MipBias"), CultureInfo.InvariantCulture);
 				textureData.MipFilter = (Scene.Types.TextureData.FilterType)Enum.Parse(typeof(Scene.Types.TextureData.FilterType), xmlReader.GetAttribute("MipFilter"));
 				textureData.ProceduralMapping = (Scene.Types.TextureData.ProceduralMappingType)Enum.Parse(typeof(Scene.Types.TextureData.ProceduralMappingType), xmlReader.GetAttribute("ProceduralMapping"));
 				textureData.ProceduralMappingInWorldSpace = bool.Parse(xmlReader.GetAttribute("ProceduralMappingInWorldSpace"));
-				textureData.ShiftS = float.Parse(xmlReader.GetAttribute("ShiftS"));
-				textureData.ShiftT = float.Parse(xmlReader.GetAttribute("ShiftT"));
-				textureData.TileS = float.Parse(xmlReader.GetAttribute("TileS"));
-				textureData.TileT = float.Parse(xmlReader.GetAttribute("TileT"));
+				textureData.ShiftS = float.Parse(xmlReader.GetAttribute("ShiftS"), CultureInfo.InvariantCulture);
+				textureData.ShiftT = float.Parse(xmlReader.GetAttribute("ShiftT"), CultureInfo.InvariantCulture);
+				textureData.TileS = float.Parse(xmlReader.GetAttribute("TileS"), CultureInfo.InvariantCulture);
+				textureData.TileT = float.Parse(xmlReader.GetAttribute("TileT"), CultureInfo.InvariantCulture);
 			}
 
 			xmlReader.ReadStartElement(attributeName);
@@ -169,9 +169,7 @@ namespace Daldarix.Exchange.BxfScene.Types
 				// Source is a complex type
 				if ((textureData.Source != null) && (!string.IsNullOrEmpty(textureData.Source.LocalPath)) && File.Exists(textureData.Source.LocalPath))
 				{
-					string fileName = Path.GetFileName(textureData.Source.LocalPath);
-					string destSourcePath = Path.Combine(assetDirectoryPath, fileName);
-					if (!File.Exists(destSourcePath)) File.Copy(textureData.Source.LocalPath, destSourcePath);
+					string fileName = CopyAssetFile(textureData.Source.LocalPath, assetDirectoryPath);
 					writer.Write(fileName);
 				}
 				else
@@ -266,6 +264,24 @@ namespace Daldarix.Exchange.BxfScene.Types
 			if (!string.IsNullOrEmpty(fileName)) textureData.Source = GetAssetUri(assetDirectoryPath, fileName);
 
 			return textureData;
+		}
+
+		private static string CopyAssetFile(string sourcePath, string assetDirectoryPath)
+		{
+			string fileName = Path.GetFileName(sourcePath);
+			string baseName = Path.GetFileNameWithoutExtension(fileName);
+			string extension = Path.GetExtension(fileName);
+			for (int i = 1; ; i++)
+			{
+				string destPath = Path.Combine(assetDirectoryPath, fileName);
+				if (!File.Exists(destPath))
+				{
+					File.Copy(sourcePath, destPath);
+					return fileName;
+				}
+				if (File.ReadAllBytes(sourcePath).SequenceEqual(File.ReadAllBytes(destPath))) return fileName;
+				fileName = String.Format("{0}_{1}{2}", baseName, i, extension);
+			}
 		}
 
 		private static Uri GetAssetUri(string assetDirectoryPath, string fileName)
