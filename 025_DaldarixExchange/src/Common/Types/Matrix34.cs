@@ -384,31 +384,31 @@ namespace Daldarix.Exchange.Common.Types
 		}
 
 		/// <summary>
-		/// Inverse of BuildRotationMatrixXYZ, returning (x, y, z) radians where y = asin(C.X). At y
+		/// Inverse of BuildRotationMatrixXYZ, returning (x, y, z) radians where y = asin(-A.Z). At y
 		/// = ±pi/2 (gimbal lock) the Z angle is fixed at 0 and all of the remaining rotation goes
 		/// into X.
 		/// </summary>
 		public static Float3 FactorXYZ(Matrix34 matrix)
 		{
-			float num = (float)Math.Asin(matrix.C.X);
+			float num = (float)Math.Asin(0f - matrix.A.Z);
 			float num3;
 			float num2;
 			if ((double)num < Math.PI / 2.0)
 			{
 				if ((double)num > -1.5707963267948966)
 				{
-					num3 = (float)Math.Atan2(0f - matrix.C.Y, matrix.C.Z);
-					num2 = (float)Math.Atan2(0f - matrix.B.X, matrix.A.X);
+					num3 = (float)Math.Atan2(matrix.B.Z, matrix.C.Z);
+					num2 = (float)Math.Atan2(matrix.A.Y, matrix.A.X);
 				}
 				else
 				{
-					num3 = (float)(0.0 - Math.Atan2(0f - matrix.A.Y, matrix.B.Y));
+					num3 = (float)Math.Atan2(0f - matrix.B.X, matrix.B.Y);
 					num2 = 0f;
 				}
 			}
 			else
 			{
-				num3 = (float)Math.Atan2(matrix.A.Y, matrix.B.Y);
+				num3 = (float)Math.Atan2(matrix.B.X, matrix.B.Y);
 				num2 = 0f;
 			}
 			return new Float3(num3, num, num2);
@@ -486,10 +486,14 @@ namespace Daldarix.Exchange.Common.Types
 				a = Float3.Normalize(rhs);
 			}
 			// An up vector parallel to the view direction would give a zero cross product, so -Z
-			// is used in its place.
+			// is used in its place, or +Y when the view direction itself lies along Z.
 			if (Math.Abs(Float3.Dot(a, cameraUpVector)) >= 0.999999f)
 			{
 				cameraUpVector = Float3.NegativeAxisZ;
+				if (Math.Abs(Float3.Dot(a, cameraUpVector)) >= 0.999999f)
+				{
+					cameraUpVector = Float3.PositiveAxisY;
+				}
 			}
 			Float3 upVector = Float3.Normalize(Float3.Cross(cameraUpVector, a));
 			Float3 right = Float3.Cross(a, upVector);
