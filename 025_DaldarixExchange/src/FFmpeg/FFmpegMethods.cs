@@ -97,6 +97,7 @@ namespace Daldarix.Exchange.FFmpeg
         public void GetVideoInformation(string filename, ref VideoInfostrct videoData, out byte[] pixeldata)
         {
             string exceptionMsg = string.Empty;
+            lock (_ffmpegDecodeLock)
             try
             {
                 int decodedframe = GetVideoInfo(filename, ref videoData, out IntPtr decodedframes);
@@ -133,6 +134,7 @@ namespace Daldarix.Exchange.FFmpeg
         /// <param name="pixeldata"> given frame pixel data to display on the player on specific timing</param>
         public void GetFrameAtTime(string filename, double time, ref byte[] pixeldata, out string ex)
         {
+            lock (_ffmpegDecodeLock)
             try
             {
                 // The caller must size pixeldata to the full frame, since exactly pixeldata.Length
