@@ -35,5 +35,23 @@ namespace Daldarix.Tests.Exchange
 			Assert.Equal(2, glass.DiffuseTextureData.TileS);
 			Assert.Equal(new Float4(0.2f, 0.4f, 0.6f, 1), glass.DefaultColor.DefaultValue);
 		}
+
+		[Fact]
+		public void DsPbrCloneWithoutAnimationsKeepsSpecularAttenuationThinFilmAndFlakes()
+		{
+			var paint = new DsPBRMaterialData { EnableFlakes = true };
+			paint.AttenuationDistance.DefaultValue = 2.5f;
+			paint.ThinFilmThickness.DefaultValue = 0.4f;
+			paint.PbrIntensity.DefaultValue = 3f;
+			paint.PbrSpecular.DefaultValue = 0.5f;
+
+			var clone = Assert.IsType<DsPBRMaterialData>(paint.CloneWithoutAnimations());
+
+			Assert.True(clone.EnableFlakes);
+			Assert.Equal(2.5f, clone.AttenuationDistance.DefaultValue);
+			Assert.Equal(0.4f, clone.ThinFilmThickness.DefaultValue);
+			Assert.Equal(3f, clone.PbrIntensity.DefaultValue);
+			Assert.Equal(0.5f, clone.PbrSpecular.DefaultValue);
+		}
 	}
 }

@@ -408,8 +408,7 @@ namespace Daldarix.Exchange.Scene.Types.Materials
         }
 
         /// <summary>
-        /// A plain flag, not animatable. CloneWithoutAnimations does not copy it, so a clone always
-        /// has it false.
+        /// A plain flag, not animatable. CloneWithoutAnimations copies its value.
         /// </summary>
         public bool EnableFlakes { get; set; }
 
@@ -662,10 +661,8 @@ namespace Daldarix.Exchange.Scene.Types.Materials
         /// ColorMode where listed. Animation data on the wrappers is not carried over. Texture data
         /// is cloned when present and stays null when absent. SheenColor and TranslucencyColor copy
         /// DefaultValue only, so their ColorMode is whatever the new instance's wrapper already
-        /// has. Members not listed keep the new instance's constructor defaults:
-        /// AttenuationDistance becomes float.MaxValue and EnableFlakes becomes false. The same
-        /// applies to AttenuationColor, SubSurfaceColor, Translucency, the thin film values and
-        /// PbrIntensity. Reading this.X on a lazy property during the copy creates its wrapper on
+        /// has. Members not listed keep the new instance's constructor defaults. EnableFlakes is
+        /// copied as a plain value. Reading this.X on a lazy property during the copy creates its wrapper on
         /// the source if it was null.
         /// </summary>
         public override MaterialData CloneWithoutAnimations()
@@ -693,6 +690,7 @@ namespace Daldarix.Exchange.Scene.Types.Materials
 
                 BaseColor = { DefaultValue = this.BaseColor.DefaultValue, ColorMode = this.BaseColor.ColorMode },
                 PbrSpecularColor = { DefaultValue = this.PbrSpecularColor.DefaultValue, ColorMode = this.PbrSpecularColor.ColorMode },
+                PbrSpecular = { DefaultValue = this.PbrSpecular.DefaultValue },
                 PbrMetallic = { DefaultValue = this.PbrMetallic.DefaultValue },
                 PbrRoughness = { DefaultValue = this.PbrRoughness.DefaultValue },
                 EmissiveColor = { DefaultValue = this.EmissiveColor.DefaultValue, ColorMode = this.EmissiveColor.ColorMode },
@@ -720,7 +718,16 @@ namespace Daldarix.Exchange.Scene.Types.Materials
                 FlipFlopColor = { DefaultValue = this.FlipFlopColor.DefaultValue, ColorMode = this.FlipFlopColor.ColorMode },
                 FlipFlopAmount = { DefaultValue = this.FlipFlopAmount.DefaultValue },
                 AbbeNumber = { DefaultValue = this.AbbeNumber.DefaultValue },
-                CutOutOpacity = { DefaultValue = this.CutOutOpacity.DefaultValue }
+                CutOutOpacity = { DefaultValue = this.CutOutOpacity.DefaultValue },
+                AttenuationDistance = { DefaultValue = this.AttenuationDistance.DefaultValue },
+                AttenuationColor = { DefaultValue = this.AttenuationColor.DefaultValue, ColorMode = this.AttenuationColor.ColorMode },
+                SubSurfaceColor = { DefaultValue = this.SubSurfaceColor.DefaultValue, ColorMode = this.SubSurfaceColor.ColorMode },
+                Translucency = { DefaultValue = this.Translucency.DefaultValue },
+                ThinFilmAmount = { DefaultValue = this.ThinFilmAmount.DefaultValue },
+                ThinFilmThickness = { DefaultValue = this.ThinFilmThickness.DefaultValue },
+                ThinFilmIOR = { DefaultValue = this.ThinFilmIOR.DefaultValue },
+                PbrIntensity = { DefaultValue = this.PbrIntensity.DefaultValue },
+                EnableFlakes = this.EnableFlakes
             };
         }
     }
