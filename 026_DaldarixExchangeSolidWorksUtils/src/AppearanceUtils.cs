@@ -13,6 +13,7 @@ using Daldarix.LocalizationResources.CommonResources;
 using Daldarix.Common.Base.PathSettings;
 using System.Xml;
 using System.Text;
+using System.Globalization;
 namespace Daldarix.Exchange.SolidWorksUtils
 {
 	public static class AppearanceUtils
@@ -169,7 +170,7 @@ namespace Daldarix.Exchange.SolidWorksUtils
 			// The clone is taken before the procedural mapping data is cleared. The clone
 			// therefore starts from the material as it was passed in.
 			MaterialData materialData = underlyingMaterial.CloneWithoutAnimations();
-			TextureUtils.ClearProceduralMappingData(underlyingMaterial);
+			TextureUtils.ClearProceduralMappingData(materialData);
 			materialData.Name = materialData.Name + " (" + CommonResource.C_Cosmetic_Thread + ")";
 			string text = Path.Combine(FolderPaths.TempViz, "thread-normal.png");
 			// The texture is extracted only once into the temp folder. Later calls reuse whatever
@@ -298,7 +299,7 @@ namespace Daldarix.Exchange.SolidWorksUtils
 				genericMaterialData2.Roughness.DefaultValue = MathHelpers.Maximum(props.Roughness * 0.5f, 0.001f);
 			}
 			// A gem hint is read as "gem;abbe;ior". It needs at least three parts, otherwise the
-			// defaults of 50 and 1.5 apply. Convert.ToSingle parses with the current culture.
+			// defaults of 50 and 1.5 apply. Convert.ToSingle parses with the invariant culture.
 			if (hints.Contains("gem"))
 			{
 				genericMaterialData2.DiffuseColor.DefaultValue = new Float4(1f, 1f, 1f, 1f);
@@ -310,8 +311,8 @@ namespace Daldarix.Exchange.SolidWorksUtils
 				float defaultValue2 = 1.5f;
 				if (array.Length > 2)
 				{
-					defaultValue = Convert.ToSingle(array[1]);
-					defaultValue2 = Convert.ToSingle(array[2]);
+					defaultValue = Convert.ToSingle(array[1], CultureInfo.InvariantCulture);
+					defaultValue2 = Convert.ToSingle(array[2], CultureInfo.InvariantCulture);
 				}
 				genericMaterialData2.AbbeNumber.DefaultValue = defaultValue;
 				// The gem IOR overrides the reflectivity-based value set above.

@@ -92,5 +92,24 @@ namespace Daldarix.Tests.MaterialConversion
 			byte[] png = File.ReadAllBytes(bump.Source.LocalPath);
 			Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, new[] { png[0], png[1], png[2], png[3] });
 		}
+
+		[Fact]
+		public void GemHintReadsTheSameOnAMachineWithADecimalComma()
+		{
+			System.Globalization.CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+			System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+			try
+			{
+				MaterialData material = AppearanceUtils.ConvertAppearance("Ruby", "gem", @"\appearances\glass\gem\gem.p2m", Props(9));
+
+				GenericMaterialData gem = Assert.IsType<GenericMaterialData>(material);
+				Assert.Equal(50f, gem.AbbeNumber.DefaultValue);
+				Assert.Equal(1.5f, gem.IndexOfRefraction.DefaultValue);
+			}
+			finally
+			{
+				System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+			}
+		}
 	}
 }
