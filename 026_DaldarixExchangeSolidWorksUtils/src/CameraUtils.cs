@@ -32,13 +32,13 @@ namespace Daldarix.Exchange.SolidWorksUtils
             float zoomScale = baseScale * props.DiagonalLength;
             Float3 eye = (props.BoxCenter) + (einVec * zoomScale);
 
-            // Scaling applies to the eye point only, so the center of interest stays unscaled and
-            // the view direction shifts unless Scaling is 1.
+            // Scaling applies to both the eye point and the center of interest, so the view
+            // direction is the same for any Scaling.
             CameraData result = new CameraData()
             {
                 Name = props.Name,
                 EyePoint = eye * props.Scaling,
-                CenterOfInterestPoint = props.BoxCenter,
+                CenterOfInterestPoint = props.BoxCenter * props.Scaling,
                 UpVector = props.UpVector,
                 SetAspectFromBackplateImage = true,
                 AllowUnderGround = true, // we don't want floor to block view, it's actually a floating floor
