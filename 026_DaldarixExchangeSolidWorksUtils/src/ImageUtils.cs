@@ -129,9 +129,9 @@ namespace Daldarix.Exchange.SolidWorksUtils
         // Combined helper for callers needing extraction logic
         public static Uri TryResolveOrExtractImage(string originalPath, string fileName, string solidWorksInstallationDir, bool isShaderTexture, IUserTextureImageAccessor userTextureImageAccessor, string currentModelPath = null)
         {
-            // The model path is not passed on here, so the model-relative lookup in step 4 never
+            // The model path is passed on here, so the model-relative lookup in step 4 also
             // runs from this helper.
-            Uri uri = TryResolveImage(originalPath, fileName, solidWorksInstallationDir, isShaderTexture);
+            Uri uri = TryResolveImage(originalPath, fileName, solidWorksInstallationDir, isShaderTexture, currentModelPath);
             string resolvedPath = string.Empty;
             if (uri != null)
                 resolvedPath = uri.LocalPath;
@@ -139,8 +139,8 @@ namespace Daldarix.Exchange.SolidWorksUtils
             if (!string.IsNullOrEmpty(resolvedPath) || (userTextureImageAccessor != null && userTextureImageAccessor.ExtractBeforeResolve()))
             {
                 // With an empty resolved path, File.Exists is false and the accessor is asked for
-                // an empty name; extraction only happens when no file exists at the resolved path.
-                if (!File.Exists(resolvedPath) && ExtractImageFromSolidWorksFile(resolvedPath, userTextureImageAccessor, out string extractedPath))
+                // the original path; extraction only happens when no file exists at the resolved path.
+                if (!File.Exists(resolvedPath) && ExtractImageFromSolidWorksFile(string.IsNullOrEmpty(resolvedPath) ? originalPath : resolvedPath, userTextureImageAccessor, out string extractedPath))
                 {
                     // The extracted file already exists on disk, so step 1 returns it unless
                     // resolution throws, in which case the result is null.
