@@ -135,9 +135,8 @@ namespace Daldarix.Exchange.SolidWorksUtils
                 string textureScaleStr;
                 if (paramList.TryGetValue("TextureScale", out textureScaleStr))
                 {
-                    // Convert.ToSingle uses the current culture, so a decimal point in the stored
-                    // text depends on the machine settings; bad text throws here.
-                    textureScale = Convert.ToSingle(textureScaleStr);
+                    // The stored text is parsed with the invariant culture; bad text throws here.
+                    textureScale = Convert.ToSingle(textureScaleStr, System.Globalization.CultureInfo.InvariantCulture);
                 }
             }
             // Mapping is applied before the bump texture is built, because ConvertBumpTexture
