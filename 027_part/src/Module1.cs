@@ -1185,12 +1185,13 @@ internal unsafe partial class Module1
 	}
 
 	/// <summary>
-	/// Copies at most 31 bytes of text. Longer text is cut off, and this call writes nothing past
-	/// the 31st byte.
+	/// Copies at most 31 bytes of text. Longer text is cut off, and byte 31 always holds a
+	/// terminating zero.
 	/// </summary>
 	internal static Imf.Name* ConstructName(Imf.Name* name, sbyte* text)
 	{
 		strncpy((sbyte*)name, text, 31ul);
+		((sbyte*)name)[31] = 0;
 		return name;
 	}
 
