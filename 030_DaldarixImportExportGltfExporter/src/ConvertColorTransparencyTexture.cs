@@ -64,7 +64,7 @@ namespace Daldarix.ImportExport.GltfExporter
                 // factor is white so the texture shows unchanged.
                 if (color.EnableModulation)
                 {
-                    plainColorOut = new Float4(colorValue, 1.0f);
+                    plainColorOut = new Float4(GltfUtility.ColorGamma(colorValue, 2.2f), 1.0f);
                 }
                 else
                 {
