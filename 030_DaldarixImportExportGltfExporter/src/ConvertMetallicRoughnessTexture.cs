@@ -87,8 +87,8 @@ namespace Daldarix.ImportExport.GltfExporter
             }
             else
             {
-                // This stays false in every branch below, even when both maps are rendered
-                // together.
+                // This stays false unless both maps are rendered together with their
+                // transforms.
                 bool wasBaked = false;
 
                 Bitmap metallicBitmap = null;
@@ -191,9 +191,9 @@ namespace Daldarix.ImportExport.GltfExporter
                                                               Shader.ColorMapping.Discard),
                                           null);
 
-                    // Both maps keep their transforms in the render, yet the texture is still
-                    // marked unbaked, so the metallic transform is also added as an extension.
-                    wasBaked = false;
+                    // Both maps keep their transforms in the render, so the texture is
+                    // marked baked and no transform extension is added.
+                    wasBaked = true;
                 }
 
                 if (bitmap != null)
