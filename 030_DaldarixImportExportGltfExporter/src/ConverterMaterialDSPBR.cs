@@ -144,7 +144,7 @@ namespace Daldarix.ImportExport.GltfExporter
 
 					if (src.AnisotropicRotationTextureData != null)
 					{
-						anisotropyExtension.anisotropyRotation = 1.0f;
+						anisotropyExtension.anisotropyRotation = 0.0f;
 					}
 
 					// Strength and rotation textures are merged into one anisotropy texture.
