@@ -96,8 +96,8 @@ namespace Daldarix.ImportExport.GltfExporter
                     sg.mDiffuseFactorTextureID = material.mBaseColorTextureID;
 
                     sg.mSpecularFactor = new Float3(1.0f, 1.0f, 1.0f);
-                    // Roughness is passed where the other converters pass glossiness.
-                    sg.mSpecularGlossinessTextureID = ConvertSpecularGlossinessTexture.Convert(material, srcMat.SpecularTextureData, srcMat.MetallicTextureData, specularColor, material.mRoughnessFactor, ior, scene);
+                    // Glossiness is derived from roughness, as the other converters pass it.
+                    sg.mSpecularGlossinessTextureID = ConvertSpecularGlossinessTexture.Convert(material, srcMat.SpecularTextureData, srcMat.MetallicTextureData, specularColor, 1.0f - material.mRoughnessFactor, ior, scene);
                     material.mExtensions.Add(sg);
                 }
 
