@@ -19,9 +19,9 @@ namespace Daldarix.ImportExport.GltfExporter
             if (source != null)
             {
                 material.mBaseColor = new Float4(source.GlassColor.DefaultValue.X, source.GlassColor.DefaultValue.Y, source.GlassColor.DefaultValue.Z, 1.0f);
-                // Roughness is doubled without a mapping curve, so source values above 0.5 give a
-                // roughness factor above 1.
-                material.mRoughnessFactor = source.Roughness.DefaultValue * 2.0f;
+                // Roughness is doubled without a mapping curve and capped at 1, so source values
+                // above 0.5 give a fully rough factor.
+                material.mRoughnessFactor = System.Math.Min(source.Roughness.DefaultValue * 2.0f, 1.0f);
                 if (source.TransparencyTextureData != null)
                 {
                     material.mBaseColorTextureID = ConvertColorTransparencyTexture.Convert(material, null, source.TransparencyTextureData, material.mBaseColor.XYZ, 1.0f, scene, ref material.mBaseColor);
