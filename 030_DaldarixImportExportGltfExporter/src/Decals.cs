@@ -579,14 +579,14 @@ namespace Daldarix.ImportExport.GltfExporter
                 }
 
                 GeometryLayerData glod = new GeometryLayerData();
-                glod.Normals = new LayerElementData<Float4>(LayerMappingModeType.PolygonVertex,
+                glod.Normals = new LayerElementData<Float4>(LayerMappingModeType.ControlPoint,
                     LayerReferenceModeType.Direct, Normals.Length);
                 foreach (var normal in Normals)
                 {
                     glod.Normals.Data.Add(new Float4(normal, 0));
                 }
 
-                glod.TextureCoordinates = new LayerElementData<Float2>(LayerMappingModeType.PolygonVertex,
+                glod.TextureCoordinates = new LayerElementData<Float2>(LayerMappingModeType.ControlPoint,
                     LayerReferenceModeType.Direct, TextureCoords.Length);
                 foreach (Float2 tc in TextureCoords)
                 {
@@ -1130,7 +1130,7 @@ namespace Daldarix.ImportExport.GltfExporter
                     decalCenter += height * decalData.ShiftT * halfHeight;
 
                     Float3 pos = decalCenter;
-                    float depthOffset = halfHeight * 0.5f;
+                    float depthOffset = Math.Abs(halfHeight) * 0.5f;
                     // Adding float.MinValue/MaxValue makes the box effectively unbounded, so every
                     // triangle of the target passes the AABB stage.
                     Float3 aabbMin = pos + new Float3(float.MinValue, float.MinValue, float.MinValue);
