@@ -42,8 +42,8 @@ namespace Daldarix.ImportExport.GltfExporter.Extensions
         {
             thicknessFactor = 0f;
             attenuationDistance = 5000f;
-            // thicknessTextureID is not set here, so it stays at the int default of 0 rather than
-            // -1.
+            // thicknessTextureID is set to -1, meaning no thickness texture.
+            thicknessTextureID = -1;
             attenuationColor = new Float3(1.0f, 1.0f, 1.0f);
         }
     }
