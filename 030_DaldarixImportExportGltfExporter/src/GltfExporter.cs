@@ -239,9 +239,9 @@ namespace Daldarix.ImportExport.GltfExporter
                 // same for animations, but only store them in the default configuration
                 if (mScene.mIsDefaultConfiguration)
                 {
-                    // Keyed by target node, so a second animation for the same target makes Add
-                    // throw.
-                    this.mAnimationsToProcess.Add(data.AnimationData.TargetNode, data.AnimationData);
+                    // Keyed by target node, so only the first animation for a target is kept.
+                    if (!this.mAnimationsToProcess.ContainsKey(data.AnimationData.TargetNode))
+                        this.mAnimationsToProcess.Add(data.AnimationData.TargetNode, data.AnimationData);
                 }
 
                 return;
@@ -656,10 +656,10 @@ namespace Daldarix.ImportExport.GltfExporter
                     mScene.mUsedExtensions.Add("KHR_lights_punctual");
 
                 newLight.mName = GetUniqueName(node.Name);
-                // Both use the normalized RGB, so (2,2,2) and (0.5,0.5,0.5) give the same color
-                // and intensity.
-                newLight.mIntensity = GltfUtility.ColorLuminance(intensity.XYZ.Normalized());
-                newLight.mColor = intensity.XYZ.Normalized();
+                // Intensity comes from the raw RGB and color from the normalized RGB, so (2,2,2)
+                // and (0.5,0.5,0.5) give the same color but different intensity.
+                newLight.mIntensity = GltfUtility.ColorLuminance(intensity.XYZ);
+                newLight.mColor = newLight.mIntensity > 0 ? intensity.XYZ.Normalized() : intensity.XYZ;
                 newLight.mEnabled = light.Active;
 
                 switch (light.Type)

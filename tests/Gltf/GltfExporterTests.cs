@@ -69,6 +69,27 @@ namespace Daldarix.Tests.Gltf
 				data[node] = new SceneNodeData(node.NodeId) { MeshData = mesh, LocalTransformationData = new LocalTransformationData() };
 			}
 
+			/// <summary>
+			/// Adds an animation node under the root that moves the named mesh node along X.
+			/// </summary>
+			public void AddAnimation(string name, string target)
+			{
+				SceneNode node = SceneNode.CreateNode(name, root);
+				var animation = new AnimationData
+				{
+					Name = name,
+					Active = true,
+					Duration = 1f,
+					TargetNode = root.Children.First(c => c.Name == target).NodeId,
+					Keyframes = new LayerElementData<AnimationKeyframeData>(LayerMappingModeType.Polygon, LayerReferenceModeType.Indexed)
+				};
+				for (int i = 0; i < 2; i++)
+				{
+					animation.Keyframes.Data.Add(new AnimationKeyframeData { Time = i, Translation = new Float3(i, 0, 0), Rotation = new Float4(0, 0, 0, 1), Scale = new Float3(1, 1, 1) });
+				}
+				data[node] = new SceneNodeData(node.NodeId) { AnimationData = animation, LocalTransformationData = new LocalTransformationData() };
+			}
+
 			public Matrix34 CoordinateSystemMatrix => Matrix34.Identity;
 
 			public SceneNode FetchTree() => root;
@@ -184,6 +205,23 @@ namespace Daldarix.Tests.Gltf
 			}
 
 			CheckMeshes(JObject.Parse(File.ReadAllText(path)));
+		}
+
+		[Fact]
+		public void TwoAnimationsOfOneNodeStillExport()
+		{
+			string path = Path.Combine(folder, "animated.gltf");
+			var red = new GenericMaterialData { Name = "red" };
+			var blue = new MatteMaterialData { Name = "blue" };
+			var scene = new TwoMeshScene(path, red, blue);
+			scene.AddAnimation("slide", "quad");
+			scene.AddAnimation("slide again", "quad");
+			new GltfExporter().Save(path, scene, (fraction, message) => { });
+
+			JObject gltf = JObject.Parse(File.ReadAllText(path));
+			int quad = gltf["nodes"].Select((n, i) => new { n, i }).Single(x => (string)x.n["name"] == "quad").i;
+			JToken animation = Assert.Single(gltf["animations"]);
+			Assert.Contains(animation["channels"], c => (int)c["target"]["node"] == quad);
 		}
 
 		[Fact]
