@@ -284,7 +284,7 @@ namespace Daldarix.ImportExport.GltfExporter {
                 if ( bFoundSame ) {
                     props.mMeshID = BuildCachedNode( print, materialID, SurfaceType.Regular );
                     props.mInvertedMeshID = BuildCachedNode( print, materialID, SurfaceType.Inverted );
-                    props.mClearcoatMeshID = BuildCachedNode( print, idClearcoatMat, SurfaceType.Clearcoat );
+                    props.mClearcoatMeshID = ( idClearcoatMat >= 0 ) ? BuildCachedNode( print, idClearcoatMat, SurfaceType.Clearcoat ) : -1;
 
                     if ( ( props.mInvertedMeshID < 0 ) && ( hasTransparency ) && GltfOptions.mBuildDoubleTransparency ) {
                         props.mInvertedMeshID = BuildNode( props.mCentroid, node, data, print, materialID, SurfaceType.Inverted, true, 1.0f, ior);
@@ -917,7 +917,7 @@ namespace Daldarix.ImportExport.GltfExporter {
                                 // Below 1, including the 0 passed for non-glass materials, they
                                 // are only negated.
                                 if ( invertNormals && ior >= 1.0f ) {
-                                    Float3 wPos = vert - props.mCentroid;
+                                    Float3 wPos = vert;
                                     Float3 wDir = wPos.Normalized();
 
                                     normal = new Float4( wDir.Normalized(), 1.0f ) * -1.0f;
@@ -1262,7 +1262,7 @@ namespace Daldarix.ImportExport.GltfExporter {
 
                             if( layer != null && layer.Normals != null ) {
                                 if ( invertNormals && ior >= 1.0f ) {
-                                    Float3 wPos = vert - props.mCentroid;
+                                    Float3 wPos = vert;
                                     Float3 wDir = wPos.Normalized();
 
                                     normal = new Float4( wDir.Normalized(), 1.0f ) * -1.0f;
