@@ -319,6 +319,11 @@ namespace Daldarix.ImportExport.GltfExporter
                 {
                     ret = false;
                 }
+
+                if (ret && mIndexSamples.Count > 0 && AreListsEqual(mIndexSamples, that.mIndexSamples) == false)
+                {
+                    ret = false;
+                }
             }
 
             return ret;
