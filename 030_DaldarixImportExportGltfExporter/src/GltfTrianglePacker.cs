@@ -115,7 +115,7 @@ namespace Daldarix.ImportExport.GltfExporter
             int stepX = (x0 < x1) ? 1 : -1;
             int dy = Math.Abs(y1 - y0);
             int stepY = (y0 < y1) ? 1 : -1;
-            int error = ((dx > dy) ? dx : -dy) >> 1;
+            int error = ((dx > dy) ? dx : -dy) / 2;
             // The starting offset is the wave value at the base row; it is then only pushed
             // outward, never back.
             int offset = wave[idx + y0];
@@ -229,6 +229,11 @@ namespace Daldarix.ImportExport.GltfExporter
                 bool outOfSpace = false;
                 while (true)
                 {
+                    if ((rowY + rowHeight) >= height)
+                    {
+                        outOfSpace = true;
+                        break;
+                    }
                     int top = (rowFlip != 0) ? ((rowY + rowHeight) - triangle.h) : rowY;
                     baseY = (rowFlip != 0) ? (top + triangle.h) : top;
                     apexY = (rowFlip != 0) ? top : (top + triangle.h);
@@ -249,9 +254,9 @@ namespace Daldarix.ImportExport.GltfExporter
                         }
                         // Right-to-left placement measures from the other side, so the placed x is
                         // moved back by the width and by one pixel.
-                        candidates[0] = tp_wave_wash_up(ref wave, 0, 0, height, baseY, -triangle.x, apexY, spacing) - triangle.w;
+                        candidates[0] = tp_wave_wash_up(ref wave, 0, 0, height, baseY, -(triangle.w - triangle.x), apexY, spacing) - triangle.w;
                         candidates[0]--;
-                        candidates[1] = tp_wave_wash_up(ref wave, 0, 0, height, baseY, -(triangle.w - triangle.x), apexY, spacing) - triangle.w;
+                        candidates[1] = tp_wave_wash_up(ref wave, 0, 0, height, baseY, -triangle.x, apexY, spacing) - triangle.w;
                         candidates[1]--;
                     }
                     triangle.x = (flip != 0) ? (triangle.w - triangle.x) : triangle.x;
