@@ -103,8 +103,12 @@ namespace Daldarix.ImportExport.GltfExporter
 				return;
 			}
 			hdeg /= 60.0f;         // sector 0 to 5
-			// H of exactly 1 gives sector 6, which falls to the default case and produces the same
+			// H of exactly 1 gives sector 6, which is wrapped to sector 0 so it produces the same
 			// result as hue 0.
+			if (hdeg == 6.0f)
+			{
+				hdeg = 0.0f;
+			}
 			i = (int)Math.Floor(hdeg);
 			f = hdeg - (float)i;          // fractional part of h
 			p = V * (1.0f - S);
