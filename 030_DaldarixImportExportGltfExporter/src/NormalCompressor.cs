@@ -29,8 +29,10 @@ namespace Daldarix.ImportExport.GltfExporter
 			ushort hi = (ushort)((v & 0xff00) >> 8);
 			outXYZ.X = (float)hi * (1.0f / 255.0f);
 			outXYZ.Y = (float)lo * (1.0f / 255.0f);
-			// This reconstruction of Z is not the inverse of Compress.
-			outXYZ.Z = (float)(1.0f - (outXYZ.X + outXYZ.Y));
+			// Z is rebuilt as the positive root from X and Y, since its sign is not stored.
+			float nx = outXYZ.X * 2.0f - 1.0f;
+			float ny = outXYZ.Y * 2.0f - 1.0f;
+			outXYZ.Z = (float)(System.Math.Sqrt(System.Math.Max(0.0f, 1.0f - (nx * nx + ny * ny))) * 0.5f + 0.5f);
 			outXYZ = (outXYZ - 0.5f) * 2.0f;
 			return outXYZ;
 		}
