@@ -93,13 +93,14 @@ namespace Daldarix.ImportExport.GltfExporter
 				width = bmp.Width;
 				height = bmp.Height;
 			}
-			var lockedBitmapData = GltfUtility.LockBits(bmp, new Rectangle(0, 0, width, height), ImageLockMode.ReadWrite, bmp.PixelFormat);
+			var lockedBitmapData = GltfUtility.LockBits(bmp, new Rectangle(0, 0, width, height), ImageLockMode.ReadWrite, PixelFormat.Format32bppPArgb);
 
 			System.IntPtr pSrc = lockedBitmapData.Scan0;
 
 			unsafe
 			{
-				// Each pixel is read as one 32-bit int, which assumes a 32 bpp pixel format.
+				// The bits are locked as 32 bpp premultiplied ARGB, the format CreateBitmap makes and
+				// ShaderTexture reads, so each pixel is one 32-bit int.
 				int* pDst = (int*)pSrc.ToPointer();
 				// Ensures that we bypass the alpha, and dst always points to logical pixel chunks
 				int stride = lockedBitmapData.Stride >> 2;
@@ -162,6 +163,7 @@ namespace Daldarix.ImportExport.GltfExporter
 									// the RGBA result from DoShading.
 									chanel[i] = (int)(conv[(int)mapping[i]] * 255.0f);
 								}
+								chanel[i] = Math.Max(0, Math.Min(255, chanel[i]));
 								if (ops[i] == Shader.ColorOps.Invert)
 								{
 									chanel[i] = 255 - chanel[i];

@@ -548,7 +548,7 @@ namespace Daldarix.ImportExport.GltfExporter
                     width  = framebuffer.Width;
                     height = framebuffer.Height;
                 }
-                fb_Data = GltfUtility.LockBits(framebuffer, new Rectangle(0, 0, width, height), ImageLockMode.ReadWrite, framebuffer.PixelFormat);
+                fb_Data = GltfUtility.LockBits(framebuffer, new Rectangle(0, 0, width, height), ImageLockMode.ReadWrite, PixelFormat.Format32bppPArgb);
                 fb_Pointer = (Int32*)fb_Data.Scan0.ToPointer();
                 // Extra length of a row in pixels is corrected ( translated from in bytes )
                 fb_Stride = fb_Data.Stride >> 2;
