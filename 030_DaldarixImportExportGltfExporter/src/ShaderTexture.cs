@@ -68,9 +68,9 @@ namespace Daldarix.ImportExport.GltfExporter
             this.mHeight = this.mBitmap.Height;
 
             // Maps u and v in [0,1] to the last pixel index: a width of 256 gives 255. A width or
-            // height of 1 makes the inverse below infinite.
+            // height of 1 uses a texel step of 1 below, which wraps back to the same pixel.
             this.mToBitmapSpace = new Float2(this.mWidth - 1, this.mHeight - 1);
-            this.mToTextureSpace = new Float2(1.0f / this.mToBitmapSpace.X, 1.0f / this.mToBitmapSpace.Y);
+            this.mToTextureSpace = new Float2(1.0f / Math.Max(this.mToBitmapSpace.X, 1.0f), 1.0f / Math.Max(this.mToBitmapSpace.Y, 1.0f));
 
             // Assigned through the properties so the rotation and scale matrices get built.
             this.mRotation = 0;
@@ -215,12 +215,14 @@ namespace Daldarix.ImportExport.GltfExporter
             ShaderFloat4 q12 = this.SampleNone(u, v + this.mToTextureSpace.Y);
             ShaderFloat4 q22 = this.SampleNone(u + this.mToTextureSpace.X, v + this.mToTextureSpace.Y);
 
-            float y1 = u - (float)Math.Floor(u);
-            ShaderFloat4 rY1 = ShaderFloat4.Mix(q11, q21, y1);
-            ShaderFloat4 rY2 = ShaderFloat4.Mix(q12, q22, y1);
+            float tu = u, tv = v;
+            this.TransformUV(ref tu, ref tv);
+            float y1 = tu * this.mToBitmapSpace.X - (float)Math.Floor(tu * this.mToBitmapSpace.X);
+            ShaderFloat4 rY1 = ShaderFloat4.Mix(q21, q11, y1);
+            ShaderFloat4 rY2 = ShaderFloat4.Mix(q22, q12, y1);
 
-            float x1 = v - (float)Math.Floor(v);
-            return ShaderFloat4.Mix(rY1, rY2, x1);
+            float x1 = tv * this.mToBitmapSpace.Y - (float)Math.Floor(tv * this.mToBitmapSpace.Y);
+            return ShaderFloat4.Mix(rY2, rY1, x1);
         }
 
         public ShaderFloat4 Sample(float u, float v)
