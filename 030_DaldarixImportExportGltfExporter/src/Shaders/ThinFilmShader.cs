@@ -103,10 +103,10 @@ namespace Daldarix.ImportExport.GltfExporter.Shaders
 
         public override ShaderFloat4 DoShading(Float3 p, Float3 n, int vertexBeingProcessed)
         {
-            // Normal is transformed with the same matrix as the position; under non-uniform scale
-            // it may not stay perpendicular or unit length.
+            // Normal is transformed with the same linear part as the position; under non-uniform
+            // scale it may not stay perpendicular.
             p = Matrix34.Transform(mObjectToWorld, p);
-            n = Matrix34.Transform(mObjectToWorld, n);
+            n = Matrix34.Transform3x3(mObjectToWorld, n).Normalized();
 
             // now here we get some color
             float thickness = thick + randomness * rnd.Next(10000) * 0.01f;
