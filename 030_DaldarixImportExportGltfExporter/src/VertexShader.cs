@@ -242,6 +242,7 @@ namespace Daldarix.ImportExport.GltfExporter
             }
 
             public static float det(mat src) {
+                if (src.ROWS == 0) return 1.0f;
                 float sum = 0;
                 for (int i = 0; i < src.ROWS; i++) {
                     sum += src[0][i] * src.cofactor(0, i);
@@ -563,9 +564,9 @@ namespace Daldarix.ImportExport.GltfExporter
             // Render always rebuilds Projection here, so anything set earlier through projection()
             // is discarded.
             orthographic(-mOrthoSpan, mOrthoSpan, -mOrthoSpan, mOrthoSpan, 0.0f, 1.0f);
-            // Column 2 of ModelView, (x[2], y[2], z[2], 0). Only its first three components are
-            // used, via toFloat3.
-            vec LIGHT_DIR01 = ModelView.col(2);
+            // Row 2 of ModelView, the view z axis pointing toward eye, plus a translation term.
+            // Only its first three components are used, via toFloat3.
+            vec LIGHT_DIR01 = ModelView[2];
 
             Initialize();
 
