@@ -46,7 +46,7 @@ namespace Daldarix.ImportExport.Look2MaterialUtility
                 }
 
                 // Iterate all nested attributes within rootAttributeData recursively until all relevant path segments are consumed...
-                IEnumerable<string> childValuePath = valuePath.Where((attributePathSegment) => { return !attributePathSegment.Equals(rootAttributeData.Name); });
+                IEnumerable<string> childValuePath = valuePath.Skip(1);
                 int remainingSegments = childValuePath.Count();
                 // With two or more segments left, the next one names a child attribute; the first
                 // child that resolves the path wins.
@@ -97,7 +97,7 @@ namespace Daldarix.ImportExport.Look2MaterialUtility
             if (nextPathSegment != null && nextPathSegment.Equals(rootAttributeData.Name))
             {
                 // Iterate through part of valuePath that is relevant to children/descendents of current rootAttributeData...
-                IEnumerable<string> childValuePath = parentAttributePath.Where((attributePathSegment) => { return !attributePathSegment.Equals(rootAttributeData.Name); });
+                IEnumerable<string> childValuePath = parentAttributePath.Skip(1);
                 int remainingSegments = childValuePath.Count();
                 // When segments remain, the search continues into child attributes and the first
                 // child that accepts the value stops it.
