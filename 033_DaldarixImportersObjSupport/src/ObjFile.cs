@@ -544,7 +544,7 @@ public class ObjFile
                             break;
                         }
                     case "tr":
-                        currMaterial.alpha = float.Parse(lineSplit[1], NumberFormatInfo.InvariantInfo);
+                        currMaterial.alpha = 1 - float.Parse(lineSplit[1], NumberFormatInfo.InvariantInfo);
                         break;
                 }
 
@@ -585,7 +585,7 @@ public class ObjFile
         List<FaceIndexRange> faceIndexRangeList = [];
 
         var intersectInfo = (GroupMaterialIntersectionInfo)node.InternalData;
-        if (intersectionInfoToFaceIndexRangeListDictionary.ContainsKey(intersectInfo))
+        if (!node.NodeId.IsRoot && intersectionInfoToFaceIndexRangeListDictionary.ContainsKey(intersectInfo))
         {
             faceIndexRangeList = intersectionInfoToFaceIndexRangeListDictionary[intersectInfo];
         }

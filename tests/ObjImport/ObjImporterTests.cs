@@ -114,6 +114,32 @@ namespace Daldarix.Tests.ObjImport
 		}
 
 		[Fact]
+		public void FacesBeforeAnyGroupComeOnceAndTrKeepsAnOpaqueMaterialOpaque()
+		{
+			string objPath = Path.Combine(folder, "plain.obj");
+			File.WriteAllText(objPath,
+				"mtllib plain.mtl\n" +
+				"v 0 0 0\nv 1 0 0\nv 1 1 0\n" +
+				"f 1 2 3\n" +
+				"usemtl solid\n" +
+				"f 1 3 2\n");
+			// Written as many exporters do: dissolve 1 and transparency 0 both mean opaque.
+			File.WriteAllText(Path.Combine(folder, "plain.mtl"), "newmtl solid\nKd 0.8 0.8 0.8\nd 1\nTr 0\n");
+
+			var importer = new ObjImporter();
+			Assert.True(importer.Load(objPath, null, null));
+
+			SceneNode root = importer.FetchTree();
+			Assert.Equal(new[] { "default:default", "default:solid" }, root.Children.Select(c => c.Name).ToArray());
+			Assert.Null(importer.FetchData(root).MeshData);
+			Assert.Single(importer.FetchData(root.Children[0]).MeshData.Polygons);
+
+			MeshData solid = importer.FetchData(root.Children[1]).MeshData;
+			var material = Assert.IsType<DsPBRMaterialData>(solid.GeometryLayerData.Single().Materials.Data.Single());
+			Assert.Equal(1f, material.CutOutOpacity.DefaultValue);
+		}
+
+		[Fact]
 		public void FaceIndexOutOfIntegerRangeFailsLoadWithFileLoadException()
 		{
 			string objPath = Path.Combine(folder, "broken.obj");
