@@ -1180,16 +1180,17 @@ internal partial class Module1
 			return false;
 		}
 		// Several source types share one destination slot, and these groupings must match the ones
-		// in cso. DISPLACEMENT is checked against BumpTextureData here, while cso writes it to
-		// DisplacementTextureData.
+		// in cso. DISPLACEMENT is checked against DisplacementTextureData, the slot cso writes it
+		// to.
 		switch (textureType)
 		{
 		case enumTextureType.DIFFUSE:
 			return materialData.DiffuseTextureData == null;
 		case enumTextureType.NORMAL:
 		case enumTextureType.BUMP:
-		case enumTextureType.DISPLACEMENT:
 			return materialData.BumpTextureData == null;
+		case enumTextureType.DISPLACEMENT:
+			return materialData.DisplacementTextureData == null;
 		case enumTextureType.TRANSPARENCY:
 		case enumTextureType.DISSOLVE:
 			return materialData.TransparencyTextureData == null;
