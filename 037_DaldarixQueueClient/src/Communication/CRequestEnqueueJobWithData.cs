@@ -75,10 +75,11 @@ namespace Daldarix.Queue.Client.Communication
         }
         public void Read(System.IO.BinaryReader reader)
         {
-            // ReadBytes may return fewer than l bytes at the end of the stream, and Length is not
-            // set here.
+            // ReadBytes may return fewer than l bytes at the end of the stream, so Length is
+            // taken from Data.
             Int32 l = reader.ReadInt32();
             Data = reader.ReadBytes(l);
+            Length = Data.Length;
             Complete = reader.ReadBoolean();
             ServerRenderID = reader.ReadInt32();
             ClientRenderID = reader.ReadInt32();
