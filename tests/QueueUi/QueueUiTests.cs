@@ -100,5 +100,33 @@ namespace Daldarix.Tests.QueueUi
 				File.Delete(written);
 			}
 		}
+
+		[Fact]
+		public void SavingTheQueueOptionsKeepsThePowerboostPortAndUserName()
+		{
+			Assert.NotNull(QueueStorage.BasePath);
+			string written = ProductSettingsExtensions.GetTargetConfigurationPathForWriting(QueueServerExeName);
+			Directory.CreateDirectory(Path.GetDirectoryName(written));
+			var product = new Mock<IProductSettings>();
+			product.Setup(p => p.RelatedProducts).Returns(new List<IProductSettings> { new QueueServerProductSettings() });
+			var shared = new Mock<ISharedApplicationSettings>();
+			shared.SetupProperty(s => s.PowerboostPort, 8034);
+			shared.SetupProperty(s => s.PowerboostUserName, "erin");
+			shared.SetupProperty(s => s.LocalQueuePort);
+
+			try
+			{
+				var options = new QueueOptionsViewModel(shared.Object, product.Object) { QueuePort = "8130" };
+				Record.Exception(() => options.CopyViewModelToDataModel());
+
+				Assert.Equal(8130, shared.Object.LocalQueuePort);
+				Assert.Equal(8034, shared.Object.PowerboostPort);
+				Assert.Equal("erin", shared.Object.PowerboostUserName);
+			}
+			finally
+			{
+				File.Delete(written);
+			}
+		}
 	}
 }

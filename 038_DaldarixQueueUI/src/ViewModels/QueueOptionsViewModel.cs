@@ -62,10 +62,7 @@ public class QueueOptionsViewModel : BaseViewModel
 			queuePortValue = 8034;
 		}
 
-		// This overwrites the PowerboostPort written above, so the port saved is always the queue
-		// port. For example, a queue port of "9000" saves 9000 for both.
 		sharedSettings.LocalQueuePort = queuePortValue;
-		sharedSettings.PowerboostPort = queuePortValue;
 
 		localQueueSettings.QueueOutputDirectory = queueOutputDirectory;
 		localQueueSettings.QueuePort = queuePort;
@@ -90,8 +87,9 @@ public class QueueOptionsViewModel : BaseViewModel
 	/// </summary>
 	public void CopyDataModelToViewModel()
 	{
-		// A null or empty name falls back to the Windows user name. Otherwise the name already in
-		// the view model is kept.
+		// A null or empty name falls back to the Windows user name. Otherwise the name stored in
+		// the shared settings is used.
+		PowerboostUserName = sharedSettings.PowerboostUserName;
 		if (string.IsNullOrEmpty(PowerboostUserName))
 		{
 			PowerboostUserName = Environment.UserName;

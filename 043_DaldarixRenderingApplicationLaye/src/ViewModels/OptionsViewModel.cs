@@ -243,9 +243,6 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                 }
 
                 this.sharedSettings.LocalQueuePort = j;
-                // This overwrites the PowerboostPort written earlier in this method, so when queue
-                // settings exist, Powerboost always uses the queue port.
-                this.sharedSettings.PowerboostPort = j;
 
                 this.localQueueSettings.QueuePort = this.queuePort;
                 this.localQueueSettings.DeleteAfterDays = this.deleteAfterDays;
