@@ -137,9 +137,8 @@ namespace Daldarix.QueueServer.Common {
         }
 
         /// <summary>
-        /// The container is found first, yet the persisted JobInfo from storage is finalized rather
-        /// than the in-memory one. When storage has no file, every working job is cleared, not only
-        /// this one, and OnJobCanceled receives null.
+        /// The container is found first and its in-memory JobInfo is finalized. When the container
+        /// holds no JobInfo, only this job's entry is removed and OnJobCanceled receives null.
         /// </summary>
         public void CancelJob(Guid jobId) {
             ProcessorContainer container;
@@ -154,12 +153,12 @@ namespace Daldarix.QueueServer.Common {
                     container.CurrentProcessor.Kill();
                 }
 
-                JobInfo job = GetJobInfo(jobId);
+                JobInfo job = container.JobInfo;
                 if (job != null) {
                     FinalizeJob(job, JobStatus.AbortedByMaster);
                 } else {
-                    Console.WriteLine("CancelJob: Clearing working jobs");
-                    workingJobs.Clear();
+                    Console.WriteLine("CancelJob: Removing working job {0}", jobId);
+                    workingJobs.Remove(jobId);
                 }
 
                 InvokeOnJobCanceled(job);
