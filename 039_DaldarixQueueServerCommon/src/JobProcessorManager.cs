@@ -21,6 +21,7 @@ namespace Daldarix.QueueServer.Common {
         readonly ThreadSafeDictionary<Guid, IJobProcessor> processorInstances = new ThreadSafeDictionary<Guid, IJobProcessor>();
         readonly ThreadSafeDictionary<Guid, WorkFlowStep> busyProcessors = new ThreadSafeDictionary<Guid, WorkFlowStep>();
         readonly ThreadSafeDictionary<Guid, WorkFlowStep> freeProcessors = new ThreadSafeDictionary<Guid, WorkFlowStep>();
+        readonly object processorLock = new object();
 
         public JobProcessorManager(string queueHostEndpoint) {
             QueueHostEndpoint = queueHostEndpoint;
@@ -32,43 +33,45 @@ namespace Daldarix.QueueServer.Common {
         /// creation fails. The returned processor is already marked busy.
         /// </summary>
         public IJobProcessor GetJobProcessorBySpecialty(WorkFlowStep specialty) {
-            IJobProcessor jobProcessor = null;
+            lock (processorLock) {
+                IJobProcessor jobProcessor = null;
 
-            // Works on a snapshot, because entries can be removed inside the loop below.
-            var possibleFreeProcessors = freeProcessors.Clone().Where(pro => pro.Value == specialty)
-                .Select(pro => pro.Key);
+                // Works on a snapshot, because entries can be removed inside the loop below.
+                var possibleFreeProcessors = freeProcessors.Clone().Where(pro => pro.Value == specialty)
+                    .Select(pro => pro.Key);
 
-            if (possibleFreeProcessors.Count() > 0) {
-                // If every free id turns out to be stale, the loop ends with jobProcessor null and
-                // no new processor is created on this call, even under capacity.
-                foreach (var specificProcessor in possibleFreeProcessors) {
-                    if (!processorInstances.TryGetValue(specificProcessor, out jobProcessor)) {
-                        Logger.ErrorFormat("Failed to retrieve instance of free processor {0}.", specificProcessor);
-                        // We have a record of a processor that doesn't actually exist.  Clean up our state
-                        RemoveProcessorInstanceFromFreeBusy(
-                            specificProcessor);
-                    } else {
-                        Logger.InfoFormat("Successfully retrieved free job processor for specialty {0}", specialty);
-                        break;
+                if (possibleFreeProcessors.Count() > 0) {
+                    // If every free id turns out to be stale, the loop ends with jobProcessor null and
+                    // no new processor is created on this call, even under capacity.
+                    foreach (var specificProcessor in possibleFreeProcessors) {
+                        if (!processorInstances.TryGetValue(specificProcessor, out jobProcessor)) {
+                            Logger.ErrorFormat("Failed to retrieve instance of free processor {0}.", specificProcessor);
+                            // We have a record of a processor that doesn't actually exist.  Clean up our state
+                            RemoveProcessorInstanceFromFreeBusy(
+                                specificProcessor);
+                        } else {
+                            Logger.InfoFormat("Successfully retrieved free job processor for specialty {0}", specialty);
+                            break;
+                        }
+                    }
+                } else {
+
+                    // The count covers both busy and free instances, so the limit caps total
+                    // instances, not concurrent jobs.
+                    int processorsSpecialtyCount = GetProcessorCountBySpecialty(specialty);
+                    var maxProcessorTypeCount = GetMaxProcessorCountBySpecialty(specialty);
+                    if (processorsSpecialtyCount < maxProcessorTypeCount) {
+                        // Lazy create of new processors up to capacity.
+                        jobProcessor = CreateNewJobProcessor(specialty);
                     }
                 }
-            } else {
 
-                // The count covers both busy and free instances, so the limit caps total
-                // instances, not concurrent jobs.
-                int processorsSpecialtyCount = GetProcessorCountBySpecialty(specialty);
-                var maxProcessorTypeCount = GetMaxProcessorCountBySpecialty(specialty);
-                if (processorsSpecialtyCount < maxProcessorTypeCount) {
-                    // Lazy create of new processors up to capacity.
-                    jobProcessor = CreateNewJobProcessor(specialty);
+                if (jobProcessor != null) {
+                    SetProcessorState(jobProcessor, false);
                 }
-            }
 
-            if (jobProcessor != null) {
-                SetProcessorState(jobProcessor, false);
+                return jobProcessor;
             }
-
-            return jobProcessor;
         }
 
         private int GetProcessorCountBySpecialty(WorkFlowStep specialty) {
