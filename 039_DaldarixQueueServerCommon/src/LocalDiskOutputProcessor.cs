@@ -82,9 +82,9 @@ namespace Daldarix.QueueServer.Common
                     else
                     {
                         InvokeProcessAborted();
-                        // After an abort, the loop exits to the zip step; the zip is still built
-                        // and the job is still marked Complete.
-                        break;
+                        // After an abort, processing ends; no zip is built and the job is not
+                        // marked Complete.
+                        return;
                     }
                 }
 

@@ -368,5 +368,24 @@ namespace Daldarix.Tests.Queue
 				Assert.Equal(new[] { "frames/0001.png", "front.png" }, zip.Entries.Select(e => e.FullName).OrderBy(n => n, StringComparer.Ordinal));
 			}
 		}
+
+		[Fact]
+		public void OutputStepKilledBeforeItsCopy_IsAbortedAndNotCompleted()
+		{
+			Assert.NotNull(QueueStorage.BasePath);
+			var job = new JobInfo("alice", "House", Guid.NewGuid(), new OutputSettings(), new RenderDeviceConfiguration());
+			string output = StorageEngine.GetHashedJobOutputPath("alice", "House", job.JobId);
+			Directory.CreateDirectory(output);
+			File.WriteAllBytes(Path.Combine(output, "front.png"), new byte[] { 1 });
+			JobInfo completed = null, aborted = null;
+			var processor = new LocalDiskOutputProcessor { ProcessComplete = j => completed = j, ProcessAborted = j => aborted = j };
+
+			processor.Kill();
+			processor.Start(job);
+
+			Assert.Same(job, aborted);
+			Assert.Null(completed);
+			Assert.False(File.Exists(StorageEngine.GetJobOutputZipAbsoluteFilename(job.JobId)));
+		}
 	}
 }
