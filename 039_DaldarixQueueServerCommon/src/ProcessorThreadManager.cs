@@ -28,9 +28,20 @@ namespace Daldarix.QueueServer.Common
             switch (processorType)
             {
                 case ProcessorType.RenderProcessor:
-                    // The counter is raised before queuing and never lowered here, and it is not
-                    // incremented atomically.
-                    CurrentRenderThreads++;
+                    // The counter is raised before queuing and lowered once the callback has finished.
+                    Interlocked.Increment(ref CurrentRenderThreads);
+                    WaitCallback renderCallBack = callBack;
+                    callBack = s =>
+                    {
+                        try
+                        {
+                            renderCallBack(s);
+                        }
+                        finally
+                        {
+                            Interlocked.Decrement(ref CurrentRenderThreads);
+                        }
+                    };
                     break;
             }
             return ThreadPool.QueueUserWorkItem(callBack, state);
