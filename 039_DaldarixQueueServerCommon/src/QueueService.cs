@@ -291,7 +291,7 @@ namespace Daldarix.QueueServer.Common
         [DreamFeature("POST:Remove", "Remove a job from the queue")]
         internal IEnumerator<IYield> RemoveJob(DreamContext context, DreamMessage request, Result<DreamMessage> response)
         {
-            if (request.HasDocument)
+            if (request.HasDocument && IsAllowed(request.Headers.Host))
             {
                 Guid jobId;
                 if(QueueEngineDreamParser.UnwrapJobId(request.ToDocument(), out jobId))
