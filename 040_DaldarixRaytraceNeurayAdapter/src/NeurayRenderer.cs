@@ -96,8 +96,10 @@ namespace Daldarix.Raytrace.Neuray.Adapter
                     {
                         // Setting and then nulling the handle wakes the worker. The worker sees
                         // null and exits instead of blocking forever.
+                        Thread worker;
                         lock (asyncData)
                         {
+                            worker = asyncData.thread;
                             if (asyncData.wait != null)
                             {
                                 asyncData.wait.Set();
@@ -106,6 +108,9 @@ namespace Daldarix.Raytrace.Neuray.Adapter
                             if (Status == RendererStatus.Rendering)
                                 _renderer.Cancel(true);
                         }
+                        // Wait for the worker to leave before the native renderer is released.
+                        if (worker != null && worker != Thread.CurrentThread)
+                            worker.Join();
                         // Raised before the native renderer is released. NeurayApi uses it to drop
                         // this renderer from its list.
                         Disposing?.Invoke(this, EventArgs.Empty);
