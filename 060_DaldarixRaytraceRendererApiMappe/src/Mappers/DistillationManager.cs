@@ -274,10 +274,9 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
 							Log.Error(ex.Message);
 						}
 
+						// Removed unless queued again with a newer model meanwhile.
+						((ICollection<KeyValuePair<string, IInventoryMaterialDataModel>>)MatsDistillQueue).Remove(materialToDistill);
 					}
-					// Clears everything, including materials added by events during the loop, so
-					// those are not distilled until they change again.
-					MatsDistillQueue.Clear();
 				}
 				finally
 				{

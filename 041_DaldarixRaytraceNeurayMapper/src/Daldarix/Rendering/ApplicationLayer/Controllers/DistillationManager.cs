@@ -49,8 +49,8 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
 
         /// <summary>
         /// Keyed by string, so queuing the same key twice keeps only the later model. The timer
-        /// drains this queue; entries added while a pass is running are cleared along with the
-        /// rest.
+        /// drains this queue; entries added while a pass is running stay queued for a later
+        /// pass.
         /// </summary>
         public static ConcurrentDictionary<string, IInventoryMaterialDataModel> MatsDistillQueue { get; set; } =
             new ConcurrentDictionary<string, IInventoryMaterialDataModel>();
@@ -135,22 +135,30 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
                     {
                         try
                         {
-                            // One transaction covers the whole batch. An exception stops the loop,
-                            // skips Clear and is only logged, so every queued material, including
-                            // those already updated, is distilled again on the next tick.
+                            // One transaction covers the whole batch. A material that throws is
+                            // logged and dropped; each handled entry is removed unless it was
+                            // queued again with a newer model meanwhile.
                             foreach (var keyPair in MatsDistillQueue)
                             {
-                                var mat = keyPair.Value;
-                                var materialName = CreateMaterialInIray(mat, tr);
+                                try
+                                {
+                                    var mat = keyPair.Value;
+                                    var materialName = CreateMaterialInIray(mat, tr);
 
-                                var mdlDistillerData = new MDLDistillerData();
-                                tr.ProcessMDLDistiller(materialName, _userSettings.DistillerTextureWidth,
-                                    _userSettings.DistillerTextureHeight, ref mdlDistillerData);
+                                    var mdlDistillerData = new MDLDistillerData();
+                                    tr.ProcessMDLDistiller(materialName, _userSettings.DistillerTextureWidth,
+                                        _userSettings.DistillerTextureHeight, ref mdlDistillerData);
 
-                                UpdateMaterial(mat, mdlDistillerData);
+                                    UpdateMaterial(mat, mdlDistillerData);
+                                }
+                                catch (Exception ex)
+                                {
+                                    Log.Error(ex.Message);
+                                }
+
+                                ((ICollection<KeyValuePair<string, IInventoryMaterialDataModel>>)MatsDistillQueue)
+                                    .Remove(keyPair);
                             }
-
-                            MatsDistillQueue.Clear();
                         }
                         catch (Exception ex)
                         {
@@ -202,9 +210,9 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
             LoadDistillationTexture(mdlDistillerData.RoughnessTextureData, TextureLookupType.Roughness,
                 matDmDistTextures);
 
-            // CurrentDispatcher belongs to the calling thread. On a timer thread this is not the
-            // UI dispatcher.
-            Dispatcher.CurrentDispatcher.Invoke(() =>
+            // The application dispatcher is used when one exists, so model changes run on the UI
+            // thread.
+            (Application.Current?.Dispatcher ?? Dispatcher.CurrentDispatcher).Invoke(() =>
             {
                 // The synchronous path assigns the textures directly. The timer path goes through
                 // the animation changer, using the animation-side model when the data model is not

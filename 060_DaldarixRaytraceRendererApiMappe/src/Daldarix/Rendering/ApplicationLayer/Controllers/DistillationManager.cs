@@ -178,20 +178,28 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
                     try
                     {
                         // Enumerating a ConcurrentDictionary does not throw if entries are added
-                        // meanwhile. However, Clear below also drops entries added during the loop
-                        // that were never distilled.
+                        // meanwhile. A material that throws is logged and dropped; each handled
+                        // entry is removed unless it was queued again with a newer model meanwhile.
                         foreach (var matToDistill in MatsDistillQueue)
                         {
-                            var dataModel = matToDistill.Value;
+                            try
+                            {
+                                var dataModel = matToDistill.Value;
 
-                            var stringMatName = CreateMaterialInIray(dataModel, transaction);
+                                var stringMatName = CreateMaterialInIray(dataModel, transaction);
 
-                            var data = new MDLDistillerData();
-                            transaction.ProcessMDLDistiller(stringMatName, _userSettings.DistillerTextureWidth, _userSettings.DistillerTextureHeight, ref data);
+                                var data = new MDLDistillerData();
+                                transaction.ProcessMDLDistiller(stringMatName, _userSettings.DistillerTextureWidth, _userSettings.DistillerTextureHeight, ref data);
 
-                            UpdateMaterial(dataModel, data);
+                                UpdateMaterial(dataModel, data);
+                            }
+                            catch (Exception ex)
+                            {
+                                Log.Error(ex.Message);
+                            }
+
+                            ((System.Collections.Generic.ICollection<System.Collections.Generic.KeyValuePair<string, IInventoryMaterialDataModel>>)MatsDistillQueue).Remove(matToDistill);
                         }
-                        MatsDistillQueue.Clear();
                     }
                     catch (Exception ex)
                     {
@@ -254,9 +262,9 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
                 material.SpecularColor = Color3F.White;
             }
 
-            // CurrentDispatcher belongs to the calling thread. On a pool thread, that is the pool
-            // thread's own dispatcher, not the UI thread's.
-            Dispatcher.CurrentDispatcher.Invoke(new Action(() =>
+            // The application dispatcher is used when one exists, so model changes run on the UI
+            // thread.
+            (System.Windows.Application.Current?.Dispatcher ?? Dispatcher.CurrentDispatcher).Invoke(new Action(() =>
             {
                 if (inSync)
                 {
