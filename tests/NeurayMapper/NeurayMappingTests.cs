@@ -146,5 +146,15 @@ namespace Daldarix.Tests.NeurayMapper
 			Assert.Equal($"-file \"{definition.Filename}\" -out \"{Path.Combine(folder, "front.png")}\" -frames 100 -res 320 200 -prorender -renderer iray"
 				+ " -turntable 0 180 10 0 9 n 25 -cpuload 0.5 -maxCpuload 1 -enabledGpus 0 -disabledGpus 1", parameters);
 		}
+
+		[Fact]
+		public void CameraMapper_MapsAViewWithoutACurrentCamera()
+		{
+			var transaction = new Mock<ITransactionApi>();
+
+			document.CreateCameraMapper().MapCurrentCamera("scene_camera", Mock.Of<IAnimationCurrents>(), transaction.Object, false);
+
+			transaction.Verify(t => t.DeclareCamera(It.IsAny<string>(), It.IsAny<Camera>()), Times.Never());
+		}
 	}
 }

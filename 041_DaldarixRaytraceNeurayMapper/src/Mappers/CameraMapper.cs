@@ -78,8 +78,8 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
             this.MapCamera(projectCurrents.CurrentCamera);
 
             var camera = this.BuildCamera();
-            // A null camera means no current camera, so nothing is declared. The updates after
-            // this block still read CameraDataModel.
+            // A null camera means no current camera, so nothing is declared. The updates inside
+            // this block read CameraDataModel.
             if (camera != null)
             {
                 trans.DeclareCamera(this.CameraName, camera);
@@ -89,11 +89,11 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
 
                 this.lastInstanceTransform = this.BuildTransform();
                 trans.SetInstanceTransform(this.CameraInstance, this.lastInstanceTransform);
-            }
 
-            this.UpdateMotionBlur(trans);
-            this.UpdateSampling(trans);
-            this.UpdateBloomFilters(trans);
+                this.UpdateMotionBlur(trans);
+                this.UpdateSampling(trans);
+                this.UpdateBloomFilters(trans);
+            }
         }
 
         private void UpdateMotionBlur(ITransactionApi trans)
@@ -252,6 +252,7 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
             }
 
             // Throws if MapCurrentCamera has not run, because animationCurrents is still null.
+            this.UnMapCamera();
             this.MapCamera(this.animationCurrents.CurrentCamera);
             this.IsMapping = true;
             this.viewport.PropertyChanged += this.ViewportPropertyChanged;
@@ -789,9 +790,8 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
                 return;
             }
 
-            // Marshals to the UI thread first. Dispatcher is used here before the null check
-            // below.
-            if (!this.Dispatcher.CheckAccess())
+            // Marshals to the UI thread first when a Dispatcher is present.
+            if (this.Dispatcher != null && !this.Dispatcher.CheckAccess())
             {
                 this.Dispatcher.Invoke(new EventHandler(this.ProjectCurrentsCurrentsChanged), sender, e);
                 return;

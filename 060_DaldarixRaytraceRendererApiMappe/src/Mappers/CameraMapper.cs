@@ -129,7 +129,7 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
             // Build and declare the camera and camera instance to the core.
             var cam = BuildCamera();
             // The camera and instance are only declared when a data model exists. The Update calls
-            // below still read CameraDataModel.
+            // inside this block read CameraDataModel.
             if (cam != null)
             {
                 trans.DeclareCamera(CameraName, cam);
@@ -139,12 +139,12 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
                 // later transforms that differ from it.
                 lastInstanceTransform = BuildTransform();
                 trans.SetInstanceTransform(CameraInstance, lastInstanceTransform);
-            }
 
-            UpdateMotionBlur(trans);
-            UpdateSampling(trans);
-            UpdateBloomFilters(trans);
-            UpdateToon(trans);
+                UpdateMotionBlur(trans);
+                UpdateSampling(trans);
+                UpdateBloomFilters(trans);
+                UpdateToon(trans);
+            }
         }
 
         /// <summary>
@@ -1039,7 +1039,7 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
             }
 
             // Swap to main thread if required.
-            if (!Dispatcher.CheckAccess())
+            if (Dispatcher != null && !Dispatcher.CheckAccess())
             {
                 // The handler re-enters itself on the dispatcher thread. The caller waits, and the
                 // rest of this call is skipped.
