@@ -242,9 +242,9 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
 
         private void ProjectCurrentsCurrentsChanged(object sender, EventArgs e)
         {
-            // Currents may change on another thread; the handler re-posts itself to the dispatcher
-            // and returns, so the work below only runs on the dispatcher thread.
-            if (Dispatcher.CheckAccess() == false)
+            // Currents may change on another thread; when a dispatcher is set, the handler re-posts
+            // itself to it and returns, so the work below only runs on the dispatcher thread.
+            if (Dispatcher != null && Dispatcher.CheckAccess() == false)
             {
                 Dispatcher.BeginInvoke(new EventHandler<EventArgs>(ProjectCurrentsCurrentsChanged), sender, e);
                 return;

@@ -432,7 +432,7 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
         {
             // Events can arrive on other threads. They are marshalled synchronously onto the
             // mapper's dispatcher before any transaction is pushed.
-            if (!Dispatcher.CheckAccess())
+            if (Dispatcher != null && !Dispatcher.CheckAccess())
             {
                 Dispatcher.Invoke(new EventHandler<EventArgs>(ProjectCurrentsCurrentsChanged), sender, e);
                 return;

@@ -274,7 +274,7 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
         /// </summary>
         private void ProjectCurrentsCurrentsChanged(object sender, EventArgs e)
         {
-            if (!this.Dispatcher.CheckAccess())
+            if (this.Dispatcher != null && !this.Dispatcher.CheckAccess())
             {
                 this.Dispatcher.BeginInvoke(new EventHandler<EventArgs>(ProjectCurrentsCurrentsChanged), sender, e);
                 return;

@@ -531,7 +531,7 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
         {
             // Events can come from other threads, so the handler re-runs itself on the dispatcher
             // thread synchronously.
-            if (!this.Dispatcher.CheckAccess())
+            if (this.Dispatcher != null && !this.Dispatcher.CheckAccess())
             {
                 this.Dispatcher.Invoke(new EventHandler<EventArgs>(ProjectCurrentsCurrentsChanged), new Object[] { sender, e });
                 return;
