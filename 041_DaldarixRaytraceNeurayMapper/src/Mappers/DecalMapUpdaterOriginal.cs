@@ -122,7 +122,10 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
             var currentParts = new List<IPartInstanceDataModel>();
             if (DecalDataModel.EnableMultiplePartProjection)
             {
-                currentParts.AddRange(DecalDataModel.OtherPartVariants);
+                foreach (var otherPart in DecalDataModel.OtherPartVariants)
+                {
+                    if (otherPart != null) currentParts.Add(otherPart);
+                }
             }
 
             // The Contains check stops the main part from being added twice when it is also listed

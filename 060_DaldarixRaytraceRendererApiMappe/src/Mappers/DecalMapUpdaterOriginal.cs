@@ -137,7 +137,10 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
             // main part unless detached or null.
             if (DecalDataModel.EnableMultiplePartProjection)
             {
-                variants.AddRange(DecalDataModel.OtherPartVariants);
+                foreach (var otherPart in DecalDataModel.OtherPartVariants)
+                {
+                    if (otherPart != null) variants.Add(otherPart);
+                }
             }
 
             if (!variants.Contains(DecalDataModel.Part) && !DecalDataModel.DetachedDecal && DecalDataModel.Part != null)
