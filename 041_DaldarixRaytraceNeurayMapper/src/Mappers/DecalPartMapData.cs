@@ -356,7 +356,7 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
             // roughly constant in world units. Example: a uniform scale of 2 gives a determinant
             // of 8 and meshScale 2. A zero determinant would make this 0 and the distance
             // infinite.
-            var meshScale = (float)Math.Pow(worldTransform.CalculateDeterminant(), 1.0f / 3.0f);
+            var meshScale = (float)Math.Pow(Math.Abs(worldTransform.CalculateDeterminant()), 1.0f / 3.0f);
 
             // scale by numbers are entirely empirical at this point, intended to push incrementally far enough away to beat interpolation errors visually
             float additionalDistance;

@@ -422,7 +422,7 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
             // Cube root of the determinant is the average uniform scale of the part. For a scale
             // of 2 on every axis, the determinant is 8 and the factor is 2. Dividing by it keeps
             // the offset constant in world units.
-            var scaleFactor = (float)Math.Pow(worldMatrix.CalculateDeterminant(), 1.0f/3.0f);
+            var scaleFactor = (float)Math.Pow(Math.Abs(worldMatrix.CalculateDeterminant()), 1.0f/3.0f);
             float offsetAmount = Transactor.Api.Details.DecalsLayerOffsetFactor * sortIndex / scaleFactor;
             if (createUVs)
             {
