@@ -93,6 +93,24 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
             }
             else if (e.PropertyName == "Part")
             {
+                if (rootPositionWatcher != null)
+                {
+                    rootPositionWatcher.PositionChanged -= positionWatcher_PositionChanged;
+                    rootPositionWatcher.Dispose();
+                    rootPositionWatcher = null;
+                    rootVisibilityWatcher.VisibilityResolvedChanged -= visibilityWatcher_VisibilityChanged;
+                    rootVisibilityWatcher.Dispose();
+                    rootVisibilityWatcher = null;
+                }
+
+                if (PartDataModel != DecalDataModel.Part && DecalDataModel.Part != null)
+                {
+                    rootPositionWatcher = new PositionWatcher(DecalDataModel.Part);
+                    rootPositionWatcher.PositionChanged += positionWatcher_PositionChanged;
+                    rootVisibilityWatcher = new PartVisibilityWatcher(DecalDataModel.Part);
+                    rootVisibilityWatcher.VisibilityResolvedChanged += visibilityWatcher_VisibilityChanged;
+                }
+
                 // The decal may now hang under another part, so the instance is moved to the
                 // transform group found again for PartDataModel.
                 delayedBatchOperator.Invoke(DecalDataModel.Name + "_" + decalPartMapData.InstanceName + " transform update", DoRootPartChanged);

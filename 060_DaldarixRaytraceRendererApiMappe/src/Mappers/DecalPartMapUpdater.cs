@@ -94,6 +94,24 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
             }
             else if (e.PropertyName == "Part")
             {
+                if (rootPositionWatcher != null)
+                {
+                    rootPositionWatcher.PositionChanged -= positionWatcher_PositionChanged;
+                    rootPositionWatcher.Dispose();
+                    rootPositionWatcher = null;
+                    rootVisibilityWatcher.VisibilityResolvedChanged -= visibilityWatcher_VisibilityChanged;
+                    rootVisibilityWatcher.Dispose();
+                    rootVisibilityWatcher = null;
+                }
+
+                if (PartDataModel != DecalDataModel.Part && DecalDataModel.Part != null)
+                {
+                    rootPositionWatcher = new PositionWatcher(DecalDataModel.Part);
+                    rootPositionWatcher.PositionChanged += positionWatcher_PositionChanged;
+                    rootVisibilityWatcher = new PartVisibilityWatcher(DecalDataModel.Part);
+                    rootVisibilityWatcher.VisibilityResolvedChanged += visibilityWatcher_VisibilityChanged;
+                }
+
                 // A new root part can belong to a different transform group, so the instance has
                 // to rejoin that group.
                 delayedBatchOperator.Invoke(DecalDataModel.Name + "_" + decalPartMapData.InstanceName + " transform update",
