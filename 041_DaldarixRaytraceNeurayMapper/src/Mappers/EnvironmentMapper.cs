@@ -500,6 +500,8 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
 
             if (BackgroundPlateDataModel != animationCurrents.CurrentBackgroundPlate)
             {
+                using (var trans = PushTransaction())
+                    DestroyBackplateLookup(trans);
                 UnMapBackplate();
                 if (animationCurrents.CurrentBackgroundPlate != null)
                 {
@@ -616,9 +618,7 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
             }
 
             BackgroundPlateDataModel = null;
-            // The lookup reference is dropped without Destroy; only BuildBackplateTextureMapper
-            // destroys lookups.
-            backplateLookupMapper = null;
+            // The lookup is kept until a plate change or Destroy releases it.
         }
 
         private void MapBackplate(IBackgroundPlateDataModel backgroundPlate)
@@ -658,6 +658,18 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
         private void SetNoBackplateOptions(Common.Interfaces.Neuray.ITransactionApi neuray)
         {
             neuray.SetBackplateFunction(CameraName, null);
+        }
+
+        private void DestroyBackplateLookup(Common.Interfaces.Neuray.ITransactionApi trans)
+        {
+            if (backplateLookupMapper == null)
+                return;
+            if (Transactor.Api is LANLETRA.ProRender.Visualize.Api.IRprVizApi && backplateLookupMapper.AssignedTextureMapper != null)
+            {
+                backplateLookupMapper.AssignedTextureMapper.RequiresMaterialUpdate -= OnBackplateTextureMapperRequiresMaterialUpdate;
+            }
+            backplateLookupMapper.Destroy(trans);
+            backplateLookupMapper = null;
         }
 
         private Function CreateHDRSphereShader()
@@ -810,9 +822,9 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
             bool optionsSetBackground = (BackgroundDataModel != null && !BackgroundDataModel.ShowInEnvironmentOnly) || (BackgroundPlateDataModel != null && BackgroundPlateDataModel.Active);
             if (!optionsSetBackground)
             {
-                // The colour is raised to the camera gamma and scaled by 0.96. This requires a
-                // current camera.
-                Color4F bgColor = BackgroundDataModel.BackgroundColor.Exponentiate(animationCurrents.CurrentCamera.GammaCorrection) * 0.96f;
+                // The colour is raised to the camera gamma and scaled by 0.96. Without a
+                // current camera, no gamma is applied.
+                Color4F bgColor = BackgroundDataModel.BackgroundColor.Exponentiate(animationCurrents.CurrentCamera != null ? animationCurrents.CurrentCamera.GammaCorrection : 1.0f) * 0.96f;
                 modifyOptions.AssignAttribute("iray_background_color", bgColor);//this deserves a mention - we don't have this option when we are using an environment and a background plate, but of course if we don't have a background plate, we need this
             }
 
@@ -822,7 +834,7 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
                 // colour. Passing -1 components turns the backplate colour off.
                 if (BackgroundDataModel.ShowInEnvironmentOnly)
                 {
-                    Color4F bgColor = BackgroundDataModel.BackgroundColor.Exponentiate(animationCurrents.CurrentCamera.GammaCorrection) * 0.96f;
+                    Color4F bgColor = BackgroundDataModel.BackgroundColor.Exponentiate(animationCurrents.CurrentCamera != null ? animationCurrents.CurrentCamera.GammaCorrection : 1.0f) * 0.96f;
                     trans.SetBackplateColor(CameraName, bgColor.r, bgColor.g, bgColor.b, bgColor.a);
                 }
                 else
@@ -894,13 +906,13 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
             if (e.PropertyName == "Texture")
             {
                 //modified the type of the texture's Operations
-                if (textureMapper != null && textureMapper.TextureDataModel != BackgroundDataModel.Texture)
+                if (textureMapper == null ? BackgroundDataModel.Texture != null : textureMapper.TextureDataModel != BackgroundDataModel.Texture)
                 {
                     using (var trans = PushTransaction())
                     {
                         // The background flag passed in is the negation of the old map's HDR
                         // state.
-                        BuildTextureMapper(trans, !textureMapper.IsHDR);
+                        BuildTextureMapper(trans, textureMapper == null || !textureMapper.IsHDR);
                         ModifyBackgroundShader(trans);
                         ModifyRotationOfEnvironment(OptionsName, trans);
                     }
@@ -1091,6 +1103,7 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
         {
             Dispatcher?.VerifyAccess();
 
+            DestroyBackplateLookup(trans);
             CeaseMapping();
             if (animationCurrents != null)
             {
@@ -1300,7 +1313,7 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
 
                     // The plate is sent only while a lookup exists and the plate is active;
                     // otherwise env_backplate is set to false.
-                    if (backplateLookupMapper != null && BackgroundPlateDataModel.Active)
+                    if (backplateLookupMapper != null && BackgroundPlateDataModel != null && BackgroundPlateDataModel.Active)
                     {
                         options.AssignAttribute("env_backplate", new Ref { Reference = backplateLookupMapper.ImageName });
                         options.AssignAttribute("env_fillBackground", BackgroundPlateDataModel.FillBackground);

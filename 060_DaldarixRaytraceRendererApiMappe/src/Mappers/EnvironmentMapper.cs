@@ -607,6 +607,8 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
 
             if (this.BackgroundPlateDataModel != this.animationCurrents.CurrentBackgroundPlate)
             {
+                using (ITransactionApi trans = this.PushTransaction())
+                    this.DestroyBackplateLookup(trans);
                 this.UnMapBackplate();
                 if (this.animationCurrents.CurrentBackgroundPlate != null)
                 {
@@ -777,6 +779,18 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
             this.UpdateEnvironmentAttributes(trans);
         }
 
+        private void DestroyBackplateLookup(ITransactionApi trans)
+        {
+            if (this.backplateLookupMapper == null)
+                return;
+            if (this.Transactor.Api.Details.EnvironmentUpdateMaterialWithBackplateTexture && this.backplateLookupMapper.AssignedTextureMapper != null)
+            {
+                this.backplateLookupMapper.AssignedTextureMapper.RequiresMaterialUpdate -= OnBackplateTextureMapperRequiresMaterialUpdate;
+            }
+            this.backplateLookupMapper.Destroy(trans);
+            this.backplateLookupMapper = null;
+        }
+
         private void EstablishBackplateShader(ITransactionApi trans)
         {
             String backplateName = null;
@@ -918,13 +932,13 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
             // after the options are applied.
             bool hideBackgroundOutsideOfEnvironment = (this.BackgroundDataModel != null && !this.BackgroundDataModel.ShowInEnvironmentOnly || this.BackgroundPlateDataModel != null && this.BackgroundPlateDataModel.Active);
             if(!hideBackgroundOutsideOfEnvironment)
-                options.AssignAttribute("iray_background_color", this.BackgroundDataModel.BackgroundColor.Exponentiate(this.animationCurrents.CurrentCamera.GammaCorrection) * 0.96f);
+                options.AssignAttribute("iray_background_color", this.BackgroundDataModel.BackgroundColor.Exponentiate(this.animationCurrents.CurrentCamera != null ? this.animationCurrents.CurrentCamera.GammaCorrection : 1.0f) * 0.96f);
 
             // With no active backplate and environment-only display, the gamma-corrected colour
             // scaled by 0.96 becomes the backplate colour; -1 in every channel clears it.
             if ((this.BackgroundPlateDataModel == null || !this.BackgroundPlateDataModel.Active) && this.BackgroundDataModel.ShowInEnvironmentOnly)
             {
-                Color4F nonClippedBackgroundColor = this.BackgroundDataModel.BackgroundColor.Exponentiate(this.animationCurrents.CurrentCamera.GammaCorrection) * 0.96f;
+                Color4F nonClippedBackgroundColor = this.BackgroundDataModel.BackgroundColor.Exponentiate(this.animationCurrents.CurrentCamera != null ? this.animationCurrents.CurrentCamera.GammaCorrection : 1.0f) * 0.96f;
                 trans.SetBackplateColor(this.CameraName, nonClippedBackgroundColor.r, nonClippedBackgroundColor.g, nonClippedBackgroundColor.b, nonClippedBackgroundColor.a);
             }
             else
@@ -993,13 +1007,13 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
 
             if (e.PropertyName == "Texture")
             {
-                if (this.textureMapper != null && this.textureMapper.TextureDataModel != this.BackgroundDataModel.Texture)
+                if (this.textureMapper == null ? this.BackgroundDataModel.Texture != null : this.textureMapper.TextureDataModel != this.BackgroundDataModel.Texture)
                 {
                     using (ITransactionApi trans = this.PushTransaction())
                     {
                         // The isBackground flag is taken from the old mapper before it is
                         // replaced.
-                        this.BuildTextureMapper(trans, !this.textureMapper.IsHDR);
+                        this.BuildTextureMapper(trans, this.textureMapper == null || !this.textureMapper.IsHDR);
                         this.ModifyBackgroundShader(trans);
                         this.ModifyRotationOfEnvironment(this.OptionsName, trans);
                     }
@@ -1234,6 +1248,7 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
                 this.Dispatcher.VerifyAccess();
             }
 
+            this.DestroyBackplateLookup(trans);
             this.CeaseMapping();
 
             if (this.animationCurrents!= null)
