@@ -766,6 +766,7 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
                 // The old aim parent is not unsubscribed here; its next event removes its handler
                 // through the sender check.
                 StartMappingAimParentTransform(CameraDataModel.AimParentTransform);
+                this.delayedBatchOperator.Invoke(this.CameraName + "_rebuildtransform", this.RebuildTransform);
             }
         }
 

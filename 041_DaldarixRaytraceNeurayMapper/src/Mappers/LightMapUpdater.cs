@@ -89,6 +89,7 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
                 // Subscribes to the new aim parent. The old one is dropped later, through the
                 // sender check in AimParentTransformPropertyChanged.
                 StartMappingAimParentTransform(LightDataModel.AimParentTransform);
+                delayedBatchOperator.Invoke("Rebuild Light " + LightDataModel, DoRebuildLight);
             }
         }
 

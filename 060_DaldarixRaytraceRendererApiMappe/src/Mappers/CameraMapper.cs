@@ -974,6 +974,7 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
                 // The new aim parent gets a handler attached here. Any handler left on the
                 // previous parent detaches itself on its next event.
                 StartMappingAimParentTransform(CameraDataModel.AimParentTransform);
+                delayedBatchOperator.Invoke(CameraName + "_rebuildtransform", RebuildTransform);
             }
             else if (e.PropertyName == "ToonEnabled")
             {

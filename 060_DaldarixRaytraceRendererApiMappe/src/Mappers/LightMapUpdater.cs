@@ -164,6 +164,7 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
                 // A new aim parent is subscribed, but the old one is not unsubscribed here.
                 // AimParentTransformPropertyChanged drops the old one on its next event.
                 StartMappingAimParentTransform(LightDataModel.AimParentTransform);
+                delayedBatchOperator.Invoke("Rebuild Light " + LightDataModel, DoRebuildLight);
             }
         }
 
