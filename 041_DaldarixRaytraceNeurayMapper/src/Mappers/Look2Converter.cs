@@ -96,9 +96,11 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
 				
 				if (material.FresnelIsActive && useCompatFresnelConversion)
 				{
-					// This divides by the average specular base colour, so a black specular colour
-					// yields an infinite or NaN multiplier here.
-					specularMultiplier = specularMultiplier + (material.FresnelParameters.y / material.SpecularBaseColor.Average()) * material.DiffuseColor.Average();
+					// This divides by the average specular base colour, so the term is added only
+					// when that average is above zero.
+					var specularBaseAverage = material.SpecularBaseColor.Average();
+					if (specularBaseAverage > 0.0f)
+						specularMultiplier = specularMultiplier + (material.FresnelParameters.y / specularBaseAverage) * material.DiffuseColor.Average();
 					material2.DiffuseColor *= material.FresnelParameters.x;
 					material2.Brdf0DegreeRefl = material.FresnelParameters.x / specularMultiplier;
 					material2.ReflColor = (exportSpecularBaseColor * specularMultiplier) + material.DiffuseColor;

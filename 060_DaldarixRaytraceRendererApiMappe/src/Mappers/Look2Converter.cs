@@ -160,9 +160,10 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
                 else // "Fancy Reflections" Setting
                 {
                     float reflectionBoost = brdfFresnelAmount;
-                    // Divides by the average specular base colour, so a black specular colour
-                    // gives an infinite or NaN boost.
-                    float diffuseDependantReflectionBoost = material.FresnelParameters.y / material.SpecularBaseColor.Average();
+                    // Divides by the average specular base colour, so the boost is used only when
+                    // that average is above zero.
+                    float specularBaseAverage = material.SpecularBaseColor.Average();
+                    float diffuseDependantReflectionBoost = specularBaseAverage > 0.0f ? material.FresnelParameters.y / specularBaseAverage : 0.0f;
 
                     brdfFresnelAmount = reflectionBoost + (diffuseDependantReflectionBoost * material.DiffuseColor.Average());
                     // The diffuse colour is scaled by Fresnel x. That diffuse colour is then added
