@@ -351,7 +351,6 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
             miaMaterial.shaderGraph.AssignAttribute("ior", uiMaterial.PbrIor);
             miaMaterial.shaderGraph.AssignAttribute("attenuationColor", uiMaterial.TransparencyColor);
             miaMaterial.shaderGraph.AssignAttribute("attenuationDistance", uiMaterial.PbrColorDensity);
-            miaMaterial.shaderGraph.AssignAttribute("emissionColor", uiMaterial.EmissiveColor.ToColor3F());
             miaMaterial.shaderGraph.AssignAttribute("emissionValue", uiMaterial.PbrIntensity);
             miaMaterial.shaderGraph.AssignAttribute("cutout_opacity", 1.0f);
             miaMaterial.diffuseTextureParameter = "albedo";
