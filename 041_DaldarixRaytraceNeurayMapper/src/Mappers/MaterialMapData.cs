@@ -103,7 +103,7 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
             else if (CurrentMaterialImpl.shaderGraph != null && (createdGraphFunctionName != CurrentMaterialImpl.shaderGraph.ShaderGraphDecl))
             {
                 neuray.Delete(MaterialName);
-                MaterialName = UniqueNamer.MakeUnique(MaterialDataModel.Name + "_material");
+                MaterialName = UniqueNamer.MakeUnique(MaterialDataModel != null ? Encoding.ASCII.GetString(Encoding.ASCII.GetBytes(MaterialDataModel.Name + "_material")) : "DefaultMaterial_material");
                 createdGraphFunctionName = CurrentMaterialImpl.shaderGraph.ShaderGraphDecl;
                 neuray.DeclareShaderGraph(MaterialName, CurrentMaterialImpl.shaderGraph);
                 functionNameChanged = true;
