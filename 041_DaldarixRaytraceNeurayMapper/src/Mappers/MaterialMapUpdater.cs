@@ -419,13 +419,15 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
             }
             else if (e.PropertyName == "TextureOperationsList" && Transactor.Api is IIrayApi)
             {
-                // Every TextureOperationsList entry must already have a mapper under its parameter
-                // name; the dictionary indexer throws for a missing key.
+                // A TextureOperationsList entry with no mapper under its parameter name is skipped.
                 if (TextureLookupMapperList != null && MaterialDataModel.TextureOperationsList != null)
                 {
                     foreach (var material in MaterialDataModel.TextureOperationsList)
                     {
-                        TextureLookupMapperList[material.ParameterName]?.UpdateMaterialTextureOperations(material);
+                        if (TextureLookupMapperList.TryGetValue(material.ParameterName, out var operationsMapper))
+                        {
+                            operationsMapper?.UpdateMaterialTextureOperations(material);
+                        }
                     }
                 }
             }
@@ -1062,8 +1064,8 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
                 }
             }
             // Each texture gets a fresh mapper, stored under the name of the parameter it
-            // modulates. If that name already has an entry, the entry is overwritten without being
-            // destroyed.
+            // modulates. If that name already has an entry, that entry is unhooked and destroyed
+            // first. A texture that no parameter references gets no mapper.
             foreach (var textureDataModel in MaterialDataModel.Textures)
             {
                 // The parameter is found first by its direct texture reference. Failing that, it
@@ -1087,6 +1089,17 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
                             }
                         }
                     }
+                }
+
+                if (modulatedParameterItem == null)
+                {
+                    continue;
+                }
+
+                if (TextureLookupMapperList.TryGetValue(modulatedParameterItem.ParameterName, out var oldTextureLookupMapper) && oldTextureLookupMapper != null)
+                {
+                    oldTextureLookupMapper.RequiresMaterialUpdate -= this.TextureMapper_RequiresMaterialUpdate;
+                    oldTextureLookupMapper.Destroy(transaction);
                 }
 
                 var newTextureLookupMapper = new TextureLookupMapper(Transactor, UniqueNamer, documentMapper, userSettings);
