@@ -46,7 +46,7 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
             // evaluation always runs on the animation-side counterpart. The part itself is used if
             // it has no mapping.
             var animatedPart = animationDataProvider.GetMappedDataModelAnimationToDocument(part) ?? part;
-            var evalPart = animationDataProvider.GetMappedDataModelDocumentToAnimation(animatedPart);
+            var evalPart = animationDataProvider.GetMappedDataModelDocumentToAnimation(animatedPart) ?? part;
             var tr1 = worldTransformCalc.GetLocalMatrix(evalPart, animationPlaybackManager.CurrentTime);
             var tr2 = worldTransformCalc.GetLocalMatrix(evalPart, animationPlaybackManager.CurrentTime + TIMEDIFF);
 
@@ -73,7 +73,7 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
         public InstanceTransform DeriveWorldTransform(IWorldPositionableDataModel part, bool isProRender = false)
         {
             var animatedPart = animationDataProvider.GetMappedDataModelAnimationToDocument(part) ?? part;
-            var evalPart = animationDataProvider.GetMappedDataModelDocumentToAnimation(animatedPart);
+            var evalPart = animationDataProvider.GetMappedDataModelDocumentToAnimation(animatedPart) ?? part;
             var tr1 = worldTransformCalc.GetWorldMatrix(evalPart, animationPlaybackManager.CurrentTime);
             var tr2 = worldTransformCalc.GetWorldMatrix(evalPart, animationPlaybackManager.CurrentTime + TIMEDIFF);
 
@@ -96,7 +96,7 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
         public InstanceTransform DeriveTransform(IPositionableDataModel part, bool isProRender = false)
         {
             var animatedPart = animationDataProvider.GetMappedDataModelAnimationToDocument(part) ?? part;
-            var evalPart = animationDataProvider.GetMappedDataModelDocumentToAnimation(animatedPart);
+            var evalPart = animationDataProvider.GetMappedDataModelDocumentToAnimation(animatedPart) ?? part;
             var tr1 = worldTransformCalc.GetLocalMatrix(evalPart, animationPlaybackManager.CurrentTime);
             var tr2 = worldTransformCalc.GetLocalMatrix(evalPart, animationPlaybackManager.CurrentTime + TIMEDIFF);
 

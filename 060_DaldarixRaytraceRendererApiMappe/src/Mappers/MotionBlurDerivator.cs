@@ -42,7 +42,7 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
             // or its document object resolves to the same animation object; when no mapping exists
             // the part itself is used.
             var mappedPart = animationDataProvider.GetMappedDataModelAnimationToDocument(part) ?? part;
-            var animPart = animationDataProvider.GetMappedDataModelDocumentToAnimation(mappedPart);
+            var animPart = animationDataProvider.GetMappedDataModelDocumentToAnimation(mappedPart) ?? part;
 
             var prevCalc = worldTransformCalc.GetLocalMatrix((IWorldPositionableDataModel)animPart, animationPlaybackManager.CurrentTime);
             var nextCalc = worldTransformCalc.GetLocalMatrix((IWorldPositionableDataModel)animPart, animationPlaybackManager.CurrentTime + TIMEDIFF);
@@ -70,7 +70,7 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
         public InstanceTransform DeriveWorldTransform(IWorldPositionableDataModel part, RendererApiDetails details)
         {
             var mappedPart = animationDataProvider.GetMappedDataModelAnimationToDocument(part) ?? part;
-            var animPart = animationDataProvider.GetMappedDataModelDocumentToAnimation(mappedPart);
+            var animPart = animationDataProvider.GetMappedDataModelDocumentToAnimation(mappedPart) ?? part;
 
             var prevCalc = worldTransformCalc.GetWorldMatrix(animPart, animationPlaybackManager.CurrentTime);
             var nextCalc = worldTransformCalc.GetWorldMatrix(animPart, animationPlaybackManager.CurrentTime + TIMEDIFF);
@@ -94,7 +94,7 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
         public InstanceTransform DeriveTransform(IPositionableDataModel part, RendererApiDetails details)
         {
             var mappedPart = animationDataProvider.GetMappedDataModelAnimationToDocument(part) ?? part;
-            var animPart = animationDataProvider.GetMappedDataModelDocumentToAnimation(mappedPart);
+            var animPart = animationDataProvider.GetMappedDataModelDocumentToAnimation(mappedPart) ?? part;
 
             var prevCalc = worldTransformCalc.GetLocalMatrix((IWorldPositionableDataModel)animPart, animationPlaybackManager.CurrentTime);
             var nextCalc = worldTransformCalc.GetLocalMatrix((IWorldPositionableDataModel)animPart, animationPlaybackManager.CurrentTime + TIMEDIFF);
