@@ -230,10 +230,13 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
             // delete twice.
             if (shouldBeInGroup != isInGroup)
             {
-                if (shouldBeInGroup)
-                    neuray.GroupInstanceInsert(joinedGroup, PartOffsetInstanceName);
-                else
-                    neuray.GroupInstanceDelete(joinedGroup, PartOffsetInstanceName);
+                if (joinedGroup != null)
+                {
+                    if (shouldBeInGroup)
+                        neuray.GroupInstanceInsert(joinedGroup, PartOffsetInstanceName);
+                    else
+                        neuray.GroupInstanceDelete(joinedGroup, PartOffsetInstanceName);
+                }
 
                 isInGroup = shouldBeInGroup;
             }

@@ -215,10 +215,13 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
             // or delete the instance twice.
             if (shouldBeShown != isInGroup)
             {
-                if (shouldBeShown)
-                    trans.GroupInstanceInsert(joinedGroup, PartOffsetInstanceName);
-                else
-                    trans.GroupInstanceDelete(joinedGroup, PartOffsetInstanceName);
+                if (joinedGroup != null)
+                {
+                    if (shouldBeShown)
+                        trans.GroupInstanceInsert(joinedGroup, PartOffsetInstanceName);
+                    else
+                        trans.GroupInstanceDelete(joinedGroup, PartOffsetInstanceName);
+                }
 
                 isInGroup = shouldBeShown;
             }
