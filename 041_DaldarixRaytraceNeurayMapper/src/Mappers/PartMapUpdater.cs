@@ -294,6 +294,7 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
 
         private void DoRebuildMesh()
         {
+            if (partData == null) return;
             using (var transaction = PushTransaction())
             {
                 partData.RebuildMesh(transaction);
@@ -350,6 +351,7 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
 
         private void DoDisplaceChanged()
         {
+            if (partData == null || currentMaterial == null) return;
             using (ITransactionApi transaction = PushTransaction())
             {
                 // Reads IsDisplaced when the batch runs, not when the event fired, so the latest
@@ -428,6 +430,12 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
             partData.Destroy(neuray);
             // Clearing partData makes later event handlers and UpdateMaterial return early.
             partData = null;
+
+            if (currentMaterial != null)
+            {
+                currentMaterial.Destroy(neuray);
+                currentMaterial = null;
+            }
         }
     }
 
