@@ -484,6 +484,7 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
 
             using (ITransactionApi transaction = PushTransaction())
             {
+                bool wasLinked = IsLinked;
                 if (textureParamReadFunction.FunctionDecl != CurrentTextureParamFunctionDecl)
                 {
                     if (textureParamShaderCreated)
@@ -521,7 +522,10 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
 
                     // Relink reconnects from whichever shader now exists, because
                     // textureParamShaderCreated was updated above.
-                    Relink(transaction);
+                    if (wasLinked)
+                    {
+                        Relink(transaction);
+                    }
                 }
                 else
                 {
@@ -556,6 +560,7 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
                 {
                     // The material link may point at the old lookup shader, so it is removed
                     // before the name changes.
+                    bool wasLinked = IsLinked;
                     Unlink(transaction);
 
                     //update and swap to 
@@ -570,12 +575,23 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
                         "uvw"
                         );
 
+                    if (textureParamShaderCreated)
+                    {
+                        transaction.CreateShaderConnection(
+                            TextureLookupShaderName,
+                            TextureParamReadShaderName,
+                            "s"
+                            );
+                    }
+
                     // Called inside the outer transaction's scope; it pushes its own transaction
-                    // and rebuilds the read shader so its "s" input follows the new lookup shader
-                    // name.
+                    // and rebuilds the read shader when its function changes.
                     RebuildParamShader();
 
-                    Relink(transaction);
+                    if (wasLinked)
+                    {
+                        Relink(transaction);
+                    }
                 }
             }
         }
