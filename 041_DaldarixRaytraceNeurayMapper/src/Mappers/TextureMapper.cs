@@ -23,6 +23,7 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
         private readonly IAssetAccessor animationAssetAccessor;
         private readonly IImageManager imageManager;
         private bool isValidTextureMap;
+        private bool isBackground;
 
         public event EventHandler RequiresMaterialUpdate;
 
@@ -108,6 +109,7 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
             this.ToneMapData = toneMapData;
             this.TextureDataModel = texture;
             this.AnimTextureDataModel = animTex;
+            this.isBackground = isBackground;
 
             this.ImageName = this.UniqueNamer.MakeUnique(texture.Name + "_image");
             this.TextureName = this.UniqueNamer.MakeUnique(texture.Name + "_texture");
@@ -482,7 +484,7 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
                 // Recover from previous failed state
                 using (var transaction = this.PushTransaction())
                 {
-                    this.ConstructTexture(this.TextureDataModel, transaction);
+                    this.ConstructTexture(this.TextureDataModel, transaction, this.isBackground);
                 }
 
                 this.InvokeRequiresMaterialUpdate();
@@ -501,7 +503,7 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
                 this.ImageName = this.UniqueNamer.MakeUnique(this.TextureDataModel.Name + "_image");
                 this.TextureName = this.UniqueNamer.MakeUnique(this.TextureDataModel.Name + "_texture");
 
-                this.ConstructTexture(this.TextureDataModel, transaction);
+                this.ConstructTexture(this.TextureDataModel, transaction, this.isBackground);
             }
 
             this.InvokeRequiresMaterialUpdate();
