@@ -156,5 +156,21 @@ namespace Daldarix.Tests.NeurayMapper
 
 			transaction.Verify(t => t.DeclareCamera(It.IsAny<string>(), It.IsAny<Camera>()), Times.Never());
 		}
+
+		[Fact]
+		public void Transactor_StillCommits_AfterAScopeOpenedBeforeTheRendererStarted()
+		{
+			var transaction = new Mock<ITransactionApi>();
+			var provider = new Mock<INeurayProvider>();
+			provider.SetupGet(p => p.Neuray).Returns(Mock.Of<INeurayApi>(a => a.CreateTransaction(It.IsAny<string>()) == transaction.Object));
+			var transactor = new Transactor(provider.Object);
+
+			var early = transactor.PushTransaction();
+			provider.SetupGet(p => p.IsInitialized).Returns(true);
+			early.Dispose();
+			transactor.PushTransaction().Dispose();
+
+			transaction.Verify(t => t.Commit(), Times.Once());
+		}
 	}
 }

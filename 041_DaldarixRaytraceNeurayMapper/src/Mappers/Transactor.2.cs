@@ -84,8 +84,10 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
             if (neurayProvider.IsInitialized == false)
                 return;
 
-            // The count is not checked, so an unmatched pop can take it below zero, and no later
-            // pop will then commit.
+            // A pop with no counted push outstanding is ignored, so the count never drops below
+            // zero and later outermost pops still commit.
+            if (transactionCount <= 0)
+                return;
             --transactionCount;
             if (transactionCount == 0)
             {

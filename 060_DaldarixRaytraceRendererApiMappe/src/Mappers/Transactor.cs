@@ -83,6 +83,12 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
             return;
          }
 
+         // A pop with no counted push outstanding is ignored, so the count never drops below zero.
+         if (transactionCount <= 0)
+         {
+            return;
+         }
+
          --transactionCount;
 
          if (transactionCount == 0)
