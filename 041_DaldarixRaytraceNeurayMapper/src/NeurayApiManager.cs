@@ -144,6 +144,18 @@ namespace Daldarix.Raytrace.Neuray.Mapper
 			NeurayInitialized?.Invoke(this, EventArgs.Empty);
 		}
 
+		private void ReleaseCachedApi(INeurayApi api)
+		{
+			if (ReferenceEquals(api, _irayApi))
+			{
+				_irayApi = null;
+			}
+			if (ReferenceEquals(api, _rprVizApi))
+			{
+				_rprVizApi = null;
+			}
+		}
+
 
         /// <summary>
         /// For the unit testing project. this just startsup the iray without any of the stellar/settings checks
@@ -151,9 +163,10 @@ namespace Daldarix.Raytrace.Neuray.Mapper
         public void Initialize(string renderName)
 		{
 			// Any existing engine is disposed first so that only one instance is alive at a time.
-			if (this.Neuray != null)
+			if (_neurayApi != null)
 			{
-				this.Neuray.Dispose();
+				_neurayApi.Dispose();
+				ReleaseCachedApi(_neurayApi);
 				this.Neuray = null;
 			}
 
@@ -367,6 +380,7 @@ namespace Daldarix.Raytrace.Neuray.Mapper
 			if (Neuray != null & dispose)
 			{
 				Neuray.Dispose();
+				ReleaseCachedApi(Neuray);
 			}
 
 			Neuray = null;
