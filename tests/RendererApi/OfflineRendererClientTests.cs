@@ -146,7 +146,7 @@ namespace Daldarix.Tests.RendererApi
 		{
 			public Process CurrentProcess { get; private set; }
 
-			public int CurrentProcessExitCode => -2;
+			public int CurrentProcessExitCode { get; set; } = -2;
 
 			public int LaunchProcess(string applicationName, string arguments) => LaunchProcess(applicationName, arguments, true);
 
@@ -176,6 +176,18 @@ namespace Daldarix.Tests.RendererApi
 			Assert.Equal(RendererErrorCodeEnum.LicensingError, failure.ErrorCode);
 			Assert.Equal("OfflineRenderer was not able to acquire a license", failure.ErrorMessage);
 			Assert.False(disconnected);
+		}
+
+		[Fact]
+		public void RendererExitingWithAnError_IsReportedAsOneDisconnect()
+		{
+			var client = new BaseConnectedOfflineRenderer(new UnlicensedRendererLauncher { CurrentProcessExitCode = 1 }) { MaxRenderInactivityInSeconds = 5 };
+			var disconnects = 0;
+			client.RendererDisconnectedOrKilled += (sender, e) => Interlocked.Increment(ref disconnects);
+
+			client.StartProcess(Settings(), null, new RenderDeviceConfiguration(), null);
+
+			Assert.Equal(1, disconnects);
 		}
 	}
 }

@@ -541,7 +541,7 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Offline
                     if (this.ProcessLauncher.CurrentProcess == null)
                     {
                         Log.ErrorFormat("Exiting monitor thread method due to process not initialized.");
-                        this.InvokeRendererDisconnectedOrKilled(new EventArgs());
+                        this.monitorFailed = true;
                         return;
                     }
                     else if (this.ProcessLauncher.CurrentProcess.HasExited)
@@ -559,7 +559,7 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Offline
                         }
                         else
                         {
-                            this.InvokeRendererDisconnectedOrKilled(new EventArgs());
+                            this.monitorFailed = true;
                         }
 
                         return;
@@ -569,7 +569,7 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Offline
                 {
                     Log.Error("Exiting monitor thread method due to process not initialized or exited.");
                     Log.Debug("Internal exception: ", e);
-                    this.InvokeRendererDisconnectedOrKilled(new EventArgs());
+                    this.monitorFailed = true;
                     return;
                 }
             }
