@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -275,16 +276,27 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Offline
 			p.Start();
 		}
 
+		private static bool IsProcessAtPath(Process pr, string path)
+		{
+			try
+			{
+				return Path.GetFullPath(pr.MainModule.FileName)
+						.Equals(Path.GetFullPath(path), StringComparison.OrdinalIgnoreCase);
+			}
+			catch (Win32Exception)
+			{
+				return false;
+			}
+		}
+
 		public static bool IsOfflineRendererRunning()
 		{
 			// Matching by name alone would also count copies installed elsewhere, so each module
 			// path is compared with this install's path, ignoring case.
 			var processesByName = Process.GetProcessesByName(GetOfflineRendererExecutableName());
-			// Reading MainModule of a process this one cannot access throws, and that exception is
-			// not caught here.
-			var any = processesByName.Any(pr => Path.GetFullPath(pr.MainModule.FileName)
-						.Equals(Path.GetFullPath(GetOfflineRendererExecutablePath()), 
-						StringComparison.OrdinalIgnoreCase));
+			// Reading MainModule of a process this one cannot access throws, and such a process is
+			// treated as not matching.
+			var any = processesByName.Any(pr => IsProcessAtPath(pr, GetOfflineRendererExecutablePath()));
 
 			return any;
 		}
