@@ -209,7 +209,7 @@ namespace Daldarix.Raytrace.Neuray.Viewer.Drawing {
                     break;
                 case CameraStereoTypes.StereoAnaglyph:
                     if (neurayTextures.GetTextureAsset(0, 0).BufferIsInitialized()) {
-                        var eye = neurayTextures.GetTextureAsset(0, 1);
+                        var eye = neurayTextures.GetLayerCount(0) > 1 ? neurayTextures.GetTextureAsset(0, 1) : neurayTextures.GetTextureAsset(0, 0);
                         var lum = neurayTextures.GetTextureAsset(0, 0);
 
                         //combine and destroy right eye
