@@ -142,9 +142,9 @@ namespace Daldarix.Raytrace.Neuray.Viewer.Drawing
 		/// <returns></returns>
 		public bool IsInitialized()
 		{
-			// True once the provider has copied at least one frame, whether or not a texture has
-			// been built here.
-			return targetProvider.FrameCount > 0;
+			// True once the provider has copied at least one frame and a texture has been built
+			// here.
+			return texture != null && targetProvider.FrameCount > 0;
 		}
 
 		public bool IsUsableTexture()
@@ -211,7 +211,7 @@ namespace Daldarix.Raytrace.Neuray.Viewer.Drawing
 				}
 
 				// if we haven't recorded the desired settings from Neuray, return
-				if (targetProvider.NeurayTargetBuffer.Width < 0 || targetProvider.NeurayTargetBuffer.Height < 0)
+				if (targetProvider.NeurayTargetBuffer.Width <= 0 || targetProvider.NeurayTargetBuffer.Height <= 0)
 					return;
 
 				// A fresh texture is filled immediately and the method returns, so the frame check
@@ -454,6 +454,8 @@ namespace Daldarix.Raytrace.Neuray.Viewer.Drawing
 
 			// Apply
 			deviceContext.ImmediateContext.PixelShader.SetSampler(sampleState, samplerslot);
+			// The pipeline keeps its own reference to the bound sampler.
+			sampleState.Dispose();
 			// Binds only to the pixel shader stage.
 			deviceContext.ImmediateContext.PixelShader.SetShaderResource(textureView, textureunit);
 		}
