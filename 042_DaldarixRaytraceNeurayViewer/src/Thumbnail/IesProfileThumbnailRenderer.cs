@@ -109,6 +109,8 @@ namespace Daldarix.Raytrace.Neuray.Viewer.Thumbnail {
                 // The scene is modified rather than declared, because it already exists from the
                 // first call.
                 trans.ModifyScene(sceneName, scene);
+
+                trans.Commit();
             }
 
             // Rendering runs after the using block has disposed the transaction, so the changes

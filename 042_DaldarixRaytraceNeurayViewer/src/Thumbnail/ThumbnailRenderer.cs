@@ -97,6 +97,8 @@ namespace Daldarix.Raytrace.Neuray.Viewer.Thumbnail
                     {
                         transaction.Delete(name);
                     }
+
+                    transaction.Commit();
                 }
             }
         }
