@@ -36,6 +36,7 @@ namespace Daldarix.Raytrace.Neuray.Viewer.Thumbnail
 
         private bool materialSceneCreated;
         private bool physicalSkyShaderCreated;
+        private bool defaultEnvironmentDeclared;
 
         private const int THUMBNAIL_RESOLUTION = 128;
 
@@ -166,11 +167,14 @@ namespace Daldarix.Raytrace.Neuray.Viewer.Thumbnail
                             defaultEnvironmentShader.AssignAttribute("gamma", 1.0f);
                             defaultEnvironmentShader.AssignAttribute("rotation", 0.0f);
                         }
-                        // These declarations run on every call without a mapper, including calls
-                        // after the first, using the cached objects.
-                        transaction.DeclareImage("DefaultEnvironmentImage", defaultEnvironmentImage);
-                        transaction.DeclareTexture("DefaultEnvironmentTexture", defaultEnvironmentTexture);
-                        transaction.DeclareShader("DefaultEnvironmentShader", defaultEnvironmentShader);
+                        // These declarations run once per scene, using the cached objects.
+                        if (!this.defaultEnvironmentDeclared)
+                        {
+                            transaction.DeclareImage("DefaultEnvironmentImage", defaultEnvironmentImage);
+                            transaction.DeclareTexture("DefaultEnvironmentTexture", defaultEnvironmentTexture);
+                            transaction.DeclareShader("DefaultEnvironmentShader", defaultEnvironmentShader);
+                            this.defaultEnvironmentDeclared = true;
+                        }
                         options.AssignAttribute("environment_function", new Ref { Reference = "DefaultEnvironmentShader" });
                     }
                     // When a mapper exists, the options are written here a second time with the
@@ -183,10 +187,12 @@ namespace Daldarix.Raytrace.Neuray.Viewer.Thumbnail
                 var scene = new Scene { CameraInstance = this.cameraInstanceName, Options = this.optionsName, RootGroup = this.rootGroupName };
 
                 transaction.ModifyScene(this.sceneName, scene);
+
+                transaction.Commit();
             }
 
-            // Nothing in this method calls Commit on the transaction; rendering takes place after
-            // it has been disposed.
+            // The transaction is committed before rendering; rendering takes place after it has
+            // been disposed.
             return this.DoRenderThumbnail();
         }
 
@@ -320,6 +326,7 @@ namespace Daldarix.Raytrace.Neuray.Viewer.Thumbnail
             base.ShutdownScene();
             this.materialSceneCreated = false;
             this.physicalSkyShaderCreated = false;
+            this.defaultEnvironmentDeclared = false;
         }
     }
 }
