@@ -807,6 +807,7 @@ namespace Daldarix.Raytrace.Neuray.Viewer.View
             // don't start rendering if there's an error.  We'll try again after data changes.
             if (neurayStats.Exception != null)
             {
+                CurrentState = RenderingState.Idle;
                 return;
             }
             if (IsPausedAndFrameAvailable)
