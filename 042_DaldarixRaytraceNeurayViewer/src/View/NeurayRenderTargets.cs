@@ -335,10 +335,11 @@ namespace Daldarix.Raytrace.Neuray.Viewer.View
             }
             else
             {
-                // We want stereo: if we have stereo and two layers already, we're done.
+                // We want stereo: if we have stereo and two layers already, only the size may need to follow the stereo mode.
                 if (this.NormalModeTarget.GetBufferCount() == 1 && this.NormalModeTarget.GetLayerCount(0) == 2)
                 {
                     // Stereo is current only with exactly one buffer that holds two layers.
+                    this.UpdateSizes();
                     return;
                 }
 
