@@ -432,8 +432,8 @@ namespace Daldarix.Raytrace.Neuray.Viewer.View
 
         /// <summary>
         /// Builds a group from the container's current instances and decals, with every visibility
-        /// and lighting flag switched on. It clears the pending lists, because the fresh snapshot
-        /// already reflects those changes.
+        /// and lighting flag switched on. It clears the pending entries of that container, because
+        /// the fresh snapshot already reflects those changes.
         /// </summary>
         private Group BuildWorldGroup(IBaseDataModel container)
         {
@@ -446,8 +446,8 @@ namespace Daldarix.Raytrace.Neuray.Viewer.View
                 worldGroup.AssignAttribute<string[]>("decals", neuraySceneContents.GetDecalsOf(container).ToArray());
             }
 
-            toInsert.Clear();
-            toRemove.Clear();
+            toInsert.RemoveAll(o => o.Container == container);
+            toRemove.RemoveAll(o => o.Container == container);
             worldGroup.AssignAttribute<bool>("visible", true);
             worldGroup.AssignAttribute<bool>("transparency_cast", true);
             worldGroup.AssignAttribute<bool>("transparency_recv", true);
