@@ -94,8 +94,8 @@ namespace Daldarix.Raytrace.Neuray.Viewer.View {
             // upper bound of the log2 normalization (2^22 weighted polygons)
             const double minSampleCountWithCurrentViewAndModel = 22;
 
-            // normalize on a log scale, halve the result and clamp it to 0-1
-            double complexity = MathHelpers.Clamp((Math.Log(numPolysToEvaluate, 2) - maxSampleCount) / (minSampleCountWithCurrentViewAndModel - maxSampleCount) * 0.5, 0d, 1d);
+            // normalize on a log scale and clamp it to 0-1
+            double complexity = MathHelpers.Clamp((Math.Log(numPolysToEvaluate, 2) - maxSampleCount) / (minSampleCountWithCurrentViewAndModel - maxSampleCount), 0d, 1d);
 
             // estimate view coverage - the fraction of the screen covered by the scene
             float viewCoverage = EstimateScreenCoverage();
@@ -103,9 +103,9 @@ namespace Daldarix.Raytrace.Neuray.Viewer.View {
             // the least we could view is 20% of the render
             viewCoverage = MathHelpers.Clamp(viewCoverage, 0.2f, 1f);
 
-            // The log term is at most 0.5 and coverage is clamped to 0.2..1, so the result lies
-            // between 0 and 0.5. For example, 2^16 weighted polygons give (16 - 13.29) / (22 -
-            // 13.29) * 0.5 = 0.156, and at full coverage that is the final score.
+            // The log term is at most 1 and coverage is clamped to 0.2..1, so the result lies
+            // between 0 and 1. For example, 2^16 weighted polygons give (16 - 13.29) / (22 -
+            // 13.29) = 0.311, and at full coverage that is the final score.
             return (float)complexity * viewCoverage;
         }
 
