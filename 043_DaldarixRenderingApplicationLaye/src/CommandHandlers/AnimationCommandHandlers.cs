@@ -404,7 +404,6 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
             int count = this.animationSelections.OfType<IAimableDataModel>().Count();
             Message(ApplicationLayerResource.ACH_Focal_rotation_aimables_Message, count);
             e.CanExecute = e.CanExecute && (count > 0);
-            e.CanExecute = true;
         }
         private void ExecuteCreateRotationAnimationForSelection(object sender, ExecutedRoutedEventArgs e)
         {
