@@ -775,7 +775,7 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers {
 
     /// <summary>
     /// At least one model set is always kept. When the model set being deleted is current, the one
-    /// before it becomes current, or the first one when it is first. This happens before anything
+    /// before it becomes current, or the second one when it is first. This happens before anything
     /// is removed.
     /// </summary>
     void ExecuteDeleteModelSet(object sender, ExecutedRoutedEventArgs e) {
@@ -787,7 +787,8 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers {
         if (documentViewModel.CurrentModelSet.DataModel.Guid == modelSet.DataModel.Guid) {
           IModelSetDataModel originalModelSet = animationDataProvider.GetMappedDataModelAnimationToDocument(documentViewModel.CurrentModelSet.DataModel);
           IWorldDataModel world = dataProvider.Project.Worlds.FirstOrDefault(w => w.ModelSets.Contains(originalModelSet));
-          var index = Math.Max(0, documentViewModel.ModelSets.IndexOf(modelSet) - 1);
+          var position = documentViewModel.ModelSets.IndexOf(modelSet);
+          var index = position == 0 ? 1 : Math.Max(0, position - 1);
           var newSelection = documentViewModel.ModelSets.ElementAt(index);
           documentViewModel.CurrentModelSet = newSelection;
         } else {
