@@ -205,8 +205,7 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
 
         private void ExecuteOpenSampleDocument(object sender, ExecutedRoutedEventArgs e)
         {
-            // No null check is made and no unload prompt is shown before OpenFile; the parameter
-            // is expected to always be this view model.
+            // No null check is made; the parameter is expected to always be this view model.
             var viewModel = e.Parameter as SamplesAndRecentDocumentsViewModel;
 
             string filePathOfProjectToOpen;
@@ -222,6 +221,21 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
                 filePathOfProjectToOpen = Path.Combine(viewModel.PathToFolder, viewModel.Name);
             }
             
+            DocumentClosingOptions result = ProjectUnloadIsCanceled();
+
+            if (result == DocumentClosingOptions.Cancel)
+            {
+                return;
+            }
+
+            if (result == DocumentClosingOptions.Close)
+            {
+                if (!mainWindowController.CloseAllViewports())  // if there are Viewports that can not be closed -> cancel everything
+                {
+                    return;
+                }
+            }
+
             DataModelImporterOptions dataModelImporterOptions = new DataModelImporterOptions(filePathOfProjectToOpen);
 
             documentManager.OpenFile(dataModelImporterOptions);
