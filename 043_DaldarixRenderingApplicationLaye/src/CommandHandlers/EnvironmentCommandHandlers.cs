@@ -778,6 +778,10 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
                 var outputFormat = Daldarix.Common.Base.ExtensionMethods.ImageOutputFormatsExtensions.GetOutputFormat(Path.GetExtension(filename).ToLowerInvariant());
                 if (outputFormat.IsHDR())
                 {
+                    if (documentController.DocumentViewModel == null)
+                    {
+                        return;
+                    }
                     environmentManager.LoadEnvironment((string)e.Parameter, documentController.DocumentViewModel.CurrentEnvironmentDataModel);
                 }
                 else
