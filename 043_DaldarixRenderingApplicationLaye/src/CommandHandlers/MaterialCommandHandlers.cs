@@ -193,6 +193,16 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
             return null;
         }
 
+        private string AskUserForMaterialFile()
+        {
+            var dialog = fileDialogManager.OpenMaterialFileDialog;
+            if (dialog.ShowDialog(fileDialogManager.Win32Window) == DialogResult.OK)
+            {
+                return dialog.FileName;
+            }
+            return null;
+        }
+
         private bool SelectionContainsDecals()
         {
             return documentViewModel.SelectionViewModel is DecalViewModel;
@@ -271,7 +281,7 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
 
         private void ExecuteLoadMaterial(object sender, ExecutedRoutedEventArgs e)
         {
-            var filename = (e.Parameter as string) ?? AskUserForImageFile();
+            var filename = (e.Parameter as string) ?? AskUserForMaterialFile();
             if (filename == null)
             {
                 return;
