@@ -244,7 +244,7 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
         /// Static, so the flag is shared by every instance of this class. It is set only by the
         /// publish response handler and read by the waiting upload thread.
         /// </summary>
-        private static bool _processedAll3DSwymPublishes = false; // wait for 3DSWYM to finish its processing before exiting upload thread
+        private static volatile bool _processedAll3DSwymPublishes = false; // wait for 3DSWYM to finish its processing before exiting upload thread
 
         private void ExecuteSendOutputImageToSwym(object sender, ExecutedRoutedEventArgs e)
         {
