@@ -179,6 +179,16 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
 				batchGet.CreateTree(GetWindowHandle(), 2);
 				if (batchGet.ShowDlg(GetWindowHandle()))
 				{
+					if (undoRedoManager.IsModified)
+					{
+						var notifyOptions = new NotificationOptions(false) {YesText = PdmVaultResource.Use_Version_from_Vault, NoText = PdmVaultResource.Save_File_as_Copy };
+						var notifyQuestion = string.Format(PdmVaultResource.Version_change_Modification_Question_Notification, pdmVaultViewModel.CurrentVersion, file.Name, file.CurrentVersion);
+						var dlgResult = notifications.Show(notifyQuestion, NotificationButtons.YesNoCancel, NotificationTypes.GenericQuestion, notifyOptions);
+						if (dlgResult.NotificationResult == NotificationResult.Cancel)
+							return;
+						if (dlgResult.NotificationResult == NotificationResult.No) //Save as Copy
+							DocumentManager.SaveProjectAs(true);
+					}
 					batchGet.GetFiles(GetWindowHandle());
                     // Cleared before closing the viewports, in the same way as after a version
                     // fetch. This avoids a prompt about edits that the fetched file has just
