@@ -671,9 +671,8 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
         }
 
         /// <summary>
-        /// Old maps are deleted before the new ones are attached. A slot without a new image ends
-        /// up pointing at a deleted texture, because the property is changed only when an image
-        /// exists.
+        /// Old maps are deleted before the new ones are attached. The deletion clears the part's
+        /// slots that point at them, so a slot without a new image stays empty.
         /// </summary>
         private void ApplyBakingTextureYield(PartTextureBakeYield p)
         {
