@@ -63,8 +63,8 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
                 }
                 return;
             }
-            // Unlike the single material case, a part with no view model is added here as null, so
-            // callers may find null entries in the list.
+            // As in the single material case, parts that have no view model in the document are
+            // skipped.
             var multiMaterials = selection as MultiMaterialViewModel;
             if (multiMaterials != null)
             {
@@ -72,7 +72,11 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
                 {
                     foreach (var y in x.GetAllAssignedParts())
                     {
-                        selectedParts.Add((PartViewModel)documentViewModel.FindViewModelFor(y));
+                        var part = (PartViewModel)documentViewModel.FindViewModelFor(y);
+                        if (part != null)
+                        {
+                            selectedParts.Add(part);
+                        }
                     }
                 }
                 return;
