@@ -186,10 +186,10 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
                 case ".bmp":
                 case ".psd":
                 case ".exr":
-                case "*.bw":
-                case "*.rgba":
-                case "*.rgb":
-                case "*.sgi":
+                case ".bw":
+                case ".rgba":
+                case ".rgb":
+                case ".sgi":
                     mainWindowController.OpenImageViewer(file);
                     break;
                 case ".bif":
