@@ -784,6 +784,11 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
 
 		private void CreateNewBackgroundPlateCompleted(IBackgroundPlateDataModel backgroundPlate, bool selectNode)
 		{
+			if (backgroundPlate == null)
+			{
+				return;
+			}
+
 			slowFrameManager.NextFrameWillBeParticularlySlow();
 			animationCurrents.CurrentBackgroundPlate = backgroundPlate;
 
