@@ -296,10 +296,10 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
                     }
                 }
 
-                if (!isCameraAvailable)
+                if (!isCameraAvailable && cameras.Count > 0)
                 {
-                    // First() throws when the document has no cameras left, for example after a
-                    // Reset that empties the collection.
+                    // When the document has no cameras left, for example after a Reset that
+                    // empties the collection, the sub-view keeps its camera.
                     subViewport.SubViewportCurrents.CurrentCamera = cameras.First().DataModel;
                 }
             }
