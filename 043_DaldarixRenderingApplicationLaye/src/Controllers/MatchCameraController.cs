@@ -416,7 +416,7 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
                 float numerator = a.Y * a.Y * k + b.X * c.X * k
                                   + b.Y * b.Y * l + a.X * c.X * l
                                   + c.Y * c.Y * m + a.X * b.X * m;
-                float denominator = a.X * (b.Y - c.Y) + b.x * (c.Y - a.Y) + c.X * (a.Y - b.Y);
+                float denominator = a.X * (b.Y - c.Y) + b.X * (c.Y - a.Y) + c.X * (a.Y - b.Y);
 
                 orthocenter.X = numerator / denominator;
             }
@@ -504,12 +504,13 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
         }
 
         /// <summary>
-        /// Maps pixels to a plane centred on the image with Y up: the centre becomes (0, 0) and the
-        /// top-left (-0.5, 0.5). A zero width or height gives infinity or NaN.
+        /// Maps pixels to a plane centred on the image with Y up, both axes in units of the width:
+        /// the centre becomes (0, 0) and the top-left (-0.5, 0.5 * height / width). A zero width
+        /// gives infinity or NaN.
         /// </summary>
         private static Float2 PixelToImagePlaneCoordinates(Point p, int width, int height)
         {
-            return new Float2((float)(p.X / width - 0.5), (float)(-(p.Y / height) + 0.5));
+            return new Float2((float)(p.X / width - 0.5), (float)((height / 2.0 - p.Y) / width));
         }
 
         private void LockUi()
