@@ -234,7 +234,7 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
                     SamplesAndRecentDocumentsViewModel viewModel = BuildSamplesAndRecentDocumentsViewModelFromPathModel(p);
                     // A sample counts as downloaded when a file with its name exists in the
                     // projects folder.
-                    if(File.Exists(Path.Combine(userSettings.ProjectsFolder, viewModel.Name)))
+                    if(File.Exists(Path.Combine(sharedSettings.ProjectsFolder, Path.GetFileName(p.Path))))
                     {
                         viewModel.SampleDownloaded = true;
                     }
