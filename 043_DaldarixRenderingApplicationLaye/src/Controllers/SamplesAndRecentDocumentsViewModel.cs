@@ -332,10 +332,12 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
                 catch (Exception e)
                 {
                     Logger.ErrorFormat("Exception in thumbnail creation: {0} of file {1}", e.ToString(), this.PathToFolder);
+                    _thumbnail = thumbnailDummy;
+                    isThumbnailLoaded = true;
                 }
 
-                // Raised even after a failure. isThumbnailLoaded stays false then, so the next
-                // read starts another load.
+                // Raised even after a failure. The placeholder is kept then, and no further load
+                // starts.
                 RaisePropertyChanged("Thumbnail");
             });
 
