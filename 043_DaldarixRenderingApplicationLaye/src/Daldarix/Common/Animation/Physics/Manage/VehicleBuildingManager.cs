@@ -916,13 +916,13 @@ namespace Daldarix.Common.Animation.Physics.Manage
             foreach (var group in wheelGroups)
             {
                 PartViewModel groupViewModel = group as PartViewModel;
-                // A child that was selected both directly and through its group appears twice in
-                // the result.
+                // A child that was selected both directly and through its group is added again
+                // here and collapsed to one entry before returning.
                 wheelParts.AddRange(groupViewModel.Children.Cast<IPartViewModel>());
             }
 
             wheelParts.RemoveAll(x => wheelGroups.Contains(x));
-            return wheelParts;
+            return wheelParts.Distinct().ToList();
         }
 
         /// <summary>
