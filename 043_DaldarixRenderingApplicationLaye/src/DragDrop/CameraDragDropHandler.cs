@@ -120,9 +120,9 @@ namespace Daldarix.Rendering.ApplicationLayer.DragDrop
             if (filevms != null && filevms.Length == 1)
             {
                 this.cameraWebFileBeingDragged = filevms[0] as IWebFileViewModel;
-                // A view model that is not a web file makes the cast null, so this dereference
-                // assumes web files only.
-                if (cameraWebFileBeingDragged.IsDownloading)
+                // A view model that is not a web file makes the cast null, so the downloading
+                // check applies to web files only.
+                if (cameraWebFileBeingDragged != null && cameraWebFileBeingDragged.IsDownloading)
                 {
                     viewportViewModel.Context.Get<INotifications>().Show(
                         ApplicationLayerResource.PAL_Asset_Download, 
