@@ -151,9 +151,9 @@ namespace Daldarix.Rendering.ApplicationLayer.DragDrop
                     if (filevms != null && filevms.Length == 1)
                     {
                         this.backgroundFile = filevms[0] as IWebFileViewModel;
-                        // A view model that is not a web file makes backgroundFile null, so this
-                        // dereference assumes web files only.
-                        if (backgroundFile.IsDownloading)
+                        // A view model that is not a web file makes backgroundFile null, and then
+                        // the download state is not checked.
+                        if (backgroundFile != null && backgroundFile.IsDownloading)
                         {
                             viewportViewModel.Context.Get<INotifications>().Show(
                                 ApplicationLayerResource.PAL_Asset_Download,
