@@ -343,9 +343,9 @@ namespace Daldarix.Rendering.ApplicationLayer.DragDrop
                 {
                     AssignMaterialBeingReplaced();
 
-                    // Set before the assignment, so a later reversal runs UndoSingle even when a
-                    // step below throws.
-                    materialIsBeingReplaced = true;
+                    // Cleared here and set just before each assignment, so a later reversal runs
+                    // UndoSingle only when an assignment was attempted, even when it throws.
+                    materialIsBeingReplaced = false;
 
                     if (this.materialBeingDragged != null)
                     {
@@ -353,6 +353,7 @@ namespace Daldarix.Rendering.ApplicationLayer.DragDrop
                         // half-changed model.
                         this.viewportViewModel.CancelAllRenders(true);
 
+                        materialIsBeingReplaced = true;
                         this.dragDropTargetManager.DropMaterial(this.context, this.materialBeingDragged, this.materialBeingDroppedOn);
                     }
                     else if (this.materialFilePathBeingDragged != null)
@@ -389,6 +390,7 @@ namespace Daldarix.Rendering.ApplicationLayer.DragDrop
                             {
                                 if (File.Exists(this.strMaterialFileBeingDragged))
                                 {
+                                    materialIsBeingReplaced = true;
                                     this.dragDropTargetManager.DropMaterial(this.context, this.materialFileBeingDragged, this.materialBeingDroppedOn);
                                 }
                             }
