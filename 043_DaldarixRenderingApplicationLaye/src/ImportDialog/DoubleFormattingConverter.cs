@@ -27,7 +27,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ImportDialog
 			// Example: parameter "3" gives "{0:0.000}", so 2.5 shows as "2.500". A parameter of 0
 			// or less gives "{0:0}", a whole number.
 			format = string.IsNullOrEmpty(format) ? "{0:0}" : "{0:0." + format + "}";
-			return string.Format(format, value);
+			return string.Format(culture, format, value);
 		}
 
 		public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
