@@ -12,6 +12,9 @@ using Daldarix.Common.DataModel.Interfaces;
 using Daldarix.Common.DataModel.Currents;
 using Daldarix.Common.DataModel.DataModels;
 using Daldarix.Common.DataModel.Manage;
+using Daldarix.Common.DataModel.RenderJob;
+using Daldarix.Common.Interfaces;
+using Daldarix.Common.Interfaces.Import;
 using Daldarix.Common.Interfaces.IO;
 using Daldarix.Common.Interfaces.System;
 using Daldarix.Common.Interfaces.UI;
@@ -19,6 +22,10 @@ using Daldarix.LocalizationResources.RenderingResources;
 using Daldarix.ObjectPanarchy.Panarchy;
 using Daldarix.Rendering.ApplicationLayer.ClusterProfiles;
 using Daldarix.Rendering.ApplicationLayer.Controllers;
+using Daldarix.LorbeTra.Manipulate.Interfaces;
+using Daldarix.LocalizationResources.TooltipResources;
+using Daldarix.Rendering.ApplicationLayer.ImportDialog;
+using Daldarix.Rendering.ApplicationLayer.RenderJob;
 using Daldarix.Rendering.ApplicationLayer.RenderOutput;
 using Daldarix.Rendering.ApplicationLayer.ViewModels;
 using Daldarix.Tests.Manipulate;
@@ -116,6 +123,57 @@ namespace Daldarix.Tests.ApplicationLayer
 			{
 				File.Delete(config);
 			}
+		}
+
+		[Fact]
+		public void ImportSettings_AfterTheSwImportSwitchTheSelectedGroupingCarriesItsSwTooltip()
+		{
+			var settings = new ImportSettingsViewModel(Mock.Of<IComposerProductSettings>(), new List<CoordinateAxes>())
+			{
+				MaterialGroupingModes = new List<ImportMaterialMappingGroupingTypes> { ImportMaterialMappingGroupingTypes.Automatic, ImportMaterialMappingGroupingTypes.Material },
+				MaterialGroupingMode = ImportMaterialMappingGroupingTypes.Automatic
+			};
+
+			settings.IsSWImport = true;
+
+			Assert.Equal(TooltipResource.IMMGT_SWAutomatic, settings.MaterialGroupingModeWithToolTip.Tooltip);
+		}
+
+		[Fact]
+		public void FirstRun_AFolderSettingTheCorruptUserConfigCannotReadIsSetUnderTheDocumentsFolder()
+		{
+			string modelsFolder = null;
+			var settings = new Mock<IUserSettings>();
+			settings.Setup(u => u.DocumentsFolder).Returns(_dir);
+			settings.Setup(u => u.FolderDictionary).Returns(new Dictionary<LibraryType, PropertyInfo> { { LibraryType.Models, typeof(IUserSettings).GetProperty(nameof(IUserSettings.ModelsFolder)) } });
+			settings.Setup(u => u.ModelsFolder).Returns(() => modelsFolder ?? throw new ConfigurationErrorsException("user.config is corrupt"));
+			settings.SetupSet(u => u.ModelsFolder = It.IsAny<string>()).Callback<string>(value => modelsFolder = value);
+
+			Assert.True(new FirstRunStuff(settings.Object).RepairAnyMissingPathsAndDefaultProject());
+			Assert.True(Directory.Exists(Path.Combine(_dir, "Models")));
+		}
+
+		[Fact]
+		public void RenderJobChecksums_AJobAddedWithItsOutputIsHashedAndHandedToTheFileObserver()
+		{
+			var project = new ProjectDataModel { Inventory = new InventoryDataModel() };
+			var document = new Mock<IProjectDocument>();
+			var manager = new RenderJobChecksumManager(document.Object, Mock.Of<IUndoRedoDataProvider>(p => p.Project == project));
+			manager.OnBuiltUp(null);
+			document.Raise(d => d.Initialized += null, EventArgs.Empty);
+			var added = new List<IOutputItemDm>();
+			manager.RecordsAltered += (s, e) => { if (e.ActionType == ActionType.Added) added.AddRange(e.ChangedItems); };
+
+			string frame = Path.Combine(_dir, "Frame000001.png");
+			File.WriteAllText(frame, "frame");
+			var item = new OutputItemDm(frame);
+			var job = new RenderJobDm();
+			job.RenderOutputDm.Add(item);
+			project.RenderJobs.Add(job);
+
+			Assert.Equal(new IOutputItemDm[] { item }, added);
+			Assert.True(item.IsChecksumValid);
+			Assert.Equal(128, item.Checksum.Length);
 		}
 
 		[Fact]

@@ -311,7 +311,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ImportDialog
                 //This utilizes the desired setup where the source collection contains a much more complicated ImportMaterialMappingGroupingTypeWithToolTip
                 //but the selected item is stored in a simpler format which requires that we map from the selected item back to the desired items
                 //we do this by doing a singleordefault search out of the list of availible items to find one that matches the current selected item enum.
-                _materialGroupingModeWithToolTip = _materialGroupingModesWithToolTips.SingleOrDefault(e => e.ImportMaterialMappingGroupingType == MaterialGroupingMode);
+                _materialGroupingModeWithToolTip = MaterialGroupingModesWithToolTips.SingleOrDefault(e => e.ImportMaterialMappingGroupingType == MaterialGroupingMode);
 
                 return _materialGroupingModeWithToolTip;
             }
@@ -832,8 +832,8 @@ namespace Daldarix.Rendering.ApplicationLayer.ImportDialog
                 //SW import can also change the tooltips of the existing MaterialGroupingModeWithTooltip object
                 RaisePropertyChanged("MaterialGroupingModesWithToolTips");
                 // The selected item is looked up again from the rebuilt list, so the binding must
-                // get it again; if the list has not been rebuilt before that read, the getter sees
-                // null.
+                // get it again; if the list has not been rebuilt before that read, the getter
+                // rebuilds it.
                 RaisePropertyChanged("MaterialGroupingModeWithToolTip");
             }
         }
