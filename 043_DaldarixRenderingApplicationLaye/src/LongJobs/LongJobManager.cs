@@ -137,7 +137,25 @@ namespace Daldarix.Rendering.ApplicationLayer.LongJobs
 				return this.LockUIAndRunAsynchronously(doIt, succeeded, failed, canceled);
 			}
 
-			doIt();
+			try
+			{
+				doIt();
+			}
+			catch (System.Threading.ThreadAbortException)
+			{
+				if (canceled != null)
+					canceled();
+				return null;
+			}
+			catch (Exception e)
+			{
+				if (failed != null)
+					failed(e);
+				return null;
+			}
+
+			if (succeeded != null)
+				succeeded();
 			return null;
         }
 
@@ -169,11 +187,13 @@ namespace Daldarix.Rendering.ApplicationLayer.LongJobs
             {
                 if (canceled != null)
                     canceled();
+                return null;
             }
             catch (Exception e)
             {
                 if (failed != null)
                     failed(e);
+                return null;
             }
 
             if (succeeded != null)
