@@ -258,6 +258,7 @@ namespace Daldarix.Rendering.ApplicationLayer.LongJobs
 
             ShowProgress = false;
             progressJob.Disposing -= JobDisposing;
+            progressJob.ProgressChanged -= UpdateProgress;
             progressJob = null;
         }
 
