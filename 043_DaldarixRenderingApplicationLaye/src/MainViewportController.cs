@@ -545,10 +545,10 @@ namespace Daldarix.Rendering.ApplicationLayer
         }
 
         /// <summary>
-        /// Maps a point in the view to render pixels: scale by render resolution over displayed
-        /// image size, then subtract the draw control's offset inside its container. Example:
-        /// resolution 1920 wide, image 960 wide, offset 10: view X 100 gives 100 * 1920 / 960 - 10
-        /// = 190. Both conversions divide by the image width and height, or by the resolution, so a
+        /// Maps a point in the view to render pixels: subtract the draw control's offset inside its
+        /// container, then scale by render resolution over displayed image size. Example:
+        /// resolution 1920 wide, image 960 wide, offset 10: view X 100 gives (100 - 10) * 1920 / 960
+        /// = 180. Both conversions divide by the image width and height, or by the resolution, so a
         /// zero size yields infinity or NaN.
         /// </summary>
         public Point ConvertViewPositionToNeurayPosition(Point p)
@@ -556,16 +556,15 @@ namespace Daldarix.Rendering.ApplicationLayer
             Point drawControlPositionInDropContainer = view.DrawControl.TranslatePoint(new Point(0,0), view.DrawControlContainer);
             return new Point()
                 {
-                    X = (((p.X * resolutionSettings.Resolution.X) / viewportViewModel.ImageSource.Width) - drawControlPositionInDropContainer.X),
-                    Y = (((p.Y * resolutionSettings.Resolution.Y) / viewportViewModel.ImageSource.Height) - drawControlPositionInDropContainer.Y)
+                    X = (((p.X - drawControlPositionInDropContainer.X) * resolutionSettings.Resolution.X) / viewportViewModel.ImageSource.Width),
+                    Y = (((p.Y - drawControlPositionInDropContainer.Y) * resolutionSettings.Resolution.Y) / viewportViewModel.ImageSource.Height)
                 };
         }
         /// <summary>
         /// Maps the other way: scale by image size over resolution and add the offset. Example:
         /// render X 960 of 1920 on a 960 wide image with offset 10 gives 10 + 0.5 * 960 = 490. The
-        /// offset is added after scaling here but subtracted after scaling in
-        /// ConvertViewPositionToNeurayPosition, so the two are not exact inverses when the offset
-        /// is not zero.
+        /// offset is added after scaling here and subtracted before scaling in
+        /// ConvertViewPositionToNeurayPosition, so the two are inverses.
         /// </summary>
         public Point ConvertNeurayPositionToViewPosition(Point p)
         {
@@ -754,6 +753,12 @@ namespace Daldarix.Rendering.ApplicationLayer
 		{
 			if (!featureSettings.SupportsRegions)
 				return;
+
+			if (this.view == null)
+			{
+				delayRegionLoad = false;
+				return;
+			}
 
 			var container = this.view.DrawControlContainer as DrawControlContainer;
 			if (container == null)
