@@ -31,6 +31,7 @@ namespace Daldarix.Rendering.ApplicationLayer.Network
                 // the last one leaves, so nothing stays attached with no listeners.
                 if (_handler == null)
                 {
+                    IsInternetAvailable = IsNetworkAvailable();
                     NetworkChange.NetworkAvailabilityChanged += OnAvailabilityChange;
                     NetworkChange.NetworkAddressChanged += OnAddressChange;
                 }
@@ -48,7 +49,22 @@ namespace Daldarix.Rendering.ApplicationLayer.Network
             }
         }
 
-        public static bool IsInternetAvailable { get; private set; }
+        private static bool _isInternetAvailable;
+
+        public static bool IsInternetAvailable
+        {
+            get
+            {
+                // Without hooked system events the cached value cannot be trusted, so it is
+                // rechecked on read.
+                if (_handler == null)
+                {
+                    _isInternetAvailable = IsNetworkAvailable();
+                }
+                return _isInternetAvailable;
+            }
+            private set { _isInternetAvailable = value; }
+        }
 
         private static void OnAvailabilityChange(object sender, NetworkAvailabilityEventArgs e)
         {
