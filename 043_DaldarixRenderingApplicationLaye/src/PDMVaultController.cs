@@ -244,10 +244,16 @@ namespace Daldarix.Rendering.ApplicationLayer
             
             (AFile, PpoRetParentFolder) = await GetFileFromPathAsync(file);
             
-            // Lookup timed out. Earlier state stays as it was and no prompt is shown.
+            // Lookup timed out. Vault state is cleared and no prompt is shown.
             if (AFile == null || PpoRetParentFolder == null)
             {
                 Log.Error($"_vault5:{vaultName} file:{file} not found");
+                AFile = null;
+                PpoRetParentFolder = null;
+                pdmVaultViewModel.AllowPdmVaultUtility = false;
+                pdmVaultViewModel.fileName = string.Empty;
+                pdmVaultViewModel.VaultName = string.Empty;
+                UpdateVault(string.Empty);
                 return;
             }
             
@@ -401,7 +407,7 @@ namespace Daldarix.Rendering.ApplicationLayer
             IEdmUserMgr5 userMgr = (IEdmUserMgr5)_vault5;
             IEdmUser5 loginUser = null;
             loginUser = userMgr.GetLoggedInUser();
-            pdmVaultViewModel.CurrentLoggedInUser = loginUser.Name;
+            pdmVaultViewModel.CurrentLoggedInUser = loginUser?.Name;
             if (Vault7 is not null)
             {
                 if (!Vault7.IsLoggedIn)
