@@ -134,8 +134,15 @@ namespace Daldarix.Rendering.ApplicationLayer.Platform
                 foreach (CefSharp.Cookie cefCookie in cookies) {
                     // Only the name, value and domain are copied; path, expiry and secure flags
                     // from CEF are dropped.
-                    var cookie = new System.Net.Cookie(cefCookie.Name, cefCookie.Value) { Domain = cefCookie.Domain };
-                    handler.CookieContainer.Add(cookie);
+                    try
+                    {
+                        var cookie = new System.Net.Cookie(cefCookie.Name, cefCookie.Value) { Domain = cefCookie.Domain };
+                        handler.CookieContainer.Add(cookie);
+                    }
+                    catch (CookieException)
+                    {
+                        // A cookie the container cannot hold is skipped; the rest are still sent.
+                    }
                 }
 
                 using (var client = new HttpClient(handler))
