@@ -238,7 +238,8 @@ namespace Daldarix.Rendering.ApplicationLayer.Platform
         {
             if (string.IsNullOrEmpty(_proxyUserName))
             {
-                Uri proxyUri = GetProxyUri(GetPassportUrl());
+                string passportUrl = GetPassportUrl();
+                Uri proxyUri = string.IsNullOrEmpty(passportUrl) ? null : GetProxyUri(passportUrl);
                 if (proxyUri!=null && proxyUri.Host.Length>0)
                     InitializeProxyCredential(proxyUri);
             }
@@ -249,7 +250,8 @@ namespace Daldarix.Rendering.ApplicationLayer.Platform
         {
             if (string.IsNullOrEmpty(_proxyPassword))
             {
-                Uri proxyUri = GetProxyUri(GetPassportUrl());
+                string passportUrl = GetPassportUrl();
+                Uri proxyUri = string.IsNullOrEmpty(passportUrl) ? null : GetProxyUri(passportUrl);
                 if (proxyUri!=null && proxyUri.Host.Length>0)
                     InitializeProxyCredential(proxyUri);
             }
