@@ -66,10 +66,11 @@ namespace Daldarix.Rendering.ApplicationLayer.RasterRender
             // orbit 1 starts at 9.
             int num = 1 + orbitNumber * panoTurntableRenderDefinitionCommand.NumOrbitalImages;
             float num2 = (float)Math.PI * 2f / panoTurntableRenderDefinitionCommand.NumOrbitalImages;
-            // A float step compared against a double bound can overshoot by one image, because
-            // rounding can leave the last angle just under 2π.
-            for (float num3 = 0f; num3 < Math.PI * 2.0; num3 += num2)
+            // The angle is taken from an image index, so each orbit renders exactly
+            // NumOrbitalImages frames.
+            for (int k = 0; k < panoTurntableRenderDefinitionCommand.NumOrbitalImages; k++)
             {
+                float num3 = k * num2;
                 Float3 float3 = offset.RotateAroundY(num3) + target;
                 ((IPositionChanger)transientChanger).ChangeAimTargetPosition(camera, Matrix34.Translation(target));
                 ((IPositionChanger)transientChanger).ChangeWorldPosition(camera, Matrix34.LookAt(float3, target));
