@@ -64,8 +64,8 @@ namespace Daldarix.Rendering.ApplicationLayer.RenderJob
 
 				if (renderJobDmRemoved != null)
 				{
-					// Throws if OutputVm exists but has no selected job.
-					if (OutputVm?.SelectedJobInfoVm.RenderJob.Guid == renderJobDmRemoved.Guid)
+					// Skipped if OutputVm is missing or has no selected job.
+					if (OutputVm?.SelectedJobInfoVm?.RenderJob.Guid == renderJobDmRemoved.Guid)
 					{
 						OutputVm.OutputImageViewerVm.CleanItemCache(renderJobDmRemoved);
 					}
