@@ -153,7 +153,8 @@ namespace Daldarix.Rendering.ApplicationLayer.RenderJob
             // Registered before the worker and the watcher start, so the watcher finds the job in
             // the list from its first pass. Thumbnail polling is switched on only for newly
             // submitted jobs.
-            _renderJobDmList.Add(renderJob);
+            lock (_renderJobDmList)
+                _renderJobDmList.Add(renderJob);
             _checkThumbnail[renderJob.Guid] = true;
             bw.RunWorkerAsync(Dispatcher);
 
@@ -173,10 +174,13 @@ namespace Daldarix.Rendering.ApplicationLayer.RenderJob
         /// </summary>
         public void ReWatchJob(IRenderJobDm renderJobDm)
         {
-            if (!_renderJobDmList.Contains(renderJobDm as RenderJobDm))
+            lock (_renderJobDmList)
             {
-                _renderJobDmList.Add(renderJobDm as RenderJobDm);
-                _checkThumbnail[renderJobDm.Guid] = false;
+                if (!_renderJobDmList.Contains(renderJobDm as RenderJobDm))
+                {
+                    _renderJobDmList.Add(renderJobDm as RenderJobDm);
+                    _checkThumbnail[renderJobDm.Guid] = false;
+                }
             }
             // Start watcher thread for job progress
             var thread = new Thread(() => WatchQueueJob(renderJobDm.Guid))
@@ -188,15 +192,19 @@ namespace Daldarix.Rendering.ApplicationLayer.RenderJob
         }
 
         /// <summary>
-        /// Polls every 2 seconds and returns only when the job is canceled or its output files are
-        /// found; a job that never reaches either state keeps this thread alive until the process
-        /// exits. The list is read from this thread while other threads may add to it.
+        /// Polls every 2 seconds and returns only when the job is canceled, has failed or its output
+        /// files are found; a job that never reaches one of these states keeps this thread alive
+        /// until the process exits. The list is read from this thread under a lock, while other
+        /// threads may add to it.
         /// </summary>
         private void WatchQueueJob(Guid jobId)
         {
             while (true)
             {
-                foreach (var rj in _renderJobDmList)
+                RenderJobDm[] jobs;
+                lock (_renderJobDmList)
+                    jobs = _renderJobDmList.ToArray();
+                foreach (var rj in jobs)
                 {
                     if (rj is null || rj.Guid != jobId)
                         continue;
@@ -217,7 +225,8 @@ namespace Daldarix.Rendering.ApplicationLayer.RenderJob
                                 case JobStatus.Error:
                                     // change output status here
                                     UpdateRenderJobFromJobInfo(rj);
-                                    break;
+                                    Dispatcher.Invoke(() => rj.JobInfoDm.ProcessorStatus.JobStatus = JobStatus.Error);
+                                    return;
                                 case JobStatus.Completed:
                                     // Stays in the loop if the output folder has no matching files
                                     // yet, so collection is retried on the next pass.
@@ -440,7 +449,9 @@ namespace Daldarix.Rendering.ApplicationLayer.RenderJob
 
         private void LoadThumbnail(Guid jobId)
         {
-            var renderJob = _renderJobDmList.FirstOrDefault(x => x.Guid == jobId);
+            RenderJobDm renderJob;
+            lock (_renderJobDmList)
+                renderJob = _renderJobDmList.FirstOrDefault(x => x.Guid == jobId);
             if (renderJob == null)
                 return;
 
