@@ -11,6 +11,7 @@ using Daldarix.Common.DataModel.Asset;
 using Daldarix.Common.DataModel.Interfaces;
 using Daldarix.Common.DataModel.Currents;
 using Daldarix.Common.DataModel.DataModels;
+using Daldarix.Common.DataModel.DataProvider;
 using Daldarix.Common.DataModel.Manage;
 using Daldarix.Common.DataModel.RenderJob;
 using Daldarix.Common.Interfaces;

@@ -219,6 +219,11 @@ namespace Daldarix.Rendering.ApplicationLayer.RenderJob
           var newRenderJobDm = e.NewItems[0] as IRenderJobDm;
           newRenderJobDm.PropertyChanged += RenderJobDmPropertyChanged;
           newRenderJobDm.RenderOutputDm.CollectionChanged += RenderItemsCollectionChanged;
+          foreach (var outputItemDm in newRenderJobDm.RenderOutputDm)
+          {
+            CreateChecksumRecord(outputItemDm);
+          }
+          RecordsAltered?.Invoke(this, new ChecksumRecordsAlteredEventArgs(ActionType.Added, newRenderJobDm.RenderOutputDm.ToList<IOutputItemDm>()));
           break;
 
         case NotifyCollectionChangedAction.Remove:
