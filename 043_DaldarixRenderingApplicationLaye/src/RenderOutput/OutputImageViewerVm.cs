@@ -105,8 +105,8 @@ namespace Daldarix.Rendering.ApplicationLayer.RenderOutput
 
             // The cache is keyed by job, so the item VMs and event subscriptions for a job are
             // built only on its first Initialize. Calling this again for the same job only
-            // restores the selection. CleanItemCache removes the entry but leaves these handlers
-            // attached.
+            // restores the selection. CleanItemCache removes the entry and detaches these
+            // handlers.
             if (!_outputItemCache.ContainsKey(renderJobDm))
             {
                 var itemList = new ObservableList<OutputItemVm>();
@@ -121,6 +121,7 @@ namespace Daldarix.Rendering.ApplicationLayer.RenderOutput
                     viewmodel.PropertyChanged += OutputItemVmOnPropertyChanged;
                 }
                 _outputItemCache.Add(renderJobDm, itemList);
+                RaisePropertyChanged(nameof(Visibility));
 
                 // These handlers belong to this job only and are attached exactly once, together
                 // with the cache entry. Attaching them outside this block would stack a duplicate
@@ -193,15 +194,14 @@ namespace Daldarix.Rendering.ApplicationLayer.RenderOutput
         }
 
         /// <summary>
-        /// A new output file jumps the selection to the last item. This indexes the cache with the
-        /// current job without a ContainsKey check, so after CleanItemCache removes that job, a
-        /// change raised here would throw KeyNotFoundException.
+        /// A new output file jumps the selection to the last item of the current job. A job that
+        /// is not in the cache leaves nothing selected.
         /// </summary>
         private void RenderOutputDmOnCollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
         {
             RaisePropertyChanged(nameof(OutputItemVmList));
 
-            SelectedOutputItemVm = _outputItemCache[RenderJobDm].LastOrDefault();
+            SelectedOutputItemVm = OutputItemVmList?.LastOrDefault();
         }
 
 
@@ -267,6 +267,12 @@ namespace Daldarix.Rendering.ApplicationLayer.RenderOutput
         public void CleanItemCache(RenderJobDm renderJobDm)
         {
             _outputItemCache.Remove(renderJobDm);
+            renderJobDm.PropertyChanged -= RenderJobDmOnPropertyChanged;
+            renderJobDm.RenderOutputDm.CollectionChanged -= RenderOutputDmOnCollectionChanged;
+            if (renderJobDm.JobInfoDm?.ProcessorStatus is VizProcessorStatusDm virtualizedStatusDm)
+            {
+                virtualizedStatusDm.PropertyChanged -= ProcessorStatusDmOnPropertyChanged;
+            }
             SelectedOutputItemVm = null;
 
             RaisePropertyChanged(nameof(OutputItemVmList));
@@ -295,7 +301,7 @@ namespace Daldarix.Rendering.ApplicationLayer.RenderOutput
                 var itemList = _outputItemCache[RenderJobDm];
 
                 //don't bother doing this if the cache is valid.
-                if (itemList.Count > 0)
+                if (itemList.Count == RenderJobDm.RenderOutputDm.Count())
                     return itemList;
 
                 foreach (IOutputItemDm outputItemDm in RenderJobDm.RenderOutputDm)
@@ -481,9 +487,8 @@ namespace Daldarix.Rendering.ApplicationLayer.RenderOutput
                 {
                     return true;
                 }
-                // This index throws when a completed job is current but its cache entry was
-                // removed by CleanItemCache.
-                var itemList = _outputItemCache[RenderJobDm];
+                // A completed job without a cache entry has no items yet.
+                _outputItemCache.TryGetValue(RenderJobDm, out var itemList);
                 var lastOrDefault = itemList?.LastOrDefault();
                 // With no items, the viewer stays visible.
                 return lastOrDefault?.IsImageViewerSupported ?? true;
