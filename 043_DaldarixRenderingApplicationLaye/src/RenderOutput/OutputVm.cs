@@ -261,9 +261,9 @@ namespace Daldarix.Rendering.ApplicationLayer.RenderOutput
         private bool _renderingInProgress = false;
         public bool RenderingInProgress
         {
-            // The getter returns the inverse of the stored flag, so bindings read true while no
+            // The getter returns the stored flag, so bindings read true while a
             // render is running.
-            get => !_renderingInProgress;
+            get => _renderingInProgress;
             set
             {
                 if (_renderingInProgress == value)
