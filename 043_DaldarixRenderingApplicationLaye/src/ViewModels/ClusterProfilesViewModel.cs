@@ -388,8 +388,8 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
         {
             // Reconnecting while connecting or connected needs the user's confirmation; answering
             // No leaves the current connection untouched.
-            if (neurayRenderDriver.ClusterConnectionStatus == ConnectionStatus.Connecting 
-                || neurayRenderDriver.ClusterConnectionStatus == ConnectionStatus.Connected)
+            if (SelectedClusterProfile != null && (neurayRenderDriver.ClusterConnectionStatus == ConnectionStatus.Connecting 
+                || neurayRenderDriver.ClusterConnectionStatus == ConnectionStatus.Connected))
                 {
                     if (NotificationResult.No == notifications.Show(String.Format(ApplicationLayerResource.CPVM_You_are_allready_connected_Notification, SelectedClusterProfile.ClusterName),NotificationButtons.YesNo, NotificationTypes.GenericWarning))
                        return;                  
@@ -579,6 +579,9 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
         /// </summary>
         private void RemoveClusterProfileHandler()
         {
+            if (SelectedClusterProfile == null)
+                return;
+
             if (notifications.Show(string.Format(ApplicationLayerResource.CPVM_sure_you_want_to_remove_Notification, SelectedClusterProfile.ClusterName),
                                    NotificationButtons.YesNo, NotificationTypes.GenericQuestion) == NotificationResult.Yes)
             {
