@@ -449,7 +449,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                 // On decline, events are switched back on, which implies the watcher pauses them
                 // after reporting a change. Without this call no further changes would be
                 // reported.
-                _fileWatcher.ReactivateEvents();
+                _fileWatcher?.ReactivateEvents();
             }
         }
 
