@@ -347,16 +347,15 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
             {
                 showRenderProfiles = value;
                 RaiseThisPropertyChanged( "ShowRenderProfiles" );
-                // Each opening reloads the visible list from the provider. This uses the backing
-                // field, not RenderProfilesViewModel, so that property must have been read at
-                // least once before, or this throws.
+                // Each opening reloads the visible list from the provider. This goes through
+                // RenderProfilesViewModel, which creates the view model on first use.
                 if( showRenderProfiles )
                 {
                     var profiles = renderProfilesDataProvider.GetRenderProfiles();
-                    renderProfilesViewModel.RenderProfilesView.Clear();
+                    RenderProfilesViewModel.RenderProfilesView.Clear();
                     foreach( var profile in profiles )
                     {
-                        renderProfilesViewModel.RenderProfilesView.Add( profile );
+                        RenderProfilesViewModel.RenderProfilesView.Add( profile );
                     }
                 }
             }
