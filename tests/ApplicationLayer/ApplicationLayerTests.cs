@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Xml.Linq;
 using Daldarix.Applications.Visualize;
 using Daldarix.Common.AppFramework.Modes;
@@ -19,6 +21,7 @@ using Daldarix.Common.Interfaces.Import;
 using Daldarix.Common.Interfaces.IO;
 using Daldarix.Common.Interfaces.System;
 using Daldarix.Common.Interfaces.UI;
+using Daldarix.Common.Interfaces.ViewModels;
 using Daldarix.LocalizationResources.RenderingResources;
 using Daldarix.ObjectPanarchy.Panarchy;
 using Daldarix.Rendering.ApplicationLayer.ClusterProfiles;

@@ -47,7 +47,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                             propertyInfo.GetSetMethod().Invoke( userSettings, new object[] { Path.Combine( userSettings.DocumentsFolder, key.ToString() ) } );
                         }
                     }
-                    catch(ConfigurationException)
+                    catch(TargetInvocationException ex) when (ex.InnerException is ConfigurationException)
                     {
                         propertyInfo.GetSetMethod().Invoke( userSettings, new object[] { Path.Combine( userSettings.DocumentsFolder, key.ToString() ) } );
                     }
