@@ -148,11 +148,11 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                         // not looked up in the binding registry.
                         if (!hotkeyCommandItem.CommandIdentifier.ContainsInvariantIgnoreCase("_"))
                         {
-                            // First throws if no registered binding has this command name. The
+                            // A command name with no registered binding is not editable. The
                             // cast to RoutedCommand also throws if a registered command is not a
                             // RoutedCommand.
                             RoutedUICommand routedCommand =
-                                _hotkeyManager.GetCommandBindingRegistry().First(x => ((RoutedCommand) x.CommandBinding.Command).Name.Equals(hotkeyCommandItem.CommandIdentifier)).CommandBinding.Command as
+                                _hotkeyManager.GetCommandBindingRegistry().FirstOrDefault(x => ((RoutedCommand) x.CommandBinding.Command).Name.Equals(hotkeyCommandItem.CommandIdentifier))?.CommandBinding.Command as
                                     RoutedUICommand;
 
                             if (routedCommand != null && (routedCommand.OwnerType != typeof(ApplicationCommands) && routedCommand.OwnerType != typeof(CameraCommands)))
@@ -269,10 +269,10 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                     if (!originalHotKeyCommandData.CommandIdentifier.ContainsInvariantIgnoreCase("_"))
                     {
                         RoutedUICommand routedCommand =
-                            _hotkeyManager.GetCommandBindingRegistry().First(x => ((RoutedCommand) x.CommandBinding.Command).Name.Equals(originalHotKeyCommandData.CommandIdentifier)).CommandBinding.Command as
+                            _hotkeyManager.GetCommandBindingRegistry().FirstOrDefault(x => ((RoutedCommand) x.CommandBinding.Command).Name.Equals(originalHotKeyCommandData.CommandIdentifier))?.CommandBinding.Command as
                                 RoutedUICommand;
 
-                        if (routedCommand.OwnerType == typeof(ApplicationCommands) || originalHotKeyCommandData.IsEditable == "false")
+                        if (routedCommand == null || routedCommand.OwnerType == typeof(ApplicationCommands) || originalHotKeyCommandData.IsEditable == "false")
                         {
                             notifications.Show(HotkeyDescriptionResource.Key_Combination_Cannot_Be_Used, NotificationButtons.OK,
                                 NotificationTypes.GenericWarning);
@@ -469,7 +469,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                 }
             }
 
-            return true;
+            return hotKeyCommandData.Category.Equals(_selectedcategory);
         }
 
         public string FilterString
