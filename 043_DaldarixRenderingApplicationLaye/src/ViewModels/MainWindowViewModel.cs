@@ -698,14 +698,16 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
     public void NextTipOfTheDay()
     {
       // The index wraps forward. With 10 tips, index 9 becomes 0.
-      Settings.Default.LastTipOfTheDayIndex = (Settings.Default.LastTipOfTheDayIndex + 1) % tipOfTheDayList.Count;
+      if (tipOfTheDayList.Count > 0)
+        Settings.Default.LastTipOfTheDayIndex = (Settings.Default.LastTipOfTheDayIndex + 1) % tipOfTheDayList.Count;
       RaisePropertyChanged("TipOfTheDay");
     }
 
     public void PreviousTipOfTheDay()
     {
       // The index wraps backward. With 10 tips, index 0 becomes 9, and index 4 becomes 3.
-      Settings.Default.LastTipOfTheDayIndex = Settings.Default.LastTipOfTheDayIndex == 0 ? tipOfTheDayList.Count - 1 : --Settings.Default.LastTipOfTheDayIndex;
+      if (tipOfTheDayList.Count > 0)
+        Settings.Default.LastTipOfTheDayIndex = Settings.Default.LastTipOfTheDayIndex == 0 ? tipOfTheDayList.Count - 1 : --Settings.Default.LastTipOfTheDayIndex;
       RaisePropertyChanged("TipOfTheDay");
     }
 
