@@ -603,7 +603,8 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Materials
 
         public void PasteMaterialFile(string file)
         {
-            if (DataModel != null)
+            if (currentSelection == null) GetSelectedPartInstances();
+            if (DataModel != null && currentSelection != null)
             {
                 foreach (IBaseDataModel selectedModel in currentSelection)
                 {
