@@ -69,6 +69,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Materials
                 base.DataModel = value;
                 // Cleared before the collection-changed handler is attached below, so rebuilding
                 // from the data model does not write a new runtime material back.
+                layers.CollectionChanged -= OnLayersCollectionChanged;
                 layers.Clear();
 
                 // Only sequence entries that match a material already in the document by Guid
@@ -92,8 +93,8 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Materials
                     }
                 }
 
-                // Attached on every DataModel set and never detached here, so setting DataModel
-                // more than once adds another handler each time.
+                // Detached above and attached again here, so one handler stays attached however
+                // often DataModel is set.
                 layers.CollectionChanged += OnLayersCollectionChanged;
 
                 if (MultiLayerDataModel != null)
@@ -317,7 +318,8 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Materials
         {
             var multiLayerMaterial = sender as MultiLayerRuntimeMaterial;
             // Layers is rebuilt from the runtime material without the CollectionChanged path
-            // writing back, since this handler is detached whenever that path writes.
+            // writing back, since the layers handler is detached during the rebuild.
+            layers.CollectionChanged -= OnLayersCollectionChanged;
             layers.Clear();
             foreach (var material in multiLayerMaterial.MaterialSequence)
             {
@@ -332,6 +334,8 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Materials
                     layers.Add(selectionMaterialViewModel);
                 }
             }
+
+            layers.CollectionChanged += OnLayersCollectionChanged;
 
             RaisePropertyChanged(nameof(Layers));
         }
