@@ -65,7 +65,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Multi
                 base.ViewModels = value;
                 // The selection text is refreshed on every assignment; the count comes from the
                 // base class's viewModels field, which base.ViewModels has just set.
-                SelectionInfo = string.Format(ApplicationLayerResource.MCVM_Cameras_Selected_SelectionInfo, viewModels.Count);
+                SelectionInfo = string.Format(ApplicationLayerResource.MCVM_Cameras_Selected_SelectionInfo, viewModels?.Count ?? 0);
             }
         }
 
