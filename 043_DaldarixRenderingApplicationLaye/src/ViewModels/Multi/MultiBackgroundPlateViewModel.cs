@@ -114,6 +114,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Multi
                 using (var progressState = _progressManager.CreateJob(ApplicationLayerResource.MMVM_Saving_Backplates_ProgressState))
                 {
                     var count = 0;
+                    var usedNames = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
                     foreach (var tuple in tuples)
                     {
                         // The total is read from the live ViewModels list, not from the copied
@@ -135,17 +136,19 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Multi
                                 textureAsset = _animationAssetAccessor.GetAsset(inventoryTextureDataModel) as ITextureWrapper;
                             }
 
-                            // Leaving here ends the whole job, not just this plate: every plate
-                            // after the first one whose texture cannot be loaded is also left
-                            // unsaved.
+                            // A plate whose texture cannot be loaded is skipped; the remaining
+                            // plates are still saved.
                             if (textureAsset == null)
-                                return;
+                                continue;
 
                             // The extension is appended to the combined path, so a plate named
                             // "Sky" saved as JPEG gives "<folder>\Sky" plus the JPEG extension.
-                            // The name is not cleaned of invalid characters and is not made
-                            // unique, so two plates with the same name write to the same file.
-                            var filename = Path.Combine(folder, tuple.Name) + format.GetExtension();
+                            // The name is made a valid file name and unique within this save.
+                            var baseName = Path.GetInvalidFileNameChars().Aggregate(tuple.Name ?? string.Empty, (current, illegalChar) => current.Replace(illegalChar, '_'));
+                            var name = baseName;
+                            for (var i = 2; !usedNames.Add(name); i++)
+                                name = baseName + " (" + i + ")";
+                            var filename = Path.Combine(folder, name) + format.GetExtension();
                             BackgroundPlateViewModel.SaveBackplateTextureToFile(filename, tuple.Node, inventoryTextureDataModel, textureAsset.AssetImage, _imageManager, _projectDocumentHelpers, changer);
                         }
                     }

@@ -107,6 +107,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Multi
                          .MMVM_Saving_Environments_ProgressState))
                 {
                     int i = 0;
+                    var usedNames = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
                     foreach (var tuple in tuples)
                     {
                         // Physical sky environments have no texture to write, so they produce no
@@ -142,16 +143,21 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Multi
 
                             if (textureWrapper == null)
                             {
-                                // If the texture still cannot be found, the rest of the job stops
-                                // here, and later environments are not saved either.
-                                return;
+                                // If the texture still cannot be found, this environment is
+                                // skipped and the later ones are still saved.
+                                continue;
                             }
 
                             // The file name is the view model's name plus the extension for the
                             // format. For example, "Studio" in HDR format is saved as "Studio"
-                            // followed by the HDR extension, inside the chosen folder.
+                            // followed by the HDR extension, inside the chosen folder. The name is
+                            // made a valid file name and unique within this save.
+                            var baseName = Path.GetInvalidFileNameChars().Aggregate(tuple.FileName ?? string.Empty, (current, illegalChar) => current.Replace(illegalChar, '_'));
+                            var name = baseName;
+                            for (var n = 2; !usedNames.Add(name); n++)
+                                name = baseName + " (" + n + ")";
                             BackgroundViewModel.SaveEnvironmentTextureToFile(
-                                Path.Combine(folder, tuple.FileName) + format.GetExtension(),
+                                Path.Combine(folder, name) + format.GetExtension(),
                                 tuple.DataModel,
                                 environmentalTextureDataModel,
                                 textureWrapper.AssetImage, _imageManager, _projectDocumentHelpers,

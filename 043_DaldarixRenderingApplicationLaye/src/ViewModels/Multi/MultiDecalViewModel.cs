@@ -110,6 +110,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Multi
                 using (var progressState = _progressManager.CreateJob(ApplicationLayerResource.MMVM_Saving_Decals_ProgressState))
                 {
                     var count = 0;
+                    var usedNames = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
                     foreach (var tuple in tuples)
                     {
                         // The progress total uses the live ViewModels count rather than the
@@ -130,20 +131,30 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Multi
                                 textureAsset = _animationAssetAccessor.GetAsset(inventoryTextureDataModel) as ITextureWrapper;
                             }
 
-                            // Returning here stops the entire job: decals after the first one with
-                            // an unavailable texture are not saved.
+                            // A decal with an unavailable texture is skipped; the remaining
+                            // decals are still saved.
                             if (textureAsset == null)
-                                return;
+                                continue;
 
-                            // Decals are always written as PNG here. The raw name is neither
-                            // sanitized nor made unique, so decals with the same name overwrite
-                            // each other.
-                            var filename = Path.Combine(folder, tuple.Name) + format.GetExtension();
+                            // Decals are always written as PNG here. The name is made a valid
+                            // file name and unique within this save.
+                            var baseName = ToSafeFileName(tuple.Name);
+                            var name = baseName;
+                            for (var i = 2; !usedNames.Add(name); i++)
+                                name = baseName + " (" + i + ")";
+                            var filename = Path.Combine(folder, name) + format.GetExtension();
                             DecalViewModel.SaveDecalTextureToFile(filename, tuple.Node, inventoryTextureDataModel, textureAsset.AssetImage, _imageManager, _projectDocumentHelpers, changer);
                         }
                     }
                 }
             });
+        }
+
+        private static string ToSafeFileName(string name)
+        {
+            var invalid = Path.GetInvalidFileNameChars();
+            var safe = new string((name ?? string.Empty).Select(c => invalid.Contains(c) ? '_' : c).ToArray());
+            return safe.Length == 0 ? "_" : safe;
         }
 
         #endregion
