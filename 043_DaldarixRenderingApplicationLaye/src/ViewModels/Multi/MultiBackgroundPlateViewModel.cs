@@ -81,11 +81,10 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Multi
 
         private void SaveToFolder()
         {
-            var directory = new DirectoryInfo(_userFolder.PlatesFolder);
             // The dialog opens on the first subfolder of the plates folder, or on the plates
             // folder itself when it has none; this is an enumeration order, not a
             // most-recently-used folder.
-            var lastFolder = directory.EnumerateDirectories().FirstOrDefault();
+            var lastFolder = Directory.Exists(_userFolder.PlatesFolder) ? new DirectoryInfo(_userFolder.PlatesFolder).EnumerateDirectories().FirstOrDefault() : null;
             var saveFolderDialog = new WpfFolderBrowserDialog { SelectedPath = lastFolder?.FullName ?? _userFolder.PlatesFolder };
             var window = Window.GetWindow(_mainWindowController.Window);
             if (saveFolderDialog.ShowDialog(window) != true)

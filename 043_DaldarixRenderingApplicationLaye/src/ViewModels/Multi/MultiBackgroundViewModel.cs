@@ -67,7 +67,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Multi
         {
             // The dialog opens in the first subfolder of the environments folder when one exists,
             // and otherwise in the folder itself.
-            var dExpandedDirInfo = new DirectoryInfo(_userFolder.EnvironmentsFolder).EnumerateDirectories().FirstOrDefault();
+            var dExpandedDirInfo = Directory.Exists(_userFolder.EnvironmentsFolder) ? new DirectoryInfo(_userFolder.EnvironmentsFolder).EnumerateDirectories().FirstOrDefault() : null;
 
             var folderBrowser = new WpfFolderBrowserDialog
             {

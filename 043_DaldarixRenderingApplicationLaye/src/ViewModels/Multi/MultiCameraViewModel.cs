@@ -114,10 +114,9 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Multi
 
         private void SaveToFolder()
         {
-            var directory = new DirectoryInfo(userFolders.CamerasFolder);
             // The dialog starts in the first subfolder of the cameras folder when one exists,
             // otherwise in the cameras folder itself.
-            var lastFolder = directory.EnumerateDirectories().FirstOrDefault();
+            var lastFolder = Directory.Exists(userFolders.CamerasFolder) ? new DirectoryInfo(userFolders.CamerasFolder).EnumerateDirectories().FirstOrDefault() : null;
             var saveFolderDialog = new WpfFolderBrowserDialog
             { SelectedPath = lastFolder?.FullName ?? userFolders.CamerasFolder };
             var window = Window.GetWindow(mainWindowController.Window);

@@ -79,10 +79,9 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Multi
 
         private void SaveToFolder()
         {
-            var directory = new DirectoryInfo(_userFolder.TexturesFolder);
             // The initial path is the first subfolder of the textures folder if there is one, else
             // the textures folder.
-            var lastFolder = directory.EnumerateDirectories().FirstOrDefault();
+            var lastFolder = Directory.Exists(_userFolder.TexturesFolder) ? new DirectoryInfo(_userFolder.TexturesFolder).EnumerateDirectories().FirstOrDefault() : null;
             var saveFolderDialog = new WpfFolderBrowserDialog { SelectedPath = lastFolder?.FullName ?? _userFolder.TexturesFolder };
             var window = Window.GetWindow(_mainWindowController.Window);
             if (saveFolderDialog.ShowDialog(window) != true)

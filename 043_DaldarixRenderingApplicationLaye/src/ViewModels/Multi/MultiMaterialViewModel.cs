@@ -129,6 +129,13 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Multi
                 // three appearances where two support bump, CanOneUseBumpMap is true and
                 // CanAllUseBumpMap is false. Items that are not MaterialViewModel are skipped and
                 // affect neither flag, so an empty selection leaves every "all" flag true.
+                canOneUseDiffuseMap = false;
+                canOneUseSpecularMap = false;
+                canOneUseMetallicMap = false;
+                canOneUseRoughnessMap = false;
+                canOneUseTransparencyMap = false;
+                canOneUseBumpMap = false;
+                canOneUseAnisotropicMap = false;
                 canAllUseDiffuseMap = true;
                 canAllUseSpecularMap = true;
                 canAllUseMetallicMap = true;
@@ -302,7 +309,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Multi
             // default auto-sized box mapping, so the new map is laid out on that part. The same
             // pattern repeats for every other slot below.
             using (changer.BeginCompositeCommand())
-                foreach (BaseMaterialViewModel viewModel in ViewModels.Where(x => ((MaterialViewModel)x).CanUseDiffuseMap))
+                foreach (BaseMaterialViewModel viewModel in ViewModels.Where(x => (x as MaterialViewModel)?.CanUseDiffuseMap == true))
                 {
                     changer.ChangeProperty(viewModel.DataModel, "DiffuseMap", texture);
                     // The Guid comparison matches parts across every model in the document, not
@@ -315,7 +322,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Multi
         public void SetSpecularTextureNode(IInventoryTextureDataModel textureDataModel)
         {
             using (changer.BeginCompositeCommand())
-                foreach (BaseMaterialViewModel viewModel in ViewModels.Where(x => ((MaterialViewModel)x).CanUseSpecularMap))
+                foreach (BaseMaterialViewModel viewModel in ViewModels.Where(x => (x as MaterialViewModel)?.CanUseSpecularMap == true))
                 {
                     changer.ChangeProperty(viewModel.DataModel, "SpecularMap", textureDataModel);
                     foreach (PartViewModel child in documentViewModel.AllModels.SelectMany(m => m.AllParts).Where(p => !p.IsGroup && p.DataModel.Material != null && p.DataModel.Material.Guid == viewModel.DataModel.Guid))
@@ -326,7 +333,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Multi
         public void SetMetallicTextureNode(IInventoryTextureDataModel textureDataModel)
         {
             using (changer.BeginCompositeCommand())
-                foreach (BaseMaterialViewModel viewModel in ViewModels.Where(x => ((MaterialViewModel)x).CanUseMetallicMap))
+                foreach (BaseMaterialViewModel viewModel in ViewModels.Where(x => (x as MaterialViewModel)?.CanUseMetallicMap == true))
                 {
                     changer.ChangeProperty(viewModel.DataModel, "MetallicMap", textureDataModel);
                     foreach (PartViewModel child in documentViewModel.AllModels.SelectMany(m => m.AllParts).Where(p => !p.IsGroup && p.DataModel.Material != null && p.DataModel.Material.Guid == viewModel.DataModel.Guid))
@@ -337,7 +344,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Multi
         public void SetRoughnessTextureNode(IInventoryTextureDataModel textureDataModel)
         {
             using (changer.BeginCompositeCommand())
-                foreach (BaseMaterialViewModel viewModel in ViewModels.Where(x => ((MaterialViewModel)x).CanUseRoughnessMap))
+                foreach (BaseMaterialViewModel viewModel in ViewModels.Where(x => (x as MaterialViewModel)?.CanUseRoughnessMap == true))
                 {
                     changer.ChangeProperty(viewModel.DataModel, "RoughnessMap", textureDataModel);
                     foreach (PartViewModel child in documentViewModel.AllModels.SelectMany(m => m.AllParts).Where(p => !p.IsGroup && p.DataModel.Material != null && p.DataModel.Material.Guid == viewModel.DataModel.Guid))
@@ -349,7 +356,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Multi
         {
             using (changer.BeginCompositeCommand())
                 foreach (BaseMaterialViewModel viewModel in
-                    ViewModels.Where(x => ((MaterialViewModel)x).CanUseTransparencyMap))
+                    ViewModels.Where(x => (x as MaterialViewModel)?.CanUseTransparencyMap == true))
                 {
                     changer.ChangeProperty(viewModel.DataModel, "TransparencyMap", texture);
                     foreach (PartViewModel child in documentViewModel.AllModels.SelectMany(m => m.AllParts).Where(p => !p.IsGroup && p.DataModel.Material != null && p.DataModel.Material.Guid == viewModel.DataModel.Guid))
@@ -361,7 +368,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Multi
         {
             using (changer.BeginCompositeCommand())
                 foreach (BaseMaterialViewModel viewModel in
-                    ViewModels.Where(x => ((MaterialViewModel)x).CanUseBumpMap))
+                    ViewModels.Where(x => (x as MaterialViewModel)?.CanUseBumpMap == true))
                 {
                     changer.ChangeProperty(viewModel.DataModel, "BumpMap", texture);
                     foreach (PartViewModel child in documentViewModel.AllModels.SelectMany(m => m.AllParts).Where(p => !p.IsGroup && p.DataModel.Material != null && p.DataModel.Material.Guid == viewModel.DataModel.Guid))
@@ -373,7 +380,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Multi
         {
             using (changer.BeginCompositeCommand())
                 foreach (BaseMaterialViewModel viewModel in
-                    ViewModels.Where(x => ((MaterialViewModel)x).CanUseAnisotropicMap))
+                    ViewModels.Where(x => (x as MaterialViewModel)?.CanUseAnisotropicMap == true))
                 {
                     changer.ChangeProperty(viewModel.DataModel, "AnisotropicMap", texture);
                     foreach (PartViewModel child in documentViewModel.AllModels.SelectMany(m => m.AllParts).Where(p => !p.IsGroup && p.DataModel.Material != null && p.DataModel.Material.Guid == viewModel.DataModel.Guid))
@@ -494,10 +501,11 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Multi
 
         private void SaveToFolder()
         {
-            DirectoryInfo userFolderDirInfo = new DirectoryInfo(this.userFolder.MaterialsFolder);
             // The browser opens in the first subfolder of the materials folder, or in the folder
             // itself when it has no subfolders.
-            DirectoryInfo firstFolder = userFolderDirInfo.EnumerateDirectories().FirstOrDefault();
+            DirectoryInfo firstFolder = Directory.Exists(this.userFolder.MaterialsFolder)
+                ? new DirectoryInfo(this.userFolder.MaterialsFolder).EnumerateDirectories().FirstOrDefault()
+                : null;
             WpfFolderBrowserDialog dialog = new WpfFolderBrowserDialog
             {
                 SelectedPath = firstFolder == null ? this.userFolder.MaterialsFolder : firstFolder.FullName
