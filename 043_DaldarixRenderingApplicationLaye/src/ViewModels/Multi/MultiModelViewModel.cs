@@ -33,7 +33,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Multi
         private readonly IClipboardManager _clipboardManager;
         private readonly Visibility[] _visibilityModes = { Visibility.All, Visibility.CounterClockwise, Visibility.Clockwise };
         private Float3 position;
-        private Float3 scale;
+        private Float3 scale = new Float3(1f, 1f, 1f);
         private Float3 pivotPosition;
         private Float3 pivotRotation;
         private Float3 rotation;
@@ -304,7 +304,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Multi
         }
 
         /// <summary>
-        /// Group scale also works as a delta around 1. The modifier is (new - old + 1), and each
+        /// Group scale works as a relative factor. The modifier is (new / old) per axis, and each
         /// model's scale is multiplied by it.
         /// </summary>
         public Float3 Scale
@@ -318,9 +318,9 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Multi
                 }
 
                 // Example: going from (1,1,1) to (1.5,1,1) gives a modifier of (1.5,1,1), so every
-                // model gets 50% wider on X. This is additive, so going from 2 to 3 gives a
-                // modifier of 2, not 1.5.
-                var scaleModifier = value - scale + 1f;
+                // model gets 50% wider on X. This is a ratio, so going from 2 to 3 gives a
+                // modifier of 1.5, and going from 2 to 1 gives 0.5.
+                var scaleModifier = new Float3(value.X / scale.X, value.Y / scale.Y, value.Z / scale.Z);
                 scale = value;
 
                 using(changer.BeginCompositeCommand())

@@ -116,7 +116,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Multi
 
 		private Float3 pivotRotation;
 
-		private Float3 scale;
+		private Float3 scale = new Float3(1f, 1f, 1f);
 
 		public MultiPartViewModel(IUiChanger changer, IUserSettings userSettings, IClipboardManager clipboardManager, INotifications notifications, IAnimationDataProvider animationDataProvider, IObjectNameManager objectNameManager, IPartMerger partMerger, IProgressManager progressManager, IFrameQueueing frameQueueing, IContext context, ILongJobManager longJobManager, IModelHelpers modelHelpers, IComposerProductSettings productSettings)
 			: base(changer, userSettings)
@@ -280,11 +280,10 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Multi
 				if (scale != value)
 				{
 					// Scale is applied as a relative factor on top of each part's own scale, not
-					// as an absolute value. The factor is the difference plus one, so going from
-					// (1,1,1) to (2,1,1) multiplies each part by (2,1,1). Going from (2,1,1) to
-					// (3,1,1) multiplies by (2,1,1) again, which is not 3/2, so the factor only
-					// matches a true ratio when the old scale is 1.
-					Float3 relativeScale = value - scale + 1f;
+					// as an absolute value. The factor is the ratio of new to old, so going from
+					// (1,1,1) to (2,1,1) multiplies each part by (2,1,1), and going from (2,1,1)
+					// to (3,1,1) multiplies by (1.5,1,1).
+					Float3 relativeScale = new Float3(value.X / scale.X, value.Y / scale.Y, value.Z / scale.Z);
 					scale = value;
 					using (changer.BeginCompositeCommand())
 					{
