@@ -195,6 +195,8 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
             else
             {
                 internalFilter.Filters.Remove(searchFilter);
+                if (ItemsSource == null)
+                    return;
                 // An accept-all filter keeps every top item visible. Each tree is then reset to
                 // matched and expanded only along paths to the selected items.
                 ItemsSource.Filter = (o) => { return true; };
@@ -311,7 +313,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 
         bool IsSelectionCriteriaMatched(IPartParentViewModel itemModel)
         {
-            return selectedItems.Contains(itemModel);
+            return selectedItems != null && selectedItems.Contains(itemModel);
         }
 
         void ReloadTreeView(IPartParentViewModel itemModel)
