@@ -512,12 +512,16 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
             }
             else if (e.ChangeType == WatcherChangeTypes.Renamed)
             {
-                var uriImage = DataModel.Texture.AssetHandle as UriImageHandle;
+                var uriImage = DataModel?.Texture?.AssetHandle as UriImageHandle;
                 if (uriImage != null)
                 {
                     uriImage.Uri = new Uri(e.FullPath);
 
-                    fileSystemWatcher.Filter = e.Name;
+                    var watcher = fileSystemWatcher;
+                    if (watcher != null)
+                    {
+                        watcher.Filter = e.Name;
+                    }
 
                     RaisePropertyChanged("BackplateImagePath");
                     reloadBackplate = true;
