@@ -1441,12 +1441,17 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
 			else if (e.ChangeType == WatcherChangeTypes.Renamed)
 			{
 				// rename event should update our texture path to the new path/filename
-				if (DataModel.Texture.AssetHandle is UriImageHandle handle)
+				if (DataModel?.Texture?.AssetHandle is UriImageHandle handle)
 				{
 					// After a rename the texture and the watcher filter follow the new file name,
 					// so later edits to the renamed file still trigger reloads.
 					handle.Uri = new Uri(e.FullPath);
-					fileSystemWatcher.Filter = e.Name;
+					fullFilePath = e.FullPath;
+					var watcher = fileSystemWatcher;
+					if (watcher != null)
+					{
+						watcher.Filter = e.Name;
+					}
 					RaisePropertyChanged(nameof(EnvironmentImagePath));
 				}
 
@@ -1694,7 +1699,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
 							imageFile = texture.GetImagePath();
 							if (!File.Exists(imageFile))
 							{
-								Image image = ((ITextureWrapper)animationAssetAccessor.GetAsset(texture)).AssetImage;
+								Image image = (animationAssetAccessor.GetAsset(texture) as ITextureWrapper)?.AssetImage;
 								imageFile = SaveToCompatibleTempFile(image);
 							}
 						}
