@@ -20,18 +20,20 @@ using Daldarix.Common.Interfaces;
 using Daldarix.Common.Interfaces.Import;
 using Daldarix.Common.Interfaces.IO;
 using Daldarix.Common.Interfaces.System;
+using Daldarix.Common.Interfaces.Thumbnail;
 using Daldarix.Common.Interfaces.UI;
 using Daldarix.Common.Interfaces.ViewModels;
 using Daldarix.LocalizationResources.RenderingResources;
+using Daldarix.LorbeTra.Manipulate.Interfaces;
+using Daldarix.LocalizationResources.TooltipResources;
 using Daldarix.ObjectPanarchy.Panarchy;
 using Daldarix.Rendering.ApplicationLayer.ClusterProfiles;
 using Daldarix.Rendering.ApplicationLayer.Controllers;
-using Daldarix.LorbeTra.Manipulate.Interfaces;
-using Daldarix.LocalizationResources.TooltipResources;
 using Daldarix.Rendering.ApplicationLayer.ImportDialog;
 using Daldarix.Rendering.ApplicationLayer.RenderJob;
 using Daldarix.Rendering.ApplicationLayer.RenderOutput;
 using Daldarix.Rendering.ApplicationLayer.ViewModels;
+using Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes;
 using Daldarix.Tests.Manipulate;
 using Moq;
 using Xunit;
@@ -191,6 +193,22 @@ namespace Daldarix.Tests.ApplicationLayer
 			Assert.True(features.SupportsMultiViewports);
 			Assert.False(features.SupportsQuadViewports);
 			Assert.False(features.SupportsPhysics || features.SupportsAutomobileModes);
+		}
+
+		[Fact]
+		public void DeletedNode_NoLongerFollowsTheUserSettings()
+		{
+			var settings = new Mock<IUserSettings>();
+			var node = new BaseDataModelViewModel<IBaseDataModel>(Mock.Of<IUiChanger>(), Mock.Of<IProjectPackageDataStoreProvider>(),
+				Mock.Of<ICurrentViewportContextProvider>(), Mock.Of<IThumbnailQueue<IBaseDataModel>>(), settings.Object, Mock.Of<IUiPositionChanger>(),
+				Mock.Of<IAnimationAssetAccessor>(), Mock.Of<IDeveloperSettings>(), Mock.Of<IComposerProductSettings>());
+			var raised = new List<string>();
+			node.PropertyChanged += (s, e) => raised.Add(e.PropertyName);
+
+			node.NodeDeleted();
+			settings.Raise(u => u.PropertyChanged += null, new System.ComponentModel.PropertyChangedEventArgs(nameof(IUserSettings.ImagesFolder)));
+
+			Assert.Empty(raised);
 		}
 	}
 }

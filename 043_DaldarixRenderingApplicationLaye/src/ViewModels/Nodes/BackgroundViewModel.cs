@@ -142,6 +142,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
 
 		public override void NodeDeleted()
 		{
+			base.NodeDeleted();
 			documentViewModel.PropertyChanged -= DocumentViewModel_PropertyChanged;
 			// The editor is stopped only when integration is available and it is running; asking
 			// HdrEditor may load the plug-in.

@@ -96,6 +96,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
 
 		public virtual void NodeDeleted()
 		{
+			this.userSettings.PropertyChanged -= this.UserSettings_PropertyChanged;
 			// Deletion propagates depth first through the whole child tree.
 			if (this.Children != null)
 			{
