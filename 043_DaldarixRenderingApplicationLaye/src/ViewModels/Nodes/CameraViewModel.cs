@@ -1983,8 +1983,8 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
 
                 this._ppColorFilter = value;
                 this.RaiseThisPropertyChanged("PPColorFilter");
-                // Writes through WhitePoint bypass this cache, so the cache is refreshed only here
-                // and when DataModel is set.
+                // The cache is also refreshed when DataModel is set and whenever the data model
+                // reports a PostProcessingData change.
                 this.ChangePostOp(c => c.WhitePoint = value.ToColor3F().Inversion());
             }
         }
@@ -2876,6 +2876,8 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
             else if (e.PropertyName == "PostProcessingData")
             {
                 this.RaisePropertyChanged("EnablePostprocessing");
+                this._ppColorFilter = this.DataModel.PostProcessingData.WhitePoint.Inversion().ToMediaColor();
+                this.RaisePropertyChanged("PPColorFilter");
                 this.RaisePropertyChanged("WhitePoint");
                 this.RaisePropertyChanged("Vignette");
                 this.RaisePropertyChanged("CrushBlacks");
