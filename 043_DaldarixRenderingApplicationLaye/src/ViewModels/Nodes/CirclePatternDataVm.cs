@@ -51,7 +51,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
             // between instances. E.g. 4 instances over 360 degrees step 90 degrees, over 180
             // degrees step 60 degrees.
             float step;
-            if (MathHelpers.IsWithinEpsilon(Degrees, 360, double.Epsilon))
+            if (MathHelpers.IsWithinEpsilon(Degrees, 360, 0.0001f))
             {
                step = PatternData.MaxRadians / DataModel.ModelCount.X;
             }
@@ -78,7 +78,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
             using (_uiChanger.BeginCompositeCommand())
             {
                float step;
-               if (MathHelpers.IsWithinEpsilon(Degrees, 360, double.Epsilon))
+               if (MathHelpers.IsWithinEpsilon(Degrees, 360, 0.0001f))
                {
                   step = PatternData.MaxRadians / DataModel.ModelCount.X;
                }
