@@ -750,6 +750,10 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
                 RaisePropertyChanged("AreaLightShape");
                 RaisePropertyChanged("IsRectangleLight");
                 RaisePropertyChanged("IsCylinderLight");
+                RaisePropertyChanged("IsSpotLight");
+                RaisePropertyChanged("IsDirectionalLight");
+                RaisePropertyChanged("IsDiscLight");
+                RaisePropertyChanged("IsPointLight");
             }
             else if (e.PropertyName == "AssetHandle")
                 RaisePropertyChanged("IESProfilePath");
