@@ -379,9 +379,9 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
                         float degreesDivideBy;
                         float oldDegreesDivideBy;
 
-                        // The epsilon here is double.Epsilon, so this branch is taken only when
-                        // the arc converts to exactly 360.
-                        if (MathHelpers.IsWithinEpsilon(MathHelpers.RadiansToDegrees(newPatternData.MaxRadians), 360, double.Epsilon))
+                        // The same tolerance as the circle pattern's radius, so an arc that converts
+                        // to nearly 360 still counts as a full ring.
+                        if (MathHelpers.IsWithinEpsilon(MathHelpers.RadiansToDegrees(newPatternData.MaxRadians), 360, 0.0001f))
                         {
                             degreesDivideBy = newPatternData.MaxRadians / oldModelCount.X;
                             oldDegreesDivideBy = newPatternData.MaxRadians / DataModel.ModelCount.X;
