@@ -1048,7 +1048,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
         {
             // Data model events may arrive on another thread, so they are sent to the UI thread
             // before any binding is raised.
-            if (!this.Dispatcher.CheckAccess())
+            if (this.Dispatcher != null && !this.Dispatcher.CheckAccess())
             {
                 this.Dispatcher.BeginInvoke(new PropertyChangedDelegate(this.PositionablePropertyChanged), sender, e);
                 return;
