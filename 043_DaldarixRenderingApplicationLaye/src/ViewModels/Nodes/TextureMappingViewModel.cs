@@ -135,6 +135,10 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
                     DataModel.PropertyChanged += NodePropertyChanged;
                     UpdateTextureMappingMode();
                 }
+                else
+                {
+                    return;
+                }
 
                 var mesh = animationAssetAccessor.GetAsset(DataModel) as IMeshWrapper;
                 var optionUv = TextureMappingModes.FirstOrDefault(
@@ -761,6 +765,10 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
                             {
                                 _viewportViewModel = vpc.Get<ViewportViewModel>();
                             }
+                            if (_viewportViewModel == null)
+                            {
+                                return;
+                            }
                             // The handler is hooked only after the settings change, so the frame
                             // it waits for comes after that change.
                             _viewportViewModel.FrameReady += ViewportViewModelOnFrameReady;
@@ -775,7 +783,10 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
                 {
                     // Runs after the job. It unhooks the handler and clears the flag so the next
                     // apply waits for a new frame.
-                    _viewportViewModel.FrameReady -= ViewportViewModelOnFrameReady;
+                    if (_viewportViewModel != null)
+                    {
+                        _viewportViewModel.FrameReady -= ViewportViewModelOnFrameReady;
+                    }
                     frameDone = false;
                 });
         }
