@@ -117,6 +117,8 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                 ViewSource.GroupDescriptions.Add(groupDescription);
             }
 
+            UpdateSortDescription();
+
             // Counts the unfiltered source collection rather than the view, so an active search
             // never makes HasItems false.
             HasItems = ItemsSource.SourceCollection.OfType<object>().Any();
