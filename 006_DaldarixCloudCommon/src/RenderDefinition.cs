@@ -128,10 +128,9 @@ namespace Daldarix.Cloud.Common
         [XmlIgnore]
         public TimeSpan RenderTime { get; set; }
         /// <summary>
-        /// RenderTime is skipped by XmlSerializer, so this property carries it. The value is in
-        /// ticks (100 ns units), not milliseconds: 1.5 s round-trips as 15,000,000.
+        /// RenderTime is skipped by XmlSerializer, so this property carries it, in milliseconds.
         /// </summary>
-        public long RenderTimeInMilli { get { return RenderTime.Ticks; } set{ RenderTime = TimeSpan.FromTicks(value);} }
+        public long RenderTimeInMilli { get { return (long)RenderTime.TotalMilliseconds; } set{ RenderTime = TimeSpan.FromMilliseconds(value);} }
         public int FrameCount
         {
             get { return frameCount; }

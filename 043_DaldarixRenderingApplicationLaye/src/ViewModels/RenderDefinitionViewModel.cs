@@ -101,7 +101,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
             // TimeSpan normalises overflow, so 0 hours and 90 minutes becomes 01:30:00.
             var renderTime = new System.TimeSpan(0, renderHours, renderMinutes, 0);
             renderDefinition.RenderTime = renderTime;
-            renderDefinition.RenderTimeInMilli = renderTime.Ticks;
+            renderDefinition.RenderTimeInMilli = renderTime.Ticks / System.TimeSpan.TicksPerMillisecond;
         }
 
         public int RenderY
