@@ -1692,7 +1692,9 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                     return;
                 }
                 turntableFramesPerSecond = value;
+                _turntableDuration = TimeSpan.FromSeconds((float)totalTurntableFrames / turntableFramesPerSecond);
                 RaiseThisPropertyChanged(nameof(TurntableFramesPerSecond));
+                RaisePropertyChanged(nameof(TurntableDuration));
             }
         }
         public float StartTurntableAngle
@@ -2235,7 +2237,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                 startAnimationTime = TimeSpan.FromSeconds(animationPlaybackManager.WorkspaceMinTime);
                 endAnimationTime = TimeSpan.FromSeconds(Math.Max(animationPlaybackManager.WorkspaceMaxTime, 1 / animationFramesPerSecond));
 
-                startAnimationFrame = (int)(animationPlaybackManager.WorkspaceMinTime * userSettings.AnimationFramesPerSecond);
+                startAnimationFrame = (int)(animationPlaybackManager.WorkspaceMinTime * userSettings.AnimationFramesPerSecond) + 1;
                 endAnimationFrame = (int)(animationPlaybackManager.WorkspaceMaxTime * userSettings.AnimationFramesPerSecond);
 
             }
@@ -2591,8 +2593,18 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                 StartSunStudyFrame = renderDefCommand.StartFrame + 1;
                 EndSunStudyFrame = renderDefCommand.EndFrame + 1;
                 TotalSunStudyFrames = renderDefCommand.TotalFrames;
-                SunStudyStartTime = TimeSpan.FromHours(renderDefCommand.StartHour);
-                SunStudyEndTime = TimeSpan.FromHours(renderDefCommand.EndHour);
+                var sunStudyStart = TimeSpan.FromHours(renderDefCommand.StartHour);
+                var sunStudyEnd = TimeSpan.FromHours(renderDefCommand.EndHour);
+                if (sunStudyStart >= SunStudyEndTime)
+                {
+                    SunStudyEndTime = sunStudyEnd;
+                    SunStudyStartTime = sunStudyStart;
+                }
+                else
+                {
+                    SunStudyStartTime = sunStudyStart;
+                    SunStudyEndTime = sunStudyEnd;
+                }
                 SunStudyFramesPerSecond = renderDefCommand.OutputFPS;
                 DoMovieEncoding = renderDefCommand.DoMovieEncoding;
                 SelectedAnimationExtension = renderDefCommand.AnimationExtension;
@@ -3358,10 +3370,12 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                         if (RenderProfilesView.Count > 0)
                         {
                             SelectedRenderProfile = RenderProfilesView.FirstOrDefault();
+                            LoadRenderProfile(SelectedRenderProfile);
                         }
                         else
                         {
-                            SelectedRenderProfile = null;
+                            selectedRenderProfile = null;
+                            RaisePropertyChanged(nameof(SelectedRenderProfile));
                         }
                     }
                 }
@@ -3435,7 +3449,10 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                 CaptureModeDisplayString = SelectedRenderProfile.CaptureModeDisplayString
             };
             RenderProfilesView.Add(newRenderProfile);
-            AllRenderProfiles.Add(newRenderProfile);
+            if (!AllRenderProfiles.Contains(newRenderProfile))
+            {
+                AllRenderProfiles.Add(newRenderProfile);
+            }
             renderProfilesDataProvider.SaveRenderProfiles(AllRenderProfiles);
             Properties.Settings.Default.Save();
             // enable save when selecting newly auto duplicated profile
