@@ -877,10 +877,10 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
         {
             isSettingValuesInternally = true;
 
-            // This rescales every known turntable, not only the selected ones.
-            foreach (var turnTable in _turnTables)
+            // This rescales the selected turntables only.
+            foreach (var turnTable in SelectedTurntables)
             {
-                var dm = turnTable.Value.PlatformModel.DataModel;
+                var dm = turnTable.PlatformModel.DataModel;
                 var boundingBox = modelHelpers.GetModelInstanceWorldSpaceBoundingBox(dm);
                 Float3 center = boundingBox.GetCenter();
 
