@@ -1073,11 +1073,10 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
             this.GetAssetAndSaveLocally(this.FullLocalPath); // Might throw.
 
             this.IsDownloading = false;
-            // This is set even when GetAssetAndSaveLocally returned early after a failed path
-            // check or a failed fetch.
-            this.IsDownloaded = true;
+            // This reflects whether the file is on disk after GetAssetAndSaveLocally returned.
+            this.IsDownloaded = File.Exists(this.FullLocalPath);
 
-            return this.FullLocalPath;
+            return this.IsDownloaded == true ? this.FullLocalPath : null;
         }
 
         /// <summary>
@@ -1153,8 +1152,8 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
         private void GetAssetAndSaveLocally(string targetPath)
         {
             // Same containment check as the async path. When called from DownloadFile the error
-            // callback may be null, in which case the failure is silent and DownloadFile still
-            // goes on to mark the file as downloaded.
+            // callback may be null, in which case the failure is silent and DownloadFile finds
+            // no file on disk.
             if (!this.IsInsideDocumentsFolder(targetPath) || !this.IsInsideDocumentsFolder(this.FullLocalPath))
             {
                 var pathMsg = string.Format(GET_ASSET_ERROR_MSG, baseModel.Path);
@@ -1204,9 +1203,8 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                 // Call service
                 proxy = new AssetServiceProxy();
                 // Only one request runs at a time: while cancelToken is non-empty a repeated call
-                // does not start a second download. The token is cleared only by CancelDownload,
-                // so after a completed or failed download it stays set, and a later call on this
-                // instance starts nothing.
+                // does not start a second download. The token is cleared by CancelDownload and
+                // when the request completes or fails.
                 cancelToken = proxy.GetAssetAsync(WebLibraryViewModel.WebLibraryServiceUrl, this.baseModel.Path, false,
                  OnGetAssetProgress, 
                  stream => OnGetAssetAsyncCompleted(targetPath, stream), 
@@ -1217,12 +1215,15 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
         // We are not in the main thread
         private void OnAssetAsyncError(string err)
         {
+            this.cancelToken = Guid.Empty;
+            this.IsDownloading = false;
             this.downloadFileErrorCallback?.Invoke(err);
         }
 
         // we are not in the main thread
         private void OnGetAssetAsyncCompleted(string targetPath, byte[] stream)
         {
+            this.cancelToken = Guid.Empty;
             var fileStream = stream;
             // A null or zero-length payload is treated as a failed download, so no empty file is
             // ever written.
