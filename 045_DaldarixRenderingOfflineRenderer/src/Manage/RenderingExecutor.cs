@@ -284,12 +284,12 @@ namespace Daldarix.Rendering.OfflineRendererApplication.Manage
                         {
                             var materialsLocation = _renderDefinitionProv.RenderOutputSettings.MaterialsLocation;
 
-                            // Each line names one material file. Lines starting with "##" are
-                            // skipped, but blank lines are not.
+                            // Each line names one material file. Lines starting with "##" and
+                            // blank lines are skipped.
                             var materials = File.ReadAllLines(materialsFile);
 
-                            // If MaterialsTarget is null, materialTargets is null and the foreach
-                            // below throws.
+                            // If MaterialsTarget is null, materialTargets is null and no material
+                            // override is set below.
                             var materialTargets = _renderDefinitionProv.RenderOutputSettings.MaterialsTarget?.Split(',');
 
                             renderResults = new RenderOutputDm();
@@ -297,7 +297,7 @@ namespace Daldarix.Rendering.OfflineRendererApplication.Manage
                             foreach (var materialFile in materials)
                             {
                                 // Lines that start with ## are comments and documentation.
-                                if (!materialFile.StartsWith("##"))
+                                if (!materialFile.StartsWith("##") && !string.IsNullOrWhiteSpace(materialFile))
                                 {
                                     // Relative lines are resolved against MaterialsLocation. A
                                     // rooted line replaces that location, because Path.Combine
@@ -314,7 +314,7 @@ namespace Daldarix.Rendering.OfflineRendererApplication.Manage
 
                                     // Every listed target gets the same material override before
                                     // this pass renders.
-                                    foreach (var t in materialTargets)
+                                    foreach (var t in materialTargets ?? Enumerable.Empty<string>())
                                     {
                                         _viewContext.RendererViewInitialization.SetMaterialOverride(materialPath, t);
                                     }
