@@ -183,7 +183,7 @@ namespace Daldarix.Rendering.RenderExecutors.Executors
             }
 
             // The synchronous path encodes here, once all frames exist.
-            if (rendercommand.DoMovieEncoding)
+            if (rendercommand.DoMovieEncoding && rendercommand.SynchronousEncoding)
             {
                 string filter = RenderDef.OutputPrefix + "_%04d" + this.GetStereoPostfix() + RenderDef.OutputExtension;
 
