@@ -135,6 +135,7 @@ namespace Daldarix.Rendering.RenderExecutors.Executors
             // Cleared on every run so LoadKrPano unzips the toolkit again, since Perform deletes
             // the previous copy.
             krPanoPath = null;
+            imageNumber = 0;
         }
 
         /// <summary>Cache the state of the camera and change the fov to 90 degrees and an aspect ratio of 1</summary>
