@@ -115,9 +115,9 @@ namespace Daldarix.Rendering.RenderExecutors.Executors
                     communicationManagement.SendSaveRenderOutput(outputFilename);
                 }
 
-                // Checked independently of saving, so an open request can launch the file before
-                // any save in this run.
-                if(nextFrameCommandStore.DoOpenSavedImage)
+                // Checked independently of saving; an open request stays pending until a save
+                // has written the output file.
+                if(nextFrameCommandStore.DoOpenSavedImage && File.Exists(outputFilename))
                 {
                     Process.Start(outputFilename);
                     nextFrameCommandStore.DoOpenSavedImage = false;
