@@ -173,7 +173,7 @@ namespace Daldarix.Rendering.RenderExecutors.Executors
 
          // Runs only after every frame in the range is saved. An encoder failure shows a
          // notification and returns an empty string.
-         if (rd.DoMovieEncoding)
+         if (rd.DoMovieEncoding && rd.SynchronousEncoding)
          {
             String filter = RenderDef.OutputPrefix + "_%04d" + this.GetStereoPostfix() + RenderDef.OutputExtension;
             MovieEncoderSettings settings = new MovieEncoderSettings
