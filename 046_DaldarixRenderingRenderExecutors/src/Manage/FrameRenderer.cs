@@ -249,7 +249,7 @@ namespace Daldarix.Rendering.RenderExecutors.Manage
 				if (neurayProvider.EnableProRender)
 				{
 					// restore rendertarget back to initial size
-					_mainViewportRenderTarget.Reset();
+					if (_mainViewportRenderTarget != null) _mainViewportRenderTarget.Reset();
 				}
 				else
 				{
