@@ -123,5 +123,15 @@ namespace Daldarix.Tests.RenderExecutors
 				Assert.InRange(image.GetPixel(10, 10).R, 52, 54);
 			}
 		}
+
+		[Fact]
+		public void RemainingTime_BeforeAnyRenderProgress_IsZero()
+		{
+			var status = new OfflineRenderingStatus();
+			status.UploadProgress = 0.5f;
+			status.ElapsedTime = TimeSpan.FromSeconds(3);
+
+			Assert.Equal(TimeSpan.Zero, status.RemainingTimeEstimate);
+		}
 	}
 }

@@ -140,6 +140,9 @@ namespace Daldarix.Rendering.RenderExecutors.Manage
 				// Progress is a fraction of 1, and the estimate scales the time spent so far by
 				// the part still left. For example, 60 s spent at 0.25 gives 60 × 0.75 / 0.25 =
 				// 180 s remaining.
+				if (renderProgress <= 0.0f)
+					return TimeSpan.Zero;
+
 				return TimeSpan.FromMilliseconds((processedTotalTime * (1.0f - renderProgress)) / renderProgress);
 			}
 		}
