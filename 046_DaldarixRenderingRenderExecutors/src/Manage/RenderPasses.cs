@@ -138,6 +138,7 @@ namespace Daldarix.Rendering.RenderExecutors.Manage
                 // saved here and put back right after the image is saved.
                 var currentRenderTime = renderDefinitionProvider.RenderDefinition.RenderTime;
                 var currentFrameCount = renderDefinitionProvider.RenderDefinition.FrameCount;
+                var currentShowAlpha = renderDefinitionProvider.RenderDefinition.ShowAlpha;
 
                 if (option == RenderPassesOptions.Clown)
                 {
@@ -188,6 +189,7 @@ namespace Daldarix.Rendering.RenderExecutors.Manage
 
                 renderDefinitionProvider.RenderDefinition.RenderTime = currentRenderTime;
                 renderDefinitionProvider.RenderDefinition.FrameCount = currentFrameCount;
+                renderDefinitionProvider.RenderDefinition.ShowAlpha = currentShowAlpha;
 
                 // Only passes that reported changes are undone. The beauty pass returns false, so
                 // its Undo is skipped and earlier history is left untouched.
