@@ -106,6 +106,11 @@ namespace Daldarix.Rendering.RenderExecutors.Executors
 
 					ranges.Add((startFrame, endFrame));
 				}
+				else
+				{
+					// A set missing from the project keeps its position with an empty range.
+					ranges.Add((1, 0));
+				}
 			}
 
 			int totalFrames = 0;
