@@ -127,7 +127,7 @@ namespace Daldarix.Rendering.RenderExecutors.Executors
             int num = 1 + orbitNumber * cmd.NumOrbitalImages;
             var orbitalStep = (float)Math.PI * 2 / cmd.NumOrbitalImages;
             var orbitalAngle = 0.0f;
-            while(orbitalAngle < Math.PI * 2)
+            while(num <= (orbitNumber + 1) * cmd.NumOrbitalImages)
             {
                 var finalPos = offset.RotateAroundY(orbitalAngle) + target;
 

@@ -88,7 +88,7 @@ namespace Daldarix.Rendering.RenderExecutors.Executors
             // One full revolution about Y, split evenly. For 24 images the step is 15 degrees.
             float angleInterval = (float)( 2 * Math.PI ) / (float)RenderOutputSettings.InteractiveSettings.NumImagesPerOrbit;
             var angle = 0f;
-            while ( angle < 2 * Math.PI )
+            while ( imageNumber <= ( orbitNumber + 1 ) * RenderOutputSettings.InteractiveSettings.NumImagesPerOrbit )
             {
                 var pos = offset.RotateAroundY( angle ) + target;
 
