@@ -106,23 +106,27 @@ namespace Daldarix.Rendering.RenderExecutors.Executors
 
             PrepareCamera();
 
-            RenderFrames();
-            // The page is only built when the camera has a stereo mode other than None; otherwise
-            // the face images stay in the folder as they are.
-            if(ProjectCurrents.CurrentCamera.StereoMode != CameraStereoTypes.Mono)
+            try
             {
-                if(CreateWebPage())
+                RenderFrames();
+                // The page is only built when the camera has a stereo mode other than None; otherwise
+                // the face images stay in the folder as they are.
+                if(ProjectCurrents.CurrentCamera.StereoMode != CameraStereoTypes.Mono)
                 {
-                    ViewWebPage();
-                    // Removes the unzipped toolkit once the page is launched; RunMe.exe sits in
-                    // the output folder and is unaffected.
-                    Directory.Delete(krPanoPath, true);
+                    if(CreateWebPage())
+                    {
+                        ViewWebPage();
+                        // Removes the unzipped toolkit once the page is launched; RunMe.exe sits in
+                        // the output folder and is unaffected.
+                        Directory.Delete(krPanoPath, true);
+                    }
                 }
             }
-
-            // Page creation reports failure by returning false, so the camera is still restored
-            // when it fails.
-            ResetCamera();
+            finally
+            {
+                // The camera is restored even when rendering or page creation fails.
+                ResetCamera();
+            }
         }
 
         protected void CreateOutputFolder(string baseName)

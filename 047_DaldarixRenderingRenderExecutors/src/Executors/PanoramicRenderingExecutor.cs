@@ -95,14 +95,19 @@ public class PanoramicRenderingExecutor : CommonRenderingExecutor
     protected override string ExecutorDescription => "Panorama";
 
     /// <summary>
-    /// The camera must be restored afterwards; an exception in Perform skips ResetCamera and leaves
-    /// the camera modified and without animations.
+    /// The camera must be restored afterwards; ResetCamera runs even when Perform throws.
     /// </summary>
     protected override void DoRenderWork()
     {
         BackupAndPrepareCamera();
-        Perform();
-        ResetCamera();
+        try
+        {
+            Perform();
+        }
+        finally
+        {
+            ResetCamera();
+        }
     }
 
     protected virtual void Perform()
