@@ -106,8 +106,9 @@ namespace Daldarix.Rendering.RenderExecutors.Executors
 				// output path.
 				if (_nextFrameCommandStore.DoOpenSavedImage)
 				{
-                    Process.Start( _outputFilename );
 					_nextFrameCommandStore.DoOpenSavedImage = false;
+                    if ( System.IO.File.Exists( _outputFilename ) )
+                        Process.Start( _outputFilename );
 				}
 
                 if (_nextFrameCommandStore.DoCancelBackgroundRendering)
