@@ -80,10 +80,10 @@ namespace Daldarix.Rendering.RenderExecutors.Executors
 
             for ( currentFrameRendering = frameStart; currentFrameRendering <= frameEnd; currentFrameRendering++ )
             {
-                // The fraction is frame divided by frame count, so with frameStart at 1 the last
-                // frame lands exactly on timeEnd. For 6 h to 18 h over 250 frames, frame 125 gives
+                // The fraction is the frame's position from frameStart divided by frame count, so the
+                // last frame lands exactly on timeEnd. For 6 h to 18 h over 250 frames, frame 125 gives
                 // 12 h.
-                float time = timeStart + ( timeEnd - timeStart ) * ( (float)currentFrameRendering / (float)( frameEnd - frameStart + 1 ) );
+                float time = timeStart + ( timeEnd - timeStart ) * ( (float)( currentFrameRendering - frameStart + 1 ) / (float)( frameEnd - frameStart + 1 ) );
                 // Times before midnight are clamped to 0 before they reach the animator.
                 if (time < 0)
 				{
