@@ -59,8 +59,8 @@ namespace Daldarix.Rendering.RenderExecutors.Executors
 
             for ( currentFrameRendering = frameStart; currentFrameRendering <= frameEnd; currentFrameRendering++ )
             {
-                // SetupFrame always receives 0. The frame index is not passed to the animator.
-                turntableAnimator.SetupFrame( 0 );
+                // SetupFrame takes degrees: the rendered frames make one full turn, the first at 0.
+                turntableAnimator.SetupFrame( 360f * ( currentFrameRendering - frameStart ) / ( frameEnd - frameStart + 1 ) );
 
                 var filename = RenderOutputNamingHelper.BuildAnimationFrameOutputFilename( JobOutputPath, RenderOutputSettings, currentFrameRendering );
 
