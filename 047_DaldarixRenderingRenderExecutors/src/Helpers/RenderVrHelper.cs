@@ -193,9 +193,10 @@ namespace Daldarix.Rendering.RenderExecutors.Helpers
                 var thumbnail = GetThumbnailPath(directory);
                 var thumbnailExists = !string.IsNullOrEmpty(thumbnail);
 
-                // FileMode.Create truncates the package first, so an exception thrown inside this
-                // block can leave a partial .dsxm. A later call will then return that partial
-                // file.
+                // FileMode.Create truncates the package first. If an exception is thrown inside
+                // this block, the partial .dsxm is deleted so that a later call builds it again.
+                try
+                {
                 using (var package = Package.Open(dsxmPath, FileMode.Create))
                 {
                     var dataImages = GetDataImages(directory);
@@ -232,6 +233,12 @@ namespace Daldarix.Rendering.RenderExecutors.Helpers
                             fileStream.WriteStreamToStream(GetPartStream(package, thumbnail));
                         }
                     }
+                }
+                }
+                catch
+                {
+                    File.Delete(dsxmPath);
+                    throw;
                 }
 
                 if (string.IsNullOrEmpty(dsxmPath))
