@@ -67,11 +67,13 @@ namespace Daldarix.LorbeTra.Clipboard.Manage
 
             foreach (var animationDataModel in animationDataModels)
             {
-                // First throws if no animation set of the current world contains the animation's
-                // Guid, so each animation of a pasted background must belong to one of these sets.
-                var animationSet = animationSetToAnimationDataModels.Keys.First((animationSet) =>
+                // FirstOrDefault yields null if no animation set of the current world contains the
+                // animation's Guid; such an animation is not carried over.
+                var animationSet = animationSetToAnimationDataModels.Keys.FirstOrDefault((animationSet) =>
                 (animationSet.FindByGuid(animationDataModel.Guid) != null));
                 backgroundClone.RemoveAnimation(animationDataModel);
+                if (animationSet == null)
+                    continue;
                 // The clone's animation is replaced by a duplicate, so the pasted background never
                 // shares an animation with the source.
                 var newAnimationDataModel = (IAnimationDataModel)animationActions.Duplicate(animationDataModel, targetViewContext);

@@ -41,11 +41,13 @@ namespace Daldarix.LorbeTra.Clipboard.Manage
 
             foreach (var animationDataModel in animationDataModels)
             {
-                // First throws when an animation of the camera is in none of the current world's
-                // animation sets.
-                var animationSet = animationSetToAnimationDataModels.Keys.First((animationSet) =>
+                // FirstOrDefault yields null when an animation of the camera is in none of the
+                // current world's animation sets; such an animation is not carried over.
+                var animationSet = animationSetToAnimationDataModels.Keys.FirstOrDefault((animationSet) =>
                 (animationSet.FindByGuid(animationDataModel.Guid) != null));
                 cameraClone.RemoveAnimation(animationDataModel);
+                if (animationSet == null)
+                    continue;
                 // Each animation is duplicated so the pasted camera and the source never share an
                 // animation instance.
                 var newAnimationDataModel = (IAnimationDataModel)animationActions.Duplicate(animationDataModel, targetViewContext);

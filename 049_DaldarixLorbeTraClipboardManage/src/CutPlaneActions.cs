@@ -71,10 +71,12 @@ namespace Daldarix.LorbeTra.Clipboard.Manage
             var animationActions = new AnimationActions();
             foreach (var animationDataModel in cutPlaneAnimations)
             {
-                // First throws if no animation set in the current world contains this animation's
-                // guid.
-                IAnimationSetDataModel animationSet = animationSetsToAnimations.Keys.First(animationSet => animationSet.FindByGuid(animationDataModel.Guid) != null);
+                // An animation whose guid no animation set in the current world contains is not
+                // carried over.
+                IAnimationSetDataModel animationSet = animationSetsToAnimations.Keys.FirstOrDefault(animationSet => animationSet.FindByGuid(animationDataModel.Guid) != null);
                 cutPlane.RemoveAnimation(animationDataModel);
+                if (animationSet == null)
+                    continue;
                 var duplicatedAnimation = (IAnimationDataModel)animationActions.Duplicate(animationDataModel, targetViewContext);
 
                 // Animation names that embed the old cut plane name are rewritten to carry the new

@@ -80,11 +80,13 @@ namespace Daldarix.LorbeTra.Clipboard.Manage
 
             foreach (IAnimationDataModel animationDataModel in animationDataModels)
             {
-                // First throws if an animation of the decal is in no animation set of the current
-                // world.
-                var animationSet = animationSetToAnimationDataModels.Keys.First((animationSet) =>
+                // An animation of the decal that is in no animation set of the current world is
+                // not carried over.
+                var animationSet = animationSetToAnimationDataModels.Keys.FirstOrDefault((animationSet) =>
                 (animationSet.FindByGuid(animationDataModel.Guid) != null));
                 decalClone.RemoveAnimation(animationDataModel);
+                if (animationSet == null)
+                    continue;
                 var newAnimationDataModel = (IAnimationDataModel)animationActions.Duplicate(animationDataModel, targetViewContext);
                 decalClone.AddAnimation(newAnimationDataModel);
                 animationSetToAnimationDataModels[animationSet].Add(newAnimationDataModel);

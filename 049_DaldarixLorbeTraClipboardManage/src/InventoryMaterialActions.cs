@@ -171,10 +171,12 @@ namespace Daldarix.LorbeTra.Clipboard.Manage
             string name = objectNameManager.CreateName(data.GetType(), data.Name);
             foreach (var animationDataModel in materialAnimations)
             {
-                // First throws when none of the current world's animation sets holds this
-                // animation's guid.
-                IAnimationSetDataModel animationSet = animationSetsToAnimations.Keys.First(animationSet => animationSet.FindByGuid(animationDataModel.Guid) != null);
+                // An animation whose guid none of the current world's animation sets holds is not
+                // carried over.
+                IAnimationSetDataModel animationSet = animationSetsToAnimations.Keys.FirstOrDefault(animationSet => animationSet.FindByGuid(animationDataModel.Guid) != null);
                 data.RemoveAnimation(animationDataModel);
+                if (animationSet == null)
+                    continue;
                 var duplicatedAnimation = (IAnimationDataModel)animationActions.Duplicate(animationDataModel, targetViewContext);
 
                 if (duplicatedAnimation.Name.Contains(data.Name))

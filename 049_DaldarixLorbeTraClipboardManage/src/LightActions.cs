@@ -52,11 +52,13 @@ namespace Daldarix.LorbeTra.Clipboard.Manage
             var animationActions = new AnimationActions();
             foreach (var animationDataModel in animationDescriptions)
             {
-                // First() throws if no animation set in the current world holds an animation with
-                // this Guid, such as one pasted from a world without it.
-                var parentAnimationSet = animationSetToAnimationsClonedMap.Keys.First(animationSet => animationSet.FindByGuid(animationDataModel.Guid) != null);
+                // An animation with a Guid that no animation set in the current world holds, such
+                // as one pasted from a world without it, is not carried over.
+                var parentAnimationSet = animationSetToAnimationsClonedMap.Keys.FirstOrDefault(animationSet => animationSet.FindByGuid(animationDataModel.Guid) != null);
 
                 newLight.RemoveAnimation(animationDataModel);
+                if (parentAnimationSet == null)
+                    continue;
                 // The original animation is swapped for a duplicate so that the pasted light never
                 // shares animations with its source.
                 var newAnimationDataModel = (IAnimationDataModel) animationActions.Duplicate(animationDataModel, targetViewContext);

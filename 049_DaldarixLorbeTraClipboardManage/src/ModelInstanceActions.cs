@@ -119,7 +119,9 @@ namespace Daldarix.LorbeTra.Clipboard.Manage
                 foreach (IAnimationDataModel animationDataModel in partInstance.Animations)
                 {
                     // look up the new animation set that the animation belongs to in the mapping
-                    IAnimationSetDataModel animationSetDataModel = animationSetToAnimationsMapping.Keys.First(animationSet => animationSet.FindByGuid(animationDataModel.Guid) != null);
+                    IAnimationSetDataModel animationSetDataModel = animationSetToAnimationsMapping.Keys.FirstOrDefault(animationSet => animationSet.FindByGuid(animationDataModel.Guid) != null);
+                    if (animationSetDataModel == null)
+                        continue;
 
                     // clone the animation
                     IAnimationDataModel clonedAnimation = (IAnimationDataModel)animationActions.Duplicate(animationDataModel, targetViewContext);

@@ -102,11 +102,12 @@ namespace Daldarix.LorbeTra.Clipboard.Manage
                     AnimationActions _animationActions = new AnimationActions();
                     foreach (var animationDataModel in oldanims)
                     {
-                        // First throws InvalidOperationException if no animation set in the
-                        // current world holds this animation's guid, so every animation of a
-                        // pasted part must belong to one of those sets.
-                        var currentAnimationSet = clonedAnimations.Keys.First(animationSet => animationSet.FindByGuid(animationDataModel.Guid) != null);
+                        // An animation whose guid no animation set in the current world holds is
+                        // not carried over.
+                        var currentAnimationSet = clonedAnimations.Keys.FirstOrDefault(animationSet => animationSet.FindByGuid(animationDataModel.Guid) != null);
                         ((PartInstanceDataModel)clonedPart).RemoveAnimation(animationDataModel);
+                        if (currentAnimationSet == null)
+                            continue;
                         IAnimationDataModel duplicatedAnimationDataModel = (IAnimationDataModel)_animationActions.Duplicate(animationDataModel, targetViewContext);
                         ((PartInstanceDataModel)clonedPart).AddAnimation(duplicatedAnimationDataModel);
                         clonedAnimations[currentAnimationSet].Add(duplicatedAnimationDataModel);
@@ -180,9 +181,11 @@ namespace Daldarix.LorbeTra.Clipboard.Manage
             foreach (var animationDataModel in oldanims)
             {
                 // Same rule as in the recursive copy: an animation found in none of the current
-                // world's animation sets makes First throw and aborts the paste.
-                var currentAnimationSet = clonedAnimations.Keys.First(animationSet => animationSet.FindByGuid(animationDataModel.Guid) != null);
+                // world's animation sets is not carried over.
+                var currentAnimationSet = clonedAnimations.Keys.FirstOrDefault(animationSet => animationSet.FindByGuid(animationDataModel.Guid) != null);
                 ((PartInstanceDataModel)returnobject).RemoveAnimation(animationDataModel);
+                if (currentAnimationSet == null)
+                    continue;
                 IAnimationDataModel duplicatedAnimationDataModel = (IAnimationDataModel)_animationActions.Duplicate(animationDataModel, targetViewContext);
                 ((PartInstanceDataModel)returnobject).AddAnimation(duplicatedAnimationDataModel);
                 clonedAnimations[currentAnimationSet].Add(duplicatedAnimationDataModel);

@@ -141,6 +141,34 @@ namespace Daldarix.Tests.Clipboard
 		});
 
 		[Fact]
+		public void CameraCopiedWithItsAnimation_IsPastedIntoAnotherWorld() => InOpenDocument(() =>
+		{
+			var changer = view.Get<IChanger>();
+			var world = project.Worlds.Single();
+			var camera = new CameraDataModel { Name = "Front" };
+			var pan = new KeyframedAnimationDataModel { Name = "Pan" };
+			camera.AddAnimation(pan);
+			var studio = new WorldDataModel { Name = "Studio" };
+			studio.AddAnimationSet(new AnimationSetDataModel { Name = "Takes" });
+			changer.AddReference(motion, "Animations", pan);
+			changer.AddReference(world, "Cameras", camera);
+			changer.AddReference(project, "Worlds", studio);
+			var selection = view.Get<IProjectSelection>();
+			var copyPaste = view.Get<ICopyPasteManager>();
+			selection.SelectOnly(camera);
+			copyPaste.CopySelectedToClipboard();
+			selection.SelectOnly(studio);
+
+			copyPaste.PasteClipboardToSelected();
+
+			var copy = studio.Cameras.Single();
+			Assert.NotSame(camera, copy);
+			Assert.Empty(copy.Animations);
+			Assert.Equal(new[] { camera }, world.Cameras);
+			Assert.Equal(new[] { pan }, camera.Animations);
+		});
+
+		[Fact]
 		public void DuplicatedModelSet_HoldsCopiesOfItsModels() => InOpenDocument(() =>
 		{
 			var copy = (IModelSetDataModel)document.Get<INodeActionsManager>().GetActionForNode(cars).Duplicate(cars, view);
