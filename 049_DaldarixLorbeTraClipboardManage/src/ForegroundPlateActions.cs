@@ -51,7 +51,7 @@ namespace Daldarix.LorbeTra.Clipboard.Manage
             string name = objectNameManager.CreateName(newFgPlateDataModel.GetType(), newFgPlateDataModel.Name);
             ((BaseDataModel)newFgPlateDataModel).Name = name;
 
-            return dataModel;
+            return newFgPlateDataModel;
         }
 
         /// <summary>
