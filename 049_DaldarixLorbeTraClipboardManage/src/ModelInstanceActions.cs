@@ -104,7 +104,7 @@ namespace Daldarix.LorbeTra.Clipboard.Manage
 
                 // DoPartClone records the source-to-clone pair in mapping before resolving Parent,
                 // so a part whose Parent was cloned earlier in this loop gets relinked; a Parent
-                // processed later stays pointing at the source part.
+                // processed later is relinked after the loop.
                 IPartInstanceDataModel clonedPart = DoPartClone(beginningPartInstance, dataProvider, changer, ref mapping);
                 ((PartInstanceDataModel)clonedPart).Model = clonedModelInstance;
 
@@ -157,6 +157,15 @@ namespace Daldarix.LorbeTra.Clipboard.Manage
                 // added, so the clone never keeps a reference to the source part.
                 clonedModelInstance.RemovePart(partInstance);
                 clonedModelInstance.AddPart(clonedPart);
+            }
+
+            // Comb the parts so that Parents cloned later in the loop are remapped as well
+            foreach (PartInstanceDataModel partInstanceDataModel in clonedModelInstance.Parts)
+            {
+                if ((partInstanceDataModel.Parent != null) && (mapping.ContainsKey(partInstanceDataModel.Parent)))
+                {
+                    partInstanceDataModel.Parent = (IPositionableDataModel)mapping[partInstanceDataModel.Parent];
+                }
             }
 
             return clonedModelInstance;
