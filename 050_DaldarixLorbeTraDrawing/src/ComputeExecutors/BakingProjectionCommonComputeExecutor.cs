@@ -117,9 +117,12 @@ namespace Daldarix.LorbeTra.Drawing.ComputeExecutors
             pass.DrawStateManager.SetRasterDirty();
             pass.DrawStateManager.ApplyStateToDevice(pass.DeviceContext);
 
-            IGeneratedShader shader = BlockerShader.ShaderSequence[0];
-            deviceContext.VertexShader.Set(shader.VertexShader);
-            deviceContext.PixelShader.Set(shader.PixelShader);
+            IGeneratedShader shader = BlockerShader != null ? BlockerShader.ShaderSequence[0] : null;
+            if (shader != null)
+            {
+                deviceContext.VertexShader.Set(shader.VertexShader);
+                deviceContext.PixelShader.Set(shader.PixelShader);
+            }
 
             for (int cubeFaceIndex = 0; cubeFaceIndex < 6; ++cubeFaceIndex)
             {
