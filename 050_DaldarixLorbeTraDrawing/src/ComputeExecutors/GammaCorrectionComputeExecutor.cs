@@ -62,6 +62,7 @@ namespace Daldarix.LorbeTra.Drawing.ComputeExecutors
             Int2 cascadeSize = pass.DrawingTarget.ViewportSize;
 
             UnorderedAccessView targetTextureUav = null;
+            bool ownsTargetTextureUav = false;
             if (this.Target != null)
             {
                 targetTextureUav = this.Target.GetUnorderedAccessView(deviceContext);
@@ -87,8 +88,9 @@ namespace Daldarix.LorbeTra.Drawing.ComputeExecutors
                 uavDescription.Texture2DArray.ArraySize = 1;
                 uavDescription.Texture3D.FirstWSlice = 0;
                 uavDescription.Texture3D.WSize = 1;
-                // This view is created on every call and is not released in this method.
+                // This view is created on every call and is released after the dispatch.
                 targetTextureUav = new UnorderedAccessView(deviceContext.Device, pass.DrawingTarget.ActivatedTargetTexture);
+                ownsTargetTextureUav = true;
             }
 
             if (targetTextureUav == null)
@@ -116,6 +118,10 @@ namespace Daldarix.LorbeTra.Drawing.ComputeExecutors
             deviceContext.Device.ImmediateContext.Dispatch(dispatchX, dispatchY, 1);
             // Unbinds the shader after the dispatch so later passes do not inherit it.
             deviceContext.Device.ImmediateContext.ComputeShader.Set(null);
+            if (ownsTargetTextureUav)
+            {
+                targetTextureUav.Dispose();
+            }
         }
 
         /// <summary>
