@@ -130,7 +130,7 @@ public class SphericalHarmonicsProjectionComputeExecutor : IComputeExecutor
     {
         var resultTarget = sourceColumn;
         var finalSHTarget = TargetMaps[EnvironmentMapTypes.SHData] as RenderTarget;
-        if ( resultTarget == null )
+        if ( finalSHTarget == null )
         {
             return;
         }
@@ -173,7 +173,7 @@ public class SphericalHarmonicsProjectionComputeExecutor : IComputeExecutor
         var finalSHTarget = TargetMaps[EnvironmentMapTypes.SHData] as RenderTarget;
 
         var memoryStream = new MemoryStream( );
-        if ( surfaceToBitmap.ConvertGPUSurfaceToHDRMemoryStream( finalSHTarget.GetUnderlyingResource(),
+        if ( finalSHTarget != null && surfaceToBitmap.ConvertGPUSurfaceToHDRMemoryStream( finalSHTarget.GetUnderlyingResource(),
                 memoryStream) )
         {
             var memReader = new BinaryReader( memoryStream );
@@ -214,9 +214,8 @@ public class SphericalHarmonicsProjectionComputeExecutor : IComputeExecutor
         }
 
 
-        // The 8-size solid-angle texture is queued here, while projection acquires the 32-size
-        // one.
-        var sphConstants = toolkit.CubeSolidAngle8Tex;
+        // The 32-size solid-angle texture that projection acquires is queued here.
+        var sphConstants = toolkit.CubeSolidAngle32Tex;
 
         var sphFile = new AssetTextureWrapperUsage( textureAssetStorage );
         sphFile.Initialize( sphConstants, new TextureOperations(), new TextureSettings() );
