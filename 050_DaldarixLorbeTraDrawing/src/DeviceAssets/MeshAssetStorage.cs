@@ -111,6 +111,7 @@ namespace Daldarix.LorbeTra.Drawing.DeviceAssets
 
 		void FlushAllMeshes() {
 			foreach( MeshEntry me in meshStorage.Values ) {
+				DetachFromMesh( me );
 				if( me.directXMesh != null ) {
 					me.directXMesh.Dispose();
 					me.directXMesh = null;

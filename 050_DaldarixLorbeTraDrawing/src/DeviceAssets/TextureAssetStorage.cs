@@ -167,11 +167,11 @@ namespace Daldarix.LorbeTra.Drawing.DeviceAssets
 		}
 
 		/// <summary>
-		/// Entries are removed along with their textures, but the wrappers stay subscribed; a later
-		/// event for a removed Guid finds no entry and does nothing.
+		/// Entries are removed along with their textures, and the wrappers are unsubscribed.
 		/// </summary>
 		void FlushAllTextures() {
 			foreach( TextureEntry te in textureStorage.Values ) {
+				DetachFromTexture( te );
 				if( te.directXTexture != null ) {
 					te.directXTexture.Dispose();
 					te.directXTexture = null;
