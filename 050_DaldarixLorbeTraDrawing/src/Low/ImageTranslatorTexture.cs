@@ -78,9 +78,9 @@ namespace Daldarix.LorbeTra.Drawing.Low
             Int2 sourceResolution = new Int2(image.PrimaryImageBuffer.Width, image.PrimaryImageBuffer.Height);
             Int2 targetResolution = GetConstrainedTargetResolution(sourceResolution);
 
-            // Resizing happens only when both width and height change; if just one axis is
-            // constrained, the source size is kept and the texture is created at full size.
-            if (AllowResize && sourceResolution.x != targetResolution.x && sourceResolution.y != targetResolution.y)
+            // Resizing happens when either width or height changes; otherwise the source size
+            // is kept and the texture is created at full size.
+            if (AllowResize && (sourceResolution.x != targetResolution.x || sourceResolution.y != targetResolution.y))
             {
                 ConsoleOutput.Verbose("Resizing image for texture conversion: " + sourceResolution.ToString() + "->" + targetResolution.ToString());
                 ImageBuffer resized = ImageBufferResizer.ResizeBilinearly(image.PrimaryImageBuffer, targetResolution.x, targetResolution.y, progressState);
@@ -165,9 +165,9 @@ namespace Daldarix.LorbeTra.Drawing.Low
         public bool NeedsResizing(Int2 sourceResolution)
         {
             Int2 targetResolution = GetConstrainedTargetResolution(sourceResolution);
-            // Same both-axes rule as Translate, so this reports false when only one dimension
-            // would shrink.
-            return (sourceResolution.x != targetResolution.x && sourceResolution.y != targetResolution.y);
+            // Same either-axis rule as Translate, so this reports true when any dimension
+            // would change.
+            return (sourceResolution.x != targetResolution.x || sourceResolution.y != targetResolution.y);
         }
 
         /// <summary>
@@ -267,11 +267,11 @@ namespace Daldarix.LorbeTra.Drawing.Low
             // HighRes is off.
             if (deviceContext.IsMemoryControlEnabled(MemoryControlType.DownsampleTextureUsageMore))
             {
-                targetResolution = new Int2(targetResolution.x / 8, targetResolution.y / 8);
+                targetResolution = new Int2(Math.Max(1, targetResolution.x / 8), Math.Max(1, targetResolution.y / 8));
             }
             else if (deviceContext.IsMemoryControlEnabled(MemoryControlType.DownsampleTextureUsage))
             {
-                targetResolution = new Int2(targetResolution.x / 2, targetResolution.y / 2);
+                targetResolution = new Int2(Math.Max(1, targetResolution.x / 2), Math.Max(1, targetResolution.y / 2));
             }
 
             //if a device doesn't like NPOT textures, round down to a power of two.  Doesn't apply to non texture resolutions.
@@ -279,16 +279,18 @@ namespace Daldarix.LorbeTra.Drawing.Low
             {
                 targetResolution.x = BasicMath.CalcClosestPowerOfTwoRoundDown(targetResolution.x);
                 targetResolution.y = BasicMath.CalcClosestPowerOfTwoRoundDown(targetResolution.y);
-                // After this doubling the size can exceed the maximum setting again; small
-                // textures are pushed up one power of two.
-                if (targetResolution.x <= (256) || targetResolution.y <= (256))
+                // Small textures are pushed up one power of two when both doubled sides still
+                // fit the maximum setting.
+                if ((targetResolution.x <= (256) || targetResolution.y <= (256))
+                    && targetResolution.x * 2 <= deviceContext.GlobalDrawingSettings.Resolutions.MaximumTextureSizeSetting.CurrentResolution.X
+                    && targetResolution.y * 2 <= deviceContext.GlobalDrawingSettings.Resolutions.MaximumTextureSizeSetting.CurrentResolution.Y)
                 {
                     //Multiply to keep texture sizing off compression boundaries.
                     targetResolution.x = (targetResolution.x * 2);
                     targetResolution.y = (targetResolution.y * 2);
                 }
             }
-            // Zero is possible here when memory control divides a side smaller than the divisor.
+            // Each side is at least one texel here, even when memory control divides a small side.
             return targetResolution;
 
         }
