@@ -422,6 +422,7 @@ namespace Daldarix.LorbeTra.Drawing.Low
                         };
                         srvDesc.Texture2DArray.ArraySize = 1;
                         srvDesc.Texture2DArray.FirstArraySlice = 0;
+                        srvDesc.Texture2D.MipLevels = 1;
 
                         shaderView = new ShaderResourceView(deviceContext.Device, renderTarget, srvDesc);
                     }
@@ -594,7 +595,7 @@ namespace Daldarix.LorbeTra.Drawing.Low
                         Height = resolution.y,
                         Width = resolution.x,
                         MipLevels = (useMipmaps) ? BasicMath.CalcMipLevels(resolution) : 1,
-                        OptionFlags = (useMipmaps) ? ResourceOptionFlags.GenerateMipMaps : ResourceOptionFlags.TextureCube,
+                        OptionFlags = ResourceOptionFlags.TextureCube,
                         SampleDescription = sampleDescription,
                         Usage = ResourceUsage.Default
                     };
