@@ -422,9 +422,54 @@ namespace Daldarix.LorbeTra.Drawing.Low
             // Target is always 8-bit BGRA staging at the source resolution. It may evict another
             // cache entry, including the one holding src.
             Texture2D destSystemMemorySurfaceLDR = FindOrBuildCachedSurface(new Int2(src.Description.Width, src.Description.Height), SharpDX.DXGI.Format.B8G8R8A8_UNorm);
-            deviceContext.ImmediateContext.CopyResource(src, destSystemMemorySurfaceLDR);
+            Format srcFormat = src.Description.Format;
+            if (srcFormat != Format.R16G16B16A16_Float && srcFormat != Format.R32G32B32A32_Float)
+            {
+                deviceContext.ImmediateContext.CopyResource(src, destSystemMemorySurfaceLDR);
+                return destSystemMemorySurfaceLDR;
+            }
+
+            // Float surfaces are converted per pixel on the CPU, clamped to 0..1.
+            DataBox srcBox = deviceContext.ImmediateContext.MapSubresource(src, 0, 0, MapMode.Read, SharpDX.Direct3D11.MapFlags.None, out DataStream srcStream);
+            try
+            {
+                DataBox destBox = deviceContext.ImmediateContext.MapSubresource(destSystemMemorySurfaceLDR, 0, 0, MapMode.Write, SharpDX.Direct3D11.MapFlags.None, out DataStream destStream);
+                try
+                {
+                    int width = src.Description.Width;
+                    int height = src.Description.Height;
+                    for (int y = 0; y < height; ++y)
+                    {
+                        srcStream.Seek((long)srcBox.RowPitch * y, System.IO.SeekOrigin.Begin);
+                        destStream.Seek((long)destBox.RowPitch * y, System.IO.SeekOrigin.Begin);
+                        for (int x = 0; x < width; ++x)
+                        {
+                            Color4F c = srcFormat == Format.R16G16B16A16_Float
+                                ? ReadFromImage(srcStream, Common.Interfaces.Draw.Format.R16G16B16A16_Float)
+                                : new Common.Base.Types.Color4F(srcStream.Read<float>(), srcStream.Read<float>(), srcStream.Read<float>(), srcStream.Read<float>());
+                            destStream.WriteByte(ToUNormByte(c.b));
+                            destStream.WriteByte(ToUNormByte(c.g));
+                            destStream.WriteByte(ToUNormByte(c.r));
+                            destStream.WriteByte(ToUNormByte(c.a));
+                        }
+                    }
+                }
+                finally
+                {
+                    deviceContext.ImmediateContext.UnmapSubresource(destSystemMemorySurfaceLDR, 0);
+                }
+            }
+            finally
+            {
+                deviceContext.ImmediateContext.UnmapSubresource(src, 0);
+            }
 
             return destSystemMemorySurfaceLDR;
+        }
+
+        private static byte ToUNormByte(float value)
+        {
+            return (byte)(Math.Max(0.0f, Math.Min(1.0f, value)) * 255.0f + 0.5f);
         }
 
         /// <summary>

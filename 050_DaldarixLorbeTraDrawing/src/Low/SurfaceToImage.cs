@@ -217,13 +217,40 @@ namespace Daldarix.LorbeTra.Drawing.Low {
         }
 
         /// <summary>
-        /// The surface is taken from the cache with format B8G8R8A8 and filled with CopyResource
-        /// from a source whose format is different.
+        /// The surface is taken from the cache with format B8G8R8A8; half-float and float sources
+        /// are converted per pixel on the CPU, clamped to 0..1, other sources are copied.
         /// </summary>
         private Texture2D ConvertNonLDRSystemMemorySurfaceToLDRSystemMemorySurface(Texture2D src) {
             Int2 srcResolution = new Int2(src.Description.Width, src.Description.Height);
             Texture2D LDRsurface = FindOrBuildCachedSurface(srcResolution, Format.B8G8R8A8_UNorm);
-            deviceContext.ImmediateContext.CopyResource(src, LDRsurface);
+            Format srcFormat = src.Description.Format;
+            if(srcFormat != Format.R16G16B16A16_Float && srcFormat != Format.R32G32B32A32_Float) {
+                deviceContext.ImmediateContext.CopyResource(src, LDRsurface);
+                return LDRsurface;
+            }
+            SharpDX.DataBox srcBox = deviceContext.ImmediateContext.MapSubresource(src, 0, MapMode.Read, SharpDX.Direct3D11.MapFlags.None, out SharpDX.DataStream srcStream);
+            try {
+                SharpDX.DataBox destBox = deviceContext.ImmediateContext.MapSubresource(LDRsurface, 0, MapMode.Write, SharpDX.Direct3D11.MapFlags.None, out SharpDX.DataStream destStream);
+                try {
+                    float[] rgba = new float[4];
+                    for(int y = 0; y < srcResolution.y; y++) {
+                        srcStream.Seek((long)srcBox.RowPitch * y, System.IO.SeekOrigin.Begin);
+                        destStream.Seek((long)destBox.RowPitch * y, System.IO.SeekOrigin.Begin);
+                        for(int x = 0; x < srcResolution.x; x++) {
+                            for(int c = 0; c < 4; c++)
+                                rgba[c] = srcFormat == Format.R16G16B16A16_Float ? DrawHelpers.FloatFromHalf(srcStream.Read<ushort>()) : srcStream.Read<float>();
+                            for(int c = 0; c < 4; c++)
+                                destStream.WriteByte((byte)(Math.Max(0.0f, Math.Min(1.0f, rgba[c == 3 ? 3 : 2 - c])) * 255.0f + 0.5f));
+                        }
+                    }
+                }
+                finally {
+                    deviceContext.ImmediateContext.UnmapSubresource(LDRsurface, 0);
+                }
+            }
+            finally {
+                deviceContext.ImmediateContext.UnmapSubresource(src, 0);
+            }
             return LDRsurface;
         }
 
