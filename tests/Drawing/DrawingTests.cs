@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Text;
 using System.Windows;
 using Daldarix.Common.Asset.Direct3DWrapper;
@@ -10,11 +11,13 @@ using Daldarix.Common.Graphics.Geometry;
 using Daldarix.Common.Graphics.Material;
 using Daldarix.Common.Interfaces.Draw;
 using Daldarix.Common.Interfaces.Progress;
+using Daldarix.Common.Interfaces.Raytrace;
 using Daldarix.Common.Interfaces.System;
 using Daldarix.Common.Interfaces.UI;
 using Daldarix.LocalizationResources.DrawingResources;
 using Daldarix.LorbeTra.Drawing.Base;
 using Daldarix.LorbeTra.Drawing.Interfaces;
+using Daldarix.LorbeTra.Drawing.Low;
 using Daldarix.LorbeTra.Drawing.MapStorage;
 using Daldarix.LorbeTra.Drawing.Pass;
 using Daldarix.LorbeTra.Drawing.Shader.Base;
@@ -158,6 +161,29 @@ namespace Daldarix.Tests.Drawing
 			Assert.Equal(new Float3(9, 9, 9), keep.BakePoints.Single(p => p.Texel == new Int2(0, 3)).Position);
 			// Texel (0, 3) is atlas (0, 0.75), inside the lifted face.
 			Assert.Equal(new Float3(-1, 1.5f, 0.5f), replace.BakePoints.Single(p => p.Texel == new Int2(0, 3)).Position);
+		}
+
+		[Fact]
+		public void RaytraceRgb8Buffer_WidensEachPackedPixelToFourBytes()
+		{
+			// Two rows of two packed RGB pixels, the trailing bytes unused; the pixel size
+			// arguments are the ones ImageConversionComputeExecutor passes for an ARGB8 target.
+			byte[] source = { 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 0, 0, 0, 0 };
+			byte[] target = new byte[16];
+			GCHandle sourceHandle = GCHandle.Alloc(source, GCHandleType.Pinned);
+			GCHandle targetHandle = GCHandle.Alloc(target, GCHandleType.Pinned);
+			try
+			{
+				TextureConstructionUtils.ConstructTexture(sourceHandle.AddrOfPinnedObject(), PixelFormats.Rgb_8, 2, 2, 4, 1,
+					new SharpDX.DataBox(targetHandle.AddrOfPinnedObject(), 8, 16), null);
+			}
+			finally
+			{
+				sourceHandle.Free();
+				targetHandle.Free();
+			}
+
+			Assert.Equal(new byte[] { 1, 2, 3, 255, 4, 5, 6, 255, 7, 8, 9, 255, 10, 11, 12, 255 }, target);
 		}
 
 		[Fact]

@@ -178,16 +178,23 @@ namespace Daldarix.LorbeTra.Drawing.Low
         }
 
         /// <summary>
-        /// Rows are copied byte for byte with no channel rework. The copy length is the packed
-        /// source row, and the destination pitch is used as the size limit for each row.
+        /// Each packed three-byte source pixel is widened to four bytes with alpha set to 255.
         /// </summary>
         private static unsafe void WriteRgb_8(IntPtr data, Int32 width, Int32 height, Int32 componentsPerPixel, Int32 bytesPerComponent, DataBox dataBox)
         {
-            Int32 srcRowLen = componentsPerPixel * bytesPerComponent * width;
+            Int32 srcRowLen = width * 3;
             Int32 dstRowLen = dataBox.RowPitch;
             Parallel.For(0, height, i =>
             {
-                Buffer.MemoryCopy((byte*)data.ToPointer() + i * srcRowLen, (byte*)dataBox.DataPointer.ToPointer() + i * dstRowLen, dstRowLen, srcRowLen);
+                byte* a = (byte*)data.ToPointer() + i * srcRowLen;
+                byte* b = (byte*)dataBox.DataPointer.ToPointer() + i * dstRowLen;
+                for (int j = 0; j < width; j++)
+                {
+                    b[j * 4] = a[j * 3];
+                    b[j * 4 + 1] = a[j * 3 + 1];
+                    b[j * 4 + 2] = a[j * 3 + 2];
+                    b[j * 4 + 3] = 255;
+                }
             });
         }
 
