@@ -927,6 +927,16 @@ namespace Daldarix.LorbeTra.Drawing.Low
                 fullArc.Dispose();
                 fullArc = null;
             }
+            if (lightConeMesh != null)
+            {
+                lightConeMesh.Dispose();
+                lightConeMesh = null;
+            }
+            if (sphericalCameraMesh != null)
+            {
+                sphericalCameraMesh.Dispose();
+                sphericalCameraMesh = null;
+            }
         }
 
         /// <summary>
@@ -975,6 +985,10 @@ namespace Daldarix.LorbeTra.Drawing.Low
             {
                 performanceModeTex.Dispose();
             }
+            if (animatedCameraTex != null)
+            {
+                animatedCameraTex.Dispose();
+            }
             if (cubeSolidAngle8Tex != null)
             {
                 cubeSolidAngle8Tex.Dispose();
@@ -993,6 +1007,7 @@ namespace Daldarix.LorbeTra.Drawing.Low
             lockTex = null;
             physicsPlayTex = null;
             performanceModeTex = null;
+            animatedCameraTex = null;
             cubeSolidAngle8Tex = null;
             cubeSolidAngle32Tex = null;
         }
@@ -1043,13 +1058,13 @@ namespace Daldarix.LorbeTra.Drawing.Low
         -4f,
         DrawHelpers.GaussianDistribution(-4f, 0f, 4f),
         5f,
-        DrawHelpers.GaussianDistribution(4f, 0f, 4f),
+        DrawHelpers.GaussianDistribution(5f, 0f, 4f),
         -5f,
-        DrawHelpers.GaussianDistribution(-4f, 0f, 4f),
+        DrawHelpers.GaussianDistribution(-5f, 0f, 4f),
         6f,
-        DrawHelpers.GaussianDistribution(4f, 0f, 4f),
+        DrawHelpers.GaussianDistribution(6f, 0f, 4f),
         -6f,
-        DrawHelpers.GaussianDistribution(-4f, 0f, 4f)
+        DrawHelpers.GaussianDistribution(-6f, 0f, 4f)
         };
 
         /// <summary>
