@@ -362,7 +362,7 @@ namespace Daldarix.LorbeTra.Drawing.Low
 			int totalPixels = ta.Resolution.x * ta.Resolution.y;
 			// The multiply runs before the divide by 8, so formats under 8 bits per pixel still
 			// size correctly for whole-pixel totals.
-			int totalSize = (totalPixels * D3DHelpers.GetFormatBitSize(ta.Format)) / 8;
+			int totalSize = (int)(((long)totalPixels * D3DHelpers.GetFormatBitSize(ta.Format)) / 8);
 
 			if (ta.MipMapped == true)
 			{
