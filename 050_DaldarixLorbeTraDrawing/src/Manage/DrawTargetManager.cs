@@ -385,12 +385,12 @@ namespace Daldarix.LorbeTra.Drawing.Manage
 		#region EventHandlers
 
 		/// <summary>
-		/// The lookup creates an entry when none exists, so the null check never triggers; a view
-		/// removed twice still ends up with no entry after this call.
+		/// The lookup does not create an entry, so a view that has no entry, such as one removed
+		/// twice, returns at the null check.
 		/// </summary>
 		private void DoRemoveControl(IDrawControl drawControl)
 		{
-			DrawControlEntry control = FindDrawControlEntry(drawControl, drawControl.PixelResolution);
+			DrawControlEntry control = drawControls.Find(entry => entry.drawControl == drawControl);
 
 			if (control == null)
 				return;
