@@ -73,11 +73,9 @@ namespace Daldarix.LorbeTra.Drawing.Pass
 				{
 					bbox.ExpandToInclude(instance.WorldMatrix.d);
 				}
-				// Subtracting min and adding max widens the box by the mesh extents; for a mesh
-				// spanning -1..2 on x and origins at 0 and 10, the result spans -2..12... more
-				// exactly 0-(-1)... min becomes 0-(-1)=1 only when min is negative, so this relies
-				// on the mesh box straddling its own origin.
-				bbox.min -= MeshWrapper.BoundingBox.min;
+				// Adding the mesh min and max widens the box by the mesh extents; for a mesh
+				// spanning -1..2 on x and origins at 0 and 10, the result spans -1..12.
+				bbox.min += MeshWrapper.BoundingBox.min;
 				bbox.max += MeshWrapper.BoundingBox.max;
 				// The accumulated box is already in world space, hence the identity matrix.
 				return new OrientedBox(bbox, Matrix34.Identity);
