@@ -77,7 +77,7 @@ namespace Daldarix.LorbeTra.Drawing.Pass
 
 
 		/// <summary>
-		/// Only the dictionary entries are copied into the new instance. The stored values are the
+		/// The dictionary entries, HasMatrix and the mesh wrapper overrides are copied into the new instance. The stored values are the
 		/// same object references, not copies.
 		/// </summary>
 		public object Clone()
@@ -87,6 +87,9 @@ namespace Daldarix.LorbeTra.Drawing.Pass
 			{
 				data.Add( keyval.Key, keyval.Value );
 			}
+			data.HasMatrix = HasMatrix;
+			data.OverrideMeshWrapper = OverrideMeshWrapper;
+			data.OverrideDirectXMeshWrapper = OverrideDirectXMeshWrapper;
 
 			return data;
 		}
