@@ -547,6 +547,7 @@ namespace Daldarix.LorbeTra.Drawing.Pass {
             // environment maps.
             worldMatrix = drawingState.WorldMatrix;
             shadowDepthPass = drawingState.ShadowDepthPass;
+            shadowColorPass = drawingState.ShadowColorPass;
             shadowPassDistance = drawingState.ShadowPassDistance;
             slopeScaleDepthBias = drawingState.SlopeScaleDepthBias;
             shadowDepthBias = drawingState.DepthBias;
@@ -563,6 +564,7 @@ namespace Daldarix.LorbeTra.Drawing.Pass {
             // of those slots it believes are filled.
             clippingPlanes = drawingState.ClippingPlanes;
             numClippingPlanes = drawingState.NumClippingPlanes;
+            numForcedClippingPlanes = drawingState.NumForcedClippingPlanes;
             disableIBLLighting = drawingState.DisableIBLLighting;
             materialOverride = drawingState.MaterialOverride;
             texturesOverride = drawingState.MaterialOverrideTextureSet;
@@ -573,12 +575,15 @@ namespace Daldarix.LorbeTra.Drawing.Pass {
             // The pick target may be null even when PickingPass is true, so copying a picking
             // state does not guarantee a target.
             pickTarget = drawingState.PickTarget;
+            pickingPass = drawingState.PickingPass;
             environmentMapsOverride = drawingState.EnvironmentMapsOverride;
             enableBlendingOverrides = drawingState.EnableBlendingOverrides;
             overrideSourceBlend = drawingState.OverrideSourceBlend;
             overrideDestinationBlend = drawingState.OverrideDestinationBlend;
             overrideBlendOperation = drawingState.OverrideBlendOperation;
             forceAlphaTest = drawingState.ForceAlphaTest;
+            forceTransparencyModulation = drawingState.ForceTransparencyModulation;
+            instigatingCameraGuid = drawingState.InstigatingCameraGuid;
             includeInfiniteGroundPlaneInClippingPlanes = drawingState.IncludeInfiniteGroundPlaneInClippingPlanes;
         }
         #endregion
