@@ -41,6 +41,7 @@ namespace Daldarix.LorbeTra.Drawing.Pass
         private Texture2D activeTargetTexture;
         private RenderTargetView activeTarget;
         private DepthStencilView activeDepth;
+        private bool ownsActiveTarget = false;
         private Color4 clearColor = new Color4((byte)0, (byte)0, (byte)0, (byte)0);
         private SwapChainEntry targetSwapChain = null;
         private D3DImageEntry targetd3dImage = null;
@@ -420,7 +421,7 @@ namespace Daldarix.LorbeTra.Drawing.Pass
             this.targetTexWrapper = this.drawingPass.FrameContext.DrawTargetManager.GetTemporaryRenderTarget(size, texformat, multisamplelevel, this.drawingPass.DeviceContext);
             if (autogendepth)
             {
-                this.targetDepthWrapper = this.drawingPass.FrameContext.DrawTargetManager.GetTemporaryDepthTarget(size, SharpDX.DXGI.Format.D24_UNorm_S8_UInt, 0, this.drawingPass.DeviceContext);
+                this.targetDepthWrapper = this.drawingPass.FrameContext.DrawTargetManager.GetTemporaryDepthTarget(size, SharpDX.DXGI.Format.D24_UNorm_S8_UInt, multisamplelevel, this.drawingPass.DeviceContext);
             }
             if (!this.viewportOverridden)
             {
@@ -493,6 +494,7 @@ namespace Daldarix.LorbeTra.Drawing.Pass
             this.temporaryTargetSize = target.temporaryTargetSize;
             this.temporaryTargetFormat = target.temporaryTargetFormat;
             this.targetSwapChain = target.targetSwapChain;
+            this.targetd3dImage = target.targetd3dImage;
             this.targetDepthWrapper = target.targetDepthWrapper;
             this.postDrawBuildMipMaps = target.postDrawBuildMipMaps;
             this.postTargetCopy = target.postTargetCopy;
@@ -500,6 +502,7 @@ namespace Daldarix.LorbeTra.Drawing.Pass
             this.dumpToBitmapImage = target.dumpToBitmapImage;
             this.DumpToImage = target.DumpToImage;
             this.dumpToMemoryStream = target.DumpToMemoryStream;
+            this.dumpToHDRMemoryStream = target.dumpToHDRMemoryStream;
         }
 
         /// <summary>
@@ -576,6 +579,12 @@ namespace Daldarix.LorbeTra.Drawing.Pass
         /// </summary>
         public bool StartWorld()
         {
+            if (this.ownsActiveTarget)
+            {
+                this.activeTarget.Dispose();
+                this.activeTargetTexture.Dispose();
+                this.ownsActiveTarget = false;
+            }
             this.activeTarget = null;
             this.activeTargetTexture = null;
             this.activeDepth = null;
@@ -590,6 +599,7 @@ namespace Daldarix.LorbeTra.Drawing.Pass
                             Texture2D backbuffer = SharpDX.Direct3D11.Resource.FromSwapChain<Texture2D>(this.targetSwapChain.SwapChain, 0);
                             this.activeTargetTexture = backbuffer;
                             this.activeTarget = new RenderTargetView(this.drawingPass.Device, backbuffer);
+                            this.ownsActiveTarget = true;
                             this.activeDepth = this.targetDepthWrapper.DepthStencilView;
                         }
                         else if (this.targetd3dImage != null && this.targetd3dImage.AntialiasedTarget != null)
@@ -776,6 +786,12 @@ namespace Daldarix.LorbeTra.Drawing.Pass
             else
             {
                 _disposed = true;
+                if (disposing && this.ownsActiveTarget)
+                {
+                    this.activeTarget.Dispose();
+                    this.activeTargetTexture.Dispose();
+                    this.ownsActiveTarget = false;
+                }
             }
         }
 
