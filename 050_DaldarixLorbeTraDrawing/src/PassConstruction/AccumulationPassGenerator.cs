@@ -52,7 +52,7 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
                 var isBaseFrame = (frame - 1) % globalDrawingSettings.PostMoveBRDFLightsSampleCount == 0;
                 // With a count of 4, frames 1, 5 and 9 are base frames; frames 2 to 4 draw
                 // environment samples instead of the scene lights.
-                var patternBaseFrame = frame / globalDrawingSettings.PostMoveBRDFLightsSampleCount - 1;
+                var patternBaseFrame = (frame - 1) / globalDrawingSettings.PostMoveBRDFLightsSampleCount - 1;
                 // The sample index into the sphere sequence is patternFrame times the per-frame
                 // sample count plus i; for frame 2 with a count of 4, patternBaseFrame is -1 and
                 // patternFrame is 2.
