@@ -114,8 +114,7 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
 
             if (write == null)
             {
-                // The object overload receives the raw value without boxing, which only holds for
-                // reference-typed properties.
+                // The object overload receives the value, boxed first when it is value-typed.
                 write = writerType.GetMethod("SetCurrentParameter", new[] { typeof(object) });
             }
 
@@ -137,6 +136,8 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
                 il.Emit(OpCodes.Stloc_1);
                 il.Emit(OpCodes.Ldarg_1);
                 il.Emit(OpCodes.Ldloc_1);
+                if (typeToWrite.IsValueType && write.GetParameters()[0].ParameterType == typeof(object))
+                    il.Emit(OpCodes.Box, typeToWrite);
                 il.Emit(OpCodes.Callvirt, write);
             }
             else
@@ -180,11 +181,13 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
             il.Emit(OpCodes.Stloc_0);
             il.Emit(OpCodes.Ldloc_0);
             // The field's value is passed straight on as typeToWrite. If only the object overload
-            // matched, this is correct only for reference-typed fields.
+            // matched, a value-typed field is boxed first.
             il.Emit(OpCodes.Ldfld, fieldInfo);
             il.Emit(OpCodes.Stloc_1);
             il.Emit(OpCodes.Ldarg_1);
             il.Emit(OpCodes.Ldloc_1);
+            if (typeToWrite.IsValueType && write.GetParameters()[0].ParameterType == typeof(object))
+                il.Emit(OpCodes.Box, typeToWrite);
             il.Emit(OpCodes.Callvirt, write);
             il.Emit(OpCodes.Ret);
 
