@@ -329,8 +329,8 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
 		{
 			IPickable ret = null;
 			int px = 8;
-			// Maps readSurface as it stands; this method does no CopyResource, so the pick target
-			// must already have been copied into it.
+			// Copies the small pick target into readSurface, then maps it.
+			deviceContext.ImmediateContext.CopyResource(pickingTarget.GetUnderlyingResource(), readSurface);
 			SDX.DataBox box = deviceContext.ImmediateContext.MapSubresource(readSurface, 0, 0, D3d11.MapMode.Read, D3d11.MapFlags.None, out var stream);
 			// Row 8, column 8 at 4 bytes per R8G8B8A8 texel: the texel at the box centre.
 			stream.Seek(px * box.RowPitch + (px * 4), IO.SeekOrigin.Begin);
