@@ -23,7 +23,7 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
             }
             set
             {
-                planarReflectionEnabled = true;
+                planarReflectionEnabled = value;
             }
         }
 
