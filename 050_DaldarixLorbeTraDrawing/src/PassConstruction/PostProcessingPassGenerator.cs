@@ -308,7 +308,8 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
             }
 
             // Drop out if white balancing is already there
-            if (postData.PostType == PostProcessingType.WhiteBalance)
+            if (postData.PostType == PostProcessingType.WhiteBalance ||
+                postData.PostType == PostProcessingType.WhiteBalanceBackgroundMasked)
             {
                 return null;
             }
