@@ -1040,6 +1040,7 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
                 shaderDescription.EnableTwoSidedCompressedPRT = false;
                 shaderDescription.EnableTwoSidedUncompressedPRT = false;
                 shaderDescription.EnableUncompressedPRT = false;
+                shaderDescription.EnableCompressedPRT = false;
 
                 shaderDescription.EnableBakedLightingAO = false;
                 shaderDescription.EnableBakedLightingAOTwoSided = false;
