@@ -502,6 +502,8 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
             // Without this clear, the function-level cache would return shaders that were disposed
             // above.
             this.shaders.Clear();
+            this.resourceComputeShaders.Clear();
+            this._resourceGeometryShaders.Clear();
         }
         #endregion
     }
