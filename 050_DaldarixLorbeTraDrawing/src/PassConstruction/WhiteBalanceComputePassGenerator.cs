@@ -52,6 +52,7 @@ public class WhiteBalanceComputePassGenerator : PostProcessingMethodPassGenerato
             // A new, uninitialized target is needed because RebuildTextures skips initialized
             // ones. The source then picks up the new antialiasing level. targetMap is left as it
             // is because it is built with level 0.
+            sourceMap?.Dispose();
             sourceMap = new RenderTarget("Post Process WhiteBalance Source");
             RebuildTextures(deviceAdapterContext.DeviceContext);
         }
@@ -234,6 +235,7 @@ public class WhiteBalanceComputePassGenerator : PostProcessingMethodPassGenerato
         {
             if (disposing)
             {
+                deviceAdapterContext.DeviceContext.GlobalDrawingSettings.PropertyChanged -= GlobalDrawingSettingsPropertyChanged;
                 sourceMap?.Dispose();
                 targetMap?.Dispose();
             }
