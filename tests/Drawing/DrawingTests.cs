@@ -115,6 +115,23 @@ namespace Daldarix.Tests.Drawing
 		}
 
 		[Fact]
+		public void FramePasses_WithoutPostProcessingData_AddNoBandingNoise()
+		{
+			var shell = CreateShell();
+			shell.GlobalDrawingSettings.EnableBandingRemovalNoise = true;
+			var adapter = shell.CreateChildContext<IDeviceAdapterContext>();
+			var strategy = CreateStrategy();
+			Mock.Get(strategy).Setup(s => s.GetPostProcessingData()).Returns((PostProcessingData)null);
+			var frame = CreateFrame(strategy);
+			frame.SetDeviceContext(adapter, adapter.DeviceContext);
+			frame.DrawTargetManager = adapter.DrawTargetManager;
+
+			IPassSequence passes = adapter.PassGeneration.PassGenerateFrame(frame);
+
+			Assert.Equal(4, passes.Passes[0].DrawList.NumberOfTotalObjects);
+		}
+
+		[Fact]
 		public void FragmentSequences_SplitIntoOneShaderPassPerDescription()
 		{
 			var adapter = CreateShell().CreateChildContext<IDeviceAdapterContext>();

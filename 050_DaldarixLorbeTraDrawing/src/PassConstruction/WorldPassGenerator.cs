@@ -88,7 +88,11 @@ public class WorldPassGenerator : IWorldPassGenerator
     public void BuildOverlayNoiseToRemoveBanding(DrawingPass drawingPass)
     {
         PostProcessingData postData = drawingPass.FrameContext.DrawingStrategy.GetPostProcessingData();
-        // With no post-processing data, the mirrored and side-by-side check is skipped.
+        // Without post-processing data there is no brightness or gamma to scale the noise by, so none is added.
+        if (postData == null)
+        {
+            return;
+        }
         if (postData != null)
         {
             // These split or mirrored layouts return here, so their final pass gets no noise.
