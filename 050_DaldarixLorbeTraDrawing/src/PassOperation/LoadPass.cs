@@ -145,10 +145,8 @@ namespace Daldarix.LorbeTra.Drawing.PassOperation
                         }
 
                         deviceManager.CleanVram(false, true, true, false); //Free up what we can
-                        // The nested call's return value is dropped and control falls through to
-                        // return true, so a retry that itself returns false is still reported as
-                        // success by this level.
-                        LoadGPUData(passSequence, deviceContext, iterationattempt + 1, progressState); //try to load again
+                        // A retry that itself returns false is reported as failure by this level.
+                        if (!LoadGPUData(passSequence, deviceContext, iterationattempt + 1, progressState)) return false; //try to load again
                         break;
                     case 1:
                         ConsoleOutput.Warning("Drawing.LoadPass: Out of Video Memory Detected (Trial 1). Attempting to blow away all VRAM.");
@@ -164,7 +162,7 @@ namespace Daldarix.LorbeTra.Drawing.PassOperation
                             deviceContext.MemoryControl |= MemoryControlType.ReduceVideoMemoryAssetReservationSize;
                         }
 
-                        LoadGPUData(passSequence, deviceContext, iterationattempt + 1, progressState); //try to load again
+                        if (!LoadGPUData(passSequence, deviceContext, iterationattempt + 1, progressState)) return false; //try to load again
                         break;
                     case 2:
                     case 3:
@@ -195,7 +193,7 @@ namespace Daldarix.LorbeTra.Drawing.PassOperation
                         // stays in this case and gives up one more setting until
                         // ReduceVideoMemoryUsage has nothing left; the listener is only asked
                         // once, at attempt 2.
-                        LoadGPUData(passSequence, deviceContext, 3, progressState); //try to load again
+                        if (!LoadGPUData(passSequence, deviceContext, 3, progressState)) return false; //try to load again
                         break;
                 }
             }
