@@ -398,6 +398,38 @@ namespace Daldarix.LorbeTra.Drawing.Shader.Base
                 }
             }
 
+            foreach (FragmentEntry e in ComputeFragments)
+            {
+                switch (e.PassType)
+                {
+                    case FragmentEntryPassType.All:
+                        w.csFragments.Add(GetFragmentEntryInvocation(e));
+                        break;
+                    case FragmentEntryPassType.NonPrimary:
+                        {
+                            if (basesequence > 0)
+                            {
+                                w.csFragments.Add(GetFragmentEntryInvocation(e));
+                            }
+                        }
+                        break;
+                    case FragmentEntryPassType.Primary:
+                        {
+                            if (basesequence == 0)
+                            {
+                                w.csFragments.Add(GetFragmentEntryInvocation(e));
+                            }
+                        }
+                        break;
+                    case FragmentEntryPassType.Sequential:
+                        if ((e.SequenceNumber >= basesequence) && (e.SequenceNumber <= lastsequence))
+                        {
+                            w.csFragments.Add(GetFragmentEntryInvocation(e));
+                        }
+                        break;
+                }
+            }
+
             // Only the pixel read count is checked. The vertex write count is tracked but not
             // limited here.
             if (tmpNumPixelVaryingPassed > 8)
