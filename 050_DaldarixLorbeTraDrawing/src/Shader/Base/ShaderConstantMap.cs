@@ -47,6 +47,8 @@ namespace Daldarix.LorbeTra.Drawing.Shader.Base
             this.shaderRef = new ShaderReflection(sct);
             this.constantBuffers = new System.Collections.Generic.List<Buffer>();
             this.constantData = new System.Collections.Generic.List<ConstantBuffer>();
+            this.constantsByBuffer = new System.Collections.Generic.List<System.Collections.Generic.List<ShaderConstantRecord>>();
+            this.resourceBindings = new System.Collections.Generic.List<InputBindingRecord>();
             var stride = 0;
             for (var i = 0; i < this.shaderRef.Description.ConstantBuffers; i++)
             {
