@@ -152,6 +152,34 @@ namespace Daldarix.Tests.Drawing
 		}
 
 		[Fact]
+		public void ShaderDescriptions_DifferingInDiffuseLookup_AreNotEqual()
+		{
+			var material = new ColorMaterial().GenerateMaterialHash();
+			var plain = new ShaderDescription { MaterialDescription = material };
+			var mapped = new ShaderDescription { MaterialDescription = material, DiffuseMapLookup = ShaderDescription.TextureLookupEnum.Enable };
+
+			Assert.False(plain.Equals(mapped));
+			Assert.False(mapped.Equals(plain));
+		}
+
+		[Fact]
+		public void ShaderConstants_RowMajorMatrix34Array_PutsEachElementOnItsOwnRegisters()
+		{
+			var stream = new SharpDX.DataStream(128, true, true);
+			var writer = new ShaderConstantWriteContext(null, stream);
+			writer.SetCurrentConstant(new ShaderConstantMap.ShaderConstantRecord
+			{
+				TypeDescription = new SharpDX.D3DCompiler.ShaderTypeDescription { Class = SharpDX.D3DCompiler.ShaderVariableClass.MatrixRows }
+			});
+
+			writer.SetCurrentParameter(new[] { Matrix34.Identity, Matrix34.Translation(7, 8, 9) });
+
+			// The second element's rows start at 64; its translation row d starts at 112.
+			stream.Seek(112, SeekOrigin.Begin);
+			Assert.Equal(new[] { 7f, 8f, 9f }, new[] { stream.Read<float>(), stream.Read<float>(), stream.Read<float>() });
+		}
+
+		[Fact]
 		public void BakePoints_FillGaps_KeepOrReplaceComputedTexels()
 		{
 			// A square folded along its diagonal: the corner at atlas (0, 1) is lifted to y = 2.

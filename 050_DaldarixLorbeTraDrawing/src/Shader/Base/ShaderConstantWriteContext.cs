@@ -253,21 +253,19 @@ namespace Daldarix.LorbeTra.Drawing.Shader.Base
             {
                 foreach (Matrix34 matrix in matrices)
                 {
-                    // Every element except the last is followed by the next element directly,
-                    // without a pad after d.z. The register stride depends on what the shader
-                    // declares for the array.
+                    // Every element is padded after d.z, so the next element starts on its own
+                    // register.
                     buffer.Write(matrix.a.x); buffer.Write(matrix.a.y); buffer.Write(matrix.a.z); buffer.Write(0f);
                     buffer.Write(matrix.b.x); buffer.Write(matrix.b.y); buffer.Write(matrix.b.z); buffer.Write(0f);
                     buffer.Write(matrix.c.x); buffer.Write(matrix.c.y); buffer.Write(matrix.c.z); buffer.Write(0f);
-                    buffer.Write(matrix.d.x); buffer.Write(matrix.d.y); buffer.Write(matrix.d.z);
+                    buffer.Write(matrix.d.x); buffer.Write(matrix.d.y); buffer.Write(matrix.d.z); buffer.Write(0f);
                 }
             }
         }
 
         public void SetCurrentParameter(Matrix44 matrix)
         {
-            // Here rows write a, b, c and d in order and columns write the transpose. Matrix33
-            // below pairs the two classes the other way round.
+            // Here rows write a, b, c and d in order and columns write the transpose.
             if (currentConstant.TypeDescription.Class == SharpDX.D3DCompiler.ShaderVariableClass.MatrixRows)
             {
                 buffer.Write(matrix.a.x); buffer.Write(matrix.a.y); buffer.Write(matrix.a.z); buffer.Write(matrix.a.w);
@@ -312,16 +310,16 @@ namespace Daldarix.LorbeTra.Drawing.Shader.Base
 
         public void SetCurrentParameter(Matrix33 matrix)
         {
-            // For MatrixColumns this writes a, b and c in their own order, and for MatrixRows it
+            // For MatrixRows this writes a, b and c in their own order, and for MatrixColumns it
             // writes the transpose. Each register holds three floats plus one padding zero, except
             // the last.
-            if (currentConstant.TypeDescription.Class == SharpDX.D3DCompiler.ShaderVariableClass.MatrixColumns)
+            if (currentConstant.TypeDescription.Class == SharpDX.D3DCompiler.ShaderVariableClass.MatrixRows)
             {
                 buffer.Write(matrix.a.x); buffer.Write(matrix.a.y); buffer.Write(matrix.a.z); buffer.Write(0f);
                 buffer.Write(matrix.b.x); buffer.Write(matrix.b.y); buffer.Write(matrix.b.z); buffer.Write(0f);
                 buffer.Write(matrix.c.x); buffer.Write(matrix.c.y); buffer.Write(matrix.c.z);
             }
-            else if (currentConstant.TypeDescription.Class == SharpDX.D3DCompiler.ShaderVariableClass.MatrixRows)
+            else if (currentConstant.TypeDescription.Class == SharpDX.D3DCompiler.ShaderVariableClass.MatrixColumns)
             {
                 buffer.Write(matrix.a.x); buffer.Write(matrix.b.x); buffer.Write(matrix.c.x); buffer.Write(0f);
                 buffer.Write(matrix.a.y); buffer.Write(matrix.b.y); buffer.Write(matrix.c.y); buffer.Write(0f);
@@ -331,23 +329,23 @@ namespace Daldarix.LorbeTra.Drawing.Shader.Base
 
         public void SetCurrentParameter(Matrix33[] matrices)
         {
-            if (currentConstant.TypeDescription.Class == SharpDX.D3DCompiler.ShaderVariableClass.MatrixColumns)
+            if (currentConstant.TypeDescription.Class == SharpDX.D3DCompiler.ShaderVariableClass.MatrixRows)
             {
                 foreach (Matrix33 matrix in matrices)
                 {
 
                     buffer.Write(matrix.a.x); buffer.Write(matrix.a.y); buffer.Write(matrix.a.z); buffer.Write(0f);
                     buffer.Write(matrix.b.x); buffer.Write(matrix.b.y); buffer.Write(matrix.b.z); buffer.Write(0f);
-                    buffer.Write(matrix.c.x); buffer.Write(matrix.c.y); buffer.Write(matrix.c.z);
+                    buffer.Write(matrix.c.x); buffer.Write(matrix.c.y); buffer.Write(matrix.c.z); buffer.Write(0f);
                 }
             }
-            else if (currentConstant.TypeDescription.Class == SharpDX.D3DCompiler.ShaderVariableClass.MatrixRows)
+            else if (currentConstant.TypeDescription.Class == SharpDX.D3DCompiler.ShaderVariableClass.MatrixColumns)
             {
                 foreach (Matrix33 matrix in matrices)
                 {
                     buffer.Write(matrix.a.x); buffer.Write(matrix.b.x); buffer.Write(matrix.c.x); buffer.Write(0f);
                     buffer.Write(matrix.a.y); buffer.Write(matrix.b.y); buffer.Write(matrix.c.y); buffer.Write(0f);
-                    buffer.Write(matrix.a.z); buffer.Write(matrix.b.z); buffer.Write(matrix.c.z);
+                    buffer.Write(matrix.a.z); buffer.Write(matrix.b.z); buffer.Write(matrix.c.z); buffer.Write(0f);
                 }
             }
         }
