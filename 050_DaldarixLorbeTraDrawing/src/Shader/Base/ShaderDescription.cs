@@ -291,6 +291,8 @@ namespace Daldarix.LorbeTra.Drawing.Shader.Base
                 return false;
             if (EnableTwoSidedCompressedPRT != other.EnableTwoSidedCompressedPRT)
                 return false;
+            if (EnableTwoSidedCompressedAO != other.EnableTwoSidedCompressedAO)
+                return false;
             if (EnablePRTNoShadows != other.EnablePRTNoShadows)
                 return false;
             if (EnableSpecularAO != other.EnableSpecularAO)
@@ -311,10 +313,8 @@ namespace Daldarix.LorbeTra.Drawing.Shader.Base
             // different slots count as different.
             if ( !TextureCoordinateGenerationChannels.SequenceEqual(other.TextureCoordinateGenerationChannels) )
                 return false;
-            // Only checks DiffuseMapLookup when this side is non-zero, so a description with no
-            // diffuse lookup equals one that has it, which makes Equals asymmetric for this field.
-            // Every other lookup below compares unconditionally.
-            if (DiffuseMapLookup != 0 && DiffuseMapLookup != other.DiffuseMapLookup)
+            // DiffuseMapLookup, like every other lookup below, compares unconditionally.
+            if (DiffuseMapLookup != other.DiffuseMapLookup)
                 return false;
             if (SpecularMapLookup != other.SpecularMapLookup)
                 return false;
