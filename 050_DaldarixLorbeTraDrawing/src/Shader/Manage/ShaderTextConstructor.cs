@@ -232,7 +232,7 @@ namespace Daldarix.LorbeTra.Drawing.Shader.Manage
                     }
                 }
                 
-                if (existsearlier == false)
+                if (existsearlier == false && funcs_needed.Contains(frag[i].FragmentName) == false)
                 {
                     BuildShaderFragmentBody(frag[i].FragmentName, sb);
                 }
@@ -672,7 +672,7 @@ namespace Daldarix.LorbeTra.Drawing.Shader.Manage
                 string asciiString = Encoding.ASCII.GetString(fragment, 0, (kvp.Value.BodyIndexEnd - kvp.Value.BodyIndexStart + 1));
 
                 string[] split = asciiString.Split(
-                    new char[] { '(', ')', ' ', '\t', '\r', '\n', ';' },
+                    new char[] { '(', ')', ' ', '\t', '\r', '\n', ';', ',', '.', '+', '-', '*', '/', '%', '=', '<', '>', '!', '&', '|', '^', '~', '?', ':', '[', ']', '{', '}' },
                     StringSplitOptions.RemoveEmptyEntries);
 
                 // Need to grab any variable dependencies from the function parameter list..
