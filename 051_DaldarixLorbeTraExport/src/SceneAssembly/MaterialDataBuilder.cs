@@ -175,7 +175,7 @@ namespace Daldarix.LorbeTra.Export.SceneAssembly
             AnisotropicMaterialData anisoMat = new AnisotropicMaterialData();
 
             this.ConvertColor(anisoMat.DiffuseColor, material.DiffuseColor, "Material-DiffuseColor", animations);
-            this.ConvertColor(anisoMat.SpecularColor, material.DiffuseColor, "Material-SpecularColor", animations);
+            this.ConvertColor(anisoMat.SpecularColor, material.SpecularColor, "Material-SpecularColor", animations);
             this.ConvertFloat(anisoMat.RoughnessX, material.RoughnessX, "Material-RoughnessX", 1.0f, animations);
             this.ConvertFloat(anisoMat.RoughnessY, material.RoughnessY, "Material-RoughnessY", 1.0f, animations);
             this.ConvertFloat(anisoMat.IndexOfRefraction, material.IndexOfRefraction, "Material-IndexOfRefraction", 1.0f, animations);
