@@ -167,6 +167,19 @@ namespace Daldarix.Tests.Export
 		}
 
 		[Fact]
+		public void TextureWhoseFileIsGone_IsExportedWithoutItsMap()
+		{
+			var models = OpenShowroom();
+			File.Delete(Path.Combine(_dir, "paint.png"));
+
+			Export(Path.Combine(_dir, "showroom.obj"), models);
+
+			string mtl = File.ReadAllText(Path.Combine(_dir, "showroom.mtl"));
+			Assert.Contains("newmtl red", mtl);
+			Assert.DoesNotContain("map_Kd", mtl);
+		}
+
+		[Fact]
 		public void UnknownExtension_IsRefused()
 		{
 			var exporterManager = _shell.Get<ISceneExporterManager>();

@@ -134,6 +134,7 @@ namespace Daldarix.LorbeTra.Export.SceneAssembly
 				}
 				temporaryTextures.Clear();
 				temporaryTextures = null;
+				_convertedImageEntryToGuidStringMap.Clear();
 			}
 		}
 
@@ -199,14 +200,13 @@ namespace Daldarix.LorbeTra.Export.SceneAssembly
 				}
 
 				// Picks a temp file name from the current source when no earlier branch chose one.
-				// This dereferences textureData.Source, so it needs a source to have been set by
-				// then.
+				// It is skipped when no source has been set by then.
 				if(newFileName == null)
 				{
 					string outputPath = tempDirectoryManager.GenerateTempPath();
 
 					// This is the "fall through" case where the texture doesn't fall into one of the above cases.
-					if( !string.IsNullOrEmpty( textureData.Source.LocalPath ))
+					if( textureData.Source != null && !string.IsNullOrEmpty( textureData.Source.LocalPath ))
 					{
 						string mapFilename = textureData.Source.ExtractFilenameWithoutPath();
 						newFileName = Path.Combine( outputPath, mapFilename );
@@ -225,7 +225,7 @@ namespace Daldarix.LorbeTra.Export.SceneAssembly
 					var conversions = DetermineTextureConversionRequirements( combinedTextureOperations );
 					// A conversion writes its own output, so the plain save further down is turned
 					// off.
-					if( conversions != 0 )
+					if( conversions != 0 && newFileName != null )
 					{
 						shouldSaveToDisk = false;
 
@@ -245,11 +245,11 @@ namespace Daldarix.LorbeTra.Export.SceneAssembly
 							conversions |= TextureMappingImageConversion.DxtDecompress;
 						}
 
-						// The target buffer keeps the source's format and size; the override
-						// format is handed to the executor separately.
+						// The target buffer takes the override format when one is set, else the
+						// source's format, and keeps the source's size.
 						Daldarix.Exchange.Imaging.Types.Image targetImage = new Daldarix.Exchange.Imaging.Types.Image
 						{
-							PrimaryImageBuffer = new Daldarix.Exchange.Imaging.Types.ImageBuffer( sourceImage.PrimaryImageBuffer.Format, sourceImage.PrimaryImageBuffer.Width, sourceImage.PrimaryImageBuffer.Height )
+							PrimaryImageBuffer = new Daldarix.Exchange.Imaging.Types.ImageBuffer( overrideFormat != 0 ? overrideFormat : sourceImage.PrimaryImageBuffer.Format, sourceImage.PrimaryImageBuffer.Width, sourceImage.PrimaryImageBuffer.Height )
 						};
 
 						var toneMapData = DetermineToneMapData( combinedTextureOperations );
@@ -302,7 +302,7 @@ namespace Daldarix.LorbeTra.Export.SceneAssembly
 					}
 				}
 
-				if( shouldSaveToDisk )
+				if( shouldSaveToDisk && newFileName != null )
 				{
 					imageManager.SaveImage( textureWrapper.AssetImage, newFileName, 1f, new DummyProgressState(), 96, null );
 
@@ -435,7 +435,7 @@ namespace Daldarix.LorbeTra.Export.SceneAssembly
             }
             else if (filterType == TextureFilter.PointMipPoint)
             {
-                writeTo.MinFilter = TextureData.FilterType.Linear;
+                writeTo.MinFilter = TextureData.FilterType.Point;
                 writeTo.MagFilter = TextureData.FilterType.Point;
                 writeTo.MipFilter = TextureData.FilterType.Point;
             }
@@ -475,8 +475,8 @@ namespace Daldarix.LorbeTra.Export.SceneAssembly
 	        }
         }		
 		/// <summary>
-		/// Lives as long as the builder and is never cleared, so cached paths may point to files
-		/// that CleanupTempTextures has already deleted.
+		/// Lives as long as the builder and is cleared by CleanupTempTextures when it deletes the
+		/// files the cached paths point to.
 		/// </summary>
 		private readonly Dictionary<ConvertedImageEntry, (Guid guid, string tempFile)> _convertedImageEntryToGuidStringMap = new Dictionary<ConvertedImageEntry, (Guid, string)>(); //By mapping from from the original texture asset guid to the converted version we can create a tempfile. This reduces the number of converted textures and staggers the allocation.
     }
