@@ -98,6 +98,7 @@ namespace Daldarix.LorbeTra.Manipulate.Camera
                     ? cameraPathPackageDataStore.ThumbnailStore.GetValue(cameraDataModel)
                     : null;
 
+            ICameraDataModel importedCameraDM;
             using (undoRedoManager.BeginCompositeCommand())
             {
                 // Resolove guids: Deep Clone
@@ -106,6 +107,7 @@ namespace Daldarix.LorbeTra.Manipulate.Camera
                 // animations new identities, so importing the same file twice does not collide
                 // with existing models.
                 var newCameraDM = cameraDataModel.DeepClone(true, ref oldToNew);
+                importedCameraDM = (ICameraDataModel) newCameraDM;
 
                 foreach (IAnimationDataModel animation in ((IAnimatableDataModel) newCameraDM).Animations)
                 {
@@ -132,9 +134,8 @@ namespace Daldarix.LorbeTra.Manipulate.Camera
             if (cameraPathThumbnail != null)
             {
                 // The thumbnail is stored after the composite command closes, outside the undo
-                // history, and is keyed by the loaded model rather than by the clone that was
-                // added to the world.
-                undoRedoDataProvider.ProjectDataStore.ThumbnailStore.UpdateValue(cameraDataModel,
+                // history, and is keyed by the clone that was added to the world.
+                undoRedoDataProvider.ProjectDataStore.ThumbnailStore.UpdateValue(importedCameraDM,
                     cameraPathThumbnail);
             }
 
