@@ -233,7 +233,7 @@ namespace Daldarix.Tests.Manipulate
 			Drag(actors.DollyPan, viewport, new Vector(200, 0));
 			var step = Target(camera) - target;
 			AssertNear(step, Eye(camera) - target - turned);
-			Assert.Equal(0.25 * 800 / 600 * turned.Magnitude() * Math.Tan(camera.PerspectiveVFieldOfView), step.Magnitude(), 3);
+			Assert.Equal(0.25 * 800 / 600 * turned.Magnitude() * 2 * Math.Tan(camera.PerspectiveVFieldOfView / 2), step.Magnitude(), 3);
 
 			// A dolly of 20 px brings the eye 10 % closer to the target.
 			Drag(actors.DollyZoom, viewport, new Vector(20, 0));
@@ -246,6 +246,21 @@ namespace Daldarix.Tests.Manipulate
 			undo.Undo();
 			AssertNear(eye, Eye(camera));
 			AssertNear(target, Target(camera));
+		});
+
+		[Fact]
+		public void CameraActors_DollyAndAngleZoom_KeepsTheViewHeightAtTheTarget() => InOpenDocument(() =>
+		{
+			var actors = document.Get<CameraActors>();
+			var viewport = Mock.Of<IViewport>(v => v.Width == 800 && v.Height == 600);
+			var before = (Eye(camera) - target).Magnitude();
+			var height = 2 * before * Math.Tan(camera.PerspectiveVFieldOfView / 2);
+
+			// 20 px bring the eye 10 % closer and widen the angle to match.
+			Drag(actors.DollyAndAngleZoom, viewport, new Vector(20, 0));
+			var distance = (Eye(camera) - Target(camera)).Magnitude();
+			Assert.Equal(before * 0.9, distance, 3);
+			Assert.Equal(height, 2 * distance * Math.Tan(camera.PerspectiveVFieldOfView / 2), 3);
 		});
 
 		[Fact]

@@ -265,7 +265,7 @@ namespace Daldarix.Cloud.Common.Viewer
 
                         // The field of view is recomputed so the view height at the focus stays
                         // the same while the distance changes, a dolly-zoom.
-                        PerspectiveVFieldOfView = (float)Math.Atan2(vlookat.Height, Distance * saveR);
+                        PerspectiveVFieldOfView = (float)(2 * Math.Atan2(vlookat.Height / 2, Distance * saveR));
 
                         Distance *= (float)saveR;
                         UpdateCamera();
@@ -313,9 +313,8 @@ namespace Daldarix.Cloud.Common.Viewer
 
         Size GetViewingSizeAtFocusDistance(double aspectRatio)
         {
-            // Height at the focus is distance times tan of the full vertical angle, not half of
-            // it.
-            var atFocusHeight = Distance * Math.Tan(PerspectiveVFieldOfView);
+            // Height at the focus is twice the distance times tan of half the vertical angle.
+            var atFocusHeight = 2 * Distance * Math.Tan(PerspectiveVFieldOfView / 2);
 
             var atFocusWidth = aspectRatio * atFocusHeight;
 

@@ -190,9 +190,9 @@ namespace Daldarix.LorbeTra.Manipulate.Camera
         {
             if (cameraType == CameraTypes.Perspective)
             {
-                // The height is taken as Distance times tan of the full vertical field of view,
+                // The height is taken as twice Distance times tan of half the vertical field of view,
                 // for the view at the focus distance.
-                float Height = Distance * (float)Math.Tan(perspectiveVFieldOfView);
+                float Height = 2.0f * Distance * (float)Math.Tan(perspectiveVFieldOfView * 0.5f);
                 return new Float2(aspectratio * Height, Height);
             }
             else

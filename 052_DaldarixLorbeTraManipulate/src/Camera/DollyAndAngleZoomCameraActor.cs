@@ -49,7 +49,7 @@ namespace Daldarix.LorbeTra.Manipulate.Camera
 
             // This must run before Distance is updated because it already uses Distance *
             // distance. Swapping the two lines would apply the factor twice.
-            CameraManipulationManager.CameraData.PerspectiveVFieldOfView = (float)Math.Atan2((double)currentViewingSize.Y, CameraManipulationManager.CameraData.Distance*distance);
+            CameraManipulationManager.CameraData.PerspectiveVFieldOfView = (float)(2.0 * Math.Atan2((double)currentViewingSize.Y * 0.5, CameraManipulationManager.CameraData.Distance*distance));
           
             CameraManipulationManager.CameraData.Distance *= (float)distance;
 
