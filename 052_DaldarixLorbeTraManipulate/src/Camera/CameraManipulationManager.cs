@@ -192,11 +192,15 @@ namespace Daldarix.LorbeTra.Manipulate.Camera
 		}
 
 		/// <summary>
-		/// There is no null or lock check on the camera here, unlike in the other write paths.
+		/// A locked or absent camera is left untouched, as in the other write paths.
 		/// </summary>
 		public void CameraRoatationPositionChanger(Matrix34 incrematrix)
 		{
 			ICameraDataModel camera = currentProjectCurrents.CurrentCamera;
+			if (camera == null || camera.IsLocked)
+			{
+				return;
+			}
 			cameraData.WriteRotPositions(camera, currentPositionChanger, incrematrix, transformMath);
 		}
 
