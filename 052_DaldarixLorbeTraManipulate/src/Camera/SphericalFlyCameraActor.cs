@@ -59,8 +59,13 @@ namespace Daldarix.LorbeTra.Manipulate.Camera
 
         public override bool MouseMotion(IViewport drawControl, Vector mouseMotion)
         {
+            if (CameraManipulationManager.CurrentProjectCurrents?.CurrentModelSet == null)
+            {
+                return false;
+            }
+
             // Only the size of X-Y counts here; the sign is decided further down.
-            float distanceMotion = (float)(1 - (Math.Abs(mouseMotion.X - mouseMotion.Y) * CameraActorSettings.DistanceRate));
+            float distanceMotion = (float)(Math.Abs(mouseMotion.X - mouseMotion.Y) * CameraActorSettings.DistanceRate);
 
             // calculate motion scale and center relative to bounding sphere of items in models (irrespective of surfaces visibility)
             BoundingSphere modelBoundingsphere = GetBoundingsphre();
