@@ -56,6 +56,11 @@ namespace Daldarix.LorbeTra.Manipulate.Camera
 
         public override bool MouseMotion(IViewport drawControl, Vector mouseMotion)
         {
+            if (CameraManipulationManager.CurrentProjectCurrents?.CurrentModelSet == null)
+            {
+                return false;
+            }
+
             Float3 right = CameraManipulationManager.CameraData.GetRightVector();
             Float3 up = CameraManipulationManager.CameraData.GetUpVector();
 
