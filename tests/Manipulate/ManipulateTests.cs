@@ -479,6 +479,21 @@ namespace Daldarix.Tests.Manipulate
 			Assert.False(new Mesh2Obj().Write(empty, path));
 		});
 
+		[Fact]
+		public void Mesh2Obj_UnderACommaCulture_WritesPointDecimals_AndFacesWithoutNormalsForAMeshWithoutThem() => FreshThread.Run(() =>
+		{
+			System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+			var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".obj");
+			Assert.True(new Mesh2Obj().Write(Strip(), path));
+			var lines = File.ReadAllLines(path);
+			File.Delete(path);
+
+			var vertices = lines.Where(l => l.StartsWith("v ")).Select(l => l.Split(' ').Skip(1).Select(v => float.Parse(v, System.Globalization.CultureInfo.InvariantCulture)).ToArray()).ToList();
+			Assert.Equal(1 + Math.Cos(Math.PI / 9), vertices.Max(v => v[0]), 5);
+			Assert.Empty(lines.Where(l => l.StartsWith("vn ")));
+			Assert.Equal("f 1 2 3", lines.First(l => l.StartsWith("f ")));
+		});
+
 		/// <summary>
 		/// Merge Models as the multi-model selection runs it: each model mapped from the animation
 		/// to the document, then merged by the model helpers into the current model set.

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using Daldarix.Common.Base.Types;
 using Daldarix.Common.Graphics.Geometry;
@@ -21,19 +22,20 @@ namespace Daldarix.LorbeTra.Manipulate.Geometry
             {
                 using (StreamWriter LoadedFile = new StreamWriter(fs))
                 {
+                    bool writeNormals = mesh.HasNormals && mesh.Normals.Count == mesh.Vertices.Count;
                     for (int i = 0; i < mesh.Vertices.Count; ++i)
                     {
                         Float3 vVertex = mesh.Vertices[i];
-                        // Values go through the writer's current culture, so a culture with a
-                        // decimal comma writes "1,5" rather than "1.5".
-                        LoadedFile.WriteLine("v {0} {1} {2}", vVertex.X, vVertex.Y, vVertex.Z); //Writing vertex data
+                        // Values are formatted with the invariant culture, so the decimal
+                        // separator is always a point.
+                        LoadedFile.WriteLine(string.Format(CultureInfo.InvariantCulture, "v {0} {1} {2}", vVertex.X, vVertex.Y, vVertex.Z)); //Writing vertex data
 
                         // Normals are written only when there is exactly one per vertex, so normal
                         // i pairs with vertex i.
-                        if (mesh.HasNormals && mesh.Normals.Count == mesh.Vertices.Count)
+                        if (writeNormals)
                         {
                             Float3 vNormal = mesh.Normals[i];
-                            LoadedFile.WriteLine("vn {0} {1} {2}", vNormal.X, vNormal.Y, vNormal.Z); //Writing vertex normals
+                            LoadedFile.WriteLine(string.Format(CultureInfo.InvariantCulture, "vn {0} {1} {2}", vNormal.X, vNormal.Y, vNormal.Z)); //Writing vertex normals
                         }
                     }
 
@@ -46,7 +48,7 @@ namespace Daldarix.LorbeTra.Manipulate.Geometry
                             Int3 face = mesh.Faces[i];
                             // OBJ indices are 1-based, hence the +1; e.g. face (0,1,2) becomes "f
                             // 1//1 2//2 3//3".
-                            LoadedFile.Write("f {0}//{0} {1}//{1} {2}//{2}", face.x + 1, face.y + 1, face.z + 1);
+                            LoadedFile.Write(writeNormals ? "f {0}//{0} {1}//{1} {2}//{2}" : "f {0} {1} {2}", face.x + 1, face.y + 1, face.z + 1);
                             //Valid for .obj files, same indices for vertex and normals
 
                             LoadedFile.WriteLine("");
@@ -61,7 +63,7 @@ namespace Daldarix.LorbeTra.Manipulate.Geometry
                         for (var i = 0; i < facesFromStrip.Count; i++)
                         {
                             var face = facesFromStrip[i];
-                            LoadedFile.Write("f {0}//{0} {1}//{1} {2}//{2}", face.x + 1, face.y + 1, face.z + 1);
+                            LoadedFile.Write(writeNormals ? "f {0}//{0} {1}//{1} {2}//{2}" : "f {0} {1} {2}", face.x + 1, face.y + 1, face.z + 1);
                             LoadedFile.WriteLine("");
                         }
                     }
