@@ -121,9 +121,10 @@ namespace Daldarix.LorbeTra.Manipulate.Manage
                 Float3 normalized = localSpaceProjection.C.Normalize();
 
                 Float3 vAxis = Float3.Cross(normalized, Float3.YAxis);
-                // Unlike the Z variant there is no guard for C pointing along -Y, so num of -1
-                // makes the scale below divide by zero.
+                // As in the Z variant, C pointing exactly along -Y would make the scale below
+                // divide by zero; forcing cos to 1 keeps the result finite.
                 float num = Float3.Dot(normalized, Float3.YAxis);
+                if (MathHelpers.FloatingEqual(num, -1f)) num = 1f;
 
                 Matrix33 vX = new Matrix33(0.0f, -vAxis.z, vAxis.y, vAxis.z, 0.0f, -vAxis.x,
                     -vAxis.y, vAxis.x, 0.0f);
