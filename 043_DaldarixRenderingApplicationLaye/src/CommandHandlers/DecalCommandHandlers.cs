@@ -509,10 +509,9 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
 
             string[] decalSupportedExtensions = new string[] { ".psd", ".bmp", ".dds", ".gif", ".hdr", ".jpeg", ".jpg", ".png", ".exr", ".tga", ".tiff", ".tif", ".sgi", ".rgb", ".rgba", ".bw"
                         };
-            // Extensions are compared by exact string match, so upper-case extensions such as
-            // ".PNG" do not count as frames. A folder with no matching file shows a notice and
-            // creates nothing.
-            if (Directory.GetFiles(SelectedPath).Where(file => decalSupportedExtensions.Contains(Path.GetExtension(file))).ToArray().Length == 0)
+            // Extensions are compared ignoring case, so upper-case extensions such as ".PNG"
+            // count as frames. A folder with no matching file shows a notice and creates nothing.
+            if (Directory.GetFiles(SelectedPath).Where(file => decalSupportedExtensions.Contains(Path.GetExtension(file), StringComparer.OrdinalIgnoreCase)).ToArray().Length == 0)
             {
                 TextMessageBox.Show(NodePropertiesResource.DVT_Zero_Frames_Notif, NotificationButtons.Ok, NotificationTypes.AssetLoadingError);
                 return;

@@ -142,11 +142,11 @@ namespace Daldarix.LorbeTra.Manipulate.Manage.ObjectCreation
 
             using (IProgressState progressState = progressManager.CreateJob(ManipulateResource.VT_Preparing_Texture_Assets_ProgressState, ProgressCategories.UI))
             {
-                // Only the extension is checked, with a case-sensitive match, so files ending in
-                // ".PNG" or ".JPG" are skipped.
+                // Only the extension is checked, ignoring case, so files ending in ".PNG" or
+                // ".JPG" are included.
                 string[] fileStrings =
                   (from file in Directory.GetFiles(OutputFrameFolder)
-                   where _decalSupportedExtensions.Contains(Path.GetExtension(file))
+                   where _decalSupportedExtensions.Contains(Path.GetExtension(file), StringComparer.OrdinalIgnoreCase)
                    select file)
                   .ToArray();
 
@@ -310,7 +310,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manage.ObjectCreation
                 if (!validVideoExtensions.Contains(VideoExtension)) {
                     fileStrings =
                       (from file in Directory.GetFiles(OutputFrameFolder)
-                       where _decalSupportedExtensions.Contains(Path.GetExtension(file))
+                       where _decalSupportedExtensions.Contains(Path.GetExtension(file), StringComparer.OrdinalIgnoreCase)
                        select file)
                       .ToArray();
 
