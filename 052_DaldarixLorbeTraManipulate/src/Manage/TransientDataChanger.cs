@@ -202,6 +202,10 @@ namespace Daldarix.LorbeTra.Manipulate.Manage
             {
                // get data model animation to document
                IBaseDataModel documentDataModel = animationDataProvider.GetMappedDataModelAnimationToDocument<IBaseDataModel>( modifyOperation.Key );
+               if ( documentDataModel == null )
+               {
+                  continue;
+               }
                foreach ( string propertyName in modifyOperation.Value.Keys )
                {
                   // Each value is read by reflection from the animation-side model, which is the
