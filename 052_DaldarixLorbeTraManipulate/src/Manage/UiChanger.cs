@@ -43,8 +43,8 @@ namespace Daldarix.LorbeTra.Manipulate.Manage
 
 		#region properties
 		/// <summary>
-		/// Set by the ChangeProperty overloads that take an override and never cleared, so a later
-		/// reference change still passes the last override given to ChangeReferenceProperty.
+		/// Set by the ChangeProperty overloads that take an override and cleared when they return,
+		/// so only reference changes made during that call pass the override.
 		/// </summary>
 		private ChangeType? overrideChangeType;
 
@@ -94,12 +94,14 @@ namespace Daldarix.LorbeTra.Manipulate.Manage
 		{
 			this.overrideChangeType = overrideChangeType;
 			ChangeProperty<T>(dataModel, propertyName, newValue, genericParameterName);
+			this.overrideChangeType = null;
 		}
 
 		public void ChangeProperty<T>(IBaseDataModel dataModel, string propertyName, T newValue, ChangeType? overrideChangeType)
 		{
 			this.overrideChangeType = overrideChangeType;
 			ChangeProperty<T>(dataModel, propertyName, newValue);
+			this.overrideChangeType = null;
 		}
 
 		public void ChangeProperty<T>(IBaseDataModel dataModel, string propertyName, T newValue)
@@ -385,9 +387,9 @@ namespace Daldarix.LorbeTra.Manipulate.Manage
 
 				var animMaterial = animationDocument.GetMappedDataModelDocumentToAnimation<IInventoryMaterialDataModel>((IInventoryMaterialDataModel)newValue);
 
-                // The record receives the material as passed in, not its document-mapped
-                // counterpart.
-                CurrentProjectCurrents.CurrentConfiguration.UpdateOrAddPartRecordMaterial(documentInstance, (IInventoryMaterialDataModel)newValue, projectChanger);
+                // The record receives the document-mapped counterpart of the material, or the
+                // material as passed in when it has none.
+                CurrentProjectCurrents.CurrentConfiguration.UpdateOrAddPartRecordMaterial(documentInstance, (IInventoryMaterialDataModel)convertedNewValue, projectChanger);
 
 				return;
             }
@@ -395,7 +397,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manage
 			// Normal operation - make undoable change in document
 			if (documentDataModel != null)
 			{
-				// Passes the stored override change type. It is null unless an earlier
+				// Passes the stored override change type. It is null unless an enclosing
 				// override-taking ChangeProperty call set it.
 				projectChanger.ChangeProperty(documentDataModel, propertyName, documentReference, overrideChangeType);
 			}
