@@ -35,7 +35,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator {
                 // and wheel bindings below.
                 mouseActorManager.RemoveWheelActor(1); // remove mouse wheel.
                 return;
-            } else if (_cameraManipulationManager.IsMatchCameraMode) {
+            } else if (_cameraManipulationManager?.IsMatchCameraMode == true) {
                 mouseActorManager.SetMouseActor(MouseButton.Left, 1, CameraActors.PolarAzimuthalRotate);
             } else {
                 mouseActorManager.SetMouseActor(MouseButton.Left, 1, CameraActors.PolarRotate);
