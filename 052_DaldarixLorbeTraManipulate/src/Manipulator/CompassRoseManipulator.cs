@@ -280,7 +280,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator
         {
             // The incremental drag rotation is applied about the handle's own translation, so the
             // rose turns in place instead of orbiting the world origin.
-            SetPosition( transformMath.RotateAroundPoint( Orientation, eventArgs.IncrementalChange, Orientation.d ) );
+            SetPosition( transformMath.RotateAroundPoint( Orientation, eventArgs.IncrementalChange, Orientation.D ) );
             PostModify();
             Changed = true;
         }
