@@ -347,13 +347,12 @@ IManipulateMode manipulateMode)
 
                     float referenceMagnitude = decal.LocalSpaceProjection.D.Magnitude();
                     float previousMagnitute = transform.D.Magnitude();
-                    // The compound assignment writes the new ShiftT into the decal's current
-                    // TextureOperations as well as into the clone, so both hold the same value
-                    // before ChangeProperty runs. The sign depends on whether the moved origin
+                    // Only the clone gets the new ShiftT; the decal's own TextureOperations
+                    // changes through ChangeProperty. The sign depends on whether the moved origin
                     // ends farther from the mesh-space origin than before. For example, a
                     // reference length of 2 that grows to 2.3 adds the step length, and a drop to
                     // 1.7 subtracts it.
-                    decal1.ShiftT = previousMagnitute > referenceMagnitude ? decal.TextureOperations.ShiftT += (e.IncrementalChange.d).Magnitude() : decal.TextureOperations.ShiftT -= (e.IncrementalChange.d).Magnitude();
+                    decal1.ShiftT = previousMagnitute > referenceMagnitude ? decal1.ShiftT + (e.IncrementalChange.d).Magnitude() : decal1.ShiftT - (e.IncrementalChange.d).Magnitude();
                     CurrentUiChanger.ChangeProperty(decal, nameof(IDecalDataModel.TextureOperations), decal1);
 
                     if (decal.EnableMultiplePartProjection && decal.EnableAutomaticReprojection)
@@ -382,9 +381,9 @@ IManipulateMode manipulateMode)
                     var incrementalChange = Float3.Dot(decalWorld.B.Normalize(), e.IncrementalChange.d);
                     TextureOperations decal1 = decal.TextureOperations?.Clone() as TextureOperations ?? new TextureOperations();
                     // With FlipT set, the shift moves the opposite way so the texture still
-                    // follows the drag direction. As with the other mover, the decal's own
-                    // TextureOperations is written in place as well as the clone.
-                    decal1.ShiftT = decal.TextureOperations.FlipT ? decal.TextureOperations.ShiftT -= incrementalChange : decal.TextureOperations.ShiftT += incrementalChange;
+                    // follows the drag direction. Only the clone is written here, and the decal's
+                    // own TextureOperations changes through ChangeProperty.
+                    decal1.ShiftT = decal1.FlipT ? decal1.ShiftT - incrementalChange : decal1.ShiftT + incrementalChange;
                     CurrentUiChanger.ChangeProperty(decal, nameof(IDecalDataModel.TextureOperations), decal1);
 
                     if (decal.EnableMultiplePartProjection && decal.EnableAutomaticReprojection)
