@@ -333,14 +333,11 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator.Handles
 
          if ((Keyboard.Modifiers & ModifierKeys.Control) != 0 && snapPoints != null)
          {
-            // Control-snapping uses half the absolute value of the first snap point as the
-            // threshold for every point, and the per-point thresholds stored by AddSnapPoint are
-            // not read here. For example, a first snap point at -4 gives a threshold of 2.
-            float bigThreshold = Math.Abs(snapPoints[0].Value / 2);
+            // Control-snapping uses the per-point thresholds stored by AddSnapPoint.
             // The points are applied in the order they were added, and each one acts on the result
             // of the one before. A later point can pull the value away from an earlier snap when
             // both are within range.
-            snapToRepeating = snapPoints.Aggregate(snapToRepeating, (current, snapPoint) => MathHelpers.SnapToSingle(current, snapPoint.Value, bigThreshold));
+            snapToRepeating = snapPoints.Aggregate(snapToRepeating, (current, snapPoint) => MathHelpers.SnapToSingle(current, snapPoint.Value, snapPoint.Threshold));
          }
 
          // Snapping is applied to the running total, not to each step, so the handle moves only by
