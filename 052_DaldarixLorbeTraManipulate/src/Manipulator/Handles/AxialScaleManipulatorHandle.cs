@@ -325,7 +325,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator.Handles
         /// </summary>
         private void DoScaleBy(float scale)
         {
-            float previousScale = this.scale;
+            float previousScale = this.reportedScale;
 
             this.scale *= scale;
             float newScale = this.scale;

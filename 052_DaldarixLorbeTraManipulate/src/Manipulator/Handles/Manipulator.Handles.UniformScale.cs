@@ -102,7 +102,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator.Handles
 
 			// The unsnapped running scale is kept separately from the applied one, so releasing
 			// Shift gives back the free value.
-			float iscale = this.scale;
+			float iscale = this.reportedScale;
 			this.scale *= scale;
 
 			float s = this.scale;
@@ -114,8 +114,8 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator.Handles
 				s = MathHelpers.SnapToRepeating(s, 0.25f, 0.25f);
 			}
 
-			// A total near zero would collapse the selection, so the previous running scale is
-			// used instead.
+			// A total near zero would collapse the selection, so the scale already applied is
+			// kept instead.
 			if(Math.Abs(s) < 0.01f)
 			{
 				s = iscale;
