@@ -137,8 +137,8 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator.Handles
 			{
 				string str = float.NaN.ToString("n3", CultureInfo.InvariantCulture);
 
-				// This indexes EdittingData[0] when the count is 1 or less.
-				if ((owner != null) && (owner.EdittingData.Count <= 1))
+				// This indexes EdittingData[0] when the count is exactly 1.
+				if ((owner != null) && (owner.EdittingData.Count == 1))
 				{
 					if (owner.EdittingData[0] is DecalDataModel)
 					{
