@@ -352,10 +352,11 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator.Handles
         /// </summary>
         private void GenerateCylinderAndCone(float rescalesize, Matrix34 actualmatrix, IDrawingPass pass, DrawState lineMeshDrawState)
         {
-            // The current line mesh is disposed on every call, because a new one is built and
-            // stored below each time Draw reaches this case.
+            // The current line mesh is disposed on every call when it is local, because a new one
+            // is built and stored below each time Draw reaches this case.
             var cone = DrawLineMesh;
-            ((IDisposable)cone)?.Dispose();
+            if (DrawLineMeshLocal)
+                ((IDisposable)cone)?.Dispose();
 
             // Every dimension is a fraction of the screen-size factor, so the outline keeps a
             // constant on-screen size. With a factor of 4.5, the sweep circle sits 3.6 from the
@@ -637,14 +638,15 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator.Handles
                 }
             }
 
-            // Stored in the field directly rather than through DrawLineMesh, so DrawLineMeshLocal
-            // keeps its value. Dispose or the next regeneration releases this mesh.
+            // Stored in the field directly and marked local, so Dispose or the next regeneration
+            // releases this mesh.
             var axismesh = new MeshWrapper();
             axismesh.InitializeDirectMesh(meshdata);
 
             //save this generated mesh with the handle - it will dispose it/re-generate it when it is disposed
             //or regenerated
             this.drawLineMesh = axismesh;
+            DrawLineMeshLocal = true;
 
             // The vertices were built in world space from matrix.D and the axis, so the identity
             // matrix is used.
@@ -667,9 +669,12 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator.Handles
                 // null.
                 if (disposing)
                 {
-                    ((IDisposable)drawMesh)?.Dispose();
-                    ((IDisposable)drawSolidMesh)?.Dispose();
-                    ((IDisposable)drawLineMesh)?.Dispose();
+                    if (DrawMeshLocal)
+                        ((IDisposable)drawMesh)?.Dispose();
+                    if (DrawSolidMeshLocal)
+                        ((IDisposable)drawSolidMesh)?.Dispose();
+                    if (DrawLineMeshLocal)
+                        ((IDisposable)drawLineMesh)?.Dispose();
                 }
 
                 _disposedValue = true;
