@@ -124,13 +124,13 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator.Handles
             var v1 = Float3.Origin;
             float angle;
             Float3 cross = Float3.Cross(Float3.YAxis, this.Axis);
-            // For unit vectors, |Y x Axis| = sin(angle), so Asin only gives angles up to 90
-            // degrees. The threshold catches near-parallel axes, where the cross product is too
-            // small to normalize.
+            // For unit vectors, |Y x Axis| = sin(angle) and Axis.Y = cos(angle), so Atan2 gives
+            // angles up to 180 degrees. The threshold catches near-parallel axes, where the cross
+            // product is too small to normalize.
             if (cross.Magnitude2() > 0.0001f)
             {
+                angle = (float)Math.Atan2(cross.Magnitude(), this.Axis.Y);
                 v1 = cross.Normalize();
-                angle = (float)Math.Asin(cross.Magnitude());
             }
             else
             {

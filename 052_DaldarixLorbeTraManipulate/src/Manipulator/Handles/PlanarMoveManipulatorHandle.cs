@@ -118,15 +118,15 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator.Handles
             float angle;
 
             // The handle mesh is modelled lying in the Y plane, so it is rotated about Y cross
-            // normal to face the normal. The cross product's length is the sine of the angle, so
-            // Asin only covers 0 to 90 degrees; a normal of (0,-0.6,0.8) gets about 53 degrees
-            // rather than about 127.
+            // normal to face the normal. The cross product's length is the sine of the angle and
+            // the normal's Y component its cosine, so Atan2 covers 0 to 180 degrees; a normal of
+            // (0,-0.6,0.8) gets about 127 degrees.
             Float3 straightVec = Float3.Cross(Float3.YAxis, PlaneNormal);
 
             if (straightVec.Magnitude2() > 0.0001f)
             {
+                angle = (float)Math.Atan2(straightVec.Magnitude(), PlaneNormal.Y);
                 step = straightVec.Normalize();
-                angle = (float)Math.Asin(straightVec.Magnitude());
             }
             else if (PlaneNormal.Y > 0)
             {
