@@ -1071,17 +1071,28 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator
                             pickedNormal = this.ProjectDrawingManager.PickNormal(this.CurrentAnimationCurrents, this.CurrentAnimationAssetAccessor, this.lastControl, lastMousePosition,
                                                                              changedObjects, progressManager, out hasNormal);
                         }
+                        if (!hasNormal)
+                        {
+                            return;
+                        }
                         using (CurrentUiChanger.BeginCompositeCommand())
                         {
                             foreach (IWorldPositionableDataModel wpDataModel in EdittingData.Select(data => data as IWorldPositionableDataModel))
                             {
                                 // The rotation axis is perpendicular to both the current b axis
-                                // and the normal. The magnitude of the cross product is passed as
-                                // the rotation amount. For unit vectors 90 degrees apart, that
-                                // magnitude is 1.
+                                // and the normal. The magnitude of the cross product is the sine
+                                // and the dot product the cosine of the angle between them, so
+                                // Atan2 gives the angle to turn by.
                                 var oldAxis = wpDataModel.GetWorldMatrix().b;
                                 var axis = Float3.Cross(oldAxis, pickedNormal);
-                                var matrix = Matrix34.Rotation(axis.Magnitude(), axis.Normalize());
+                                var angle = (float)Math.Atan2(axis.Magnitude(), Float3.Dot(oldAxis, pickedNormal));
+                                if (axis.Magnitude() == 0)
+                                {
+                                    // Opposite vectors have no cross product; the half turn is
+                                    // made about the a axis instead.
+                                    axis = wpDataModel.GetWorldMatrix().a;
+                                }
+                                var matrix = Matrix34.Rotation(angle, axis.Normalize());
                                 // The translation part carries the object to the picked point. The
                                 // rotation is applied about the object's own origin, so the object
                                 // turns in place and is then moved.
@@ -1093,7 +1104,12 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator
                         // its frame ends up at the hit point and oriented to the normal.
                         Float3 oldAxis2 = Transform.b;
                         Float3 axis2 = Float3.Cross(oldAxis2, pickedNormal);
-                        Matrix34 matrix2 = Matrix34.Rotation(axis2.Magnitude(), axis2.Normalize());
+                        var angle2 = (float)Math.Atan2(axis2.Magnitude(), Float3.Dot(oldAxis2, pickedNormal));
+                        if (axis2.Magnitude() == 0)
+                        {
+                            axis2 = Transform.a;
+                        }
+                        Matrix34 matrix2 = Matrix34.Rotation(angle2, axis2.Normalize());
                         matrix2.d = pickedPosition - Transform.d;
                         SetPosition(transformMath.RotateAroundPoint(Transform, matrix2, Transform.d));
                         PostModify();

@@ -748,6 +748,11 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator
                         out normalValid);
                 }
 
+                if (!normalValid)
+                {
+                    return;
+                }
+
                 //Rotate to normal and move to new position
                 using (CurrentUiChanger.BeginCompositeCommand())
                 {
@@ -756,10 +761,16 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator
                         var cross = dataModel.GetWorldMatrix().b;
                         var axis = Float3.Cross(cross, normal);
                         // The cross product of the object's b axis and the picked normal gives the
-                        // rotation axis, and its length is passed as the rotation amount. For unit
-                        // vectors that length is the sine of the angle between them: perpendicular
-                        // vectors give 1, and parallel ones give 0, so no turn is requested.
-                        var rot = Matrix34.Rotation(axis.Magnitude(), axis.Normalize());
+                        // rotation axis. Its length is the sine and the dot product the cosine of the
+                        // angle between them, so Atan2 yields the angle itself: parallel vectors
+                        // give 0, so no turn is requested. Opposite vectors have no cross product,
+                        // so their half turn is made about the a axis.
+                        var angle = (float)Math.Atan2(axis.Magnitude(), Float3.Dot(cross, normal));
+                        if (axis.Magnitude() == 0)
+                        {
+                            axis = dataModel.GetWorldMatrix().a;
+                        }
+                        var rot = Matrix34.Rotation(angle, axis.Normalize());
                         // The translation part carries each object from its own origin to the
                         // picked point, so every selected object lands on that same point. For
                         // example, an object at (1,0,0) with a pick at (4,2,0) gets d = (3,2,0).
@@ -774,7 +785,12 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator
                 // way as the objects, so the handles match where they ended up.
                 var centerCross = CenterPosition.b;
                 var centerAxis = Float3.Cross(centerCross, normal);
-                var transform = Matrix34.Rotation(centerAxis.Magnitude(), centerAxis.Normalize());
+                var centerAngle = (float)Math.Atan2(centerAxis.Magnitude(), Float3.Dot(centerCross, normal));
+                if (centerAxis.Magnitude() == 0)
+                {
+                    centerAxis = CenterPosition.a;
+                }
+                var transform = Matrix34.Rotation(centerAngle, centerAxis.Normalize());
                 transform.d = newWorldPos - CenterPosition.d;
                 SetPosition(transformMath.RotateAroundPoint(CenterPosition, transform, CenterPosition.d));
                 PostModify();
