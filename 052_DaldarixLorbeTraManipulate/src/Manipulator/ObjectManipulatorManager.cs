@@ -59,8 +59,8 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator
 		private readonly CompassRoseManipulator compassRoseManipulator;
 
 		/// <summary>
-		/// The constructor writes this field directly, so the manipulators receive a view context
-		/// only once CurrentChanged fires.
+		/// The constructor writes this field directly, then passes it to the manipulators once
+		/// manipulatorList is built.
 		/// </summary>
 		private IViewBaseContext currentViewContext;
 		private IViewBaseContext CurrentViewContext
@@ -145,6 +145,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator
 				aimAndRotateManipulator,
 				compassRoseManipulator
 			};
+			this.CurrentViewContext = this.currentViewContext;
 		}
 
 		/// <summary>
