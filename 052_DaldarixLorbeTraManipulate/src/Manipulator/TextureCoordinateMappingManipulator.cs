@@ -59,9 +59,8 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator
 			}
 			set
 			{
-				// A value equal to the manipulator's own Transform is skipped, not one equal to
-				// the current texture matrix.
-				if (Transform.Equals(value))
+				// A value equal to the current texture matrix is skipped.
+				if (TexCoordMatrix.Equals(value))
 				{
 					return;
 				}
