@@ -87,7 +87,7 @@ namespace Daldarix.LorbeTra.Manipulate.Materials
                         (int)pbr3Extensions.cutoutOpacity.texture,
                         packageRoot,
                         tempFolderPath,
-                        TextureUsage.Bump);
+                        TextureUsage.Color);
                 }
                 catch { }
 
