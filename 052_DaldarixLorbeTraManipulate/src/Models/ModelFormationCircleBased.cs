@@ -112,7 +112,7 @@ namespace Daldarix.LorbeTra.Manipulate.Models
             }
 
             // Clamps the angle so the relative spacing never pushes a copy past the arc's range.
-            angle = Math.Min( radinasRange,
+            angle = Math.Min( CirclePatternData.MaxRadians,
                               angle + distOffset );
             var pos   = Matrix34.Rotation( angle,
                                            CirclePatternData.Distance.B );
