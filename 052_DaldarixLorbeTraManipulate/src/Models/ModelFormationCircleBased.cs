@@ -74,7 +74,7 @@ namespace Daldarix.LorbeTra.Manipulate.Models
                 // The loop runs once per whole index below the copy's position, so relative steps
                 // add up with the index.
                 for ( int i = 1;
-                      i <= t * ( ItemCount.X - 1 );
+                      i <= Math.Round( t * ( ItemCount.X - 1 ) );
                       i++ )
                 {
                     distOffset += angle * i;
@@ -86,7 +86,7 @@ namespace Daldarix.LorbeTra.Manipulate.Models
             if ( CirclePatternData.RelativeRotation )
             {
                 for ( int i = 1;
-                      i <= t * ( ItemCount.X - 1 );
+                      i <= Math.Round( t * ( ItemCount.X - 1 ) );
                       i++ )
                 {
                     rotation *= CirclePatternData.Rotation;
@@ -100,7 +100,7 @@ namespace Daldarix.LorbeTra.Manipulate.Models
             if ( CirclePatternData.RelativeScale )
             {
                 for ( int i = 1;
-                      i <= t * ( ItemCount.X - 1 );
+                      i <= Math.Round( t * ( ItemCount.X - 1 ) );
                       i++ )
                 {
                     scale *= CirclePatternData.Scale;

@@ -47,9 +47,9 @@ namespace Daldarix.LorbeTra.Manipulate.Models
         {
             // x, y and z are fractions in [0,1]; scaling by count - 1 turns them into per-axis
             // indices.
-            var t = x * ( ItemCount.X - 1 );
-            var w = y * ( ItemCount.Y - 1 );
-            var h = z * ( ItemCount.Z - 1 );
+            var t = (float)Math.Round( x * ( ItemCount.X - 1 ) );
+            var w = (float)Math.Round( y * ( ItemCount.Y - 1 ) );
+            var h = (float)Math.Round( z * ( ItemCount.Z - 1 ) );
             var model = base.GetMatrix( x );
             
             var rotation  = Matrix34.Identity;

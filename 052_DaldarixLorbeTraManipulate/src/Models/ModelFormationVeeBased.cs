@@ -79,7 +79,7 @@ namespace Daldarix.LorbeTra.Manipulate.Models
             {
                 // Index of this copy; its distance from the middle decides how many relative steps
                 // apply.
-                var p = t * ( ItemCount.X - 1 );
+                var p = (int)Math.Round( t * ( ItemCount.X - 1 ) );
                 
                 if ( ItemCount.X % 2 == 0 )
                 {
@@ -157,7 +157,7 @@ namespace Daldarix.LorbeTra.Manipulate.Models
                 // rotation compounds once per step outwards.
                 rotation = Matrix34.Identity;
 
-                var p = t * ( ItemCount.X - 1 );
+                var p = (int)Math.Round( t * ( ItemCount.X - 1 ) );
 
                 if ( ItemCount.X % 2 == 0 )
                 {
@@ -207,7 +207,7 @@ namespace Daldarix.LorbeTra.Manipulate.Models
                 // the same way.
                 scale = Matrix34.Identity;
 
-                var p = t * ( ItemCount.X - 1 );
+                var p = (int)Math.Round( t * ( ItemCount.X - 1 ) );
 
                 if ( ItemCount.X % 2 == 0 )
                 {
