@@ -16,13 +16,13 @@ namespace Daldarix.LorbeTra.Manipulate.Mouse
 
         public DelegatedMouseClickActor(MouseDownClickDelegate click, MouseDownClickDelegate consumptionDelegate)
         {
-            // Only the click delegate is stored, so TestWouldConsumeMouseDown here always returns
-            // false.
+            // Both delegates are stored; a null one is treated as not consuming or not handling.
             clickDelegate = click;
+            consumeDelegate = consumptionDelegate;
         }
 
         /// <summary>
-        /// This is ignored by the delegated mouse actor.
+        /// This defers to the consumption delegate, if one was given.
         /// </summary>
         public bool TestWouldConsumeMouseDown(IViewport viewport, Point mouseLocation)
         {
