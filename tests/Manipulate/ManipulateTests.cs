@@ -564,5 +564,24 @@ namespace Daldarix.Tests.Manipulate
 			Assert.Equal(new[] { "Root", "Lid", "Side", "Base" }, model.Parts.Select(p => p.Name));
 			Assert.Equal(Matrix34.Identity, model.MeshOffset);
 		});
+
+		[Fact]
+		public void MergeByMaterial_APartUnderAPartOfAnotherMaterial_IsMergedOnlyWithItsOwnMaterial() => InOpenDocument(() =>
+		{
+			var assets = document.Get<IProjectPackageDataStoreProvider>().ProjectDataStore.AssetWrapperStore;
+			foreach (var part in crate.Parts.Skip(1))
+			{
+				assets.UpdateValue(part.InventoryPart, Box());
+			}
+			var lid = crate.Parts.Single(p => p.Name == "Lid");
+			document.Get<IUndoRedoManager>().ChangeProperty(crate.Parts.Single(p => p.Name == "Base"), "Parent", lid);
+			var boxVertices = Box().Mesh.Vertices.Count;
+
+			view.Get<IPartMerger>().MergeAllPartsByMaterial(crate, new DummyProgressState());
+
+			var merged = crate.Parts.Where(p => p.InventoryPart != null).ToList();
+			Assert.Equal(new[] { project.Inventory.Materials.First(), project.Inventory.Materials.Last() }, merged.Select(p => p.Material));
+			Assert.Equal(new[] { 2 * boxVertices, boxVertices }, merged.Select(p => ((IMeshWrapper)assets.GetValue(p.InventoryPart)).Mesh.Vertices.Count));
+		});
 	}
 }

@@ -83,11 +83,14 @@ namespace Daldarix.LorbeTra.Manipulate.Operations
                 previousParts.Add(part);
             }
 
+            // Parts that belong to a group are merged only with their own group, never as a
+            // descendant of a part in another group.
+            var mergedSeparately = new HashSet<IPartInstanceDataModel>(materials.Values.SelectMany(v => v));
             foreach (var pair in materials)
             {
                 // Each group is merged with autoFindParent false, so every group lands under the
                 // model's first root joint.
-                MergeAndLog(pair.Value, GetLabel(pair.Key.Item1), pair.Key.Item2.Name, progressState);
+                MergeAndLog(pair.Value, GetLabel(pair.Key.Item1), pair.Key.Item2.Name, progressState, mergedSeparately);
             }
 
 
@@ -105,10 +108,11 @@ namespace Daldarix.LorbeTra.Manipulate.Operations
             } while (emptyParts.Any());
         }
 
-        private void MergeAndLog(List<IPartInstanceDataModel> parts, string groupLabel, string materialName, IProgressState progressState)
+        private void MergeAndLog(List<IPartInstanceDataModel> parts, string groupLabel, string materialName, IProgressState progressState,
+            ISet<IPartInstanceDataModel> mergedSeparately)
         {
             Log.Debug($"Merging {parts.Count} {groupLabel} Parts with material {materialName}.");
-            MergeParts(parts, materialName, false, progressState);
+            MergeParts(parts, materialName, false, progressState, mergedSeparately);
         }
 
         private string GetLabel(AppearanceGroupingMergeSets group)
@@ -131,6 +135,12 @@ namespace Daldarix.LorbeTra.Manipulate.Operations
 
         public void MergeParts(IEnumerable<IPartInstanceDataModel> partsToMerge, string newName, bool autoFindParent,
             IProgressState progressState)
+        {
+            MergeParts(partsToMerge, newName, autoFindParent, progressState, new HashSet<IPartInstanceDataModel>());
+        }
+
+        private void MergeParts(IEnumerable<IPartInstanceDataModel> partsToMerge, string newName, bool autoFindParent,
+            IProgressState progressState, ISet<IPartInstanceDataModel> mergedSeparately)
         {
             using (progressState.CreateTask(1.0f, ManipulateResource.PartMerger_Preparing_data_for_part_merging_ProgressState))
             {
@@ -160,7 +170,8 @@ namespace Daldarix.LorbeTra.Manipulate.Operations
 
                     // Descendants are merged too. A part and its child can both be selected, so
                     // the same part can appear twice; Distinct below removes the duplicates.
-                    flattenedPartsToMerge.AddRange(FlattenChildrenBottomUp(part));
+                    // Descendants in mergedSeparately, and their subtrees, are left to their own merge.
+                    flattenedPartsToMerge.AddRange(FlattenChildrenBottomUp(part, mergedSeparately));
                     flattenedPartsToMerge.Add(part);
                 }
             
@@ -400,12 +411,13 @@ namespace Daldarix.LorbeTra.Manipulate.Operations
         /// <summary>
         /// Depth-first pre-order: each child comes before its own descendants.
         /// </summary>
-        IEnumerable<IPartInstanceDataModel> FlattenChildrenBottomUp(IPartInstanceDataModel part)
+        IEnumerable<IPartInstanceDataModel> FlattenChildrenBottomUp(IPartInstanceDataModel part, ISet<IPartInstanceDataModel> skip)
         {
             foreach (var child in part.GetChildJoints())
             {
+                if (skip.Contains(child)) continue;
                 yield return child;
-                foreach (var c in FlattenChildrenBottomUp(child))
+                foreach (var c in FlattenChildrenBottomUp(child, skip))
                 {
                     yield return c;
                 }
