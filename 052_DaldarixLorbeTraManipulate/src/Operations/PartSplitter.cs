@@ -83,6 +83,8 @@ namespace Daldarix.LorbeTra.Manipulate.Operations
 
                     var dividedMeshes = MeshOperator.DivideIntoDiscreteMeshes(partMesh);
 
+                    var meshSettings = (MeshSettings)part.MeshSettings.Clone();
+
                     // Add the mirrored pieces when symmetry is forced
                     if (part.MeshSettings.ForceSymmetry)
                     {
@@ -93,10 +95,9 @@ namespace Daldarix.LorbeTra.Manipulate.Operations
                             dividedMeshes.Add(mirrorPiece);
                         }
 
-                        // This clears the flag on the settings object the new parts share below,
-                        // so they do not mirror again; the change is made directly and not through
-                        // the undo manager.
-                        part.MeshSettings.ForceSymmetry = false;
+                        // This clears the flag on the copied settings the new parts share below,
+                        // so they do not mirror again; the original part's settings are untouched.
+                        meshSettings.ForceSymmetry = false;
                     }
 
                     // Get the names of the sibling parts. We will need to make sure to run the new parts names through the name manager to avoid duplicates.
@@ -129,7 +130,7 @@ namespace Daldarix.LorbeTra.Manipulate.Operations
                                         AssetHandle = new PackagedMeshHandle(),
 
                                         // The material should be unchanged.
-                                        MeshSettings = part.MeshSettings
+                                        MeshSettings = meshSettings
                                         // All of the parameters should be unchanged.
                                         // All of the collision zones should be unchanged.
                                     };
@@ -166,6 +167,7 @@ namespace Daldarix.LorbeTra.Manipulate.Operations
                                         Material = docPartToSplit.Material,
                                         // Attach to the same mesh offset
                                         Parent = docPartToSplit.Parent,
+                                        Position = animPartToSplit.Position,
                                         MeshOffset = animPartToSplit.MeshOffset
                                         // All of the joint stuff should be unchanged initially.
                                     };
