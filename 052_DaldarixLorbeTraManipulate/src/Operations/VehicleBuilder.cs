@@ -382,7 +382,6 @@ namespace Daldarix.LorbeTra.Manipulate.Operations
                 var rootJointInfo = asWheels ? GetRootJointInfoForWheels() : GetRootJointInfoForCalipers();
 
                 BuildAndGatherJointVariantNodes(firstPart.Model, parts, rootJointInfo, true, out var DictionaryOfjointTypePartInstance);
-                var jointTypeToLocalAABBDictionary = ComputeAABB_By_JointTypes(firstPart.Model, DictionaryOfjointTypePartInstance);
 
                 var jointTypesOfSplittedParts = new List<JointTypes>(DictionaryOfjointTypePartInstance.Keys);
 
@@ -394,8 +393,10 @@ namespace Daldarix.LorbeTra.Manipulate.Operations
                     ApplySplitPartOnModelTree(parts[i], splitPartDataList[i], DictionaryOfjointTypePartInstance);
                 }
 
+                var jointTypeToLocalAABBDictionary = ComputeAABB_By_JointTypes(firstPart.Model, DictionaryOfjointTypePartInstance);
+
                 // This is the same parent-first ordering as when splitting from part descriptions.
-                // A joint becomes ready only once it has no parent or its gathered parent joint
+                // A joint becomes ready only once it has no gathered parent joint or that parent
                 // has been handled, so a caliper's pivot is settled before its wheel moves it.
                 while (jointTypesOfSplittedParts.Count > 0)
                 {
@@ -405,7 +406,7 @@ namespace Daldarix.LorbeTra.Manipulate.Operations
                     {
                         var part = DictionaryOfjointTypePartInstance[jointType];
 
-                        var isReady = part.Parent == null;
+                        var isReady = part.Parent == null || !DictionaryOfjointTypePartInstance.ReverseDictionary.ContainsKey((IPartInstanceDataModel)part.Parent);
 
                         if (part.Parent != null && (DictionaryOfjointTypePartInstance.ReverseDictionary.ContainsKey((IPartInstanceDataModel)part.Parent)))
                         {
@@ -761,10 +762,10 @@ namespace Daldarix.LorbeTra.Manipulate.Operations
 
                 // Move joints, so that the joints are located at the map's center.
                 var toBeRemoved = new List<JointTypes>(jointVariantPartDictionary.Keys);
-                // Joints are processed parent-first. A joint is ready when it has no parent, or
-                // when its parent is a gathered joint that a previous pass already took out of the
-                // list. Because of this, the pivot a caliper gets from its wheel child is set
-                // after the caliper's own centring.
+                // Joints are processed parent-first. A joint is ready when it has no gathered
+                // parent, or when its parent is a gathered joint that a previous pass already took
+                // out of the list. Because of this, the pivot a caliper gets from its wheel child
+                // is set after the caliper's own centring.
                 while (toBeRemoved.Count > 0)
                 {
                     var toBeRemovedOnThisStep = new List<JointTypes>();
@@ -772,7 +773,7 @@ namespace Daldarix.LorbeTra.Manipulate.Operations
                     foreach (var jointType in toBeRemoved)
                     {
                         var part = jointVariantPartDictionary[jointType];
-                        var isReady = part.Parent == null;
+                        var isReady = part.Parent == null || !jointVariantPartDictionary.ReverseDictionary.ContainsKey((IPartInstanceDataModel)part.Parent);
 
                         if (part.Parent != null && (jointVariantPartDictionary.ReverseDictionary.ContainsKey((IPartInstanceDataModel)part.Parent)))
                         {
