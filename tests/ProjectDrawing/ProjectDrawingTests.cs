@@ -14,6 +14,7 @@ using Daldarix.Common.DataModel.DataModels;
 using Daldarix.Common.DataModel.DataProvider;
 using Daldarix.Common.DataModel.Interfaces;
 using Daldarix.Common.DataModel.Manage;
+using Daldarix.Common.DataModel.Selections;
 using Daldarix.Common.Interfaces.Contexts;
 using Daldarix.Common.Interfaces.Draw;
 using Daldarix.Common.Interfaces.Progress;
@@ -25,6 +26,7 @@ using Daldarix.LorbeTra.Drawing.Interfaces;
 using Daldarix.LorbeTra.Drawing.MapStorage;
 using Daldarix.LorbeTra.Drawing.Pass;
 using Daldarix.LorbeTra.Drawing.Shell;
+using Daldarix.LorbeTra.ProjectDrawing.Controls;
 using Daldarix.LorbeTra.ProjectDrawing.Interfaces;
 using Daldarix.LorbeTra.ProjectDrawing.Manage;
 using Daldarix.ObjectPanarchy.Panarchy;
@@ -272,6 +274,23 @@ namespace Daldarix.Tests.ProjectDrawing
 
 			Assert.Equal(new[] { Tuple.Create(QueueFrameType.FullRedraw, 0), Tuple.Create(QueueFrameType.FullRedraw, 0),
 				Tuple.Create(QueueFrameType.AccumulationFrameVisible, 0), Tuple.Create(QueueFrameType.AccumulationFrameVisible, 1) }, drawn);
+		}
+
+		[Fact]
+		public void ViewController_QueuesNoFrameAfterTearDown()
+		{
+			var queueing = new Mock<IFrameQueueing>();
+			var controller = new ProjectViewDrawingControllerWpf(Mock.Of<IProjectSelection>(), queueing.Object, Mock.Of<IProjectCurrents>(),
+				document.Get<IProjectDocument>(), document.Get<IChanges>(), null, null, null);
+			var changer = document.Get<IUndoRedoManager>();
+			controller.OnBuiltUp(null);
+			changer.ChangeProperty(camera, "Name", "Side");
+			queueing.Verify(q => q.QueueFrameFor(controller), Times.Once());
+
+			controller.OnTearingDown();
+			changer.ChangeProperty(camera, "Name", "Top");
+
+			queueing.Verify(q => q.QueueFrameFor(controller), Times.Once());
 		}
 
 		[Fact]

@@ -1,3 +1,4 @@
+using System;
 using System.Windows;
 using Daldarix.Common.Asset.Direct3DWrapper;
 using Daldarix.Common.Base.Types;
@@ -260,39 +261,31 @@ namespace Daldarix.LorbeTra.ProjectDrawing.Controls
 		}
 
 		/// <summary>
-		/// Each of these changes queues a redraw. The handlers are anonymous and OnTearingDown
-		/// removes none of them.
+		/// Each of these changes queues a redraw. OnTearingDown removes the handler again.
 		/// </summary>
 		public void OnBuiltUp(string id)
 		{
-			projectCurrents.CurrentsChanged += delegate
-			{
-				FrameQueueing.QueueFrameFor(this);
-			};
-			projectDocument.Initialized += delegate
-			{
-				FrameQueueing.QueueFrameFor(this);
-			};
-			changes.ReferenceAdded += delegate
-			{
-				FrameQueueing.QueueFrameFor(this);
-			};
-			changes.ReferenceRemoved += delegate
-			{
-				FrameQueueing.QueueFrameFor(this);
-			};
-			changes.PropertyChanged += delegate
-			{
-				FrameQueueing.QueueFrameFor(this);
-			};
-			projectSelection.SelectionChanged += delegate
-			{
-				FrameQueueing.QueueFrameFor(this);
-			};
+			projectCurrents.CurrentsChanged += OnDrawingRelevantChange;
+			projectDocument.Initialized += OnDrawingRelevantChange;
+			changes.ReferenceAdded += OnDrawingRelevantChange;
+			changes.ReferenceRemoved += OnDrawingRelevantChange;
+			changes.PropertyChanged += OnDrawingRelevantChange;
+			projectSelection.SelectionChanged += OnDrawingRelevantChange;
 		}
 
 		public void OnTearingDown()
 		{
+			projectCurrents.CurrentsChanged -= OnDrawingRelevantChange;
+			projectDocument.Initialized -= OnDrawingRelevantChange;
+			changes.ReferenceAdded -= OnDrawingRelevantChange;
+			changes.ReferenceRemoved -= OnDrawingRelevantChange;
+			changes.PropertyChanged -= OnDrawingRelevantChange;
+			projectSelection.SelectionChanged -= OnDrawingRelevantChange;
+		}
+
+		private void OnDrawingRelevantChange(object sender, EventArgs e)
+		{
+			FrameQueueing.QueueFrameFor(this);
 		}
 
 		/// <summary>
