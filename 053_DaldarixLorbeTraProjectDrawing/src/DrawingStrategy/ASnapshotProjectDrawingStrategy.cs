@@ -16,10 +16,10 @@ namespace Daldarix.LorbeTra.ProjectDrawing.DrawingStrategy
     public abstract class ASnapshotProjectDrawingStrategy : AProjectDrawingStrategy
     {
         /// <summary>
-        /// Only stored here; nothing in these strategies reads it, so any effect depends on the
-        /// code that consumes the strategy.
+        /// Stored on the base strategy, so code reading the base property sees the same value;
+        /// nothing in these strategies reads it.
         /// </summary>
-        public bool ForceHideEnvironment { get; set; }
+        public new bool ForceHideEnvironment { get { return base.ForceHideEnvironment; } set { base.ForceHideEnvironment = value; } }
 
         public IGlobalDrawingSettings globalDrawingSettings { get; private set; }
 
