@@ -36,6 +36,8 @@ public class BackgroundUser : IDisposable
 
     private readonly IDeviceAdapterContext deviceAdapterContext;
 
+    private readonly IDeviceContext deviceContext;
+
     private readonly IGlobalDrawingSettings globalDrawingSettings;
 
     private MeshWrapper? groundPlane;
@@ -49,6 +51,7 @@ public class BackgroundUser : IDisposable
         this.toolKit = toolKit;
         this.deviceAdapterContext = deviceAdapterContext;
         this.globalDrawingSettings = globalDrawingSettings;
+        this.deviceContext = deviceContext;
         deviceContext.DeviceDisposingEvent += DeviceContextDeviceDisposing;
         deviceContext.DeviceLostEvent += DeviceContextDeviceLost;
         deviceContext.CleaningVram += DeviceContextCleaningVram;
@@ -954,6 +957,9 @@ public class BackgroundUser : IDisposable
             data.SphereMesh.Dispose();
             data.SphereMesh = null;
         }
+
+        data.SunSkyTexture?.Dispose();
+        data.SunSkyTexture = null;
     }
 
     private void DeviceContextDeviceDisposing(object? sender, EventArgs eventArgs)
@@ -985,7 +991,10 @@ public class BackgroundUser : IDisposable
         {
             if (disposing)
             {
-                this.groundPlane?.Dispose();
+                this.deviceContext.DeviceDisposingEvent -= DeviceContextDeviceDisposing;
+                this.deviceContext.DeviceLostEvent -= DeviceContextDeviceLost;
+                this.deviceContext.CleaningVram -= DeviceContextCleaningVram;
+                this.FlushData();
             }
 
             this._disposedValue = true;
