@@ -195,6 +195,18 @@ namespace Daldarix.Tests.ProjectDrawing
 			Assert.Empty(Drawables(pass).Select(d => d.Pickable).OfType<LightPickable>());
 		}
 
+		[Fact]
+		public void ViewportStrategy_DrawsADecalOnItsPart()
+		{
+			var part = Animated(coupe).Parts.Single();
+			var decal = new DecalDataModel { Name = "Stripe", Texture = new InventoryTextureDataModel { Name = "Stripe" }, Part = part };
+			((ModelSetDataModel)currents.CurrentModelSet).AddDecal(decal);
+
+			var pass = WorldPass(Strategy());
+
+			Assert.Equal(part.Guid, Drawables(pass).Single(d => d.Pickable is DecalPickable p && p.Data == decal).PartNodeGuid);
+		}
+
 		/// <summary>
 		/// The picking pass generator readies its pass on the device (pick buffers, pick-id
 		/// materials), so the pass is set up here as it would leave it: models picked as models.

@@ -365,9 +365,9 @@ namespace Daldarix.LorbeTra.ProjectDrawing.DrawingStrategy.StrategyComponents
 			IPickable decalPickable = null;
 			switch( drawingPass.DrawingState.PickTarget)
 			{
-				// A pass with no pick target draws no decals.
+				// A pass with no pick target draws decals without a pickable.
 				case PickTarget.None:
-					return (drawable.WorldMatrix);
+					break;
 
 				case PickTarget.AdvancedShadows:
 				case PickTarget.AmbientOcclusion:
