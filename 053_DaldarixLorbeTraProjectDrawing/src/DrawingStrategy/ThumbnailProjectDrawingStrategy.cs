@@ -239,103 +239,119 @@ private void HandleThumbnailObject(IDrawingPass drawingPass, IBaseDataModel data
                     if (textureUsageSet.DiffuseSurfaceMap != null && textureUsageSet.DiffuseSurfaceMap.TextureOperations != null)
                     {
                         // Each tiling factor is divided by the mean of TileS and TileT, so the
-                        // larger of the two lands near 1 on the fixed-size sphere. TileT is
-                        // divided after TileS has already changed, so it uses the new TileS. For
+                        // larger of the two lands near 1 on the fixed-size sphere. The mean is
+                        // taken once, before either factor changes, so both use the same value. For
                         // example, TileS=4 and TileT=2 give a mean of 3, so TileS becomes about
-                        // 1.333. TileT is then divided by 0.667+1=1.667 and becomes 1.2. If both
+                        // 1.333 and TileT about 0.667. If both
                         // factors are 0, the float division gives NaN rather than throwing.
-                        textureUsageSet.DiffuseSurfaceMap.TextureOperations.TileS /= textureUsageSet.DiffuseSurfaceMap.TextureOperations.TileS * 0.5f + textureUsageSet.DiffuseSurfaceMap.TextureOperations.TileT * 0.5f;
-                        textureUsageSet.DiffuseSurfaceMap.TextureOperations.TileT /= textureUsageSet.DiffuseSurfaceMap.TextureOperations.TileS * 0.5f + textureUsageSet.DiffuseSurfaceMap.TextureOperations.TileT * 0.5f;
+                        float mean = textureUsageSet.DiffuseSurfaceMap.TextureOperations.TileS * 0.5f + textureUsageSet.DiffuseSurfaceMap.TextureOperations.TileT * 0.5f;
+                        textureUsageSet.DiffuseSurfaceMap.TextureOperations.TileS /= mean;
+                        textureUsageSet.DiffuseSurfaceMap.TextureOperations.TileT /= mean;
                     }
 
                     if (textureUsageSet.SpecularSurfaceMap != null && textureUsageSet.SpecularSurfaceMap.TextureOperations != null)
                     {
-                        textureUsageSet.SpecularSurfaceMap.TextureOperations.TileS /= textureUsageSet.SpecularSurfaceMap.TextureOperations.TileS * 0.5f + textureUsageSet.SpecularSurfaceMap.TextureOperations.TileT * 0.5f;
-                        textureUsageSet.SpecularSurfaceMap.TextureOperations.TileT /= textureUsageSet.SpecularSurfaceMap.TextureOperations.TileS * 0.5f + textureUsageSet.SpecularSurfaceMap.TextureOperations.TileT * 0.5f;
+                        float mean = textureUsageSet.SpecularSurfaceMap.TextureOperations.TileS * 0.5f + textureUsageSet.SpecularSurfaceMap.TextureOperations.TileT * 0.5f;
+                        textureUsageSet.SpecularSurfaceMap.TextureOperations.TileS /= mean;
+                        textureUsageSet.SpecularSurfaceMap.TextureOperations.TileT /= mean;
                     }
 
                     if (textureUsageSet.BumpMap != null && textureUsageSet.BumpMap.TextureOperations != null)
                     {
-                        textureUsageSet.BumpMap.TextureOperations.TileS /= textureUsageSet.BumpMap.TextureOperations.TileS * 0.5f + textureUsageSet.BumpMap.TextureOperations.TileT * 0.5f;
-                        textureUsageSet.BumpMap.TextureOperations.TileT /= textureUsageSet.BumpMap.TextureOperations.TileS * 0.5f + textureUsageSet.BumpMap.TextureOperations.TileT * 0.5f;
+                        float mean = textureUsageSet.BumpMap.TextureOperations.TileS * 0.5f + textureUsageSet.BumpMap.TextureOperations.TileT * 0.5f;
+                        textureUsageSet.BumpMap.TextureOperations.TileS /= mean;
+                        textureUsageSet.BumpMap.TextureOperations.TileT /= mean;
                     }
 
                     if (textureUsageSet.TransparencyMap != null && textureUsageSet.TransparencyMap.TextureOperations != null)
                     {
-                        textureUsageSet.TransparencyMap.TextureOperations.TileS /= textureUsageSet.TransparencyMap.TextureOperations.TileS * 0.5f + textureUsageSet.TransparencyMap.TextureOperations.TileT * 0.5f;
-                        textureUsageSet.TransparencyMap.TextureOperations.TileT /= textureUsageSet.TransparencyMap.TextureOperations.TileS * 0.5f + textureUsageSet.TransparencyMap.TextureOperations.TileT * 0.5f;
+                        float mean = textureUsageSet.TransparencyMap.TextureOperations.TileS * 0.5f + textureUsageSet.TransparencyMap.TextureOperations.TileT * 0.5f;
+                        textureUsageSet.TransparencyMap.TextureOperations.TileS /= mean;
+                        textureUsageSet.TransparencyMap.TextureOperations.TileT /= mean;
                     }
 
                     if (textureUsageSet.AnisotropicMap != null && textureUsageSet.AnisotropicMap.TextureOperations != null)
                     {
-                        textureUsageSet.AnisotropicMap.TextureOperations.TileS /= textureUsageSet.AnisotropicMap.TextureOperations.TileS * 0.5f + textureUsageSet.AnisotropicMap.TextureOperations.TileT * 0.5f;
-                        textureUsageSet.AnisotropicMap.TextureOperations.TileT /= textureUsageSet.AnisotropicMap.TextureOperations.TileS * 0.5f + textureUsageSet.AnisotropicMap.TextureOperations.TileT * 0.5f;
+                        float mean = textureUsageSet.AnisotropicMap.TextureOperations.TileS * 0.5f + textureUsageSet.AnisotropicMap.TextureOperations.TileT * 0.5f;
+                        textureUsageSet.AnisotropicMap.TextureOperations.TileS /= mean;
+                        textureUsageSet.AnisotropicMap.TextureOperations.TileT /= mean;
                     }
 
                     if (textureUsageSet.AnisotropicRotationMap != null && textureUsageSet.AnisotropicRotationMap.TextureOperations != null)
                     {
-                        textureUsageSet.AnisotropicRotationMap.TextureOperations.TileS /= textureUsageSet.AnisotropicRotationMap.TextureOperations.TileS * 0.5f + textureUsageSet.AnisotropicRotationMap.TextureOperations.TileT * 0.5f;
-                        textureUsageSet.AnisotropicRotationMap.TextureOperations.TileT /= textureUsageSet.AnisotropicRotationMap.TextureOperations.TileS * 0.5f + textureUsageSet.AnisotropicRotationMap.TextureOperations.TileT * 0.5f;
+                        float mean = textureUsageSet.AnisotropicRotationMap.TextureOperations.TileS * 0.5f + textureUsageSet.AnisotropicRotationMap.TextureOperations.TileT * 0.5f;
+                        textureUsageSet.AnisotropicRotationMap.TextureOperations.TileS /= mean;
+                        textureUsageSet.AnisotropicRotationMap.TextureOperations.TileT /= mean;
                     }
 
                     if (textureUsageSet.FlakeColorMap != null && textureUsageSet.FlakeColorMap.TextureOperations != null)
                     {
-                        textureUsageSet.FlakeColorMap.TextureOperations.TileS /= textureUsageSet.FlakeColorMap.TextureOperations.TileS * 0.5f + textureUsageSet.FlakeColorMap.TextureOperations.TileT * 0.5f;
-                        textureUsageSet.FlakeColorMap.TextureOperations.TileT /= textureUsageSet.FlakeColorMap.TextureOperations.TileS * 0.5f + textureUsageSet.FlakeColorMap.TextureOperations.TileT * 0.5f;
+                        float mean = textureUsageSet.FlakeColorMap.TextureOperations.TileS * 0.5f + textureUsageSet.FlakeColorMap.TextureOperations.TileT * 0.5f;
+                        textureUsageSet.FlakeColorMap.TextureOperations.TileS /= mean;
+                        textureUsageSet.FlakeColorMap.TextureOperations.TileT /= mean;
                     }
 
                     if (textureUsageSet.FlakeCoverageMap != null && textureUsageSet.FlakeCoverageMap.TextureOperations != null)
                     {
-                        textureUsageSet.FlakeCoverageMap.TextureOperations.TileS /= textureUsageSet.FlakeCoverageMap.TextureOperations.TileS * 0.5f + textureUsageSet.FlakeCoverageMap.TextureOperations.TileT * 0.5f;
-                        textureUsageSet.FlakeCoverageMap.TextureOperations.TileT /= textureUsageSet.FlakeCoverageMap.TextureOperations.TileS * 0.5f + textureUsageSet.FlakeCoverageMap.TextureOperations.TileT * 0.5f;
+                        float mean = textureUsageSet.FlakeCoverageMap.TextureOperations.TileS * 0.5f + textureUsageSet.FlakeCoverageMap.TextureOperations.TileT * 0.5f;
+                        textureUsageSet.FlakeCoverageMap.TextureOperations.TileS /= mean;
+                        textureUsageSet.FlakeCoverageMap.TextureOperations.TileT /= mean;
                     }
 
                     if (textureUsageSet.FlakeRoughnessMap != null && textureUsageSet.FlakeRoughnessMap.TextureOperations != null)
                     {
-                        textureUsageSet.FlakeRoughnessMap.TextureOperations.TileS /= textureUsageSet.FlakeRoughnessMap.TextureOperations.TileS * 0.5f + textureUsageSet.FlakeRoughnessMap.TextureOperations.TileT * 0.5f;
-                        textureUsageSet.FlakeRoughnessMap.TextureOperations.TileT /= textureUsageSet.FlakeRoughnessMap.TextureOperations.TileS * 0.5f + textureUsageSet.FlakeRoughnessMap.TextureOperations.TileT * 0.5f;
+                        float mean = textureUsageSet.FlakeRoughnessMap.TextureOperations.TileS * 0.5f + textureUsageSet.FlakeRoughnessMap.TextureOperations.TileT * 0.5f;
+                        textureUsageSet.FlakeRoughnessMap.TextureOperations.TileS /= mean;
+                        textureUsageSet.FlakeRoughnessMap.TextureOperations.TileT /= mean;
                     }
 
                     if (textureUsageSet.FlakeSizeMap != null && textureUsageSet.FlakeSizeMap.TextureOperations != null)
                     {
-                        textureUsageSet.FlakeSizeMap.TextureOperations.TileS /= textureUsageSet.FlakeSizeMap.TextureOperations.TileS * 0.5f + textureUsageSet.FlakeSizeMap.TextureOperations.TileT * 0.5f;
-                        textureUsageSet.FlakeSizeMap.TextureOperations.TileT /= textureUsageSet.FlakeSizeMap.TextureOperations.TileS * 0.5f + textureUsageSet.FlakeSizeMap.TextureOperations.TileT * 0.5f;
+                        float mean = textureUsageSet.FlakeSizeMap.TextureOperations.TileS * 0.5f + textureUsageSet.FlakeSizeMap.TextureOperations.TileT * 0.5f;
+                        textureUsageSet.FlakeSizeMap.TextureOperations.TileS /= mean;
+                        textureUsageSet.FlakeSizeMap.TextureOperations.TileT /= mean;
                     }
 
                     if (textureUsageSet.FlipFlopAmountMap != null && textureUsageSet.FlipFlopAmountMap.TextureOperations != null)
                     {
-                        textureUsageSet.FlipFlopAmountMap.TextureOperations.TileS /= textureUsageSet.FlipFlopAmountMap.TextureOperations.TileS * 0.5f + textureUsageSet.FlipFlopAmountMap.TextureOperations.TileT * 0.5f;
-                        textureUsageSet.FlipFlopAmountMap.TextureOperations.TileT /= textureUsageSet.FlipFlopAmountMap.TextureOperations.TileS * 0.5f + textureUsageSet.FlipFlopAmountMap.TextureOperations.TileT * 0.5f;
+                        float mean = textureUsageSet.FlipFlopAmountMap.TextureOperations.TileS * 0.5f + textureUsageSet.FlipFlopAmountMap.TextureOperations.TileT * 0.5f;
+                        textureUsageSet.FlipFlopAmountMap.TextureOperations.TileS /= mean;
+                        textureUsageSet.FlipFlopAmountMap.TextureOperations.TileT /= mean;
                     }
 
                     if (textureUsageSet.FlipFlopColorMap != null && textureUsageSet.FlipFlopColorMap.TextureOperations != null)
                     {
-                        textureUsageSet.FlipFlopColorMap.TextureOperations.TileS /= textureUsageSet.FlipFlopColorMap.TextureOperations.TileS * 0.5f + textureUsageSet.FlipFlopColorMap.TextureOperations.TileT * 0.5f;
-                        textureUsageSet.FlipFlopColorMap.TextureOperations.TileT /= textureUsageSet.FlipFlopColorMap.TextureOperations.TileS * 0.5f + textureUsageSet.FlipFlopColorMap.TextureOperations.TileT * 0.5f;
+                        float mean = textureUsageSet.FlipFlopColorMap.TextureOperations.TileS * 0.5f + textureUsageSet.FlipFlopColorMap.TextureOperations.TileT * 0.5f;
+                        textureUsageSet.FlipFlopColorMap.TextureOperations.TileS /= mean;
+                        textureUsageSet.FlipFlopColorMap.TextureOperations.TileT /= mean;
                     }
 
                     if (textureUsageSet.ClearCoatMap != null && textureUsageSet.ClearCoatMap.TextureOperations != null)
                     {
-                        textureUsageSet.ClearCoatMap.TextureOperations.TileS /= textureUsageSet.ClearCoatMap.TextureOperations.TileS * 0.5f + textureUsageSet.ClearCoatMap.TextureOperations.TileT * 0.5f;
-                        textureUsageSet.ClearCoatMap.TextureOperations.TileT /= textureUsageSet.ClearCoatMap.TextureOperations.TileS * 0.5f + textureUsageSet.ClearCoatMap.TextureOperations.TileT * 0.5f;
+                        float mean = textureUsageSet.ClearCoatMap.TextureOperations.TileS * 0.5f + textureUsageSet.ClearCoatMap.TextureOperations.TileT * 0.5f;
+                        textureUsageSet.ClearCoatMap.TextureOperations.TileS /= mean;
+                        textureUsageSet.ClearCoatMap.TextureOperations.TileT /= mean;
                     }
 
                     if (textureUsageSet.ClearCoatRoughnessMap != null && textureUsageSet.ClearCoatRoughnessMap.TextureOperations != null)
                     {
-                        textureUsageSet.ClearCoatRoughnessMap.TextureOperations.TileS /= textureUsageSet.ClearCoatRoughnessMap.TextureOperations.TileS * 0.5f + textureUsageSet.ClearCoatRoughnessMap.TextureOperations.TileT * 0.5f;
-                        textureUsageSet.ClearCoatRoughnessMap.TextureOperations.TileT /= textureUsageSet.ClearCoatRoughnessMap.TextureOperations.TileS * 0.5f + textureUsageSet.ClearCoatRoughnessMap.TextureOperations.TileT * 0.5f;
+                        float mean = textureUsageSet.ClearCoatRoughnessMap.TextureOperations.TileS * 0.5f + textureUsageSet.ClearCoatRoughnessMap.TextureOperations.TileT * 0.5f;
+                        textureUsageSet.ClearCoatRoughnessMap.TextureOperations.TileS /= mean;
+                        textureUsageSet.ClearCoatRoughnessMap.TextureOperations.TileT /= mean;
                     }
 
                     if (textureUsageSet.ClearCoatNormalMap != null && textureUsageSet.ClearCoatNormalMap.TextureOperations != null)
                     {
-                        textureUsageSet.ClearCoatNormalMap.TextureOperations.TileS /= textureUsageSet.ClearCoatNormalMap.TextureOperations.TileS * 0.5f + textureUsageSet.ClearCoatNormalMap.TextureOperations.TileT * 0.5f;
-                        textureUsageSet.ClearCoatNormalMap.TextureOperations.TileT /= textureUsageSet.ClearCoatNormalMap.TextureOperations.TileS * 0.5f + textureUsageSet.ClearCoatNormalMap.TextureOperations.TileT * 0.5f;
+                        float mean = textureUsageSet.ClearCoatNormalMap.TextureOperations.TileS * 0.5f + textureUsageSet.ClearCoatNormalMap.TextureOperations.TileT * 0.5f;
+                        textureUsageSet.ClearCoatNormalMap.TextureOperations.TileS /= mean;
+                        textureUsageSet.ClearCoatNormalMap.TextureOperations.TileT /= mean;
                     }
 
                     if (textureUsageSet.EmissiveMap != null && textureUsageSet.EmissiveMap.TextureOperations != null)
                     {
-                        textureUsageSet.EmissiveMap.TextureOperations.TileS /= textureUsageSet.EmissiveMap.TextureOperations.TileS * 0.5f + textureUsageSet.EmissiveMap.TextureOperations.TileT * 0.5f;
-                        textureUsageSet.EmissiveMap.TextureOperations.TileT /= textureUsageSet.EmissiveMap.TextureOperations.TileS * 0.5f + textureUsageSet.EmissiveMap.TextureOperations.TileT * 0.5f;
+                        float mean = textureUsageSet.EmissiveMap.TextureOperations.TileS * 0.5f + textureUsageSet.EmissiveMap.TextureOperations.TileT * 0.5f;
+                        textureUsageSet.EmissiveMap.TextureOperations.TileS /= mean;
+                        textureUsageSet.EmissiveMap.TextureOperations.TileT /= mean;
                     }
 
                     UserMaterial userMaterial = itm.Material;
