@@ -43,6 +43,8 @@ namespace Daldarix.Plugin.Hdrls
 
         private bool disposed;
 
+        private readonly object syncRoot = new object();
+
         /// <summary>
         /// If the library or its function is not found, this returns without a messageFunction or a
         /// timer.
@@ -106,31 +108,34 @@ namespace Daldarix.Plugin.Hdrls
 
         protected virtual void Dispose(bool disposing)
         {
-            if (disposed)
-                return;
-
-            // The timer is a managed object, so it is released only on explicit Dispose and not
-            // from the finalizer.
-            if (disposing)
+            lock (syncRoot)
             {
-                timer?.Dispose();
-                timer = null;
-            }
+                if (disposed)
+                    return;
 
-            if (hModule != IntPtr.Zero)
-            {
-                // HDRLS_MSG_EXIT must go out before FreeLibrary, because the delegate points into
-                // the module being unloaded.
-                messageFunction(eDllMsg.HDRLS_MSG_EXIT, 0, 0);
-                NativeMethods.FreeLibrary(hModule);
-            }
+                // The timer is a managed object, so it is released only on explicit Dispose and not
+                // from the finalizer.
+                if (disposing)
+                {
+                    timer?.Dispose();
+                    timer = null;
+                }
 
-            if (byteBuffer != IntPtr.Zero)
-            {
-                Marshal.FreeHGlobal(byteBuffer);
-            }
+                if (hModule != IntPtr.Zero)
+                {
+                    // HDRLS_MSG_EXIT must go out before FreeLibrary, because the delegate points into
+                    // the module being unloaded.
+                    messageFunction?.Invoke(eDllMsg.HDRLS_MSG_EXIT, 0, 0);
+                    NativeMethods.FreeLibrary(hModule);
+                }
 
-            disposed = true;
+                if (byteBuffer != IntPtr.Zero)
+                {
+                    Marshal.FreeHGlobal(byteBuffer);
+                }
+
+                disposed = true;
+            }
         }
 
         public eDllReturn Message(eDllMsg msg, long param1, long param2)
@@ -191,11 +196,14 @@ namespace Daldarix.Plugin.Hdrls
         {
             get
             {
-                // Cleared first so a call that writes nothing reads as not visible.
-                Marshal.WriteInt32(byteBuffer, 0);
+                lock (syncRoot)
+                {
+                    // Cleared first so a call that writes nothing reads as not visible.
+                    Marshal.WriteInt32(byteBuffer, 0);
 
-                return Message(eDllMsg.HDRLS_MSG_IS_VISIBLE, (long) byteBuffer, 0) == eDllReturn.HDRLS_OK
-                       && Marshal.ReadInt32(byteBuffer) != 0;
+                    return Message(eDllMsg.HDRLS_MSG_IS_VISIBLE, (long) byteBuffer, 0) == eDllReturn.HDRLS_OK
+                           && Marshal.ReadInt32(byteBuffer) != 0;
+                }
             }
             set
             {
@@ -211,20 +219,23 @@ namespace Daldarix.Plugin.Hdrls
         {
             get
             {
-                // Cleared so a null pointer after the call means no project; that case and
-                // failures return null.
-                Marshal.WriteIntPtr(byteBuffer, IntPtr.Zero);
-
                 string xml = null;
 
-                if (Message(eDllMsg.HDRLS_MSG_SAVE_PROJECT, (long)byteBuffer, (long)byteBuffer + 16) ==
-                    eDllReturn.HDRLS_OK)
+                lock (syncRoot)
                 {
-                    var pString = Marshal.ReadIntPtr(byteBuffer);
-                    if (pString != IntPtr.Zero)
+                    // Cleared so a null pointer after the call means no project; that case and
+                    // failures return null.
+                    Marshal.WriteIntPtr(byteBuffer, IntPtr.Zero);
+
+                    if (Message(eDllMsg.HDRLS_MSG_SAVE_PROJECT, (long)byteBuffer, (long)byteBuffer + 16) ==
+                        eDllReturn.HDRLS_OK)
                     {
-                        xml = Marshal.PtrToStringAnsi(pString);
-                        Message(eDllMsg.HDRLS_MSG_FREE_HDRLS_ALLOCATED_MEMORY, (long)pString, 0);
+                        var pString = Marshal.ReadIntPtr(byteBuffer);
+                        if (pString != IntPtr.Zero)
+                        {
+                            xml = Marshal.PtrToStringAnsi(pString);
+                            Message(eDllMsg.HDRLS_MSG_FREE_HDRLS_ALLOCATED_MEMORY, (long)pString, 0);
+                        }
                     }
                 }
 
@@ -286,9 +297,12 @@ namespace Daldarix.Plugin.Hdrls
             u = 1 - u;
 
             var uv = new[] {(float) u, (float) v};
-            Marshal.Copy(uv, 0, byteBuffer, 2);
+            lock (syncRoot)
+            {
+                Marshal.Copy(uv, 0, byteBuffer, 2);
 
-            return Message(eDllMsg.HDRLS_MSG_POSITION_NODE, Marshal.ReadInt64(byteBuffer), 0) == eDllReturn.HDRLS_OK;
+                return Message(eDllMsg.HDRLS_MSG_POSITION_NODE, Marshal.ReadInt64(byteBuffer), 0) == eDllReturn.HDRLS_OK;
+            }
         }
 
         public bool SelectLight(double u, double v)
@@ -297,9 +311,12 @@ namespace Daldarix.Plugin.Hdrls
             u = 1 - u;
 
             var uv = new[] { (float)u, (float)v };
-            Marshal.Copy(uv, 0, byteBuffer, 2);
+            lock (syncRoot)
+            {
+                Marshal.Copy(uv, 0, byteBuffer, 2);
 
-            return Message(eDllMsg.HDRLS_MSG_SELECT_NODE, Marshal.ReadInt64(byteBuffer), 0) == eDllReturn.HDRLS_OK;
+                return Message(eDllMsg.HDRLS_MSG_SELECT_NODE, Marshal.ReadInt64(byteBuffer), 0) == eDllReturn.HDRLS_OK;
+            }
         }
 
         /// <summary>
@@ -308,12 +325,18 @@ namespace Daldarix.Plugin.Hdrls
         /// </summary>
         private void OnTimer(object sender)
         {
-            // Check for change
-            if (timer == null)
-                return;
+            bool visible;
+            lock (syncRoot)
+            {
+                // Check for change
+                if (timer == null)
+                    return;
+
+                visible = IsVisible;
+            }
 
             // Flipping on a mismatch leaves _isVisible equal to the value just read.
-            if (IsVisible != _isVisible)
+            if (visible != _isVisible)
             {
                 _isVisible = !_isVisible;
             }
@@ -322,10 +345,13 @@ namespace Daldarix.Plugin.Hdrls
             if (OnVisibilityChanged != null)
                 OnVisibilityChanged(_isVisible);
 
-            if (timer != null)
+            lock (syncRoot)
             {
-                // Re-armed after the handlers, so the next tick comes 250 ms after this one ends.
-                timer.Change(250, -1);
+                if (timer != null)
+                {
+                    // Re-armed after the handlers, so the next tick comes 250 ms after this one ends.
+                    timer.Change(250, -1);
+                }
             }
         }
 
