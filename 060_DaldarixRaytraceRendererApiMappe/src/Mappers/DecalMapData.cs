@@ -270,11 +270,12 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
 			{
 				//Each part instance updater manages its own local attaches.
 				IPartMapMultiLayerUpdater partInstanceUpdater = documentMapUpdater.FindPartMapUpdater(attach.PartInstance);
+				if (partInstanceUpdater == null)
+					continue;
 
 				if (DecalDataModel.Active)
 				{
-					// FindPartMapUpdater is not null-checked here, so every attached part must
-					// still have an updater.
+					// Entries whose part no longer has an updater are skipped above.
 					partInstanceUpdater.ShowDecal(attach.InstanceName);
 				}
 				else
