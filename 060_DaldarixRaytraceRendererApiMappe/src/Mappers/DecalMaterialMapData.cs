@@ -266,12 +266,18 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
 
                 if (newMaterial == null)
                 {
-                    // The fallback here is a white matte material, not the Ds PBR default used in
-                    // CreateData.
-                    newMaterial = new MatteMaterial
+                    // The fallback here is the same white Ds PBR default used in CreateData.
+                    string matePbrMaterialId = DsPbrMaterialDefinitionParser.DefaultMaterialId;
+                    newMaterial = new DsPbrMaterial
                     {
-                        DiffuseColor = Color3F.White
+                        IsPredefined = true,
+                        MaterialSubType = matePbrMaterialId,
+                        MaterialDefinitionInfo = DsPbrMaterialDefinitionParser.GetMaterialDefinitionInfo(matePbrMaterialId)
                     };
+                    var newDsPbr = (DsPbrMaterial)newMaterial;
+                    newDsPbr.CopyDefaultsToMaterialParameters();
+                    newDsPbr.SetValue(DsPbrMaterial.DiffuseMapParameterName, Color3F.White);
+                    newDsPbr.SetValue(DsPbrMaterial.RoughnessMapParameterName, 1.0f);
                 }
 
                 MaterialImplInfo oimp = CurrentMaterialImpl;
