@@ -475,6 +475,7 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
 
         public void UpdateUVProjection()
         {
+            if (isDestroyed) return;
             using (var trans = PushTransaction())
             {
                 var mapping = GetCurrentCoordinateMapping();
@@ -497,7 +498,10 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
                     coordinateProjectionCurrentFunction = coordSource.FunctionDecl;
                 }
                 // Redeclared so the projector points at the current shader setup.
-                trans.DeclareProjector(ProjectorName, InstanceName, CoordinateTransformName);
+                if (instanceCreated)
+                {
+                    trans.DeclareProjector(ProjectorName, InstanceName, CoordinateTransformName);
+                }
             }
         }
 
