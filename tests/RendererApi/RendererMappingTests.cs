@@ -228,6 +228,21 @@ namespace Daldarix.Tests.RendererApi
 		}
 
 		[Fact]
+		public void DocumentMapper_KeepsTheDefaultWhiteTextureWhileASecondOwnerUsesIt()
+		{
+			var white = new Mock<ITextureMapper>();
+			var documentMapper = new DocumentMapper(Mock.Of<IContext>(c => c.Get<ITextureMapper>() == white.Object), Mock.Of<IAnimationDataProvider>());
+			var transaction = Mock.Of<ITransactionApi>();
+			var first = Mock.Of<INodeMapper>();
+
+			documentMapper.FindOrBuildDefaultWhiteTexture(first, transaction);
+			Assert.Same(white.Object, documentMapper.FindOrBuildDefaultWhiteTexture(Mock.Of<INodeMapper>(), transaction));
+			documentMapper.UnRegisterMap(transaction, first, white.Object);
+
+			white.Verify(t => t.Destroy(It.IsAny<ITransactionApi>()), Times.Never());
+		}
+
+		[Fact]
 		public void Renderer_DeliversFramesOfTheTargetsSize()
 		{
 			var api = InitializeRenderer().RendererApi;

@@ -106,14 +106,17 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
         public ITextureMapper FindOrBuildDefaultWhiteTexture(INodeMapper mapperToRegisterOn, ITransactionApi transaction)
         {
             if (defaultWhiteTexture != null)
+            {
+                RegisterMapper(mapperToRegisterOn, defaultWhiteTexture);
                 return defaultWhiteTexture;
+            }
 
             defaultWhiteTexture = context.Get<ITextureMapper>();
             defaultWhiteTexture.MapDefaultWhiteTexture(transaction);
             allMaps.Add(defaultWhiteTexture);
 
-            // Registers only the first requester. Later callers receive the cached texture without
-            // being registered, so it can be deleted once that first owner unregisters.
+            // Registers the first requester. Later callers are registered when they receive the
+            // cached texture, so it stays alive while any of them uses it.
             RegisterMapper(mapperToRegisterOn, defaultWhiteTexture);
 
             return defaultWhiteTexture;
@@ -126,7 +129,10 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
         public ITextureMapper FindOrBuildDefaultFullWhiteTexture(INodeMapper mapperToRegisterOn, ITransactionApi transaction, Int2 resolution)
         {
             if (defaultWhiteTexture != null)
+            {
+                RegisterMapper(mapperToRegisterOn, defaultWhiteTexture);
                 return defaultWhiteTexture;
+            }
 
             defaultWhiteTexture = context.Get<ITextureMapper>();
             defaultWhiteTexture.MapDefaultFullWhiteTexture(transaction, resolution);
