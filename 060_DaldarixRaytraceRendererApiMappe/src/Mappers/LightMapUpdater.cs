@@ -88,8 +88,8 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
         /// </summary>
         public override void CeaseMapping()
         {
-            // Unsubscribes the exact handlers StartMapping added. The watcher is dropped here but
-            // not disposed; Dispose releases it.
+            // Unsubscribes the exact handlers StartMapping added. The watcher is disposed and
+            // dropped here; StartMapping creates a new one.
             if (!IsMapping) return;
 
             IsMapping = false;
@@ -100,6 +100,7 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
             if (null != _positionWatcher)
             {
                 _positionWatcher.PositionChanged -= PositionWatcherPositionChanged;
+                _positionWatcher.Dispose();
                 _positionWatcher = null;
             }
         }
