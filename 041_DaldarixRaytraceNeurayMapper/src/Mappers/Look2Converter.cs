@@ -103,7 +103,7 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
 						specularMultiplier = specularMultiplier + (material.FresnelParameters.y / specularBaseAverage) * material.DiffuseColor.Average();
 					material2.DiffuseColor *= material.FresnelParameters.x;
 					material2.Brdf0DegreeRefl = material.FresnelParameters.x / specularMultiplier;
-					material2.ReflColor = (exportSpecularBaseColor * specularMultiplier) + material.DiffuseColor;
+					material2.ReflColor = (exportSpecularBaseColor * specularMultiplier) + material2.DiffuseColor;
 					material2.Reflectivity = material2.ReflColor.Max() > 0.0f ? 1.0f : 0.0f;
 				}
 				else

@@ -171,7 +171,7 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
                     newMaterial.DiffuseColor *= material.FresnelParameters.x;
 
                     newMaterial.Brdf0DegreeRefl = (material.FresnelParameters.x / brdfFresnelAmount);
-                    newMaterial.ReflColor = baseReflectionColour * brdfFresnelAmount + material.DiffuseColor;
+                    newMaterial.ReflColor = baseReflectionColour * brdfFresnelAmount + newMaterial.DiffuseColor;
                     newMaterial.Reflectivity = (newMaterial.ReflColor.Max() > 0.0f ? 1.0f : 0.0f);
                 }
 
