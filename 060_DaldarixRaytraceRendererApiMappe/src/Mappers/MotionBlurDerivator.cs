@@ -85,7 +85,7 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
             {
                 trans.BuildFromMatrices(new Matrix34[] { prevCalc, nextCalc }, TIMEDIFF);
                 if (details.CameraAddMotionTransforms)
-                    AddMotionTransforms(animPart, trans, prevCalc, nextCalc, details, 2);
+                    AddMotionTransforms(animPart, trans, prevCalc, nextCalc, details, 2, true);
             }
 
             return trans;
@@ -119,7 +119,7 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
         /// start and end poses. transformCount must be at least 2, or the writes to slots 0 and 1
         /// go out of range.
         /// </summary>
-        public void AddMotionTransforms(IWorldPositionableDataModel animPart, InstanceTransform trans, Matrix34 a, Matrix34 b, RendererApiDetails details, int transformCount=7)
+        public void AddMotionTransforms(IWorldPositionableDataModel animPart, InstanceTransform trans, Matrix34 a, Matrix34 b, RendererApiDetails details, int transformCount=7, bool worldSpace = false)
         {
             trans.MotionTransforms = new Matrix34[transformCount];
             trans.MotionTransforms[0] = a;
@@ -136,9 +136,14 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
                 // Even spacing over the window: with 4 keyframes and TIMEDIFF 0.06 the step is
                 // 0.02, giving samples at 0, 0.02, 0.04 and 0.06.
                 float step = TIMEDIFF / (keyframeCount - 1);
+                // Samples are taken in the space of the passed poses: world when worldSpace is
+                // set, local otherwise.
                 for (int index = 0; index < keyframeCount; ++index)
                 {
-                    trans.MotionTransforms[index] = worldTransformCalc.GetLocalMatrix(animPart, animationPlaybackManager.CurrentTime + step * index);
+                    float sampleTime = animationPlaybackManager.CurrentTime + step * index;
+                    trans.MotionTransforms[index] = worldSpace
+                        ? worldTransformCalc.GetWorldMatrix(animPart, sampleTime)
+                        : worldTransformCalc.GetLocalMatrix(animPart, sampleTime);
                 }
                 return;
             }
