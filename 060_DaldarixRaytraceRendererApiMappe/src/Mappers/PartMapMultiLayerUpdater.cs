@@ -37,6 +37,7 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
             PartDataModel = inventoryPart;
             PartInstanceDataModel = partInstance;
             ModelInstanceDataModel = modelInstance;
+            prevMaterial = partInstance.Material;
 
             UpdateMaterialStack(transaction, camera);
         }
@@ -124,10 +125,11 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
 
         public void SubstituteMaterialTemporarily(ITransactionApi trans, ICameraDataModel camera)
         {
+            var materials = MaterialStack.ToArray();
             for (int i = 0; i < partUpdaters.Count; ++i)
             {
                 // This relies on updater i corresponding to stack entry i.
-                partUpdaters[i].SubstituteMaterialTemporarily(MaterialStack.ElementAt(i), trans, camera);
+                partUpdaters[i].SubstituteMaterialTemporarily(i < materials.Length ? materials[i] : PartInstanceDataModel.Material, trans, camera);
             }
         }
 
