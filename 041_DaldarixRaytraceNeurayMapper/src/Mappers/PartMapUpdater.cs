@@ -327,8 +327,8 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
 
             animationAssetAccessor.ItemUpdated += projectAssetManager_AssetWrapperUpdated;
 
-            // A new visibility watcher is created on each start; CeaseMapping only unsubscribes
-            // from and drops the previous one.
+            // A new visibility watcher is created on each start; CeaseMapping unsubscribes from,
+            // releases and drops the previous one.
             partVisibilityWatcher = new PartVisibilityWatcher(PartInstanceDataModel);
             partVisibilityWatcher.VisibilityResolvedChanged += PartVisibilityWatcherOnVisibilityResolvedChanged;
         }
@@ -344,9 +344,9 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
 
         void currentMaterial_IsDisplacedChanged(object sender, EventArgs e)
         {
-            // The key includes the part model's string form, so repeated displacement changes for
-            // one part batch into a single update.
-            delayedBatchOperator.Invoke("updatepartdisplacementability for " + PartDataModel, DoDisplaceChanged);
+            // The key includes this part instance's object name, so repeated displacement changes
+            // for one instance batch into a single update.
+            delayedBatchOperator.Invoke("updatepartdisplacementability for " + partData.ObjectName, DoDisplaceChanged);
         }
 
         private void DoDisplaceChanged()
@@ -405,6 +405,7 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
             if (partVisibilityWatcher != null)
             {
                 partVisibilityWatcher.VisibilityResolvedChanged -= PartVisibilityWatcherOnVisibilityResolvedChanged;
+                partVisibilityWatcher.Dispose();
                 partVisibilityWatcher = null;
             }
 

@@ -365,8 +365,8 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
 			
 			this.animationAssetAccessor.ItemUpdated += this.projectAssetManager_AssetWrapperUpdated;
 
-			// A new visibility watcher is created each time mapping starts. CeaseMapping only
-			// detaches from it and drops the reference; Dispose releases it only while it is still
+			// A new visibility watcher is created each time mapping starts. CeaseMapping detaches
+			// from it, releases it and drops the reference; Dispose releases it only while it is still
 			// referenced.
 			this.partVisibilityWatcher = new PartVisibilityWatcher(this.PartInstanceDataModel);
 			this.partVisibilityWatcher.VisibilityResolvedChanged += this.PartVisibilityWatcherOnVisibilityResolvedChanged;
@@ -385,11 +385,16 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
 		{
 			// Displacement changes are deferred through the batch operator, so several changes can
 			// collapse into one update of partData.
-			this.delayedBatchOperator.Invoke($"updatepartdisplacementability for {this.InventoryPartDataModel}", this.DoDisplaceChanged);
+			this.delayedBatchOperator.Invoke($"updatepartdisplacementability for {this.partData.ObjectName}", this.DoDisplaceChanged);
 		}
 
 		private void DoDisplaceChanged()
 		{
+			if (this.partData == null || this.currentMaterial == null)
+			{
+				return;
+			}
+
 			using var transaction = this.PushTransaction();
 			this.partData.SetDisplacability(this.currentMaterial.IsDisplaced, transaction);
 		}
@@ -433,6 +438,7 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
 			if (this.partVisibilityWatcher != null)
 			{
 				this.partVisibilityWatcher.VisibilityResolvedChanged -= this.PartVisibilityWatcherOnVisibilityResolvedChanged;
+				this.partVisibilityWatcher.Dispose();
 				this.partVisibilityWatcher = null;
 			}
 
