@@ -313,6 +313,11 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
                 if (IsInitialized && RendererApi != null & dispose)
                 {
                     ((IDisposable)RendererApi).Dispose();
+                    if (ReferenceEquals(_rendererApi, _stellarVizApi))
+                        _stellarVizApi = null;
+                    if (ReferenceEquals(_rendererApi, _rprApi))
+                        _rprApi = null;
+                    _rendererApiList = null;
                 }
 
 
