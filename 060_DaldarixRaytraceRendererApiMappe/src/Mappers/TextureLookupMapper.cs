@@ -210,6 +210,8 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
       {
         if (_cacheTextures)
           AssignedTextureMapper = documentMapper.FindTextureMap(TextureDataModel, previousTextureConversion, ops.ToToneMapData());
+        else
+          AssignedTextureMapper = null;
         if (AssignedTextureMapper == null)
         {
           if (_cacheTextures)
