@@ -38,6 +38,7 @@ public class TextureMapper : ANodeMapper, ITextureMapper
     private readonly IAnimationDataProvider _animationDataProvider;   
     
     private bool isValidTextureMap;
+    private bool isBackgroundTexture;
     public string ImageName { get; private set; }
     public string TextureName { get; private set; }
     
@@ -151,6 +152,7 @@ public class TextureMapper : ANodeMapper, ITextureMapper
         TextureDataModel = texture;
         AnimTextureDataModel = animTex;
         Gamma = gamma;
+        isBackgroundTexture = isBackground;
 
         // Names are made unique from the texture name so several mappers of one texture do not
         // collide in the transaction.
@@ -780,7 +782,7 @@ public class TextureMapper : ANodeMapper, ITextureMapper
         {
             using (var t = PushTransaction())
             {
-                ConstructTexture(TextureDataModel, t);
+                ConstructTexture(TextureDataModel, t, isBackgroundTexture);
             }
             InvokeRequiresMaterialUpdate();
             return;
@@ -795,7 +797,7 @@ public class TextureMapper : ANodeMapper, ITextureMapper
 
             ImageName = UniqueNamer.MakeUnique($"{TextureDataModel.Name}_image");
             TextureName = UniqueNamer.MakeUnique($"{TextureDataModel.Name}_texture");
-            ConstructTexture(TextureDataModel, t);
+            ConstructTexture(TextureDataModel, t, isBackgroundTexture);
         }
         InvokeRequiresMaterialUpdate();
     }
