@@ -44,8 +44,8 @@ namespace Daldarix.UI.CameraMatching
                 new PropertyMetadata(NumberOfVanishingPoints.Three, OnPerspectiveTypeChanged));
 
         /// <summary>
-        /// The default array instance is shared by every control that has not set its own value,
-        /// and DragLine writes into it in place.
+        /// Each control gets its own array from its constructor, because DragLine writes into it
+        /// in place.
         /// </summary>
         public static readonly DependencyProperty StartPointsFirstLineProperty
             = DependencyProperty.Register(nameof(StartPointsFirstLine), typeof(Point[]), typeof(VanishingLinesControl),
@@ -75,7 +75,7 @@ namespace Daldarix.UI.CameraMatching
 
         private static Color HorizonColor { get; } = Colors.Orange;
 
-        private static Point OffScreen { get; } = new Point(VanishingLine.OffScreen, VanishingLine.OffScreen);
+        private static Point OffScreen => new Point(VanishingLine.OffScreen, VanishingLine.OffScreen);
 
         /// <summary>
         /// Index order is X, Z, Y and matches LineColors and TextLabels. In two-point mode only X
@@ -167,6 +167,11 @@ namespace Daldarix.UI.CameraMatching
             Dpi = VisualTreeHelper.GetDpi(this);
 
             Initialize();
+
+            SetCurrentValue(StartPointsFirstLineProperty, new[] { OffScreen, OffScreen, OffScreen });
+            SetCurrentValue(EndPointsFirstLineProperty, new[] { OffScreen, OffScreen, OffScreen });
+            SetCurrentValue(StartPointsSecondLineProperty, new[] { OffScreen, OffScreen, OffScreen });
+            SetCurrentValue(EndPointsSecondLineProperty, new[] { OffScreen, OffScreen, OffScreen });
         }
 
         protected override void OnRender(DrawingContext dc)
