@@ -165,7 +165,7 @@ namespace Daldarix.UI.FilesAndFolders
         /// reads.
         /// </summary>
         public ObservableCollection<IFileViewModel> Children
-            => children ?? (_fileInfoObject is FileInfo
+            => children ?? (!(_fileInfoObject is DirectoryInfo)
                     ? null
                     : FillChildren(_fileInfoObject as DirectoryInfo));
 
@@ -687,7 +687,7 @@ namespace Daldarix.UI.FilesAndFolders
         /// </summary>
         private void Rebuild()
         {
-            var newFileInfoObject = FileViewModelHelper.FetchFileInfo(_fileInfoObject.FullName);
+            var newFileInfoObject = FileViewModelHelper.FetchFileInfo(fullPath);
 
             if (newFileInfoObject != null)
             {
@@ -739,6 +739,8 @@ namespace Daldarix.UI.FilesAndFolders
                 fileSystemWatcher.Created += FileSystemWatcherFileCreated;
                 fileSystemWatcher.Deleted += FileSystemWatcherFileDeleted;
                 fileSystemWatcher.Renamed += FileSystemWatcherFileRenamed;
+                fileSystemWatcher.Changed += FileSystemWatcherFileChanged;
+                fileSystemWatcher.Error += FileSystemWatcherError;
             }
             catch (ApplicationException)
             {
