@@ -168,13 +168,15 @@ namespace Daldarix.UI.FilesAndFolders
                 //Sets thumb image
                 var imageSrc = files[0].ThumbnailIsReady ? files[0].Thumbnail : files[0].ThumbnailDummy;
 
-                // Availability is checked on the default download command, but the bound
-                // DownloadCommand is the one run. The drag then starts at once with the local
-                // paths.
-                if (files.Any(f => !File.Exists(f.FullLocalPath)) && WebLibraryCommands.DownloadWebFiles.CanExecute(this, null))
+                // Missing files are passed to the bound DownloadCommand. The drag starts only once
+                // every local path exists.
+                if (files.Any(f => !File.Exists(f.FullLocalPath)) && DownloadCommand != null && DownloadCommand.CanExecute(files))
                 {
-                    DownloadCommand.Execute(null);
+                    DownloadCommand.Execute(files);
                 }
+
+                if (files.Any(f => !File.Exists(f.FullLocalPath)))
+                    return;
 
                 var fileList = files.Select(x => x.FullLocalPath).ToArray();
                 DataObject ddata = new DataObject(DataFormats.FileDrop, fileList);
