@@ -118,11 +118,11 @@ namespace Daldarix.UI.Hotkeys
 
 		private void MenuItem_OnClick(object sender, RoutedEventArgs e)
 		{
-			// Unlike the mouse handlers this does not check for null, so it needs a selected row
-			// with a generated container. Down then up replays a click to enter edit mode.
+			// Like the mouse handlers this does nothing unless a selected row has a generated
+			// container. Down then up replays a click to enter edit mode.
 			HotKeyEditableTextBlock control = getcontrol();
-			control.PART_DisplayBlock_MouseDown(sender, null);
-			control.PART_DisplayBlock_MouseUp(sender, null);
+			control?.PART_DisplayBlock_MouseDown(sender, null);
+			control?.PART_DisplayBlock_MouseUp(sender, null);
         }
 	}
 }
