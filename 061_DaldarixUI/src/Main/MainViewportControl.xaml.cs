@@ -224,7 +224,8 @@ namespace Daldarix.UI.Main
         /// </summary>
         protected override void OnGotFocus(RoutedEventArgs e)
         {
-            this.DrawControl.Focus();
+            if (e.OriginalSource == this)
+                this.DrawControl.Focus();
         }
 
         /// <summary>
