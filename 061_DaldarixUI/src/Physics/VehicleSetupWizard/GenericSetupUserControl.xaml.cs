@@ -62,7 +62,7 @@ namespace Daldarix.UI.Physics.VehicleSetupWizard
             );
 
         /// <summary>
-        /// Registered as bool with a false default; the CLR wrapper below is typed string and casts
+        /// Registered as bool with a false default; the CLR wrapper below is typed string and converts
         /// the stored value.
         /// </summary>
         public static readonly DependencyProperty IsReadonlyProperty =
@@ -132,8 +132,8 @@ namespace Daldarix.UI.Physics.VehicleSetupWizard
 
         public string IsReadonly
         {
-            get => (string)GetValue(IsReadonlyProperty);
-            set => SetValue(IsReadonlyProperty, value);
+            get => GetValue(IsReadonlyProperty)?.ToString();
+            set => SetValue(IsReadonlyProperty, System.Convert.ToBoolean(value));
         }
 
         /// <summary>
