@@ -17,7 +17,15 @@ namespace Daldarix.UI.Validation
 
         public override ValidationResult Validate(object value, CultureInfo cultureInfo)
         {
-            var val = System.Convert.ToSingle(value);
+            float val;
+            try
+            {
+                val = System.Convert.ToSingle(value);
+            }
+            catch (System.FormatException)
+            {
+                return new ValidationResult(false, null);
+            }
 
             if (StartAngleObject == null && EndAngleObject != null)
             {
