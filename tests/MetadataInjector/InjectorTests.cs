@@ -116,5 +116,17 @@ namespace Daldarix.Tests.MetadataInjector
 
 			Assert.Throws<NotSupportedException>(() => injector.SaveFile(source.ToUpperInvariant(), reference));
 		}
+
+		[Fact]
+		public void Inject_FileWithTrailingBytes_StillInjects()
+		{
+			var source = Write("in.mp4", TestMp4.Build(moovFirst: true).Concat(new byte[4]).ToArray());
+			var dest = Path.Combine(_dir, "out.mp4");
+			var injector = new Injector();
+
+			injector.SaveFile(dest, injector.InjectSphericalMetadata(source, Metadata()));
+
+			Assert.NotNull(TestMp4.Find(File.ReadAllBytes(dest), "moov", "trak", "uuid"));
+		}
 	}
 }

@@ -31,7 +31,7 @@ namespace Daldarix.MetadataInjector.Engine
 
         /// <summary>
         /// Returns an empty FileReference when the file is absent; a null from ReadNextAtom is
-        /// still added to the list.
+        /// not added to the list.
         /// </summary>
         public RawAtom ReadMetadata(string filename)
         {
@@ -46,7 +46,7 @@ namespace Daldarix.MetadataInjector.Engine
                 while (stream.Position < stream.Length)
                 {
                     RawAtom atom = ReadNextAtom(fileRef, stream);
-                    fileRef.Atoms.Add(atom);
+                    if (atom != null) fileRef.Atoms.Add(atom);
                 }
             }
 
