@@ -66,7 +66,7 @@ namespace Daldarix.MetadataInjector.ExtensionMethods
             start += length;
 
             // Any length other than 4 is built byte by byte; e.g. length 3 with bytes 01 02 03
-            // gives 0x030201 on a little-endian host.
+            // gives 0x010203 on any host.
             if (length == 4)
                 return bytes.ToInt32();
 
@@ -74,7 +74,7 @@ namespace Daldarix.MetadataInjector.ExtensionMethods
             for (var i = 0; i < bytes.Length; i++)
             {
                 if (IsLittleEndian)
-                    v |= (bytes[i] & 0xFF) << (i * 8);
+                    v |= (bytes[i] & 0xFF) << (bytes.Length - i - 1) * 8;
                 else
                     v |= (bytes[i] & 0xFF) << (bytes.Length - i - 1) * 8;
             }
@@ -138,7 +138,7 @@ namespace Daldarix.MetadataInjector.ExtensionMethods
             for (var i = 0; i < bytes.Length; i++)
             {
                 if (IsLittleEndian)
-                    v |= (uint)((bytes[i] & 0xFF) << (i * 8));
+                    v |= (uint)((bytes[i] & 0xFF) << (bytes.Length - i - 1) * 8);
                 else
                     v |= (uint)((bytes[i] & 0xFF) << (bytes.Length - i - 1) * 8);
             }
@@ -168,13 +168,13 @@ namespace Daldarix.MetadataInjector.ExtensionMethods
         #region float16
 
         /// <summary>
-        /// Not an IEEE half: after the swap byte 0 is the whole part and byte 1 is added in tenths,
-        /// so bytes 05 03 give 3.5 on a little-endian host.
+        /// Not an IEEE half: byte 0 is the whole part and byte 1 is added in 256ths,
+        /// so bytes 05 80 give 5.5 on any host.
         /// </summary>
         public static float ToFloat16(this byte[] buffer)
         {
-            var bytes = AdjustForEndinanness(buffer);
-            return Convert.ToInt32(bytes[0]) + (Convert.ToInt32(bytes[1]) / 10f);
+            var bytes = buffer;
+            return Convert.ToInt32(bytes[0]) + (Convert.ToInt32(bytes[1]) / 256f);
         }
 
         public static float ReadFloat16(this byte[] buffer, ref int start)
