@@ -94,9 +94,9 @@ namespace Daldarix.MetadataInjector
         public void SaveFile(string filename, FileReference reference)
         {
             // Writing over the source is refused because MdatAtom reads its payload from
-            // SourceFile while the output is written. The check compares the two strings as given,
+            // SourceFile while the output is written. The check compares the two full paths,
             // ignoring case.
-            if (filename.Equals(reference.SourceFile, StringComparison.InvariantCultureIgnoreCase))
+            if (Path.GetFullPath(filename).Equals(Path.GetFullPath(reference.SourceFile), StringComparison.InvariantCultureIgnoreCase))
             {
                 throw new NotSupportedException("MetadataInjector does not support modifying a file in-flight. Please specify a different filename than the source file to save the data.");
             }

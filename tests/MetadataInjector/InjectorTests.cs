@@ -118,6 +118,17 @@ namespace Daldarix.Tests.MetadataInjector
 		}
 
 		[Fact]
+		public void Save_OverSourceFileByAnotherPath_IsRefused()
+		{
+			var source = Write("in.mp4", TestMp4.Build(moovFirst: true));
+			var injector = new Injector();
+			var reference = injector.InjectSphericalMetadata(source, Metadata());
+
+			Assert.Throws<NotSupportedException>(() => injector.SaveFile(Path.Combine(_dir, ".", "in.mp4"), reference));
+			Assert.Equal(TestMp4.Build(moovFirst: true), File.ReadAllBytes(source));
+		}
+
+		[Fact]
 		public void Inject_FileWithTrailingBytes_StillInjects()
 		{
 			var source = Write("in.mp4", TestMp4.Build(moovFirst: true).Concat(new byte[4]).ToArray());
