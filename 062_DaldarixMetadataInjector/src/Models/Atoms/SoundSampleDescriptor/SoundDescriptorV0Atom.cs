@@ -32,12 +32,12 @@ namespace Daldarix.MetadataInjector.Models.Atoms.SoundSampleDescriptor
         protected override void ProcessSampleData(byte[] data)
         {
             base.ProcessSampleData(data);
-            // Channels, sample size and compression ID are 2 bytes each; the sample rate that
-            // follows is read as 4 bytes.
+            // Channels, sample size, compression ID and packet size are 2 bytes each; the sample
+            // rate that follows is read as 4 bytes.
             NumberOfChannels = data.ReadInt16(ref Idx);
             SampleSize = data.ReadInt16(ref Idx);
             CompressionId = data.ReadInt16(ref Idx);
-            // PacketSize is not read, so it stays 0 unless it is set elsewhere.
+            PacketSize = data.ReadInt16(ref Idx);
             SampleRate = data.ReadUInt32(ref Idx, 4);
         }
 
