@@ -48,6 +48,7 @@ namespace Daldarix.MetadataInjector.Models.Atoms.SoundSampleDescriptor
 
             Always3 = data.ReadInt16(ref Idx);
             Always16 = data.ReadInt16(ref Idx);
+            _ = data.ReadInt16(ref Idx); // Always -2
             Always0 = data.ReadInt16(ref Idx);
             Always65536 = data.ReadInt32(ref Idx);
             SizeOfStructOnly = data.ReadInt32(ref Idx);
