@@ -33,9 +33,14 @@ namespace Daldarix.MetadataInjector.Models.Atoms.VideoSampleDescriptor.Extension
         protected override void AppendDisplayData(StringBuilder sb)
         {
             sb.AppendLine($"{"Version:",-20}{Version}");
-            sb.AppendLine($"{"Flags:",-20}{Flags:x3}");
+            sb.AppendLine($"{"Flags:",-20}{ToHex(Flags)}");
             sb.AppendLine("Elementary Stream Descriptor:");
-            sb.AppendLine($"{ElementaryStreamDescriptor:x8}");
+            sb.AppendLine($"{ToHex(ElementaryStreamDescriptor)}");
+        }
+
+        private static string ToHex(byte[] bytes)
+        {
+            return bytes == null ? string.Empty : BitConverter.ToString(bytes).Replace("-", "").ToLowerInvariant();
         }
     }
 }
