@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using Daldarix.MetadataInjector.Engine;
 using Daldarix.MetadataInjector.Models;
+using Daldarix.MetadataInjector.Models.Atoms.VideoSampleDescriptor.Extensions;
 using Xunit;
 
 namespace Daldarix.Tests.MetadataInjector
@@ -56,6 +57,15 @@ namespace Daldarix.Tests.MetadataInjector
 				"               stco (24 bytes)",
 				"mdat (24 bytes)"
 			}, File.ReadAllLines(text));
+		}
+
+		[Fact]
+		public void FielExtension_ReadsOneByteFieldCountAndDetails()
+		{
+			var fiel = new FielAtom(null) { Data = new byte[] { 0, 0, 0, 10, (byte)'f', (byte)'i', (byte)'e', (byte)'l', 2, 14 } };
+
+			Assert.Equal(2, fiel.Fields);
+			Assert.Equal(14, fiel.Details);
 		}
 	}
 }

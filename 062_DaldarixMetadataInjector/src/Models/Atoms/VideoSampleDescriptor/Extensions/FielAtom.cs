@@ -5,7 +5,7 @@ using Daldarix.MetadataInjector.ExtensionMethods;
 namespace Daldarix.MetadataInjector.Models.Atoms.VideoSampleDescriptor.Extensions
 {
     /// <summary>
-    /// Decodes a "fiel" box into a field count and a detail value, each 16 bits.
+    /// Decodes a "fiel" box into a field count and a detail value, each stored in one byte.
     /// </summary>
     public class FielAtom : BaseSampleAtom
     {
@@ -18,13 +18,13 @@ namespace Daldarix.MetadataInjector.Models.Atoms.VideoSampleDescriptor.Extension
         public UInt16 Details { get; set; }
 
         /// <summary>
-        /// Fields comes first and Details second, 4 bytes in all.
+        /// Fields comes first and Details second, 2 bytes in all.
         /// </summary>
         protected override void ProcessSampleData(byte[] data)
         {
             var idx = 0;
-            Fields = data.ReadUInt16(ref idx);
-            Details = data.ReadUInt16(ref idx);
+            Fields = data[idx++];
+            Details = data[idx++];
         }
 
         /// <summary>
