@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Daldarix.MetadataInjector.Engine;
 
 namespace Daldarix.MetadataInjector.Models
@@ -35,7 +36,7 @@ namespace Daldarix.MetadataInjector.Models
                 var atom = rawAtom as IHierarchicalAtom;
                 if (atom != null)
                 {
-                    atoms.AddRange(atom.FindChildAtomsOfType<T>());
+                    atoms.AddRange(atom.FindChildAtomsOfType<T>().Where(a => !ReferenceEquals(a, rawAtom)));
                 }
             }
 
