@@ -51,7 +51,7 @@ namespace Daldarix.MetadataInjector.Models
 
             foreach (var rawAtom in Atoms)
             {
-                if (rawAtom.GetType() == typeof(T))
+                if (rawAtom.GetType() == typeof(T) && !(rawAtom is IHierarchicalAtom))
                 {
                     atoms.Add(rawAtom as T);
                 }
