@@ -116,11 +116,20 @@ namespace Boost.Common.Process
             foreach (var process in runningProcesses)
             {
                 // Only processes whose file description matches are killed, so an unrelated
-                // executable with the same name is left running; reading MainModule can throw for
-                // processes this account cannot inspect.
-                if (process.MainModule.FileVersionInfo.FileDescription == "remote_node Application")
+                // executable with the same name is left running; a process this account cannot
+                // inspect, or one that has already exited, is skipped.
+                try
                 {
-                    process.Kill();
+                    if (process.MainModule.FileVersionInfo.FileDescription == "remote_node Application")
+                    {
+                        process.Kill();
+                    }
+                }
+                catch (System.ComponentModel.Win32Exception)
+                {
+                }
+                catch (InvalidOperationException)
+                {
                 }
             }
         }
