@@ -50,12 +50,11 @@ namespace Daldarix.ObjectPanarchy.Panarchy.Builder
             if (key == null)
                 throw new ArgumentNullException("key");
 
-            // A key with a dead reference counts as absent, but the underlying Add still throws
-            // ArgumentException for it because the stale entry is never removed.
+            // A key with a dead reference counts as absent, and its stale entry is replaced.
             if (this.ContainsKey(key))
                 throw new ArgumentException("Dictionary already contains key");
 
-            items.Add(key, CreateWeakRef(value));
+            items[key] = CreateWeakRef(value);
         }
 
         public bool ContainsKey(TKey key)
@@ -127,17 +126,15 @@ namespace Daldarix.ObjectPanarchy.Panarchy.Builder
 
                 foreach (KeyValuePair<TKey, WeakReference> kvp in items)
                 {
-                    if (kvp.Value.Target == null)
+                    object target = kvp.Value.Target;
+                    if (target == null)
                     {
                         removeMe.Add(kvp.Key);
                     }
                     else
                     {
-                        // Target is read again after the null check, so a value collected in
-                        // between would come back as null; a stored null comes back as the
-                        // sentinel cast to TValue.
-                        TValue target = (TValue)kvp.Value.Target;
-                        values.Add(target);
+                        // Target is read once; a stored null comes back as default(TValue).
+                        values.Add(target == nullValue ? default(TValue) : (TValue)target);
                     }
                 }
 
