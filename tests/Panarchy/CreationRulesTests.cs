@@ -1,4 +1,5 @@
 using Daldarix.ObjectPanarchy.Panarchy;
+using Daldarix.ObjectPanarchy.Panarchy.Container;
 using Xunit;
 
 namespace Daldarix.Tests.Panarchy
@@ -92,6 +93,15 @@ namespace Daldarix.Tests.Panarchy
 
 			Assert.Equal(1, watcher.TearingDownCalls);
 			Assert.True(watcher.Disposed);
+		}
+
+		[Fact]
+		public void DisposedChildContext_IsNoLongerAChildOfItsParent()
+		{
+			var kept = boot.CreateChildContext<ITestDocumentContext>();
+			boot.CreateChildContext<ITestDocumentContext>().Dispose();
+
+			Assert.Equal(new IContext[] { kept }, ((IHierarchicalContextDebugInterface)boot).Children());
 		}
 	}
 }

@@ -40,7 +40,7 @@ namespace Daldarix.ObjectPanarchy.Panarchy.Container
 
         /// <summary>
         /// Every context created here is tracked twice: weakly for searching and strongly in
-        /// children, so the strong list keeps children alive until Children() rebuilds it.
+        /// children, so the strong list keeps children alive until they are disposed.
         /// </summary>
         internal override IContext CreateContext(Type t, bool buildAutos)
         {
@@ -98,12 +98,14 @@ namespace Daldarix.ObjectPanarchy.Panarchy.Container
         #endregion
 
         /// <summary>
-        /// Each call creates and tracks a new child context, so repeated requests grow the child
-        /// list.
+        /// Each call creates a new child context that is tracked only weakly, so it can be
+        /// collected once unused.
         /// </summary>
         private T BuildAutoContext<T>(IContextEntryDefinition entry)
         {
-            return CreateContext(entry.AutoContextType, true).Get<T>();
+            var context = CreateContext(entry.AutoContextType, true);
+            children.Remove(context);
+            return context.Get<T>();
         }
 
         #region Find Descendent Contexts
@@ -317,7 +319,11 @@ namespace Daldarix.ObjectPanarchy.Panarchy.Container
                 // Only the parent is told; a parent that is not disposing passes the list on
                 // upward.
                 if (this.HierParent != null)
+                {
+                    this.HierParent.children.Remove(this);
+                    this.HierParent.weakChildren.RemoveAll(wr => wr.Target == this);
                     this.HierParent.ChildDisposed(this.allChildren);
+                }
                 this.disposed = true;
             }
 
