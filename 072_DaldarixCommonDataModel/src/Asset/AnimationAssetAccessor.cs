@@ -144,8 +144,8 @@ namespace Daldarix.Common.DataModel.Asset
 
 
         /// <summary>
-        /// Unlike the project accessor, this one never detaches on shutdown, so each Initialized
-        /// adds one more subscription to the store events.
+        /// Like the project accessor, this one detaches from the store on shutdown and attaches
+        /// again on each Initialized.
         /// </summary>
         public AnimationAssetAccessor(DataProvider.IAnimationDataProvider animationDataProvider, IProjectPackageDataStoreProvider projectPackageDataStoreProviders, Manage.IProjectDocument projectDocument)
         {
@@ -153,6 +153,7 @@ namespace Daldarix.Common.DataModel.Asset
             this.projectDocument = projectDocument;
             this.projectPackageDataStoreProviders = projectPackageDataStoreProviders;
             projectDocument.Initialized += projectDocument_Initialized;
+            projectDocument.ShuttingDown += projectDocument_ShuttingDown;
 
             projectPackageDataStoreProviders.ProjectDataStore.AssetWrapperStore.ItemUpdated += AssetWrapperStore_ItemUpdated;
             projectPackageDataStoreProviders.ProjectDataStore.AssetWrapperStore.ItemFlushed += AssetWrapperStore_ItemFlushed;
@@ -162,6 +163,12 @@ namespace Daldarix.Common.DataModel.Asset
         {
             projectPackageDataStoreProviders.ProjectDataStore.AssetWrapperStore.ItemUpdated += AssetWrapperStore_ItemUpdated;
             projectPackageDataStoreProviders.ProjectDataStore.AssetWrapperStore.ItemFlushed += AssetWrapperStore_ItemFlushed;
+        }
+
+        private void projectDocument_ShuttingDown(object sender, EventArgs eventArgs)
+        {
+            projectPackageDataStoreProviders.ProjectDataStore.AssetWrapperStore.ItemUpdated -= AssetWrapperStore_ItemUpdated;
+            projectPackageDataStoreProviders.ProjectDataStore.AssetWrapperStore.ItemFlushed -= AssetWrapperStore_ItemFlushed;
         }
 
         /// <summary>
