@@ -85,7 +85,7 @@ namespace Daldarix.Common.DataModel.Asset
                 FileHelpers.CreateDirectorySafe(textureFolder);
                 if (File.Exists(absolutePath))
                 {
-                    File.Copy(absolutePath, Path.Combine(textureFolder, Path.GetFileName(absolutePath)));
+                    File.Copy(absolutePath, Path.Combine(textureFolder, Path.GetFileName(absolutePath)), true);
                 }
             }
 		}
