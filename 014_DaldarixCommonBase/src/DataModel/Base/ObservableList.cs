@@ -134,12 +134,14 @@ namespace Daldarix.Common.DataModel.Base
 
 		public bool Remove(T item, ChangeType changeType)
 		{
-			// Both events are raised even when the item was not found and nothing was removed;
-			// check the returned value rather than relying on the event.
+			// Both events are raised only when the item was found and removed.
 			var result = list.Remove(item);
 
-			OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, item));
-			OnCollectionChangedEx(new NotifyCollectionChangedEventArgsEx(NotifyCollectionChangedAction.Remove, item, changeType));
+			if (result)
+			{
+				OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, item));
+				OnCollectionChangedEx(new NotifyCollectionChangedEventArgsEx(NotifyCollectionChangedAction.Remove, item, changeType));
+			}
 
 			return result;
 		}
@@ -258,10 +260,15 @@ namespace Daldarix.Common.DataModel.Base
 		}
 
 		/// <summary>
-		/// As with Remove(T), both events fire whether or not a matching value existed.
+		/// As with Remove(T), both events fire only when a matching value existed.
 		/// </summary>
 		public void Remove(object value, ChangeType changeType)
 		{
+			if (!((IList)list).Contains(value))
+			{
+				return;
+			}
+
 			((IList)list).Remove(value);
 
 			OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, value));
