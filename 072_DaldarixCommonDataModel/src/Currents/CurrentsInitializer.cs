@@ -44,23 +44,28 @@ namespace Daldarix.Common.DataModel.Currents
             // made with pushing to other configurations suppressed.
             configurationDataSynchronizer.DontPushToOtherConfigurations = true;
 
-            projectCurrents.CurrentWorld = currents.CurrentWorld;
-            projectCurrents.CurrentCamera = currents.CurrentCamera;
-            // The model set must be assigned before the animation set, because the fallback on the
-            // next line reads it from projectCurrents.
-            projectCurrents.CurrentModelSet = currents.CurrentModelSet;
-            // A saved animation set of null falls back to the current animation set of the model
-            // set just restored.
-            projectCurrents.CurrentAnimationSet = (currents.CurrentAnimationSet ?? projectCurrents.CurrentModelSet.GetCurrentAnimationSet());
-            projectCurrents.CurrentScene = currents.CurrentScene;
-            projectCurrents.CurrentAnimation = currents.CurrentAnimation;
-            projectCurrents.CurrentBackground = currents.CurrentBackground;
-            projectCurrents.CurrentBackgroundPlate = currents.CurrentBackgroundPlate;
-            projectCurrents.CurrentForegroundPlate = currents.CurrentForegroundPlate;
-            projectCurrents.CurrentLightSet = currents.CurrentLightSet;
-            projectCurrents.CurrentConfiguration = currents.CurrentConfiguration;
-
-            configurationDataSynchronizer.DontPushToOtherConfigurations = false;
+            try
+            {
+                projectCurrents.CurrentWorld = currents.CurrentWorld;
+                projectCurrents.CurrentCamera = currents.CurrentCamera;
+                // The model set must be assigned before the animation set, because the fallback on the
+                // next line reads it from projectCurrents.
+                projectCurrents.CurrentModelSet = currents.CurrentModelSet;
+                // A saved animation set of null falls back to the current animation set of the model
+                // set just restored.
+                projectCurrents.CurrentAnimationSet = (currents.CurrentAnimationSet ?? (projectCurrents.CurrentModelSet != null ? projectCurrents.CurrentModelSet.GetCurrentAnimationSet() : null));
+                projectCurrents.CurrentScene = currents.CurrentScene;
+                projectCurrents.CurrentAnimation = currents.CurrentAnimation;
+                projectCurrents.CurrentBackground = currents.CurrentBackground;
+                projectCurrents.CurrentBackgroundPlate = currents.CurrentBackgroundPlate;
+                projectCurrents.CurrentForegroundPlate = currents.CurrentForegroundPlate;
+                projectCurrents.CurrentLightSet = currents.CurrentLightSet;
+                projectCurrents.CurrentConfiguration = currents.CurrentConfiguration;
+            }
+            finally
+            {
+                configurationDataSynchronizer.DontPushToOtherConfigurations = false;
+            }
         }
 
         #region IBuilderAware Members
