@@ -524,14 +524,15 @@ namespace Daldarix.Common.DataModel.DataModels
         }
 
         /// <summary>
-        /// Animations and physical sky data are given their own copies; the texture and
-        /// linked-texture references are left as base.Clone produces them.
+        /// Animations, physical sky data and the linked-texture list are given their own copies;
+        /// the texture reference is left as base.Clone produces it.
         /// </summary>
         public override object Clone(bool replaceGuid)
         {
             //ensure we clone our animations
             BackgroundDataModel retVal = (BackgroundDataModel)base.Clone(replaceGuid);
             retVal.animations = (ObservableList<IAnimationDataModel>)this.animations.Clone();
+            retVal.hdrlsLinkedTextures = new List<IInventoryTextureDataModel>(this.hdrlsLinkedTextures);
             // A null sky data stays null in the copy instead of throwing.
             if (this.physicalSkyData != null)
                 retVal.physicalSkyData = (EnvironmentPhysicalSkyData)this.physicalSkyData.Clone();
