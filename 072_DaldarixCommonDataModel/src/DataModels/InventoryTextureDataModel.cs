@@ -162,7 +162,9 @@ namespace Daldarix.Common.DataModel.DataModels
                 return false;
             }
 
-            var bmp = new Bitmap(image);
+            using (image)
+            using (var bmp = new Bitmap(image))
+            {
 
             // Doesn't have alpha channel
             if ((bmp.Flags & (int)ImageFlags.HasAlpha) == 0)
@@ -301,6 +303,7 @@ namespace Daldarix.Common.DataModel.DataModels
             }
 
             return false;
+            }
         }
     }
 }
