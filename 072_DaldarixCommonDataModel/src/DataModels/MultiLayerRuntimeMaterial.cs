@@ -159,11 +159,11 @@ namespace Daldarix.Common.DataModel.DataModels
             if (obj == null)
                 return false;
 
-            if(!(obj is MultiLayerUserMaterial))
+            if(!(obj is MultiLayerRuntimeMaterial))
                 return false;
 
-            MultiLayerUserMaterial umat = (MultiLayerUserMaterial)obj;
-            return false;
+            MultiLayerRuntimeMaterial umat = (MultiLayerRuntimeMaterial)obj;
+            return ReferenceEquals(this, umat);
         }
 
         public override int GetHashCode()

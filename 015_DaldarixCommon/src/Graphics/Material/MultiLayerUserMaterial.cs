@@ -146,7 +146,7 @@ namespace Daldarix.Common.Graphics.Material
       {
         return false;
       }
-      return false;
+      return ReferenceEquals(this, obj);
     }
 
     public override int GetHashCode()
