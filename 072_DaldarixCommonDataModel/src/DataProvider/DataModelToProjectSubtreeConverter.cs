@@ -1177,9 +1177,7 @@ namespace Daldarix.Common.DataModel.DataProvider
                 {
                     Convert(partDm.InventoryPart, projectSubtree, partVariantNode, null);
                 }
-            }
-            else
-            {
+
                 if ((null != partDm.Material) &&
                     (null == projectSubtree.GetNode(partDm.Material.Guid)))
 
