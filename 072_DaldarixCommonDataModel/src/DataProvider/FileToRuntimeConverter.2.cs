@@ -207,8 +207,8 @@ namespace Daldarix.Common.DataModel.DataProvider
                     {
                         var backgroundNode = fileSubtree.NodeTable[background.Guid] as BackgroundNode;
                         background.Texture = ConvertTextureNode(backgroundNode.TextureNodeGuid);
-                        // Select is lazy. ConvertTextureNode runs each time HdrlsLinkedTextures is
-                        // enumerated, not here.
+                        // The setter copies the sequence with ToList, so ConvertTextureNode runs
+                        // here, once, while runtimeTable still holds the inventory textures.
                         background.HdrlsLinkedTextures = backgroundNode.HdrlsReferencedTextures.Select(ConvertTextureNode);
                         foreach (var animationNodeGuid in backgroundNode.AnimationNodeGuidList)
                         {
