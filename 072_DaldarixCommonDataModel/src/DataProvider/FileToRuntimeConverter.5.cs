@@ -83,8 +83,8 @@ namespace Daldarix.Common.DataModel.DataProvider
                     // extension.
                     if (decalNode.VideoTextureDecalData.IsImageSequence)
                     {
-                        // Only files with these extensions count as frames. Contains on a string
-                        // array uses ordinal comparison, so ".PNG" or ".Jpg" files are left out.
+                        // Only files with these extensions count as frames. The comparison ignores
+                        // case, so ".PNG" or ".Jpg" files are also included.
                         string[] decalSupportedExtensions = new string[16]
                         {
                             ".psd",
@@ -114,7 +114,7 @@ namespace Daldarix.Common.DataModel.DataProvider
                         {
                             newVideoDecalDataModel.Files = Directory.GetFiles(newVideoDecalDataModel.FramesLocation)
                                 .Where(
-                                    file => decalSupportedExtensions.Contains(Path.GetExtension(file))
+                                    file => decalSupportedExtensions.Contains(Path.GetExtension(file), StringComparer.OrdinalIgnoreCase)
                                     )
                                 .ToArray();
 
