@@ -503,8 +503,8 @@ namespace Daldarix.Common.DataModel.DataProvider
             }
 
             // Only Guids are stored. For example, layers A, B, C give MaterialSequence [A.Guid,
-            // B.Guid, C.Guid].
-            nodeMat.MaterialSequence.AddRange(runtimeMat.MaterialSequence.Select((x, i) => x.Guid));
+            // B.Guid, C.Guid]; an empty (null) layer is stored as Guid.Empty.
+            nodeMat.MaterialSequence.AddRange(runtimeMat.MaterialSequence.Select((x, i) => x?.Guid ?? Guid.Empty));
 
             return nodeMat;
         }

@@ -57,6 +57,7 @@ namespace Daldarix.Common.DataModel.DataProvider
 		/// when this starts, since the project and inventory guids are added with Add.
 		/// </summary>
 		public ProjectSubtree Convert() {
+			try {
 			var projectNode = ConvertProjectDataModel(_projectDataModel);
 			var projectSubtree = new ProjectSubtree(projectNode);
 
@@ -251,10 +252,11 @@ namespace Daldarix.Common.DataModel.DataProvider
 				}
 			}
 
-			// Clear the filetime to Guid map.
-			filetimeGuidTable.Clear();
-
 			return projectSubtree;
+			} finally {
+				// Clear the filetime to Guid map.
+				filetimeGuidTable.Clear();
+			}
 		}
 
 		private MultiLayerUserMaterial ConvertMultiLayerMaterial(MultiLayerRuntimeMaterial um) {
@@ -263,11 +265,9 @@ namespace Daldarix.Common.DataModel.DataProvider
 			dm.BlendSequence.AddRange(um.BlendSequence);
 			dm.DestinationBlend.AddRange(um.DestinationBlend);
 			//empty layer is null
-			if (um.MaterialSequence != null &&
-			    ! um.MaterialSequence
-				    .Contains(null))
+			if (um.MaterialSequence != null)
 				dm.MaterialSequence.AddRange(um.MaterialSequence.Select(
-					(n, i) => ConvertMaterialDataModel(n).Guid));
+					(n, i) => ConvertMaterialDataModel(n)?.Guid ?? Guid.Empty));
 
 			return dm;
 		}
