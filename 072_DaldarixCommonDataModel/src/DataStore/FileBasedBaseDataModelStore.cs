@@ -102,6 +102,7 @@ namespace Daldarix.Common.DataModel.DataStore
             {
                 if (fs.Length == 0)
                 {
+                    fs.Close();
                     return null;
                 }
 
