@@ -41,8 +41,9 @@ namespace Daldarix.Common.DataModel.Manage
             {
                 // Detached while this handler writes to configurations, so those writes do not
                 // echo back through changes_PropertyChanged and push values into the currents
-                // again. The finally block always re-attaches it, even when a change throws.
-                changes.PropertyChanged -= changes_PropertyChanged;
+                // again. The outermost call's finally block re-attaches it, even when a change throws.
+                if (currentsChangedDepth++ == 0)
+                    changes.PropertyChanged -= changes_PropertyChanged;
                 if (projectCurrents.CurrentConfiguration != currentConfig)
                 {
                     IConfigurationDataModel oldConfig = currentConfig;
@@ -192,7 +193,8 @@ namespace Daldarix.Common.DataModel.Manage
             }
             finally
             {
-                changes.PropertyChanged += changes_PropertyChanged;
+                if (--currentsChangedDepth == 0)
+                    changes.PropertyChanged += changes_PropertyChanged;
             }
         }
 
@@ -553,6 +555,7 @@ namespace Daldarix.Common.DataModel.Manage
         private IConfigurationDataModel currentConfig = null;
 
         private bool updatingConfigInternal = false;
+        private int currentsChangedDepth = 0;
         private List<ConfigurationDataModelModelRecord> liveConfiguredModels;
         private List<ConfigurationDataModelPartRecord> liveConfiguredParts;
         private List<ConfigurationDataModelCutPlaneRecord> liveConfiguredCutPlanes;
