@@ -366,10 +366,9 @@ namespace Daldarix.Common.DataModel.Manage
                     if (includeAllDescendants)
                     {
                         // The recursion returns a zero box at the origin for mesh-less subtrees,
-                        // not an inverted one, so such children still pull the union toward the
-                        // origin.
+                        // not an inverted one, so such subtrees are skipped here.
                         var childParts = GetJointBoundingBoxInModelSpace(child, true, true);
-                        if (!childParts.IsInverted())
+                        if (!childParts.IsInverted() && JointTreeHasMesh(child))
                         {
                             boundingBox.Union(childParts);
                             boundingBoxCreated = true;
@@ -395,6 +394,14 @@ namespace Daldarix.Common.DataModel.Manage
                 return boundingBox;
             else
                 return new AxisAlignedBoundingBox(new Float3(0.0f, 0.0f, 0.0f), new Float3(0.0f, 0.0f, 0.0f));
+        }
+
+        private bool JointTreeHasMesh(IPartInstanceDataModel joint)
+        {
+            var meshWrapper = GetMeshAssetOfPart(joint.InventoryPart);
+            if (meshWrapper != null && meshWrapper.HasMesh())
+                return true;
+            return joint.GetChildJoints().Any(c => JointTreeHasMesh(c));
         }
 
         /// <summary>
