@@ -66,4 +66,42 @@ namespace Daldarix.Tests.DataModel
 			Assert.Same(redCopy, lid.Material);
 		}
 	}
+
+	public class DataModelTests
+	{
+		private static IHierarchicalContext OpenDocument(ProjectDataModel project)
+		{
+			var shell = ContextManager.CreateStandaloneManager().PromoteDefault<IDocumentTestShellContext>();
+			shell.RegisterService(Mock.Of<IProjectAssetAcquisitionManager>());
+			shell.RegisterService(Mock.Of<IMaterialFileOperator>());
+			var document = shell.CreateChildContext<IDataModelDocumentContext>();
+			document.Get<IProjectDocument>().Initialize(project);
+			return document;
+		}
+
+		[Fact]
+		public void MovingAModelAboveOneInAnotherModelSet_KeepsIt_AndUndoPutsItBack()
+		{
+			var project = new ProjectDataModel { Name = "Showroom", Inventory = new InventoryDataModel() };
+			var cars = new ModelSetDataModel { Name = "Cars" };
+			var coupe = new ModelInstanceDataModel { Name = "Coupe" };
+			var van = new ModelInstanceDataModel { Name = "Van" };
+			cars.AddModel(coupe);
+			cars.AddModel(van);
+			var trucks = new ModelSetDataModel { Name = "Trucks" };
+			var lorry = new ModelInstanceDataModel { Name = "Lorry" };
+			trucks.AddModel(lorry);
+			var world = new WorldDataModel { Name = "World" };
+			world.AddModelSet(cars);
+			world.AddModelSet(trucks);
+			project.AddWorld(world);
+			var document = OpenDocument(project);
+
+			document.Get<IChanger>().MoveReference(cars, "Models", van, lorry, ReorderType.Above);
+
+			Assert.Equal(new IModelInstanceDataModel[] { van, coupe }, cars.Models);
+			document.Get<IUndoRedoManager>().Undo();
+			Assert.Equal(new IModelInstanceDataModel[] { coupe, van }, cars.Models);
+		}
+	}
 }

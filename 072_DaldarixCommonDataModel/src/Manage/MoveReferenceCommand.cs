@@ -110,8 +110,8 @@ namespace Daldarix.Common.DataModel.Manage
 				if (_reorderType == ReorderType.Below)
 					index += 1;
 
-				// If the target is not in the list, IndexOf gives -1 and Above inserts at -1,
-				// which IList rejects. Below turns -1 into 0.
+				// If the target is not in the list, IndexOf gives -1, which is clamped to 0.
+				if (index < 0) index = 0;
 				oldList.Insert(index, _referent);
 				_state = new MoveReferenceState(originalNextItem);
 
@@ -205,9 +205,10 @@ namespace Daldarix.Common.DataModel.Manage
 				}
 				else
 				{
-					// If the saved next item is no longer in source, this gives -1 and the Insert
-					// throws. This branch has no clamp.
+					// If the saved next item is no longer in source, this gives -1, which is
+					// clamped to 0.
 					i = source.IndexOf(((MoveReferenceAcrossState)_state).DropTarget);
+					if (i < 0) i = 0;
 				}
 				
 				source.Insert(i, _referent);
