@@ -315,6 +315,7 @@ namespace Daldarix.Common.DataModel.Manage {
         private void DoAcquireAssets(IImportSession importSession, IEnumerable<IAssetHandleDataModel> assetHandleDataModels, bool allowImport, IAssetAcquisitionStrategy acquisitionStrategy, IProgressState progressState) {
             DoubleDictionary<IAssetHandleDataModel, IAssetHandle> assetHandlesToProcess = new DoubleDictionary<IAssetHandleDataModel, IAssetHandle>();
             List<IAssetHandle> assetHandles = new List<IAssetHandle>();
+            Dictionary<IAssetHandleDataModel, IAssetHandleDataModel> sharedHandleDataModels = new Dictionary<IAssetHandleDataModel, IAssetHandleDataModel>();
             // First, collect the set of asset handles we want to fetch 
             foreach (IAssetHandleDataModel assetHandleDataModel in assetHandleDataModels) {
 
@@ -324,11 +325,13 @@ namespace Daldarix.Common.DataModel.Manage {
                 }
 
                 IAssetHandle handle = assetHandleDataModel.AssetHandle;
-                // One data model per handle: a second data model that shares a handle is not
-                // added, so it gets no wrapper in this pass.
+                // One data model per handle: a second data model that shares a handle is held
+                // back and gets its wrapper from the stored asset at the end of this pass.
                 if (handle != null && !assetHandlesToProcess.ReverseDictionary.ContainsKey(handle)) {
                     assetHandlesToProcess.Add(assetHandleDataModel, handle);
                     assetHandles.Add(handle);
+                } else if (handle != null) {
+                    sharedHandleDataModels[assetHandleDataModel] = assetHandlesToProcess.ReverseDictionary[handle];
                 }
             }
 
@@ -473,6 +476,10 @@ namespace Daldarix.Common.DataModel.Manage {
                 // retry opens a fresh session. A session from the caller is reused. The retry
                 // always allows import and uses no strategy.
                 this.DoAcquireAssets(importSession, resolvableHandles, true, null, progressState);
+            }
+            List<IAssetHandleDataModel> sharedLoadable = sharedHandleDataModels.Keys.Where(dm => this.projectDataStoreProvider.ProjectDataStore.AssetWrapperStore.ContainsKey(sharedHandleDataModels[dm])).ToList();
+            if (sharedLoadable.Count > 0) {
+                this.DoAcquireAssets(importSession, sharedLoadable, false, acquisitionStrategy, progressState);
             }
         }
 
