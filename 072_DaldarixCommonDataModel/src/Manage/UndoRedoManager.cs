@@ -364,8 +364,8 @@ namespace Daldarix.Common.DataModel.Manage
 		/// <param name="newValue">The new value of the property</param>
 		public void ChangeProperty<T>(IBaseDataModel dataModel, string propertyName, T newValue, ChangeType? overrideChangeType, string genericParameterName)
 		{
-			// The override is stored on the manager and not reset afterwards, so later calls that
-			// take no override still pass the last value given.
+			// The override is stored on the manager and cleared once the command has taken it, so
+			// later calls that take no override pass none.
 			this.overrideChangeType = overrideChangeType;
 			ChangeProperty(dataModel, propertyName, newValue, genericParameterName);
 		}
@@ -407,6 +407,7 @@ namespace Daldarix.Common.DataModel.Manage
 				// that null is passed on to the command unchecked.
 				PropertyInfo prop = dataModel.GetType().GetProperty(propertyName);
 				ChangePropertyCommand cmd = new ChangePropertyCommand(this.undoRedoChanges, dataModel, prop, newValue, overrideChangeType, genericParameterName);
+				this.overrideChangeType = null;
 				this.Do(cmd);
 			}
 		}
