@@ -109,15 +109,21 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers
             var currentLibraryName = currentLibrary.Title;
             // One cancel delegate is shared by every file's job, so cancelling any job cancels and
             // reports the whole batch.
-            var canceledDelegate = new AbortionDelegate(() => DownloadCanceled(currentLibraryName.ToLower(), selectedFiles));
-            for (var i = 0; i < selectedFiles.Count; i++)
+            var canceled = false;
+            var canceledDelegate = new AbortionDelegate(() => { canceled = true; DownloadCanceled(currentLibraryName.ToLower(), selectedFiles); });
+            // Each download waits for its file, so the batch runs as a long job off the UI thread
+            // and stops at the file being downloaded when the batch is cancelled.
+            longJobManager.RunLongJob(() =>
             {
-                // The index shown in progress starts at 1, so the second of three files shows as 2
-                // of 3.
-                var counter = i+1;
-                var webFile = selectedFiles[i];
-                DownloadFilesAsync(webFile, counter, selectedFiles.Count, currentLibraryName, canceledDelegate);
-            }
+                for (var i = 0; i < selectedFiles.Count && !canceled; i++)
+                {
+                    // The index shown in progress starts at 1, so the second of three files shows as 2
+                    // of 3.
+                    var counter = i+1;
+                    var webFile = selectedFiles[i];
+                    DownloadFilesAsync(webFile, counter, selectedFiles.Count, currentLibraryName, canceledDelegate);
+                }
+            });
         }
 
         /// <summary>

@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using Daldarix.Common.Interfaces.ViewModels;
 using Daldarix.Common.Interfaces.Progress;
 
@@ -60,13 +61,12 @@ namespace Daldarix.Common.DataModel.Manage
             Action<string> errorAction)
         {
             string targetPath = null;
+            var downloadComplete = new ManualResetEvent(false);
 
-            // The task is disposed when the block ends, so a callback that fires after
-            // DownloadWebFile has returned reports to a disposed task.
+            // The task is disposed when the block ends, after the download has completed or failed.
             using (var downloadTask = progressState.CreateTask(1, taskName))
             {
-                // The result is read straight after this call returns, so a path is returned only
-                // if the success callback has already run; otherwise the result is null.
+                // The result is read once the success or error callback has run.
                 webFile.DownloadFileAsync(
                     bytesDownloaded =>
                     {
@@ -88,6 +88,7 @@ namespace Daldarix.Common.DataModel.Manage
                         {
                             targetPath = path;
                         }
+                        downloadComplete.Set();
                     },
 
                     error =>
@@ -103,8 +104,11 @@ namespace Daldarix.Common.DataModel.Manage
                         {
                             errorAction(error);
                         }
+                        downloadComplete.Set();
                     });
+                downloadComplete.WaitOne();
             }
+            downloadComplete.Close();
 
             return targetPath;
         }
