@@ -177,8 +177,8 @@ namespace Daldarix.Common.DataModel.Project
                 converted = new DsPbrMaterial { IsPredefined = true, MaterialSubType = "generic", MaterialDefinitionInfo = DsPbrMaterialDefinitionParser.GetMaterialDefinitionInfo("generic") };
                 converted.CopyDefaultsToMaterialParameters(null);
 
-                converted.SetValue("clearCoat", pbr.PbrClearcoatAmount);
-                converted.SetValue("clearCoatRoughness", pbr.PbrClearcoatRoughness);
+                converted.SetValue("clearcoat", pbr.PbrClearcoatAmount);
+                converted.SetValue("clearcoatRoughness", pbr.PbrClearcoatRoughness);
                 converted.SetValue("emissionColor", pbr.PbrEmissiveColor.ToColor3F());
                 converted.SetValue("emissionValue", pbr.PbrIntensity);
                 
