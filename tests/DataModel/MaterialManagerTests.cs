@@ -7,6 +7,7 @@ using Daldarix.Common.DataModel.Interfaces;
 using Daldarix.Common.DataModel.Manage;
 using Daldarix.Common.DataModel.Material;
 using Daldarix.Common.Graphics.Material;
+using Daldarix.Common.Interfaces.Manipulate;
 using Daldarix.ObjectPanarchy.Panarchy;
 using Daldarix.ObjectPanarchy.Panarchy.Attributes;
 using Daldarix.Tests.Project;
@@ -77,6 +78,20 @@ namespace Daldarix.Tests.DataModel
 			var document = shell.CreateChildContext<IDataModelDocumentContext>();
 			document.Get<IProjectDocument>().Initialize(project);
 			return document;
+		}
+
+		[Fact]
+		public void NameOfAnExistingCamera_IsNotUnique_WhenNothingIsExcluded()
+		{
+			var project = new ProjectDataModel { Name = "Showroom", Inventory = new InventoryDataModel() };
+			var world = new WorldDataModel { Name = "World" };
+			world.AddCamera(new CameraDataModel { Name = "Front" });
+			project.AddWorld(world);
+			var names = OpenDocument(project).Get<IObjectNameManager>();
+
+			Assert.False(names.IsNamedObjectProjectUnique(typeof(CameraDataModel), "Front", null));
+			Assert.False(names.IsNamedObjectProjectUnique("Front", null));
+			Assert.True(names.IsNamedObjectProjectUnique(typeof(CameraDataModel), "Side", null));
 		}
 
 		[Fact]

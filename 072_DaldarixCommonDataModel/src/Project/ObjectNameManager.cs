@@ -112,13 +112,14 @@ namespace Daldarix.Common.DataModel.Project
         /// </summary>
         public string CreateName(string desiredName, Dictionary<string, int> dictionary)
         {
-            // The result is captured before filtering, so a first use returns the name with its
-            // illegal characters still present, while the key is stored filtered.
+            // The result follows the name through filtering, so a first use returns the filtered
+            // name, matching the stored key.
             var result = desiredName;
 
             if (IllegalCharacters.Any(c => desiredName.Contains(c)))
             {
                 desiredName = desiredName.Filter(IllegalCharacters);
+                result = desiredName;
             }
             int attemptNumber;
             if (dictionary.TryGetValue(desiredName, out attemptNumber))
@@ -140,13 +141,13 @@ namespace Daldarix.Common.DataModel.Project
             // A non-data-model excludeInstanceModel becomes null here.
             var baseDataModel = excludeInstanceModel as BaseDataModel;
 
-            // When there is no exclusion model the Guid clause never matches, so the name is
-            // always reported as unique.
+            // When there is no exclusion model every same-named object counts against the
+            // name.
             return !typeof(IBaseDataModel).IsAssignableFrom(objectType) ||
                    !(from d in _dataProvider.Project.Traverse()
                      where objectType.IsAssignableFrom(d.GetType())
                      where d.Name.Equals(desiredName)
-                     where (baseDataModel != null && !d.Guid.Equals(baseDataModel.Guid))
+                     where (baseDataModel == null || !d.Guid.Equals(baseDataModel.Guid))
                      select d.Name).ToList().Any();
         }
 
@@ -155,7 +156,7 @@ namespace Daldarix.Common.DataModel.Project
             var baseDataModel = excludeInstanceModel as BaseDataModel;
             return !(from d in _dataProvider.Project.Traverse()
                      where d.Name.Equals(desiredName)
-                     where (baseDataModel != null && !d.Guid.Equals(baseDataModel.Guid))
+                     where (baseDataModel == null || !d.Guid.Equals(baseDataModel.Guid))
                      select d.Name).ToList().Any();
         }
 
