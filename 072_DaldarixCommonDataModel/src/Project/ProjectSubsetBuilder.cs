@@ -99,6 +99,7 @@ namespace Daldarix.Common.DataModel.Project
             if (animationSets != null && animationSets.Any())
             {
                 
+                if (projectCurrents.CurrentModelSet != null)
                 foreach (IAnimationSetDataModel a in projectCurrents.CurrentModelSet.AnimationSets.Where(a => animationSets.Contains(a.Guid)))
                 {
                     // Cameras used by camera sequence keyframes are recorded so the camera steps
@@ -143,7 +144,7 @@ namespace Daldarix.Common.DataModel.Project
                     var cameraClone = (ICameraDataModel)c.Clone(false);
                     world.AddCamera(cameraClone);
                 }
-                if (world.Cameras.All(c => c.Guid != projectCurrents.CurrentCamera.Guid))
+                if (projectCurrents.CurrentCamera != null && world.Cameras.All(c => c.Guid != projectCurrents.CurrentCamera.Guid))
                 {
                     world.AddCamera((ICameraDataModel)projectCurrents.CurrentCamera.Clone(false));
                 }
