@@ -187,13 +187,12 @@ public class VizJobInfoDm : BaseDataModel, IVizJobInfoDm
 
     public override bool Equals(object obj)
     {
-        // The check compares against JobInfo rather than this class, so two VizJobInfoDm objects
-        // with the same JobId are not equal here.
-        if (obj == null || obj.GetType() != typeof(JobInfo))
+        // Two VizJobInfoDm objects with the same JobId are equal here.
+        if (obj == null || obj.GetType() != typeof(VizJobInfoDm))
         {
             return false;
         }
-        var ji = (JobInfo)obj;
+        var ji = (VizJobInfoDm)obj;
         return ji.JobId == this.JobId;
     }
 
