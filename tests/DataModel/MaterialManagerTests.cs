@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using Daldarix.Common.Base.Types;
 using Daldarix.Common.DataModel.Asset;
@@ -6,8 +7,10 @@ using Daldarix.Common.DataModel.DataModels;
 using Daldarix.Common.DataModel.Interfaces;
 using Daldarix.Common.DataModel.Manage;
 using Daldarix.Common.DataModel.Material;
+using Daldarix.Common.DataModel.Selections;
 using Daldarix.Common.Graphics.Material;
 using Daldarix.Common.Interfaces.Manipulate;
+using Daldarix.Common.Interfaces.Selection;
 using Daldarix.ObjectPanarchy.Panarchy;
 using Daldarix.ObjectPanarchy.Panarchy.Attributes;
 using Daldarix.Tests.Project;
@@ -117,6 +120,25 @@ namespace Daldarix.Tests.DataModel
 			Assert.Equal(new IModelInstanceDataModel[] { van, coupe }, cars.Models);
 			document.Get<IUndoRedoManager>().Undo();
 			Assert.Equal(new IModelInstanceDataModel[] { coupe, van }, cars.Models);
+		}
+
+		[Fact]
+		public void AddingToTheSelection_ReportsTheNewItemsAsAdded()
+		{
+			FreshThread.Run(() =>
+			{
+				var coupe = new ModelInstanceDataModel { Name = "Coupe" };
+				var van = new ModelInstanceDataModel { Name = "Van" };
+				var selection = new ProjectSelection();
+				selection.SetSelectedComponents(new List<IBaseDataModel> { coupe }, SelectTypes.Replace);
+				SelectionEventArgs<IBaseDataModel> reported = null;
+				selection.SelectionChanged += (sender, e) => reported = e;
+
+				selection.SetSelectedComponents(new List<IBaseDataModel> { van }, SelectTypes.Add);
+
+				Assert.Equal(new IBaseDataModel[] { van }, reported.WhatWasAdded);
+				Assert.Empty(reported.WhatWasRemoved);
+			});
 		}
 	}
 }

@@ -240,12 +240,10 @@ namespace Daldarix.Common.DataModel.Selections
                     primarySelection = null;
                     break;
                 case SelectTypes.Add:
-                    // Reported lists here put both the prior items and the new ones in removed,
-                    // and leave added empty.
-                    removed.AddRange(this.selection);
+                    // The new items are reported as added; nothing is reported as removed.
                     foreach (IBaseDataModel w in what)
                     {
-                        removed.Add(w);
+                        added.Add(w);
                         this.selection.Add(w);
                     }
                     break;
