@@ -39,11 +39,11 @@ namespace Daldarix.Common.DataModel.TransformHierarchy
         /// <returns>The local matrix.</returns>
         public Matrix34 GetLocalMatrix(IWorldPositionableDataModel positionable, float time)
         {
-            // An active aimable returns its world matrix here, with no parent transform removed.
+            // An active aimable derives its local matrix from its world matrix, with the parent transform removed.
             if (positionable is IAimableDataModel
                 && (positionable as IAimableDataModel).IsAimable)
             {
-                return GetWorldMatrix(positionable, time);
+                return GetLocalMatrixFromWorldDerivative(positionable, time);
             }
 
             var timedLocalMatrix = GetTimedLocalPosition(positionable, time);
@@ -51,7 +51,8 @@ namespace Daldarix.Common.DataModel.TransformHierarchy
             // Multiply the local matrix of the owner by the world offset if it
             // doesn't have a parent.
             if (positionable is IPartInstanceDataModel
-                && ((IPartInstanceDataModel)positionable).Parent == null)
+                && ((IPartInstanceDataModel)positionable).Parent == null
+                && ((IPartInstanceDataModel)positionable).Model != null)
             {
                 timedLocalMatrix *= ((IPartInstanceDataModel)positionable).Model.MeshOffset;
             }
