@@ -278,7 +278,8 @@ namespace Daldarix.Common.DataModel.TransformHierarchy
             {
                 this.InvokePositionChanged();
             }
-            else if (e.PropertyName == nameof(IPositionableDataModel.Parent))
+            else if (e.PropertyName == nameof(IPositionableDataModel.Parent)
+                || e.PropertyName == nameof(IDecalDataModel.Part))
             {
                 // Reparenting rebuilds the chain from the leaf, as in the visibility watcher.
                 var leaf = this.watchStack[0];
