@@ -13,10 +13,10 @@ namespace Daldarix.Presentation.BasicControls
     public class CollapsingSplitter : Control
     {
         /// <summary>
-        /// This field is static and shared by all splitters. It holds the parent of the
-        /// CollapsableControl most recently assigned on any instance.
+        /// This field belongs to each splitter. It holds the parent of the
+        /// CollapsableControl most recently assigned on this instance.
         /// </summary>
-        private static FrameworkElement _collapsableParent;
+        private FrameworkElement _collapsableParent;
 
         public static readonly DependencyProperty OrientationProperty = DependencyProperty.Register(nameof(Orientation),
             typeof(Orientation), typeof(CollapsingSplitter), new PropertyMetadata(Orientation.Vertical));
@@ -48,7 +48,7 @@ namespace Daldarix.Presentation.BasicControls
             {
                 // The parent is read at assignment time. A control not yet in the tree gives null,
                 // and dragging then does nothing. Assigning null leaves the field as it was.
-                _collapsableParent = collapsableControl.Parent as FrameworkElement;
+                ((CollapsingSplitter)d)._collapsableParent = collapsableControl.Parent as FrameworkElement;
             }
         }
 
