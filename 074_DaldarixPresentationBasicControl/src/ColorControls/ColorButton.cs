@@ -186,7 +186,7 @@ namespace Daldarix.Presentation.BasicControls.ColorControls
 		{
 			colorPicker?.UpdateRecentColors();
 
-			base.PopupOpened(sender, e);
+			base.PopupClosed(sender, e);
 		}
 
 
@@ -252,7 +252,7 @@ namespace Daldarix.Presentation.BasicControls.ColorControls
 			{
 				colorPicker.ReleaseMouseCapture();
 			}
-			this.colorPicker.ReleaseMouseCapture();
+			Popup.ReleaseMouseCapture();
 
 			this.isColorPickerMouseDown = false;
 			this.isDraggingColorPicker  = false;
@@ -282,7 +282,7 @@ namespace Daldarix.Presentation.BasicControls.ColorControls
 			// units above the cursor so the title bar is under it.
 			var screenPosition = PointToScreen(currentPosition);
 
-			tearOffWindow.Left = (screenPosition.X / RelativeDpi.X) - (tearOffWindow.Width / 2.0);
+			tearOffWindow.Left = (screenPosition.X / RelativeDpi.X) - (colorPickerWidth / 2.0);
 			tearOffWindow.Top  = (screenPosition.Y / RelativeDpi.Y) - 10.0; 
 		}
 
