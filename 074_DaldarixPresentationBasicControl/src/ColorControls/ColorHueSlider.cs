@@ -19,6 +19,9 @@ namespace Daldarix.Presentation.BasicControls.ColorControls
 			FrameworkElement.DefaultStyleKeyProperty.OverrideMetadata(typeof(ColorHueSlider), new FrameworkPropertyMetadata(typeof(ColorHueSlider)));
 		}
 
+		private Size markerSize;
+		private Orientation markerOrientation;
+
 		public ColorHueSlider()
 		{
 			Loaded += OnLoaded;
@@ -31,10 +34,16 @@ namespace Daldarix.Presentation.BasicControls.ColorControls
 		}
 
 		/// <summary>
-		/// Rebuilt on every layout pass so the marker spans the current height or width.
+		/// Rebuilt after a layout pass that changed the size or orientation, so the marker spans the current height or width.
 		/// </summary>
 		private void ColorHueSlider_LayoutUpdated(object sender, System.EventArgs e)
 		{
+			if (RenderSize == markerSize && Orientation == markerOrientation)
+			{
+				return;
+			}
+			markerSize = RenderSize;
+			markerOrientation = Orientation;
 			UpdateMarker();
 		}
 
