@@ -164,8 +164,10 @@ namespace Daldarix.Presentation.BasicControls.ColorControls
 
 		protected override Size MeasureOverride(Size constraint)
 		{
-			// Takes all offered space; with an infinite constraint this returns an infinite size.
-			return constraint;
+			// Takes all offered space; on an infinite axis the template's desired size is used.
+			var desired = base.MeasureOverride(constraint);
+			return new Size(double.IsInfinity(constraint.Width) ? desired.Width : constraint.Width,
+				double.IsInfinity(constraint.Height) ? desired.Height : constraint.Height);
 		}
 
 		protected override Size ArrangeOverride(Size arrangeBounds)
