@@ -73,8 +73,8 @@ namespace Daldarix.Presentation.BasicControls.ColorControls
             {
                 if (_colorPickerVM == null)
                 {
-                    // Stays null when neither context matches, and the ctx.Get calls below read
-                    // from it.
+                    // Stays null when neither context matches or no viewport is open; the getter
+                    // then returns null and tries again on the next access.
                     IContext ctx = null;
 
                     IViewportViewModel viewportViewModel = WindowBaseContext as IViewportViewModel;
@@ -101,11 +101,17 @@ namespace Daldarix.Presentation.BasicControls.ColorControls
 
                         if (windowVM != null)
                         {
-                            ctx = windowVM.CurrentViewport.Context;
+                            ctx = windowVM.CurrentViewport?.Context;
                             // Subscribed only in the main-window branch, so only that path can
                             // raise Terminate and save palettes when the window changes state.
+                            windowVM.PropertyChanged -= OnMainWindowViewModelPropertyChanged;
                             windowVM.PropertyChanged += OnMainWindowViewModelPropertyChanged;
                         }
+                    }
+
+                    if (ctx == null)
+                    {
+                        return null;
                     }
 
                     var paletteDialog = new SwatchPaletteFileDialogCommandHandler(ctx.Get<IFileDialogManager>(),
@@ -1115,7 +1121,7 @@ namespace Daldarix.Presentation.BasicControls.ColorControls
                 return -1;
             }
 
-            if (index < 0 || index >= ColorPickerVM.SelectedSwatchPalette.Swatches.Count)
+            if (index < 0 || index >= (ColorPickerVM?.SelectedSwatchPalette?.Swatches.Count ?? 0))
             {
                 return -1;
             }
