@@ -273,6 +273,7 @@ namespace Daldarix.Presentation.BasicControls.ColorControls
                 // A null palette gives a view with no source, and HasItems becomes false.
                 SetItems(_selectedSwatchPalette?.Swatches);
                 RaiseThisPropertyChanged(nameof(SelectedSwatchPalette));
+                RaisePropertyChanged(nameof(IsLocked));
             }
         }
 
