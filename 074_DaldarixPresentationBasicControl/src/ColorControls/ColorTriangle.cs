@@ -25,12 +25,12 @@ namespace Daldarix.Presentation.BasicControls.ColorControls
             }
 
 
-            Brush fillBrush = new LinearGradientBrush(ColorHue, Colors.White, new Point(0.5, 0.25), new Point(1, 0));
+            Brush fillBrush = new LinearGradientBrush(ColorHue, System.Windows.Media.Colors.White, new Point(0.5, 0.25), new Point(1, 0));
 
             drawingContext.DrawGeometry(fillBrush, new Pen(BorderBrush, BorderThickness.Top), path);
 
             DrawingGroup mask = new DrawingGroup();
-            Brush black = new SolidColorBrush(Colors.Black);
+            Brush black = new SolidColorBrush(System.Windows.Media.Colors.Black);
             // This layer is drawn over the hue fill. It is opaque black at the bottom-right corner
             // and fades to clear at (0.5, 0.25), darkening toward V = 0.
             Brush floodBrush = new LinearGradientBrush(Color.FromArgb(255, 0, 0, 0), Color.FromArgb(0, 0, 0, 0),
