@@ -54,7 +54,9 @@ namespace Daldarix.Presentation.BasicControls.ColorControls
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            // A value that is not a Swatch throws here, and so does null.
+            if (value == null)
+                return "";
+            // A value that is not a Swatch throws here.
             Swatch swatch = (Swatch)value;
             if (swatch.Name != null)
                 return swatch.Name;
