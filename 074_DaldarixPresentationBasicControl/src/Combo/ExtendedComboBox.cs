@@ -137,7 +137,7 @@ namespace Daldarix.Presentation.BasicControls.Combo
       selectionBoxHost = Template.FindName("ContentSite", this) as ContentPresenter;
       // Relies on the template naming its presenter "ContentSite", as the standard ComboBox
       // template does. Otherwise SelectionBoxTemplate has no effect.
-      if (selectionBoxHost != null)
+      if (selectionBoxHost != null && SelectionBoxTemplate != null)
       {
         selectionBoxHost.ContentTemplate = SelectionBoxTemplate;
       }
