@@ -236,6 +236,16 @@ namespace Daldarix.Presentation.BasicControls.ContentControls {
             base.OnPreviewMouseLeftButtonDown(e);
         }
 
+        protected override void OnPreviewMouseLeftButtonUp(MouseButtonEventArgs e) {
+            // A press on a drag source that ends without a drag still holds the capture taken on
+            // mouse down, so it is released here.
+            if (itemUnderMouseAtMouseDown != null) {
+                itemUnderMouseAtMouseDown = null;
+                ReleaseMouseCapture();
+            }
+            base.OnPreviewMouseLeftButtonUp(e);
+        }
+
         public FrameworkElement GetDraggableObjectAtPoint(Point p) {
             var element = InputHitTest(p) as FrameworkElement;
             // Walks up the visual tree from the hit element. Non-FrameworkElement parents end the
