@@ -10,9 +10,9 @@ namespace Daldarix.Presentation.BasicControls;
 public class ControlEvents : DependencyObject
 {
     public static readonly RoutedEvent BeganEditingEvent = EventManager.RegisterRoutedEvent(
-        "BeganEditing", RoutingStrategy.Bubble, typeof(RoutedEvent), typeof(Control));
+        "BeganEditing", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(Control));
     public static readonly RoutedEvent EndedEditingEvent = EventManager.RegisterRoutedEvent(
-        "EndedEditing", RoutingStrategy.Bubble, typeof(RoutedEvent), typeof(Control));
+        "EndedEditing", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(Control));
 
     /// <summary>
     /// Add/Remove methods with these names let XAML attach handlers to the events on any element.
