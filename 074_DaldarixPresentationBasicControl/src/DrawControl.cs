@@ -105,7 +105,7 @@ namespace Daldarix.Presentation.BasicControls
         {
             // The offset is stored so OnLayoutUpdated can tell when a redraw is needed.
             PixelOffset = GetPixelOffset();
-            dc.DrawImage(D3DImage, new Rect(PixelOffset, DesiredSize));
+            dc.DrawImage(D3DImage, new Rect(PixelOffset, RenderSize));
         }
 
         #endregion
