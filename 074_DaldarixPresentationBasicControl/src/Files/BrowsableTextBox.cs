@@ -136,6 +136,7 @@ namespace Daldarix.Presentation.BasicControls.Files
 
             if (pathTextBox != null)
             {
+                pathTextBox.Text = Path;
                 // A resize re-lays out the text and can move the scroll offset, so the preferred
                 // end is shown again.
                 pathTextBox.SizeChanged += (s, e) => ScrollTextBox();
