@@ -36,6 +36,8 @@ namespace Daldarix.Presentation.BasicControls
         private bool dragDidMove;
         private int dragStartValue;
         private Point dragStartPoint;
+        private IValueConverter converter;
+        private object converterParameter;
         #endregion
 
         #region Routed Event Definitions
@@ -57,7 +59,7 @@ namespace Daldarix.Presentation.BasicControls
         #region Binding Dependency Property Definitions
         /// <summary>
         /// The trigger is read only when the TextBox binding is rebuilt. Changing it later has no
-        /// effect until the format, a limit or ValidateTextBoxValue changes, or the template is
+        /// effect until the format, a limit, the converter or ValidateTextBoxValue changes, or the template is
         /// reapplied.
         /// </summary>
         public static readonly DependencyProperty TextBoxUpdateSourceTriggerProperty =
@@ -253,8 +255,11 @@ namespace Daldarix.Presentation.BasicControls
         {
             set
             {
-                var binding = this.GetBindingExpression(TextBox.TextProperty).ParentBinding;
-                binding.Converter = value;
+                this.converter = value;
+                if (this.textBox != null)
+                {
+                    this.UpdateTextBoxBinding();
+                }
             }
         }
 
@@ -262,8 +267,11 @@ namespace Daldarix.Presentation.BasicControls
         {
             set
             {
-                var binding = this.GetBindingExpression(TextBox.TextProperty).ParentBinding;
-                binding.ConverterParameter = value;
+                this.converterParameter = value;
+                if (this.textBox != null)
+                {
+                    this.UpdateTextBoxBinding();
+                }
             }
         }
 
@@ -478,7 +486,10 @@ namespace Daldarix.Presentation.BasicControls
 
         public void OnTextBoxLostFocus(object sender, RoutedEventArgs e)
         {
-            this.thumb.Visibility = Visibility.Visible;
+            if (this.thumb != null)
+            {
+                this.thumb.Visibility = Visibility.Visible;
+            }
             if (this.textBox != null)
             {
                 // Reset value if text had invalid value
@@ -554,7 +565,7 @@ namespace Daldarix.Presentation.BasicControls
 
         /// <summary>
         /// Replaces the Text binding of the TextBox with one built from the current format,
-        /// trigger, limits and validation flag. Requires textBox to be set.
+        /// trigger, limits, converter and validation flag. Requires textBox to be set.
         /// </summary>
         private void UpdateTextBoxBinding()
         {
@@ -563,7 +574,9 @@ namespace Daldarix.Presentation.BasicControls
             {
                 Source = this,
                 StringFormat = this.NumberFormat,
-                UpdateSourceTrigger = this.TextBoxUpdateSourceTrigger
+                UpdateSourceTrigger = this.TextBoxUpdateSourceTrigger,
+                Converter = this.converter,
+                ConverterParameter = this.converterParameter
             };
             var intStringValidationRule = new IntStringValidationRule(this.MinValue, this.MaxValue);
             intStringValidationRule.CheckBounds = this.ValidateTextBoxValue;

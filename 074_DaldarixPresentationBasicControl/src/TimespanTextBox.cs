@@ -247,13 +247,17 @@ namespace Daldarix.Presentation.BasicControls
 
         /// <summary>
         /// Writes into the binding on this control's own Text property, not the template text box
-        /// binding, and throws if no such binding exists.
+        /// binding, and if no such binding exists the value is dropped.
         /// </summary>
         public System.Windows.Data.IValueConverter Converter
         {
             set
             {
-                this.GetBindingExpression(TextBox.TextProperty).ParentBinding.Converter = value;
+                var expression = this.GetBindingExpression(TextBox.TextProperty);
+                if (expression != null)
+                {
+                    expression.ParentBinding.Converter = value;
+                }
             }
         }
 
@@ -261,7 +265,11 @@ namespace Daldarix.Presentation.BasicControls
         {
             set
             {
-                this.GetBindingExpression(TextBox.TextProperty).ParentBinding.ConverterParameter = value;
+                var expression = this.GetBindingExpression(TextBox.TextProperty);
+                if (expression != null)
+                {
+                    expression.ParentBinding.ConverterParameter = value;
+                }
             }
         }
 
