@@ -213,6 +213,10 @@ namespace Daldarix.Presentation.BasicControls.ListView
         public void SelectItems(ICollection itemList)
         {
             SelectedItems.Clear();
+            if (itemList == null)
+            {
+                return;
+            }
             bool scrolledIntoView = false;
             foreach (object item in itemList)
             {
@@ -548,7 +552,9 @@ namespace Daldarix.Presentation.BasicControls.ListView
                     {
                         object firstObject = SelectedItems[0];
                         DependencyObject firstContainer = ItemContainerGenerator.ContainerFromItem(firstObject);
-                        int firstIndex = ItemContainerGenerator.IndexFromContainer(firstContainer);
+                        int firstIndex = firstContainer != null
+                            ? ItemContainerGenerator.IndexFromContainer(firstContainer)
+                            : Items.IndexOf(firstObject);
 
                         int lastIndex = ItemContainerGenerator.IndexFromContainer(itemUnderMouseAtMouseDown);
 
