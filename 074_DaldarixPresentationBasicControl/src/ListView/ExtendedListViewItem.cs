@@ -29,6 +29,7 @@ namespace Daldarix.Presentation.BasicControls.ListView
                 return;
             }
             e.Handled = false;
+            base.OnMouseLeftButtonDown(e);
         }
     }
 }
