@@ -99,7 +99,7 @@ namespace Daldarix.Presentation.BasicControls.Multi
         /// Uses the same property identity as IntNumericTextBox.SensitivityProperty, so values set
         /// under either owner refer to one property.
         /// </summary>
-        private static readonly DependencyProperty SensitivityProperty =
+        public static readonly DependencyProperty SensitivityProperty =
             IntNumericTextBox.SensitivityProperty.AddOwner(typeof(LabeledAnimationTimeRange));
 
         public UpdateSourceTrigger TextBoxUpdateSourceTrigger

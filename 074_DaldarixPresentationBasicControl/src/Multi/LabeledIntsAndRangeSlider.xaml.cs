@@ -38,7 +38,7 @@ namespace Daldarix.Presentation.BasicControls.Multi
         /// The wrapper casts GetValue to int, so the IntNumericTextBox registration must keep that
         /// type.
         /// </summary>
-        private static readonly DependencyProperty SensitivityProperty = IntNumericTextBox.SensitivityProperty.AddOwner(typeof(LabeledIntsAndRangeSlider));
+        public static readonly DependencyProperty SensitivityProperty = IntNumericTextBox.SensitivityProperty.AddOwner(typeof(LabeledIntsAndRangeSlider));
         public static readonly DependencyProperty TextBoxUpdateSourceTriggerProperty = IntNumericTextBox.TextBoxUpdateSourceTriggerProperty.AddOwner(typeof(LabeledIntsAndRangeSlider));
 
         public LabeledIntsAndRangeSlider()
