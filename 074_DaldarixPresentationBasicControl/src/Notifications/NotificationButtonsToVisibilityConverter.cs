@@ -40,12 +40,10 @@ namespace Daldarix.Presentation.BasicControls.Notifications
                     }
                     break;
 
-                // Previous is also shown for OKCancel and NextCancel, not just for sets whose
+                // Previous is also shown for NextCloseCancel, not just for sets whose
                 // names contain Previous.
                 case NotificationResult.Previous:
                     if (
-                        notificationButtons == NotificationButtons.OKCancel ||
-                        notificationButtons == NotificationButtons.NextCancel ||
                         notificationButtons == NotificationButtons.PreviousCancel ||
                         notificationButtons == NotificationButtons.NextPreviousCancel ||
                         notificationButtons == NotificationButtons.NextCloseCancel)
@@ -84,12 +82,10 @@ namespace Daldarix.Presentation.BasicControls.Notifications
                     }
                     break;
 
-                // Finish is shown for the plain OK set too, so an OK set shows both the OK and
-                // Finish buttons.
+                // Finish is shown only for the Finish set.
                 case NotificationResult.Finish:
                     if (
-                        notificationButtons == NotificationButtons.Finish ||
-                        notificationButtons == NotificationButtons.OK)
+                        notificationButtons == NotificationButtons.Finish)
                     {
                         return Visibility.Visible;
                     }
