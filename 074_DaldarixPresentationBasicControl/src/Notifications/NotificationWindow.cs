@@ -78,12 +78,12 @@ namespace Daldarix.Presentation.BasicControls.Notifications
         window.yesButton.IsDefault = true;
         window.cancelButton.IsCancel = true;
       }
-      // No Cancel is set as IsCancel here, so Escape answers No even though a Cancel button is
+      // Cancel is set as IsCancel here, so Escape answers Cancel when a Cancel button is
       // shown.
       if (window.NotificationButtons == NotificationButtons.YesNoCancel)
       {
         window.yesButton.IsDefault = true;
-        window.noButton.IsCancel = true;
+        window.cancelButton.IsCancel = true;
       }
       // The to-all buttons never get IsDefault or IsCancel; Enter answers Yes and Escape answers
       // Cancel.
