@@ -493,7 +493,10 @@ namespace Daldarix.Presentation.BasicControls
                 ToolTipService.SetIsEnabled(visualAncestor, !HasValidationError);
             }
             // Restores the thumb that a click hid, so dragging works again once editing ends.
-            thumb.Visibility = Visibility.Visible;
+            if (thumb != null)
+            {
+                thumb.Visibility = Visibility.Visible;
+            }
             // Invalid text is replaced with the last accepted Value; this text is unformatted, not
             // in NumberFormat.
             if (textBox != null && Validation.GetHasError(textBox))
