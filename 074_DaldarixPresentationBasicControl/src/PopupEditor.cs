@@ -324,6 +324,10 @@ namespace Daldarix.Presentation.BasicControls
 			titleBar.ReleaseMouseCapture();
 			// Release closes the popup whether or not a drag took place.
 			parentPopup.IsOpen = false;
+			if (isDragging)
+			{
+				ClearValue(OpacityProperty);
+			}
 
 			isDragging = false;
 			mouseWasPressedInTitleBar = false;
