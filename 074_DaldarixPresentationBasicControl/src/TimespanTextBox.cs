@@ -627,7 +627,10 @@ namespace Daldarix.Presentation.BasicControls
 
         public void OnTextBoxLostFocus(object sender, RoutedEventArgs e)
         {
-            thumb.Visibility = Visibility.Visible;
+            if (thumb != null)
+            {
+                thumb.Visibility = Visibility.Visible;
+            }
 
             if (textBox != null && Validation.GetHasError(textBox))
             {
