@@ -193,7 +193,7 @@ namespace Daldarix.Presentation.BasicControls.TreeView
             foreach (var item in allItems.Keys)
                 allItems[item].IsSelected = selectedItems.Contains(item);
 
-            SetIsSelectionChangeActive(true);
+            SetIsSelectionChangeActive(false);
         }
 
         public void SetIsSelectionChangeActive(bool active)
@@ -480,9 +480,15 @@ namespace Daldarix.Presentation.BasicControls.TreeView
             for (int i = 0; i < Items.Count; i++)
             {
                 var item = ItemContainerGenerator.ContainerFromIndex(i) as ExtendedTreeViewItem;
+                if (item == null)
+                {
+                    ++index;
+                    continue;
+                }
                 me = GetTreeViewItemWithContext(item, treeViewItem.DataContext, ref index);
                 if (me != null)
                     break;
+                ++index;
             }
             if (me != null)
                 return index;
