@@ -380,7 +380,7 @@ public class ExtendedTreeViewItem : ProperTreeViewItem
             parent = VisualTreeHelper.GetParent(reference: parent);
         }
         // Stop at the first containing tree item or tree view
-        while (!(parent is ExtendedTreeViewItem) && !(parent is ExtendedTreeView));
+        while (parent != null && !(parent is ExtendedTreeViewItem) && !(parent is ExtendedTreeView));
 
         return parent as ItemsControl;
     }
