@@ -148,7 +148,7 @@ namespace Daldarix.Presentation.BasicControls.Tutorial
 			if (currentlyHighlightedElement != null)
 			{
 				var layer = AdornerLayer.GetAdornerLayer(currentlyHighlightedElement);
-				layer.Remove(highlightAdorner);
+				layer?.Remove(highlightAdorner);
 				currentlyHighlightedElement = null;
 				highlightAdorner = null;
 			}
