@@ -120,5 +120,24 @@ namespace Daldarix.Tests.BasicControls
 			Assert.Equal(1920, viewModel.ResolutionWidth);
 			Assert.NotNull(((IDataErrorInfo)viewModel)["ResolutionWidth"]);
 		}
+
+		[Fact]
+		public void PrintResolution_TypedPrintSizeStaysWithinThePixelBudget()
+		{
+			// Budget 1920 x 1080 at 16:9 and 300 pixels per inch: at most 6.4 x 3.6 inches.
+			var viewModel = new PrintResolutionViewModel(1920 * 1080);
+			viewModel.Initialize(16.0 / 9.0, new Size(960, 540));
+
+			viewModel.PrintWidth = 100;
+			Assert.Equal(6.4, viewModel.PrintWidth, 6);
+			Assert.Equal(1920, viewModel.ResolutionWidth);
+			Assert.Equal(1080, viewModel.ResolutionHeight);
+
+			viewModel.ResolutionWidth = 960;
+			viewModel.PrintHeight = 100;
+			Assert.Equal(3.6, viewModel.PrintHeight, 6);
+			Assert.Equal(1920, viewModel.ResolutionWidth);
+			Assert.Equal(1080, viewModel.ResolutionHeight);
+		}
 	}
 }

@@ -143,7 +143,7 @@ namespace Daldarix.Presentation.BasicControls.ViewModels
                 this.userPrintWidth = value;
                 if (this.printWidth == value)
                     return;
-                this.printWidth = Math.Min((double)this.MaxResolutionWidthForAspect, value);
+                this.printWidth = Math.Min((double)this.MaxResolutionWidthForAspect / this.printResolution, value);
                 this.RaiseThisPropertyChanged(nameof(PrintWidth));
                 this.printHeight = this.printWidth / (double)this.AspectRatio;
                 // Print edits yield consistent pixel sizes, so the stored entries are replaced and
@@ -167,7 +167,7 @@ namespace Daldarix.Presentation.BasicControls.ViewModels
                 this.userPrintHeight = value;
                 if (this.printHeight == value)
                     return;
-                this.printHeight = Math.Min((double)this.MaxResolutionHeightForAspect, value);
+                this.printHeight = Math.Min((double)this.MaxResolutionHeightForAspect / this.printResolution, value);
                 this.RaiseThisPropertyChanged(nameof(PrintHeight));
                 this.printWidth = this.printHeight * (double)this.AspectRatio;
                 this.userPrintWidth = this.printWidth;
