@@ -80,6 +80,16 @@ namespace Daldarix.Tests.BasicControls
 		}
 
 		[Fact]
+		public void TimeSpan_SecondsKeepTheWholeDays()
+		{
+			var viewModel = new TimeSpanViewModel(new TimeSpan(1, 2, 30, 0));
+
+			viewModel.Seconds = 15;
+
+			Assert.Equal(new TimeSpan(1, 2, 30, 15), viewModel.TimeSpan);
+		}
+
+		[Fact]
 		public void Month_IsTheMonthNumberAndNotifiesOnlyOnChange()
 		{
 			var viewModel = new DateTimeMonthViewModel(3);

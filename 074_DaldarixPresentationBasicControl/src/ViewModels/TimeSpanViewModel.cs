@@ -53,7 +53,7 @@ namespace Daldarix.Presentation.BasicControls.ViewModels
             {
                 if (value == this.timeSpan.Seconds)
                     return;
-                this.TimeSpan = new TimeSpan(this.timeSpan.Hours, this.timeSpan.Minutes, value);
+                this.TimeSpan = new TimeSpan(this.timeSpan.Days, this.timeSpan.Hours, this.timeSpan.Minutes, value, this.timeSpan.Milliseconds);
             }
         }
 
