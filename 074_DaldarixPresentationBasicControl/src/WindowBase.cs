@@ -207,9 +207,9 @@ namespace Daldarix.Presentation.BasicControls
 
         private void HandleMouseLeftButtonDownOnMainBorder(object sender, MouseButtonEventArgs e)
         {
-            // Only presses landing on the window itself, not on a child element, move it, and only
+            // Only presses landing on the main border itself, not on a child element, move it, and only
             // when IsBackgroundMovable is set.
-            if (IsBackgroundMovable && this.IsMouseDirectlyOver)
+            if (IsBackgroundMovable && ReferenceEquals(e.OriginalSource, sender))
             {
                 try
                 {
