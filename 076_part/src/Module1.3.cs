@@ -101,13 +101,12 @@ internal partial class Module1 {
   }
 
   /// <summary>
-  /// The data pointer is read before stlrValueCopy runs on the same handle. The ValuePtr ends up
+  /// The data pointer is read from the handle returned by stlrValueCopy. The ValuePtr ends up
   /// holding the raw data address, not the handle.
   /// </summary>
   internal static unsafe ValuePtr* AssignValuePtrFromValue(ValuePtr* self, Value* val) {
-    sbyte* _RHS = stlrValueData(*(stlrValue_t**)val);
+    sbyte* _RHS = stlrValueData(stlrValueCopy(*(stlrValue_t**)val));
     *(sbyte**)self = _RHS;
-    stlrValueCopy(*(stlrValue_t**)val);
     return self;
   }
 
