@@ -349,7 +349,7 @@ internal partial class Module1
     [return: System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.U1)]
     internal static unsafe bool AreEqualHandles(Stellar.GpuDeviceIdArray* first, Stellar.GpuDeviceIdArray* second)
     {
-        return *((long*) first) != *((long*) second);
+        return *((long*) first) == *((long*) second);
     }
     internal static unsafe Stellar.GPUDeviceId* DereferenceGpuDeviceIdTuple(Stellar.GPUDeviceId** _Val)
     {
