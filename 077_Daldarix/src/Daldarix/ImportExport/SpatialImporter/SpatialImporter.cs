@@ -342,7 +342,8 @@ namespace Daldarix.ImportExport.SpatialImporter
 				// A node without a visibility parameter is treated as hidden, and a hidden parent
 				// hides its whole subtree.
 				visibility = dataNode.IsVisible != null && isParentNodeVisible;
-				dataNode.IsVisible.DefaultValue = visibility;
+				if (dataNode.IsVisible != null)
+					dataNode.IsVisible.DefaultValue = visibility;
 			}
 
 			foreach (var child in currentNode.Children)
@@ -542,7 +543,7 @@ namespace Daldarix.ImportExport.SpatialImporter
 		/// <exclude />
 		protected virtual void Dispose(bool disposing)
 		{
-			UnloadInteral();
+			Unload();
 		}
 
 		/// <exclude />
