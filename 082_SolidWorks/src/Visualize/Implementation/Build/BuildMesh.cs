@@ -55,6 +55,7 @@ namespace SolidWorks.Visualize.Implementation.Build
         private Mesh CreateMeshFromFace(Face2 swFace)
         {
             float[] triStrips = (float[])swFace.GetTessTriStrips(true);
+            if (triStrips == null) return null;
             float[] normals = (float[])swFace.GetTessTriStripNorms();
             float[] texCoords = !swFace.HasTextureCoordinates()
                                     ? null
