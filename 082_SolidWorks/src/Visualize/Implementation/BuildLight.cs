@@ -36,7 +36,7 @@ namespace SolidWorks.Visualize.Implementation
             {
                 // Each property array is indexed by the same loop index that is later passed to
                 // the render-enabled query, so both must refer to the same light.
-                double[] vLightProp = swModel[lightType];
+                double[] vLightProp = (double[])swModel.get_LightSourcePropertyValues(lightType);
 
                 bool isActive = swModel.Extension.GetLightEnabledInRender(lightType);
 
@@ -63,8 +63,8 @@ namespace SolidWorks.Visualize.Implementation
             var lightProps = new LightProps();
             // Slots 2 to 4 hold the colour or intensity for every kind; alpha is fixed at 1.
             lightProps.LightIntensity = new Float4((float)vLightProp[2], (float)vLightProp[3], (float)vLightProp[4], 1.0f);
-            // Every light is built inactive; the enabled flag passed in does not reach the result.
-            lightProps.isActive = false;
+            // The enabled flag passed in decides whether the built light is active.
+            lightProps.isActive = isActive;
 
 
             // Unsigned subtraction makes a raw value of 0 wrap to the maximum, so zero and
