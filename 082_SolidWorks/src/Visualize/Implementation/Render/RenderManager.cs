@@ -183,14 +183,15 @@ namespace SolidWorks.Visualize.Implementation.Render
         {
             _connectedOfflineRenderer.PropertyChanged -= ConnectedOfflineRendererPropertyChanged;
             _connectedOfflineRenderer.ThumbnailComplete -= ConnectedOfflineRendererPreviewComplete;
+            var renderer = _connectedOfflineRenderer;
             System.Threading.Tasks.Task.Run(() =>
                                             {
                                                 if (save)
                                                 {
-                                                    _connectedOfflineRenderer.SaveNow();
+                                                    renderer.SaveNow();
                                                 }
-                                                _connectedOfflineRenderer.KillMonitorThread();
-                                                _connectedOfflineRenderer.Kill();
+                                                renderer.KillMonitorThread();
+                                                renderer.Kill();
                                             }).ConfigureAwait(false);
         }
         
