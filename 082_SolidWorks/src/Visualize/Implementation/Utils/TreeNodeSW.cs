@@ -46,7 +46,7 @@ namespace SolidWorks.Visualize.Implementation.Utils
                     NodeType = "Component2";
                     Name = new Daldarix.Exchange.Common.Types.HierarchicalName(comp.Name2).PartialName;
                     ModelDoc2 compdoc = comp.GetModelDoc2();
-                    ModelDocName = compdoc.GetTitle();
+                    ModelDocName = compdoc?.GetTitle() ?? string.Empty;
                     IsHidden = comp.IsHidden(false);
                     break;
 
