@@ -39,6 +39,10 @@ namespace Daldarix.Exchange.PluginHost {
       }
       // For imports, create and start new ImporterService
       foreach (var plugin in PlugInStore.GetLoadedPlugins(typeof(ISceneImporter))) {
+        if (ImporterService.Hosts.Any(h => (h.State == CommunicationState.Opened || h.State == CommunicationState.Opening)
+            && h.SingletonInstance is ImporterService && ((ImporterService)h.SingletonInstance).Importer.GetType() == plugin.Type)) {
+          continue;
+        }
         ImporterService.CreateAndStartNewService(plugin.CreateInstance<ISceneImporter>());
       }
       return true;
