@@ -163,8 +163,8 @@ namespace Boost.NordaTor
 
         /// <summary>
         /// Looks for the settings file path on the exception, then on its inner exception. If
-        /// neither has one, it returns quietly and the constructor finishes without throwing.
-        /// Otherwise it always ends by throwing, so the user sees a message.
+        /// neither has one, it throws a general error instead.
+        /// It always ends by throwing, so the user sees a message.
         /// </summary>
         private static void TryResettingKillingFile(ConfigurationException ce)
         {
@@ -185,7 +185,7 @@ namespace Boost.NordaTor
                 }
                 else
                 {
-                    return;
+                    configFile = null;
                 }
             }
 
