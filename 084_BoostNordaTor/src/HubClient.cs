@@ -194,10 +194,17 @@ namespace Boost.NordaTor
         /// </summary>
         async void IClient.RequestDetails()
         {
-            await _hubProxy.Invoke("RegisterNode", Common.CommonOperations.GetMachineName(), Common.CommonOperations.GetIPAddress(),
-                string.Join("\n", _systemInfo.GpuInfoList.Select(x => x.Description)), 
-                string.Join("\n", _systemInfo.GpuInfoList.Select(x => x.DedicatedVideoMemory).Select(GetRAMValue)),
-                _systemInfo.ProcessorName, _systemInfo.HasCudaGpus, _boostSettings.RenderEnabled);
+            try
+            {
+                await _hubProxy.Invoke("RegisterNode", Common.CommonOperations.GetMachineName(), Common.CommonOperations.GetIPAddress(),
+                    string.Join("\n", _systemInfo.GpuInfoList.Select(x => x.Description)), 
+                    string.Join("\n", _systemInfo.GpuInfoList.Select(x => x.DedicatedVideoMemory).Select(GetRAMValue)),
+                    _systemInfo.ProcessorName, _systemInfo.HasCudaGpus, _boostSettings.RenderEnabled);
+            }
+            catch (Exception ex)
+            {
+                Log.Error(ex.Message + " " + ex.StackTrace);
+            }
         }
 
         void IClient.SetStatus(string renderName, ClusterRenderingStatus status)
@@ -221,7 +228,14 @@ namespace Boost.NordaTor
         async void IHubInterconnect.CancelRender()
         {
             // When there is no connection, the await completes at once and nothing is sent.
-            await (_hubProxy?.Invoke("CancelRender") ?? Task.CompletedTask);
+            try
+            {
+                await (_hubProxy?.Invoke("CancelRender") ?? Task.CompletedTask);
+            }
+            catch (Exception ex)
+            {
+                Log.Error(ex.Message + " " + ex.StackTrace);
+            }
         }
 
         private void ConnectionError(Exception obj)
@@ -269,7 +283,14 @@ namespace Boost.NordaTor
             {
                 // Pushes the enabled flag to the coordinator so it can recalculate GPU support. If
                 // not connected, nothing is sent.
-                await (_hubProxy?.Invoke("NotifyNodeEnableChanged", _boostSettings.RenderEnabled) ?? Task.CompletedTask);
+                try
+                {
+                    await (_hubProxy?.Invoke("NotifyNodeEnableChanged", _boostSettings.RenderEnabled) ?? Task.CompletedTask);
+                }
+                catch (Exception ex)
+                {
+                    Log.Error(ex.Message + " " + ex.StackTrace);
+                }
             }
         }
         #endregion IClient
