@@ -150,6 +150,9 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
                                         _userSettings.DistillerTextureHeight, ref mdlDistillerData);
 
                                     UpdateMaterial(mat, mdlDistillerData);
+
+                                    mapUpdater.Destroy(tr);
+                                    mapUpdater = null;
                                 }
                                 catch (Exception ex)
                                 {

@@ -91,20 +91,25 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
         public static void Pause()
         {
             // TryEnter returns false while a distillation holds the lock, and then the timer keeps
-            // running. On success the lock stays held and is not released here, so later callbacks
-            // and DistillSync calls on other threads skip until this thread exits it.
+            // running. On success the lock is released once the timer has been stopped.
             bool lockedObject = Monitor.TryEnter(LockObject);
             if (lockedObject)
             {
-                _ = _timer.Change(-1, -1);
+                try
+                {
+                    _ = _timer.Change(-1, -1);
+                }
+                finally
+                {
+                    Monitor.Exit(LockObject);
+                }
             }
         }
 
         public static void UnPause()
         {
-            // Restarts the timer with the original schedule but does not release a lock taken by
-            // Pause. Calling it before Initialize with startTimer set throws, because _timer is
-            // still null.
+            // Restarts the timer with the original schedule. Calling it before Initialize with
+            // startTimer set throws, because _timer is still null.
             _ = _timer.Change(TIMER_CALLBACK_DUE_TIME, TIMER_CALLBACK_PERIOD);
         }
 
@@ -192,6 +197,9 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
                                 transaction.ProcessMDLDistiller(stringMatName, _userSettings.DistillerTextureWidth, _userSettings.DistillerTextureHeight, ref data);
 
                                 UpdateMaterial(dataModel, data);
+
+                                mapUpdater.Destroy(transaction);
+                                mapUpdater = null;
                             }
                             catch (Exception ex)
                             {
@@ -214,8 +222,8 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
         }
 
         /// <summary>
-        /// Replaces the shared mapUpdater field, which DistillSync later destroys. The field is
-        /// only safe to use while LockObject is held.
+        /// Replaces the shared mapUpdater field, which DistillSync and the timer pass later
+        /// destroy. The field is only safe to use while LockObject is held.
         /// </summary>
         private static string CreateMaterialInIray(IInventoryMaterialDataModel dataModel, ITransactionApi transaction)
         {
