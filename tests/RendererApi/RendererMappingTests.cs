@@ -228,6 +228,21 @@ namespace Daldarix.Tests.RendererApi
 		}
 
 		[Fact]
+		public void CameraMapper_FollowsTheCameraAfterMappingIsStartedAgain()
+		{
+			var scene = ((StandInRendererApi)InitializeRenderer().RendererApi).GetScene();
+			var mapper = names.CurrentCameraMapper;
+			mapper.StartMapping();
+			mapper.CeaseMapping();
+			mapper.StartMapping();
+
+			var camera = document.Get<IUndoRedoDataProvider>().Project.Worlds.Single().Cameras.Single();
+			document.Get<IUndoRedoChanger>().ChangeProperty(camera, "Position", Matrix34.Translation(new Float3(0, 1.5f, 9)));
+
+			Assert.Equal(9f, scene.Transforms[mapper.CameraInstance].Transform.d.Z, 4);
+		}
+
+		[Fact]
 		public void DocumentMapper_KeepsTheDefaultWhiteTextureWhileASecondOwnerUsesIt()
 		{
 			var white = new Mock<ITextureMapper>();

@@ -360,7 +360,13 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
             }
 
             // The current camera is remapped on start. The early return in MapCamera avoids double
-            // subscription when it is already mapped.
+            // subscription when it is already mapped; after UnMapCamera (no position watcher) the
+            // model is cleared so its handlers are attached again.
+            if (positionWatcher == null)
+            {
+                CameraDataModel = null;
+            }
+
             MapCamera(animationCurrents.CurrentCamera);
             IsMapping = true;
 
