@@ -1046,9 +1046,9 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
             {
                 using (ITransactionApi trans = this.PushTransaction())
                 {
-                    // The texture is rebuilt only when the sky is enabled; turning it off just
-                    // switches the shader.
-                    if (this.BackgroundDataModel.EnablePhysicalSky)
+                    // The texture is rebuilt when the sky is enabled, or turned off on a
+                    // background with an image texture; otherwise this just switches the shader.
+                    if (this.BackgroundDataModel.EnablePhysicalSky || (e.PropertyName == "EnablePhysicalSky" && this.BackgroundDataModel.Texture != null))
                     {
                         this.BuildTextureMapper(trans, true);
                     }
