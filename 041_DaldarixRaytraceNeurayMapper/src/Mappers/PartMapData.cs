@@ -385,15 +385,8 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
         //Rebuild the material of that part
         public void RebuildInstanceMaterial(ITransactionApi transaction)
         {
-            // Sets only label, mesh and material; decal and visibility attributes are not included
-            // here.
-            Instance instance = new Instance();
-            instance.AssignAttribute<int>("label", labelColorInt);
-            instance.Attached = string.IsNullOrWhiteSpace(InstanceObjectName) ? ObjectName : InstanceObjectName;
-            instance.AssignAttribute<Ref>("material", new Ref()
-            {
-                Reference = currentMaterial.MaterialName
-            });
+            // Sets label, mesh and material together with the decal and visibility attributes.
+            Instance instance = BuildOffsetInstance();
 
             transaction.ModifyInstance(PartOffsetInstanceName, instance);
         }
@@ -448,6 +441,9 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
             // on a new instance.
             if (attachedDecals.Any())
                 triInstance.AssignAttribute<string[]>("decals", attachedDecals.ToArray());
+
+            if (hiddenDecals.Any())
+                triInstance.AssignAttribute<string[]>("disabled_decals", hiddenDecals.ToArray());
 
             // When the part is being locked or "hidden", we want to keep the instance visible, but only for the environment passes, so that it casts shadows and participates in the ambient occlusion, but it's not visible by the eye
             bool visibleToPrimaryRayTypes = PartInstanceDataModel.ShowInEnvironmentPassesOnly == false && ModelInstanceDataModel.ShowInEnvironmentPassesOnly == false;

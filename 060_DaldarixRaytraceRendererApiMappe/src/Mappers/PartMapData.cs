@@ -382,15 +382,12 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
         }
 
         /// <summary>
-        /// Resets attachment, label and material only. Decals and visibility attributes are not
-        /// re-sent here.
+        /// Resets attachment, label and material. Decals and visibility attributes are re-sent
+        /// as well.
         /// </summary>
         public void RebuildInstanceMaterial(ITransactionApi transaction)
         {
-            var offsetInstance = new Daldarix.Common.Interfaces.Raytrace.Data.Instance();
-            offsetInstance.AssignAttribute("label", labelColorInt);
-            offsetInstance.Attached = IsNoInstanceInRaytracer ? ObjectName : InstanceObjectName;
-            offsetInstance.AssignAttribute("material", new Ref { Reference = currentMaterial.MaterialName });
+            var offsetInstance = BuildOffsetInstance();
 
             transaction.ModifyInstance(PartOffsetInstanceName, offsetInstance);
         }
@@ -444,6 +441,11 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
             if (attachedDecals.Any())
             {
                 offsetInstance.AssignAttribute("decals", attachedDecals.ToArray());
+            }
+
+            if (hiddenDecals.Any())
+            {
+                offsetInstance.AssignAttribute("disabled_decals", hiddenDecals.ToArray());
             }
 
             var envPassVisibility = (!ModelInstanceDataModel.ShowInEnvironmentPassesOnly && !PartInstanceDataModel.ShowInEnvironmentPassesOnly);
