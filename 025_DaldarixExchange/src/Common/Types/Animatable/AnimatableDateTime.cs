@@ -41,10 +41,10 @@ namespace Daldarix.Exchange.Common.Types.Animatable
 		/// </summary>
 		public DateTime GetDateTimeAt(string animationSetName, float time)
 		{
-			int num = (int)Year.AnimationSetNameToAnimationCurveDataDictionary[animationSetName].Keys.OrderBy((k) => Math.Abs(time - k.Time)).First().Value;
-			float num2 = TimeSubYear.AnimationSetNameToAnimationCurveDataDictionary[animationSetName].Keys.OrderBy((k) => Math.Abs(time - k.Time)).First().Value;
-			DateTime dateTime = new DateTime(num, 1, 1);
-			dateTime = dateTime.AddDays(Math.Max(0f, num2 - 1f));
+			int year = (int)Year.AnimationSetNameToAnimationCurveDataDictionary[animationSetName].Keys.OrderBy((k) => Math.Abs(time - k.Time)).First().Value;
+			float dayOfYear = TimeSubYear.AnimationSetNameToAnimationCurveDataDictionary[animationSetName].Keys.OrderBy((k) => Math.Abs(time - k.Time)).First().Value;
+			DateTime dateTime = new DateTime(year, 1, 1);
+			dateTime = dateTime.AddDays(Math.Max(0f, dayOfYear - 1f));
 			return dateTime;
 		}
 
