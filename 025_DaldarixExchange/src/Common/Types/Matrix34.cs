@@ -150,38 +150,38 @@ namespace Daldarix.Exchange.Common.Types
 
 		public static Matrix34 BuildRotationMatrixX(float angle)
 		{
-			float num = (float)Math.Sin((double)angle);
-			float num2 = (float)Math.Cos((double)angle);
+			float sin = (float)Math.Sin((double)angle);
+			float cos = (float)Math.Cos((double)angle);
 			return new Matrix34
 			{
 				A = new Float3(1f, 0f, 0f),
-				B = new Float3(0f, num2, num),
-				C = new Float3(0f, 0f - num, num2),
+				B = new Float3(0f, cos, sin),
+				C = new Float3(0f, 0f - sin, cos),
 				D = new Float3(0f, 0f, 0f)
 			};
 		}
 
 		public static Matrix34 BuildRotationMatrixY(float angle)
 		{
-			float num = (float)Math.Sin((double)angle);
-			float num2 = (float)Math.Cos((double)angle);
+			float sin = (float)Math.Sin((double)angle);
+			float cos = (float)Math.Cos((double)angle);
 			return new Matrix34
 			{
-				A = new Float3(num2, 0f, 0f - num),
+				A = new Float3(cos, 0f, 0f - sin),
 				B = new Float3(0f, 1f, 0f),
-				C = new Float3(num, 0f, num2),
+				C = new Float3(sin, 0f, cos),
 				D = new Float3(0f, 0f, 0f)
 			};
 		}
 
 		public static Matrix34 BuildRotationMatrixZ(float angle)
 		{
-			float num = (float)Math.Sin((double)angle);
-			float num2 = (float)Math.Cos((double)angle);
+			float sin = (float)Math.Sin((double)angle);
+			float cos = (float)Math.Cos((double)angle);
 			return new Matrix34
 			{
-				A = new Float3(num2, num, 0f),
-				B = new Float3(0f - num, num2, 0f),
+				A = new Float3(cos, sin, 0f),
+				B = new Float3(0f - sin, cos, 0f),
 				C = new Float3(0f, 0f, 1f),
 				D = new Float3(0f, 0f, 0f)
 			};
@@ -199,13 +199,13 @@ namespace Daldarix.Exchange.Common.Types
 			}
 			Matrix34 result = default(Matrix34);
 			float num = radians;
-			float num2 = (float)Math.Cos((double)num);
-			float num3 = (float)Math.Sin((double)num);
-			float num4 = 1f - num2;
-			Float3 rhs = Float3.Normalize(axis);
-			result.A = new Float3(num4 * rhs.X * rhs.X + num2, num4 * rhs.X * rhs.Y + num3 * rhs.Z, num4 * rhs.X * rhs.Z - num3 * rhs.Y);
-			result.B = new Float3(num4 * rhs.X * rhs.Y - num3 * rhs.Z, num4 * rhs.Y * rhs.Y + num2, num4 * rhs.Y * rhs.Z + num3 * rhs.X);
-			result.C = new Float3(num4 * rhs.X * rhs.Z + num3 * rhs.Y, num4 * rhs.Y * rhs.Z - num3 * rhs.X, num4 * rhs.Z * rhs.Z + num2);
+			float cos = (float)Math.Cos((double)num);
+			float sin = (float)Math.Sin((double)num);
+			float oneMinusCos = 1f - cos;
+			Float3 unitAxis = Float3.Normalize(axis);
+			result.A = new Float3(oneMinusCos * unitAxis.X * unitAxis.X + cos, oneMinusCos * unitAxis.X * unitAxis.Y + sin * unitAxis.Z, oneMinusCos * unitAxis.X * unitAxis.Z - sin * unitAxis.Y);
+			result.B = new Float3(oneMinusCos * unitAxis.X * unitAxis.Y - sin * unitAxis.Z, oneMinusCos * unitAxis.Y * unitAxis.Y + cos, oneMinusCos * unitAxis.Y * unitAxis.Z + sin * unitAxis.X);
+			result.C = new Float3(oneMinusCos * unitAxis.X * unitAxis.Z + sin * unitAxis.Y, oneMinusCos * unitAxis.Y * unitAxis.Z - sin * unitAxis.X, oneMinusCos * unitAxis.Z * unitAxis.Z + cos);
 			result.D = Float3.Origin;
 			return result;
 		}
@@ -254,17 +254,17 @@ namespace Daldarix.Exchange.Common.Types
 			// The translation is cleared first so that the determinant and the magnitudes see only
 			// the 3x3 part.
 			matrix.D = Float3.Origin;
-			float num = CalculateDeterminant(matrix);
+			float determinant = CalculateDeterminant(matrix);
 			scaling = new Float3(matrix.A.Magnitude(), matrix.B.Magnitude(), matrix.C.Magnitude());
-			if (num < 0f)
+			if (determinant < 0f)
 			{
 				scaling.Y = 0f - scaling.Y;
 			}
-			Matrix34 matrix2 = matrix;
-			matrix2.A = Float3.Scale(matrix2.A, 1f / scaling.X);
-			matrix2.B = Float3.Scale(matrix2.B, 1f / scaling.Y);
-			matrix2.C = Float3.Scale(matrix2.C, 1f / scaling.Z);
-			rotation = FactorXYZ(matrix2);
+			Matrix34 unscaled = matrix;
+			unscaled.A = Float3.Scale(unscaled.A, 1f / scaling.X);
+			unscaled.B = Float3.Scale(unscaled.B, 1f / scaling.Y);
+			unscaled.C = Float3.Scale(unscaled.C, 1f / scaling.Z);
+			rotation = FactorXYZ(unscaled);
 		}
 
 		/// <summary>
@@ -274,39 +274,39 @@ namespace Daldarix.Exchange.Common.Types
 		/// </summary>
 		public static Matrix34 BuildInvertedMatrix(Matrix34 matrix)
 		{
-			float num = Det22(matrix.B.Y, matrix.B.Z, matrix.C.Y, matrix.C.Z);
-			float num2 = Det22(matrix.B.X, matrix.B.Z, matrix.C.X, matrix.C.Z);
-			float num3 = Det22(matrix.B.X, matrix.B.Y, matrix.C.X, matrix.C.Y);
-			float num4 = matrix.A.X * num - matrix.A.Y * num2 + matrix.A.Z * num3;
-			if (num4 == 0f)
+			float minorX = Det22(matrix.B.Y, matrix.B.Z, matrix.C.Y, matrix.C.Z);
+			float minorY = Det22(matrix.B.X, matrix.B.Z, matrix.C.X, matrix.C.Z);
+			float minorZ = Det22(matrix.B.X, matrix.B.Y, matrix.C.X, matrix.C.Y);
+			float determinant = matrix.A.X * minorX - matrix.A.Y * minorY + matrix.A.Z * minorZ;
+			if (determinant == 0f)
 			{
 				return Identity;
 			}
-			num4 = 1f / num4;
-			float num5 = num * num4;
-			float num6 = (0f - num2) * num4;
-			float num7 = num3 * num4;
-			float x = 0f - (matrix.D.X * num5 + matrix.D.Y * num6 + matrix.D.Z * num7);
-			num = Det22(matrix.A.Y, matrix.A.Z, matrix.C.Y, matrix.C.Z);
-			num2 = Det22(matrix.A.X, matrix.A.Z, matrix.C.X, matrix.C.Z);
-			num3 = Det22(matrix.A.X, matrix.A.Y, matrix.C.X, matrix.C.Y);
-			float num8 = (0f - num) * num4;
-			float num9 = num2 * num4;
-			float num10 = (0f - num3) * num4;
-			float num11 = 0f - (matrix.D.X * num8 + matrix.D.Y * num9 + matrix.D.Z * num10);
-			num = Det22(matrix.A.Y, matrix.A.Z, matrix.B.Y, matrix.B.Z);
-			num2 = Det22(matrix.A.X, matrix.A.Z, matrix.B.X, matrix.B.Z);
-			num3 = Det22(matrix.A.X, matrix.A.Y, matrix.B.X, matrix.B.Y);
-			float num12 = num * num4;
-			float num13 = (0f - num2) * num4;
-			float num14 = num3 * num4;
-			float x2 = 0f - (matrix.D.X * num12 + matrix.D.Y * num13 + matrix.D.Z * num14);
+			determinant = 1f / determinant;
+			float ax = minorX * determinant;
+			float bx = (0f - minorY) * determinant;
+			float cx = minorZ * determinant;
+			float dx = 0f - (matrix.D.X * ax + matrix.D.Y * bx + matrix.D.Z * cx);
+			minorX = Det22(matrix.A.Y, matrix.A.Z, matrix.C.Y, matrix.C.Z);
+			minorY = Det22(matrix.A.X, matrix.A.Z, matrix.C.X, matrix.C.Z);
+			minorZ = Det22(matrix.A.X, matrix.A.Y, matrix.C.X, matrix.C.Y);
+			float ay = (0f - minorX) * determinant;
+			float by = minorY * determinant;
+			float cy = (0f - minorZ) * determinant;
+			float dy = 0f - (matrix.D.X * ay + matrix.D.Y * by + matrix.D.Z * cy);
+			minorX = Det22(matrix.A.Y, matrix.A.Z, matrix.B.Y, matrix.B.Z);
+			minorY = Det22(matrix.A.X, matrix.A.Z, matrix.B.X, matrix.B.Z);
+			minorZ = Det22(matrix.A.X, matrix.A.Y, matrix.B.X, matrix.B.Y);
+			float az = minorX * determinant;
+			float bz = (0f - minorY) * determinant;
+			float cz = minorZ * determinant;
+			float dz = 0f - (matrix.D.X * az + matrix.D.Y * bz + matrix.D.Z * cz);
 			return new Matrix34
 			{
-				A = new Float3(num5, num8, num12),
-				B = new Float3(num6, num9, num13),
-				C = new Float3(num7, num10, num14),
-				D = new Float3(x, num11, x2)
+				A = new Float3(ax, ay, az),
+				B = new Float3(bx, by, bz),
+				C = new Float3(cx, cy, cz),
+				D = new Float3(dx, dy, dz)
 			};
 		}
 
@@ -322,10 +322,10 @@ namespace Daldarix.Exchange.Common.Types
 		public static Matrix34 BuildOrthonormallyInvertedMatrix(Matrix34 matrix)
 		{
 			Matrix34 result = default(Matrix34);
-			Float3 right = new Float3(0f - matrix.D.X, 0f - matrix.D.Y, 0f - matrix.D.Z);
-			result.D.X = Float3.Dot(right, matrix.A);
-			result.D.Y = Float3.Dot(right, matrix.B);
-			result.D.Z = Float3.Dot(right, matrix.C);
+			Float3 negatedTranslation = new Float3(0f - matrix.D.X, 0f - matrix.D.Y, 0f - matrix.D.Z);
+			result.D.X = Float3.Dot(negatedTranslation, matrix.A);
+			result.D.Y = Float3.Dot(negatedTranslation, matrix.B);
+			result.D.Z = Float3.Dot(negatedTranslation, matrix.C);
 			result.A.X = matrix.A.X;
 			result.A.Y = matrix.B.X;
 			result.A.Z = matrix.C.X;
@@ -371,8 +371,8 @@ namespace Daldarix.Exchange.Common.Types
 		public static bool IsOrthogonal(Matrix34 matrix)
 		{
 			bool result = true;
-			Matrix34 matrix2 = BuildNormalizedMatrix(matrix);
-			return ((((result ? 1 : 0) & ((Math.Abs(Float3.Dot(matrix2.A, matrix2.B)) < 0.0001f) ? 1 : 0)) & ((Math.Abs(Float3.Dot(matrix2.B, matrix2.C)) < 0.0001f) ? 1 : 0)) & ((Math.Abs(Float3.Dot(matrix2.A, matrix2.C)) < 0.0001f) ? 1 : 0)) != 0;
+			Matrix34 normalized = BuildNormalizedMatrix(matrix);
+			return ((((result ? 1 : 0) & ((Math.Abs(Float3.Dot(normalized.A, normalized.B)) < 0.0001f) ? 1 : 0)) & ((Math.Abs(Float3.Dot(normalized.B, normalized.C)) < 0.0001f) ? 1 : 0)) & ((Math.Abs(Float3.Dot(normalized.A, normalized.C)) < 0.0001f) ? 1 : 0)) != 0;
 		}
 
 		/// <summary>
@@ -390,28 +390,28 @@ namespace Daldarix.Exchange.Common.Types
 		/// </summary>
 		public static Float3 FactorXYZ(Matrix34 matrix)
 		{
-			float num = (float)Math.Asin(0f - matrix.A.Z);
-			float num3;
-			float num2;
-			if ((double)num < Math.PI / 2.0)
+			float angleY = (float)Math.Asin(0f - matrix.A.Z);
+			float angleX;
+			float angleZ;
+			if ((double)angleY < Math.PI / 2.0)
 			{
-				if ((double)num > -1.5707963267948966)
+				if ((double)angleY > -1.5707963267948966)
 				{
-					num3 = (float)Math.Atan2(matrix.B.Z, matrix.C.Z);
-					num2 = (float)Math.Atan2(matrix.A.Y, matrix.A.X);
+					angleX = (float)Math.Atan2(matrix.B.Z, matrix.C.Z);
+					angleZ = (float)Math.Atan2(matrix.A.Y, matrix.A.X);
 				}
 				else
 				{
-					num3 = (float)Math.Atan2(0f - matrix.B.X, matrix.B.Y);
-					num2 = 0f;
+					angleX = (float)Math.Atan2(0f - matrix.B.X, matrix.B.Y);
+					angleZ = 0f;
 				}
 			}
 			else
 			{
-				num3 = (float)Math.Atan2(matrix.B.X, matrix.B.Y);
-				num2 = 0f;
+				angleX = (float)Math.Atan2(matrix.B.X, matrix.B.Y);
+				angleZ = 0f;
 			}
-			return new Float3(num3, num, num2);
+			return new Float3(angleX, angleY, angleZ);
 		}
 
 		/// <summary>
@@ -475,33 +475,33 @@ namespace Daldarix.Exchange.Common.Types
 		/// </summary>
 		public static Matrix34 LookAt(Float3 cameraPosition, Float3 cameraTarget, Float3 cameraUpVector)
 		{
-			Float3 a;
-			Float3 rhs = new Float3(cameraPosition.X - cameraTarget.X, cameraPosition.Y - cameraTarget.Y, cameraPosition.Z - cameraTarget.Z);
-			if (rhs.Equals(Float3.Origin))
+			Float3 zAxis;
+			Float3 toCamera = new Float3(cameraPosition.X - cameraTarget.X, cameraPosition.Y - cameraTarget.Y, cameraPosition.Z - cameraTarget.Z);
+			if (toCamera.Equals(Float3.Origin))
 			{
-				a = Float3.PositiveAxisZ;
+				zAxis = Float3.PositiveAxisZ;
 			}
 			else
 			{
-				a = Float3.Normalize(rhs);
+				zAxis = Float3.Normalize(toCamera);
 			}
 			// An up vector parallel to the view direction would give a zero cross product, so -Z
 			// is used in its place, or +Y when the view direction itself lies along Z.
-			if (Math.Abs(Float3.Dot(a, cameraUpVector)) >= 0.999999f)
+			if (Math.Abs(Float3.Dot(zAxis, cameraUpVector)) >= 0.999999f)
 			{
 				cameraUpVector = Float3.NegativeAxisZ;
-				if (Math.Abs(Float3.Dot(a, cameraUpVector)) >= 0.999999f)
+				if (Math.Abs(Float3.Dot(zAxis, cameraUpVector)) >= 0.999999f)
 				{
 					cameraUpVector = Float3.PositiveAxisY;
 				}
 			}
-			Float3 upVector = Float3.Normalize(Float3.Cross(cameraUpVector, a));
-			Float3 right = Float3.Cross(a, upVector);
+			Float3 xAxis = Float3.Normalize(Float3.Cross(cameraUpVector, zAxis));
+			Float3 yAxis = Float3.Cross(zAxis, xAxis);
 			return new Matrix34
 			{
-				A = upVector,
-				B = right,
-				C = a,
+				A = xAxis,
+				B = yAxis,
+				C = zAxis,
 				D = cameraPosition
 			};
 		}
