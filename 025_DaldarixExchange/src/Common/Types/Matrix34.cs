@@ -150,8 +150,8 @@ namespace Daldarix.Exchange.Common.Types
 
 		public static Matrix34 BuildRotationMatrixX(float angle)
 		{
-			float sin = (float)Math.Sin((double)angle);
-			float cos = (float)Math.Cos((double)angle);
+			float sin = (float)Math.Sin(angle);
+			float cos = (float)Math.Cos(angle);
 			return new Matrix34
 			{
 				A = new Float3(1f, 0f, 0f),
@@ -163,8 +163,8 @@ namespace Daldarix.Exchange.Common.Types
 
 		public static Matrix34 BuildRotationMatrixY(float angle)
 		{
-			float sin = (float)Math.Sin((double)angle);
-			float cos = (float)Math.Cos((double)angle);
+			float sin = (float)Math.Sin(angle);
+			float cos = (float)Math.Cos(angle);
 			return new Matrix34
 			{
 				A = new Float3(cos, 0f, 0f - sin),
@@ -176,8 +176,8 @@ namespace Daldarix.Exchange.Common.Types
 
 		public static Matrix34 BuildRotationMatrixZ(float angle)
 		{
-			float sin = (float)Math.Sin((double)angle);
-			float cos = (float)Math.Cos((double)angle);
+			float sin = (float)Math.Sin(angle);
+			float cos = (float)Math.Cos(angle);
 			return new Matrix34
 			{
 				A = new Float3(cos, sin, 0f),
@@ -198,9 +198,8 @@ namespace Daldarix.Exchange.Common.Types
 				return Identity;
 			}
 			Matrix34 result = default(Matrix34);
-			float num = radians;
-			float cos = (float)Math.Cos((double)num);
-			float sin = (float)Math.Sin((double)num);
+			float cos = (float)Math.Cos(radians);
+			float sin = (float)Math.Sin(radians);
 			float oneMinusCos = 1f - cos;
 			Float3 unitAxis = Float3.Normalize(axis);
 			result.A = new Float3(oneMinusCos * unitAxis.X * unitAxis.X + cos, oneMinusCos * unitAxis.X * unitAxis.Y + sin * unitAxis.Z, oneMinusCos * unitAxis.X * unitAxis.Z - sin * unitAxis.Y);
@@ -346,10 +345,8 @@ namespace Daldarix.Exchange.Common.Types
 		{
 			Matrix34 result = default(Matrix34);
 			result.A = Float3.Normalize(matrix.A);
-			Float3 lhs = Float3.Cross(matrix.C, result.A);
-			result.B = Float3.Normalize(lhs);
-			Float3 rhs = Float3.Cross(result.A, result.B);
-			result.C = Float3.Normalize(rhs);
+			result.B = Float3.Normalize(Float3.Cross(matrix.C, result.A));
+			result.C = Float3.Normalize(Float3.Cross(result.A, result.B));
 			return result;
 		}
 
@@ -393,9 +390,9 @@ namespace Daldarix.Exchange.Common.Types
 			float angleY = (float)Math.Asin(0f - matrix.A.Z);
 			float angleX;
 			float angleZ;
-			if ((double)angleY < Math.PI / 2.0)
+			if (angleY < Math.PI / 2.0)
 			{
-				if ((double)angleY > -1.5707963267948966)
+				if (angleY > -Math.PI / 2.0)
 				{
 					angleX = (float)Math.Atan2(matrix.B.Z, matrix.C.Z);
 					angleZ = (float)Math.Atan2(matrix.A.Y, matrix.A.X);
@@ -527,7 +524,7 @@ namespace Daldarix.Exchange.Common.Types
 			{
 				return false;
 			}
-			Matrix34 matrix = (Matrix34)obj;
+			Matrix34 matrix = obj;
 			if (!A.Equals(matrix.A))
 			{
 				return false;
