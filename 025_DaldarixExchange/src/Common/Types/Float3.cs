@@ -119,12 +119,12 @@ namespace Daldarix.Exchange.Common.Types
 		/// </summary>
 		public static Float3 Normalize(Float3 vector)
 		{
-			float num = vector.Magnitude();
-			if (num == 0f)
+			float magnitude = vector.Magnitude();
+			if (magnitude == 0f)
 			{
 				return vector;
 			}
-			return new Float3(vector.X / num, vector.Y / num, vector.Z / num);
+			return new Float3(vector.X / magnitude, vector.Y / magnitude, vector.Z / magnitude);
 		}
 
 		public static Float3 Scale(Float3 vector, float scalar)
