@@ -142,7 +142,7 @@ namespace Daldarix.Exchange.Common.Types
 
 		public float Magnitude()
 		{
-			return (float)Math.Sqrt((double)MagnitudeSquared());
+			return (float)Math.Sqrt(MagnitudeSquared());
 		}
 
 		public float MagnitudeSquared()
@@ -161,7 +161,7 @@ namespace Daldarix.Exchange.Common.Types
 		/// </summary>
 		public Float3 InvGamma()
 		{
-			return new Float3((float)Math.Pow((double)X, 2.2), (float)Math.Pow((double)Y, 2.2), (float)Math.Pow((double)Z, 2.2));
+			return new Float3((float)Math.Pow(X, 2.2), (float)Math.Pow(Y, 2.2), (float)Math.Pow(Z, 2.2));
 		}
 
 		public static Float3 operator +(Float3 lhs, Float3 rhs)
