@@ -100,8 +100,8 @@ namespace Daldarix.Exchange.FFmpeg
             lock (_ffmpegDecodeLock)
             try
             {
-                int decodedframe = GetVideoInfo(filename, ref videoData, out IntPtr decodedframes);
-                exceptionMsg = Marshal.PtrToStringAnsi(decodedframes);
+                int decodedframe = GetVideoInfo(filename, ref videoData, out IntPtr exceptionMsgPtr);
+                exceptionMsg = Marshal.PtrToStringAnsi(exceptionMsgPtr);
                 // Computed as long so that large sizes are caught by the int.MaxValue check
                 // instead of wrapping.
                 long thumbnailSize = (long)videoData.Height * videoData.Width * 4;
