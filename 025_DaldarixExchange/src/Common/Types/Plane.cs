@@ -30,21 +30,21 @@ namespace Daldarix.Exchange.Common.Types
 		/// </summary>
 		public static Matrix34 BuildFlipMatrix(Plane plane)
 		{
-			Matrix34 identity = Matrix34.Identity;
-			Float3 float3 = Float3.Scale(plane.Normal, -1f);
-			identity.A.X = 1f - 2f * float3.X * float3.X;
-			identity.B.X = -2f * float3.X * float3.Y;
-			identity.C.X = -2f * float3.X * float3.Z;
-			identity.D.X = 2f * plane.Distance * float3.X;
-			identity.A.Y = -2f * float3.Y * float3.X;
-			identity.B.Y = 1f - 2f * float3.Y * float3.Y;
-			identity.C.Y = -2f * float3.Y * float3.Z;
-			identity.D.Y = 2f * plane.Distance * float3.Y;
-			identity.A.Z = -2f * float3.Z * float3.X;
-			identity.B.Z = -2f * float3.Z * float3.Y;
-			identity.C.Z = 1f - 2f * float3.Z * float3.Z;
-			identity.D.Z = 2f * plane.Distance * float3.Z;
-			return identity;
+			Matrix34 flip = Matrix34.Identity;
+			Float3 negatedNormal = Float3.Scale(plane.Normal, -1f);
+			flip.A.X = 1f - 2f * negatedNormal.X * negatedNormal.X;
+			flip.B.X = -2f * negatedNormal.X * negatedNormal.Y;
+			flip.C.X = -2f * negatedNormal.X * negatedNormal.Z;
+			flip.D.X = 2f * plane.Distance * negatedNormal.X;
+			flip.A.Y = -2f * negatedNormal.Y * negatedNormal.X;
+			flip.B.Y = 1f - 2f * negatedNormal.Y * negatedNormal.Y;
+			flip.C.Y = -2f * negatedNormal.Y * negatedNormal.Z;
+			flip.D.Y = 2f * plane.Distance * negatedNormal.Y;
+			flip.A.Z = -2f * negatedNormal.Z * negatedNormal.X;
+			flip.B.Z = -2f * negatedNormal.Z * negatedNormal.Y;
+			flip.C.Z = 1f - 2f * negatedNormal.Z * negatedNormal.Z;
+			flip.D.Z = 2f * plane.Distance * negatedNormal.Z;
+			return flip;
 		}
 
 		/// <summary>
