@@ -5,7 +5,7 @@ namespace Daldarix.Tessellators.TeltaZo
         /// <summary>
         /// Deletes the native brep in the context it was made in; a second call finds nothing to delete.
         /// </summary>
-        unsafe private void jgz()
+        unsafe private void DeleteNativeBrep()
         {
             if (brep != null)
             {

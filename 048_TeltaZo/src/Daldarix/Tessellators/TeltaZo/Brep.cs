@@ -34,7 +34,7 @@ namespace Daldarix.Tessellators.TeltaZo
             // Native release runs only from Dispose(); a call with disposing false does nothing.
             if (disposing)
             {
-                jgz();
+                DeleteNativeBrep();
             }
         }
 
