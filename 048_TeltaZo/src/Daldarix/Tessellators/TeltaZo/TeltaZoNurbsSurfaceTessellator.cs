@@ -41,8 +41,7 @@ namespace Daldarix.Tessellators.TeltaZo
         {
             get
             {
-                string id = "TeltaZo";
-                return id;
+                return "TeltaZo";
             }
         }
 
