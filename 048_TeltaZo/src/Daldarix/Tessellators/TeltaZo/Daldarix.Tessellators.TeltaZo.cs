@@ -145,19 +145,19 @@ internal partial class Module1
 	/// </summary>
 	internal unsafe static int FindTrimSurfaceIndex(TrimSurfaceCacheList* a, IwTrimSrfCache* pObjToFind, uint* nFoundIndex)
 	{
-		uint num = 0u;
+		uint index = 0u;
 		while (true)
 		{
 			// The count is read again on every pass, so each step costs one native call.
-			if (num < hnc(a))
+			if (index < hnc(a))
 			{
-				IwTrimSrfCache* ptr = hni(a, num);
-				if ((IntPtr)ptr == (IntPtr)pObjToFind)
+				IwTrimSrfCache* element = hni(a, index);
+				if ((IntPtr)element == (IntPtr)pObjToFind)
 				{
-					*(int*)nFoundIndex = (int)num;
+					*(int*)nFoundIndex = (int)index;
 					return 1;
 				}
-				num++;
+				index++;
 				continue;
 			}
 			return 0;
@@ -187,18 +187,18 @@ internal partial class Module1
 
 	internal unsafe static int FindPolyFaceIndex(PolyFaceList* a, IwPolyFace* pObjToFind, uint* nFoundIndex)
 	{
-		uint num = 0u;
+		uint index = 0u;
 		while (true)
 		{
-			if (num < hpb(a))
+			if (index < hpb(a))
 			{
-				IwPolyFace* ptr = hph(a, num);
-				if ((IntPtr)ptr == (IntPtr)pObjToFind)
+				IwPolyFace* element = hph(a, index);
+				if ((IntPtr)element == (IntPtr)pObjToFind)
 				{
-					*(int*)nFoundIndex = (int)num;
+					*(int*)nFoundIndex = (int)index;
 					return 1;
 				}
-				num++;
+				index++;
 				continue;
 			}
 			return 0;
@@ -219,18 +219,18 @@ internal partial class Module1
 
 	internal unsafe static int FindPolyBrepIndex(PolyBrepList* a, IwPolyBrep* pObjToFind, uint* nFoundIndex)
 	{
-		uint num = 0u;
+		uint index = 0u;
 		while (true)
 		{
-			if (num < hqe(a))
+			if (index < hqe(a))
 			{
-				IwPolyBrep* ptr = hqk(a, num);
-				if ((IntPtr)ptr == (IntPtr)pObjToFind)
+				IwPolyBrep* element = hqk(a, index);
+				if ((IntPtr)element == (IntPtr)pObjToFind)
 				{
-					*(int*)nFoundIndex = (int)num;
+					*(int*)nFoundIndex = (int)index;
 					return 1;
 				}
-				num++;
+				index++;
 				continue;
 			}
 			return 0;
@@ -251,18 +251,18 @@ internal partial class Module1
 
 	internal unsafe static int FindTriangleIndex(TriangleList* a, IwTriangle* pObjToFind, uint* nFoundIndex)
 	{
-		uint num = 0u;
+		uint index = 0u;
 		while (true)
 		{
-			if (num < hrh(a))
+			if (index < hrh(a))
 			{
-				IwTriangle* ptr = hrn(a, num);
-				if ((IntPtr)ptr == (IntPtr)pObjToFind)
+				IwTriangle* element = hrn(a, index);
+				if ((IntPtr)element == (IntPtr)pObjToFind)
 				{
-					*(int*)nFoundIndex = (int)num;
+					*(int*)nFoundIndex = (int)index;
 					return 1;
 				}
-				num++;
+				index++;
 				continue;
 			}
 			return 0;
@@ -283,18 +283,18 @@ internal partial class Module1
 
 	internal unsafe static int FindPolyEdgeIndex(PolyEdgeList* a, IwPolyEdge* pObjToFind, uint* nFoundIndex)
 	{
-		uint num = 0u;
+		uint index = 0u;
 		while (true)
 		{
-			if (num < hsk(a))
+			if (index < hsk(a))
 			{
-				IwPolyEdge* ptr = hsq(a, num);
-				if ((IntPtr)ptr == (IntPtr)pObjToFind)
+				IwPolyEdge* element = hsq(a, index);
+				if ((IntPtr)element == (IntPtr)pObjToFind)
 				{
-					*(int*)nFoundIndex = (int)num;
+					*(int*)nFoundIndex = (int)index;
 					return 1;
 				}
-				num++;
+				index++;
 				continue;
 			}
 			return 0;
@@ -315,18 +315,18 @@ internal partial class Module1
 
 	internal unsafe static int FindPolyLoopIndex(PolyLoopList* a, IwPolyLoop* pObjToFind, uint* nFoundIndex)
 	{
-		uint num = 0u;
+		uint index = 0u;
 		while (true)
 		{
-			if (num < htn(a))
+			if (index < htn(a))
 			{
-				IwPolyLoop* ptr = htt(a, num);
-				if ((IntPtr)ptr == (IntPtr)pObjToFind)
+				IwPolyLoop* element = htt(a, index);
+				if ((IntPtr)element == (IntPtr)pObjToFind)
 				{
-					*(int*)nFoundIndex = (int)num;
+					*(int*)nFoundIndex = (int)index;
 					return 1;
 				}
-				num++;
+				index++;
 				continue;
 			}
 			return 0;
@@ -347,18 +347,18 @@ internal partial class Module1
 
 	internal unsafe static int FindPolyVertexIndex(PolyVertexList* a, IwPolyVertex* pObjToFind, uint* nFoundIndex)
 	{
-		uint num = 0u;
+		uint index = 0u;
 		while (true)
 		{
-			if (num < huq(a))
+			if (index < huq(a))
 			{
-				IwPolyVertex* ptr = huw(a, num);
-				if ((IntPtr)ptr == (IntPtr)pObjToFind)
+				IwPolyVertex* element = huw(a, index);
+				if ((IntPtr)element == (IntPtr)pObjToFind)
 				{
-					*(int*)nFoundIndex = (int)num;
+					*(int*)nFoundIndex = (int)index;
 					return 1;
 				}
-				num++;
+				index++;
 				continue;
 			}
 			return 0;
@@ -379,18 +379,18 @@ internal partial class Module1
 
 	internal unsafe static int FindEdgeIndex(EdgeList* a, IwEdge* pObjToFind, uint* nFoundIndex)
 	{
-		uint num = 0u;
+		uint index = 0u;
 		while (true)
 		{
-			if (num < hvt(a))
+			if (index < hvt(a))
 			{
-				IwEdge* ptr = hvz(a, num);
-				if ((IntPtr)ptr == (IntPtr)pObjToFind)
+				IwEdge* element = hvz(a, index);
+				if ((IntPtr)element == (IntPtr)pObjToFind)
 				{
-					*(int*)nFoundIndex = (int)num;
+					*(int*)nFoundIndex = (int)index;
 					return 1;
 				}
-				num++;
+				index++;
 				continue;
 			}
 			return 0;
@@ -411,18 +411,18 @@ internal partial class Module1
 
 	internal unsafe static int FindEdgeuseIndex(EdgeuseList* a, IwEdgeuse* pObjToFind, uint* nFoundIndex)
 	{
-		uint num = 0u;
+		uint index = 0u;
 		while (true)
 		{
-			if (num < hww(a))
+			if (index < hww(a))
 			{
-				IwEdgeuse* ptr = hxc(a, num);
-				if ((IntPtr)ptr == (IntPtr)pObjToFind)
+				IwEdgeuse* element = hxc(a, index);
+				if ((IntPtr)element == (IntPtr)pObjToFind)
 				{
-					*(int*)nFoundIndex = (int)num;
+					*(int*)nFoundIndex = (int)index;
 					return 1;
 				}
-				num++;
+				index++;
 				continue;
 			}
 			return 0;
@@ -442,18 +442,18 @@ internal partial class Module1
 
 	internal unsafe static int FindTessSurfaceCacheIndex(TessSurfaceCacheList* a, IwTessSrfCache* pObjToFind, uint* nFoundIndex)
 	{
-		uint num = 0u;
+		uint index = 0u;
 		while (true)
 		{
-			if (num < hyt(a))
+			if (index < hyt(a))
 			{
-				IwTessSrfCache* ptr = hzh(a, num);
-				if ((IntPtr)ptr == (IntPtr)pObjToFind)
+				IwTessSrfCache* element = hzh(a, index);
+				if ((IntPtr)element == (IntPtr)pObjToFind)
 				{
-					*(int*)nFoundIndex = (int)num;
+					*(int*)nFoundIndex = (int)index;
 					return 1;
 				}
-				num++;
+				index++;
 				continue;
 			}
 			return 0;
@@ -832,15 +832,15 @@ internal partial class Module1
 		}
 	}
 
-	internal unsafe static NativeHandleRef* InitNativeHandleRef(NativeHandleRef* A_0)
+	internal unsafe static NativeHandleRef* InitNativeHandleRef(NativeHandleRef* a)
 	{
-		return A_0;
+		return a;
 	}
 
-	internal unsafe static NativeByteFlag* InitNativeByteFlag(NativeByteFlag* A_0)
+	internal unsafe static NativeByteFlag* InitNativeByteFlag(NativeByteFlag* a)
 	{
-		*(sbyte*)A_0 = 0;
-		return A_0;
+		*(sbyte*)a = 0;
+		return a;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -861,10 +861,10 @@ internal partial class Module1
 		return *(byte*)a != 0;
 	}
 
-	internal unsafe static NativeByteFlagD* InitNativeByteFlagD(NativeByteFlagD* A_0)
+	internal unsafe static NativeByteFlagD* InitNativeByteFlagD(NativeByteFlagD* a)
 	{
-		*(sbyte*)A_0 = 0;
-		return A_0;
+		*(sbyte*)a = 0;
+		return a;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -873,10 +873,10 @@ internal partial class Module1
 		return *(byte*)a != 0;
 	}
 
-	internal unsafe static NativeByteFlagE* InitNativeByteFlagE(NativeByteFlagE* A_0)
+	internal unsafe static NativeByteFlagE* InitNativeByteFlagE(NativeByteFlagE* a)
 	{
-		*(sbyte*)A_0 = 0;
-		return A_0;
+		*(sbyte*)a = 0;
+		return a;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -885,10 +885,10 @@ internal partial class Module1
 		return *(byte*)a != 0;
 	}
 
-	internal unsafe static NativeByteFlagF* InitNativeByteFlagF(NativeByteFlagF* A_0)
+	internal unsafe static NativeByteFlagF* InitNativeByteFlagF(NativeByteFlagF* a)
 	{
-		*(sbyte*)A_0 = 0;
-		return A_0;
+		*(sbyte*)a = 0;
+		return a;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -897,10 +897,10 @@ internal partial class Module1
 		return *(byte*)a != 0;
 	}
 
-	internal unsafe static NativeByteFlagG* InitNativeByteFlagG(NativeByteFlagG* A_0)
+	internal unsafe static NativeByteFlagG* InitNativeByteFlagG(NativeByteFlagG* a)
 	{
-		*(sbyte*)A_0 = 0;
-		return A_0;
+		*(sbyte*)a = 0;
+		return a;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -909,10 +909,10 @@ internal partial class Module1
 		return *(byte*)a != 0;
 	}
 
-	internal unsafe static NativeByteFlagH* InitNativeByteFlagH(NativeByteFlagH* A_0)
+	internal unsafe static NativeByteFlagH* InitNativeByteFlagH(NativeByteFlagH* a)
 	{
-		*(sbyte*)A_0 = 0;
-		return A_0;
+		*(sbyte*)a = 0;
+		return a;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -942,9 +942,9 @@ internal partial class Module1
 	{
 		// Reads the element and then nulls it in the list, so releasing the holder later does not
 		// also free the taken curve.
-		IwBSplineCurve* ptr = (IwBSplineCurve*)(*(long*)iho((BSplineCurveListRef*)a, index));
+		IwBSplineCurve* curve = (IwBSplineCurve*)(*(long*)iho((BSplineCurveListRef*)a, index));
 		*(long*)iho((BSplineCurveListRef*)a, index) = 0L;
-		return ptr;
+		return curve;
 	}
 
 	internal unsafe static uint GetBSplineCurveHolderSize(BSplineCurveHolder* a)
@@ -952,10 +952,10 @@ internal partial class Module1
 		return ihn((BSplineCurveListRef*)a);
 	}
 
-	internal unsafe static SurfaceHandle* SetSurface(SurfaceHandle* A_0, IwSurface* p)
+	internal unsafe static SurfaceHandle* SetSurface(SurfaceHandle* a, IwSurface* p)
 	{
-		*(long*)A_0 = (long)p;
-		return A_0;
+		*(long*)a = (long)p;
+		return a;
 	}
 
 	internal unsafe static void ResetSurface(SurfaceHandle* a)
@@ -978,10 +978,10 @@ internal partial class Module1
 		return (12040 == t) ? 1 : exb((IwObject*)a, t);
 	}
 
-	internal unsafe static TessSurfaceHandle* SetTessSurface(TessSurfaceHandle* A_0, HwTSLibSurface* p)
+	internal unsafe static TessSurfaceHandle* SetTessSurface(TessSurfaceHandle* a, HwTSLibSurface* p)
 	{
-		*(long*)A_0 = (long)p;
-		return A_0;
+		*(long*)a = (long)p;
+		return a;
 	}
 
 	internal unsafe static void ResetTessSurface(TessSurfaceHandle* a)
@@ -998,15 +998,15 @@ internal partial class Module1
 	{
 		// Hands ownership to the caller and zeroes the slot, so a later Reset or Replace will not
 		// destroy the returned surface.
-		HwTSLibSurface* ptr = (HwTSLibSurface*)(*(long*)a);
+		HwTSLibSurface* surface = (HwTSLibSurface*)(*(long*)a);
 		*(long*)a = 0L;
-		return ptr;
+		return surface;
 	}
 
-	internal unsafe static BrepHandle* SetBrep(BrepHandle* A_0, IwBrep* p)
+	internal unsafe static BrepHandle* SetBrep(BrepHandle* a, IwBrep* p)
 	{
-		*(long*)A_0 = (long)p;
-		return A_0;
+		*(long*)a = (long)p;
+		return a;
 	}
 
 	internal unsafe static void ResetBrep(BrepHandle* a)
@@ -1017,19 +1017,19 @@ internal partial class Module1
 	internal unsafe static IwBrep* TakeBrep(BrepHandle* a)
 	{
 		// Ownership passes to the caller and the handle is left empty.
-		IwBrep* ptr = (IwBrep*)(*(long*)a);
+		IwBrep* brep = (IwBrep*)(*(long*)a);
 		*(long*)a = 0L;
-		return ptr;
+		return brep;
 	}
 
 	[DebuggerStepThrough]
-	internal unsafe static SceneNodeIdHandle* AllocSceneNodeIdHandle(SceneNodeIdHandle* A_0)
+	internal unsafe static SceneNodeIdHandle* AllocSceneNodeIdHandle(SceneNodeIdHandle* a)
 	{
 		// The slot starts with a normal GCHandle to null; a target is set later by SetSceneNodeId.
 		// Until the matching Free, the handle roots whatever target it holds.
-		IntPtr value = (IntPtr)GCHandle.Alloc(null);
-		*(long*)A_0 = (long)value;
-		return A_0;
+		IntPtr handle = (IntPtr)GCHandle.Alloc(null);
+		*(long*)a = (long)handle;
+		return a;
 	}
 
 	[DebuggerStepThrough]
@@ -1037,38 +1037,38 @@ internal partial class Module1
 	{
 		// Frees the GCHandle stored in the slot and zeroes the slot. Calling it twice would free a
 		// zeroed handle, so each Alloc must be paired with exactly one Free.
-		GCHandle value = (GCHandle)new IntPtr(*(long*)a);
-		value.Free();
+		GCHandle handle = (GCHandle)new IntPtr(*(long*)a);
+		handle.Free();
 		*(long*)a = 0L;
 	}
 
 	[DebuggerStepThrough]
 	internal unsafe static SceneNodeIdHandle* SetSceneNodeId(SceneNodeIdHandle* a, SceneNodeId t)
 	{
-		GCHandle value = (GCHandle)new IntPtr(*(long*)a);
+		GCHandle handle = (GCHandle)new IntPtr(*(long*)a);
 		// Replacing the target keeps the same handle slot; the previous SceneNodeId is no longer
 		// rooted by it.
-		value.Target = (object)t;
+		handle.Target = (object)t;
 		return a;
 	}
 
 	internal unsafe static SceneNodeId GetSceneNodeId(SceneNodeIdHandle* a)
 	{
-		GCHandle value = (GCHandle)new IntPtr(*(long*)a);
+		GCHandle handle = (GCHandle)new IntPtr(*(long*)a);
 		// Casts the handle target. A slot that was set to null returns null, and a slot that was
 		// already freed must not be read.
-		return (SceneNodeId)value.Target;
+		return (SceneNodeId)handle.Target;
 	}
 
 	[DebuggerStepThrough]
-	internal unsafe static MessageDelegateHandle* AllocMessageDelegateHandle(MessageDelegateHandle* A_0)
+	internal unsafe static MessageDelegateHandle* AllocMessageDelegateHandle(MessageDelegateHandle* a)
 	{
 		// Allocates an empty GCHandle so the native side can hold a managed delegate. The delegate
 		// stays reachable only while this handle is alive, so it must outlive every native
 		// callback.
-		IntPtr value = (IntPtr)GCHandle.Alloc(null);
-		*(long*)A_0 = (long)value;
-		return A_0;
+		IntPtr handle = (IntPtr)GCHandle.Alloc(null);
+		*(long*)a = (long)handle;
+		return a;
 	}
 
 	[DebuggerStepThrough]
@@ -1076,30 +1076,30 @@ internal partial class Module1
 	{
 		// Same pairing rule as the scene id handle: free once, then zero the slot so a later read
 		// sees an empty handle rather than a dangling one.
-		GCHandle value = (GCHandle)new IntPtr(*(long*)a);
-		value.Free();
+		GCHandle handle = (GCHandle)new IntPtr(*(long*)a);
+		handle.Free();
 		*(long*)a = 0L;
 	}
 
 	[DebuggerStepThrough]
 	internal unsafe static MessageDelegateHandle* SetMessageDelegate(MessageDelegateHandle* a, MessageReportDelegate t)
 	{
-		GCHandle value = (GCHandle)new IntPtr(*(long*)a);
-		value.Target = (object)t;
+		GCHandle handle = (GCHandle)new IntPtr(*(long*)a);
+		handle.Target = (object)t;
 		return a;
 	}
 
 	internal unsafe static MessageReportDelegate GetMessageDelegate(MessageDelegateHandle* a)
 	{
-		GCHandle value = (GCHandle)new IntPtr(*(long*)a);
+		GCHandle handle = (GCHandle)new IntPtr(*(long*)a);
 		// Returns null if no delegate was set since the handle was allocated.
-		return (MessageReportDelegate)value.Target;
+		return (MessageReportDelegate)handle.Target;
 	}
 
-	internal unsafe static TrimLoopHandle* SetTrimLoop(TrimLoopHandle* A_0, HwTSLibTrimLoop2d* p)
+	internal unsafe static TrimLoopHandle* SetTrimLoop(TrimLoopHandle* a, HwTSLibTrimLoop2d* p)
 	{
-		*(long*)A_0 = (long)p;
-		return A_0;
+		*(long*)a = (long)p;
+		return a;
 	}
 
 	internal unsafe static void ResetTrimLoop(TrimLoopHandle* a)
@@ -1121,9 +1121,9 @@ internal partial class Module1
 	{
 		// Ownership passes to the caller; the zeroed slot keeps ReplaceTrimLoop from destroying it
 		// again.
-		HwTSLibTrimLoop2d* ptr = (HwTSLibTrimLoop2d*)(*(long*)a);
+		HwTSLibTrimLoop2d* trimLoop = (HwTSLibTrimLoop2d*)(*(long*)a);
 		*(long*)a = 0L;
-		return ptr;
+		return trimLoop;
 	}
 
 	/// <summary>
@@ -1145,10 +1145,10 @@ internal partial class Module1
 		// Destroys any surface the handle already owns before storing the new pointer, so the
 		// handle owns at most one surface. Passing the pointer it already holds would destroy it
 		// and then store a freed pointer.
-		HwTSLibSurface* ptr = (HwTSLibSurface*)(*(long*)a);
-		if (ptr != null)
+		HwTSLibSurface* oldSurface = (HwTSLibSurface*)(*(long*)a);
+		if (oldSurface != null)
 		{
-			DestroyTessSurface(ptr, 1u);
+			DestroyTessSurface(oldSurface, 1u);
 		}
 		*(long*)a = (long)p;
 	}
@@ -1157,10 +1157,10 @@ internal partial class Module1
 	{
 		// Same ownership rule as ReplaceTessSurface: the old trim loop is destroyed with bit 0
 		// set, so its memory is released too.
-		HwTSLibTrimLoop2d* ptr = (HwTSLibTrimLoop2d*)(*(long*)a);
-		if (ptr != null)
+		HwTSLibTrimLoop2d* oldTrimLoop = (HwTSLibTrimLoop2d*)(*(long*)a);
+		if (oldTrimLoop != null)
 		{
-			DestroyTrimLoop(ptr, 1u);
+			DestroyTrimLoop(oldTrimLoop, 1u);
 		}
 		*(long*)a = (long)p;
 	}
@@ -1193,20 +1193,20 @@ internal partial class Module1
 
 	internal unsafe static int FindOrTyIndex(OrTyList* a, IwOrTy pObjToFind, uint* nFoundIndex)
 	{
-		uint num = 0u;
+		uint index = 0u;
 		while (true)
 		{
-			if (num < iik(a))
+			if (index < iik(a))
 			{
-				IwOrTy ptr = iiq(a, num);
+				IwOrTy element = iiq(a, index);
 				// IwOrTy is compared by value here rather than by address, so equal elements count
 				// as the same one.
-				if (ptr == pObjToFind)
+				if (element == pObjToFind)
 				{
-					*(int*)nFoundIndex = (int)num;
+					*(int*)nFoundIndex = (int)index;
 					return 1;
 				}
-				num++;
+				index++;
 				continue;
 			}
 			return 0;
