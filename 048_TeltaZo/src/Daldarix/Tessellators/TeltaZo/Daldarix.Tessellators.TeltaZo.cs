@@ -152,9 +152,9 @@ internal partial class Module1
 			if (index < hnc(a))
 			{
 				IwTrimSrfCache* element = hni(a, index);
-				if ((IntPtr)element == (IntPtr)pObjToFind)
+				if (element == pObjToFind)
 				{
-					*(int*)nFoundIndex = (int)index;
+					*nFoundIndex = index;
 					return 1;
 				}
 				index++;
@@ -193,9 +193,9 @@ internal partial class Module1
 			if (index < hpb(a))
 			{
 				IwPolyFace* element = hph(a, index);
-				if ((IntPtr)element == (IntPtr)pObjToFind)
+				if (element == pObjToFind)
 				{
-					*(int*)nFoundIndex = (int)index;
+					*nFoundIndex = index;
 					return 1;
 				}
 				index++;
@@ -225,9 +225,9 @@ internal partial class Module1
 			if (index < hqe(a))
 			{
 				IwPolyBrep* element = hqk(a, index);
-				if ((IntPtr)element == (IntPtr)pObjToFind)
+				if (element == pObjToFind)
 				{
-					*(int*)nFoundIndex = (int)index;
+					*nFoundIndex = index;
 					return 1;
 				}
 				index++;
@@ -257,9 +257,9 @@ internal partial class Module1
 			if (index < hrh(a))
 			{
 				IwTriangle* element = hrn(a, index);
-				if ((IntPtr)element == (IntPtr)pObjToFind)
+				if (element == pObjToFind)
 				{
-					*(int*)nFoundIndex = (int)index;
+					*nFoundIndex = index;
 					return 1;
 				}
 				index++;
@@ -289,9 +289,9 @@ internal partial class Module1
 			if (index < hsk(a))
 			{
 				IwPolyEdge* element = hsq(a, index);
-				if ((IntPtr)element == (IntPtr)pObjToFind)
+				if (element == pObjToFind)
 				{
-					*(int*)nFoundIndex = (int)index;
+					*nFoundIndex = index;
 					return 1;
 				}
 				index++;
@@ -321,9 +321,9 @@ internal partial class Module1
 			if (index < htn(a))
 			{
 				IwPolyLoop* element = htt(a, index);
-				if ((IntPtr)element == (IntPtr)pObjToFind)
+				if (element == pObjToFind)
 				{
-					*(int*)nFoundIndex = (int)index;
+					*nFoundIndex = index;
 					return 1;
 				}
 				index++;
@@ -353,9 +353,9 @@ internal partial class Module1
 			if (index < huq(a))
 			{
 				IwPolyVertex* element = huw(a, index);
-				if ((IntPtr)element == (IntPtr)pObjToFind)
+				if (element == pObjToFind)
 				{
-					*(int*)nFoundIndex = (int)index;
+					*nFoundIndex = index;
 					return 1;
 				}
 				index++;
@@ -385,9 +385,9 @@ internal partial class Module1
 			if (index < hvt(a))
 			{
 				IwEdge* element = hvz(a, index);
-				if ((IntPtr)element == (IntPtr)pObjToFind)
+				if (element == pObjToFind)
 				{
-					*(int*)nFoundIndex = (int)index;
+					*nFoundIndex = index;
 					return 1;
 				}
 				index++;
@@ -417,9 +417,9 @@ internal partial class Module1
 			if (index < hww(a))
 			{
 				IwEdgeuse* element = hxc(a, index);
-				if ((IntPtr)element == (IntPtr)pObjToFind)
+				if (element == pObjToFind)
 				{
-					*(int*)nFoundIndex = (int)index;
+					*nFoundIndex = index;
 					return 1;
 				}
 				index++;
@@ -448,9 +448,9 @@ internal partial class Module1
 			if (index < hyt(a))
 			{
 				IwTessSrfCache* element = hzh(a, index);
-				if ((IntPtr)element == (IntPtr)pObjToFind)
+				if (element == pObjToFind)
 				{
-					*(int*)nFoundIndex = (int)index;
+					*nFoundIndex = index;
 					return 1;
 				}
 				index++;
@@ -482,9 +482,9 @@ internal partial class Module1
 		hzm(a);
 		if ((b & 1) != 0)
 		{
-			delete((void*)a);
+			delete(a);
 		}
-		return (void*)a;
+		return a;
 	}
 
 	internal unsafe static void* DestroySew(IwSew* a, uint b)
@@ -492,15 +492,15 @@ internal partial class Module1
 		hzr(a);
 		if ((b & 1) != 0)
 		{
-			delete((void*)a);
+			delete(a);
 		}
-		return (void*)a;
+		return a;
 	}
 
 	internal unsafe static void hw_assert([MarshalAs(UnmanagedType.U1)] bool should_be_true, sbyte* file, uint line)
 	{
 		// Turns the managed bool into 0 or 1 for the native assert.
-		hw_assert((int)(should_be_true ? 1 : 0), file, line);
+		hw_assert(should_be_true ? 1 : 0, file, line);
 	}
 
 	internal static int HwFOIsOkay(int a)
@@ -561,9 +561,9 @@ internal partial class Module1
 		ijj(a);
 		if ((b & 1) != 0)
 		{
-			FreeRaw((void*)a);
+			FreeRaw(a);
 		}
-		return (void*)a;
+		return a;
 	}
 
 	internal unsafe static int HwFOIsOkay(HwTSLibTrimLoop2d* x)
@@ -1048,7 +1048,7 @@ internal partial class Module1
 		GCHandle handle = (GCHandle)new IntPtr(*(long*)a);
 		// Replacing the target keeps the same handle slot; the previous SceneNodeId is no longer
 		// rooted by it.
-		handle.Target = (object)t;
+		handle.Target = t;
 		return a;
 	}
 
@@ -1085,7 +1085,7 @@ internal partial class Module1
 	internal unsafe static MessageDelegateHandle* SetMessageDelegate(MessageDelegateHandle* a, MessageReportDelegate t)
 	{
 		GCHandle handle = (GCHandle)new IntPtr(*(long*)a);
-		handle.Target = (object)t;
+		handle.Target = t;
 		return a;
 	}
 
@@ -1135,9 +1135,9 @@ internal partial class Module1
 		ReleaseTrimLoop(a);
 		if ((b & 1) != 0)
 		{
-			FreeRawHandle((void*)a);
+			FreeRawHandle(a);
 		}
-		return (void*)a;
+		return a;
 	}
 
 	internal unsafe static void ReplaceTessSurface(TessSurfaceHandle* a, HwTSLibSurface* p)
@@ -1174,9 +1174,9 @@ internal partial class Module1
 		iia(a);
 		if ((b & 1) != 0)
 		{
-			FreeRawHandle((void*)a);
+			FreeRawHandle(a);
 		}
-		return (void*)a;
+		return a;
 	}
 
 	internal unsafe static OrTyList* CopyOrTys(OrTyList* a, OrTyList* src)
@@ -1203,7 +1203,7 @@ internal partial class Module1
 				// as the same one.
 				if (element == pObjToFind)
 				{
-					*(int*)nFoundIndex = (int)index;
+					*nFoundIndex = index;
 					return 1;
 				}
 				index++;
@@ -1228,8 +1228,8 @@ internal partial class Module1
 		ijs(a);
 		if ((b & 1) != 0)
 		{
-			delete((void*)a);
+			delete(a);
 		}
-		return (void*)a;
+		return a;
 	}
 }
