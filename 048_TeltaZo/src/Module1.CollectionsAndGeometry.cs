@@ -7,8 +7,7 @@ internal unsafe partial class Module1 {
 	/// told apart by their type code.
 	/// </summary>
 	internal static unsafe int GetBSplineCurveListTypeId(DnCollection* self) {
-		int result = 12040;
-		return result;
+		return 12040;
 	}
 
 	/// <summary>
@@ -17,13 +16,12 @@ internal unsafe partial class Module1 {
 	/// for every code its bases accept.
 	/// </summary>
 	internal static unsafe int IsBSplineCurveListOfType(DnCollection* self, int typeId) {
-		int ret0;
+		int result;
 		if (12040 == typeId)
-			ret0 = 1;
+			result = 1;
 		else
-			ret0 = exb((IwObject*) self, typeId);
+			result = exb((IwObject*) self, typeId);
 
-		int result = ret0;
 		return result;
 	}
 
@@ -31,23 +29,20 @@ internal unsafe partial class Module1 {
 	#region DpCollection
 
 	internal static unsafe uint AddBrep(DpCollection* self, IwBrep* pNewElement) {
-		uint result = fwl(self, pNewElement);
-		return result;
+		return fwl(self, pNewElement);
 	}
 
 	internal static unsafe int GetBrepListTypeId(DpCollection* self) {
-		int result = 12040;
-		return result;
+		return 12040;
 	}
 
 	internal static unsafe int IsBrepListOfType(DpCollection* self, int typeId) {
-		int ret0;
+		int result;
 		if (12040 == typeId)
-			ret0 = 1;
+			result = 1;
 		else
-			ret0 = exb((IwObject*) self, typeId);
+			result = exb((IwObject*) self, typeId);
 
-		int result = ret0;
 		return result;
 	}
 
@@ -63,8 +58,7 @@ internal unsafe partial class Module1 {
 	internal static unsafe DdCollection* CopyUintList(DdCollection* self, DdCollection* src) {
 		fku(self);
 		fld(self, src);
-		DdCollection* result = self;
-		return result;
+		return self;
 	}
 
 	/// <summary>
@@ -88,8 +82,7 @@ internal unsafe partial class Module1 {
 				return 1;}
 		}
 
-		int result = 0;
-		return result;
+		return 0;
 	}
 
 	#endregion
@@ -98,8 +91,7 @@ internal unsafe partial class Module1 {
 	internal static unsafe DeCollection* CopyIntList(DeCollection* self, DeCollection* src) {
 		flx(self);
 		fmg(self, src);
-		DeCollection* result = self;
-		return result;
+		return self;
 	}
 
 	internal static unsafe void ClearIntList(DeCollection* self) {
@@ -114,8 +106,7 @@ internal unsafe partial class Module1 {
 				return 1;}
 		}
 
-		int result = 0;
-		return result;
+		return 0;
 	}
 
 	#endregion
@@ -124,8 +115,7 @@ internal unsafe partial class Module1 {
 	internal static unsafe DfCollection* CopyDoubleList(DfCollection* self, DfCollection* src) {
 		fna(self);
 		fnj(self, src);
-		DfCollection* result = self;
-		return result;
+		return self;
 	}
 
 	internal static unsafe void ClearDoubleList(DfCollection* self) {
@@ -144,8 +134,7 @@ internal unsafe partial class Module1 {
 				return 1;}
 		}
 
-		int result = 0;
-		return result;
+		return 0;
 	}
 
 	#endregion
@@ -154,8 +143,7 @@ internal unsafe partial class Module1 {
 	internal static unsafe DgCollection* CopyDoublePointerList(DgCollection* self, DgCollection* src) {
 		fod(self);
 		fom(self, src);
-		DgCollection* result = self;
-		return result;
+		return self;
 	}
 
 	internal static unsafe void ClearDoublePointerList(DgCollection* self) {
@@ -174,8 +162,7 @@ internal unsafe partial class Module1 {
 				return 1;}
 		}
 
-		int result = 0;
-		return result;
+		return 0;
 	}
 
 	#endregion
@@ -184,8 +171,7 @@ internal unsafe partial class Module1 {
 	internal static unsafe DhCollection* CopyByteList(DhCollection* self, DhCollection* src) {
 		fph(self);
 		fpq(self, src);
-		DhCollection* result = self;
-		return result;
+		return self;
 	}
 
 	internal static unsafe void ClearByteList(DhCollection* self) {
@@ -200,8 +186,7 @@ internal unsafe partial class Module1 {
 				return 1;}
 		}
 
-		int result = 0;
-		return result;
+		return 0;
 	}
 
 	#endregion
@@ -210,8 +195,7 @@ internal unsafe partial class Module1 {
 	internal static unsafe DiCollection* CopyPointerList(DiCollection* self, DiCollection* src) {
 		fqk(self);
 		fqt(self, src);
-		DiCollection* result = self;
-		return result;
+		return self;
 	}
 
 	internal static unsafe void ClearPointerList(DiCollection* self) {
@@ -223,8 +207,7 @@ internal unsafe partial class Module1 {
 	internal static unsafe DjCollection* CopyAttributeIdList(DjCollection* self, DjCollection* src) {
 		frn(self);
 		frw(self, src);
-		DjCollection* result = self;
-		return result;
+		return self;
 	}
 
 	internal static unsafe void ClearAttributeIdList(DjCollection* self) {
@@ -239,8 +222,7 @@ internal unsafe partial class Module1 {
 				return 1;}
 		}
 
-		int result = 0;
-		return result;
+		return 0;
 	}
 
 	#endregion
@@ -249,8 +231,7 @@ internal unsafe partial class Module1 {
 	internal static unsafe DlCollection* CopyAssemblyList(DlCollection* self, DlCollection* src) {
 		fsu(self);
 		ftd(self, src);
-		DlCollection* result = self;
-		return result;
+		return self;
 	}
 
 	internal static unsafe void ClearAssemblyList(DlCollection* self) {
@@ -268,8 +249,7 @@ internal unsafe partial class Module1 {
 				return 1;}
 		}
 
-		int result = 0;
-		return result;
+		return 0;
 	}
 
 	#endregion
@@ -278,8 +258,7 @@ internal unsafe partial class Module1 {
 	internal static unsafe DmCollection* CopyCurveList(DmCollection* self, DmCollection* src) {
 		ftx(self);
 		fug(self, src);
-		DmCollection* result = self;
-		return result;
+		return self;
 	}
 
 	internal static unsafe void ClearCurveList(DmCollection* self) {
@@ -295,8 +274,7 @@ internal unsafe partial class Module1 {
 				return 1;}
 		}
 
-		int result = 0;
-		return result;
+		return 0;
 	}
 
 	#endregion
@@ -306,8 +284,7 @@ internal unsafe partial class Module1 {
 	internal static unsafe DnCollection* CopyBSplineCurveList(DnCollection* self, DnCollection* src) {
 		fva(self);
 		fvj(self, src);
-		DnCollection* result = self;
-		return result;
+		return self;
 	}
 
 	internal static unsafe void ClearBSplineCurveList(DnCollection* self) {
@@ -322,8 +299,7 @@ internal unsafe partial class Module1 {
 				return 1;}
 		}
 
-		int result = 0;
-		return result;
+		return 0;
 	}
 
 	#endregion
@@ -332,8 +308,7 @@ internal unsafe partial class Module1 {
 	internal static unsafe DpCollection* CopyBrepList(DpCollection* self, DpCollection* src) {
 		fwd(self);
 		fwm(self, src);
-		DpCollection* result = self;
-		return result;
+		return self;
 	}
 
 	internal static unsafe void ClearBrepList(DpCollection* self) {
@@ -348,8 +323,7 @@ internal unsafe partial class Module1 {
 				return 1;}
 		}
 
-		int result = 0;
-		return result;
+		return 0;
 	}
 
 	#endregion
@@ -374,8 +348,7 @@ internal unsafe partial class Module1 {
 		if (0 != (deleteFlags & 0x01U))
 			FreeRaw(self);
 
-		void* result = self;
-		return result;
+		return self;
 	}
 
 	#endregion
@@ -383,18 +356,16 @@ internal unsafe partial class Module1 {
 	#region IwAssembly
 
 	internal static unsafe int GetAssemblyTypeId(IwAssembly* self) {
-		int result = 16055;
-		return result;
+		return 16055;
 	}
 
 	internal static unsafe int IsAssemblyOfType(IwAssembly* self, int typeId) {
-		int ret0;
+		int result;
 		if (16055 == typeId)
-			ret0 = 1;
+			result = 1;
 		else
-			ret0 = fef((IwSAGObject*) self, typeId);
+			result = fef((IwSAGObject*) self, typeId);
 
-		int result = ret0;
 		return result;
 	}
 
@@ -407,8 +378,7 @@ internal unsafe partial class Module1 {
 		if (0 != (deleteFlags & 0x01U))
 			fcn(self);
 
-		void* result = self;
-		return result;
+		return self;
 	}
 
 	#endregion
@@ -416,18 +386,16 @@ internal unsafe partial class Module1 {
 	#region IwAssemblyInstance
 
 	internal static unsafe int GetAssemblyInstanceTypeId(IwAssemblyInstance* self) {
-		int result = 16056;
-		return result;
+		return 16056;
 	}
 
 	internal static unsafe int IsAssemblyInstanceOfType(IwAssemblyInstance* self, int typeId) {
-		int ret0;
+		int result;
 		if (16056 == typeId)
-			ret0 = 1;
+			result = 1;
 		else
-			ret0 = fef((IwSAGObject*) self, typeId);
+			result = fef((IwSAGObject*) self, typeId);
 
-		int result = ret0;
 		return result;
 	}
 
@@ -436,8 +404,7 @@ internal unsafe partial class Module1 {
 		if (0 != (deleteFlags & 0x01U))
 			fcn(self);
 
-		void* result = self;
-		return result;
+		return self;
 	}
 
 	#endregion
@@ -448,28 +415,24 @@ internal unsafe partial class Module1 {
 	/// Fixed answers: the ellipse always reports flags 2 and dimension 1, whatever self holds.
 	/// </summary>
 	internal static unsafe uint GetEllipseFlags(IwEllipse* self) {
-		uint result = 2;
-		return result;
+		return 2;
 	}
 
 	internal static unsafe int GetEllipseDimension(IwEllipse* self) {
-		int result = 1;
-		return result;
+		return 1;
 	}
 
 	internal static unsafe int GetEllipseTypeId(IwEllipse* self) {
-		int result = 14022;
-		return result;
+		return 14022;
 	}
 
 	internal static unsafe int IsEllipseOfType(IwEllipse* self, int typeId) {
-		int ret0;
+		int result;
 		if (14022 == typeId)
-			ret0 = 1;
+			result = 1;
 		else
-			ret0 = fig((IwBSplineCurve*) self, typeId);
+			result = fig((IwBSplineCurve*) self, typeId);
 
-		int result = ret0;
 		return result;
 	}
 
@@ -478,8 +441,7 @@ internal unsafe partial class Module1 {
 		if (0 != (deleteFlags & 0x01U))
 			FreeRaw(self);
 
-		void* result = self;
-		return result;
+		return self;
 	}
 
 	#endregion
@@ -491,8 +453,7 @@ internal unsafe partial class Module1 {
 	/// </summary>
 	internal static unsafe double GetExtent2dDistance(
 		IwExtent2d* self, IwExtent2d* crOther) {
-		double result = iwos_Sqrt(gaa(self, crOther));
-		return result;
+		return iwos_Sqrt(gaa(self, crOther));
 	}
 
 	/// <summary>
@@ -501,8 +462,7 @@ internal unsafe partial class Module1 {
 	/// </summary>
 	internal static unsafe double GetExtent2dMaxDistance(
 		IwExtent2d* self, IwExtent2d* crOther) {
-		double result = iwos_Sqrt(gab(self, crOther));
-		return result;
+		return iwos_Sqrt(gab(self, crOther));
 	}
 
 	#endregion
@@ -515,32 +475,27 @@ internal unsafe partial class Module1 {
 	/// </summary>
 	internal static unsafe int OnFaceOutputBegin(
 		IwPolygonOutputCallback* self, IwFace* pFace) {
-		int result = 1000;
-		return result;
+		return 1000;
 	}
 
 	internal static unsafe int GetPolygonOutputCallbackOptions(IwPolygonOutputCallback* self) {
-		int result = 1000;
-		return result;
+		return 1000;
 	}
 
 	internal static unsafe int OnFaceOutputReplaced(
 		IwPolygonOutputCallback* self,
 			IwFace* pFace, IwFace* pOrigFace) {
-		int result = 1000;
-		return result;
+		return 1000;
 	}
 
 	internal static unsafe int OnFaceTessellationFailed(
 		IwPolygonOutputCallback* self, int bFailedFaceTess) {
-		int result = 1000;
-		return result;
+		return 1000;
 	}
 
 	internal static unsafe int GetPolygonOutputCallbackTypeId(
 		IwPolygonOutputCallback* self) {
-		int result = 1000;
-		return result;
+		return 1000;
 	}
 
 	/// <summary>
@@ -552,8 +507,7 @@ internal unsafe partial class Module1 {
 		if (0 != (deleteFlags & 0x01U))
 			delete(self);
 
-		void* result = self;
-		return result;
+		return self;
 	}
 
 	#endregion
@@ -564,8 +518,7 @@ internal unsafe partial class Module1 {
 		if (0 != (deleteFlags & 0x01U))
 			delete(self);
 
-		void* result = self;
-		return result;
+		return self;
 	}
 
 	#endregion
@@ -576,8 +529,7 @@ internal unsafe partial class Module1 {
 		if (0 != (deleteFlags & 0x01U))
 			delete(self);
 
-		void* result = self;
-		return result;
+		return self;
 	}
 
 	#endregion
@@ -588,8 +540,7 @@ internal unsafe partial class Module1 {
 		if (0 != (deleteFlags & 0x01U))
 			delete(self);
 
-		void* result = self;
-		return result;
+		return self;
 	}
 
 	#endregion
@@ -600,8 +551,7 @@ internal unsafe partial class Module1 {
 		if (0 != (deleteFlags & 0x01U))
 			delete(self);
 
-		void* result = self;
-		return result;
+		return self;
 	}
 
 	#endregion
@@ -609,18 +559,16 @@ internal unsafe partial class Module1 {
 	#region IwFace
 
 	internal static unsafe int GetFaceTypeId(IwFace* self) {
-		int result = 16002;
-		return result;
+		return 16002;
 	}
 
 	internal static unsafe int IsFaceOfType(IwFace* self, int typeId) {
-		int ret0;
+		int result;
 		if (16002 == typeId)
-			ret0 = 1;
+			result = 1;
 		else
-			ret0 = fcf((IwTopology*) self, typeId);
+			result = fcf((IwTopology*) self, typeId);
 
-		int result = ret0;
 		return result;
 	}
 
@@ -629,8 +577,7 @@ internal unsafe partial class Module1 {
 		if (0 != (deleteFlags & 0x01U))
 			fcn(self);
 
-		void* result = self;
-		return result;
+		return self;
 	}
 
 	#endregion
@@ -644,8 +591,7 @@ internal unsafe partial class Module1 {
 		if (0 != (deleteFlags & 0x01U))
 			FreeRaw(self);
 
-		void* result = self;
-		return result;
+		return self;
 	}
 
 	#endregion
@@ -656,33 +602,28 @@ internal unsafe partial class Module1 {
 	/// Fixed answers: a line reports flags 1, dimension 1 and subtype 0.
 	/// </summary>
 	internal static unsafe uint GetLineFlags(IwLine* self) {
-		uint result = 1;
-		return result;
+		return 1;
 	}
 
 	internal static unsafe int GetLineDimension(IwLine* self) {
-		int result = 1;
-		return result;
+		return 1;
 	}
 
 	internal static unsafe int GetLineSubtype(IwLine* self) {
-		int result = 0;
-		return result;
+		return 0;
 	}
 
 	internal static unsafe int GetLineTypeId(IwLine* self) {
-		int result = 14010;
-		return result;
+		return 14010;
 	}
 
 	internal static unsafe int IsLineOfType(IwLine* self, int typeId) {
-		int ret0;
+		int result;
 		if (14010 == typeId)
-			ret0 = 1;
+			result = 1;
 		else
-			ret0 = fig((IwBSplineCurve*) self, typeId);
+			result = fig((IwBSplineCurve*) self, typeId);
 
-		int result = ret0;
 		return result;
 	}
 
@@ -691,8 +632,7 @@ internal unsafe partial class Module1 {
 		if (0 != (deleteFlags & 0x01U))
 			FreeRaw(self);
 
-		void* result = self;
-		return result;
+		return self;
 	}
 
 	#endregion
@@ -704,8 +644,7 @@ internal unsafe partial class Module1 {
 		if (0 != (deleteFlags & 0x01U))
 			delete(self);
 
-		void* result = self;
-		return result;
+		return self;
 	}
 
 	#endregion
@@ -719,8 +658,7 @@ internal unsafe partial class Module1 {
 		if (0 != (deleteFlags & 0x01U))
 			FreeRaw(self);
 
-		void* result = self;
-		return result;
+		return self;
 	}
 
 	#endregion
@@ -735,8 +673,7 @@ internal unsafe partial class Module1 {
 		if (0 != (deleteFlags & 0x01U))
 			FreeRaw(self);
 
-		void* result = self;
-		return result;
+		return self;
 	}
 
 	#endregion
@@ -749,8 +686,7 @@ internal unsafe partial class Module1 {
 	internal static unsafe IwAttributeData* ClearAttributeData(
 		IwAttributeData* self) {
 		*(long*) self = 0L;
-		IwAttributeData* result = self;
-		return result;
+		return self;
 	}
 
 	#endregion
@@ -761,48 +697,40 @@ internal unsafe partial class Module1 {
 	/// must check for null before reading data.
 	/// </summary>
 	internal static unsafe uint GetAttributeFlags(IwAttribute* self) {
-		uint result = 0;
-		return result;
+		return 0;
 	}
 
 	internal static unsafe uint GetAttributeCount(IwAttribute* self) {
-		uint result = 0;
-		return result;
+		return 0;
 	}
 
 	internal static unsafe uint GetAttributeSize(IwAttribute* self) {
-		uint result = 0;
-		return result;
+		return 0;
 	}
 
 	internal static unsafe int* GetAttributeIntData(IwAttribute* self) {
-		int* result = null;
-		return result;
+		return null;
 	}
 
 	internal static unsafe double* GetAttributeDoubleData(IwAttribute* self) {
-		double* result = null;
-		return result;
+		return null;
 	}
 
 	internal static unsafe sbyte* GetAttributeStringData(IwAttribute* self) {
-		sbyte* result = null;
-		return result;
+		return null;
 	}
 
 	internal static unsafe int GetAttributeTypeId(IwAttribute* self) {
-		int result = 12070;
-		return result;
+		return 12070;
 	}
 
 	internal static unsafe int IsAttributeOfType(IwAttribute* self, int typeId) {
-		int ret0;
+		int result;
 		if (12070 == typeId)
-			ret0 = 1;
+			result = 1;
 		else
-			ret0 = exb((IwObject*) self, typeId);
+			result = exb((IwObject*) self, typeId);
 
-		int result = ret0;
 		return result;
 	}
 
@@ -811,27 +739,24 @@ internal unsafe partial class Module1 {
 		if (0 != (deleteFlags & 0x01U))
 			FreeRaw(self);
 
-		void* result = self;
-		return result;
+		return self;
 	}
 
 	#endregion
 	#region IwGenericAttribute
 
 	internal static unsafe int GetGenericAttributeTypeId(IwGenericAttribute* self) {
-		int result = 12073;
-		return result;
+		return 12073;
 	}
 
 	internal static unsafe int IsGenericAttributeOfType(
 		IwGenericAttribute* self, int typeId) {
-		int ret0;
+		int result;
 		if (12073 == typeId)
-			ret0 = 1;
+			result = 1;
 		else
-			ret0 = IsAttributeOfType((IwAttribute*) self, typeId);
+			result = IsAttributeOfType((IwAttribute*) self, typeId);
 
-		int result = ret0;
 		return result;
 	}
 
@@ -840,8 +765,7 @@ internal unsafe partial class Module1 {
 		if (0 != (deleteFlags & 0x01U))
 			FreeRaw(self);
 
-		void* result = self;
-		return result;
+		return self;
 	}
 
 	#endregion
@@ -851,43 +775,36 @@ internal unsafe partial class Module1 {
 	/// Long attributes report flags 1 but still a zero count and null double and string data.
 	/// </summary>
 	internal static unsafe uint GetLongAttributeFlags(IwLongAttribute* self) {
-		uint result = 1;
-		return result;
+		return 1;
 	}
 
 	internal static unsafe uint GetLongAttributeCount(IwLongAttribute* self) {
-		uint result = 0;
-		return result;
+		return 0;
 	}
 
 	internal static unsafe uint GetLongAttributeSize(IwLongAttribute* self) {
-		uint result = 0;
-		return result;
+		return 0;
 	}
 
 	internal static unsafe double* GetLongAttributeDoubleData(IwLongAttribute* self) {
-		double* result = null;
-		return result;
+		return null;
 	}
 
 	internal static unsafe sbyte* GetLongAttributeStringData(IwLongAttribute* self) {
-		sbyte* result = null;
-		return result;
+		return null;
 	}
 
 	internal static unsafe int GetLongAttributeTypeId(IwLongAttribute* self) {
-		int result = 12071;
-		return result;
+		return 12071;
 	}
 
 	internal static unsafe int IsLongAttributeOfType(IwLongAttribute* self, int typeId) {
-		int ret0;
+		int result;
 		if (12071 == typeId)
-			ret0 = 1;
+			result = 1;
 		else
-			ret0 = IsAttributeOfType((IwAttribute*) self, typeId);
+			result = IsAttributeOfType((IwAttribute*) self, typeId);
 
-		int result = ret0;
 		return result;
 	}
 
@@ -896,26 +813,23 @@ internal unsafe partial class Module1 {
 		if (0 != (deleteFlags & 0x01U))
 			FreeRaw(self);
 
-		void* result = self;
-		return result;
+		return self;
 	}
 
 	#endregion
 	#region IwPointerAttribute
 
 	internal static unsafe int GetPointerAttributeTypeId(IwPointerAttribute* self) {
-		int result = 12074;
-		return result;
+		return 12074;
 	}
 
 	internal static unsafe int IsPointerAttributeOfType(IwPointerAttribute* self, int typeId) {
-		int ret0;
+		int result;
 		if (12074 == typeId)
-			ret0 = 1;
+			result = 1;
 		else
-			ret0 = IsAttributeOfType((IwAttribute*) self, typeId);
+			result = IsAttributeOfType((IwAttribute*) self, typeId);
 
-		int result = ret0;
 		return result;
 	}
 
@@ -924,54 +838,46 @@ internal unsafe partial class Module1 {
 		if (0 != (deleteFlags & 0x01U))
 			FreeRaw(self);
 
-		void* result = self;
-		return result;
+		return self;
 	}
 
 	#endregion
 	#region IwVector3dAttribute
 
 	internal static unsafe uint GetVector3dAttributeFlags(IwVector3dAttribute* self) {
-		uint result = 0;
-		return result;
+		return 0;
 	}
 
 	/// <summary>
 	/// Vector attributes report a fixed dimension of 3 with no items.
 	/// </summary>
 	internal static unsafe uint GetVector3dAttributeDimension(IwVector3dAttribute* self) {
-		uint result = 3;
-		return result;
+		return 3;
 	}
 
 	internal static unsafe uint GetVector3dAttributeCount(IwVector3dAttribute* self) {
-		uint result = 0;
-		return result;
+		return 0;
 	}
 
 	internal static unsafe int* GetVector3dAttributeIntData(IwVector3dAttribute* self) {
-		int* result = null;
-		return result;
+		return null;
 	}
 
 	internal static unsafe sbyte* GetVector3dAttributeStringData(IwVector3dAttribute* self) {
-		sbyte* result = null;
-		return result;
+		return null;
 	}
 
 	internal static unsafe int GetVector3dAttributeTypeId(IwVector3dAttribute* self) {
-		int result = 12072;
-		return result;
+		return 12072;
 	}
 
 	internal static unsafe int IsVector3dAttributeOfType(IwVector3dAttribute* self, int typeId) {
-		int ret0;
+		int result;
 		if (12072 == typeId)
-			ret0 = 1;
+			result = 1;
 		else
-			ret0 = IsAttributeOfType((IwAttribute*) self, typeId);
+			result = IsAttributeOfType((IwAttribute*) self, typeId);
 
-		int result = ret0;
 		return result;
 	}
 
@@ -980,54 +886,46 @@ internal unsafe partial class Module1 {
 		if (0 != (deleteFlags & 0x01U))
 			FreeRaw(self);
 
-		void* result = self;
-		return result;
+		return self;
 	}
 
 	#endregion
 	#region IwDrawingAttribute
 
 	internal static unsafe uint GetDrawingAttributeFlags(IwDrawingAttribute* self) {
-		uint result = 0;
-		return result;
+		return 0;
 	}
 
 	/// <summary>
 	/// Drawing attributes report a fixed dimension of 14 with no items.
 	/// </summary>
 	internal static unsafe uint GetDrawingAttributeDimension(IwDrawingAttribute* self) {
-		uint result = 14;
-		return result;
+		return 14;
 	}
 
 	internal static unsafe uint GetDrawingAttributeCount(IwDrawingAttribute* self) {
-		uint result = 0;
-		return result;
+		return 0;
 	}
 
 	internal static unsafe int* GetDrawingAttributeIntData(IwDrawingAttribute* self) {
-		int* result = null;
-		return result;
+		return null;
 	}
 
 	internal static unsafe sbyte* GetDrawingAttributeStringData(IwDrawingAttribute* self) {
-		sbyte* result = null;
-		return result;
+		return null;
 	}
 
 	internal static unsafe int GetDrawingAttributeTypeId(IwDrawingAttribute* self) {
-		int result = 12077;
-		return result;
+		return 12077;
 	}
 
 	internal static unsafe int IsDrawingAttributeOfType(IwDrawingAttribute* self, int typeId) {
-		int ret0;
+		int result;
 		if (12077 == typeId)
-			ret0 = 1;
+			result = 1;
 		else
-			ret0 = IsAttributeOfType((IwAttribute*) self, typeId);
+			result = IsAttributeOfType((IwAttribute*) self, typeId);
 
-		int result = ret0;
 		return result;
 	}
 
@@ -1036,8 +934,7 @@ internal unsafe partial class Module1 {
 		if (0 != (deleteFlags & 0x01U))
 			FreeRaw(self);
 
-		void* result = self;
-		return result;
+		return self;
 	}
 
 	#endregion
@@ -1047,43 +944,36 @@ internal unsafe partial class Module1 {
 	/// Tag attributes report a fixed dimension of 8 with no items.
 	/// </summary>
 	internal static unsafe uint GetTagAttributeDimension(IwTagAttribute* self) {
-		uint result = 8;
-		return result;
+		return 8;
 	}
 
 	internal static unsafe uint GetTagAttributeFlags(IwTagAttribute* self) {
-		uint result = 0;
-		return result;
+		return 0;
 	}
 
 	internal static unsafe uint GetTagAttributeCount(IwTagAttribute* self) {
-		uint result = 0;
-		return result;
+		return 0;
 	}
 
 	internal static unsafe double* GetTagAttributeDoubleData(IwTagAttribute* self) {
-		double* result = null;
-		return result;
+		return null;
 	}
 
 	internal static unsafe sbyte* GetTagAttributeStringData(IwTagAttribute* self) {
-		sbyte* result = null;
-		return result;
+		return null;
 	}
 
 	internal static unsafe int GetTagAttributeTypeId(IwTagAttribute* self) {
-		int result = 12076;
-		return result;
+		return 12076;
 	}
 
 	internal static unsafe int IsTagAttributeOfType(IwTagAttribute* self, int typeId) {
-		int ret0;
+		int result;
 		if (12076 == typeId)
-			ret0 = 1;
+			result = 1;
 		else
-			ret0 = IsAttributeOfType((IwAttribute*) self, typeId);
+			result = IsAttributeOfType((IwAttribute*) self, typeId);
 
-		int result = ret0;
 		return result;
 	}
 
@@ -1109,8 +999,7 @@ internal unsafe partial class Module1 {
 		if (0 != (deleteFlags & 0x01U))
 			FreeRaw(self);
 
-		void* result = self;
-		return result;
+		return self;
 	}
 
 	#endregion
@@ -1125,8 +1014,7 @@ internal unsafe partial class Module1 {
 		if (0 != (deleteFlags & 0x01U))
 			FreeRaw(self);
 
-		void* result = self;
-		return result;
+		return self;
 	}
 
 	#endregion
@@ -1161,8 +1049,7 @@ internal unsafe partial class Module1 {
 		if (0 != (deleteFlags & 0x01U))
 			FreeMemory(self);
 
-		void* result = self;
-		return result;
+		return self;
 	}
 
 	internal static unsafe void* DisposePolygonToMeshOutput(
@@ -1171,8 +1058,7 @@ internal unsafe partial class Module1 {
 		if (0 != (deleteFlags & 0x01U))
 			delete(self);
 
-		void* result = self;
-		return result;
+		return self;
 	}
 
 	#endregion
@@ -1186,23 +1072,20 @@ internal unsafe partial class Module1 {
 		sbyte* cOutputFileName,
 		int		bSkipHeaderWrite,
 		int		bNewFile) {
-		int result = 1001;
-		return result;
+		return 1001;
 	}
 
 	internal static unsafe int GetSurfaceTypeId(IwSurface* self) {
-		int result = 15001;
-		return result;
+		return 15001;
 	}
 
 	internal static unsafe int IsSurfaceOfType(IwSurface* self, int typeId) {
-		int ret0;
+		int result;
 		if (15001 == typeId)
-			ret0 = 1;
+			result = 1;
 		else
-			ret0 = fbz((IwAObject*) self, typeId);
+			result = fbz((IwAObject*) self, typeId);
 
-		int result = ret0;
 		return result;
 	}
 
@@ -1211,8 +1094,7 @@ internal unsafe partial class Module1 {
 		if (0 != (deleteFlags & 0x01U))
 			FreeRaw(self);
 
-		void* result = self;
-		return result;
+		return self;
 	}
 
 	#endregion
@@ -1226,8 +1108,7 @@ internal unsafe partial class Module1 {
 		if (0 != (deleteFlags & 0x01U))
 			FreeRaw(self);
 
-		void* result = self;
-		return result;
+		return self;
 	}
 
 	#endregion
@@ -1245,8 +1126,7 @@ internal unsafe partial class Module1 {
 		double* cpdOptTargetDistance,
 		IwSolutionRequestedType eSolutionRequested,
 		IwSolutionArray* rSolutions) {
-		int result = 1001;
-		return result;
+		return 1001;
 	}
 
 	/// <summary>
@@ -1260,16 +1140,14 @@ internal unsafe partial class Module1 {
 		IwVector3d* rPoint,
 		IwVector3d* rDU,
 		IwVector3d* rDV) {
-		int result = iwt(self, crUV, bUFromLeft, bVFromLeft, rPoint, rDU, rDV);
-		return result;
+		return iwt(self, crUV, bUFromLeft, bVFromLeft, rPoint, rDU, rDV);
 	}
 
 	/// <summary>
 	/// The base surface reports dimension 1 as a fixed value.
 	/// </summary>
 	internal static unsafe int GetSurfaceDimension(IwSurface* self) {
-		int result = 1;
-		return result;
+		return 1;
 	}
 
 	/// <summary>
@@ -1278,8 +1156,7 @@ internal unsafe partial class Module1 {
 	/// </summary>
 	internal static unsafe int IsPointOnSurface(
 		IwSurface* self, IwVector3d* crVector) {
-		int result = 0;
-		return result;
+		return 0;
 	}
 
 	/// <summary>
@@ -1301,25 +1178,22 @@ internal unsafe partial class Module1 {
 			DmCollection*		pOptSurface2UVCurves,
 			ea*		pOptCurveTypes,
 			DfCollection*		pOptDeviations) {
-		int result = 1001;
-		return result;
+		return 1001;
 	}
 
 	#region IwBSplineSurface
 
 	internal static unsafe int GetBSplineSurfaceTypeId(IwBSplineSurface* self) {
-		int result = 15002;
-		return result;
+		return 15002;
 	}
 
 	internal static unsafe int IsBSplineSurfaceOfType(IwBSplineSurface* self, int typeId) {
-		int ret0;
+		int result;
 		if (15002 == typeId)
-			ret0 = 1;
+			result = 1;
 		else
-			ret0 = IsSurfaceOfType((IwSurface*) self, typeId);
+			result = IsSurfaceOfType((IwSurface*) self, typeId);
 
-		int result = ret0;
 		return result;
 	}
 
@@ -1334,26 +1208,23 @@ internal unsafe partial class Module1 {
 		if (0 != (deleteFlags & 0x01U))
 			FreeRaw(self);
 
-		void* result = self;
-		return result;
+		return self;
 	}
 
 	#endregion
 	#region IwPlane
 
 	internal static unsafe int GetPlaneTypeId(IwPlane* self) {
-		int result = 15011;
-		return result;
+		return 15011;
 	}
 
 	internal static unsafe int IsPlaneOfType(IwPlane* self, int typeId) {
-		int ret0;
+		int result;
 		if (15011 == typeId)
-			ret0 = 1;
+			result = 1;
 		else
-			ret0 = IsBSplineSurfaceOfType((IwBSplineSurface*) self, typeId);
+			result = IsBSplineSurfaceOfType((IwBSplineSurface*) self, typeId);
 
-		int result = ret0;
 		return result;
 	}
 
@@ -1362,26 +1233,23 @@ internal unsafe partial class Module1 {
 		if (0 != (deleteFlags & 0x01U))
 			FreeRaw(self);
 
-		void* result = self;
-		return result;
+		return self;
 	}
 
 	#endregion
 	#region IwRegion
 
 	internal static unsafe int GetRegionTypeId(IwRegion* self) {
-		int result = 16012;
-		return result;
+		return 16012;
 	}
 
 	internal static unsafe int IsRegionOfType(IwRegion* self, int typeId) {
-		int ret0;
+		int result;
 		if (16012 == typeId)
-			ret0 = 1;
+			result = 1;
 		else
-			ret0 = fdi((IwOwningTopology*) self, typeId);
+			result = fdi((IwOwningTopology*) self, typeId);
 
-		int result = ret0;
 		return result;
 	}
 
@@ -1390,26 +1258,23 @@ internal unsafe partial class Module1 {
 		if (0 != (deleteFlags & 0x01U))
 			fcn(self);
 
-		void* result = self;
-		return result;
+		return self;
 	}
 
 	#endregion
 	#region IwShell
 
 	internal static unsafe int GetShellTypeId(IwShell* self) {
-		int result = 16013;
-		return result;
+		return 16013;
 	}
 
 	internal static unsafe int IsShellOfType(IwShell* self, int typeId) {
-		int ret0;
+		int result;
 		if (16013 == typeId)
-			ret0 = 1;
+			result = 1;
 		else
-			ret0 = fdi((IwOwningTopology*) self, typeId);
+			result = fdi((IwOwningTopology*) self, typeId);
 
-		int result = ret0;
 		return result;
 	}
 
@@ -1418,26 +1283,23 @@ internal unsafe partial class Module1 {
 		if (0 != (deleteFlags & 0x01U))
 			fcn(self);
 
-		void* result = self;
-		return result;
+		return self;
 	}
 
 	#endregion
 	#region IwTree
 
 	internal static unsafe int GetTreeTypeId(IwTree* self) {
-		int result = 12200;
-		return result;
+		return 12200;
 	}
 
 	internal static unsafe int IsTreeOfType(IwTree* self, int typeId) {
-		int ret0;
+		int result;
 		if (12200 == typeId)
-			ret0 = 1;
+			result = 1;
 		else
-			ret0 = exb((IwObject*) self, typeId);
+			result = exb((IwObject*) self, typeId);
 
-		int result = ret0;
 		return result;
 	}
 
@@ -1446,8 +1308,7 @@ internal unsafe partial class Module1 {
 		if (0 != (deleteFlags & 0x01U))
 			FreeRaw(self);
 
-		void* result = self;
-		return result;
+		return self;
 	}
 
 	#endregion
@@ -1455,18 +1316,16 @@ internal unsafe partial class Module1 {
 	#region IwMapPtrToPtr
 
 	internal static unsafe int GetMapPtrToPtrTypeId(IwMapPtrToPtr* self) {
-		int result = 12003;
-		return result;
+		return 12003;
 	}
 
 	internal static unsafe int IsMapPtrToPtrOfType(IwMapPtrToPtr* self, int typeId) {
-		int ret0;
+		int result;
 		if (12003 == typeId)
-			ret0 = 1;
+			result = 1;
 		else
-			ret0 = exb((IwObject*) self, typeId);
+			result = exb((IwObject*) self, typeId);
 
-		int result = ret0;
 		return result;
 	}
 
@@ -1481,8 +1340,7 @@ internal unsafe partial class Module1 {
 		if (0 != (deleteFlags & 0x01U))
 			FreeRaw(self);
 
-		void* result = self;
-		return result;
+		return self;
 	}
 
 	/// <summary>
@@ -1505,8 +1363,7 @@ internal unsafe partial class Module1 {
 		if (0 != (deleteFlags & 0x01U))
 			FreeRaw(self);
 
-		void* result = self;
-		return result;
+		return self;
 	}
 
 	#endregion
@@ -1517,8 +1374,7 @@ internal unsafe partial class Module1 {
 		if (0 != (deleteFlags & 0x01U))
 			FreeRaw(self);
 
-		void* result = self;
-		return result;
+		return self;
 	}
 
 	#endregion
@@ -1529,8 +1385,7 @@ internal unsafe partial class Module1 {
 		if (0 != (deleteFlags & 0x01U))
 			FreeRaw(self);
 
-		void* result = self;
-		return result;
+		return self;
 	}
 
 	#endregion
@@ -1541,8 +1396,7 @@ internal unsafe partial class Module1 {
 		if (0 != (deleteFlags & 0x01U))
 			FreeRaw(self);
 
-		void* result = self;
-		return result;
+		return self;
 	}
 
 	#endregion
@@ -1553,26 +1407,23 @@ internal unsafe partial class Module1 {
 		if (0 != (deleteFlags & 0x01U))
 			FreeRaw(self);
 
-		void* result = self;
-		return result;
+		return self;
 	}
 
 	#endregion
 	#region IwSurfaceCache
 
 	internal static unsafe int GetSurfaceCacheTypeId(IwSurfaceCache* self) {
-		int result = 15100;
-		return result;
+		return 15100;
 	}
 
 	internal static unsafe int IsSurfaceCacheOfType(IwSurfaceCache* self, int typeId) {
-		int ret0;
+		int result;
 		if (15100 == typeId)
-			ret0 = 1;
+			result = 1;
 		else
-			ret0 = exb((IwObject*) self, typeId);
+			result = exb((IwObject*) self, typeId);
 
-		int result = ret0;
 		return result;
 	}
 
@@ -1581,8 +1432,7 @@ internal unsafe partial class Module1 {
 		if (0 != (deleteFlags & 0x01U))
 			FreeRaw(self);
 
-		void* result = self;
-		return result;
+		return self;
 	}
 
 	/// <summary>
@@ -1592,8 +1442,7 @@ internal unsafe partial class Module1 {
 	internal static unsafe int TestSurfaceCachePoint(IwSurfaceCache* self,
 		IwVector2d* crUVPoint, int* rbPointIsOk) {
 		*rbPointIsOk = 1;
-		int result = 1000;
-		return result;
+		return 1000;
 	}
 
 	#endregion
@@ -1601,18 +1450,16 @@ internal unsafe partial class Module1 {
 	#region IwTrimSrfCache
 
 	internal static unsafe int GetTrimSurfaceCacheTypeId(IwTrimSrfCache* self) {
-		int result = 16300;
-		return result;
+		return 16300;
 	}
 
 	internal static unsafe int IsTrimSurfaceCacheOfType(IwTrimSrfCache* self, int typeId) {
-		int ret0;
+		int result;
 		if (16300 == typeId)
-			ret0 = 1;
+			result = 1;
 		else
-			ret0 = IsSurfaceCacheOfType((IwSurfaceCache*) self, typeId);
+			result = IsSurfaceCacheOfType((IwSurfaceCache*) self, typeId);
 
-		int result = ret0;
 		return result;
 	}
 
@@ -1621,8 +1468,7 @@ internal unsafe partial class Module1 {
 		if (0 != (deleteFlags & 0x01U))
 			FreeRaw(self);
 
-		void* result = self;
-		return result;
+		return self;
 	}
 
 	#endregion
@@ -1636,8 +1482,7 @@ internal unsafe partial class Module1 {
 		if (0 != (deleteFlags & 0x01U))
 			FreeRaw(self);
 
-		void* result = self;
-		return result;
+		return self;
 	}
 
 	#endregion
