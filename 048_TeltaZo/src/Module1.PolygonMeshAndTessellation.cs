@@ -76,16 +76,12 @@ internal partial class Module1
     /// </summary>
     internal static unsafe uint TessCallbackEdgeDefault(IwTessCallback* self, IwPolyEdge* pEdge)
     {
-        uint result;
-        result = 0u;
-        return result;
+        return 0u;
     }
 
     internal static unsafe uint TessCallbackEdgeDefault2(IwTessCallback* self, IwPolyEdge* pEdge)
     {
-        uint result;
-        result = 0u;
-        return result;
+        return 0u;
     }
 
     /// <summary>
@@ -93,9 +89,7 @@ internal partial class Module1
     /// </summary>
     internal static unsafe int TessCallbackSegmentDefault(IwTessCallback* self, IwVector3d* crStartPt, IwVector3d* crEndPt, double dRatio)
     {
-        int result;
-        result = 1;
-        return result;
+        return 1;
     }
 
     internal static unsafe void DisposeTessCallback(IwTessCallback* self)
@@ -135,9 +129,7 @@ internal partial class Module1
     /// </summary>
     internal static unsafe int GetPolyVertexType(IwPolyVertex* self)
     {
-        int result;
-        result = 18008;
-        return result;
+        return 18008;
     }
 
     /// <summary>
@@ -179,9 +171,7 @@ internal partial class Module1
 
     internal static unsafe int GetPolyEdgeType(IwPolyEdge* self)
     {
-        int result;
-        result = 18007;
-        return result;
+        return 18007;
     }
 
     internal static unsafe int IsPolyEdgeOfType(IwPolyEdge* self, int type)
@@ -215,9 +205,7 @@ internal partial class Module1
 
     internal static unsafe int GetPolyLoopType(IwPolyLoop* self)
     {
-        int result;
-        result = 18006;
-        return result;
+        return 18006;
     }
 
     internal static unsafe int IsPolyLoopOfType(IwPolyLoop* self, int type)
@@ -256,9 +244,7 @@ internal partial class Module1
 
     internal static unsafe int GetPolyFaceType(IwPolyFace* self)
     {
-        int result;
-        result = 18005;
-        return result;
+        return 18005;
     }
 
     internal static unsafe int IsPolyFaceOfType(IwPolyFace* self, int type)
@@ -312,9 +298,7 @@ internal partial class Module1
 
     internal static unsafe int GetCPolyFaceType(IwCPolyFace* self)
     {
-        int result;
-        result = 18004;
-        return result;
+        return 18004;
     }
 
     /// <summary>
@@ -352,9 +336,7 @@ internal partial class Module1
 
     internal static unsafe int GetPolyShellType(IwPolyShell* self)
     {
-        int result;
-        result = 18003;
-        return result;
+        return 18003;
     }
 
     internal static unsafe int IsPolyShellOfType(IwPolyShell* self, int type)
@@ -399,9 +381,7 @@ internal partial class Module1
 
     internal static unsafe int GetPolyRegionType(IwPolyRegion* self)
     {
-        int result;
-        result = 18002;
-        return result;
+        return 18002;
     }
 
     internal static unsafe int IsPolyRegionOfType(IwPolyRegion* self, int type)
@@ -449,9 +429,7 @@ internal partial class Module1
 
     internal static unsafe int GetPolyBrepType(IwPolyBrep* self)
     {
-        int result;
-        result = 18001;
-        return result;
+        return 18001;
     }
 
     internal static unsafe int IsPolyBrepOfType(IwPolyBrep* self, int type)
@@ -684,9 +662,7 @@ internal partial class Module1
 
     internal static unsafe int GetEdgeType(IwEdge* self)
     {
-        int result;
-        result = 16016;
-        return result;
+        return 16016;
     }
 
     internal static unsafe int IsEdgeOfType(IwEdge* self, int type)
@@ -734,9 +710,7 @@ internal partial class Module1
 
     internal static unsafe int GetVertexuseType(IwVertexuse* self)
     {
-        int result;
-        result = 16006;
-        return result;
+        return 16006;
     }
 
     internal static unsafe int IsVertexuseOfType(IwVertexuse* self, int type)
@@ -765,9 +739,7 @@ internal partial class Module1
 
     internal static unsafe int GetEdgeuseType(IwEdgeuse* self)
     {
-        int result;
-        result = 16005;
-        return result;
+        return 16005;
     }
 
     internal static unsafe int IsEdgeuseOfType(IwEdgeuse* self, int type)
@@ -831,9 +803,7 @@ internal partial class Module1
 
     internal static unsafe int GetTessSrfCacheType(IwTessSrfCache* self)
     {
-        int result;
-        result = 17000;
-        return result;
+        return 17000;
     }
 
     internal static unsafe int IsTessSrfCacheOfType(IwTessSrfCache* self, int type)
@@ -949,9 +919,7 @@ internal partial class Module1
     /// </summary>
     internal static unsafe uint AddAssemblyInstance(fg* self, IwAssemblyInstance* pNewElement)
     {
-        uint result;
-        result = hdw(self, pNewElement);
-        return result;
+        return hdw(self, pNewElement);
     }
 
     /// <summary>
@@ -960,9 +928,7 @@ internal partial class Module1
     /// </summary>
     internal static unsafe int GetAssemblyInstanceListType(fg* self)
     {
-        int result;
-        result = 12040;
-        return result;
+        return 12040;
     }
 
     internal static unsafe int IsAssemblyInstanceListOfType(fg* self, int type)
@@ -981,16 +947,12 @@ internal partial class Module1
 
     internal static unsafe uint AddFace(fi* self, IwFace* pNewElement)
     {
-        uint result;
-        result = hfb(self, pNewElement);
-        return result;
+        return hfb(self, pNewElement);
     }
 
     internal static unsafe int GetFaceListType(fi* self)
     {
-        int result;
-        result = 12040;
-        return result;
+        return 12040;
     }
 
     internal static unsafe int IsFaceListOfType(fi* self, int type)
@@ -1009,9 +971,7 @@ internal partial class Module1
 
     internal static unsafe int GetObjectListType(fj* self)
     {
-        int result;
-        result = 12040;
-        return result;
+        return 12040;
     }
 
     internal static unsafe int IsObjectListOfType(fj* self, int type)
@@ -1030,9 +990,7 @@ internal partial class Module1
 
     internal static unsafe int GetObjectList2Type(fk* self)
     {
-        int result;
-        result = 12040;
-        return result;
+        return 12040;
     }
 
     internal static unsafe int IsObjectList2OfType(fk* self, int type)
@@ -1051,16 +1009,12 @@ internal partial class Module1
 
     internal static unsafe uint AddAObject(fn* self, IwAObject* pNewElement)
     {
-        uint result;
-        result = hhi(self, pNewElement);
-        return result;
+        return hhi(self, pNewElement);
     }
 
     internal static unsafe int GetAObjectListType(fn* self)
     {
-        int result;
-        result = 12040;
-        return result;
+        return 12040;
     }
 
     internal static unsafe int IsAObjectListOfType(fn* self, int type)
@@ -1079,16 +1033,12 @@ internal partial class Module1
 
     internal static unsafe uint AddMesh(fo* self, IwMesh* pNewElement)
     {
-        uint result;
-        result = hin(self, pNewElement);
-        return result;
+        return hin(self, pNewElement);
     }
 
     internal static unsafe int GetMeshListType(fo* self)
     {
-        int result;
-        result = 12040;
-        return result;
+        return 12040;
     }
 
     internal static unsafe int IsMeshListOfType(fo* self, int type)
@@ -1107,9 +1057,7 @@ internal partial class Module1
 
     internal static unsafe int GetObjectList3Type(fp* self)
     {
-        int result;
-        result = 12040;
-        return result;
+        return 12040;
     }
 
     internal static unsafe int IsObjectList3OfType(fp* self, int type)
@@ -1128,16 +1076,12 @@ internal partial class Module1
 
     internal static unsafe uint AddSurface(fr* self, IwSurface* pNewElement)
     {
-        uint result;
-        result = hkm(self, pNewElement);
-        return result;
+        return hkm(self, pNewElement);
     }
 
     internal static unsafe int GetSurfaceListType(fr* self)
     {
-        int result;
-        result = 12040;
-        return result;
+        return 12040;
     }
 
     internal static unsafe int IsSurfaceListOfType(fr* self, int type)
@@ -1156,16 +1100,12 @@ internal partial class Module1
 
     internal static unsafe uint AddBSplineSurface(fs* self, IwBSplineSurface* pNewElement)
     {
-        uint result;
-        result = hlp(self, pNewElement);
-        return result;
+        return hlp(self, pNewElement);
     }
 
     internal static unsafe int GetBSplineSurfaceListType(fs* self)
     {
-        int result;
-        result = 12040;
-        return result;
+        return 12040;
     }
 
     internal static unsafe int IsBSplineSurfaceListOfType(fs* self, int type)
@@ -1184,16 +1124,12 @@ internal partial class Module1
 
     internal static unsafe uint AddTrimSurfaceCache(TrimSurfaceCacheList* self, IwTrimSrfCache* pNewElement)
     {
-        uint result;
-        result = hno(self, pNewElement);
-        return result;
+        return hno(self, pNewElement);
     }
 
     internal static unsafe int GetTrimSurfaceCacheListType(TrimSurfaceCacheList* self)
     {
-        int result;
-        result = 12040;
-        return result;
+        return 12040;
     }
 
     internal static unsafe int IsTrimSurfaceCacheListOfType(TrimSurfaceCacheList* self, int type)
@@ -1212,9 +1148,7 @@ internal partial class Module1
 
     internal static unsafe int GetPolyFaceListHandleType(PolyFaceListHandle* self)
     {
-        int result;
-        result = 12040;
-        return result;
+        return 12040;
     }
 
     internal static unsafe int IsPolyFaceListHandleOfType(PolyFaceListHandle* self, int type)
@@ -1233,16 +1167,12 @@ internal partial class Module1
 
     internal static unsafe uint AddPolyFace(PolyFaceList* self, IwPolyFace* pNewElement)
     {
-        uint result;
-        result = hpn(self, pNewElement);
-        return result;
+        return hpn(self, pNewElement);
     }
 
     internal static unsafe int GetPolyFaceListType(PolyFaceList* self)
     {
-        int result;
-        result = 12040;
-        return result;
+        return 12040;
     }
 
     internal static unsafe int IsPolyFaceListOfType(PolyFaceList* self, int type)
@@ -1261,16 +1191,12 @@ internal partial class Module1
 
     internal static unsafe uint AddPolyBrep(PolyBrepList* self, IwPolyBrep* pNewElement)
     {
-        uint result;
-        result = hqq(self, pNewElement);
-        return result;
+        return hqq(self, pNewElement);
     }
 
     internal static unsafe int GetPolyBrepListType(PolyBrepList* self)
     {
-        int result;
-        result = 12040;
-        return result;
+        return 12040;
     }
 
     internal static unsafe int IsPolyBrepListOfType(PolyBrepList* self, int type)
@@ -1289,16 +1215,12 @@ internal partial class Module1
 
     internal static unsafe uint AddTriangle(TriangleList* self, IwTriangle* pNewElement)
     {
-        uint result;
-        result = hrt(self, pNewElement);
-        return result;
+        return hrt(self, pNewElement);
     }
 
     internal static unsafe int GetTriangleListType(TriangleList* self)
     {
-        int result;
-        result = 12040;
-        return result;
+        return 12040;
     }
 
     internal static unsafe int IsTriangleListOfType(TriangleList* self, int type)
@@ -1317,16 +1239,12 @@ internal partial class Module1
 
     internal static unsafe uint AddPolyEdge(PolyEdgeList* self, IwPolyEdge* pNewElement)
     {
-        uint result;
-        result = hsw(self, pNewElement);
-        return result;
+        return hsw(self, pNewElement);
     }
 
     internal static unsafe int GetPolyEdgeListType(PolyEdgeList* self)
     {
-        int result;
-        result = 12040;
-        return result;
+        return 12040;
     }
 
     internal static unsafe int IsPolyEdgeListOfType(PolyEdgeList* self, int type)
@@ -1345,16 +1263,12 @@ internal partial class Module1
 
     internal static unsafe uint AddPolyLoop(PolyLoopList* self, IwPolyLoop* pNewElement)
     {
-        uint result;
-        result = htz(self, pNewElement);
-        return result;
+        return htz(self, pNewElement);
     }
 
     internal static unsafe int GetPolyLoopListType(PolyLoopList* self)
     {
-        int result;
-        result = 12040;
-        return result;
+        return 12040;
     }
 
     internal static unsafe int IsPolyLoopListOfType(PolyLoopList* self, int type)
@@ -1373,16 +1287,12 @@ internal partial class Module1
 
     internal static unsafe uint AddPolyVertex(PolyVertexList* self, IwPolyVertex* pNewElement)
     {
-        uint result;
-        result = hvc(self, pNewElement);
-        return result;
+        return hvc(self, pNewElement);
     }
 
     internal static unsafe int GetPolyVertexListType(PolyVertexList* self)
     {
-        int result;
-        result = 12040;
-        return result;
+        return 12040;
     }
 
     internal static unsafe int IsPolyVertexListOfType(PolyVertexList* self, int type)
@@ -1401,16 +1311,12 @@ internal partial class Module1
 
     internal static unsafe uint AddEdge(EdgeList* self, IwEdge* pNewElement)
     {
-        uint result;
-        result = hwf(self, pNewElement);
-        return result;
+        return hwf(self, pNewElement);
     }
 
     internal static unsafe int GetEdgeListType(EdgeList* self)
     {
-        int result;
-        result = 12040;
-        return result;
+        return 12040;
     }
 
     internal static unsafe int IsEdgeListOfType(EdgeList* self, int type)
@@ -1429,16 +1335,12 @@ internal partial class Module1
 
     internal static unsafe uint AddEdgeuse(EdgeuseList* self, IwEdgeuse* pNewElement)
     {
-        uint result;
-        result = hxi(self, pNewElement);
-        return result;
+        return hxi(self, pNewElement);
     }
 
     internal static unsafe int GetEdgeuseListType(EdgeuseList* self)
     {
-        int result;
-        result = 12040;
-        return result;
+        return 12040;
     }
 
     internal static unsafe int IsEdgeuseListOfType(EdgeuseList* self, int type)
@@ -1460,9 +1362,7 @@ internal partial class Module1
     /// </summary>
     internal static unsafe int GetObjectTableType(gj* self)
     {
-        int result;
-        result = 12055;
-        return result;
+        return 12055;
     }
 
     internal static unsafe int IsObjectTableOfType(gj* self, int type)
