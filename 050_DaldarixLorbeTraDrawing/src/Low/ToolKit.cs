@@ -1219,11 +1219,11 @@ namespace Daldarix.LorbeTra.Drawing.Low
                 }
                 Float2[] unitPoissonSampling = GetUnitPoissonSampling48();
                 poissonDiffuseSampling = new float[unitPoissonSampling.Length * 4];
-                float num = (float)Math.PI;
-                // num2 = 4π / 100 ≈ 0.12566, and num3 = N × num2 (≈ 6.0319 for N = 48). Only their
-                // ratio reaches the weight.
-                float num2 = num * 4f / 100f;
-                float num3 = unitPoissonSampling.Length * num2;
+                float pi = (float)Math.PI;
+                // sampleArea = 4π / 100 ≈ 0.12566, and totalArea = N × sampleArea (≈ 6.0319 for
+                // N = 48). Only their ratio reaches the weight.
+                float sampleArea = pi * 4f / 100f;
+                float totalArea = unitPoissonSampling.Length * sampleArea;
                 for (int i = 0; i < unitPoissonSampling.Length; i++)
                 {
                     poissonDiffuseSampling[i * 4] = unitPoissonSampling[i].X;
@@ -1231,10 +1231,10 @@ namespace Daldarix.LorbeTra.Drawing.Low
                     // Lifts the disk point onto the unit hemisphere. A point with x² + y² > 1
                     // would give NaN here.
                     poissonDiffuseSampling[i * 4 + 2] = (float)Math.Sqrt(1f - unitPoissonSampling[i].X * unitPoissonSampling[i].X - unitPoissonSampling[i].Y * unitPoissonSampling[i].Y);
-                    float num4 = unitPoissonSampling[i].Magnitude();
+                    float radius = unitPoissonSampling[i].Magnitude();
                     // This simplifies to cos(r·π/2) × π / N, since the trailing /π·π cancels. For
                     // N = 48 the weight is ≈ 0.0654 at r = 0, ≈ 0.0463 at r = 0.5 and 0 at r = 1.
-                    poissonDiffuseSampling[i * 4 + 3] = (float)(Math.Cos(num4 * Math.PI / 2.0) * (num2 * num / num3) / num * num);
+                    poissonDiffuseSampling[i * 4 + 3] = (float)(Math.Cos(radius * Math.PI / 2.0) * (sampleArea * pi / totalArea) / pi * pi);
                 }
                 return poissonDiffuseSampling;
             }
@@ -1249,30 +1249,30 @@ namespace Daldarix.LorbeTra.Drawing.Low
         {
             if (poissonDiffuseSampling_4_0 == null)
             {
-                float num = (float)Math.PI;
+                float pi = (float)Math.PI;
                 // n is the unit disk's area split 288 ways: π × 0.0034722222 = π / 288 ≈ 0.010908.
-                float n = num * 0.0034722222f;
+                float n = pi * 0.0034722222f;
                 // Spacing for the disk: the radius of a circle with area n, scaled by 0.85.
                 // sqrt(1/288) ≈ 0.058926, and × 0.85 gives ≈ 0.050087. The 0.85 leaves slack below
                 // tight packing.
-                float num2 = (float)Math.Sqrt(n / (float)Math.PI) * 0.85f;
-                Float2[] poissonDisk = DrawHelpers.GetPoissonDisk(288, 1f, num2);
-                // Total area covered by the points, each a circle of radius num2: 288 × 0.0025087
-                // × π ≈ 0.7225π ≈ 2.2698 when all 288 points are returned.
-                float num3 = poissonDisk.Length * num2 * num2 * (float)Math.PI;
-                float[] array = new float[poissonDisk.Length * 4];
+                float spacing = (float)Math.Sqrt(n / (float)Math.PI) * 0.85f;
+                Float2[] poissonDisk = DrawHelpers.GetPoissonDisk(288, 1f, spacing);
+                // Total area covered by the points, each a circle of radius spacing: 288 ×
+                // 0.0025087 × π ≈ 0.7225π ≈ 2.2698 when all 288 points are returned.
+                float coveredArea = poissonDisk.Length * spacing * spacing * (float)Math.PI;
+                float[] samples = new float[poissonDisk.Length * 4];
                 for (int i = 0; i < poissonDisk.Length; i++)
                 {
-                    array[i * 4] = poissonDisk[i].X;
-                    array[i * 4 + 1] = poissonDisk[i].Y;
+                    samples[i * 4] = poissonDisk[i].X;
+                    samples[i * 4 + 1] = poissonDisk[i].Y;
                     // Lifts the disk point onto the unit hemisphere. It needs x² + y² ≤ 1; a point
                     // outside the unit disk would make Math.Sqrt return NaN.
-                    array[i * 4 + 2] = (float)Math.Sqrt(1f - poissonDisk[i].X * poissonDisk[i].X - poissonDisk[i].Y * poissonDisk[i].Y);
-                    float num4 = poissonDisk[i].Magnitude();
-                    // The π factors cancel, leaving cos(r·π/2) × n / num3. With 288 points n /
-                    // num3 = 1 / (288 × 0.7225) ≈ 0.004806. That is the weight at the centre, and
-                    // it falls to 0 at r = 1.
-                    array[i * 4 + 3] = (float)(Math.Cos(num4 * Math.PI / 2.0) * (n * num / num3) / num);
+                    samples[i * 4 + 2] = (float)Math.Sqrt(1f - poissonDisk[i].X * poissonDisk[i].X - poissonDisk[i].Y * poissonDisk[i].Y);
+                    float radius = poissonDisk[i].Magnitude();
+                    // The π factors cancel, leaving cos(r·π/2) × n / coveredArea. With 288 points
+                    // n / coveredArea = 1 / (288 × 0.7225) ≈ 0.004806. That is the weight at the
+                    // centre, and it falls to 0 at r = 1.
+                    samples[i * 4 + 3] = (float)(Math.Cos(radius * Math.PI / 2.0) * (n * pi / coveredArea) / pi);
                 }
                 poissonDiffuseSampling_4_0 = new float[192];
                 poissonDiffuseSampling_4_1 = new float[192];
@@ -1287,12 +1287,12 @@ namespace Daldarix.LorbeTra.Drawing.Low
                 {
                     for (int k = 0; k < 4; k++)
                     {
-                        poissonDiffuseSampling_4_0[j * 4 + k] = array[j * 4 + k];
-                        poissonDiffuseSampling_4_1[j * 4 + k] = array[j * 4 + k + 192];
-                        poissonDiffuseSampling_4_2[j * 4 + k] = array[j * 4 + k + 384];
-                        poissonDiffuseSampling_4_3[j * 4 + k] = array[j * 4 + k + 576];
-                        poissonDiffuseSampling_4_4[j * 4 + k] = array[j * 4 + k + 768];
-                        poissonDiffuseSampling_4_5[j * 4 + k] = array[j * 4 + k + 960];
+                        poissonDiffuseSampling_4_0[j * 4 + k] = samples[j * 4 + k];
+                        poissonDiffuseSampling_4_1[j * 4 + k] = samples[j * 4 + k + 192];
+                        poissonDiffuseSampling_4_2[j * 4 + k] = samples[j * 4 + k + 384];
+                        poissonDiffuseSampling_4_3[j * 4 + k] = samples[j * 4 + k + 576];
+                        poissonDiffuseSampling_4_4[j * 4 + k] = samples[j * 4 + k + 768];
+                        poissonDiffuseSampling_4_5[j * 4 + k] = samples[j * 4 + k + 960];
                     }
                 }
             }
