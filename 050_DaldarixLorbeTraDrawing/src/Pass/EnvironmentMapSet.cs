@@ -466,35 +466,35 @@ public class EnvironmentMapSet : IEnvironmentMapSet
             return Color3F.White;
         }
 
-        float num = 0.429043f;
-        float num2 = 0.511664f;
-        float num3 = 0.743125f;
-        float num4 = 0.886227f;
-        float num5 = 0.247708f;
-        Float3 float2 = prtData.BaseEnvironmentCoeffs[0];
-        Float3 float3 = prtData.BaseEnvironmentCoeffs[1];
-        Float3 float4 = prtData.BaseEnvironmentCoeffs[2];
-        Float3 float5 = prtData.BaseEnvironmentCoeffs[3];
-        Float3 float6 = prtData.BaseEnvironmentCoeffs[4];
-        Float3 float7 = prtData.BaseEnvironmentCoeffs[5];
-        Float3 float8 = prtData.BaseEnvironmentCoeffs[6];
-        Float3 float9 = prtData.BaseEnvironmentCoeffs[7];
-        Float3 float10 = prtData.BaseEnvironmentCoeffs[8];
+        float c1 = 0.429043f;
+        float c2 = 0.511664f;
+        float c3 = 0.743125f;
+        float c4 = 0.886227f;
+        float c5 = 0.247708f;
+        Float3 l00 = prtData.BaseEnvironmentCoeffs[0];
+        Float3 l1m1 = prtData.BaseEnvironmentCoeffs[1];
+        Float3 l10 = prtData.BaseEnvironmentCoeffs[2];
+        Float3 l11 = prtData.BaseEnvironmentCoeffs[3];
+        Float3 l2m2 = prtData.BaseEnvironmentCoeffs[4];
+        Float3 l2m1 = prtData.BaseEnvironmentCoeffs[5];
+        Float3 l20 = prtData.BaseEnvironmentCoeffs[6];
+        Float3 l21 = prtData.BaseEnvironmentCoeffs[7];
+        Float3 l22 = prtData.BaseEnvironmentCoeffs[8];
         // X and Y are negated to match the coordinate frame of the stored coefficients.
-        Float3 float11 = new Float3(0f - normal.X, 0f - normal.Y, normal.Z).Normalize();
-        Float4 vec = new Float4(float11, 1f);
-        Matrix44 matrix = new Matrix44(num * float10.X, num * float6.X, num * float9.X, num2 * float5.X, num * float6.X, (0f - num) * float10.X, num * float7.X, num2 * float3.X, num * float9.X, num * float7.X, num3 * float8.X, num2 * float4.X, num2 * float5.X, num2 * float3.X, num2 * float4.X, num4 * float2.X - num5 * float8.X);
-        Matrix44 matrix2 = new Matrix44(num * float10.Y, num * float6.Y, num * float9.Y, num2 * float5.Y, num * float6.Y, (0f - num) * float10.Y, num * float7.Y, num2 * float3.Y, num * float9.Y, num * float7.Y, num3 * float8.Y, num2 * float4.Y, num2 * float5.Y, num2 * float3.Y, num2 * float4.Y, num4 * float2.Y - num5 * float8.Y);
-        Matrix44 matrix3 = new Matrix44(num * float10.Z, num * float6.Z, num * float9.Z, num2 * float5.Z, num * float6.Z, (0f - num) * float10.Z, num * float7.Z, num2 * float3.Z, num * float9.Z, num * float7.Z, num3 * float8.Z, num2 * float4.Z, num2 * float5.Z, num2 * float3.Z, num2 * float4.Z, num4 * float2.Z - num5 * float8.Z);
-        Float4 vec2 = matrix.Transform(vec);
-        Float4 vec3 = matrix2.Transform(vec);
-        Float4 vec4 = matrix3.Transform(vec);
+        Float3 direction = new Float3(0f - normal.X, 0f - normal.Y, normal.Z).Normalize();
+        Float4 vec = new Float4(direction, 1f);
+        Matrix44 redMatrix = new Matrix44(c1 * l22.X, c1 * l2m2.X, c1 * l21.X, c2 * l11.X, c1 * l2m2.X, (0f - c1) * l22.X, c1 * l2m1.X, c2 * l1m1.X, c1 * l21.X, c1 * l2m1.X, c3 * l20.X, c2 * l10.X, c2 * l11.X, c2 * l1m1.X, c2 * l10.X, c4 * l00.X - c5 * l20.X);
+        Matrix44 greenMatrix = new Matrix44(c1 * l22.Y, c1 * l2m2.Y, c1 * l21.Y, c2 * l11.Y, c1 * l2m2.Y, (0f - c1) * l22.Y, c1 * l2m1.Y, c2 * l1m1.Y, c1 * l21.Y, c1 * l2m1.Y, c3 * l20.Y, c2 * l10.Y, c2 * l11.Y, c2 * l1m1.Y, c2 * l10.Y, c4 * l00.Y - c5 * l20.Y);
+        Matrix44 blueMatrix = new Matrix44(c1 * l22.Z, c1 * l2m2.Z, c1 * l21.Z, c2 * l11.Z, c1 * l2m2.Z, (0f - c1) * l22.Z, c1 * l2m1.Z, c2 * l1m1.Z, c1 * l21.Z, c1 * l2m1.Z, c3 * l20.Z, c2 * l10.Z, c2 * l11.Z, c2 * l1m1.Z, c2 * l10.Z, c4 * l00.Z - c5 * l20.Z);
+        Float4 redProduct = redMatrix.Transform(vec);
+        Float4 greenProduct = greenMatrix.Transform(vec);
+        Float4 blueProduct = blueMatrix.Transform(vec);
         // Dividing by pi turns irradiance into outgoing radiance for a diffuse surface.
         return new Color3F
         {
-            R = Float4.Dot(vec, vec2) / (float)Math.PI,
-            G = Float4.Dot(vec, vec3) / (float)Math.PI,
-            B = Float4.Dot(vec, vec4) / (float)Math.PI
+            R = Float4.Dot(vec, redProduct) / (float)Math.PI,
+            G = Float4.Dot(vec, greenProduct) / (float)Math.PI,
+            B = Float4.Dot(vec, blueProduct) / (float)Math.PI
         };
     }
 
