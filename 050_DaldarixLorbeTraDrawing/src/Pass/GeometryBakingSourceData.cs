@@ -75,22 +75,22 @@ namespace Daldarix.LorbeTra.Drawing.Pass
 			// pass.
 			ReadPositionRenderTarget();
 			ReadNormalRenderTarget();
-			GeometrySourcePoint[,] array;
+			GeometrySourcePoint[,] sourceData1024;
 			if (HIGH_RES_BAKEPOINT_PROJECTION)
 			{
 				// Each SubSampleSourceData call divides the side by 4: 4096 becomes 1024, then
 				// 256, then 64.
-				array = SubSampleSourceData(PointSourceData, 4096);
+				sourceData1024 = SubSampleSourceData(PointSourceData, 4096);
 			}
 			else
 			{
-				array = PointSourceData;
+				sourceData1024 = PointSourceData;
 			}
-			BakingPoints1024 = FindSamplePointsFromSourceData(array, 1024);
-			GeometrySourcePoint[,] pointSourceData = SubSampleSourceData(array, 1024);
-			BakingPoints256 = FindSamplePointsFromSourceData(pointSourceData, 256);
-			GeometrySourcePoint[,] pointSourceData2 = SubSampleSourceData(pointSourceData, 256);
-			BakingPoints64 = FindSamplePointsFromSourceData(pointSourceData2, 64);
+			BakingPoints1024 = FindSamplePointsFromSourceData(sourceData1024, 1024);
+			GeometrySourcePoint[,] sourceData256 = SubSampleSourceData(sourceData1024, 1024);
+			BakingPoints256 = FindSamplePointsFromSourceData(sourceData256, 256);
+			GeometrySourcePoint[,] sourceData64 = SubSampleSourceData(sourceData256, 256);
+			BakingPoints64 = FindSamplePointsFromSourceData(sourceData64, 64);
 			PointSourceData = null;
 		}
 
@@ -107,8 +107,8 @@ namespace Daldarix.LorbeTra.Drawing.Pass
 					position.z = binaryReader.ReadSingle();
 					// The fourth float is a coverage flag. Texels at 0.5 or below stay null and
 					// count as empty.
-					float num = binaryReader.ReadSingle();
-					if (num > 0.5f)
+					float coverage = binaryReader.ReadSingle();
+					if (coverage > 0.5f)
 					{
 						// The outer loop runs over rows, so the grid is indexed [column, row].
 						PointSourceData[j, i] = new GeometrySourcePoint
@@ -133,8 +133,8 @@ namespace Daldarix.LorbeTra.Drawing.Pass
 					normal.x = binaryReader.ReadSingle();
 					normal.y = binaryReader.ReadSingle();
 					normal.z = binaryReader.ReadSingle();
-					float num = binaryReader.ReadSingle();
-					if (num > 0.5f)
+					float coverage = binaryReader.ReadSingle();
+					if (coverage > 0.5f)
 					{
 						// The stored normal is the negated pass value.
 						PointSourceData[j, i].Normal = -normal;
@@ -166,28 +166,28 @@ namespace Daldarix.LorbeTra.Drawing.Pass
 						});
 						continue;
 					}
-					float num = 0f;
-					Float3 zero = Float3.Origin;
-					Float3 zero2 = Float3.Origin;
-					int num2 = 2;
-					for (int k = Math.Max(0, i - num2); k <= Math.Min(res - 1, i + num2); k++)
+					float coveredCount = 0f;
+					Float3 positionSum = Float3.Origin;
+					Float3 normalSum = Float3.Origin;
+					int windowRadius = 2;
+					for (int k = Math.Max(0, i - windowRadius); k <= Math.Min(res - 1, i + windowRadius); k++)
 					{
-						for (int l = Math.Max(0, j - num2); l <= Math.Min(res - 1, j + num2); l++)
+						for (int l = Math.Max(0, j - windowRadius); l <= Math.Min(res - 1, j + windowRadius); l++)
 						{
 							if (pointSourceData[k, l] != null)
 							{
-								zero += pointSourceData[k, l].Position;
-								zero2 += pointSourceData[k, l].Normal;
-								num += 1f;
+								positionSum += pointSourceData[k, l].Position;
+								normalSum += pointSourceData[k, l].Normal;
+								coveredCount += 1f;
 							}
 						}
 					}
-					if (num > 0f)
+					if (coveredCount > 0f)
 					{
 						list.Add(new GeometryBakingPoint
 						{
-							Position = zero / num,
-							Normal = zero2.Normalize(),
+							Position = positionSum / coveredCount,
+							Normal = normalSum.Normalize(),
 							Texel = new Int2(i, j)
 						});
 					}
@@ -202,14 +202,14 @@ namespace Daldarix.LorbeTra.Drawing.Pass
 		/// </summary>
 		private GeometrySourcePoint[,] SubSampleSourceData(GeometrySourcePoint[,] pointSourceData, int srcres)
 		{
-			int num = srcres / 4;
-			GeometrySourcePoint[,] array = new GeometrySourcePoint[num, num];
-			for (int i = 0; i < num; i++)
+			int dstres = srcres / 4;
+			GeometrySourcePoint[,] result = new GeometrySourcePoint[dstres, dstres];
+			for (int i = 0; i < dstres; i++)
 			{
-				for (int j = 0; j < num; j++)
+				for (int j = 0; j < dstres; j++)
 				{
 					GeometrySourcePoint geometrySourcePoint = null;
-					float num2 = 0f;
+					float coveredCount = 0f;
 					for (int k = 0; k < 4; k++)
 					{
 						for (int l = 0; l < 4; l++)
@@ -226,19 +226,19 @@ namespace Daldarix.LorbeTra.Drawing.Pass
 								}
 								geometrySourcePoint.Position += pointSourceData[i * 4 + k, j * 4 + l].Position;
 								geometrySourcePoint.Normal += pointSourceData[i * 4 + k, j * 4 + l].Normal;
-								num2 += 1f;
+								coveredCount += 1f;
 							}
 						}
 					}
-					if (num2 > 0f)
+					if (coveredCount > 0f)
 					{
-						geometrySourcePoint.Position *= 1f / num2;
+						geometrySourcePoint.Position *= 1f / coveredCount;
 						geometrySourcePoint.Normal = geometrySourcePoint.Normal.Normalize();
 					}
-					array[i, j] = geometrySourcePoint;
+					result[i, j] = geometrySourcePoint;
 				}
 			}
-			return array;
+			return result;
 		}
 
 		public GeometryBakingSourceData()
