@@ -52,14 +52,13 @@ public static class GlossMapBins
             return new GlossMapRoughnessBin(roughness, roughness, roughness, EnvironmentMapTypes.Reflection, 0, 0);
         }
 
-        // Example: roughness 0.25 gives num 0.25, 64/0.25 gives 256 stages, and the cube size is
-        // 128/2 = 64.
-        float num = Math.Min(roughness, 0.5f) * 2f;
-        num *= num;
-        int num2 = (int)Math.Min(64f / num, 512f);
-        int cubeResolution = BasicMath.CalcClosestPowerOfTwoRoundDown(num2 - 1) / 2;
-        GlossMapRoughnessBin result = new GlossMapRoughnessBin(roughness, roughness, roughness, EnvironmentMapTypes.Reflection, num2, cubeResolution);
-        return result;
+        // Example: roughness 0.25 gives scaledRoughness 0.25, 64/0.25 gives 256 stages, and the
+        // cube size is 128/2 = 64.
+        float scaledRoughness = Math.Min(roughness, 0.5f) * 2f;
+        scaledRoughness *= scaledRoughness;
+        int samplingStages = (int)Math.Min(64f / scaledRoughness, 512f);
+        int cubeResolution = BasicMath.CalcClosestPowerOfTwoRoundDown(samplingStages - 1) / 2;
+        return new GlossMapRoughnessBin(roughness, roughness, roughness, EnvironmentMapTypes.Reflection, samplingStages, cubeResolution);
     }
 }
 
