@@ -33,9 +33,9 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
             }
 
             // One bright pass plus four blur passes. Step 4 also adds the kept scene back on.
-            int num = 5;
-            this.Steps = new PostProcessingMethodPassGenerator.PassData[num];
-            for (int i = 0; i < num; i++)
+            int stepCount = 5;
+            this.Steps = new PostProcessingMethodPassGenerator.PassData[stepCount];
+            for (int i = 0; i < stepCount; i++)
             {
                 this.Steps[i] = new PostProcessingMethodPassGenerator.PassData();
                 this.Steps[i].PP = new PostProcessMaterial();

@@ -49,8 +49,8 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
             worldRenderTargetFormat = GetWorldRenderTargetFormat();
             luminanceTargetFormat = GetLuminanceTargetFormat();
             Type = PostProcessingType.HDR;
-            bool flag = !deviceContext.IsDX10Capable;
-            if (flag)
+            bool needsBilinearGather = !deviceContext.IsDX10Capable;
+            if (needsBilinearGather)
             {
                 ConsoleOutput.Print("PostProcessingHDR pass: Requires manual bilinear filtering.");
             }
@@ -60,13 +60,13 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
             }
             // The extra step for non-DX10 devices sits at index 11 and pushes the final composite
             // to 12.
-            int num = (flag ? 13 : 12);
-            Steps = new PassData[num];
+            int stepCount = (needsBilinearGather ? 13 : 12);
+            Steps = new PassData[stepCount];
             // Integer division truncates: 1920x1080 gives 480x270 and 120x67. Resolutions below 16
             // give a zero-sized level.
-            Int2 @int = new Int2(resolution.x / 4, resolution.y / 4);
-            Int2 int2 = new Int2(resolution.x / 16, resolution.y / 16);
-            for (int i = 0; i < num; i++)
+            Int2 quarterResolution = new Int2(resolution.x / 4, resolution.y / 4);
+            Int2 sixteenthResolution = new Int2(resolution.x / 16, resolution.y / 16);
+            for (int i = 0; i < stepCount; i++)
             {
                 Steps[i] = new PassData();
                 Steps[i].PP = new PostProcessMaterial();
@@ -80,12 +80,12 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
             Steps[0].PP.PostProcessFilter = MaterialDescription.PostProcessFilterEnum.BrightpassAlphaAndFog;
             Steps[0].PP.PostProcessMap = sourcemap;
             Steps[0].UseTarget = downresmap;
-            Steps[0].PassResolution = @int;
+            Steps[0].PassResolution = quarterResolution;
             Steps[0].Format = WorldRenderTargetFormat;
             Steps[1].PP.PostProcessFilter = MaterialDescription.PostProcessFilterEnum.BrightpassAlphaAndFog;
             Steps[1].PP.PostProcessMap = downresmap;
             Steps[1].UseTarget = null;
-            Steps[1].PassResolution = int2;
+            Steps[1].PassResolution = sixteenthResolution;
             Steps[1].Format = WorldRenderTargetFormat;
             // Steps 2 to 5 shrink luminance from 64x64 to 16x16, 4x4 and then 1x1, a quarter of
             // each side per step. Step 2 reads luminancemap, which step 5 writes later in the
@@ -139,7 +139,7 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
             Steps[10].UseTemporarySource = true;
             Steps[10].PassResolution = resolution;
             Steps[10].Format = WorldRenderTargetFormat;
-            if (flag)
+            if (needsBilinearGather)
             {
                 Steps[11].PP.PostProcessFilter = MaterialDescription.PostProcessFilterEnum.BilinearGather;
                 Steps[11].UseTarget = null;
@@ -149,17 +149,17 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
             }
             // The final composite is always the last element of Steps, whichever step count was
             // chosen.
-            int num2 = 11;
-            if (flag)
+            int compositeStep = 11;
+            if (needsBilinearGather)
             {
-                num2 = 12;
+                compositeStep = 12;
             }
-            Steps[num2].PP.PostProcessFilter = MaterialDescription.PostProcessFilterEnum.HDRAlphaAndFog;
-            Steps[num2].PP.PostProcessMap = sourcemap;
-            Steps[num2].PP.PostProcessLuminance = luminancemap;
-            Steps[num2].UseTemporarySourceAdd = true;
-            Steps[num2].PassResolution = resolution;
-            Steps[num2].UseTarget = null;
+            Steps[compositeStep].PP.PostProcessFilter = MaterialDescription.PostProcessFilterEnum.HDRAlphaAndFog;
+            Steps[compositeStep].PP.PostProcessMap = sourcemap;
+            Steps[compositeStep].PP.PostProcessLuminance = luminancemap;
+            Steps[compositeStep].UseTemporarySourceAdd = true;
+            Steps[compositeStep].PassResolution = resolution;
+            Steps[compositeStep].UseTarget = null;
         }
 
         /// <summary>

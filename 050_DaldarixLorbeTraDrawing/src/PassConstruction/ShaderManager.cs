@@ -369,10 +369,10 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
         private GeneratedComputeShader BuildComputeShaderFromFunctionSequence(ShaderFunctionSequence functionSequence)
         {
             bool ok;
-            String text;
-            ok = shaderTextConstructor.GenerateComputeShader(functionSequence, deviceContext, out text);
+            String shaderText;
+            ok = shaderTextConstructor.GenerateComputeShader(functionSequence, deviceContext, out shaderText);
             if (!ok) return null;
-            return computeShaderCompiler.CompileShaderText(text);
+            return computeShaderCompiler.CompileShaderText(shaderText);
         }
 
 
