@@ -176,15 +176,15 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
         public override void RebuildTextures(IDeviceContext deviceContext)
         {
             // This must match Steps[0].PassResolution, which is also a quarter of the resolution.
-            Int2 @int = new Int2(base.Resolution.x / 4, base.Resolution.y / 4);
-            Int2 int2 = new Int2(1, 1);
+            Int2 quarterResolution = new Int2(base.Resolution.x / 4, base.Resolution.y / 4);
+            Int2 luminanceResolution = new Int2(1, 1);
             if (!downresmap.IsInitialized())
             {
-                downresmap.InitializeRenderTarget(@int, useMipmaps: false, WorldRenderTargetFormat, 0, deviceContext);
+                downresmap.InitializeRenderTarget(quarterResolution, useMipmaps: false, WorldRenderTargetFormat, 0, deviceContext);
             }
             if (!luminancemap.IsInitialized())
             {
-                luminancemap.InitializeRenderTarget(int2, useMipmaps: false, LuminanceTargetFormat, 0, deviceContext);
+                luminancemap.InitializeRenderTarget(luminanceResolution, useMipmaps: false, LuminanceTargetFormat, 0, deviceContext);
             }
             luminancemap.InitializationClearColor = new Color4(128, 128, 128, 128);
             if (!sourcemap.IsInitialized())
