@@ -288,8 +288,8 @@ public class EnvironmentMapSet : IEnvironmentMapSet
                 break;
             case EnvironmentMapTypes.DiffuseBlur:
                 {
-                    Int2 currentResolution2 = deviceContext.GlobalDrawingSettings.Resolutions.DiffuseMapSetting.CurrentResolution;
-                    cubeMaps[(int)target].RenderTarget.InitializeCubeRenderTarget(currentResolution2, usemipmaps: false, GetDiffuseMapFormat(deviceContext.Device), deviceContext);
+                    Int2 diffuseResolution = deviceContext.GlobalDrawingSettings.Resolutions.DiffuseMapSetting.CurrentResolution;
+                    cubeMaps[(int)target].RenderTarget.InitializeCubeRenderTarget(diffuseResolution, usemipmaps: false, GetDiffuseMapFormat(deviceContext.Device), deviceContext);
                     cubeMaps[(int)target].RenderTarget.TextureSettings.AddressU = TextureAddress.Border;
                     cubeMaps[(int)target].RenderTarget.TextureSettings.AddressV = TextureAddress.Border;
                     cubeMaps[(int)target].RenderTarget.TextureSettings.AddressW = TextureAddress.Border;
