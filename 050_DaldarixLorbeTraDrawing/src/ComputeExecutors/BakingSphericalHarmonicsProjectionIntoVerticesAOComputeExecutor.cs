@@ -200,13 +200,13 @@ namespace Daldarix.LorbeTra.Drawing.ComputeExecutors
             for (int vertexIndex = 0; vertexIndex < verticesToRead; vertexIndex++)
             {
                 float occlusionValue = binaryReader.ReadSingle();
-                float unused2 = binaryReader.ReadSingle();
+                float secondOcclusionValue = binaryReader.ReadSingle();
                 float unused3 = binaryReader.ReadSingle();
                 float unused4 = binaryReader.ReadSingle();
                 TargetMesh.AddTwoSidedAOCoeffs(new float[2]
                 {
                     occlusionValue,
-                    unused2
+                    secondOcclusionValue
                 });
             }
         }
