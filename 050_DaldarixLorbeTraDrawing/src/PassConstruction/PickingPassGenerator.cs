@@ -601,12 +601,12 @@ namespace Daldarix.LorbeTra.Drawing.PassConstruction
 				DXGI.Format format = GetHighDefPickingFormat(deviceContext.Device);
 				/*hard coding these box/pixel offsets for the small picking buffer*/
 				int pixelStride = 8;
-				// pixelStride is the bytes per texel: 16 for four 32-bit floats (the constant
-				// happens to equal 16), 4 for R8G8B8A8, and the default 8 for both 16-bit formats.
+				// pixelStride is the bytes per texel: 16 for four 32-bit floats, 4 for R8G8B8A8,
+				// and the default 8 for both 16-bit formats.
 				switch (format)
 				{
 					case DXGI.Format.R32G32B32A32_Float:
-						pixelStride = SmallPickBufferSize;
+						pixelStride = 16;
 						break;
 					case DXGI.Format.R8G8B8A8_UNorm:
 						pixelStride = 4;
