@@ -77,15 +77,15 @@ namespace Daldarix.LorbeTra.Manipulate.Manage
             Matrix34 localSpaceProjection = editingDataModel.LocalSpaceProjection;
             Float3 normalized = localSpaceProjection.B.Normalize();
             Float3 vAxis = Float3.Cross(normalized, Float3.ZAxis);
-            float num = Float3.Dot(normalized, Float3.ZAxis);
+            float cosine = Float3.Dot(normalized, Float3.ZAxis);
             // When B points exactly along -Z, 1 + cos would be 0 and the scale below would divide
             // by zero; forcing cos to 1 keeps the result finite.
-            if (MathHelpers.FloatingEqual(num, -1f)) num = 1f;
+            if (MathHelpers.FloatingEqual(cosine, -1f)) cosine = 1f;
             Matrix33 vX = new Matrix33(0.0f, -vAxis.z, vAxis.y, vAxis.z, 0.0f, -vAxis.x, -vAxis.y, vAxis.x, 0.0f);
             // This is identity plus the skew matrix [v]x, written out in one step.
             Matrix33 i = new Matrix33(1f, -vAxis.z, vAxis.y, vAxis.z, 1f, -vAxis.x, -vAxis.y, vAxis.x, 1f);
             Matrix33 lhv = Matrix33.Multiply(vX, vX);
-            float scalar = 1f / (1f + num);
+            float scalar = 1f / (1f + cosine);
             Matrix33 rhv = Matrix33.ScalarMultiply(lhv, scalar);
             Matrix33 m2 = Matrix33.Add(i, rhv);
             Float3 A = Matrix33.Multiply(m2, normalized);
@@ -123,15 +123,15 @@ namespace Daldarix.LorbeTra.Manipulate.Manage
                 Float3 vAxis = Float3.Cross(normalized, Float3.YAxis);
                 // As in the Z variant, C pointing exactly along -Y would make the scale below
                 // divide by zero; forcing cos to 1 keeps the result finite.
-                float num = Float3.Dot(normalized, Float3.YAxis);
-                if (MathHelpers.FloatingEqual(num, -1f)) num = 1f;
+                float cosine = Float3.Dot(normalized, Float3.YAxis);
+                if (MathHelpers.FloatingEqual(cosine, -1f)) cosine = 1f;
 
                 Matrix33 vX = new Matrix33(0.0f, -vAxis.z, vAxis.y, vAxis.z, 0.0f, -vAxis.x,
                     -vAxis.y, vAxis.x, 0.0f);
                 Matrix33 i = new Matrix33(1f, -vAxis.z, vAxis.y, vAxis.z, 1f, -vAxis.x,
                     -vAxis.y, vAxis.x, 1f);
                 Matrix33 lhv = Matrix33.Multiply(vX, vX);
-                float scalar = 1f / (1f + num);
+                float scalar = 1f / (1f + cosine);
                 Matrix33 rhv = Matrix33.ScalarMultiply(lhv, scalar);
                 Matrix33 m2 = Matrix33.Add(i, rhv);
 
@@ -191,36 +191,36 @@ namespace Daldarix.LorbeTra.Manipulate.Manage
             }
             else
             {
-                float num1;
-                float num2;
+                float newHalfInverseTile;
+                float currentHalfInverseTile;
                 Float2 xy;
                 if (newOps.UvTransform == TextureOperations.UvTransformType.MidrotateOffsetScale)
                 {
                     // Object mode works in half-tile units, e.g. value 2 and currentTile 1 give
-                    // num1 0.25 and num2 0.5.
-                    num1 = 1f / value * 0.5f;
-                    num2 = 1f / currentTile * 0.5f;
+                    // newHalfInverseTile 0.25 and currentHalfInverseTile 0.5.
+                    newHalfInverseTile = 1f / value * 0.5f;
+                    currentHalfInverseTile = 1f / currentTile * 0.5f;
                     xy = newOps.RotationSinCos;
                     // The sign of the correction follows the rotation cosine: unrotated subtracts
-                    // (num2 - num1), otherwise the opposite direction.
-                    newShift = MathHelpers.FloatingEqual(xy.Y, 1f) ? currentShift - (num2 - num1) : currentShift - num1 + num2;
+                    // (currentHalfInverseTile - newHalfInverseTile), otherwise the opposite direction.
+                    newShift = MathHelpers.FloatingEqual(xy.Y, 1f) ? currentShift - (currentHalfInverseTile - newHalfInverseTile) : currentShift - newHalfInverseTile + currentHalfInverseTile;
                 }
                 else
                 {
                     // Camera-space mode offsets around the tile centre, e.g. currentTile 3 gives
-                    // num3 1.
-                    float num3 = (float) ((double) currentTile / 2.0 - 0.5);
-                    float num4 = currentShift + num3;
-                    // A zero num4 (currentShift equal to -num3) divides by zero here.
-                    float num5 = currentTile / num4;
-                    float num6 = 1f / num5;
-                    float num7 = currentTile - value;
-                    float num8 = num7 * 0.5f;
-                    float shift = currentShift + num8;
-                    float num9 = num8 * Math.Abs(num6 * 2f);
-                    if (num5 > 0.0)
-                        num9 *= -1f;
-                    newShift = shift + num9;
+                    // centerOffset 1.
+                    float centerOffset = (float) ((double) currentTile / 2.0 - 0.5);
+                    float centeredShift = currentShift + centerOffset;
+                    // A zero centeredShift (currentShift equal to -centerOffset) divides by zero here.
+                    float tileToShiftRatio = currentTile / centeredShift;
+                    float shiftToTileRatio = 1f / tileToShiftRatio;
+                    float tileChange = currentTile - value;
+                    float halfTileChange = tileChange * 0.5f;
+                    float shift = currentShift + halfTileChange;
+                    float correction = halfTileChange * Math.Abs(shiftToTileRatio * 2f);
+                    if (tileToShiftRatio > 0.0)
+                        correction *= -1f;
+                    newShift = shift + correction;
                 }
             }
         }
@@ -234,13 +234,13 @@ namespace Daldarix.LorbeTra.Manipulate.Manage
         {
             if (newOps.UvTransform == TextureOperations.UvTransformType.ScaleRotateOffset)
             {
-                float num1 = (float) ((double) currentTile / 2.0 - 0.5);
-                return currentShift + num1;
+                float centerOffset = (float) ((double) currentTile / 2.0 - 0.5);
+                return currentShift + centerOffset;
             }
-            float num2 = (float) ((double) (1f / currentTile) * 0.5);
-            float num3 = 1f / currentTile;
-            float num4 = 1f - num3;
-            return currentShift - num2 - num4;
+            float halfInverseTile = (float) ((double) (1f / currentTile) * 0.5);
+            float inverseTile = 1f / currentTile;
+            float inverseTileRemainder = 1f - inverseTile;
+            return currentShift - halfInverseTile - inverseTileRemainder;
         }
 
         public float SetShiftFromSphericalLatitudeAngle(TextureOperations texOps, float value)
@@ -267,21 +267,21 @@ namespace Daldarix.LorbeTra.Manipulate.Manage
         /// </summary>
         public float SetSphericalOffsetLatLong(TextureOperations texOps, float value, float fullAngle, float tile, float preScale)
         {
-            float num1 = 1f / (tile * preScale);
-            float num2 = num1 / 2f;
+            float inverseScaledTile = 1f / (tile * preScale);
+            float halfInverseScaledTile = inverseScaledTile / 2f;
             if (texOps.UvTransform == TextureOperations.UvTransformType.ScaleRotateOffset)
             {
-                float num3 = num1 * tile;
-                float num4 = num3 / 2f;
-                float num5 = MathHelpers.DegreesToRadians(value) * -1f;
+                float inversePreScale = inverseScaledTile * tile;
+                float halfInversePreScale = inversePreScale / 2f;
+                float negatedRadians = MathHelpers.DegreesToRadians(value) * -1f;
                 // Normalises the angle to the fraction of a full sweep, e.g. 90 degrees against
                 // 360 gives -0.25 after the sign flip.
-                float num6 = (float) ((double) num5 / ((double) Math.Abs(fullAngle) / 180.0 * 3.141592653589793));
-                float num7 = num6 * tile;
-                return (num7 + num4) * preScale;
+                float sweepFraction = (float) ((double) negatedRadians / ((double) Math.Abs(fullAngle) / 180.0 * 3.141592653589793));
+                float tiledSweepFraction = sweepFraction * tile;
+                return (tiledSweepFraction + halfInversePreScale) * preScale;
             }
             // Divides by the rotation cosine, so a cosine of 0 gives infinity.
-            return (value / fullAngle + num2) / texOps.RotationSinCos.Y * preScale;
+            return (value / fullAngle + halfInverseScaledTile) / texOps.RotationSinCos.Y * preScale;
         }
 
         public float GetSphericalOffsetLatitude(TextureOperations texOps)
@@ -308,19 +308,19 @@ namespace Daldarix.LorbeTra.Manipulate.Manage
         /// </summary>
         public float GetSphericalOffsetLatLong(TextureOperations texOps, float fullAngle, float tile, float shift, float preScale)
         {
-            float num1 = 1f / (tile * preScale);
-            float num2 = num1 / 2f;
-            float num3 = shift / preScale;
+            float inverseScaledTile = 1f / (tile * preScale);
+            float halfInverseScaledTile = inverseScaledTile / 2f;
+            float unscaledShift = shift / preScale;
             if (texOps.UvTransform == TextureOperations.UvTransformType.ScaleRotateOffset)
             {
-                float num4 = num1 * tile;
-                float num5 = num4 / 2f;
-                float num6 = num3 - num5;
-                float num7 = num6 / tile;
-                float angle = (float) (Math.Abs(fullAngle) / 180f * 3.141592653589793 * num7);
+                float inversePreScale = inverseScaledTile * tile;
+                float halfInversePreScale = inversePreScale / 2f;
+                float centeredShift = unscaledShift - halfInversePreScale;
+                float sweepFraction = centeredShift / tile;
+                float angle = (float) (Math.Abs(fullAngle) / 180f * 3.141592653589793 * sweepFraction);
                 return MathHelpers.RadiansToDegrees(angle) * -1f;
             }
-            return (texOps.RotationSinCos.Y * num3 - num2) * fullAngle;
+            return (texOps.RotationSinCos.Y * unscaledShift - halfInverseScaledTile) * fullAngle;
         }
 
         /// <summary>
@@ -328,9 +328,9 @@ namespace Daldarix.LorbeTra.Manipulate.Manage
         /// </summary>
         public float GetArcLength(float radiusIn, float angleIn)
         {
-            float num1 = 6.28318548f * radiusIn;
-            float num2 = angleIn / 6.28318548f;
-            return num2 * num1;
+            float circumference = 6.28318548f * radiusIn;
+            float turnFraction = angleIn / 6.28318548f;
+            return turnFraction * circumference;
         }
 
         /// <summary>
