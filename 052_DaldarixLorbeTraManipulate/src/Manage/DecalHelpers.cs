@@ -209,7 +209,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manage
                 {
                     // Camera-space mode offsets around the tile centre, e.g. currentTile 3 gives
                     // centerOffset 1.
-                    float centerOffset = (float) ((double) currentTile / 2.0 - 0.5);
+                    float centerOffset = (float) (currentTile / 2.0 - 0.5);
                     float centeredShift = currentShift + centerOffset;
                     // A zero centeredShift (currentShift equal to -centerOffset) divides by zero here.
                     float tileToShiftRatio = currentTile / centeredShift;
@@ -234,10 +234,10 @@ namespace Daldarix.LorbeTra.Manipulate.Manage
         {
             if (newOps.UvTransform == TextureOperations.UvTransformType.ScaleRotateOffset)
             {
-                float centerOffset = (float) ((double) currentTile / 2.0 - 0.5);
+                float centerOffset = (float) (currentTile / 2.0 - 0.5);
                 return currentShift + centerOffset;
             }
-            float halfInverseTile = (float) ((double) (1f / currentTile) * 0.5);
+            float halfInverseTile = (float) ((1f / currentTile) * 0.5);
             float inverseTile = 1f / currentTile;
             float inverseTileRemainder = 1f - inverseTile;
             return currentShift - halfInverseTile - inverseTileRemainder;
@@ -276,7 +276,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manage
                 float negatedRadians = MathHelpers.DegreesToRadians(value) * -1f;
                 // Normalises the angle to the fraction of a full sweep, e.g. 90 degrees against
                 // 360 gives -0.25 after the sign flip.
-                float sweepFraction = (float) ((double) negatedRadians / ((double) Math.Abs(fullAngle) / 180.0 * 3.141592653589793));
+                float sweepFraction = (float) (negatedRadians / (Math.Abs(fullAngle) / 180.0 * Math.PI));
                 float tiledSweepFraction = sweepFraction * tile;
                 return (tiledSweepFraction + halfInversePreScale) * preScale;
             }
@@ -317,7 +317,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manage
                 float halfInversePreScale = inversePreScale / 2f;
                 float centeredShift = unscaledShift - halfInversePreScale;
                 float sweepFraction = centeredShift / tile;
-                float angle = (float) (Math.Abs(fullAngle) / 180f * 3.141592653589793 * sweepFraction);
+                float angle = (float) (Math.Abs(fullAngle) / 180f * Math.PI * sweepFraction);
                 return MathHelpers.RadiansToDegrees(angle) * -1f;
             }
             return (texOps.RotationSinCos.Y * unscaledShift - halfInverseScaledTile) * fullAngle;
@@ -328,8 +328,8 @@ namespace Daldarix.LorbeTra.Manipulate.Manage
         /// </summary>
         public float GetArcLength(float radiusIn, float angleIn)
         {
-            float circumference = 6.28318548f * radiusIn;
-            float turnFraction = angleIn / 6.28318548f;
+            float circumference = BasicMath.PiTimesTwoF * radiusIn;
+            float turnFraction = angleIn / BasicMath.PiTimesTwoF;
             return turnFraction * circumference;
         }
 
@@ -338,8 +338,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manage
         /// </summary>
         public float GetAngleForDesiredArcLength(float radiusIn, float lengthIn)
         {
-            float num = lengthIn / radiusIn;
-            return num;
+            return lengthIn / radiusIn;
         }
     }
 }
