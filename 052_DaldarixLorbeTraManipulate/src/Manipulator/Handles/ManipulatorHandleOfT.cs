@@ -215,11 +215,11 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator.Handles
 
             if (positionOnScreen.X < left)
             {
-                return new ValueTuple<Point, bool>(new Point(positionOnScreen.X + textOffset / DpiHelper.GetDpiScale().DpiScaleX, (double)(int)positionOnScreen.Y), false);
+                return new ValueTuple<Point, bool>(new Point(positionOnScreen.X + textOffset / DpiHelper.GetDpiScale().DpiScaleX, (int)positionOnScreen.Y), false);
             }
             else
             {
-                return new ValueTuple<Point, bool>(new Point(positionOnScreen.X - textOffset / DpiHelper.GetDpiScale().DpiScaleX, (double)(int)positionOnScreen.Y), true);
+                return new ValueTuple<Point, bool>(new Point(positionOnScreen.X - textOffset / DpiHelper.GetDpiScale().DpiScaleX, (int)positionOnScreen.Y), true);
             }
         }
 
