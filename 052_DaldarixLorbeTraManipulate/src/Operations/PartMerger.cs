@@ -215,7 +215,7 @@ namespace Daldarix.LorbeTra.Manipulate.Operations
                     // unmaterialled part does not clear a material taken from another part.
                     foreach (var part in flattenedPartsToMerge)
                     {
-                        model = part.Model; // Added for LFD-945
+                        model = part.Model;
                         visible = part.VisibleResolved;
                         if (part.Material != null)
                         {
@@ -310,7 +310,7 @@ namespace Daldarix.LorbeTra.Manipulate.Operations
                     }
 
                     
-                    // LFD-466 Check if the decal has part variants set.  If so replace the old with the new one if in the merged set.
+                    // Check if the decal has part variants set.  If so replace the old with the new one if in the merged set.
                     for (var index=0;index<decal.OtherPartVariants.Count(); index++)
                     {
                         var partVariant = decal.OtherPartVariants.ElementAtOrDefault(index);
