@@ -263,7 +263,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator.Handles
 			if ((Keyboard.Modifiers & ModifierKeys.Shift) != 0)
 			{
 				// 15 degrees is about 0.2618 rad; the second argument is half a step.
-				snappingStep = rotated.SnapToRepeating(15.0f * 3.1415927f / 180.0f, 7.5f * 3.1415927f / 180.0f);
+				snappingStep = rotated.SnapToRepeating(15.0f * MathConstants.Pi / 180.0f, 7.5f * MathConstants.Pi / 180.0f);
 			}
 
 
