@@ -24,9 +24,9 @@ namespace Daldarix.Rendering.ApplicationLayer.RasterRender
             // Both positions are read before IsAimable is switched off, so the orbit radius comes
             // from the camera as it was set up.
             Float3 startPosition = camera.GetWorldMatrix().d;
-            Float3 d = camera.GetAimTargetMatrix().d;
-            ((IChanger)transientChanger).ChangeProperty(camera, "IsAimable", false);
-            RenderFrames(d, startPosition);
+            Float3 targetPosition = camera.GetAimTargetMatrix().d;
+            transientChanger.ChangeProperty(camera, "IsAimable", false);
+            RenderFrames(targetPosition, startPosition);
             // The result is only shown when the web page was built.
             if (RenderVrHelper.CreateWebPage(base.jobOutputPath, base.renderDef.ToRenderOutputSettings()))
             {
@@ -37,24 +37,24 @@ namespace Daldarix.Rendering.ApplicationLayer.RasterRender
         private void RenderFrames(Float3 targetPosition, Float3 startPosition)
         {
             PanoTurntableRenderDefinitionCommand panoTurntableRenderDefinitionCommand = base.renderDef.Command as PanoTurntableRenderDefinitionCommand;
-            float num2 = panoTurntableRenderDefinitionCommand.NumOrbits;
+            float orbitCount = panoTurntableRenderDefinitionCommand.NumOrbits;
             // Angle step per orbit in degrees. For example, StartAngle 0, EndAngle 90 and
             // NumOrbits 3 give a step of 30, so the orbits sit at 0, 30 and 60. The end angle
             // itself is never reached.
-            float num3 = (panoTurntableRenderDefinitionCommand.EndAngle - panoTurntableRenderDefinitionCommand.StartAngle) / num2;
-            float num4 = panoTurntableRenderDefinitionCommand.StartAngle;
-            num3 = num3 / 180f * (float)Math.PI;
-            num4 = num4 / 180f * (float)Math.PI;
+            float angleStep = (panoTurntableRenderDefinitionCommand.EndAngle - panoTurntableRenderDefinitionCommand.StartAngle) / orbitCount;
+            float angle = panoTurntableRenderDefinitionCommand.StartAngle;
+            angleStep = angleStep / 180f * (float)Math.PI;
+            angle = angle / 180f * (float)Math.PI;
             // Offset pointing along -Z, with length equal to the camera-to-target distance. This
             // keeps the distance the same on every orbit.
-            Float3 float3 = new Float3(0f, 0f, 0f - (targetPosition - startPosition).Magnitude());
+            Float3 offset = new Float3(0f, 0f, 0f - (targetPosition - startPosition).Magnitude());
             for (int i = 0; i < panoTurntableRenderDefinitionCommand.NumOrbits; i++)
             {
                 // Progress counts orbits from 1, not from 0.
                 using (ps.CreateTask(i + 1, panoTurntableRenderDefinitionCommand.NumOrbits))
                 {
-                    RenderOrbit(float3.RotateAroundX(num4), targetPosition, i);
-                    num4 += num3;
+                    RenderOrbit(offset.RotateAroundX(angle), targetPosition, i);
+                    angle += angleStep;
                 }
             }
         }
@@ -64,19 +64,19 @@ namespace Daldarix.Rendering.ApplicationLayer.RasterRender
             PanoTurntableRenderDefinitionCommand panoTurntableRenderDefinitionCommand = base.renderDef.Command as PanoTurntableRenderDefinitionCommand;
             // Frame numbers run on across orbits. With 8 images per orbit, orbit 0 uses 1 to 8 and
             // orbit 1 starts at 9.
-            int num = 1 + orbitNumber * panoTurntableRenderDefinitionCommand.NumOrbitalImages;
-            float num2 = (float)Math.PI * 2f / panoTurntableRenderDefinitionCommand.NumOrbitalImages;
+            int frameNumber = 1 + orbitNumber * panoTurntableRenderDefinitionCommand.NumOrbitalImages;
+            float angleStep = (float)Math.PI * 2f / panoTurntableRenderDefinitionCommand.NumOrbitalImages;
             // The angle is taken from an image index, so each orbit renders exactly
             // NumOrbitalImages frames.
             for (int k = 0; k < panoTurntableRenderDefinitionCommand.NumOrbitalImages; k++)
             {
-                float num3 = k * num2;
-                Float3 float3 = offset.RotateAroundY(num3) + target;
-                ((IPositionChanger)transientChanger).ChangeAimTargetPosition(camera, Matrix34.Translation(target));
-                ((IPositionChanger)transientChanger).ChangeWorldPosition(camera, Matrix34.LookAt(float3, target));
-                string path = RenderOutputNamingHelper.BuildVrOutputFilename(base.jobOutputPath, base.renderDef.ToRenderOutputSettings(), num);
+                float angle = k * angleStep;
+                Float3 position = offset.RotateAroundY(angle) + target;
+                transientChanger.ChangeAimTargetPosition(camera, Matrix34.Translation(target));
+                transientChanger.ChangeWorldPosition(camera, Matrix34.LookAt(position, target));
+                string path = RenderOutputNamingHelper.BuildVrOutputFilename(base.jobOutputPath, base.renderDef.ToRenderOutputSettings(), frameNumber);
                 RenderAndSave(path);
-                num++;
+                frameNumber++;
             }
         }
     }
