@@ -210,19 +210,19 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 			{
 				// Collects the distinct runtime types. A model plus a part gives two types and so
 				// no grouping.
-				List<Type> list = new List<Type>();
+				List<Type> selectedTypes = new List<Type>();
 				foreach (object selectedItem in selectedItems)
 				{
 					Type type = selectedItem.GetType();
-					if (!list.Contains(type))
+					if (!selectedTypes.Contains(type))
 					{
-						list.Add(type);
+						selectedTypes.Add(type);
 					}
 				}
-				if (list.Count == 1)
+				if (selectedTypes.Count == 1)
 				{
-					Type type2 = list[0];
-					if (type2 == typeof(ModelViewModel))
+					Type selectedType = selectedTypes[0];
+					if (selectedType == typeof(ModelViewModel))
 					{
 						List<ModelViewModel> models = selectedItems.OfType<ModelViewModel>().ToList();
 						IMainViewContext mainViewContext = documentContext.FindAllDescendentsInclusive<IMainViewContext>().FirstOrDefault();
@@ -232,85 +232,84 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 						{
 							return;
 						}
-						MultiModelViewModel obj = mainViewContext.Get<MultiModelViewModel>();
-						obj.ViewModels = models;
-						SelectionViewModel = obj;
+						MultiModelViewModel multiModelViewModel = mainViewContext.Get<MultiModelViewModel>();
+						multiModelViewModel.ViewModels = models;
+						SelectionViewModel = multiModelViewModel;
 						SetCurrentTab(DocumentViewTabs.ModelTab, updateSelectionMode: false);
 					}
-					else if (type2 == typeof(PartViewModel))
+					else if (selectedType == typeof(PartViewModel))
 					{
-						List<PartViewModel>   mpvm = selectedItems.OfType<PartViewModel>().ToList();
+						List<PartViewModel>   selectedParts = selectedItems.OfType<PartViewModel>().ToList();
 						// Parts take their Multi* view model from the document context itself
 						// rather than from the main view context.
-						MultiPartViewModel   obj2 = documentContext.Get<MultiPartViewModel>();
-						obj2.ViewModels = mpvm;
-						SelectionViewModel = obj2;
+						MultiPartViewModel   multiPartViewModel = documentContext.Get<MultiPartViewModel>();
+						multiPartViewModel.ViewModels = selectedParts;
+						SelectionViewModel = multiPartViewModel;
 						SetCurrentTab(DocumentViewTabs.ModelTab, updateSelectionMode: false);
 					}
-					else if (type2 == typeof(BaseMaterialViewModel) || type2.IsSubclassOf(typeof(BaseMaterialViewModel)))
+					else if (selectedType == typeof(BaseMaterialViewModel) || selectedType.IsSubclassOf(typeof(BaseMaterialViewModel)))
 					{
-						IMainViewContext mainViewContext2 = documentContext.FindAllDescendentsInclusive<IMainViewContext>().FirstOrDefault();
-						if (mainViewContext2 == null)
+						IMainViewContext mainViewContext = documentContext.FindAllDescendentsInclusive<IMainViewContext>().FirstOrDefault();
+						if (mainViewContext == null)
 						{
 							return;
 						}
-						List<BaseMaterialViewModel> items = selectedItems.Cast<BaseMaterialViewModel>().ToList();
-						MultiMaterialViewModel multiMaterialViewModel = mainViewContext2.Get<MultiMaterialViewModel>();
-						multiMaterialViewModel.ViewModels = items;
+						List<BaseMaterialViewModel> selectedMaterials = selectedItems.Cast<BaseMaterialViewModel>().ToList();
+						MultiMaterialViewModel multiMaterialViewModel = mainViewContext.Get<MultiMaterialViewModel>();
+						multiMaterialViewModel.ViewModels = selectedMaterials;
 						SelectionViewModel = multiMaterialViewModel;
 						SetCurrentTab(DocumentViewTabs.MaterialTab, updateSelectionMode: false);
 					}
-					else if (type2 == typeof(DecalViewModel))
+					else if (selectedType == typeof(DecalViewModel))
 					{
-						IMainViewContext mainViewContext3 = documentContext.FindAllDescendentsInclusive<IMainViewContext>().FirstOrDefault();
-						if (mainViewContext3 == null)
+						IMainViewContext mainViewContext = documentContext.FindAllDescendentsInclusive<IMainViewContext>().FirstOrDefault();
+						if (mainViewContext == null)
 						{
 							return;
 						}
-						List<DecalViewModel> items2 = selectedItems.Cast<DecalViewModel>().ToList();
-						MultiDecalViewModel multiDecalViewModel = mainViewContext3.Get<MultiDecalViewModel>();
-						multiDecalViewModel.ViewModels = items2;
+						List<DecalViewModel> selectedDecals = selectedItems.Cast<DecalViewModel>().ToList();
+						MultiDecalViewModel multiDecalViewModel = mainViewContext.Get<MultiDecalViewModel>();
+						multiDecalViewModel.ViewModels = selectedDecals;
 						SelectionViewModel = multiDecalViewModel;
 						SetCurrentTab(DocumentViewTabs.MaterialTab, updateSelectionMode: false);
 					}
-					else if (type2 == typeof(BackgroundPlateViewModel))
+					else if (selectedType == typeof(BackgroundPlateViewModel))
 					{
-						IMainViewContext mainViewContext4 = documentContext.FindAllDescendentsInclusive<IMainViewContext>().FirstOrDefault();
-						if (mainViewContext4 == null)
+						IMainViewContext mainViewContext = documentContext.FindAllDescendentsInclusive<IMainViewContext>().FirstOrDefault();
+						if (mainViewContext == null)
 						{
 							return;
 						}
-						List<BackgroundPlateViewModel> items3 = selectedItems.Cast<BackgroundPlateViewModel>().ToList();
-						MultiBackgroundPlateViewModel multiBackgroundPlateViewModel = mainViewContext4.Get<MultiBackgroundPlateViewModel>();
-						multiBackgroundPlateViewModel.ViewModels = items3;
+						List<BackgroundPlateViewModel> selectedBackgroundPlates = selectedItems.Cast<BackgroundPlateViewModel>().ToList();
+						MultiBackgroundPlateViewModel multiBackgroundPlateViewModel = mainViewContext.Get<MultiBackgroundPlateViewModel>();
+						multiBackgroundPlateViewModel.ViewModels = selectedBackgroundPlates;
 						SelectionViewModel = multiBackgroundPlateViewModel;
 						SetCurrentTab(DocumentViewTabs.SceneTab, updateSelectionMode: false);
 					}
-					else if (type2 == typeof(BackgroundViewModel))
+					else if (selectedType == typeof(BackgroundViewModel))
 					{
-						IMainViewContext mainViewContext5 = documentContext.FindAllDescendentsInclusive<IMainViewContext>().FirstOrDefault();
-						if (mainViewContext5 == null)
+						IMainViewContext mainViewContext = documentContext.FindAllDescendentsInclusive<IMainViewContext>().FirstOrDefault();
+						if (mainViewContext == null)
 						{
 							return;
 						}
-						List<BackgroundViewModel> items4 = selectedItems.Cast<BackgroundViewModel>().ToList();
-						MultiBackgroundViewModel multiBackgroundViewModel = mainViewContext5.Get<MultiBackgroundViewModel>();
-						multiBackgroundViewModel.ViewModels = items4;
+						List<BackgroundViewModel> selectedBackgrounds = selectedItems.Cast<BackgroundViewModel>().ToList();
+						MultiBackgroundViewModel multiBackgroundViewModel = mainViewContext.Get<MultiBackgroundViewModel>();
+						multiBackgroundViewModel.ViewModels = selectedBackgrounds;
 						SelectionViewModel = multiBackgroundViewModel;
 						SetCurrentTab(DocumentViewTabs.SceneTab, updateSelectionMode: false);
 					}
-					else if (type2 == typeof(CameraViewModel))
+					else if (selectedType == typeof(CameraViewModel))
 					{
-						IMainViewContext mainViewContext6 = documentContext.FindAllDescendentsInclusive<IMainViewContext>().FirstOrDefault();
-						if (mainViewContext6 == null)
+						IMainViewContext mainViewContext = documentContext.FindAllDescendentsInclusive<IMainViewContext>().FirstOrDefault();
+						if (mainViewContext == null)
 						{
 							return;
 						}
-						List<CameraViewModel> items5 = selectedItems.Cast<CameraViewModel>().ToList();
-						MultiCameraViewModel multiCameraViewModel = mainViewContext6.Get<MultiCameraViewModel>();
-						multiCameraViewModel.ViewModels = items5;
-						MultiCameraViewModel obj3 = multiCameraViewModel;
-						SelectionViewModel = obj3;
+						List<CameraViewModel> selectedCameras = selectedItems.Cast<CameraViewModel>().ToList();
+						MultiCameraViewModel multiCameraViewModel = mainViewContext.Get<MultiCameraViewModel>();
+						multiCameraViewModel.ViewModels = selectedCameras;
+						SelectionViewModel = multiCameraViewModel;
 						SetCurrentTab(DocumentViewTabs.CameraTab, updateSelectionMode: false);
 					}
 					else
