@@ -195,7 +195,6 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 		/// </summary>
 		public IBaseDataModelViewModel FindViewModelFor(IBaseDataModel dataModel)
 		{
-			IBaseDataModelViewModel result = null;
 			// A part instance is found through its owning model: first among top-level models,
 			// then among models nested as pattern children. Once a top-level model owns the part,
 			// its search result is returned even when that result is null, and patterns are not
@@ -203,11 +202,11 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 			if (dataModel is IPartInstanceDataModel)
 			{
 				IPartInstanceDataModel partToFind = (IPartInstanceDataModel)dataModel;
-				foreach (ModelViewModel allModel in allModels)
+				foreach (ModelViewModel topLevelModel in allModels)
 				{
-					if (partToFind.Model == allModel.DataModel)
+					if (partToFind.Model == topLevelModel.DataModel)
 					{
-						return allModel.SearchViewModelForPartViewModel(partToFind);
+						return topLevelModel.SearchViewModelForPartViewModel(partToFind);
 					}
 				}
 				return AllPatterns.SelectMany((PatternVm pattern) => from model in pattern.Children.OfType<ModelViewModel>()
@@ -221,8 +220,8 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 			{
 				// Top-level models take precedence; pattern children are searched only if no
 				// top-level model wraps this data model.
-				IBaseDataModelViewModel iBaseDataModelViewModel = allModels.FirstOrDefault((ModelViewModel m) => m.BaseDataModel == dataModel);
-				return iBaseDataModelViewModel ?? AllPatterns.SelectMany((PatternVm pattern) => from child in pattern.Children
+				IBaseDataModelViewModel topLevelModel = allModels.FirstOrDefault((ModelViewModel m) => m.BaseDataModel == dataModel);
+				return topLevelModel ?? AllPatterns.SelectMany((PatternVm pattern) => from child in pattern.Children
 					select new
 					{
 						// Every pattern child is cast to IBaseDataModelWrapper, so a child not
@@ -232,9 +231,9 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 					}).Where(a => ((IBaseDataModelWrapper)a.child).BaseDataModel == dataModel).Select(a => a.child)
 					.FirstOrDefault();
 			}
-			if (dataModel is IPatternInstanceDm pattern2)
+			if (dataModel is IPatternInstanceDm patternInstance)
 			{
-				return AllPatterns.FirstOrDefault((PatternVm p) => p.DataModel == pattern2);
+				return AllPatterns.FirstOrDefault((PatternVm p) => p.DataModel == patternInstance);
 			}
 			if (dataModel is IInventoryMaterialDataModel)
 			{
@@ -272,7 +271,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 			{
 				return modelSets.FirstOrDefault((ModelSetNodeViewModel im) => im.BaseDataModel == dataModel);
 			}
-			return result;
+			return null;
 		}
 
 		/// <summary>
@@ -281,25 +280,25 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 		/// </summary>
 		public void ResolveAllReferences()
 		{
-			List<IBaseDataModelViewModel> list = new List<IBaseDataModelViewModel>();
-			list.AddRange(allModels);
-			list.AddRange(lights);
-			list.AddRange(cameras);
-			foreach (ModelViewModel allModel in allModels)
+			List<IBaseDataModelViewModel> parentCandidates = new List<IBaseDataModelViewModel>();
+			parentCandidates.AddRange(allModels);
+			parentCandidates.AddRange(lights);
+			parentCandidates.AddRange(cameras);
+			foreach (ModelViewModel model in allModels)
 			{
-				allModel.ResolveParentTransform(list);
+				model.ResolveParentTransform(parentCandidates);
 			}
 			foreach (CutPlaneViewModel cutPlane in cutPlanes)
 			{
-				cutPlane.ResolveParentTransform(list);
+				cutPlane.ResolveParentTransform(parentCandidates);
 			}
 			foreach (LightViewModel light in lights)
 			{
-				light.ResolveParentTransform(list);
+				light.ResolveParentTransform(parentCandidates);
 			}
 			foreach (CameraViewModel camera in cameras)
 			{
-				camera.ResolveParentTransform(list);
+				camera.ResolveParentTransform(parentCandidates);
 			}
 		}
 
