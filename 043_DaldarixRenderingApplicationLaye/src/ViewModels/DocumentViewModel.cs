@@ -168,9 +168,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
             };
 
             //this sets the palette items and adds grouping
-            var tmp = new PropertyGroupDescription("GroupType");
-
-            materialsPaletteViewModel.SetItems(decalsAndMaterials, tmp);
+            materialsPaletteViewModel.SetItems(decalsAndMaterials, new PropertyGroupDescription("GroupType"));
 
             scenePaletteViewModel = new PaletteViewModel(productSettings.FeatureSettings)
             {
@@ -179,9 +177,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                 Comparer = BackgroundViewModel.Comparer
             };
 
-            var tmp2 = new PropertyGroupDescription("GroupType");
-
-            scenePaletteViewModel.SetItems(scenes, tmp2);
+            scenePaletteViewModel.SetItems(scenes, new PropertyGroupDescription("GroupType"));
 
             camerasPaletteViewModel = new PaletteViewModel(productSettings.FeatureSettings)
             {
