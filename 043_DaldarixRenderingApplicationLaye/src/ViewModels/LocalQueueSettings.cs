@@ -316,32 +316,32 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
             XDocument xDocument = targetProductSettings.LoadConfiguration();
             // Unlike the readers, writers target the value child element; a setting without one
             // counts as an unparsable file.
-            XElement xElement = (from s in xDocument.Descendants("setting")
+            XElement headNodePortValue = (from s in xDocument.Descendants("setting")
                                  where s.FirstAttribute.Value.Equals("PowerboostClusterHeadNodePort")
                                  select s into s
                                  select s.Element("value")).FirstOrDefault();
-            if (xElement == null)
+            if (headNodePortValue == null)
             {
                 throw new System.Configuration.ConfigurationErrorsException(string.Format("Unable to parse configuration file: {0}", targetProductSettings.GetTargetConfigurationPathForReading()));
             }
-            xElement.Value = QueuePort;
-            XElement xElement2 = (from s in xDocument.Descendants("setting")
+            headNodePortValue.Value = QueuePort;
+            XElement queueEndpointValue = (from s in xDocument.Descendants("setting")
                                   where s.FirstAttribute.Value.Equals("QueueEndpoint")
                                   select s into s
                                   select s.Element("value")).FirstOrDefault();
-            if (xElement2 != null)
+            if (queueEndpointValue != null)
             {
-                string text = (xElement2.Value = $"http://localhost:{QueuePort}/Queue");
+                queueEndpointValue.Value = $"http://localhost:{QueuePort}/Queue";
             }
             // Discovery is switched off whenever the add element exists, so the tool talks to the
             // local endpoint just written.
-            XAttribute xAttribute = (from s in xDocument.Descendants("add")
+            XAttribute disableDiscoveryValue = (from s in xDocument.Descendants("add")
                                      where s.FirstAttribute.Value.Equals("DisableDiscovery")
                                      select s into s
                                      select s.Attribute("value")).FirstOrDefault();
-            if (xAttribute != null)
+            if (disableDiscoveryValue != null)
             {
-                xAttribute.Value = "true";
+                disableDiscoveryValue.Value = "true";
             }
             targetProductSettings.SaveConfiguration(xDocument);
         }
