@@ -264,7 +264,6 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
             // the CurrentCulture setter.
             this.sharedSettings.UserUICulture = this.currentCulture;
 
-            // Added for cloud rendeirng
             RenderDeviceConfiguration.CopyToUserSettings(this._renderDeviceModeViewModel.DeviceConfiguration, this.userSettings, this.documentContext.Get<Daldarix.Raytrace.RendererApi.Mapper.Interfaces.IRendererApiManager>().RendererApi);
 
             this.userSettings.UseForOffline = this._renderDeviceModeViewModel.UseforOffline;
