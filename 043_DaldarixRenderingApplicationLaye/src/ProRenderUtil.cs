@@ -48,11 +48,11 @@ namespace Daldarix.Rendering.ApplicationLayer
             
             foreach (string encodedDevice in userSettings.ProRenderGpuDevices)
             {
-                var obj = gpuConverter.ConvertFromString(encodedDevice);
+                var decodedDevice = gpuConverter.ConvertFromString(encodedDevice);
 
                 // The "as" cast adds null when the converter returns anything other than a
                 // GpuDevice.
-                gpus.Add(obj as GpuDevice);
+                gpus.Add(decodedDevice as GpuDevice);
             }
 
             return gpus;

@@ -99,8 +99,8 @@ namespace Daldarix.Rendering.ApplicationLayer.DragDrop
 		{
 			localDragImagePath = null;
 			dragImageFile = null;
-			var obj = dataObject.GetData(DataFormats.FileDrop, true);
-			var files = obj as string[];
+			var droppedData = dataObject.GetData(DataFormats.FileDrop, true);
+			var files = droppedData as string[];
 			if (files != null && files.Length == 1)
 			{
 				localDragImagePath = files[0];
@@ -112,7 +112,7 @@ namespace Daldarix.Rendering.ApplicationLayer.DragDrop
 			}
 			// Files dragged from the in-app browser come as IFileViewModel[] rather than paths;
 			// only IWebFileViewModel entries are handled.
-			var proFiles = obj as IFileViewModel[];
+			var proFiles = droppedData as IFileViewModel[];
 			if (proFiles != null && proFiles.Length == 1 )
 			{
 				dragImageFile = proFiles[0] as IWebFileViewModel;

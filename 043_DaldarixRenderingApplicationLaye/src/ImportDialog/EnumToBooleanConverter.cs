@@ -29,13 +29,13 @@ namespace Daldarix.Rendering.ApplicationLayer.ImportDialog
 
 		public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
 		{
-			string text = parameter as string;
+			string enumName = parameter as string;
 			if (value is bool && !(bool)value)
 			{
 				return Binding.DoNothing;
 			}
 			// Writes back the enum value named by the parameter, parsed against the target type.
-			return (text == null) ? DependencyProperty.UnsetValue : Enum.Parse(targetType, text);
+			return (enumName == null) ? DependencyProperty.UnsetValue : Enum.Parse(targetType, enumName);
 		}
 	}
 }
