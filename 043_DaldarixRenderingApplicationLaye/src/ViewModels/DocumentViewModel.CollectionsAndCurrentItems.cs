@@ -56,8 +56,8 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 					decals.CollectionChanged -= HandleMaterialsDecalsCollectionChanged;
 					foreach (DecalViewModel item in decals)
 					{
-						((IBaseDataModelViewModel)item).NodeDeleted();
-						decalsAndMaterials.Remove((IBaseDataModelViewModel)(object)item);
+						item.NodeDeleted();
+						decalsAndMaterials.Remove(item);
 					}
 				}
 				decals = value;
@@ -70,7 +70,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 					decals.CollectionChanged += HandleMaterialsDecalsCollectionChanged;
 					foreach (DecalViewModel decal in decals)
 					{
-						decalsAndMaterials.Add((IBaseDataModelViewModel)(object)decal);
+						decalsAndMaterials.Add(decal);
 					}
 				}
 			}
@@ -89,7 +89,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 					cutPlanes.CollectionChanged -= HandleCutPlanesCollectionChanged;
 					foreach (CutPlaneViewModel cutPlane in cutPlanes)
 					{
-						((IBaseDataModelViewModel)cutPlane).NodeDeleted();
+						cutPlane.NodeDeleted();
 					}
 				}
 				cutPlanes = value;
@@ -119,7 +119,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 					// by this setter.
 					foreach (ConfigurationViewModel configuration in configurations)
 					{
-						((IBaseDataModelViewModel)configuration).NodeDeleted();
+						configuration.NodeDeleted();
 					}
 				}
 				configurations = value;
@@ -140,7 +140,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 					cameras.CollectionChanged -= HandleCamerasCollectionChanged;
 					foreach (CameraViewModel camera in cameras)
 					{
-						((IBaseDataModelViewModel)camera).NodeDeleted();
+						camera.NodeDeleted();
 					}
 				}
 				cameras = value;
@@ -151,7 +151,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 				// The palette is given the new collection even when it is null, and before the
 				// property change is raised, so bindings reacting to Cameras already find the
 				// palette updated.
-				CamerasPaletteViewModel.SetItems((INotifyCollectionChanged)cameras);
+				CamerasPaletteViewModel.SetItems(cameras);
 				RaiseThisPropertyChanged("Cameras");
 			}
 		}
@@ -169,10 +169,10 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 					lights.CollectionChanged -= HandleLightsCollectionChanged;
 					foreach (LightViewModel light in lights)
 					{
-						((IBaseDataModelViewModel)light).NodeDeleted();
+						light.NodeDeleted();
 						// Lights are mirrored into scenes the same way decals are mirrored into
 						// decalsAndMaterials.
-						scenes.Remove((IBaseDataModelViewModel)(object)light);
+						scenes.Remove(light);
 					}
 				}
 				lights = value;
@@ -180,9 +180,9 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 				if (lights != null)
 				{
 					lights.CollectionChanged += HandleLightsCollectionChanged;
-					foreach (LightViewModel light2 in lights)
+					foreach (LightViewModel light in lights)
 					{
-						scenes.Add((IBaseDataModelViewModel)(object)light2);
+						scenes.Add(light);
 					}
 				}
 			}
@@ -395,15 +395,15 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 					return;
 				}
 				value.StopPhysics();
-				IContext iContext = currentViewportContextProvider.FindVisibleViewportViewContext();
-				if (iContext == null)
+				IContext viewportContext = currentViewportContextProvider.FindVisibleViewportViewContext();
+				if (viewportContext == null)
 				{
 					RaiseThisPropertyChanged("CurrentModelSet");
 					return;
 				}
-				IAnimationCurrents iAnimationCurrents = iContext.Get<IAnimationCurrents>();
-				((IWriteableCurrents)iAnimationCurrents).CurrentModelSet = value.DataModel;
-				((IWriteableCurrents)iAnimationCurrents).CurrentAnimationSet = ((IWriteableCurrents)iAnimationCurrents).CurrentModelSet.GetCurrentAnimationSet();
+				IAnimationCurrents animationCurrents = viewportContext.Get<IAnimationCurrents>();
+				((IWriteableCurrents)animationCurrents).CurrentModelSet = value.DataModel;
+				((IWriteableCurrents)animationCurrents).CurrentAnimationSet = ((IWriteableCurrents)animationCurrents).CurrentModelSet.GetCurrentAnimationSet();
 				RaiseThisPropertyChanged("CurrentModelSet");
 			}
 		}
