@@ -167,18 +167,18 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 			}
 			set
 			{
-				IList list = new ArrayList();
-				foreach (IBaseDataModel item in value)
+				IList viewModels = new ArrayList();
+				foreach (IBaseDataModel dataModel in value)
 				{
 					// Data models with no matching view model are dropped. For example, setting
 					// three models where one has no view model selects two.
-					IBaseDataModelViewModel iBaseDataModelViewModel = FindViewModelFor(item);
-					if (iBaseDataModelViewModel != null)
+					IBaseDataModelViewModel viewModel = FindViewModelFor(dataModel);
+					if (viewModel != null)
 					{
-						list.Add(iBaseDataModelViewModel);
+						viewModels.Add(viewModel);
 					}
 				}
-				SetSelectedItems(list);
+				SetSelectedItems(viewModels);
 			}
 		}
 
@@ -533,17 +533,17 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 		{
 			if (e.Action == NotifyCollectionChangedAction.Add)
 			{
-				foreach (IBaseDataModelViewModel item in e.NewItems.OfType<IBaseDataModelViewModel>())
+				foreach (IBaseDataModelViewModel addedItem in e.NewItems.OfType<IBaseDataModelViewModel>())
 				{
-					decalsAndMaterials.Add(item);
+					decalsAndMaterials.Add(addedItem);
 				}
 				return;
 			}
 			if (e.Action == NotifyCollectionChangedAction.Remove)
 			{
-				foreach (IBaseDataModelViewModel item2 in e.OldItems.OfType<IBaseDataModelViewModel>())
+				foreach (IBaseDataModelViewModel removedItem in e.OldItems.OfType<IBaseDataModelViewModel>())
 				{
-					decalsAndMaterials.Remove(item2);
+					decalsAndMaterials.Remove(removedItem);
 				}
 				return;
 			}
@@ -563,17 +563,17 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 		{
 			if (e.Action == NotifyCollectionChangedAction.Add)
 			{
-				foreach (IBaseDataModelViewModel item in e.NewItems.OfType<IBaseDataModelViewModel>())
+				foreach (IBaseDataModelViewModel addedItem in e.NewItems.OfType<IBaseDataModelViewModel>())
 				{
-					scenes.Add(item);
+					scenes.Add(addedItem);
 				}
 				return;
 			}
 			if (e.Action == NotifyCollectionChangedAction.Remove)
 			{
-				foreach (IBaseDataModelViewModel item2 in e.OldItems.OfType<IBaseDataModelViewModel>())
+				foreach (IBaseDataModelViewModel removedItem in e.OldItems.OfType<IBaseDataModelViewModel>())
 				{
-					scenes.Remove(item2);
+					scenes.Remove(removedItem);
 				}
 				return;
 			}
