@@ -462,7 +462,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
         {
             // While a long job runs, the prompt is put off and the files are queued without
             // duplicates, to be handled by ReloadQueuedFiles.
-            if (((LongJobManager)(object)this.longJobManager).Current != null)
+            if (((LongJobManager)this.longJobManager).Current != null)
             {
                 foreach (var file in changedFiles)
                 {
