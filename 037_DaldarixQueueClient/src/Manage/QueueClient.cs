@@ -220,7 +220,7 @@ namespace Daldarix.Queue.Client.Manage
                 // failure throws even if that attempt succeeded.
                 int retry = 3;
 
-                //1. SDM-97 Check the queue service
+                //1. Check the queue service
                 serviceRunning = ServicesUtility.IsServiceRunning(ServicesUtility.QUEUE_SERVICE_NAME);
                 while (serviceRunning == false)
                 {

@@ -78,7 +78,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Multi
 
     private void BaseDataModelPropertyChanged(object sender, PropertyChangedEventArgs e)
     {
-      // For now limit the number of updates. See CTMQ-2918.
+      // For now limit the number of updates.
       if (TypesPropertyCache.TypeHasProperty(GetType(), e.PropertyName))
       {
         RaisePropertyChanged(e.PropertyName);
