@@ -71,7 +71,7 @@ namespace Daldarix.Common.Import.Processors
       }
 
       IMesh mesh = null;
-      Dictionary<SceneNodeId, IList<NurbsSurfaceData>> dictionary = new Dictionary<SceneNodeId, IList<NurbsSurfaceData>>();
+      Dictionary<SceneNodeId, IList<NurbsSurfaceData>> nurbsSurfacesByNode = new Dictionary<SceneNodeId, IList<NurbsSurfaceData>>();
       Plane symmetryPlane = null;
       bool usesConsistentSymmetry;
       using (ProgressTask progressTask = progressState.CreateTask(0.4f))
@@ -98,20 +98,20 @@ namespace Daldarix.Common.Import.Processors
 
           if (importDataSource.Info.ProvidesTessellatableGeometryData && (sceneNodeData.NurbsSurfaceData != null))
           {
-            if (!dictionary.ContainsKey(sceneNodeId))
+            if (!nurbsSurfacesByNode.ContainsKey(sceneNodeId))
             {
-              dictionary.Add(sceneNodeId, new List<NurbsSurfaceData>());
+              nurbsSurfacesByNode.Add(sceneNodeId, new List<NurbsSurfaceData>());
             }
 
             // Surfaces are grouped per node for the tessellator. A mirrored copy uses the node
             // transform followed by the flip.
             Matrix34 transformationMatrix = ComputeGeometryTransformationMatrix(sceneNodeId, importDataSource);
             NurbsSurfaceData nurbsSurfaceData = CreateTransformedNurbsSurfaceData(sceneNodeData.NurbsSurfaceData, transformationMatrix, trimLoopMapping);
-            dictionary[sceneNodeId].Add(nurbsSurfaceData);
+            nurbsSurfacesByNode[sceneNodeId].Add(nurbsSurfaceData);
             if (sceneNodeData.NurbsSurfaceData.ApplySymmetry && !usesConsistentSymmetry)
             {
               Matrix34 symmetryTransformationMatrix = BuildFlipMatrix(sceneNodeData.NurbsSurfaceData.SymmetryPlane);
-              dictionary[sceneNodeId].Add(CreateTransformedNurbsSurfaceData(sceneNodeData.NurbsSurfaceData, transformationMatrix * symmetryTransformationMatrix, null));
+              nurbsSurfacesByNode[sceneNodeId].Add(CreateTransformedNurbsSurfaceData(sceneNodeData.NurbsSurfaceData, transformationMatrix * symmetryTransformationMatrix, null));
             }
           }
 
@@ -120,17 +120,17 @@ namespace Daldarix.Common.Import.Processors
             continue;
           }
 
-          Mesh mesh2;
+          Mesh nodeMesh;
           if (string.IsNullOrEmpty(materialName))
           {
-            mesh2 = BuildSimpleMesh(sceneNodeData.MeshData, 0);
+            nodeMesh = BuildSimpleMesh(sceneNodeData.MeshData, 0);
           }
           else
           {
-            mesh2 = BuildMeshFromFacesWithMaterial(sceneNodeData.MeshData, materialName, 0);
+            nodeMesh = BuildMeshFromFacesWithMaterial(sceneNodeData.MeshData, materialName, 0);
           }
 
-          if (mesh2 == null)
+          if (nodeMesh == null)
           {
             continue;
           }
@@ -138,27 +138,27 @@ namespace Daldarix.Common.Import.Processors
           Matrix34 geometryTransformationMatrix = ComputeGeometryTransformationMatrix(sceneNodeData.SceneNodeId, importDataSource);
           // Bake the node transform into vertices before merging, since the combined mesh has one
           // shared space.
-          MeshTranslator.TranslateMesh(mesh2, geometryTransformationMatrix, false);
-          mesh2.RecalculateBoundingBox();
+          MeshTranslator.TranslateMesh(nodeMesh, geometryTransformationMatrix, false);
+          nodeMesh.RecalculateBoundingBox();
           if (sceneNodeData.MeshData.ComputeTangents)
           {
-            MeshOperator.BuildTangentsFromUVs(mesh2);
+            MeshOperator.BuildTangentsFromUVs(nodeMesh);
           }
 
           if (mesh == null)
           {
-            mesh = mesh2;
+            mesh = nodeMesh;
           }
           else
           {
-            MeshCombiner.Assimilate(mesh, mesh2);
+            MeshCombiner.Assimilate(mesh, nodeMesh);
           }
 
           if (sceneNodeData.MeshData.ApplySymmetry && !usesConsistentSymmetry)
           {
-            // Reflects only this node's mesh, mesh2, which is already transformed, not the
+            // Reflects only this node's mesh, nodeMesh, which is already transformed, not the
             // accumulated result.
-            MeshCombiner.Assimilate(mesh, MeshOperator.GetReflection(mesh2, ExchangeBasicTypesConverter.Convert(sceneNodeData.MeshData.SymmetryPlane)));
+            MeshCombiner.Assimilate(mesh, MeshOperator.GetReflection(nodeMesh, ExchangeBasicTypesConverter.Convert(sceneNodeData.MeshData.SymmetryPlane)));
           }
         }
 
@@ -169,27 +169,27 @@ namespace Daldarix.Common.Import.Processors
         {
           NurbsSurfaceData.NurbsCurveData key = item.Key;
           NurbsSurfaceData.NurbsCurveData value = item.Value;
-          if (key.Neighbor != null && trimLoopMapping.TryGetValue(key.Neighbor, out var value2))
+          if (key.Neighbor != null && trimLoopMapping.TryGetValue(key.Neighbor, out var copiedNeighbor))
           {
-            value.Neighbor = value2;
+            value.Neighbor = copiedNeighbor;
           }
         }
 
         // Nothing visible yielded geometry: no mesh and no surfaces to tessellate.
-        if (dictionary.Count == 0 && mesh == null)
+        if (nurbsSurfacesByNode.Count == 0 && mesh == null)
         {
           return null;
         }
       }
 
-      IMesh mesh3 = null;
+      IMesh tessellatedMesh = null;
       using (ProgressTask progressTask = progressState.CreateTask(0.9f))
       {
-        if (dictionary.Count > 0)
+        if (nurbsSurfacesByNode.Count > 0)
         {
           if (tessellatorManager.HasRegisteredTessellators)
           {
-            mesh3 = BuildSimpleMesh(tessellatorManager.Tessellate(dictionary, importDataProcessorSettings.MeshRefinementSettings, materialName, progressState), 0);
+            tessellatedMesh = BuildSimpleMesh(tessellatorManager.Tessellate(nurbsSurfacesByNode, importDataProcessorSettings.MeshRefinementSettings, materialName, progressState), 0);
           }
           else
           {
@@ -207,16 +207,16 @@ namespace Daldarix.Common.Import.Processors
       {
         if (mesh == null)
         {
-          if (mesh3 == null)
+          if (tessellatedMesh == null)
           {
             return null;
           }
 
-          mesh = mesh3;
+          mesh = tessellatedMesh;
         }
-        else if (mesh3 != null)
+        else if (tessellatedMesh != null)
         {
-          MeshCombiner.Assimilate(mesh, mesh3);
+          MeshCombiner.Assimilate(mesh, tessellatedMesh);
         }
 
         // Cleanup may remove everything, for example degenerate faces, so vertices are checked
@@ -244,14 +244,14 @@ namespace Daldarix.Common.Import.Processors
 
         // Normals are built only if the portion has none, and array lengths are aligned before
         // handing the mesh out.
-        IMesh mesh4 = MeshOperator.ComputeMeshPortion(mesh, portion);
-        if (!mesh4.HasNormals)
+        IMesh meshPortion = MeshOperator.ComputeMeshPortion(mesh, portion);
+        if (!meshPortion.HasNormals)
         {
-          MeshOperator.BuildNormals(mesh4);
+          MeshOperator.BuildNormals(meshPortion);
         }
 
-        mesh4.EnforceArrayLengthMatching();
-        return new MeshInstanceInfo(mesh4);
+        meshPortion.EnforceArrayLengthMatching();
+        return new MeshInstanceInfo(meshPortion);
       }
     }
 
@@ -270,19 +270,19 @@ namespace Daldarix.Common.Import.Processors
       Mesh mesh = new Mesh();
       mesh.CreateVertexList(meshData.Vertices.Count);
       mesh.CreateFacesList(meshData.Polygons.Count);
-      foreach (Float4 item in meshData.Vertices)
+      foreach (Float4 vertex in meshData.Vertices)
       {
-        mesh.AddVertex(new Float3(item.X, item.Y, item.Z), false);
+        mesh.AddVertex(new Float3(vertex.X, vertex.Y, vertex.Z), false);
       }
 
       mesh.RecalculateBoundingBox();
-      foreach (PolygonData item2 in meshData.Polygons)
+      foreach (PolygonData polygon in meshData.Polygons)
       {
         // Fan triangulation: an n-gon becomes n-2 triangles sharing the first corner. Polygons
         // with fewer than 3 indices add nothing.
-        for (int i = 2; i < item2.VertexIndices.Count; i++)
+        for (int i = 2; i < polygon.VertexIndices.Count; i++)
         {
-          mesh.AddTriangle(new Int3(item2.VertexIndices[0], item2.VertexIndices[i - 1], item2.VertexIndices[i]));
+          mesh.AddTriangle(new Int3(polygon.VertexIndices[0], polygon.VertexIndices[i - 1], polygon.VertexIndices[i]));
         }
       }
 
@@ -293,36 +293,36 @@ namespace Daldarix.Common.Import.Processors
         // the vertex list. Other mapping modes are dropped.
         if ((geometryLayerData.Normals != null) && (geometryLayerData.Normals.MappingMode == LayerMappingModeType.ControlPoint))
         {
-          List<Float4> list = new List<Float4>();
-          CopyResolvedLayerElementDataToList(geometryLayerData.Normals, list);
-          mesh.CreateNormalList(list.Count);
-          foreach (Float4 item3 in list)
+          List<Float4> normals = new List<Float4>();
+          CopyResolvedLayerElementDataToList(geometryLayerData.Normals, normals);
+          mesh.CreateNormalList(normals.Count);
+          foreach (Float4 normal in normals)
           {
-            mesh.AddNormal(new Float3(item3.X, item3.Y, item3.Z));
+            mesh.AddNormal(new Float3(normal.X, normal.Y, normal.Z));
           }
         }
 
         if ((geometryLayerData.Tangents != null) && (geometryLayerData.Tangents.MappingMode == LayerMappingModeType.ControlPoint))
         {
-          List<Float4> list2 = new List<Float4>();
-          CopyResolvedLayerElementDataToList(geometryLayerData.Tangents, list2);
-          mesh.CreateTangentList(list2.Count);
-          foreach (Float4 item4 in list2)
+          List<Float4> tangents = new List<Float4>();
+          CopyResolvedLayerElementDataToList(geometryLayerData.Tangents, tangents);
+          mesh.CreateTangentList(tangents.Count);
+          foreach (Float4 tangent in tangents)
           {
-            mesh.AddTangent(new Float3(item4.X, item4.Y, item4.Z));
+            mesh.AddTangent(new Float3(tangent.X, tangent.Y, tangent.Z));
           }
         }
 
         if ((geometryLayerData.TextureCoordinates != null) && (geometryLayerData.TextureCoordinates.MappingMode == LayerMappingModeType.ControlPoint))
         {
-          List<Float2> list3 = new List<Float2>();
-          CopyResolvedLayerElementDataToList(geometryLayerData.TextureCoordinates, list3);
-          int num = mesh.TextureCoordinates.CreateTextureCoordinateChannel(2);
-          IMeshTextureCoordinateChannel channel = mesh.TextureCoordinates.GetChannel(num);
-          channel.Tex2.Capacity = list3.Count;
-          foreach (Float2 item5 in list3)
+          List<Float2> textureCoordinates = new List<Float2>();
+          CopyResolvedLayerElementDataToList(geometryLayerData.TextureCoordinates, textureCoordinates);
+          int channelIndex = mesh.TextureCoordinates.CreateTextureCoordinateChannel(2);
+          IMeshTextureCoordinateChannel channel = mesh.TextureCoordinates.GetChannel(channelIndex);
+          channel.Tex2.Capacity = textureCoordinates.Count;
+          foreach (Float2 textureCoordinate in textureCoordinates)
           {
-            channel.Tex2.Add(ExchangeBasicTypesConverter.Convert(item5));
+            channel.Tex2.Add(ExchangeBasicTypesConverter.Convert(textureCoordinate));
           }
         }
       }
@@ -351,8 +351,8 @@ namespace Daldarix.Common.Import.Processors
         return null;
       }
 
-      List<Int2> list = new List<Int2>();
-      bool flag = false;
+      List<Int2> polygonRanges = new List<Int2>();
+      bool allPolygonsAdded = false;
       for (int i = 0; i < geometryLayerData.Materials.IndexCount; i++)
       {
         if (geometryLayerData.Materials.GetData(i).Name.Equals(materialName))
@@ -361,16 +361,16 @@ namespace Daldarix.Common.Import.Processors
           {
             // In polygon mapping, material index i belongs to polygon i, so each match adds the
             // one-polygon range [i, i].
-            list.Add(new Int2(i, i));
+            polygonRanges.Add(new Int2(i, i));
             continue;
           }
 
           // In any non-polygon mode a single matching entry selects every polygon; the flag keeps
           // that full range from being added more than once.
-          if (!flag)
+          if (!allPolygonsAdded)
           {
-            list.Add(new Int2(0, meshData.Polygons.Count - 1));
-            flag = true;
+            polygonRanges.Add(new Int2(0, meshData.Polygons.Count - 1));
+            allPolygonsAdded = true;
           }
         }
       }
@@ -378,14 +378,14 @@ namespace Daldarix.Common.Import.Processors
       Mesh mesh = new Mesh();
       mesh.CreateVertexList();
       mesh.CreateFacesList();
-      List<Float4> list2 = new List<Float4>();
-      List<Float4> list3 = new List<Float4>();
-      List<Float2> list4 = new List<Float2>();
-      int index = -1;
-      bool flag2 = (geometryLayerData.Normals != null && geometryLayerData.Normals.MappingMode == LayerMappingModeType.PolygonVertex) ||
+      List<Float4> normals = new List<Float4>();
+      List<Float4> tangents = new List<Float4>();
+      List<Float2> textureCoordinates = new List<Float2>();
+      int textureChannelIndex = -1;
+      bool isPolygonVertexMapped = (geometryLayerData.Normals != null && geometryLayerData.Normals.MappingMode == LayerMappingModeType.PolygonVertex) ||
                    (geometryLayerData.Tangents != null && geometryLayerData.Tangents.MappingMode == LayerMappingModeType.PolygonVertex) ||
                    (geometryLayerData.TextureCoordinates != null && geometryLayerData.TextureCoordinates.MappingMode == LayerMappingModeType.PolygonVertex);
-      if (flag2)
+      if (isPolygonVertexMapped)
       {
         Base.Diagnostics.Log.Debug("Input is mapped by POLYGON_VERTEX, duplicating vertices!");
       }
@@ -399,7 +399,7 @@ namespace Daldarix.Common.Import.Processors
             mesh.CreateNormalList();
           }
 
-          CopyResolvedLayerElementDataToList(geometryLayerData.Normals, list2);
+          CopyResolvedLayerElementDataToList(geometryLayerData.Normals, normals);
         }
       }
 
@@ -412,7 +412,7 @@ namespace Daldarix.Common.Import.Processors
             mesh.CreateTangentList();
           }
 
-          CopyResolvedLayerElementDataToList(geometryLayerData.Tangents, list3);
+          CopyResolvedLayerElementDataToList(geometryLayerData.Tangents, tangents);
         }
       }
 
@@ -422,21 +422,21 @@ namespace Daldarix.Common.Import.Processors
         {
           if (!mesh.HasAnyTextureCoordinates)
           {
-            index = mesh.TextureCoordinates.CreateTextureCoordinateChannel(2);
+            textureChannelIndex = mesh.TextureCoordinates.CreateTextureCoordinateChannel(2);
           }
 
-          CopyResolvedLayerElementDataToList(geometryLayerData.TextureCoordinates, list4);
+          CopyResolvedLayerElementDataToList(geometryLayerData.TextureCoordinates, textureCoordinates);
         }
       }
-      int num = 0;
+      int emittedVertexCount = 0;
       int[] cornerOffsets = new int[meshData.Polygons.Count];
       for (int p = 1; p < cornerOffsets.Length; p++)
       {
         cornerOffsets[p] = cornerOffsets[p - 1] + meshData.Polygons[p - 1].VertexIndices.Count;
       }
 
-      Dictionary<int, int> dictionary = new Dictionary<int, int>();
-      foreach (Int2 item in list)
+      Dictionary<int, int> meshVertexIndices = new Dictionary<int, int>();
+      foreach (Int2 item in polygonRanges)
       {
         for (int i = item.X; i <= item.Y; i++)
         {
@@ -455,87 +455,87 @@ namespace Daldarix.Common.Import.Processors
             // With no per-corner data each source vertex is emitted once and reused through the
             // map. With per-corner data every corner gets its own vertex, so normals, tangents and
             // UVs stay aligned with vertices.
-            if (!flag2 && (dictionary.ContainsKey(vertexIndex)))
+            if (!isPolygonVertexMapped && (meshVertexIndices.ContainsKey(vertexIndex)))
             {
               continue;
             }
 
-            if (!flag2 && !dictionary.ContainsKey(vertexIndex))
+            if (!isPolygonVertexMapped && !meshVertexIndices.ContainsKey(vertexIndex))
             {
-              dictionary.Add(vertexIndex, mesh.Vertices.Count);
+              meshVertexIndices.Add(vertexIndex, mesh.Vertices.Count);
             }
 
-            Float4 float3 = meshData.Vertices[vertexIndex];
-            mesh.AddVertex(new Float3(float3.X, float3.Y, float3.Z), false);
+            Float4 vertex = meshData.Vertices[vertexIndex];
+            mesh.AddVertex(new Float3(vertex.X, vertex.Y, vertex.Z), false);
             // The guards compare against the source vertex index even in PolygonVertex mode, where
             // the list is read at the polygon corner index instead. An attribute is skipped whenever the list is
             // shorter than that source index.
-            if (list2.Count > vertexIndex)
+            if (normals.Count > vertexIndex)
             {
               if (geometryLayerData.Normals.MappingMode == LayerMappingModeType.ControlPoint)
               {
-                Float4 float4 = list2[vertexIndex];
-                mesh.AddNormal(new Float3(float4.X, float4.Y, float4.Z));
+                Float4 normal = normals[vertexIndex];
+                mesh.AddNormal(new Float3(normal.X, normal.Y, normal.Z));
               }
               else if (geometryLayerData.Normals.MappingMode == LayerMappingModeType.PolygonVertex)
               {
-                Float4 float5 = list2[corner];
-                mesh.AddNormal(new Float3(float5.X, float5.Y, float5.Z));
+                Float4 normal = normals[corner];
+                mesh.AddNormal(new Float3(normal.X, normal.Y, normal.Z));
               }
             }
 
-            if (list3.Count > vertexIndex)
+            if (tangents.Count > vertexIndex)
             {
               if (geometryLayerData.Tangents.MappingMode == LayerMappingModeType.ControlPoint)
               {
-                Float4 float6 = list3[vertexIndex];
-                mesh.AddTangent(new Float3(float6.X, float6.Y, float6.Z));
+                Float4 tangent = tangents[vertexIndex];
+                mesh.AddTangent(new Float3(tangent.X, tangent.Y, tangent.Z));
               }
               else if (geometryLayerData.Tangents.MappingMode == LayerMappingModeType.PolygonVertex)
               {
-                Float4 float7 = list3[corner];
-                mesh.AddTangent(new Float3(float7.X, float7.Y, float7.Z));
+                Float4 tangent = tangents[corner];
+                mesh.AddTangent(new Float3(tangent.X, tangent.Y, tangent.Z));
               }
             }
 
-            if (list4.Count > vertexIndex)
+            if (textureCoordinates.Count > vertexIndex)
             {
-              IMeshTextureCoordinateChannel channel = mesh.TextureCoordinates.GetChannel(index);
+              IMeshTextureCoordinateChannel channel = mesh.TextureCoordinates.GetChannel(textureChannelIndex);
               if (geometryLayerData.TextureCoordinates.MappingMode == LayerMappingModeType.ControlPoint)
               {
-                Float2 float8 = list4[vertexIndex];
-                channel.Tex2.Add(ExchangeBasicTypesConverter.Convert(float8));
+                Float2 textureCoordinate = textureCoordinates[vertexIndex];
+                channel.Tex2.Add(ExchangeBasicTypesConverter.Convert(textureCoordinate));
               }
               else if (geometryLayerData.TextureCoordinates.MappingMode == LayerMappingModeType.PolygonVertex)
               {
-                Float2 float9 = list4[corner];
-                channel.Tex2.Add(ExchangeBasicTypesConverter.Convert(float9));
+                Float2 textureCoordinate = textureCoordinates[corner];
+                channel.Tex2.Add(ExchangeBasicTypesConverter.Convert(textureCoordinate));
               }
             }
 
-            num++;
+            emittedVertexCount++;
             corner++;
           }
 
-          if (!flag2)
+          if (!isPolygonVertexMapped)
           {
             // Fan triangulation around the first corner, through the remapped indices: a 5-gon
             // gives 3 triangles. This assumes convex polygons.
             for (int i2 = 2; i2 < polygonData.VertexIndices.Count; i2++)
             {
-              mesh.AddTriangle(new Int3(dictionary[polygonData.VertexIndices[0]],
-                                        dictionary[polygonData.VertexIndices[i2 - 1]],
-                                        dictionary[polygonData.VertexIndices[i2]]));
+              mesh.AddTriangle(new Int3(meshVertexIndices[polygonData.VertexIndices[0]],
+                                        meshVertexIndices[polygonData.VertexIndices[i2 - 1]],
+                                        meshVertexIndices[polygonData.VertexIndices[i2]]));
             }
           }
           else
           {
             // Vertices here are duplicated per polygon corner, so this polygon's corners are the
-            // last VertexIndices.Count entries, ending at num. Fan from the first of them: 4
-            // corners with num = 10 gives (6,7,8) and (6,8,9).
-            for (int i2 = num - polygonData.VertexIndices.Count + 2; i2 < num; i2++)
+            // last VertexIndices.Count entries, ending at emittedVertexCount. Fan from the first of them: 4
+            // corners with emittedVertexCount = 10 gives (6,7,8) and (6,8,9).
+            for (int i2 = emittedVertexCount - polygonData.VertexIndices.Count + 2; i2 < emittedVertexCount; i2++)
             {
-              mesh.AddTriangle(new Int3(num - polygonData.VertexIndices.Count, i2 - 1, i2));
+              mesh.AddTriangle(new Int3(emittedVertexCount - polygonData.VertexIndices.Count, i2 - 1, i2));
             }
           }
         }
@@ -568,13 +568,13 @@ namespace Daldarix.Common.Import.Processors
     /// </summary>
     private static Matrix34 ComputeGeometryTransformationMatrix(SceneNodeId sceneNodeId, IImportDataSource importDataSource)
     {
-      Matrix34 matrix = CalculateModelSpaceMatrix(sceneNodeId, importDataSource);
-      Matrix34 matrix2 = CalculateMeshOffsetMatrix(sceneNodeId, importDataSource);
-      SceneNodeId sceneNodeId2 = FindAncestorPartRoot(sceneNodeId, importDataSource);
-      Matrix34 matrix3 = CalculateModelSpaceMatrix(sceneNodeId2, importDataSource);
+      Matrix34 modelSpaceMatrix = CalculateModelSpaceMatrix(sceneNodeId, importDataSource);
+      Matrix34 meshOffsetMatrix = CalculateMeshOffsetMatrix(sceneNodeId, importDataSource);
+      SceneNodeId partRootId = FindAncestorPartRoot(sceneNodeId, importDataSource);
+      Matrix34 partRootMatrix = CalculateModelSpaceMatrix(partRootId, importDataSource);
       // Offset, then the node's full model transform, then the inverse of the part root's model
       // transform, so geometry ends up relative to its part root rather than the scene root.
-      return matrix2 * matrix * matrix3.Invert();
+      return meshOffsetMatrix * modelSpaceMatrix * partRootMatrix.Invert();
     }
 
     /// <summary>
@@ -585,27 +585,27 @@ namespace Daldarix.Common.Import.Processors
     /// <returns>The model-space transformation matrix.</returns>
     private static Matrix34 CalculateModelSpaceMatrix(SceneNodeId sceneNodeId, IImportDataSource importDataSource)
     {
-      Matrix34 identity = Matrix34.Identity;
-      SceneNodeId sceneNodeId2 = sceneNodeId;
+      Matrix34 modelSpaceMatrix = Matrix34.Identity;
+      SceneNodeId currentId = sceneNodeId;
       // Walks from the node up to the root, multiplying each inheritable local matrix; nodes
       // without transformation data contribute identity.
       while (true)
       {
-        SceneNodeData data = importDataSource.GetData(sceneNodeId2);
+        SceneNodeData data = importDataSource.GetData(currentId);
         if (data.LocalTransformationData != null)
         {
-          identity *= ExchangeBasicTypesConverter.Convert(data.LocalTransformationData.InheritableTransformationMatrix.DefaultValue);
+          modelSpaceMatrix *= ExchangeBasicTypesConverter.Convert(data.LocalTransformationData.InheritableTransformationMatrix.DefaultValue);
         }
 
-        if (sceneNodeId2.IsRoot)
+        if (currentId.IsRoot)
         {
           break;
         }
 
-        sceneNodeId2 = sceneNodeId2.CreateParentId();
+        currentId = currentId.CreateParentId();
       }
 
-      return identity;
+      return modelSpaceMatrix;
     }
 
     /// <summary>
@@ -616,27 +616,27 @@ namespace Daldarix.Common.Import.Processors
     /// <returns>Returns true if the scene node and all its ancestors are visible, otherwise false.</returns>
     private static bool IsSceneNodeIdHierarchyVisible(SceneNodeId sceneNodeId, IDictionary<SceneNodeId, SceneNodeData> dataDict)
     {
-      SceneNodeId sceneNodeId2 = sceneNodeId;
+      SceneNodeId currentId = sceneNodeId;
       while (true)
       {
         // Ancestors not among the requested nodes are treated as visible, so only the requested
         // set can hide a node. Null data counts as hidden.
-        if (!dataDict.TryGetValue(sceneNodeId2, out var value))
+        if (!dataDict.TryGetValue(currentId, out var nodeData))
         {
           return true;
         }
 
-        if (value == null || !value.IsVisible.DefaultValue)
+        if (nodeData == null || !nodeData.IsVisible.DefaultValue)
         {
           break;
         }
 
-        if (sceneNodeId2.IsRoot)
+        if (currentId.IsRoot)
         {
           return true;
         }
 
-        sceneNodeId2 = sceneNodeId2.CreateParentId();
+        currentId = currentId.CreateParentId();
       }
 
       return false;
@@ -670,23 +670,23 @@ namespace Daldarix.Common.Import.Processors
     {
       // Without CreateAllTransformData only nodes with animation data count as part roots.
       // Otherwise any node with transformation data does. The root is the fallback.
-      for (SceneNodeId sceneNodeId2 = sceneNodeId; sceneNodeId2 != null; sceneNodeId2 = sceneNodeId2.CreateParentId())
+      for (SceneNodeId currentId = sceneNodeId; currentId != null; currentId = currentId.CreateParentId())
       {
-        SceneNodeData data = importDataSource.GetData(sceneNodeId2);
-        bool flag = data.LocalTransformationData != null;
-        if (!importDataSource.Info.CreateAllTransformData && flag)
+        SceneNodeData data = importDataSource.GetData(currentId);
+        bool isPartRoot = data.LocalTransformationData != null;
+        if (!importDataSource.Info.CreateAllTransformData && isPartRoot)
         {
-          flag = data.LocalTransformationData.ContainsAnimationData;
+          isPartRoot = data.LocalTransformationData.ContainsAnimationData;
         }
 
-        if (flag)
+        if (isPartRoot)
         {
-          return sceneNodeId2;
+          return currentId;
         }
 
-        if (sceneNodeId2.IsRoot)
+        if (currentId.IsRoot)
         {
-          return sceneNodeId2;
+          return currentId;
         }
       }
 
@@ -718,13 +718,13 @@ namespace Daldarix.Common.Import.Processors
       {
         for (int l = 0; l < nurbsSurfaceDataIn.CvCountV; l++)
         {
-          Base.Types.Float4 a = ExchangeBasicTypesConverter.Convert(nurbsSurfaceDataIn.GetCv(k, l));
-          Float3 result = matrix.Transform3x3(new Float3(a.x, a.y, a.z));
+          Base.Types.Float4 cv = ExchangeBasicTypesConverter.Convert(nurbsSurfaceDataIn.GetCv(k, l));
+          Float3 result = matrix.Transform3x3(new Float3(cv.x, cv.y, cv.z));
           result.X += d.X;
           result.Y += d.Y;
           result.Z += d.Z;
-          Base.Types.Float4 a2 = new Base.Types.Float4(result.X, result.Y, result.Z, a.W);
-          nurbsSurfaceData.SetCv(k, l, ExchangeBasicTypesConverter.Convert(a2));
+          Base.Types.Float4 transformedCv = new Base.Types.Float4(result.X, result.Y, result.Z, cv.W);
+          nurbsSurfaceData.SetCv(k, l, ExchangeBasicTypesConverter.Convert(transformedCv));
         }
       }
 
@@ -770,13 +770,13 @@ namespace Daldarix.Common.Import.Processors
           if (geometryLayerDatum.Normals != null && geometryLayerDatum.Normals.Data != null)
           {
             geometryLayerData.Normals = new LayerElementData<Float4>(geometryLayerDatum.Normals.MappingMode, geometryLayerDatum.Normals.ReferenceMode);
-            for (int num = 0; num < geometryLayerDatum.Normals.Data.Count; num++)
+            for (int normalIndex = 0; normalIndex < geometryLayerDatum.Normals.Data.Count; normalIndex++)
             {
-              Base.Types.Float4 a3 = ExchangeBasicTypesConverter.Convert(geometryLayerDatum.Normals.Data[num]);
+              Base.Types.Float4 normal = ExchangeBasicTypesConverter.Convert(geometryLayerDatum.Normals.Data[normalIndex]);
               // Normals and tangents go through the full transform, including translation and any
               // non-uniform scale. They are not renormalised.
-              Base.Types.Float4 after = transformationMatrix.Transform(a3);
-              geometryLayerData.Normals.Data.Add(ExchangeBasicTypesConverter.Convert(after));
+              Base.Types.Float4 transformedNormal = transformationMatrix.Transform(normal);
+              geometryLayerData.Normals.Data.Add(ExchangeBasicTypesConverter.Convert(transformedNormal));
             }
 
             if (geometryLayerDatum.Normals.DataIndices != null)
@@ -791,11 +791,11 @@ namespace Daldarix.Common.Import.Processors
           if (geometryLayerDatum.Tangents != null && geometryLayerDatum.Tangents.Data != null)
           {
             geometryLayerData.Tangents = new LayerElementData<Float4>(geometryLayerDatum.Tangents.MappingMode, geometryLayerDatum.Tangents.ReferenceMode);
-            for (int num2 = 0; num2 < geometryLayerDatum.Tangents.Data.Count; num2++)
+            for (int tangentIndex = 0; tangentIndex < geometryLayerDatum.Tangents.Data.Count; tangentIndex++)
             {
-              Base.Types.Float4 a4 = ExchangeBasicTypesConverter.Convert(geometryLayerDatum.Tangents.Data[num2]);
-              Base.Types.Float4 after2 = transformationMatrix.Transform(a4);
-              geometryLayerData.Tangents.Data.Add(ExchangeBasicTypesConverter.Convert(after2));
+              Base.Types.Float4 tangent = ExchangeBasicTypesConverter.Convert(geometryLayerDatum.Tangents.Data[tangentIndex]);
+              Base.Types.Float4 transformedTangent = transformationMatrix.Transform(tangent);
+              geometryLayerData.Tangents.Data.Add(ExchangeBasicTypesConverter.Convert(transformedTangent));
             }
 
             if (geometryLayerDatum.Tangents.DataIndices != null)
@@ -892,30 +892,30 @@ namespace Daldarix.Common.Import.Processors
     /// </summary>
     private static bool UsesConsistentSymmetrySetting(IDictionary<SceneNodeId, SceneNodeData> dataDictionary, out Plane symmetryPlane)
     {
-      int num = 0;
-      int num2 = 0;
+      int geometryCount = 0;
+      int symmetricCount = 0;
       Daldarix.Exchange.Common.Types.Plane plane = null;
-      bool flag = false;
+      bool planesDiffer = false;
       foreach (SceneNodeId key in dataDictionary.Keys)
       {
         SceneNodeData sceneNodeData = dataDictionary[key];
         if (sceneNodeData.NurbsSurfaceData != null)
         {
-          num++;
+          geometryCount++;
           if (sceneNodeData.NurbsSurfaceData.ApplySymmetry)
           {
             // The first symmetric entry sets the reference plane; later ones are compared to it
             // with Equals, so planes that differ only by rounding count as inconsistent.
-            if (num2 == 0)
+            if (symmetricCount == 0)
             {
               plane = sceneNodeData.NurbsSurfaceData.SymmetryPlane;
             }
             else if (!sceneNodeData.NurbsSurfaceData.SymmetryPlane.Equals(plane))
             {
-              flag = true;
+              planesDiffer = true;
             }
 
-            num2++;
+            symmetricCount++;
           }
         }
 
@@ -924,43 +924,43 @@ namespace Daldarix.Common.Import.Processors
           continue;
         }
 
-        num++;
+        geometryCount++;
         if (sceneNodeData.MeshData.ApplySymmetry)
         {
-          if (num2 == 0)
+          if (symmetricCount == 0)
           {
             plane = sceneNodeData.MeshData.SymmetryPlane;
           }
           else if (!sceneNodeData.MeshData.SymmetryPlane.Equals(plane))
           {
-            flag = true;
+            planesDiffer = true;
           }
 
-          num2++;
+          symmetricCount++;
         }
       }
 
       symmetryPlane = plane != null ? ExchangeBasicTypesConverter.Convert(plane) : null;
-      return !flag && num == num2;
+      return !planesDiffer && geometryCount == symmetricCount;
     }
 
     private static Matrix34 BuildFlipMatrix(Daldarix.Exchange.Common.Types.Plane symmetryPlane)
     {
-      Matrix34 identity = Matrix34.Identity;
-      Float3 float3 = -ExchangeBasicTypesConverter.Convert(symmetryPlane.Normal);
-      identity.a.X = 1f - (2f * float3.X * float3.X);
-      identity.b.X = -2f * float3.X * float3.Y;
-      identity.c.X = -2f * float3.X * float3.Z;
-      identity.d.X = 2f * symmetryPlane.Distance * float3.X;
-      identity.a.Y = -2f * float3.Y * float3.X;
-      identity.b.Y = 1f - (2f * float3.Y * float3.Y);
-      identity.c.Y = -2f * float3.Y * float3.Z;
-      identity.d.Y = 2f * symmetryPlane.Distance * float3.Y;
-      identity.a.Z = -2f * float3.Z * float3.X;
-      identity.b.Z = -2f * float3.Z * float3.Y;
-      identity.c.Z = 1f - (2f * float3.Z * float3.Z);
-      identity.d.Z = 2f * symmetryPlane.Distance * float3.Z;
-      return identity;
+      Matrix34 flipMatrix = Matrix34.Identity;
+      Float3 normal = -ExchangeBasicTypesConverter.Convert(symmetryPlane.Normal);
+      flipMatrix.a.X = 1f - (2f * normal.X * normal.X);
+      flipMatrix.b.X = -2f * normal.X * normal.Y;
+      flipMatrix.c.X = -2f * normal.X * normal.Z;
+      flipMatrix.d.X = 2f * symmetryPlane.Distance * normal.X;
+      flipMatrix.a.Y = -2f * normal.Y * normal.X;
+      flipMatrix.b.Y = 1f - (2f * normal.Y * normal.Y);
+      flipMatrix.c.Y = -2f * normal.Y * normal.Z;
+      flipMatrix.d.Y = 2f * symmetryPlane.Distance * normal.Y;
+      flipMatrix.a.Z = -2f * normal.Z * normal.X;
+      flipMatrix.b.Z = -2f * normal.Z * normal.Y;
+      flipMatrix.c.Z = 1f - (2f * normal.Z * normal.Z);
+      flipMatrix.d.Z = 2f * symmetryPlane.Distance * normal.Z;
+      return flipMatrix;
     }
   }
 }
