@@ -29,10 +29,10 @@ public class AssetImporter : IAssetImporter
 		Dictionary<IAssetHandle, object> resultDictionary = new Dictionary<IAssetHandle, object>();
 		// Meshes are sorted by scene node count, largest first, so the heaviest work starts early
 		// when running in parallel.
-		List<ImportedMeshHandle> list = (from m in assetRequestQueue.OfType<ImportedMeshHandle>()
+		List<ImportedMeshHandle> meshHandles = (from m in assetRequestQueue.OfType<ImportedMeshHandle>()
 			orderby m.SceneNodeIds.Count descending
 			select m).ToList();
-		List<IAssetHandle> list2 = assetRequestQueue.Where((IAssetHandle asset) => !(asset is ImportedMeshHandle)).ToList();
+		List<IAssetHandle> nonMeshHandles = assetRequestQueue.Where((IAssetHandle asset) => !(asset is ImportedMeshHandle)).ToList();
 		using (ProgressTask task = progressState.CreateTask(0.9f, ImportResource.AssetImporter_Processing_geometry_ProgressState))
 		{
 			// The parallel path is taken only for a ProcessedMeshAcquisitionStrategy with
@@ -43,9 +43,9 @@ public class AssetImporter : IAssetImporter
 				// Workers report to a dummy progress manager. Overall progress comes only from the
 				// shared task, weighted by scene node count.
 				DummyProgressManager managerParallel = new DummyProgressManager();
-				int numWorkItemsTotal = list.Sum((ImportedMeshHandle m) => m.SceneNodeIds.Count);
+				int numWorkItemsTotal = meshHandles.Sum((ImportedMeshHandle m) => m.SceneNodeIds.Count);
 				int numWorkItemsDone = 0;
-				Parallel.ForEach(Partitioner.Create(list), delegate(ImportedMeshHandle meshAssetHandle)
+				Parallel.ForEach(Partitioner.Create(meshHandles), delegate(ImportedMeshHandle meshAssetHandle)
 				{
 					using (IProgressState state = managerParallel.CreateJob(ImportResource.AssetImporter_Parallel_geometry_worker_ProgressState))
 					{
@@ -59,11 +59,11 @@ public class AssetImporter : IAssetImporter
 								resultDictionary.Add(meshAssetHandle, value);
 							}
 						}
-						catch (Exception value2)
+						catch (Exception exception)
 						{
 							lock (resultDictionary)
 							{
-								resultDictionary.Add(meshAssetHandle, value2);
+								resultDictionary.Add(meshAssetHandle, exception);
 							}
 						}
 						finally
@@ -83,17 +83,17 @@ public class AssetImporter : IAssetImporter
 			else
 			{
 				Log.Debug("Requesting geometry (non-parallel)...");
-				foreach (ImportedMeshHandle item in list)
+				foreach (ImportedMeshHandle meshHandle in meshHandles)
 				{
 					try
 					{
 						// In the sequential path each mesh reports to the caller's progress state
 						// directly rather than to the geometry task.
-						resultDictionary.Add(item, ImportAsset(item, acquisitionStrategy, importSession, progressState));
+						resultDictionary.Add(meshHandle, ImportAsset(meshHandle, acquisitionStrategy, importSession, progressState));
 					}
-					catch (Exception value3)
+					catch (Exception exception)
 					{
-						resultDictionary.Add(item, value3);
+						resultDictionary.Add(meshHandle, exception);
 					}
 				}
 			}
@@ -102,26 +102,26 @@ public class AssetImporter : IAssetImporter
 		using (ProgressTask progressTask = progressState.CreateTask(1f, ImportResource.AssetImporter_Importing_assets_ProgressState))
 		{
 			int assetIndex = 0;
-			foreach (IAssetHandle item2 in list2)
+			foreach (IAssetHandle assetHandle in nonMeshHandles)
 			{
 				// Each non-mesh asset gets a sub-task numbered by its 1-based position out of the
 				// total count.
-				using (progressState.CreateTask(++assetIndex, list2.Count))
+				using (progressState.CreateTask(++assetIndex, nonMeshHandles.Count))
 				{
 					try
 					{
-						if (IsAssetImportable(item2))
+						if (IsAssetImportable(assetHandle))
 						{
-							resultDictionary.Add(item2, ImportAsset(item2, acquisitionStrategy, importSession, progressState));
+							resultDictionary.Add(assetHandle, ImportAsset(assetHandle, acquisitionStrategy, importSession, progressState));
 						}
 						else
 						{
-							resultDictionary.Add(item2, null);
+							resultDictionary.Add(assetHandle, null);
 						}
 					}
-					catch (Exception value4)
+					catch (Exception exception)
 					{
-						resultDictionary.Add(item2, value4);
+						resultDictionary.Add(assetHandle, exception);
 					}
 				}
 			}
