@@ -89,36 +89,34 @@ public class TextureBuilder
 			TextureUsage = textureUsage,
 			TextureSettings = new TextureSettings()
 		};
-		InventoryTextureDataModel inventoryTextureDataModel2 = inventoryTextureDataModel;
-		CopyFromTextureDataToTextureSettings(textureData, inventoryTextureDataModel2.TextureSettings);
+		CopyFromTextureDataToTextureSettings(textureData, inventoryTextureDataModel.TextureSettings);
 		// A bump map is converted only when its file exists locally. Otherwise the source URI is
 		// referenced as is and DoNormalMapConversion stays as copied from the scene data.
 		if (textureData.DoNormalMapConversion && File.Exists(textureData.Source.LocalPath))
 		{
-			inventoryTextureDataModel2.AssetHandle = ConvertBumpToNormal(textureData);
+			inventoryTextureDataModel.AssetHandle = ConvertBumpToNormal(textureData);
 			// The stored image is already a normal map, so the flag is cleared to stop it being
 			// converted a second time downstream.
-			inventoryTextureDataModel2.TextureSettings.DoNormalMapConversion = false;
+			inventoryTextureDataModel.TextureSettings.DoNormalMapConversion = false;
 		}
 		else
 		{
-			UriImageHandle uriImageHandle = new UriImageHandle
+			inventoryTextureDataModel.AssetHandle = new UriImageHandle
 			{
 				Uri = textureData.Source
 			};
-			inventoryTextureDataModel2.AssetHandle = uriImageHandle;
 		}
 		// Image files whose extension maps to an HDR output format get RGBE expansion and a
 		// red/blue swap. TileT = -1 with ShiftT = 1 flips the image vertically: v' = 1 - v, so v =
 		// 0.25 samples at 0.75.
 		if (FileExtensionAttribute.GetEnumValueFromExtension<ImageOutputFormats>(Path.GetExtension(UriOperations.ExtractFilenameWithoutPath(textureData.Source))).IsHDR())
 		{
-			inventoryTextureDataModel2.TextureOperations.EnableRGBEExpansion = true;
-			inventoryTextureDataModel2.TextureOperations.FlipRB = true;
-			inventoryTextureDataModel2.TextureOperations.TileT = -1f;
-			inventoryTextureDataModel2.TextureOperations.ShiftT = 1f;
+			inventoryTextureDataModel.TextureOperations.EnableRGBEExpansion = true;
+			inventoryTextureDataModel.TextureOperations.FlipRB = true;
+			inventoryTextureDataModel.TextureOperations.TileT = -1f;
+			inventoryTextureDataModel.TextureOperations.ShiftT = 1f;
 		}
-		return inventoryTextureDataModel2;
+		return inventoryTextureDataModel;
 	}
 
 	private IAssetHandle ConvertBumpToNormal(TextureData textureData)
@@ -128,13 +126,13 @@ public class TextureBuilder
 		// map share the same temp file, even if their TextureData settings differ.
 		if (!BumpMapsConverted.ContainsKey(textureData.Source))
 		{
-			Exchange.Imaging.Types.Image image = imageManager.LoadImage(textureData.Source.LocalPath, new DummyProgressState());
-			Exchange.Imaging.Types.Image image2 = new Exchange.Imaging.Types.Image
+			Exchange.Imaging.Types.Image bumpImage = imageManager.LoadImage(textureData.Source.LocalPath, new DummyProgressState());
+			Exchange.Imaging.Types.Image normalImage = new Exchange.Imaging.Types.Image
 			{
 				PrimaryImageBuffer = new ImageBuffer
 				{
-					Width = image.Width,
-					Height = image.Height,
+					Width = bumpImage.Width,
+					Height = bumpImage.Height,
 					Format = ImageBufferFormat.ARGB32F
 				}
 			};
@@ -142,11 +140,11 @@ public class TextureBuilder
 			imageConversionComputeExecutor.Setup(Daldarix.Common.Interfaces.Image.TextureImageConversion.TextureMappingImageConversion.ConvertBumpToNormal);
 			// The destination buffer is Float4 and has the source's size. The NormalizeVector
 			// conversion writes into it with sRGB output enabled.
-			imageConversionComputeExecutor.Execute(image, image2, shaderConstants: new Dictionary<string, object>());
+			imageConversionComputeExecutor.Execute(bumpImage, normalImage, shaderConstants: new Dictionary<string, object>());
 			// The output keeps the source's base name and extension with "_normal" appended, so
 			// "wall.png" becomes "wall_normal.png" inside a freshly generated temp path.
 			string path = Path.Combine(tempDirectoryManager.GenerateTempPath(), Path.GetFileNameWithoutExtension(textureData.Source.LocalPath) + "_normal" + Path.GetExtension(textureData.Source.LocalPath));
-			imageManager.SaveImage(image2, path, 1f, new DummyProgressState());
+			imageManager.SaveImage(normalImage, path, 1f, new DummyProgressState());
 			uri = new Uri(path);
 			BumpMapsConverted.Add(textureData.Source, uri);
 		}
