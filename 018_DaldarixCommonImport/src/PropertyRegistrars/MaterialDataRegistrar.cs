@@ -608,8 +608,8 @@ namespace Daldarix.Common.Import.PropertyRegistrars
 
             // This line uses a null-conditional call, but the early return at the top means
             // materialToInitialize is never null here.
-            Color3F scolor2 = AnimatableValueRegistrar.RegisterAnimationDataForColor3F(propertyDictionaries, materialData.SubSurfaceColor, "Material-subSurfaceColor");
-              materialToInitialize?.SetValue("subsurfaceColor", scolor2);
+            Color3F subsurfaceColor = AnimatableValueRegistrar.RegisterAnimationDataForColor3F(propertyDictionaries, materialData.SubSurfaceColor, "Material-subSurfaceColor");
+              materialToInitialize?.SetValue("subsurfaceColor", subsurfaceColor);
         }
     }
 }
