@@ -800,9 +800,9 @@ namespace Daldarix.Common.Import.Processors
 
             if (geometryLayerDatum.Tangents.DataIndices != null)
             {
-              foreach (int dataIndex2 in geometryLayerDatum.Tangents.DataIndices)
+              foreach (int dataIndex in geometryLayerDatum.Tangents.DataIndices)
               {
-                geometryLayerData.Tangents.DataIndices.Add(dataIndex2);
+                geometryLayerData.Tangents.DataIndices.Add(dataIndex);
               }
             }
           }
@@ -810,18 +810,18 @@ namespace Daldarix.Common.Import.Processors
           if (geometryLayerDatum.Groups != null && geometryLayerDatum.Groups.Data != null)
           {
             geometryLayerData.Groups = new LayerElementData<GroupData>(geometryLayerDatum.Groups.MappingMode, geometryLayerDatum.Groups.ReferenceMode);
-            foreach (GroupData datum in geometryLayerDatum.Groups.Data)
+            foreach (GroupData groupData in geometryLayerDatum.Groups.Data)
             {
               // Groups are copied by name only; materials, UVs and colours share the source
               // element objects.
-              geometryLayerData.Groups.Data.Add(new GroupData { Name = datum.Name });
+              geometryLayerData.Groups.Data.Add(new GroupData { Name = groupData.Name });
             }
 
             if (geometryLayerDatum.Groups.DataIndices != null)
             {
-              foreach (int dataIndex3 in geometryLayerDatum.Groups.DataIndices)
+              foreach (int dataIndex in geometryLayerDatum.Groups.DataIndices)
               {
-                geometryLayerData.Groups.DataIndices.Add(dataIndex3);
+                geometryLayerData.Groups.DataIndices.Add(dataIndex);
               }
             }
           }
@@ -829,16 +829,16 @@ namespace Daldarix.Common.Import.Processors
           if (geometryLayerDatum.Materials != null && geometryLayerDatum.Materials.Data != null)
           {
             geometryLayerData.Materials = new LayerElementData<MaterialData>(geometryLayerDatum.Materials.MappingMode, geometryLayerDatum.Materials.ReferenceMode);
-            foreach (MaterialData datum2 in geometryLayerDatum.Materials.Data)
+            foreach (MaterialData materialData in geometryLayerDatum.Materials.Data)
             {
-              geometryLayerData.Materials.Data.Add(datum2);
+              geometryLayerData.Materials.Data.Add(materialData);
             }
 
             if (geometryLayerDatum.Materials.DataIndices != null)
             {
-              foreach (int dataIndex4 in geometryLayerDatum.Materials.DataIndices)
+              foreach (int dataIndex in geometryLayerDatum.Materials.DataIndices)
               {
-                geometryLayerData.Materials.DataIndices.Add(dataIndex4);
+                geometryLayerData.Materials.DataIndices.Add(dataIndex);
               }
             }
           }
@@ -846,16 +846,16 @@ namespace Daldarix.Common.Import.Processors
           if (geometryLayerDatum.TextureCoordinates != null && geometryLayerDatum.TextureCoordinates.Data != null)
           {
             geometryLayerData.TextureCoordinates = new LayerElementData<Float2>(geometryLayerDatum.TextureCoordinates.MappingMode, geometryLayerDatum.TextureCoordinates.ReferenceMode);
-            foreach (Float2 datum3 in geometryLayerDatum.TextureCoordinates.Data)
+            foreach (Float2 textureCoordinate in geometryLayerDatum.TextureCoordinates.Data)
             {
-              geometryLayerData.TextureCoordinates.Data.Add(datum3);
+              geometryLayerData.TextureCoordinates.Data.Add(textureCoordinate);
             }
 
             if (geometryLayerDatum.TextureCoordinates.DataIndices != null)
             {
-              foreach (int dataIndex5 in geometryLayerDatum.TextureCoordinates.DataIndices)
+              foreach (int dataIndex in geometryLayerDatum.TextureCoordinates.DataIndices)
               {
-                geometryLayerData.TextureCoordinates.DataIndices.Add(dataIndex5);
+                geometryLayerData.TextureCoordinates.DataIndices.Add(dataIndex);
               }
             }
           }
@@ -863,16 +863,16 @@ namespace Daldarix.Common.Import.Processors
           if (geometryLayerDatum.VertexColors != null && geometryLayerDatum.VertexColors.Data != null)
           {
             geometryLayerData.VertexColors = new LayerElementData<Float4>(geometryLayerDatum.VertexColors.MappingMode, geometryLayerDatum.VertexColors.ReferenceMode);
-            foreach (Float4 datum4 in geometryLayerDatum.VertexColors.Data)
+            foreach (Float4 vertexColor in geometryLayerDatum.VertexColors.Data)
             {
-              geometryLayerData.VertexColors.Data.Add(datum4);
+              geometryLayerData.VertexColors.Data.Add(vertexColor);
             }
 
             if (geometryLayerDatum.VertexColors.DataIndices != null)
             {
-              foreach (int dataIndex6 in geometryLayerDatum.VertexColors.DataIndices)
+              foreach (int dataIndex in geometryLayerDatum.VertexColors.DataIndices)
               {
-                geometryLayerData.VertexColors.DataIndices.Add(dataIndex6);
+                geometryLayerData.VertexColors.DataIndices.Add(dataIndex);
               }
             }
           }
