@@ -603,8 +603,7 @@ namespace Daldarix.Common.Import.Processors
         /// </summary>
         private static string GetGroupNameFromUri(Uri uri)
         {
-            var filename = System.IO.Path.GetFileNameWithoutExtension(uri.LocalPath);
-            return filename;
+            return System.IO.Path.GetFileNameWithoutExtension(uri.LocalPath);
         }
 
         private static IImportMappingGroup CreateOrGetGroup(IImportMapping mapping, string groupName)
