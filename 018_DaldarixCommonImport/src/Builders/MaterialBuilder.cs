@@ -231,12 +231,12 @@ namespace Daldarix.Common.Import.Builders
         /// </summary>
         public InventoryTextureDataModel GetCachedTextureSource(TextureData textureData, TextureUsage textureUsage)
         {
-            if (!textureBuilder.TextureSourceCache.TryGetValue(new Tuple<Uri, TextureUsage>(textureData.Source, textureUsage), out var value))
+            if (!textureBuilder.TextureSourceCache.TryGetValue(new Tuple<Uri, TextureUsage>(textureData.Source, textureUsage), out var cachedTexture))
             {
                 return null;
             }
 
-            return value;
+            return cachedTexture;
         }
 
         /// <summary>
