@@ -1,3 +1,4 @@
+using Daldarix.Common.Base.Maths;
 using Daldarix.Common.Base.Types;
 using Daldarix.Common.Graphics.Material;
 using Daldarix.Exchange.Common.Types.Animatable;
@@ -137,11 +138,11 @@ namespace Daldarix.Common.Import.PropertyRegistrars
                 // Roughness is fixed at 1.0 whatever the source holds. RoughnessX and RoughnessY
                 // are registered for animation above, but neither is written to the material.
                 materialToInitialize.SetValue(DsPbrMaterial.RoughnessMapParameterName, 1.0f);
-                // Dividing by 6.2831855f, which is 2π as a float, turns a rotation in radians into
+                // Dividing by 2π as a float turns a rotation in radians into
                 // a fraction of a full turn. For example, 1.5708 (a quarter turn) becomes 0.25,
                 // and 6.2832 becomes 1.0. The animation registered for this parameter above still
                 // carries the undivided source value.
-                materialToInitialize.SetValue(DsPbrMaterial.AnisotropicRotationMapParameterName, anisotropicRotation / 6.2831855f);
+                materialToInitialize.SetValue(DsPbrMaterial.AnisotropicRotationMapParameterName, anisotropicRotation / MathHelpers.M_TWO_PI_F);
             }
         }
 
