@@ -2965,7 +2965,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                 }
             }
 
-            //#070993 need to apply a world size to get appropriate snapping
+            //need to apply a world size to get appropriate snapping
             WorldScale = new Float3(radius, radius, radius);
 
         }
