@@ -279,25 +279,25 @@ namespace Daldarix.Common.DataModel.DataProvider
         {
             if (nodeId != Guid.Empty && fileSubtree.NodeTable.ContainsKey(nodeId))
             {
-                CutPlaneNode CutPlaneNode = (CutPlaneNode)fileSubtree.NodeTable[nodeId];
+                CutPlaneNode cutPlaneNode = (CutPlaneNode)fileSubtree.NodeTable[nodeId];
                 if (!runtimeTable.ContainsKey(nodeId))
                 {//convert and add to the runtime table
                     CutPlaneDataModel newCutPlaneDataModel = new CutPlaneDataModel
                     {
-                        Active = CutPlaneNode.Active,
-                        Enabled = CutPlaneNode.Enabled,
-                        Guid = CutPlaneNode.Guid,
-                        Name = CutPlaneNode.Name,
+                        Active = cutPlaneNode.Active,
+                        Enabled = cutPlaneNode.Enabled,
+                        Guid = cutPlaneNode.Guid,
+                        Name = cutPlaneNode.Name,
 
-                        CapEnabled = CutPlaneNode.CapEnabled,
-                        CapColor = CutPlaneNode.CapColor,
-                        IsBeingSimulated = CutPlaneNode.IsBeingSimulated,
-                        IsLocked = CutPlaneNode.IsLocked,
-                        InstantaneousRotation = CutPlaneNode.InstantaneousRotation,
-                        InstantaneousVelocity = CutPlaneNode.InstantaneousVelocity,
-                        MeshOffset = CutPlaneNode.MeshOffset,
-                        ParentTransformType = CutPlaneNode.ParentTransformType,
-                        Position = CutPlaneNode.Position
+                        CapEnabled = cutPlaneNode.CapEnabled,
+                        CapColor = cutPlaneNode.CapColor,
+                        IsBeingSimulated = cutPlaneNode.IsBeingSimulated,
+                        IsLocked = cutPlaneNode.IsLocked,
+                        InstantaneousRotation = cutPlaneNode.InstantaneousRotation,
+                        InstantaneousVelocity = cutPlaneNode.InstantaneousVelocity,
+                        MeshOffset = cutPlaneNode.MeshOffset,
+                        ParentTransformType = cutPlaneNode.ParentTransformType,
+                        Position = cutPlaneNode.Position
                     };
                     runtimeTable.Add(nodeId, newCutPlaneDataModel);
                 }
@@ -374,7 +374,7 @@ namespace Daldarix.Common.DataModel.DataProvider
                     // The result is not used here. The lookup below works only because each
                     // dispatched converter adds its model to runtimeTable, and it throws
                     // KeyNotFoundException if one does not.
-                    var PositionableDataModel = (PositionableDataModel)ConvertNode(parentTransformNode);
+                    ConvertNode(parentTransformNode);
                 }
                 return runtimeTable[parentTransformGuid] as PositionableDataModel;
             }
