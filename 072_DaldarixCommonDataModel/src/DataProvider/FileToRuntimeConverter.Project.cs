@@ -177,8 +177,7 @@ namespace Daldarix.Common.DataModel.DataProvider
 
                     foreach (var lightSet in ConvertLightSets(sceneNode.Guid))
                     {
-                        var lightSetNodeGuid = lightSet.Guid;
-                        foreach (var light in ConvertLights(lightSetNodeGuid))
+                        foreach (var light in ConvertLights(lightSet.Guid))
                         {
                             var lightNode = fileSubtree.NodeTable[light.Guid] as LightNode;
 
@@ -245,9 +244,8 @@ namespace Daldarix.Common.DataModel.DataProvider
                 }
 
 
-                foreach (var unConvertedModelSet in modelSets) // same as the loop statement, but we already got that data.
+                foreach (var modelSet in modelSets) // same as the loop statement, but we already got that data.
                 {
-                    var modelSet = unConvertedModelSet;
                     var modelSetId = modelSet.Guid;
                     foreach (var modelInstance in ConvertModelInstances(modelSetId))
                     {
@@ -474,8 +472,7 @@ namespace Daldarix.Common.DataModel.DataProvider
 
                 if (runtimeTable.ContainsKey(configNode.CameraGuid))
                 {
-                    var matchingCameraDM = (ICameraDataModel)runtimeTable[configNode.CameraGuid];
-                    config.CameraDataModel = matchingCameraDM;
+                    config.CameraDataModel = (ICameraDataModel)runtimeTable[configNode.CameraGuid];
                 }
                 else
                 {
