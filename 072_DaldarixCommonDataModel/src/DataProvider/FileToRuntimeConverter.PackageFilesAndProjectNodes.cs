@@ -22,16 +22,16 @@ namespace Daldarix.Common.DataModel.DataProvider
         /// Builds a runtime multilayer material from a user material by copying its blend lists and
         /// turning material GUIDs into data models taken from the given set.
         /// </summary>
-        private MultiLayerRuntimeMaterial ConvertMultilayerMaterial(MultiLayerUserMaterial um, IEnumerable<InventoryMaterialDataModel> materials)
+        private MultiLayerRuntimeMaterial ConvertMultilayerMaterial(MultiLayerUserMaterial userMaterial, IEnumerable<InventoryMaterialDataModel> materials)
         {
             var runtimeMaterial = new MultiLayerRuntimeMaterial();
 
-            runtimeMaterial.BlendSequence.AddRange(um.BlendSequence);
-            runtimeMaterial.DestinationBlend.AddRange(um.DestinationBlend);
+            runtimeMaterial.BlendSequence.AddRange(userMaterial.BlendSequence);
+            runtimeMaterial.DestinationBlend.AddRange(userMaterial.DestinationBlend);
             // Each GUID in the sequence is resolved to the matching converted material. A GUID
             // with no match adds null, which keeps the positions aligned with BlendSequence and
             // DestinationBlend. A duplicate GUID adds the same instance again.
-            runtimeMaterial.MaterialSequence.AddRange(um.MaterialSequence.Select((g, i) => materials.Where(m => m.Guid == g).FirstOrDefault()));
+            runtimeMaterial.MaterialSequence.AddRange(userMaterial.MaterialSequence.Select((g, i) => materials.Where(m => m.Guid == g).FirstOrDefault()));
 
             return runtimeMaterial;
         }
@@ -42,7 +42,7 @@ namespace Daldarix.Common.DataModel.DataProvider
             // material; an empty table throws here. Which one is first depends on the dictionary's
             // enumeration order.
             var packageMaterialNode = fileSubtree.NodeTable.Values.Where((node) => node is InventoryMaterialNode).Select((node) => node as InventoryMaterialNode).First();
-            var packgeMaterial = ConvertMaterialNode(packageMaterialNode.Guid);
+            var packageMaterial = ConvertMaterialNode(packageMaterialNode.Guid);
 
             var textures = ConvertInventoryTextures().ToList();
             
@@ -70,15 +70,15 @@ namespace Daldarix.Common.DataModel.DataProvider
                     var animationNode = ConvertAnimationNode(animationNodeGuid);
 
                     // Animations and generic textures from every material are added to
-                    // packgeMaterial, not to the material being walked, so they all gather on the
+                    // packageMaterial, not to the material being walked, so they all gather on the
                     // package material.
-                    packgeMaterial.AddAnimation(animationNode);
+                    packageMaterial.AddAnimation(animationNode);
                 }
 
                 foreach (var textureNodeGuid in originalMaterial.GenericTexturesGuidList)
                 {
                     var textureNode = ConvertTextureNode(textureNodeGuid);
-                    packgeMaterial.Textures.Add(textureNode);
+                    packageMaterial.Textures.Add(textureNode);
 
                 }
             }
@@ -91,9 +91,9 @@ namespace Daldarix.Common.DataModel.DataProvider
                     material.Material = ConvertMultilayerMaterial(multilayerMaterial, materials);
                 // This check follows the multilayer branch, so a material the branch just replaced
                 // is tested again against its new runtime type.
-                if (material.Material is GenericMdlMaterial xaMat)
+                if (material.Material is GenericMdlMaterial simpleMaterial)
                 {
-                    ConvertSimpleTextureNodesToDM(xaMat);
+                    ConvertSimpleTextureNodesToDM(simpleMaterial);
                 }
                     
             }
@@ -104,7 +104,7 @@ namespace Daldarix.Common.DataModel.DataProvider
             runtimeTable.Clear();
 
             // The result is the first converted inventory material, which need not be the same
-            // object as packgeMaterial converted above. An empty list throws.
+            // object as packageMaterial converted above. An empty list throws.
             return materials.First();
         }
 
@@ -424,26 +424,24 @@ namespace Daldarix.Common.DataModel.DataProvider
         {
             foreach (var param in materialDataModel.MaterialParameterItemList)
             {
-                if(param.ParameterValue is SimpleTextureInfoNode stin)
+                if(param.ParameterValue is SimpleTextureInfoNode textureInfoNode)
                 {
-                    var stDm = new SimpleTextureInfo()
+                    param.ParameterValue = new SimpleTextureInfo()
                     {
-                        Image = stin.Image,
-                        Guid = stin.Guid,
-                        RefInventoryTextureGuid = stin.RefInventoryTextureGuid,
-                        ModulatedParameter= stin.ModulatedParameter
+                        Image = textureInfoNode.Image,
+                        Guid = textureInfoNode.Guid,
+                        RefInventoryTextureGuid = textureInfoNode.RefInventoryTextureGuid,
+                        ModulatedParameter= textureInfoNode.ModulatedParameter
                     };
-                    param.ParameterValue = stDm;
                 }
                 // A value replaced just above is now a SimpleTextureInfo, so this check cannot
                 // match it a second time.
-                if(param.ParameterValue is FunctionNode fn)
+                if(param.ParameterValue is FunctionNode functionNode)
                 {
-                    var fDm = new SimpleFunction()
+                    param.ParameterValue = new SimpleFunction()
                     {
-                        FunctionDecl = fn.FunctionDecl,
+                        FunctionDecl = functionNode.FunctionDecl,
                     };
-                    param.ParameterValue = fDm;
                 }
             }
             return null;
