@@ -197,8 +197,7 @@ namespace Daldarix.Common.DataModel.DataModels
         /// <param name="child"></param>
         public static TYPE FindParentOf<TYPE>(this IBaseDataModel root, IBaseDataModel child) where TYPE : class, IBaseDataModel
         {
-            var parent = root.WhoOwns(child) as TYPE;
-            return parent;
+            return root.WhoOwns(child) as TYPE;
         }
 
         /// <summary> 
@@ -1321,7 +1320,7 @@ namespace Daldarix.Common.DataModel.DataModels
         {
             var modelHelpers = context.GetService<IModelHelpers>();
                     
-            TextureCoordinateGenerationEnum mappingType = (TextureCoordinateGenerationEnum)self.DecalCoordinateMapping;
+            TextureCoordinateGenerationEnum mappingType = self.DecalCoordinateMapping;
             switch (mappingType)
             {
                 case TextureCoordinateGenerationEnum.CylindricalLegacy:
@@ -1396,7 +1395,7 @@ namespace Daldarix.Common.DataModel.DataModels
         {
             var modelHelpers = context.GetService<IModelHelpers>();
 
-            TextureCoordinateGenerationEnum mappingType = (TextureCoordinateGenerationEnum)self.DecalCoordinateMapping;
+            TextureCoordinateGenerationEnum mappingType = self.DecalCoordinateMapping;
             switch (mappingType)
             {
                 case TextureCoordinateGenerationEnum.CylindricalLegacy:
