@@ -293,8 +293,7 @@ namespace Daldarix.Common.DataModel.Manage
 			if (this.currentCompositeCommand != null)
 				return false;
 
-			bool canUndo = this.undoRedoStack.CanPopUndo();
-			return canUndo;
+			return this.undoRedoStack.CanPopUndo();
 		}
 		
 		/// <summary> Returns true if we can call redo() </summary>
@@ -303,8 +302,7 @@ namespace Daldarix.Common.DataModel.Manage
 			if (this.currentCompositeCommand != null)
 				return false;
 
-			bool canRedo = this.undoRedoStack.CanPopRedo();
-			return canRedo;
+			return this.undoRedoStack.CanPopRedo();
 		}
 
 		public ICompositeCommandHelper BeginCompositeCommand()
