@@ -158,7 +158,7 @@ namespace Daldarix.Common.DataModel.Base
         /// </returns>
         static string GetPropertyName<TPropertyType>(Expression<Func<TPropertySource, TPropertyType>> expression)
         {
-            LambdaExpression lambda = expression as LambdaExpression;
+            LambdaExpression lambda = expression;
             MemberExpression memberExpression = null;
             // Value-type properties arrive wrapped in a conversion, for example p => p.Count typed
             // as object, so the operand is unwrapped to reach the member.

@@ -147,7 +147,7 @@ namespace Daldarix.Common.DataModel.DataStore
                 var compressionLevel = System.IO.Compression.CompressionLevel.Fastest;
                 
                 if (settings != null)
-                    compressionLevel = (System.IO.Compression.CompressionLevel) settings.ZipCompressionLevel;
+                    compressionLevel = settings.ZipCompressionLevel;
 
                 string packageTempDirectory = null;
 
