@@ -331,8 +331,7 @@ namespace Daldarix.Common.DataModel.DataStore
                     // file lands in Materials\<Guid>\shaders\a\b.
                     moduleRefPath = "\\" + moduleRefPath.Replace("mdl::", null).Replace("::", "\\");
                 }
-                var uriPath = "Materials\\" + assetHandle.Guid + "\\shaders" + moduleRefPath + "\\" + Path.GetFileName((assetHandle as MdlFileHandle).Uri.OriginalString);
-                return uriPath;
+                return "Materials\\" + assetHandle.Guid + "\\shaders" + moduleRefPath + "\\" + Path.GetFileName((assetHandle as MdlFileHandle).Uri.OriginalString);
             }
 
             throw new ApplicationException("Null asset handle or unexpected asset handle type.");

@@ -186,8 +186,7 @@ namespace Daldarix.Common.DataModel.TransformHierarchy
             {
                 var targetMatrix = keyframe.ChannelData.GetMatrix34("Target", Matrix34.Identity);
                 var cameraLookAt = keyframe.ChannelData.GetMatrix34("Position", Matrix34.Identity);
-                var matrix = cameraLookAt.ResolveAimedMatrix(targetMatrix);
-                return matrix;
+                return cameraLookAt.ResolveAimedMatrix(targetMatrix);
             }
             
             return keyframe.ChannelData.GetMatrix34("Position", Matrix34.Identity);
