@@ -51,40 +51,37 @@ namespace Daldarix.Common.DataModel.Project
                 // For simple materials, all of the textures are in the Textures Dictionary...
                 if (inventoryMaterial.DistTextures.ContainsKey(TextureLookupType.Color))
                 {
-                    // This is a direct cast, so a stored value that is not an ITextureWrapper
-                    // throws InvalidCastException. The setters below use "as" instead and get
-                    // null.
-                    texSet.DiffuseSurfaceMap = (ITextureWrapper)inventoryMaterial.DistTextures[TextureLookupType.Color];
+                    texSet.DiffuseSurfaceMap = inventoryMaterial.DistTextures[TextureLookupType.Color];
                 }
                 if (inventoryMaterial.DistTextures.ContainsKey(TextureLookupType.Specular))
                 {
-                    texSet.SpecularSurfaceMap = (ITextureWrapper)inventoryMaterial.DistTextures[TextureLookupType.Specular];
+                    texSet.SpecularSurfaceMap = inventoryMaterial.DistTextures[TextureLookupType.Specular];
                 }
                 if (inventoryMaterial.DistTextures.ContainsKey(TextureLookupType.Metallic))
                 {
-                    texSet.MetallicMap = (ITextureWrapper)inventoryMaterial.DistTextures[TextureLookupType.Metallic];
+                    texSet.MetallicMap = inventoryMaterial.DistTextures[TextureLookupType.Metallic];
                     // On this path the metallic value comes only from the map, because texture
                     // modulation is turned off for it.
                     texSet.MetallicOperations.EnableTextureModulation = false;
                 }
                 if (inventoryMaterial.DistTextures.ContainsKey(TextureLookupType.Roughness))
                 {
-                    texSet.RoughnessMap = (ITextureWrapper)inventoryMaterial.DistTextures[TextureLookupType.Roughness];
+                    texSet.RoughnessMap = inventoryMaterial.DistTextures[TextureLookupType.Roughness];
                     // Modulation is turned off here for the same reason as metallic: only the
                     // roughness map is used.
                     texSet.RoughnessOperations.EnableTextureModulation = false;
                 }
                 if (inventoryMaterial.DistTextures.ContainsKey(TextureLookupType.Alpha))
                 {
-                    texSet.TransparencyMap = (ITextureWrapper)inventoryMaterial.DistTextures[TextureLookupType.Alpha];
+                    texSet.TransparencyMap = inventoryMaterial.DistTextures[TextureLookupType.Alpha];
                 }
                 if (inventoryMaterial.DistTextures.ContainsKey(TextureLookupType.Bump))
                 {
-                    texSet.BumpMap = (ITextureWrapper)inventoryMaterial.DistTextures[TextureLookupType.Bump];
+                    texSet.BumpMap = inventoryMaterial.DistTextures[TextureLookupType.Bump];
                 }
                 if (inventoryMaterial.DistTextures.ContainsKey(TextureLookupType.Anisotropy))
                 {
-                    texSet.AnisotropicMap = (ITextureWrapper)inventoryMaterial.DistTextures[TextureLookupType.Anisotropy];
+                    texSet.AnisotropicMap = inventoryMaterial.DistTextures[TextureLookupType.Anisotropy];
                 }
             }
             else if (inventoryMaterial.Material is DsPbrMaterial)
