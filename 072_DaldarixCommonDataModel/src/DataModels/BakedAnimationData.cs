@@ -88,7 +88,7 @@ namespace Daldarix.Common.DataModel.DataModels
                 ret.SetChannelValue(channelId, lerpValue);
             }
 
-            var tt0 = new Float3();
+            var translation = new Float3();
             // Only the first sample is checked; the following sample must also contain all three
             // rotation channels or GetChannelData throws.
             if (sample0.ContainsChannelData("Position-RotateX") &&
@@ -110,9 +110,9 @@ namespace Daldarix.Common.DataModel.DataModels
                     new Float3(1.0f, 1.0f, 1.0f), rotateZ1.Value, rotateX1.Value, rotateY1.Value));
 
                 var qInterpolated = Quaternion.SlerpCloseAngle(q0, q1, t);
-                Float3 tInterpolated, eInterpolated;
+                Float3 scale, eInterpolated;
                 float eInterpolatedZ;
-                Matrix34.Decompose(qInterpolated.ToMatrix34(), out tt0, out tInterpolated, out eInterpolatedZ,
+                Matrix34.Decompose(qInterpolated.ToMatrix34(), out translation, out scale, out eInterpolatedZ,
                     out eInterpolated.x, out eInterpolated.y);
                 ret.SetChannelValue("Position-RotateX", eInterpolated.x);
                 ret.SetChannelValue("Position-RotateY", eInterpolated.y);
