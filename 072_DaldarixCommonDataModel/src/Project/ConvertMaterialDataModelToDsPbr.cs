@@ -270,7 +270,7 @@ namespace Daldarix.Common.DataModel.Project
                 converted.SetValue("flakeRoughness", aniso.Roughness * 2f);
                 // Dividing by 6.2831855 (2π) turns the legacy rotation, taken as radians, into a
                 // fraction of a full turn; a quarter turn of 1.5708 becomes 0.25.
-                converted.SetValue("anisotropyRotation", (float)(aniso.AnisotropyRotation) / 6.2831855f);               
+                converted.SetValue("anisotropyRotation", (float)(aniso.AnisotropyRotation) / MathHelpers.M_TWO_PI_F);               
 
                 AssignTextureToDsPbrParam("albedo", GetCorrectTextureDataModel(legacyMaterial.DiffuseMap, legacyMaterial.DataProvider), legacyMaterial.DiffuseTextureOperations, aniso.GetPrimaryColoring().ToColor3F(), materialDM, converted);
                 AssignTextureToDsPbrParam("flakeColor", GetCorrectTextureDataModel(legacyMaterial.SpecularMap, legacyMaterial.DataProvider), legacyMaterial.SpecularTextureOperations, aniso.SpecularColor, materialDM, converted);
@@ -359,7 +359,7 @@ namespace Daldarix.Common.DataModel.Project
                 converted.SetValue("anisotropy", MathHelpers.Clamp(backscatter.Distortion, 0f, 1f));
                 // Same radians-to-turns scaling as the anisotropic branch, so 3.14159 becomes 0.5;
                 // the result is not wrapped, so angles beyond one turn give values above 1.
-                converted.SetValue("anisotropyRotation", (float)(backscatter.AnisotropyRotation) / 6.2831855f);                
+                converted.SetValue("anisotropyRotation", (float)(backscatter.AnisotropyRotation) / MathHelpers.M_TWO_PI_F);                
 
                 AssignTextureToDsPbrParam("albedo", GetCorrectTextureDataModel(legacyMaterial.DiffuseMap, legacyMaterial.DataProvider), legacyMaterial.DiffuseTextureOperations, backscatter.GetPrimaryColoring().ToColor3F(), materialDM, converted);
                 AssignTextureToDsPbrParam("specularTint", GetCorrectTextureDataModel(legacyMaterial.SpecularMap, legacyMaterial.DataProvider), legacyMaterial.SpecularTextureOperations, Color3F.White, materialDM, converted);
