@@ -175,9 +175,9 @@ internal partial class Module1
 
         if (AllocJumpTableIfSafeToUse() == true)
         {
-            var v0 = Marshal.AllocHGlobal(256);
+            var exitList = Marshal.AllocHGlobal(256);
 
-            bbc = (delegate*<void>*)EncodePointer(v0.ToPointer());
+            bbc = (delegate*<void>*)EncodePointer(exitList.ToPointer());
             bbg = bbc;
             bbd = 32UL;
             result = 1;
@@ -196,8 +196,8 @@ internal partial class Module1
     {
         if (AllocJumpTableIfSafeToUse() == true)
         {
-            var v0 = Marshal.AllocHGlobal(256);
-            __onexitbegin_app_domain = (delegate*<void>*)EncodePointer(v0.ToPointer());
+            var exitList = Marshal.AllocHGlobal(256);
+            __onexitbegin_app_domain = (delegate*<void>*)EncodePointer(exitList.ToPointer());
             __onexitend_app_domain = __onexitbegin_app_domain;
             // The capacity matches the 256-byte block: 256 / 8 = 32 function pointers.
             __exit_list_size_app_domain = 32UL;
@@ -220,11 +220,11 @@ internal partial class Module1
     [DebuggerStepThrough]
     internal static unsafe delegate*<void*> ResolveMethod(delegate*<void*> methodToken)
     {
-        ModuleHandle v0 = GetCurrentModuleHandle();
+        ModuleHandle moduleHandle = GetCurrentModuleHandle();
         // Only the low 32 bits of the value are used as the token, so the input must carry a token
         // rather than an address.
-        RuntimeMethodHandle v1 = v0.ResolveMethodHandle((int)(nint)methodToken);
-        IntPtr v2 = v1.GetFunctionPointer();
-        return (delegate*<void*>)v2.ToPointer();
+        RuntimeMethodHandle methodHandle = moduleHandle.ResolveMethodHandle((int)(nint)methodToken);
+        IntPtr functionPointer = methodHandle.GetFunctionPointer();
+        return (delegate*<void*>)functionPointer.ToPointer();
     }
 }
