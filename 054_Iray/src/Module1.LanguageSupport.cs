@@ -35,9 +35,8 @@ internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool NeedsInitialization()
     {
-        var result = bxd() && !ayv
+        return bxd() && !ayv
             || bxe() && !azb && __scrt_current_native_startup_state == __scrt_native_startup_state.uninitialized;
-        return result;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
@@ -147,9 +146,9 @@ internal partial class Module1
         {
             // Only the caller that drops the reference count to zero calls bxy. The decrement
             // happens before Callback, so the result is captured first.
-            bool decremented = Interlocked.Decrement(ref ayw) == 0;
+            bool lastReference = Interlocked.Decrement(ref ayw) == 0;
             Callback();
-            if (decremented)
+            if (lastReference)
             {
                 bxy();
             }
@@ -167,9 +166,9 @@ internal partial class Module1
     {
         try
         {
-            var totalRefcount = Interlocked.Decrement(ref ayw) == 0;
+            var lastReference = Interlocked.Decrement(ref ayw) == 0;
             Callback();
-            if (totalRefcount)
+            if (lastReference)
             {
                 bxy();
             }
@@ -248,7 +247,7 @@ internal partial class Module1
                 HandleNestedException(self, null);
             }
 
-            ThrowModuleLoadException(GetExceptionMessage((rq*)self), (Exception)null);
+            ThrowModuleLoadException(GetExceptionMessage((rq*)self), null);
         }
     }
 
@@ -260,8 +259,8 @@ internal partial class Module1
     internal static unsafe string GetExceptionMessage(rq* self)
     {
         var intPtr = new IntPtr(*(void**)self);
-        var gCHandle = (GCHandle)intPtr;
-        return (string)gCHandle.Target;
+        var handle = (GCHandle)intPtr;
+        return (string)handle.Target;
     }
 
     /// <summary>
@@ -273,8 +272,8 @@ internal partial class Module1
     internal static unsafe rq* InitializeHelperObject(rq* self, string message)
     {
         IntPtr intPtr = new IntPtr(*(void**)self);
-        GCHandle gCHandle = (GCHandle)intPtr;
-        gCHandle.Target = message;
+        GCHandle handle = (GCHandle)intPtr;
+        handle.Target = message;
         return self;
     }
 
@@ -283,8 +282,8 @@ internal partial class Module1
     internal static unsafe void UninitializeHelperObject(rq* self)
     {
         var intPtr = new IntPtr(*(void**)self);
-        var gCHandle = (GCHandle)intPtr;
-        gCHandle.Free();
+        var handle = (GCHandle)intPtr;
+        handle.Free();
         *(void**)self = null;
     }
 
