@@ -177,8 +177,7 @@ internal partial class Module1
     internal static unsafe void OnDatabaseStatus(HostCallback* self, sbyte* status)
     {
         var args = new object[1];
-        var text = new string(status);
-        args[0] = text;
+        args[0] = new string(status);
         BoostIrayAdapter.Log.InfoFormat("The database reports its status as \"{0}\".", args);
     }
 
