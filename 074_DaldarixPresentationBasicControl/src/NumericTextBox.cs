@@ -532,36 +532,36 @@ namespace Daldarix.Presentation.BasicControls
         /// </summary>
         private void OnIncrement()
         {
-            double num = 1.0;
+            double step = 1.0;
             if (Keyboard.IsKeyDown(Key.LeftCtrl) || Keyboard.IsKeyDown(Key.RightCtrl))
             {
-                num = 0.1;
+                step = 0.1;
             }
             else if (Keyboard.IsKeyDown(Key.LeftShift) || Keyboard.IsKeyDown(Key.RightShift))
             {
-                num = 10.0;
+                step = 10.0;
             }
-            double num2 = Value + num;
-            num2 = Math.Max(num2, MinValue);
-            num2 = Math.Min(num2, MaxValue);
-            Value = num2;
+            double newValue = Value + step;
+            newValue = Math.Max(newValue, MinValue);
+            newValue = Math.Min(newValue, MaxValue);
+            Value = newValue;
         }
 
         private void OnDecrement()
         {
-            double num = 1.0;
+            double step = 1.0;
             if (Keyboard.IsKeyDown(Key.LeftCtrl) || Keyboard.IsKeyDown(Key.RightCtrl))
             {
-                num = 0.1;
+                step = 0.1;
             }
             else if (Keyboard.IsKeyDown(Key.LeftShift) || Keyboard.IsKeyDown(Key.RightShift))
             {
-                num = 10.0;
+                step = 10.0;
             }
-            double num2 = Value - num;
-            num2 = Math.Max(num2, MinValue);
-            num2 = Math.Min(num2, MaxValue);
-            Value = num2;
+            double newValue = Value - step;
+            newValue = Math.Max(newValue, MinValue);
+            newValue = Math.Min(newValue, MaxValue);
+            Value = newValue;
         }
 
         /// <summary>
