@@ -229,11 +229,11 @@ namespace Daldarix.Presentation.BasicControls.ViewModels
                 this.printResolution = value;
                 this.RaiseThisPropertyChanged(nameof(PrintResolution));
                 // Print size stays fixed and the pixel counts follow the new density.
-                int num1 = (int)Math.Round(this.printWidth * this.printResolution);
-                int num2 = (int)Math.Round(this.printHeight * this.printResolution);
+                int pixelWidth = (int)Math.Round(this.printWidth * this.printResolution);
+                int pixelHeight = (int)Math.Round(this.printHeight * this.printResolution);
                 // If either side would exceed its limit, pixels go to the limits and print size
                 // shrinks to fit the new density.
-                if (num2 > this.MaxResolutionHeightForAspect || num1 > this.MaxResolutionWidthForAspect)
+                if (pixelHeight > this.MaxResolutionHeightForAspect || pixelWidth > this.MaxResolutionWidthForAspect)
                 {
                     this.resolutionWidth = this.MaxResolutionWidthForAspect;
                     this.resolutionHeight = this.MaxResolutionHeightForAspect;
@@ -244,10 +244,10 @@ namespace Daldarix.Presentation.BasicControls.ViewModels
                 }
                 else
                 {
-                    this.resolutionWidth = num1;
-                    this.resolutionHeight = num2;
-                    this.userResolutionWidth = num1;
-                    this.userResolutionHeight = num2;
+                    this.resolutionWidth = pixelWidth;
+                    this.resolutionHeight = pixelHeight;
+                    this.userResolutionWidth = pixelWidth;
+                    this.userResolutionHeight = pixelHeight;
                 }
                 this.RaisePropertyChanged("ResolutionWidth");
                 this.RaisePropertyChanged("ResolutionHeight");
