@@ -58,9 +58,9 @@ namespace Daldarix.Presentation.BasicControls.ViewModels
             defaultResolution.Height = Math.Min(defaultResolution.Height, (double)this.MaxResolutionHeightForAspect);
             // Default wider than the aspect: height limits, so width follows from it. Otherwise
             // width limits.
-            if (defaultResolution.Width / defaultResolution.Height > (double)this.aspectRatio)
+            if (defaultResolution.Width / defaultResolution.Height > this.aspectRatio)
             {
-                this.resolutionWidth = (int)Math.Round(defaultResolution.Height * (double)this.aspectRatio);
+                this.resolutionWidth = (int)Math.Round(defaultResolution.Height * this.aspectRatio);
                 this.resolutionHeight = (int)Math.Round(defaultResolution.Height);
                 // Print size is pixels over density, e.g. 1920 / 300 = 6.4 in.
                 this.printWidth = (double)this.resolutionWidth / this.printResolution;
@@ -69,7 +69,7 @@ namespace Daldarix.Presentation.BasicControls.ViewModels
             else
             {
                 this.resolutionWidth = (int)Math.Round(defaultResolution.Width);
-                this.resolutionHeight = (int)Math.Round(defaultResolution.Width / (double)this.aspectRatio);
+                this.resolutionHeight = (int)Math.Round(defaultResolution.Width / this.aspectRatio);
                 this.printWidth = (double)this.resolutionWidth / this.printResolution;
                 this.printHeight = (double)this.resolutionHeight / this.printResolution;
             }
@@ -106,7 +106,7 @@ namespace Daldarix.Presentation.BasicControls.ViewModels
                 this.resolutionWidth = Math.Min(this.MaxResolutionWidthForAspect, value);
                 this.RaiseThisPropertyChanged(nameof(ResolutionWidth));
                 // The other side follows from the aspect ratio, e.g. 1920 / (16/9) = 1080.
-                this.resolutionHeight = (int)Math.Round((double)this.resolutionWidth / (double)this.AspectRatio);
+                this.resolutionHeight = (int)Math.Round((double)this.resolutionWidth / this.AspectRatio);
                 this.RaisePropertyChanged("ResolutionHeight");
                 this.printWidth = (double)this.resolutionWidth / this.printResolution;
                 this.printHeight = (double)this.resolutionHeight / this.printResolution;
@@ -126,7 +126,7 @@ namespace Daldarix.Presentation.BasicControls.ViewModels
                     return;
                 this.resolutionHeight = Math.Min(this.MaxResolutionHeightForAspect, value);
                 this.RaiseThisPropertyChanged(nameof(ResolutionHeight));
-                this.resolutionWidth = (int)Math.Round((double)this.ResolutionHeight * (double)this.AspectRatio);
+                this.resolutionWidth = (int)Math.Round((double)this.ResolutionHeight * this.AspectRatio);
                 this.RaisePropertyChanged("ResolutionWidth");
                 this.printWidth = (double)this.resolutionWidth / this.printResolution;
                 this.printHeight = (double)this.resolutionHeight / this.printResolution;
@@ -145,7 +145,7 @@ namespace Daldarix.Presentation.BasicControls.ViewModels
                     return;
                 this.printWidth = Math.Min((double)this.MaxResolutionWidthForAspect / this.printResolution, value);
                 this.RaiseThisPropertyChanged(nameof(PrintWidth));
-                this.printHeight = this.printWidth / (double)this.AspectRatio;
+                this.printHeight = this.printWidth / this.AspectRatio;
                 // Print edits yield consistent pixel sizes, so the stored entries are replaced and
                 // validation checks the derived values.
                 this.userPrintHeight = this.printHeight;
@@ -169,7 +169,7 @@ namespace Daldarix.Presentation.BasicControls.ViewModels
                     return;
                 this.printHeight = Math.Min((double)this.MaxResolutionHeightForAspect / this.printResolution, value);
                 this.RaiseThisPropertyChanged(nameof(PrintHeight));
-                this.printWidth = this.printHeight * (double)this.AspectRatio;
+                this.printWidth = this.printHeight * this.AspectRatio;
                 this.userPrintWidth = this.printWidth;
                 this.RaisePropertyChanged("PrintWidth");
                 this.resolutionWidth = (int)Math.Round(this.printWidth * this.printResolution);
@@ -197,18 +197,18 @@ namespace Daldarix.Presentation.BasicControls.ViewModels
                 switch (this.printUnits)
                 {
                     case LinearUnits.Inches:
-                        this.printResolution *= 2.54;
+                        this.printResolution *= CENTIMETERS_PER_INCH;
                         this.printResolutionLabel = "pixels/in";
                         this.printSizeLabel = "in";
-                        this.printWidth /= 2.54;
-                        this.printHeight /= 2.54;
+                        this.printWidth /= CENTIMETERS_PER_INCH;
+                        this.printHeight /= CENTIMETERS_PER_INCH;
                         break;
                     case LinearUnits.Centimeters:
-                        this.printResolution /= 2.54;
+                        this.printResolution /= CENTIMETERS_PER_INCH;
                         this.printResolutionLabel = "pixels/cm";
                         this.printSizeLabel = "cm";
-                        this.printWidth *= 2.54;
-                        this.printHeight *= 2.54;
+                        this.printWidth *= CENTIMETERS_PER_INCH;
+                        this.printHeight *= CENTIMETERS_PER_INCH;
                         break;
                 }
                 this.RaisePropertyChanged("PrintResolution");
@@ -295,9 +295,9 @@ namespace Daldarix.Presentation.BasicControls.ViewModels
         /// 2,073,600 gives 1920 and 1080. The int cast truncates, so their product stays within the
         /// budget.
         /// </summary>
-        public int MaxResolutionWidthForAspect => (int)Math.Sqrt((double)this.aspectRatio * (double)this.maximumResolution);
+        public int MaxResolutionWidthForAspect => (int)Math.Sqrt(this.aspectRatio * (double)this.maximumResolution);
 
-        public int MaxResolutionHeightForAspect => (int)Math.Sqrt(1.0 / (double)this.aspectRatio * (double)this.maximumResolution);
+        public int MaxResolutionHeightForAspect => (int)Math.Sqrt(1.0 / this.aspectRatio * (double)this.maximumResolution);
 
         /// <summary>
         /// Returns null when the field has no error. Both fields use the same test on the stored
@@ -307,14 +307,14 @@ namespace Daldarix.Presentation.BasicControls.ViewModels
         {
             get
             {
-                string str = (string)null;
-                int num = this.userResolutionHeight * this.userResolutionWidth;
+                string str = null;
+                int pixelCount = this.userResolutionHeight * this.userResolutionWidth;
                 // A negative product comes from a negative entry or a multiplication that wrapped
                 // past int.MaxValue.
-                if (columnName == "ResolutionWidth" && (num < 0 || num > this.maximumResolution))
-                    str = string.Format(BasicControlsResource.PrintResolutionViewModel_Resolution_width_cannot_exceed_Message, (object)this.userResolutionWidth);
-                if (columnName == "ResolutionHeight" && (num < 0 || num > this.maximumResolution))
-                    str = string.Format(BasicControlsResource.PrintResolutionViewModel_Resolution_height_cannot_exceed_Message, (object)this.userResolutionHeight);
+                if (columnName == "ResolutionWidth" && (pixelCount < 0 || pixelCount > this.maximumResolution))
+                    str = string.Format(BasicControlsResource.PrintResolutionViewModel_Resolution_width_cannot_exceed_Message, this.userResolutionWidth);
+                if (columnName == "ResolutionHeight" && (pixelCount < 0 || pixelCount > this.maximumResolution))
+                    str = string.Format(BasicControlsResource.PrintResolutionViewModel_Resolution_height_cannot_exceed_Message, this.userResolutionHeight);
                 return str;
             }
         }
