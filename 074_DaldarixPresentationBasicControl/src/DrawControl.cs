@@ -43,7 +43,7 @@ namespace Daldarix.Presentation.BasicControls
 
         public static readonly DependencyProperty PaintBrushRadiusProperty =
             DependencyProperty.Register("PaintBrushRadius", typeof(int), typeof(DrawControl),
-                new UIPropertyMetadata(8, (d, e) => ((DrawControl)(object)d).PaintBrushChanged?.Invoke(d, e)));
+                new UIPropertyMetadata(8, (d, e) => ((DrawControl)d).PaintBrushChanged?.Invoke(d, e)));
 
         public int AdapterIndex { get; set; }
 

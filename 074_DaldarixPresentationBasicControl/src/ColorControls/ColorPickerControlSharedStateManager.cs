@@ -439,7 +439,7 @@ namespace Daldarix.Presentation.BasicControls.ColorControls
                     }
                     else
                     {
-                        SelectedSwatchPalette.Name = (string)newName;
+                        SelectedSwatchPalette.Name = newName;
                         SaveSwatchPalettes();
                     }
                 }

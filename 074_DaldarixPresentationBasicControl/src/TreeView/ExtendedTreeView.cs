@@ -117,7 +117,7 @@ namespace Daldarix.Presentation.BasicControls.TreeView
         /// </summary>
         public static readonly DependencyProperty AbsoluteAlternationCountProperty =
             DependencyProperty.Register("AbsoluteAlternationCount", typeof(int), typeof(ExtendedTreeView),
-                new PropertyMetadata((int)0));
+                new PropertyMetadata(0));
 
         public int AbsoluteAlternationCount
         {
