@@ -153,8 +153,7 @@ namespace Daldarix.Presentation.BasicControls.ColorControls
         public static Color ColorHue(Color c)
         {
             var hue = HsvConverters.HueFromColor(c);
-            var newColor = HsvToRgb(hue, 1, 1);
-            return newColor;
+            return HsvToRgb(hue, 1, 1);
         }
 
         private static byte Clamp(double d)

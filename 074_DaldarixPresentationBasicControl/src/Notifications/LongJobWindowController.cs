@@ -122,8 +122,7 @@ namespace Daldarix.Presentation.BasicControls.Notifications
 
             // This must be the worker thread; finding dispatcher access here means the method was
             // called on the UI thread.
-            bool haveAccess = Window.Dispatcher.CheckAccess();
-            if (haveAccess)
+            if (Window.Dispatcher.CheckAccess())
             {
                 throw new ApplicationException();
             }
