@@ -13,20 +13,17 @@ public class StellarLogger
     /// </summary>
     public static unsafe void LogDebug(sbyte* sz)
     {
-        string text = new string(sz);
-        logger.Debug(text);
+        logger.Debug(new string(sz));
     }
 
     public static unsafe void LogError(sbyte* sz)
     {
-        string text = new string(sz);
-        logger.Error(text);
+        logger.Error(new string(sz));
     }
 
     public static unsafe void LogInfo(sbyte* sz)
     {
-        string text = new string(sz);
-        logger.Info(text);
+        logger.Info(new string(sz));
     }
 
     /// <summary>
