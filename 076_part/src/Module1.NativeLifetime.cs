@@ -63,10 +63,10 @@ internal partial class Module1
 	{
 		// The first word holds the native character buffer; it is released only when non-null and
 		// is always cleared, so a second release does nothing.
-		ulong num = *(ulong*)yo;
-		if (num != 0)
+		ulong buffer = *(ulong*)yo;
+		if (buffer != 0)
 		{
-			global::Module1.mgv((void*)num);
+			global::Module1.mgv((void*)buffer);
 		}
 		*(long*)yo = 0L;
 	}
@@ -78,12 +78,12 @@ internal partial class Module1
 
 	internal unsafe static void ReleaseValuePointer(Stellar.detail.ValuePtr* yo)
 	{
-		ulong num = *(ulong*)yo;
-		if (num != 0)
+		ulong storedPointer = *(ulong*)yo;
+		if (storedPointer != 0)
 		{
 			// The stored pointer sits 48 bytes past the start of the stlrValue_t, so 48 is
 			// subtracted before destroying; e.g. a stored 0x1030 destroys the value at 0x1000.
-			global::Module1.stlrValueDestroy((stlrValue_t*)(num - 48uL));
+			global::Module1.stlrValueDestroy((stlrValue_t*)(storedPointer - 48uL));
 		}
 	}
 
@@ -99,34 +99,34 @@ internal partial class Module1
 	{
 		// The raw stored pointer, still offset by 48, is copied as is; only the call below uses
 		// the adjusted address.
-		long num = *(long*)other;
-		*(long*)yo = num;
-		long num2;
-		if (num == 0)
+		long storedPointer = *(long*)other;
+		*(long*)yo = storedPointer;
+		long valueStart;
+		if (storedPointer == 0)
 		{
-			num2 = 0L;
+			valueStart = 0L;
 		}
 		else
 		{
 			// Null stays null rather than becoming -48; any other stored pointer is moved back 48
 			// bytes to the start of the stlrValue_t.
-			num2 = num - 48L;
+			valueStart = storedPointer - 48L;
 		}
 		// The copy is made on the shared target but its result is discarded, so yo ends up holding
 		// the same stored pointer as other, not a pointer to a new value.
-		global::Module1.stlrValueCopy((stlrValue_t*)num2);
+		global::Module1.stlrValueCopy((stlrValue_t*)valueStart);
 		return yo;
 	}
 
 	internal unsafe static stlrValue_t* GetValuePointerTarget(Stellar.detail.ValuePtr* yo)
 	{
-		ulong num = *(ulong*)yo;
+		ulong storedPointer = *(ulong*)yo;
 		ulong result;
-		if (num != 0)
+		if (storedPointer != 0)
 		{
 			// The stored pointer is 48 bytes past the value start; 0 maps to 0 so a null handle
 			// never yields -48.
-			result = num - 48uL;
+			result = storedPointer - 48uL;
 		}
 		else
 		{
@@ -137,10 +137,10 @@ internal partial class Module1
 
 	internal unsafe static void DestroyValuePointer(Stellar.detail.ValuePtr* yo)
 	{
-		ulong num = *(ulong*)yo;
-		if (num != 0)
+		ulong storedPointer = *(ulong*)yo;
+		if (storedPointer != 0)
 		{
-			global::Module1.stlrValueDestroy((stlrValue_t*)(num - 48uL));
+			global::Module1.stlrValueDestroy((stlrValue_t*)(storedPointer - 48uL));
 		}
 	}
 
@@ -178,21 +178,21 @@ internal partial class Module1
 
 	internal unsafe static void DestroyRenderValue(Stellar.Value* yo)
 	{
-		ulong num = *(ulong*)yo;
-		if (num != 0)
+		ulong value = *(ulong*)yo;
+		if (value != 0)
 		{
 			// No offset here: a Value stores the stlrValue_t address directly.
-			global::Module1.stlrValueDestroy((stlrValue_t*)num);
+			global::Module1.stlrValueDestroy((stlrValue_t*)value);
 		}
 	}
 
 	internal unsafe static void ReleaseRenderStorage(Stellar.Storage* yo)
 	{
 		// Storage is cleared only after it is released; an empty storage is left untouched.
-		ulong num = *(ulong*)yo;
-		if (num != 0)
+		ulong storage = *(ulong*)yo;
+		if (storage != 0)
 		{
-			global::Module1.hml(num);
+			global::Module1.hml(storage);
 			*(long*)yo = 0L;
 		}
 	}
@@ -206,10 +206,10 @@ internal partial class Module1
 
 	internal unsafe static void DestroyRenderStorage(Stellar.Storage* yo)
 	{
-		ulong num = *(ulong*)yo;
-		if (num != 0)
+		ulong storage = *(ulong*)yo;
+		if (storage != 0)
 		{
-			global::Module1.hml(num);
+			global::Module1.hml(storage);
 			*(long*)yo = 0L;
 		}
 	}
@@ -281,10 +281,10 @@ internal partial class Module1
 	{
 		// Any text already held is released before the new pointer is taken, so the handle owns
 		// ptr afterwards.
-		ulong num = *(ulong*)yo;
-		if (num != 0)
+		ulong buffer = *(ulong*)yo;
+		if (buffer != 0)
 		{
-			global::Module1.mgv((void*)num);
+			global::Module1.mgv((void*)buffer);
 		}
 		*(long*)yo = (long)ptr;
 	}
@@ -306,10 +306,10 @@ internal partial class Module1
 	/// </summary>
 	internal unsafe static void ReleaseStringHandle(Stellar.LuValue* yo)
 	{
-		ulong num = *(ulong*)yo;
-		if (num != 0)
+		ulong buffer = *(ulong*)yo;
+		if (buffer != 0)
 		{
-			global::Module1.mgv((void*)num);
+			global::Module1.mgv((void*)buffer);
 		}
 		*(long*)yo = 0L;
 	}
@@ -381,10 +381,10 @@ internal partial class Module1
 	{
 		// A null value skips the destroy call, but bit 0 of _Flags still decides whether the 8
 		// byte block is freed.
-		ulong num = *(ulong*)yo;
-		if (num != 0)
+		ulong value = *(ulong*)yo;
+		if (value != 0)
 		{
-			global::Module1.stlrValueDestroy((stlrValue_t*)num);
+			global::Module1.stlrValueDestroy((stlrValue_t*)value);
 		}
 		if ((_Flags & 1) != 0)
 		{
@@ -477,10 +477,10 @@ internal partial class Module1
 
 	internal unsafe static void DisposeUnmanagedValue(StellarValueUnman* yo)
 	{
-		ulong num = *(ulong*)yo;
-		if (num != 0)
+		ulong value = *(ulong*)yo;
+		if (value != 0)
 		{
-			global::Module1.stlrValueDestroy((stlrValue_t*)num);
+			global::Module1.stlrValueDestroy((stlrValue_t*)value);
 		}
 	}
 
@@ -834,8 +834,7 @@ internal partial class Module1
 	internal unsafe static sbyte* AllocateSByteBuffer(StdLib.StdNz* _Al, ulong* _Capacity)
 	{
 		*(long*)_Capacity = *(long*)_Capacity + 1;
-		ulong num = *(ulong*)_Capacity;
-		sbyte* result = global::Module1.AllocateSByteCount(_Al, num);
+		sbyte* result = global::Module1.AllocateSByteCount(_Al, *(ulong*)_Capacity);
 		*(long*)_Capacity = *(long*)_Capacity + -1;
 		return result;
 	}
@@ -878,20 +877,20 @@ internal partial class Module1
 			global::Module1.hjp();
 		}
 		// Each band takes 8 bytes, e.g. 10 bands need 80 bytes.
-		ulong num = _Count * 8;
+		ulong byteCount = _Count * 8;
 		void* result;
 		// A zero size returns null and makes no allocation call.
-		if (num == 0)
+		if (byteCount == 0)
 		{
 			result = (void*)0L;
 		}
-		else if (num >= 4096)
+		else if (byteCount >= 4096)
 		{
-			result = global::Module1.hvp(num);
+			result = global::Module1.hvp(byteCount);
 		}
 		else
 		{
-			result = global::Module1.@new(num);
+			result = global::Module1.@new(byteCount);
 		}
 		return (Stellar.SpectralData.Band*)result;
 	}
@@ -1022,10 +1021,10 @@ internal partial class Module1
 	internal unsafe static void ReleaseGpuInfoHandle(Stellar.GpuInfoHandle* yo)
 	{
 		// Flag 3 is passed to hxo for a non-null entry; the handle is always cleared afterwards.
-		ulong num = *(ulong*)yo;
-		if (num != 0)
+		ulong gpuInfo = *(ulong*)yo;
+		if (gpuInfo != 0)
 		{
-			global::Module1.hxo((Stellar.GPUInfo*)num, 3u);
+			global::Module1.hxo((Stellar.GPUInfo*)gpuInfo, 3u);
 		}
 		*(long*)yo = 0L;
 	}
@@ -1068,10 +1067,10 @@ internal partial class Module1
 	internal unsafe static void AssignGpuInfoHandle(Stellar.GpuInfoHandle* yo, Stellar.GPUInfo* ptr)
 	{
 		// The old GPU info is destroyed with flag 3 before the new pointer is stored.
-		ulong num = *(ulong*)yo;
-		if (num != 0)
+		ulong gpuInfo = *(ulong*)yo;
+		if (gpuInfo != 0)
 		{
-			global::Module1.hxo((Stellar.GPUInfo*)num, 3u);
+			global::Module1.hxo((Stellar.GPUInfo*)gpuInfo, 3u);
 		}
 		*(long*)yo = (long)ptr;
 	}
@@ -1224,19 +1223,19 @@ internal partial class Module1
 		}
 		// Each GPU info takes 72 bytes, e.g. 3 entries need 216 bytes, served by @new because that
 		// is under 4096.
-		ulong num = _Count * 72;
+		ulong byteCount = _Count * 72;
 		void* result;
-		if (num == 0)
+		if (byteCount == 0)
 		{
 			result = (void*)0L;
 		}
-		else if (num >= 4096)
+		else if (byteCount >= 4096)
 		{
-			result = global::Module1.hvp(num);
+			result = global::Module1.hvp(byteCount);
 		}
 		else
 		{
-			result = global::Module1.@new(num);
+			result = global::Module1.@new(byteCount);
 		}
 		return (Stellar.GPUInfo*)result;
 	}
