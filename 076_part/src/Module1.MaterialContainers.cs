@@ -722,13 +722,12 @@ internal static unsafe bool IsNonNullPointer(StdLib.aif* self) {
   byte result;
    // This gives the opposite answer to IsNullPointer for the same slot: true when a nonzero
    // address is stored.
-   if ((ulong)*(ulong*)self == 0) {
+   if (*(ulong*)self == 0) {
     result = 0;
   } else {
     result = 1;
   }
-    byte flag = result;
-    return  flag != 0;
+    return  result != 0;
 }
 
 internal static unsafe void DisposeAlg(Stellar.detail.alg* self) {
