@@ -8,10 +8,9 @@ internal partial class Module1 {
   /// because ~(-1) is 0. Readers such as IsTrueBool treat any nonzero value as true.
   /// </summary>
   internal static unsafe Bool* WriteBoolMask(Bool* self, bool flag) {
-    int _Retval = -1;
-    if (!flag) _Retval = ~_Retval;
-    int _Left = _Retval;
-    *(int*)self = _Left;
+    int mask = -1;
+    if (!flag) mask = ~mask;
+    *(int*)self = mask;
     return self;
   }
 
@@ -105,8 +104,7 @@ internal partial class Module1 {
   /// holding the raw data address, not the handle.
   /// </summary>
   internal static unsafe ValuePtr* AssignValuePtrFromValue(ValuePtr* self, Value* val) {
-    sbyte* _RHS = stlrValueData(stlrValueCopy(*(stlrValue_t**)val));
-    *(sbyte**)self = _RHS;
+    *(sbyte**)self = stlrValueData(stlrValueCopy(*(stlrValue_t**)val));
     return self;
   }
 
@@ -382,8 +380,7 @@ internal partial class Module1 {
   /// No bounds check is made against the length.
   /// </summary>
   internal static unsafe SpectralData.Band* GetSpdBandAt(SpectralData* self, ulong i) {
-    ulong _RHS = i * 8uL;
-    return (SpectralData.Band*)((long)_RHS + *(long*)self);
+    return (SpectralData.Band*)((long)(i * 8uL) + *(long*)self);
   }
 
   internal static unsafe void DestroySpd(SpectralData* self) {
@@ -534,8 +531,7 @@ internal partial class Module1 {
   }
 
   internal static unsafe SpectralData.Band* GetStdBandAt(StdLr* self, ulong _Pos) {
-    ulong _RHS = _Pos * 8uL;
-    return (SpectralData.Band*)((long)_RHS + *(long*)self);
+    return (SpectralData.Band*)((long)(_Pos * 8uL) + *(long*)self);
   }
 
   internal static unsafe StdLs* IdentityStdLs(StdLs* self) {
@@ -945,8 +941,7 @@ internal partial class Module1 {
   /// Node references are 4 bytes each, so index 5 is at base plus 20. There is no bounds check.
   /// </summary>
   internal static unsafe NodeRef* GetNodeRefAt(NodeRefList* self, ulong i) {
-    ulong _RHS = i * 4uL;
-    return (NodeRef*)((long)_RHS + *(long*)self);
+    return (NodeRef*)((long)(i * 4uL) + *(long*)self);
   }
 
   internal static unsafe MaterialGraph* IdentityMaterialGraph(MaterialGraph* _Arg) {
