@@ -222,7 +222,7 @@ internal static unsafe bool PointersEqual(Stellar.LuValue* left, Stellar.LuValue
   int result;
   // The result is inverted: equal addresses give false and different ones give true. Callers get
   // an inequality test despite the name.
-  if ((ulong)*(ulong*)left == (ulong)*(ulong*)right) {
+  if (*(ulong*)left == *(ulong*)right) {
    result = 0;
   } else {
    result = 1;
@@ -441,7 +441,7 @@ internal static unsafe void DestroyFloatRange(float* _First, float* _Last, StdLi
 /// cleared afterwards.
 /// </summary>
 internal static unsafe void ReleasePp(StdLib.pp* self) {
-  ulong pointer = (ulong)*(ulong*)self;
+  ulong pointer = *(ulong*)self;
   if (pointer != 0)
   {
     jlg(pointer);
@@ -458,8 +458,8 @@ internal static unsafe void DisposeAiw(Stellar.detail.aiw* self) {
 /// </summary>
 internal static unsafe Stellar.AgqPointer* MoveAssignAgq(Stellar.AgqPointer* self, Stellar.AgqPointer* other) {
   ulong current;
-   ulong incoming = (ulong)*(ulong*)other;
-  current = (ulong)*(ulong*)self;
+   ulong incoming = *(ulong*)other;
+  current = *(ulong*)self;
   int differs;
   if (incoming == current) {
    differs = 0;
@@ -747,7 +747,7 @@ internal static unsafe StdLib.ale* PassThroughAle(StdLib.ale* self) {
 /// afterwards, so a second call finds zero and does nothing.
 /// </summary>
 internal static unsafe void ReleaseAjr(Stellar.AjrPointer* self) {
-  ulong pointer = (ulong)*(ulong*)self;
+  ulong pointer = *(ulong*)self;
   if (pointer != 0)
   {
     kib(pointer, 3);
@@ -887,7 +887,7 @@ internal static unsafe StdLib.ajo* CastToAjo(StdLib.ahi* self) {
 }
 
 internal static unsafe void ReleaseAjq(Stellar.AjqPointer* self) {
-  ulong pointer = (ulong)*(ulong*)self;
+  ulong pointer = *(ulong*)self;
   if (pointer != 0)
   {
     kic(pointer, 3);
@@ -896,7 +896,7 @@ internal static unsafe void ReleaseAjq(Stellar.AjqPointer* self) {
 }
 
 internal static unsafe void ReleaseRh(Stellar.RhPointer* self) {
-  ulong pointer = (ulong)*(ulong*)self;
+  ulong pointer = *(ulong*)self;
   if (pointer != 0)
   {
     kid(pointer, 3);
@@ -909,7 +909,7 @@ internal static unsafe void ReleaseRh(Stellar.RhPointer* self) {
 /// holds would release it and then store the freed address.
 /// </summary>
 internal static unsafe void ReplaceAjrIndexed(Stellar.AjrPointer* self, Stellar.IndexedMaterial* ptr) {
-  ulong pointer = (ulong)*(ulong*)self;
+  ulong pointer = *(ulong*)self;
   if (pointer != 0)
   {
     kib(pointer, 3);
@@ -1001,7 +1001,7 @@ internal static unsafe StdLib.ajo* CastToAjo(StdLib.alb* self) {
 /// applies as in ReplaceAjrIndexed.
 /// </summary>
 internal static unsafe void ReplaceAjqInfo(Stellar.AjqPointer* self, Stellar.AxFMaterialInfo* ptr) {
-  ulong pointer = (ulong)*(ulong*)self;
+  ulong pointer = *(ulong*)self;
   if (pointer != 0)
   {
     kic(pointer, 3);
@@ -1014,7 +1014,7 @@ internal static unsafe void ReplaceAjqInfo(Stellar.AjqPointer* self, Stellar.AxF
 /// again leaves the slot pointing at released memory.
 /// </summary>
 internal static unsafe void ReplaceRhNamedMaterial(Stellar.RhPointer* self, Stellar.NamedMaterial* ptr) {
-  ulong pointer = (ulong)*(ulong*)self;
+  ulong pointer = *(ulong*)self;
   if (pointer != 0)
   {
     kid(pointer, 3);
@@ -1128,7 +1128,7 @@ internal static unsafe Stellar.data.aju* PassThroughAju(Stellar.data.aju* _Ptr) 
 /// the slot is then zeroed so it cannot be freed twice.
 /// </summary>
 internal static unsafe void ReleaseAju(StdLib.aix* owner, Stellar.data.aju* _Ptr) {
-  ulong pointer = (ulong)*(ulong*)_Ptr;
+  ulong pointer = *(ulong*)_Ptr;
   if (pointer != 0)
   {
     mgv((void*)pointer);
@@ -1141,7 +1141,7 @@ internal static unsafe Stellar.data.ajw* PassThroughAjw(Stellar.data.ajw* _Ptr) 
 }
 
 internal static unsafe void ReleaseAjw(StdLib.aiy* owner, Stellar.data.ajw* _Ptr) {
-  ulong pointer = (ulong)*(ulong*)_Ptr;
+  ulong pointer = *(ulong*)_Ptr;
   if (pointer != 0)
   {
     mgv((void*)pointer);
@@ -1154,7 +1154,7 @@ internal static unsafe Stellar.data.ajy* PassThroughAjy(Stellar.data.ajy* _Ptr) 
 }
 
 internal static unsafe void ReleaseAjy(StdLib.aiz* owner, Stellar.data.ajy* _Ptr) {
-  ulong pointer = (ulong)*(ulong*)_Ptr;
+  ulong pointer = *(ulong*)_Ptr;
   if (pointer != 0)
   {
     mgv((void*)pointer);
