@@ -13,7 +13,7 @@ public abstract class EmissionHandleBase : System.IDisposable
             // Unlike the texture and buffer handles, this frees the eight-byte block directly with
             // no engine release call and no null check.
             Module1.delete((void*)(_unmanaged), 8ul);
-            System.GC.KeepAlive((object)this);
+            System.GC.KeepAlive(this);
             _disposed = true;
         }
     }
@@ -21,7 +21,7 @@ public abstract class EmissionHandleBase : System.IDisposable
     private unsafe void ReleaseUnmanaged()
     {
         Module1.delete((void*)(_unmanaged), 8ul);
-        System.GC.KeepAlive((object)this);
+        System.GC.KeepAlive(this);
     }
 
     public EmissionHandleBase()
@@ -45,7 +45,7 @@ public abstract class EmissionHandleBase : System.IDisposable
     public void Dispose()
     {
         Dispose(true);
-        System.GC.SuppressFinalize((object)this);
-        System.GC.KeepAlive((object)this);
+        System.GC.SuppressFinalize(this);
+        System.GC.KeepAlive(this);
     }
 };

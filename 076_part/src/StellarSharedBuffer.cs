@@ -14,13 +14,13 @@ public class StellarSharedBuffer : SharedBufferHandleBase
     public unsafe void Lock()
     {
         Module1.mrj(_unmanaged);
-        System.GC.KeepAlive((object)this);
+        System.GC.KeepAlive(this);
     }
 
     public unsafe void Unlock()
     {
         Module1.mrk(_unmanaged);
-        System.GC.KeepAlive((object)this);
+        System.GC.KeepAlive(this);
     }
 
     [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
@@ -56,7 +56,7 @@ public abstract class SharedBufferHandleBase : System.IDisposable
             Module1.delete((void*)(unmanaged), 80ul);
         }
 
-        System.GC.KeepAlive((object)this);
+        System.GC.KeepAlive(this);
     }
 
     public SharedBufferHandleBase()
@@ -83,7 +83,7 @@ public abstract class SharedBufferHandleBase : System.IDisposable
     public void Dispose()
     {
         Dispose(true);
-        System.GC.SuppressFinalize((object)this);
-        System.GC.KeepAlive((object)this);
+        System.GC.SuppressFinalize(this);
+        System.GC.KeepAlive(this);
     }
 };

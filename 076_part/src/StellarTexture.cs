@@ -16,19 +16,19 @@ public class StellarTexture : TextureHandleBase
         Module1.mtw((Stellar.Texture*)(_unmanaged), Stellar.TextureType.Float);
         // KeepAlive stops the finalizer from freeing the native texture while the native
         // conversion is still running.
-        System.GC.KeepAlive((object)this);
+        System.GC.KeepAlive(this);
     }
 
     public unsafe void ConvertToNormal()
     {
         Module1.mtw((Stellar.Texture*)(_unmanaged), Stellar.TextureType.Normal);
-        System.GC.KeepAlive((object)this);
+        System.GC.KeepAlive(this);
     }
 
     public unsafe void ConvertToSphere()
     {
         Module1.mtw((Stellar.Texture*)(_unmanaged), Stellar.TextureType.Sphere);
-        System.GC.KeepAlive((object)this);
+        System.GC.KeepAlive(this);
     }
 
     /// <summary>
@@ -38,28 +38,28 @@ public class StellarTexture : TextureHandleBase
     public unsafe StellarTextureType Type()
     {
         StellarTextureType result = ((StellarTextureType)Module1.mtq((Stellar.Texture*)(_unmanaged)));
-        System.GC.KeepAlive((object)this);
+        System.GC.KeepAlive(this);
         return result;
     }
 
     public unsafe StellarTextureFormat Format()
     {
         StellarTextureFormat result = ((StellarTextureFormat)Module1.mtr((Stellar.Texture*)(_unmanaged)));
-        System.GC.KeepAlive((object)this);
+        System.GC.KeepAlive(this);
         return result;
     }
 
     public unsafe int Width()
     {
         int result = Module1.mto((Stellar.Texture*)(_unmanaged));
-        System.GC.KeepAlive((object)this);
+        System.GC.KeepAlive(this);
         return result;
     }
 
     public unsafe int Height()
     {
         int result = Module1.mtp((Stellar.Texture*)(_unmanaged));
-        System.GC.KeepAlive((object)this);
+        System.GC.KeepAlive(this);
         return result;
     }
 
@@ -70,7 +70,7 @@ public class StellarTexture : TextureHandleBase
         // The returned pointer addresses native pixel memory owned by the texture, so it is
         // invalid once the texture is disposed.
         result = new System.IntPtr((void*)Module1.mtv((Stellar.Texture*)(unmanaged), 0, 0));
-        System.GC.KeepAlive((object)this);
+        System.GC.KeepAlive(this);
         return result;
     }
 
@@ -81,7 +81,7 @@ public class StellarTexture : TextureHandleBase
     public unsafe int PixelSize()
     {
         int result = Module1.mtt((Stellar.Texture*)(_unmanaged));
-        System.GC.KeepAlive((object)this);
+        System.GC.KeepAlive(this);
         return result;
     }
 };

@@ -30,7 +30,7 @@ public abstract class TextureHandleBase : System.IDisposable
             Module1.delete((void*)(unmanaged), 48ul);
         }
 
-        System.GC.KeepAlive((object)this);
+        System.GC.KeepAlive(this);
     }
 
     public TextureHandleBase()
@@ -55,7 +55,7 @@ public abstract class TextureHandleBase : System.IDisposable
     public void Dispose()
     {
         Dispose(true);
-        System.GC.SuppressFinalize((object)this);
-        System.GC.KeepAlive((object)this);
+        System.GC.SuppressFinalize(this);
+        System.GC.KeepAlive(this);
     }
 };

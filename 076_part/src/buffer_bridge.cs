@@ -12,7 +12,7 @@ public abstract class Int2HandleBase : System.IDisposable
         {
             // The eight-byte block holds the two 32-bit components and is freed directly.
             Module1.delete((void*)(_unmanaged), 8ul);
-            System.GC.KeepAlive((object)this);
+            System.GC.KeepAlive(this);
             _disposed = true;
         }
     }
@@ -20,7 +20,7 @@ public abstract class Int2HandleBase : System.IDisposable
     private unsafe void ReleaseUnmanaged()
     {
         Module1.delete((void*)(_unmanaged), 8ul);
-        System.GC.KeepAlive((object)this);
+        System.GC.KeepAlive(this);
     }
 
     public Int2HandleBase()
@@ -44,8 +44,8 @@ public abstract class Int2HandleBase : System.IDisposable
     public void Dispose()
     {
         Dispose(true);
-        System.GC.SuppressFinalize((object)this);
-        System.GC.KeepAlive((object)this);
+        System.GC.SuppressFinalize(this);
+        System.GC.KeepAlive(this);
     }
 };
 
@@ -61,7 +61,7 @@ public abstract class Float2HandleBase : System.IDisposable
         {
             // The eight-byte block holds the two single-precision floats and is freed directly.
             Module1.delete((void*)(_unmanaged), 8ul);
-            System.GC.KeepAlive((object)this);
+            System.GC.KeepAlive(this);
             _disposed = true;
         }
     }
@@ -69,7 +69,7 @@ public abstract class Float2HandleBase : System.IDisposable
     private unsafe void ReleaseUnmanaged()
     {
         Module1.delete((void*)(_unmanaged), 8ul);
-        System.GC.KeepAlive((object)this);
+        System.GC.KeepAlive(this);
     }
 
     public Float2HandleBase()
@@ -92,8 +92,8 @@ public abstract class Float2HandleBase : System.IDisposable
     public void Dispose()
     {
         Dispose(true);
-        System.GC.SuppressFinalize((object)this);
-        System.GC.KeepAlive((object)this);
+        System.GC.SuppressFinalize(this);
+        System.GC.KeepAlive(this);
     }
 };
 
