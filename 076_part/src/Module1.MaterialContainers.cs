@@ -218,10 +218,9 @@ internal static unsafe Stellar.SpectralData.Band* SwapBandPointer(Stellar.Spectr
 }
 
 [return: MarshalAs(UnmanagedType.U1)]
-internal static unsafe bool PointersEqual(Stellar.LuValue* left, Stellar.LuValue* right) {
+internal static unsafe bool PointersDiffer(Stellar.LuValue* left, Stellar.LuValue* right) {
   int result;
-  // The result is inverted: equal addresses give false and different ones give true. Callers get
-  // an inequality test despite the name.
+  // Equal addresses give false and different ones give true.
   if (*(ulong*)left == *(ulong*)right) {
    result = 0;
   } else {
