@@ -66,10 +66,9 @@ public class StellarTexture : TextureHandleBase
     public unsafe System.IntPtr Read()
     {
         System.IntPtr result;
-        StellarTextureUnman* unmanaged = _unmanaged;
         // The returned pointer addresses native pixel memory owned by the texture, so it is
         // invalid once the texture is disposed.
-        result = new System.IntPtr((void*)Module1.mtv((Stellar.Texture*)(unmanaged), 0, 0));
+        result = new System.IntPtr((void*)Module1.mtv((Stellar.Texture*)(_unmanaged), 0, 0));
         System.GC.KeepAlive(this);
         return result;
     }
