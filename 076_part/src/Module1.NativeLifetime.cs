@@ -11,9 +11,9 @@ internal partial class Module1
 		return _Where;
 	}
 
-	internal unsafe static void DestroyExceptionPointer(StdLib.exception_ptr* yo)
+	internal unsafe static void DestroyExceptionPointer(StdLib.exception_ptr* self)
 	{
-		__ExceptionPtrDestroy((void*)yo);
+		__ExceptionPtrDestroy((void*)self);
 	}
 
 	internal unsafe static void* AllocateBytes(ulong _Bytes)
@@ -21,64 +21,64 @@ internal partial class Module1
 		return global::Module1.@new(_Bytes);
 	}
 
-	internal unsafe static void ResetContainerBase(StdLib._Container_base0* yo)
+	internal unsafe static void ResetContainerBase(StdLib._Container_base0* self)
 	{
 	}
 
-	internal unsafe static void AssignContainerBase(StdLib._Container_base0* yo, StdLib._Container_base0* right)
+	internal unsafe static void AssignContainerBase(StdLib._Container_base0* self, StdLib._Container_base0* right)
 	{
 	}
 
-	internal unsafe static void AssignFakeAllocator(StdLib._Container_base0* yo, StdLib._Fake_allocator* allocator)
+	internal unsafe static void AssignFakeAllocator(StdLib._Container_base0* self, StdLib._Fake_allocator* allocator)
 	{
 	}
 
-	internal unsafe static StdLib._Iterator_base12* CopyIteratorBase(StdLib._Iterator_base12* yo, StdLib._Iterator_base12* _Right)
+	internal unsafe static StdLib._Iterator_base12* CopyIteratorBase(StdLib._Iterator_base12* self, StdLib._Iterator_base12* _Right)
 	{
-		*(long*)yo = *(long*)_Right;
-		return yo;
+		*(long*)self = *(long*)_Right;
+		return self;
 	}
 
-	internal unsafe static StdLib._Fake_proxy_ptr_impl* CreateFakeProxyPointer(StdLib._Fake_proxy_ptr_impl* yo, StdLib._Fake_allocator* allocator, StdLib._Container_base0* container)
+	internal unsafe static StdLib._Fake_proxy_ptr_impl* CreateFakeProxyPointer(StdLib._Fake_proxy_ptr_impl* self, StdLib._Fake_allocator* allocator, StdLib._Container_base0* container)
 	{
-		return yo;
+		return self;
 	}
 
-	internal unsafe static void DestroyFakeProxyPointer(StdLib._Fake_proxy_ptr_impl* yo)
+	internal unsafe static void DestroyFakeProxyPointer(StdLib._Fake_proxy_ptr_impl* self)
 	{
 	}
 
 	[global::System.Runtime.CompilerServices.SpecialName]
-	internal unsafe static StdLib.NativeHandle* AssignHandle(StdLib.NativeHandle* yo, StdLib.NativeHandle* other)
+	internal unsafe static StdLib.NativeHandle* AssignHandle(StdLib.NativeHandle* self, StdLib.NativeHandle* other)
 	{
-		return yo;
+		return self;
 	}
 
-	internal unsafe static Stellar.ErrorCode GetRenderErrorCode(Stellar.Error* yo)
+	internal unsafe static Stellar.ErrorCode GetRenderErrorCode(Stellar.Error* self)
 	{
-		return (Stellar.ErrorCode)(*(int*)yo);
+		return (Stellar.ErrorCode)(*(int*)self);
 	}
 
-	internal unsafe static void ReleaseNativeString(Stellar.String* yo)
+	internal unsafe static void ReleaseNativeString(Stellar.String* self)
 	{
 		// The first word holds the native character buffer; it is released only when non-null and
 		// is always cleared, so a second release does nothing.
-		ulong buffer = *(ulong*)yo;
+		ulong buffer = *(ulong*)self;
 		if (buffer != 0)
 		{
 			global::Module1.mgv((void*)buffer);
 		}
-		*(long*)yo = 0L;
+		*(long*)self = 0L;
 	}
 
-	internal unsafe static stlrType_t* GetTypeHandle(Stellar.detail.TypeHandle* yo)
+	internal unsafe static stlrType_t* GetTypeHandle(Stellar.detail.TypeHandle* self)
 	{
-		return *(stlrType_t**)yo;
+		return *(stlrType_t**)self;
 	}
 
-	internal unsafe static void ReleaseValuePointer(Stellar.detail.ValuePtr* yo)
+	internal unsafe static void ReleaseValuePointer(Stellar.detail.ValuePtr* self)
 	{
-		ulong storedPointer = *(ulong*)yo;
+		ulong storedPointer = *(ulong*)self;
 		if (storedPointer != 0)
 		{
 			// The stored pointer sits 48 bytes past the start of the stlrValue_t, so 48 is
@@ -87,20 +87,20 @@ internal partial class Module1
 		}
 	}
 
-	internal unsafe static Stellar.detail.ValuePtr* MoveValuePointer(Stellar.detail.ValuePtr* yo, Stellar.detail.ValuePtr* other)
+	internal unsafe static Stellar.detail.ValuePtr* MoveValuePointer(Stellar.detail.ValuePtr* self, Stellar.detail.ValuePtr* other)
 	{
-		*(long*)yo = *(long*)other;
+		*(long*)self = *(long*)other;
 		*(long*)other = 0L;
-		return yo;
+		return self;
 	}
 
 	[global::System.Runtime.CompilerServices.SpecialName]
-	internal unsafe static Stellar.detail.ValuePtr* CopyValuePointer(Stellar.detail.ValuePtr* yo, Stellar.detail.ValuePtr* other)
+	internal unsafe static Stellar.detail.ValuePtr* CopyValuePointer(Stellar.detail.ValuePtr* self, Stellar.detail.ValuePtr* other)
 	{
 		// The raw stored pointer, still offset by 48, is copied as is; only the call below uses
 		// the adjusted address.
 		long storedPointer = *(long*)other;
-		*(long*)yo = storedPointer;
+		*(long*)self = storedPointer;
 		long valueStart;
 		if (storedPointer == 0)
 		{
@@ -112,15 +112,15 @@ internal partial class Module1
 			// bytes to the start of the stlrValue_t.
 			valueStart = storedPointer - 48L;
 		}
-		// The copy is made on the shared target but its result is discarded, so yo ends up holding
+		// The copy is made on the shared target but its result is discarded, so self ends up holding
 		// the same stored pointer as other, not a pointer to a new value.
 		global::Module1.stlrValueCopy((stlrValue_t*)valueStart);
-		return yo;
+		return self;
 	}
 
-	internal unsafe static stlrValue_t* GetValuePointerTarget(Stellar.detail.ValuePtr* yo)
+	internal unsafe static stlrValue_t* GetValuePointerTarget(Stellar.detail.ValuePtr* self)
 	{
-		ulong storedPointer = *(ulong*)yo;
+		ulong storedPointer = *(ulong*)self;
 		ulong result;
 		if (storedPointer != 0)
 		{
@@ -135,9 +135,9 @@ internal partial class Module1
 		return (stlrValue_t*)result;
 	}
 
-	internal unsafe static void DestroyValuePointer(Stellar.detail.ValuePtr* yo)
+	internal unsafe static void DestroyValuePointer(Stellar.detail.ValuePtr* self)
 	{
-		ulong storedPointer = *(ulong*)yo;
+		ulong storedPointer = *(ulong*)self;
 		if (storedPointer != 0)
 		{
 			global::Module1.stlrValueDestroy((stlrValue_t*)(storedPointer - 48uL));
@@ -145,40 +145,40 @@ internal partial class Module1
 	}
 
 	[global::System.Runtime.CompilerServices.SpecialName]
-	internal unsafe static Stellar.SpectralData* AssignSpectralDistribution(Stellar.SpectralData* yo, Stellar.SpectralData* other)
+	internal unsafe static Stellar.SpectralData* AssignSpectralDistribution(Stellar.SpectralData* self, Stellar.SpectralData* other)
 	{
-		global::Module1.hpd((StdLib.StdLr*)yo, (StdLib.StdLr*)other);
-		return yo;
+		global::Module1.hpd((StdLib.StdLr*)self, (StdLib.StdLr*)other);
+		return self;
 	}
 
-	internal unsafe static Stellar.TextureRef* ResetTextureReference(Stellar.TextureRef* yo)
+	internal unsafe static Stellar.TextureRef* ResetTextureReference(Stellar.TextureRef* self)
 	{
-		*(int*)yo = -1;
-		return yo;
+		*(int*)self = -1;
+		return self;
 	}
 
-	internal unsafe static void DestroyUnitSpectrum(Stellar.UnitSpectrum* yo)
+	internal unsafe static void DestroyUnitSpectrum(Stellar.UnitSpectrum* self)
 	{
-		global::Module1.hlv((Stellar.Spectrum*)yo);
+		global::Module1.hlv((Stellar.Spectrum*)self);
 	}
 
-	internal unsafe static Stellar.Value* MoveRenderValue(Stellar.Value* yo, Stellar.Value* other)
+	internal unsafe static Stellar.Value* MoveRenderValue(Stellar.Value* self, Stellar.Value* other)
 	{
-		*(long*)yo = *(long*)other;
+		*(long*)self = *(long*)other;
 		*(long*)other = 0L;
-		return yo;
+		return self;
 	}
 
 	[global::System.Runtime.CompilerServices.SpecialName]
-	internal unsafe static Stellar.Value* CopyRenderValue(Stellar.Value* yo, Stellar.Value* other)
+	internal unsafe static Stellar.Value* CopyRenderValue(Stellar.Value* self, Stellar.Value* other)
 	{
-		*(long*)yo = (long)global::Module1.stlrValueCopy(*(stlrValue_t**)other);
-		return yo;
+		*(long*)self = (long)global::Module1.stlrValueCopy(*(stlrValue_t**)other);
+		return self;
 	}
 
-	internal unsafe static void DestroyRenderValue(Stellar.Value* yo)
+	internal unsafe static void DestroyRenderValue(Stellar.Value* self)
 	{
-		ulong value = *(ulong*)yo;
+		ulong value = *(ulong*)self;
 		if (value != 0)
 		{
 			// No offset here: a Value stores the stlrValue_t address directly.
@@ -186,43 +186,43 @@ internal partial class Module1
 		}
 	}
 
-	internal unsafe static void ReleaseRenderStorage(Stellar.Storage* yo)
+	internal unsafe static void ReleaseRenderStorage(Stellar.Storage* self)
 	{
 		// Storage is cleared only after it is released; an empty storage is left untouched.
-		ulong storage = *(ulong*)yo;
+		ulong storage = *(ulong*)self;
 		if (storage != 0)
 		{
 			global::Module1.hml(storage);
-			*(long*)yo = 0L;
+			*(long*)self = 0L;
 		}
 	}
 
-	internal unsafe static Stellar.Storage* MoveRenderStorage(Stellar.Storage* yo, Stellar.Storage* other)
+	internal unsafe static Stellar.Storage* MoveRenderStorage(Stellar.Storage* self, Stellar.Storage* other)
 	{
-		*(long*)yo = *(long*)other;
+		*(long*)self = *(long*)other;
 		*(long*)other = 0L;
-		return yo;
+		return self;
 	}
 
-	internal unsafe static void DestroyRenderStorage(Stellar.Storage* yo)
+	internal unsafe static void DestroyRenderStorage(Stellar.Storage* self)
 	{
-		ulong storage = *(ulong*)yo;
+		ulong storage = *(ulong*)self;
 		if (storage != 0)
 		{
 			global::Module1.hml(storage);
-			*(long*)yo = 0L;
+			*(long*)self = 0L;
 		}
 	}
 
-	internal unsafe static Stellar.RendererFlags* CombineRendererFlags(Stellar.RendererFlags* yo, Stellar.RendererFlag first, Stellar.RendererFlag second)
+	internal unsafe static Stellar.RendererFlags* CombineRendererFlags(Stellar.RendererFlags* self, Stellar.RendererFlag first, Stellar.RendererFlag second)
 	{
-		*(int*)yo = (int)first | (int)second;
-		return yo;
+		*(int*)self = (int)first | (int)second;
+		return self;
 	}
 
-	internal unsafe static void DestroyDistributedRendererHandle(Stellar.DistributedRendererHandle* yo)
+	internal unsafe static void DestroyDistributedRendererHandle(Stellar.DistributedRendererHandle* self)
 	{
-		global::Module1.hnz((Stellar.RenderConfigHandle*)yo);
+		global::Module1.hnz((Stellar.RenderConfigHandle*)self);
 	}
 
 	internal unsafe static string ToManagedString(sbyte* sz)
@@ -230,17 +230,17 @@ internal partial class Module1
 		return new string(sz);
 	}
 
-	internal unsafe static StellarDistributedRenderer_Unmanaged* DestroyUnmanagedDistributedRenderer(StellarDistributedRenderer_Unmanaged* yo)
+	internal unsafe static StellarDistributedRenderer_Unmanaged* DestroyUnmanagedDistributedRenderer(StellarDistributedRenderer_Unmanaged* self)
 	{
-		global::Module1.mgp((Stellar.DistributedRenderer*)yo);
-		return yo;
+		global::Module1.mgp((Stellar.DistributedRenderer*)self);
+		return self;
 	}
 
-	internal unsafe static Stellar.DistributedRendererHandle* MoveDistributedRendererHandle(Stellar.DistributedRendererHandle* yo, Stellar.DistributedRendererHandle* o)
+	internal unsafe static Stellar.DistributedRendererHandle* MoveDistributedRendererHandle(Stellar.DistributedRendererHandle* self, Stellar.DistributedRendererHandle* o)
 	{
-		*(long*)yo = *(long*)o;
+		*(long*)self = *(long*)o;
 		*(long*)o = 0L;
-		return yo;
+		return self;
 	}
 
 	internal unsafe static Stellar.DistributedRenderer* AsDistributedRenderer(Stellar.kc* handle)
@@ -248,10 +248,10 @@ internal partial class Module1
 		return (Stellar.DistributedRenderer*)handle;
 	}
 
-	internal unsafe static Stellar.FlagsHandle* ResetFlagsHandle(Stellar.FlagsHandle* yo)
+	internal unsafe static Stellar.FlagsHandle* ResetFlagsHandle(Stellar.FlagsHandle* self)
 	{
-		*(int*)yo = 0;
-		return yo;
+		*(int*)self = 0;
+		return self;
 	}
 
 	internal unsafe static Stellar.RendererFlags* CombineFlagsInto(Stellar.RendererFlags* source, Stellar.RendererFlags* target, Stellar.RendererFlag flag)
@@ -272,242 +272,242 @@ internal partial class Module1
 		return flags;
 	}
 
-	internal unsafe static void DestroyNativeHandle(StdLib.StdLr* yo)
+	internal unsafe static void DestroyNativeHandle(StdLib.StdLr* self)
 	{
-		global::Module1.hro(yo);
+		global::Module1.hro(self);
 	}
 
-	internal unsafe static void AssignStringHandle(Stellar.LuValue* yo, sbyte* ptr)
+	internal unsafe static void AssignStringHandle(Stellar.LuValue* self, sbyte* ptr)
 	{
 		// Any text already held is released before the new pointer is taken, so the handle owns
 		// ptr afterwards.
-		ulong buffer = *(ulong*)yo;
+		ulong buffer = *(ulong*)self;
 		if (buffer != 0)
 		{
 			global::Module1.mgv((void*)buffer);
 		}
-		*(long*)yo = (long)ptr;
+		*(long*)self = (long)ptr;
 	}
 
-	internal unsafe static sbyte* GetStringHandleText(Stellar.LuValue* yo)
+	internal unsafe static sbyte* GetStringHandleText(Stellar.LuValue* self)
 	{
-		return *(sbyte**)yo;
+		return *(sbyte**)self;
 	}
 
-	internal unsafe static Stellar.LuValue* MoveStringHandle(Stellar.LuValue* yo, Stellar.LuValue* other)
+	internal unsafe static Stellar.LuValue* MoveStringHandle(Stellar.LuValue* self, Stellar.LuValue* other)
 	{
-		*(long*)yo = *(long*)other;
+		*(long*)self = *(long*)other;
 		*(long*)other = 0L;
-		return yo;
+		return self;
 	}
 
 	/// <summary>
 	/// Same release rule as ReleaseNativeString: free when non-null, then always clear.
 	/// </summary>
-	internal unsafe static void ReleaseStringHandle(Stellar.LuValue* yo)
+	internal unsafe static void ReleaseStringHandle(Stellar.LuValue* self)
 	{
-		ulong buffer = *(ulong*)yo;
+		ulong buffer = *(ulong*)self;
 		if (buffer != 0)
 		{
 			global::Module1.mgv((void*)buffer);
 		}
-		*(long*)yo = 0L;
+		*(long*)self = 0L;
 	}
 
-	internal unsafe static Stellar.LuValue* ResetStringHandle(Stellar.LuValue* yo)
+	internal unsafe static Stellar.LuValue* ResetStringHandle(Stellar.LuValue* self)
 	{
-		*(long*)yo = 0L;
-		return yo;
+		*(long*)self = 0L;
+		return self;
 	}
 
-	internal unsafe static sbyte* GetNativeHandleText(StdLib.StdHc* yo)
+	internal unsafe static sbyte* GetNativeHandleText(StdLib.StdHc* self)
 	{
-		return global::Module1.hru((StdLib.nf*)yo);
+		return global::Module1.hru((StdLib.nf*)self);
 	}
 
-	internal unsafe static void* DeleteUnmanagedDistributedRenderer(StellarDistributedRenderer_Unmanaged* yo, uint _Flags)
+	internal unsafe static void* DeleteUnmanagedDistributedRenderer(StellarDistributedRenderer_Unmanaged* self, uint _Flags)
 	{
-		global::Module1.mgq((Stellar.DistributedRenderer*)yo);
+		global::Module1.mgq((Stellar.DistributedRenderer*)self);
 		if ((_Flags & 1) != 0)
 		{
-			global::Module1.delete(yo, 8uL);
+			global::Module1.delete(self, 8uL);
 		}
-		return yo;
+		return self;
 	}
 
-	internal unsafe static void* DeleteUnmanagedRenderer(StellarRendererUnman* yo, uint _Flags)
+	internal unsafe static void* DeleteUnmanagedRenderer(StellarRendererUnman* self, uint _Flags)
 	{
-		global::Module1.mgs((Stellar.Renderer*)yo);
+		global::Module1.mgs((Stellar.Renderer*)self);
 		if ((_Flags & 1) != 0)
 		{
-			global::Module1.delete(yo, 8uL);
+			global::Module1.delete(self, 8uL);
 		}
-		return yo;
+		return self;
 	}
 
-	internal unsafe static void* DeleteUnmanagedRenderGraph(StellarRenderGraphUnman* yo, uint _Flags)
+	internal unsafe static void* DeleteUnmanagedRenderGraph(StellarRenderGraphUnman* self, uint _Flags)
 	{
-		global::Module1.mgu((Stellar.RenderGraph*)yo);
+		global::Module1.mgu((Stellar.RenderGraph*)self);
 		if ((_Flags & 1) != 0)
 		{
-			global::Module1.delete(yo, 8uL);
+			global::Module1.delete(self, 8uL);
 		}
-		return yo;
+		return self;
 	}
 
-	internal unsafe static void* DeleteUnmanagedRenderConfig(StellarRenderConfigUnman* yo, uint _Flags)
+	internal unsafe static void* DeleteUnmanagedRenderConfig(StellarRenderConfigUnman* self, uint _Flags)
 	{
 		// The teardown runs first; the 32 byte block is freed only when bit 0 of _Flags is set.
-		global::Module1.hnj((Stellar.FjHandle*)yo);
+		global::Module1.hnj((Stellar.FjHandle*)self);
 		if ((_Flags & 1) != 0)
 		{
-			global::Module1.delete(yo, 32uL);
+			global::Module1.delete(self, 32uL);
 		}
-		return yo;
+		return self;
 	}
 
-	internal unsafe static void* DeleteUnmanagedBufferBindings(StellarBufferBindingsUnman* yo, uint _Flags)
+	internal unsafe static void* DeleteUnmanagedBufferBindings(StellarBufferBindingsUnman* self, uint _Flags)
 	{
 		// Teardown always runs; the 88 byte block is freed only when bit 0 is set.
-		global::Module1.mgd((Stellar.BufferBindings*)yo);
+		global::Module1.mgd((Stellar.BufferBindings*)self);
 		if ((_Flags & 1) != 0)
 		{
-			global::Module1.delete(yo, 88uL);
+			global::Module1.delete(self, 88uL);
 		}
-		return yo;
+		return self;
 	}
 
-	internal unsafe static void* DeleteUnmanagedValue(StellarValueUnman* yo, uint _Flags)
+	internal unsafe static void* DeleteUnmanagedValue(StellarValueUnman* self, uint _Flags)
 	{
 		// A null value skips the destroy call, but bit 0 of _Flags still decides whether the 8
 		// byte block is freed.
-		ulong value = *(ulong*)yo;
+		ulong value = *(ulong*)self;
 		if (value != 0)
 		{
 			global::Module1.stlrValueDestroy((stlrValue_t*)value);
 		}
 		if ((_Flags & 1) != 0)
 		{
-			global::Module1.delete(yo, 8uL);
+			global::Module1.delete(self, 8uL);
 		}
-		return yo;
+		return self;
 	}
 
-	internal unsafe static void* DeleteUnmanagedSpectrumParameters(StellarSpectrumParamUnman* yo, uint _Flags)
+	internal unsafe static void* DeleteUnmanagedSpectrumParameters(StellarSpectrumParamUnman* self, uint _Flags)
 	{
 		// The 112 byte block is freed only when bit 0 of _Flags is set.
-		global::Module1.hnt((Stellar.SpectrumParam*)yo);
+		global::Module1.hnt((Stellar.SpectrumParam*)self);
 		if ((_Flags & 1) != 0)
 		{
-			global::Module1.delete(yo, 112uL);
+			global::Module1.delete(self, 112uL);
 		}
-		return yo;
+		return self;
 	}
 
-	internal unsafe static void* DeleteUnmanagedSpectrum(StellarSpectrumUnman* yo, uint _Flags)
+	internal unsafe static void* DeleteUnmanagedSpectrum(StellarSpectrumUnman* self, uint _Flags)
 	{
-		global::Module1.hlv((Stellar.Spectrum*)yo);
+		global::Module1.hlv((Stellar.Spectrum*)self);
 		if ((_Flags & 1) != 0)
 		{
-			global::Module1.delete(yo, 16uL);
+			global::Module1.delete(self, 16uL);
 		}
-		return yo;
+		return self;
 	}
 
-	internal unsafe static void* DeleteUnmanagedSharedBuffer(StellarSharedBufferUnman* yo, uint _Flags)
+	internal unsafe static void* DeleteUnmanagedSharedBuffer(StellarSharedBufferUnman* self, uint _Flags)
 	{
 		// The 80 byte block is freed only when bit 0 of _Flags is set.
-		global::Module1.hqs(yo);
+		global::Module1.hqs(self);
 		if ((_Flags & 1) != 0)
 		{
-			global::Module1.delete(yo, 80uL);
+			global::Module1.delete(self, 80uL);
 		}
-		return yo;
+		return self;
 	}
 
-	internal unsafe static void* DeleteDirectX11Image(Stellar.DirectX11Image* yo, uint _Flags)
+	internal unsafe static void* DeleteDirectX11Image(Stellar.DirectX11Image* self, uint _Flags)
 	{
-		global::Module1.mgt(yo);
+		global::Module1.mgt(self);
 		if ((_Flags & 1) != 0)
 		{
-			global::Module1.delete(yo, 8uL);
+			global::Module1.delete(self, 8uL);
 		}
-		return yo;
+		return self;
 	}
 
-	internal unsafe static void* DeleteUnmanagedTexture(StellarTextureUnman* yo, uint _Flags)
+	internal unsafe static void* DeleteUnmanagedTexture(StellarTextureUnman* self, uint _Flags)
 	{
 		// The 48 byte block is freed only when bit 0 of _Flags is set.
-		global::Module1.mge((Stellar.Texture*)yo);
+		global::Module1.mge((Stellar.Texture*)self);
 		if ((_Flags & 1) != 0)
 		{
-			global::Module1.delete(yo, 48uL);
+			global::Module1.delete(self, 48uL);
 		}
-		return yo;
+		return self;
 	}
 
-	internal unsafe static void DestroyNbBase(StdLib.nb* yo)
+	internal unsafe static void DestroyNbBase(StdLib.nb* self)
 	{
 	}
 
-	internal unsafe static void DisposeUnmanagedDistributedRenderer(StellarDistributedRenderer_Unmanaged* yo)
+	internal unsafe static void DisposeUnmanagedDistributedRenderer(StellarDistributedRenderer_Unmanaged* self)
 	{
-		global::Module1.mgq((Stellar.DistributedRenderer*)yo);
+		global::Module1.mgq((Stellar.DistributedRenderer*)self);
 	}
 
-	internal unsafe static void DisposeUnmanagedRenderer(StellarRendererUnman* yo)
+	internal unsafe static void DisposeUnmanagedRenderer(StellarRendererUnman* self)
 	{
-		global::Module1.mgs((Stellar.Renderer*)yo);
+		global::Module1.mgs((Stellar.Renderer*)self);
 	}
 
-	internal unsafe static void DisposeUnmanagedRenderGraph(StellarRenderGraphUnman* yo)
+	internal unsafe static void DisposeUnmanagedRenderGraph(StellarRenderGraphUnman* self)
 	{
-		global::Module1.mgu((Stellar.RenderGraph*)yo);
+		global::Module1.mgu((Stellar.RenderGraph*)self);
 	}
 
-	internal unsafe static void DisposeUnmanagedRenderConfig(StellarRenderConfigUnman* yo)
+	internal unsafe static void DisposeUnmanagedRenderConfig(StellarRenderConfigUnman* self)
 	{
-		global::Module1.hnj((Stellar.FjHandle*)yo);
+		global::Module1.hnj((Stellar.FjHandle*)self);
 	}
 
-	internal unsafe static void DisposeUnmanagedBufferBindings(StellarBufferBindingsUnman* yo)
+	internal unsafe static void DisposeUnmanagedBufferBindings(StellarBufferBindingsUnman* self)
 	{
-		global::Module1.mgd((Stellar.BufferBindings*)yo);
+		global::Module1.mgd((Stellar.BufferBindings*)self);
 	}
 
-	internal unsafe static void DisposeUnmanagedValue(StellarValueUnman* yo)
+	internal unsafe static void DisposeUnmanagedValue(StellarValueUnman* self)
 	{
-		ulong value = *(ulong*)yo;
+		ulong value = *(ulong*)self;
 		if (value != 0)
 		{
 			global::Module1.stlrValueDestroy((stlrValue_t*)value);
 		}
 	}
 
-	internal unsafe static void DisposeUnmanagedSpectrumParameters(StellarSpectrumParamUnman* yo)
+	internal unsafe static void DisposeUnmanagedSpectrumParameters(StellarSpectrumParamUnman* self)
 	{
-		global::Module1.hnt((Stellar.SpectrumParam*)yo);
+		global::Module1.hnt((Stellar.SpectrumParam*)self);
 	}
 
-	internal unsafe static void DisposeUnmanagedSpectrum(StellarSpectrumUnman* yo)
+	internal unsafe static void DisposeUnmanagedSpectrum(StellarSpectrumUnman* self)
 	{
-		global::Module1.hlv((Stellar.Spectrum*)yo);
+		global::Module1.hlv((Stellar.Spectrum*)self);
 	}
 
-	internal unsafe static void DisposeUnmanagedTexture(StellarTextureUnman* yo)
+	internal unsafe static void DisposeUnmanagedTexture(StellarTextureUnman* self)
 	{
-		global::Module1.mge((Stellar.Texture*)yo);
+		global::Module1.mge((Stellar.Texture*)self);
 	}
 
-	internal unsafe static void DestroyNfBase(StdLib.nf* yo)
+	internal unsafe static void DestroyNfBase(StdLib.nf* self)
 	{
 	}
 
-	internal unsafe static Stellar.RenderConfigHandle* MoveSceneHandle(Stellar.RenderConfigHandle* yo, Stellar.RenderConfigHandle* other)
+	internal unsafe static Stellar.RenderConfigHandle* MoveSceneHandle(Stellar.RenderConfigHandle* self, Stellar.RenderConfigHandle* other)
 	{
-		*(long*)yo = *(long*)other;
+		*(long*)self = *(long*)other;
 		*(long*)other = 0L;
-		return yo;
+		return self;
 	}
 
 	internal unsafe static Stellar.DistributedRenderer* AsDistributedRendererFromNm(Stellar.nm* handle)
@@ -525,9 +525,9 @@ internal partial class Module1
 		return (StdLib.StdLs*)_Right;
 	}
 
-	internal unsafe static StdLib.StdLs* AssignLsAllocator(StdLib.StdLs* yo, StdLib.StdLs* _Al)
+	internal unsafe static StdLib.StdLs* AssignLsAllocator(StdLib.StdLs* self, StdLib.StdLs* _Al)
 	{
-		return yo;
+		return self;
 	}
 
 	internal unsafe static StdLib.StdNz* AsHcNz(StdLib.StdHc* _Right)
@@ -540,37 +540,37 @@ internal partial class Module1
 		return (StdLib.StdNz*)_Right;
 	}
 
-	internal unsafe static void DestroyBxty(StdLib.nf._Bxty* yo)
+	internal unsafe static void DestroyBxty(StdLib.nf._Bxty* self)
 	{
 	}
 
-	internal unsafe static StdLib.StdNz* AssignNzAllocator(StdLib.StdNz* yo, StdLib.StdNz* _Al)
+	internal unsafe static StdLib.StdNz* AssignNzAllocator(StdLib.StdNz* self, StdLib.StdNz* _Al)
 	{
-		return yo;
-	}
-
-	[global::System.Runtime.CompilerServices.SpecialName]
-	internal unsafe static StdLib.StdLs* AssignLs(StdLib.StdLs* yo, StdLib.StdLs* other)
-	{
-		return yo;
+		return self;
 	}
 
 	[global::System.Runtime.CompilerServices.SpecialName]
-	internal unsafe static StdLib.StdNz* AssignNz(StdLib.StdNz* yo, StdLib.StdNz* other)
+	internal unsafe static StdLib.StdLs* AssignLs(StdLib.StdLs* self, StdLib.StdLs* other)
 	{
-		return yo;
+		return self;
+	}
+
+	[global::System.Runtime.CompilerServices.SpecialName]
+	internal unsafe static StdLib.StdNz* AssignNz(StdLib.StdNz* self, StdLib.StdNz* other)
+	{
+		return self;
 	}
 
 	[return: global::System.Runtime.InteropServices.MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool IsJrNull(Stellar.SceneJr* yo)
+	internal unsafe static bool IsJrNull(Stellar.SceneJr* self)
 	{
-		return *(long*)yo == 0;
+		return *(long*)self == 0;
 	}
 
 	[return: global::System.Runtime.InteropServices.MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool IsJsNull(Stellar.SceneJs* yo)
+	internal unsafe static bool IsJsNull(Stellar.SceneJs* self)
 	{
-		return *(long*)yo == 0;
+		return *(long*)self == 0;
 	}
 
 	internal unsafe static Stellar.DistributedRenderer* AsDistributedRendererFromOi(Stellar.detail.oi* renderer)
@@ -613,15 +613,15 @@ internal partial class Module1
 		return (StdLib.StdNz*)_Right;
 	}
 
-	internal unsafe static void AssignHcBase(StdLib.StdHc* yo, StdLib.StdHc* _Right)
+	internal unsafe static void AssignHcBase(StdLib.StdHc* self, StdLib.StdHc* _Right)
 	{
 	}
 
-	internal unsafe static void DestroyBxtyAlt(StdLib.nf._Bxty* yo)
+	internal unsafe static void DestroyBxtyAlt(StdLib.nf._Bxty* self)
 	{
 	}
 
-	internal unsafe static void DestroyNfBaseAlt(StdLib.nf* yo)
+	internal unsafe static void DestroyNfBaseAlt(StdLib.nf* self)
 	{
 	}
 
@@ -631,9 +631,9 @@ internal partial class Module1
 	}
 
 	[return: global::System.Runtime.InteropServices.MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool IsNlNull(Stellar.SceneNl* yo)
+	internal unsafe static bool IsNlNull(Stellar.SceneNl* self)
 	{
-		return *(long*)yo == 0;
+		return *(long*)self == 0;
 	}
 
 	internal unsafe static Stellar.DistributedRenderer* AsDistributedRendererFromOiAlt(Stellar.detail.oi* renderer)
@@ -642,21 +642,21 @@ internal partial class Module1
 	}
 
 	[return: global::System.Runtime.InteropServices.MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool IsNoNull(Stellar.SceneNo* yo)
+	internal unsafe static bool IsNoNull(Stellar.SceneNo* self)
 	{
-		return *(long*)yo == 0;
+		return *(long*)self == 0;
 	}
 
 	[return: global::System.Runtime.InteropServices.MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool IsJzNull(Stellar.SceneJz* yo)
+	internal unsafe static bool IsJzNull(Stellar.SceneJz* self)
 	{
-		return *(long*)yo == 0;
+		return *(long*)self == 0;
 	}
 
 	[return: global::System.Runtime.InteropServices.MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool IsNpNull(Stellar.SceneHandleAlt* yo)
+	internal unsafe static bool IsNpNull(Stellar.SceneHandleAlt* self)
 	{
-		return *(long*)yo == 0;
+		return *(long*)self == 0;
 	}
 
 	internal unsafe static Stellar.LuValue* ReturnLuArg(Stellar.LuValue* _Arg)
@@ -684,7 +684,7 @@ internal partial class Module1
 		return _Len;
 	}
 
-	internal unsafe static void DeallocateRawPointer(StdLib.ph* yo, sbyte* _Ptr)
+	internal unsafe static void DeallocateRawPointer(StdLib.ph* self, sbyte* _Ptr)
 	{
 		global::Module1.mgv(_Ptr);
 	}
@@ -718,9 +718,9 @@ internal partial class Module1
 		return _Val;
 	}
 
-	internal unsafe static void AssignSBytePointer(sbyte** yo, sbyte** source)
+	internal unsafe static void AssignSBytePointer(sbyte** self, sbyte** source)
 	{
-		*(long*)yo = *(long*)source;
+		*(long*)self = *(long*)source;
 	}
 
 	internal unsafe static sbyte* ReturnSBytePointer(sbyte* _Ptr)
@@ -728,25 +728,25 @@ internal partial class Module1
 		return _Ptr;
 	}
 
-	internal unsafe static void DestroySBytePointer(sbyte** yo)
+	internal unsafe static void DestroySBytePointer(sbyte** self)
 	{
 	}
 
 	[global::System.Runtime.CompilerServices.SpecialName]
-	internal unsafe static StdLib.lq* AssignLq(StdLib.lq* yo, StdLib.lq* other)
+	internal unsafe static StdLib.lq* AssignLq(StdLib.lq* self, StdLib.lq* other)
 	{
-		return yo;
+		return self;
 	}
 
 	[global::System.Runtime.CompilerServices.SpecialName]
-	internal unsafe static StdLib.ny* AssignNy(StdLib.ny* yo, StdLib.ny* other)
+	internal unsafe static StdLib.ny* AssignNy(StdLib.ny* self, StdLib.ny* other)
 	{
-		return yo;
+		return self;
 	}
 
-	internal unsafe static void ReleasePoBase(StdLib.po* yo)
+	internal unsafe static void ReleasePoBase(StdLib.po* self)
 	{
-		long num = *(long*)yo;
+		long num = *(long*)self;
 		if (num != 0)
 		{
 			global::Module1.hro(num);
@@ -773,19 +773,19 @@ internal partial class Module1
 		return long.MaxValue;
 	}
 
-	internal unsafe static StdLib.StdNz* IdentityStdNz(StdLib.StdNz* yo)
+	internal unsafe static StdLib.StdNz* IdentityStdNz(StdLib.StdNz* self)
 	{
-		return yo;
+		return self;
 	}
 
-	internal unsafe static void* DeleteDistributedRendererRaw(Stellar.DistributedRenderer* yo, uint _Flags)
+	internal unsafe static void* DeleteDistributedRendererRaw(Stellar.DistributedRenderer* self, uint _Flags)
 	{
-		global::Module1.mgq(yo);
+		global::Module1.mgq(self);
 		if ((_Flags & 1) != 0)
 		{
-			global::Module1.delete(yo, 8uL);
+			global::Module1.delete(self, 8uL);
 		}
-		return yo;
+		return self;
 	}
 
 	/// <summary>
@@ -839,9 +839,9 @@ internal partial class Module1
 		return result;
 	}
 
-	internal unsafe static void AssignSBytePointerAlt(sbyte** yo, sbyte** source)
+	internal unsafe static void AssignSBytePointerAlt(sbyte** self, sbyte** source)
 	{
-		*(long*)yo = *(long*)source;
+		*(long*)self = *(long*)source;
 	}
 
 	internal unsafe static sbyte** ReturnSBytePointerValue(sbyte** _Val)
@@ -864,11 +864,11 @@ internal partial class Module1
 		return global::Module1.AllocateSpectralBandStorage(_Al, *(ulong*)_Count);
 	}
 
-	internal unsafe static void DestroyRvBase(StdLib.rv* yo)
+	internal unsafe static void DestroyRvBase(StdLib.rv* self)
 	{
 	}
 
-	internal unsafe static Stellar.SpectralData.Band* AllocateSpectralBandStorage(StdLib.StdLs* yo, ulong _Count)
+	internal unsafe static Stellar.SpectralData.Band* AllocateSpectralBandStorage(StdLib.StdLs* self, ulong _Count)
 	{
 		// Counts above this bound would overflow the 8 byte per band product; at the bound, count
 		// * 8 still fits in 64 bits.
@@ -948,7 +948,7 @@ internal partial class Module1
 		return _Count * 8;
 	}
 
-	internal unsafe static sbyte* AllocateSByteCount(StdLib.StdNz* yo, ulong _Count)
+	internal unsafe static sbyte* AllocateSByteCount(StdLib.StdNz* self, ulong _Count)
 	{
 		void* result;
 		if (_Count == 0)
@@ -976,13 +976,13 @@ internal partial class Module1
 		return _Count;
 	}
 
-	internal unsafe static StellarBufferBindingsUnman* ResetBufferBindingsSize(StellarBufferBindingsUnman* yo, int width, int height)
+	internal unsafe static StellarBufferBindingsUnman* ResetBufferBindingsSize(StellarBufferBindingsUnman* self, int width, int height)
 	{
-		global::Module1.mha((Stellar.BufferBindings*)yo, width, height);
-		return yo;
+		global::Module1.mha((Stellar.BufferBindings*)self, width, height);
+		return self;
 	}
 
-	internal unsafe static void DestroyIteratorBase(StdLib._Iterator_base0* yo, void* owner)
+	internal unsafe static void DestroyIteratorBase(StdLib._Iterator_base0* self, void* owner)
 	{
 	}
 
@@ -1008,76 +1008,76 @@ internal partial class Module1
 	}
 
 	[return: global::System.Runtime.InteropServices.MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool IsVqNotEqual(StdLib.vq* yo, StdLib.vq* _Right)
+	internal unsafe static bool IsVqNotEqual(StdLib.vq* self, StdLib.vq* _Right)
 	{
-		return *(long*)yo != *(long*)_Right;
+		return *(long*)self != *(long*)_Right;
 	}
 
-	internal unsafe static Stellar.GPUInfo* GetGpuInfoFromVq(StdLib.vq* yo)
+	internal unsafe static Stellar.GPUInfo* GetGpuInfoFromVq(StdLib.vq* self)
 	{
-		return *(Stellar.GPUInfo**)yo;
+		return *(Stellar.GPUInfo**)self;
 	}
 
-	internal unsafe static void ReleaseGpuInfoHandle(Stellar.GpuInfoHandle* yo)
+	internal unsafe static void ReleaseGpuInfoHandle(Stellar.GpuInfoHandle* self)
 	{
 		// Flag 3 is passed to hxo for a non-null entry; the handle is always cleared afterwards.
-		ulong gpuInfo = *(ulong*)yo;
+		ulong gpuInfo = *(ulong*)self;
 		if (gpuInfo != 0)
 		{
 			global::Module1.hxo((Stellar.GPUInfo*)gpuInfo, 3u);
 		}
-		*(long*)yo = 0L;
+		*(long*)self = 0L;
 	}
 
-	internal unsafe static Stellar.GPUInfo* GetGpuInfoAt(StdLib.vw* yo, ulong _Pos)
+	internal unsafe static Stellar.GPUInfo* GetGpuInfoAt(StdLib.vw* self, ulong _Pos)
 	{
 		// Elements are 72 bytes apart from the base pointer in the first word, so index 2 lies 144
 		// bytes past it. No bounds check is made.
-		return (Stellar.GPUInfo*)((long)(_Pos * 72) + *(long*)yo);
+		return (Stellar.GPUInfo*)((long)(_Pos * 72) + *(long*)self);
 	}
 
-	internal unsafe static StdLib.vq* CopyVwToVq(StdLib.vw* yo, StdLib.vq* value)
+	internal unsafe static StdLib.vq* CopyVwToVq(StdLib.vw* self, StdLib.vq* value)
 	{
-		*(long*)value = *(long*)yo;
+		*(long*)value = *(long*)self;
 		return value;
 	}
 
-	internal unsafe static void SetGpuInfoValue(StdLib.vw* yo, Stellar.GPUInfo* _Val)
+	internal unsafe static void SetGpuInfoValue(StdLib.vw* self, Stellar.GPUInfo* _Val)
 	{
-		global::Module1.hxl(yo, _Val);
+		global::Module1.hxl(self, _Val);
 	}
 
-	internal unsafe static void ResetVw(StdLib.vw* yo)
+	internal unsafe static void ResetVw(StdLib.vw* self)
 	{
-		global::Module1.hwz(yo);
+		global::Module1.hwz(self);
 	}
 
 	[return: global::System.Runtime.InteropServices.MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool IsVqEqual(StdLib.vq* yo, StdLib.vq* _Right)
+	internal unsafe static bool IsVqEqual(StdLib.vq* self, StdLib.vq* _Right)
 	{
-		return *(long*)yo == *(long*)_Right;
+		return *(long*)self == *(long*)_Right;
 	}
 
-	internal unsafe static StdLib.vq* AssignVqFromGpuInfo(StdLib.vq* yo, Stellar.GPUInfo* _Parg, StdLib._Container_base0* _Pvector)
+	internal unsafe static StdLib.vq* AssignVqFromGpuInfo(StdLib.vq* self, Stellar.GPUInfo* _Parg, StdLib._Container_base0* _Pvector)
 	{
-		*(long*)yo = (long)_Parg;
-		return yo;
+		*(long*)self = (long)_Parg;
+		return self;
 	}
 
-	internal unsafe static void AssignGpuInfoHandle(Stellar.GpuInfoHandle* yo, Stellar.GPUInfo* ptr)
+	internal unsafe static void AssignGpuInfoHandle(Stellar.GpuInfoHandle* self, Stellar.GPUInfo* ptr)
 	{
 		// The old GPU info is destroyed with flag 3 before the new pointer is stored.
-		ulong gpuInfo = *(ulong*)yo;
+		ulong gpuInfo = *(ulong*)self;
 		if (gpuInfo != 0)
 		{
 			global::Module1.hxo((Stellar.GPUInfo*)gpuInfo, 3u);
 		}
-		*(long*)yo = (long)ptr;
+		*(long*)self = (long)ptr;
 	}
 
-	internal unsafe static Stellar.GPUInfo* GetGpuInfoFromHandle(Stellar.GpuInfoHandle* yo)
+	internal unsafe static Stellar.GPUInfo* GetGpuInfoFromHandle(Stellar.GpuInfoHandle* self)
 	{
-		return *(Stellar.GPUInfo**)yo;
+		return *(Stellar.GPUInfo**)self;
 	}
 
 	internal unsafe static StdLib.vy* AsVyFromVw(StdLib.vw* vector)
@@ -1085,7 +1085,7 @@ internal partial class Module1
 		return (StdLib.vy*)vector;
 	}
 
-	internal unsafe static void AssignVqPair(StdLib.vq* yo, StdLib.vq* _Right)
+	internal unsafe static void AssignVqPair(StdLib.vq* self, StdLib.vq* _Right)
 	{
 	}
 
@@ -1109,7 +1109,7 @@ internal partial class Module1
 		return _Val;
 	}
 
-	internal unsafe static void DestroyWbGpuInfo(StdLib.wb* yo, Stellar.GPUInfo* _Ptr)
+	internal unsafe static void DestroyWbGpuInfo(StdLib.wb* self, Stellar.GPUInfo* _Ptr)
 	{
 		// A null entry makes no call.
 		if (_Ptr != null)
@@ -1118,14 +1118,14 @@ internal partial class Module1
 		}
 	}
 
-	internal unsafe static Stellar.GPUInfo* GetVqGpuInfo(StdLib.vq* yo)
+	internal unsafe static Stellar.GPUInfo* GetVqGpuInfo(StdLib.vq* self)
 	{
-		return *(Stellar.GPUInfo**)yo;
+		return *(Stellar.GPUInfo**)self;
 	}
 
-	internal unsafe static StdLib.vy* ReturnVyArg(StdLib.vy* yo)
+	internal unsafe static StdLib.vy* ReturnVyArg(StdLib.vy* self)
 	{
-		return yo;
+		return self;
 	}
 
 	internal unsafe static void DestroyVqRange(StdLib.vq* _First, StdLib.vq* _Last)
@@ -1152,9 +1152,9 @@ internal partial class Module1
 		return _Ptr;
 	}
 
-	internal unsafe static void AssignVqGpuInfo(StdLib.vq* yo, Stellar.GPUInfo* _It)
+	internal unsafe static void AssignVqGpuInfo(StdLib.vq* self, Stellar.GPUInfo* _It)
 	{
-		*(long*)yo = (long)_It;
+		*(long*)self = (long)_It;
 	}
 
 	internal unsafe static void DestroyVwRange(StdLib.vw* vector, Stellar.GPUInfo* first, Stellar.GPUInfo* last)
@@ -1164,7 +1164,7 @@ internal partial class Module1
 	/// <summary>
 	/// Matches the bound in AllocateGpuInfos for 72 byte elements.
 	/// </summary>
-	internal unsafe static ulong MaxSizeVw(StdLib.vw* yo)
+	internal unsafe static ulong MaxSizeVw(StdLib.vw* self)
 	{
 		return 256204778801521550L;
 	}
@@ -1214,7 +1214,7 @@ internal partial class Module1
 		return _Ptr;
 	}
 
-	internal unsafe static Stellar.GPUInfo* AllocateGpuInfos(StdLib.vy* yo, ulong _Count)
+	internal unsafe static Stellar.GPUInfo* AllocateGpuInfos(StdLib.vy* self, ulong _Count)
 	{
 		// This bound times 72 stays within 64 bits, so the multiplication below cannot wrap.
 		if (_Count > 256204778801521550L)
@@ -1273,26 +1273,26 @@ internal partial class Module1
 		global::Module1.paw(_Ptr, source);
 	}
 
-	internal unsafe static Stellar.CutPlaneID* SetCutPlaneId(Stellar.CutPlaneID* yo, int id)
+	internal unsafe static Stellar.CutPlaneID* SetCutPlaneId(Stellar.CutPlaneID* self, int id)
 	{
-		*(int*)yo = id;
-		return yo;
+		*(int*)self = id;
+		return self;
 	}
 
-	internal unsafe static void DestroyWnBase(StdLib.StdWn* yo)
+	internal unsafe static void DestroyWnBase(StdLib.StdWn* self)
 	{
-		global::Module1.iad(yo);
+		global::Module1.iad(self);
 	}
 
-	internal unsafe static void* DeleteUnmanagedMaterial(StellarMaterialUnman* yo, uint _Flags)
+	internal unsafe static void* DeleteUnmanagedMaterial(StellarMaterialUnman* self, uint _Flags)
 	{
 		// The 48 byte block is freed only when bit 0 of _Flags is set.
-		global::Module1.iaa(yo);
+		global::Module1.iaa(self);
 		if ((_Flags & 1) != 0)
 		{
-			global::Module1.delete(yo, 48uL);
+			global::Module1.delete(self, 48uL);
 		}
-		return yo;
+		return self;
 	}
 
 	internal unsafe static StdLib.StdWo* AsWoFromWn(StdLib.StdWn* value)
@@ -1306,15 +1306,15 @@ internal partial class Module1
 	}
 
 	[return: global::System.Runtime.InteropServices.MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool IsNkNull(Stellar.SceneHandle* yo)
+	internal unsafe static bool IsNkNull(Stellar.SceneHandle* self)
 	{
-		return *(long*)yo == 0;
+		return *(long*)self == 0;
 	}
 
 	[global::System.Runtime.CompilerServices.SpecialName]
-	internal unsafe static StdLib.StdWo* AssignWo(StdLib.StdWo* yo, StdLib.StdWo* other)
+	internal unsafe static StdLib.StdWo* AssignWo(StdLib.StdWo* self, StdLib.StdWo* other)
 	{
-		return yo;
+		return self;
 	}
 
 	internal unsafe static Stellar.SceneImpl* GetSceneFromNk(Stellar.SceneHandle* value)
