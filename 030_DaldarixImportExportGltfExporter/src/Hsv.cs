@@ -147,9 +147,9 @@ namespace Daldarix.ImportExport.GltfExporter
 			float rf = 0, gf = 0, bf = 0;
 			this.ToRGB(ref rf, ref gf, ref bf);
 			// Truncates rather than rounds, so 0.999 becomes 254.
-			r = (byte)((float)rf * 255.0f);
-			g = (byte)((float)gf * 255.0f);
-			b = (byte)((float)bf * 255.0f);
+			r = (byte)(rf * 255.0f);
+			g = (byte)(gf * 255.0f);
+			b = (byte)(bf * 255.0f);
 		}
 	}
 }

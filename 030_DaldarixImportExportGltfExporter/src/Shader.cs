@@ -138,7 +138,7 @@ namespace Daldarix.ImportExport.GltfExporter
 						int[] dst = {0, 0, 0, 255};
 						if(toExistingBitmap != null)
 						{
-							var dstc = Color.FromArgb((int)(pDst + row)[x]);
+							var dstc = Color.FromArgb((pDst + row)[x]);
 							dst[0] = dstc.R;
 							dst[1] = dstc.G;
 							dst[2] = dstc.B;
