@@ -49,8 +49,7 @@ namespace Daldarix.ImportExport.GltfExporter
 
         private long GET_CURRENT_OFFSET()
         {
-            long tell = mOut.Position;
-            return tell;
+            return mOut.Position;
         }
 
         private void ADD_OFFSET(string x)

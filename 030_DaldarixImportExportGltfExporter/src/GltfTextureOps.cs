@@ -25,8 +25,7 @@ namespace Daldarix.ImportExport.GltfExporter
             GCHandle handle = GCHandle.Alloc(new int[Width * Height], GCHandleType.Pinned);
             // Stride is width times 4 bytes, matching the int-per-texel indexing used by the
             // writers below.
-            System.Drawing.Bitmap bmp = new System.Drawing.Bitmap(Width, Height, Width * ((Bitmap.GetPixelFormatSize(PixelFormat.Format32bppPArgb) + 7) / 8), PixelFormat.Format32bppPArgb, handle.AddrOfPinnedObject());
-            return bmp;
+            return new System.Drawing.Bitmap(Width, Height, Width * ((Bitmap.GetPixelFormatSize(PixelFormat.Format32bppPArgb) + 7) / 8), PixelFormat.Format32bppPArgb, handle.AddrOfPinnedObject());
         }
 
         public static unsafe System.Drawing.Bitmap GenerateFlakesBitmap()
