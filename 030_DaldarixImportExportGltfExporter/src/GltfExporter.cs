@@ -43,17 +43,17 @@ namespace Daldarix.ImportExport.GltfExporter
                 ExportsCameraData = true
             };
 
-            var fileFilter = new List<string>(new[] { "*.gltf" });
-            mSceneExporterInfo.AddFileTypeDescriptionAndPatternSet("GL Transmission Format", fileFilter);
+            var gltfFileFilter = new List<string>(new[] { "*.gltf" });
+            mSceneExporterInfo.AddFileTypeDescriptionAndPatternSet("GL Transmission Format", gltfFileFilter);
 
-            var fileFilter2 = new List<string>(new[] { "*.glb" });
-            mSceneExporterInfo.AddFileTypeDescriptionAndPatternSet("Binary GL Transmission Format", fileFilter2);
+            var glbFileFilter = new List<string>(new[] { "*.glb" });
+            mSceneExporterInfo.AddFileTypeDescriptionAndPatternSet("Binary GL Transmission Format", glbFileFilter);
 
-            var fileFilter3 = new List<string>(new[] { "*.draco.gltf" });
-            mSceneExporterInfo.AddFileTypeDescriptionAndPatternSet("Compressed GL Transmission Format", fileFilter3);
+            var dracoGltfFileFilter = new List<string>(new[] { "*.draco.gltf" });
+            mSceneExporterInfo.AddFileTypeDescriptionAndPatternSet("Compressed GL Transmission Format", dracoGltfFileFilter);
 
-            var fileFilter4 = new List<string>(new[] { "*.draco.glb" });
-            mSceneExporterInfo.AddFileTypeDescriptionAndPatternSet("Compressed Binary GL Transmission Format", fileFilter4);
+            var dracoGlbFileFilter = new List<string>(new[] { "*.draco.glb" });
+            mSceneExporterInfo.AddFileTypeDescriptionAndPatternSet("Compressed Binary GL Transmission Format", dracoGlbFileFilter);
         }
 
         public SceneExporterInfo SceneExporterInfo
