@@ -1310,9 +1310,9 @@ namespace Daldarix.ImportExport.GltfExporter {
 
                         ulong referenceCount = 0;
                         ulong positionCount = 0;
-                        ulong normalCount2 = 0;
+                        ulong encodedNormalCount = 0;
                         ulong texcoordCount = 0;
-                        ulong colorCount2 = 0;
+                        ulong encodedColorCount = 0;
                         ulong tex2Count = 0;
 
                         int positionAccessorId = -1;
@@ -1336,9 +1336,9 @@ namespace Daldarix.ImportExport.GltfExporter {
                             ref tex2AccessorId,
                             ref referenceCount,
                             ref positionCount,
-                            ref normalCount2,
+                            ref encodedNormalCount,
                             ref texcoordCount,
-                            ref colorCount2,
+                            ref encodedColorCount,
                             ref tex2Count );
 
                         // The encoder reports its own attribute IDs and final counts, and these
@@ -1365,10 +1365,10 @@ namespace Daldarix.ImportExport.GltfExporter {
 
                         accReference.mCount = ( long )referenceCount;
                         accVertices.mCount = ( long )positionCount;
-                        accNormals.mCount = ( long )normalCount2;
+                        accNormals.mCount = ( long )encodedNormalCount;
                         accUVs.mCount = ( long )texcoordCount;
                         if( accColors != null ) {
-                            accColors.mCount = ( long )colorCount2;
+                            accColors.mCount = ( long )encodedColorCount;
                         }
                         if( accUV2s != null ) {
                             accUV2s.mCount = ( long )tex2Count;
