@@ -609,9 +609,9 @@ namespace Daldarix.ImportExport.GltfExporter
         /// '_', so the name can go between JSON quotes without escaping. For example, a"b becomes
         /// a_b. Other control characters pass through unchanged.
         /// </summary>
-        private static string GetSafeNodeName(string text)
+        private static string GetSafeNodeName(string name)
         {
-            String safe = text;
+            String safe = name;
             String unsafeChars = "\"'\\\t\n\r";
             for (int i = 0; i < unsafeChars.Length; ++i)
             {

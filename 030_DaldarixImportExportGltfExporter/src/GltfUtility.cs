@@ -33,10 +33,10 @@ namespace Daldarix.ImportExport.GltfExporter
         /// Each character the OS forbids in file names becomes '_'; separators are included, so a
         /// path becomes a single name.
         /// </summary>
-        public static string SanitizeFileName(string text)
+        public static string SanitizeFileName(string fileName)
         {
             var invalids = Path.GetInvalidFileNameChars();
-            var newName = text;
+            var newName = fileName;
             foreach (char invalid in invalids)
             {
                 newName = newName.Replace(invalid, '_');
