@@ -486,18 +486,18 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
         // Height amplitude for non HDR images is scaled by 0.1. Vector displacement doubles it,
         // and doubles it again for non HDR. For example, amplification 1 on a non HDR vector map
         // gives 1 × 0.1 × 2 × 2 = 0.4.
-        float num1 = ops.Amplification;
+        float heightAmplitude = ops.Amplification;
         if (!AssignedTextureMapper.IsHDR)
-          num1 *= 0.1f;
+          heightAmplitude *= 0.1f;
         if (_linkedToDisplacementParameter == "displacement")
         {
           if (AssignedTextureMapper.DetermineIsVectorMap())
           {
             lookupFunction.FunctionDecl = "mdl::utils::displacement_utils::tangent_space_vector_displacement_texture(texture_2d,float,float,bool,bool,::utils::displacement_utils::vector_displacement_channel_order,::base::texture_coordinate_info,float2,float2,::tex::wrap_mode,::tex::wrap_mode)";
             lookupFunction.AssignAttribute("flip_tangent_v", true);
-            num1 *= 2f;
+            heightAmplitude *= 2f;
             if (!AssignedTextureMapper.IsHDR)
-              num1 *= 2f;
+              heightAmplitude *= 2f;
           }
           else
           {
@@ -505,16 +505,16 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
             lookupFunction.AssignAttribute("displacement_source", 2);
             // Scalar displacement is centred on zero with an offset of minus half the factor. For
             // example, factor 0.1 gives an offset of -0.05.
-            lookupFunction.AssignAttribute("offset", -num1 * 0.5f);
+            lookupFunction.AssignAttribute("offset", -heightAmplitude * 0.5f);
           }
-          lookupFunction.AssignAttribute("factor", num1);
+          lookupFunction.AssignAttribute("factor", heightAmplitude);
         }
         else
         {
           lookupFunction.FunctionDecl = "mdl::base::file_texture(texture_2d,color,color,::base::mono_mode,::base::texture_coordinate_info,float2,float2,::tex::wrap_mode,::tex::wrap_mode,bool,float,int2,::tex::wrap_mode,float)";
           // When displacement goes to another parameter, the colour is centred on zero in the same
           // way, with scale n and offset -n/2.
-          Color3F color = new Color3F(num1);
+          Color3F color = new Color3F(heightAmplitude);
           lookupFunction.AssignAttribute("color_offset", -color * 0.5f);
           lookupFunction.AssignAttribute("color_scale", color);
           lookupFunction.AssignAttribute("mono_source", 2);
@@ -525,12 +525,12 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
         lookupFunction.FunctionDecl = "mdl::base::tangent_space_normal_texture(texture_2d,float,bool,bool,::base::texture_coordinate_info,float2,float2,::tex::wrap_mode,::tex::wrap_mode,bool,float,float,float,int2,::tex::wrap_mode,float)";
         // A negative amplification becomes a positive factor, and the tangent flips are inverted
         // instead. The renderer's own flip settings are XOR-ed in on top.
-        bool num2 = ops.Amplification < 0f;
-        lookupFunction.AssignAttribute("factor", num2 ? -ops.Amplification : ops.Amplification);
-        bool num3 = num2 ^ Transactor.Api.Details.TexturesNormalFlipUV.Item1;
-        bool num4 = num2 ^ Transactor.Api.Details.TexturesNormalFlipUV.Item2;
-        lookupFunction.AssignAttribute("flip_tangent_u", num3);
-        lookupFunction.AssignAttribute("flip_tangent_v", num4);
+        bool isAmplificationNegative = ops.Amplification < 0f;
+        lookupFunction.AssignAttribute("factor", isAmplificationNegative ? -ops.Amplification : ops.Amplification);
+        bool flipTangentU = isAmplificationNegative ^ Transactor.Api.Details.TexturesNormalFlipUV.Item1;
+        bool flipTangentV = isAmplificationNegative ^ Transactor.Api.Details.TexturesNormalFlipUV.Item2;
+        lookupFunction.AssignAttribute("flip_tangent_u", flipTangentU);
+        lookupFunction.AssignAttribute("flip_tangent_v", flipTangentV);
       }
       else
       {
