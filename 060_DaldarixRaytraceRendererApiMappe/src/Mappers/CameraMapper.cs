@@ -628,7 +628,7 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
             cam.DepthOfFieldDistance = CameraDataModel.DepthOfFieldDistance;
             cam.ApertureRadius = CameraDataModel.ApertureRadius;
             cam.EnableBokeh = CameraDataModel.EnableBokeh;
-            cam.BladeCount = (int)CameraDataModel.BladeCount;
+            cam.BladeCount = CameraDataModel.BladeCount;
             cam.BladeAngle = CameraDataModel.BladeAngle;
 
             switch (CameraDataModel.CameraType)

@@ -86,7 +86,7 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
             // Untextured colours are raised to the power 2.2 to move them into linear space, while
             // textures are used as given. Both are darkened by (1 - transparency) so opacity
             // removes diffuse energy.
-            newMaterial.DiffuseColor = (diffuseIsTextured ? (Color3F)material.DiffuseColor : (Color3F)material.DiffuseColor.Pow(2.2f)) * transparencyFadeOut;
+            newMaterial.DiffuseColor = (diffuseIsTextured ? material.DiffuseColor : material.DiffuseColor.Pow(2.2f)) * transparencyFadeOut;
             // The diffuse weight acts as an on/off switch, set only by whether any channel of the
             // raw diffuse colour is positive.
             newMaterial.DiffuseWeight = material.DiffuseColor.Max() > 0.0f ? 1.0f : 0.0f;

@@ -171,7 +171,7 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
             if ( ! string.IsNullOrEmpty(CurrentMaterialImpl.TransparencyTextureParameter) )
             {
                 // A missing entry counts as fully opaque (1.0).
-                float currentOpacity = (float)(this.CurrentMaterialImpl.shaderGraph.HasEntry(CurrentMaterialImpl.TransparencyTextureParameter) ? this.CurrentMaterialImpl.shaderGraph.GetFloat(CurrentMaterialImpl.TransparencyTextureParameter) : 1.0f);
+                float currentOpacity = this.CurrentMaterialImpl.shaderGraph.HasEntry(CurrentMaterialImpl.TransparencyTextureParameter) ? this.CurrentMaterialImpl.shaderGraph.GetFloat(CurrentMaterialImpl.TransparencyTextureParameter) : 1.0f;
                 // Changes under 0.001 are ignored to avoid needless updates.
                 if (!MathHelpers.IsWithinEpsilon(currentOpacity, newopacity, 0.001f))
                 {

@@ -377,7 +377,7 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
                 // The approximation is the reciprocal of the max edge length, and a length at or
                 // below zero gives 0. For example, 0.5 gives 2 and 0.25 gives 4.
                 var meshApprox = (PartDataModel.MeshSettings.MaxMeshEdgeLength <= 0f) ? 0f : (1f / (PartDataModel.MeshSettings.MaxMeshEdgeLength ?? 1f));
-                trans.ModifyTriangleMeshApprox(IsNoInstanceInRaytracer ? ObjectName : InstanceObjectName, (float)meshApprox);
+                trans.ModifyTriangleMeshApprox(IsNoInstanceInRaytracer ? ObjectName : InstanceObjectName, meshApprox);
             }
         }
 

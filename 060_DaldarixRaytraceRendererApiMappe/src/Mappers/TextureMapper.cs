@@ -220,7 +220,7 @@ public class TextureMapper : ANodeMapper, ITextureMapper
             LDRColorData = new byte[] { 0xFF, 0xFF, 0xFF, 0xFF },
             Resolution = new Int2(1, 1)
         };
-        ((AttributeSet)image).Attributes.Add("white_texture", new AttributeEntry { Value = "" });
+        image.Attributes.Add("white_texture", new AttributeEntry { Value = "" });
         transaction.DeclareImage(ImageName, image);
         var t = BuildTexture();
         transaction.DeclareTexture(TextureName, t);
@@ -241,7 +241,7 @@ public class TextureMapper : ANodeMapper, ITextureMapper
             image.LDRColorData[i] = 0xFF;
         }
         
-        ((AttributeSet)image).Attributes.Add("white_texture", new AttributeEntry { Value = "" });
+        image.Attributes.Add("white_texture", new AttributeEntry { Value = "" });
         transaction.DeclareImage(ImageName, image);
         var t = BuildTexture();
         transaction.DeclareTexture(TextureName, t);
