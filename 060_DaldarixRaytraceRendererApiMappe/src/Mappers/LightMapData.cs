@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 
+using Daldarix.Common.Base.Maths;
 using Daldarix.Common.Base.Types;
 using Daldarix.Common.DataModel.Asset;
 using Daldarix.Common.Interfaces.Raytrace;
@@ -143,11 +144,11 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
             {
                 // Sizes are clamped to 0.001 so the area divisor is never zero.
                 float areaSize = Math.Max(LightDataModel.AreaLightSize, 0.001f);
-                float lightArea = 3.1415927f * areaSize * areaSize;
+                float lightArea = MathHelpers.PI * areaSize * areaSize;
                 float angle = LightDataModel.SpotLightMaxAngle;
                 // Solid angle of the cone as a fraction of the full sphere, 2π(1 − cos a) / 4π.
                 // With a = π/3 (60°, read as radians by Math.Cos) this gives 0.25.
-                float solidangle = 2 * 3.1415927f * (1 - (float)Math.Cos(angle)) / (4 * 3.1415927f);
+                float solidangle = 2 * MathHelpers.PI * (1 - (float)Math.Cos(angle)) / (4 * MathHelpers.PI);
 
                 lightShader.ShaderGraphDecl = "mdl::lights::Light_spot";
                 lightShader.DeclSourceFile = "${shader}/lights.mdl";
@@ -155,7 +156,7 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
                 // Intensity is scaled by the cone's share of the sphere and divided by the emitter
                 // disc area. With lightInt 2, solidangle 0.25 and areaSize 1 it comes to 2 × 0.25
                 // × π / π = 0.5.
-                lightShader.AssignAttribute("intensity", lightInt * solidangle * 3.1415927f / lightArea);
+                lightShader.AssignAttribute("intensity", lightInt * solidangle * MathHelpers.PI / lightArea);
                 // The cone spread is the full angle, twice the half-angle kept on the data model.
                 lightShader.AssignAttribute("spread", LightDataModel.SpotLightMaxAngle * 2);
 
@@ -166,12 +167,12 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
             else if (LightDataModel.LightType is LightTypes.Area && LightDataModel.AreaLightShape is AreaLightShapes.Point)
             {
                 float areaSize = Math.Max(LightDataModel.AreaLightSize, 0.001f);
-                float lightArea = 3.1415927f * areaSize * areaSize;
+                float lightArea = MathHelpers.PI * areaSize * areaSize;
 
                 lightShader.ShaderGraphDecl = "mdl::lights::Light_point";
                 lightShader.DeclSourceFile = "${shader}/lights.mdl";
                 lightShader.AssignAttribute("light_color", lightCol);
-                lightShader.AssignAttribute("intensity", lightInt * 3.1415927f / lightArea);
+                lightShader.AssignAttribute("intensity", lightInt * MathHelpers.PI / lightArea);
 
                 l.AreaSize = areaSize;
                 l.LightShape = SRT.Light.LightShapes.AreaSphere;
@@ -184,7 +185,7 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
                 lightShader.ShaderGraphDecl = "mdl::lights::Light_point";
                 lightShader.DeclSourceFile = "${shader}/lights.mdl";
                 lightShader.AssignAttribute("light_color", lightCol);
-                lightShader.AssignAttribute("intensity", lightInt * 3.1415927f);
+                lightShader.AssignAttribute("intensity", lightInt * MathHelpers.PI);
 
                 l.AreaSize = 0f;
                 l.LightShape = SRT.Light.LightShapes.AreaNone;
@@ -199,7 +200,7 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
                 lightShader.ShaderGraphDecl = "mdl::lights::Light_point";
                 lightShader.DeclSourceFile = "${shader}/lights.mdl";
                 lightShader.AssignAttribute("light_color", lightCol);
-                lightShader.AssignAttribute("intensity", lightInt * 3.1415927f / lightArea);
+                lightShader.AssignAttribute("intensity", lightInt * MathHelpers.PI / lightArea);
 
                 l.x = x;
                 l.y = y;
@@ -212,12 +213,12 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
             else if (LightDataModel.LightType is LightTypes.Area && LightDataModel.AreaLightShape is AreaLightShapes.Disc)
             {
                 float areaSize = Math.Max(LightDataModel.AreaLightSize, 0.001f);
-                float lightArea = 3.1415927f * areaSize * areaSize;
+                float lightArea = MathHelpers.PI * areaSize * areaSize;
 
                 lightShader.ShaderGraphDecl = "mdl::lights::Light_point";
                 lightShader.DeclSourceFile = "${shader}/lights.mdl";
                 lightShader.AssignAttribute("light_color", lightCol);
-                lightShader.AssignAttribute("intensity", lightInt * 3.1415927f / lightArea);
+                lightShader.AssignAttribute("intensity", lightInt * MathHelpers.PI / lightArea);
 
                 l.AreaSize = areaSize;
                 l.LightShape = SRT.Light.LightShapes.AreaDisc;
@@ -229,12 +230,12 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
                 float r = Math.Max(LightDataModel.AreaLightRadiusCylinder, 0.001f);
                 // This is the side area 2πrz only; the end caps are not counted. AreaSize holds
                 // the radius and x holds the length.
-                float lightArea = 2 * 3.1415927f * r * z;
+                float lightArea = 2 * MathHelpers.PI * r * z;
 
                 lightShader.ShaderGraphDecl = "mdl::lights::Light_point";
                 lightShader.DeclSourceFile = "${shader}/lights.mdl";
                 lightShader.AssignAttribute("light_color", lightCol);
-                lightShader.AssignAttribute("intensity", lightInt * 3.1415927f / lightArea);
+                lightShader.AssignAttribute("intensity", lightInt * MathHelpers.PI / lightArea);
 
                 l.AreaSize = r;
                 l.x = z;

@@ -77,7 +77,7 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
             {
                 // Anisotropy and rotation
                 Anisotropy = material.AnisotropyIsActive ? material.Anisotropy : 1.0f,
-                AnisotropyRotation = (material.AnisotropyIsActive ? 6.2831855f - material.AnisotropyRotationDegrees.DegreesToRadians() : 0),
+                AnisotropyRotation = (material.AnisotropyIsActive ? MathHelpers.M_TWO_PI_F - material.AnisotropyRotationDegrees.DegreesToRadians() : 0),
                 BrdfFresnel = false
             };
 
