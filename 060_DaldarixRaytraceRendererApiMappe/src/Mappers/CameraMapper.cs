@@ -165,9 +165,9 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
         {
             // When motion blur is off the shutter interval collapses to 0..0, whatever
             // MotionBlurShutterTime holds. With blur on and a time of 0.5, the interval is 0..0.5.
-            var val = (CameraDataModel.EnableMotionBlur ? 1f : 0f) * CameraDataModel.MotionBlurShutterTime;
+            var shutterMaxTime = (CameraDataModel.EnableMotionBlur ? 1f : 0f) * CameraDataModel.MotionBlurShutterTime;
 
-            trans.SetCameraShutterTime(sceneSetupNamesSource.OptionsName, 0f, val);
+            trans.SetCameraShutterTime(sceneSetupNamesSource.OptionsName, 0f, shutterMaxTime);
         }
 
         /// <summary>
