@@ -545,12 +545,12 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
       // U and is left out when the lookup drives the "displacement" parameter.
       if (AssignedTextureMapper.TextureDataModel != null)
       {
-        TextureAddress textureAddress1 = overrideAddressingMode ?? AssignedTextureMapper.TextureDataModel.TextureSettings.AddressU;
-        TextureAddress textureAddress2 = overrideAddressingMode ?? AssignedTextureMapper.TextureDataModel.TextureSettings.AddressV;
-        lookupFunction.AssignAttribute("wrap_u", textureAddress1 == TextureAddress.Wrap ? 1 : 0);
-        lookupFunction.AssignAttribute("wrap_v", textureAddress2 == TextureAddress.Wrap ? 1 : 0);
+        TextureAddress addressU = overrideAddressingMode ?? AssignedTextureMapper.TextureDataModel.TextureSettings.AddressU;
+        TextureAddress addressV = overrideAddressingMode ?? AssignedTextureMapper.TextureDataModel.TextureSettings.AddressV;
+        lookupFunction.AssignAttribute("wrap_u", addressU == TextureAddress.Wrap ? 1 : 0);
+        lookupFunction.AssignAttribute("wrap_v", addressV == TextureAddress.Wrap ? 1 : 0);
         if (!AllowDisplacement || _linkedToDisplacementParameter != "displacement")
-          lookupFunction.AssignAttribute("clip", textureAddress1 == TextureAddress.Border);
+          lookupFunction.AssignAttribute("clip", addressU == TextureAddress.Border);
       }
       else
       {
@@ -572,16 +572,16 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
     /// </summary>
     public static Function BuildCoordinateTransformShader(TextureCoordinateMapping assignedTextureCoordinateMapping, Matrix23 textureUvPostTransform, RendererUVTextureTransforms transforms, TextureOperations materialOperations = null, ITextureMapper assignedTextureMapper = null)
     {
-      Matrix23 matrix23 = BuildUvPostTransform(assignedTextureCoordinateMapping, textureUvPostTransform, transforms);
+      Matrix23 uvTransform = BuildUvPostTransform(assignedTextureCoordinateMapping, textureUvPostTransform, transforms);
       if (materialOperations != null)
-        matrix23 *= materialOperations.GetUvMatrix();
+        uvTransform *= materialOperations.GetUvMatrix();
       if (assignedTextureMapper?.TextureDataModel != null)
-        matrix23 *= assignedTextureMapper.TextureDataModel.TextureOperations.GetUvMatrix();
+        uvTransform *= assignedTextureMapper.TextureDataModel.TextureOperations.GetUvMatrix();
       Function function = new Function()
       {
         FunctionDecl = "mdl::base::transform_coordinate(float4x4,::base::texture_coordinate_info)"
       };
-      function.AssignAttribute("transform", matrix23.ToMatrix44());
+      function.AssignAttribute("transform", uvTransform.ToMatrix44());
       return function;
     }
 
