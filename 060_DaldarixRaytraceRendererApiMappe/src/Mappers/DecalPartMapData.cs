@@ -359,9 +359,9 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
             // mirrored half.
             if (partMesh.ForceSymmetry)
             {
-                var mesh2 = ((ICloneable)mesh).Clone() as IMesh;
-                mesh2.Transform(partMesh.ForcedSymmetricPlane.BuildFlipMatrix());
-                MeshCombiner.Assimilate(mesh, mesh2);
+                var mirroredMesh = ((ICloneable)mesh).Clone() as IMesh;
+                mirroredMesh.Transform(partMesh.ForcedSymmetricPlane.BuildFlipMatrix());
+                MeshCombiner.Assimilate(mesh, mirroredMesh);
             }
 
             // Builds decal-to-part-mesh space: decal local space, into world through the decal's
