@@ -336,8 +336,7 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
 			// texture alone sets the tint.
 			if (HasTexture(mdlDistillerData.GlossyTextureData))
 			{
-				var cyanColor = Daldarix.Common.Base.Types.Color3F.White;
-				material.SpecularColor = cyanColor;
+				material.SpecularColor = Daldarix.Common.Base.Types.Color3F.White;
 			}
 
 			IInventoryMaterialDataModel materialToSend;
