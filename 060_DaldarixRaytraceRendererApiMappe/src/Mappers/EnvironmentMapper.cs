@@ -898,8 +898,8 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
             options.AssignAttribute("environment_dome_orientation", Float3.YAxis);
             options.AssignAttribute("environment_dome_radius", this.BackgroundDataModel.Radius);
             options.AssignAttribute("environment_dome_mode", this.BackgroundDataModel.BackgroundType == BackgroundType.Sphere ? "sphere" : "hemisphere");
-            float content = this.BackgroundDataModel.EnablePhysicalSky ? 1.0f : this.BackgroundDataModel.Brightness;
-            options.AssignAttribute("environment_function_intensity", content);
+            float environmentIntensity = this.BackgroundDataModel.EnablePhysicalSky ? 1.0f : this.BackgroundDataModel.Brightness;
+            options.AssignAttribute("environment_function_intensity", environmentIntensity);
             options.AssignAttribute("environment_dome_ground", this.BackgroundDataModel.EnableGroundShadow);
             options.AssignAttribute("environment_dome_ground_shadow_intensity", this.BackgroundDataModel.ShadowIntensity);
             options.AssignAttribute("environment_dome_ground_position", Float3.Origin);
