@@ -300,18 +300,16 @@ public class TextureMapper : ANodeMapper, ITextureMapper
 
         Resolution = new Int2(imageAsset.PrimaryImageBuffer.Width, imageAsset.PrimaryImageBuffer.Height);
 
-        bool wasFlippedX, wasFlippedY;
-        // The out arguments are passed crosswise: the callee's computeShadersUsed lands in
-        // wasFlippedY and its convertedToFullHDR in wasFlippedX. The fixed 1.27 is used as the
-        // gamma exponent, not the Gamma property, so the DoModifyPixels skip for a power of 1.0
-        // never applies here.
-        var imageToUse = DoImageConversionOperations(imageAsset, ImageConversion, 1.27f, isBackground, out wasFlippedY, out wasFlippedX);
+        bool convertedToFullHDR, computeShadersUsed;
+        // The fixed 1.27 is used as the gamma exponent, not the Gamma property, so the
+        // DoModifyPixels skip for a power of 1.0 never applies here.
+        var imageToUse = DoImageConversionOperations(imageAsset, ImageConversion, 1.27f, isBackground, out computeShadersUsed, out convertedToFullHDR);
 
         // RGBE data is handed through only when expansion is enabled and the GPU has not already
-        // widened the image to full HDR; wasFlippedY tells the static overload to skip its own row
+        // widened the image to full HDR; computeShadersUsed tells the static overload to skip its own row
         // and channel flips because the GPU path produced the buffer.
-        return BuildImage(imageToUse, (AnimTextureDataModel?.TextureOperations.EnableRGBEExpansion ?? TextureDataModel.TextureOperations.EnableRGBEExpansion) && !wasFlippedX,
-            wasFlippedY,
+        return BuildImage(imageToUse, (AnimTextureDataModel?.TextureOperations.EnableRGBEExpansion ?? TextureDataModel.TextureOperations.EnableRGBEExpansion) && !convertedToFullHDR,
+            computeShadersUsed,
             Transactor.Api.Details.Convert16bitToFloatBufferImages, isBackground);
     }
     
