@@ -255,11 +255,10 @@ public class TextureMapper : ANodeMapper, ITextureMapper
             Dispatcher.VerifyAccess();
         }
         
-        var texure = new Texture
+        return new Texture
         {
             Image = ImageName, Gamma = this.Gamma,
         };
-        return texure;
     }
 
     private Image BuildImage(bool isBackground = false)
