@@ -126,13 +126,13 @@ namespace SolidWorks.Visualize.Implementation.Utils
         public static Matrix34 GetComponentTransform(Component2 swChildComp, object[] compBodies)
         {
             MathTransform componentTransform = swChildComp.Transform2;
-            object return0 = null, return1 = null, return2 = null, return3 = null;
-            double return4 = 0d;
-            componentTransform.GetData2(ref return0, ref return1, ref return2, ref return3, ref return4);
-            MathVector v0 = (MathVector) return0;
-            MathVector v1 = (MathVector) return1;
-            MathVector v2 = (MathVector) return2;
-            MathVector p = (MathVector) return3;
+            object xAxis = null, yAxis = null, zAxis = null, translation = null;
+            double scale = 0d;
+            componentTransform.GetData2(ref xAxis, ref yAxis, ref zAxis, ref translation, ref scale);
+            MathVector v0 = (MathVector) xAxis;
+            MathVector v1 = (MathVector) yAxis;
+            MathVector v2 = (MathVector) zAxis;
+            MathVector p = (MathVector) translation;
 
             double[] matData = v0.ArrayData;
             double[] matData1 = v1.ArrayData;
@@ -156,27 +156,27 @@ namespace SolidWorks.Visualize.Implementation.Utils
         {
             // The floats hold raw int bits, so the bytes are reinterpreted rather than converted;
             // slot 0 is the strip count and slots 1 to count are the vertex counts of each strip.
-            int num = BitConverter.ToInt32(BitConverter.GetBytes(triStrips[0]), 0);
-            int num1 = 0;
+            int stripCount = BitConverter.ToInt32(BitConverter.GetBytes(triStrips[0]), 0);
+            int nextStripStart = 0;
             outFaceIndices = new List<Int3>();
-            for (int i = 1; i <= num; i++)
+            for (int i = 1; i <= stripCount; i++)
             {
-                int num2 = BitConverter.ToInt32(BitConverter.GetBytes(triStrips[i]), 0);
-                int num3 = num1;
+                int stripVertexCount = BitConverter.ToInt32(BitConverter.GetBytes(triStrips[i]), 0);
+                int stripStart = nextStripStart;
                 // Strip vertices are numbered continuously, so each strip starts where the
                 // previous one ended.
-                num1 = num1 + num2;
+                nextStripStart = nextStripStart + stripVertexCount;
                 // A strip of n vertices yields n - 2 triangles; strips shorter than 3 yield none.
-                for (int j = 0; j < num2 - 2; j++)
+                for (int j = 0; j < stripVertexCount - 2; j++)
                 {
                     // Odd triangles swap their last two indices to keep winding consistent, e.g.
                     // base 0 gives (0,1,2), then (1,3,2), then (2,3,4).
-                    bool flag = Convert.ToBoolean(j % 2);
+                    bool isOddTriangle = Convert.ToBoolean(j % 2);
                     Int3 nt = new Int3
                     {
-                        X = num3 + j,
-                        Y = num3 + j + (flag ? 2 : 1),
-                        Z = num3 + j + (flag ? 1 : 2)
+                        X = stripStart + j,
+                        Y = stripStart + j + (isOddTriangle ? 2 : 1),
+                        Z = stripStart + j + (isOddTriangle ? 1 : 2)
                     };
                     outFaceIndices.Add(nt);
                 }
