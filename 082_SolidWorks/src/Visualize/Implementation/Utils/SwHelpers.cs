@@ -77,38 +77,38 @@ namespace SolidWorks.Visualize.Implementation.Utils
             {
                 string tempPath = Path.GetTempPath();
                 string name = modelDoc2.GetTitle();
-                string extension2 = Path.GetExtension(name);
+                string titleExtension = Path.GetExtension(name);
                 // Titles may lack an extension, so one is picked from the document type (2
                 // assembly, 1 part); other types keep an empty extension.
-                if (extension2.Length == 0)
+                if (titleExtension.Length == 0)
                 {
                     if (((IModelDoc2)modelDoc2).GetType() == 2)
                     {
-                        extension2 = ".SLDASM";
+                        titleExtension = ".SLDASM";
                     }
                     else if (((IModelDoc2)modelDoc2).GetType() == 1)
                     {
-                        extension2 = ".SLDPRT";
+                        titleExtension = ".SLDPRT";
                     }
                 }
-                string fileName = Path.GetFileNameWithoutExtension(name) + "_VISUALIZE" + extension2;
+                string fileName = Path.GetFileNameWithoutExtension(name) + "_VISUALIZE" + titleExtension;
                 pathName = Path.Combine(tempPath, fileName);
                 Log.Info("SaveCurrentModel : newTempFile = " + pathName, new object[0]);
             }
             int errors = 0;
             int warnings = 0;
-            bool flag;
+            bool saved;
             if (toTempFolder)
             {
-                flag = extension.SaveAs(pathName, 0, 6, null, ref errors, ref warnings);
+                saved = extension.SaveAs(pathName, 0, 6, null, ref errors, ref warnings);
             }
             else
             {
-                flag = modelDoc2.Save3(6, ref errors, ref warnings);
+                saved = modelDoc2.Save3(6, ref errors, ref warnings);
             }
             // On failure the user is told once and the empty string is returned, the same value as
             // when no document is open, so callers cannot tell the two apart.
-            if (flag)
+            if (saved)
             {
                 return pathName;
             }
@@ -120,11 +120,11 @@ namespace SolidWorks.Visualize.Implementation.Utils
 
         public static string GetVisualizeExePath()
         {
-            string text = VisualizeAddin.VisualizeAddin.VisExe;
+            string visualizeExePath = VisualizeAddin.VisualizeAddin.VisExe;
             // The executable path is asked for only while none is stored, and a chosen path is
             // written back to VisualizeAddin.VisExe so later calls skip the dialog; a cancelled
             // dialog returns null.
-            if (text == null)
+            if (visualizeExePath == null)
             {
                 FileDialog fileDialog = new OpenFileDialog
                 {
@@ -137,10 +137,10 @@ namespace SolidWorks.Visualize.Implementation.Utils
                 {
                     string fileName = fileDialog.FileName;
                     VisualizeAddin.VisualizeAddin.VisExe = fileName;
-                    text = fileName;
+                    visualizeExePath = fileName;
                 }
             }
-            return text;
+            return visualizeExePath;
         }
         public static void LaunchVisualize(string fileNameIn, VisualizeAddin.ImportMode? importModeIn = null)
         {
@@ -152,49 +152,49 @@ namespace SolidWorks.Visualize.Implementation.Utils
                 System.Windows.Forms.MessageBox.Show("The file \"" + fileNameIn + "\" does not exist.", "File Not Found", MessageBoxButtons.OK, MessageBoxIcon.Hand);
                 return;
             }
-            string text = string.Empty;
+            string arguments = string.Empty;
             if (!string.IsNullOrEmpty(fileNameIn))
             {
-                text = $"\"{fileNameIn}\"";
+                arguments = $"\"{fileNameIn}\"";
                 // Files that are not project packages are imported, so the import-with-options
                 // flag is added for them only.
                 if (!DaldarixFileOperations.ContainsDaldarixProjectPackageFileExtension(fileNameIn))
                 {
-                    text += " --import_with_options";
+                    arguments += " --import_with_options";
                 }
                 // With an import mode the import dialog is suppressed and a settings file from the
                 // add-in's ImportSettings folder is used; unknown modes fall back to the
                 // appearance settings.
                 if (importModeIn.HasValue)
                 {
-                    string text2 = Path.Combine(VisualizeAddin.VisualizeAddin.AssemblyDirectory, "ImportSettings");
+                    string importSettingsPath = Path.Combine(VisualizeAddin.VisualizeAddin.AssemblyDirectory, "ImportSettings");
                     switch (importModeIn.Value)
                     {
                         case VisualizeAddin.ImportMode.APPEARANCE_FAST:
-                            text2 = Path.Combine(text2, "AppearanceImportSettings.xml");
+                            importSettingsPath = Path.Combine(importSettingsPath, "AppearanceImportSettings.xml");
                             break;
                         case VisualizeAddin.ImportMode.AUTOMATIC_FLEXIBLE:
-                            text2 = Path.Combine(text2, "LiveUpdateImportSettings.xml");
+                            importSettingsPath = Path.Combine(importSettingsPath, "LiveUpdateImportSettings.xml");
                             break;
                         case VisualizeAddin.ImportMode.AUTOMATIC_ANIMATIONS:
-                            text2 = Path.Combine(text2, "AutomaticImportSettings.xml");
+                            importSettingsPath = Path.Combine(importSettingsPath, "AutomaticImportSettings.xml");
                             break;
                         default:
-                            text2 = Path.Combine(text2, "AppearanceImportSettings.xml");
+                            importSettingsPath = Path.Combine(importSettingsPath, "AppearanceImportSettings.xml");
                             break;
                     }
-                    text = text + " --suppress_import_dialog --override_import_settings_xml \"" + text2 + "\"";
+                    arguments = arguments + " --suppress_import_dialog --override_import_settings_xml \"" + importSettingsPath + "\"";
                 }
             }
             // Project packages open as temporary; this check also runs for an empty name, with no
-            // file argument in text.
+            // file argument in the arguments.
             if (DaldarixFileOperations.ContainsDaldarixProjectPackageFileExtension(fileNameIn))
             {
-                text += " --open_as_temporary";
+                arguments += " --open_as_temporary";
             }
             try
             {
-                Process.Start(visualizeExePath, text);
+                Process.Start(visualizeExePath, arguments);
             }
             catch (Exception exception)
             {
@@ -206,9 +206,9 @@ namespace SolidWorks.Visualize.Implementation.Utils
         {
             Log.Info("PlayMotionStudy: " + motionStudyToPlay.Name, new object[0]);
             _ = ((ModelDoc2)SwApp.ActiveDoc).Extension;
-            swAnimationPlayMode_e num = (swAnimationPlayMode_e)motionStudyToPlay.PlayMode;
-            // Forces play mode 1 for this run; the previous mode is kept in num and put back after
-            // the loop.
+            swAnimationPlayMode_e previousPlayMode = (swAnimationPlayMode_e)motionStudyToPlay.PlayMode;
+            // Forces play mode 1 for this run; the previous mode is kept in previousPlayMode and put
+            // back after the loop.
             motionStudyToPlay.PlayMode = 1;
             motionStudyToPlay.SetTime(0.0);
             int studyType = motionStudyToPlay.StudyType;
@@ -233,7 +233,7 @@ namespace SolidWorks.Visualize.Implementation.Utils
             Log.Info("PlayMotionStudy: Finished playback loop", new object[0]);
             // Restores the play mode saved on entry, so the caller's loop or reciprocate setting
             // survives playback; an exception before this line leaves the mode at 1.
-            motionStudyToPlay.PlayMode = (int)num;
+            motionStudyToPlay.PlayMode = (int)previousPlayMode;
         }
 
         public static void GetMotionStudyNames(ISldWorks SwApp, ArrayList motionStudyNames)
@@ -248,15 +248,15 @@ namespace SolidWorks.Visualize.Implementation.Utils
                 modelDocExtension = ((ModelDoc2)SwApp.ActiveDoc).Extension;
                 motionStudyManager = (MotionStudyManager)modelDocExtension.GetMotionStudyManager();
                 motionStudyCount = motionStudyManager.GetMotionStudyCount();
-                string[] motionStudyNames2 = motionStudyManager.GetMotionStudyNames();
+                string[] allMotionStudyNames = motionStudyManager.GetMotionStudyNames();
                 // Iterates by the reported count, which is assumed not to exceed the length of the
                 // names array; studies with zero duration are left out because there is nothing to
                 // play.
                 for (int i = 0; i < motionStudyCount; i++)
                 {
-                    if (motionStudyManager.GetMotionStudy(motionStudyNames2[i]).GetDuration() > 0.0)
+                    if (motionStudyManager.GetMotionStudy(allMotionStudyNames[i]).GetDuration() > 0.0)
                     {
-                        motionStudyNames.Add(motionStudyNames2[i]);
+                        motionStudyNames.Add(allMotionStudyNames[i]);
                     }
                 }
             }
@@ -352,10 +352,10 @@ namespace SolidWorks.Visualize.Implementation.Utils
             // component, and types not listed return null.
             switch (entities.Length > 0 ? entities.GetValue(0) : null)
             {
-                case Component2 entities2:
+                case Component2 component:
                     displayStateSetting.Entities = new Component2[1]
                     {
-                        entities2
+                        component
                     };
                     break;
                 case PartDoc _:
@@ -364,22 +364,22 @@ namespace SolidWorks.Visualize.Implementation.Utils
                         GetRootComponent(modelDoc)
                     };
                     break;
-                case Body2 entities3:
+                case Body2 body:
                     displayStateSetting.Entities = new Body2[1]
                     {
-                        entities3
+                        body
                     };
                     break;
-                case Feature entities4:
+                case Feature feature:
                     displayStateSetting.Entities = new Feature[1]
                     {
-                        entities4
+                        feature
                     };
                     break;
-                case Face2 entities5:
+                case Face2 face:
                     displayStateSetting.Entities = new Face2[1]
                     {
-                        entities5
+                        face
                     };
                     break;
                 default:
@@ -389,12 +389,12 @@ namespace SolidWorks.Visualize.Implementation.Utils
             // one as an appearance, or null when none come back.
             displayStateSetting.Option = 1;
             displayStateSetting.PartLevel = true;
-            object[] array = (object[])extension.DisplayStateSpecMaterialPropertyValues[displayStateSetting];
-            if (array == null || array.Length == 0)
+            object[] materialValues = (object[])extension.DisplayStateSpecMaterialPropertyValues[displayStateSetting];
+            if (materialValues == null || materialValues.Length == 0)
             {
                 return null;
             }
-            return array[0] as IAppearanceSetting;
+            return materialValues[0] as IAppearanceSetting;
         }
 
         public static Component2 GetRootComponent(ModelDoc2 modelDoc)
