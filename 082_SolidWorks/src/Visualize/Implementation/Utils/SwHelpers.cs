@@ -82,11 +82,11 @@ namespace SolidWorks.Visualize.Implementation.Utils
                 // assembly, 1 part); other types keep an empty extension.
                 if (titleExtension.Length == 0)
                 {
-                    if (((IModelDoc2)modelDoc2).GetType() == 2)
+                    if (((IModelDoc2)modelDoc2).GetType() == (int)swDocumentTypes_e.swDocASSEMBLY)
                     {
                         titleExtension = ".SLDASM";
                     }
-                    else if (((IModelDoc2)modelDoc2).GetType() == 1)
+                    else if (((IModelDoc2)modelDoc2).GetType() == (int)swDocumentTypes_e.swDocPART)
                     {
                         titleExtension = ".SLDPRT";
                     }
@@ -100,11 +100,11 @@ namespace SolidWorks.Visualize.Implementation.Utils
             bool saved;
             if (toTempFolder)
             {
-                saved = extension.SaveAs(pathName, 0, 6, null, ref errors, ref warnings);
+                saved = extension.SaveAs(pathName, (int)swSaveAsVersion_e.swSaveAsCurrentVersion, (int)(swSaveAsOptions_e.swSaveAsOptions_Copy | swSaveAsOptions_e.swSaveAsOptions_SaveReferenced), null, ref errors, ref warnings);
             }
             else
             {
-                saved = modelDoc2.Save3(6, ref errors, ref warnings);
+                saved = modelDoc2.Save3((int)(swSaveAsOptions_e.swSaveAsOptions_Copy | swSaveAsOptions_e.swSaveAsOptions_SaveReferenced), ref errors, ref warnings);
             }
             // On failure the user is told once and the empty string is returned, the same value as
             // when no document is open, so callers cannot tell the two apart.
@@ -209,12 +209,12 @@ namespace SolidWorks.Visualize.Implementation.Utils
             swAnimationPlayMode_e previousPlayMode = (swAnimationPlayMode_e)motionStudyToPlay.PlayMode;
             // Forces play mode 1 for this run; the previous mode is kept in previousPlayMode and put
             // back after the loop.
-            motionStudyToPlay.PlayMode = 1;
+            motionStudyToPlay.PlayMode = (int)swAnimationPlayMode_e.swAnimationPlayModeNormal;
             motionStudyToPlay.SetTime(0.0);
             int studyType = motionStudyToPlay.StudyType;
             // Asks the user only when results are out of date, and recalculates only when the
             // message box returns 6; any other answer plays the stale results.
-            if (motionStudyToPlay.GetResults(studyType).IsOutOfDate() && SwApp.SendMsgToUser2(Daldarix.LocalizationResources.SldWorksPlugInResources.SldWorksPlugInResources.SWA_Recalculate_Motion_Study_Msg, 3, 5) == 6)
+            if (motionStudyToPlay.GetResults(studyType).IsOutOfDate() && SwApp.SendMsgToUser2(Daldarix.LocalizationResources.SldWorksPlugInResources.SldWorksPlugInResources.SWA_Recalculate_Motion_Study_Msg, (int)swMessageBoxIcon_e.swMbQuestion, (int)swMessageBoxBtn_e.swMbYesNo) == (int)swMessageBoxResult_e.swMbHitYes)
             {
                 motionStudyToPlay.Calculate();
             }
