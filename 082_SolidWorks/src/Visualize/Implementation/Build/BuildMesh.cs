@@ -25,7 +25,7 @@ namespace SolidWorks.Visualize.Implementation.Build
             AxisAlignedBoundingBox modelBoundingBox = BuilderHelpers.GetBoundingBox(swModel);
             // The diagonal times 39.37008 (metres to inches) scales texture coordinates. For
             // example, a 0.5 diagonal gives about 19.69.
-            this.TextureCoordinateScale = modelBoundingBox.GetDiagonalLength() * 39.37008f;
+            this.TextureCoordinateScale = modelBoundingBox.GetDiagonalLength() * Daldarix.Exchange.SolidWorksUtils.TextureUtils.InchesPerMeter;
             this.PartGroupingMode = partGroupingMode;
         }
 
@@ -230,16 +230,16 @@ namespace SolidWorks.Visualize.Implementation.Build
             mesh.CreateFacesList();
 
             // The first float holds an integer in its bits, so it is reinterpreted rather than
-            // converted. Coordinate data starts after the header of vertexCount + 1 entries.
-            int vertexCount = BitConverter.ToInt32(BitConverter.GetBytes(triStrips[0]), 0);
-            for (int i = vertexCount + 1; i < triStrips.Length; i += 3)
+            // converted. Coordinate data starts after the header of stripCount + 1 entries.
+            int stripCount = BitConverter.ToInt32(BitConverter.GetBytes(triStrips[0]), 0);
+            for (int i = stripCount + 1; i < triStrips.Length; i += 3)
             {
                 Float3 v = new Float3(triStrips[i], triStrips[i + 1], triStrips[i + 2]);
                 mesh.AddVertex(v, true);
             }
             mesh.AddTriangles(triangleIndices);
 
-            for (int n = vertexCount + 1; n < normals.Length; n += 3)
+            for (int n = stripCount + 1; n < normals.Length; n += 3)
             {
                 Float3 vn = new Float3(normals[n], normals[n + 1], normals[n + 2]);
                 mesh.AddNormal(vn);
@@ -254,8 +254,8 @@ namespace SolidWorks.Visualize.Implementation.Build
 
                 // The count of texture coordinates is derived from the length of the normals
                 // array, so it assumes the texture array follows the same header layout.
-                int texCoordCount = (normals.Length - vertexCount + 1) / 3;
-                for (int t = vertexCount + 1; t < vertexCount + (texCoordCount * 2) + 1; t += 2)
+                int texCoordCount = (normals.Length - stripCount + 1) / 3;
+                for (int t = stripCount + 1; t < stripCount + (texCoordCount * 2) + 1; t += 2)
                 {
                     Float2 vt = new Float2(texCoords[t], texCoords[t + 1]);
                     vt *= textureCoordinateScale;
