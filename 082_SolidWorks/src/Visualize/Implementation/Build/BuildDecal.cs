@@ -60,7 +60,7 @@ namespace SolidWorks.Visualize.Implementation.Build
             DecalProps decalProps = InitializeDecalProps(swModel, swFaceDecalProperties, decal);
             DecalDataModel decalDataModel = BuildDecalFromDecalProps(decalProps, partInstanceDataModel);
             AddDecalTextures(decalProps, decalDataModel, swModel);
-            this._undoRedoDataManager.AddReference((IBaseDataModel)this._projectCurrents.CurrentModelSet, "Decals", (IBaseDataModel)decalDataModel);
+            this._undoRedoDataManager.AddReference(this._projectCurrents.CurrentModelSet, "Decals", decalDataModel);
             return decalDataModel;
         }
 
@@ -74,8 +74,8 @@ namespace SolidWorks.Visualize.Implementation.Build
             //"There is also the logic about EnableMultiplePartProjection that is based on other part variants -- this is the detached decal"
             if (decal.Part != partInstanceDataModel || decal.DetachedDecal)
             {
-                this._undoRedoDataManager.ChangeProperty<bool>((IBaseDataModel)decal, "EnableMultiplePartProjection", true);
-                this._undoRedoDataManager.AddReference((IBaseDataModel)decal, "OtherPartVariants", (IBaseDataModel)partInstanceDataModel);
+                this._undoRedoDataManager.ChangeProperty<bool>(decal, "EnableMultiplePartProjection", true);
+                this._undoRedoDataManager.AddReference(decal, "OtherPartVariants", partInstanceDataModel);
             }
         }
 
@@ -125,8 +125,8 @@ namespace SolidWorks.Visualize.Implementation.Build
 
             if (!_undoRedoDataProvider.Project.Inventory.Textures.Any(x => x == texture))
             {
-                this._undoRedoDataManager.AddReference((IBaseDataModel)this._undoRedoDataProvider.Project.Inventory, "Textures",
-                                                       (IBaseDataModel)texture);
+                this._undoRedoDataManager.AddReference(this._undoRedoDataProvider.Project.Inventory, "Textures",
+                                                       texture);
                 _projectAssetAcquisitionManager.AcquireAssets(new[] { texture });
             }
         }
@@ -178,8 +178,8 @@ namespace SolidWorks.Visualize.Implementation.Build
             // The face width is turned into a pre-scale relative to the model diagonal, with
             // 0.0254 as the inch-to-metre factor. For example, a width of 2 on a 0.508 diagonal
             // gives 2 * 0.05 = 0.1. A zero-size model divides by zero.
-            decalProps.PreScaleS = textureProps.FaceWidth * (0.0254f / modelBoundingBox.GetDiagonalLength());
-            decalProps.PreScaleT = textureProps.FaceWidth * (0.0254f / modelBoundingBox.GetDiagonalLength());
+            decalProps.PreScaleS = textureProps.FaceWidth * (TextureUtils.MetersPerInch / modelBoundingBox.GetDiagonalLength());
+            decalProps.PreScaleT = textureProps.FaceWidth * (TextureUtils.MetersPerInch / modelBoundingBox.GetDiagonalLength());
             // A negative U scale is shown as a flip on S. T is never flipped here.
             decalProps.FlipS = (float)swFaceDecalProperties.TextureUScale < 0;
             decalProps.FlipT = false;
