@@ -11,7 +11,7 @@ namespace SolidWorks.Visualize.Implementation.Build
             // Falls back to the environment name plus " Backplate" when no plate name is set; a
             // null name gives just " Backplate".
             var backgroundPlate = new BackgroundPlateDataModel();
-            ((BaseDataModel)backgroundPlate).Name = environmentData.BackgroundPlateName ?? environmentData.Name + " Backplate";
+            backgroundPlate.Name = environmentData.BackgroundPlateName ?? environmentData.Name + " Backplate";
             backgroundPlate.Texture = backplateTex;
             backgroundPlate.TextureOperations = new TextureOperations();
             backgroundPlate.CanBeLiveUpdated = true;
