@@ -27,7 +27,7 @@ namespace SolidWorks.Visualize.Implementation.Utils
             // Determine type and name with a switch statement
             SetTypeNameAndHidden(swObject);
 
-            //SOLIDW-47776 to cascade the hidden state
+            // Cascade the hidden state from the parent chain
             ParentHidden = parent != null && (parent.IsHidden || parent.ParentHidden);
         }
 
