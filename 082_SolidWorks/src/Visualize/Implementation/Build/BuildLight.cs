@@ -89,7 +89,7 @@ namespace SolidWorks.Visualize.Implementation.Build
                     // A directional light has no position in the input, so it is placed 10 units
                     // along its normalized direction from the origin. For example, (0,0,2) gives
                     // direction (0,0,1) and position (0,0,10).
-                    var scale = (float)10.0;
+                    var scale = 10.0f;
                     var direction = new Daldarix.Common.Base.Types.Float3((float)vLightProp[5], (float)vLightProp[6], (float)vLightProp[7]);
                     direction = direction.Normalize();
                     lightProp.LightDirection = ExchangeBasicTypesConverter.Convert(direction);
