@@ -32,13 +32,13 @@ namespace SolidWorks.Visualize.Implementation
 
             int lightCount = swModel.GetLightSourceCount();
 
-            for (int lightType = 0; lightType < lightCount; lightType++)
+            for (int lightIndex = 0; lightIndex < lightCount; lightIndex++)
             {
                 // Each property array is indexed by the same loop index that is later passed to
                 // the render-enabled query, so both must refer to the same light.
-                double[] vLightProp = (double[])swModel.get_LightSourcePropertyValues(lightType);
+                double[] vLightProp = (double[])swModel.get_LightSourcePropertyValues(lightIndex);
 
-                bool isActive = swModel.Extension.GetLightEnabledInRender(lightType);
+                bool isActive = swModel.Extension.GetLightEnabledInRender(lightIndex);
 
                 var lightProps = GetLightProps(vLightProp, isActive);
 
@@ -59,7 +59,7 @@ namespace SolidWorks.Visualize.Implementation
         {
             // The light kind is packed into the first double as raw bits, so its bytes are reread
             // as an unsigned integer rather than cast numerically.
-            ulong ulData1 = BitConverter.ToUInt64(BitConverter.GetBytes(vLightProp[0]), 0);
+            ulong lightKind = BitConverter.ToUInt64(BitConverter.GetBytes(vLightProp[0]), 0);
             var lightProps = new LightProps();
             // Slots 2 to 4 hold the colour or intensity for every kind; alpha is fixed at 1.
             lightProps.LightIntensity = new Float4((float)vLightProp[2], (float)vLightProp[3], (float)vLightProp[4], 1.0f);
@@ -69,10 +69,10 @@ namespace SolidWorks.Visualize.Implementation
 
             // Unsigned subtraction makes a raw value of 0 wrap to the maximum, so zero and
             // anything above 5 are rejected here along with unknown kinds.
-            if ((ulData1 - 1) >  4 )
+            if ((lightKind - 1) >  4 )
                 return null;
 
-            switch (ulData1 - 1)
+            switch (lightKind - 1)
             {
                 case 0: return null;
 
