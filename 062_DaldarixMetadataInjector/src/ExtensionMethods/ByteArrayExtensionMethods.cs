@@ -173,8 +173,7 @@ namespace Daldarix.MetadataInjector.ExtensionMethods
         /// </summary>
         public static float ToFloat16(this byte[] buffer)
         {
-            var bytes = buffer;
-            return Convert.ToInt32(bytes[0]) + (Convert.ToInt32(bytes[1]) / 256f);
+            return Convert.ToInt32(buffer[0]) + (Convert.ToInt32(buffer[1]) / 256f);
         }
 
         public static float ReadFloat16(this byte[] buffer, ref int start)
