@@ -51,8 +51,8 @@ namespace com.daldarix.biparser.dalifile.dalformat
 		/// </summary>
 		public DaliSerializer()
 		{
-			DefinitionManager situationDocManager = new DefinitionManager();
-			definitions = situationDocManager.GetDefinitions();
+			DefinitionManager definitionManager = new DefinitionManager();
+			definitions = definitionManager.GetDefinitions();
 			parsers = new Dictionary<string, ItemSerializerUnit>();
 			AddParser(parsers, new OptionSerializerUnit(this, definitions["optionList"]));
 			AddParser(parsers, new IntSerializerUnit(this, definitions["int"]));
@@ -260,8 +260,7 @@ namespace com.daldarix.biparser.dalifile.dalformat
 			}
 			string s = EncodeBytesToAsciiFromIndexToCurrent(mark);
 			mark.Discard();
-			float value = StringUtils.ParseFloat(s);
-			return value;
+			return StringUtils.ParseFloat(s);
 		}
 
 		public void AdvanceSingleCharacter()
@@ -368,8 +367,7 @@ namespace com.daldarix.biparser.dalifile.dalformat
 			SkipByte();
 			string s = EncodeBytesToAsciiFromIndexToCurrent(mark);
 			mark.Discard();
-			string s2 = StringUtils.Trim(s, "\"");
-			return s2;
+			return StringUtils.Trim(s, "\"");
 		}
 
 		/// <summary>
@@ -477,10 +475,10 @@ namespace com.daldarix.biparser.dalifile.dalformat
 		{
 			IMarker mark = GetMarker();
 			int b = ReadByte();
-			int index;
+			int blobLength;
 			if (b == ']')
 			{
-				index = 0;
+				blobLength = 0;
 			}
 			else
 			{
@@ -496,17 +494,17 @@ namespace com.daldarix.biparser.dalifile.dalformat
 				int l4 = ReadByte();
 				// Builds one value from four header bytes with shifts of 2, 10, 18 and 26, then
 				// adds 8. For example, l1 = 1 and the rest 0 give 4 + 8 = 12.
-				index = (l1 << 2 | l2 << 10 | l3 << 18 | l4 << 26) + 8;
+				blobLength = (l1 << 2 | l2 << 10 | l3 << 18 | l4 << 26) + 8;
 				// Jumps from the marker past the blob, so the payload bytes are never scanned as
 				// text.
-				Seek(mark, index);
+				Seek(mark, blobLength);
 				AdvanceToNonSpace();
 				if (GetCurrentByte() != ']')
 				{
 					throw CreateError("ReadBinary should be position on ']' byte");
 				}
 			}
-            var binary = GetBinary(mark, index);
+            var binary = GetBinary(mark, blobLength);
 			SkipByte();
 			mark.Discard();
 			return binary;
@@ -593,10 +591,10 @@ namespace com.daldarix.biparser.dalifile.dalformat
             output.SetOutputType(type);
             output.SetOutputSubType(subtype);
 
-            output.AddOption("path", (object) opath);
-            output.AddOption("outputtype", (object) type);
-            output.AddOption("outputsubtype", (object) subtype);
-            return parent.AddOption("output", (object) output);
+            output.AddOption("path", opath);
+            output.AddOption("outputtype", type);
+            output.AddOption("outputsubtype", subtype);
+            return parent.AddOption("output", output);
         }
 
 		
