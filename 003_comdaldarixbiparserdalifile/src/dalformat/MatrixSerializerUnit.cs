@@ -27,14 +27,14 @@ namespace com.daldarix.biparser.dalifile.dalformat
 
 		public override TypedValue Parse(Element parent)
 		{
-			Matrix value_Renamed = new Matrix();
+			Matrix matrix = new Matrix();
 
 			try
 			{
 				// If any of the 16 reads fails, the values already read are thrown away.
 				for (int i = 0; i < 16; i++)
 				{
-					value_Renamed.M[i] = GetSerializer().ReadFloat();
+					matrix.M[i] = GetSerializer().ReadFloat();
 				}
 			}
 			catch (FormatException)
@@ -45,20 +45,20 @@ namespace com.daldarix.biparser.dalifile.dalformat
 				 * is no transform there. If that fails then we will read past that line.
 				 */
 
-				value_Renamed = new Matrix();
+				matrix = new Matrix();
 				// In the flat 16-value array the index is row*4+col, so 0, 5, 10 and 15 are the
 				// diagonal. The result is the identity matrix.
-				value_Renamed.M[0] = 1f;
-				value_Renamed.M[5] = 1f;
-				value_Renamed.M[10] = 1f;
-				value_Renamed.M[15] = 1f;
+				matrix.M[0] = 1f;
+				matrix.M[5] = 1f;
+				matrix.M[10] = 1f;
+				matrix.M[15] = 1f;
 				// Skips the rest of the line so the remaining tokens are not read as the next
 				// item.
 				GetSerializer().NextLine();
-				return Wrap(value_Renamed);
+				return Wrap(matrix);
 			}
 
-			return Wrap(value_Renamed);
+			return Wrap(matrix);
 		}
 
 		public override void Write(BipStreamWriter writer, OptionValue ov)

@@ -51,8 +51,8 @@ namespace com.daldarix.biparser.dalifile.dalformat
 				// Get the next value
 				GetSerializer().AdvanceToNonSpace();
 				// Each path is parsed with the list's parent as its parent, not with the array.
-				TypedValue value_Renamed = pathParser.Parse(parent);
-				array.AddOption("value", item, value_Renamed);
+				TypedValue pathValue = pathParser.Parse(parent);
+				array.AddOption("value", item, pathValue);
 				GetSerializer().AdvanceToNonSpace();
 
 				// ','

@@ -30,28 +30,28 @@ namespace com.daldarix.biparser.dalifile.dalformat
 		public override TypedValue Parse(Element parent)
 		{
 			GetSerializer().AdvanceToNonSpace();
-			String value_Renamed = GetSerializer().ReadWord();
+			String word = GetSerializer().ReadWord();
 
-			if (value_Renamed == "on")
+			if (word == "on")
 			{
 				return Wrap(true);
 			}
 
-			if (value_Renamed == "off")
+			if (word == "off")
 			{
 				return Wrap(false);
 			}
 
-			throw GetSerializer().CreateError("Invalid switch value: {0}", value_Renamed);
+			throw GetSerializer().CreateError("Invalid switch value: {0}", word);
 		}
 
 		public override void Write(BipStreamWriter writer, OptionValue ov)
 		{
 			// The option value must be a boxed bool, or the cast throws.
-			bool flag = (bool) ov.GetValue();
+			bool isOn = (bool) ov.GetValue();
 
 			// Writes the same two words Parse accepts, so a value reads back unchanged.
-			writer.Write(flag ? "on" : "off");
+			writer.Write(isOn ? "on" : "off");
 		}
 	}
 }
