@@ -111,8 +111,7 @@ namespace com.daldarix.biparser.dalifile.dalelements
 			{
 				foreach (OptionValue ov in list)
 				{
-					var value = (T) ov.GetValue();
-					return value;
+					return (T) ov.GetValue();
 				}
 			}
 			return default(T);
@@ -130,8 +129,7 @@ namespace com.daldarix.biparser.dalifile.dalelements
             {
                 foreach (OptionValue ov in list)
                 {
-                    var value = (T)ov.GetValue();
-                    return value;
+                    return (T)ov.GetValue();
                 }
             }
             return def;
@@ -279,8 +277,8 @@ namespace com.daldarix.biparser.dalifile.dalelements
 				if (value.GetValue() is Element)
 				{
 					var itemElement = (Element) value.GetValue();
-					var itemInListyElement = itemElement.FindAll(predicate);
-					result.AddRange(itemInListyElement);
+					var nestedMatches = itemElement.FindAll(predicate);
+					result.AddRange(nestedMatches);
 		        }
 		    }
 		    return result;
@@ -300,8 +298,8 @@ namespace com.daldarix.biparser.dalifile.dalelements
 				if (value.GetValue() is Element)
 				{
 					var itemElement = (Element) value.GetValue();
-					var itemInListyElement = itemElement.FindAllItems(predicate);
-					result.AddRange(itemInListyElement);
+					var nestedMatches = itemElement.FindAllItems(predicate);
+					result.AddRange(nestedMatches);
 		        }
 		    }
 		    return result;
