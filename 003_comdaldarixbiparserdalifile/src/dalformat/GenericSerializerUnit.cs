@@ -26,8 +26,7 @@ namespace com.daldarix.biparser.dalifile.dalformat {
 			string id = null;
 			// The id is optional; with no opening quote it stays null.
 			if (serializer.GetCurrentByte() == '"') {
-				string val = serializer.ReadQuotedString();
-				id = val;
+				id = serializer.ReadQuotedString();
 				serializer.AdvanceToNonSpace();
 			}
 			return ParseWithId(id, parent);
