@@ -23,7 +23,7 @@ namespace com.daldarix.biparser.dalifile.dalformat
             // Unlike the include and binary units, no whitespace is skipped here before ReadInt.
             // The result is boxed to Object before wrapping.
             return Wrap(
-                    (Object)GetSerializer().ReadInt()
+                    GetSerializer().ReadInt()
                     );
         }
     }
