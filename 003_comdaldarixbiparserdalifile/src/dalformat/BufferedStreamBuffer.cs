@@ -64,11 +64,11 @@ namespace com.daldarix.biparser.dalifile.dalformat {
         // returns num of bytes transferred, 0 at end
         public int ReadAt(byte[] dest, long absoluteposition, int offsetindata, int left) {
             int effpos = MiscUtils.LongToInt(absoluteposition - this.startposition);
-            int buffer = this.data.Length;
+            int dataLength = this.data.Length;
             // The count is what remains in this chunk from the position onward, so at most one
             // chunk is copied per call and the caller must move to GetNext for the rest.
-            int countalike = buffer - effpos;
-            int transfer = MiscUtils.Min(left, countalike);
+            int remainingInChunk = dataLength - effpos;
+            int transfer = MiscUtils.Min(left, remainingInChunk);
             MiscUtils.CopyData(this.data, effpos, dest, offsetindata, transfer);
             return transfer;
         }
