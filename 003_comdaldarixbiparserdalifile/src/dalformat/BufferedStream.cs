@@ -211,8 +211,7 @@ namespace com.daldarix.biparser.dalifile.dalformat {
 		public BinaryBase GetBinary(IMarker marker, int length) {
 			BufferedStreamMarker m = (BufferedStreamMarker) marker;
 			// The binary reads from the same stream later by absolute offset.
-			var binary = new StreamBackedBinary(inputStream, m.GetAbsolutePosition(), length);
-			return binary;
+			return new StreamBackedBinary(inputStream, m.GetAbsolutePosition(), length);
 		}
 
 		//=====================================================
