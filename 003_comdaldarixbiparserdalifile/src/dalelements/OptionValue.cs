@@ -68,9 +68,9 @@ namespace com.daldarix.biparser.dalifile.dalelements {
 		//======================================================
 		public string GetValueAsTrimmedString() {
 			// only works for shallow types like strings...
-			string val = this.val.ToString();
+			string valueText = this.val.ToString();
 			// Relies on ToString, so a null value throws here.
-			return bipplatform.StringUtils.Trim(val, "\"");
+			return bipplatform.StringUtils.Trim(valueText, "\"");
 		}
 	}
 }
