@@ -21,7 +21,7 @@ namespace com.daldarix.biparser.dalifile.dalelements {
 
 		//===============================================================
 		public override void WriteBuffer(string fp) {
-			IStream outputGeoInnards = StreamProvider.CreateStream(fp);
+			IStream outputStream = StreamProvider.CreateStream(fp);
 			try {
 				var buffer = new byte[BufferSize];
 				long bytesToCopy = length;
@@ -34,12 +34,12 @@ namespace com.daldarix.biparser.dalifile.dalelements {
 						first = false;
 						Deobfuscate(buffer, block, length);
 					}
-					outputGeoInnards.Write(buffer, 0, block);
+					outputStream.Write(buffer, 0, block);
 					bytesToCopy -= block;
 				}
 			}
 			finally {
-				outputGeoInnards.Close();
+				outputStream.Close();
 			}
 		}
 
