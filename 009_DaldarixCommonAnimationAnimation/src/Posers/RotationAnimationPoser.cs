@@ -34,8 +34,8 @@ namespace Daldarix.Common.Animation.AnimationCore.Posers
                 return;
             }
 
-            if (!(animationTierAnimatedDataModel is IPositionableDataModel animatayableDataModel) ||
-                !(documentTierAnimatedDataModel is IPositionableDataModel documentableDataModel))
+            if (!(animationTierAnimatedDataModel is IPositionableDataModel animatablePositionableDataModel) ||
+                !(documentTierAnimatedDataModel is IPositionableDataModel documentPositionableDataModel))
             {
                 return;
             }
@@ -55,7 +55,7 @@ namespace Daldarix.Common.Animation.AnimationCore.Posers
                          : this.timeOverlaySplineEvaluator.GetValueAtTime(time) - timeStart) / this.rotationAnimationDataModel.Duration, 0, 1);
             // Reads the base pose from the document tier and writes the result to the animation
             // tier, so repeated calls never compound rotation.
-            DoEvaluateAndSetRotation(animatayableDataModel, documentableDataModel, clampedVirtualTime, timeCycleOffset, changer);
+            DoEvaluateAndSetRotation(animatablePositionableDataModel, documentPositionableDataModel, clampedVirtualTime, timeCycleOffset, changer);
         }
 
         /// <summary>
@@ -72,7 +72,7 @@ namespace Daldarix.Common.Animation.AnimationCore.Posers
                 return false;
             }
 
-            if (!(documentTierAnimatedDataModel is IPositionableDataModel documentableDataModel))
+            if (!(documentTierAnimatedDataModel is IPositionableDataModel documentPositionableDataModel))
             {
                 return false;
             }
@@ -89,9 +89,9 @@ namespace Daldarix.Common.Animation.AnimationCore.Posers
                    0,
                    1);
 
-            var rotationMatrix = BuildRotatorMatrixForTime(clampedVirtualTime, timeCycleOffset, documentableDataModel);
-            position = documentableDataModel.Position * rotationMatrix;
-            if (documentableDataModel is IAimableDataModel aimableDataModel)
+            var rotationMatrix = BuildRotatorMatrixForTime(clampedVirtualTime, timeCycleOffset, documentPositionableDataModel);
+            position = documentPositionableDataModel.Position * rotationMatrix;
+            if (documentPositionableDataModel is IAimableDataModel aimableDataModel)
             {
                 // Target is rotated only for aimable models; otherwise it stays Identity.
                 target = aimableDataModel.Target * rotationMatrix;
@@ -111,11 +111,11 @@ namespace Daldarix.Common.Animation.AnimationCore.Posers
             changer.ChangeProperty(animatablePositionableDataModel, "Position", documentPositionableDataModel.Position * rotationMatrix);
             if (documentPositionableDataModel is IAimableDataModel)
             {
-                var aimablePositionableDataModel = documentPositionableDataModel as IAimableDataModel;
-                var animateablePositionableDataModel = animatablePositionableDataModel as IAimableDataModel;
+                var documentAimableDataModel = documentPositionableDataModel as IAimableDataModel;
+                var animatableAimableDataModel = animatablePositionableDataModel as IAimableDataModel;
                 // The animation-tier object is assumed to be aimable whenever its document
                 // counterpart is.
-                changer.ChangeProperty(animateablePositionableDataModel, "Target", aimablePositionableDataModel.Target * rotationMatrix);
+                changer.ChangeProperty(animatableAimableDataModel, "Target", documentAimableDataModel.Target * rotationMatrix);
             }
         }
 
@@ -126,20 +126,20 @@ namespace Daldarix.Common.Animation.AnimationCore.Posers
             float rotation = clampedVirtualTime * rotationAnimationDataModel.TotalRotation;
             rotation += cycleOffsets * rotationAnimationDataModel.TotalRotation;
 
-            var rotationAnimationDataModel1 = Matrix34.Identity;
+            var rotator = Matrix34.Identity;
             // Orbiting the aim target applies only to aimable models with the flag set; everything
             // else spins about its own centre of rotation.
             if (documentPositionableDataModel is IAimableDataModel &&
                 this.rotationAnimationDataModel.RotateAroundAimTarget)
             {
-                rotationAnimationDataModel1 = BuildAimTargetRotator(rotation, this.rotationAnimationDataModel, documentPositionableDataModel as IAimableDataModel);
+                rotator = BuildAimTargetRotator(rotation, this.rotationAnimationDataModel, documentPositionableDataModel as IAimableDataModel);
             }
             else
             {
-                rotationAnimationDataModel1 = BuildPositionableRotator(rotation, this.rotationAnimationDataModel, documentPositionableDataModel);
+                rotator = BuildPositionableRotator(rotation, this.rotationAnimationDataModel, documentPositionableDataModel);
             }
 
-            return rotationAnimationDataModel1;
+            return rotator;
         }
 
         private Matrix34 BuildPositionableRotator(
