@@ -95,10 +95,10 @@ namespace Daldarix.Common.Animation.AnimationCore.Posers
             {
                 MaxTime = MaxTime + keyframedAnimation.LoopEndSegmentLength;
 
-                var keyframe1 = keyframesList[0];
-                var keyframe2 = keyframesList[1];
-                var keyframe3 = keyframesList[keyframesList.Count - 1];
-                this.AddKeyframeData(keyframe1.ChannelData, MaxTime, keyframe3.ChannelData, keyframe3.Time, keyframe2.ChannelData, MaxTime + keyframe2.Time - keyframe1.Time, keyframedAnimation.EnableQuaternionRotation);
+                var firstKeyframe = keyframesList[0];
+                var secondKeyframe = keyframesList[1];
+                var lastKeyframe = keyframesList[keyframesList.Count - 1];
+                this.AddKeyframeData(firstKeyframe.ChannelData, MaxTime, lastKeyframe.ChannelData, lastKeyframe.Time, secondKeyframe.ChannelData, MaxTime + secondKeyframe.Time - firstKeyframe.Time, keyframedAnimation.EnableQuaternionRotation);
             }
         }
 
@@ -106,7 +106,7 @@ namespace Daldarix.Common.Animation.AnimationCore.Posers
         {
             var poseData = base.ComputeChannelSetAtTime(time);
             // Needed for when ComputeChannelSets is called outside of the pose method.
-            ChannelSetExtensionTime.FixTimeIfNecessary(keyframedAnimation, ref poseData); //Needed for when ComputeChannelSets is called outside of the pose method.
+            ChannelSetExtensionTime.FixTimeIfNecessary(keyframedAnimation, ref poseData);
             return poseData;
         }
     }
