@@ -37,7 +37,7 @@ namespace Daldarix.Common.Animation.AnimationCore.Posers
         private Thread _backBufferThread;
 
         private AnimationPlaybackManager animationPlaybackManager;
-        private int _isForwardPlaying;
+        private int _playbackDirection;
         /// <summary>
         /// Seconds of video held in each pixel buffer; the front list is being shown while the back
         /// list is filled with the next window.
@@ -213,16 +213,16 @@ namespace Daldarix.Common.Animation.AnimationCore.Posers
                 {
                     if (!File.Exists(animatedDataModel.VideoLocation))
                         return;
-                    bool aboutMismatchInBufferData = true;
+                    bool isTimeInFrontBuffer = true;
 
                     time = time * animationTimeScale;
                     float bufferedTime = time - _bufferStackStartTime;
                     // True only while the current time still lies inside the front buffer's
                     // window.
                     if (bufferedTime > cacheTime || bufferedTime < 0)
-                        aboutMismatchInBufferData = false;
+                        isTimeInFrontBuffer = false;
 
-                    _isForwardPlaying = animationPlaybackManager.Speed > 0 ? 1 : -1;
+                    _playbackDirection = animationPlaybackManager.Speed > 0 ? 1 : -1;
 
                     if (!animationPlaybackManager.IsPlaying)
                     {
@@ -276,18 +276,18 @@ namespace Daldarix.Common.Animation.AnimationCore.Posers
                             if (startTime < 0)
                                 startTime = 0;
 
-                            List<byte[]> val;
+                            List<byte[]> decodedFrames;
                             lock (_lock)
                             {
                                 _fFmpegDecoderManager.Plugin.GetFrames(animatedDataModel.VideoLocation, 
-                                    animatedDataModel.Width * animatedDataModel.Height * 4, startTime, out val);
+                                    animatedDataModel.Width * animatedDataModel.Height * 4, startTime, out decodedFrames);
                             }
 
-                            _frontPixelBuffersList = val;
+                            _frontPixelBuffersList = decodedFrames;
                             _bufferStackStartTime = startTime;
                             _backPixelBuffersList.Clear();
                         }
-                        else if (!aboutMismatchInBufferData)
+                        else if (!isTimeInFrontBuffer)
                         {
                             if (_backPixelBuffersList.Count == 0)
                             {
@@ -309,7 +309,7 @@ namespace Daldarix.Common.Animation.AnimationCore.Posers
                                 // looping.
                                 _frontPixelBuffersList = new List<byte[]>(_backPixelBuffersList);
 
-                                float startTime = _bufferStackStartTime + _isForwardPlaying * cacheTime;
+                                float startTime = _bufferStackStartTime + _playbackDirection * cacheTime;
 
                                 if (startTime >= documentAnimatedDataModel.Duration)
                                 {
@@ -412,10 +412,10 @@ namespace Daldarix.Common.Animation.AnimationCore.Posers
 
         private void BufferJob(Object args)
         {
-            IVideoTextureDataModel vAnimatedDataModel = (IVideoTextureDataModel) ((object[])args)[0];
+            IVideoTextureDataModel animatedVideoDataModel = (IVideoTextureDataModel) ((object[])args)[0];
 
-            var vDocAnimatedDataModel = this.animationDataProvider.GetMappedDataModelAnimationToDocument<IVideoTextureDataModel>(vAnimatedDataModel);
-            VideoTextureDataModel animatedDataModel = (VideoTextureDataModel) vAnimatedDataModel;
+            var documentAnimatedDataModel = this.animationDataProvider.GetMappedDataModelAnimationToDocument<IVideoTextureDataModel>(animatedVideoDataModel);
+            VideoTextureDataModel animatedDataModel = (VideoTextureDataModel) animatedVideoDataModel;
 
             // Fills the back buffer whenever it is emptied, until playback stops or AbortBackThred
             // is called; it spins without sleeping while the buffer is full.
@@ -425,16 +425,16 @@ namespace Daldarix.Common.Animation.AnimationCore.Posers
                 {
                     // Same next-window rule as the promotion in DoEvaluateFrameIndex; the two must
                     // stay in step or the front buffer gets the wrong window.
-                    float startTime = _bufferStackStartTime + _isForwardPlaying * cacheTime;
+                    float startTime = _bufferStackStartTime + _playbackDirection * cacheTime;
 
-                    if (startTime >= vDocAnimatedDataModel.Duration)
+                    if (startTime >= documentAnimatedDataModel.Duration)
                     {
                         startTime = animationPlaybackManager.IsLooping ? 0 : _bufferStackStartTime - cacheTime;
                     }
                     else if (startTime < 0)
                     {
                         startTime = animationPlaybackManager.IsLooping
-                            ? vDocAnimatedDataModel.Duration - cacheTime : 0;
+                            ? documentAnimatedDataModel.Duration - cacheTime : 0;
                     }
 
                     if (startTime < 0)
