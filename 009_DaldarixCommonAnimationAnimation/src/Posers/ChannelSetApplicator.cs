@@ -181,7 +181,7 @@ namespace Daldarix.Common.Animation.AnimationCore.Posers
             {
                 IAimableDataModel baseObject = (IAimableDataModel)baseDataModel;
                 Matrix34 value = channelSet.GetMatrix34("Target", baseObject.Target);
-                changer.ChangePropertyIfNotEqual((IBaseDataModel)baseDataModel, "Target", baseObject.Target, value);
+                changer.ChangePropertyIfNotEqual(baseDataModel, "Target", baseObject.Target, value);
             }
 
             if (baseDataModel is IPositionableDataModel)
