@@ -302,11 +302,11 @@ namespace Daldarix.Common.Animation.AnimationCore.Posers
                 // The material is cloned so the channel values can be written into the copy. The
                 // original inventory.Material stays unchanged for the Equals check below, and the
                 // change is only recorded through the changer.
-                UserMaterial totalMaterial2 = (UserMaterial)baseMaterial.Clone();
-                IGenericUserMaterial totalMaterial = totalMaterial2 as IGenericUserMaterial;
-                if (totalMaterial != null)
+                UserMaterial materialClone = (UserMaterial)baseMaterial.Clone();
+                IGenericUserMaterial genericMaterial = materialClone as IGenericUserMaterial;
+                if (genericMaterial != null)
                 {
-                    foreach (MaterialParameterItem materialParameterItem in totalMaterial.MaterialParameterItemList)
+                    foreach (MaterialParameterItem materialParameterItem in genericMaterial.MaterialParameterItemList)
                     {
                         if (materialParameterItem.ParameterValue is Color3F)
                         {
@@ -382,51 +382,51 @@ namespace Daldarix.Common.Animation.AnimationCore.Posers
                     // properties, one "Material-" key per property name. Only the listed value
                     // types are restored, and the list must match the extraction side so the keys
                     // line up.
-                    foreach (PropertyInfo childPropertyInfo in totalMaterial2.GetType().GetProperties())
+                    foreach (PropertyInfo childPropertyInfo in materialClone.GetType().GetProperties())
                     {
                         if (childPropertyInfo.CanWrite)
                         {
                             if (childPropertyInfo.PropertyType.Equals(typeof(float)))
                             {
                                 float value = channelSet.GetFloat("Material-" + childPropertyInfo.Name,
-                                                            (float) childPropertyInfo.GetValue(totalMaterial2, null));
-                                childPropertyInfo.SetValue(totalMaterial2, value, null);
+                                                            (float) childPropertyInfo.GetValue(materialClone, null));
+                                childPropertyInfo.SetValue(materialClone, value, null);
                             }
                             else if (childPropertyInfo.PropertyType.Equals(typeof(Float3)))
                             {
                                 Float3 value = channelSet.GetFloat3("Material-" + childPropertyInfo.Name,
-                                                            (Float3) childPropertyInfo.GetValue(totalMaterial2, null));
-                                childPropertyInfo.SetValue(totalMaterial2, value, null);
+                                                            (Float3) childPropertyInfo.GetValue(materialClone, null));
+                                childPropertyInfo.SetValue(materialClone, value, null);
                             }
                             else if (childPropertyInfo.PropertyType.Equals(typeof(bool)))
                             {
                                 bool value = channelSet.GetBoolean("Material-" + childPropertyInfo.Name,
-                                                            (bool) childPropertyInfo.GetValue(totalMaterial2, null));
-                                childPropertyInfo.SetValue(totalMaterial2, value, null);
+                                                            (bool) childPropertyInfo.GetValue(materialClone, null));
+                                childPropertyInfo.SetValue(materialClone, value, null);
                             }
                             else if (childPropertyInfo.PropertyType.Equals(typeof(Color3)))
                             {
                                 Color3 value = channelSet.GetColor3("Material-" + childPropertyInfo.Name,
-                                                            (Color3) childPropertyInfo.GetValue(totalMaterial2, null));
-                                childPropertyInfo.SetValue(totalMaterial2, value, null);
+                                                            (Color3) childPropertyInfo.GetValue(materialClone, null));
+                                childPropertyInfo.SetValue(materialClone, value, null);
                             }
                             else if (childPropertyInfo.PropertyType.Equals(typeof(Color3F)))
                             {
                                 Color3F value = channelSet.GetColor3F("Material-" + childPropertyInfo.Name,
-                                                            (Color3F) childPropertyInfo.GetValue(totalMaterial2, null));
-                                childPropertyInfo.SetValue(totalMaterial2, value, null);
+                                                            (Color3F) childPropertyInfo.GetValue(materialClone, null));
+                                childPropertyInfo.SetValue(materialClone, value, null);
                             }
                             else if (childPropertyInfo.PropertyType.Equals(typeof(Color4)))
                             {
                                 Color4 value = channelSet.GetColor4("Material-" + childPropertyInfo.Name,
-                                                            (Color4) childPropertyInfo.GetValue(totalMaterial2, null));
-                                childPropertyInfo.SetValue(totalMaterial2, value, null);
+                                                            (Color4) childPropertyInfo.GetValue(materialClone, null));
+                                childPropertyInfo.SetValue(materialClone, value, null);
                             }
                             else if (childPropertyInfo.PropertyType.Equals(typeof(Color4F)))
                             {
                                 Color4F value = channelSet.GetColor4F("Material-" + childPropertyInfo.Name,
-                                                            (Color4F) childPropertyInfo.GetValue(totalMaterial2, null));
-                                childPropertyInfo.SetValue(totalMaterial2, value, null);
+                                                            (Color4F) childPropertyInfo.GetValue(materialClone, null));
+                                childPropertyInfo.SetValue(materialClone, value, null);
                             }
                         }
                     }
@@ -434,9 +434,9 @@ namespace Daldarix.Common.Animation.AnimationCore.Posers
 
                 // The clone is compared with the current material, so the material change is only
                 // recorded when some parameter actually moved.
-                if (!inventory.Material.Equals(totalMaterial2))
+                if (!inventory.Material.Equals(materialClone))
                 {
-                    changer.ChangeProperty((IBaseDataModel)inventory, "Material", totalMaterial2);
+                    changer.ChangeProperty((IBaseDataModel)inventory, "Material", materialClone);
                 }
 
                 // The texture slots come from two sources. The first is every non-null public
@@ -762,8 +762,8 @@ namespace Daldarix.Common.Animation.AnimationCore.Posers
                 // up in the channel set.
                 if (baseMaterial is IGenericUserMaterial)
                 {
-                    IGenericUserMaterial totalMaterial = (IGenericUserMaterial)baseMaterial.Clone();
-                    foreach (MaterialParameterItem materialParameterItem in totalMaterial.MaterialParameterItemList)
+                    IGenericUserMaterial genericMaterial = (IGenericUserMaterial)baseMaterial.Clone();
+                    foreach (MaterialParameterItem materialParameterItem in genericMaterial.MaterialParameterItemList)
                     {
                         if (materialParameterItem.ParameterValue is Color3F)
                         {
@@ -825,47 +825,47 @@ namespace Daldarix.Common.Animation.AnimationCore.Posers
                 // The reflection pass writes one channel per writable property of a supported
                 // type. The type list must match the apply side so every key written can be read
                 // back.
-                UserMaterial totalMaterial2 = (UserMaterial)baseMaterial.Clone();
-                    foreach (PropertyInfo childPropertyInfo in totalMaterial2.GetType().GetProperties())
+                UserMaterial materialClone = (UserMaterial)baseMaterial.Clone();
+                    foreach (PropertyInfo childPropertyInfo in materialClone.GetType().GetProperties())
                     {
                         if (childPropertyInfo.CanWrite)
                         {
                             if (childPropertyInfo.PropertyType.Equals(typeof(float)))
                             {
-                                float value = (float)childPropertyInfo.GetValue(totalMaterial2, null);
+                                float value = (float)childPropertyInfo.GetValue(materialClone, null);
                                 channelSet.SetFloat("Material-" + childPropertyInfo.Name,
                                                             value);
                             }
                             else if (childPropertyInfo.PropertyType.Equals(typeof(Float3)))
                             {
-                                Float3 f = (Float3) childPropertyInfo.GetValue(totalMaterial2, null);
+                                Float3 f = (Float3) childPropertyInfo.GetValue(materialClone, null);
                                 channelSet.SetFloat3("Material-" + childPropertyInfo.Name,
                                                             f);
                             }
                             else if (childPropertyInfo.PropertyType.Equals(typeof(bool)))
                             {
                                 channelSet.SetBoolean("Material-" + childPropertyInfo.Name,
-                                                            (bool)childPropertyInfo.GetValue(totalMaterial2, null));
+                                                            (bool)childPropertyInfo.GetValue(materialClone, null));
                             }
                             else if (childPropertyInfo.PropertyType.Equals(typeof(Color3)))
                             {
                                 channelSet.SetColor3("Material-" + childPropertyInfo.Name,
-                                                            (Color3)childPropertyInfo.GetValue(totalMaterial2, null));
+                                                            (Color3)childPropertyInfo.GetValue(materialClone, null));
                             }
                             else if (childPropertyInfo.PropertyType.Equals(typeof(Color3F)))
                             {
                                 channelSet.SetColor3F("Material-" + childPropertyInfo.Name,
-                                                            (Color3F)childPropertyInfo.GetValue(totalMaterial2, null));
+                                                            (Color3F)childPropertyInfo.GetValue(materialClone, null));
                             }
                             else if (childPropertyInfo.PropertyType.Equals(typeof(Color4)))
                             {
                                 channelSet.SetColor4("Material-" + childPropertyInfo.Name,
-                                                            (Color4)childPropertyInfo.GetValue(totalMaterial2, null));
+                                                            (Color4)childPropertyInfo.GetValue(materialClone, null));
                             }
                             else if (childPropertyInfo.PropertyType.Equals(typeof(Color4F)))
                             {
                                 channelSet.SetColor4F("Material-" + childPropertyInfo.Name,
-                                                            (Color4F)childPropertyInfo.GetValue(totalMaterial2, null));
+                                                            (Color4F)childPropertyInfo.GetValue(materialClone, null));
                             }
                         }
                     }
