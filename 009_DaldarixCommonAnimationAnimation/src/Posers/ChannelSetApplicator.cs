@@ -310,9 +310,8 @@ namespace Daldarix.Common.Animation.AnimationCore.Posers
                     {
                         if (materialParameterItem.ParameterValue is Color3F)
                         {
-                            Color3F color = (Color3F)materialParameterItem.ParameterValue;
                             materialParameterItem.ParameterValue = channelSet.GetColor3F("Material-" + materialParameterItem.ParameterName,
-                                                                     color);
+                                                                     (Color3F)materialParameterItem.ParameterValue);
                         }
                         else if (materialParameterItem.ParameterValue is bool)
                         {
@@ -343,15 +342,13 @@ namespace Daldarix.Common.Animation.AnimationCore.Posers
                         }
                         else if (materialParameterItem.ParameterValue is Float2)
                         {
-                            Float2 float2 = (Float2)materialParameterItem.ParameterValue;
                             materialParameterItem.ParameterValue = channelSet.GetFloat2("Material-" + materialParameterItem.ParameterName,
-                                                                                    float2);
+                                                                                    (Float2)materialParameterItem.ParameterValue);
                         }
                         else if (materialParameterItem.ParameterValue is Float3)
                         {
-                            Float3 float3 = (Float3)materialParameterItem.ParameterValue;
                             materialParameterItem.ParameterValue = channelSet.GetFloat3("Material-" + materialParameterItem.ParameterName,
-                                                                                    float3);
+                                                                                    (Float3)materialParameterItem.ParameterValue);
                         }
                         else if (materialParameterItem.ParameterValue is IParameterEnum)
                         {
@@ -668,16 +665,12 @@ namespace Daldarix.Common.Animation.AnimationCore.Posers
 
             if (baseDataModel is IPositionableDataModel)
             {
-                Matrix34 value = ((IPositionableDataModel)baseDataModel).Position;
-
-                channelSet.SetMatrix34("Position", value);
+                channelSet.SetMatrix34("Position", ((IPositionableDataModel)baseDataModel).Position);
             }
 
             if (baseDataModel is IAimableDataModel)
             {
-                Matrix34 value = ((IAimableDataModel)baseDataModel).Target;
-
-                channelSet.SetMatrix34("Target", value);
+                channelSet.SetMatrix34("Target", ((IAimableDataModel)baseDataModel).Target);
             }
 
             if (baseDataModel is ICameraDataModel)
@@ -784,25 +777,21 @@ namespace Daldarix.Common.Animation.AnimationCore.Posers
                         {
                             // An int or double parameter is stored as a float channel, the same
                             // type the apply side reads it back as.
-                            float value = Convert.ToSingle(materialParameterItem.ParameterValue);
                             channelSet.SetFloat("Material-" + materialParameterItem.ParameterName,
-                                                                                    value);
+                                                                                    Convert.ToSingle(materialParameterItem.ParameterValue));
                         }
                         else if (materialParameterItem.ParameterValue is double)
                         {
-                            float value = Convert.ToSingle(materialParameterItem.ParameterValue);
                             channelSet.SetFloat("Material-" + materialParameterItem.ParameterName,
-                                                                                    value);
+                                                                                    Convert.ToSingle(materialParameterItem.ParameterValue));
                         }
                         else if (materialParameterItem.ParameterValue is Float2)
                         {
-                            Float2 f = (Float2) materialParameterItem.ParameterValue;
-                            channelSet.SetFloat2("Material-" + materialParameterItem.ParameterName,f);
+                            channelSet.SetFloat2("Material-" + materialParameterItem.ParameterName, (Float2) materialParameterItem.ParameterValue);
                         }
                         else if (materialParameterItem.ParameterValue is Float3)
                         {
-                            Float3 f = (Float3) materialParameterItem.ParameterValue;
-                            channelSet.SetFloat3("Material-" + materialParameterItem.ParameterName, f);
+                            channelSet.SetFloat3("Material-" + materialParameterItem.ParameterName, (Float3) materialParameterItem.ParameterValue);
                         }
                         else if (materialParameterItem.ParameterValue is IParameterEnum)
                         {
@@ -832,15 +821,13 @@ namespace Daldarix.Common.Animation.AnimationCore.Posers
                         {
                             if (childPropertyInfo.PropertyType.Equals(typeof(float)))
                             {
-                                float value = (float)childPropertyInfo.GetValue(materialClone, null);
                                 channelSet.SetFloat("Material-" + childPropertyInfo.Name,
-                                                            value);
+                                                            (float)childPropertyInfo.GetValue(materialClone, null));
                             }
                             else if (childPropertyInfo.PropertyType.Equals(typeof(Float3)))
                             {
-                                Float3 f = (Float3) childPropertyInfo.GetValue(materialClone, null);
                                 channelSet.SetFloat3("Material-" + childPropertyInfo.Name,
-                                                            f);
+                                                            (Float3) childPropertyInfo.GetValue(materialClone, null));
                             }
                             else if (childPropertyInfo.PropertyType.Equals(typeof(bool)))
                             {
@@ -883,10 +870,8 @@ namespace Daldarix.Common.Animation.AnimationCore.Posers
                 );
                 textureOperations.AddRange(inventory.TextureOperationsList.Select(t => (t.ParameterName, t)));
 
-                foreach ((string name, TextureOperations texOp) in textureOperations)
+                foreach ((string mapName, TextureOperations operations) in textureOperations)
                 {
-                    string mapName = name;
-                    TextureOperations operations = texOp;
                     channelSet.SetFloat("Amplification-" + mapName, operations.Amplification);
                     channelSet.SetFloat3("ColorGain-" + mapName, operations.ColorGain);
                     channelSet.SetFloat("Hue-" + mapName, operations.Hue);
