@@ -367,11 +367,11 @@ namespace Daldarix.Common.Animation.AnimationCore.Manage
                                     animationChanger.ChangeProperty(animation, "EnableAutoKeyframing", true);
                                 continue;
                             }
-                            var VideoPoser = poser as VideoAnimationPoser;
-                            if (VideoPoser != null)
+                            var videoPoser = poser as VideoAnimationPoser;
+                            if (videoPoser != null)
                             {
                                 // Video posers take this manager as well, unlike other posers.
-                                VideoPoser.CurrentPose(this, animatable, animatableDataModel, this.animationChanger,
+                                videoPoser.CurrentPose(this, animatable, animatableDataModel, this.animationChanger,
                                     this.animationPositionChanger, time);
                             }
                             else
@@ -384,10 +384,10 @@ namespace Daldarix.Common.Animation.AnimationCore.Manage
                         {
                             // In this branch the poser may be null; that is fine for non-video
                             // animations because the channels are copied directly instead.
-                            var VideoPoser = poser as VideoAnimationPoser;
-                            if (VideoPoser != null)
+                            var videoPoser = poser as VideoAnimationPoser;
+                            if (videoPoser != null)
                             {
-                                VideoPoser.CurrentPose(this, animatable, animatableDataModel,
+                                videoPoser.CurrentPose(this, animatable, animatableDataModel,
                                     this.animationChanger, this.animationPositionChanger, 0);
                             }
                             else
