@@ -314,16 +314,12 @@ namespace Daldarix.UI.CameraMatching
 
                 // Normalised endpoints become pixels. For example, (0.5, 0.25) in an 800x600
                 // control becomes (400, 150).
-                var st0 = new ScaleTransform(ActualWidth, ActualHeight);
+                var pixelScale = new ScaleTransform(ActualWidth, ActualHeight);
 
-                var p1 = st0.Value.Transform(StartPointsFirstLine[view]);
-                _firstVanishingLines[view].StartPoint = p1;
-                var p2 = st0.Value.Transform(EndPointsFirstLine[view]);
-                _firstVanishingLines[view].EndPoint = p2;
-                var p3 = st0.Value.Transform(StartPointsSecondLine[view]);
-                _secondVanishingLines[view].StartPoint = p3;
-                var p4 = st0.Value.Transform(EndPointsSecondLine[view]);
-                _secondVanishingLines[view].EndPoint = p4;
+                _firstVanishingLines[view].StartPoint = pixelScale.Value.Transform(StartPointsFirstLine[view]);
+                _firstVanishingLines[view].EndPoint = pixelScale.Value.Transform(EndPointsFirstLine[view]);
+                _secondVanishingLines[view].StartPoint = pixelScale.Value.Transform(StartPointsSecondLine[view]);
+                _secondVanishingLines[view].EndPoint = pixelScale.Value.Transform(EndPointsSecondLine[view]);
             }
 
             var points = ComputeVanishingPoints();
@@ -355,13 +351,13 @@ namespace Daldarix.UI.CameraMatching
 
             // This scaling happens after the points are drawn. Only the published values are in
             // DPI-scaled units, while the drawn circles stay in control units.
-            var st = new ScaleTransform(Dpi.DpiScaleX, Dpi.DpiScaleY);
+            var dpiScale = new ScaleTransform(Dpi.DpiScaleX, Dpi.DpiScaleY);
 
             for (int i = 0; i < NumberOfDimensions; i++)
             {
                 if (points[i].HasValue)
                 {
-                    points[i] = st.Transform(points[i].Value);
+                    points[i] = dpiScale.Transform(points[i].Value);
                 }
             }
 
@@ -465,10 +461,10 @@ namespace Daldarix.UI.CameraMatching
         private static void OnPerspectiveTypeChanged(DependencyObject d,
             DependencyPropertyChangedEventArgs e)
         {
-            if (d is not VanishingLinesControl obj) return;
+            if (d is not VanishingLinesControl control) return;
 
-            obj.Initialize();
-            obj.InvalidateVisual();
+            control.Initialize();
+            control.InvalidateVisual();
         }
 
         #region IDispose
