@@ -177,8 +177,8 @@ namespace Daldarix.UI.FilesAndFolders
             foreach (var child in dirInfo.GetFileSystemInfos()
                                         .Where(x => Path.IsPathRooted(x.FullName)))
             {
-                var x = FileSystemViewModel.Get(child.FullName, this, userSettings);
-                children.Add(x);
+                var childViewModel = FileSystemViewModel.Get(child.FullName, this, userSettings);
+                children.Add(childViewModel);
             }
 
             if (_fileInfoObject is DirectoryInfo) StartWatching();
@@ -202,13 +202,13 @@ namespace Daldarix.UI.FilesAndFolders
             foreach (var child in dirInfo.GetFileSystemInfos()
                                         .Where(x => Path.IsPathRooted(x.FullName)))
             {
-                var x = FileSystemViewModel.Get(child.FullName, this, userSettings);
-                if (x.IsAFolder)
+                var childViewModel = FileSystemViewModel.Get(child.FullName, this, userSettings);
+                if (childViewModel.IsAFolder)
                 {
-                    AddSubFolders(this, (FileViewModel)x, userSettings);
+                    AddSubFolders(this, (FileViewModel)childViewModel, userSettings);
                 }
 
-                childrenTree.Add(x);
+                childrenTree.Add(childViewModel);
             }
 
             return childrenTree;
@@ -224,12 +224,12 @@ namespace Daldarix.UI.FilesAndFolders
             foreach (var child in dirInfo.GetFileSystemInfos()
                                         .Where(x => Path.IsPathRooted(x.FullName)))
             {
-                var x = FileSystemViewModel.Get(child.FullName, fileViewModel, settings);
-                rootFileViewModel.ChildrenTree.Add(x);
+                var childViewModel = FileSystemViewModel.Get(child.FullName, fileViewModel, settings);
+                rootFileViewModel.ChildrenTree.Add(childViewModel);
 
-                if (x.IsAFolder)
+                if (childViewModel.IsAFolder)
                 {
-                    AddSubFolders(rootFileViewModel, (FileViewModel)x, settings);
+                    AddSubFolders(rootFileViewModel, (FileViewModel)childViewModel, settings);
                 }
             }
         }
@@ -296,8 +296,7 @@ namespace Daldarix.UI.FilesAndFolders
                     return true;
                 }
 
-                var hidden = (_fileInfoObject.Attributes & FileAttributes.Hidden) != 0;
-                return hidden;
+                return (_fileInfoObject.Attributes & FileAttributes.Hidden) != 0;
             }
         }
 
