@@ -71,7 +71,7 @@ namespace Daldarix.UI.Hotkeys
 
 		#region Private Methods
 
-		private HotKeyEditableTextBlock getcontrol()
+		private HotKeyEditableTextBlock GetSelectedEditableTextBlock()
 		{
 			// Returns null when the selected item has no generated container, such as when nothing
 			// is selected or the row is virtualized away.
@@ -81,12 +81,11 @@ namespace Daldarix.UI.Hotkeys
 				return null;
 			}
 
-			var childrens = AllChildren(item);
+			var editableTextBlocks = AllChildren(item);
 			var name = "HotkeyEditableTextBlock";
 			// First throws when the row template holds no block with this name, which must match
 			// the x:Name in the DataTemplate.
-			var block = childrens.First(c => c.Name == name);
-			return block;
+			return editableTextBlocks.First(c => c.Name == name);
 		}
 
 		#endregion Private Methods
@@ -97,18 +96,18 @@ namespace Daldarix.UI.Hotkeys
 			// selection.
 			if (e.ClickCount == 2)
 			{
-				getcontrol()?.PART_DisplayBlock_MouseDown(sender, e);
+				GetSelectedEditableTextBlock()?.PART_DisplayBlock_MouseDown(sender, e);
 			}
 		}
 
 		private void Listviewgrid_OnPreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
 		{
-			getcontrol()?.PART_DisplayBlock_MouseUp(sender, e);
+			GetSelectedEditableTextBlock()?.PART_DisplayBlock_MouseUp(sender, e);
 		}
 
 		private void Listviewgrid_OnLostFocus(object sender, RoutedEventArgs e)
 		{
-			getcontrol()?.StopEditing();
+			GetSelectedEditableTextBlock()?.StopEditing();
 		}
 
 		private void List_OnPreviewMouseDoubleClick(object sender, MouseButtonEventArgs e)
@@ -120,7 +119,7 @@ namespace Daldarix.UI.Hotkeys
 		{
 			// Like the mouse handlers this does nothing unless a selected row has a generated
 			// container. Down then up replays a click to enter edit mode.
-			HotKeyEditableTextBlock control = getcontrol();
+			HotKeyEditableTextBlock control = GetSelectedEditableTextBlock();
 			control?.PART_DisplayBlock_MouseDown(sender, null);
 			control?.PART_DisplayBlock_MouseUp(sender, null);
         }
