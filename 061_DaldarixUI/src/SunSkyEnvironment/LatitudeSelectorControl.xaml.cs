@@ -181,8 +181,7 @@ namespace Daldarix.UI.SunSkyEnvironment
                 // Maps latitude 90 to 0, 0 to 92.5 and -90 to 185 as the line's Y offset. A
                 // snapped major latitude does not move this line. NaN also reaches this branch and
                 // yields a NaN offset.
-                var tmp = ((-newLatitude / 180.0) + 0.5) * 185.0;
-                this.preciseLatitudeLineOffsetY.Y = tmp;
+                this.preciseLatitudeLineOffsetY.Y = ((-newLatitude / 180.0) + 0.5) * 185.0;
             }
         }
 
