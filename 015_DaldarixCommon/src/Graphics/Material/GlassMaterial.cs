@@ -163,26 +163,26 @@ namespace Daldarix.Common.Graphics.Material
 			{
 				// Normal-incidence reflectance from the index against a medium of 1. For example,
 				// an index of 1.5 gives (0.5 / 2.5)² = 0.04.
-				float num = (indexOfRefraction - 1f) / (indexOfRefraction + 1f);
-				return num * num;
+				float ratio = (indexOfRefraction - 1f) / (indexOfRefraction + 1f);
+				return ratio * ratio;
 			}
 			set
 			{
-				float num = value;
+				float reflectance = value;
 				// The input is clamped to [0, 0.995]. At 1 the derived index would divide by zero,
 				// and a negative value has no real square root.
-				if (num >= 0.995f)
+				if (reflectance >= 0.995f)
 				{
-					num = 0.995f;
+					reflectance = 0.995f;
 				}
-				if (num < 0f)
+				if (reflectance < 0f)
 				{
-					num = 0f;
+					reflectance = 0f;
 				}
 				// With the clamp to 0.995 the root stays below 1, so the divisor never reaches
 				// zero. For example, 0.04 gives a root of 0.2 and an index of 1.2 / 0.8 = 1.5.
-				float num2 = (float)Math.Sqrt(num);
-				indexOfRefraction = (1f + num2) / (1f - num2);
+				float root = (float)Math.Sqrt(reflectance);
+				indexOfRefraction = (1f + root) / (1f - root);
 			}
 		}
 
