@@ -127,7 +127,7 @@ namespace Daldarix.Common.Graphics.Geometry
                     // Adding pi starts longitude on the opposite side, so u = 0 and u = 1 both
                     // land on that side.
                     float longitude = MathConstants.PiTwo * u + MathConstants.Pi;
-                    float latitude = MathConstants.Pi * v - 1.5707964f;
+                    float latitude = MathConstants.Pi * v - MathConstants.PiOverTwo;
 
                     Float3 normal = Float3.FromPolar(longitude, latitude, 1);
                     Float3 vertex = normal * radius;
@@ -140,7 +140,7 @@ namespace Daldarix.Common.Graphics.Geometry
                     // Shifting the point by TextureHeight moves the centre from which the vertical
                     // texture coordinate is measured.
                     Float3 newLocation = vertex - new Float3(0, -psd.TextureHeight, 0);
-                    Float2 texturePoint = new Float2(1 - u, 1 - MathHelpers.Range(Float3.CalculatePsi(newLocation), -1.5707964f, 1.5707964f));
+                    Float2 texturePoint = new Float2(1 - u, 1 - MathHelpers.Range(Float3.CalculatePsi(newLocation), -MathConstants.PiOverTwo, MathConstants.PiOverTwo));
 
                     // An inverted sphere mirrors every position through the origin and flips both
                     // texture axes. Normals and winding are left as generated.
@@ -938,7 +938,7 @@ namespace Daldarix.Common.Graphics.Geometry
             for (int x = 0; x < ractange_vert + 1; x++)
             {
                 float u = (float)x / (float)ractange_vert;
-                float latitude = MathConstants.Pi * u - 1.5707964f;
+                float latitude = MathConstants.Pi * u - MathConstants.PiOverTwo;
                 float influence = 0;
                 // The influence ramps from 0 at ArcBegin to 1 at ArcEnd. For example, ArcBegin
                 // 0.2, ArcEnd 0.6 and u 0.4 give 0.5. Below ArcBegin the point is fully on the
@@ -1346,7 +1346,7 @@ namespace Daldarix.Common.Graphics.Geometry
                 float u = (float)x / num_segments;
                 float longitude = MathConstants.PiTwo * u;
                 Float3 cylinder = Float3.FromPolar(longitude, 0, pcd.Radius);
-                Float3 cylinderTangent = Float3.FromPolar(longitude + 1.5707964f, 0, 1);
+                Float3 cylinderTangent = Float3.FromPolar(longitude + MathConstants.PiOverTwo, 0, 1);
 
                 mesh.AddVertex(new Float3(cylinder.X, 0, cylinder.Z));
                 mesh.AddNormal(new Float3(cylinder.X, 0, cylinder.Z));
@@ -1440,7 +1440,7 @@ namespace Daldarix.Common.Graphics.Geometry
                 float u = (float)x / num_segments;
                 float longitude = MathConstants.PiTwo * u;
                 Float3 arrow1 = Float3.FromPolar(longitude, 0, pad.CylinderRadius);
-                Float3 tangentToCyl1 = Float3.FromPolar(longitude + 1.5707964f, 0, 1);
+                Float3 tangentToCyl1 = Float3.FromPolar(longitude + MathConstants.PiOverTwo, 0, 1);
 
                 mesh.AddVertex(new Float3(arrow1.X, 0, arrow1.Z));
                 mesh.AddNormal(new Float3(arrow1.X, 0, arrow1.Z));
