@@ -1,5 +1,6 @@
 using System;
 using SharpDX;
+using Daldarix.Common.Base.GeometryMath;
 using Daldarix.Exchange;
 namespace Daldarix.Common.Graphics.Direct3DWrapper
 {
@@ -238,7 +239,7 @@ namespace Daldarix.Common.Graphics.Direct3DWrapper
             //Get Sun Colors Matching Real Life Colors
             if (sunDirection.z > 0.0f)
             {
-                float pi = (float)3.1415926535897931f;
+                float pi = MathConstants.Pi;
                 // Air mass from sun height is about 1.0 with the sun overhead (z = 1) and about
                 // 36.5 at the horizon (z = 0), where 3.885 is raised to -1.253.
                 float airMass = 1.0f / (sunDirection.z + 0.15f * pow(93.885f - acos(sunDirection.z) * 180.0f / pi, -1.253f));
@@ -358,14 +359,14 @@ namespace Daldarix.Common.Graphics.Direct3DWrapper
             // For turbidity ≥ 0 and a sun at or above the horizon, chi stays within 0 to 4π/9, so
             // tan(chi) is finite. Turbidity 2 with the sun overhead gives chi ≈ 1.344 and a zenith
             // luminance near 13,600.
-            float chi = (0.444444f - turbidity / 120f) * ((float)3.1415926535897931f - 2.0f * thetaSun);
+            float chi = (0.444444f - turbidity / 120f) * (MathConstants.Pi - 2.0f * thetaSun);
             float zenithLuminance = 1000.0f * (4.0453f * turbidity - 4.9710f) * tan(chi) - 0.2155f * turbidity + 2.4192f;
             zenithLuminance *= ComputeLuminanceRatio(viewDirection, sunDirection, turbidity);
             Daldarix.Common.Base.Types.Float3 xyz = ComputeSkyXyz(viewDirection, sunDirection, turbidity, zenithLuminance);
             result.X = 3.2410f * xyz.x - 1.5370f * xyz.y - 0.4990f * xyz.z;
             result.Y = -0.9690f * xyz.x + 1.8760f * xyz.y + 0.0420f * xyz.z;
             result.Z = 0.0560f * xyz.x - 0.2040f * xyz.y + 1.0570f * xyz.z;
-            result = result * (float)3.1415926535897931f;
+            result = result * MathConstants.Pi;
             result.W = 0.0f;
             return result;
         }
@@ -474,7 +475,7 @@ namespace Daldarix.Common.Graphics.Direct3DWrapper
             float glowFactor = 12.566371f * Data.Settings.SunGlowIntensity;
             double cubicTerm = (1f / (glowRadius * glowRadius * glowRadius)) * (-(glowRadius * glowRadius * glowRadius) * cos(glowRadius) + 3f * (glowRadius * glowRadius) * sin(glowRadius) - 6f * sin(glowRadius) + 6f * glowRadius * cos(glowRadius));
             glowEnergy = Convert.ToSingle(glowFactor) * (glowEnergy - sineTerm + cosineTerm - cubicTerm);
-            float diskEnergy = Data.Settings.SunDiskIntensity * 3.1415927f;
+            float diskEnergy = Data.Settings.SunDiskIntensity * MathConstants.Pi;
             // Glow may take at most half the disk energy. Beyond that, glowScale is reduced to fit
             // and the disk keeps the other half.
             if (glowEnergy > (double)(0.5f * diskEnergy))
