@@ -1,4 +1,5 @@
 using System;
+using Daldarix.Common.Base.GeometryMath;
 
 namespace Daldarix.Common.Graphics.Geometry
 {
@@ -11,8 +12,8 @@ namespace Daldarix.Common.Graphics.Geometry
         #region Private Data
 
         private float radius = 1;
-        private float angleMin = -3.1415927f;
-        private float angleMax = 3.1415927f;
+        private float angleMin = -MathConstants.Pi;
+        private float angleMax = MathConstants.Pi;
 
         #endregion
 

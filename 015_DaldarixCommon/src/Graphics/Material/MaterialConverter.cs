@@ -1,5 +1,6 @@
 using System;
 
+using Daldarix.Common.Base.GeometryMath;
 using Daldarix.Common.Base.Types;
 using Daldarix.ObjectPanarchy.Panarchy;
 
@@ -400,7 +401,7 @@ namespace Daldarix.Common.Graphics.Material
                 result.Anisotropy = m.Eccentricity;
                 // The source rotation is converted from radians to degrees. For example, 1.5707964
                 // becomes 90. The reverse conversion is in ConvertToAnisotropicMaterial.
-                result.AnisotropyRotationDegrees = m.AnisotropyRotation * 180.0f / 3.1415927f;
+                result.AnisotropyRotationDegrees = m.AnisotropyRotation * 180.0f / MathConstants.Pi;
                 result.FresnelIsActive = true;
                 result.FresnelParameters = new Float3(m.CookTorranceFresnel0, 1.0f - m.CookTorranceFresnel0, 5.0f);
             }
@@ -905,7 +906,7 @@ namespace Daldarix.Common.Graphics.Material
                 Look2Material m = (Look2Material)mat;
                 // The rotation is converted from degrees to radians. For example, 90 becomes about
                 // 1.5708. This is the inverse of the conversion in ConvertToLook2Material.
-                result.AnisotropyRotation = m.AnisotropyRotationDegrees * 3.1415927f / 180.0f;
+                result.AnisotropyRotation = m.AnisotropyRotationDegrees * MathConstants.Pi / 180.0f;
                 
 
                 // The exponent is split by the square root of the anisotropy into a larger and a
