@@ -515,18 +515,16 @@ namespace Daldarix.Common.Graphics.Direct3DWrapper
             float horizonOffset = (((data.Settings.HorizonHeight) / 10) );
             TransformDirection(ref dir, true, horizonOffset);
             // Turbidity is 2 plus Haze, never below 2.
-            float tmp = 2.0f + data.Settings.Haze;
-            if (tmp < 2.0f)
+            float turbidity = 2.0f + data.Settings.Haze;
+            if (turbidity < 2.0f)
             {
-                tmp = 2.0f;
+                turbidity = 2.0f;
             }
             float saturation = data.Settings.Saturation;
-            AdjustSaturation(ref saturation, tmp);
+            AdjustSaturation(ref saturation, turbidity);
             if (out_color.X < 0.0f)
             {
-                float tmp2;
-                out_color.Y = tmp2 = out_color.Z = 0.000012f;
-                out_color.X = tmp2;
+                out_color.X = out_color.Y = out_color.Z = 0.000012f;
             }
             // The sky scale ends up at 0.0001 · 0.05 = 5e-6 per channel.
             out_color *= 0.05f;
@@ -559,14 +557,14 @@ namespace Daldarix.Common.Graphics.Direct3DWrapper
                 sunDir.z = 0.001f;
                 sunDir = normalize(sunDir);
             }
-            Daldarix.Common.Base.Types.Float4 skyRgb = ComputeSkyColor(sunDir, dir, tmp);
+            Daldarix.Common.Base.Types.Float4 skyRgb = ComputeSkyColor(sunDir, dir, turbidity);
             if (horz < 1.0f)
             {
                 skyRgb.X *= horz;
                 skyRgb.Y *= horz;
                 skyRgb.Z *= horz;
             }
-            Daldarix.Common.Base.Types.Float4 sunRgb = ComputeSunColor(sunDir, tmp);
+            Daldarix.Common.Base.Types.Float4 sunRgb = ComputeSunColor(sunDir, turbidity);
             if ((data.Settings.SunDiskIntensity > 0f && data.Settings.SunDiskScale > 0f))
             {
                 // Uses the unclamped directions so that disk and glow sit at the true sun
@@ -582,7 +580,7 @@ namespace Daldarix.Common.Graphics.Direct3DWrapper
                     // glow radius from the center and reaching full strength inside 4.6 percent at
                     // turbidity 2.
                     float glow = ((1f - (sunAngle / sunRadius)) * 10f);
-                    glow = pow((glow / 10), 3f) * 2f * data.Settings.SunGlowIntensity * glowFactor + ((smoothstep(8.5f, (9.5f + ((tmp) / 50f)), glow) * 100f) * data.Settings.SunDiskIntensity * diskFactor);
+                    glow = pow((glow / 10), 3f) * 2f * data.Settings.SunGlowIntensity * glowFactor + ((smoothstep(8.5f, (9.5f + ((turbidity) / 50f)), glow) * 100f) * data.Settings.SunDiskIntensity * diskFactor);
                     skyRgb += (sunRgb * glow);
                 }
             }
@@ -598,7 +596,7 @@ namespace Daldarix.Common.Graphics.Direct3DWrapper
             {
                 Daldarix.Common.Base.Types.Float4 horzColor = new Daldarix.Common.Base.Types.Float4(0f, 0f, 0f, 0f);
                 Daldarix.Common.Base.Types.Float4 groundColor = new Daldarix.Common.Base.Types.Float4(data.Settings.GroundColor.R, data.Settings.GroundColor.G, data.Settings.GroundColor.B, 1.0f);
-                horzColor = ComputeAverageSkyColor(sunDir, tmp);
+                horzColor = ComputeAverageSkyColor(sunDir, turbidity);
                 groundColor *= (horzColor + (sunRgb * sunDir.z)) * out_color;
                 if (horz < 1.0f)
                 {
