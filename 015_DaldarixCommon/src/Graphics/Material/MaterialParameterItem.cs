@@ -34,15 +34,15 @@ namespace Daldarix.Common.Graphics.Material
 
         public override bool Equals(object o)
         {
-            var item2 = (MaterialParameterItem)o;
+            var other = (MaterialParameterItem)o;
             // Names are matched case-insensitively, so "Roughness" and "roughness" count as the
             // same parameter.
-            if (!ParameterName.Equals(item2.ParameterName, StringComparison.OrdinalIgnoreCase))
+            if (!ParameterName.Equals(other.ParameterName, StringComparison.OrdinalIgnoreCase))
             {
                 return false;
             }
 
-            if (TextureReferenceGuid != item2.TextureReferenceGuid)
+            if (TextureReferenceGuid != other.TextureReferenceGuid)
             {
                 return false;
             }
@@ -54,16 +54,16 @@ namespace Daldarix.Common.Graphics.Material
                 case float valueFloat:
                     // No finite float exceeds float.MaxValue, so this branch holds only when both
                     // values are positive infinity.
-                    if (valueFloat > float.MaxValue && (float)item2.ParameterValue > float.MaxValue)
+                    if (valueFloat > float.MaxValue && (float)other.ParameterValue > float.MaxValue)
                     {
                         return true;
                     }
 
-                    return Base.Maths.MathHelpers.FloatingEqual(valueFloat, (float)item2.ParameterValue);
+                    return Base.Maths.MathHelpers.FloatingEqual(valueFloat, (float)other.ParameterValue);
                 case double valueDouble:
-                    return Base.Maths.MathHelpers.DoubleEqual(valueDouble, (double)item2.ParameterValue);
+                    return Base.Maths.MathHelpers.DoubleEqual(valueDouble, (double)other.ParameterValue);
                 default:
-                    return ParameterValue.Equals(item2.ParameterValue);
+                    return ParameterValue.Equals(other.ParameterValue);
             }
         }
 
