@@ -95,7 +95,7 @@ namespace Daldarix.Common.Graphics.Geometry
 				ThrowExceptionIfChunkVersionMismatch(reader.ReadInt32());
 
 				// Read the chunk size
-				int chunkSize2 = ReadCount(reader, 1);
+				int childChunkSize = ReadCount(reader, 1);
 
 				// The position where the chunk starts
 				long chunkStart = reader.BaseStream.Position;
@@ -175,12 +175,12 @@ namespace Daldarix.Common.Graphics.Geometry
 						Console.Out.WriteLine("Skipping chunk ID {0}",chunkId);
 						// The check after the switch still applies here, so a stream that ends
 						// early in a skipped chunk gives a length mismatch error.
-						reader.ReadBytes(chunkSize2);
+						reader.ReadBytes(childChunkSize);
 						break;
 				}
 
 				// Make sure the seek position is where the chunk ended
-				if (reader.BaseStream.Position - chunkStart != chunkSize2)
+				if (reader.BaseStream.Position - chunkStart != childChunkSize)
 					throw new ApplicationException("Unexpected chunk length mismatch");
 			}
 			// Return the mesh
