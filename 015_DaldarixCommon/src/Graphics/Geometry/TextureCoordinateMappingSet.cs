@@ -129,7 +129,7 @@ namespace Daldarix.Common.Graphics.Geometry
             // example, with all entries at -1, adding at slot 0 points them all to 0.
             if (newindex == 0)                          //update any gaps so they also point to the first channel by default (should be removed if checkForRemoval==true)
             {
-                for (int i = 0; i < (int)channelIndices.Length; ++i)
+                for (int i = 0; i < channelIndices.Length; ++i)
                 {
                     if (i == (int)Daldarix.Common.Interfaces.Draw.TextureCoordinateChannel.PreScreenVertexTextureCoordinateChannel)
                         continue;
@@ -161,7 +161,7 @@ namespace Daldarix.Common.Graphics.Geometry
         public void ClearMappings()
         {
             // channelIndices[(int)TextureCoordinateChannel.PreScreenVertexTextureCoordinateChannel] should not be -1
-            for (int i = 0; i < (int)channelIndices.Length; ++i)
+            for (int i = 0; i < channelIndices.Length; ++i)
             {
                 // The PreScreenVertex entry is left untouched, so its index survives the clear
                 // even though the list is emptied.
@@ -201,7 +201,7 @@ namespace Daldarix.Common.Graphics.Geometry
             //no, set all channels pointing to it to -1
             if (foundindex != -1)
             {
-                for (int i = 0; i < (int)channelIndices.Length; ++i)
+                for (int i = 0; i < channelIndices.Length; ++i)
                 {
                     if (i == (int)Daldarix.Common.Interfaces.Draw.TextureCoordinateChannel.PreScreenVertexTextureCoordinateChannel)
                         continue;
@@ -235,7 +235,7 @@ namespace Daldarix.Common.Graphics.Geometry
             //no, set all channels pointing to it to -1
             if (foundindex != -1)
             {
-                for (int i = 0; i < (int)channelIndices.Length; ++i)
+                for (int i = 0; i < channelIndices.Length; ++i)
                 {
                     if (i == (int)Daldarix.Common.Interfaces.Draw.TextureCoordinateChannel.PreScreenVertexTextureCoordinateChannel)
                         continue;
@@ -282,7 +282,7 @@ namespace Daldarix.Common.Graphics.Geometry
             for (int i = 0; i < mappings.Count; ++i)
             {
                 bool found = false;
-                for (int j = 0; j < (int)channelIndices.Length; ++j)
+                for (int j = 0; j < channelIndices.Length; ++j)
                 {
                     // PreScreenVertex's index does not keep a slot alive.
                     if (j == (int)Daldarix.Common.Interfaces.Draw.TextureCoordinateChannel.PreScreenVertexTextureCoordinateChannel)
