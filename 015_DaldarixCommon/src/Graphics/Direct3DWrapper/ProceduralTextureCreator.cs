@@ -772,8 +772,7 @@ namespace Daldarix.Common.Graphics.Direct3DWrapper
                 }
             }
             ds.Seek(0, SeekOrigin.Begin);
-            SharpDX.DataRectangle dr = new SharpDX.DataRectangle(ds.DataPointer, 4 * imageWidth);
-            return dr;
+            return new SharpDX.DataRectangle(ds.DataPointer, 4 * imageWidth);
         }
 
         private static SharpDX.DataRectangle GenerateSunSkyEnvironmentOld(ProceduralSunSkyEnvironmentTextureData data)
@@ -798,8 +797,7 @@ namespace Daldarix.Common.Graphics.Direct3DWrapper
                 }
             }
             ds.Seek(0, SeekOrigin.Begin);
-            SharpDX.DataRectangle dr = new SharpDX.DataRectangle(ds.DataPointer, 4 * imageWidth);
-            return dr;
+            return new SharpDX.DataRectangle(ds.DataPointer, 4 * imageWidth);
         }
 
         /// <summary>

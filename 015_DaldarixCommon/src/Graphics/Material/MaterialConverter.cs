@@ -484,26 +484,22 @@ namespace Daldarix.Common.Graphics.Material
         /// </summary>
         public static BackscatterMaterial ConvertToBackscatterMaterial(UserMaterial mat)
         {
-            BackscatterMaterial result = new BackscatterMaterial();
-            return result;
+            return new BackscatterMaterial();
         }
 
         public static SubsurfaceMaterial ConvertToSubsurfaceMaterial(UserMaterial mat)
         {
-            SubsurfaceMaterial result = new SubsurfaceMaterial();
-            return result;
+            return new SubsurfaceMaterial();
         }
 
         public static PbrMaterial ConvertToPbrMaterial(UserMaterial mat)
         {
-            PbrMaterial result = new PbrMaterial();
-            return result;
+            return new PbrMaterial();
         }
 
         public static GenericMdlMaterial ConvertToGenericMdlMaterial(UserMaterial mat)
         {
-            GenericMdlMaterial result = new GenericMdlMaterial();
-            return result;
+            return new GenericMdlMaterial();
         }
 
         /// <summary>

@@ -69,8 +69,7 @@ namespace Daldarix.Common.Graphics.Material
     /// </summary>
     public override MaterialDescription GenerateMaterialHash()
     {
-      MaterialDescription desc = new MaterialDescription();
-      return desc;
+      return new MaterialDescription();
     }
 
     /// <summary>
