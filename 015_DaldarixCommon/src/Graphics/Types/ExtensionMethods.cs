@@ -262,7 +262,7 @@ namespace Daldarix.Common.Graphics.Types
             var dxQuaternion = ToDXQuaternion( quaternion );
 
             SharpDX.Matrix matrix;
-            var axis = (Vector3) dxQuaternion.Axis;
+            var axis = dxQuaternion.Axis;
             SharpDX.Matrix.RotationAxis( ref axis, dxQuaternion.Angle, out matrix );
 
             return ToMatrix34(matrix);
