@@ -14,14 +14,14 @@ namespace Daldarix.Common.Interfaces.Asset
         /// </summary>
         /// <param name="assetKey">The asset key.</param>
         /// <param name="importSession">The import session.</param>
-        /// <param name="obj">The processed object.</param>
+        /// <param name="processedObject">The processed object.</param>
         /// <param name="rebuiltFromSource">if set to <c>true</c> [rebuilt from source].</param>
-        public AssetAcquisitionCompleteEventArgs(TAssetKey assetKey, IImportSession importSession, object obj, bool rebuiltFromSource)
+        public AssetAcquisitionCompleteEventArgs(TAssetKey assetKey, IImportSession importSession, object processedObject, bool rebuiltFromSource)
             : base(assetKey, importSession)
         {
             // The result is typed as object, so handlers must cast it to the asset type they
             // expect.
-            ProcessedObject = obj;
+            ProcessedObject = processedObject;
             // RebuiltFromSource lets a handler tell a rebuild from source apart from any other
             // path to completion.
             RebuiltFromSource = rebuiltFromSource;

@@ -11,11 +11,11 @@ namespace Daldarix.Common.Interfaces.Asset
         /// Initializes a new instance of the <see cref="AssetUpdatedEventArgs&lt;TAssetKey&gt;"/> class.
         /// </summary>
         /// <param name="assetKey">The asset key.</param>
-        public AssetUpdatedEventArgs(TAssetKey assetKey, object obj) :
+        public AssetUpdatedEventArgs(TAssetKey assetKey, object processedObject) :
             base(assetKey)
         {
             // Unlike the completion args, this carries no import session.
-            ProcessedObject = obj;
+            ProcessedObject = processedObject;
         }
 
         /// <summary>
