@@ -184,29 +184,29 @@ namespace Daldarix.Common.Base.GeometryMath
 			if (IsXAxisSplit)
 			{
 				float atValue = at.x;
-				float sum1 = 0;
-				float sum2 = 0;
+				float countAtOrAbove = 0;
+				float countAtOrBelow = 0;
 				foreach (var objReg in objRegions) {
 					if (objReg.max.x <= atValue)
-						sum2++;
+						countAtOrBelow++;
 					if (objReg.min.x >= atValue)
-						sum1++;
+						countAtOrAbove++;
 				}
 
-				return sum2 * sum1;
+				return countAtOrBelow * countAtOrAbove;
 			} else
 			{
 				float atValue = at.y;
-				float sum1 = 0;
-				float sum2 = 0;
+				float countAtOrAbove = 0;
+				float countAtOrBelow = 0;
 				foreach (var objReg in objRegions) {
 					if (objReg.max.y <= atValue)
-						sum2++;
+						countAtOrBelow++;
 					if (objReg.min.y >= atValue)
-						sum1++;
+						countAtOrAbove++;
 				}
 
-				return sum2 * sum1;
+				return countAtOrBelow * countAtOrAbove;
 			}
 		}
 	}
