@@ -20,7 +20,7 @@ public class RleBitPacker
 	/// One shared static encoder whose BytesPerElement is overwritten on each call, so concurrent
 	/// Pack calls with different sizes interfere.
 	/// </summary>
-	private static readonly RunLengthByteEncoder runLengthByteEncoder = new RunLengthByteEncoder(3, 128, 1);
+	private static readonly RunLengthByteEncoder runLengthByteEncoder = new RunLengthByteEncoder(packRepetitionThreshold, maxSequenceLength, 1);
 
 	public static byte[] Pack(byte[] data, int bytesPerElement)
 	{
