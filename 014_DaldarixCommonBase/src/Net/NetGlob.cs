@@ -301,7 +301,7 @@ namespace Daldarix.Common.Base.Net
 			Sendbuffer.SetLength(0);
 
 			Sendbufferwriter.Write(type); // The glob type
-			Sendbufferwriter.Write((int)0); // Temporary value we'll replace
+			Sendbufferwriter.Write(0); // Temporary value we'll replace
 
 			IBinaryStreamSerializable asDataInStream = glob as IBinaryStreamSerializable;
 			if (GlobSet.GetType(type).DeserializerFactory != null && asDataInStream != null)
