@@ -86,8 +86,7 @@ namespace Daldarix.Common.Base.Net
 
 		public NetGlobTypeEntry GetType<T>()
 		{
-			Type t = typeof(T);
-			return GetType(t);
+			return GetType(typeof(T));
 		}
 
 		public NetGlobTypeEntry GetType(Type t)
