@@ -86,13 +86,13 @@ namespace LANLETRA.ProRender.Visualize.Api
             }
             // The previous root is remembered so that it can be switched off only when a different
             // root replaces it.
-            RprVizGroup rootGroup = _rootGroup;
+            RprVizGroup previousRootGroup = _rootGroup;
             // An unknown root group name leaves _rootGroup null, so nothing is enabled.
-            _rootGroup = GetGroup(scene.RootGroup as string);
+            _rootGroup = GetGroup(scene.RootGroup);
 
-            if (rootGroup != null && rootGroup != _rootGroup)
+            if (previousRootGroup != null && previousRootGroup != _rootGroup)
             {
-                rootGroup.SetStatus(false, false);
+                previousRootGroup.SetStatus(false, false);
             }
 
             if (_rootGroup != null)
@@ -255,7 +255,7 @@ namespace LANLETRA.ProRender.Visualize.Api
 
         public void UpdateTriangleMesh(string name, TriangleMesh mesh)
         {
-            if ((GetItem(name) as RprVizMesh) is RprVizMesh m)
+            if (GetItem(name) is RprVizMesh m)
             {
                 m.UpdateBaseMesh(mesh);
             }
@@ -651,7 +651,7 @@ namespace LANLETRA.ProRender.Visualize.Api
             {
                 // Only a mesh-backed instance takes a projector shader. A missing shader passes
                 // null on to the mesh instance.
-                if ((GetInstanceItem(instanceName, projectorInstance.ItemName) as RprVizMeshInstance) is RprVizMeshInstance meshInstance)
+                if (GetInstanceItem(instanceName, projectorInstance.ItemName) is RprVizMeshInstance meshInstance)
                 {
                     RprVizShader shader = _shaders.Get(coordinateTransformShaderName);
                     meshInstance.SetProjectorShader(shader);
