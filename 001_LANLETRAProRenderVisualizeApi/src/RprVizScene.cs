@@ -407,8 +407,8 @@ namespace LANLETRA.ProRender.Visualize.Api
                 instance.SetAttributes(attributes);
                 return;
             }
-            // Materials are never created here. The cutout flag is passed where GetMaterial
-            // expects its "create" argument.
+            // A material is created here only when the attributes carry a cutout opacity: the
+            // cutout flag is passed where GetMaterial expects its "create" argument.
             bool cutout = attributes.HasEntry(CutoutOpacity);
             RprVizMaterial material = GetMaterial(instanceName, cutout);
             if (material != null)
