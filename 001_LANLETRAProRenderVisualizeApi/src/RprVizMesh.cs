@@ -122,7 +122,7 @@ namespace LANLETRA.ProRender.Visualize.Api
             // Face indices must lie in [0, numVertices); they index straight into verts and uvs.
             int[] faces = new int[numFaces * 3];
             UvDensity = 0f;
-            int faceCount = 0;
+            int edgeCount = 0;
             // Density is only measurable when each vertex has exactly one UV; otherwise it falls
             // back to 1.
             bool uvsMatch = numUvs == numVertices;
@@ -172,22 +172,22 @@ namespace LANLETRA.ProRender.Visualize.Api
                     if (A > epsilon && U > epsilon)
                     {
                         UvDensity += A / U;
-                        faceCount++;
+                        edgeCount++;
                     }
                     if (B > epsilon && V > epsilon)
                     {
                         UvDensity += B / V;
-                        faceCount++;
+                        edgeCount++;
                     }
                     if (C > epsilon && W > epsilon)
                     {
                         UvDensity += C / W;
-                        faceCount++;
+                        edgeCount++;
                     }
                 }
             }
-            // Mean over the counted edges, not over faces, despite the variable name.
-            UvDensity = faceCount > 0 ? UvDensity / faceCount : 1f;
+            // Mean over the counted edges, not over faces.
+            UvDensity = edgeCount > 0 ? UvDensity / edgeCount : 1f;
 
             MeshData data = new MeshData(
                 shapeId: 0,
