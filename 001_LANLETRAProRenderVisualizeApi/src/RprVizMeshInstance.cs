@@ -206,10 +206,10 @@ namespace LANLETRA.ProRender.Visualize.Api
             {
                 if (!disabledDecalNames.Contains(instanceName))
                 {
-                    RprVizInstance meshInst = null;
-                    if (Instances.TryGetValue(instanceName, out meshInst))
+                    RprVizInstance decalInstance = null;
+                    if (Instances.TryGetValue(instanceName, out decalInstance))
                     {
-                        decalMeshNames.Add(meshInst.ItemName);
+                        decalMeshNames.Add(decalInstance.ItemName);
                     }
                 }
             }
