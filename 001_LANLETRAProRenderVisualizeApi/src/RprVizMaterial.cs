@@ -70,7 +70,7 @@ namespace LANLETRA.ProRender.Visualize.Api {
         }
 
         public static float GetRoughness(float r) {
-            return r * (3.767f + (float)(-19.65 * r + 58.14 * Math.Pow(r, 2.0) + -89.76 * Math.Pow(r, 3.0) + 68.9 * Math.Pow(r, 4.0) + -20.639999389648438 * Math.Pow(r, 5.0)));
+            return r * (3.767f + (float)(-19.65 * r + 58.14 * Math.Pow(r, 2.0) + -89.76 * Math.Pow(r, 3.0) + 68.9 * Math.Pow(r, 4.0) + -20.64f * Math.Pow(r, 5.0)));
         }
 
         private void UpdateMaterial() {
@@ -232,7 +232,7 @@ namespace LANLETRA.ProRender.Visualize.Api {
                     // The divisor is 2 for displacement or normal maps; for height maps it is 10
                     // times the larger UV tile count, so tiles of (4, 2) divide the multiplier by
                     // 40.
-                    Data.BumpImage.Multiplier /= Data.BumpIsDisplacement ? 2f : Data.BumpIsNormal ? 2f : 10f * (float)Math.Max(size.X, size.Y);
+                    Data.BumpImage.Multiplier /= Data.BumpIsDisplacement ? 2f : Data.BumpIsNormal ? 2f : 10f * Math.Max(size.X, size.Y);
                 }
             }
 
