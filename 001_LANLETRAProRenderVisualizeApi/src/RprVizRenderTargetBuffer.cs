@@ -272,7 +272,7 @@ namespace LANLETRA.ProRender.Visualize.Api
                         row[x * bytesPerPixel + 0] = (Byte)Math.Min(255, frame[localPixelBaseIndex + 0] * 255);
                         row[x * bytesPerPixel + 1] = (Byte)Math.Min(255, frame[localPixelBaseIndex + 1] * 255);
                         row[x * bytesPerPixel + 2] = (Byte)Math.Min(255, frame[localPixelBaseIndex + 2] * 255);
-                        row[x * bytesPerPixel + 3] = (Byte)255;
+                        row[x * bytesPerPixel + 3] = 255;
                     }
                 }
             }
