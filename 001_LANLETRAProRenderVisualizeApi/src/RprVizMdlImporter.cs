@@ -30,16 +30,15 @@ namespace LANLETRA.ProRender.Visualize.Api
         /// </summary>
         public IMdlModuleInfo ImportAxfFile(string materialName)
         {
-            MdlMaterialDefinitionInfo d = new MdlMaterialDefinitionInfo();
-            d.MaterialDefinitionName = materialName;
-            d.DisplayName = materialName;
-            List<IMdlMaterialDefinitionInfo> mats = new List<IMdlMaterialDefinitionInfo>();
-            mats.Add(d);
-            IMdlModuleInfo m = new MdlModuleInfo
+            MdlMaterialDefinitionInfo definition = new MdlMaterialDefinitionInfo();
+            definition.MaterialDefinitionName = materialName;
+            definition.DisplayName = materialName;
+            List<IMdlMaterialDefinitionInfo> definitions = new List<IMdlMaterialDefinitionInfo>();
+            definitions.Add(definition);
+            return new MdlModuleInfo
             {
                 ModuleName = materialName,
-            MaterialDefinitionList = new List<IMdlMaterialDefinitionInfo> (mats) };
-            return m;
+            MaterialDefinitionList = new List<IMdlMaterialDefinitionInfo> (definitions) };
         }
 
         public IMdlMaterialDefinitionInfo GetMdlMaterialDefinition(string materialDefinitionName)
