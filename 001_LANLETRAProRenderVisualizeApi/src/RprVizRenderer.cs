@@ -41,7 +41,7 @@ namespace LANLETRA.ProRender.Visualize.Api
             Renderer = context.Renderer;
             Events = context.Events;
             Events.Subscribe(this);
-            // An engine context that failed to start leaves the renderer in Warning status, not as
+            // An engine context that failed to start leaves the renderer in Error status, not as
             // an exception.
             if (Renderer.Context.Status == RprContextStatus.FAIL)
             {
@@ -175,7 +175,7 @@ namespace LANLETRA.ProRender.Visualize.Api
         }
 
         /// <summary>
-        /// Errors leave the renderer idle and in Warning status, keep the message in LastError and
+        /// Errors leave the renderer idle and in Error status, keep the message in LastError and
         /// also log it.
         /// </summary>
         void IEventHandler<RenderError>.Handle(RenderError message)
