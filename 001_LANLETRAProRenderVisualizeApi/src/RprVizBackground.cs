@@ -282,7 +282,7 @@ namespace LANLETRA.ProRender.Visualize.Api
         void SetBackgroundColor(Color4F color)
         {
             // Viewer colours are gamma-encoded and are converted to linear with gamma 2.2.
-            _newData.TopGradientColor  = LANLETRA.ProRender.Framework.Maths.Color.FromViz(color).InvertGamma(2.2f); ;
+            _newData.TopGradientColor  = LANLETRA.ProRender.Framework.Maths.Color.FromViz(color).InvertGamma(2.2f);
         }
 
         void SetBackgroundColorVisible(bool visible)
