@@ -1126,14 +1126,12 @@ internal partial class Module1
 
 	internal unsafe static Daldarix.Exchange.Common.Types.Float3 csh(CSimLabColor* slColor)
 	{
-		Daldarix.Exchange.Common.Types.Float3 result = new Daldarix.Exchange.Common.Types.Float3((float)eea(slColor), (float)eeb(slColor), (float)eec(slColor));
-		return result;
+		return new Daldarix.Exchange.Common.Types.Float3((float)eea(slColor), (float)eeb(slColor), (float)eec(slColor));
 	}
 
 	internal unsafe static Daldarix.Exchange.Common.Types.Float4 csi(CSimLabColor* slColor)
 	{
-		Daldarix.Exchange.Common.Types.Float4 result = new Daldarix.Exchange.Common.Types.Float4((float)eea(slColor), (float)eeb(slColor), (float)eec(slColor), (float)eed(slColor));
-		return result;
+		return new Daldarix.Exchange.Common.Types.Float4((float)eea(slColor), (float)eeb(slColor), (float)eec(slColor), (float)eed(slColor));
 	}
 
 	/// <summary>
