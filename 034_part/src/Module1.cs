@@ -2394,15 +2394,15 @@ internal partial class Module1
 		{
 			cif();
 		}
-		ulong num = _Count * 80;
+		ulong byteCount = _Count * 80;
 		void* result;
-		if (num >= 4096)
+		if (byteCount >= 4096)
 		{
-			result = dqz(num);
+			result = dqz(byteCount);
 		}
-		else if (num != 0L)
+		else if (byteCount != 0L)
 		{
-			result = @new(num);
+			result = @new(byteCount);
 		}
 		else
 		{
@@ -2426,15 +2426,15 @@ internal partial class Module1
 		{
 			cif();
 		}
-		ulong num = _Count * 2;
+		ulong byteCount = _Count * 2;
 		void* result;
-		if (num >= 4096)
+		if (byteCount >= 4096)
 		{
-			result = dqz(num);
+			result = dqz(byteCount);
 		}
-		else if (num != 0L)
+		else if (byteCount != 0L)
 		{
-			result = @new(num);
+			result = @new(byteCount);
 		}
 		else
 		{
@@ -2583,15 +2583,15 @@ internal partial class Module1
 		{
 			cif();
 		}
-		ulong num = _Count * 8;
+		ulong byteCount = _Count * 8;
 		void* result;
-		if (num >= 4096)
+		if (byteCount >= 4096)
 		{
-			result = dqz(num);
+			result = dqz(byteCount);
 		}
-		else if (num != 0L)
+		else if (byteCount != 0L)
 		{
-			result = @new(num);
+			result = @new(byteCount);
 		}
 		else
 		{
@@ -2631,15 +2631,15 @@ internal partial class Module1
 		{
 			cif();
 		}
-		ulong num = _Count * 8;
+		ulong byteCount = _Count * 8;
 		void* result;
-		if (num >= 4096)
+		if (byteCount >= 4096)
 		{
-			result = dqz(num);
+			result = dqz(byteCount);
 		}
-		else if (num != 0L)
+		else if (byteCount != 0L)
 		{
-			result = @new(num);
+			result = @new(byteCount);
 		}
 		else
 		{
@@ -2679,15 +2679,15 @@ internal partial class Module1
 		{
 			cif();
 		}
-		ulong num = _Count * 8;
+		ulong byteCount = _Count * 8;
 		void* result;
-		if (num >= 4096)
+		if (byteCount >= 4096)
 		{
-			result = dqz(num);
+			result = dqz(byteCount);
 		}
-		else if (num != 0L)
+		else if (byteCount != 0L)
 		{
-			result = @new(num);
+			result = @new(byteCount);
 		}
 		else
 		{
@@ -2707,15 +2707,15 @@ internal partial class Module1
 		{
 			cif();
 		}
-		ulong num = _Count * 8;
+		ulong byteCount = _Count * 8;
 		void* result;
-		if (num >= 4096)
+		if (byteCount >= 4096)
 		{
-			result = dqz(num);
+			result = dqz(byteCount);
 		}
-		else if (num != 0L)
+		else if (byteCount != 0L)
 		{
-			result = @new(num);
+			result = @new(byteCount);
 		}
 		else
 		{
@@ -2735,15 +2735,15 @@ internal partial class Module1
 		{
 			cif();
 		}
-		ulong num = _Count * 8;
+		ulong byteCount = _Count * 8;
 		void* result;
-		if (num >= 4096)
+		if (byteCount >= 4096)
 		{
-			result = dqz(num);
+			result = dqz(byteCount);
 		}
-		else if (num != 0L)
+		else if (byteCount != 0L)
 		{
-			result = @new(num);
+			result = @new(byteCount);
 		}
 		else
 		{
@@ -2766,15 +2766,15 @@ internal partial class Module1
 		{
 			cif();
 		}
-		ulong num = _Count * 16;
+		ulong byteCount = _Count * 16;
 		void* result;
-		if (num >= 4096)
+		if (byteCount >= 4096)
 		{
-			result = dqz(num);
+			result = dqz(byteCount);
 		}
-		else if (num != 0L)
+		else if (byteCount != 0L)
 		{
-			result = @new(num);
+			result = @new(byteCount);
 		}
 		else
 		{
@@ -3161,15 +3161,15 @@ internal partial class Module1
 		{
 			cif();
 		}
-		ulong num = _Count * 56;
+		ulong byteCount = _Count * 56;
 		void* result;
-		if (num >= 4096)
+		if (byteCount >= 4096)
 		{
-			result = dqz(num);
+			result = dqz(byteCount);
 		}
-		else if (num != 0L)
+		else if (byteCount != 0L)
 		{
-			result = @new(num);
+			result = @new(byteCount);
 		}
 		else
 		{
@@ -3189,15 +3189,15 @@ internal partial class Module1
 		{
 			cif();
 		}
-		ulong num = _Count * 56;
+		ulong byteCount = _Count * 56;
 		void* result;
-		if (num >= 4096)
+		if (byteCount >= 4096)
 		{
-			result = dqz(num);
+			result = dqz(byteCount);
 		}
-		else if (num != 0L)
+		else if (byteCount != 0L)
 		{
-			result = @new(num);
+			result = @new(byteCount);
 		}
 		else
 		{
@@ -3220,15 +3220,15 @@ internal partial class Module1
 		{
 			cif();
 		}
-		ulong num = _Count * 64;
+		ulong byteCount = _Count * 64;
 		void* result;
-		if (num >= 4096)
+		if (byteCount >= 4096)
 		{
-			result = dqz(num);
+			result = dqz(byteCount);
 		}
-		else if (num != 0L)
+		else if (byteCount != 0L)
 		{
-			result = @new(num);
+			result = @new(byteCount);
 		}
 		else
 		{
@@ -3248,15 +3248,15 @@ internal partial class Module1
 		{
 			cif();
 		}
-		ulong num = _Count * 56;
+		ulong byteCount = _Count * 56;
 		void* result;
-		if (num >= 4096)
+		if (byteCount >= 4096)
 		{
-			result = dqz(num);
+			result = dqz(byteCount);
 		}
-		else if (num != 0L)
+		else if (byteCount != 0L)
 		{
-			result = @new(num);
+			result = @new(byteCount);
 		}
 		else
 		{
@@ -3276,15 +3276,15 @@ internal partial class Module1
 		{
 			cif();
 		}
-		ulong num = _Count * 56;
+		ulong byteCount = _Count * 56;
 		void* result;
-		if (num >= 4096)
+		if (byteCount >= 4096)
 		{
-			result = dqz(num);
+			result = dqz(byteCount);
 		}
-		else if (num != 0L)
+		else if (byteCount != 0L)
 		{
-			result = @new(num);
+			result = @new(byteCount);
 		}
 		else
 		{
@@ -3304,15 +3304,15 @@ internal partial class Module1
 		{
 			cif();
 		}
-		ulong num = _Count * 56;
+		ulong byteCount = _Count * 56;
 		void* result;
-		if (num >= 4096)
+		if (byteCount >= 4096)
 		{
-			result = dqz(num);
+			result = dqz(byteCount);
 		}
-		else if (num != 0L)
+		else if (byteCount != 0L)
 		{
-			result = @new(num);
+			result = @new(byteCount);
 		}
 		else
 		{
@@ -3332,15 +3332,15 @@ internal partial class Module1
 		{
 			cif();
 		}
-		ulong num = _Count * 56;
+		ulong byteCount = _Count * 56;
 		void* result;
-		if (num >= 4096)
+		if (byteCount >= 4096)
 		{
-			result = dqz(num);
+			result = dqz(byteCount);
 		}
-		else if (num != 0L)
+		else if (byteCount != 0L)
 		{
-			result = @new(num);
+			result = @new(byteCount);
 		}
 		else
 		{
@@ -3360,15 +3360,15 @@ internal partial class Module1
 		{
 			cif();
 		}
-		ulong num = _Count * 56;
+		ulong byteCount = _Count * 56;
 		void* result;
-		if (num >= 4096)
+		if (byteCount >= 4096)
 		{
-			result = dqz(num);
+			result = dqz(byteCount);
 		}
-		else if (num != 0L)
+		else if (byteCount != 0L)
 		{
-			result = @new(num);
+			result = @new(byteCount);
 		}
 		else
 		{
@@ -3391,15 +3391,15 @@ internal partial class Module1
 		{
 			cif();
 		}
-		ulong num = _Count * 96;
+		ulong byteCount = _Count * 96;
 		void* result;
-		if (num >= 4096)
+		if (byteCount >= 4096)
 		{
-			result = dqz(num);
+			result = dqz(byteCount);
 		}
-		else if (num != 0L)
+		else if (byteCount != 0L)
 		{
-			result = @new(num);
+			result = @new(byteCount);
 		}
 		else
 		{
