@@ -2229,55 +2229,55 @@ internal partial class Module1
 
 	internal unsafe static void dct(ka* f)
 	{
-		ulong num = *(ulong*)f;
-		if (num != 0L)
+		ulong heldPointer = *(ulong*)f;
+		if (heldPointer != 0L)
 		{
-			cwl(num);
+			cwl(heldPointer);
 		}
 	}
 
 	internal unsafe static void dcu(kb* f)
 	{
-		ulong num = *(ulong*)f;
-		if (num != 0L)
+		ulong heldPointer = *(ulong*)f;
+		if (heldPointer != 0L)
 		{
-			cwi(num);
+			cwi(heldPointer);
 		}
 	}
 
 	internal unsafe static void dcv(kc* f)
 	{
-		ulong num = *(ulong*)f;
-		if (num != 0L)
+		ulong heldPointer = *(ulong*)f;
+		if (heldPointer != 0L)
 		{
-			cwf(num);
+			cwf(heldPointer);
 		}
 	}
 
 	internal unsafe static void dcw(kd* f)
 	{
-		ulong num = *(ulong*)f;
-		if (num != 0L)
+		ulong heldPointer = *(ulong*)f;
+		if (heldPointer != 0L)
 		{
-			cwc(num);
+			cwc(heldPointer);
 		}
 	}
 
 	internal unsafe static void ddj(ki* f)
 	{
-		ulong num = *(ulong*)f;
-		if (num != 0L)
+		ulong heldPointer = *(ulong*)f;
+		if (heldPointer != 0L)
 		{
-			cvn(num);
+			cvn(heldPointer);
 		}
 	}
 
 	internal unsafe static void ddw(kn* f)
 	{
-		ulong num = *(ulong*)f;
-		if (num != 0L)
+		ulong heldPointer = *(ulong*)f;
+		if (heldPointer != 0L)
 		{
-			cuy(num);
+			cuy(heldPointer);
 		}
 	}
 
@@ -3429,9 +3429,9 @@ internal partial class Module1
 	/// </summary>
 	internal unsafe static lr* doc(lr** _Val, lr** _New_val)
 	{
-		long num = *(long*)_Val;
+		long oldValue = *(long*)_Val;
 		*(long*)_Val = *(long*)_New_val;
-		return (lr*)num;
+		return (lr*)oldValue;
 	}
 
 	internal unsafe static void doe(lr** _Obj)
@@ -3450,9 +3450,9 @@ internal partial class Module1
 
 	internal unsafe static ls* dok(ls** _Val, ls** _New_val)
 	{
-		long num = *(long*)_Val;
+		long oldValue = *(long*)_Val;
 		*(long*)_Val = *(long*)_New_val;
-		return (ls*)num;
+		return (ls*)oldValue;
 	}
 
 	internal unsafe static void dom(ls** _Obj)
@@ -3461,9 +3461,9 @@ internal partial class Module1
 
 	internal unsafe static lt* doo(lt** _Val, lt** _New_val)
 	{
-		long num = *(long*)_Val;
+		long oldValue = *(long*)_Val;
 		*(long*)_Val = *(long*)_New_val;
-		return (lt*)num;
+		return (lt*)oldValue;
 	}
 
 	internal unsafe static void doq(lt** _Obj)
@@ -3472,9 +3472,9 @@ internal partial class Module1
 
 	internal unsafe static lu* dos(lu** _Val, lu** _New_val)
 	{
-		long num = *(long*)_Val;
+		long oldValue = *(long*)_Val;
 		*(long*)_Val = *(long*)_New_val;
-		return (lu*)num;
+		return (lu*)oldValue;
 	}
 
 	internal unsafe static void dou(lu** _Obj)
@@ -3483,9 +3483,9 @@ internal partial class Module1
 
 	internal unsafe static lv* dow(lv** _Val, lv** _New_val)
 	{
-		long num = *(long*)_Val;
+		long oldValue = *(long*)_Val;
 		*(long*)_Val = *(long*)_New_val;
-		return (lv*)num;
+		return (lv*)oldValue;
 	}
 
 	internal unsafe static void doy(lv** _Obj)
@@ -3504,9 +3504,9 @@ internal partial class Module1
 
 	internal unsafe static lw* dpe(lw** _Val, lw** _New_val)
 	{
-		long num = *(long*)_Val;
+		long oldValue = *(long*)_Val;
 		*(long*)_Val = *(long*)_New_val;
-		return (lw*)num;
+		return (lw*)oldValue;
 	}
 
 	internal unsafe static void dpg(lw** _Obj)
@@ -3515,9 +3515,9 @@ internal partial class Module1
 
 	internal unsafe static lx* dpi(lx** _Val, lx** _New_val)
 	{
-		long num = *(long*)_Val;
+		long oldValue = *(long*)_Val;
 		*(long*)_Val = *(long*)_New_val;
-		return (lx*)num;
+		return (lx*)oldValue;
 	}
 
 	internal unsafe static void dpk(lx** _Obj)
@@ -3526,9 +3526,9 @@ internal partial class Module1
 
 	internal unsafe static ly* dpm(ly** _Val, ly** _New_val)
 	{
-		long num = *(long*)_Val;
+		long oldValue = *(long*)_Val;
 		*(long*)_Val = *(long*)_New_val;
-		return (ly*)num;
+		return (ly*)oldValue;
 	}
 
 	internal unsafe static void dpo(ly** _Obj)
@@ -3542,9 +3542,9 @@ internal partial class Module1
 
 	internal unsafe static lz* dpr(lz** _Val, lz** _New_val)
 	{
-		long num = *(long*)_Val;
+		long oldValue = *(long*)_Val;
 		*(long*)_Val = *(long*)_New_val;
-		return (lz*)num;
+		return (lz*)oldValue;
 	}
 
 	internal unsafe static void dpt(lz** _Obj)
@@ -3588,9 +3588,9 @@ internal partial class Module1
 
 	internal unsafe static jy* dqi(jy** _Val, jy** _New_val)
 	{
-		long num = *(long*)_Val;
+		long oldValue = *(long*)_Val;
 		*(long*)_Val = *(long*)_New_val;
-		return (jy*)num;
+		return (jy*)oldValue;
 	}
 
 	internal unsafe static void dqk(jy** _Obj)
@@ -4400,65 +4400,65 @@ internal partial class Module1
 
 	internal unsafe static lz* dzm(lz** _Val, void** _New_val)
 	{
-		long num = *(long*)_Val;
+		long oldValue = *(long*)_Val;
 		*(long*)_Val = *(long*)_New_val;
-		return (lz*)num;
+		return (lz*)oldValue;
 	}
 
 	internal unsafe static ly* dzn(ly** _Val, void** _New_val)
 	{
-		long num = *(long*)_Val;
+		long oldValue = *(long*)_Val;
 		*(long*)_Val = *(long*)_New_val;
-		return (ly*)num;
+		return (ly*)oldValue;
 	}
 
 	internal unsafe static lx* dzo(lx** _Val, void** _New_val)
 	{
-		long num = *(long*)_Val;
+		long oldValue = *(long*)_Val;
 		*(long*)_Val = *(long*)_New_val;
-		return (lx*)num;
+		return (lx*)oldValue;
 	}
 
 	internal unsafe static lw* dzp(lw** _Val, void** _New_val)
 	{
-		long num = *(long*)_Val;
+		long oldValue = *(long*)_Val;
 		*(long*)_Val = *(long*)_New_val;
-		return (lw*)num;
+		return (lw*)oldValue;
 	}
 
 	internal unsafe static lv* dzq(lv** _Val, void** _New_val)
 	{
-		long num = *(long*)_Val;
+		long oldValue = *(long*)_Val;
 		*(long*)_Val = *(long*)_New_val;
-		return (lv*)num;
+		return (lv*)oldValue;
 	}
 
 	internal unsafe static lu* dzr(lu** _Val, void** _New_val)
 	{
-		long num = *(long*)_Val;
+		long oldValue = *(long*)_Val;
 		*(long*)_Val = *(long*)_New_val;
-		return (lu*)num;
+		return (lu*)oldValue;
 	}
 
 	internal unsafe static lt* dzs(lt** _Val, void** _New_val)
 	{
-		long num = *(long*)_Val;
+		long oldValue = *(long*)_Val;
 		*(long*)_Val = *(long*)_New_val;
-		return (lt*)num;
+		return (lt*)oldValue;
 	}
 
 	internal unsafe static ls* dzt(ls** _Val, void** _New_val)
 	{
-		long num = *(long*)_Val;
+		long oldValue = *(long*)_Val;
 		*(long*)_Val = *(long*)_New_val;
-		return (ls*)num;
+		return (ls*)oldValue;
 	}
 
 	internal unsafe static lr* dzu(lr** _Val, void** _New_val)
 	{
-		long num = *(long*)_Val;
+		long oldValue = *(long*)_Val;
 		*(long*)_Val = *(long*)_New_val;
-		return (lr*)num;
+		return (lr*)oldValue;
 	}
 
 	internal unsafe static void* ead(mj* _It)
