@@ -1258,9 +1258,9 @@ internal partial class Module1
 	/// </summary>
 	internal unsafe static sbyte* csu(el* f)
 	{
-		long num = *(long*)f;
+		long heldPointer = *(long*)f;
 		*(long*)f = 0L;
-		return (sbyte*)num;
+		return (sbyte*)heldPointer;
 	}
 
 	internal unsafe static sbyte* csv(el* f)
@@ -1294,11 +1294,11 @@ internal partial class Module1
 	[SpecialName]
 	internal unsafe static eo* csz(eo* f, eo* p2)
 	{
-		long num = *(long*)p2;
-		*(long*)f = num;
-		if (num != 0L)
+		long pointer = *(long*)p2;
+		*(long*)f = pointer;
+		if (pointer != 0L)
 		{
-			eev((CSimLabReferenced*)num);
+			eev((CSimLabReferenced*)pointer);
 		}
 		return f;
 	}
