@@ -1000,23 +1000,23 @@ internal partial class Module1
 
 	/// <summary>
 	/// Allocates 8 bytes of native memory and constructs the scene-start data into it with cpl. If
-	/// the constructor throws, flag stays false and the finally block frees the block, so it is not
+	/// the constructor throws, constructed stays false and the finally block frees the block, so it is not
 	/// leaked. On success the caller owns the returned object.
 	/// </summary>
 	internal unsafe static CSimLabVREventData* cpj(CSimLabVREventSceneStartData* f)
 	{
 		CSimLabVREventSceneStartData* ptr = (CSimLabVREventSceneStartData*)@new(8uL);
-		bool flag = false;
+		bool constructed = false;
 		CSimLabVREventSceneStartData* result;
 		try
 		{
 			// A null allocation gives a null result instead of constructing into null.
 			result = (ptr != null) ? cpl(ptr) : null;
-			flag = true;
+			constructed = true;
 		}
 		finally
 		{
-			if (!flag)
+			if (!constructed)
 			{
 				delete(ptr, 8uL);
 			}
@@ -4707,9 +4707,9 @@ internal partial class Module1
 		{
 			// The decrement is read before ebw runs, so only the caller that brings cee to zero
 			// performs the final eby teardown.
-			bool flag = Interlocked.Decrement(ref cee) == 0;
+			bool reachedZero = Interlocked.Decrement(ref cee) == 0;
 			ebw();
-			if (flag)
+			if (reachedZero)
 			{
 				eby();
 			}
@@ -4727,9 +4727,9 @@ internal partial class Module1
 	{
 		try
 		{
-			bool flag = Interlocked.Decrement(ref cee) == 0;
+			bool reachedZero = Interlocked.Decrement(ref cee) == 0;
 			ebw();
-			if (flag)
+			if (reachedZero)
 			{
 				eby();
 			}
@@ -4755,7 +4755,7 @@ internal partial class Module1
 
 	/// <summary>
 	/// Loads the module. The increment of cee sits inside a finally block so that it cannot be cut
-	/// short halfway. flag records that it happened, so a failure undoes it through eca exactly
+	/// short halfway. incremented records that it happened, so a failure undoes it through eca exactly
 	/// once before the load exception is rethrown.
 	/// </summary>
 	[SecurityCritical]
@@ -4763,7 +4763,7 @@ internal partial class Module1
 	[ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
 	internal unsafe static void ecd(LanguageSupport* f)
 	{
-		bool flag = false;
+		bool incremented = false;
 		RuntimeHelpers.PrepareConstrainedRegions();
 		try
 		{
@@ -4775,13 +4775,13 @@ internal partial class Module1
 			finally
 			{
 				Interlocked.Increment(ref cee);
-				flag = true;
+				incremented = true;
 			}
 			ebv(f);
 		}
 		catch (Exception innerException)
 		{
-			if (flag)
+			if (incremented)
 			{
 				eca(f, innerException);
 			}
