@@ -4070,73 +4070,73 @@ internal partial class Module1
 	}
 
 	/// <summary>
-	/// Runs the UUID destructor and frees the 24-byte block only when bit 0 of A_0 is set.
+	/// Runs the UUID destructor and frees the 24-byte block only when bit 0 of flags is set.
 	/// Otherwise the memory stays with its owner, such as a container slot.
 	/// </summary>
-	internal unsafe static void* duu(mj* f, uint A_0)
+	internal unsafe static void* duu(mj* f, uint flags)
 	{
 		efz((CSimLabUUID*)f);
-		if ((A_0 & 1) != 0)
+		if ((flags & 1) != 0)
 		{
 			delete(f, 24uL);
 		}
 		return f;
 	}
 
-	internal unsafe static void* duv(mk* f, uint A_0)
+	internal unsafe static void* duv(mk* f, uint flags)
 	{
 		efz((CSimLabUUID*)f);
-		if ((A_0 & 1) != 0)
+		if ((flags & 1) != 0)
 		{
 			delete(f, 24uL);
 		}
 		return f;
 	}
 
-	internal unsafe static void* dux(mm* f, uint A_0)
+	internal unsafe static void* dux(mm* f, uint flags)
 	{
 		efz((CSimLabUUID*)f);
-		if ((A_0 & 1) != 0)
+		if ((flags & 1) != 0)
 		{
 			delete(f, 24uL);
 		}
 		return f;
 	}
 
-	internal unsafe static void* duy(mn* f, uint A_0)
+	internal unsafe static void* duy(mn* f, uint flags)
 	{
 		efz((CSimLabUUID*)f);
-		if ((A_0 & 1) != 0)
+		if ((flags & 1) != 0)
 		{
 			delete(f, 24uL);
 		}
 		return f;
 	}
 
-	internal unsafe static void* duz(mo* f, uint A_0)
+	internal unsafe static void* duz(mo* f, uint flags)
 	{
 		efz((CSimLabUUID*)f);
-		if ((A_0 & 1) != 0)
+		if ((flags & 1) != 0)
 		{
 			delete(f, 24uL);
 		}
 		return f;
 	}
 
-	internal unsafe static void* dva(mp* f, uint A_0)
+	internal unsafe static void* dva(mp* f, uint flags)
 	{
 		efz((CSimLabUUID*)f);
-		if ((A_0 & 1) != 0)
+		if ((flags & 1) != 0)
 		{
 			delete(f, 24uL);
 		}
 		return f;
 	}
 
-	internal unsafe static void* dvb(mq* f, uint A_0)
+	internal unsafe static void* dvb(mq* f, uint flags)
 	{
 		efz((CSimLabUUID*)f);
-		if ((A_0 & 1) != 0)
+		if ((flags & 1) != 0)
 		{
 			delete(f, 24uL);
 		}
@@ -4147,10 +4147,10 @@ internal partial class Module1
 	/// The same pattern for a 64-byte string: destroy it, then free the block only when bit 0 is
 	/// set.
 	/// </summary>
-	internal unsafe static void* dvc(CSimLabString* f, uint A_0)
+	internal unsafe static void* dvc(CSimLabString* f, uint flags)
 	{
 		egd(f);
-		if ((A_0 & 1) != 0)
+		if ((flags & 1) != 0)
 		{
 			delete(f, 64uL);
 		}
@@ -4699,7 +4699,7 @@ internal partial class Module1
 	[ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
 	[SecurityCritical]
 	[PrePrepareMethod]
-	internal static void ebz(object A_0, EventArgs A_1)
+	internal static void ebz(object sender, EventArgs e)
 	{
 		// Runs unload cleanup at most once. The Interlocked.Exchange on cdw admits only the first
 		// caller, and cef must be nonzero to show that initialization finished.
