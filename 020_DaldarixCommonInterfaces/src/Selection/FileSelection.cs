@@ -25,8 +25,8 @@ public class FileSelection : IFileSelection
 	{
 		List<object> result = new List<object>();
 
-		foreach (IFileInfo obj in selectedObjects)
-			result.Add(obj);
+		foreach (IFileInfo fileInfo in selectedObjects)
+			result.Add(fileInfo);
 
 		return result;
 	}
