@@ -243,7 +243,7 @@ namespace Daldarix.Common.Interfaces.System
                     }
                 }
             }
-            catch (Exception exception2)
+            catch (Exception reportingException)
             {
                 try
                 {
@@ -253,7 +253,7 @@ namespace Daldarix.Common.Interfaces.System
                     {
                         // Formatting the exception can itself throw; the plain "Fatal Error" text
                         // is then used.
-                        formattedExceptionText = formattedExceptionText + "\n\n" + exception2;
+                        formattedExceptionText = formattedExceptionText + "\n\n" + reportingException;
                     }
                     catch
                     {
