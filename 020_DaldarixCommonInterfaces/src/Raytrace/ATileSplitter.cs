@@ -73,11 +73,11 @@ namespace Daldarix.Common.Interfaces.Raytrace
             // The number of grid splits to make, not the tile count: it is truncated, so a frame
             // within budget gives 0 and stays a single tile. Example: 3840x2160 with Default is
             // 8,294,400 / 8,294,400 = 1, giving one split and two tiles. Disable always gives 0.
-            int numTiles = (int)((long)resolution.x * resolution.y * resolutionMultiplier / MaxSize(strategy));
+            int numSplits = (int)((long)resolution.x * resolution.y * resolutionMultiplier / MaxSize(strategy));
 
             var numTilesX = 1;
             var numTilesY = 1;
-            for (int i = 0; i < numTiles; i++)
+            for (int i = 0; i < numSplits; i++)
             {
                 // Each split goes to the axis whose current tile extent is longer, so tiles stay
                 // close to square. Ties go to Y. The comparison uses integer division.
