@@ -148,8 +148,8 @@ namespace Daldarix.Common.Interfaces.Raytrace.Data
             // without negating them.
             Matrix34.Decompose(src.Invert(), out var p1, out var s1, out var r1);
             var a1 = Matrix34.ToAxisAngleVector(Matrix34.Compose(Float3.Origin, new Float3(1.0f, 1.0f, 1.0f), r1));
-            var tehta1 = a1.Magnitude();
-            var ca1 = tehta1 > 0.0 ? a1.Normalize() : Float3.YAxis;
+            var theta1 = a1.Magnitude();
+            var ca1 = theta1 > 0.0 ? a1.Normalize() : Float3.YAxis;
 
             SrtData[1] = p1.x;
             SrtData[2] = p1.y;
@@ -157,7 +157,7 @@ namespace Daldarix.Common.Interfaces.Raytrace.Data
             SrtData[4] = ca1.x;
             SrtData[5] = ca1.y;
             SrtData[6] = ca1.z;
-            SrtData[7] = tehta1;
+            SrtData[7] = theta1;
             SrtData[8] = s1.x;
             SrtData[9] = s1.y;
             SrtData[10] = s1.z;
@@ -167,8 +167,8 @@ namespace Daldarix.Common.Interfaces.Raytrace.Data
 
             Matrix34.Decompose(diff.Invert(), out var p2, out var s2, out var r2);
             var a2 = Matrix34.ToAxisAngleVector(Matrix34.Compose(Float3.Origin, new Float3(1.0f, 1.0f, 1.0f), r2));
-            var tehta2 = a2.Magnitude();
-            var ca2 = tehta2 > 0.0 ? a2.Normalize() : Float3.YAxis;
+            var theta2 = a2.Magnitude();
+            var ca2 = theta2 > 0.0 ? a2.Normalize() : Float3.YAxis;
 
             SrtData[12] = SrtData[1] + (p2.x * diffMultiplier);
             SrtData[13] = SrtData[2] + (p2.y * diffMultiplier);
@@ -178,7 +178,7 @@ namespace Daldarix.Common.Interfaces.Raytrace.Data
             SrtData[15] = SrtData[4] + ca2.x;
             SrtData[16] = SrtData[5] + ca2.y;
             SrtData[17] = SrtData[6] + ca2.z;
-            SrtData[18] = SrtData[7] + (tehta2 * diffMultiplier);
+            SrtData[18] = SrtData[7] + (theta2 * diffMultiplier);
             // Scales multiply while the other fields add. diffMultiplier does not affect scale.
             SrtData[19] = SrtData[8] * s2.x;
             SrtData[20] = SrtData[9] * s2.y;
