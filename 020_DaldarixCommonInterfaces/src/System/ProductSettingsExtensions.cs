@@ -50,8 +50,7 @@ namespace Daldarix.Common.Interfaces.System
                 return null;
             }
 
-            var doc = XDocument.Load(filename);
-            return doc;
+            return XDocument.Load(filename);
         }
 
         public static void SaveConfiguration(string exeName, XDocument doc)
