@@ -124,20 +124,20 @@ namespace Daldarix.Rendering.RenderExecutors.Executors
         {
             // Frame numbers are 1-based and continue across orbits; e.g. with 36 images per orbit,
             // orbit 2 starts at frame 73.
-            int num = 1 + orbitNumber * cmd.NumOrbitalImages;
+            int frameNumber = 1 + orbitNumber * cmd.NumOrbitalImages;
             var orbitalStep = (float)Math.PI * 2 / cmd.NumOrbitalImages;
             var orbitalAngle = 0.0f;
-            while(num <= (orbitNumber + 1) * cmd.NumOrbitalImages)
+            while(frameNumber <= (orbitNumber + 1) * cmd.NumOrbitalImages)
             {
                 var finalPos = offset.RotateAroundY(orbitalAngle) + target;
 
                 posChanger.ChangeAimTargetPosition(camera, Matrix34.Translation(target));
                 // Each frame looks at the target from a point on the orbit.
                 posChanger.ChangeWorldPosition(camera, Matrix34.LookAt(finalPos, target));
-                RenderAndSave(MakeOutputName(num), num, total);
+                RenderAndSave(MakeOutputName(frameNumber), frameNumber, total);
 
                 //increment  frame and angle
-                ++num;
+                ++frameNumber;
                 orbitalAngle += orbitalStep;
             }
         }
