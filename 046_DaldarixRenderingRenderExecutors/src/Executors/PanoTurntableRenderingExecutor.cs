@@ -82,8 +82,8 @@ namespace Daldarix.Rendering.RenderExecutors.Executors
             var tempCamera = animationDataProvider.GetMappedDataModelDocumentToAnimation<ICameraDataModel>(camera);
             // The aim target's translation becomes the orbit centre and the camera's world
             // translation sets the radius.
-            Matrix34 originalAim = tempCamera.GetWorldMatrix();
-            Matrix34 originalPos = tempCamera.GetAimTargetMatrix();
+            Matrix34 originalPos = tempCamera.GetWorldMatrix();
+            Matrix34 originalAim = tempCamera.GetAimTargetMatrix();
             // Always removes index 0 until the list is empty, because each removal shifts the rest
             // down.
             while(camera.Animations.Any())
@@ -91,7 +91,7 @@ namespace Daldarix.Rendering.RenderExecutors.Executors
                 changer.RemoveReference(camera, "Animations", 0);
             }
             changer.ChangeProperty(camera, "IsAimable", false);
-            RenderFrames(originalPos.d, originalAim.d);
+            RenderFrames(originalAim.d, originalPos.d);
             if(CreateWebPage())
             {
                 Directory.Delete(webpageTemplate, true);
