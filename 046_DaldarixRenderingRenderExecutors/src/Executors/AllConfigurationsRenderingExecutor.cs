@@ -180,14 +180,12 @@ namespace Daldarix.Rendering.RenderExecutors.Executors
         }
 
         /// <summary>
-        /// The parameter receives the configuration name. Two configurations with the same name map
-        /// to the same file.
+        /// Two configurations with the same name map to the same file.
         /// </summary>
-        string BuildConfigurationOutputFilename(string path, string cameraName)
+        string BuildConfigurationOutputFilename(string path, string configurationName)
         {
             var outExtension = RenderDef.OutputExtension;
-            var singleFrame = Path.Combine(path, $"Configuration_{cameraName}{outExtension}");
-            return singleFrame;
+            return Path.Combine(path, $"Configuration_{configurationName}{outExtension}");
         }
     }
 }
