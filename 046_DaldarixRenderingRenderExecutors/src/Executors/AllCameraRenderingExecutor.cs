@@ -182,8 +182,7 @@ namespace Daldarix.Rendering.RenderExecutors.Executors
 
             var outfileName = $"{RenderDef.ProjectName}_Camera_{cameraName}{outExtension}";
 
-            var singleFrame = Path.Combine(path, outfileName);
-            return singleFrame;
+            return Path.Combine(path, outfileName);
         }
     }
 }

@@ -271,8 +271,7 @@ namespace Daldarix.Rendering.RenderExecutors.Executors
                 currentFrame -= animationRenderDefinitionCommand.StartFrame;
             }
 
-            var singleFrame = Path.Combine(path, RenderDef.OutputPrefix + "_" + (currentFrame).ToString("D4") + RenderDef.OutputExtension);
-            return singleFrame;
+            return Path.Combine(path, RenderDef.OutputPrefix + "_" + (currentFrame).ToString("D4") + RenderDef.OutputExtension);
         }
     }
 }
