@@ -308,9 +308,9 @@ namespace Daldarix.Rendering.RenderExecutors.Executors
             // Uses decimal units and truncates, and the sign is dropped. Examples: 999 gives
             // "999b", 1500 gives "1KB", 2,500,000 gives "2MB".
             if (count < 1000)  return count + "b";
-            if (count < 1000000) return ((int)(count / 1000)) + "KB";
-            if (count < 1000000000) return ((int)(count / 1000000)) + "MB";
-            return ((int)(count / 1000000000)) + "GB";
+            if (count < 1000000) return (count / 1000) + "KB";
+            if (count < 1000000000) return (count / 1000000) + "MB";
+            return (count / 1000000000) + "GB";
         }
 
         bool DoTimeSpan(TimeSpan total, float progressMultiplier, float progressOffset)
