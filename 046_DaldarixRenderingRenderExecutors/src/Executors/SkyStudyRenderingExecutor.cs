@@ -155,7 +155,7 @@ namespace Daldarix.Rendering.RenderExecutors.Executors
             // Negative hours are clamped to 0. There is no upper clamp.
             hour = Math.Max(hour, 0);
 
-            SetupDocumentForTurntableAngle(hour);
+            SetupDocumentForHour(hour);
 
             // Set before each frame, not once before the loop.
             neurayViewInitialization.CurrentEnvironmentMapper.SetFullResolutionMode();
@@ -206,7 +206,7 @@ namespace Daldarix.Rendering.RenderExecutors.Executors
          return rd.AnimationOutputFolder;
       }
 
-      private void SetupDocumentForTurntableAngle(Single hour)
+      private void SetupDocumentForHour(Single hour)
       {
          skyStudyAnimator.SetupFrame(hour);
       }
