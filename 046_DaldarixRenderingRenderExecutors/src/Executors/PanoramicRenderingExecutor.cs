@@ -46,7 +46,7 @@ namespace Daldarix.Rendering.RenderExecutors.Executors
         private Float2 _aspectRatio;
         private CameraTypes _cameraType;
         private bool _isAimable;
-        private Matrix34 _posi;
+        private Matrix34 _position;
         private Matrix34 _target;
         private float _perspectiveVFieldOfView;
         private int imageNumber;
@@ -149,7 +149,7 @@ namespace Daldarix.Rendering.RenderExecutors.Executors
             _perspectiveVFieldOfView = camera.PerspectiveVFieldOfView;
             _aspectRatio = camera.AspectRatio;
             _isAimable = camera.IsAimable;
-            _posi = camera.Position;
+            _position = camera.Position;
             _target = camera.Target;
 
             // A 90° vertical field of view with a square aspect makes each face cover exactly a
@@ -168,7 +168,7 @@ namespace Daldarix.Rendering.RenderExecutors.Executors
             changer.ChangeProperty(camera, "PerspectiveVFieldOfView", _perspectiveVFieldOfView);
             changer.ChangeProperty(camera, "AspectRatio", _aspectRatio);
             changer.ChangeProperty(camera, "IsAimable", _isAimable);
-            changer.ChangeProperty(camera, "Position", _posi);
+            changer.ChangeProperty(camera, "Position", _position);
             changer.ChangeProperty(camera, "Target", _target);
         }
 
@@ -247,17 +247,17 @@ namespace Daldarix.Rendering.RenderExecutors.Executors
             File.Delete("Panoramic.tif");
 
             var name = RenderDef.OutputPrefix;
-            var x = File.ReadAllText(@"Data\tour.xml");
+            var content = File.ReadAllText(@"Data\tour.xml");
             // Matches the exact attribute text, so a template with other spacing or wording is
             // left unchanged.
-            x = x.Replace("title=\"Virtual Tour\"", "title=\"" + name + "\"");
-            File.WriteAllText(@"Data\tour.xml", x);
+            content = content.Replace("title=\"Virtual Tour\"", "title=\"" + name + "\"");
+            File.WriteAllText(@"Data\tour.xml", content);
 
-            x = File.ReadAllText("index.html");
-            x = x.Replace("PAGETITLE", name + " Panoramic");
-            x = x.Replace("MODAL_TITLE", name);
-            x = x.Replace("MODAL_BODY", CommonResource.C_PanoramicOutput_ModalDivText);
-            File.WriteAllText("index.html", x);
+            content = File.ReadAllText("index.html");
+            content = content.Replace("PAGETITLE", name + " Panoramic");
+            content = content.Replace("MODAL_TITLE", name);
+            content = content.Replace("MODAL_BODY", CommonResource.C_PanoramicOutput_ModalDivText);
+            File.WriteAllText("index.html", content);
 
             // RunMe is the process name that ViewWebPage looks for and kills.
             File.Copy("tour_testingserver.exe", "RunMe.exe");
