@@ -82,8 +82,6 @@ namespace Daldarix.Rendering.RenderExecutors.Executors
         private string DoRendering()
         {
             
-            var rendercommand = RenderDef.Command;
-
             var cameraName = $"{RenderDef.ProjectName}_Cameras_{DateTime.Now:MMddyyyy_HHmmss}";
             currentAnimationOutputPath = Path.Combine(RenderDef.OutputPath, cameraName);
             Directory.CreateDirectory(currentAnimationOutputPath);

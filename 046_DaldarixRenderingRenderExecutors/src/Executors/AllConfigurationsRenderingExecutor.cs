@@ -83,8 +83,6 @@ namespace Daldarix.Rendering.RenderExecutors.Executors
 
         private string DoRendering()
         {
-            var rendercommand = RenderDef.Command;
-
             var configName = $"{RenderDef.ProjectName}_Configurations_{DateTime.Now.ToString("MMddyyyy_HHmmss")}";
             currentAnimationOutputPath = Path.Combine(RenderDef.OutputPath, configName);
             Directory.CreateDirectory(currentAnimationOutputPath);

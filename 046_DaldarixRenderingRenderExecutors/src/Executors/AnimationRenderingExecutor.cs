@@ -134,8 +134,6 @@ namespace Daldarix.Rendering.RenderExecutors.Executors
             // The command must be an AnimationRenderDefinitionCommand, or rendercommand is null.
             var rendercommand = RenderDef.Command as AnimationRenderDefinitionCommand;
 
-            var animationduration = rendercommand.TotalFrames / rendercommand.OutputFPS;
-
             Directory.CreateDirectory(rendercommand.AnimationOutputFolder);
             if (!Directory.Exists(RenderDef.OutputPath))
             {
