@@ -83,16 +83,16 @@ namespace Daldarix.Rendering.RenderExecutors.Manage
 				isImageDirty = false;
 
 				TileSplitter.Tile tile = frameRenderer.GetCurrentTile();
-				Int2 spb = tile != null ? tile.bl : new Int2(0, 0);
+				Int2 blPixel = tile != null ? tile.bl : new Int2(0, 0);
 				// The tile's tr is inclusive, so one is added to get an exclusive bound: tile
 				// (0,0)-(255,255) gives (256,256). With no tile, the whole target is used.
-				Int2 spt = tile != null ? new Int2(tile.tr.x+1, tile.tr.y+1) : new Int2(frameRenderer.CurrentRenderTarget.Width, frameRenderer.CurrentRenderTarget.Height);
-				renderOutputComposer.Compose(frameRenderer.CurrentRenderTarget, spb, spt);
+				Int2 trPixel = tile != null ? new Int2(tile.tr.x+1, tile.tr.y+1) : new Int2(frameRenderer.CurrentRenderTarget.Width, frameRenderer.CurrentRenderTarget.Height);
+				renderOutputComposer.Compose(frameRenderer.CurrentRenderTarget, blPixel, trPixel);
 
 				if (!renderDefinitionProvider.RenderDefinition.ShowAlpha)
 				{
 					// Without ShowAlpha, alpha is forced to 1 inside the composed region only.
-					renderOutputComposer.ModifyPixels(spb, spt, (c) => new Color4F(c.r, c.g, c.b, 1));
+					renderOutputComposer.ModifyPixels(blPixel, trPixel, (c) => new Color4F(c.r, c.g, c.b, 1));
 				}
 
 				return renderOutputComposer.ComposedPixelData;
@@ -167,8 +167,8 @@ namespace Daldarix.Rendering.RenderExecutors.Manage
 		{
 			// The print DPI is rounded to the nearest whole number.
 			int dpi = (int)Math.Round(renderDefinitionProvider.RenderDefinition.PrintDPI);
-			CameraStereoTypes csm = projectCurrents.CurrentCamera.StereoMode;
-			if (csm == CameraStereoTypes.Mono)
+			CameraStereoTypes stereoMode = projectCurrents.CurrentCamera.StereoMode;
+			if (stereoMode == CameraStereoTypes.Mono)
 			{
 				// Mono saves only the first image, under the given name.
 				imageManager.SaveImage(result[0], filename, 1, new DummyProgressState(), dpi, metadata);
@@ -180,14 +180,14 @@ namespace Daldarix.Rendering.RenderExecutors.Manage
 				imageManager.SaveImage(result[0], GetFilenameWithStereoPostfix(filename, StereoPostfix.Right), 1, new DummyProgressState(), dpi, metadata);
 
 				// ...and a combined postprocessed version.
-				if (csm == CameraStereoTypes.StereoAnaglyph)
+				if (stereoMode == CameraStereoTypes.StereoAnaglyph)
 				{
 					// Only anaglyph and frame packing add a combined file; other stereo modes save
 					// just the two eyes.
 					Image anaglyphImage = ImageCombiner.CombineImagesAnaglyphStereo(result[1], result[0]);
 					imageManager.SaveImage(anaglyphImage, GetFilenameWithStereoPostfix(filename, StereoPostfix.Anaglyph), 1, new DummyProgressState(), dpi, metadata);
 				}
-				else if (csm == CameraStereoTypes.StereoTwoUp)
+				else if (stereoMode == CameraStereoTypes.StereoTwoUp)
 				{
 					Image framePackedImage = ImageCombiner.CombineImagesTopBottom(result[1], result[0]);
 					imageManager.SaveImage(framePackedImage, GetFilenameWithStereoPostfix(filename, StereoPostfix.TopBottom), 1, new DummyProgressState(), dpi, metadata);
