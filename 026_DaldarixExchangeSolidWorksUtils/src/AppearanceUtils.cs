@@ -35,7 +35,7 @@ namespace Daldarix.Exchange.SolidWorksUtils
 		}
 		private static void LoadMaterialMappingConfig()
 		{
-			Dictionary<string, Tuple<Type, ConvertDelegate>> dictionary = new Dictionary<string, Tuple<Type, ConvertDelegate>>
+			Dictionary<string, Tuple<Type, ConvertDelegate>> convertersByTypeName = new Dictionary<string, Tuple<Type, ConvertDelegate>>
 			{
 				{
 					"GenericMaterialData",
@@ -85,38 +85,38 @@ namespace Daldarix.Exchange.SolidWorksUtils
 			// OpenMappedMachineConfiguration only reads from a file path, so the embedded config
 			// is copied to a temp file first. The file is deleted once all three sections have
 			// been read.
-			string text = StreamOperations.WriteStreamToTempFile(Assembly.GetExecutingAssembly().GetManifestResourceStream("Daldarix.Exchange.SolidWorksUtils.Resources.materialMapping.config"));
-			System.Configuration.Configuration configuration = ConfigurationManager.OpenMappedMachineConfiguration(new ConfigurationFileMap(text));
+			string configFilePath = StreamOperations.WriteStreamToTempFile(Assembly.GetExecutingAssembly().GetManifestResourceStream("Daldarix.Exchange.SolidWorksUtils.Resources.materialMapping.config"));
+			System.Configuration.Configuration configuration = ConfigurationManager.OpenMappedMachineConfiguration(new ConfigurationFileMap(configFilePath));
 			foreach (KeyValueConfigurationElement setting in (configuration.GetSection("pathToTypeMapping") as AppSettingsSection).Settings)
 			{
 				// Entries whose value names no known material type are skipped. Those appearance
 				// files then fall back to the DSPBR converter in ConvertRvAppearance.
-				if (!string.IsNullOrEmpty(setting.Key) && dictionary.TryGetValue(setting.Value, out var value))
+				if (!string.IsNullOrEmpty(setting.Key) && convertersByTypeName.TryGetValue(setting.Value, out var typeAndConverter))
 				{
-					SwMaterialTypeMapping.Add(setting.Key, value);
+					SwMaterialTypeMapping.Add(setting.Key, typeAndConverter);
 				}
 			}
 			// Both maps use Add. A repeated key, or a repeated value in the reverse map, throws
 			// inside the static constructor, and the whole class then fails to initialise. Keys
 			// and values in this section must each be unique, ignoring case.
-			foreach (KeyValueConfigurationElement setting2 in (configuration.GetSection("shaderToPathMapping") as AppSettingsSection).Settings)
+			foreach (KeyValueConfigurationElement setting in (configuration.GetSection("shaderToPathMapping") as AppSettingsSection).Settings)
 			{
-				if (!string.IsNullOrEmpty(setting2.Key))
+				if (!string.IsNullOrEmpty(setting.Key))
 				{
 					// The forward map goes from shader name to path, and the reverse map goes from
 					// path back to shader name.
-					SwMaterialPathMapping.Add(setting2.Key, setting2.Value);
-					SwMaterialPathToRvShaderNameMapping.Add(setting2.Value, setting2.Key);
+					SwMaterialPathMapping.Add(setting.Key, setting.Value);
+					SwMaterialPathToRvShaderNameMapping.Add(setting.Value, setting.Key);
 				}
 			}
-			foreach (KeyValueConfigurationElement setting3 in (configuration.GetSection("materialHints") as AppSettingsSection).Settings)
+			foreach (KeyValueConfigurationElement setting in (configuration.GetSection("materialHints") as AppSettingsSection).Settings)
 			{
-				if (!string.IsNullOrEmpty(setting3.Key))
+				if (!string.IsNullOrEmpty(setting.Key))
 				{
-					SwMaterialHints.Add(setting3.Key, setting3.Value);
+					SwMaterialHints.Add(setting.Key, setting.Value);
 				}
 			}
-			File.Delete(text);
+			File.Delete(configFilePath);
 		}
 		private static void LoadRvShaderXml()
 		{
@@ -129,27 +129,27 @@ namespace Daldarix.Exchange.SolidWorksUtils
 			}
 			XmlDocument xmlDocument = new XmlDocument();
 			xmlDocument.Load(manifestResourceStream);
-			foreach (XmlNode item in xmlDocument.GetElementsByTagName("material"))
+			foreach (XmlNode materialNode in xmlDocument.GetElementsByTagName("material"))
 			{
-				string value = item.Attributes?["name"]?.Value;
-				if (string.IsNullOrEmpty(value))
+				string materialName = materialNode.Attributes?["name"]?.Value;
+				if (string.IsNullOrEmpty(materialName))
 				{
 					continue;
 				}
 				// A later material with the same name replaces the earlier entry. A property name
 				// repeated inside one material throws on Add.
-				SwRvShaderParams[value] = new Dictionary<string, string>();
-				foreach (XmlNode childNode in item.ChildNodes)
+				SwRvShaderParams[materialName] = new Dictionary<string, string>();
+				foreach (XmlNode childNode in materialNode.ChildNodes)
 				{
 					// Only direct children named "property" are read, and other child elements are
 					// ignored. A property without both a name and a value is dropped.
 					if (!(childNode.Name != "property"))
 					{
-						string value2 = childNode.Attributes?["name"]?.Value;
-						string value3 = childNode.Attributes?["value"]?.Value;
-						if (!string.IsNullOrEmpty(value2) && !string.IsNullOrEmpty(value3))
+						string propertyName = childNode.Attributes?["name"]?.Value;
+						string propertyValue = childNode.Attributes?["value"]?.Value;
+						if (!string.IsNullOrEmpty(propertyName) && !string.IsNullOrEmpty(propertyValue))
 						{
-							SwRvShaderParams[value].Add(value2, value3);
+							SwRvShaderParams[materialName].Add(propertyName, propertyValue);
 						}
 					}
 				}
@@ -172,16 +172,16 @@ namespace Daldarix.Exchange.SolidWorksUtils
 			MaterialData materialData = underlyingMaterial.CloneWithoutAnimations();
 			TextureUtils.ClearProceduralMappingData(materialData);
 			materialData.Name = materialData.Name + " (" + CommonResource.C_Cosmetic_Thread + ")";
-			string text = Path.Combine(FolderPaths.TempViz, "thread-normal.png");
+			string threadNormalPath = Path.Combine(FolderPaths.TempViz, "thread-normal.png");
 			// The texture is extracted only once into the temp folder. Later calls reuse whatever
 			// file already exists there.
-			if (!File.Exists(text))
+			if (!File.Exists(threadNormalPath))
 			{
-				StreamOperations.WriteStreamToFile(Assembly.GetExecutingAssembly().GetManifestResourceStream("Daldarix.Exchange.SolidWorksUtils.Resources.thread-normal.png"), text);
+				StreamOperations.WriteStreamToFile(Assembly.GetExecutingAssembly().GetManifestResourceStream("Daldarix.Exchange.SolidWorksUtils.Resources.thread-normal.png"), threadNormalPath);
 			}
 			TextureData textureData = new TextureData
 			{
-				Source = new Uri(text)
+				Source = new Uri(threadNormalPath)
 			};
 			if (textureData.Source != null)
 			{
@@ -228,15 +228,15 @@ namespace Daldarix.Exchange.SolidWorksUtils
 			{
 				using FileStream stream = File.OpenRead(filename);
 				using StreamReader streamReader = new StreamReader(stream, Encoding.UTF8, detectEncodingFromByteOrderMarks: true);
-				string text;
-				while ((text = streamReader.ReadLine()) != null)
+				string line;
+				while ((line = streamReader.ReadLine()) != null)
 				{
 					// The match is ordinal and case-sensitive, and only the first matching line
 					// counts. Everything after the prefix is returned unchanged, including any
 					// quotes.
-					if (text.StartsWith("\"sw_shader\" "))
+					if (line.StartsWith("\"sw_shader\" "))
 					{
-						return text.Substring("\"sw_shader\" ".Length);
+						return line.Substring("\"sw_shader\" ".Length);
 					}
 				}
 			}
@@ -306,17 +306,17 @@ namespace Daldarix.Exchange.SolidWorksUtils
 				genericMaterialData2.Transparency.DefaultValue = 1f;
 				genericMaterialData2.TwoSidedRendering = true;
 				genericMaterialData2.ColorDensity.DefaultValue = 0.01f;
-				string[] array = hints.Split(';');
-				float defaultValue = 50f;
-				float defaultValue2 = 1.5f;
-				if (array.Length > 2)
+				string[] hintParts = hints.Split(';');
+				float abbeNumber = 50f;
+				float indexOfRefraction = 1.5f;
+				if (hintParts.Length > 2)
 				{
-					defaultValue = Convert.ToSingle(array[1], CultureInfo.InvariantCulture);
-					defaultValue2 = Convert.ToSingle(array[2], CultureInfo.InvariantCulture);
+					abbeNumber = Convert.ToSingle(hintParts[1], CultureInfo.InvariantCulture);
+					indexOfRefraction = Convert.ToSingle(hintParts[2], CultureInfo.InvariantCulture);
 				}
-				genericMaterialData2.AbbeNumber.DefaultValue = defaultValue;
+				genericMaterialData2.AbbeNumber.DefaultValue = abbeNumber;
 				// The gem IOR overrides the reflectivity-based value set above.
-				genericMaterialData2.IndexOfRefraction.DefaultValue = defaultValue2;
+				genericMaterialData2.IndexOfRefraction.DefaultValue = indexOfRefraction;
 			}
 			return genericMaterialData2;
 		}
@@ -341,36 +341,36 @@ namespace Daldarix.Exchange.SolidWorksUtils
 			{
 				plasticMaterialData2.Roughness.DefaultValue = MathHelpers.Maximum(props.Roughness * 0.5f, 0.001f);
 			}
-			float defaultValue = plasticMaterialData2.Roughness.DefaultValue;
-			float? num = null;
+			float baseRoughness = plasticMaterialData2.Roughness.DefaultValue;
+			float? hintRoughness = null;
 			// Each later matching hint overwrites the earlier ones, so addRough3 wins over all of
 			// them. Contains is a case-sensitive substring test.
 			if (hints.Contains("nonspecular"))
 			{
 				// nonspecular raises roughness by half, capped at 1. For example, 0.8 becomes 1
 				// and 0.2 becomes 0.3.
-				num = MathHelpers.Minimum(defaultValue * 1.5f, 1f);
+				hintRoughness = MathHelpers.Minimum(baseRoughness * 1.5f, 1f);
 			}
 			if (hints.Contains("halfRough"))
 			{
-				num = defaultValue * 0.5f;
+				hintRoughness = baseRoughness * 0.5f;
 			}
 			if (hints.Contains("addRough1"))
 			{
-				num = 0.15f;
+				hintRoughness = 0.15f;
 			}
 			if (hints.Contains("addRough2"))
 			{
-				num = defaultValue * 1.5f;
+				hintRoughness = baseRoughness * 1.5f;
 			}
 			if (hints.Contains("addRough3"))
 			{
-				num = 0.45f;
+				hintRoughness = 0.45f;
 			}
 			// With no roughness hint, the base or blurry value is kept.
-			if (num.HasValue)
+			if (hintRoughness.HasValue)
 			{
-				plasticMaterialData2.Roughness.DefaultValue = num.Value;
+				plasticMaterialData2.Roughness.DefaultValue = hintRoughness.Value;
 			}
 			return plasticMaterialData2;
 		}
@@ -391,21 +391,21 @@ namespace Daldarix.Exchange.SolidWorksUtils
 			{
 				metalMaterialData2.Roughness.DefaultValue = MathHelpers.Maximum(props.Roughness * 0.5f, 0.001f);
 			}
-			float defaultValue = metalMaterialData2.Roughness.DefaultValue;
-			float? num = null;
+			float baseRoughness = metalMaterialData2.Roughness.DefaultValue;
+			float? hintRoughness = null;
 			// For metal only nonspecular and addRough1 change roughness, and addRough1 wins if
 			// both are present.
 			if (hints.Contains("nonspecular"))
 			{
-				num = MathHelpers.Minimum(defaultValue * 1.5f, 1f);
+				hintRoughness = MathHelpers.Minimum(baseRoughness * 1.5f, 1f);
 			}
 			if (hints.Contains("addRough1"))
 			{
-				num = 0.15f;
+				hintRoughness = 0.15f;
 			}
-			if (num.HasValue)
+			if (hintRoughness.HasValue)
 			{
-				metalMaterialData2.Roughness.DefaultValue = num.Value;
+				metalMaterialData2.Roughness.DefaultValue = hintRoughness.Value;
 			}
 			// mirrorglass replaces the reflection colour with white, whatever the material colour
 			// is.
@@ -564,9 +564,9 @@ namespace Daldarix.Exchange.SolidWorksUtils
 			// Both roughness axes always get the same value.
 			if (props.BlurryReflection)
 			{
-				float num = MathHelpers.Maximum(props.Roughness * 0.5f, 0.001f);
-				anisotropicMaterialData2.RoughnessX.DefaultValue = num;
-				anisotropicMaterialData2.RoughnessY.DefaultValue = num;
+				float roughness = MathHelpers.Maximum(props.Roughness * 0.5f, 0.001f);
+				anisotropicMaterialData2.RoughnessX.DefaultValue = roughness;
+				anisotropicMaterialData2.RoughnessY.DefaultValue = roughness;
 			}
 			else
 			{
@@ -915,7 +915,7 @@ namespace Daldarix.Exchange.SolidWorksUtils
 			}
 			// The shader's diffuse map name decides metalness. A brushed map forces metallic to 1,
 			// and any other map leaves it unchanged.
-			if (!string.IsNullOrEmpty(shaderName) && SwRvShaderParams.TryGetValue(shaderName, out var value) && value.TryGetValue("diffMapName", out var value2) && value2.Contains("diffuse_brushed"))
+			if (!string.IsNullOrEmpty(shaderName) && SwRvShaderParams.TryGetValue(shaderName, out var shaderParams) && shaderParams.TryGetValue("diffMapName", out var diffuseMapName) && diffuseMapName.Contains("diffuse_brushed"))
 			{
 				dsPBRMaterialData2.PbrMetallic.DefaultValue = 1f;
 			}
