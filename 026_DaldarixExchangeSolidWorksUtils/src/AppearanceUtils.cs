@@ -291,21 +291,20 @@ namespace Daldarix.Exchange.SolidWorksUtils
 			{
 				DefaultValue = 1f + MathHelpers.Minimum(props.Reflectivity * 10f / 1.5f, 1f)
 			};
-			GenericMaterialData genericMaterialData2 = genericMaterialData;
 			if (props.BlurryReflection)
 			{
 				// Blurry reflection uses half the source roughness with a floor of 0.001. For
 				// example, 0.4 gives 0.2 and 0 gives 0.001.
-				genericMaterialData2.Roughness.DefaultValue = MathHelpers.Maximum(props.Roughness * 0.5f, 0.001f);
+				genericMaterialData.Roughness.DefaultValue = MathHelpers.Maximum(props.Roughness * 0.5f, 0.001f);
 			}
 			// A gem hint is read as "gem;abbe;ior". It needs at least three parts, otherwise the
 			// defaults of 50 and 1.5 apply. Convert.ToSingle parses with the invariant culture.
 			if (hints.Contains("gem"))
 			{
-				genericMaterialData2.DiffuseColor.DefaultValue = new Float4(1f, 1f, 1f, 1f);
-				genericMaterialData2.Transparency.DefaultValue = 1f;
-				genericMaterialData2.TwoSidedRendering = true;
-				genericMaterialData2.ColorDensity.DefaultValue = 0.01f;
+				genericMaterialData.DiffuseColor.DefaultValue = new Float4(1f, 1f, 1f, 1f);
+				genericMaterialData.Transparency.DefaultValue = 1f;
+				genericMaterialData.TwoSidedRendering = true;
+				genericMaterialData.ColorDensity.DefaultValue = 0.01f;
 				string[] hintParts = hints.Split(';');
 				float abbeNumber = 50f;
 				float indexOfRefraction = 1.5f;
@@ -314,11 +313,11 @@ namespace Daldarix.Exchange.SolidWorksUtils
 					abbeNumber = Convert.ToSingle(hintParts[1], CultureInfo.InvariantCulture);
 					indexOfRefraction = Convert.ToSingle(hintParts[2], CultureInfo.InvariantCulture);
 				}
-				genericMaterialData2.AbbeNumber.DefaultValue = abbeNumber;
+				genericMaterialData.AbbeNumber.DefaultValue = abbeNumber;
 				// The gem IOR overrides the reflectivity-based value set above.
-				genericMaterialData2.IndexOfRefraction.DefaultValue = indexOfRefraction;
+				genericMaterialData.IndexOfRefraction.DefaultValue = indexOfRefraction;
 			}
-			return genericMaterialData2;
+			return genericMaterialData;
 		}
 		private static PlasticMaterialData ConvertPlasticMaterial(string materialName, string shaderName, string hints, AppearanceProps props)
 		{
@@ -336,12 +335,11 @@ namespace Daldarix.Exchange.SolidWorksUtils
 			{
 				DefaultValue = 0.001f
 			};
-			PlasticMaterialData plasticMaterialData2 = plasticMaterialData;
 			if (props.BlurryReflection)
 			{
-				plasticMaterialData2.Roughness.DefaultValue = MathHelpers.Maximum(props.Roughness * 0.5f, 0.001f);
+				plasticMaterialData.Roughness.DefaultValue = MathHelpers.Maximum(props.Roughness * 0.5f, 0.001f);
 			}
-			float baseRoughness = plasticMaterialData2.Roughness.DefaultValue;
+			float baseRoughness = plasticMaterialData.Roughness.DefaultValue;
 			float? hintRoughness = null;
 			// Each later matching hint overwrites the earlier ones, so addRough3 wins over all of
 			// them. Contains is a case-sensitive substring test.
@@ -370,9 +368,9 @@ namespace Daldarix.Exchange.SolidWorksUtils
 			// With no roughness hint, the base or blurry value is kept.
 			if (hintRoughness.HasValue)
 			{
-				plasticMaterialData2.Roughness.DefaultValue = hintRoughness.Value;
+				plasticMaterialData.Roughness.DefaultValue = hintRoughness.Value;
 			}
-			return plasticMaterialData2;
+			return plasticMaterialData;
 		}
 		private static MetalMaterialData ConvertMetalMaterial(string materialName, string shaderName, string hints, AppearanceProps props)
 		{
@@ -386,12 +384,11 @@ namespace Daldarix.Exchange.SolidWorksUtils
 			{
 				DefaultValue = 0.001f
 			};
-			MetalMaterialData metalMaterialData2 = metalMaterialData;
 			if (props.BlurryReflection)
 			{
-				metalMaterialData2.Roughness.DefaultValue = MathHelpers.Maximum(props.Roughness * 0.5f, 0.001f);
+				metalMaterialData.Roughness.DefaultValue = MathHelpers.Maximum(props.Roughness * 0.5f, 0.001f);
 			}
-			float baseRoughness = metalMaterialData2.Roughness.DefaultValue;
+			float baseRoughness = metalMaterialData.Roughness.DefaultValue;
 			float? hintRoughness = null;
 			// For metal only nonspecular and addRough1 change roughness, and addRough1 wins if
 			// both are present.
@@ -405,15 +402,15 @@ namespace Daldarix.Exchange.SolidWorksUtils
 			}
 			if (hintRoughness.HasValue)
 			{
-				metalMaterialData2.Roughness.DefaultValue = hintRoughness.Value;
+				metalMaterialData.Roughness.DefaultValue = hintRoughness.Value;
 			}
 			// mirrorglass replaces the reflection colour with white, whatever the material colour
 			// is.
 			if (hints.Contains("mirrorglass"))
 			{
-				metalMaterialData2.SpecularColor.DefaultValue = new Float4(1f, 1f, 1f, 1f);
+				metalMaterialData.SpecularColor.DefaultValue = new Float4(1f, 1f, 1f, 1f);
 			}
-			return metalMaterialData2;
+			return metalMaterialData;
 		}
 		private static MetallicPaintMaterialData ConvertMetallicPaintMaterial(string materialName, string shaderName, string hints, AppearanceProps props)
 		{
@@ -461,13 +458,12 @@ namespace Daldarix.Exchange.SolidWorksUtils
 			{
 				DefaultValue = 0.1f
 			};
-			MetallicPaintMaterialData metallicPaintMaterialData2 = metallicPaintMaterialData;
 			// Flakes stay off unless the hints ask for them.
 			if (hints.Contains("hasFlakes"))
 			{
-				metallicPaintMaterialData2.EnableFlakes = true;
+				metallicPaintMaterialData.EnableFlakes = true;
 			}
-			return metallicPaintMaterialData2;
+			return metallicPaintMaterialData;
 		}
 		private static GlassMaterialData ConvertGlassMaterial(string materialName, string shaderName, string hints, AppearanceProps props)
 		{
@@ -490,39 +486,38 @@ namespace Daldarix.Exchange.SolidWorksUtils
 			{
 				DefaultValue = 0.005f
 			};
-			GlassMaterialData glassMaterialData2 = glassMaterialData;
 			if (props.BlurryReflection)
 			{
 				// Unlike the other converters, glass roughness is not floored here, so a source
 				// roughness of 0 stays 0.
-				glassMaterialData2.Roughness.DefaultValue = props.Roughness * 0.5f;
+				glassMaterialData.Roughness.DefaultValue = props.Roughness * 0.5f;
 			}
 			if (hints.Contains("solidglass"))
 			{
-				glassMaterialData2.TwoSidedRendering = true;
+				glassMaterialData.TwoSidedRendering = true;
 			}
 			if (hints.Contains("reflectiveglass"))
 			{
-				glassMaterialData2.GlassColor.DefaultValue = new Float4(props.SpecularColor, 1f);
+				glassMaterialData.GlassColor.DefaultValue = new Float4(props.SpecularColor, 1f);
 				// reflectiveglass uses the specular colour and a fixed IOR of 4, overriding the
 				// floored value above.
-				glassMaterialData2.IndexOfRefractionIn.DefaultValue = 4f;
+				glassMaterialData.IndexOfRefractionIn.DefaultValue = 4f;
 			}
 			// The roughness hints run in order, and the last one present wins: internalrough1
 			// gives 0.05, frostedrough gives 0.2 and addRough1 gives 0.15.
 			if (hints.Contains("internalrough1"))
 			{
-				glassMaterialData2.Roughness.DefaultValue = 0.05f;
+				glassMaterialData.Roughness.DefaultValue = 0.05f;
 			}
 			if (hints.Contains("frostedrough"))
 			{
-				glassMaterialData2.Roughness.DefaultValue = 0.2f;
+				glassMaterialData.Roughness.DefaultValue = 0.2f;
 			}
 			if (hints.Contains("addRough1"))
 			{
-				glassMaterialData2.Roughness.DefaultValue = 0.15f;
+				glassMaterialData.Roughness.DefaultValue = 0.15f;
 			}
-			return glassMaterialData2;
+			return glassMaterialData;
 		}
 		private static EmissiveMaterialData ConvertEmissiveMaterial(string materialName, string shaderName, string hints, AppearanceProps props)
 		{
@@ -560,20 +555,19 @@ namespace Daldarix.Exchange.SolidWorksUtils
 			{
 				DefaultValue = 17.9f
 			};
-			AnisotropicMaterialData anisotropicMaterialData2 = anisotropicMaterialData;
 			// Both roughness axes always get the same value.
 			if (props.BlurryReflection)
 			{
 				float roughness = MathHelpers.Maximum(props.Roughness * 0.5f, 0.001f);
-				anisotropicMaterialData2.RoughnessX.DefaultValue = roughness;
-				anisotropicMaterialData2.RoughnessY.DefaultValue = roughness;
+				anisotropicMaterialData.RoughnessX.DefaultValue = roughness;
+				anisotropicMaterialData.RoughnessY.DefaultValue = roughness;
 			}
 			else
 			{
-				anisotropicMaterialData2.RoughnessX.DefaultValue = 0.125f;
-				anisotropicMaterialData2.RoughnessY.DefaultValue = 0.125f;
+				anisotropicMaterialData.RoughnessX.DefaultValue = 0.125f;
+				anisotropicMaterialData.RoughnessY.DefaultValue = 0.125f;
 			}
-			return anisotropicMaterialData2;
+			return anisotropicMaterialData;
 		}
 		private static MatteMaterialData ConvertMatteMaterial(string materialName, string shaderName, string hints, AppearanceProps props)
 		{
@@ -613,91 +607,90 @@ namespace Daldarix.Exchange.SolidWorksUtils
 			{
 				DefaultValue = 0.25f
 			};
-			SubsurfaceMaterialData subsurfaceMaterialData2 = subsurfaceMaterialData;
 			// The hint blocks run in order, and later ones overwrite earlier ones. "translucent"
 			// is case-sensitive, so it does not match "liquidTranslucent".
 			if (hints.Contains("liquidTranslucent"))
 			{
-				subsurfaceMaterialData2.ColorDensity.DefaultValue = 0.005f;
-				subsurfaceMaterialData2.Roughness.DefaultValue = 0f;
-				subsurfaceMaterialData2.SpecularColor.DefaultValue = new Float4(1f, 1f, 1f, 1f);
-				subsurfaceMaterialData2.DiffuseColor.DefaultValue = new Float4(props.VisualPropsColor, 1f);
+				subsurfaceMaterialData.ColorDensity.DefaultValue = 0.005f;
+				subsurfaceMaterialData.Roughness.DefaultValue = 0f;
+				subsurfaceMaterialData.SpecularColor.DefaultValue = new Float4(1f, 1f, 1f, 1f);
+				subsurfaceMaterialData.DiffuseColor.DefaultValue = new Float4(props.VisualPropsColor, 1f);
 			}
 			if (hints.Contains("liquidDark"))
 			{
-				subsurfaceMaterialData2.ColorDensity.DefaultValue = 0.005f;
-				subsurfaceMaterialData2.Roughness.DefaultValue = 0f;
-				subsurfaceMaterialData2.SpecularColor.DefaultValue = new Float4(1f, 1f, 1f, 1f);
-				subsurfaceMaterialData2.ScatteringCoefficient.DefaultValue = 1f;
-				subsurfaceMaterialData2.IndexOfRefraction.DefaultValue = 0f;
+				subsurfaceMaterialData.ColorDensity.DefaultValue = 0.005f;
+				subsurfaceMaterialData.Roughness.DefaultValue = 0f;
+				subsurfaceMaterialData.SpecularColor.DefaultValue = new Float4(1f, 1f, 1f, 1f);
+				subsurfaceMaterialData.ScatteringCoefficient.DefaultValue = 1f;
+				subsurfaceMaterialData.IndexOfRefraction.DefaultValue = 0f;
 			}
 			if (hints.Contains("liquidLight"))
 			{
-				subsurfaceMaterialData2.ColorDensity.DefaultValue = 1f;
-				subsurfaceMaterialData2.Roughness.DefaultValue = 0f;
-				subsurfaceMaterialData2.SpecularColor.DefaultValue = new Float4(1f, 1f, 1f, 1f);
-				subsurfaceMaterialData2.ScatteringCoefficient.DefaultValue = 1f;
-				subsurfaceMaterialData2.IndexOfRefraction.DefaultValue = 0f;
+				subsurfaceMaterialData.ColorDensity.DefaultValue = 1f;
+				subsurfaceMaterialData.Roughness.DefaultValue = 0f;
+				subsurfaceMaterialData.SpecularColor.DefaultValue = new Float4(1f, 1f, 1f, 1f);
+				subsurfaceMaterialData.ScatteringCoefficient.DefaultValue = 1f;
+				subsurfaceMaterialData.IndexOfRefraction.DefaultValue = 0f;
 			}
 			if (hints.Contains("translucent"))
 			{
-				subsurfaceMaterialData2.ColorDensity.DefaultValue = 0.001f;
-				subsurfaceMaterialData2.Roughness.DefaultValue = 0.1f;
+				subsurfaceMaterialData.ColorDensity.DefaultValue = 0.001f;
+				subsurfaceMaterialData.Roughness.DefaultValue = 0.1f;
 			}
 			if (hints.Contains("SSSFrosted"))
 			{
-				subsurfaceMaterialData2.ScatteringCoefficient.DefaultValue = 1f;
-				subsurfaceMaterialData2.IndexOfRefraction.DefaultValue = 0f;
+				subsurfaceMaterialData.ScatteringCoefficient.DefaultValue = 1f;
+				subsurfaceMaterialData.IndexOfRefraction.DefaultValue = 0f;
 			}
 			if (hints.Contains("SSSHdpe"))
 			{
-				subsurfaceMaterialData2.ScatteringCoefficient.DefaultValue = 0.35f;
-				subsurfaceMaterialData2.Roughness.DefaultValue = 0.5f;
-				subsurfaceMaterialData2.ColorDensity.DefaultValue = 0.01f;
+				subsurfaceMaterialData.ScatteringCoefficient.DefaultValue = 0.35f;
+				subsurfaceMaterialData.Roughness.DefaultValue = 0.5f;
+				subsurfaceMaterialData.ColorDensity.DefaultValue = 0.01f;
 			}
 			if (hints.Contains("SSSLdpe"))
 			{
-				subsurfaceMaterialData2.ScatteringCoefficient.DefaultValue = 0.7f;
-				subsurfaceMaterialData2.Roughness.DefaultValue = 0.5f;
-				subsurfaceMaterialData2.ColorDensity.DefaultValue = 0.01f;
+				subsurfaceMaterialData.ScatteringCoefficient.DefaultValue = 0.7f;
+				subsurfaceMaterialData.Roughness.DefaultValue = 0.5f;
+				subsurfaceMaterialData.ColorDensity.DefaultValue = 0.01f;
 			}
 			if (hints.Contains("SSSPP2"))
 			{
-				subsurfaceMaterialData2.ScatteringCoefficient.DefaultValue = 0.7f;
+				subsurfaceMaterialData.ScatteringCoefficient.DefaultValue = 0.7f;
 			}
 			// "polycarb2" also contains "polycarb", so both blocks run. The polycarb2 values, set
 			// second, are the ones kept.
 			if (hints.Contains("polycarb"))
 			{
-				subsurfaceMaterialData2.ScatteringCoefficient.DefaultValue = 1f;
-				subsurfaceMaterialData2.IndexOfRefraction.DefaultValue = 0f;
-				subsurfaceMaterialData2.Roughness.DefaultValue = 0.05f;
+				subsurfaceMaterialData.ScatteringCoefficient.DefaultValue = 1f;
+				subsurfaceMaterialData.IndexOfRefraction.DefaultValue = 0f;
+				subsurfaceMaterialData.Roughness.DefaultValue = 0.05f;
 			}
 			if (hints.Contains("polycarb2"))
 			{
-				subsurfaceMaterialData2.ScatteringCoefficient.DefaultValue = 0.9f;
-				subsurfaceMaterialData2.IndexOfRefraction.DefaultValue = 0.5f;
-				subsurfaceMaterialData2.Roughness.DefaultValue = 0.1f;
+				subsurfaceMaterialData.ScatteringCoefficient.DefaultValue = 0.9f;
+				subsurfaceMaterialData.IndexOfRefraction.DefaultValue = 0.5f;
+				subsurfaceMaterialData.Roughness.DefaultValue = 0.1f;
 			}
 			if (hints.Contains("SSSAcrylic"))
 			{
-				subsurfaceMaterialData2.ScatteringCoefficient.DefaultValue = 1f;
-				subsurfaceMaterialData2.IndexOfRefraction.DefaultValue = 0f;
-				subsurfaceMaterialData2.Roughness.DefaultValue = 0.01f;
+				subsurfaceMaterialData.ScatteringCoefficient.DefaultValue = 1f;
+				subsurfaceMaterialData.IndexOfRefraction.DefaultValue = 0f;
+				subsurfaceMaterialData.Roughness.DefaultValue = 0.01f;
 			}
 			if (hints.Contains("waxDull"))
 			{
-				subsurfaceMaterialData2.SpecularColor.DefaultValue = new Float4(props.VisualPropsColor, 1f);
-				subsurfaceMaterialData2.Roughness.DefaultValue = 0.7f;
-				subsurfaceMaterialData2.ColorDensity.DefaultValue = 0.001f;
+				subsurfaceMaterialData.SpecularColor.DefaultValue = new Float4(props.VisualPropsColor, 1f);
+				subsurfaceMaterialData.Roughness.DefaultValue = 0.7f;
+				subsurfaceMaterialData.ColorDensity.DefaultValue = 0.001f;
 			}
 			if (hints.Contains("waxShiny"))
 			{
-				subsurfaceMaterialData2.SpecularColor.DefaultValue = new Float4(props.VisualPropsColor, 1f);
-				subsurfaceMaterialData2.Roughness.DefaultValue = 0.15f;
-				subsurfaceMaterialData2.ColorDensity.DefaultValue = 0.001f;
+				subsurfaceMaterialData.SpecularColor.DefaultValue = new Float4(props.VisualPropsColor, 1f);
+				subsurfaceMaterialData.Roughness.DefaultValue = 0.15f;
+				subsurfaceMaterialData.ColorDensity.DefaultValue = 0.001f;
 			}
-			return subsurfaceMaterialData2;
+			return subsurfaceMaterialData;
 		}
 		private static PaintMaterialData ConvertPaintMaterial(string materialName, string shaderName, string hints, AppearanceProps props)
 		{
@@ -715,18 +708,17 @@ namespace Daldarix.Exchange.SolidWorksUtils
 			{
 				DefaultValue = 0.001f
 			};
-			PaintMaterialData paintMaterialData2 = paintMaterialData;
 			// Clear-coat roughness changes only with blurry reflection, so halfRough has no effect
 			// without it. For example, a roughness of 0.4 gives 0.2, which halfRough makes 0.1.
 			if (props.BlurryReflection)
 			{
-				paintMaterialData2.ClearCoatRoughness.DefaultValue = MathHelpers.Maximum(props.Roughness * 0.5f, 0.001f);
+				paintMaterialData.ClearCoatRoughness.DefaultValue = MathHelpers.Maximum(props.Roughness * 0.5f, 0.001f);
 				if (hints.Contains("halfRough"))
 				{
-					paintMaterialData2.ClearCoatRoughness.DefaultValue *= 0.5f;
+					paintMaterialData.ClearCoatRoughness.DefaultValue *= 0.5f;
 				}
 			}
-			return paintMaterialData2;
+			return paintMaterialData;
 		}
 		private static DsPBRMaterialData ConvertDsPBRMaterial(string materialName, string shaderName, string hints, AppearanceProps props)
 		{
