@@ -224,8 +224,8 @@ namespace Daldarix.Exchange.SolidWorksUtils
             if (decalProps.MirrorOffsetX != 0 || decalProps.MirrorOffsetY != 0)
             {
                 localSpaceProjection.A *= -1;
-                localSpaceProjection.D -= decalProps.Udir * (float)decalProps.MirrorOffsetX;
-                localSpaceProjection.D -= decalProps.Vdir * -(float)decalProps.MirrorOffsetY;
+                localSpaceProjection.D -= decalProps.Udir * decalProps.MirrorOffsetX;
+                localSpaceProjection.D -= decalProps.Vdir * -decalProps.MirrorOffsetY;
             }
 
             localSpaceProjection.D -= decalProps.Udir * decalProps.ShiftS;
