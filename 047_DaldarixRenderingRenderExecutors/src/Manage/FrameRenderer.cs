@@ -405,8 +405,8 @@ namespace Daldarix.Rendering.RenderExecutors.Manage
 			if (e.Exception != null)
 			{
 				// A frame exception replaces a stored error only when there is none or its code is
-				// -999.
-				if (rendererException == null || (int)rendererException.ErrorCode == -999)
+				// Other.
+				if (rendererException == null || rendererException.ErrorCode == RendererErrorCodeEnum.Other)
 				{
 					rendererException = e.Exception;
 				}
