@@ -174,8 +174,7 @@ namespace Daldarix.Rendering.RenderExecutors.Executors
 
         protected List<String> RenderAndSave(string outframeFilename, int current, int total)
         {
-            var rtn = RenderAndSaveImage(outframeFilename, current, total);
-            return rtn;
+            return RenderAndSaveImage(outframeFilename, current, total);
         }
 
         private List<string> RenderAndSaveImage(string outframefilename, int current, int total)
