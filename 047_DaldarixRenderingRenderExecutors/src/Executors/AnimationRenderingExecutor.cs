@@ -116,7 +116,7 @@ namespace Daldarix.Rendering.RenderExecutors.Executors
 			int totalFrames = 0;
 			// Each range counts end - start + 1 frames. For example, (1,100) and (51,100) give a
 			// total of 150.
-			ranges.ForEach(sef => totalFrames += sef.Item2 - sef.Item1 + 1);
+			ranges.ForEach(range => totalFrames += range.Item2 - range.Item1 + 1);
 			// This is the number of frames already rendered by earlier sets. It turns a per-set
 			// frame into a position in the whole job.
 			int seriesCurrentFrameOffset = 0;
@@ -163,11 +163,10 @@ namespace Daldarix.Rendering.RenderExecutors.Executors
 							outputFilename = RenderOutputNamingHelper.BuildVrOutputFilename(Path.Combine(JobOutputPath, animationSet.Name),
 								RenderOutputSettings, currentFrameRendering + 1 - startFrame);
 						}
-						var status =
+						Status.CurrentSeriesState =
 									String.Format(
 										OfflineRendererResource.AnimationRenderingExecutor_Rendering_frame_at_time_StatusMsg,
 										currentFrameRendering, endFrame, String.Format("{0:0.000}", currentTime));
-								Status.CurrentSeriesState = status;
 								
 
 						// The progress index is 0-based over all sets. For example, frame 60 of a
