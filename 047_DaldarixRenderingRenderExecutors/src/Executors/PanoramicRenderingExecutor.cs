@@ -137,8 +137,7 @@ public class PanoramicRenderingExecutor : CommonRenderingExecutor
         CreateThumbnail(JobOutputPath, RenderOutputSettings);
 
         // The launcher is the only item reported as output, not the image or thumbnail.
-        string webpage = Path.Combine(JobOutputPath, "RunMe.exe");
-        RenderOutput.Add(new OutputItemDm(webpage));
+        RenderOutput.Add(new OutputItemDm(Path.Combine(JobOutputPath, "RunMe.exe")));
     }
 
     /// <summary>
