@@ -40,15 +40,15 @@ namespace Daldarix.Common.Animation.Physics.Manage {
                                         float rearSuspensionShimHeight, Matrix4x4 carPos, float[] camberAnglesAtRest,
                                         float[] camberAnglesAtMaxDroop, float[] camberAnglesAtMaxCompression) {
             // Temporarily set these negated values so the entire Jeep class doesn't have to be rewritten
-            float temp = wheelCentreOffsets[0].Z;
+            float wheel0Z = wheelCentreOffsets[0].Z;
             // The front and rear Z values are swapped, and each pair is given one shared value:
             // wheels 0 and 1 take wheel 2's original Z, and wheels 2 and 3 take wheel 0's. This
             // writes into the caller's array, so passing the same array again would swap it back.
-            float temp2 = wheelCentreOffsets[2].Z;
-            wheelCentreOffsets[0].Z = temp2;
-            wheelCentreOffsets[1].Z = temp2;
-            wheelCentreOffsets[2].Z = temp;
-            wheelCentreOffsets[3].Z = temp;
+            float wheel2Z = wheelCentreOffsets[2].Z;
+            wheelCentreOffsets[0].Z = wheel2Z;
+            wheelCentreOffsets[1].Z = wheel2Z;
+            wheelCentreOffsets[2].Z = wheel0Z;
+            wheelCentreOffsets[3].Z = wheel0Z;
 
             // Front shims
             for (int i = 0; i <= 1; i++) {
@@ -63,12 +63,12 @@ namespace Daldarix.Common.Animation.Physics.Manage {
                 wheelCentreOffsets[i].Y -= rearSuspensionShimHeight;
             }
 
-            bool useAckermannSteering = true;
+            bool useAutoGears = true;
             mStartTransform = carPos;
             mVehicleManager.Create4WVehicle(scene, mChassisMaterialDrivable, chassisConvexMeshGeometries,
                                                 new[] { Matrix4x4.CreateTranslation(chassisOffset) }, chassisMass,
                                                 wheelConvexMeshGeometries, wheelCentreOffsets, wheelMass, 4,
-                                                mStartTransform, useAckermannSteering, camberAnglesAtRest,
+                                                mStartTransform, useAutoGears, camberAnglesAtRest,
                                                 camberAnglesAtMaxDroop, camberAnglesAtMaxCompression);
         }
 
@@ -132,24 +132,24 @@ namespace Daldarix.Common.Animation.Physics.Manage {
         public Matrix4x4 GetVehiclePos() {
             // The as cast returns null if the actor is not a RigidActor, and the next line would
             // then throw.
-            var vec = mVehicleManager.GetVehicle().Actor as RigidActor;
-            return vec.GlobalPose;
+            var actor = mVehicleManager.GetVehicle().Actor as RigidActor;
+            return actor.GlobalPose;
         }
         
         public Vector3 GetVehicleLinearVelocity() {
-            var vec = mVehicleManager.GetVehicle().Actor as RigidBody;
-            return vec.LinearVelocity;
+            var body = mVehicleManager.GetVehicle().Actor as RigidBody;
+            return body.LinearVelocity;
         }
 
         /// <summary>
         /// Return the position of the vehicle wheels.
         /// </summary>
         public Matrix4x4[] GetWheelsPositions() {
-            var temp = mVehicleManager.GetVehicle().Actor as PhysX.RigidActor;
+            var actor = mVehicleManager.GetVehicle().Actor as PhysX.RigidActor;
             for (int i = 0; i < _wheelPositions.Length; i++) {
                 // This assumes the actor's first four shapes are the wheels, in the same order as
                 // wheelCentreOffsets. The same array is refilled on every call.
-                _wheelPositions[i] = temp.Shapes[i].GlobalPose;
+                _wheelPositions[i] = actor.Shapes[i].GlobalPose;
             }
             return _wheelPositions;
         }
