@@ -188,9 +188,9 @@ namespace Daldarix.Common.Animation.Physics.Manage
             BuildCaliper(joints[8], 2, carInitialMatrix);
             BuildCaliper(joints[9], 3, carInitialMatrix);
 
-            Single[] toeAngles = new float[numberOfWheels];
-            toeAngles[0] = toeAngles[1] = MathHelpers.DegreesToRadians(UserPhysics.CamberAngleFrontWheels);
-            toeAngles[2] = toeAngles[3] = MathHelpers.DegreesToRadians(UserPhysics.CamberAngleRearWheels);
+            Single[] camberAngles = new float[numberOfWheels];
+            camberAngles[0] = camberAngles[1] = MathHelpers.DegreesToRadians(UserPhysics.CamberAngleFrontWheels);
+            camberAngles[2] = camberAngles[3] = MathHelpers.DegreesToRadians(UserPhysics.CamberAngleRearWheels);
             Matrix4x4 startMat;
             // The override replaces only the start pose; carInitialMatrix is still the frame the
             // wheel and caliper offsets were measured against.
@@ -206,8 +206,8 @@ namespace Daldarix.Common.Animation.Physics.Manage
             _physicsCar.Init(_scene, UserPhysics);
             var rearWheelRideHeight = UserPhysics.RearWheelsRideHeight;
             var frontWheelRideHeight = UserPhysics.FrontWheelsRideHeight;
-            const float suspensionForceForward = 20f;
-            _physicsCar.SetupVehicle(_scene, chassisConvexMeshGeometries, chassisOffset, UserPhysics.Mass, wheelConvexMeshGeometries, wheelCentreOffsets, suspensionForceForward, rearWheelRideHeight, frontWheelRideHeight, startMat, toeAngles, toeAngles, toeAngles);
+            const float wheelMass = 20f;
+            _physicsCar.SetupVehicle(_scene, chassisConvexMeshGeometries, chassisOffset, UserPhysics.Mass, wheelConvexMeshGeometries, wheelCentreOffsets, wheelMass, rearWheelRideHeight, frontWheelRideHeight, startMat, camberAngles, camberAngles, camberAngles);
         }
 
         private void BuildBody(IPartInstanceDataModel[] joints, ref ConvexMeshGeometry[] chassisConvexMeshGeometries, ref Matrix34 carInitialMatrix, ref Vector3 chassisOffset)
@@ -224,10 +224,10 @@ namespace Daldarix.Common.Animation.Physics.Manage
             _carToModel = _model.GetWorldMatrix() * worldToModelTransform.Invert();
             var bodyBox = _modelHelpers.GetJointBoundingBoxInModelSpace(_bodyJoint, true, true);
             var bodyOrientedBox = new OrientedBox(bodyBox, _model.Position * worldToModelTransform.Invert());
-            MemoryStream storingStream01 = null;
+            MemoryStream colliderData = null;
             // No vertices are passed here; the body collider gets only the body's bounding box in
             // the car frame.
-            chassisConvexMeshGeometries[0] = _collisionHelper.CookConvexCollider(new List<Float3>(), new List<Int32>(), ref storingStream01, _scene, bodyOrientedBox.GetBoundingBox());
+            chassisConvexMeshGeometries[0] = _collisionHelper.CookConvexCollider(new List<Float3>(), new List<Int32>(), ref colliderData, _scene, bodyOrientedBox.GetBoundingBox());
             carInitialMatrix = worldToModelTransform;
         }
 
@@ -269,10 +269,10 @@ namespace Daldarix.Common.Animation.Physics.Manage
             {
                 currentCylinderVertices[i] = translateToZeroAndScaleMatrix.Transform(currentCylinderVertices[i]);
             }
-            MemoryStream storingStream02 = null;
-            wheelConvexMeshGeometries[carWheelID] = _collisionHelper.CookConvexCollider(currentCylinderVertices, currentCylinderIndices, ref storingStream02, _scene, default(AxisAlignedBoundingBox));
+            MemoryStream colliderData = null;
+            wheelConvexMeshGeometries[carWheelID] = _collisionHelper.CookConvexCollider(currentCylinderVertices, currentCylinderIndices, ref colliderData, _scene, default(AxisAlignedBoundingBox));
             // Keeps the cooked collider stream on the part.
-            joint.ColliderData = storingStream02;
+            joint.ColliderData = colliderData;
         }
 
         private void BuildCaliper(IPartInstanceDataModel joint, int jointID, Matrix34 initialCarMatrix)
@@ -419,19 +419,19 @@ namespace Daldarix.Common.Animation.Physics.Manage
             _physicsCar.Shutdown();
         }
 
-        private IDrivingController BuildDrivingController(IModelInstanceDataModel min)
+        private IDrivingController BuildDrivingController(IModelInstanceDataModel model)
         {
-            if (!(min.UserPhysics is CarPhysics))
+            if (!(model.UserPhysics is CarPhysics))
             {
                 return null;
             }
             return new DrivingDeviceDrivingController(_physicsController);
         }
 
-        private IDrivingController BuildPathDrivingController(IModelInstanceDataModel min)
+        private IDrivingController BuildPathDrivingController(IModelInstanceDataModel model)
         {
             var controller = new PathAIDrivingController();
-            controller.AssignPath(min);
+            controller.AssignPath(model);
             return controller;
         }
 
