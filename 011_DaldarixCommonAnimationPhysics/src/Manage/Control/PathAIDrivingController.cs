@@ -38,9 +38,9 @@ namespace Daldarix.Common.Animation.Physics.Manage.Control
         /// <summary>
         /// With no path points the target stays null, and Update then throws.
         /// </summary>
-        public void AssignPath(IModelInstanceDataModel path)
+        public void AssignPath(IModelInstanceDataModel model)
         {
-            _model = path;
+            _model = model;
             _targetPathPointReached = false;
 
             var allPoints = _model.PathPoints.ToList();
