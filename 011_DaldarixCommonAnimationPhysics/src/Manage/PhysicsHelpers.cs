@@ -332,13 +332,11 @@ namespace Daldarix.Common.Animation.Physics.Manage
         /// </summary>
         public Matrix4x4 GetMatrix4x4FromDaldarixMatrix34(Matrix34 matrix)
         {
-            var result = new Matrix4x4(
+            return new Matrix4x4(
                 matrix.A.x, matrix.A.y, matrix.A.z, 0,
                 matrix.B.x, matrix.B.y, matrix.B.z, 0,
                 matrix.C.X, matrix.C.y, matrix.C.Z, 0,
                 matrix.D.X, matrix.D.y, matrix.D.Z, 1);
-
-            return result;
         }
 
         /// <summary>
@@ -427,12 +425,12 @@ namespace Daldarix.Common.Animation.Physics.Manage
 
             for (int i = 0; i < mesh.NumberOfPolygons; i++)
             {
-                Vector3[] vertexIndices = mesh.GetPolygonVertices(i);
+                Vector3[] polygonVertices = mesh.GetPolygonVertices(i);
 
-                Float3[] vertexes = new Float3[vertexIndices.Length];
-                for (int vertexIndex = 0; vertexIndex < vertexIndices.Length; vertexIndex++)
+                Float3[] vertexes = new Float3[polygonVertices.Length];
+                for (int vertexIndex = 0; vertexIndex < polygonVertices.Length; vertexIndex++)
                 {
-                    vertexes[vertexIndex] = Float3FromVector3(vertexIndices[vertexIndex]);
+                    vertexes[vertexIndex] = Float3FromVector3(polygonVertices[vertexIndex]);
                 }
 
                 //Create lines between the polygon vertices
@@ -454,12 +452,12 @@ namespace Daldarix.Common.Animation.Physics.Manage
         {
             List<Float3[]> lines = new List<Float3[]>();
 
-            Vector3[] verticeIndices = mesh.GetVertices();
-            Float3[] vertexes = new Float3[verticeIndices.Length];
+            Vector3[] meshVertices = mesh.GetVertices();
+            Float3[] vertexes = new Float3[meshVertices.Length];
 
-            for (int i = 0; i < verticeIndices.Length; i++)
+            for (int i = 0; i < meshVertices.Length; i++)
             {
-                vertexes[i] = Float3FromVector3(verticeIndices[i]);
+                vertexes[i] = Float3FromVector3(meshVertices[i]);
             }
 
             int[] triangleIndexes = mesh.GetTriangles();
