@@ -101,8 +101,8 @@ namespace Daldarix.Common.Animation.Physics.Manage
                 //Set the simulation filter data for the shapes
                 var simulationFilterData = new FilterData(); 
             
-                simulationFilterData.Word0 = 16u;
-                simulationFilterData.Word1 = 29u;
+                simulationFilterData.Word0 = (uint)CollisionFlag.COLLISION_FLAG_DRIVABLE_OBSTACLE;
+                simulationFilterData.Word1 = (uint)CollisionFlag.COLLISION_FLAG_DRIVABLE_OBSTACLE_AGAINST;
 
                 shapes[index].SetSimulationFilterData(simulationFilterData);
 

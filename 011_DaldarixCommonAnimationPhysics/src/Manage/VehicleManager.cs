@@ -636,8 +636,8 @@ namespace Daldarix.Common.Animation.Physics.Manage
             //Set up the actor filtering.  Filters are needed to make sure we
             //can identify the wheel shapes in a raycast/sweep hit for suspension.
             FilterData wheelCollFilterData = new FilterData();
-            wheelCollFilterData.Word0 = 2u;
-            wheelCollFilterData.Word1 = 14u;
+            wheelCollFilterData.Word0 = (uint)CollisionFlag.COLLISION_FLAG_WHEEL;
+            wheelCollFilterData.Word1 = (uint)CollisionFlag.COLLISION_FLAG_WHEEL_AGAINST;
 
             //Set up the first chassis geometry
             Geometry[] chassisGeometries = new Geometry[] { chassisConvexMeshGeometries[0] };
@@ -651,8 +651,8 @@ namespace Daldarix.Common.Animation.Physics.Manage
             //Set up the actor filtering.  Filters can be used when raycasting to make sure that the vehicle doesn't artificially find itself on the road
             //during cast queries against the drivable surfaces.
             FilterData chassisCollFilterData = new FilterData();
-            chassisCollFilterData.Word0 = 4u;
-            chassisCollFilterData.Word1 = 31u;
+            chassisCollFilterData.Word0 = (uint)CollisionFlag.COLLISION_FLAG_CHASSIS;
+            chassisCollFilterData.Word1 = (uint)CollisionFlag.COLLISION_FLAG_CHASSIS_AGAINST;
 
             //Set up the vehicle query filter data.  Only wheels and chassis are non-driveable).
             FilterData vehQryFilterData = new FilterData();
