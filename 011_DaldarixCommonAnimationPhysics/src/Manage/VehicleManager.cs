@@ -37,8 +37,8 @@ namespace Daldarix.Common.Animation.Physics.Manage
         private bool _disposedValue;
 
         public const int PX_MAX_NB_WHEELS = 4;
-        public const uint VEHICLE_DRIVABLE_SURFACE = (uint)0xffff0000;
-        public const uint VEHICLE_UNDRIVABLE_SURFACE = (uint)0x0000ffff;
+        public const uint VEHICLE_DRIVABLE_SURFACE = 0xffff0000;
+        public const uint VEHICLE_UNDRIVABLE_SURFACE = 0x0000ffff;
         /// <summary>
         /// This is 2π/60, so 6000 rpm becomes about 628.3 rad/s.
         /// </summary>
@@ -321,8 +321,7 @@ namespace Daldarix.Common.Animation.Physics.Manage
                 maxs.Y=Math.Max(maxs.Y, chassisVerts[i].Y);
                 maxs.Z=Math.Max(maxs.Z, chassisVerts[i].Z);
             }
-            Vector3 dims = new Vector3(maxs.X-mins.X, maxs.Y-mins.Y, maxs.Z-mins.Z);
-            return dims;
+            return new Vector3(maxs.X-mins.X, maxs.Y-mins.Y, maxs.Z-mins.Z);
         }
 
         private void ComputeWheelWidthsAndRadii(ConvexMeshGeometry[] wheelConvexMeshGeometries4, float[] wheelWidths, float[] wheelRadii,
@@ -381,20 +380,20 @@ namespace Daldarix.Common.Animation.Physics.Manage
                 // Rear wheels brake for ALL or REAR, and front wheels brake for ALL or FRONT. The
                 // handbrake torque of 1500 applies to all four wheels either way.
                 wheels[(int)VehicleDrive4WWheelOrder.REAR_LEFT].MaxBrakeTorque = 
-                    ((WheelAssignment)_userPhysics.BrakeWheels == WheelAssignment.Both
-                    || (WheelAssignment)_userPhysics.BrakeWheels == WheelAssignment.Rear)
+                    (_userPhysics.BrakeWheels == WheelAssignment.Both
+                    || _userPhysics.BrakeWheels == WheelAssignment.Rear)
                     ? maxBrakeTorque : 0.0f;
                 wheels[(int)VehicleDrive4WWheelOrder.REAR_RIGHT].MaxBrakeTorque = 
-                    ((WheelAssignment)_userPhysics.BrakeWheels == WheelAssignment.Both
-                    || (WheelAssignment)_userPhysics.BrakeWheels == WheelAssignment.Rear)
+                    (_userPhysics.BrakeWheels == WheelAssignment.Both
+                    || _userPhysics.BrakeWheels == WheelAssignment.Rear)
                     ? maxBrakeTorque : 0.0f;
                 wheels[(int)VehicleDrive4WWheelOrder.FRONT_LEFT].MaxBrakeTorque = 
-                    ((WheelAssignment)_userPhysics.BrakeWheels == WheelAssignment.Both
-                    || (WheelAssignment)_userPhysics.BrakeWheels == WheelAssignment.Front)
+                    (_userPhysics.BrakeWheels == WheelAssignment.Both
+                    || _userPhysics.BrakeWheels == WheelAssignment.Front)
                     ? maxBrakeTorque : 0.0f;
                 wheels[(int)VehicleDrive4WWheelOrder.FRONT_RIGHT].MaxBrakeTorque = 
-                    ((WheelAssignment)_userPhysics.BrakeWheels == WheelAssignment.Both
-                    || (WheelAssignment)_userPhysics.BrakeWheels == WheelAssignment.Front)
+                    (_userPhysics.BrakeWheels == WheelAssignment.Both
+                    || _userPhysics.BrakeWheels == WheelAssignment.Front)
                     ? maxBrakeTorque : 0.0f;
 
 		        // only steer with front wheels (back for slow tunings)
@@ -412,20 +411,20 @@ namespace Daldarix.Common.Animation.Physics.Manage
                 // the front limit is negative (30° gives about -0.524 rad). For REAR, the rear
                 // limit is positive. ALL makes both positive.
                 wheels[(int)VehicleDrive4WWheelOrder.FRONT_LEFT].MaxSteer = 
-                    ((WheelAssignment)_userPhysics.SteerWheels == WheelAssignment.Both
-                    || (WheelAssignment)_userPhysics.SteerWheels == WheelAssignment.Front)
+                    (_userPhysics.SteerWheels == WheelAssignment.Both
+                    || _userPhysics.SteerWheels == WheelAssignment.Front)
                     ? MathHelpers.DegreesToRadians(maxSteerAngle) * rightAngleMultiplier : 0.0f;
                 wheels[(int)VehicleDrive4WWheelOrder.FRONT_RIGHT].MaxSteer = 
-                    ((WheelAssignment)_userPhysics.SteerWheels == WheelAssignment.Both
-                    || (WheelAssignment)_userPhysics.SteerWheels == WheelAssignment.Front)
+                    (_userPhysics.SteerWheels == WheelAssignment.Both
+                    || _userPhysics.SteerWheels == WheelAssignment.Front)
                     ? MathHelpers.DegreesToRadians(maxSteerAngle) * rightAngleMultiplier : 0.0f;                
                 wheels[(int)VehicleDrive4WWheelOrder.REAR_LEFT].MaxSteer = 
-                    ((WheelAssignment)_userPhysics.SteerWheels == WheelAssignment.Both
-                    || (WheelAssignment)_userPhysics.SteerWheels == WheelAssignment.Rear)
+                    (_userPhysics.SteerWheels == WheelAssignment.Both
+                    || _userPhysics.SteerWheels == WheelAssignment.Rear)
                     ? MathHelpers.DegreesToRadians(maxSteerAngle) * leftAngleMultiplier : 0.0f;
                 wheels[(int)VehicleDrive4WWheelOrder.REAR_RIGHT].MaxSteer = 
-                    ((WheelAssignment)_userPhysics.SteerWheels == WheelAssignment.Both
-                    || (WheelAssignment)_userPhysics.SteerWheels == WheelAssignment.Rear)
+                    (_userPhysics.SteerWheels == WheelAssignment.Both
+                    || _userPhysics.SteerWheels == WheelAssignment.Rear)
                     ? MathHelpers.DegreesToRadians(maxSteerAngle) * leftAngleMultiplier : 0.0f;                
 
 		        
