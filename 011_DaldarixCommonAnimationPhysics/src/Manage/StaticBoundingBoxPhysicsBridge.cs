@@ -79,12 +79,12 @@ namespace Daldarix.Common.Animation.Physics.Manage
             // vehicle queries as a non-drivable surface.
             for (int i = 0; i < shapes.Count; i++)
             {
-                var tmpFilterData = new FilterData();
-                tmpFilterData.Word0 = (uint)CollisionFlag.COLLISION_FLAG_DRIVABLE_OBSTACLE;
+                var simulationFilterData = new FilterData();
+                simulationFilterData.Word0 = (uint)CollisionFlag.COLLISION_FLAG_DRIVABLE_OBSTACLE;
                 // The against mask leaves out the wheel flag, so wheels hit this body only through
                 // the vehicle query filter, not as simulation contacts.
-                tmpFilterData.Word1 = (uint)CollisionFlag.COLLISION_FLAG_DRIVABLE_OBSTACLE_AGAINST;
-                shapes[i].SetSimulationFilterData(tmpFilterData);
+                simulationFilterData.Word1 = (uint)CollisionFlag.COLLISION_FLAG_DRIVABLE_OBSTACLE_AGAINST;
+                shapes[i].SetSimulationFilterData(simulationFilterData);
                 
                 FilterData vehicleQueryFilterData = new FilterData();
                 VehicleManager.VehicleSetupNonDrivableShapeQueryFilterData(ref vehicleQueryFilterData);
