@@ -66,7 +66,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manage {
             }
             // Recording the same model again overwrites its entry, so each model appears at most
             // once.
-            if (!_recordedDataModelPosMap.TryGetValue(mappedDataModel, out var temp)) {
+            if (!_recordedDataModelPosMap.TryGetValue(mappedDataModel, out _)) {
                 _recordedDataModelPosMap.Add(mappedDataModel, defaultPhysSimCarPosation);
             } else {
                 _recordedDataModelPosMap[mappedDataModel] = defaultPhysSimCarPosation;
@@ -81,11 +81,11 @@ namespace Daldarix.LorbeTra.Manipulate.Manage {
             // reverts the whole reset.
             using (_animationChanger.BeginCompositeCommand())
             {
-                foreach (KeyValuePair<IPositionableDataModel, Matrix34> matrix34 in _recordedDataModelPosMap)
+                foreach (KeyValuePair<IPositionableDataModel, Matrix34> recordedPosition in _recordedDataModelPosMap)
                 {
                     // With an empty map nothing is changed.
-                    _changer.ChangeProperty(matrix34.Key, "Position",
-                        matrix34.Value);
+                    _changer.ChangeProperty(recordedPosition.Key, "Position",
+                        recordedPosition.Value);
                 }
             }
         }
