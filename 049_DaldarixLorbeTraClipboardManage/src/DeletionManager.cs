@@ -113,22 +113,22 @@ namespace Daldarix.LorbeTra.Clipboard.Manage
                     }
                 }
 
-                var jvn = node as IModelInstanceDataModel;
-                if (jvn != null)
+                var modelInstance = node as IModelInstanceDataModel;
+                if (modelInstance != null)
                 {
                     // Decals from every model set in every world are collected once per model
                     // instance. They are then checked against each of its parts.
                     List<IDecalDataModel> allDecals = dataProvider.Project.Worlds
                         .SelectMany(world => world.ModelSets, (world, modelset) => new { world, modelset })
                         .SelectMany(a => a.modelset.Decals, (a, decal) => decal).ToList();
-                    foreach (IPartInstanceDataModel child in jvn.Parts)
+                    foreach (IPartInstanceDataModel child in modelInstance.Parts)
                     {
                         RemovePartRefsFromDecals(child, allDecals);
                     }
 
                     // Part animations are deleted after the node's other links are handled, and
                     // before the node itself.
-                    toDelete.AddRange(jvn.Parts.SelectMany(x => x.Animations));
+                    toDelete.AddRange(modelInstance.Parts.SelectMany(x => x.Animations));
                 }
 
                 var pattern = node as IPatternInstanceDm;
@@ -171,11 +171,11 @@ namespace Daldarix.LorbeTra.Clipboard.Manage
             }
         }
 
-        private void RemovePartRefsFromDecals(IPartInstanceDataModel baseDataModel, IEnumerable<IDecalDataModel> allDecals)
+        private void RemovePartRefsFromDecals(IPartInstanceDataModel partInstance, IEnumerable<IDecalDataModel> allDecals)
         {
             foreach (var decalDataModel in allDecals)
             {
-                if (decalDataModel.Part == baseDataModel)
+                if (decalDataModel.Part == partInstance)
                 {
                     // This goes through the public Delete, so the decal's animations are ordered
                     // by primary selection and nested inside the current composite command.
@@ -183,9 +183,9 @@ namespace Daldarix.LorbeTra.Clipboard.Manage
                     // A decal whose main part is deleted keeps existing, but with no part.
                     changer.ChangeProperty<IPartInstanceDataModel>(decalDataModel, "Part", null);
                 }
-                else if (decalDataModel.OtherPartVariants.Contains(baseDataModel))
+                else if (decalDataModel.OtherPartVariants.Contains(partInstance))
                 {
-                    changer.RemoveReference(decalDataModel, "OtherPartVariants", baseDataModel);
+                    changer.RemoveReference(decalDataModel, "OtherPartVariants", partInstance);
                 }
             }
         }
@@ -202,11 +202,11 @@ namespace Daldarix.LorbeTra.Clipboard.Manage
                     return;
                 }
 
-                foreach (var s in theoreticalParent.PropertiesThatPointAt(dataModel).ToList())
+                foreach (var propertyName in theoreticalParent.PropertiesThatPointAt(dataModel).ToList())
                 {
-                    changer.ChangeProperty<IBaseDataModel>(theoreticalParent, s, null);
+                    changer.ChangeProperty<IBaseDataModel>(theoreticalParent, propertyName, null);
                     // Clearing a part's Material also resets its UserAppliedMaterial flag.
-                    if ((theoreticalParent as IPartInstanceDataModel) != null && String.Compare(s, "Material") == 0)
+                    if ((theoreticalParent as IPartInstanceDataModel) != null && String.Compare(propertyName, "Material") == 0)
                     {
                         changer.ChangeProperty(theoreticalParent, "UserAppliedMaterial", false);
                     }
@@ -295,22 +295,22 @@ namespace Daldarix.LorbeTra.Clipboard.Manage
             }
         }
 
-        private void AssignAssociatedPartsToParentJointWithTransform(IPartInstanceDataModel jvn)
+        private void AssignAssociatedPartsToParentJointWithTransform(IPartInstanceDataModel parentJoint)
         {
-            if (jvn == null)
+            if (parentJoint == null)
             {
                 return;
             }
             // The parent's transforms are read once, before any child is changed.
-            Matrix34 parentJointPos = jvn.Position;
-            Matrix34 parentJointOffset = jvn.MeshOffset;
-            foreach (var child in jvn.GetChildJoints())
+            Matrix34 parentJointPos = parentJoint.Position;
+            Matrix34 parentJointOffset = parentJoint.MeshOffset;
+            foreach (var child in parentJoint.GetChildJoints())
             {
                 // Each child's Position and MeshOffset are combined with the parent's, and the
                 // child is moved up to the parent's own parent.
                 changer.ChangeProperty(child, "Position", child.Position * parentJointPos);
                 changer.ChangeProperty(child, "MeshOffset", child.MeshOffset * parentJointOffset);
-                changer.ChangeProperty(child, "Parent", jvn.Parent);
+                changer.ChangeProperty(child, "Parent", parentJoint.Parent);
             }
         }
     }
