@@ -285,12 +285,12 @@ namespace Daldarix.LorbeTra.Clipboard.Manage
             foreach (var frame in videoTextureDataModel.FramesTextureInfoDictionary)
             {
                 // Each frame's texture is a .dds file in the asset folder root, named by the Guid
-                // of its image handle. A cast failure throws here.
+                // of its image handle.
                 if (File.Exists(Path.Combine(undoRedoDataProvider.ProjectDataStore.AssetStore.DirectoryPath,
-                    $"{((AssetHandle)frame.TextureConstructionInfo.ImageHandle).Guid}.dds")))
+                    $"{frame.TextureConstructionInfo.ImageHandle.Guid}.dds")))
                 {
                     File.Delete(Path.Combine(undoRedoDataProvider.ProjectDataStore.AssetStore.DirectoryPath,
-                        $"{((AssetHandle)frame.TextureConstructionInfo.ImageHandle).Guid}.dds"));
+                        $"{frame.TextureConstructionInfo.ImageHandle.Guid}.dds"));
                 }
             }
         }
