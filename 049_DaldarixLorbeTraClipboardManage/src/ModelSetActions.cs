@@ -37,7 +37,7 @@ namespace Daldarix.LorbeTra.Clipboard.Manage
 
 
             string newName =
-                objectNameManager.CreateName(((object)modelSetDataModel).GetType(),
+                objectNameManager.CreateName(modelSetDataModel.GetType(),
                     ((BaseDataModel)modelSetDataModel).Name);
             ((BaseDataModel)modelSetDataModel).Name = newName;
 
@@ -63,14 +63,14 @@ namespace Daldarix.LorbeTra.Clipboard.Manage
             // and decal is cloned separately and gets its thumbnail copied.
             newModelSet.ClearModels();
             newModelSet.ClearDecals();
-            foreach (IModelInstanceDataModel childModel in (modelSetDataModel).Models)
+            foreach (IModelInstanceDataModel childModel in modelSetDataModel.Models)
             {
                 ModelInstanceDataModel newModel = (ModelInstanceDataModel)((ICloneableWithGuids)childModel).Clone(true);
                 newModel.ClearParts();
 
 
                 foreach (IPartInstanceDataModel childPart in
-                         (childModel).Parts)
+                         childModel.Parts)
                 {
                     IPartInstanceDataModel newPart = (IPartInstanceDataModel)((ICloneableWithGuids)childPart).Clone(true);
                     CopyOverThumbnail(childPart, newPart, viewContext, viewContext);

@@ -55,7 +55,7 @@ namespace Daldarix.LorbeTra.Clipboard.Manage
             // Takes a unique name from the target context's name manager rather than the
             // objectNameManager argument.
             string newName =
-                targetViewContext.Get<IObjectNameManager>().CreateName(((object)patternInstance).GetType(),
+                targetViewContext.Get<IObjectNameManager>().CreateName(patternInstance.GetType(),
                     ((BaseDataModel)patternInstance).Name);
             ((BaseDataModel)patternInstance).Name = newName;
 
@@ -211,7 +211,7 @@ namespace Daldarix.LorbeTra.Clipboard.Manage
             };
 
             //Copy over most properties to the new instance.
-            foreach (var pi in ((object)docLayerInstance).GetType().GetProperties())
+            foreach (var pi in docLayerInstance.GetType().GetProperties())
             {
                 // Without import settings, import-related properties are not copied; DataProvider
                 // is never copied.

@@ -39,7 +39,7 @@ namespace Daldarix.LorbeTra.Clipboard.Manage
 
 
             string newName =
-                objectNameManager.CreateName(((object)sceneDataModel).GetType(),
+                objectNameManager.CreateName(sceneDataModel.GetType(),
                     ((BaseDataModel)sceneDataModel).Name);
             ((BaseDataModel)sceneDataModel).Name = newName;
 
