@@ -149,7 +149,7 @@ namespace Daldarix.LorbeTra.Clipboard.Manage
                 PatternedModelInstanceDm newModelInstance = (PatternedModelInstanceDm)((ICloneableWithGuids)modelInstance).Clone(true);
                 
 
-                ((PositionableDataModel)newModelInstance).Parent = (IPositionableDataModel)patternInstance;
+                newModelInstance.Parent = (IPositionableDataModel)patternInstance;
 
                 changer.AddReference((IBaseDataModel)((IWriteableCurrents)currents).CurrentModelSet, "Models", (IBaseDataModel)newModelInstance);
                 changer.AddReference((IBaseDataModel)patternInstance, "Models", (IBaseDataModel)newModelInstance);
