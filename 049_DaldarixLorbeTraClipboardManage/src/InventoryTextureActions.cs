@@ -8,7 +8,6 @@ using Daldarix.Common.DataModel.Manage;
 using Daldarix.Common.Interfaces;
 using Daldarix.Common.Interfaces.Manipulate;
 using Daldarix.Common.Base.Collections;
-using Daldarix.Common.DataModel.DataModels;
 using Daldarix.ObjectPanarchy.Panarchy;
 
 namespace Daldarix.LorbeTra.Clipboard.Manage

@@ -6,7 +6,6 @@ using Daldarix.Common.DataModel.DataModels;
 using Daldarix.Common.DataModel.DataProvider;
 using Daldarix.Common.DataModel.Manage;
 using Daldarix.Common.Interfaces;
-using Daldarix.Common.DataModel.DataModels;
 using Daldarix.Common.Interfaces.Manipulate;
 using Daldarix.ObjectPanarchy.Panarchy;
 
