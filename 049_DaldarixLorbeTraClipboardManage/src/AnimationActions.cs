@@ -78,14 +78,14 @@ namespace Daldarix.LorbeTra.Clipboard.Manage
 
             // Camera sequences keep their switch keyframes in a separate collection, so they need
             // their own re-cloning pass.
-            var st = data as ICameraSequenceAnimationDataModel;
-            if (st != null)
+            var cameraSequence = data as ICameraSequenceAnimationDataModel;
+            if (cameraSequence != null)
             {
-                foreach (ICameraSwitchKeyframeDm cameraSwitchKeyframeDM in new List<ICameraSwitchKeyframeDm>(st.Keyframes))
+                foreach (ICameraSwitchKeyframeDm cameraSwitchKeyframeDM in new List<ICameraSwitchKeyframeDm>(cameraSequence.Keyframes))
                 {
-                    st.Keyframes.Remove(cameraSwitchKeyframeDM);
+                    cameraSequence.Keyframes.Remove(cameraSwitchKeyframeDM);
                     var clone = (ICameraSwitchKeyframeDm) (cameraSwitchKeyframeDM.Clone(true));
-                    st.Keyframes.Add(clone);
+                    cameraSequence.Keyframes.Add(clone);
                 }
             }
             // Clears Parent through reflection. First throws when the runtime type has no public
@@ -173,14 +173,14 @@ namespace Daldarix.LorbeTra.Clipboard.Manage
             }
 
             // Camera sequence switch keyframes are re-cloned here, as in the menu Duplicate.
-            var st = duplicate as ICameraSequenceAnimationDataModel;
-            if (st != null)
+            var cameraSequence = duplicate as ICameraSequenceAnimationDataModel;
+            if (cameraSequence != null)
             {
-                foreach (var keyframeData in new List<ICameraSwitchKeyframeDm>(st.Keyframes))
+                foreach (var keyframeData in new List<ICameraSwitchKeyframeDm>(cameraSequence.Keyframes))
                 {
-                    st.Keyframes.Remove(keyframeData);
+                    cameraSequence.Keyframes.Remove(keyframeData);
                     var newKeyframeData = (ICameraSwitchKeyframeDm)keyframeData.Clone(true);
-                    st.Keyframes.Add(newKeyframeData);
+                    cameraSequence.Keyframes.Add(newKeyframeData);
                 }
             }
 
