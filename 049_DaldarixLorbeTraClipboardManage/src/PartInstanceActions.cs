@@ -99,7 +99,7 @@ namespace Daldarix.LorbeTra.Clipboard.Manage
                     // Copied into a list because the loop removes from and adds to the clone's
                     // Animations, which would break enumeration of the live collection.
                     var oldanims = new List<IAnimationDataModel>(clonedPart.Animations);
-                    AnimationActions _animationActions = new AnimationActions();
+                    AnimationActions animationActions = new AnimationActions();
                     foreach (var animationDataModel in oldanims)
                     {
                         // An animation whose guid no animation set in the current world holds is
@@ -108,7 +108,7 @@ namespace Daldarix.LorbeTra.Clipboard.Manage
                         ((PartInstanceDataModel)clonedPart).RemoveAnimation(animationDataModel);
                         if (currentAnimationSet == null)
                             continue;
-                        IAnimationDataModel duplicatedAnimationDataModel = (IAnimationDataModel)_animationActions.Duplicate(animationDataModel, targetViewContext);
+                        IAnimationDataModel duplicatedAnimationDataModel = (IAnimationDataModel)animationActions.Duplicate(animationDataModel, targetViewContext);
                         ((PartInstanceDataModel)clonedPart).AddAnimation(duplicatedAnimationDataModel);
                         clonedAnimations[currentAnimationSet].Add(duplicatedAnimationDataModel);
                     }
@@ -145,15 +145,15 @@ namespace Daldarix.LorbeTra.Clipboard.Manage
             var changer = targetViewContext.Get<IChanger>();
             IPartInstanceDataModel returnobject = null;
 
-            var partVM = dataModel as IPartInstanceDataModel;
+            var partInstance = dataModel as IPartInstanceDataModel;
 
-            if (partVM == null)
+            if (partInstance == null)
             {
                 return null;
             }
 
-            var dataLayerModel = GetDataLayerModelInstanceFromPartInstance(partVM, targetViewContext);
-            var dataLayerPart = GetDataLayerPartInstance(partVM, targetViewContext);
+            var dataLayerModel = GetDataLayerModelInstanceFromPartInstance(partInstance, targetViewContext);
+            var dataLayerPart = GetDataLayerPartInstance(partInstance, targetViewContext);
 
             // A part that already has a copy in the mapping is not pasted again and yields null.
             if (dataLayerPart == null || mapping.ContainsKey(dataLayerPart))
@@ -177,7 +177,7 @@ namespace Daldarix.LorbeTra.Clipboard.Manage
             // Snapshot of the animations taken before the loop swaps each one for its duplicate,
             // so the collection is not enumerated while it changes.
             var oldanims = new List<IAnimationDataModel>(returnobject.Animations);
-            AnimationActions _animationActions = new AnimationActions();
+            AnimationActions animationActions = new AnimationActions();
             foreach (var animationDataModel in oldanims)
             {
                 // Same rule as in the recursive copy: an animation found in none of the current
@@ -186,7 +186,7 @@ namespace Daldarix.LorbeTra.Clipboard.Manage
                 ((PartInstanceDataModel)returnobject).RemoveAnimation(animationDataModel);
                 if (currentAnimationSet == null)
                     continue;
-                IAnimationDataModel duplicatedAnimationDataModel = (IAnimationDataModel)_animationActions.Duplicate(animationDataModel, targetViewContext);
+                IAnimationDataModel duplicatedAnimationDataModel = (IAnimationDataModel)animationActions.Duplicate(animationDataModel, targetViewContext);
                 ((PartInstanceDataModel)returnobject).AddAnimation(duplicatedAnimationDataModel);
                 clonedAnimations[currentAnimationSet].Add(duplicatedAnimationDataModel);
             }
