@@ -57,8 +57,7 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
         private InstanceTransform BuildTransform()
         {
             var isRpr = Transactor.Api is RprVizApi;
-            var transform = motionBlurDerivator.DeriveTransform(DataModel, isRpr);
-            return transform;
+            return motionBlurDerivator.DeriveTransform(DataModel, isRpr);
         }
 
         public void UpdateLocation(ITransactionApi trans)
