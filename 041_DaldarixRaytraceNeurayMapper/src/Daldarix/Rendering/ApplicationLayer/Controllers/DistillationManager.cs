@@ -199,9 +199,9 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
             material.SpecularColor =
                 new Color3F(mdlDistillerData.GlossyColor.X, mdlDistillerData.GlossyColor.Y, mdlDistillerData.GlossyColor.Z);
 
-            material.SpecularExponent = (float)mdlDistillerData.GlossyWeight;
+            material.SpecularExponent = mdlDistillerData.GlossyWeight;
             material.Roughness = mdlDistillerData.GlossyRoughness;
-            material.IndexOfRefraction = (float)mdlDistillerData.IndexOfRefraction;
+            material.IndexOfRefraction = mdlDistillerData.IndexOfRefraction;
 
             var matDmDistTextures =
                 new Dictionary<TextureLookupType, TextureWrapper>();
