@@ -785,7 +785,7 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
 
             modifyOptions.AssignAttribute("environment_dome_position", Float3.Origin); ;
             modifyOptions.AssignAttribute("environment_dome_orientation", Float3.YAxis);
-            modifyOptions.AssignAttribute("environment_dome_radius", (float)BackgroundDataModel.Radius);
+            modifyOptions.AssignAttribute("environment_dome_radius", BackgroundDataModel.Radius);
             modifyOptions.AssignAttribute("environment_dome_mode", BackgroundDataModel.BackgroundType == BackgroundType.Sphere ? "sphere" : "hemisphere");
             var attr = BackgroundDataModel.EnablePhysicalSky ? 1.0f : BackgroundDataModel.Brightness;//For physical sky (sun & sky), set environment function intensity to 1.0f
             modifyOptions.AssignAttribute("environment_function_intensity", attr);
@@ -1325,7 +1325,7 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
 
                     options.AssignAttribute("env_brightness", BackgroundDataModel.Brightness);
                     options.AssignAttribute("env_backgroundColor", BackgroundDataModel.BackgroundColor);
-                    options.AssignAttribute("env_radius", (float)BackgroundDataModel.Radius);
+                    options.AssignAttribute("env_radius", BackgroundDataModel.Radius);
                     options.AssignAttribute("env_enableGroundShadow", BackgroundDataModel.EnableGroundShadow);
                     options.AssignAttribute("env_shadowIntensity", BackgroundDataModel.ShadowIntensity);
                     options.AssignAttribute("env_enableReflection", BackgroundDataModel.EnableReflection);
