@@ -783,7 +783,7 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
 
             Options modifyOptions = new Options();
 
-            modifyOptions.AssignAttribute("environment_dome_position", Float3.Origin); ;
+            modifyOptions.AssignAttribute("environment_dome_position", Float3.Origin);
             modifyOptions.AssignAttribute("environment_dome_orientation", Float3.YAxis);
             modifyOptions.AssignAttribute("environment_dome_radius", BackgroundDataModel.Radius);
             modifyOptions.AssignAttribute("environment_dome_mode", BackgroundDataModel.BackgroundType == BackgroundType.Sphere ? "sphere" : "hemisphere");

@@ -867,7 +867,7 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
                     break;
                 case TextureCoordinateGenerationEnum.Spherical:
                     functionCoordSource.AssignAttribute("projection_type", 6);
-                    texGenTransform = texGenTransform * Matrix34.Scale(0.5f) * Matrix34.RotationX((float)-Math.PI / 2.0f) * Matrix34.RotationZ((float)-Math.PI / 2.0f); ;
+                    texGenTransform = texGenTransform * Matrix34.Scale(0.5f) * Matrix34.RotationX((float)-Math.PI / 2.0f) * Matrix34.RotationZ((float)-Math.PI / 2.0f);
                     break;
                 case TextureCoordinateGenerationEnum.Radial:
                     return BuildUVSourceShader();
@@ -877,11 +877,11 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
                     break;
                 case TextureCoordinateGenerationEnum.CylindricalLegacy:
                     functionCoordSource.AssignAttribute("projection_type", 8);
-                    texGenTransform = texGenTransform * Matrix34.Scale(0.5f) * Matrix34.RotationX((float)-Math.PI / 2.0f) * Matrix34.RotationZ((float)-Math.PI / 2.0f); ;
+                    texGenTransform = texGenTransform * Matrix34.Scale(0.5f) * Matrix34.RotationX((float)-Math.PI / 2.0f) * Matrix34.RotationZ((float)-Math.PI / 2.0f);
                     break;
                 case TextureCoordinateGenerationEnum.Cylindrical:
                     functionCoordSource.AssignAttribute("projection_type", 8);
-                    texGenTransform = texGenTransform * Matrix34.RotationX((float)-Math.PI / 2.0f) * Matrix34.RotationZ((float)-Math.PI / 2.0f); ;
+                    texGenTransform = texGenTransform * Matrix34.RotationX((float)-Math.PI / 2.0f) * Matrix34.RotationZ((float)-Math.PI / 2.0f);
                     break;
                 default:
                     return BuildUVSourceShader();
