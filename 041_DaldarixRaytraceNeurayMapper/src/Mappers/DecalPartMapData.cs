@@ -311,7 +311,7 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
             // The box is two units wide on x and z in projection space, scaled by the lengths of
             // the a and c axes. Its depth on y is MaximumProjectionDepth times the length of b.
             // The lengths are read before Normalize, which discards the scale.
-            var extents = new Float3(-parentTransform.a.Magnitude(), (float)-DecalDataModel.MaximumProjectionDepth * parentTransform.b.Magnitude(), -parentTransform.c.Magnitude());
+            var extents = new Float3(-parentTransform.a.Magnitude(), -DecalDataModel.MaximumProjectionDepth * parentTransform.b.Magnitude(), -parentTransform.c.Magnitude());
             var bbox = new AxisAlignedBoundingBox(extents, -extents);
 
             // create transform for bounding box
@@ -413,7 +413,7 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
 
         private IMeshWrapper GetPartMesh()
         {
-            return (IMeshWrapper)(object)animationAssetAccessor.GetAsset(PartDataModel.InventoryPart);
+            return (IMeshWrapper)animationAssetAccessor.GetAsset(PartDataModel.InventoryPart);
         }
 
         // ReSharper disable once CSharpWarnings::CS0809
