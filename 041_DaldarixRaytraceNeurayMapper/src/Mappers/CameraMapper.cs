@@ -340,19 +340,19 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
             }
         }
 
-        private void StartMappingAimParentTransform(INotifyPropertyChanged obj)
+        private void StartMappingAimParentTransform(INotifyPropertyChanged aimParentTransform)
         {
-            if (obj != null)
+            if (aimParentTransform != null)
             {
-                obj.PropertyChanged += this.AimParentTransformPropertyChanged;
+                aimParentTransform.PropertyChanged += this.AimParentTransformPropertyChanged;
             }
         }
 
-        private void StopMappingAimParentTransform(INotifyPropertyChanged obj)
+        private void StopMappingAimParentTransform(INotifyPropertyChanged aimParentTransform)
         {
-            if (obj != null)
+            if (aimParentTransform != null)
             {
-                obj.PropertyChanged -= this.AimParentTransformPropertyChanged;
+                aimParentTransform.PropertyChanged -= this.AimParentTransformPropertyChanged;
             }
         }
 

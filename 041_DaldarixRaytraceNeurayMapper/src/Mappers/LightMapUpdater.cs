@@ -144,17 +144,17 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
             }
         }
 
-        private void StartMappingAimParentTransform(INotifyPropertyChanged obj)
+        private void StartMappingAimParentTransform(INotifyPropertyChanged aimParentTransform)
         {
             // A light may have no aim parent, so a null parent is ignored.
-            if (obj == null) return;
-            obj.PropertyChanged += AimParentTransformPropertyChanged;
+            if (aimParentTransform == null) return;
+            aimParentTransform.PropertyChanged += AimParentTransformPropertyChanged;
         }
 
-        private void StopMappingAimParentTransform(INotifyPropertyChanged obj)
+        private void StopMappingAimParentTransform(INotifyPropertyChanged aimParentTransform)
         {
-            if (obj == null) return;
-            obj.PropertyChanged -= AimParentTransformPropertyChanged;
+            if (aimParentTransform == null) return;
+            aimParentTransform.PropertyChanged -= AimParentTransformPropertyChanged;
         }
         #endregion
 
