@@ -764,7 +764,7 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
             //This inversion is something needed in the n2n app to replicate backward compatiblity from material work.
             //so of course I hacked in a change here for this backward compat.  I should consider redefining the files after a few more missteps...
 
-            float rotationMultiplier = rot / (2.0f * 3.1415926535897932384626f);
+            float rotationMultiplier = rot / (2.0f * (float)Math.PI);
             if (!isSunSky)
             {
                 // A quarter-turn offset is applied only to the image-based environment. For
