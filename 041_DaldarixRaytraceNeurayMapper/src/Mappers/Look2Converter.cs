@@ -212,12 +212,10 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
 			if (fresnel0Clamped >= 0.995f) fresnel0Clamped = 0.995f;
 			if (fresnel0Clamped < 0f) fresnel0Clamped = 0.0f;
 
-			var tmp = (Single)Math.Sqrt(fresnel0Clamped);
+			var sqrtFresnel0 = (Single)Math.Sqrt(fresnel0Clamped);
 			// Inverts F0 = ((n-1)/(n+1))^2, so n = (1+sqrt(F0))/(1-sqrt(F0)); for example F0 0.04
 			// gives sqrt 0.2 and an IOR of 1.2/0.8 = 1.5.
-			var ret = (1 + tmp) / (1 - tmp);
-
-			return ret;
+			return (1 + sqrtFresnel0) / (1 - sqrtFresnel0);
 		}
 
 		private static float ConvertSpecularExponentToReflGloss(Single exponent)
