@@ -61,9 +61,7 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
             {
                 string assetStorePath = (assetAccessor as ProjectAssetAccessor).GetAssetStorePath();
                 string assetFileName = $"{LightDataModel.AssetHandle.Guid}.ies";
-                string srcPath = Path.Combine(assetStorePath, assetFileName);
-
-                return srcPath;
+                return Path.Combine(assetStorePath, assetFileName);
             }
             return string.Empty;
         }

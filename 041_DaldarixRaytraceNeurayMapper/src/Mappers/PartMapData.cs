@@ -455,9 +455,7 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
 
         private InstanceTransform BuildOffsetTransform()
         {
-            InstanceTransform instTransform = new InstanceTransform() { Transform = PartInstanceDataModel.MeshOffset };
-
-            return instTransform;
+            return new InstanceTransform() { Transform = PartInstanceDataModel.MeshOffset };
         }
 
         private TriangleMesh BuildTriangleMesh()

@@ -296,9 +296,7 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Offline
 			var processesByName = Process.GetProcessesByName(GetOfflineRendererExecutableName());
 			// Reading MainModule of a process this one cannot access throws, and such a process is
 			// treated as not matching.
-			var any = processesByName.Any(pr => IsProcessAtPath(pr, GetOfflineRendererExecutablePath()));
-
-			return any;
+			return processesByName.Any(pr => IsProcessAtPath(pr, GetOfflineRendererExecutablePath()));
 		}
 
 		/// <summary>
