@@ -120,10 +120,10 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
         {
             // Falls back to the working directory when the assembly location has no directory
             // part.
-            var go = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) ?? ".";
+            var assemblyDirectory = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) ?? ".";
             if (!enableDisplacement)
             {
-                if (File.Exists(Path.Combine(go, "msl_shaders", file + "_nd.mdl")))
+                if (File.Exists(Path.Combine(assemblyDirectory, "msl_shaders", file + "_nd.mdl")))
                 {
                     log.DebugFormat("Optimization: Substituting non-displacement MDL for {0}.", file);
                     file += "_nd";
@@ -137,7 +137,7 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Mappers
             }
 
             graph.ShaderGraphDecl = $"mdl::{file}::{name}";
-            graph.SetSourceFile(go, $"{file}.mdl");
+            graph.SetSourceFile(assemblyDirectory, $"{file}.mdl");
         }
 
         private static MaterialImplInfo ConvertSubsurfaceToMaterial(SubsurfaceMaterial material, bool enableDisplacement)
