@@ -305,11 +305,9 @@ namespace Daldarix.Raytrace.Neuray.Mapper.Offline
 		public static bool IsOfflineRendererConsoleRunning()
 		{
 			var processesByName = Process.GetProcessesByName(GetOfflineRendererConsoleExecutableName());
-			var any = processesByName.Any(pr => Path.GetFullPath(pr.MainModule.FileName)
+			return processesByName.Any(pr => Path.GetFullPath(pr.MainModule.FileName)
 						.Equals(Path.GetFullPath(GetOfflineRendererConsoleExecutablePath()),
 						StringComparison.OrdinalIgnoreCase));
-
-			return any;
 		}
 	}
 
