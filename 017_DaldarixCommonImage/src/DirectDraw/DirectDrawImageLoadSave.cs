@@ -326,7 +326,7 @@ namespace Daldarix.Common.Image.DirectDraw
 			using (BinaryReader reader = new BinaryReader(input))
 			{
 				uint file_signature = reader.ReadUInt32();
-				if (file_signature != 0x20534444)
+				if (file_signature != FOURCC_DDS)
 					throw new FormatException("File does not appear to be a DDS image");
 				// read in header section
 				DdsHeader ddsHeader = new DdsHeader();
