@@ -14,7 +14,7 @@ namespace Daldarix.Common.Image
         /// <param name="image">The image to transform.</param>
         public static void FlipX(Daldarix.Exchange.Imaging.Types.Image image)
         {
-            // The same stride rule as FlipY applies: 8 bytes for RGBA16I and 4 for everything
+            // The same stride rule as FlipY applies: 8 bytes for ARGB16F and 4 for everything
             // else.
             int bytesPerPixel = 4;
             if (image.PrimaryImageBuffer.Format == ImageBufferFormat.ARGB16F)

@@ -14,7 +14,7 @@ namespace Daldarix.Common.Image
         /// <param name="image">The image to transform.</param>
         public static void FlipY(Daldarix.Exchange.Imaging.Types.Image image)
         {
-            // Every format except RGBA16I is treated as 4 bytes per pixel, so a 5-byte RGBEA40
+            // Every format except ARGB16F is treated as 4 bytes per pixel, so a 5-byte RGBEA8
             // buffer would be walked with the wrong stride.
             int bytesPerPixel = 4;
             if (image.PrimaryImageBuffer.Format == ImageBufferFormat.ARGB16F)

@@ -42,7 +42,7 @@ namespace Daldarix.Common.Image
                 }
 
                 // One bulk copy assumes the locked stride equals Width*4 and the bytes are already
-                // in the bitmap's channel order. RGBA16I is first narrowed to 8 bits per channel
+                // in the bitmap's channel order. ARGB16F is first narrowed to 8 bits per channel
                 // so the length fits.
                 Marshal.Copy(pixelData, 0, bitmapData.Scan0, pixelData.Length);
                 bitmapOut.UnlockBits(bitmapData);
@@ -128,7 +128,7 @@ namespace Daldarix.Common.Image
                 var imageBuffer = image.PrimaryImageBuffer;
 
                 int stride = imageBuffer.Width * 4;
-                // For RGBA32 this passes the buffer itself, with no copy or reordering, and labels
+                // For ARGB8 this passes the buffer itself, with no copy or reordering, and labels
                 // it Bgra32.
                 byte[] pixelData = GetARGB8PixelData(imageBuffer);
                 BitmapSource bitmapSource = BitmapSource.Create(imageBuffer.Width, imageBuffer.Height, dpi, dpi, PixelFormats.Bgra32, null, pixelData, stride);
@@ -155,7 +155,7 @@ namespace Daldarix.Common.Image
                 int scanLineSize = ((formatedBitmap.PixelWidth * formatedBitmap.Format.BitsPerPixel) + 7) / 8;
 
                 byte[] bitmapBytes = new byte[scanLineSize * formatedBitmap.PixelHeight];
-                // The copied bytes are in BGRA order but are tagged RGBA32, so channel order is as
+                // The copied bytes are in BGRA order but are tagged ARGB8, so channel order is as
                 // WPF supplies it.
                 formatedBitmap.CopyPixels(bitmapBytes, scanLineSize, 0);
 

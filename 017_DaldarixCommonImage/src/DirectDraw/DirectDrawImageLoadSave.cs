@@ -15,7 +15,7 @@ namespace Daldarix.Common.Image.DirectDraw
 	using Image = Daldarix.Exchange.Imaging.Types.Image;
 
 	/// <summary>
-	/// Loads return RGBA_8888 or RGB_S10E5_16 buffers.
+	/// Loads return ARGB8 or ARGB16F buffers.
 	/// </summary>
 	public static class DirectDrawImageLoadSave
 	{
@@ -613,7 +613,7 @@ namespace Daldarix.Common.Image.DirectDraw
 						// write pixel data
 						int newPixelPos = (y * (int)ddsHeader.m_width * 4) + (x * 4);
 						// Blue is stored first and alpha last. After its byte swap, the DXT path
-						// produces the same layout under RGBA_8888.
+						// produces the same layout under ARGB8.
 						newData[newPixelPos + 0] = (byte)blue;
 						newData[newPixelPos + 1] = (byte)green;
 						newData[newPixelPos + 2] = (byte)red;
