@@ -52,18 +52,18 @@ namespace Daldarix.Common.Image
 		public static byte[] ARGB16FToARGB8(byte[] pixelData, int width, int height)
 		{
 			byte[] data = new byte[width * height * 4];
-			int inutBufferIndex = 0;
+			int inputBufferIndex = 0;
 			int outputBufferIndex = 0;
 
 			for (var y = 0; y < height; y++)
 			{
 				for (var x = 0; x < width; x ++)
 				{
-					float r = BitConverterHalf.ToSingle(pixelData, inutBufferIndex + 0);
-					float g = BitConverterHalf.ToSingle(pixelData, inutBufferIndex + 2);
-					float b = BitConverterHalf.ToSingle(pixelData, inutBufferIndex + 4);
-					float a = BitConverterHalf.ToSingle(pixelData, inutBufferIndex + 6);
-					inutBufferIndex += 8;
+					float r = BitConverterHalf.ToSingle(pixelData, inputBufferIndex + 0);
+					float g = BitConverterHalf.ToSingle(pixelData, inputBufferIndex + 2);
+					float b = BitConverterHalf.ToSingle(pixelData, inputBufferIndex + 4);
+					float a = BitConverterHalf.ToSingle(pixelData, inputBufferIndex + 6);
+					inputBufferIndex += 8;
 					data[outputBufferIndex++] = ConvertFloatToByte(b);
 					data[outputBufferIndex++] = ConvertFloatToByte(g);
 					data[outputBufferIndex++] = ConvertFloatToByte(r);
@@ -79,18 +79,18 @@ namespace Daldarix.Common.Image
 		public static byte[] ARGB16FToBGRA8(byte[] pixelData, int width, int height)
 		{
 			byte[] data = new byte[width * height * 4];
-			int inutBufferIndex = 0;
+			int inputBufferIndex = 0;
 			int outputBufferIndex = 0;
 
 			for (var y = 0; y < height; y++)
 			{
 				for (var x = 0; x < width; x++)
 				{
-					float r = BitConverterHalf.ToSingle(pixelData, inutBufferIndex + 0);
-					float g = BitConverterHalf.ToSingle(pixelData, inutBufferIndex + 2);
-					float b = BitConverterHalf.ToSingle(pixelData, inutBufferIndex + 4);
-					float a = BitConverterHalf.ToSingle(pixelData, inutBufferIndex + 6);
-					inutBufferIndex += 8;
+					float r = BitConverterHalf.ToSingle(pixelData, inputBufferIndex + 0);
+					float g = BitConverterHalf.ToSingle(pixelData, inputBufferIndex + 2);
+					float b = BitConverterHalf.ToSingle(pixelData, inputBufferIndex + 4);
+					float a = BitConverterHalf.ToSingle(pixelData, inputBufferIndex + 6);
+					inputBufferIndex += 8;
 					data[outputBufferIndex++] = ConvertFloatToByte(a);
 					data[outputBufferIndex++] = ConvertFloatToByte(b);
 					data[outputBufferIndex++] = ConvertFloatToByte(g);
@@ -106,18 +106,18 @@ namespace Daldarix.Common.Image
 		public static byte[] ARGB16FToABGR8(byte[] pixelData, int width, int height)
 		{
 			byte[] data = new byte[width * height * 4];
-			int inutBufferIndex = 0;
+			int inputBufferIndex = 0;
 			int outputBufferIndex = 0;
 
 			for (var y = 0; y < height; y++)
 			{
 				for (var x = 0; x < width; x++)
 				{
-					float r = BitConverterHalf.ToSingle(pixelData, inutBufferIndex + 0);
-					float g = BitConverterHalf.ToSingle(pixelData, inutBufferIndex + 2);
-					float b = BitConverterHalf.ToSingle(pixelData, inutBufferIndex + 4);
-					float a = BitConverterHalf.ToSingle(pixelData, inutBufferIndex + 6);
-					inutBufferIndex += 8;
+					float r = BitConverterHalf.ToSingle(pixelData, inputBufferIndex + 0);
+					float g = BitConverterHalf.ToSingle(pixelData, inputBufferIndex + 2);
+					float b = BitConverterHalf.ToSingle(pixelData, inputBufferIndex + 4);
+					float a = BitConverterHalf.ToSingle(pixelData, inputBufferIndex + 6);
+					inputBufferIndex += 8;
 					data[outputBufferIndex++] = ConvertFloatToByte(r);
 					data[outputBufferIndex++] = ConvertFloatToByte(g);
 					data[outputBufferIndex++] = ConvertFloatToByte(b);
@@ -135,17 +135,17 @@ namespace Daldarix.Common.Image
 		public static byte[] ARGB8ToARGB16F(byte[] pixelData, int width, int height)
 		{
 			byte[] data = new byte[width * height * 8];
-			int inutBufferIndex = 0;
+			int inputBufferIndex = 0;
 			int outputBufferIndex = 0;
 
 			for (var y = 0; y < height; y++)
 			{
 				for (var x = 0; x < width; x++)
 				{
-					float a = ConvertByteToFloat(pixelData[inutBufferIndex++]);
-					float r = ConvertByteToFloat(pixelData[inutBufferIndex++]);
-					float g = ConvertByteToFloat(pixelData[inutBufferIndex++]);
-					float b = ConvertByteToFloat(pixelData[inutBufferIndex++]);
+					float a = ConvertByteToFloat(pixelData[inputBufferIndex++]);
+					float r = ConvertByteToFloat(pixelData[inputBufferIndex++]);
+					float g = ConvertByteToFloat(pixelData[inputBufferIndex++]);
+					float b = ConvertByteToFloat(pixelData[inputBufferIndex++]);
 
 					// do some gamma correction
 					var a2 = GetToneMappedValue(a);
