@@ -73,13 +73,13 @@ namespace Daldarix.Common.Image
 		/// <returns>White balance</returns>
 		public static SpheronWhiteBalance ParseWhiteBalanceFile(string filename)
 		{
-			SpheronWhiteBalance whitebalsance;
+			SpheronWhiteBalance whitebalance;
 			// The file is closed after parsing, even if parsing throws.
 			using (var fileStream = File.Open(filename, FileMode.Open, FileAccess.Read))
 			{
-				whitebalsance = ParseWhiteBalanceStream(fileStream);
+				whitebalance = ParseWhiteBalanceStream(fileStream);
 			}
-			return whitebalsance;
+			return whitebalance;
 		}
 	}
 }
