@@ -30,12 +30,12 @@ namespace Daldarix.Common.Image
             // Columns are swapped in pairs. With an odd width the middle column is untouched.
             for (int x = 0; x < wt / 2; x++)
             {
-                int txes = wt - x - 1;
+                int mirroredX = wt - x - 1;
                 for (int y = 0; y < ht; y++)
                 {
                     Array.Copy(image.PrimaryImageBuffer.PixelData, (y * wt + x) * bytesPerPixel, scanBuf, 0, bytesPerPixel);
-                    Array.Copy(image.PrimaryImageBuffer.PixelData, (y * wt + txes) * bytesPerPixel, image.PrimaryImageBuffer.PixelData, (y * wt + x) * bytesPerPixel, bytesPerPixel);
-                    Array.Copy(scanBuf, 0, image.PrimaryImageBuffer.PixelData, (y * wt + txes) * bytesPerPixel, bytesPerPixel);
+                    Array.Copy(image.PrimaryImageBuffer.PixelData, (y * wt + mirroredX) * bytesPerPixel, image.PrimaryImageBuffer.PixelData, (y * wt + x) * bytesPerPixel, bytesPerPixel);
+                    Array.Copy(scanBuf, 0, image.PrimaryImageBuffer.PixelData, (y * wt + mirroredX) * bytesPerPixel, bytesPerPixel);
                 }
             }
         }
