@@ -27,13 +27,13 @@ namespace Daldarix.Common.Image
             Int2 sz = new Int2(tr.x - bl.x, tr.y - bl.y);
             var pixelCount = (long)sz.X * (long)sz.Y;
 
-            Parallel.For(0, pixelCount, wl
+            Parallel.For(0, pixelCount, pixelIndex
                 =>
                 {
                     // The linear index is split column-major: x = index / height and y = index %
                     // height within the rectangle.
-                    var x = bl.x + (int)wl / sz.Y;
-                    var y = bl.y + (int)wl % sz.Y;
+                    var x = bl.x + (int)pixelIndex / sz.Y;
+                    var y = bl.y + (int)pixelIndex % sz.Y;
 
                     var pixel = PixelAccessor.GetPixel(buffer, x, y);
                     var outPixel = operation(pixel);
