@@ -345,7 +345,7 @@ namespace Daldarix.Common.Image
             SaveImage(image, filename, compressionQuality, progressState, DefaultDPI);
         }
 
-        public void SaveImage(Exchange.Imaging.Types.Image image, string filename, float compressionQuality, IProgressState progressState, int printDPI=96, BitmapMetadata metadata = null)
+        public void SaveImage(Exchange.Imaging.Types.Image image, string filename, float compressionQuality, IProgressState progressState, int printDPI=DefaultDPI, BitmapMetadata metadata = null)
         {
             progressState = progressState ?? new DummyProgressState();
 
@@ -586,7 +586,7 @@ namespace Daldarix.Common.Image
                 return bitmapSourceToImageTranslator.Translate(bitmapImage, new DummyProgressState(), DefaultDPI);
             }
 
-            public void Save(string filename, Exchange.Imaging.Types.Image image, int formatIndex, ProgressReportDelegate progressReportDelegate, int printDPI = 96, BitmapMetadata metadata = null)
+            public void Save(string filename, Exchange.Imaging.Types.Image image, int formatIndex, ProgressReportDelegate progressReportDelegate, int printDPI = DefaultDPI, BitmapMetadata metadata = null)
             {
                 if (formatIndex != 0)
                 {
