@@ -163,7 +163,7 @@ namespace Daldarix.Common.Image
 
             // ppvBits is passed by value as Zero, so the pixel pointer is not returned to the
             // caller.
-            IntPtr newDib = NativeMethods.CreateDIBSection(hDCScreen, ref bitmapInfo, 0, ppvBits, IntPtr.Zero, (int)0);
+            IntPtr newDib = NativeMethods.CreateDIBSection(hDCScreen, ref bitmapInfo, 0, ppvBits, IntPtr.Zero, 0);
             if(!newDib.Equals(IntPtr.Zero))
             { 
                 IntPtr hDestDc = NativeMethods.CreateCompatibleDC(hDCScreen);
