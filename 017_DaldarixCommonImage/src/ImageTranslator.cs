@@ -131,9 +131,7 @@ namespace Daldarix.Common.Image
                 // For ARGB8 this passes the buffer itself, with no copy or reordering, and labels
                 // it Bgra32.
                 byte[] pixelData = GetARGB8PixelData(imageBuffer);
-                BitmapSource bitmapSource = BitmapSource.Create(imageBuffer.Width, imageBuffer.Height, dpi, dpi, PixelFormats.Bgra32, null, pixelData, stride);
-
-                return bitmapSource;
+                return BitmapSource.Create(imageBuffer.Width, imageBuffer.Height, dpi, dpi, PixelFormats.Bgra32, null, pixelData, stride);
             }
         }
 
@@ -167,8 +165,7 @@ namespace Daldarix.Common.Image
                     PixelData = bitmapBytes,
                 };
 
-                Daldarix.Exchange.Imaging.Types.Image image = new Daldarix.Exchange.Imaging.Types.Image() { PrimaryImageBuffer = imageBuffer };
-                return image;
+                return new Daldarix.Exchange.Imaging.Types.Image() { PrimaryImageBuffer = imageBuffer };
             }
         }
 
@@ -223,9 +220,7 @@ namespace Daldarix.Common.Image
                 int stride = imageBuffer.Width * 4;
                 byte[] pixelData = GetARGB8PixelData(imageBuffer);
                 // Bgr32 ignores the fourth byte, so the result is opaque whatever the alpha.
-                BitmapSource bitmapSource = BitmapSource.Create(imageBuffer.Width, imageBuffer.Height, dpi, dpi, PixelFormats.Bgr32, null, pixelData, stride);
-
-                return bitmapSource;
+                return BitmapSource.Create(imageBuffer.Width, imageBuffer.Height, dpi, dpi, PixelFormats.Bgr32, null, pixelData, stride);
             }
         }
 
@@ -256,8 +251,7 @@ namespace Daldarix.Common.Image
                     PixelData = bitmapBytes,
                 };
 
-                Daldarix.Exchange.Imaging.Types.Image image = new Daldarix.Exchange.Imaging.Types.Image() { PrimaryImageBuffer = imageBuffer };
-                return image;
+                return new Daldarix.Exchange.Imaging.Types.Image() { PrimaryImageBuffer = imageBuffer };
             }
         }
 
