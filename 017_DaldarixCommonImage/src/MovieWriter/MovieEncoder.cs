@@ -7,7 +7,6 @@ using FileHelpers = Daldarix.Common.Base.General.FileHelpers;
 using LongFile = Daldarix.Common.Base.General.LongFile;
 using LongDirectory = Daldarix.Common.Base.General.LongDirectory;
 using Path = System.IO.Path;
-using SrpIO = System.IO;
 using Daldarix.Common.Base.Diagnostics;
 using Daldarix.MetadataInjector.Models.Atoms.UuidExtensions;
 using static Daldarix.MetadataInjector.Models.Atoms.UuidExtensions.SphericalUuidExtension;
