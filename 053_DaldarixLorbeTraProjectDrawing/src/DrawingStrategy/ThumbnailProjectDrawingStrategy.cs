@@ -168,12 +168,12 @@ private void HandleThumbnailObject(IDrawingPass drawingPass, IBaseDataModel data
                 // material and an empty texture set, so they show shape only.
                 if (WipeMaterialsOnModels)
                 {
-                    MatteMaterial materialOverride2 = new MatteMaterial
+                    MatteMaterial whiteMatteMaterial = new MatteMaterial
                     {
                         DiffuseColor = Color3F.White
                     };
 
-                    drawingPass.DrawingState.MaterialOverride = materialOverride2;
+                    drawingPass.DrawingState.MaterialOverride = whiteMatteMaterial;
                     drawingPass.DrawingState.MaterialOverrideTextureSet = new TextureSet();
                 }
 
@@ -206,19 +206,19 @@ private void HandleThumbnailObject(IDrawingPass drawingPass, IBaseDataModel data
 
                 if (WipeMaterialsOnModels)
                 {
-                    MatteMaterial materialOverride2 = new MatteMaterial
+                    MatteMaterial whiteMatteMaterial = new MatteMaterial
                     {
                         DiffuseColor = Color3F.White
                     };
-                    drawingPass.DrawingState.MaterialOverride = materialOverride2;
+                    drawingPass.DrawingState.MaterialOverride = whiteMatteMaterial;
                     drawingPass.DrawingState.MaterialOverrideTextureSet = new TextureSet();
                 }
 
                 // Each model goes through the same per-model path, including its own save and
                 // restore of the override.
-                foreach (IModelInstanceDataModel models in (dataModel as IModelSetDataModel).Models)
+                foreach (IModelInstanceDataModel model in (dataModel as IModelSetDataModel).Models)
                 {
-                    HandleThumbnailObject(drawingPass, models);
+                    HandleThumbnailObject(drawingPass, model);
                 }
 
                 if (WipeMaterialsOnModels)
@@ -368,13 +368,13 @@ private void HandleThumbnailObject(IDrawingPass drawingPass, IBaseDataModel data
                 }
                 else if (dataModel is IDecalDataModel)
                 {
-                    IDecalDataModel itmaterial = dataModel as IDecalDataModel;
-                    IInventoryTextureDataModel texture = itmaterial.Texture;
+                    IDecalDataModel decal = dataModel as IDecalDataModel;
+                    IInventoryTextureDataModel texture = decal.Texture;
                     // A decal or plate with no texture adds nothing to the draw list, so its
                     // bounding sphere is empty.
                     if (texture != null)
                     {
-                        HandleTextureThumbnail(drawingPass, texture, itmaterial.TextureOperations);
+                        HandleTextureThumbnail(drawingPass, texture, decal.TextureOperations);
                     }
                 }
                 else if (dataModel is IInventoryTextureDataModel)
@@ -383,18 +383,18 @@ private void HandleThumbnailObject(IDrawingPass drawingPass, IBaseDataModel data
                 }
                 else if (dataModel is IBackgroundPlateDataModel)
                 {
-                    IInventoryTextureDataModel texture2 = (dataModel as IBackgroundPlateDataModel).Texture;
-                    if (texture2 != null)
+                    IInventoryTextureDataModel texture = (dataModel as IBackgroundPlateDataModel).Texture;
+                    if (texture != null)
                     {
-                        HandleTextureThumbnail(drawingPass, texture2, (dataModel as IBackgroundPlateDataModel).TextureOperations);
+                        HandleTextureThumbnail(drawingPass, texture, (dataModel as IBackgroundPlateDataModel).TextureOperations);
                     }
                 }
                 else if (dataModel is IForegroundPlateDataModel)
                 {
-                    IInventoryTextureDataModel texture3 = (dataModel as IForegroundPlateDataModel).Texture;
-                    if (texture3 != null)
+                    IInventoryTextureDataModel texture = (dataModel as IForegroundPlateDataModel).Texture;
+                    if (texture != null)
                     {
-                        HandleTextureThumbnail(drawingPass, texture3, (dataModel as IForegroundPlateDataModel).TextureOperations);
+                        HandleTextureThumbnail(drawingPass, texture, (dataModel as IForegroundPlateDataModel).TextureOperations);
                     }
                 }
                 else if (dataModel is IBackgroundDataModel)
@@ -407,16 +407,16 @@ private void HandleThumbnailObject(IDrawingPass drawingPass, IBaseDataModel data
         private void HandleTextureThumbnail(IDrawingPass drawingPass, IInventoryTextureDataModel itn, TextureOperations operationsOverride)
         {
             TextureUsageSet textureUsageSet = new TextureUsageSet();
-            TextureOperations o;
+            TextureOperations textureOperations;
             if (operationsOverride == null)
             {
-                o = itn.TextureOperations;
+                textureOperations = itn.TextureOperations;
             }
             else
             {
                 // When the decal or plate has its own texture operations, they are combined with
                 // the texture's own operations. Otherwise only the texture's operations are used.
-                o = TextureOperations.CombineTextureOperations(itn.TextureOperations, operationsOverride);
+                textureOperations = TextureOperations.CombineTextureOperations(itn.TextureOperations, operationsOverride);
             }
 
             // A texture thumbnail always clears to black, replacing the dark grey set in
@@ -424,34 +424,34 @@ private void HandleThumbnailObject(IDrawingPass drawingPass, IBaseDataModel data
             drawingPass.DrawingTarget.ClearColor = Color4.Black;
             ITextureWrapper textureWrapper = AssetAccessor.GetAsset(itn) as ITextureWrapper;
             textureUsageSet.DiffuseSurfaceMap = new AssetTextureWrapperUsage(deviceAdapterContext.TextureAssetStorage);
-            (textureUsageSet.DiffuseSurfaceMap as IAssetTextureWrapperUsage).Initialize(textureWrapper, o, itn.TextureSettings);
+            (textureUsageSet.DiffuseSurfaceMap as IAssetTextureWrapperUsage).Initialize(textureWrapper, textureOperations, itn.TextureSettings);
             Drawable drawable = new Drawable();
             drawable.Material = toolkit.WhiteMaterial;
             drawable.MeshWrapper = toolkit.ScreenQuad;
             drawable.TextureUsageSet = textureUsageSet;
-            float num = 1f;
+            float aspectRatio = 1f;
             if (textureWrapper != null && textureWrapper.IsUsableTexture())
             {
                 Int2 resolution = textureWrapper.Resolution;
-                // num is the aspect ratio, width over height. An unusable or missing texture
+                // aspectRatio is width over height. An unusable or missing texture
                 // leaves it at 1, which gives a square quad.
-                num = (float)resolution.x / (float)resolution.y;
+                aspectRatio = (float)resolution.x / (float)resolution.y;
             }
 
-            Matrix34 worldMatrix3 = Matrix34.Identity;
+            Matrix34 worldMatrix = Matrix34.Identity;
             // The quad is shrunk on its shorter side so the texture keeps its proportions inside
-            // the square thumbnail. A 200x100 image gives num 2, so Y is scaled to 0.5. A 100x200
-            // image gives num 0.5, so X is scaled to 0.5.
-            if (num > 1f)
+            // the square thumbnail. A 200x100 image gives aspectRatio 2, so Y is scaled to 0.5. A 100x200
+            // image gives aspectRatio 0.5, so X is scaled to 0.5.
+            if (aspectRatio > 1f)
             {
-                worldMatrix3.b.Y = 1f / num;
+                worldMatrix.b.Y = 1f / aspectRatio;
             }
             else
             {
-                worldMatrix3.a.X = num;
+                worldMatrix.a.X = aspectRatio;
             }
 
-            drawable.WorldMatrix = worldMatrix3;
+            drawable.WorldMatrix = worldMatrix;
             // The quad goes into the two-dimensional sub-list, so it is drawn in screen space and
             // is not affected by the perspective camera set up later.
             drawingPass.DrawList.AddDrawable(drawable, null, DrawableSubListCategories.TwoDimensional);
