@@ -129,8 +129,7 @@ namespace Daldarix.LorbeTra.ProjectDrawing.Manage
                 context.DrawingSettings = drawingSettings;
             }
 
-            var result = drawingManager.PickObject(context, pickTarget, drawControl.GetPixelPosition(mousePosition), null, allowClosestPicked, progressState);
-            return result;
+            return drawingManager.PickObject(context, pickTarget, drawControl.GetPixelPosition(mousePosition), null, allowClosestPicked, progressState);
         }
 
         public int PickFace(ISimpleCurrents currents, IAssetAccessor assetAccessor, IDrawControl drawControl, Point mousePosition, PickTarget pickTarget, IPartInstanceDataModel part, bool allowClosestPicked, DrawingSettings drawingSettings, List<IBaseDataModel> ignoreNodes, IProgressState progressState)
@@ -151,8 +150,7 @@ namespace Daldarix.LorbeTra.ProjectDrawing.Manage
                 context.DrawingSettings = drawingSettings;
             }
 
-            var result = drawingManager.PickFace(context, pickTarget, drawControl.GetPixelPosition(mousePosition), part, null, allowClosestPicked, progressState);
-            return result;
+            return drawingManager.PickFace(context, pickTarget, drawControl.GetPixelPosition(mousePosition), part, null, allowClosestPicked, progressState);
         }
 
         public ICollection<IPickable> PickNodes(ISimpleCurrents currents, IAssetAccessor assetAccessor, IDrawControl drawControl, Point mouseMin, Point mouseMax, PickTarget pickTarget, DrawingSettings drawingSettings, IProgressState progressState)
@@ -176,8 +174,7 @@ namespace Daldarix.LorbeTra.ProjectDrawing.Manage
 
             // The two corners are converted separately to pixel positions; their order is passed
             // through unchanged.
-            var results = drawingManager.PickObjectRange(context, pickTarget, drawControl.GetPixelPosition(mouseMin), drawControl.GetPixelPosition(mouseMax), null, progressState);
-            return results;
+            return drawingManager.PickObjectRange(context, pickTarget, drawControl.GetPixelPosition(mouseMin), drawControl.GetPixelPosition(mouseMax), null, progressState);
         }
 
         public ICollection<IPickable> PickNodesWithDepthPeeling(ISimpleCurrents currents, IAssetAccessor assetAccessor, IDrawControl drawControl, Point mouseMin, Point mouseMax, PickTarget pickTarget, DrawingSettings drawingSettings, IProgressState progressState)
@@ -201,8 +198,7 @@ namespace Daldarix.LorbeTra.ProjectDrawing.Manage
 
             // Same rectangle pick as PickNodes, but through depth peeling, so nodes hidden behind
             // nearer ones can also be returned.
-            var results = drawingManager.PickObjectRangeWithDepthPeeling(context, pickTarget, drawControl.GetPixelPosition(mouseMin), drawControl.GetPixelPosition(mouseMax), null, progressState);
-            return results;
+            return drawingManager.PickObjectRangeWithDepthPeeling(context, pickTarget, drawControl.GetPixelPosition(mouseMin), drawControl.GetPixelPosition(mouseMax), null, progressState);
         }
 
         public ICollection<int> PickFaces(ISimpleCurrents currents, IAssetAccessor assetAccessor, IDrawControl drawControl, Point mouseMin, Point mouseMax, PickTarget pickTarget, IPartInstanceDataModel part, DrawingSettings drawingSettings, IProgressState progressState)
@@ -220,8 +216,7 @@ namespace Daldarix.LorbeTra.ProjectDrawing.Manage
                 context.DrawingSettings = drawingSettings;
             }
 
-            var results = drawingManager.PickFaceRange(context, pickTarget, part, drawControl.GetPixelPosition(mouseMin), drawControl.GetPixelPosition(mouseMax), null, progressState);
-            return results;
+            return drawingManager.PickFaceRange(context, pickTarget, part, drawControl.GetPixelPosition(mouseMin), drawControl.GetPixelPosition(mouseMax), null, progressState);
         }
 
         public ICollection<int> PickFacesCircle(ISimpleCurrents currents, IAssetAccessor assetAccessor, IDrawControl drawControl, Point mouseMin, Point mouseMax, PickTarget pickTarget, IPartInstanceDataModel part, DrawingSettings drawingSettings, IProgressState progressState)
@@ -241,8 +236,7 @@ namespace Daldarix.LorbeTra.ProjectDrawing.Manage
 
             // The two points are passed through as the bounds of a circular region instead of a
             // rectangle.
-            var results = drawingManager.PickFaceCircleRange(context, pickTarget, part, drawControl.GetPixelPosition(mouseMin), drawControl.GetPixelPosition(mouseMax), null, progressState);
-            return results;
+            return drawingManager.PickFaceCircleRange(context, pickTarget, part, drawControl.GetPixelPosition(mouseMin), drawControl.GetPixelPosition(mouseMax), null, progressState);
         }
 
         public Float3 PickPosition(ISimpleCurrents currents, IAssetAccessor assetAccessor, IDrawControl drawControl, Point mousePosition, List<IBaseDataModel> ignoreNodes, IProgressState progressState, out bool hitSomething)
@@ -294,9 +288,7 @@ namespace Daldarix.LorbeTra.ProjectDrawing.Manage
             context.DrawIntoDrawControlWithoutDisplaying(drawControl);
             context.DrawingStrategy = drawingStrategy;
 
-            var pos = drawingManager.PickNormal(context, null, drawControl.GetPixelPosition(mousePosition), progressState, out hitSomething);
-
-            return pos;
+            return drawingManager.PickNormal(context, null, drawControl.GetPixelPosition(mousePosition), progressState, out hitSomething);
         }
 
         public PickData Pick(ISimpleCurrents currents, IAssetAccessor assetAccessor, IDrawControl drawControl, Point mousePosition, IProgressState progressState)
@@ -358,8 +350,7 @@ namespace Daldarix.LorbeTra.ProjectDrawing.Manage
 
             // Passes false here and true for node thumbnails; the flag's effect is decided by the
             // drawing manager.
-            var result = drawingManager.DrawFrameIntoBitmapImage(context, false, progressState);
-            return result;
+            return drawingManager.DrawFrameIntoBitmapImage(context, false, progressState);
         }
 
         public BitmapImage DrawNodeThumbnail(IBaseDataModel dataModel, IAssetAccessor assetAccessor, Size size, ISimpleCurrents simpleCurrents, IProgressState progressState)
@@ -401,8 +392,7 @@ namespace Daldarix.LorbeTra.ProjectDrawing.Manage
             context.DrawingSettings.ShowWorldAxes = false;
             context.DrawingSettings.ShowSelections = false;
 
-            var result = drawingManager.DrawFrameIntoBitmapImage(context, true, progressState);
-            return result;
+            return drawingManager.DrawFrameIntoBitmapImage(context, true, progressState);
         }
     }
 }
