@@ -91,34 +91,34 @@ namespace Daldarix.LorbeTra.ProjectDrawing.DrawingStrategy.StrategyComponents
             }
             else if (lightDataModel.LightType == Common.Project.Base.LightTypes.Spot)
             {
-                Matrix34 world2 = lightDataModel.GetAimTargetMatrixWithMotionOffset(strategy.MotionBlurSampleTime); 
+                Matrix34 aimTargetMatrix = lightDataModel.GetAimTargetMatrixWithMotionOffset(strategy.MotionBlurSampleTime); 
                 lightData.LightType = Drawing.Shader.Base.LightType.Spot;
-                lightData.LightFocus = world2.d;
+                lightData.LightFocus = aimTargetMatrix.d;
                 lightData.LightPosition = world.d;
                 // The direction points from the light toward its aim target. If the target sits on
                 // the light, the direction comes from normalizing a zero vector.
-                lightData.LightDirection = (world2.d - world.d).Normalize();
+                lightData.LightDirection = (aimTargetMatrix.d - world.d).Normalize();
                 lightData.SpotLightMinAngle = lightDataModel.SpotLightMinAngle;
                 lightData.SpotLightMaxAngle = lightDataModel.SpotLightMaxAngle;
             }
             else if ((lightDataModel.LightType == Common.Project.Base.LightTypes.Area && lightDataModel.AreaLightShape == Common.Project.Base.AreaLightShapes.Rectangle) ||
                 lightDataModel.LightType == Common.Project.Base.LightTypes.Area)
             {
-                Matrix34 world2 = lightDataModel.GetAimTargetMatrixWithMotionOffset(strategy.MotionBlurSampleTime);
+                Matrix34 aimTargetMatrix = lightDataModel.GetAimTargetMatrixWithMotionOffset(strategy.MotionBlurSampleTime);
                 lightData.LightType = Drawing.Shader.Base.LightType.Rectangle;
                 lightData.LightPosition = world.d;
-                lightData.LightDirection = (world2.d - world.d).Normalize();
+                lightData.LightDirection = (aimTargetMatrix.d - world.d).Normalize();
             }
             else if (lightDataModel.LightType == Common.Project.Base.LightTypes.Area && lightDataModel.AreaLightShape == Common.Project.Base.AreaLightShapes.Disc)
             {
-                Matrix34 world2 = lightDataModel.GetAimTargetMatrixWithMotionOffset(strategy.MotionBlurSampleTime);
+                Matrix34 aimTargetMatrix = lightDataModel.GetAimTargetMatrixWithMotionOffset(strategy.MotionBlurSampleTime);
                 lightData.LightType = Drawing.Shader.Base.LightType.Disc;
                 lightData.LightPosition = world.d;
-                lightData.LightDirection = (world2.d - world.d).Normalize();
+                lightData.LightDirection = (aimTargetMatrix.d - world.d).Normalize();
             }
             else if (lightDataModel.LightType == Common.Project.Base.LightTypes.Area && lightDataModel.AreaLightShape == Common.Project.Base.AreaLightShapes.Cylinder)
             {
-                Matrix34 world2 = lightDataModel.GetAimTargetMatrixWithMotionOffset(strategy.MotionBlurSampleTime);
+                Matrix34 aimTargetMatrix = lightDataModel.GetAimTargetMatrixWithMotionOffset(strategy.MotionBlurSampleTime);
 
                 lightData.LightType = Drawing.Shader.Base.LightType.Cylinder;
                 lightData.LightPosition = world.d;
