@@ -98,10 +98,10 @@ namespace Daldarix.LorbeTra.ProjectDrawing.DrawingStrategy.StrategyComponents
                     Matrix34 scaleMatrix = Matrix34.Scale(ratio * adjustedScale);
                     
                     Matrix34 final = scaleMatrix * scaleRadius * matrix;
-                    Common.Graphics.Material.ColorMaterial mat2 = new Common.Graphics.Material.ColorMaterial();
-                    mat2.Color = new Color4F(1, 1, 1, 0.2f);
+                    Common.Graphics.Material.ColorMaterial coneMaterial = new Common.Graphics.Material.ColorMaterial();
+                    coneMaterial.Color = new Color4F(1, 1, 1, 0.2f);
 
-                    pass.DrawList.AddDrawable(mat2, toolkit.LightConeMesh, final,
+                    pass.DrawList.AddDrawable(coneMaterial, toolkit.LightConeMesh, final,
                         new LightPickable { Data = light }, null, false, Guid.Empty, Guid.Empty,
                         neutralState);
                 }
