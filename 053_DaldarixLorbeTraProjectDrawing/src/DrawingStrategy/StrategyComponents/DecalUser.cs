@@ -393,11 +393,11 @@ namespace Daldarix.LorbeTra.ProjectDrawing.DrawingStrategy.StrategyComponents
 				// Adds a mirrored copy so the decal also shows on the flipped half of a forced
 				// symmetric mesh.
 				Matrix34 flipMatrix = drawable.MeshWrapper.ForcedSymmetricPlane.BuildFlipMatrix();
-				Drawable drawable2 = (Drawable) drawable.Clone();
-				drawable2.WorldMatrix =  flipMatrix * drawable2.WorldMatrix;
-				drawable2.PartLocalMatrix = flipMatrix * drawable2.PartLocalMatrix;
-				drawable2.IsSymmetriedPart = true;
-				drawingPass.DrawList.AddDrawable(drawable2, decalPickable, category);
+				Drawable mirroredDrawable = (Drawable) drawable.Clone();
+				mirroredDrawable.WorldMatrix =  flipMatrix * mirroredDrawable.WorldMatrix;
+				mirroredDrawable.PartLocalMatrix = flipMatrix * mirroredDrawable.PartLocalMatrix;
+				mirroredDrawable.IsSymmetriedPart = true;
+				drawingPass.DrawList.AddDrawable(mirroredDrawable, decalPickable, category);
 			}
 	        return drawable.WorldMatrix;
 		}
