@@ -365,19 +365,19 @@ namespace Daldarix.LorbeTra.ProjectDrawing.DrawingStrategy.StrategyComponents
                 minZ = Math.Min(minZ, corner.Z);
                 maxZ = Math.Max(maxZ, corner.Z);
             }
-            var width1 = (maxX - minX);
-            var length1 = (maxZ - minZ);
+            var width = (maxX - minX);
+            var length = (maxZ - minZ);
 
             Matrix34 size = Matrix34.Identity;
             // The ground shadow scale uses X for width and its Y component for depth along Z, both
             // shrunk by the height factor.
-            size.a.X = width1 * model.GroundShadowScale.X / shadowFactor;
-            size.c.Z = length1 * model.GroundShadowScale.Y / shadowFactor;
-            Matrix34 mat1 = Matrix34.Multiply(size, rotMat);
-            mat1.d = worldBox.GetCenter();
+            size.a.X = width * model.GroundShadowScale.X / shadowFactor;
+            size.c.Z = length * model.GroundShadowScale.Y / shadowFactor;
+            Matrix34 shadowMatrix = Matrix34.Multiply(size, rotMat);
+            shadowMatrix.d = worldBox.GetCenter();
             // The quad is lifted just above Y=0 so that it does not z-fight with a ground plane at
             // zero.
-            mat1.d.Y = 0.02f;
+            shadowMatrix.d.Y = 0.02f;
 
             TextureSet texSet = new TextureSet
             {
@@ -400,7 +400,7 @@ namespace Daldarix.LorbeTra.ProjectDrawing.DrawingStrategy.StrategyComponents
             DrawState dsGround = new DrawState();
             dsGround.EnableDepthWrite = false;
 
-            pass.DrawList.AddDrawable(toolkit.ColorMaterial, toolkit.FlatSquare, mat1, null, textArgs, false, Guid.Empty, Guid.Empty, dsGround,
+            pass.DrawList.AddDrawable(toolkit.ColorMaterial, toolkit.FlatSquare, shadowMatrix, null, textArgs, false, Guid.Empty, Guid.Empty, dsGround,
                 DrawableSubListCategories.GetTransparencySubListCategory(TransparencySortingOrder.SystemFirst));
         }
 
