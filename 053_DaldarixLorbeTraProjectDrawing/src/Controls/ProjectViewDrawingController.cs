@@ -244,8 +244,8 @@ namespace Daldarix.LorbeTra.ProjectDrawing.Controls
 					{
 						// Maps the viewport centre from 0..1 to -1..1. Example: X=0.5, Y=0,
 						// W=H=0.5 gives centre (0.75,0.25) and shift (0.5,-0.5).
-						Float2 value = new Float2(viewportTarget.X, viewportTarget.Y) + new Float2(viewportTarget.Width / 2.0, viewportTarget.Height / 2.0);
-						baseFrameContext.DrawingSettings.TilingShiftCenter = value * 2f - new Float2(1f, 1f);
+						Float2 viewportCenter = new Float2(viewportTarget.X, viewportTarget.Y) + new Float2(viewportTarget.Width / 2.0, viewportTarget.Height / 2.0);
+						baseFrameContext.DrawingSettings.TilingShiftCenter = viewportCenter * 2f - new Float2(1f, 1f);
 						baseFrameContext.DrawingSettings.TilingShiftCrop = new Float2(viewportTarget.Width, viewportTarget.Height);
 						// Tiling is enabled only when the viewport does not cover the full width
 						// and height.
