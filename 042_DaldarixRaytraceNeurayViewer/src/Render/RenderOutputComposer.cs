@@ -66,41 +66,41 @@ namespace Daldarix.Raytrace.Neuray.Viewer.Render
 					{
 						// Slot index is taken before the counter advances; the counter ends as the
 						// total layer count and trims the list afterwards.
-						int mergedImageIndex2 = mergedImageIndex;
+						int slotIndex = mergedImageIndex;
 						mergedImageIndex++;
 
-						while (ComposedPixelData.Count <= mergedImageIndex2)
+						while (ComposedPixelData.Count <= slotIndex)
 						{
 							// Reserve a slot for the image
 							ComposedPixelData.Add(null);
 						}
 
-						Image target2 = ComposedPixelData[mergedImageIndex2];
+						Image composedImage = ComposedPixelData[slotIndex];
 
 						// Check if it is allocated yet. We alloc the output buffer fit to the first buffer
-						if (target2 == null || target2.PrimaryImageBuffer.Width != target.Width || target2.PrimaryImageBuffer.Height != target.Height
-							|| (target2.PrimaryImageBuffer.Format == Exchange.Imaging.Types.ImageBufferFormat.ARGB32F && !target.IsHDR) || (target2.PrimaryImageBuffer.Format != Exchange.Imaging.Types.ImageBufferFormat.ARGB32F && target.IsHDR))
+						if (composedImage == null || composedImage.PrimaryImageBuffer.Width != target.Width || composedImage.PrimaryImageBuffer.Height != target.Height
+							|| (composedImage.PrimaryImageBuffer.Format == Exchange.Imaging.Types.ImageBufferFormat.ARGB32F && !target.IsHDR) || (composedImage.PrimaryImageBuffer.Format != Exchange.Imaging.Types.ImageBufferFormat.ARGB32F && target.IsHDR))
 						{
 							// Alloc new image
-							target2 = new Image();
+							composedImage = new Image();
 							if (target.IsHDR)
 							{
-								target2.PrimaryImageBuffer = new ImageBuffer(Exchange.Imaging.Types.ImageBufferFormat.ARGB32F, target.Width, target.Height);
+								composedImage.PrimaryImageBuffer = new ImageBuffer(Exchange.Imaging.Types.ImageBufferFormat.ARGB32F, target.Width, target.Height);
 							}
 							else
 							{
-								target2.PrimaryImageBuffer = new ImageBuffer(Exchange.Imaging.Types.ImageBufferFormat.ARGB8, target.Width, target.Height);
+								composedImage.PrimaryImageBuffer = new ImageBuffer(Exchange.Imaging.Types.ImageBufferFormat.ARGB8, target.Width, target.Height);
 							}
-							ComposedPixelData[mergedImageIndex2] = target2;
+							ComposedPixelData[slotIndex] = composedImage;
 						}
-						CopyImagePart(target, blpixel, trpixel, i, j, target2);
+						CopyImagePart(target, blpixel, trpixel, i, j, composedImage);
 
 						// The watermark is blended after the copy so it sits on top of the freshly
 						// written pixels in every composed layer.
 						if (WatermarkImage.Watermark != null)
 						{
 							// Draws the watermark over the image
-							AddWatermark(target2);
+							AddWatermark(composedImage);
 						}
 					}
 				}
