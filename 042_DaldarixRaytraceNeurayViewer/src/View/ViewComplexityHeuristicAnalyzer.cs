@@ -89,13 +89,13 @@ namespace Daldarix.Raytrace.Neuray.Viewer.View {
             if (numPolysToEvaluate < 10000) numPolysToEvaluate = 10000;
 
             // lower bound of the log2 normalization: 10,000 weighted polygons
-            double maxSampleCount = Math.Log(10000, 2);
+            double minLog2PolyCount = Math.Log(10000, 2);
 
             // upper bound of the log2 normalization (2^22 weighted polygons)
-            const double minSampleCountWithCurrentViewAndModel = 22;
+            const double maxLog2PolyCount = 22;
 
             // normalize on a log scale and clamp it to 0-1
-            double complexity = MathHelpers.Clamp((Math.Log(numPolysToEvaluate, 2) - maxSampleCount) / (minSampleCountWithCurrentViewAndModel - maxSampleCount), 0d, 1d);
+            double complexity = MathHelpers.Clamp((Math.Log(numPolysToEvaluate, 2) - minLog2PolyCount) / (maxLog2PolyCount - minLog2PolyCount), 0d, 1d);
 
             // estimate view coverage - the fraction of the screen covered by the scene
             float viewCoverage = EstimateScreenCoverage();
