@@ -405,11 +405,11 @@ namespace Daldarix.Raytrace.Neuray.Viewer.View
             // Texture usages are disposed after the target, across every buffer and layer, and the
             // list is cleared. GetTextureAsset then builds fresh usages bound to the next
             // NormalModeCopy instead of reusing ones tied to the old copy provider.
-            foreach (var dim1 in this.TargetTextures)
+            foreach (var bufferTextures in this.TargetTextures)
             {
-                foreach (var dim2 in dim1)
+                foreach (var layerTexture in bufferTextures)
                 {
-                    dim2.Dispose();
+                    layerTexture.Dispose();
                 }
             }
 
