@@ -169,9 +169,7 @@ namespace Daldarix.Raytrace.Neuray.Viewer.Drawing
 		{
 			D3D11.FormatSupport supported = deviceContext.Device.CheckFormatSupport(DxgiFormat.B8G8R8A8_UNorm);
 			var requiredMask = D3D11.FormatSupport.Texture2D | D3D11.FormatSupport.ShaderSampleIntrinsic;
-			bool isSupported = (supported & requiredMask) == requiredMask;
-
-			return isSupported;
+			return (supported & requiredMask) == requiredMask;
 		}
 
 		/// <summary>
@@ -357,15 +355,15 @@ namespace Daldarix.Raytrace.Neuray.Viewer.Drawing
 					// Basic
 					if (!deviceContext.GlobalDrawingSettings.ForcePow2Textures)
 					{
-						for (int x = 0; x < height; x++)
+						for (int y = 0; y < height; y++)
 						{
 							// Write one row at a time
 							// Source pointer
-							IntPtr src = new IntPtr(neurayData.ToInt64() + x*4*width);
+							IntPtr src = new IntPtr(neurayData.ToInt64() + y*4*width);
 
 							// Source rows are tightly packed at 4 bytes per pixel, but destination
 							// rows are RowPitch apart, which may be wider.
-							mappedData.Data.Seek(x * mappedData.RowPitch, System.IO.SeekOrigin.Begin);
+							mappedData.Data.Seek(y * mappedData.RowPitch, System.IO.SeekOrigin.Begin);
 							
 							// Write the needed data to the correct location
 							mappedData.Data.WriteRange(src, 4 * width);
