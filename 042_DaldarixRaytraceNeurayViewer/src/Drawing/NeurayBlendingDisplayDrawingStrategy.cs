@@ -111,19 +111,19 @@ namespace Daldarix.Raytrace.Neuray.Viewer.Drawing
             cameraUser.UseCurrentCamera(this, pass);
 
             // Don't use white balancer, use the surface/beauty shot
-            var txt = postProcessingPassGenerator.GetWhiteBalanceSourceRenderTarget(pass.FrameContext, pass.FrameContext.Resolution);
+            var whiteBalanceSource = postProcessingPassGenerator.GetWhiteBalanceSourceRenderTarget(pass.FrameContext, pass.FrameContext.Resolution);
 
             var copyMaterial = new PostProcessMaterial
                                {
                                    PostProcessFilter = MaterialDescription.PostProcessFilterEnum.Copy,
-                                   PostProcessMap = txt,
+                                   PostProcessMap = whiteBalanceSource,
                                    OutputGammaCorrection = SimpleCurrents.CurrentCamera.GammaCorrection,
                                    OutputBrightness = SimpleCurrents.CurrentCamera.OutputBrightness
                                };
             
             // The surface copy is only added once its render target has been written. Before that,
             // no drawable is added, and the cleared colour shows through.
-            if (txt != null && txt.IsWrittenRenderTarget())
+            if (whiteBalanceSource != null && whiteBalanceSource.IsWrittenRenderTarget())
                 pass.DrawList.AddDrawable(copyMaterial, toolkit.ScreenQuad, Matrix34.Identity, null, new TextureUsageSet(), useLocalLighting: false, environmentMapSource: Guid.Empty, partGuid: Guid.Empty, drawState: new DrawState(), sublistCategory: DrawableSubListCategories.RenderDisplay);
 
             // Order matters: the opaque raster copy goes first, then the blended ray-traced image
@@ -155,9 +155,8 @@ namespace Daldarix.Raytrace.Neuray.Viewer.Drawing
             // watermark are drawn.
             if (neurayTextures != null)
             {
-                // Only the texture at index (0, 0) is shown. The cast throws if the render targets
-                // return a different asset type.
-                var textureAsset = ( NeurayRenderTargetTextureAssetUsage )neurayTextures.GetTextureAsset(0, 0);
+                // Only the texture at index (0, 0) is shown.
+                var textureAsset = neurayTextures.GetTextureAsset(0, 0);
 
                 // CopyBlendValue fades the ray-traced image over the raster copy. It is the
                 // coefficient last passed to AssignNeurayTextures.
@@ -206,9 +205,9 @@ namespace Daldarix.Raytrace.Neuray.Viewer.Drawing
         /// texture asset storage. It returns null for a null wrapper. With a null or non-image
         /// asset handle, ImageHandle is null.
         /// </summary>
-        private ITextureUsage BuildTextureUsageForTexture(IDrawingPass pass, ITextureWrapper atw, IAssetHandle assetHandle, TextureOperations texops, TextureSettings texSet)
+        private ITextureUsage BuildTextureUsageForTexture(IDrawingPass pass, ITextureWrapper textureWrapper, IAssetHandle assetHandle, TextureOperations texops, TextureSettings texSet)
         {
-            if (atw == null)
+            if (textureWrapper == null)
                 return null;
 
             var textureUsage = new AssetTextureWrapperUsage(pass.FrameContext.DeviceAdapterContext.TextureAssetStorage);
@@ -221,7 +220,7 @@ namespace Daldarix.Raytrace.Neuray.Viewer.Drawing
                                    TextureOperations = texops
                                };
 
-            textureUsage.Initialize(atw, constructionInfo);
+            textureUsage.Initialize(textureWrapper, constructionInfo);
 
             return textureUsage;
         }
