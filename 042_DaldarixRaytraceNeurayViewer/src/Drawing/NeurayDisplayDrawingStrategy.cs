@@ -291,19 +291,19 @@ namespace Daldarix.Raytrace.Neuray.Viewer.Drawing {
         /// Returns null when there is no wrapper. Otherwise it wraps the texture in the frame's
         /// texture asset storage; assetHandle is null at the only call site.
         /// </summary>
-        private ITextureUsage BuildTextureUsageForTexture(IDrawingPass pass, ITextureWrapper atw, IAssetHandle assetHandle, TextureOperations texops,
+        private ITextureUsage BuildTextureUsageForTexture(IDrawingPass pass, ITextureWrapper textureWrapper, IAssetHandle assetHandle, TextureOperations texops,
             TextureSettings texSet) {
-            if (atw == null) {
+            if (textureWrapper == null) {
                 return null;
             }
-            var atu = new AssetTextureWrapperUsage(pass.FrameContext.DeviceAdapterContext.TextureAssetStorage);
-            Asset.TextureConstructionInfo cnr = new Asset.TextureConstructionInfo {
+            var textureUsage = new AssetTextureWrapperUsage(pass.FrameContext.DeviceAdapterContext.TextureAssetStorage);
+            Asset.TextureConstructionInfo constructionInfo = new Asset.TextureConstructionInfo {
                 ImageHandle = assetHandle as Asset.ImageHandle,
                 TextureSettings = texSet,
                 TextureOperations = texops
             };
-            atu.Initialize(atw, cnr);
-            return atu;
+            textureUsage.Initialize(textureWrapper, constructionInfo);
+            return textureUsage;
         }
 
 
@@ -329,7 +329,7 @@ namespace Daldarix.Raytrace.Neuray.Viewer.Drawing {
                 if (selected is IModelInstanceDataModel) {
                     var model = (IModelInstanceDataModel)selected;
                     // Selected models that are not in the current model set are ignored.
-                    if (SimpleCurrents.CurrentModelSet.Models.Any(x => @x.Guid == model.Guid)) {
+                    if (SimpleCurrents.CurrentModelSet.Models.Any(x => x.Guid == model.Guid)) {
                         drawingPass.DrawingState.PickTarget = PickTarget.Model;
                         ModelVisualization.SetupModelComponents(this, drawingPass, model);
                         drawingPass.DrawingState.ObjectSelectionColor = globalDrawingSettings.ObjectModelSelectionColor;
