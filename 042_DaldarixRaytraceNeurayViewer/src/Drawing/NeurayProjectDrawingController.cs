@@ -462,7 +462,7 @@ namespace Daldarix.Raytrace.Neuray.Viewer.Drawing
             if (deviceContext == null)
                 return null;
 
-            var strategy = new ViewportProjectDrawingStrategy(
+            return new ViewportProjectDrawingStrategy(
                 documentDrawingBridge.DocumentContextProvider,
                 documentDrawingBridge.CameraVisualization,
                 documentDrawingBridge.CameraUser,
@@ -480,8 +480,6 @@ namespace Daldarix.Raytrace.Neuray.Viewer.Drawing
                 documentDrawingBridge.PhysicsPathVisualizer,
                 documentDrawingBridge.CutPlaneVisualizer,
                 documentDrawingBridge.CutPlaneUser);
-
-            return strategy;
         }
 
         private NeurayBlendingDisplayDrawingStrategy BuildNeurayBlendingDisplayStrategy()
@@ -495,7 +493,7 @@ namespace Daldarix.Raytrace.Neuray.Viewer.Drawing
                 return null;
 
 
-            var strategy = new NeurayBlendingDisplayDrawingStrategy(
+            return new NeurayBlendingDisplayDrawingStrategy(
                 documentDrawingBridge.DocumentContextProvider,
                 documentDrawingBridge.SceneUser,
                 documentDrawingBridge.LightUser,
@@ -515,7 +513,6 @@ namespace Daldarix.Raytrace.Neuray.Viewer.Drawing
                 deviceContext.PostProcessingPassGenerator,
                 documentDrawingBridge.CutPlaneUser,
                 documentDrawingBridge.CutPlaneVisualizer);
-            return strategy;
         }
 
         private NeurayDisplayDrawingStrategy BuildNeurayDisplayStrategy()
@@ -529,7 +526,7 @@ namespace Daldarix.Raytrace.Neuray.Viewer.Drawing
                 return null;
 
 
-            var strategy = new NeurayDisplayDrawingStrategy(
+            return new NeurayDisplayDrawingStrategy(
                 documentDrawingBridge.DocumentContextProvider,
                 documentDrawingBridge.SceneUser,
                 documentDrawingBridge.LightUser,
@@ -546,7 +543,6 @@ namespace Daldarix.Raytrace.Neuray.Viewer.Drawing
                 documentDrawingBridge.DecalUser,
                 documentDrawingBridge.CutPlaneVisualizer,
                 documentDrawingBridge.CutPlaneUser);
-            return strategy;
         }
 
         /// <summary>
@@ -626,7 +622,7 @@ namespace Daldarix.Raytrace.Neuray.Viewer.Drawing
 
         private void ListenToProjectDocumentChanges()
 		{
-			((IWriteableCurrents)this.projectCurrents).CurrentsChanged += QueueFrame;
+			this.projectCurrents.CurrentsChanged += QueueFrame;
 			this.projectDocument.Initialized += QueueFrame;
 			this.changes.ReferenceAdded += ProjectChanges_RefAdded;
 			this.changes.ReferenceRemoved += ProjectChanges_RefRemoved;
@@ -641,7 +637,7 @@ namespace Daldarix.Raytrace.Neuray.Viewer.Drawing
 
         private void StopListeningToProjectDocumentChanges()
         {
-            ((IWriteableCurrents)this.projectCurrents).CurrentsChanged -= QueueFrame;
+            this.projectCurrents.CurrentsChanged -= QueueFrame;
             this.projectDocument.Initialized -= QueueFrame;
             this.changes.ReferenceAdded -= ProjectChanges_RefAdded;
             this.changes.ReferenceRemoved -= ProjectChanges_RefRemoved;
@@ -662,7 +658,7 @@ namespace Daldarix.Raytrace.Neuray.Viewer.Drawing
         {
             if (e.IsDataReference && e.Referent != null)
             {
-                projectAssetAcquisitionManager.AcquireRelevantAssets(e.Referent, false, (IAssetAcquisitionStrategy)null, (IProgressState)new DummyProgressState());
+                projectAssetAcquisitionManager.AcquireRelevantAssets(e.Referent, false, null, new DummyProgressState());
             }
             frameQueueing.QueueFrameFor(this);
         }
@@ -704,10 +700,10 @@ namespace Daldarix.Raytrace.Neuray.Viewer.Drawing
         /// </summary>
         private void DelayInvokeAnotherAddDirtyRectHack()
         {
-            var dw = Dispatcher.CurrentDispatcher;
-            var t = new DispatcherTimer(DispatcherPriority.Background, dw);
-            t.Interval = TimeSpan.Zero;
-            t.Tick += (a, b) =>
+            var dispatcher = Dispatcher.CurrentDispatcher;
+            var timer = new DispatcherTimer(DispatcherPriority.Background, dispatcher);
+            timer.Interval = TimeSpan.Zero;
+            timer.Tick += (sender, args) =>
             {
                 if (this.drawControl != null && this.drawControl.D3DImage != null)
                 {
@@ -715,9 +711,9 @@ namespace Daldarix.Raytrace.Neuray.Viewer.Drawing
                     this.drawControl.D3DImage.AddDirtyRect(new Int32Rect(0, 0, this.drawControl.D3DImage.PixelWidth, this.drawControl.D3DImage.PixelHeight));
                     this.drawControl.D3DImage.Unlock();
                 }
-                t.Stop();
+                timer.Stop();
             };
-            t.Start();
+            timer.Start();
         }
 
 
