@@ -97,8 +97,7 @@ namespace Daldarix.Raytrace.Neuray.Viewer.Thumbnail
 			g.DrawImage(multiLayer, new Point(xCoord, 0));
 
 			// Convert Bitmap back to BitmapSource
-			var result = bitmapSourceConverter.Translate(bmp, new Common.Interfaces.Progress.DummyProgressState(), DefaultDPI);
-			return result;
+			return bitmapSourceConverter.Translate(bmp, new Common.Interfaces.Progress.DummyProgressState(), DefaultDPI);
 		}
 
 		/// <summary>
@@ -187,8 +186,7 @@ namespace Daldarix.Raytrace.Neuray.Viewer.Thumbnail
 			g.DrawImage(bmpDecalThumb, new  Point(xCoord, 0));
 
 			// Convert Bitmap back to BitmapSource
-			var result =  bitmapSourceConverter.Translate(bmp, new Common.Interfaces.Progress.DummyProgressState(), DefaultDPI);
-			return result;
+			return bitmapSourceConverter.Translate(bmp, new Common.Interfaces.Progress.DummyProgressState(), DefaultDPI);
 		}
 
 		public DataModelThumbnailBuilder(ICurrentViewportContextProvider currentViewportContextProvider,
@@ -218,8 +216,8 @@ namespace Daldarix.Raytrace.Neuray.Viewer.Thumbnail
         {
             // Every render path needs viewport services, so with no visible viewport nothing can
             // be built and null is returned.
-            var vp = currentViewportContextProvider.FindVisibleViewportViewContext();
-            if (vp == null)
+            var viewContext = currentViewportContextProvider.FindVisibleViewportViewContext();
+            if (viewContext == null)
             {
                 return null;
             }
@@ -233,9 +231,9 @@ namespace Daldarix.Raytrace.Neuray.Viewer.Thumbnail
                 dataModel = inDataModel;
             }
 
-            var currents = vp.Get<IProjectCurrents>();
-            var assetAccessor = vp.Get<IAssetAccessor>();
-            var animationAssetAccessor = vp.Get<IAnimationAssetAccessor>();
+            var currents = viewContext.Get<IProjectCurrents>();
+            var assetAccessor = viewContext.Get<IAssetAccessor>();
+            var animationAssetAccessor = viewContext.Get<IAnimationAssetAccessor>();
 
 
 
@@ -247,9 +245,9 @@ namespace Daldarix.Raytrace.Neuray.Viewer.Thumbnail
                 int width = 512;
                 // The height follows the camera aspect ratio at a fixed width of 512. For example,
                 // an aspect of 16:9 gives 512*9/16 = 288.
-                int height = ((int)(width * cameraDataModel.AspectRatio.Y / (float)cameraDataModel.AspectRatio.X));
+                int height = ((int)(width * cameraDataModel.AspectRatio.Y / cameraDataModel.AspectRatio.X));
 
-                var animationCurrents = vp.Get<IAnimationCurrents>();
+                var animationCurrents = viewContext.Get<IAnimationCurrents>();
                 // The active camera's preview is the project thumbnail itself, so it matches the
                 // project file preview instead of being drawn on its own.
                 if (animationCurrents.CurrentCamera.Guid == dataModel.Guid)
@@ -292,12 +290,12 @@ namespace Daldarix.Raytrace.Neuray.Viewer.Thumbnail
             bool isConnectedToRenderer = neurayProvider.IsInitialized;
             if (isConnectedToRenderer)
             {
-                var vm = vp.Get<IViewportViewModel>();
-                if (vm != null)
+                var viewportViewModel = viewContext.Get<IViewportViewModel>();
+                if (viewportViewModel != null)
                 {
                     // Software drawing mode counts as having no renderer, even when one is
                     // initialised.
-                    if (vm.DisplayMethod == DisplayMethodEnum.SoftwareDrawing)
+                    if (viewportViewModel.DisplayMethod == DisplayMethodEnum.SoftwareDrawing)
                     {
                         isConnectedToRenderer = false;
                     }
@@ -327,7 +325,7 @@ namespace Daldarix.Raytrace.Neuray.Viewer.Thumbnail
 				if (image == null)
 				{
 
-                    var animationCurrents = vp.Get<IAnimationCurrents>();
+                    var animationCurrents = viewContext.Get<IAnimationCurrents>();
 
                     //Before Drawing, Let's make sure our DistTextures are there
                     //This is to make sure simulated materials are loaded and are rendered with the proper Textures Distilled
