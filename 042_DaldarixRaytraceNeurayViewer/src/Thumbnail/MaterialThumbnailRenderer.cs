@@ -216,20 +216,20 @@ namespace Daldarix.Raytrace.Neuray.Viewer.Thumbnail
             cameraViewMatrix.b *= -1.0f;
             // Texture coordinates are projected from the camera's viewpoint, so a mapped texture
             // faces the viewer on the sphere.
-            TextureCoordinateMappingPerspective t = new TextureCoordinateMappingPerspective(cameraViewMatrix.Invert().ToMatrix44() * projectionMatrix);
+            TextureCoordinateMappingPerspective textureMapping = new TextureCoordinateMappingPerspective(cameraViewMatrix.Invert().ToMatrix44() * projectionMatrix);
 
-            MeshOperator.BuildTextureCoordinates(mesh, t);
+            MeshOperator.BuildTextureCoordinates(mesh, textureMapping);
 
             var api = neurayProvider.Neuray;
             using (var transaction = api.CreateTransaction(this.sceneName))
             {
-                var mesh2 = new Daldarix.Common.Interfaces.Raytrace.Data.TriangleMesh();
-                mesh2.Faces = mesh.Faces;
-                mesh2.Vertices = mesh.Vertices;
-                mesh2.Normals = mesh.Normals;
+                var triangleMesh = new Daldarix.Common.Interfaces.Raytrace.Data.TriangleMesh();
+                triangleMesh.Faces = mesh.Faces;
+                triangleMesh.Vertices = mesh.Vertices;
+                triangleMesh.Normals = mesh.Normals;
                 // Only the first texture coordinate set is passed to the renderer.
-                mesh2.UVs = mesh.TextureCoordinates[0].Tex2;
-                transaction.DeclareTriangleMesh(this.objectName, mesh2);
+                triangleMesh.UVs = mesh.TextureCoordinates[0].Tex2;
+                transaction.DeclareTriangleMesh(this.objectName, triangleMesh);
 
                 Instance objectInstance = new Instance();
                 objectInstance.Attached = this.objectName;
@@ -273,16 +273,16 @@ namespace Daldarix.Raytrace.Neuray.Viewer.Thumbnail
                 cameraInstanceTransform.Transform = cameraTransform;
                 transaction.SetInstanceTransform(this.cameraInstanceName, cameraInstanceTransform);
 
-                Group group1 = new Group();
+                Group objectGroup = new Group();
                 // The sphere sits in its own group under the root, next to the camera instance.
-                group1.Attached.Add(this.objectInstanceName);
-                transaction.DeclareGroup(this.groupName, group1);
+                objectGroup.Attached.Add(this.objectInstanceName);
+                transaction.DeclareGroup(this.groupName, objectGroup);
 
-                Group group0 = new Group();
-                group0.Attached.Add(this.groupName);
-                group0.Attached.Add(this.cameraInstanceName);
-                group0.AssignAttribute("visible", true);
-                transaction.DeclareGroup(this.rootGroupName, group0);
+                Group rootGroup = new Group();
+                rootGroup.Attached.Add(this.groupName);
+                rootGroup.Attached.Add(this.cameraInstanceName);
+                rootGroup.AssignAttribute("visible", true);
+                transaction.DeclareGroup(this.rootGroupName, rootGroup);
 
                 var options = new Options();
 
