@@ -380,39 +380,39 @@ namespace Daldarix.Raytrace.Neuray.Viewer.View
             using (var trans = viewportTransactor.PushTransaction())
             {
                 bool updateDecals = false;
-                foreach (var o in toInsert)
+                foreach (var entry in toInsert)
                 {
-                    if (o.Instance != null)
+                    if (entry.Instance != null)
                     {
-                        if (o.Container == currentModelSetBuilt)
+                        if (entry.Container == currentModelSetBuilt)
                         {
-                            trans.GroupInstanceInsert(ModelSetGroupName, o.Instance);
+                            trans.GroupInstanceInsert(ModelSetGroupName, entry.Instance);
                         }
-                        else if(o.Container == currentSceneBuilt)
+                        else if(entry.Container == currentSceneBuilt)
                         {
-                            trans.GroupInstanceInsert(SceneGroupName, o.Instance);
+                            trans.GroupInstanceInsert(SceneGroupName, entry.Instance);
                         }
                     }
-                    if (o.Decal != null && o.Container == currentModelSetBuilt)
+                    if (entry.Decal != null && entry.Container == currentModelSetBuilt)
                     {
                         updateDecals = true;
                     }
                 }
 
-                foreach (var o in toRemove)
+                foreach (var entry in toRemove)
                 {
-                    if (o.Instance != null)
+                    if (entry.Instance != null)
                     {
-                        if (o.Container == currentModelSetBuilt)
+                        if (entry.Container == currentModelSetBuilt)
                         {
-                            trans.GroupInstanceDelete(ModelSetGroupName, o.Instance);
+                            trans.GroupInstanceDelete(ModelSetGroupName, entry.Instance);
                         }
-                        else if (o.Container == currentSceneBuilt)
+                        else if (entry.Container == currentSceneBuilt)
                         {
-                            trans.GroupInstanceDelete(SceneGroupName, o.Instance);
+                            trans.GroupInstanceDelete(SceneGroupName, entry.Instance);
                         }
                     }
-                    if (o.Decal != null && o.Container == currentModelSetBuilt)
+                    if (entry.Decal != null && entry.Container == currentModelSetBuilt)
                     {
                         updateDecals = true;
                     }
@@ -446,8 +446,8 @@ namespace Daldarix.Raytrace.Neuray.Viewer.View
                 worldGroup.AssignAttribute<string[]>("decals", neuraySceneContents.GetDecalsOf(container).ToArray());
             }
 
-            toInsert.RemoveAll(o => o.Container == container);
-            toRemove.RemoveAll(o => o.Container == container);
+            toInsert.RemoveAll(entry => entry.Container == container);
+            toRemove.RemoveAll(entry => entry.Container == container);
             worldGroup.AssignAttribute<bool>("visible", true);
             worldGroup.AssignAttribute<bool>("transparency_cast", true);
             worldGroup.AssignAttribute<bool>("transparency_recv", true);
