@@ -184,10 +184,8 @@ namespace Daldarix.Raytrace.Neuray.Viewer.View {
             foreach (IModelInstanceDataModel modelInstanceDataModel in projectCurrents.CurrentModelSet.Models) {
                 allSceneElements.Union(modelHelpers.GetModelInstanceWorldSpaceBoundingBox(modelInstanceDataModel).GetBoundingBox());
             }
-            // Each prop is cast to a model instance; a prop that does not implement that interface
-            // throws InvalidCastException.
             foreach (IPropInstanceDataModel propInstance in projectCurrents.CurrentScene.Props) {
-                allSceneElements.Union(modelHelpers.GetModelInstanceWorldSpaceBoundingBox((IModelInstanceDataModel)propInstance).GetBoundingBox());
+                allSceneElements.Union(modelHelpers.GetModelInstanceWorldSpaceBoundingBox(propInstance).GetBoundingBox());
             }
 
             // an inverted bounding box leaves nothing to measure
