@@ -1191,7 +1191,7 @@ namespace Daldarix.Raytrace.Neuray.Viewer.View
                 // The change mark is only cleared when the Iray API is present and initialized;
                 // otherwise the rebuild is tried again on the next render.
                 clusterSettingsChanged = false;
-                IClusterManager cMan = irayApi.ClusterManager;
+                IClusterManager clusterManager = irayApi.ClusterManager;
                 string address = userSettings.ClusterAddress;
                 // With no address the method reports a status change but still returns true,
                 // leaving no cluster.
@@ -1206,7 +1206,7 @@ namespace Daldarix.Raytrace.Neuray.Viewer.View
 
                 if (userSettings.IsVcaCluster)
                 {
-                    _cluster = cMan.CreateVcaConnection(
+                    _cluster = clusterManager.CreateVcaConnection(
                         address,
                         userSettings.ClusterUsername,
                         userSettings.ClusterPassword);
@@ -1214,7 +1214,7 @@ namespace Daldarix.Raytrace.Neuray.Viewer.View
                 }
                 else
                 {
-                    _cluster = cMan.CreateBridgeConnection(
+                    _cluster = clusterManager.CreateBridgeConnection(
                         address,
                         null);
                 }
