@@ -730,10 +730,9 @@ namespace Daldarix.SYLERIXPlugin
       {
         var currentModel = (ModelDoc2) SwApp.ActiveDoc;
 
-        // Type 1 is a part and 2 an assembly in swDocumentTypes_e; drawings and no document
-        // disable the commands.
-        if (currentModel.GetType() == 2 ||
-            currentModel.GetType() == 1)
+        // Only parts and assemblies enable the commands; drawings and no document disable them.
+        if (currentModel.GetType() == (int)swDocumentTypes_e.swDocASSEMBLY ||
+            currentModel.GetType() == (int)swDocumentTypes_e.swDocPART)
         {
           return 1;
         }
