@@ -580,7 +580,7 @@ namespace Daldarix.SYLERIXPlugin
           }
           else if (motionStudyNames.Count >= 1)
           {
-            ModelDocExtension doExt = (ModelDocExtension)currentModel.Extension;
+            ModelDocExtension doExt = currentModel.Extension;
             MotionStudyManager motionStudyMgr = (MotionStudyManager)doExt.GetMotionStudyManager();
 
             var needsDialog = true;
@@ -1138,7 +1138,7 @@ namespace Daldarix.SYLERIXPlugin
     {
       Log.Info("playMotionStudy: " + motionStudyToPlay.Name);
       ModelDoc2 currentModel = SwApp.ActiveDoc;
-      ModelDocExtension doExt = (ModelDocExtension)currentModel.Extension;
+      ModelDocExtension doExt = currentModel.Extension;
 
       var ogPlayMode = (swAnimationPlayMode_e)motionStudyToPlay.PlayMode;
 
@@ -1181,16 +1181,16 @@ namespace Daldarix.SYLERIXPlugin
       motionStudyNames.Clear();
       if (SwApp.ActiveDoc != null)
       {
-        doExt = (ModelDocExtension)((ModelDoc2)SwApp.ActiveDoc).Extension;
+        doExt = ((ModelDoc2)SwApp.ActiveDoc).Extension;
         motionStudyMgr = (MotionStudyManager)doExt.GetMotionStudyManager();
-        numMotionStudies = (int)motionStudyMgr.GetMotionStudyCount();
+        numMotionStudies = motionStudyMgr.GetMotionStudyCount();
 
         string[] motionStudyNamesSW = (string[])motionStudyMgr.GetMotionStudyNames();
         // Iterates up to the manager's count and indexes the names array, so the two are assumed
         // to agree in length.
         for (int i = 0; i < numMotionStudies; i++)
         {
-          MotionStudy temp = (MotionStudy)motionStudyMgr.GetMotionStudy(motionStudyNamesSW[i]);
+          MotionStudy temp = motionStudyMgr.GetMotionStudy(motionStudyNamesSW[i]);
           // Only studies with a positive duration are offered, so a document whose studies all
           // have zero length is treated as having none.
           if (temp.GetDuration() > 0)
