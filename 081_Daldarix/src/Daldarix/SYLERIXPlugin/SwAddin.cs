@@ -832,10 +832,10 @@ namespace Daldarix.SYLERIXPlugin
         }
         else if (openDocs.Contains(swModel))
         {
-          DocumentEventHandler exists = (DocumentEventHandler)openDocs[swModel];
+          DocumentEventHandler docHandler = (DocumentEventHandler)openDocs[swModel];
 
-          if (exists != null)
-            exists.ConnectModelViews();
+          if (docHandler != null)
+            docHandler.ConnectModelViews();
         }
         swModel = swModel.GetNext();
       }
@@ -1049,14 +1049,14 @@ namespace Daldarix.SYLERIXPlugin
       // returned and Process.Start in launchVisualize throws, which is caught and reported there.
       if (visualizeEXE == null)
       {
-        FileDialog loc = new OpenFileDialog();
-        loc.Title = "Browse for Visualize executable (SLDWORKSVisualize.exe)";
-        loc.InitialDirectory = "C:\\Program Files";
-        loc.Filter = "exe files (*.exe)|*.exe";
-        loc.RestoreDirectory = true;
-        if (loc.ShowDialog() == DialogResult.OK)
+        FileDialog browseDialog = new OpenFileDialog();
+        browseDialog.Title = "Browse for Visualize executable (SLDWORKSVisualize.exe)";
+        browseDialog.InitialDirectory = "C:\\Program Files";
+        browseDialog.Filter = "exe files (*.exe)|*.exe";
+        browseDialog.RestoreDirectory = true;
+        if (browseDialog.ShowDialog() == DialogResult.OK)
         {
-          visualizeEXE = VisExe = loc.FileName;
+          visualizeEXE = VisExe = browseDialog.FileName;
         }
       }
 
@@ -1086,30 +1086,30 @@ namespace Daldarix.SYLERIXPlugin
 
       // Import settings are read from an ImportSettings folder next to the add-in assembly, one
       // XML file per import mode.
-      var settingsDirOfAddin = AssemblyDirectory;
+      var importSettingsPath = AssemblyDirectory;
 
-      settingsDirOfAddin = Path.Combine(settingsDirOfAddin, "ImportSettings");
+      importSettingsPath = Path.Combine(importSettingsPath, "ImportSettings");
 
       switch (importModeIn)
       {
         case importMode.APPEARANCE_FAST:
           {
-            settingsDirOfAddin = Path.Combine(settingsDirOfAddin, "AppearanceImportSettings.xml");
+            importSettingsPath = Path.Combine(importSettingsPath, "AppearanceImportSettings.xml");
             break;
           }
         case importMode.AUTOMATIC_FLEXIBLE:
           {
-            settingsDirOfAddin = Path.Combine(settingsDirOfAddin, "LiveUpdateImportSettings.xml");
+            importSettingsPath = Path.Combine(importSettingsPath, "LiveUpdateImportSettings.xml");
             break;
           }
         case importMode.AUTOMATIC_ANIMATIONS:
           {
-            settingsDirOfAddin = Path.Combine(settingsDirOfAddin, "AutomaticImportSettings.xml");
+            importSettingsPath = Path.Combine(importSettingsPath, "AutomaticImportSettings.xml");
             break;
           }
         default:
           {
-            settingsDirOfAddin = Path.Combine(settingsDirOfAddin, "AppearanceImportSettings.xml");
+            importSettingsPath = Path.Combine(importSettingsPath, "AppearanceImportSettings.xml");
             break;
           }
       }
@@ -1121,7 +1121,7 @@ namespace Daldarix.SYLERIXPlugin
       {
         // The model path and settings file are quoted so that spaces in either survive as single
         // arguments.
-        string commandLineOptions = "\"" + fileNameIn + "\" --suppress_import_dialog --override_import_settings_xml \"" + settingsDirOfAddin + "\"";
+        string commandLineOptions = "\"" + fileNameIn + "\" --suppress_import_dialog --override_import_settings_xml \"" + importSettingsPath + "\"";
         Log.Info($"commandLineOptions : {commandLineOptions}");
 
         Process.Start(visualizeEXE, commandLineOptions);
@@ -1190,10 +1190,10 @@ namespace Daldarix.SYLERIXPlugin
         // to agree in length.
         for (int i = 0; i < numMotionStudies; i++)
         {
-          MotionStudy temp = motionStudyMgr.GetMotionStudy(motionStudyNamesSW[i]);
+          MotionStudy motionStudy = motionStudyMgr.GetMotionStudy(motionStudyNamesSW[i]);
           // Only studies with a positive duration are offered, so a document whose studies all
           // have zero length is treated as having none.
-          if (temp.GetDuration() > 0)
+          if (motionStudy.GetDuration() > 0)
             motionStudyNames.Add(motionStudyNamesSW[i]);
         }
       }
