@@ -965,8 +965,6 @@ namespace Daldarix.SYLERIXPlugin
     {
       Log.Info($"SaveCurrentModel toTempFolder = {toTempFolder}");
 
-      bool saveToTempFolder = toTempFolder;
-
       ModelDoc2 currentModel = SwApp.ActiveDoc;
 
       if (currentModel == null)
@@ -986,7 +984,7 @@ namespace Daldarix.SYLERIXPlugin
       }
 
       var newTempFile = currentModelPath; 
-      if (saveToTempFolder)
+      if (toTempFolder)
       {
         var tempFolderPath = Path.GetTempPath();
         var originalTitle = currentModel.GetTitle();
@@ -1017,7 +1015,7 @@ namespace Daldarix.SYLERIXPlugin
       int lErrors = 0;
       int lWarnings = 0;
       bool success = false;
-      if (saveToTempFolder)
+      if (toTempFolder)
       {
         // Copy with referenced files so that an assembly's components are written alongside the
         // temp copy and the open document keeps its original path.
