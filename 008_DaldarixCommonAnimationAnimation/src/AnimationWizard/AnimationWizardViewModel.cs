@@ -115,13 +115,13 @@ namespace Daldarix.Common.Animation.AnimationApplicationLayer.ViewModels.Animati
                 // animation it added to, which the later casts require to be
                 // KeyframedAnimationDataModel.
                 _keyframeCreator.UpdateAnimatedDataModelAtTime(vm.DataModel, AnimationTimeStart,
-                    out IKeyframedAnimationDataModel addedKeyframe);
-                ((KeyframedAnimationDataModel) addedKeyframe).IsFixedTime = vm.IsFixedTime;
-                ((KeyframedAnimationDataModel) addedKeyframe).TimeZoneId = vm.DataModel.PhysicalSkyData.TimeZoneId;
+                    out IKeyframedAnimationDataModel newAnimationDataModel);
+                ((KeyframedAnimationDataModel) newAnimationDataModel).IsFixedTime = vm.IsFixedTime;
+                ((KeyframedAnimationDataModel) newAnimationDataModel).TimeZoneId = vm.DataModel.PhysicalSkyData.TimeZoneId;
                 // The flag is set on both the document-side and the animation-side model so the
                 // two copies agree.
                 var mappedDm = _animationDataProvider
-                    .GetMappedDataModelDocumentToAnimation<IKeyframedAnimationDataModel>(addedKeyframe);
+                    .GetMappedDataModelDocumentToAnimation<IKeyframedAnimationDataModel>(newAnimationDataModel);
 
                 ((KeyframedAnimationDataModel) mappedDm).IsFixedTime = vm.IsFixedTime;
 
@@ -130,10 +130,10 @@ namespace Daldarix.Common.Animation.AnimationApplicationLayer.ViewModels.Animati
                 // The sky time is set to the end time before the second keyframe so that keyframe
                 // records the end state.
                 vm.DataModel.PhysicalSkyData.Time = vm.DetermineLocationEndDateTime();
-                var qwert = _animationDataProvider
-                    .GetMappedDataModelDocumentToAnimation<IKeyframedAnimationDataModel>(addedKeyframe);
+                var mappedAnimationDataModel = _animationDataProvider
+                    .GetMappedDataModelDocumentToAnimation<IKeyframedAnimationDataModel>(newAnimationDataModel);
                 _keyframeCreator.UpdateAnimatedDataModelAtTimeInAnimation(vm.DataModel, animationTimeEnd,
-                    qwert);
+                    mappedAnimationDataModel);
             }
         }
 
