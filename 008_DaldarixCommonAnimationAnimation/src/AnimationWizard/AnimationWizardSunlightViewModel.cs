@@ -49,7 +49,7 @@ namespace Daldarix.Common.Animation.AnimationApplicationLayer.ViewModels.Animati
 
             // Must run before InitializeProperties, because the date setters call
             // UpdateSunlightTimes, which reads the data model.
-            InititializeSunlightDataModel();
+            InitializeSunlightDataModel();
 
             // Both time view models and the time zone must exist before InitializeProperties,
             // since the DateStart setter and UpdateSunlightTimes use them.
@@ -271,7 +271,7 @@ namespace Daldarix.Common.Animation.AnimationApplicationLayer.ViewModels.Animati
         /// <summary>
         /// Method for setting the current background to be used.
         /// </summary>
-        private void InititializeSunlightDataModel()
+        private void InitializeSunlightDataModel()
         {
             // The current background is preferred. Otherwise the first physical sky background in
             // the project is used, and if there is none the model stays null and no times are
