@@ -23,12 +23,12 @@ namespace Daldarix.Common.Animation.AnimationApplicationLayer.ViewModels
         private readonly IAnimationDataProvider dataProvider;
         private IRotationAnimationDataModel rotationAnimationDataModel;
 
-        public RotationAnimationViewModel(IDocumentBaseContext documetContext,
+        public RotationAnimationViewModel(IDocumentBaseContext documentContext,
                                           IUiChanger uiChanger,
                                           IFrameQueueing frameQueueing,
                                           IAnimationDataProvider dataProvider,
                                           IAnimationTimelineViewModel timelineViewModel)
-            : base(documetContext, uiChanger, frameQueueing, timelineViewModel)
+            : base(documentContext, uiChanger, frameQueueing, timelineViewModel)
         {
             this.dataProvider = dataProvider;
         }
