@@ -83,10 +83,10 @@ public class KeyframeEditorViewModel : BaseEditorViewModel<IAnimationKeyframeDat
     get
     {
       if (!CameraCollection.Any() || !keyframeViewModels.OfType<CameraSwitchKeyframeVm>().Any()) return null;
-      var tmp = keyframeViewModels.OfType<CameraSwitchKeyframeVm>().First();
+      var cameraSwitchKeyframe = keyframeViewModels.OfType<CameraSwitchKeyframeVm>().First();
       // Returns null if the keyframe's target camera is not in CameraCollection, e.g. when that camera
       // is no longer part of the project.
-      return CameraCollection.FirstOrDefault(node => node.CameraDataModel == tmp.CameraToSwitch);
+      return CameraCollection.FirstOrDefault(node => node.CameraDataModel == cameraSwitchKeyframe.CameraToSwitch);
     }
     set
     {
