@@ -383,20 +383,20 @@ namespace Daldarix.Common.Animation.AnimationApplicationLayer.ViewModels
                 // models. A null pick writes a null axis.
                 if (!this.isInternalPropertyChange)
                 {
-                    Float3? float3 = null;
+                    Float3? unitAxis = null;
                     switch (value)
                     {
                         case AxisOfRotations.X:
-                            float3 = new Float3(1f, 0f, 0f);
+                            unitAxis = new Float3(1f, 0f, 0f);
                             break;
                         case AxisOfRotations.Y:
-                            float3 = new Float3(0f, 1f, 0f);
+                            unitAxis = new Float3(0f, 1f, 0f);
                             break;
                         case AxisOfRotations.Z:
-                            float3 = new Float3(0f, 0f, 1f);
+                            unitAxis = new Float3(0f, 0f, 1f);
                             break;
                     }
-                    AxisOfRotation = float3;
+                    AxisOfRotation = unitAxis;
                 }
                 this.RaiseThisPropertyChanged(nameof(this.SelectedAxisOfRotation));
             }
