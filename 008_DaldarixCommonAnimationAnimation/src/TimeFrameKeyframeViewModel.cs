@@ -94,18 +94,18 @@ namespace Daldarix.Common.Animation.AnimationApplicationLayer.ViewModels
                 TimeChanging?.Invoke(this, new ValueChangingEventArgs<double>("FrameTime", this.dataModel.StartTime, (float)t));
                 // The end is read before StartTime changes, otherwise the new start would shift
                 // it.
-                var max = this.dataModel.StartTime + this.dataModel.Duration;
+                var endTime = this.dataModel.StartTime + this.dataModel.Duration;
                 this.uiChanger.ChangeProperty(this.dataModel, "StartTime", (float)t);
                 // Dragging the start past the end clamps Duration to 0 instead of going negative;
                 // e.g. end 5, start dragged to 6 gives StartTime 6, Duration 0.
-                if (t >= max)
+                if (t >= endTime)
                 {
                     this.uiChanger.ChangeProperty(this.dataModel, "Duration", 0.0f);
                 }
                 else
                 {
                     // Example: end 5, start dragged to 2 gives Duration 3.
-                    this.uiChanger.ChangeProperty(this.dataModel, "Duration", max - (float)t);
+                    this.uiChanger.ChangeProperty(this.dataModel, "Duration", endTime - (float)t);
                 }
                 return;
             }
