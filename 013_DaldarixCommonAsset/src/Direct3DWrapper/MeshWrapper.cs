@@ -351,9 +351,7 @@ namespace Daldarix.Common.Asset.Direct3DWrapper
                         if (tcm == null)
                             tcm = new TextureCoordinateMappingBox();
 
-                        TextureCoordinateMapping boxbase = tcm;
-
-                        this.settings.ITextureCoordinateMappingSet.AddMappingToAllChannels(boxbase, false);
+                        this.settings.ITextureCoordinateMappingSet.AddMappingToAllChannels(tcm, false);
                         break;
                     }
 
