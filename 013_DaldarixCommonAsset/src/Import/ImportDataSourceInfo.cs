@@ -48,14 +48,12 @@ namespace Daldarix.Common.Asset.Import
     {
       // Returns copies, so callers cannot change the internal set or dictionary.
       // GetSceneNodeIdTrees, by contrast, returns the live root list.
-      List<Uri> uriList = new List<Uri>(referencedUris);
-      return uriList;
+      return new List<Uri>(referencedUris);
     }
 
     public IList<SceneNodeId> GetSceneNodeIds()
     {
-      List<SceneNodeId> nodeList = new List<SceneNodeId>(sceneNodeIdDict.Keys);
-      return nodeList;
+      return new List<SceneNodeId>(sceneNodeIdDict.Keys);
     }
 
     /// <summary>
@@ -154,8 +152,8 @@ namespace Daldarix.Common.Asset.Import
       if (sceneNodeId == null)
         return null;
 
-      ITreeNode<SceneNodeId> id;
-      return sceneNodeIdDict.TryGetValue(sceneNodeId, out id) ? id : null;
+      ITreeNode<SceneNodeId> treeNode;
+      return sceneNodeIdDict.TryGetValue(sceneNodeId, out treeNode) ? treeNode : null;
     }
 
     public SceneNodeId FindParentSceneNodeIdOf(SceneNodeId nodeId)
