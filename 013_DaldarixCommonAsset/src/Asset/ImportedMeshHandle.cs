@@ -76,13 +76,13 @@ namespace Daldarix.Common.Asset.Asset
             // From Version 1.16, the element format must have node information, even if it is empty.
             // Otherwise,this must be a legacy format with less than 1.16.  Don't break old payload.
 
-            // set default constructor to false
+            // no child elements until Settings or Node is found
             reader.ReadStartElement();
-            bool constructor = false;
+            bool hasChildElements = false;
 
             if (reader.IsStartElement("Settings"))
             {
-                constructor = true;
+                hasChildElements = true;
                 ImportDataProcessorSettings = new ImportDataProcessorSettings();
                 float meshOptimzationTolerance;
                 // The value is parsed with the invariant culture to match WriteXml. A missing or
@@ -112,10 +112,10 @@ namespace Daldarix.Common.Asset.Asset
 
                 reader.ReadEndElement(); //Settings
             }
-            // set default constructor to true if we have nodes (we should always have them, but still need to read legacy)
+            // set hasChildElements to true if we have nodes (we should always have them, but still need to read legacy)
             while (reader.IsStartElement("Node"))
             {
-                constructor = true;
+                hasChildElements = true;
                 Uri uri = null;
                 var uriAttribute = reader.GetAttribute("Uri");
                 if (!string.IsNullOrWhiteSpace(uriAttribute))
@@ -130,7 +130,7 @@ namespace Daldarix.Common.Asset.Asset
             }
 
             // from Version 1.16, we need the node and settings to be empty and not missing. 
-            if (constructor)
+            if (hasChildElements)
                 reader.ReadEndElement();
         }
 
