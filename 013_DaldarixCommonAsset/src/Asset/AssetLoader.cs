@@ -198,7 +198,7 @@ namespace Daldarix.Common.Asset.Asset
 
             SharpDX.Direct3D11.Texture2D texture = Texture2DUtils.FromStream(handle.DeviceContext.Device, resourceTextureStream, (int)resourceTextureStream.Length);
 
-            // The cast to IBaseTexture gives both branches of the conditional a common type.
+            // The cast to BaseTexture gives both branches of the conditional a common type.
             return handle.IsCubeTexture? (BaseTexture)new TextureCubeAdapter { TextureResource = texture }: new Texture2DAdapter { TextureResource = texture };
         }
 

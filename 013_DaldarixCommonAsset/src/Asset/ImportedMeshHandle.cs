@@ -35,7 +35,7 @@ namespace Daldarix.Common.Asset.Asset
         public override AssetHandle Clone(bool changeHandleGuid)
         {
             // Unlike the other mesh handles, this builds a new instance instead of calling
-            // base.Clone, so Portion is not copied and falls back to HIERARCHY.
+            // base.Clone, so Portion is not copied and falls back to Entirety.
             ImportedMeshHandle newHandle = new ImportedMeshHandle();
             newHandle.Guid = changeHandleGuid ? Guid.NewGuid() : Guid;
 

@@ -33,7 +33,7 @@ namespace Daldarix.Common.Asset.Asset
         #region Private Variables
 
         /// <summary>
-        /// New handles default to the HIERARCHY portion.
+        /// New handles default to the Entirety portion.
         /// </summary>
         private MeshOperator.PortionType portion = MeshOperator.PortionType.Entirety;
 
