@@ -30,9 +30,9 @@ namespace Daldarix.Common.Asset.Asset
         public ResourceMeshHandle()
         { }
 
-        public ResourceMeshHandle(Assembly a, string resourceName)
+        public ResourceMeshHandle(Assembly assembly, string resourceName)
         {
-            assembly = a;
+            this.assembly = assembly;
             this.resourceName = resourceName;
         }
 

@@ -28,19 +28,19 @@ namespace Daldarix.Common.Asset.Asset
 		}
 
 
-		public ResourceTextureHandle ( Assembly ass, string fn ) : this ()
+		public ResourceTextureHandle ( Assembly assembly, string resourceName ) : this ()
 		{			
-			assembly     = ass;
-			resourceName = fn;
+			this.assembly     = assembly;
+			this.resourceName = resourceName;
 
             isCubeTexture = false;
 		}
 
-        public ResourceTextureHandle(Assembly ass, string fn, bool isCubeTexture)
+        public ResourceTextureHandle(Assembly assembly, string resourceName, bool isCubeTexture)
             : this()
         {
-            assembly = ass;
-            resourceName = fn;
+            this.assembly = assembly;
+            this.resourceName = resourceName;
 
             this.isCubeTexture = isCubeTexture;
         }
