@@ -104,11 +104,11 @@ namespace Daldarix.Common.Asset.Versioning
             using (Stream input_stream = streamProvider.OpenStream())
             {
                 // Load the stylesheet first, so it can be debugged.
-                XmlTextReader my_reader = new XmlTextReader(input_stream);
+                XmlTextReader stylesheet_reader = new XmlTextReader(input_stream);
                 // XsltSettings(false, true) turns the document() function off and embedded script
                 // blocks on. Stylesheets may carry script but cannot read other documents while
                 // transforming. The resolver serves xsl:include and xsl:import during Load.
-                transformation_stylesheet.Load(my_reader, xslt_settings, new XmlUrlResolver()); // Debuggable use of Load.
+                transformation_stylesheet.Load(stylesheet_reader, xslt_settings, new XmlUrlResolver()); // Debuggable use of Load.
             }
 
             // Begin writing to the writer.
