@@ -122,7 +122,7 @@ namespace Daldarix.Common.Graphics.SunSky
                     ((((2.0060222f - (2.3436852f * x)) + (0.33164066f * y2)) + (0.026071357f * y3))));
         }
 
-        public static float FastAcos(float x) => 1.5707964f - (float)FastAsin(x);
+        public static float FastAcos(float x) => 1.5707964f - FastAsin(x);
 
         public static float Acos(float x)
         {

@@ -211,7 +211,7 @@ public class SkyBuilder
 			// be interpolated.
 			return 0f - z * _horizonBlurInv < 1f;
 		}
-		return (float)SMath.FastAcos(SMath.Dot(direction, _sunDirection)) < _sunDiskRadius;
+		return SMath.FastAcos(SMath.Dot(direction, _sunDirection)) < _sunDiskRadius;
 	}
 
 	/// <summary>
@@ -600,7 +600,7 @@ public class SkyBuilder
 		{
 			cosSunAngle = 2f - cosSunAngle;
 		}
-		float sunAngle = (float)SMath.Acos(cosSunAngle);
+		float sunAngle = SMath.Acos(cosSunAngle);
 		float z = dir.z;
 		float cosSunAngleSqr = cosSunAngle * cosSunAngle;
 		float luminance = _skyZenithLuminance;
@@ -656,7 +656,7 @@ public class SkyBuilder
 		{
 			for (float sampleY = y; sampleY < endY; sampleY += gridStep)
 			{
-				float angle = (float)SMath.Acos(SMath.Dot(GetDirection(sampleX * texelWidth, sampleY * texelHeight), sunDir));
+				float angle = SMath.Acos(SMath.Dot(GetDirection(sampleX * texelWidth, sampleY * texelHeight), sunDir));
 				// Samples outside the disk add nothing.
 				if (!(angle < _sunDiskRadius))
 				{
@@ -679,7 +679,7 @@ public class SkyBuilder
 	private float ComputeSunDiskFactor(Float3 dir, Float3 sunDir)
 	{
 		float factor = 0f;
-		float angle = (float)SMath.Acos(SMath.Dot(dir, sunDir));
+		float angle = SMath.Acos(SMath.Dot(dir, sunDir));
 		if (angle < _sunDiskRadius)
 		{
 			float distance = (1f - angle * _sunDiskRadiusInv) * 10f;
