@@ -172,9 +172,7 @@ public class SkyBuilder
 		// before Multiplier is applied.
 		if (_rgbUnitScale.R < 0f)
 		{
-			ref Color3F rgbUnitScale = ref _rgbUnitScale;
-			float defaultScale = (_rgbUnitScale.G = (_rgbUnitScale.B = 12E-06f));
-			rgbUnitScale.R = defaultScale;
+			_rgbUnitScale.R = _rgbUnitScale.G = _rgbUnitScale.B = 12E-06f;
 		}
 		_rgbUnitScale *= settings.Multiplier;
 		// Blur is floored at 0.01 so _horizonBlurInv stays finite; e.g. the default 0.1 gives 0.01
@@ -735,9 +733,7 @@ public class SkyBuilder
 		}
 		if (saturation <= 0f)
 		{
-			ref Color3F reference = ref color;
-			float gray = (color.G = (color.B = luminance));
-			reference.R = gray;
+			color.R = color.G = color.B = luminance;
 		}
 		else
 		{
