@@ -139,7 +139,7 @@ namespace Daldarix.Common.Graphics.SunSky
             ret += 1.5707288f;
             ret *= FastSqrt(1.0f - x);
             ret -= 2 * negate * ret;
-            return negate * 3.1415927f + ret;
+            return negate * (float)Math.PI + ret;
         }
 
         public static float FastSqrt(float x)

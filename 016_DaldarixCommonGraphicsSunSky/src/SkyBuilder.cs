@@ -529,7 +529,7 @@ public class SkyBuilder
 		float sunTheta = (float)Math.Acos(sunDir.z);
 		// A negative angle is replaced by a small positive one so Tan and the fractional power
 		// stay defined.
-		float chi = (0.44444445f - haze / 120f) * (3.1415927f - 2f * sunTheta);
+		float chi = (0.44444445f - haze / 120f) * ((float)Math.PI - 2f * sunTheta);
 		chi += 0.23f;
 		if (chi < 0f)
 		{
