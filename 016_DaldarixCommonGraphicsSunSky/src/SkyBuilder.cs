@@ -618,7 +618,7 @@ public class SkyBuilder
 		// A sun at or below the horizon contributes no direct light.
 		if (sunDirection.z > 0f)
 		{
-			Color3F ozoneAbsorption = new Color3F(12f, _sunRangeHazeStart, 0.9f);
+			Color3F ozoneAbsorption = new Color3F(12f, 8.5f, 0.9f);
 			Color3F wavelength = new Color3F(0.61f, 0.55f, 0.47f);
 			Color3F solarRadiance = new Color3F(129074.71f, 128042.12f, 117587.06f);
 			// Air mass rises steeply as the sun nears the horizon; the angle term is in degrees.
