@@ -164,7 +164,7 @@ public class SkyBuilder
 		_redBlueShift = settings.RedBlueShift;
 		_nightColor = settings.NightColor;
 		// One sample per pixel: the grid step is 1 and _invSamples is 1, matching SunSamples.
-		_gridSamples = (float)Math.Sqrt(1.0);
+		_gridSamples = (float)Math.Sqrt(SunSamples);
 		_gridStep = 1f / _gridSamples;
 		_invSamples = 1f;
 		_rgbUnitScale = settings.RgbUnitConversion;
