@@ -267,19 +267,19 @@ public class SkyBuilder
 		ColorTonemap(ref color, _currentSaturation, _redBlueShift);
 		if (nightFactor > 0f)
 		{
-			Color3F other = _nightColor;
-			other *= nightFactor;
-			if (color.R < other.R)
+			Color3F nightMinimum = _nightColor;
+			nightMinimum *= nightFactor;
+			if (color.R < nightMinimum.R)
 			{
-				color.R = other.R;
+				color.R = nightMinimum.R;
 			}
-			if (color.G < other.G)
+			if (color.G < nightMinimum.G)
 			{
-				color.G = other.G;
+				color.G = nightMinimum.G;
 			}
-			if (color.B < other.B)
+			if (color.B < nightMinimum.B)
 			{
-				color.B = other.B;
+				color.B = nightMinimum.B;
 			}
 		}
 		color *= _postMultiplier;
@@ -407,14 +407,14 @@ public class SkyBuilder
 					topRight = GetColor(topOffset + right * 3, data);
 					bottomRight = GetColor(bottomOffset + right * 3, data);
 				}
-				int src = rowOffset + j * 3;
+				int index = rowOffset + j * 3;
 				if (!canInterpolate)
 				{
-					SetColor(GenerateColor(j, i, texelWidth, texelHeight), src, data);
+					SetColor(GenerateColor(j, i, texelWidth, texelHeight), index, data);
 				}
 				else
 				{
-					SetColor(SMath.Blerp(topLeft, topRight, bottomLeft, bottomRight, left, right, top, bottom, blockInvArea, j, i), src, data);
+					SetColor(SMath.Blerp(topLeft, topRight, bottomLeft, bottomRight, left, right, top, bottom, blockInvArea, j, i), index, data);
 				}
 			}
 			if (stopFunc())
