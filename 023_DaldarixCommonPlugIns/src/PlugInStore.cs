@@ -51,13 +51,13 @@ namespace Daldarix.Common.PlugIns
 		public static IEnumerable<PlugInToken> GetLoadedPlugins(Type baseType)
 		{
 			var list = new List<PlugInToken>();
-			foreach (PlugInAssemblyInfo current in PlugInAssemblyInfoList)
+			foreach (PlugInAssemblyInfo assemblyInfo in PlugInAssemblyInfoList)
 			{
-				foreach (PlugInTypeInfo current2 in current.GetPluginTypeInfoList())
+				foreach (PlugInTypeInfo typeInfo in assemblyInfo.GetPluginTypeInfoList())
 				{
-					if (baseType.IsAssignableFrom(current2.Type))
+					if (baseType.IsAssignableFrom(typeInfo.Type))
 					{
-						list.Add(new PlugInToken(current, current2));
+						list.Add(new PlugInToken(assemblyInfo, typeInfo));
 					}
 				}
 			}
@@ -81,17 +81,17 @@ namespace Daldarix.Common.PlugIns
 		
 		public static T GetFirst<T>()
 		{
-			Type typeFromHandle = typeof(T);
-			foreach (PlugInToken current in FindPlugIns(typeFromHandle, null))
+			Type requestedType = typeof(T);
+			foreach (PlugInToken token in FindPlugIns(requestedType, null))
 			{
 				try
 				{
-					T t = current.CreateInstance<T>();
+					T t = token.CreateInstance<T>();
 					// A null instance, or any value type, moves on to the next candidate. When no
 					// candidate succeeds, default(T) is returned.
 					if (!typeof(T).IsValueType && t != null)
 					{
-						Log.InfoFormat("Created type from plugin: {0}", current.Type.FullName);
+						Log.InfoFormat("Created type from plugin: {0}", token.Type.FullName);
 						return t;
 					}
 				}
@@ -103,11 +103,11 @@ namespace Daldarix.Common.PlugIns
 						tmpEx = tmpEx.InnerException;
 					}
 
-					Log.WarnFormat("Couldn't initialize plugin type: {0}: {1}", current.Type.FullName, tmpEx.Message);
+					Log.WarnFormat("Couldn't initialize plugin type: {0}: {1}", token.Type.FullName, tmpEx.Message);
 					Log.Debug("Trace: ", e);
 				}
 			}
-			Log.WarnFormat("Couldn't create a pluggable type: {0}", typeFromHandle.FullName);
+			Log.WarnFormat("Couldn't create a pluggable type: {0}", requestedType.FullName);
 			return default;
 		}
 
@@ -208,7 +208,7 @@ namespace Daldarix.Common.PlugIns
 
 			pluginsDirectory = Path.GetFullPath(pluginsDirectory);
 			AppDomain appDomain = BuildAppDomainForPlugInDiscovery();
-			string text = Directory.GetCurrentDirectory();
+			string previousDirectory = Directory.GetCurrentDirectory();
 			// The working directory is switched to the scanned folder so that modules can find
 			// relative dependencies while they load. It is restored in the finally block even if a
 			// load throws.
@@ -218,7 +218,7 @@ namespace Daldarix.Common.PlugIns
 			try
 			{
 				FileSystemInfo[] files = dir.GetFiles("*.bplugin");
-				int num = 0;
+				int bpluginCount = 0;
 				for (int i = 0; i < files.Length; i++)
 				{
 					FileInfo fileInfo = (FileInfo)files[i];
@@ -226,12 +226,12 @@ namespace Daldarix.Common.PlugIns
 					{
 						RegisterPlugInFile(appDomain, fileInfo.FullName, false);
 					}
-					num++;
+					bpluginCount++;
 				}
 				// The count covers every .bplugin file in the folder, so the fallback runs only
 				// when the folder has none. For example, "X.plugin" with no .bplugin files falls
 				// back to "X.plugin\X.plugin.dll".
-				if (isSecondStage && num == 0)
+				if (isSecondStage && bpluginCount == 0)
 				{
 					var dllName = Path.GetFileNameWithoutExtension(pluginsDirectory);
 					dllName = Path.Combine(pluginsDirectory, dllName + ".dll");
@@ -246,16 +246,16 @@ namespace Daldarix.Common.PlugIns
 				// The discovery domain is unloaded only after the whole folder has been processed,
 				// and before descending into subfolders. Each subfolder gets its own domain.
 				AppDomain.Unload(appDomain);
-				Directory.SetCurrentDirectory(text);
+				Directory.SetCurrentDirectory(previousDirectory);
 			}
 			DirectoryInfo[] dirs = dir.GetDirectories("*.*");
 			// Only subfolders whose names end in ".plugin" or ".x" are searched. The comparison is
 			// case-sensitive.
-			DirectoryInfo[] array = dirs.Where(d => d.Name.EndsWith(".plugin") || d.Name.EndsWith(".x")).ToArray();
-			for (int j = 0; j < array.Length; j++)
+			DirectoryInfo[] pluginDirs = dirs.Where(d => d.Name.EndsWith(".plugin") || d.Name.EndsWith(".x")).ToArray();
+			for (int j = 0; j < pluginDirs.Length; j++)
 			{
-				DirectoryInfo pluginsDirectory2 = array[j];
-				RebuildTwoStages(pluginsDirectory2.FullName, isSecondStage);
+				DirectoryInfo pluginDir = pluginDirs[j];
+				RebuildTwoStages(pluginDir.FullName, isSecondStage);
 			}
 		}
 		#endregion
@@ -376,10 +376,10 @@ namespace Daldarix.Common.PlugIns
 				// it.
 				var pluginInfo = new PlugInAssemblyInfo(pluginPath, version, true, null, -1); // PID=-1, we didnt spawn a process
 				
-				foreach (Type current in proxy.GetPlugInTypes())
+				foreach (Type plugInType in proxy.GetPlugInTypes())
 				{
-					Log.InfoFormat("\t{0}: \"{1}\"", current.FullName, proxy.GetPlugInTypeFriendlyName(current));
-					pluginInfo.AddPluginTypeInfo(new PlugInTypeInfo(current, proxy.GetPlugInTypeFriendlyName(current), proxy.GetPlugInTypeVersion(current), null));
+					Log.InfoFormat("\t{0}: \"{1}\"", plugInType.FullName, proxy.GetPlugInTypeFriendlyName(plugInType));
+					pluginInfo.AddPluginTypeInfo(new PlugInTypeInfo(plugInType, proxy.GetPlugInTypeFriendlyName(plugInType), proxy.GetPlugInTypeVersion(plugInType), null));
 				}
 				PlugInAssemblyInfoList.Add(pluginInfo);
 				hasSucceeded = true;
