@@ -521,7 +521,7 @@ namespace Daldarix.Common.PlugIns
 					.GetConstructor(customAttributeTypedArguments.Select(attr => attr.ArgumentType).ToArray()).Invoke(argValueList.ToArray());
 
 				CheckAssemblyLoadPrerequisites(onAssemblyLoadPrerequisitesAttr.PluginIdentifier,
-					(object[])onAssemblyLoadPrerequisitesAttr.Args);
+					onAssemblyLoadPrerequisitesAttr.Args);
 			}
 		}
 
