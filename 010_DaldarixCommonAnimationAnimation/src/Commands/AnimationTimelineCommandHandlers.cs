@@ -302,12 +302,12 @@ namespace Daldarix.Common.Animation.AnimationUi.Commands
         {
             if (animKeyframeViewModel == null) 
                 return;
-            var ckfLocal = animKeyframeViewModel as ChannelSetKeyframeViewModel;
-            if (ckfLocal != null)
+            var channelSetKeyframeViewModel = animKeyframeViewModel as ChannelSetKeyframeViewModel;
+            if (channelSetKeyframeViewModel != null)
             {
                 IAnimationKeyframeDataModel animKeyframeDataModel =
                     dataProvider.GetMappedDataModelAnimationToDocument<IAnimationKeyframeDataModel>
-                        (ckfLocal.AnimationKeyframeDataModel);
+                        (channelSetKeyframeViewModel.AnimationKeyframeDataModel);
 
                 // find animation
                 IKeyframedAnimationDataModel keyframedAnimationDataModel =
@@ -345,7 +345,7 @@ namespace Daldarix.Common.Animation.AnimationUi.Commands
                             .First(anim => anim.Guid == cameraSwitchKeyframeVm.AnimationGuid);
 
 
-                    var csd = new CameraSwitchKeyframeDm
+                    var newCameraSwitchKeyframe = new CameraSwitchKeyframeDm
                                   {
                                       Time = cameraSwitchKeyframeVm.KeyFrame.Time + timeoffset,
                                       Camera =
@@ -354,7 +354,7 @@ namespace Daldarix.Common.Animation.AnimationUi.Commands
                                   };
 
                     changer.AddReference(parentAnimation.CameraSequenceAnimationDataModel,
-                                         "Keyframes", csd);
+                                         "Keyframes", newCameraSwitchKeyframe);
                 }
             }
         }
