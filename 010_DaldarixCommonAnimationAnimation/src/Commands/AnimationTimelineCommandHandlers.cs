@@ -409,7 +409,7 @@ namespace Daldarix.Common.Animation.AnimationUi.Commands
             // Each checked group copies one value from the source, taken in and out separately,
             // and sets it on every channel of the target. Unchecked groups keep the target's own
             // values.
-            if (((Window)pasteDialog).ShowDialog().GetValueOrDefault())
+            if (pasteDialog.ShowDialog().GetValueOrDefault())
             {
                 if (pasteDialog.TransitionChecked)
                 {
