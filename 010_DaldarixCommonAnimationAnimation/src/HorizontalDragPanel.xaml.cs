@@ -324,10 +324,10 @@ namespace Daldarix.Common.Animation.AnimationUi
             }
             else
             {
-                var tmpSource = (FrameworkElement)eSourceFrameworkElement.TemplatedParent;
-                if (Children.Contains(tmpSource))
+                var templatedParent = (FrameworkElement)eSourceFrameworkElement.TemplatedParent;
+                if (Children.Contains(templatedParent))
                 {
-                    newDragElement = tmpSource;
+                    newDragElement = templatedParent;
                 }
                 else if (Children.Contains(eSourceFrameworkElement))
                 {

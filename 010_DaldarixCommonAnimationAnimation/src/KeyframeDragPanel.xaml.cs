@@ -29,11 +29,11 @@ namespace Daldarix.Common.Animation.AnimationUi
             }
             else
             {
-                FrameworkElement tmpSource = (FrameworkElement) elementKeyframe.TemplatedParent;
+                FrameworkElement templatedParent = (FrameworkElement) elementKeyframe.TemplatedParent;
 
-                if (Children.Contains(tmpSource))
+                if (Children.Contains(templatedParent))
                 {
-                    newDragElement = tmpSource;
+                    newDragElement = templatedParent;
                 }
                 else if (Children.Contains(elementKeyframe))
                 {
