@@ -341,8 +341,7 @@ namespace Daldarix.Common.Animation.AnimationUi
 
             // The grab offset is taken relative to the element, so moving it later keeps the grip
             // point fixed.
-            Point p = e.GetPosition(newDragElement);
-            dragOffset = p.X;
+            dragOffset = e.GetPosition(newDragElement).X;
             dragElement = newDragElement;
 
             // Capturing the mouse keeps move and up events coming to this panel even after the
