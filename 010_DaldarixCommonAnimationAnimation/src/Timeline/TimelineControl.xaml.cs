@@ -856,8 +856,8 @@ namespace Daldarix.Common.Animation.AnimationUi.Timeline
 
         private void AnimationMouseDown(object sender, MouseButtonEventArgs e)
         {
-            ElementDuration animationElementResult = sender as ElementDuration;
-            if (animationElementResult == null)
+            ElementDuration elementDuration = sender as ElementDuration;
+            if (elementDuration == null)
                 return;
 
             if (e.ChangedButton != MouseButton.Left && e.ChangedButton != MouseButton.Right)
@@ -865,7 +865,7 @@ namespace Daldarix.Common.Animation.AnimationUi.Timeline
                 return;
             }
 
-            originalAnimationElement = animationElementResult;
+            originalAnimationElement = elementDuration;
             IAnimationViewModel animation =
                 originalAnimationElement.DataContext as IAnimationViewModel;
 
@@ -898,7 +898,7 @@ namespace Daldarix.Common.Animation.AnimationUi.Timeline
                         viewModel.SelectedAnimations.Add(animation);
                     }
                     
-                    Keyboard.Focus(animationElementResult);
+                    Keyboard.Focus(elementDuration);
                     e.Handled = true;
                     return;
                 }
@@ -932,12 +932,12 @@ namespace Daldarix.Common.Animation.AnimationUi.Timeline
                 originalAnimationTime = animation.Frames.First().FrameTime;
             }
 
-            this.originalAnimationDragPanel = animationElementResult.GetVisualAncestor<KeyframeDragPanel>();
+            this.originalAnimationDragPanel = elementDuration.GetVisualAncestor<KeyframeDragPanel>();
 
-            Keyboard.Focus(animationElementResult);
+            Keyboard.Focus(elementDuration);
 
             animationDragStartPoint = e.GetPosition(this);
-            animationRelativeOffset = e.GetPosition(animationElementResult);
+            animationRelativeOffset = e.GetPosition(elementDuration);
             this.isAnimationMouseDown = true;
             e.Handled = true;
         }
@@ -1021,9 +1021,9 @@ namespace Daldarix.Common.Animation.AnimationUi.Timeline
             if (animation == null)
                 return;
 
-            double currentKeyframeTime = HorizontalDragPanel.GetCurrentTime(source);
+            double currentAnimationTime = HorizontalDragPanel.GetCurrentTime(source);
 
-            double delta = currentKeyframeTime - originalAnimationTime;
+            double delta = currentAnimationTime - originalAnimationTime;
             if (delta == 0)
             {
                 return;
@@ -1065,12 +1065,12 @@ namespace Daldarix.Common.Animation.AnimationUi.Timeline
             if (!isDragging)
                 return;
 
-            Point ePoint = e.GetPosition(this);
+            Point mousePosition = e.GetPosition(this);
 
-            if (ePoint.X < 0 || ePoint.X > (this.ActualWidth - MIN_TIMELINE_WIDTH))
+            if (mousePosition.X < 0 || mousePosition.X > (this.ActualWidth - MIN_TIMELINE_WIDTH))
                 return;
 
-            this.nameColumn.Width = new GridLength(ePoint.X);
+            this.nameColumn.Width = new GridLength(mousePosition.X);
         }
 
         protected override void OnMouseLeave(MouseEventArgs e)
