@@ -419,13 +419,13 @@ namespace Daldarix.Common.Animation.AnimationUi.Timeline
             if (elementDuration == null)
                 return;
 
-            var am = elementDuration.DataContext as IAnimationViewModel;
-            if (am == null)
+            var animation = elementDuration.DataContext as IAnimationViewModel;
+            if (animation == null)
                 return;
 
             // Unlike a single click, this adds to the existing selection instead of replacing it.
-            if (!viewModel.SelectedAnimations.Contains(am))
-                viewModel.SelectedAnimations.Add(am);
+            if (!viewModel.SelectedAnimations.Contains(animation))
+                viewModel.SelectedAnimations.Add(animation);
 
             viewModel.IsEditPanelOpen = true;
         }
@@ -473,14 +473,14 @@ namespace Daldarix.Common.Animation.AnimationUi.Timeline
 
             // The pointer is hit-tested on the whole control, then walked up to the enclosing
             // ListBoxItem, whose DataContext is the group that would receive the drop.
-            UIElement uie = InputHitTest(e.GetPosition(this)) as UIElement;
-            if (uie == null)
+            UIElement hitElement = InputHitTest(e.GetPosition(this)) as UIElement;
+            if (hitElement == null)
             {
                 e.Effects = DragDropEffects.None;
                 return;
             }
 
-            _targetItemContainer = uie.GetVisualAncestor<ListBoxItem>();
+            _targetItemContainer = hitElement.GetVisualAncestor<ListBoxItem>();
             if (_targetItemContainer == null)
             {
                 e.Effects = DragDropEffects.None;
@@ -607,8 +607,8 @@ namespace Daldarix.Common.Animation.AnimationUi.Timeline
             // A drag starts only when the pointer is over a TextBlock. A fresh TextBlock with its
             // text and style serves as the drag visual, since an element can have only one visual
             // parent.
-            TextBlock uie = InputHitTest(e.GetPosition(this)) as TextBlock;
-            if (uie == null)
+            TextBlock hitTextBlock = InputHitTest(e.GetPosition(this)) as TextBlock;
+            if (hitTextBlock == null)
                 return;
 
             // The data is keyed by the IAnimationViewModel type, the same key the drag-over and
@@ -617,8 +617,8 @@ namespace Daldarix.Common.Animation.AnimationUi.Timeline
 
             TextBlock dragVisual = new TextBlock
             {
-                Text = uie.Text,
-                Style = uie.Style,
+                Text = hitTextBlock.Text,
+                Style = hitTextBlock.Style,
             };
 
             DragDropController.Instance.BeginDragDrop(sender as DependencyObject, dragVisual, data, DragDropEffects.All);
