@@ -133,14 +133,14 @@ namespace Daldarix.Common.AppFramework.Controls
         }
 
         /// <summary>
-        /// The context must implement IContextDebugInterface, and GetSingletons must return a
-        /// Dictionary&lt;Type, object&gt;. A null value would throw on GetHashCode.
+        /// The context must implement IContextDebugInterface, or the cast throws. A null value
+        /// would throw on GetHashCode.
         /// </summary>
         private void UpdateListView(Node node)
         {
             IContextDebugInterface debugContext = (IContextDebugInterface) node.Context;
             this.listView.Items.Clear();
-            foreach (KeyValuePair<Type, object> singleton in (Dictionary<Type, object>) debugContext.GetSingletons())
+            foreach (KeyValuePair<Type, object> singleton in debugContext.GetSingletons())
             {
                 ListViewItem listViewItem = new ListViewItem(singleton.Key.Name);
                 this.listView.Items.Add(listViewItem);
