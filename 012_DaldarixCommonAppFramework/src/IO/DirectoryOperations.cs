@@ -57,13 +57,13 @@ namespace Daldarix.Common.AppFramework.IO
                 }
 
                 // Test to see if the folder is readable
-                var fp = new FileIOPermission(FileIOPermissionAccess.Read, path);
-                fp.Demand();
+                var readPermission = new FileIOPermission(FileIOPermissionAccess.Read, path);
+                readPermission.Demand();
                 Directory.GetFileSystemEntries( path );
 
                 // Test to see if the folder is writeable
-                var fp1 = new FileIOPermission(FileIOPermissionAccess.Write, path);
-                fp1.Demand();
+                var writePermission = new FileIOPermission(FileIOPermissionAccess.Write, path);
+                writePermission.Demand();
                 using( File.Create( Path.Combine( path, Path.GetRandomFileName() ), 1, FileOptions.DeleteOnClose ) )
                 {
                 }
