@@ -32,8 +32,8 @@ namespace Daldarix.Common.AppFramework.Environment
 
             if (!Directory.Exists(PluginPath))
             {
-                var executingFolder = Assembly.GetExecutingAssembly().Location;
-                var fallback = Path.Combine(Path.GetDirectoryName(executingFolder) ?? string.Empty, "Plugins");
+                var executingAssemblyPath = Assembly.GetExecutingAssembly().Location;
+                var fallback = Path.Combine(Path.GetDirectoryName(executingAssemblyPath) ?? string.Empty, "Plugins");
                 PluginPath = Directory.Exists(fallback) ? fallback : currentPath;
             }
 
