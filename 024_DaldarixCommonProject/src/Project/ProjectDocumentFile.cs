@@ -130,8 +130,7 @@ namespace Daldarix.Common.Project.Project
         public static ProjectDocumentFile DeserializeProject(System.Xml.Serialization.XmlSerializer serializer, Stream stream)
         {
             // The cast throws if the serializer was built for another root type.
-            ProjectDocumentFile ret = (ProjectDocumentFile)serializer.Deserialize(stream);
-            return ret;
+            return (ProjectDocumentFile)serializer.Deserialize(stream);
         }
 
         /// <summary>
@@ -180,12 +179,12 @@ namespace Daldarix.Common.Project.Project
         private static float ReadVersionNumber(System.Xml.XmlReader reader)
         {
             float ret = 0;
-            string text = reader.GetAttribute("Version");
+            string versionText = reader.GetAttribute("Version");
 
             // A missing Version attribute yields 0, the same as an empty stream; text that is not
             // a number makes float.Parse throw.
-            if (text != null)
-                ret = float.Parse(text, System.Globalization.NumberFormatInfo.InvariantInfo);
+            if (versionText != null)
+                ret = float.Parse(versionText, System.Globalization.NumberFormatInfo.InvariantInfo);
 
             return ret;
         }
