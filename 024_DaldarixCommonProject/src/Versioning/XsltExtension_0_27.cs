@@ -206,15 +206,15 @@ namespace Daldarix.Common.Project.Versioning
                 if (nodePath.OuterXml.Contains("ModelVariantNode"))
                 {
                     nodePath.MoveToChild("ModelGuid", "");
-                    Guid url = new Guid(nodePath.Value);
+                    Guid modelGuid = new Guid(nodePath.Value);
                     // Keyed by the model Guid, so the model's matrix must have been stored before
                     // this runs.
-                    if (storedMatrices.ContainsKey(url))
+                    if (storedMatrices.ContainsKey(modelGuid))
                     {
-                        return storedMatrices[url];
+                        return storedMatrices[modelGuid];
                     }
 
-                    //If no URL is found, assume identity transform for now
+                    //If no matrix is stored for the model, assume identity transform for now
                     return Matrix34.Identity;
                 }
 
