@@ -152,16 +152,16 @@ namespace Daldarix.Common.Project.Versioning
 
                 // baseNodes is a live XmlNodeList, so it is copied into a list first to get a
                 // fixed snapshot.
-                List<XmlNode> animationModelSetNodes2 = new List<XmlNode>();
+                List<XmlNode> baseNodeSnapshot = new List<XmlNode>();
                 foreach (XmlNode baseNode in baseNodes)
                 {
-                    animationModelSetNodes2.Add(baseNode);
+                    baseNodeSnapshot.Add(baseNode);
                 }
 
                 // Assets not handled above get a copy of each referenced animation in every set
                 // that lacks it. The new Guid is appended to their list, so one asset may end up
                 // referring to one clone per set.
-                foreach (XmlNode animationModelSetNode in animationModelSetNodes2)
+                foreach (XmlNode animationModelSetNode in baseNodeSnapshot)
                 {
                     if (!updatedAnimationSetNodes.Contains(animationModelSetNode))
                     {
