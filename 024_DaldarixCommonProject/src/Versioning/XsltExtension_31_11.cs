@@ -193,10 +193,10 @@ namespace Daldarix.Common.Project.Versioning
                 commandNode = rdCommand[0];
             }
 
-            XmlNodeList rdCamGuids = renderDefDoc.GetElementsByTagName("AnimationTime");
-            if (rdCamGuids.Count > 0)
+            XmlNodeList rdAnimationTime = renderDefDoc.GetElementsByTagName("AnimationTime");
+            if (rdAnimationTime.Count > 0)
             {
-                animationTime.InnerText = rdCamGuids[0].InnerText;
+                animationTime.InnerText = rdAnimationTime[0].InnerText;
             }
 
             if (commandNode != null)
@@ -284,9 +284,9 @@ namespace Daldarix.Common.Project.Versioning
                     {
                         if (baseNode.Attributes["xsi:type"].Value == "ConfigurationNode")
                         {
-                            XmlElement camGuidElem = roDoc.CreateElement("guid");
-                            configurations.AppendChild(camGuidElem);
-                            camGuidElem.InnerText = baseNode.Attributes["Guid"].Value;
+                            XmlElement configGuidElem = roDoc.CreateElement("guid");
+                            configurations.AppendChild(configGuidElem);
+                            configGuidElem.InnerText = baseNode.Attributes["Guid"].Value;
                         }
                     }
                 }
