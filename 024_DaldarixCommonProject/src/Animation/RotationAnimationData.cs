@@ -1,3 +1,4 @@
+using Daldarix.Common.Base.GeometryMath;
 using Daldarix.Common.Base.Types;
 
 namespace Daldarix.Common.Project.Animation
@@ -22,7 +23,7 @@ namespace Daldarix.Common.Project.Animation
         {
             AxisOfRotation = new Float3(0, 1, 0);
             CenterOfRotation = Float3.Origin;
-            TotalRotation = 6.2831855f;
+            TotalRotation = MathConstants.PiTwo;
             MinTime = 0;
             MaxTime = 0;
             EaseIn = 0;

@@ -1,6 +1,7 @@
 namespace Daldarix.Common.Project.Base
 {
     using System;
+    using Daldarix.Common.Base.GeometryMath;
 
     /// <summary>
     /// Pattern data for circle arrays.
@@ -14,8 +15,8 @@ namespace Daldarix.Common.Project.Base
         public CirclePatternData()
         {
             this.MinRadians = 0.0f;
-            // 6.2831855f is 2π, so by default the circle spans a full turn from 0.
-            this.MaxRadians = 6.2831855f;
+            // 2π, so by default the circle spans a full turn from 0.
+            this.MaxRadians = MathConstants.PiTwo;
         }
 
         /// <summary>

@@ -1,6 +1,7 @@
 namespace Daldarix.Common.Project.Base
 {
     using System;
+    using Daldarix.Common.Base.GeometryMath;
 
     /// <summary>
     /// Pattern data for Vee arrays.
@@ -14,8 +15,8 @@ namespace Daldarix.Common.Project.Base
         public VeePatternData()
         {
             this.MinRadians = 0.0f;
-            // 1.5707964f is π/2, so by default the vee spans a quarter turn from 0.
-            this.MaxRadians = 1.5707964f;
+            // π/2, so by default the vee spans a quarter turn from 0.
+            this.MaxRadians = MathConstants.PiOverTwo;
         }
 
         /// <summary>
