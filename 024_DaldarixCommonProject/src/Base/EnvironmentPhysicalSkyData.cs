@@ -237,8 +237,7 @@ namespace Daldarix.Common.Project.Base
         {
             // The bytes go straight to the Color3 constructor; any scaling from 0..255 happens
             // there.
-            Color3 newColor = new Color3(r, g, b);
-            this.GroundColor = newColor;
+            this.GroundColor = new Color3(r, g, b);
         }
 
         #endregion // Color Helpers
