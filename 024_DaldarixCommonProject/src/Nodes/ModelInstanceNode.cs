@@ -219,59 +219,59 @@ namespace Daldarix.Common.Project.Nodes
         /// <summary>
         /// Copies the attributes to another specified model instance.
         /// </summary>
-        /// <param name="min">The destination model instance.</param>
-        public void CopyAttributesTo(ModelInstanceNode min)
+        /// <param name="destination">The destination model instance.</param>
+        public void CopyAttributesTo(ModelInstanceNode destination)
         {
             // Some paired ModelInstance may not have been exported.
-            min.Guid = Guid;
-            // Every assignment dereferences min, so a null target throws before anything is
+            destination.Guid = Guid;
+            // Every assignment dereferences destination, so a null target throws before anything is
             // copied.
-            min.Name = Name;
-            min.Active = Active;
-            min.Opacity = Opacity;
-            min.Position = Position;
-            min.MeshOffset = MeshOffset;
-            min.LocalLightingAndReflection = LocalLightingAndReflection;
-            min.ReflectInOtherModels = ReflectInOtherModels;
-            min.ShowInEnvironmentPassesOnly = ShowInEnvironmentPassesOnly;
+            destination.Name = Name;
+            destination.Active = Active;
+            destination.Opacity = Opacity;
+            destination.Position = Position;
+            destination.MeshOffset = MeshOffset;
+            destination.LocalLightingAndReflection = LocalLightingAndReflection;
+            destination.ReflectInOtherModels = ReflectInOtherModels;
+            destination.ShowInEnvironmentPassesOnly = ShowInEnvironmentPassesOnly;
 
             if (ModelDrawState != null)
             {
                 // A cloned draw state keeps the copy from sharing mutable state with the source.
                 // If the source has none, the target keeps its own draw state.
-                min.ModelDrawState = ModelDrawState.Clone() as ModelDrawState;
+                destination.ModelDrawState = ModelDrawState.Clone() as ModelDrawState;
             }
 
-            min.InstantaneousRotation = InstantaneousRotation;
-            min.InstantaneousVelocity = InstantaneousVelocity;
-            min.GroundShadowScale = GroundShadowScale;
-            min.GroundShadowIntensity = GroundShadowIntensity;
-            min.GroundShadowQuality = GroundShadowQuality;
+            destination.InstantaneousRotation = InstantaneousRotation;
+            destination.InstantaneousVelocity = InstantaneousVelocity;
+            destination.GroundShadowScale = GroundShadowScale;
+            destination.GroundShadowIntensity = GroundShadowIntensity;
+            destination.GroundShadowQuality = GroundShadowQuality;
             // The target list is cleared first so the copy matches the source exactly, with no
             // leftover entries from the target.
-            min.AnimationNodeGuidList.Clear();
+            destination.AnimationNodeGuidList.Clear();
 
             foreach (Guid animNodeGuid in AnimationNodeGuidList)
             {
-                min.AnimationNodeGuidList.Add(animNodeGuid);
+                destination.AnimationNodeGuidList.Add(animNodeGuid);
             }
 
             // copy turntable info...Necessary for partner matching...
-            min.IsTurntable = IsTurntable;
-            min.TurntableParentGuid = TurntableParentGuid;
+            destination.IsTurntable = IsTurntable;
+            destination.TurntableParentGuid = TurntableParentGuid;
 
             // coped nodes should inherite the original value of the parent node.
-            min.ParentTransformType = ParentTransformType;
+            destination.ParentTransformType = ParentTransformType;
             // Copies the private field, not the inherited property, so the copy keeps the same
             // reference that GetAllReferencedNodes reports.
-            min._parentTransformGuid = _parentTransformGuid;
+            destination._parentTransformGuid = _parentTransformGuid;
 
             // copy user physics info
             if (UserPhysics != null)
             {
                 // Cloned rather than shared. A null source leaves the target's existing physics in
                 // place.
-                min.UserPhysics = (UserPhysics)UserPhysics.Clone();
+                destination.UserPhysics = (UserPhysics)UserPhysics.Clone();
             }
         }
 
