@@ -638,10 +638,10 @@ namespace Daldarix.Common.Project.Versioning
                 else // try digging deeper into this TreeNode
                     if (nodePath.Name == "TreeNode")
                     {
-                        Guid vnq = DigThroughJointsForJointVariantThatRefersToJointNode(nodePath, currentJointNodeParentGuid);
-                        if (vnq != Guid.Empty)
+                        Guid foundTreeNodeGuid = DigThroughJointsForJointVariantThatRefersToJointNode(nodePath, currentJointNodeParentGuid);
+                        if (foundTreeNodeGuid != Guid.Empty)
                         {
-                            return vnq;
+                            return foundTreeNodeGuid;
                         }
                     }
             }
@@ -837,17 +837,16 @@ namespace Daldarix.Common.Project.Versioning
                     // this is the terminal point we are looking for.
                     if (referencedPartGuid == referencedPart)
                     {
-                        Guid thisTreeNode = new Guid(nodePath.GetAttribute("Guid", ""));
-                        return thisTreeNode;
+                        return new Guid(nodePath.GetAttribute("Guid", ""));
                     }
                 }
                 else
                     if (nodePath.Name == "TreeNode")
                     {
-                        Guid vnq = DigThroughPartInstanceVariantNodesToFindOneThatReferencesPart(nodePath, referencedPart);
-                        if (vnq != Guid.Empty)
+                        Guid foundTreeNodeGuid = DigThroughPartInstanceVariantNodesToFindOneThatReferencesPart(nodePath, referencedPart);
+                        if (foundTreeNodeGuid != Guid.Empty)
                         {
-                            return vnq;
+                            return foundTreeNodeGuid;
                         }
                     }
             }
