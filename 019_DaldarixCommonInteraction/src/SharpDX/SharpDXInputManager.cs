@@ -21,8 +21,8 @@ namespace Daldarix.Common.Interaction.SharpDX
             var gamepadInstances = directInput.GetDevices(DeviceType.Gamepad, DeviceEnumerationFlags.AttachedOnly);
             AddControllers(gamepadInstances, SharpDXInputJoystickDevice.Types.Gamepad);
 
-            var simulatorInstances = directInput.GetDevices(DeviceType.Joystick, DeviceEnumerationFlags.AttachedOnly);
-            AddControllers(simulatorInstances, SharpDXInputJoystickDevice.Types.Joystick);
+            var joystickInstances = directInput.GetDevices(DeviceType.Joystick, DeviceEnumerationFlags.AttachedOnly);
+            AddControllers(joystickInstances, SharpDXInputJoystickDevice.Types.Joystick);
         }
 
         internal readonly IList<ISharpDXInputDevice> devices = new List<ISharpDXInputDevice>();
