@@ -34,8 +34,7 @@ namespace Daldarix.Common.Interaction.SharpDX
             {
                 var joystickDevice = new SharpDXInputJoystickDevice(directInput, instance, type);
                 // A device that fails to initialize is skipped, and no adapter is made for it.
-                var initialized = joystickDevice.Initialize(IntPtr.Zero);
-                if (initialized)
+                if (joystickDevice.Initialize(IntPtr.Zero))
                 {
                     // The device and its adapter are added together, so on this path both lists
                     // grow in step.
