@@ -55,11 +55,11 @@ namespace Daldarix.Common.Interaction.SharpDX
             // Directional pad
             var povs = rawState.PointOfViewControllers;
             // With no POV hat, -1 is used so no scene or environment band matches.
-            var value = povs.Length != 0 ? povs[0] : -1;
-            DrivingDeviceState.PrevScene = value >= 13500 && value < 20500;
-            DrivingDeviceState.NextScene = value >= 0 && value < 4500;
-            DrivingDeviceState.PrevEnv = value >= 20500;
-            DrivingDeviceState.NextEnv = value >= 4500 && value < 13500;
+            var pov = povs.Length != 0 ? povs[0] : -1;
+            DrivingDeviceState.PrevScene = pov >= 13500 && pov < 20500;
+            DrivingDeviceState.NextScene = pov >= 0 && pov < 4500;
+            DrivingDeviceState.PrevEnv = pov >= 20500;
+            DrivingDeviceState.NextEnv = pov >= 4500 && pov < 13500;
         }
     }
 }

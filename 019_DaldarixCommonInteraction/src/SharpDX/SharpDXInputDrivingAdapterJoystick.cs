@@ -63,14 +63,14 @@ namespace Daldarix.Common.Interaction.SharpDX
             DrivingDeviceState.Record = rawState.Buttons[2];
 
             // Five way switch
-            var value = rawState.PointOfViewControllers[0];
+            var pov = rawState.PointOfViewControllers[0];
             // POV values are hundredths of a degree; these bands split the circle into up (0-45°),
             // right (45-135°), down (135-205°) and beyond. A centered hat reports -1 as an int,
             // matching no band; as an unsigned value it would fall in the PrevEnv band.
-            DrivingDeviceState.PrevScene = value >= 13500 && value < 20500;
-            DrivingDeviceState.NextScene = value >= 00000 && value < 04500;
-            DrivingDeviceState.PrevEnv = value >= 20500;
-            DrivingDeviceState.NextEnv = value >= 04500 && value < 13500;
+            DrivingDeviceState.PrevScene = pov >= 13500 && pov < 20500;
+            DrivingDeviceState.NextScene = pov >= 00000 && pov < 04500;
+            DrivingDeviceState.PrevEnv = pov >= 20500;
+            DrivingDeviceState.NextEnv = pov >= 04500 && pov < 13500;
         }
 
         /// <summary>
