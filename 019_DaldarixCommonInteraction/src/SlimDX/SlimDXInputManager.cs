@@ -40,8 +40,8 @@ namespace Daldarix.Common.Interaction.SlimDX
                 SlimDXInputJoystickDevice slimDXInputJoystickDevice = new SlimDXInputJoystickDevice(directInput, deviceInstance, type);
                 // IntPtr.Zero is passed as the window handle, so devices are set up without
                 // binding to a specific window.
-                bool gamepadResult = slimDXInputJoystickDevice.Initialize(System.IntPtr.Zero);
-                if (gamepadResult)
+                bool initialized = slimDXInputJoystickDevice.Initialize(System.IntPtr.Zero);
+                if (initialized)
                 {
                     devices.Add(slimDXInputJoystickDevice);
 
