@@ -140,7 +140,7 @@ namespace Daldarix.Imaging.Radiance
 			// A resolution line starting with "+X" or "-X" means scan lines run along the other
 			// axis, so each stored line holds 'height' pixels and there are 'width' lines.
 			bool  heightSerial   = (resolutionLine[1] == 'X');
-			bool  isHeight       = heightSerial;
+			bool  isWidth        = heightSerial;
 			int   resolutionPos  = 0;
 			
 			position += (resolutionLine.Length+1);
@@ -153,26 +153,26 @@ namespace Daldarix.Imaging.Radiance
 				bool bReverse = (resolutionLine[resolutionPos] == '-');
 
 				// in case the same character is used twice in a row, search after the current character
-				int nextPosPlus = resolutionLine.IndexOf(((bReverse) ? '+' : '-'), resolutionPos+1); 
+				int nextSignPos = resolutionLine.IndexOf(((bReverse) ? '+' : '-'), resolutionPos+1); 
 				
 				// Only the second dimension may run to the end of the line; the first must be
 				// followed by another sign.
-				if (nextPosPlus < 0)
+				if (nextSignPos < 0)
 				{
 					if (i == 0)
 						throw new ApplicationException("Invalid Radiance resolution string.");
 					else
 						// if '+' or '-' is not found, just use the rest of the string
-						nextPosPlus = resolutionLine.Length;
+						nextSignPos = resolutionLine.Length;
 				}
 				
 				// parse the resolution dimension int
-				int dimValue = int.Parse(resolutionLine.Substring(resolutionPos+3, nextPosPlus-resolutionPos-3).Trim());
+				int dimValue = int.Parse(resolutionLine.Substring(resolutionPos+3, nextSignPos-resolutionPos-3).Trim());
 				
 				// The first dimension becomes the width only when the line is X-first; for "-Y 241
 				// +X 342" the first value sets height = 241 and reverse = true, the second sets
 				// width = 342.
-				if (isHeight) {
+				if (isWidth) {
 					width = dimValue;
 				} else {
 					height = dimValue;
@@ -180,8 +180,8 @@ namespace Daldarix.Imaging.Radiance
 					reverse = bReverse;
 				}
 				
-				resolutionPos = nextPosPlus;
-				isHeight = !isHeight;
+				resolutionPos = nextSignPos;
+				isWidth = !isWidth;
 			}
 
 			// The long product catches sizes whose byte count would overflow int before the buffer
