@@ -239,11 +239,9 @@ namespace Daldarix.Imaging.Radiance
 				Format = loadedImageBufferFormat
 			};
 
-			Image result = new Image() {
+			return new Image() {
 				PrimaryImageBuffer = decodedBuffer
 			};
-
-			return result;
         }
 
 		/// <summary>
