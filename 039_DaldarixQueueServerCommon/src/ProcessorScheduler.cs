@@ -142,19 +142,19 @@ namespace Daldarix.QueueServer.Common
                 {
                     // Each line must parse as a Guid. A malformed line makes the Guid constructor
                     // throw and aborts recovery for the lines after it.
-                    var tmp_jobInfos = File.ReadAllLines(state_file_name).Select(idString => new Guid(idString));
+                    var jobIds = File.ReadAllLines(state_file_name).Select(idString => new Guid(idString));
 
-                    foreach (var jobId in tmp_jobInfos)
+                    foreach (var jobId in jobIds)
                     {
-                        var tmp_jobInfoFull = StorageEngine.RebuildJobInfoFromId(jobId);
+                        var jobInfo = StorageEngine.RebuildJobInfoFromId(jobId);
 
-                        if (tmp_jobInfoFull != null)
+                        if (jobInfo != null)
                         {
                             // Skips jobs the queue already holds, so a job is never queued twice
                             // after a restart.
-                            if (queueEngine.IsInQueue(tmp_jobInfoFull.JobId) == false)
+                            if (queueEngine.IsInQueue(jobInfo.JobId) == false)
                             {
-                                queueEngine.AddToQueue(tmp_jobInfoFull);
+                                queueEngine.AddToQueue(jobInfo);
                             }
                         }
                         else
@@ -278,15 +278,15 @@ namespace Daldarix.QueueServer.Common
         /// <returns>Processor handling job if the job is canceled. Otherwise null</returns>
         private IJobProcessor CancelJob(Guid jobId)
         {
-            IJobProcessor script;
+            IJobProcessor processor;
             // Only working jobs can be cancelled here. Queued jobs are removed by RemoveJob
             // through RemoveFromQueue.
-            if (workingJobs.TryGetValue(jobId, out script))
+            if (workingJobs.TryGetValue(jobId, out processor))
             {
                 //job is actively canceled by processing thread
-                if (script != null)
+                if (processor != null)
                 {
-                    script.CancelJob(jobId);
+                    processor.CancelJob(jobId);
                 }
                 // The list is written to disk only when the id is new, so repeated cancels do not
                 // rewrite the file.
@@ -298,7 +298,7 @@ namespace Daldarix.QueueServer.Common
 
                 Logger.InfoFormat("Job {0} cancelled", jobId);
                 Console.WriteLine("Job {0} cancelled", jobId);
-                return script;
+                return processor;
             }
 
             return null;
@@ -327,13 +327,13 @@ namespace Daldarix.QueueServer.Common
              // 2. when a job is requested to be updated via online web interface for example. something like send to render. etc. In this case it is 
              // likely that the job is not active and not in the queue.
 
-            IJobProcessor script;
+            IJobProcessor processor;
             //if this function is called when a script is finished normally it does both 
-            if (workingJobs.TryGetValue(jobInfo.JobId, out script))
+            if (workingJobs.TryGetValue(jobInfo.JobId, out processor))
             {
                 // Release happens before removal from workingJobs, while the processor is still
                 // reachable by id.
-                jobProcessorManager.ReleaseJobProcessor(script);
+                jobProcessorManager.ReleaseJobProcessor(processor);
                 Logger.InfoFormat("Released JobProcessor for job {0}", jobInfo.JobId);
             }
             
@@ -453,7 +453,7 @@ namespace Daldarix.QueueServer.Common
 
             queueEngine.RemoveFromQueue(jobId);
 
-            //script can be null under some circumstances hence the check
+            //processor can be null under some circumstances hence the check
             if (processor != null)
             {
 				jobProcessorManager.ReleaseJobProcessor(processor);
@@ -758,9 +758,9 @@ namespace Daldarix.QueueServer.Common
             return monitorResult;
         }
 
-        private void MonitorThreadThrewException(Exception obj)
+        private void MonitorThreadThrewException(Exception exception)
         {
-            Logger.Error("Monitor Thread exited with an Exception. Cleaning up running processors", obj);
+            Logger.Error("Monitor Thread exited with an Exception. Cleaning up running processors", exception);
 
 
             try
@@ -944,15 +944,15 @@ namespace Daldarix.QueueServer.Common
             // after all job processing threads finish, we kill the queue monitor thread.
 
 
-            foreach (var item in new List<Guid>(workingJobs.Keys))
+            foreach (var jobId in new List<Guid>(workingJobs.Keys))
             {
                 IJobProcessor processor;
-                if (this.workingJobs.TryGetValue(item, out processor))
+                if (this.workingJobs.TryGetValue(jobId, out processor))
                 {
                     if (processor != null)
                     {
                         // stop all worker processes with the job that independent(detached) thread remains after qmon has been killed.
-                        processor.CancelJob(item);
+                        processor.CancelJob(jobId);
                     }
                 }
             }
