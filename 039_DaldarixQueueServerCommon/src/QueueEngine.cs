@@ -141,18 +141,18 @@ namespace Daldarix.QueueServer.Common
 
         public bool UnpauseJob(Guid jobId)
         {
-            JobInfo jobToPauseInfo;
+            JobInfo jobToUnpauseInfo;
 
-            if (internalQueue.TryGetValue(jobId, out jobToPauseInfo))
+            if (internalQueue.TryGetValue(jobId, out jobToUnpauseInfo))
             {
-                if (jobToPauseInfo != null)
+                if (jobToUnpauseInfo != null)
                 {
-                    jobToPauseInfo.IsPausedForEditing = false;
+                    jobToUnpauseInfo.IsPausedForEditing = false;
                     // A job paused while at Initialize moves past that step only when it is
                     // unpaused.
-                    if (jobToPauseInfo.CurrentStep == WorkFlowStep.Initialize)
+                    if (jobToUnpauseInfo.CurrentStep == WorkFlowStep.Initialize)
                     {
-                        jobToPauseInfo.CurrentStepCompleted();
+                        jobToUnpauseInfo.CurrentStepCompleted();
                     }
 
                     Logger.InfoFormat("Unpaused job {0}", jobId);
@@ -165,11 +165,11 @@ namespace Daldarix.QueueServer.Common
 
         public bool UnpauseJob(JobInfo updatedJobInfo)
         {
-            JobInfo jobToPauseInfo;
+            JobInfo existingJob;
 
-            if (internalQueue.TryGetValue(updatedJobInfo.JobId, out jobToPauseInfo))
+            if (internalQueue.TryGetValue(updatedJobInfo.JobId, out existingJob))
             {
-                if (jobToPauseInfo != null)
+                if (existingJob != null)
                 {
                     // The stored entry is replaced by the caller's object before unpausing. The
                     // Initialize check then applies to that new object.
@@ -318,12 +318,11 @@ namespace Daldarix.QueueServer.Common
             var jobs = internalQueue.Clone();
 
             // if paused it shouldn't run at all, so we'll find jobs that are anything but paused
-            var pausedJobs = from queueItem in jobs where (queueItem.Value.CurrentStep == step && !queueItem.Value.IsPausedForEditing) select queueItem;
+            var unpausedJobs = from queueItem in jobs where (queueItem.Value.CurrentStep == step && !queueItem.Value.IsPausedForEditing) select queueItem;
 
-            var jobInfo = pausedJobs.FirstOrDefault();
-            var jobId = jobInfo.Key;
+            var firstJob = unpausedJobs.FirstOrDefault();
 
-            return jobId;
+            return firstJob.Key;
         }
 
         private Guid GetNextJobIdExcludingWorkflowSteps(IEnumerable<WorkFlowStep> steps)
@@ -331,12 +330,11 @@ namespace Daldarix.QueueServer.Common
             var jobs = internalQueue.Clone();
 
             // if paused it shouldn't run at all, so we'll find jobs that are anything but paused
-            var pausedJobs = from queueItem in jobs where (!steps.Contains(queueItem.Value.CurrentStep) && !queueItem.Value.IsPausedForEditing) select queueItem;
+            var unpausedJobs = from queueItem in jobs where (!steps.Contains(queueItem.Value.CurrentStep) && !queueItem.Value.IsPausedForEditing) select queueItem;
 
-            var jobInfo = pausedJobs.FirstOrDefault();
-            var jobId = jobInfo.Key;
+            var firstJob = unpausedJobs.FirstOrDefault();
 
-            return jobId;
+            return firstJob.Key;
         }
 
         private void PersistJobInfo(JobInfo job)
