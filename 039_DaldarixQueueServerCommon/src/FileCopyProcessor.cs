@@ -127,10 +127,10 @@ namespace Daldarix.QueueServer.Common
                 // Only the bare file name from the manifest is kept; the folder comes from where
                 // the hash file sits.
                 var file = Path.GetFileName(fileHash["@file-name"].AsText);
-                var xdoc = fileHash.AsInnerText;
+                var hashText = fileHash.AsInnerText;
                 // Manifest entries with no matching hash on disk are skipped here and left to the
                 // missing-files check.
-                if (hashesOnDisk.TryGetValue(xdoc, out var hashFile))
+                if (hashesOnDisk.TryGetValue(hashText, out var hashFile))
                 {
                     CopyMatchingFileIfNeeded(jobHashFiles, StorageEngine.GetHashedJobBifPath(userName, projectName, jobId), hashFile, file);
                 }
@@ -190,8 +190,7 @@ namespace Daldarix.QueueServer.Common
             }
 
             StorageEngine.MandateDirectoryExists(targetDir);
-            var destFileName = Path.Combine(targetDir, expectedFileName);
-            return destFileName;
+            return Path.Combine(targetDir, expectedFileName);
         }
     }
 }
