@@ -26,8 +26,8 @@ namespace Daldarix.QueueServer.Common
         public static InstanceDefinition GetInstanceDefinitionBySpecialty(WorkFlowStep specialty)
         {
             var instanceDef = default(InstanceDefinition);
-            var instanceConfigurations = InstanceConfiguration.GetInstanceSettingsBySpecialty(specialty);
-            if (instanceConfigurations == null)
+            var instanceSettings = InstanceConfiguration.GetInstanceSettingsBySpecialty(specialty);
+            if (instanceSettings == null)
             {
                 throw new ApplicationException(string.Format("No InstanceConfiguration found for specialty [{0}]",
                     specialty));
@@ -35,16 +35,16 @@ namespace Daldarix.QueueServer.Common
 
             instanceDef = new InstanceDefinition
             {
-                Name = instanceConfigurations.Name,
-                ImageId = instanceConfigurations.ImageId,
-                InstanceType = instanceConfigurations.Size,
-                AvailabilityZone = !string.IsNullOrEmpty((instanceConfigurations.Zone))? instanceConfigurations.Zone : DEFAULT_ZONE,
+                Name = instanceSettings.Name,
+                ImageId = instanceSettings.ImageId,
+                InstanceType = instanceSettings.Size,
+                AvailabilityZone = !string.IsNullOrEmpty((instanceSettings.Zone))? instanceSettings.Zone : DEFAULT_ZONE,
                 SpecialityStep = specialty,
                 KeyPairName = DEFAULT_KEYPAIR,
                 MaxInstances = 1,
                 MinInstances = 1,
             };
-            instanceDef.SecurityGroups.Add(instanceConfigurations.SecurityGroup);
+            instanceDef.SecurityGroups.Add(instanceSettings.SecurityGroup);
             // Render steps go in their own placement group; every other step shares a default one.
             if (specialty == WorkFlowStep.Render)
             {
