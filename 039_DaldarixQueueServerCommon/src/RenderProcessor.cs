@@ -124,9 +124,9 @@ namespace Daldarix.QueueServer.Common
                 // A thumbnail is requested when progress has risen by more than 0.05 (5%) since
                 // the last request, or when more than 120 seconds have passed.
                 bool thumbnailProgressMadeEnough = (progress - lastThumbnailProgress) > 0.05f;
-                bool secondsSinceLast = (DateTime.Now - lastThumbnailRequest).TotalSeconds > 120;
+                bool enoughTimeSinceLast = (DateTime.Now - lastThumbnailRequest).TotalSeconds > 120;
 
-                if (!thumbnailProgressMadeEnough && !secondsSinceLast)
+                if (!thumbnailProgressMadeEnough && !enoughTimeSinceLast)
                 {
                     return;
                 }
