@@ -115,17 +115,10 @@ namespace Daldarix.ImportExport.SpatialImporter
 			{
 				var coordinateSystemMatrix = default(Matrix34);
 
-				var positiveAxisX = Float3.PositiveAxisX;
-				coordinateSystemMatrix.A = positiveAxisX;
-
-				var b = Float3.PositiveAxisY;
-				coordinateSystemMatrix.B = b;
-
-				var c = Float3.PositiveAxisZ;
-				coordinateSystemMatrix.C = c;
-
-				var d = Float3.Origin;
-				coordinateSystemMatrix.D = d;
+				coordinateSystemMatrix.A = Float3.PositiveAxisX;
+				coordinateSystemMatrix.B = Float3.PositiveAxisY;
+				coordinateSystemMatrix.C = Float3.PositiveAxisZ;
+				coordinateSystemMatrix.D = Float3.Origin;
 
 				// Scales the identity axes by 0.001, so 1 unit of the source file maps to 0.001
 				// scene units; for example, 250 source units become 0.25.
@@ -196,8 +189,7 @@ namespace Daldarix.ImportExport.SpatialImporter
 					// These two hints are accepted; every other hint is declined.
 					return true;
 				default:
-					var flag = false;
-					return flag;
+					return false;
 			}
 		}
 
