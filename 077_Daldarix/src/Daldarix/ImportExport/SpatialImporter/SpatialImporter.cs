@@ -139,22 +139,22 @@ namespace Daldarix.ImportExport.SpatialImporter
 		/// <exclude/>
 		public virtual SceneNode FetchTree()
 		{
-			var t = _rootSceneNode;
-			if (t == null)
+			var rootNode = _rootSceneNode;
+			if (rootNode == null)
 			{
 				throw new InvalidOperationException("No file is loaded!");
 			}
 
-			return t;
+			return rootNode;
 		}
 
 		/// <exclude/>
 		public virtual IDictionary<string, SceneNode> FetchRootNodeList()
 		{
-			var r = new Dictionary<string, SceneNode>();
-			r.Add("Default", FetchTree());
+			var rootNodes = new Dictionary<string, SceneNode>();
+			rootNodes.Add("Default", FetchTree());
 			GC.KeepAlive(this);
-			return r;
+			return rootNodes;
 		}
 
 		/// <exclude/>
@@ -170,9 +170,9 @@ namespace Daldarix.ImportExport.SpatialImporter
 
 			// FetchData for a list returns a dictionary keyed by NodeId; the indexer throws if n
 			// has no entry.
-			var s = FetchData(list)[n.NodeId];
+			var nodeData = FetchData(list)[n.NodeId];
 			GC.KeepAlive(this);
-			return s;
+			return nodeData;
 		}
 
 		/// <exclude/>
