@@ -34,7 +34,7 @@ namespace Daldarix.ImportExport.SpatialImporter
 		[return: MarshalAs(UnmanagedType.U1)]
 		private unsafe bool ImportBackgroundWorker(Tuple<string, MeshRefinementData, ProgressReportDelegate> importArgs)
 		{
-			UnloadInteral();
+			UnloadInternal();
 			InitializeInternal();
 
 			_filename = importArgs.Item1;
@@ -66,7 +66,7 @@ namespace Daldarix.ImportExport.SpatialImporter
 		/// <summary>
 		/// Releases the source document and forgets the loaded scene.
 		/// </summary>
-		private unsafe void UnloadInteral()
+		private unsafe void UnloadInternal()
 		{
 			_iopPS = null;
 			_iopPSImporter = null;

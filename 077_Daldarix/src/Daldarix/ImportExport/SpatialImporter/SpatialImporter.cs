@@ -488,7 +488,7 @@ namespace Daldarix.ImportExport.SpatialImporter
 		[return: MarshalAs(UnmanagedType.U1)]
 		private bool UnloadBackgroundWorker()
 		{
-			UnloadInteral();
+			UnloadInternal();
 			return true;
 		}
 
