@@ -402,8 +402,6 @@ namespace Daldarix.ImportExport.SpatialImporter
 				{
 					productStream = product.Open();
 
-					// Namespaces are turned off so the paths below match without a namespace manager;
-					// external entities are not resolved.
 					var xmlDoc = new System.Xml.XmlDocument();
 					// Namespaces are turned off so the paths below match without a namespace
 					// manager, and setting the resolver to null stops external entities from being
