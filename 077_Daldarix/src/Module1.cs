@@ -33,10 +33,10 @@ internal class Module1
 		{
 			return null;
 		}
-		MaterialData value = null;
-		if (colorMaterialDict.TryGetValue(color, out value))
+		MaterialData material = null;
+		if (colorMaterialDict.TryGetValue(color, out material))
 		{
-			return value;
+			return material;
 		}
 		DsPBRMaterialData dsPBRMaterialData = new DsPBRMaterialData();
 		// Cached before its fields are filled. Later lookups with the same colour return this same
@@ -53,15 +53,13 @@ internal class Module1
 	{
 		// Channels are divided by 255, so values above 255 map above 1.0. Example: 128 gives about
 		// 0.502.
-		Float3 result = new Float3((float)((double)(uint)red / 255.0), (float)((double)(uint)green / 255.0), (float)((double)(uint)blue / 255.0));
-		return result;
+		return new Float3((float)(red / 255.0), (float)(green / 255.0), (float)(blue / 255.0));
 	}
 
 	internal static Float4 MakeFloat4FromBytes(ushort red, ushort green, ushort blue)
 	{
 		// Alpha is always opaque (1).
-		Float4 result = new Float4((float)((double)(uint)red / 255.0), (float)((double)(uint)green / 255.0), (float)((double)(uint)blue / 255.0), 1f);
-		return result;
+		return new Float4((float)(red / 255.0), (float)(green / 255.0), (float)(blue / 255.0), 1f);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -93,17 +91,17 @@ internal class Module1
 	/// </summary>
 	internal static void AddMeshGroup(List<Tuple<MeshData, bool>> meshVisibilityList, MaterialData material, [MarshalAs(UnmanagedType.U1)] bool isVisible, List<Tuple<List<MeshData>, bool, MaterialData>> result)
 	{
-		Tuple<List<MeshData>, bool, MaterialData> tuple = new Tuple<List<MeshData>, bool, MaterialData>(new List<MeshData>(), isVisible, material);
+		Tuple<List<MeshData>, bool, MaterialData> group = new Tuple<List<MeshData>, bool, MaterialData>(new List<MeshData>(), isVisible, material);
 		foreach (Tuple<MeshData, bool> meshVisibility in meshVisibilityList)
 		{
 			if (meshVisibility.Item2 == isVisible)
 			{
-				tuple.Item1.Add(meshVisibility.Item1);
+				group.Item1.Add(meshVisibility.Item1);
 			}
 		}
-		if (tuple.Item1.Count > 0)
+		if (group.Item1.Count > 0)
 		{
-			result.Add(tuple);
+			result.Add(group);
 		}
 	}
 
@@ -119,17 +117,17 @@ internal class Module1
 	/// </summary>
 	internal static List<Tuple<List<MeshData>, bool, MaterialData>> BuildMaterialGroups(List<Tuple<MeshData, bool>> meshesNoMaterial, Dictionary<MaterialData, List<Tuple<MeshData, bool>>> meshesWithMaterial)
 	{
-		List<Tuple<List<MeshData>, bool, MaterialData>> list = new List<Tuple<List<MeshData>, bool, MaterialData>>();
-		AddMeshGroup(meshesNoMaterial, null, isVisible: true, list);
-		AddMeshGroup(meshesNoMaterial, null, isVisible: false, list);
+		List<Tuple<List<MeshData>, bool, MaterialData>> groups = new List<Tuple<List<MeshData>, bool, MaterialData>>();
+		AddMeshGroup(meshesNoMaterial, null, isVisible: true, groups);
+		AddMeshGroup(meshesNoMaterial, null, isVisible: false, groups);
 		foreach (KeyValuePair<MaterialData, List<Tuple<MeshData, bool>>> item in meshesWithMaterial)
 		{
-			MaterialData key = item.Key;
-			List<Tuple<MeshData, bool>> value = item.Value;
-			AddMeshGroup(value, key, isVisible: true, list);
-			AddMeshGroup(value, key, isVisible: false, list);
+			MaterialData material = item.Key;
+			List<Tuple<MeshData, bool>> meshes = item.Value;
+			AddMeshGroup(meshes, material, isVisible: true, groups);
+			AddMeshGroup(meshes, material, isVisible: false, groups);
 		}
-		return list;
+		return groups;
 	}
 
 	/// <summary>
@@ -153,15 +151,15 @@ internal class Module1
 
 	internal static string ResolveNodeName(string @base, string descriptor, Dictionary<string, int> existingNames)
 	{
-		string text = @base;
+		string nodeName = @base;
 		int result;
 		// Empty names, and names that parse as an int with magnitude above 9999999, fall back to
 		// the descriptor. Example: "12345678" gives way, "1234567" is kept.
 		if (string.IsNullOrEmpty(@base) || (int.TryParse(@base, out result) && Math.Abs(result) > 9999999))
 		{
-			text = descriptor;
+			nodeName = descriptor;
 		}
-		return GetUniqueName(text, existingNames);
+		return GetUniqueName(nodeName, existingNames);
 	}
 
 	internal static SceneNode CreateSceneNodeWithData(string name, [MarshalAs(UnmanagedType.U1)] bool isVisible, LocalTransformationData transform, ConvertVisuParams @params)
@@ -230,19 +228,18 @@ internal class Module1
 	{
 		// Offset for re-basing the added indices. Example: with 10 existing vertices, added
 		// triangle (0,1,2) becomes (10,11,12).
-		int count = assimilatingMesh.Vertices.Count;
+		int vertexOffset = assimilatingMesh.Vertices.Count;
 		for (int i = 0; i < addedMesh.Vertices.Count; i++)
 		{
-			Float4 item = addedMesh.Vertices[i];
-			assimilatingMesh.Vertices.Add(item);
+			assimilatingMesh.Vertices.Add(addedMesh.Vertices[i]);
 		}
 		for (int j = 0; j < addedMesh.Polygons.Count; j++)
 		{
 			PolygonData polygonData = new PolygonData();
 			polygonData.VertexIndices.Capacity = 3;
-			polygonData.VertexIndices.Add(addedMesh.Polygons[j].VertexIndices[0] + count);
-			polygonData.VertexIndices.Add(addedMesh.Polygons[j].VertexIndices[1] + count);
-			polygonData.VertexIndices.Add(addedMesh.Polygons[j].VertexIndices[2] + count);
+			polygonData.VertexIndices.Add(addedMesh.Polygons[j].VertexIndices[0] + vertexOffset);
+			polygonData.VertexIndices.Add(addedMesh.Polygons[j].VertexIndices[1] + vertexOffset);
+			polygonData.VertexIndices.Add(addedMesh.Polygons[j].VertexIndices[2] + vertexOffset);
 			assimilatingMesh.Polygons.Add(polygonData);
 		}
 		// Only layer 0 of the added mesh is read. Its normals are appended in order, keeping them
@@ -256,8 +253,7 @@ internal class Module1
 			}
 			for (int k = 0; k < addedMesh.GeometryLayerData[0].Normals.Data.Count; k++)
 			{
-				Float4 item2 = addedMesh.GeometryLayerData[0].Normals.Data[k];
-				assimilatingMesh.GeometryLayerData[0].Normals.Data.Add(item2);
+				assimilatingMesh.GeometryLayerData[0].Normals.Data.Add(addedMesh.GeometryLayerData[0].Normals.Data[k]);
 			}
 		}
 		if (addedMesh.GeometryLayerData.Count <= 0 || addedMesh.GeometryLayerData[0].TextureCoordinates == null)
@@ -273,8 +269,7 @@ internal class Module1
 		assimilatingMesh.GeometryLayerData[0].TextureCoordinates.Data.Capacity = assimilatingMesh.GeometryLayerData[0].TextureCoordinates.Data.Count + addedMesh.GeometryLayerData[0].TextureCoordinates.Data.Count;
 		for (int l = 0; l < addedMesh.GeometryLayerData[0].TextureCoordinates.Data.Count; l++)
 		{
-			Float2 item3 = addedMesh.GeometryLayerData[0].TextureCoordinates.Data[l];
-			assimilatingMesh.GeometryLayerData[0].TextureCoordinates.Data.Add(item3);
+			assimilatingMesh.GeometryLayerData[0].TextureCoordinates.Data.Add(addedMesh.GeometryLayerData[0].TextureCoordinates.Data[l]);
 		}
 	}
 
@@ -284,11 +279,11 @@ internal class Module1
 	/// </summary>
 	internal static string GetUniqueName(string name, Dictionary<string, int> existingNames)
 	{
-		int value = 0;
-		existingNames.TryGetValue(name, out value);
-		value++;
-		string result = GetUniqueName(name, value);
-		existingNames[name] = value;
+		int useCount = 0;
+		existingNames.TryGetValue(name, out useCount);
+		useCount++;
+		string result = GetUniqueName(name, useCount);
+		existingNames[name] = useCount;
 		return result;
 	}
 
