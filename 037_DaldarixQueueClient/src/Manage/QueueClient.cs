@@ -111,31 +111,31 @@ namespace Daldarix.Queue.Client.Manage
             _queuePort = sharedSettings.LocalQueuePort;
 
             bool usePowerboost = false;
-            int _serviceQueuePort = sharedSettings.LocalQueuePort;
+            int serviceQueuePort = sharedSettings.LocalQueuePort;
             // The names "powerboost" and "local" are compared case-insensitively; any other value
             // is used as a host name together with the local queue port.
             if (_queueHost.ToLower() == "powerboost")
             {
                 usePowerboost = true;
-                _serviceQueuePort = sharedSettings.PowerboostPort;
+                serviceQueuePort = sharedSettings.PowerboostPort;
                 _queueHost = sharedSettings.PowerboostServer;
             }
             else if (_queueHost.ToLower() == "local")
             {
-                _serviceQueuePort = sharedSettings.LocalQueuePort;
+                serviceQueuePort = sharedSettings.LocalQueuePort;
                 _queueHost = "localhost";
             }
 
             // The -99 start value is always overwritten by ValidateServiceUrl, which returns 0
             // when no port answers.
             int newValueForPort = -99;
-            _serviceValidated = ValidateServiceUrl(_queueHost, _serviceQueuePort, out newValueForPort);
+            _serviceValidated = ValidateServiceUrl(_queueHost, serviceQueuePort, out newValueForPort);
 
             // A failed scan returns port 0; the stored port is kept then.
-            if (_serviceValidated && newValueForPort != _serviceQueuePort)
+            if (_serviceValidated && newValueForPort != serviceQueuePort)
             {
                 // Use the new port number
-                _serviceQueuePort = newValueForPort;
+                serviceQueuePort = newValueForPort;
 
                 // See if this is a powerboost port we're testing
                 if (usePowerboost)
@@ -152,7 +152,7 @@ namespace Daldarix.Queue.Client.Manage
                 sharedSettings.Save();
             }
 
-            _queuePort = _serviceQueuePort;
+            _queuePort = serviceQueuePort;
         }
 
         /// <summary>
