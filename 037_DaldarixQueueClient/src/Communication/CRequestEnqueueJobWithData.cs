@@ -75,10 +75,10 @@ namespace Daldarix.Queue.Client.Communication
         }
         public void Read(System.IO.BinaryReader reader)
         {
-            // ReadBytes may return fewer than l bytes at the end of the stream, so Length is
+            // ReadBytes may return fewer than dataLength bytes at the end of the stream, so Length is
             // taken from Data.
-            Int32 l = reader.ReadInt32();
-            Data = reader.ReadBytes(l);
+            Int32 dataLength = reader.ReadInt32();
+            Data = reader.ReadBytes(dataLength);
             Length = Data.Length;
             Complete = reader.ReadBoolean();
             ServerRenderID = reader.ReadInt32();
