@@ -495,16 +495,16 @@ namespace Daldarix.Queue.Client.Manage
                     // The match is made on the file name only, case-sensitively, anywhere below
                     // the folder, so the first file with a duplicate name wins.
                     relativeFilename = Path.GetFileName(relativeFilename);
-                    var absolutefilename = projectFolderFiles.FirstOrDefault(fi => fi.Name.Equals(relativeFilename));
+                    var matchingFile = projectFolderFiles.FirstOrDefault(fi => fi.Name.Equals(relativeFilename));
 
-                    if (absolutefilename != null)
+                    if (matchingFile != null)
                     {
                         string reducedRelativeFilepath = UploadEngine.RelativizeFilePathFromRoot(
-                            absolutefilename.FullName, renderOutputSettings.Filename);
+                            matchingFile.FullName, renderOutputSettings.Filename);
 
                         try
                         {
-                            byte[] bytes = File.ReadAllBytes(absolutefilename.FullName);
+                            byte[] bytes = File.ReadAllBytes(matchingFile.FullName);
                             QueueServiceProxy.UploadFile(serviceUrl, username, renderOutputSettings.ProjectName,
                                                          jobId,
                                                          reducedRelativeFilepath,
@@ -519,7 +519,7 @@ namespace Daldarix.Queue.Client.Manage
                                 ex);
                             QueueServiceProxy.UploadFileReference(serviceUrl, username, renderOutputSettings.ProjectName,
                                                                   jobId,
-                                                                  reducedRelativeFilepath, absolutefilename.FullName);
+                                                                  reducedRelativeFilepath, matchingFile.FullName);
                         }
                     }
                 }
