@@ -61,12 +61,12 @@ namespace Daldarix.Exchange.PluginHost {
     public Dictionary<Uri, string> GetAvailablePlugins() {
       Log.Debug("GetAvailablePlugins was requested.");
       Dictionary<Uri, string> dict = new Dictionary<Uri, string>();
-      foreach (var asm in PlugInStore.GetLoadedPlugins(typeof(ISceneImporter))) {
+      foreach (var plugin in PlugInStore.GetLoadedPlugins(typeof(ISceneImporter))) {
         foreach (var host in ImporterService.Hosts) {
           if (host.State == CommunicationState.Opened || host.State == CommunicationState.Opening) {
             var service = (host.SingletonInstance as ImporterService);
-            if (service != null && service.Importer.GetType() == asm.Type) {
-              dict[host.Description.Endpoints.First().Address.Uri] = asm.FriendlyName;
+            if (service != null && service.Importer.GetType() == plugin.Type) {
+              dict[host.Description.Endpoints.First().Address.Uri] = plugin.FriendlyName;
             }
           }
         }
