@@ -138,15 +138,15 @@ namespace Daldarix.Exchange.PluginHost {
     ///  Explorer defaults. Leaves vars that have been manually added.
     /// </summary>
     private static void ResetProcessEnvironment() {
-      IDictionary vars1 = Environment.GetEnvironmentVariables(EnvironmentVariableTarget.Process);
-      IDictionary vars2 = Environment.GetEnvironmentVariables(EnvironmentVariableTarget.User);
-      IDictionary vars3 = Environment.GetEnvironmentVariables(EnvironmentVariableTarget.Machine);
+      IDictionary processVars = Environment.GetEnvironmentVariables(EnvironmentVariableTarget.Process);
+      IDictionary userVars = Environment.GetEnvironmentVariables(EnvironmentVariableTarget.User);
+      IDictionary machineVars = Environment.GetEnvironmentVariables(EnvironmentVariableTarget.Machine);
 
       log.Debug("Resetting environment vars to System/user default.");
 
-      foreach (var varname in vars1.Keys) {
+      foreach (var varname in processVars.Keys) {
         // don't remove if found in others
-        if (!vars2.Contains(varname) && !vars3.Contains(varname)
+        if (!userVars.Contains(varname) && !machineVars.Contains(varname)
             // remove those only removeable from process level if not found in config file
             && !HiddenSystemEnvVars.Contains(((string)varname).ToUpperInvariant())) {
           log.Debug("Removing var " + varname);
