@@ -140,11 +140,11 @@ namespace Daldarix.Exchange.PluginHost {
     public SceneNodeData FetchData(SceneNode node) {
       Log.Debug("FetchData(single node) requested.");
       // Restore internal Data of complete tree, FetchData expects it!
-      var tmp = node;
-      while (tmp.Parent != null) {
-        tmp = tmp.Parent;
+      var root = node;
+      while (root.Parent != null) {
+        root = root.Parent;
       }
-      RestoreInternalDataRecursive(tmp);
+      RestoreInternalDataRecursive(root);
 
       return Importer.FetchData(node);
     }
@@ -156,11 +156,11 @@ namespace Daldarix.Exchange.PluginHost {
       }
 
       // Restore internal Data of complete tree, FetchData expects it!
-      var tmp = nodes.First();
-      while(tmp.Parent != null) {
-        tmp = tmp.Parent;
+      var root = nodes.First();
+      while(root.Parent != null) {
+        root = root.Parent;
       }
-      RestoreInternalDataRecursive(tmp);
+      RestoreInternalDataRecursive(root);
 
       return Importer.FetchData(nodes);
     }
