@@ -74,12 +74,10 @@ namespace Daldarix.Exchange.PluginHost {
           }
         }
       } catch (FormatException) {
-        var msg = "Invalid args. Usage: \"VelroRo.Exchange.PluginHost.exe [--parentPID 1234] [--resetEnvironmentVars]\"";
-        Console.Out.WriteLine(msg);
+        Console.Out.WriteLine("Invalid args. Usage: \"VelroRo.Exchange.PluginHost.exe [--parentPID 1234] [--resetEnvironmentVars]\"");
         return;
       } catch (IndexOutOfRangeException) {
-        var msg = "Invalid args. Usage: \"VelroRo.Exchange.PluginHost.exe [--parentPID 1234] [--resetEnvironmentVars]\"";
-        Console.Out.WriteLine(msg);
+        Console.Out.WriteLine("Invalid args. Usage: \"VelroRo.Exchange.PluginHost.exe [--parentPID 1234] [--resetEnvironmentVars]\"");
         return;
       }
       // Early log init, parentPID would override this
