@@ -294,8 +294,7 @@ namespace Daldarix.Cloud.Common
                 {
                     // Reads the full inner text of the nested job-info element, so any extra child
                     // text would join the Guid string.
-                    string result = dreamDoc["job-info"].AsXmlNode.InnerText;
-                    jobId = new Guid(result);
+                    jobId = new Guid(dreamDoc["job-info"].AsXmlNode.InnerText);
                     return true;
                 }
                 catch (ArgumentNullException ex)
@@ -374,11 +373,11 @@ namespace Daldarix.Cloud.Common
             {
                 try
                 {
-                    string valueStatus = dreamDoc["action"].AsInnerText;
-                    if (!string.IsNullOrEmpty(valueStatus))
+                    string valueAction = dreamDoc["action"].AsInnerText;
+                    if (!string.IsNullOrEmpty(valueAction))
                     {
                         // Case-insensitive; numeric text parses even when no such member exists.
-                        action = (CloudProcessorAction)Enum.Parse(typeof (CloudProcessorAction), valueStatus, true);
+                        action = (CloudProcessorAction)Enum.Parse(typeof (CloudProcessorAction), valueAction, true);
                         return true;
                     }
                 }
@@ -437,12 +436,12 @@ namespace Daldarix.Cloud.Common
             
             if (dreamDoc != null)
             {
-                string valueStatus = GetValue(dreamDoc, "value");
+                string valueId = GetValue(dreamDoc, "value");
                 
-                if (!string.IsNullOrEmpty(valueStatus))
+                if (!string.IsNullOrEmpty(valueId))
                 {
                     // Malformed Guid text throws instead of returning false.
-                    id = new Guid(valueStatus);
+                    id = new Guid(valueId);
                     return true;
                 }
             }
@@ -517,15 +516,15 @@ namespace Daldarix.Cloud.Common
         {
             try
             {
-                var node = dreamDoc["user"];
-                var node2 = dreamDoc["project"];
-                var node3 = dreamDoc["job"];
+                var userNode = dreamDoc["user"];
+                var projectNode = dreamDoc["project"];
+                var jobNode = dreamDoc["job"];
 
-                if (!node.IsEmpty && !node2.IsEmpty && !node3.IsEmpty)
+                if (!userNode.IsEmpty && !projectNode.IsEmpty && !jobNode.IsEmpty)
                 {
-                    user = node.AsInnerText;
-                    project = node2.AsInnerText;
-                    job = node3.AsInnerText;
+                    user = userNode.AsInnerText;
+                    project = projectNode.AsInnerText;
+                    job = jobNode.AsInnerText;
 
                     return true;
                 }
@@ -563,9 +562,7 @@ namespace Daldarix.Cloud.Common
             if (dreamDoc != null)
             {
                 var value = GetValue(dreamDoc, "progress");
-                var parsed = int.TryParse(value, out progress);
-
-                return parsed;
+                return int.TryParse(value, out progress);
             }
 
             progress = 0;
@@ -577,9 +574,7 @@ namespace Daldarix.Cloud.Common
             if (dreamDoc != null)
             {
                 var value = GetValue(dreamDoc, "current-res");
-                var parsed = Int2.TryParse(value, out currentResolution);
-
-                return parsed;
+                return Int2.TryParse(value, out currentResolution);
             }
 
             currentResolution = new Int2();
@@ -594,7 +589,7 @@ namespace Daldarix.Cloud.Common
                 {
                     // Any missing or malformed field fails the whole read and gives a null
                     // position.
-                    JobPosition jp = new JobPosition
+                    jobPosition = new JobPosition
                     {
                         JobId = new Guid(GetValue(dreamDoc, "job-id")),
                         ThisJobsPosition = int.Parse(GetValue(dreamDoc, "this-jobs-position")),
@@ -604,7 +599,6 @@ namespace Daldarix.Cloud.Common
                             (WorkFlowStep) Enum.Parse(typeof (WorkFlowStep), GetValue(dreamDoc, "workflow-step")),
                         IsPausedForEditing = bool.Parse(GetValue(dreamDoc, "is-paused")),
                     };
-                    jobPosition = jp;
                     return true;
                 }
                 catch (Exception ex)
@@ -630,8 +624,7 @@ namespace Daldarix.Cloud.Common
             else
             {
                 // Lazy query; it runs each time the caller enumerates it.
-                var missingFileNames = from @file in dreamDoc["missing-file/@file-name"] select @file.AsText;
-                missingFiles = missingFileNames;
+                missingFiles = from @file in dreamDoc["missing-file/@file-name"] select @file.AsText;
                 return true;
             }
         }
