@@ -125,8 +125,7 @@ namespace Daldarix.Cloud.Common
         {
             try
             {
-                var hasFileSize = long.TryParse(GetValue(dreamDoc, "length"), out fileSize);
-                return hasFileSize;
+                return long.TryParse(GetValue(dreamDoc, "length"), out fileSize);
             }
             catch
             {
