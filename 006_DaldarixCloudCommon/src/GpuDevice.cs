@@ -149,24 +149,24 @@ namespace Daldarix.Cloud.Common
                     _separators,
                     StringSplitOptions.RemoveEmptyEntries);
 
-                var intValue = new GpuDevice();
+                var device = new GpuDevice();
 
                 // check for correct format
                 if (splittedValue.Length == _numProperties)
                 {
                     // Convert calls use the current culture and throw FormatException or
                     // OverflowException on bad text, for example a negative Id.
-                    intValue.Id = Convert.ToUInt32(splittedValue[0]);
-                    intValue.ProcessourCount = Convert.ToInt32(splittedValue[1]);
-                    intValue.MemorySize = Convert.ToInt64(splittedValue[2]);
-                    intValue.CudaDeviceId = Convert.ToInt32(splittedValue[3]);
-                    intValue.CudaComputeCapabilityMajor = Convert.ToInt32(splittedValue[4]);
-                    intValue.CudaComputeCapabilityMinor = Convert.ToInt32(splittedValue[5]);
-                    intValue.Name = splittedValue[6];
-                    intValue.IsEnabled = Convert.ToBoolean(splittedValue[7]);
+                    device.Id = Convert.ToUInt32(splittedValue[0]);
+                    device.ProcessourCount = Convert.ToInt32(splittedValue[1]);
+                    device.MemorySize = Convert.ToInt64(splittedValue[2]);
+                    device.CudaDeviceId = Convert.ToInt32(splittedValue[3]);
+                    device.CudaComputeCapabilityMajor = Convert.ToInt32(splittedValue[4]);
+                    device.CudaComputeCapabilityMinor = Convert.ToInt32(splittedValue[5]);
+                    device.Name = splittedValue[6];
+                    device.IsEnabled = Convert.ToBoolean(splittedValue[7]);
                 }
 
-                return intValue;
+                return device;
             }
 
             return base.ConvertFrom(context, culture, value);
@@ -180,22 +180,22 @@ namespace Daldarix.Cloud.Common
         {
             if (destinationType == typeof(string))
             {
-                var intValue = value as GpuDevice;
+                var device = value as GpuDevice;
 
                 var stringValues = new List<string>();
 
                 // A null or non-GpuDevice value yields an empty string, which ConvertFrom turns
                 // into a default device.
-                if (intValue != null)
+                if (device != null)
                 {
-                    stringValues.Add(intValue.Id.ToString());
-                    stringValues.Add(intValue.ProcessourCount.ToString());
-                    stringValues.Add(intValue.MemorySize.ToString());
-                    stringValues.Add(intValue.CudaDeviceId.ToString());
-                    stringValues.Add(intValue.CudaComputeCapabilityMajor.ToString());
-                    stringValues.Add(intValue.CudaComputeCapabilityMinor.ToString());
-                    stringValues.Add(intValue.Name);
-                    stringValues.Add(intValue.IsEnabled.ToString());
+                    stringValues.Add(device.Id.ToString());
+                    stringValues.Add(device.ProcessourCount.ToString());
+                    stringValues.Add(device.MemorySize.ToString());
+                    stringValues.Add(device.CudaDeviceId.ToString());
+                    stringValues.Add(device.CudaComputeCapabilityMajor.ToString());
+                    stringValues.Add(device.CudaComputeCapabilityMinor.ToString());
+                    stringValues.Add(device.Name);
+                    stringValues.Add(device.IsEnabled.ToString());
                 }
 
                 // Fields are joined in the fixed order ConvertFrom reads them back; changing
