@@ -52,14 +52,14 @@ namespace Daldarix.Cloud.Common.Server
         {
             random = new Random();
 
-            var sxelement = ProductSettingsExtensions.LoadConfiguration("VelroRo.Queue.Server")?.Descendants("setting").Where(s => s.FirstAttribute.Value.Equals("StorageEngineBasePath")).FirstOrDefault();
-            if (sxelement == null)
+            var basePathElement = ProductSettingsExtensions.LoadConfiguration("VelroRo.Queue.Server")?.Descendants("setting").Where(s => s.FirstAttribute.Value.Equals("StorageEngineBasePath")).FirstOrDefault();
+            if (basePathElement == null)
             {
                 BasePath = Settings.Default.StorageEngineBasePath;
             }
             else
             {
-                BasePath = sxelement.Value;
+                BasePath = basePathElement.Value;
             }
 
             string adminPath = GetAdminPath();
@@ -805,11 +805,11 @@ namespace Daldarix.Cloud.Common.Server
 
             log.InfoFormat("Saved RenderOutputSettings to {0} for jobId {1}", renderDefinitionFilename, jobId);
 
-            var renderDeviceConfiuguration = GetHashedJobDeviceConfigurationAbsoluteFilename(userName, projectName, jobId);
-            using (var fs = new FileStream(renderDeviceConfiuguration, System.IO.FileMode.Create))
+            var deviceConfigurationFilename = GetHashedJobDeviceConfigurationAbsoluteFilename(userName, projectName, jobId);
+            using (var fs = new FileStream(deviceConfigurationFilename, System.IO.FileMode.Create))
                 DeviceConfigurationSerializer.Serialize(fs, deviceConfiguration);
 
-            log.InfoFormat("Saved RenderDeviceConfiguration to {0} for jobId {1}", renderDeviceConfiuguration, jobId);
+            log.InfoFormat("Saved RenderDeviceConfiguration to {0} for jobId {1}", deviceConfigurationFilename, jobId);
         }
 
         private static string GetJobOutputPath(string jobPath)
