@@ -529,7 +529,7 @@ namespace Daldarix.Cloud.Common.Server
 
         public static JobInfo LoadJobInfoFile(Guid jobId)
         {
-            var jobInfo = (JobInfo)null;
+            JobInfo jobInfo = null;
             var jobInfoPath = GetJobInfoAbsoluteFilename(jobId);
             if (!string.IsNullOrEmpty(jobInfoPath) && File.Exists(jobInfoPath))
             {
@@ -699,8 +699,7 @@ namespace Daldarix.Cloud.Common.Server
         private static IEnumerable<FileInfo> GetHashFiles(string path)
         {
             DirectoryInfo dinfo = new DirectoryInfo(LongFile.ExtendPath(path));
-            FileInfo[] Files = dinfo.GetFiles("*.hash", SearchOption.AllDirectories);
-            return Files;
+            return dinfo.GetFiles("*.hash", SearchOption.AllDirectories);
         }
 
         /// <summary>
