@@ -545,9 +545,9 @@ namespace Daldarix.Cloud.Common.Server
 		private void SafeDeleteFile(FileSystemInfo fsi)
 		{
 			if (!fsi.Exists) return;
-			var ext = fsi.FullName.ExtendPathIfNeeded();
+			var extendedPath = fsi.FullName.ExtendPathIfNeeded();
 			if (!NativeMethods.DeleteFile(fsi.FullName.ExtendPathIfNeeded()))
-				Logger.InfoFormat("Failed to delete file: {0}", ext);
+				Logger.InfoFormat("Failed to delete file: {0}", extendedPath);
 		}
 
 		private void SafeDeleteDirectory(DirectoryInfo di)
