@@ -396,8 +396,6 @@ namespace Daldarix.Cloud.Common
 
             if (dreamDoc != null)
             {
-                // DeSerialize on JobInfo is not shown in that class, so this call depends on it
-                // existing elsewhere.
                 jobInfo = JobInfo.DeSerialize(dreamDoc);
                 return jobInfo != null;
             }
