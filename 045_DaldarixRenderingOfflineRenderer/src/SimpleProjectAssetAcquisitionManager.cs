@@ -248,7 +248,7 @@ namespace Daldarix.Rendering.OfflineRendererApplication
             using (progressState.CreateTask(1))
             {
                 var dictionary = _assetLoader.LoadAssets(assetHandles,
-                    (IDirectoryBasedDataStore<IAssetHandle, object>)_projectDataStoreProvider.ProjectDataStore.AssetStore,
+                    _projectDataStoreProvider.ProjectDataStore.AssetStore,
                     progressState);
                 foreach (var assetHandle in dictionary.Keys)
                 {
