@@ -110,13 +110,13 @@ namespace Daldarix.Rendering.OfflineRendererApplication
             IAssetHandle assetHandle = assetHandleDataModel.AssetHandle;
             if (!_projectDataStoreProvider.ProjectDataStore.AssetStore.CanStore(assetHandle)) return false;
 
-            // The texture file is the GUID plus ".dds" in the asset store folder. GetValue throws
+            // The texture file is the GUID plus ".dds" in the asset store folder. LoadDirectDrawImage throws
             // if that file is missing, so this method returns true or throws.
             var imageFileName = Guid + ".dds";
-            var outputDir = Path.Combine(_projectDataStoreProvider.ProjectDataStore.AssetStore.DirectoryPath,
+            var imageFilePath = Path.Combine(_projectDataStoreProvider.ProjectDataStore.AssetStore.DirectoryPath,
                 imageFileName);
 
-            object loadedAsset = GetValue(outputDir);
+            object loadedAsset = LoadDirectDrawImage(imageFilePath);
 
             // An Exception returned by the loader counts as a failed load and builds no wrapper.
             if (loadedAsset != null && !(loadedAsset is Exception))
@@ -166,14 +166,14 @@ namespace Daldarix.Rendering.OfflineRendererApplication
             return false;
         }
 
-        private object GetValue(string filePath)
+        private object LoadDirectDrawImage(string filePath)
         {
             object asset;
             if (File.Exists(filePath))
             {
-                using (var s = File.OpenRead(filePath))
+                using (var stream = File.OpenRead(filePath))
                 {
-                    asset = DirectDrawImageLoadSave.Load(s);
+                    asset = DirectDrawImageLoadSave.Load(stream);
                 }
             }
             else
@@ -247,12 +247,12 @@ namespace Daldarix.Rendering.OfflineRendererApplication
 
             using (progressState.CreateTask(1))
             {
-                var dictionary = _assetLoader.LoadAssets(assetHandles,
+                var loadedAssets = _assetLoader.LoadAssets(assetHandles,
                     _projectDataStoreProvider.ProjectDataStore.AssetStore,
                     progressState);
-                foreach (var assetHandle in dictionary.Keys)
+                foreach (var assetHandle in loadedAssets.Keys)
                 {
-                    var asset = dictionary[assetHandle];
+                    var asset = loadedAssets[assetHandle];
                     if (asset == null) continue;
                     // The loader returns failures as Exception values. They are skipped so that
                     // one bad asset does not stop the rest.
@@ -290,13 +290,13 @@ namespace Daldarix.Rendering.OfflineRendererApplication
         private void LoadMdlAsset(MdlFileHandle handle)
         {
             var assetFullPath = _projectDataStoreProvider.ProjectDataStore.AssetStore.GetPathToItem(handle);
-            var dirName = MdlModuleLoadSave.MdlTextureDirNameFromAssetPath(assetFullPath);
+            var textureDirName = MdlModuleLoadSave.MdlTextureDirNameFromAssetPath(assetFullPath);
             var assetPath = Path.GetDirectoryName(assetFullPath);
             var mdlFiles = LongDirectory.Exists(assetPath)
                 ? LongDirectory.GetFiles(assetPath, "*.mdl", SearchOption.AllDirectories)
                 : Array.Empty<string>();
-            var textures = LongDirectory.Exists(dirName)
-                ? LongDirectory.GetFiles(dirName, "*.*", SearchOption.AllDirectories)
+            var textures = LongDirectory.Exists(textureDirName)
+                ? LongDirectory.GetFiles(textureDirName, "*.*", SearchOption.AllDirectories)
                 : Array.Empty<string>();
 
             // One over-long path among the asset, any .mdl beside it or its textures moves the
@@ -308,10 +308,10 @@ namespace Daldarix.Rendering.OfflineRendererApplication
                 assetFullPath = HandleLongPathMdlAssets(assetFullPath);
                 // The texture folder is derived from the asset path, so it must be recomputed
                 // after rebasing.
-                dirName = MdlModuleLoadSave.MdlTextureDirNameFromAssetPath(assetFullPath);
+                textureDirName = MdlModuleLoadSave.MdlTextureDirNameFromAssetPath(assetFullPath);
             }
 
-            var module = _materialFileOperator.LoadMdlModule(assetFullPath, handle.IsAxf, dirName);
+            var module = _materialFileOperator.LoadMdlModule(assetFullPath, handle.IsAxf, textureDirName);
 
             // Throwing here ends the loop in DoAcquireAssets, so handles later in the dictionary
             // are not processed.
@@ -324,8 +324,8 @@ namespace Daldarix.Rendering.OfflineRendererApplication
             // throws. The split keeps the part from that folder on, e.g.
             // "D:\P\Assets\Materials\Wood\a.mdl" gives "D:\P\Assets" and "\Materials\Wood\a.mdl".
             var index = assetPath.LastIndexOf("\\Materials\\", StringComparison.Ordinal);
-            var materialsPath = assetPath.Substring(0, index);
-            var mmpPath = assetPath.Substring(index, assetPath.Length - index);
+            var materialsParentPath = assetPath.Substring(0, index);
+            var materialsSubPath = assetPath.Substring(index, assetPath.Length - index);
 
             // The whole Materials folder is copied only when no copy exists yet. Later long-path
             // materials reuse the same temp folder until CleanTemp deletes it.
@@ -333,14 +333,14 @@ namespace Daldarix.Rendering.OfflineRendererApplication
             {
                 _tempMdlPath = _tempManager.GenerateTempPath();
 
-                var sourceMaterial = materialsPath + "\\Materials";
+                var sourceMaterial = materialsParentPath + "\\Materials";
                 var destinationMaterials = _tempMdlPath + "\\Assets\\Materials";
                 FileHelpers.CopyDirectory(sourceMaterial, destinationMaterials);
             }
 
             // Rebases the tail under the temp folder, e.g. temp + "\Assets\Materials\Wood\a.mdl",
             // so the relative layout between materials stays the same.
-            return _tempMdlPath + "\\Assets" + mmpPath;
+            return _tempMdlPath + "\\Assets" + materialsSubPath;
         }
         public void CleanTemp()
         {
