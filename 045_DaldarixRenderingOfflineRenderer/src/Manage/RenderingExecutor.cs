@@ -314,9 +314,9 @@ namespace Daldarix.Rendering.OfflineRendererApplication.Manage
 
                                     // Every listed target gets the same material override before
                                     // this pass renders.
-                                    foreach (var t in materialTargets ?? Enumerable.Empty<string>())
+                                    foreach (var materialTarget in materialTargets ?? Enumerable.Empty<string>())
                                     {
-                                        _viewContext.RendererViewInitialization.SetMaterialOverride(materialPath, t);
+                                        _viewContext.RendererViewInitialization.SetMaterialOverride(materialPath, materialTarget);
                                     }
                                     var partialRenderResult = DoRenderWork();
 
@@ -441,9 +441,9 @@ namespace Daldarix.Rendering.OfflineRendererApplication.Manage
                     {
                         // Attributes are reset before deleting, because Directory.Delete fails on
                         // read-only files.
-                        var temp = new DirectoryInfo(_renderDefinitionProv.RenderOutputSettings.Filename);
-                        if (temp.Exists)
-                            SetAttributesNormal(temp);
+                        var directory = new DirectoryInfo(_renderDefinitionProv.RenderOutputSettings.Filename);
+                        if (directory.Exists)
+                            SetAttributesNormal(directory);
                         DirectoryOperations.DeleteAllFiles(_renderDefinitionProv.RenderOutputSettings.Filename, true);
                         Directory.Delete(_renderDefinitionProv.RenderOutputSettings.Filename, true);
                     }
