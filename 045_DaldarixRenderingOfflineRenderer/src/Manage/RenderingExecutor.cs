@@ -490,9 +490,7 @@ namespace Daldarix.Rendering.OfflineRendererApplication.Manage
                   _renderDefinitionProv.RenderOutputSettings.OutputSettings.ModelSets.Any(),
                   _renderDefinitionProv.RenderOutputSettings.InteractiveSettings.InteractiveType == RenderOutputInteractiveType.Animation
                 );
-            var result = rendering.DoRender();
-           
-            return result;
+            return rendering.DoRender();
         }
 
         /// <summary>
