@@ -64,7 +64,7 @@ namespace Daldarix.ObjectPanarchy.Panarchy.Threads
             Dictionary<Type, object> initializationObject = new Dictionary<Type, object>();
             foreach (IContextEntryDefinition contextEntryDefinition in contextDefinition.IContextEntryDefinitions)
             {
-                BuildAttribute buildAttribute = (BuildAttribute)ContextContainer.GetFirstAttribute<BuildAttribute>(contextEntryDefinition.MemberInfo);
+                BuildAttribute buildAttribute = ContextContainer.GetFirstAttribute<BuildAttribute>(contextEntryDefinition.MemberInfo);
                 CreationRules rule = CreationRules.OnDemand;
                 if (buildAttribute != null && buildAttribute.When == CreationRules.OnThreadInitializeFromParent)
                 {
@@ -72,7 +72,7 @@ namespace Daldarix.ObjectPanarchy.Panarchy.Threads
                 }
                 else
                 {
-                    ImplementationAttribute implementationAttribute = (ImplementationAttribute)ContextContainer.GetFirstAttribute<ImplementationAttribute>(contextEntryDefinition.MemberInfo);
+                    ImplementationAttribute implementationAttribute = ContextContainer.GetFirstAttribute<ImplementationAttribute>(contextEntryDefinition.MemberInfo);
                     if (implementationAttribute != null && implementationAttribute.Create == CreationRules.OnThreadInitializeFromParent)
                     {
                         rule = CreationRules.OnThreadInitializeFromParent;

@@ -13,7 +13,7 @@ namespace Daldarix.ObjectPanarchy.Panarchy.Container.Strategies.Argument
         {
             if (context.TransientPolicies != null)
             {
-                var policy = (IArgumentPolicy) context.TransientPolicies.Get<IArgumentPolicy>(typeToBuild, idToBuild);
+                var policy = context.TransientPolicies.Get<IArgumentPolicy>(typeToBuild, idToBuild);
                 if (policy != null)
                 {
                     return policy.Get();
