@@ -24,12 +24,11 @@ namespace Daldarix.ObjectPanarchy.Panarchy.Threads
 
         public System.Threading.Thread CreateThread<T>(BaseThreadStartParameters start) where T : IHierarchicalContext
         {
-            Type c;
-            c = typeof(T);
+            Type contextType = typeof(T);
             // The mapped type is stored so the worker promotes to the same type whose definition
             // is read here.
-            start.ContextType = c = container.MapContextType(c);
-            IContextDefinition definition = ((IContextFactoryInternal)container.ContextFactory).GetContextDefinition(c);
+            start.ContextType = contextType = container.MapContextType(contextType);
+            IContextDefinition definition = ((IContextFactoryInternal)container.ContextFactory).GetContextDefinition(contextType);
             
             PolicyBuilder builder = new PolicyBuilder();
             PolicyList policies = new PolicyList();
@@ -38,17 +37,17 @@ namespace Daldarix.ObjectPanarchy.Panarchy.Threads
             // starts. The worker only registers the objects already built here.
             start.InitializationObjects = BuildOnCreationMembers(container, definition, policies);
 
-            System.Threading.Thread t = new System.Threading.Thread(new System.Threading.ThreadStart(start.InternalThreadStart));
+            System.Threading.Thread thread = new System.Threading.Thread(new System.Threading.ThreadStart(start.InternalThreadStart));
             // The apartment state has to be set before Start; Thread rejects the change once the
             // thread has started.
-            t.SetApartmentState(start.ApartmentState);
-            t.IsBackground = start.IsBackground;
+            thread.SetApartmentState(start.ApartmentState);
+            thread.IsBackground = start.IsBackground;
             if (start.Name != null)
             {
-                t.Name = start.Name;
+                thread.Name = start.Name;
             }
-            t.Start();
-            return t;
+            thread.Start();
+            return thread;
         }
 
         #endregion
