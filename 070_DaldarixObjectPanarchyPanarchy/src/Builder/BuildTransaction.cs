@@ -269,12 +269,12 @@ namespace Daldarix.ObjectPanarchy.Panarchy.Builder
 
             // The entry is looked up by the object's runtime type, so it must have been stored
             // under that type and not under an interface it satisfies.
-            DelayedConstructionData x = TryGetConstructionData(type);
-            if (x == null)
+            DelayedConstructionData constructionData = TryGetConstructionData(type);
+            if (constructionData == null)
                 throw new ApplicationException(String.Format("The ObjectPanarchy ObjectFactory code failed. No DelayedConstructionData was found for a delayed build of {0}", type.Name));
             // The constructor runs on the existing uninitialized instance, so references already
             // handed out stay valid.
-            x.Ctor.Invoke(what, x.Parameters.ToArray());
+            constructionData.Ctor.Invoke(what, constructionData.Parameters.ToArray());
             builtObjectsNeedingInjection.Enqueue(what);
         }
 
@@ -303,9 +303,9 @@ namespace Daldarix.ObjectPanarchy.Panarchy.Builder
             // shares one object.
             if (builtObjectMapping.TryGetValue(type, out rv))
             {
-                DelayedConstructionData x = rv as DelayedConstructionData;
-                if (x != null)
-                    rv = x.What;
+                DelayedConstructionData constructionData = rv as DelayedConstructionData;
+                if (constructionData != null)
+                    rv = constructionData.What;
                 return true;
             }
 
