@@ -503,9 +503,9 @@ namespace Daldarix.ObjectPanarchy.Panarchy.Container
             lock (LockObject)
             {
                 type = GetTypeMapping(type);
-                object obj;
-                _services.TryGetValue(type, out obj);
-                return obj;
+                object service;
+                _services.TryGetValue(type, out service);
+                return service;
             }
         }
         #endregion
