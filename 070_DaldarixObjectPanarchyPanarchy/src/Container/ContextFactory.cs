@@ -83,7 +83,7 @@ namespace Daldarix.ObjectPanarchy.Panarchy.Container{
 
 				Type theInterface = contextType;
 
-				int x = 0;
+				int entryIndex = 0;
 
 				List<Type> contextInterfaces = new List<Type>();
 
@@ -133,10 +133,10 @@ namespace Daldarix.ObjectPanarchy.Panarchy.Container{
 	                        ILGenerator getIl1 = getMethodBuilder.GetILGenerator();
 
 	                        getIl1.Emit(OpCodes.Ldarg_0);
-	                        // The counter x is shared by properties and methods in the order they
-	                        // are emitted; entries are added in that same order, so index x in
+	                        // The entry index is shared by properties and methods in the order they
+	                        // are emitted; entries are added in that same order, so this index in
 	                        // IContextEntryDefinitions matches this member.
-	                        getIl1.Emit(OpCodes.Ldc_I4, x);
+	                        getIl1.Emit(OpCodes.Ldc_I4, entryIndex);
 	                        MethodInfo genericMethod = getInternalGenericMethod.MakeGenericMethod(pType);
 	                        if (genericMethod == null)
 	                        {
@@ -157,7 +157,7 @@ namespace Daldarix.ObjectPanarchy.Panarchy.Container{
                             Type autoContext = GetAutoContext(pi);
                             isAutoEntries.Add(new ContextEntryDefinition(pi, autoContext));
 
-							x++;
+							entryIndex++;
 	                    }
 
 	                    foreach (MethodInfo mi in currentInterface.GetMethods())
@@ -188,7 +188,7 @@ namespace Daldarix.ObjectPanarchy.Panarchy.Container{
 	                        }
 
 	                        il1.Emit(OpCodes.Ldarg_0);
-	                        il1.Emit(OpCodes.Ldc_I4, x);
+	                        il1.Emit(OpCodes.Ldc_I4, entryIndex);
 	                        MethodInfo genericMethod = getInternalGenericMethod.MakeGenericMethod(mi.ReturnType);
 	                        if (genericMethod == null)
 	                        {
@@ -200,7 +200,7 @@ namespace Daldarix.ObjectPanarchy.Panarchy.Container{
 	                        Type autoContext = GetAutoContext(mi);
                             isAutoEntries.Add(new ContextEntryDefinition(mi, autoContext));
 
-							x++;
+							entryIndex++;
 	                    }
 	                }
 	            }
