@@ -183,10 +183,10 @@ namespace Daldarix.ObjectPanarchy.Panarchy.Container
             {
                 t = GetTypeMapping(t);
 
-                object foo;
-                if (_services.TryGetValue(t, out foo))
+                object service;
+                if (_services.TryGetValue(t, out service))
                 {
-                    return foo;
+                    return service;
                 }
                 else if (IsRegisteredServiceType(t))
                 {
@@ -291,8 +291,7 @@ namespace Daldarix.ObjectPanarchy.Panarchy.Container
         /// <param name="foo">Object to register</param>
         public void RegisterService<T>(T foo) 
         {
-            Type t = typeof(T);
-            RegisterService(t, foo);
+            RegisterService(typeof(T), foo);
         }
 
         /// <summary>
@@ -306,14 +305,13 @@ namespace Daldarix.ObjectPanarchy.Panarchy.Container
             CheckDisposed();
             // A null object throws NullReferenceException here, before any state is changed.
             Type fooType = foo.GetType();
-            object fooToRegister = foo;
             // Synchronized access to _services and _parent
             lock (LockObject)
             {
                 // The lookup uses the mapping of the concrete type, so registering the same
                 // instance again is allowed, while a different instance of that type throws.
                 object existingService = GetRegisteredServiceIfExists(fooType);
-                if ((existingService != null) && (fooToRegister != existingService))
+                if ((existingService != null) && (foo != existingService))
                 {
                     throw new System.ArgumentException("Service already registered for this context with different object.");
                 }
@@ -366,9 +364,9 @@ namespace Daldarix.ObjectPanarchy.Panarchy.Container
             RegisterService<T>();
 
             // ReSharper disable once UsePatternMatching
-            object foo = GetService<T>();
-            if (foo == null) throw new System.ApplicationException(string.Format("EnsureServiceBuilt: Service {0} not registered", typeof (T).Name));
-            return foo as T;
+            object service = GetService<T>();
+            if (service == null) throw new System.ApplicationException(string.Format("EnsureServiceBuilt: Service {0} not registered", typeof (T).Name));
+            return service as T;
         }
 
         /// <summary>
@@ -399,21 +397,21 @@ namespace Daldarix.ObjectPanarchy.Panarchy.Container
             // whose type implements IFoo, where IFoo maps to that type, appears under both keys.
             Dictionary<Type, object> singletons = new Dictionary<Type, object>(_services);
 
-            foreach (object foo in _services.Values)
+            foreach (object singleton in _services.Values)
             {
-                Type fooType = foo.GetType();
+                Type singletonType = singleton.GetType();
 
-                singletons[fooType] = foo;
+                singletons[singletonType] = singleton;
 
-                foreach (Type mappedType in fooType.GetInterfaces())
+                foreach (Type mappedType in singletonType.GetInterfaces())
                 {
-                    if (GetTypeMapping(mappedType) == fooType)
-                        singletons[mappedType] = foo;
+                    if (GetTypeMapping(mappedType) == singletonType)
+                        singletons[mappedType] = singleton;
                 }
-                for (Type mappedType = fooType.BaseType; mappedType != null; mappedType = mappedType.BaseType)
+                for (Type mappedType = singletonType.BaseType; mappedType != null; mappedType = mappedType.BaseType)
                 {
-                    if (GetTypeMapping(mappedType) == fooType)
-                        singletons[mappedType] = foo;
+                    if (GetTypeMapping(mappedType) == singletonType)
+                        singletons[mappedType] = singleton;
                 }
             }
 
