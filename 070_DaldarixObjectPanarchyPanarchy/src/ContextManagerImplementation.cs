@@ -31,9 +31,8 @@ namespace Daldarix.ObjectPanarchy.Panarchy
 
         public T PromoteDefault<T>() where T : class, IContext
         {
-            var type = typeof(T);
             CheckThread();
-            return PromoteDefault(type) as T;
+            return PromoteDefault(typeof(T)) as T;
         }
 
         public IContext PromoteDefault(Type t)
