@@ -46,13 +46,13 @@ namespace Daldarix.ObjectPanarchy.Panarchy
             {
                 // The container is created the first time a thread asks for it. No lock is needed
                 // because only the owning thread reads or writes its slot.
-                var c = (ContextManagerContainer)System.Threading.Thread.GetData(dataSlot);
-                if (c == null)
+                var container = (ContextManagerContainer)System.Threading.Thread.GetData(dataSlot);
+                if (container == null)
                 {
-                    c = new ContextManagerContainer();
-                    System.Threading.Thread.SetData(dataSlot, c);
+                    container = new ContextManagerContainer();
+                    System.Threading.Thread.SetData(dataSlot, container);
                 }
-                return c;
+                return container;
             }
         }
 
@@ -125,13 +125,13 @@ namespace Daldarix.ObjectPanarchy.Panarchy
 
         public ITemporaryContextManager CreateTemporaryDefaultManager()
         {
-            var c = factory.CreateContext<ITemporaryRootContext>();
-            var contextManager = (TempContextManagerImplementation)c.IContextManager;
+            var rootContext = factory.CreateContext<ITemporaryRootContext>();
+            var contextManager = (TempContextManagerImplementation)rootContext.IContextManager;
             // This must be set before the manager becomes the default, so that disposing it can
             // clear the default again.
             contextManager.SetContextManagerContainer(this);
             defaultManager = contextManager;
-            return c.ITemporaryContextManager;
+            return rootContext.ITemporaryContextManager;
         }
 
         public void ContextDisposed(TempContextManagerImplementation implementation)
