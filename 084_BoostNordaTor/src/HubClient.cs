@@ -238,16 +238,16 @@ namespace Boost.NordaTor
             }
         }
 
-        private void ConnectionError(Exception obj)
+        private void ConnectionError(Exception error)
         {
             // The connection object is read here without a null check, so this relies on the event
             // being raised only while _hubConnection is set.
-            Log.Error($"Hub ConnectionError: {_hubConnection.State} {_hubConnection.ConnectionId}: {obj}");
+            Log.Error($"Hub ConnectionError: {_hubConnection.State} {_hubConnection.ConnectionId}: {error}");
         }
 
-        private void ConnectionStateChanged(StateChange obj)
+        private void ConnectionStateChanged(StateChange stateChange)
         {
-            switch (obj.NewState)
+            switch (stateChange.NewState)
             {
                 case ConnectionState.Connected:
                     ClusterConnectionStatus = ClusterConnectionStatus.Connected;
@@ -264,7 +264,7 @@ namespace Boost.NordaTor
                 default:
                     // Thrown on the SignalR event thread for any state outside the four mapped
                     // above.
-                    throw new NotSupportedException($"Unexpected Hub ConnectionState: {obj.NewState}");
+                    throw new NotSupportedException($"Unexpected Hub ConnectionState: {stateChange.NewState}");
             }
 
             Log.Info($"Hub ConnectionStateChanged: {_hubConnection.State} {_hubConnection.ConnectionId}");
