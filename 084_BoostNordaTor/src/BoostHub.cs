@@ -169,9 +169,9 @@ namespace Boost.NordaTor
                 _hubManager.NotifyVisualizeConnected(new VisualizeSystemData(machineName, ipAddress, userName, Context.ConnectionId));
                 await Groups.Add(Context.ConnectionId, VISUALIZE_CLIENTS);
             }
-            catch (BoostServerException x)
+            catch (BoostServerException ex)
             {
-                await Clients.Caller.SendException(x);
+                await Clients.Caller.SendException(ex);
             }
         }
 
@@ -183,9 +183,9 @@ namespace Boost.NordaTor
 
                 await Groups.Add(Context.ConnectionId, BG_CLIENTS);
             }
-            catch (BoostServerException x)
+            catch (BoostServerException ex)
             {
-                await Clients.Caller.SendException(x);
+                await Clients.Caller.SendException(ex);
             }
         }
 
