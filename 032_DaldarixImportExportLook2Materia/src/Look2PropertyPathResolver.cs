@@ -162,7 +162,7 @@ namespace Daldarix.ImportExport.Look2MaterialUtility
             PropertyInfo endMemberPropertyInfo = propertyInfoStack.Last();
             // The value must be assignable to the final property type; otherwise SetValue throws
             // instead of this returning false.
-            endMemberPropertyInfo.SetValue(currentObj, value, new object[]{});
+            endMemberPropertyInfo.SetValue(currentObj, value, emptyObjectArray);
 
             return true;
         }
