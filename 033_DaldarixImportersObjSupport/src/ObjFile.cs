@@ -106,7 +106,7 @@ public class ObjFile
         while (index < split.Length)
         {
             var groupToSkip = 0;
-            var groupToSkip2 = 0;
+            var optionalGroupToSkip = 0;
             var str = split[index++];
             switch (str)
             {
@@ -125,7 +125,7 @@ public class ObjFile
                 case "-o":
                 case "-t":
                     groupToSkip = 1;
-                    groupToSkip2 = 2;
+                    optionalGroupToSkip = 2;
                     break;
                 default: //if it doesn't start with a "-" then it's the file name, so return.
                          //if it starts with a "-" and is not recognized above, not much we can do, so just return what we have
@@ -138,7 +138,7 @@ public class ObjFile
                 index++;
             }
 
-            for (int i = 0; i < groupToSkip2; i++)
+            for (int i = 0; i < optionalGroupToSkip; i++)
             {
                 var group = split[index];
                 float result = 0;
