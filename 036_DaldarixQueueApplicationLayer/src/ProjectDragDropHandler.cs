@@ -50,8 +50,8 @@ namespace Daldarix.Queue.ApplicationLayer
             {
                 // The true argument allows converted formats as well as a native file drop; a
                 // result that is not a string array comes back null.
-                var tmp = dataObject.GetData(DataFormats.FileDrop, true) as string[];
-                return CanHandleFiles(tmp);
+                var droppedFiles = dataObject.GetData(DataFormats.FileDrop, true) as string[];
+                return CanHandleFiles(droppedFiles);
             }
 
             return false;
