@@ -36,8 +36,7 @@ namespace Daldarix.Queue.ApplicationLayer
         {
             foreach (var file in files)
             {
-                var canHandle = CanHandleFile(file);
-                if (!canHandle)
+                if (!CanHandleFile(file))
                     return false;
             }
 
