@@ -238,18 +238,18 @@ namespace Daldarix.Raytrace.Neuray.Adapter
 
             return optionsStruct;
         }
-        public static NativeMethods.DecalStruct ToStruct(this Decal d)
+        public static NativeMethods.DecalStruct ToStruct(this Decal decal)
         {
             return new NativeMethods.DecalStruct
             {
-                boundsMin = d.BoundsMin,
-                boundsMax = d.BoundsMax,
-                uvBoundsMin = d.UvBoundsMin,
-                uvBoundsMax = d.UvBoundsMax,
-                priority = d.Priority,
-                textureSpace = d.TextureSpace,
-                projectionReference = d.ProjectionReference,
-                faces = d.Faces
+                boundsMin = decal.BoundsMin,
+                boundsMax = decal.BoundsMax,
+                uvBoundsMin = decal.UvBoundsMin,
+                uvBoundsMax = decal.UvBoundsMax,
+                priority = decal.Priority,
+                textureSpace = decal.TextureSpace,
+                projectionReference = decal.ProjectionReference,
+                faces = decal.Faces
             };
         }
         public static NativeMethods.SceneStruct ToStruct(this Scene scene)
@@ -310,14 +310,14 @@ namespace Daldarix.Raytrace.Neuray.Adapter
                 // Each face is three int indices, laid out in the same triple order as the
                 // vertices.
                 triangleMeshStruct.Faces = Marshal.AllocHGlobal(sizeof(int) * 3 * triangleMesh.Faces.Count);
-                var vertices = new int[3 * triangleMesh.Faces.Count];
+                var faces = new int[3 * triangleMesh.Faces.Count];
                 for (var i = 0; i < triangleMesh.Faces.Count; i++)
                 {
-                    vertices[i * 3] = triangleMesh.Faces[i].X;
-                    vertices[i * 3 + 1] = triangleMesh.Faces[i].Y;
-                    vertices[i * 3 + 2] = triangleMesh.Faces[i].Z;
+                    faces[i * 3] = triangleMesh.Faces[i].X;
+                    faces[i * 3 + 1] = triangleMesh.Faces[i].Y;
+                    faces[i * 3 + 2] = triangleMesh.Faces[i].Z;
                 }
-                Marshal.Copy(vertices, 0, triangleMeshStruct.Faces, triangleMesh.Faces.Count * 3);
+                Marshal.Copy(faces, 0, triangleMeshStruct.Faces, triangleMesh.Faces.Count * 3);
             }
 
             if (triangleMesh.UVs.Count > 0)
