@@ -94,9 +94,12 @@ namespace Daldarix.Tests.ApplicationLayer
 			provider.SaveClusterProfiles(new[]
 			{
 				new ClusterProfile { ClusterName = "Farm", Address = "render-host", IsVcaCluster = true, RequestedNodes = 4, StreamingBitrate = 20 },
-				new ClusterProfile { ClusterName = "Office", Address = "render-host:9000/cluster" }
+				new ClusterProfile { ClusterName = "Office", Address = "render-host:9000/cluster", Password = "s3cret" }
 			});
 			var read = provider.GetClusterProfiles().ToList();
+
+			Assert.DoesNotContain("s3cret", File.ReadAllText(Path.Combine(_dir, "ClusterProfiles.xml")));
+			Assert.Equal("s3cret", read[1].Password);
 
 			Assert.Equal(new[] { "Farm", "Office" }, read.Select(p => p.ClusterName));
 			Assert.Equal(4, read[0].RequestedNodes);

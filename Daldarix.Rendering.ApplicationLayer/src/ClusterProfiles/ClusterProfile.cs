@@ -1,4 +1,6 @@
 using System;
+using System.Security.Cryptography;
+using System.Text;
 
 using Daldarix.Common.Base.Maths;
 using Daldarix.Common.DataModel.DataModels;
@@ -97,6 +99,21 @@ namespace Daldarix.Rendering.ApplicationLayer.ClusterProfiles
         {
             get { return _password; }
             set { _password = value; RaiseThisPropertyChanged("Password"); }
+        }
+
+        /// <summary>
+        /// The password as the profiles file stores it, protected for the current user. A plain
+        /// Password element of an older file is still read, but it is no longer written.
+        /// </summary>
+        public string ProtectedPassword
+        {
+            get { return Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(Password ?? string.Empty), null, DataProtectionScope.CurrentUser)); }
+            set { Password = Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(value), null, DataProtectionScope.CurrentUser)); }
+        }
+
+        public bool ShouldSerializePassword()
+        {
+            return false;
         }
 
         public bool IsVcaCluster
