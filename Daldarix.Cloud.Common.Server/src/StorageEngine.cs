@@ -65,12 +65,12 @@ namespace Daldarix.Cloud.Common.Server
             string adminPath = GetAdminPath();
             try
             {
-                // Grant everyone full control on the Admin directory
+                // Grant the account the server runs as full control on the Admin directory
                 DirectoryInfo dirInfo = new DirectoryInfo(adminPath);
                 DirectorySecurity dirSecurity = dirInfo.GetAccessControl();
-                var everyoneId = new SecurityIdentifier(WellKnownSidType.WorldSid, null);
+                var serverAccountId = WindowsIdentity.GetCurrent().User;
                 dirSecurity.SetAccessRule(new FileSystemAccessRule(
-                    everyoneId,
+                    serverAccountId,
                     FileSystemRights.FullControl,
                     InheritanceFlags.ContainerInherit | InheritanceFlags.ObjectInherit,
                     PropagationFlags.None,
