@@ -265,6 +265,20 @@ namespace Daldarix.Tests.Graphics
 		}
 
 		[Fact]
+		public void BoxMappingTangentsPointAlongUOnEveryFace()
+		{
+			var box = new TextureCoordinateMappingBox();
+			foreach (Float3 normal in new[] { Float3.XAxis, -Float3.XAxis, Float3.YAxis, -Float3.YAxis, Float3.ZAxis, Float3.NegZAxis })
+			{
+				Float2 tc = Float2.Origin, moved = Float2.Origin;
+				Float3 tangent = Float3.Origin, unused = Float3.Origin;
+				box.GenerateMappingAt(Float3.Origin, normal, ref tc, ref tangent);
+				box.GenerateMappingAt(tangent * 0.1f, normal, ref moved, ref unused);
+				Assert.True(moved.X > tc.X, normal.ToString());
+			}
+		}
+
+		[Fact]
 		public void TangentsFollowTheSurfaceWhenTheMeshIsStretched()
 		{
 			Mesh floor = TestMeshes.Floor();

@@ -97,13 +97,13 @@ namespace Daldarix.Common.Interfaces.Draw
                 {
                     tc.X = lposition.X;
                     tc.Y = -lposition.Y;
-                    tangent = new Float3(-1, 0, 0);
+                    tangent = new Float3(1, 0, 0);
                 }
                 else
                 {
                     tc.X = -lposition.X;
                     tc.Y = -lposition.Y;
-                    tangent = new Float3(1, 0, 0);
+                    tangent = new Float3(-1, 0, 0);
                 }
             }
 
