@@ -256,6 +256,23 @@ namespace Daldarix.Tests.Import
 		}
 
 		[Fact]
+		public void MaterialGrouping_UnderTheWildcardJoint_GivesAPartPerMaterial()
+		{
+			var shell = CreateShell();
+
+			using (var session = shell.CreateSession())
+			{
+				Import(session, WriteObj(Obj), out var settings);
+				settings.JointMapping.GroupingMode = ImportMaterialMappingGroupingTypes.Material;
+				settings.JointMapping.GetRootGroup(0).Name = "*";
+
+				var set = (DataModelSet)session.ProcessRequest(new ImportRequestDataModelCollection { ImportSettings = settings, ImportSettingsViewModel = new ImportChoices() }, new DummyProgressState());
+
+				Assert.Equal(new[] { "blue", "red" }, set.ModelInstances.Single().Parts.Where(p => p.InventoryPart != null).Select(p => p.Material?.Name).OrderBy(n => n));
+			}
+		}
+
+		[Fact]
 		public void ChangedObjFile_LiveUpdate_KeepsTheMatchedPartsAndAddsTheNewOne()
 		{
 			var shell = CreateShell();

@@ -665,7 +665,7 @@ namespace Daldarix.Common.Import.Builders
                         // not, we simply want to retrieve the inventory item associated with this part (this is the case when grouping 
                         // non part based nodes).
                         bool newPartInstanceRequired = importSettings.JointMapping.GroupingMode != ImportMaterialMappingGroupingTypes.Material ||
-                            partInstanceDataModel.InventoryPart != null || partInstanceDataModel.Material != null;
+                            partInstanceDataModel == null || partInstanceDataModel.InventoryPart != null || partInstanceDataModel.Material != null;
                         bool includeDecalsForPart = sceneNodeIdToUseForMaterial != null && importSettingsViewModel.ImportDecals && sceneNodeIdToUseForMaterial.DecalPresent;
 
                         // Because different part inventory items can be distinguished by submesh indices, which we don't
