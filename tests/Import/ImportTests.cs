@@ -431,6 +431,25 @@ namespace Daldarix.Tests.Import
 			Assert.Equal(CameraTypes.Ortho, ortho.CameraType);
 			Assert.Equal(3f, ortho.OrthoHeight);
 		}
+
+		[Fact]
+		public void AnisotropicMaterial_AnimatedRotationIsInTurnsLikeItsValue()
+		{
+			// A quarter turn, animated to half a turn.
+			var data = new Daldarix.Exchange.Scene.Types.Materials.AnisotropicMaterialData();
+			data.AnisotropyRotation.DefaultValue = (float)Math.PI / 2;
+			var curve = new Daldarix.Exchange.Common.Types.Animation.AnimationCurveData();
+			curve.Keys.Add(new Daldarix.Exchange.Common.Types.Animation.AnimationKeyData { Time = 1f, Value = (float)Math.PI });
+			data.AnisotropyRotation.AnimationSetNameToAnimationCurveDataDictionary["take"] = curve;
+			var material = new DsPbrMaterial { IsPredefined = true, MaterialSubType = "metal", MaterialDefinitionInfo = Daldarix.Common.Interfaces.Raytrace.Data.DsPbr.DsPbrMaterialDefinitionParser.GetMaterialDefinitionInfo("metal") };
+			material.CopyDefaultsToMaterialParameters(null);
+			var dictionaries = new AnimatablePropertyDictionaries();
+
+			Daldarix.Common.Import.PropertyRegistrars.MaterialDataRegistrar.RegisterProperties(dictionaries, data, material);
+
+			Assert.Equal(0.25f, material.AnisotropyRotation, 5);
+			Assert.Equal(0.5f, dictionaries.ChannelIdToFloat["Material-anisotropyRotation"].AnimationSetNameToAnimationCurveDataDictionary["take"].Keys.Single().Value, 5);
+		}
 	}
 
 	public class GeometryImportDataProcessorTests

@@ -2,9 +2,12 @@ using Daldarix.Common.Base.Maths;
 using Daldarix.Common.Base.Types;
 using Daldarix.Common.Graphics.Material;
 using Daldarix.Exchange.Common.Types.Animatable;
+using Daldarix.Exchange.Common.Types.Animation;
 using Daldarix.Exchange.Scene.Types;
 using Daldarix.Exchange.Scene.Types.Materials;
 using System;
+using System.Collections.Generic;
+using System.Linq;
 
 namespace Daldarix.Common.Import.PropertyRegistrars
 {
@@ -131,7 +134,16 @@ namespace Daldarix.Common.Import.PropertyRegistrars
             AnimatableValueRegistrar.RegisterAnimationDataForColor3(propertyDictionaries, materialData.DiffuseColor, "Material-" + DsPbrMaterial.DiffuseMapParameterName);
             AnimatableValueRegistrar.RegisterAnimationDataForColor3(propertyDictionaries, materialData.SpecularColor, "Material-" + DsPbrMaterial.SpecularMapParameterName);
             AnimatableValueRegistrar.RegisterAnimationDataForFloat(propertyDictionaries, materialData.IndexOfRefraction, "Material-ior");
-            AnimatableValueRegistrar.RegisterAnimationDataForFloat(propertyDictionaries, materialData.AnisotropyRotation, "Material-" + DsPbrMaterial.AnisotropicRotationMapParameterName);
+            // The parameter holds a fraction of a turn, so its animation is divided by 2π like the
+            // value below; the keys are copied, leaving the source data in radians.
+            AnimatableFloat anisotropicRotationInTurns = new AnimatableFloat();
+            foreach (KeyValuePair<string, AnimationCurveData> curve in materialData.AnisotropyRotation.ContainsAnimationData ? materialData.AnisotropyRotation.AnimationSetNameToAnimationCurveDataDictionary : new Dictionary<string, AnimationCurveData>())
+            {
+                anisotropicRotationInTurns.AnimationSetNameToAnimationCurveDataDictionary[curve.Key] = new AnimationCurveData();
+                anisotropicRotationInTurns.AnimationSetNameToAnimationCurveDataDictionary[curve.Key].Keys.AddRange(curve.Value.Keys.Select(key => new AnimationKeyData { Time = key.Time, Value = key.Value / MathHelpers.M_TWO_PI_F, InterpolationType = key.InterpolationType,
+                    SlopeIn = key.SlopeIn / MathHelpers.M_TWO_PI_F, SlopeOut = key.SlopeOut / MathHelpers.M_TWO_PI_F, WeightIn = key.WeightIn, WeightOut = key.WeightOut, VelocityIn = key.VelocityIn, VelocityOut = key.VelocityOut }));
+            }
+            AnimatableValueRegistrar.RegisterAnimationDataForFloat(propertyDictionaries, anisotropicRotationInTurns, "Material-" + DsPbrMaterial.AnisotropicRotationMapParameterName);
 
                 materialToInitialize.SetValue(DsPbrMaterial.DiffuseMapParameterName, diffuse.ToColor3F());
                 materialToInitialize.SetValue("ior", ior);
@@ -140,8 +152,8 @@ namespace Daldarix.Common.Import.PropertyRegistrars
                 materialToInitialize.SetValue(DsPbrMaterial.RoughnessMapParameterName, 1.0f);
                 // Dividing by 2π as a float turns a rotation in radians into
                 // a fraction of a full turn. For example, 1.5708 (a quarter turn) becomes 0.25,
-                // and 6.2832 becomes 1.0. The animation registered for this parameter above still
-                // carries the undivided source value.
+                // and 6.2832 becomes 1.0. The animation registered for this parameter above is
+                // divided the same way.
                 materialToInitialize.SetValue(DsPbrMaterial.AnisotropicRotationMapParameterName, anisotropicRotation / MathHelpers.M_TWO_PI_F);
             }
         }
