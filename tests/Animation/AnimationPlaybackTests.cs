@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Threading;
 using Daldarix.Common.Animation.AnimationCore;
 using Daldarix.Common.Animation.AnimationCore.Manage;
 using Daldarix.Common.Animation.AnimationCore.Posers;
@@ -12,6 +14,7 @@ using Daldarix.Common.DataModel.DataModels;
 using Daldarix.Common.DataModel.DataProvider;
 using Daldarix.Common.DataModel.Interfaces;
 using Daldarix.Common.DataModel.Manage;
+using Daldarix.Common.DataModel.Project;
 using Daldarix.Common.Interfaces;
 using Daldarix.Common.Interfaces.Contexts;
 using Daldarix.Exchange.FFmpeg;
@@ -155,6 +158,36 @@ namespace Daldarix.Tests.Animation
 			Assert.False(_playback.IsPlaying);
 			Assert.Equal(1.5f, _playback.CurrentTime);
 			Assert.Equal(3f, Posed(_camera).Position.d.X, 3);
+		}
+
+		[Fact]
+		public void VideoPlayback_IntoAWindowTheDecoderGivesNoFramesFor_DoesNotHang()
+		{
+			var animated = new VideoTextureDataModel { VideoLocation = typeof(AnimationPlaybackTests).Assembly.Location, Width = 2, Height = 2, FPS = 10, Duration = 10 };
+			var document = new VideoTextureDataModel { Duration = 10 };
+			var firstWindow = new List<byte[]> { new byte[16] };
+			var noFrames = new List<byte[]>();
+			var decoder = new Mock<IFFmpegDecoder>();
+			decoder.Setup(d => d.GetFrames(It.IsAny<string>(), It.IsAny<int>(), 0, out firstWindow));
+			decoder.Setup(d => d.GetFrames(It.IsAny<string>(), It.IsAny<int>(), It.Is<double>(t => t > 0), out noFrames));
+			var poser = new VideoAnimationPoser(new VideoTextureAnimationDataModel { Duration = 10 }, Mock.Of<IProjectDocumentHelpers>(),
+				Mock.Of<IAnimationDataProvider>(p => p.GetMappedDataModelAnimationToDocument<IVideoTextureDataModel>(animated) == document),
+				null, null, null, Mock.Of<IMiscPluginManager<IFFmpegDecoder>>(m => m.IsPluginAvailable && m.Plugin == decoder.Object));
+			var playback = (AnimationPlaybackManager)_playback;
+			var changer = _document.Get<IAnimationChanger>();
+			playback.Play();
+
+			// The first pose decodes the window from 0 s and starts buffering the next one, which has no frames.
+			var pose = new Thread(() =>
+			{
+				poser.CurrentPose(playback, animated, document, changer, null, 0);
+				poser.CurrentPose(playback, animated, document, changer, null, 3.5f);
+			}) { IsBackground = true };
+			pose.Start();
+			bool ended = pose.Join(5000);
+			poser.AbortBackThred();
+
+			Assert.True(ended);
 		}
 
 		[Theory]

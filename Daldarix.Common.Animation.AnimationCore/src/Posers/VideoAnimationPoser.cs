@@ -53,6 +53,10 @@ namespace Daldarix.Common.Animation.AnimationCore.Posers
         /// </summary>
         private float _bufferStackStartTime;
         private volatile bool _stopBackThread;
+        /// <summary>
+        /// Set by BufferJob when its last decode failed or gave no frames, so the pose stops waiting.
+        /// </summary>
+        private volatile bool _backBufferDecodeFailed;
 
         public VideoAnimationPoser(
             IVideoTextureAnimationDataModel videoAnimationDataModel,
@@ -294,8 +298,8 @@ namespace Daldarix.Common.Animation.AnimationCore.Posers
                                 if (_backBufferThread != null)
                                 {
                                     // Waits for the background thread to deliver the next window;
-                                    // this spins while that thread is still running.
-                                    while (_backPixelBuffersList.Count == 0)
+                                    // this spins until that thread ends or its decode gives no frames.
+                                    while (_backPixelBuffersList.Count == 0 && _backBufferThread != null && !_backBufferDecodeFailed)
                                     {
                                         Thread.Sleep(100);
                                     }
@@ -450,6 +454,7 @@ namespace Daldarix.Common.Animation.AnimationCore.Posers
                     {
                         Console.WriteLine(e);
                     }
+                    _backBufferDecodeFailed = _backPixelBuffersList.Count == 0;
                 }
             }
 
