@@ -151,6 +151,24 @@ namespace Daldarix.Tests.Project
 		}
 
 		[Fact]
+		public void JointVariantPosition_TakesTheMatrixOfItsModel()
+		{
+			const string row = "<A X=\"1\" Y=\"0\" Z=\"0\"/><B X=\"0\" Y=\"1\" Z=\"0\"/><C X=\"0\" Y=\"0\" Z=\"1\"/>";
+			string model = Guid.NewGuid().ToString(), joint = Guid.NewGuid().ToString();
+			var input = new MemoryStream(System.Text.Encoding.UTF8.GetBytes("<Project Version=\"0.26\">" +
+				"<Model Guid=\"" + model + "\"><Matrix>" + row + "<D X=\"10\" Y=\"0\" Z=\"0\"/></Matrix></Model>" +
+				"<Joint Guid=\"" + joint + "\"><Matrix>" + row + "<D X=\"0\" Y=\"2\" Z=\"0\"/></Matrix></Joint>" +
+				"<TreeNode><BaseNode Type=\"ModelVariantNode\"><ModelGuid>" + model + "</ModelGuid></BaseNode>" +
+				"<TreeNode><BaseNode><JointGuid>" + joint + "</JointGuid><Position/></BaseNode></TreeNode></TreeNode></Project>"));
+			var output = new MemoryStream();
+
+			new ProjectVersioningManager().Convert(input, output, 0.26f, 0.27f);
+
+			var d = XDocument.Load(new MemoryStream(output.ToArray())).Descendants("Position").Single().Element("D");
+			Assert.Equal(new[] { "10", "2", "0" }, new[] { d.Attribute("X").Value, d.Attribute("Y").Value, d.Attribute("Z").Value });
+		}
+
+		[Fact]
 		public void ProjectXmlWithoutVersion_GoesThroughEveryStep()
 		{
 			var project = new ProjectDataModel { Name = "Oldest", Inventory = new InventoryDataModel() };

@@ -117,13 +117,14 @@ namespace Daldarix.Common.Project.Versioning
             Guid jointGuid = new Guid(nodePath.Value);
             nodePath.MoveToParent();
 
-            FindInventoryModelMatrixFromJointVariant(nodePath);
+            Matrix34 baseTransform = FindInventoryModelMatrixFromJointVariant(nodePath);
             nodePath.MoveToParent();
 
             Matrix34 matrix = Matrix34.Identity;
             if (storedMatrices.ContainsKey(jointGuid))
             {
-                matrix = storedMatrices[jointGuid];
+                // The joint's matrix is composed with the inventory model matrix.
+                matrix = storedMatrices[jointGuid] * baseTransform;
             }
 
             return ConvertToXPathNavigator(matrix, "Position");
