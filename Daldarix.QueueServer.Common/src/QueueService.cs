@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Net;
 using Daldarix.Cloud.Common;
 using Daldarix.Cloud.Common.Server;
 using Daldarix.Common.Base.Diagnostics;
@@ -811,7 +812,7 @@ namespace Daldarix.QueueServer.Common
 
         private bool IsAllowed(string host)
         {
-            return (IsLocalQueue || host.Contains("localhost"));
+            return (IsLocalQueue || host.Contains("localhost") && Array.TrueForAll(DreamContext.Current.Request.Headers.DreamClientIP, ip => IPAddress.IsLoopback(IPAddress.Parse(ip))));
         }
 
         private readonly ProcessorScheduler scheduler = ProcessorScheduler.Instance;

@@ -34,6 +34,11 @@ namespace MindTouch.Dream
             get { return this["Host"]; }
         }
 
+        /// <summary>
+        /// The addresses the request came from, as the host saw them; not taken from the request's headers.
+        /// </summary>
+        public string[] DreamClientIP { get; set; }
+
         public void Add(string name, string value)
         {
             headers[name] = value;

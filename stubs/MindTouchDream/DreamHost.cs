@@ -131,9 +131,11 @@ namespace MindTouch.Dream
                 httpRequest.InputStream.CopyTo(buffer);
                 body = buffer.ToArray();
             }
+            headers.DreamClientIP = new[] { httpRequest.RemoteEndPoint.Address.ToString() };
             var request = new DreamMessage(DreamStatus.Ok, headers, httpRequest.ContentType, body);
 
-            var dreamContext = new DreamContext();
+            var dreamContext = new DreamContext { Request = request };
+            DreamContext.Current = dreamContext;
             var method = feature.Method;
             var required = method.IsPublic ? DreamAccess.Public : method.IsAssembly || method.IsFamilyOrAssembly ? DreamAccess.Internal : DreamAccess.Private;
             if (service.DetermineAccess(dreamContext, request) < required)

@@ -5,8 +5,10 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Net;
+using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Text;
 using System.Threading;
 using System.Windows.Threading;
 using System.Xml.Linq;
@@ -273,6 +275,38 @@ namespace Daldarix.Tests.Queue
 				Assert.Equal(QueueStatus.Unspecified, QueueServiceProxy.GetQueueStatus(otherHost));
 				Assert.Null(QueueServiceProxy.CreateJob(otherHost, "alice", settings, new RenderDeviceConfiguration(), Guid.NewGuid()));
 				Assert.True(QueueServiceProxy.GetPublicMonitor(otherHost));
+			}
+		}
+
+		/// <summary>
+		/// A request for localhost that comes from this machine's network address, as a caller on
+		/// another machine sends it, with the internal headers.
+		/// </summary>
+		[Fact]
+		public void RequestForLocalhostFromAnotherAddressIsRefused()
+		{
+			IPAddress own = NetworkInterface.GetAllNetworkInterfaces().SelectMany(n => n.GetIPProperties().UnicastAddresses).Select(a => a.Address)
+				.First(a => a.AddressFamily == AddressFamily.InterNetwork && !IPAddress.IsLoopback(a));
+			using (var server = new QueueServerProcess(testOnly: true, isLocalQueue: false))
+			{
+				var request = (HttpWebRequest)WebRequest.Create("http://127.0.0.1:" + server.Port + "/Queue/QueueStatus");
+				request.Host = "localhost:" + server.Port;
+				request.ServicePoint.BindIPEndPointDelegate = (point, remote, retries) => new IPEndPoint(own, 0);
+				request.Method = "POST";
+				request.ContentType = MimeType.XML.ToString();
+				foreach (var header in AuthenticatedServiceProxy.GetAuthenticatedPlug(server.Url).Headers)
+				{
+					request.Headers[header.Key] = header.Value;
+				}
+				byte[] body = Encoding.UTF8.GetBytes(QueueEngineDreamParser.WrapQueueStatus(QueueStatus.Paused).ToPrettyString());
+				using (Stream stream = request.GetRequestStream())
+				{
+					stream.Write(body, 0, body.Length);
+				}
+
+				Record.Exception(() => request.GetResponse().Close());
+
+				Assert.Equal(QueueStatus.Running, QueueServiceProxy.GetQueueStatus(server.Url));
 			}
 		}
 
