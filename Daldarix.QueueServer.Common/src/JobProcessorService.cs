@@ -15,7 +15,6 @@ namespace Daldarix.QueueServer.Common
 		public readonly static int PORT = Daldarix.QueueServer.Common.Properties.Settings.Default.JobProcessorServicePort;
 
 		private JobProcessor jobProcessor;
-		private string requestingHost;
 
 		#region Superclass Overrides
 		/// <summary>
@@ -63,7 +62,7 @@ namespace Daldarix.QueueServer.Common
 		{
 			XDoc job = QueueEngineDreamParser.WrapJobInfo(jobInfo);
 
-			Plug plug = Plug.New(requestingHost);
+			Plug plug = Plug.New(Properties.Settings.Default.QueueEndpoint);
 			plug = plug.At("Update");
 			plug.Post(job);
 		}
@@ -83,8 +82,6 @@ namespace Daldarix.QueueServer.Common
 		[DreamFeature("POST:Process", "Send a job to be processed")]
 		public IEnumerator<IYield> ProcessJob(DreamContext context, DreamMessage request, Result<DreamMessage> response)
 		{
-			requestingHost = request.Headers.Host;
-
 			// Make sure there is some stuff to process
 			if (request.HasDocument && (jobProcessor != null))
 			{

@@ -44,7 +44,7 @@ namespace Daldarix.Tests.Queue
 	{
 		private static readonly string Exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "VelroRo.Queue.Server.exe");
 		internal readonly int Port = FreePort();
-		private readonly int processorPort = FreePort();
+		internal readonly int processorPort = FreePort();
 		private readonly string storage;
 		private Process process;
 
@@ -321,6 +321,23 @@ namespace Daldarix.Tests.Queue
 				server.Restart();
 
 				WaitUntil(() => Finished(server, jobId, JobStatus.Completed));
+			}
+		}
+
+		/// <summary>
+		/// A job given to the server's job processor service at its copy step goes back into the
+		/// queue once that step ends.
+		/// </summary>
+		[Fact]
+		public void JobGivenToTheJobProcessorServiceIsReportedToTheQueue()
+		{
+			using (var server = new QueueServerProcess(testOnly: true, isLocalQueue: true))
+			{
+				var job = new JobInfo("alice", "House", Guid.NewGuid(), new OutputSettings(), new RenderDeviceConfiguration(), WorkFlowStep.Initialize);
+
+				Plug.New("http://localhost:" + server.processorPort).At("JobProcessor").At("Process").Post(QueueEngineDreamParser.WrapJobInfo(job));
+
+				WaitUntil(() => QueueServiceProxy.GetJobList(server.Url, job).Contains(job.JobId));
 			}
 		}
 
