@@ -384,12 +384,12 @@ namespace Daldarix.ImportExport.GltfExporter
         {
             if (!_disposedValue)
             {
+                Close();
                 if (disposing)
                 {
                     mWriter?.Dispose();
                     mOut?.Dispose();
                 }
-                Close();
                 _disposedValue = true;
             }
         }

@@ -190,6 +190,20 @@ namespace Daldarix.Tests.Gltf
 		}
 
 		[Fact]
+		public void GlbDisposedBeforeCloseStillPatchesTheLength()
+		{
+			string path = Path.Combine(folder, "disposed.glb");
+			using (var writer = new GltfGLB(path))
+			{
+				Assert.True(writer.Open());
+				writer.WriteJSONChunk("{}");
+			}
+
+			byte[] glb = File.ReadAllBytes(path);
+			Assert.Equal(glb.Length, BitConverter.ToInt32(glb, 8));
+		}
+
+		[Fact]
 		public void SavesInvariantNumbersUnderACommaCulture()
 		{
 			string path = Path.Combine(folder, "comma.gltf");
