@@ -267,6 +267,23 @@ namespace Daldarix.Tests.Gltf
 			JToken even = gltf["materials"].Single(m => (string)m["name"] == "isotropic");
 			Assert.Null(even["extensions"]?["KHR_materials_anisotropy"]);
 		}
+
+		[Fact]
+		public void AnisotropicMaterialsWithOneTextureShareItsBake()
+		{
+			string path = Path.Combine(folder, "anisoTexture.gltf");
+			string png = Path.Combine(folder, "stretch.png");
+			using (var bitmap = new System.Drawing.Bitmap(2, 2))
+				bitmap.Save(png, System.Drawing.Imaging.ImageFormat.Png);
+			var first = new AnisotropicMaterialData { Name = "first", AnisotropicTextureData = new TextureData { Source = new Uri(png) } };
+			var second = new AnisotropicMaterialData { Name = "second", AnisotropicTextureData = new TextureData { Source = new Uri(png) } };
+			Export(path, first, second);
+
+			JObject gltf = JObject.Parse(File.ReadAllText(path));
+			var indices = gltf["materials"].Select(m => (int)m["extensions"]["KHR_materials_anisotropy"]["anisotropyTexture"]["index"]).ToList();
+			Assert.Equal(2, indices.Count);
+			Assert.Equal(indices[0], indices[1]);
+		}
 	
 		[Fact]
 		public void DdsTextureIsReadThroughTheDirectDrawLoader()

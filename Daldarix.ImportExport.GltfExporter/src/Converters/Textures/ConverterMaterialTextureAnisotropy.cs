@@ -40,9 +40,7 @@ namespace Daldarix.ImportExport.GltfExporter.Converters.Textures
             }
 
             // try to get one that already exists
-            string foundTexture = scene.mTextureBank.GetFile("Anisotropy");
-            // A bank lookup is keyed only by the name "Anisotropy", so the first anisotropy
-            // texture stored is reused for later materials.
+            string foundTexture = scene.mTextureBank.GetFile(anisotropy, anisotropicRotation, new Exchange.Common.Types.Float3(0, 0, 0), 0.0f, postFix);
             if (null != foundTexture)
             {
                 GltfTexture tex = scene.GetTextureFromStore(foundTexture);
