@@ -427,20 +427,18 @@ namespace Daldarix.ImportExport.GltfExporter
                         {
                             for (int j = 0; j < width; j++)
                             {
-                                // Half-float pixels use 8 bytes each, 2 per channel, in A, B, G, R
+                                // Half-float pixels use 8 bytes each, 2 per channel, in R, G, B, A
                                 // order.
                                 int offset = ((i * width) + j) * 8;
-                                float A = BitConverterHalf.ToSingle(data, offset + 0);
-                                float B = BitConverterHalf.ToSingle(data, offset + 2);
-                                float G = BitConverterHalf.ToSingle(data, offset + 4);
-                                float R = BitConverterHalf.ToSingle(data, offset + 6);
+                                float R = BitConverterHalf.ToSingle(data, offset + 0);
+                                float G = BitConverterHalf.ToSingle(data, offset + 2);
+                                float B = BitConverterHalf.ToSingle(data, offset + 4);
+                                float A = BitConverterHalf.ToSingle(data, offset + 6);
                                 byte Ab = ConvertFloatToByte(A);
                                 byte Bb = ConvertFloatToByte(B);
                                 byte Gb = ConvertFloatToByte(G);
                                 byte Rb = ConvertFloatToByte(R);
-                                // Components are passed to FromArgb in A, B, G, R order, unlike
-                                // the 32-bit branch.
-                                int texelValue = System.Drawing.Color.FromArgb(Ab, Bb, Gb, Rb).ToArgb();
+                                int texelValue = System.Drawing.Color.FromArgb(Ab, Rb, Gb, Bb).ToArgb();
                                 int* pTexels = (pDst + i * width);
                                 *(pTexels + j) = texelValue;
                             }

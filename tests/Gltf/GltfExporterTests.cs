@@ -300,5 +300,25 @@ namespace Daldarix.Tests.Gltf
 				Assert.Equal(System.Drawing.Color.FromArgb(255, 0x33, 0x66, 0x99), bitmap.GetPixel(1, 1));
 			}
 		}
+
+		[Fact]
+		public void HalfFloatDdsTextureKeepsItsChannels()
+		{
+			string path = Path.Combine(folder, "half.dds");
+			var buffer = new Daldarix.Exchange.Imaging.Types.ImageBuffer(Daldarix.Exchange.Imaging.Types.ImageBufferFormat.ARGB16F, 2, 2);
+			for (int i = 0; i < 4; i++)
+			{
+				Daldarix.Common.Base.Maths.BitConverterHalf.GetBytes(1f).CopyTo(buffer.PixelData, i * 8);
+				Daldarix.Common.Base.Maths.BitConverterHalf.GetBytes(0.5f).CopyTo(buffer.PixelData, i * 8 + 2);
+				Daldarix.Common.Base.Maths.BitConverterHalf.GetBytes(0.25f).CopyTo(buffer.PixelData, i * 8 + 4);
+				Daldarix.Common.Base.Maths.BitConverterHalf.GetBytes(1f).CopyTo(buffer.PixelData, i * 8 + 6);
+			}
+			Daldarix.Common.Image.DirectDraw.DirectDrawImageLoadSave.Save(new Daldarix.Exchange.Imaging.Types.Image { PrimaryImageBuffer = buffer }, path);
+
+			using (var bitmap = GltfTextureOps.LoadBitmap(path))
+			{
+				Assert.Equal(System.Drawing.Color.FromArgb(255, 255, 127, 63), bitmap.GetPixel(1, 1));
+			}
+		}
 	}
 }
