@@ -1183,6 +1183,11 @@ namespace Daldarix.ImportExport.GltfExporter
                     foreach (UniquePoint u in uniquePoints)
                     {
                         u.normal = u.normal.Normalized();
+                        // U follows the arc around the axis, one decal width per unit; V runs
+                        // along the axis over the decal height. Both are 0.5 at pos.
+                        Float3 d = u.p - pos;
+                        u.uvCoord.X = GetArcLength(totalRadius, (float)Math.Atan2(Float3.Dot(d, width), Float3.Dot(d, depth))) / radius + 0.5f;
+                        u.uvCoord.Y = Float3.Dot(d, height) / halfHeight + 0.5f;
                         decal.Vertices[count] = u.p;
                         decal.TextureCoords[count] = u.uvCoord;
                         decal.Normals[count] = u.normal;

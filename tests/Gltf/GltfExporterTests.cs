@@ -239,6 +239,28 @@ namespace Daldarix.Tests.Gltf
 		}
 
 		[Fact]
+		public void CylindricalDecalGetsTextureCoordinates()
+		{
+			var scene = new TwoMeshScene(Path.Combine(folder, "decal.gltf"), new GenericMaterialData(), new GenericMaterialData());
+			SceneNode quad = scene.FetchTree().Children.First(c => c.Name == "quad");
+			SceneNodeData data = scene.FetchData(quad);
+			data.MeshData.GeometryLayerData[0].Normals = new LayerElementData<Float4>(LayerMappingModeType.ControlPoint, LayerReferenceModeType.Direct);
+			for (int i = 0; i < 4; i++)
+			{
+				data.MeshData.GeometryLayerData[0].Normals.Data.Add(new Float4(0, 0, 1, 0));
+			}
+
+			Decals.Decal decal = Decals.DecalGenerator.createCylindricalDecal(new List<KeyValuePair<SceneNode, SceneNodeData>> { new KeyValuePair<SceneNode, SceneNodeData>(quad, data) }, new DecalData(), scene, 0f);
+
+			Assert.NotEmpty(decal.TextureCoords);
+			Assert.All(decal.TextureCoords, uv =>
+			{
+				Assert.InRange(uv.X, 0f, 1f);
+				Assert.InRange(uv.Y, 0f, 1f);
+			});
+		}
+
+		[Fact]
 		public void DracoFileNameFailsWithoutTheNativeCompressor()
 		{
 			string path = Path.Combine(folder, "scene.draco.glb");
