@@ -2,6 +2,8 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Threading;
 using Daldarix.Common.Base.Net;
 using Xunit;
@@ -34,6 +36,21 @@ namespace Daldarix.Tests.Base
 	public class NetGlobTestReply
 	{
 		public string Answer { get; set; }
+	}
+
+	/// <summary>
+	/// A serializable type that no glob set registers; counts how often it is deserialized.
+	/// </summary>
+	[Serializable]
+	public class NetGlobTestStranger
+	{
+		public static int Deserialized;
+
+		[OnDeserialized]
+		private void CountDeserialized(StreamingContext context)
+		{
+			Interlocked.Increment(ref Deserialized);
+		}
 	}
 
 	public class NetGlobTests
@@ -238,6 +255,44 @@ namespace Daldarix.Tests.Base
 				Assert.Equal(1, received[0].Number);
 				Assert.Equal("second", received[1].Text);
 				Assert.Equal(2, received[1].Number);
+			}
+			finally
+			{
+				raw.Close();
+				server.Dispose();
+			}
+		}
+
+		[Fact]
+		public void GlobHoldingAnUnregisteredTypeIsRefusedAndTheNextGlobStillArrives()
+		{
+			NetGlobSet globSet = CreateGlobSet();
+			var (server, raw) = ConnectRaw(globSet);
+			try
+			{
+				NetGlobTestReply received = null;
+				server.GetReceiveEvent<NetGlobTestReply>().Event += (reply, address, port) => received = reply;
+
+				// Both globs are sent as the registered reply type, the first holding another type.
+				MemoryStream stream = new MemoryStream();
+				BinaryWriter writer = new BinaryWriter(stream);
+				foreach (object glob in new object[] { new NetGlobTestStranger(), new NetGlobTestReply { Answer = "after" } })
+				{
+					long start = stream.Length;
+					writer.Write(globSet.GetType<NetGlobTestReply>().Identifier);
+					writer.Write(0);
+					writer.Flush();
+					new BinaryFormatter().Serialize(stream, glob);
+					stream.Position = start + 4;
+					writer.Write((int)(stream.Length - start - 8));
+					writer.Flush();
+					stream.Position = stream.Length;
+				}
+				raw.Send(stream.ToArray());
+
+				WaitUntil(() => !server.PollReceives() || received != null);
+				Assert.Equal("after", received.Answer);
+				Assert.Equal(0, NetGlobTestStranger.Deserialized);
 			}
 			finally
 			{

@@ -1,8 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using Daldarix.Common.Base.Diagnostics;
 
@@ -131,6 +134,43 @@ namespace Daldarix.Common.Base.Net
 		public override string ToString()
 		{
 			return Type.FullName;
+		}
+	}
+
+	/// <summary>
+	/// Lets the binary formatter create only the glob type, the types its serialized fields are
+	/// declared with, and types derived from those; any other type is refused.
+	/// </summary>
+	internal class NetGlobTypeBinder : SerializationBinder
+	{
+		private readonly HashSet<Type> allowed = new HashSet<Type>();
+
+		public NetGlobTypeBinder(Type globType)
+		{
+			Allow(globType);
+		}
+
+		private void Allow(Type type)
+		{
+			if (type == null || !allowed.Add(type))
+				return;
+			Allow(type.GetElementType());
+			foreach (Type argument in type.GetGenericArguments())
+				Allow(argument);
+			// Framework types are taken as they are; their own fields are not followed.
+			for (Type t = type; t != null && t.Assembly != typeof(object).Assembly; t = t.BaseType)
+				foreach (FieldInfo field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+					if (!field.IsNotSerialized)
+						Allow(field.FieldType);
+		}
+
+		public override Type BindToType(string assemblyName, string typeName)
+		{
+			Type type = Type.GetType(typeName + ", " + assemblyName);
+			if (type == null || !allowed.Any(a => a != typeof(object) && a.IsAssignableFrom(type)))
+				throw new SerializationException("Type " + typeName + " is not allowed in this network glob");
+			Allow(type);
+			return type;
 		}
 	}
 
@@ -401,7 +441,9 @@ namespace Daldarix.Common.Base.Net
 				object deserializedObject = null;
 				if (entry.DeserializerFactory == null)
 				{
-					// If there's no factory reader, do a binary formatter read operation
+					// If there's no factory reader, do a binary formatter read operation, limited to
+					// the types the entry's type is made of
+					Binaryformatter.Binder = new NetGlobTypeBinder(entry.Type);
 					deserializedObject = Binaryformatter.Deserialize(readstream);
 				}
 				else
