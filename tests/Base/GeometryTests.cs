@@ -151,6 +151,16 @@ namespace Daldarix.Tests.Base
 			Assert.InRange(incline, 19.8, 20.2);
 			Assert.True(found < foundLate, found + " / " + foundLate);
 		}
+
+		[Fact]
+		public void PointLocatorYMinBinsAreTheBottomRowForFourBinsPerAxis()
+		{
+			// 30 points give four bins per axis.
+			PointLocator locator = new PointLocator(30, new Float3(0, 0, 0), new Float3(1, 1, 1));
+			Assert.Equal(64, locator.Bins.Count);
+			for (int index = 0; index < locator.Bins.Count; index++)
+				Assert.True(locator.IsYMinBin(index) == (locator.Bins[index].Ymin == 0f), "bin " + index);
+		}
 	
 		private class FixedZone : TimeZone
 		{

@@ -216,21 +216,16 @@ namespace Daldarix.Common.Base.Types
         public bool IsYMinBin(int index)
         {
 
-            // Checks only remainders 0, 1 and 2 within an n*n layer, which match the y=0 row only
-            // when n is 3.
-            if (index % (numaxisbins * numaxisbins) == 0) return true;
-            if (index % (numaxisbins * numaxisbins) == 1) return true;
-            if (index % (numaxisbins * numaxisbins) == 2) return true;
+            // The first n slots of an n*n layer are the y=0 row.
+            if (index % (numaxisbins * numaxisbins) < numaxisbins) return true;
             return false;
         }
 
         internal bool IsYMaxBin(int index)
         {
 
-            // Likewise the last three slots of a layer, the y=n-1 row only when n is 3.
-            if ((index % (numaxisbins * numaxisbins)) == (numaxisbins * numaxisbins - 3)) return true;
-            if ((index % (numaxisbins * numaxisbins)) == (numaxisbins * numaxisbins - 2)) return true;
-            if ((index % (numaxisbins * numaxisbins)) == (numaxisbins * numaxisbins - 1))
+            // Likewise the last n slots of a layer are the y=n-1 row.
+            if ((index % (numaxisbins * numaxisbins)) >= (numaxisbins * numaxisbins - numaxisbins))
                 return true;
             return false;
         }
