@@ -167,6 +167,22 @@ namespace Daldarix.Tests.Images
 		}
 
 		[Fact]
+		public void Load_NonSquareWithLinearSizeFlag_GivesSamePixels()
+		{
+			var image = ImageManagerTests.Argb8(3, 2, (x, y) => 0xFF000000u | (uint)(x * 40 << 16 | y * 70));
+			var stream = new MemoryStream();
+			DirectDrawImageLoadSave.Save(image, stream);
+			byte[] file = stream.ToArray();
+			// Header flags: the pitch flag becomes the linear-size flag, and the field holds pitch * height.
+			BitConverter.GetBytes(0x00001007u | 0x00080000u).CopyTo(file, 8);
+			BitConverter.GetBytes(3u * 4 * 2).CopyTo(file, 20);
+
+			var loaded = DirectDrawImageLoadSave.Load(new MemoryStream(file));
+
+			Assert.Equal(image.PrimaryImageBuffer.PixelData, loaded.PrimaryImageBuffer.PixelData);
+		}
+
+		[Fact]
 		public void Load_TruncatedFile_IsReportedAsCorrupt()
 		{
 			var stream = new MemoryStream();

@@ -481,7 +481,7 @@ namespace Daldarix.Common.Image.DirectDraw
 				}
 				else if ((ddsHeader.m_headerFlags & DDS_HEADER_FLAGS_LINEARSIZE) != 0)
 				{
-					scanLineWidth = (int)ddsHeader.m_pitchOrLinearSize / (int)ddsHeader.m_width;
+					scanLineWidth = (int)ddsHeader.m_pitchOrLinearSize / (int)ddsHeader.m_height;
 				}
 				else
 				{
