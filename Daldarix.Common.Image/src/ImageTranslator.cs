@@ -40,10 +40,18 @@ namespace Daldarix.Common.Image
                 {
                     pixelData = PixelDataConverter.ARGB16FToARGB8(image.PrimaryImageBuffer.PixelData, image.PrimaryImageBuffer.Width, image.PrimaryImageBuffer.Height);
                 }
+                else if (image.PrimaryImageBuffer.Format == ImageBufferFormat.RGBE8)
+                {
+                    pixelData = PixelDataConverter.RGBE8ToARGB8(image.PrimaryImageBuffer.PixelData, image.PrimaryImageBuffer.Width, image.PrimaryImageBuffer.Height, false);
+                }
+                else if (image.PrimaryImageBuffer.Format == ImageBufferFormat.RGBEA8)
+                {
+                    pixelData = PixelDataConverter.RGBEA8ToARGB8(image.PrimaryImageBuffer.PixelData, image.PrimaryImageBuffer.Width, image.PrimaryImageBuffer.Height);
+                }
 
                 // One bulk copy assumes the locked stride equals Width*4 and the bytes are already
-                // in the bitmap's channel order. ARGB16F is first narrowed to 8 bits per channel
-                // so the length fits.
+                // in the bitmap's channel order. ARGB16F, RGBE8 and RGBEA8 are first converted to
+                // 8 bits per channel so the length fits.
                 Marshal.Copy(pixelData, 0, bitmapData.Scan0, pixelData.Length);
                 bitmapOut.UnlockBits(bitmapData);
 

@@ -262,5 +262,15 @@ namespace Daldarix.Tests.Images
 				Assert.InRange(pixel.B, 49, 50);
 			}
 		}
+
+		[Fact]
+		public void TranslateRgbe8ToBitmap_DecodesTheExponent()
+		{
+			// Mantissas 204, 0, 102 with exponent 128 decode to about 0.8, 0, 0.4.
+			var image = new Image { PrimaryImageBuffer = new ImageBuffer { Format = ImageBufferFormat.RGBE8, Width = 1, Height = 1, PixelData = new byte[] { 204, 0, 102, 128 } } };
+
+			using (var bitmap = new ImageTranslatorBitmap().Translate(image, new DummyProgressState(), 96))
+				Assert.Equal(Color.FromArgb(255, 203, 0, 102), bitmap.GetPixel(0, 0));
+		}
 	}
 }
