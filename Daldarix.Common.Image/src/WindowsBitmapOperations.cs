@@ -64,8 +64,8 @@ namespace Daldarix.Common.Image
         public struct RECT
         {
             public int left;
-            public int right;
             public int top;
+            public int right;
             public int bottom;
         }
 
