@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -310,6 +311,23 @@ namespace Daldarix.Tests.Cloud
 				.Wait();
 
 			Assert.Equal(DreamStatus.Forbidden, response.Status);
+		}
+
+		[Fact]
+		public void InternalAuthNeedsTheSignatureOfItsDate()
+		{
+			DreamMessage request = DreamMessage.Ok();
+			foreach (var header in AuthenticatedServiceProxy.GetAuthenticatedPlug(serviceUrl).Headers)
+			{
+				request.Headers.Add(header.Key, header.Value);
+			}
+			DreamMessage dateOnly = DreamMessage.Ok();
+			dateOnly.Headers.Add("x-bnk-custom-internal-auth", DateTime.UtcNow.ToString(CultureInfo.InvariantCulture));
+			dateOnly.Headers.Add("x-bnk-custom-internal-user", "me");
+			string user;
+
+			Assert.True(AuthenticatedServiceProxy.IsValidRequest(request, out user));
+			Assert.False(AuthenticatedServiceProxy.IsValidRequest(dateOnly, out user));
 		}
 
 		[Fact]
