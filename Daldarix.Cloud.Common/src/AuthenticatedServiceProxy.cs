@@ -6,7 +6,7 @@ namespace Daldarix.Cloud.Common
 {
     public class AuthenticatedServiceProxy
     {
-        private const string HEADER_USER_KEY = "x-bnk-custom-internal-user";
+        internal const string HEADER_USER_KEY = "x-bnk-custom-internal-user";
         private const string DUMMY_USER = "2DFB37B9-9438-4F47-80AE-9B8F9CED5693";
 
         public static bool IsValidRequest(DreamMessage request, out string username)
@@ -35,7 +35,7 @@ namespace Daldarix.Cloud.Common
 
         public static Plug GetAuthenticatedPlug(string serviceUrl)
         {
-            Plug plug = AuthorizedServiceProxy.GetAuthorizedPlug(serviceUrl);
+            Plug plug = AuthorizedServiceProxy.GetAuthorizedPlug(serviceUrl, DUMMY_USER);
             plug.Headers.Add(HEADER_USER_KEY, DUMMY_USER);
 
             return plug;

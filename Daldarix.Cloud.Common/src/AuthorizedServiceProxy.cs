@@ -26,10 +26,10 @@ namespace Daldarix.Cloud.Common
                 DateTime dateTime;
                 DateTime yesterday = DateTime.UtcNow - TimeSpan.FromHours(24);
                 DateTime tomorrow = DateTime.UtcNow + TimeSpan.FromHours(24);
-                // "date|signature", the signature covering the date.
+                // "date|signature", the signature covering the date and the user header.
                 string[] parts = authentication.Split('|');
 
-                if (parts.Length == 2 && parts[1] == Sign(parts[0]) &&
+                if (parts.Length == 2 && parts[1] == Sign(parts[0], request.Headers[AuthenticatedServiceProxy.HEADER_USER_KEY]) &&
                     DateTime.TryParse(parts[0],
                     CultureInfo.InvariantCulture,
                     DateTimeStyles.AssumeUniversal, out dateTime) &&
@@ -46,12 +46,12 @@ namespace Daldarix.Cloud.Common
             return false;
         }
 
-        public static Plug GetAuthorizedPlug(string serviceUrl)
+        public static Plug GetAuthorizedPlug(string serviceUrl, string user = null)
         {
             String date = DateTime.UtcNow.ToString(CultureInfo.InvariantCulture);
 
             DreamHeaders dreamHeaders = new DreamHeaders();
-            dreamHeaders.Add(HEADER_AUTH_KEY, date + "|" + Sign(date));
+            dreamHeaders.Add(HEADER_AUTH_KEY, date + "|" + Sign(date, user));
 
             Plug plug = new Plug(
                 new XUri(serviceUrl),
@@ -67,11 +67,11 @@ namespace Daldarix.Cloud.Common
             return plug;
         }
 
-        private static string Sign(string date)
+        private static string Sign(string date, string user)
         {
             using (var hmac = new HMACSHA256(key.Value))
             {
-                return Convert.ToBase64String(hmac.ComputeHash(Encoding.UTF8.GetBytes(date)));
+                return Convert.ToBase64String(hmac.ComputeHash(Encoding.UTF8.GetBytes(date + "|" + user)));
             }
         }
 

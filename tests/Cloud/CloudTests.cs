@@ -314,7 +314,7 @@ namespace Daldarix.Tests.Cloud
 		}
 
 		[Fact]
-		public void InternalAuthNeedsTheSignatureOfItsDate()
+		public void InternalAuthNeedsTheSignatureOfItsDateAndUser()
 		{
 			DreamMessage request = DreamMessage.Ok();
 			foreach (var header in AuthenticatedServiceProxy.GetAuthenticatedPlug(serviceUrl).Headers)
@@ -328,6 +328,8 @@ namespace Daldarix.Tests.Cloud
 
 			Assert.True(AuthenticatedServiceProxy.IsValidRequest(request, out user));
 			Assert.False(AuthenticatedServiceProxy.IsValidRequest(dateOnly, out user));
+			request.Headers.Add("x-bnk-custom-internal-user", "me");
+			Assert.False(AuthenticatedServiceProxy.IsValidRequest(request, out user));
 		}
 
 		[Fact]
