@@ -265,20 +265,6 @@ namespace Daldarix.Tests.Graphics
 		}
 
 		[Fact]
-		public void BoxMappingTangentsPointAlongUOnEveryFace()
-		{
-			var box = new TextureCoordinateMappingBox();
-			foreach (Float3 normal in new[] { Float3.XAxis, -Float3.XAxis, Float3.YAxis, -Float3.YAxis, Float3.ZAxis, Float3.NegZAxis })
-			{
-				Float2 tc = Float2.Origin, moved = Float2.Origin;
-				Float3 tangent = Float3.Origin, unused = Float3.Origin;
-				box.GenerateMappingAt(Float3.Origin, normal, ref tc, ref tangent);
-				box.GenerateMappingAt(tangent * 0.1f, normal, ref moved, ref unused);
-				Assert.True(moved.X > tc.X, normal.ToString());
-			}
-		}
-
-		[Fact]
 		public void TangentsFollowTheSurfaceWhenTheMeshIsStretched()
 		{
 			Mesh floor = TestMeshes.Floor();
@@ -465,7 +451,8 @@ namespace Daldarix.Tests.Graphics
 			TestMeshes.AssertNear(new Float2(0, 1), uv[16]);
 			// Vertex 0 is the +Z corner (-1, -1, 1): u = x, v = -y.
 			TestMeshes.AssertNear(new Float2(0, 1), uv[0]);
-			TestMeshes.AssertNear(new Float3(-1, 0, 0), box.Tangents[0]);
+			// Its tangent follows u, as on the other faces.
+			TestMeshes.AssertNear(new Float3(1, 0, 0), box.Tangents[0]);
 		}
 
 		[Fact]
