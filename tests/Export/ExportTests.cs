@@ -180,6 +180,19 @@ namespace Daldarix.Tests.Export
 		}
 
 		[Fact]
+		public void MovedAndTurnedPart_ExportsUnitNormals()
+		{
+			var models = OpenShowroom();
+			((PartInstanceDataModel)((IModelInstanceDataModel)models[0]).Parts.First()).MeshOffset = Matrix34.RotationY(0.5f) * Matrix34.Translation(5, 0, 0);
+
+			Export(Path.Combine(_dir, "showroom.obj"), models);
+
+			var normals = File.ReadAllLines(Path.Combine(_dir, "showroom.obj")).Where(l => l.StartsWith("vn ")).Select(l => l.Split(' ').Skip(1).Select(v => double.Parse(v, System.Globalization.CultureInfo.InvariantCulture)).ToArray()).ToList();
+			Assert.Equal(24 + 4, normals.Count);
+			Assert.All(normals, n => Assert.Equal(1.0, Math.Sqrt(n.Sum(c => c * c)), 4));
+		}
+
+		[Fact]
 		public void UnknownExtension_IsRefused()
 		{
 			var exporterManager = _shell.Get<ISceneExporterManager>();

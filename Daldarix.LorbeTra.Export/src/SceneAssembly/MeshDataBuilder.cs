@@ -82,11 +82,12 @@ namespace Daldarix.LorbeTra.Export.SceneAssembly
                 if (meshWrapper.Mesh.HasNormals)
                 {
                     geomLayerData.Normals = new LayerElementData<Float4>(LayerMappingModeType.PolygonVertex, LayerReferenceModeType.Direct, meshWrapper.Mesh.Normals.Count);
+                    // Normals use the inverse transpose without the translation, so non-uniform
+                    // scale keeps them perpendicular to the surface; they are renormalized after it.
+                    Matrix34 normalTransformationMatrix = Matrix34.Transpose(meshTransformationMatrix.Invert());
                     foreach (Float3 normal in meshWrapper.Mesh.Normals)
                     {
-                        // Normals get the same full matrix as positions and are not renormalized,
-                        // so a scaling transform leaves them non-unit.
-                        Float3 transformedNormal = meshTransformationMatrix.Transform(normal);
+                        Float3 transformedNormal = normalTransformationMatrix.Transform3x3(normal).NormalizeSafely();
                         geomLayerData.Normals.Data.Add(new Float4(transformedNormal.X, transformedNormal.Y, transformedNormal.Z, 0.0f));
                     }
                 }
@@ -95,7 +96,7 @@ namespace Daldarix.LorbeTra.Export.SceneAssembly
                     geomLayerData.Tangents = new LayerElementData<Float4>(LayerMappingModeType.PolygonVertex, LayerReferenceModeType.Direct, meshWrapper.Mesh.Tangents.Count);
                     foreach (Float3 tangent in meshWrapper.Mesh.Tangents)
                     {
-                        Float3 transformedTangent = meshTransformationMatrix.Transform(tangent);
+                        Float3 transformedTangent = meshTransformationMatrix.Transform3x3(tangent).NormalizeSafely();
                         geomLayerData.Tangents.Data.Add(new Float4(transformedTangent.X, transformedTangent.Y, transformedTangent.Z, 0.0f));
                     }
                 }
