@@ -583,5 +583,18 @@ namespace Daldarix.Tests.Manipulate
 			Assert.Equal(new[] { project.Inventory.Materials.First(), project.Inventory.Materials.Last() }, merged.Select(p => p.Material));
 			Assert.Equal(new[] { 2 * boxVertices, boxVertices }, merged.Select(p => ((IMeshWrapper)assets.GetValue(p.InventoryPart)).Mesh.Vertices.Count));
 		});
+
+		[Fact]
+		public void VehicleBuilder_APartWithoutMeshToSplitIntoWheels_StaysInTheModel() => InOpenDocument(() =>
+		{
+			var builder = document.Get<VehicleBuilder>();
+			var lid = new List<IPartInstanceDataModel> { crate.Parts.Single(p => p.Name == "Lid") };
+
+			var split = builder.GetSplittableParts(lid, true);
+			builder.ApplySplitPartsOnModelTree(lid, true, split);
+
+			Assert.Empty(split.Single());
+			Assert.Contains(lid.Single(), crate.Parts);
+		});
 	}
 }

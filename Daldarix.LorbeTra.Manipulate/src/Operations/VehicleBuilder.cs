@@ -454,6 +454,12 @@ namespace Daldarix.LorbeTra.Manipulate.Operations
         }
         private void ApplySplitPartOnModelTree(IPartInstanceDataModel part, Dictionary<JointTypes, IVehicleSplitPartData> splitPartDataCollection, DoubleDictionary<JointTypes, IPartInstanceDataModel> jointTypeToJointVariantDictionary)
         {
+            // A part without split pieces keeps its place and its assets.
+            if (splitPartDataCollection.Count == 0)
+            {
+                return;
+            }
+
             foreach (var jointTypeToVehiclePartData in splitPartDataCollection)
             {
                 var selectedJoint = jointTypeToJointVariantDictionary[jointTypeToVehiclePartData.Key];
