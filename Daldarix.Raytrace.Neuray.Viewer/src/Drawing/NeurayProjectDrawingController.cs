@@ -398,8 +398,8 @@ namespace Daldarix.Raytrace.Neuray.Viewer.Drawing
                         // where the texture shown now is not yet the correct one.
                         DelayInvokeAnotherAddDirtyRectHack();
                     }
+                    drawControl.D3DImage.Unlock();
                 }
-                drawControl.D3DImage.Unlock();
             }
 
             // Blending depends on wall-clock time rather than on document changes, so each blended
