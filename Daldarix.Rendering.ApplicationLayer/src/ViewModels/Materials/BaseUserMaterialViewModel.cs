@@ -36,9 +36,8 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Materials
             // skipped.
             if (Dispatcher != null) Dispatcher.VerifyAccess();
 
-            // Unchanged values return early so no change is recorded; a null current value would
-            // throw here.
-            if (GetUserMaterialProperty<object>(propertyName).Equals(value))
+            // Unchanged values return early so no change is recorded.
+            if (object.Equals(GetUserMaterialProperty<object>(propertyName), value))
                 return; 
 
             // The material is cloned and swapped rather than edited in place, so the change
@@ -74,7 +73,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Materials
 
             // Same steps as SetUserMaterialProperty, so each temporary value still goes through
             // the change service.
-            if (GetUserMaterialProperty<object>(propertyName).Equals(value))
+            if (object.Equals(GetUserMaterialProperty<object>(propertyName), value))
                 return;
 
             var newMaterial = (UserMaterial)DataModel.Material.Clone();
