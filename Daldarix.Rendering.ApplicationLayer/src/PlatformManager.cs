@@ -580,7 +580,10 @@ namespace Daldarix.Rendering.ApplicationLayer
                     {
                         _notifications.ShowException(ExceptionNotificationTypes.GeneralError, PowerByResource.PM_Error_While_Saving_Message);
 
-                        Monitor.Exit(_lockObject);
+                        // The lock was already exited at the start of this step; only a hold the
+                        // check-in left behind when it threw is released here.
+                        if (Monitor.IsEntered(_lockObject))
+                            Monitor.Exit(_lockObject);
                         _browser.IsEnabled = true;
                     }
                 }, exception =>
