@@ -513,9 +513,8 @@ namespace Daldarix.Rendering.ApplicationLayer
                     }
                 }
 
-                // If a dependent file is missing on the server, the background step returns early.
-                // fileInfo then stays as fetched above, and the completion step's null check
-                // decides whether the save continues.
+                // If a dependent file is missing on the server, the background step clears fileInfo
+                // and returns early, so the completion step's null check stops the save.
                 var dependentPhIDs = new string[] { };
 
                 _longJobManager.RunLongJob(() =>
@@ -537,6 +536,7 @@ namespace Daldarix.Rendering.ApplicationLayer
                                 _browser.IsEnabled = true;
                             });
 
+                            fileInfo = null;
                             return;
                         }
                         dependentPhIDs[i] = dependentFileInfo.Oid;
