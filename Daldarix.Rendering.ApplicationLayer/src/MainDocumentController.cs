@@ -1094,19 +1094,17 @@ namespace Daldarix.Rendering.ApplicationLayer {
         private void AssetWrapperStoreItemUpdated(object sender, DataStoreEventArgs<IAssetHandleDataModel> e) {
             if (e.Key != null && e.Key.AssetHandle is Common.Asset.Asset.MeshHandle) {
                 // The flag collapses a burst of mesh-handle updates into one queued rebuild. The
-                // first event queues it, later events only set the flag again, and
+                // first event sets it and queues the rebuild, later events skip, and
                 // RebuildDocumentPolygonCount clears the flag when it runs.
                 if (!polyCountUpdateQueued) {
+                    // The flag is set before BeginInvoke, so a rebuild that runs at once on an idle
+                    // dispatcher clears it after it is set and the next mesh event queues a new one.
+                    polyCountUpdateQueued = true;
                     //Throttle polygon count update to UI thread speed
                     //This executes just after all queued things are done. Multiple calls to this are queued up
                     //together and a single instance runs after the prior queued items run.
                     Dispatcher.BeginInvoke((VoidDelegate)RebuildDocumentPolygonCount);
                 }
-
-                // The flag is set after BeginInvoke, but both happen on the calling thread before
-                // the queued rebuild can clear it. A rebuild that has already run leaves the flag
-                // false, so the next mesh event queues a new one.
-                polyCountUpdateQueued = true;
             }
             // A frame is queued for every asset update, mesh or not, and it is not throttled.
             frameQueueing.QueueFrame();
@@ -1117,13 +1115,12 @@ namespace Daldarix.Rendering.ApplicationLayer {
                 // Same throttling as for updated items. A flushed mesh handle also changes the
                 // counts, so it shares the single queued rebuild.
                 if (!polyCountUpdateQueued) {
+                    polyCountUpdateQueued = true;
                     //Throttle polygon count update to UI thread speed
                     //This executes just after all queued things are done. Multiple calls to this are queued up
                     //together and a single instance runs after the prior queued items run.
                     Dispatcher.BeginInvoke((VoidDelegate)RebuildDocumentPolygonCount);
                 }
-
-                polyCountUpdateQueued = true;
             }
             frameQueueing.QueueFrame();
         }
