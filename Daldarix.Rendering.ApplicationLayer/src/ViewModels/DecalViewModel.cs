@@ -495,8 +495,11 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                 }
                 else
                 {
-                    oldIsVisible = IsVisible;
+                    // IsVisible records the value it sets, so the visibility from before is
+                    // remembered only after hiding.
+                    var wasVisible = IsVisible;
                     IsVisible = false;
+                    oldIsVisible = wasVisible;
                     changer.ChangeProperty(DataModel, "Enabled", false);
                 }
             }
