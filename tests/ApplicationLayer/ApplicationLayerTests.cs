@@ -9,6 +9,7 @@ using Daldarix.Applications.Visualize;
 using Daldarix.Common.AppFramework.Modes;
 using Daldarix.Common.AppFramework.ProductSettings;
 using Daldarix.Common.AppFramework.Contexts;
+using Daldarix.Common.Base.Diagnostics;
 using Daldarix.Common.DataModel.Asset;
 using Daldarix.Common.DataModel.Interfaces;
 using Daldarix.Common.DataModel.Currents;
@@ -212,6 +213,22 @@ namespace Daldarix.Tests.ApplicationLayer
 			settings.Raise(u => u.PropertyChanged += null, new System.ComponentModel.PropertyChangedEventArgs(nameof(IUserSettings.ImagesFolder)));
 
 			Assert.Empty(raised);
+		}
+
+		[Fact]
+		public void ErrorReport_ErrorsShowTheErrorIcon_WarningsDoNot()
+		{
+			var type = typeof(BaseViewModel).Assembly.GetType("Daldarix.Rendering.ApplicationLayer.ViewModels.ErrorReportingViewModel");
+			NotificationIcon IconFor(ErrorSeverities severity)
+			{
+				var viewModel = Activator.CreateInstance(type, true);
+				type.GetProperty("ErrorReport").SetValue(viewModel, new ErrorReport("Failed", severity, null));
+				return (NotificationIcon)type.GetProperty("NotificationIcon").GetValue(viewModel);
+			}
+
+			Assert.Equal(NotificationIcon.Error, IconFor(ErrorSeverities.Major));
+			Assert.Equal(NotificationIcon.Error, IconFor(ErrorSeverities.Fatal));
+			Assert.NotEqual(NotificationIcon.Error, IconFor(ErrorSeverities.Minor));
 		}
 	}
 }

@@ -160,8 +160,8 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
         {
             get
             {
-                // Warnings map to the Error icon and all other severities to Message.
-                if( errorReport.Severity == ErrorSeverities.Minor )
+                // Errors and fatal errors map to the Error icon and warnings to Message.
+                if( errorReport.Severity != ErrorSeverities.Minor )
                 {
                     return NotificationIcon.Error;
                 }
