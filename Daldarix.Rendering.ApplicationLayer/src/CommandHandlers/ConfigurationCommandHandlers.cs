@@ -862,14 +862,16 @@ namespace Daldarix.Rendering.ApplicationLayer.CommandHandlers {
     }
 
     /// <summary>
-    /// With no SmartComboBox as the parameter, CanExecute is left unchanged. Whitespace-only text
-    /// disables the command. Whether the name already exists is cached here for
-    /// ExecuteSmartComboBoxRenameModelSet to use.
+    /// With no SmartComboBox as the parameter, the command is enabled for a model set data model,
+    /// as ExecuteRenameModelSet takes. Whitespace-only text disables the command. Whether the name
+    /// already exists is cached here for ExecuteSmartComboBoxRenameModelSet to use.
     /// </summary>
     void CanExecuteRenameModelSet(object sender, CanExecuteRoutedEventArgs e) {
       var smartComboBox = e.Parameter as SmartComboBox;
-      if (smartComboBox == null)
+      if (smartComboBox == null) {
+        e.CanExecute = productSettings.FeatureSettings.SupportsConfigurations && documentViewModel.EditingEnabled && e.Parameter is IModelSetDataModel;
         return;
+      }
 
       if (smartComboBox.EditControlText.Trim().Length == 0) {
         e.CanExecute = false;
