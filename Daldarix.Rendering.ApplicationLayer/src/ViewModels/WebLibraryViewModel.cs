@@ -352,9 +352,8 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 
         protected override void NavigateForward()
         {
-            // RecentIndex is increased before indexing, so with Count = 3 and RecentIndex = 2 the
-            // guard still passes and Recents[3] is read.
-            if (Recents.Count <= RecentIndex)
+            // RecentIndex is increased before indexing, so the last entry has no forward step.
+            if (Recents.Count <= RecentIndex + 1)
             {
                 return;
             }
@@ -365,9 +364,9 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 
         protected override void NavigateBack()
         {
-            // At -1 (empty history) this guard does not return, and the decrement reads
-            // Recents[-2].
-            if (RecentIndex == 0)
+            // RecentIndex is decreased before indexing, so the first entry and an empty history
+            // (-1) have no back step.
+            if (RecentIndex <= 0)
             {
                 return;
             }
