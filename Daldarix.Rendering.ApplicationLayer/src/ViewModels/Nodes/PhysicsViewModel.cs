@@ -252,10 +252,11 @@ public abstract class PhysicsViewModel<T> : BaseDataModelViewModel<T>, IPhysicsV
                 return;
             }
 
-            // Unlike Mass and CollisionType, this edits the stored physics object in place before
-            // passing that same object to SetPhysicsTo.
-            DataModel.UserPhysics.StaticFriction = value;
-            SetPhysicsTo(DataModel.UserPhysics);
+            // Like Mass and CollisionType, this edits a clone, so the stored physics keeps the old
+            // value for the change to record.
+            UserPhysics clone = (UserPhysics)DataModel.UserPhysics.Clone();
+            clone.StaticFriction = value;
+            SetPhysicsTo(clone);
         }
     }
 
@@ -269,8 +270,9 @@ public abstract class PhysicsViewModel<T> : BaseDataModelViewModel<T>, IPhysicsV
                 return;
             }
 
-            DataModel.UserPhysics.DynamicFriction = value;
-            SetPhysicsTo(DataModel.UserPhysics);
+            UserPhysics clone = (UserPhysics)DataModel.UserPhysics.Clone();
+            clone.DynamicFriction = value;
+            SetPhysicsTo(clone);
         }
     }
 
@@ -284,8 +286,9 @@ public abstract class PhysicsViewModel<T> : BaseDataModelViewModel<T>, IPhysicsV
                 return;
             }
 
-            DataModel.UserPhysics.Restitution = value;
-            SetPhysicsTo(DataModel.UserPhysics);
+            UserPhysics clone = (UserPhysics)DataModel.UserPhysics.Clone();
+            clone.Restitution = value;
+            SetPhysicsTo(clone);
         }
     }
 
@@ -307,8 +310,9 @@ public abstract class PhysicsViewModel<T> : BaseDataModelViewModel<T>, IPhysicsV
                 return;
             }
 
-            DataModel.UserPhysics.ConvexEnabled = value;
-            SetPhysicsTo(DataModel.UserPhysics);
+            UserPhysics clone = (UserPhysics)DataModel.UserPhysics.Clone();
+            clone.ConvexEnabled = value;
+            SetPhysicsTo(clone);
         }
     }
 
