@@ -1061,9 +1061,6 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                 case ManipulateModes.LookAtCamera:
                     CurrentCameraMode = ManipulateModes.LookAtCamera;
                     return;
-                case ManipulateModes.PartSplitting:
-                    CurrentCameraMode = ManipulateModes.PartSplitting;
-                    return;
             }
         }
 
