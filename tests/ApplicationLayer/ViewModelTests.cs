@@ -16,6 +16,19 @@ namespace Daldarix.Tests.ApplicationLayer
 	public class ViewModelTests
 	{
 		[Fact]
+		public void RenderingMethod_AForbiddenInteractiveRequestFallsBackToIrayAndRefreshesTheModeLabel()
+		{
+			var method = new RenderingMethodModeViewModel(Mock.Of<IUserSettings>(), Mock.Of<IFeatureSettings>()) { RenderingMethodMode = RenderingMethodEnum.Raster };
+			var raised = new List<string>();
+			method.PropertyChanged += (s, e) => raised.Add(e.PropertyName);
+
+			method.RenderingMethodMode = RenderingMethodEnum.Fast;
+
+			Assert.Equal(RenderingMethodEnum.Accurate, method.RenderingMethodMode);
+			Assert.Contains(nameof(RenderingMethodModeViewModel.RenderModeString), raised);
+		}
+
+		[Fact]
 		public void Toolbar_AfterPartSplittingTheCameraToggleTurnsTheLastCameraModeOn()
 		{
 			var modes = new ManipulateMode();

@@ -63,6 +63,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                 {
                     renderingMethodMode = RenderingMethodEnum.Accurate;
                     RaisePropertyChanged("RenderingMethodMode");
+                    RaisePropertyChanged("RenderModeString");
                     return;
                 }
 
@@ -70,6 +71,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                 {
                     renderingMethodMode = RenderingMethodEnum.Accurate;
                     RaisePropertyChanged("RenderingMethodMode");
+                    RaisePropertyChanged("RenderModeString");
                     return;
                 }
 
