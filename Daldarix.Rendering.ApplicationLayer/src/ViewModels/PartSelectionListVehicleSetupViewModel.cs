@@ -30,10 +30,10 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                     {
                         this._selectedPartViewModel
                     });
-                    // This is raised only when SelectInDocument is set, so the button state
-                    // refreshes only in that mode.
-                    this.RaisePropertyChanged("RemoveButtonEnabled");
                 }
+                // The button state follows the selection whether or not it is shown in the
+                // document.
+                this.RaisePropertyChanged("RemoveButtonEnabled");
             }
         }
         /// <summary>
