@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -112,6 +113,16 @@ namespace Daldarix.Tests.Drawing
 			Assert.Equal(new[] { DrawableSubListCategories.Opaques, DrawableSubListCategories.GetTransparencySubListCategory(new DrawState().TransparencySortingOrder) },
 				lists.Select(l => l.SubListCategory).ToArray());
 			Assert.Equal(new[] { 8f, 5f, 2f }, lists[1].DrawableList.Select(e => e.Drawables[0].WorldMatrix.D.Z).ToArray());
+		}
+
+		[Fact]
+		public void DistanceSorting_KeepsEntriesWithoutBoundingBox()
+		{
+			var entries = new List<IDrawableSubListEntry> { new DrawableSubListEntry() };
+
+			DrawableSortTypes.BackToFront.DoSorting(Mock.Of<IDrawingPass>(), entries);
+
+			Assert.Single(entries);
 		}
 
 		[Fact]

@@ -144,8 +144,8 @@ namespace Daldarix.LorbeTra.Drawing.Pass
 					// large box near the eye counts as near.
 					Float3 closestPoint = bbox.CalculateClosestPointTo(drawingPass.DrawingCamera.EyePoint);
 					sortData.MinDist = Float3.Distance2(closestPoint, drawingPass.DrawingCamera.EyePoint);
-					sortList.Add(sortData);
 				}
+				sortList.Add(sortData);
 			}
 			return sortList;
 		}
