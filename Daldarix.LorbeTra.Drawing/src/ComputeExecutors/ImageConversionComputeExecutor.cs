@@ -599,8 +599,9 @@ namespace Daldarix.LorbeTra.Drawing.ComputeExecutors
             _deviceContext.ImmediateContext.ComputeShader.SetShaderResource(1, sourceSrv);
             // Load Destination Texture
             var format = ToDirectXFormat(target.PrimaryImageBuffer.Format);
+            var sourceTex = tex;
             tex = _texture2DAdapters.FirstOrDefault(t =>
-                t.Format == format && t.Resolution == sourceResolution);
+                t != sourceTex && t.Format == format && t.Resolution == targetResolution);
             if (tex == null)
             {
                 tex = (Texture2DAdapter)_imageTranslatorTexture.Translate(target);
