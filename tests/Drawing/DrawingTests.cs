@@ -11,17 +11,20 @@ using Daldarix.Common.Base.Types;
 using Daldarix.Common.Graphics.Geometry;
 using Daldarix.Common.Graphics.Material;
 using Daldarix.Common.Interfaces.Draw;
+using Daldarix.Common.Interfaces.Image.TextureImageConversion;
 using Daldarix.Common.Interfaces.Progress;
 using Daldarix.Common.Interfaces.Raytrace;
 using Daldarix.Common.Interfaces.System;
 using Daldarix.Common.Interfaces.UI;
 using Daldarix.LocalizationResources.DrawingResources;
 using Daldarix.LorbeTra.Drawing.Base;
+using Daldarix.LorbeTra.Drawing.ComputeExecutors;
 using Daldarix.LorbeTra.Drawing.Interfaces;
 using Daldarix.LorbeTra.Drawing.Low;
 using Daldarix.LorbeTra.Drawing.MapStorage;
 using Daldarix.LorbeTra.Drawing.Pass;
 using Daldarix.LorbeTra.Drawing.Shader.Base;
+using Daldarix.LorbeTra.Drawing.Shader.Interfaces;
 using Daldarix.LorbeTra.Drawing.Shader.Parser;
 using Daldarix.LorbeTra.Drawing.Shell;
 using Daldarix.ObjectPanarchy.Panarchy;
@@ -123,6 +126,19 @@ namespace Daldarix.Tests.Drawing
 			DrawableSortTypes.BackToFront.DoSorting(Mock.Of<IDrawingPass>(), entries);
 
 			Assert.Single(entries);
+		}
+
+		[Fact]
+		public void TextureConversionSetup_KeepsASingleColourSpaceFlag()
+		{
+			var shaders = new Mock<IShaderManager>();
+			var executor = new TextureImageConversionComputeExecutor(null, shaders.Object, null, new ImageTranslatorTexture(), null);
+
+			executor.Setup(TextureMappingImageConversion.SrgbToRgb);
+			executor.Setup(TextureMappingImageConversion.SrgbToRgb | TextureMappingImageConversion.RgbToSrgb);
+
+			shaders.Verify(m => m.AcquireComputeShaderForImageConversion(TextureMappingImageConversion.SrgbToRgb));
+			shaders.Verify(m => m.AcquireComputeShaderForImageConversion(TextureMappingImageConversion.None));
 		}
 
 		[Fact]

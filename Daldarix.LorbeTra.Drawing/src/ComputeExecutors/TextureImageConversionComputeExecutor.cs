@@ -106,11 +106,9 @@ namespace Daldarix.LorbeTra.Drawing.ComputeExecutors
 
     private BImage::TextureImageConversion.TextureMappingImageConversion EliminateNoOpsConversionFlags(BImage::TextureImageConversion.TextureMappingImageConversion conversion)
     {
-      if ((conversion & BImage::TextureImageConversion.TextureMappingImageConversion.SrgbToRgb) != 0)
-        conversion &= ~BImage::TextureImageConversion.TextureMappingImageConversion.SrgbToRgb;
-
-      if ((conversion & BImage::TextureImageConversion.TextureMappingImageConversion.RgbToSrgb) != 0)
-        conversion &= ~BImage::TextureImageConversion.TextureMappingImageConversion.RgbToSrgb;
+      if ((conversion & BImage::TextureImageConversion.TextureMappingImageConversion.SrgbToRgb) != 0 &&
+          (conversion & BImage::TextureImageConversion.TextureMappingImageConversion.RgbToSrgb) != 0)
+        conversion &= ~(BImage::TextureImageConversion.TextureMappingImageConversion.SrgbToRgb | BImage::TextureImageConversion.TextureMappingImageConversion.RgbToSrgb);
 
       return conversion;
     }
