@@ -220,11 +220,11 @@ namespace Daldarix.LorbeTra.Drawing.PassOperation
                 }
                 else if (drawable.DrawState.VisibilityMode == Visibility.Clockwise)
                 {
-                    pass.DrawStateManager.CullMode = SharpDX.Direct3D11.CullMode.Back;
+                    pass.DrawStateManager.CullMode = SharpDX.Direct3D11.CullMode.Front;
                 }
                 else if (drawable.DrawState.VisibilityMode == Visibility.CounterClockwise)
                 {
-                    pass.DrawStateManager.CullMode = SharpDX.Direct3D11.CullMode.Front;
+                    pass.DrawStateManager.CullMode = SharpDX.Direct3D11.CullMode.Back;
                 }
             }
             else
