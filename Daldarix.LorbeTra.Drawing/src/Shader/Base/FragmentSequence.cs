@@ -89,8 +89,8 @@ namespace Daldarix.LorbeTra.Drawing.Shader.Base
                 return SplitForSinglePass();
             }
 
-            // Any count above one splits into one pass per sequential group.
-            if (greatestseq > 1)
+            // Without a multi-pass blend each sequential group gets a pass of its own.
+            if (multipassblendtype == MultiPassBlendType.None)
             {
                 return SplitCompletely(greatestseq);
             }
