@@ -1,5 +1,6 @@
 using System;
 using Daldarix.ObjectPanarchy.Panarchy;
+using Daldarix.ObjectPanarchy.Panarchy.Threads;
 using Xunit;
 
 namespace Daldarix.Tests.Panarchy
@@ -50,6 +51,19 @@ namespace Daldarix.Tests.Panarchy
 			boot.CreateChildContext<ITestShellContext>();
 
 			Assert.Equal(1, contextsChangedCalls);
+		}
+
+		[Fact]
+		public void ThreadCoordinator_ReturnsAThreadThatTheCallerStarts()
+		{
+			var boot = ContextManager.CreateStandaloneManager().PromoteDefault<ITestBootstrapContext>();
+			IHierarchicalContext workerContext = null;
+
+			var thread = boot.GetService<IThreadCoordinator>().CreateThread<ITestBootstrapContext>(new ThreadStartParameters(context => workerContext = context));
+			thread.Start();
+			thread.Join();
+
+			Assert.IsAssignableFrom<ITestBootstrapContext>(workerContext);
 		}
 
 		private void OnContextsChanged(object sender, EventArgs e)

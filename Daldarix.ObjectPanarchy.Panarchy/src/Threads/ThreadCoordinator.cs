@@ -8,8 +8,8 @@ using Microsoft.Practices.ObjectBuilder;
 namespace Daldarix.ObjectPanarchy.Panarchy.Threads
 {
     /// <summary>
-    /// Starts worker threads whose contexts receive selected services taken from this coordinator's
-    /// context.
+    /// Creates worker threads, which the caller starts, whose contexts receive selected services
+    /// taken from this coordinator's context.
     /// </summary>
     public class ThreadCoordinator : IThreadCoordinator
     {
@@ -46,7 +46,6 @@ namespace Daldarix.ObjectPanarchy.Panarchy.Threads
             {
                 thread.Name = start.Name;
             }
-            thread.Start();
             return thread;
         }
 
