@@ -228,6 +228,16 @@ namespace Daldarix.Tests.Cloud
 			Assert.False(QueueEngineDreamParser.UnwrapStatus(doc, out status));
 			Assert.Equal(JobStatus.NotFound, status.JobStatus);
 		}
+
+		[Fact]
+		public void FormBodyIsReadAsDecodedNamesAndValues()
+		{
+			var parser = new HttpUtils.HttpContentParser(new MemoryStream(System.Text.Encoding.UTF8.GetBytes("job+name=Red%20House&size=2%2C5")));
+
+			Assert.True(parser.Success);
+			Assert.Equal("Red House", parser.Parameters["job name"]);
+			Assert.Equal("2,5", parser.Parameters["size"]);
+		}
 	}
 
 	public class WorkflowTests

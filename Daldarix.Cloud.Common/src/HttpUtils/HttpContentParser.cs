@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Net;
 using System.Text;
 using System.Web;
 
@@ -104,7 +105,7 @@ namespace HttpUtils
         {
             if (!string.IsNullOrWhiteSpace(name) && !string.IsNullOrWhiteSpace(value))
             {
-                Parameters[name.Trim()] = value.Trim();
+                Parameters[WebUtility.UrlDecode(name.Trim())] = WebUtility.UrlDecode(value.Trim());
             }
         }
 
