@@ -128,23 +128,24 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
 
             ViewModel.ZoomToTimeline();
 
-            // This handler is added on each call and never removed, so calling this again adds
-            // another one.
-            _documentViewModel.PropertyChanged += (sender, e) =>
-            {
-                if (e.PropertyName == nameof(_documentViewModel.CurrentModelSet))
-                {
-                    // Keep the timeline's model set in step with the document; it is also set once
-                    // below for the state it has now.
-                    ViewModel.CurrentModelSetDataModel = _documentViewModel.CurrentModelSetDataModel;
-                }
-                else if (e.PropertyName.Equals(nameof(_documentViewModel.CurrentCamera)))
-                {
-                    ViewModel.CreateAutoKeyframeForCameraSequence();
-                }
-            };
+            // ProjectUnloading removes this handler again, so each loaded project has one.
+            _documentViewModel.PropertyChanged += DocumentViewModelPropertyChanged;
 
             ViewModel.CurrentModelSetDataModel = _documentViewModel.CurrentModelSetDataModel;
+        }
+
+        private void DocumentViewModelPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == nameof(_documentViewModel.CurrentModelSet))
+            {
+                // Keep the timeline's model set in step with the document; it is also set once
+                // in PostProjectInitialized for the state it has then.
+                ViewModel.CurrentModelSetDataModel = _documentViewModel.CurrentModelSetDataModel;
+            }
+            else if (e.PropertyName.Equals(nameof(_documentViewModel.CurrentCamera)))
+            {
+                ViewModel.CreateAutoKeyframeForCameraSequence();
+            }
         }
 
         public void ProjectUnloading()
@@ -156,7 +157,9 @@ namespace Daldarix.Rendering.ApplicationLayer.Controllers
                 return;
             }
 
-            // The project may already be gone; the handlers are then left alone, but the view
+            _documentViewModel.PropertyChanged -= DocumentViewModelPropertyChanged;
+
+            // The project may already be gone; its handlers are then left alone, but the view
             // model is still reset.
             if (dataProvider.Project != null)
             {
