@@ -401,8 +401,8 @@ namespace Daldarix.Rendering.ApplicationLayer.Thumbnails
                     if (!dataModels.Contains(decalDataModel.Material))
                     {
                         dataModels.Add(decalDataModel.Material);
+                        decalDataModel.Material.PropertyChanged += DependencyNodePropertyChanged;
                     }
-                    decalDataModel.Material.PropertyChanged += DependencyNodePropertyChanged;
                 }
             }
         }
