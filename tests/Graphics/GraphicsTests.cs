@@ -193,6 +193,15 @@ namespace Daldarix.Tests.Graphics
 		}
 
 		[Fact]
+		public void ConeSideNormalsStandAtRightAnglesToTheSlope()
+		{
+			IMesh cone = ProceduralMeshCreator.GenerateProcedural(ProceduralMeshType.Cone, new ProceduralConeData(1, 2));
+
+			// Vertex 0 is the rim at (1, 0, 0); the slope from there to the apex runs along (-1, 2, 0).
+			TestMeshes.AssertNear(Float3.Normalize(new Float3(2, 1, 0)), cone.Normals[0]);
+		}
+
+		[Fact]
 		public void TorusHasSeventeenVerticesPerSectionAndItsRadii()
 		{
 			IMesh torus = ProceduralMeshCreator.GenerateTorus(new ProceduralTorusData(1, 0.2f));

@@ -1041,8 +1041,8 @@ namespace Daldarix.Common.Graphics.Geometry
                 float longitude = MathConstants.PiTwo * u;
                 Float3 circPoint = Float3.FromPolar(longitude, 0, pcd.Radius);
                 circPoint.Y = pcd.Offset;
-                // The side normal tilts up by atan(Height / Radius). Radius must be non-zero.
-                Float3 normalToCone = Float3.FromPolar(longitude, (float)Math.Atan((pcd.Height / pcd.Radius)), 1);
+                // The side normal tilts up by atan(Radius / Height).
+                Float3 normalToCone = Float3.FromPolar(longitude, (float)Math.Atan((pcd.Radius / pcd.Height)), 1);
                 Float3 tangentToCone = Float3.FromPolar((float)(longitude + Math.PI / 2), 0, 1);
 
                 mesh.AddVertex(circPoint);
@@ -1113,7 +1113,7 @@ namespace Daldarix.Common.Graphics.Geometry
                 Float3 circPoint = Float3.FromPolar(longitude, 0, pcd.Radius);
 
                 circPoint.Y = pcd.Offset;
-                Float3 normalToCone = Float3.FromPolar(longitude, (float)Math.Atan((pcd.Height / pcd.Radius)), 1);
+                Float3 normalToCone = Float3.FromPolar(longitude, (float)Math.Atan((pcd.Radius / pcd.Height)), 1);
 
                 mesh.AddVertex(circPoint);
                 mesh.AddNormal(normalToCone);
@@ -1462,9 +1462,8 @@ namespace Daldarix.Common.Graphics.Geometry
                 float v = (float)x / num_segments;
                 float longitude = MathConstants.PiTwo * v;
                 Float3 arrow2 = Float3.FromPolar(longitude, 0, pad.ConeRadius);
-                // The cone normal tilts up by atan(ConeLength / ConeRadius). ConeRadius must be
-                // non-zero.
-                Float3 normalToCone = Float3.FromPolar(longitude, (float)Math.Atan((pad.ConeLength / pad.ConeRadius)), 1);
+                // The cone normal tilts up by atan(ConeRadius / ConeLength).
+                Float3 normalToCone = Float3.FromPolar(longitude, (float)Math.Atan((pad.ConeRadius / pad.ConeLength)), 1);
 
                 mesh.AddVertex(new Float3(arrow2.X, pad.CylinderLength, arrow2.Z));
                 mesh.AddNormal(normalToCone);
