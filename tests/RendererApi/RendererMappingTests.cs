@@ -258,6 +258,25 @@ namespace Daldarix.Tests.RendererApi
 		}
 
 		[Fact]
+		public void DocumentMapper_KeepsATextureMapNotYetRegisteredWhenAnotherIsUnregistered()
+		{
+			var fresh = new Mock<ITextureMapper>();
+			var white = new Mock<ITextureMapper>();
+			var context = new Mock<IContext>();
+			context.SetupSequence(c => c.Get<ITextureMapper>()).Returns(fresh.Object).Returns(white.Object);
+			var documentMapper = new DocumentMapper(context.Object, Mock.Of<IAnimationDataProvider>());
+			var transaction = Mock.Of<ITransactionApi>();
+			var owner = Mock.Of<INodeMapper>();
+
+			documentMapper.CreateTextureMap(Mock.Of<IInventoryTextureDataModel>(), default, null, transaction);
+			documentMapper.FindOrBuildDefaultWhiteTexture(owner, transaction);
+			documentMapper.UnRegisterMap(transaction, owner, white.Object);
+
+			white.Verify(t => t.Destroy(It.IsAny<ITransactionApi>()), Times.Once());
+			fresh.Verify(t => t.Destroy(It.IsAny<ITransactionApi>()), Times.Never());
+		}
+
+		[Fact]
 		public void Renderer_DeliversFramesOfTheTargetsSize()
 		{
 			var api = InitializeRenderer().RendererApi;

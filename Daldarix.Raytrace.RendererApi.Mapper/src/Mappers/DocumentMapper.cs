@@ -153,7 +153,8 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
         }
 
         /// <summary>
-        /// Unregistering can free any texture map no owner references, not just the one passed in.
+        /// Unregistering frees the map passed in once no owner references it. Other maps, such as
+        /// one created for a mapper that has not registered it yet, are left alone.
         /// </summary>
         public void UnRegisterMap(ITransactionApi transaction, INodeMapper mapperToUnRegisterOn, ITextureMapper mapToUnRegister)
         {
@@ -163,7 +164,7 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
                     _mapperToMappersMapping[mapperToUnRegisterOn].Remove(mapToUnRegister);
             }
 
-            CheckAndDeleteUnmappedTextures(transaction);
+            CheckAndDeleteUnmappedTextures(transaction, mapToUnRegister);
         }
 
         public void DestroyAllMapsOfType<T>(ITransactionApi trans)
@@ -202,13 +203,12 @@ namespace Daldarix.Raytrace.RendererApi.Mapper.Mappers
         #region Helpers
 
         /// <summary>
-        /// Treats every map in allMaps that no owner lists as unused and destroys it. This includes
-        /// non-texture mappers that were never registered anywhere.
+        /// Destroys the unregistered map if it is in allMaps and no owner lists it any more.
         /// </summary>
-        private void CheckAndDeleteUnmappedTextures(ITransactionApi transaction)
+        private void CheckAndDeleteUnmappedTextures(ITransactionApi transaction, INodeMapper unregisteredMap)
         {
             var mapsInUse = AllMaps.Where(map => _mapperToMappersMapping.Values.Any(v => v.Contains(map)));
-            var mapsNotInUse = AllMaps.Except(mapsInUse);
+            var mapsNotInUse = AllMaps.Where(map => map == unregisteredMap).Except(mapsInUse);
 
             if (mapsNotInUse.Any())
             {
