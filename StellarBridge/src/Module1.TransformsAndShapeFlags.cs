@@ -37,17 +37,18 @@ internal partial class Module1
         // The stored pointer sits 48 bytes past the start of its value block, so 48 is subtracted
         // before calling destroy or copy.
         long current = *(long*)target;
-        if (current != 0L)
-        {
-            // The old value is released before being overwritten so its reference is not lost.
-            stlrValueDestroy((stlrValue_t*)(current - 48L));
-        }
-
         long incoming = *(long*)other;
         *(long*)target = incoming;
         // A null incoming pointer stays null rather than becoming -48, so copy receives null.
         long value = incoming != 0L ? incoming - 48L : 0L;
         stlrValueCopy((stlrValue_t*)value);
+        if (current != 0L)
+        {
+            // The old value is released only after the new one is copied, so assigning a value
+            // to itself does not free it first.
+            stlrValueDestroy((stlrValue_t*)(current - 48L));
+        }
+
         return target;
     }
 
