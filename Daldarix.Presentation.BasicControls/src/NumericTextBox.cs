@@ -118,6 +118,8 @@ namespace Daldarix.Presentation.BasicControls
                                         new PropertyMetadata(NumberValidationSetting.Default));
         private Thumb thumb;
         private TextBox textBox;
+        private IValueConverter converter;
+        private object converterParameter;
         private RepeatButton upButton;
         private RepeatButton downButton;
         /// <summary>
@@ -230,18 +232,14 @@ namespace Daldarix.Presentation.BasicControls
         }
 
         /// <summary>
-        /// Write-only; it edits the binding found on this control's own Text property, and if no
-        /// such binding exists the value is dropped.
+        /// Write-only; the value is kept for the text box's binding, which is rebuilt with it.
         /// </summary>
         public IValueConverter Converter
         {
             set
             {
-                var expression = GetBindingExpression(TextBox.TextProperty);
-                if (expression != null)
-                {
-                    expression.ParentBinding.Converter = value;
-                }
+                converter = value;
+                UpdateTextBoxBinding();
             }
         }
 
@@ -249,11 +247,8 @@ namespace Daldarix.Presentation.BasicControls
         {
             set
             {
-                var expression = GetBindingExpression(TextBox.TextProperty);
-                if (expression != null)
-                {
-                    expression.ParentBinding.ConverterParameter = value;
-                }
+                converterParameter = value;
+                UpdateTextBoxBinding();
             }
         }
 
@@ -580,7 +575,9 @@ namespace Daldarix.Presentation.BasicControls
                 {
                     Source = this,
                     StringFormat = NumberFormat,
-                    UpdateSourceTrigger = UpdateSourceTrigger
+                    UpdateSourceTrigger = UpdateSourceTrigger,
+                    Converter = converter,
+                    ConverterParameter = converterParameter
                 };
             var numberStringValidationRule = new NumberStringValidationRule(MinValue, MaxValue)
             {
