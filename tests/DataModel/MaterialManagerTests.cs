@@ -4,6 +4,8 @@ using Daldarix.Common.Base.Types;
 using Daldarix.Common.DataModel.Asset;
 using Daldarix.Common.DataModel.Contexts;
 using Daldarix.Common.DataModel.DataModels;
+using Daldarix.Common.DataModel.DataModels.Interfaces;
+using Daldarix.Common.DataModel.DataProvider;
 using Daldarix.Common.DataModel.Interfaces;
 using Daldarix.Common.DataModel.Manage;
 using Daldarix.Common.DataModel.Material;
@@ -11,6 +13,7 @@ using Daldarix.Common.DataModel.Selections;
 using Daldarix.Common.Graphics.Material;
 using Daldarix.Common.Interfaces.Manipulate;
 using Daldarix.Common.Interfaces.Selection;
+using Daldarix.Common.Project.Nodes;
 using Daldarix.ObjectPanarchy.Panarchy;
 using Daldarix.ObjectPanarchy.Panarchy.Attributes;
 using Daldarix.Tests.Project;
@@ -120,6 +123,22 @@ namespace Daldarix.Tests.DataModel
 			Assert.Equal(new IModelInstanceDataModel[] { van, coupe }, cars.Models);
 			document.Get<IUndoRedoManager>().Undo();
 			Assert.Equal(new IModelInstanceDataModel[] { coupe, van }, cars.Models);
+		}
+
+		[Fact]
+		public void ConvertingAConfiguration_KeepsItsCutPlaneAndModelRecords()
+		{
+			var plane = new CutPlaneDataModel { Name = "Section" };
+			var van = new ModelInstanceDataModel { Name = "Van" };
+			var config = new ConfigurationDataModel { Name = "Cutaway" };
+			config.ModelRecords.Add(new ConfigurationDataModelModelRecord { ModelDataModel = van, Visible = true });
+			config.CutPlaneRecords.Add(new ConfigurationDataModelCutPlaneRecord { CutPlaneDataModel = plane, Active = true });
+
+			var node = (ConfigurationNode)DataModelToProjectSubtreeConverter.Convert(config).RootNode;
+
+			Assert.Equal(new[] { van.Guid }, node.ModelRecords.Select(r => r.ModelGuid));
+			Assert.Equal(new[] { plane.Guid }, node.CutPlaneRecords.Select(r => r.CutPlaneGuid));
+			Assert.True(node.CutPlaneRecords[0].Active);
 		}
 
 		[Fact]

@@ -340,15 +340,14 @@ namespace Daldarix.Common.DataModel.DataProvider
             if (null != configDm.CutPlaneRecords)
             {
                 configNode.CutPlaneRecords = new List<ConfigurationCutPlaneRecord>();
-                foreach (ConfigurationDataModelModelRecord modelRecDm in configDm.ModelRecords)
+                foreach (ConfigurationDataModelCutPlaneRecord cutPlaneRecDm in configDm.CutPlaneRecords)
                 {
-                    if (null != modelRecDm.ModelDataModel)
+                    if (null != cutPlaneRecDm.CutPlaneDataModel)
                     {
-                        configNode.ModelRecords.Add(new ConfigurationModelRecord()
+                        configNode.CutPlaneRecords.Add(new ConfigurationCutPlaneRecord()
                         {
-                            ModelGuid = modelRecDm.ModelDataModel.Guid,
-                            ModelVisibleOpacity = modelRecDm.VisibleOpacity,
-                            ModelVisible = modelRecDm.Visible
+                            CutPlaneGuid = cutPlaneRecDm.CutPlaneDataModel.Guid,
+                            Active = cutPlaneRecDm.Active
                         });
                     }
                 }
