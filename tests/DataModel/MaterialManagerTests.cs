@@ -9,6 +9,7 @@ using Daldarix.Common.DataModel.DataProvider;
 using Daldarix.Common.DataModel.Interfaces;
 using Daldarix.Common.DataModel.Manage;
 using Daldarix.Common.DataModel.Material;
+using Daldarix.Common.DataModel.Project;
 using Daldarix.Common.DataModel.Selections;
 using Daldarix.Common.Graphics.Material;
 using Daldarix.Common.Interfaces.Manipulate;
@@ -123,6 +124,26 @@ namespace Daldarix.Tests.DataModel
 			Assert.Equal(new IModelInstanceDataModel[] { van, coupe }, cars.Models);
 			document.Get<IUndoRedoManager>().Undo();
 			Assert.Equal(new IModelInstanceDataModel[] { coupe, van }, cars.Models);
+		}
+
+		[Fact]
+		public void ReferenceInsertedAtTheFront_IsReportedAtTheFrontOfTheAnimationCopy()
+		{
+			var project = new ProjectDataModel { Name = "Showroom", Inventory = new InventoryDataModel() };
+			var cars = new ModelSetDataModel { Name = "Cars" };
+			cars.AddModel(new ModelInstanceDataModel { Name = "Coupe" });
+			var world = new WorldDataModel { Name = "World" };
+			world.AddModelSet(cars);
+			project.AddWorld(world);
+			var document = OpenDocument(project);
+			document.Get<IAnimationDataProvider>();
+			ReferenceAddedEventArgs reported = null;
+			document.Get<IAnimationChanges>().ReferenceAdded += (sender, e) => reported = e;
+
+			document.Get<IChanger>().InsertReference(cars, "Models", new ModelInstanceDataModel { Name = "Van" }, 0);
+
+			Assert.Equal(0, reported.Index);
+			Assert.Same(reported.Referent, ((IModelSetDataModel)reported.Referrer).Models.ElementAt(reported.Index));
 		}
 
 		[Fact]

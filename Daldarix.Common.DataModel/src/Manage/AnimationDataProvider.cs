@@ -276,7 +276,7 @@ namespace Daldarix.Common.DataModel.Manage
             list.Insert(e.Index, animationTarget);
 
             bool containsDataRef = animationRefer.DataReferencesContains(animationTarget);
-            animationChanges.RaiseReferenceAdded(animationRefer, animationTarget, listProp.Name, list.Count - 1, containsDataRef, ChangeType.Apply);
+            animationChanges.RaiseReferenceAdded(animationRefer, animationTarget, listProp.Name, e.Index, containsDataRef, ChangeType.Apply);
         }
 
         /// <summary>
