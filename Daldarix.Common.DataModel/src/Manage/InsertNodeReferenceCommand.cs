@@ -73,7 +73,7 @@ namespace Daldarix.Common.DataModel.Manage
                 bool referrerIsDocument = element != null && _referrerDataModel.DataReferencesContains(element);
 
                 _changes.RaiseReferenceRemoved(_referrerDataModel, _referenceDataModel, _propertyInfo.Name, _index,
-                    referrerIsDocument, ChangeType.Apply);
+                    referrerIsDocument, ChangeType.Undo);
                 // State is cleared only when events were raised, which matches Do setting it only
                 // in that case.
                 _state = null;
