@@ -127,6 +127,25 @@ namespace Daldarix.Tests.DataModel
 		}
 
 		[Fact]
+		public void UndoingAnInsertedReference_IsReportedAsUndo()
+		{
+			var project = new ProjectDataModel { Name = "Showroom", Inventory = new InventoryDataModel() };
+			var cars = new ModelSetDataModel { Name = "Cars" };
+			cars.AddModel(new ModelInstanceDataModel { Name = "Coupe" });
+			var world = new WorldDataModel { Name = "World" };
+			world.AddModelSet(cars);
+			project.AddWorld(world);
+			var document = OpenDocument(project);
+			document.Get<IChanger>().InsertReference(cars, "Models", new ModelInstanceDataModel { Name = "Van" }, 0);
+			ReferenceRemovedEventArgs reported = null;
+			document.Get<IUndoRedoChanges>().ReferenceRemoved += (sender, e) => reported = e;
+
+			document.Get<IUndoRedoManager>().Undo();
+
+			Assert.Equal(ChangeType.Undo, reported.ChangeType);
+		}
+
+		[Fact]
 		public void ReferenceInsertedAtTheFront_IsReportedAtTheFrontOfTheAnimationCopy()
 		{
 			var project = new ProjectDataModel { Name = "Showroom", Inventory = new InventoryDataModel() };

@@ -54,8 +54,7 @@ namespace Daldarix.Common.DataModel.Manage
             bool referrerIsDocument = element != null && referrer.DataReferencesContains(element);
             list.RemoveAt(this.index);
             this.state = null;
-            // ChangeType.Apply is passed on undo as well.
-            this.changes.RaiseReferenceRemoved(this.referrer, this.referent, this.propertyInfo.Name, this.index, referrerIsDocument, ChangeType.Apply);
+            this.changes.RaiseReferenceRemoved(this.referrer, this.referent, this.propertyInfo.Name, this.index, referrerIsDocument, ChangeType.Undo);
         }
 
         public bool CanCoalesce(IUndoRedoCommand nextCommand)
