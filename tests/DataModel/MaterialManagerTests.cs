@@ -127,6 +127,28 @@ namespace Daldarix.Tests.DataModel
 		}
 
 		[Fact]
+		public void UndoingAMoveAcrossModelSets_IsReportedAsUndo()
+		{
+			var project = new ProjectDataModel { Name = "Showroom", Inventory = new InventoryDataModel() };
+			var cars = new ModelSetDataModel { Name = "Cars" };
+			var van = new ModelInstanceDataModel { Name = "Van" };
+			cars.AddModel(van);
+			var trucks = new ModelSetDataModel { Name = "Trucks" };
+			var world = new WorldDataModel { Name = "World" };
+			world.AddModelSet(cars);
+			world.AddModelSet(trucks);
+			project.AddWorld(world);
+			var document = OpenDocument(project);
+			document.Get<IChanger>().MoveReferenceAcross(trucks, cars, "Models", van);
+			ReferenceMovedAcrossEventArgs reported = null;
+			document.Get<IUndoRedoChanges>().ReferenceMovedAcross += (sender, e) => reported = e;
+
+			document.Get<IUndoRedoManager>().Undo();
+
+			Assert.Equal(ChangeType.Undo, reported.ChangeType);
+		}
+
+		[Fact]
 		public void UndoingAnInsertedReference_IsReportedAsUndo()
 		{
 			var project = new ProjectDataModel { Name = "Showroom", Inventory = new InventoryDataModel() };

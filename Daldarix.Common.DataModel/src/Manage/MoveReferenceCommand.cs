@@ -216,7 +216,7 @@ namespace Daldarix.Common.DataModel.Manage
 				Log.Debug(string.Format("Reversed - Moved Reference Across {0} from {1} to {2}", _referent.Name, _sourceReferrer, _destinationReferrer));
 				// The referrers are swapped compared with Do, so listeners see a move from
 				// destination back to source.
-				_changes.RaiseReferenceMovedAcross(_sourceReferrer, _destinationReferrer, _referent, _sourcePropertyInfo.Name, hadReference, ChangeType.NotApplicable);
+				_changes.RaiseReferenceMovedAcross(_sourceReferrer, _destinationReferrer, _referent, _sourcePropertyInfo.Name, hadReference, ChangeType.Undo);
 				_state = null;
 			}
 
