@@ -67,10 +67,7 @@ namespace Daldarix.Common.DataModel.Manage
 
             if (_referrerDataModel != null && _referenceDataModel != null)
             {
-                // Unlike InsertReferenceCommand, this check runs after the removal, so it tests
-                // the element that moved into _index, or gets null when the removed item was last.
-                IBaseDataModel element = _index < list.Count ? list[_index] as IBaseDataModel : null;
-                bool referrerIsDocument = element != null && _referrerDataModel.DataReferencesContains(element);
+                bool referrerIsDocument = _referrerDataModel.DataReferencesContains(_referenceDataModel);
 
                 _changes.RaiseReferenceRemoved(_referrerDataModel, _referenceDataModel, _propertyInfo.Name, _index,
                     referrerIsDocument, ChangeType.Undo);
