@@ -82,5 +82,20 @@ namespace Daldarix.Tests.CadAddIn
 			}
 			Assert.True(addin.DisconnectFromSW());
 		}
+
+		[Fact]
+		public void HostDrawing_SavedByTheAddin_WritesNoProject()
+		{
+			var host = new HostApplication();
+			host.Open(new HostDocument(swDocumentTypes_e.swDocDRAWING, "Bracket", Path.Combine(Folder, "Bracket.slddrw"), string.Empty));
+			var addin = new VisualizeAddin.VisualizeAddin();
+			Assert.True(addin.ConnectToSW(host, 1));
+			var file = Path.Combine(Folder, "Bracket.svpj");
+
+			addin.GetAddinManager().Save(file);
+
+			Assert.False(File.Exists(file));
+			Assert.True(addin.DisconnectFromSW());
+		}
 	}
 }

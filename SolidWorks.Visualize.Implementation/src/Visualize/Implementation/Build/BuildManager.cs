@@ -82,8 +82,8 @@ namespace SolidWorks.Visualize.Implementation.Build
 
         private bool IsModelDocValid
         {
-            // Only parts and assemblies pass. Drawings or a null SwModel make Build do nothing,
-            // although saving still runs.
+            // Only parts and assemblies pass. Drawings or a null SwModel are neither built nor
+            // saved.
             get { return (SwModel != null && (SwModel.GetType() == (int)swDocumentTypes_e.swDocPART || SwModel.GetType() == (int)swDocumentTypes_e.swDocASSEMBLY)); }
         }
 
@@ -91,8 +91,9 @@ namespace SolidWorks.Visualize.Implementation.Build
         {
             Log.Info("BuildManager::BuildAndSave({0}, {1}, {2}, {3})", filename, unpackaged.ToString(), aspectRatio.ToString(), partGroupingMode.ToString());
 
-            // Parts have to be initialized before Build, and this happens even when the document
-            // is invalid and Build returns early.
+            if (!IsModelDocValid) return;
+
+            // Parts have to be initialized before Build.
             Initialize(partGroupingMode);
 
             Stopwatch wholeStopWatch = Stopwatch.StartNew();
@@ -124,8 +125,6 @@ namespace SolidWorks.Visualize.Implementation.Build
 
         private void Build(Float2 aspectRatio)
         {
-            // With no valid document, ProjectCurrents stays null and the Save call that follows
-            // depends on it.
             if (!IsModelDocValid) return;
 
             BuildProjectDocumentAndCurrents();
