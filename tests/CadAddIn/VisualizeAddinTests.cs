@@ -13,6 +13,7 @@ using Daldarix.Common.Interfaces.Draw;
 using Daldarix.ObjectPanarchy.Panarchy;
 using Daldarix.Tests.Project;
 using Moq;
+using SolidWorks.Interop.sldworks;
 using SolidWorks.Interop.swconst;
 using SolidWorks.Visualize.Interfaces;
 using Xunit;
@@ -95,6 +96,42 @@ namespace Daldarix.Tests.CadAddIn
 			addin.GetAddinManager().Save(file);
 
 			Assert.False(File.Exists(file));
+			Assert.True(addin.DisconnectFromSW());
+		}
+
+		/// <summary>
+		/// An assembly with the feature tree that the host stand-in does not give.
+		/// </summary>
+		private class TreeDocument : HostDocument, ModelDoc2
+		{
+			public TreeDocument(string pathName, TreeControlItem root)
+				: base(swDocumentTypes_e.swDocASSEMBLY, "Rack", pathName, string.Empty)
+			{
+				FeatureManager = Mock.Of<FeatureManager>(m => m.GetFeatureTreeRootItem2(It.IsAny<int>()) == root);
+			}
+
+			public new FeatureManager FeatureManager { get; }
+		}
+
+		[Fact]
+		public void HostAssembly_ComponentAfterHistoryFolder_IsSavedOnce()
+		{
+			var bolt = Mock.Of<TreeControlItem>(i => i.Object == Mock.Of<Component2>(c => c.Name2 == "Bolt-1"));
+			var history = Mock.Of<TreeControlItem>(i => i.Object == Mock.Of<Feature>(f => f.GetTypeName2() == "HistoryFolder") && i.GetNext() == bolt);
+			var host = new HostApplication();
+			host.Open(new TreeDocument(Path.Combine(Folder, "Rack.sldasm"), Mock.Of<TreeControlItem>(i => i.GetFirstChild() == history)));
+			var addin = new VisualizeAddin.VisualizeAddin();
+			Assert.True(addin.ConnectToSW(host, 1));
+			var file = Path.Combine(Folder, "Rack.svpj");
+			addin.GetAddinManager().SaveWithPartGrouping(file, PartGroupingMode_e.Hierarchical);
+
+			var shell = ContextManager.CreateStandaloneManager().PromoteDefault<IDocumentTestShellContext>();
+			shell.RegisterService(Mock.Of<IProjectAssetAcquisitionManager>());
+			shell.RegisterService(Mock.Of<IMaterialFileOperator>());
+			var document = shell.CreateChildContext<IDataModelDocumentContext>();
+			document.Get<IProjectDocument>().LoadProjectFile(file, false);
+			var model = document.Get<IUndoRedoDataProvider>().Project.Worlds.Single().ModelSets.Single().Models.Single();
+			Assert.Single(model.Parts, p => p.Name.StartsWith("Bolt"));
 			Assert.True(addin.DisconnectFromSW());
 		}
 	}

@@ -132,14 +132,11 @@ public class BuildParts
         }
         var swObj = item.Object;
 
-        // History folder entries are skipped together with their children, and traversal carries
-        // on with the next sibling under the same parent. This still runs through the
-        // GetNext/GetFirstChild loop, so siblings can be reached twice.
+        // History folder entries are skipped together with their children; the parent's
+        // GetFirstChild/GetNext loop carries on with the next sibling.
         if (swObj is SolidWorks.Interop.sldworks.Feature { } featObj
             && featObj.GetTypeName2() == "HistoryFolder")
         {
-            var nextItem = item.GetNext();
-            TraverseTreeRecursive(nextItem, parentNode);
             return;
         }
 
