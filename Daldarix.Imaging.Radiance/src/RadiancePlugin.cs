@@ -170,14 +170,14 @@ namespace Daldarix.Imaging.Radiance
 				int dimValue = int.Parse(resolutionLine.Substring(resolutionPos+3, nextSignPos-resolutionPos-3).Trim());
 				
 				// The first dimension becomes the width only when the line is X-first; for "-Y 241
-				// +X 342" the first value sets height = 241 and reverse = true, the second sets
+				// +X 342" the first value sets height = 241 and reverse = false, the second sets
 				// width = 342.
 				if (isWidth) {
 					width = dimValue;
 				} else {
 					height = dimValue;
-					// set reverse scanlines flag
-					reverse = bReverse;
+					// set reverse scanlines flag: "-Y" stores the top row first, "+Y" the bottom row
+					reverse = !bReverse;
 				}
 				
 				resolutionPos = nextSignPos;
@@ -245,9 +245,9 @@ namespace Daldarix.Imaging.Radiance
         }
 
 		/// <summary>
-		/// Only format index 0 is accepted. Pixels are converted to RGBE8, whose rows run bottom to
-		/// top as Load gives them, then written with a "-Y h +X w" header, so the last buffer row
-		/// goes first. Rows of 8 or more pixels are each split into four channel planes with
+		/// Only format index 0 is accepted. Pixels are converted to RGBE8, whose rows run top to
+		/// bottom as Load gives them, then written with a "-Y h +X w" header, so the first buffer
+		/// row goes first. Rows of 8 or more pixels are each split into four channel planes with
 		/// run-length coding; narrower rows are written as plain RGBE quads.
 		/// </summary>
 		public void Save(string filename, 
@@ -329,7 +329,7 @@ namespace Daldarix.Imaging.Radiance
 				// big-endian bytes; width 342 gives 1, 86.
 				byte[] decompressedScanlineHeader = new byte[4] {2,2, (byte)(image.PrimaryImageBuffer.Width/256), (byte)(image.PrimaryImageBuffer.Width & 255)};
 
-				int decompScanlineSourceOffset        = image.PrimaryImageBuffer.Width * kLoadedImageBufferFormatBytesPerPixel * (image.PrimaryImageBuffer.Height - 1);
+				int decompScanlineSourceOffset        = 0;
 				int decompScanlineSourceOffsetStride  = image.PrimaryImageBuffer.Width * kLoadedImageBufferFormatBytesPerPixel; // RGBE
 				byte[] decompressedScanlineBuffer     = new byte[decompScanlineSourceOffsetStride];
 				
@@ -340,7 +340,7 @@ namespace Daldarix.Imaging.Radiance
 					if (image.PrimaryImageBuffer.Width < MinimumCompressableScanLineLength)
 					{
 						file.Write(pixelData, decompScanlineSourceOffset, decompScanlineSourceOffsetStride);
-						decompScanlineSourceOffset -= decompScanlineSourceOffsetStride;
+						decompScanlineSourceOffset += decompScanlineSourceOffsetStride;
 						continue;
 					}
 
@@ -349,7 +349,7 @@ namespace Daldarix.Imaging.Radiance
 
 					// fetch the pixel data for the scanline
 					Array.Copy(pixelData, decompScanlineSourceOffset, decompressedScanlineBuffer, 0, decompScanlineSourceOffsetStride);
-					decompScanlineSourceOffset -= decompScanlineSourceOffsetStride;
+					decompScanlineSourceOffset += decompScanlineSourceOffsetStride;
 
 					byte[] curChannelBuffer = new byte[image.PrimaryImageBuffer.Width];
 

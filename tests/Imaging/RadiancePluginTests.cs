@@ -83,7 +83,7 @@ namespace Daldarix.Tests.Imaging
 		}
 
 		[Fact]
-		public void Load_FlatScanLines_RepeatCodeCopiesPreviousPixel_FirstLineLast()
+		public void Load_FlatScanLines_RepeatCodeCopiesPreviousPixel_FirstLineFirst()
 		{
 			var header = Encoding.ASCII.GetBytes("#?RADIANCE\nFORMAT=32-bit_rle_rgbe\n\n-Y 2 +X 4\n");
 			byte[] a = { 10, 20, 30, 128 }, b = { 40, 50, 60, 129 }, c = { 1, 2, 3, 130 }, d = { 4, 5, 6, 130 }, e = { 7, 8, 9, 130 }, f = { 9, 9, 9, 130 };
@@ -99,7 +99,20 @@ namespace Daldarix.Tests.Imaging
 
 			var loaded = new RadiancePlugin().Load(path, null);
 
-			Assert.Equal(new[] { c, d, e, f, a, b, b, b }, Quads(loaded.PrimaryImageBuffer.PixelData));
+			Assert.Equal(new[] { a, b, b, b, c, d, e, f }, Quads(loaded.PrimaryImageBuffer.PixelData));
+		}
+
+		[Fact]
+		public void Load_StandardTopFirstFile_PutsFirstScanLineInTopRow()
+		{
+			var header = Encoding.ASCII.GetBytes("#?RADIANCE\nFORMAT=32-bit_rle_rgbe\n\n-Y 2 +X 1\n");
+			byte[] top = { 10, 20, 30, 128 }, bottom = { 40, 50, 60, 129 };
+			var path = Path.Combine(_dir, "standard.hdr");
+			File.WriteAllBytes(path, header.Concat(top).Concat(bottom).ToArray());
+
+			var loaded = new RadiancePlugin().Load(path, null);
+
+			Assert.Equal(new[] { top, bottom }, Quads(loaded.PrimaryImageBuffer.PixelData));
 		}
 
 		[Fact]
@@ -121,8 +134,8 @@ namespace Daldarix.Tests.Imaging
 			plugin.Save(resaved, loaded, 0, null, 96, null);
 			var reloaded = plugin.Load(resaved, null);
 
-			// The buffer holds the rows bottom to top; saving writes them top first again.
-			Assert.Equal(pixels.Skip(36).Concat(pixels.Take(36)), loaded.PrimaryImageBuffer.PixelData);
+			// The buffer holds the rows top to bottom as the file stores them; saving writes them so again.
+			Assert.Equal(pixels, loaded.PrimaryImageBuffer.PixelData);
 			Assert.Equal(loaded.PrimaryImageBuffer.PixelData, reloaded.PrimaryImageBuffer.PixelData);
 		}
 
@@ -142,9 +155,9 @@ namespace Daldarix.Tests.Imaging
 
 			Assert.Equal(buffer.PixelData, loaded.PrimaryImageBuffer.PixelData);
 			// Lines under 8 pixels hold the plain quads, 4 bytes per pixel and no line header, top
-			// (last buffer) row first.
+			// (first buffer) row first.
 			var file = File.ReadAllBytes(path);
-			Assert.Equal(buffer.PixelData.Skip(16).Concat(buffer.PixelData.Take(16)), file.Skip(file.Length - 32));
+			Assert.Equal(buffer.PixelData, file.Skip(file.Length - 32));
 		}
 
 		[Fact]
