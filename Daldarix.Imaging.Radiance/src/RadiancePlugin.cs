@@ -153,7 +153,7 @@ namespace Daldarix.Imaging.Radiance
 				bool bReverse = (resolutionLine[resolutionPos] == '-');
 
 				// in case the same character is used twice in a row, search after the current character
-				int nextSignPos = resolutionLine.IndexOf(((bReverse) ? '+' : '-'), resolutionPos+1); 
+				int nextSignPos = resolutionLine.IndexOfAny(new char[] { '+', '-' }, resolutionPos+1); 
 				
 				// Only the second dimension may run to the end of the line; the first must be
 				// followed by another sign.

@@ -116,6 +116,19 @@ namespace Daldarix.Tests.Imaging
 		}
 
 		[Fact]
+		public void Load_BottomFirstFile_PutsLastScanLineInTopRow()
+		{
+			var header = Encoding.ASCII.GetBytes("#?RADIANCE\nFORMAT=32-bit_rle_rgbe\n\n+Y 2 +X 1\n");
+			byte[] top = { 10, 20, 30, 128 }, bottom = { 40, 50, 60, 129 };
+			var path = Path.Combine(_dir, "bottom-first.hdr");
+			File.WriteAllBytes(path, header.Concat(bottom).Concat(top).ToArray());
+
+			var loaded = new RadiancePlugin().Load(path, null);
+
+			Assert.Equal(new[] { top, bottom }, Quads(loaded.PrimaryImageBuffer.PixelData));
+		}
+
+		[Fact]
 		public void Load_ThenSave_ThenLoad_KeepsRowOrder()
 		{
 			// Flat 9x2 file, stored top row first ("-Y"); every pixel differs so no quad is a run code.
