@@ -97,8 +97,8 @@ namespace Daldarix.UI.Palette
 
 		private void SetCurrentNode(IBaseDataModelViewModel node)
 		{
-			// Only roots and children of branches already expanded are in nodeDictionary. Any
-			// other node throws.
+			// Only roots and children of branches already expanded are in nodeDictionary; for any
+			// other node the branches above it are expanded first. A node in no branch throws.
 			if (nodeDictionary.ContainsKey(node))
 			{
 				var treeViewItem = nodeDictionary[node];
@@ -107,6 +107,7 @@ namespace Daldarix.UI.Palette
 			}
 			else
 			{
+				RecurseAndExpand(treeView.Items, node);
 				if (nodeDictionary.ContainsKey(node))
 				{
 					var treeViewItem = nodeDictionary[node];
@@ -120,6 +121,34 @@ namespace Daldarix.UI.Palette
 			}
 
 			CurrentNodeChanged?.Invoke(this, EventArgs.Empty);
+		}
+
+		private bool RecurseAndExpand(ItemCollection items, IBaseDataModelViewModel node)
+		{
+			foreach (var entry in items)
+			{
+				if (entry is TreeViewItem item && item.Tag is IBaseDataModelViewModel parent && IsBelow(parent, node))
+				{
+					ExpandItem(item);
+					item.IsExpanded = true;
+					return nodeDictionary.ContainsKey(node) || RecurseAndExpand(item.Items, node);
+				}
+			}
+
+			return false;
+		}
+
+		private static bool IsBelow(IBaseDataModelViewModel parent, IBaseDataModelViewModel node)
+		{
+			foreach (var child in parent.Children)
+			{
+				if (Equals(child, node) || IsBelow(child, node))
+				{
+					return true;
+				}
+			}
+
+			return false;
 		}
 
 		private void TreeViewSelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
