@@ -15,6 +15,7 @@ using Daldarix.Common.DataModel.DataProvider;
 using Daldarix.Common.DataModel.Interfaces;
 using Daldarix.Common.DataModel.Manage;
 using Daldarix.Common.DataModel.Selections;
+using Daldarix.Common.Graphics.Material;
 using Daldarix.Common.Interfaces.Contexts;
 using Daldarix.Common.Interfaces.Draw;
 using Daldarix.Common.Interfaces.Progress;
@@ -27,6 +28,7 @@ using Daldarix.LorbeTra.Drawing.MapStorage;
 using Daldarix.LorbeTra.Drawing.Pass;
 using Daldarix.LorbeTra.Drawing.Shell;
 using Daldarix.LorbeTra.ProjectDrawing.Controls;
+using Daldarix.LorbeTra.ProjectDrawing.DrawingStrategy;
 using Daldarix.LorbeTra.ProjectDrawing.Interfaces;
 using Daldarix.LorbeTra.ProjectDrawing.Manage;
 using Daldarix.ObjectPanarchy.Panarchy;
@@ -132,7 +134,7 @@ namespace Daldarix.Tests.ProjectDrawing
 			return animation.GetMappedDataModelDocumentToAnimation(documentDataModel);
 		}
 
-		private BaseFrameContext Frame(IViewportProjectDrawingStrategy strategy)
+		private BaseFrameContext Frame(IProjectDrawingStrategy strategy)
 		{
 			var frame = new BaseFrameContext { DrawingStrategy = strategy };
 			frame.DrawingSettings.EnableHdrOutputDefault = false;
@@ -163,7 +165,7 @@ namespace Daldarix.Tests.ProjectDrawing
 			return Drawables(pass).Select(d => parts.SingleOrDefault(part => part.Guid == d.PartNodeGuid)).Where(part => part != null).ToArray();
 		}
 
-		private IDrawingPass WorldPass(IViewportProjectDrawingStrategy strategy, Action<BaseFrameContext> setUp = null)
+		private IDrawingPass WorldPass(IProjectDrawingStrategy strategy, Action<BaseFrameContext> setUp = null)
 		{
 			var frame = Frame(strategy);
 			setUp?.Invoke(frame);
@@ -205,6 +207,18 @@ namespace Daldarix.Tests.ProjectDrawing
 			var pass = WorldPass(Strategy());
 
 			Assert.Equal(part.Guid, Drawables(pass).Single(d => d.Pickable is DecalPickable p && p.Data == decal).PartNodeGuid);
+		}
+
+		[Fact]
+		public void RoughnessSnapshot_LeavesADrawableAddedAfterTheModelsAsItIs()
+		{
+			var strategy = bridge.Get<RoughnessSnapshotDrawingStrategy>();
+			strategy.Initialize(currents, null, meshes);
+			var pass = WorldPass(strategy);
+
+			var noise = pass.DrawList.AddDrawable(new ColorMaterial(), adapter.ToolKit.ScreenQuad, Matrix34.Identity);
+
+			Assert.IsType<ColorMaterial>(noise.Drawables.Single().Material);
 		}
 
 		/// <summary>

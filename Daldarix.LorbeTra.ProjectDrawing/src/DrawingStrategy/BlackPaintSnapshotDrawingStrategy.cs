@@ -24,11 +24,15 @@ namespace Daldarix.LorbeTra.ProjectDrawing.DrawingStrategy
         {
             pass.DrawingState.ModifyDrawablesHook = (IDrawable d) => {
                 // Diffuse is white times 0.01, about 1% grey. Clear coat 0.4 with roughness 1/1000
-                // = 0.001 gives a nearly mirror-smooth coat. The hook stays on the pass after
-                // models are built.
+                // = 0.001 gives a nearly mirror-smooth coat.
                 d.Material = new PaintMaterial { DiffuseColor = Color3F.White * 0.01f , ClearCoat = 0.4f, ClearcoatRoughness = 1.0f / 1000.0f};
                 return true;
             };
+        }
+
+        protected override void PostBuildModelsHook(IDrawingPass pass)
+        {
+            pass.DrawingState.ModifyDrawablesHook = null;
         }
     }
 }

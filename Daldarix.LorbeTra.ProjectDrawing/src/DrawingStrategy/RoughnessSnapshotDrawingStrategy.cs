@@ -23,13 +23,17 @@ namespace Daldarix.LorbeTra.ProjectDrawing.DrawingStrategy
         protected override void PreBuildModelsHook(IDrawingPass pass)
         {
             // A per-drawable hook is used instead of one MaterialOverride because the roughness
-            // has to be read from each drawable's own material before it is replaced. The hook is
-            // never removed after models are built.
+            // has to be read from each drawable's own material before it is replaced.
             pass.DrawingState.ModifyDrawablesHook = (IDrawable d) =>
             {
                 d.Material = new MetalMaterial { Roughness = d.Material.GetIBLSpecularRoughness(), SpecularColor = Color3F.White };
                 return true;
             };
+        }
+
+        protected override void PostBuildModelsHook(IDrawingPass pass)
+        {
+            pass.DrawingState.ModifyDrawablesHook = null;
         }
     }
 }
