@@ -21,6 +21,7 @@ using Daldarix.Common.Interfaces.Draw;
 using Daldarix.Common.Interfaces.Progress;
 using Daldarix.Common.Interfaces.System;
 using Daldarix.Common.Interfaces.UI;
+using Daldarix.Common.Project.Base;
 using Daldarix.LocalizationResources.DrawingResources;
 using Daldarix.LorbeTra.Drawing.Base;
 using Daldarix.LorbeTra.Drawing.Interfaces;
@@ -183,6 +184,17 @@ namespace Daldarix.Tests.ProjectDrawing
 			var drawn = Drawables(pass);
 			Assert.Equal(Animated(lamp), drawn.Select(d => d.Pickable).OfType<LightPickable>().Select(p => p.Data).Distinct().Single());
 			Assert.Empty(drawn.Select(d => d.Pickable).OfType<CameraPickable>());
+		}
+
+		[Fact]
+		public void ViewportStrategy_DrawsADirectionalLightMarkerAtItsFullSize()
+		{
+			Animated(lamp).LightType = LightTypes.Directional;
+
+			var pass = WorldPass(Strategy());
+
+			var marker = Drawables(pass).Single(d => d.Pickable is LightPickable);
+			Assert.NotEqual(0f, marker.WorldMatrix.CalculateDeterminant());
 		}
 
 		[Fact]

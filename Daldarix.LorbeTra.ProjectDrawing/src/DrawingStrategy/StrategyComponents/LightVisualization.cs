@@ -108,10 +108,9 @@ namespace Daldarix.LorbeTra.ProjectDrawing.DrawingStrategy.StrategyComponents
             }
             // Override the scale
             Float3 scale = new Float3();
-            // Directional lights keep a zero scale vector, and so do area lights that match no
-            // branch.
+            // Lights that match no branch keep a zero scale vector.
             if ((light.LightType == LightTypes.Area && light.AreaLightShape == AreaLightShapes.Point) ||
-                light.LightType == LightTypes.Spot)
+                light.LightType == LightTypes.Spot || light.LightType == LightTypes.Directional)
             {
                 scale.Z = scale.Y = scale.X = adjustedScale;
             }
