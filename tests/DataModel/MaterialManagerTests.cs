@@ -87,6 +87,17 @@ namespace Daldarix.Tests.DataModel
 			return document;
 		}
 
+		private static IHierarchicalContext OpenDocumentWithCars(out ModelSetDataModel cars)
+		{
+			var project = new ProjectDataModel { Name = "Showroom", Inventory = new InventoryDataModel() };
+			cars = new ModelSetDataModel { Name = "Cars" };
+			cars.AddModel(new ModelInstanceDataModel { Name = "Coupe" });
+			var world = new WorldDataModel { Name = "World" };
+			world.AddModelSet(cars);
+			project.AddWorld(world);
+			return OpenDocument(project);
+		}
+
 		[Fact]
 		public void NameOfAnExistingCamera_IsNotUnique_WhenNothingIsExcluded()
 		{
@@ -151,13 +162,7 @@ namespace Daldarix.Tests.DataModel
 		[Fact]
 		public void UndoingAnInsertedReference_IsReportedAsUndo()
 		{
-			var project = new ProjectDataModel { Name = "Showroom", Inventory = new InventoryDataModel() };
-			var cars = new ModelSetDataModel { Name = "Cars" };
-			cars.AddModel(new ModelInstanceDataModel { Name = "Coupe" });
-			var world = new WorldDataModel { Name = "World" };
-			world.AddModelSet(cars);
-			project.AddWorld(world);
-			var document = OpenDocument(project);
+			var document = OpenDocumentWithCars(out var cars);
 			document.Get<IChanger>().InsertReference(cars, "Models", new ModelInstanceDataModel { Name = "Van" }, 0);
 			ReferenceRemovedEventArgs reported = null;
 			document.Get<IUndoRedoChanges>().ReferenceRemoved += (sender, e) => reported = e;
@@ -170,13 +175,7 @@ namespace Daldarix.Tests.DataModel
 		[Fact]
 		public void ReferenceInsertedAtTheFront_IsReportedAtTheFrontOfTheAnimationCopy()
 		{
-			var project = new ProjectDataModel { Name = "Showroom", Inventory = new InventoryDataModel() };
-			var cars = new ModelSetDataModel { Name = "Cars" };
-			cars.AddModel(new ModelInstanceDataModel { Name = "Coupe" });
-			var world = new WorldDataModel { Name = "World" };
-			world.AddModelSet(cars);
-			project.AddWorld(world);
-			var document = OpenDocument(project);
+			var document = OpenDocumentWithCars(out var cars);
 			document.Get<IAnimationDataProvider>();
 			ReferenceAddedEventArgs reported = null;
 			document.Get<IAnimationChanges>().ReferenceAdded += (sender, e) => reported = e;
