@@ -541,6 +541,10 @@ namespace Daldarix.Tests.Graphics
 
 			Assert.Equal(glass.GlassColor, read.GlassColor);
 			Assert.Equal(1.7f, read.IndexOfRefraction);
+
+			text = new StringWriter();
+			serializer.Serialize(text, new ToonMaterial { Ramp = 3 });
+			Assert.Equal(3, ((ToonMaterial)serializer.Deserialize(new StringReader(text.ToString()))).Ramp);
 		}
 	}
 }

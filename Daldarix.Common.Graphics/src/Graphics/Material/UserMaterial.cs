@@ -23,6 +23,7 @@ namespace Daldarix.Common.Graphics.Material
     [XmlInclude(typeof(MetalMaterial))]
     [XmlInclude(typeof(PaintMaterial))]
     [XmlInclude(typeof(PlasticMaterial))]
+    [XmlInclude(typeof(ToonMaterial))]
     [XmlInclude(typeof(SpecialOutputMaterial))]
     [XmlInclude(typeof(UserMaterial))]
     [XmlInclude(typeof(AnisotropicMaterial))]
