@@ -25,9 +25,7 @@ namespace Daldarix.Common.Interaction.SharpDX
 
         public Type InterfaceType
         {
-            // Reports the driving interface type even though the state object is a
-            // KnobDeviceState.
-            get { return typeof(IDrivingDeviceState); }
+            get { return typeof(IKnobDeviceState); }
         }
 
         public void Update()

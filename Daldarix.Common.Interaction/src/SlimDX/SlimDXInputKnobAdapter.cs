@@ -5,8 +5,7 @@ using System;
 namespace Daldarix.Common.Interaction.SlimDX
 {
     /// <summary>
-    /// Copies knob axes into translation and rotation vectors on every Update. InterfaceType
-    /// reports IDrivingDeviceState, although the state it exposes is a KnobDeviceState.
+    /// Copies knob axes into translation and rotation vectors on every Update.
     /// </summary>
     public class SlimDXInputKnobAdapter : IDeviceAdapter
     {
@@ -14,7 +13,7 @@ namespace Daldarix.Common.Interaction.SlimDX
 
         public Type InterfaceType
         {
-            get { return typeof(IDrivingDeviceState); }
+            get { return typeof(IKnobDeviceState); }
         }
 
         public IVirtualDeviceState DeviceState
