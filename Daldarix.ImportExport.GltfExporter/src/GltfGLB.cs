@@ -384,9 +384,9 @@ namespace Daldarix.ImportExport.GltfExporter
         {
             if (!_disposedValue)
             {
-                Close();
                 if (disposing)
                 {
+                    Close();
                     mWriter?.Dispose();
                     mOut?.Dispose();
                 }
