@@ -13,6 +13,7 @@ using Daldarix.Common.DataModel.DataModels;
 using Daldarix.Common.DataModel.DataProvider;
 using Daldarix.Common.DataModel.Manage;
 using Daldarix.Common.DataModel.Interfaces;
+using Daldarix.Common.Graphics.Direct3DWrapper;
 using Daldarix.Common.Graphics.Geometry;
 using Daldarix.Common.Interfaces.Draw;
 using Daldarix.Common.Base.GeometryMath;
@@ -190,6 +191,19 @@ namespace Daldarix.Tests.Export
 			var normals = File.ReadAllLines(Path.Combine(_dir, "showroom.obj")).Where(l => l.StartsWith("vn ")).Select(l => l.Split(' ').Skip(1).Select(v => double.Parse(v, System.Globalization.CultureInfo.InvariantCulture)).ToArray()).ToList();
 			Assert.Equal(24 + 4, normals.Count);
 			Assert.All(normals, n => Assert.Equal(1.0, Math.Sqrt(n.Sum(c => c * c)), 4));
+		}
+
+		[Fact]
+		public void TextureWithABorderColour_IsExportedWithItAndKeepsIt()
+		{
+			var models = OpenShowroom();
+			var paint = ((PartInstanceDataModel)((IModelInstanceDataModel)models[0]).Parts.First()).Material.DiffuseMap;
+			paint.TextureSettings.BorderColor = new Color4(255, 0, 0, 255);
+
+			var textureData = _document.Get<TextureDataBuilder>().BuildTextureData(paint, new TextureOperations());
+
+			Assert.Equal(new Daldarix.Exchange.Common.Types.Float4(1, 0, 0, 1), textureData.BorderColorRgba);
+			Assert.Equal(255, paint.TextureSettings.BorderColor.R);
 		}
 
 		[Fact]

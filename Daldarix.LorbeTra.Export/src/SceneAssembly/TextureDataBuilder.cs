@@ -348,10 +348,9 @@ namespace Daldarix.LorbeTra.Export.SceneAssembly
 
 			textureData.MipBias = textureSettings.MipBias;
 
-			// This writes into the source settings from textureData's border colour, which is the
-			// reverse of the other copies here.
-			textureSettings.BorderColor = new Color4(textureData.BorderColorRgba.X, textureData.BorderColorRgba.Y,
-													textureData.BorderColorRgba.Z, textureData.BorderColorRgba.W);
+			Color4F borderColor = textureSettings.BorderColor.ToColor4F();
+			textureData.BorderColorRgba = new Daldarix.Exchange.Common.Types.Float4(borderColor.R, borderColor.G,
+													borderColor.B, borderColor.A);
 
 			textureData.DoNormalMapConversion = textureSettings.DoNormalMapConversion;
 			textureData.DoNormalMapHeuristicCheck = textureSettings.DoNormalMapHeuristicCheck;
