@@ -216,8 +216,7 @@ namespace Daldarix.Queue.Client.Manage
         {
             lock (serviceStartLock)
             {
-                // After the first attempt the service is started at most twice more; the third
-                // failure throws even if that attempt succeeded.
+                // The service is started at most three times; only a third failure throws.
                 int retry = 3;
 
                 //1. Check the queue service
@@ -225,7 +224,7 @@ namespace Daldarix.Queue.Client.Manage
                 while (serviceRunning == false)
                 {
                     serviceRunning = StartQueueService();
-                    if (--retry < 1)
+                    if (!serviceRunning && --retry < 1)
                     {
                         throw new ApplicationException("Cannot start Queue service.");
                     }
