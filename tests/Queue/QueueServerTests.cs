@@ -144,17 +144,30 @@ namespace Daldarix.Tests.Queue
 		/// The application's queue client uploads a saved project to the server (past its check of
 		/// the queue's Windows service) and returns the job's id.
 		/// </summary>
-		private static Guid SendProject(QueueServerProcess server)
+		private static Guid SendProject(QueueServerProcess server, string lastSetUpFor = "local")
 		{
 			var queued = new Dictionary<Guid, string>();
 			QueueClient client = Client(server, queued, Dispatcher.CurrentDispatcher, Mock.Of<IProductSettings>());
 			RenderJobDm job = Project();
 
-			typeof(QueueClient).GetMethod("SetupServer", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(client, new object[] { "local" });
+			typeof(QueueClient).GetMethod("SetupServer", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(client, new object[] { lastSetUpFor });
 			typeof(QueueClient).GetMethod("HandleEnqueueFileInQueue", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(client, new object[] { new object[] { job, "local" } });
 
 			Assert.Equal(server.Url, queued.Values.Single());
 			return queued.Keys.Single();
+		}
+
+		/// <summary>
+		/// One worker thread uploads the jobs of every client, after another job set the client up
+		/// for its own host.
+		/// </summary>
+		[Fact]
+		public void JobForTheLocalQueueGoesThereAfterASetUpForPowerboost()
+		{
+			using (var server = new QueueServerProcess(testOnly: true, isLocalQueue: true))
+			{
+				SendProject(server, "powerboost");
+			}
 		}
 
 		/// <summary>
@@ -165,6 +178,7 @@ namespace Daldarix.Tests.Queue
 			var shared = new Mock<ISharedApplicationSettings>();
 			shared.SetupProperty(s => s.LocalQueuePort, server.Port);
 			shared.Setup(s => s.QueuedJobs).Returns(queued);
+			shared.Setup(s => s.PowerboostServer).Returns("localhost");
 			return new QueueClient(Mock.Of<INotifications>(), shared.Object, mainDispatcher, new DummyProgressManager(), product, Mock.Of<IUserSettings>());
 		}
 

@@ -99,8 +99,8 @@ namespace Daldarix.Queue.Client.Manage
         }
 
         /// <summary>
-        /// The instance fields set here are read later by the worker thread, so the most recent
-        /// call decides the host and port for jobs already queued.
+        /// The instance fields set here are read by the upload that follows; the worker thread
+        /// calls it again with each job's host before that job's upload.
         /// </summary>
         private void SetupServer(string queueHost)
         {
@@ -351,8 +351,9 @@ namespace Daldarix.Queue.Client.Manage
         {
             try
             {
-                // The result of the last SetupServer call decides this; an exception here is
-                // caught below like any other upload failure.
+                // The job's own host is set up again here, as the worker thread uploads the jobs
+                // of every client; an exception here is caught below like any other upload failure.
+                SetupServer(serverName);
                 if (!_serviceValidated)
                 {
                     Logger.InfoFormat("ValidateServiceUrl failed for input port {0}", _queuePort);
