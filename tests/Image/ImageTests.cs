@@ -183,6 +183,21 @@ namespace Daldarix.Tests.Images
 		}
 
 		[Fact]
+		public void SaveArgb32F_ThenLoad_GivesSameFloats()
+		{
+			var buffer = new ImageBuffer(ImageBufferFormat.ARGB32F, 2, 1);
+			for (int i = 0; i < 8; i++)
+				BitConverter.GetBytes(i * 0.25f).CopyTo(buffer.PixelData, i * 4);
+			var stream = new MemoryStream();
+
+			DirectDrawImageLoadSave.Save(new Image { PrimaryImageBuffer = buffer }, stream);
+			var loaded = DirectDrawImageLoadSave.Load(new MemoryStream(stream.ToArray()));
+
+			Assert.Equal(ImageBufferFormat.ARGB32F, loaded.PrimaryImageBuffer.Format);
+			Assert.Equal(buffer.PixelData, loaded.PrimaryImageBuffer.PixelData);
+		}
+
+		[Fact]
 		public void Load_TruncatedFile_IsReportedAsCorrupt()
 		{
 			var stream = new MemoryStream();

@@ -15,7 +15,7 @@ namespace Daldarix.Common.Image.DirectDraw
 	using Image = Daldarix.Exchange.Imaging.Types.Image;
 
 	/// <summary>
-	/// Loads return ARGB8 or ARGB16F buffers.
+	/// Loads return ARGB8, ARGB16F or ARGB32F buffers.
 	/// </summary>
 	public static class DirectDrawImageLoadSave
 	{
@@ -65,9 +65,9 @@ namespace Daldarix.Common.Image.DirectDraw
 			{
 				Save(image, output, new DdsSaveConfigToken(DdsFileFormat.DDS_FORMAT_A8R8G8B8, 0, 0, false, false));
 			}
-			else if (image.PrimaryImageBuffer.Format == ImageBufferFormat.ARGB16F)
+			else if (image.PrimaryImageBuffer.Format == ImageBufferFormat.ARGB32F)
 			{
-				Save(image, output, new DdsSaveConfigToken(DdsFileFormat.DDS_FORMAT_A8R8G8B8, 0, 0, false, false));
+				SaveARGB16F(image, output);
 			}
 		}
 
@@ -203,7 +203,7 @@ namespace Daldarix.Common.Image.DirectDraw
 
 		/// <summary>
 		/// Writes neither the PITCH nor the LINEARSIZE flag and a pitch of 0. The pixel data is
-		/// written as stored, and the loader reads it back at 8 bytes per pixel.
+		/// written as stored, and the loader reads it back at 8 bytes per pixel, or 16 for ARGB32F.
 		/// </summary>
 		public static void SaveARGB16F(Image image, Stream output)
 		{
@@ -247,7 +247,7 @@ namespace Daldarix.Common.Image.DirectDraw
 			}
 			else
 			{
-				ddsHeader.m_pixelFormat.m_fourCC = FOURCC_A16B16G16R16F; // 'q'
+				ddsHeader.m_pixelFormat.m_fourCC = FOURCC_A32B32G32R32F; // 't'
 			}
 
 			ddsHeader.m_surfaceFlags = DDS_SURFACE_FLAGS_TEXTURE;
@@ -633,18 +633,19 @@ namespace Daldarix.Common.Image.DirectDraw
 
 		private static Image LoadHdr(BinaryReader reader, DdsHeader ddsHeader)
 		{
-			#region ARGB16F format
-			if (ddsHeader.m_pixelFormat.m_fourCC == FOURCC_A16B16G16R16F)
+			#region ARGB16F and ARGB32F formats
+			if (ddsHeader.m_pixelFormat.m_fourCC == FOURCC_A16B16G16R16F || ddsHeader.m_pixelFormat.m_fourCC == FOURCC_A32B32G32R32F)
 			{
-				// Eight bytes per pixel, as four 16-bit values. For example, 4 x 2 pixels is 64
-				// bytes.
-				byte[] imgData = ReadPixelData(reader, (long)ddsHeader.m_width * ddsHeader.m_height * 8);
+				ImageBufferFormat format = ddsHeader.m_pixelFormat.m_fourCC == FOURCC_A16B16G16R16F ? ImageBufferFormat.ARGB16F : ImageBufferFormat.ARGB32F;
+				// Eight bytes per pixel, as four 16-bit values, or 16 as four 32-bit values. For
+				// example, 4 x 2 half-float pixels is 64 bytes.
+				byte[] imgData = ReadPixelData(reader, (long)ddsHeader.m_width * ddsHeader.m_height * format.BytesPerPixel());
 
 				ImageBuffer imageBuffer = new ImageBuffer();
 
 				imageBuffer.Width = (int)ddsHeader.m_width;
 				imageBuffer.Height = (int)ddsHeader.m_height;
-				imageBuffer.Format = ImageBufferFormat.ARGB16F;
+				imageBuffer.Format = format;
 				imageBuffer.PixelData = imgData;
 
 				return new Image() { PrimaryImageBuffer = imageBuffer };
