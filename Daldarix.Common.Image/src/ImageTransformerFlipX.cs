@@ -14,13 +14,7 @@ namespace Daldarix.Common.Image
         /// <param name="image">The image to transform.</param>
         public static void FlipX(Daldarix.Exchange.Imaging.Types.Image image)
         {
-            // The same stride rule as FlipY applies: 8 bytes for ARGB16F and 4 for everything
-            // else.
-            int bytesPerPixel = 4;
-            if (image.PrimaryImageBuffer.Format == ImageBufferFormat.ARGB16F)
-            {
-                bytesPerPixel = 8;
-            }
+            int bytesPerPixel = image.PrimaryImageBuffer.Format.BytesPerPixel();
 
             int wt = image.PrimaryImageBuffer.Width;
             int ht = image.PrimaryImageBuffer.Height;

@@ -14,13 +14,7 @@ namespace Daldarix.Common.Image
         /// <param name="image">The image to transform.</param>
         public static void FlipY(Daldarix.Exchange.Imaging.Types.Image image)
         {
-            // Every format except ARGB16F is treated as 4 bytes per pixel, so a 5-byte RGBEA8
-            // buffer would be walked with the wrong stride.
-            int bytesPerPixel = 4;
-            if (image.PrimaryImageBuffer.Format == ImageBufferFormat.ARGB16F)
-            {
-                bytesPerPixel = 8;
-            }
+            int bytesPerPixel = image.PrimaryImageBuffer.Format.BytesPerPixel();
 
             int wt = image.PrimaryImageBuffer.Width;
             int ht = image.PrimaryImageBuffer.Height;

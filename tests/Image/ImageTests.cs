@@ -231,6 +231,16 @@ namespace Daldarix.Tests.Images
 		}
 
 		[Fact]
+		public void FlipY_Rgbea8_SwapsWholeRows()
+		{
+			var image = new Image { PrimaryImageBuffer = new ImageBuffer { Format = ImageBufferFormat.RGBEA8, Width = 2, Height = 2, PixelData = Enumerable.Range(0, 20).Select(i => (byte)i).ToArray() } };
+
+			ImageTransformerFlipY.FlipY(image);
+
+			Assert.Equal(Enumerable.Range(10, 10).Concat(Enumerable.Range(0, 10)).Select(i => (byte)i), image.PrimaryImageBuffer.PixelData);
+		}
+
+		[Fact]
 		public void ResizeBilinearly_SpreadsTheSourceColumnsEvenly()
 		{
 			var image = ImageManagerTests.Argb8(6, 2, (x, y) => 0xFF000000u | (uint)(x * 50));
