@@ -195,14 +195,14 @@ namespace Daldarix.LorbeTra.Manipulate.Manage
 
 		public bool OnMouseUp(IDrawControl drawControl, MouseButtonEventArgs eventArgs)
 		{
+			// The flag is cleared even when the manipulator went away after the pick, so later
+			// picks are not refused.
+			this.drawControlManager.OngoingAsyncCompositeCommand = false;
+
 			if (this.currentManipulator == null)
 			{
 				return false;
 			}
-
-			// The flag is cleared only when a manipulator exists. With none, a flag set elsewhere
-			// stays set.
-			this.drawControlManager.OngoingAsyncCompositeCommand = false;
 
 			return this.currentManipulator.OnMouseUp(drawControl, eventArgs);
 		}
