@@ -62,8 +62,8 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator {
 
             // initialize after properties, etc. are initialized.
             currentViewContext = drawControlManager.CurrentViewContext;
-            // This assigns the backing field, not the CurrentViewContext setter, so the
-            // manipulators themselves receive a context only on the first CurrentChanged event.
+            // This assigns the backing field; the manipulators receive it through the
+            // CurrentViewContext setter once AllManipulators is built.
             AllManipulators = new MouseActorManipulator[]
                 {
                     cameraShiftManipulator,
@@ -76,6 +76,7 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator {
                     
                     partSplittingManipulator
                 }; 
+            CurrentViewContext = currentViewContext;
         }
 
         /// <summary>
