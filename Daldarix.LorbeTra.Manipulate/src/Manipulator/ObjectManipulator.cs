@@ -468,8 +468,9 @@ namespace Daldarix.LorbeTra.Manipulate.Manipulator
 
             if (eventArgs.Key == Key.Escape)
             {
-                OnCancelEdit();
+                // The drag is undone first, so the cancel re-seats the handles on the restored pose.
                 EndCompositeCommandAndUndo();
+                OnCancelEdit();
                 context.Get<IFrameQueueing>()?.QueueFrame();
                 return true;
             }
