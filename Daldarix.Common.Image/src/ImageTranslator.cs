@@ -48,10 +48,14 @@ namespace Daldarix.Common.Image
                 {
                     pixelData = PixelDataConverter.RGBEA8ToARGB8(image.PrimaryImageBuffer.PixelData, image.PrimaryImageBuffer.Width, image.PrimaryImageBuffer.Height);
                 }
+                else if (image.PrimaryImageBuffer.Format == ImageBufferFormat.ARGB32F)
+                {
+                    pixelData = PixelDataConverter.ARGB16FToARGB8(PixelDataConverter.ARGB32FToARGB16F(image.PrimaryImageBuffer.PixelData, image.PrimaryImageBuffer.Width, image.PrimaryImageBuffer.Height), image.PrimaryImageBuffer.Width, image.PrimaryImageBuffer.Height);
+                }
 
                 // One bulk copy assumes the locked stride equals Width*4 and the bytes are already
-                // in the bitmap's channel order. ARGB16F, RGBE8 and RGBEA8 are first converted to
-                // 8 bits per channel so the length fits.
+                // in the bitmap's channel order. ARGB16F, ARGB32F, RGBE8 and RGBEA8 are first
+                // converted to 8 bits per channel so the length fits.
                 Marshal.Copy(pixelData, 0, bitmapData.Scan0, pixelData.Length);
                 bitmapOut.UnlockBits(bitmapData);
 

@@ -276,11 +276,14 @@ namespace Daldarix.Tests.Images
 		}
 
 		[Fact]
-		public void ConvertToArgb16F_ThenTranslateToBitmap_KeepsRedAndBlue()
+		public void HalfAndFullFloatImages_TranslateToBitmap_KeepingRedAndBlue()
 		{
-			var image = ImageManagerTests.Argb8(1, 1, (x, y) => 0xFFD28C32u);
+			var half = ImageManagerTests.Argb8(1, 1, (x, y) => 0xFFD28C32u).Convert(ImageBufferFormat.ARGB16F);
+			var full = new Image { PrimaryImageBuffer = new ImageBuffer(ImageBufferFormat.ARGB32F, 1, 1) };
+			Buffer.BlockCopy(new[] { 0.8235f, 0.549f, 0.196f, 1f }, 0, full.PrimaryImageBuffer.PixelData, 0, 16);
 
-			using (var bitmap = new ImageTranslatorBitmap().Translate(image.Convert(ImageBufferFormat.ARGB16F), new DummyProgressState(), 96))
+			foreach (var image in new[] { half, full })
+			using (var bitmap = new ImageTranslatorBitmap().Translate(image, new DummyProgressState(), 96))
 			{
 				var pixel = bitmap.GetPixel(0, 0);
 				Assert.InRange(pixel.R, 209, 210);
