@@ -7,7 +7,9 @@ using Daldarix.Common.Base.Types;
 using Daldarix.Common.DataModel.Asset;
 using Daldarix.Common.DataModel.Contexts;
 using Daldarix.Common.DataModel.Currents;
+using Daldarix.Common.DataModel.DataProvider;
 using Daldarix.Common.DataModel.Interfaces;
+using Daldarix.Common.DataModel.TransformHierarchy;
 using Daldarix.Common.Image;
 using Daldarix.Common.Interfaces.Raytrace;
 using Daldarix.Common.Interfaces.Raytrace.Data;
@@ -59,11 +61,51 @@ namespace Daldarix.Tests.RenderExecutors
 		[Fact]
 		public void SingleFrame_IsRenderedThroughTheFrameRenderer_AndSavedUnderTheJobsName()
 		{
+			var view = OpenRendererView(out var document);
+			var settings = document.RenderDefinitionProv.RenderOutputSettings;
+			var executor = CommonRenderingExecutor.GetRenderingExecutor(view, settings.CaptureMode, false, false, false, false);
+			var output = executor.DoRender();
+
+			var file = Path.Combine(folder, "out", "Showroom", "Showroom.png");
+			Assert.Equal(file, Assert.Single(output).Path);
+			Assert.Equal(4, view.FrameRenderer.Iterations);
+			using (var image = new Bitmap(file))
+			{
+				Assert.Equal(new Size(320, 200), image.Size);
+				// The grey background in the camera's gamma, as the renderer stand-in fills the frame.
+				Assert.InRange(image.GetPixel(10, 10).R, 52, 54);
+			}
+		}
+
+		[Fact]
+		public void PanoTurntable_PutsTheCameraBackWhereItWas_AfterTheOrbits()
+		{
+			var view = OpenRendererView(out var document);
+			var settings = document.RenderDefinitionProv.RenderOutputSettings;
+			settings.CaptureMode = RenderOutputCaptureMode.PanoramicTurntable;
+			settings.InteractiveSettings.NumImagesPerOrbit = 2;
+			var camera = document.Get<IAnimationDataProvider>().GetMappedDataModelDocumentToAnimation(view.Get<IProjectCurrents>().CurrentCamera);
+			var position = camera.GetWorldMatrix();
+			var target = camera.GetAimTargetMatrix();
+
+			// The thumbnail of the first image needs WPF's image loading, which Mono lacks; the camera is put back either way.
+			Record.Exception(() => CommonRenderingExecutor.GetRenderingExecutor(view, settings.CaptureMode, false, false, false, false).DoRender());
+
+			Assert.Equal(position, camera.GetWorldMatrix());
+			Assert.Equal(target, camera.GetAimTargetMatrix());
+		}
+
+		/// <summary>
+		/// The view as the offline renderer's view initialization leaves it over the opened project: renderer
+		/// started, scene declared, a 320 by 200 PNG job named Showroom.
+		/// </summary>
+		private IRenderExecutorTestViewContext OpenRendererView(out IRenderExecutorTestDocumentContext document)
+		{
 			var shell = ContextManager.CreateStandaloneManager().PromoteDefault<IRendererTestBootstrapContext>().CreateChildContext<IRenderExecutorTestShellContext>();
 			shell.RegisterService(Mock.Of<IProjectAssetAcquisitionManager>());
 			shell.RegisterService(Mock.Of<IMaterialFileOperator>());
 			shell.RegisterService(Mock.Of<IRenderingProductSettings>(p => p.RenderingSettings == Mock.Of<IRenderingSettings>()));
-			var document = shell.CreateChildContext<IRenderExecutorTestDocumentContext>();
+			document = shell.CreateChildContext<IRenderExecutorTestDocumentContext>();
 			var names = new SceneNames();
 			document.RegisterService<ISceneSetupNamesSource>(names);
 			var viewport = new Mock<IViewportInformation>();
@@ -88,7 +130,6 @@ namespace Daldarix.Tests.RenderExecutors
 			settings.QualitySettings.RenderingMethod = RenderingMethodEnum.Accurate;
 			settings.QualitySettings.FrameCount = 4;
 
-			// The view as the offline renderer's view initialization leaves it: renderer started, scene declared.
 			var view = document.CreateChildContext<IRenderExecutorTestViewContext>();
 			document.ViewRenderExecutorContextProv.RenderExecutorContext = view;
 			shell.Get<IRendererApiManager>().InitializeRenderer(new RenderDeviceConfiguration { IsCpuEnabled = true, CpuLoad = 1f }, false, false);
@@ -110,18 +151,7 @@ namespace Daldarix.Tests.RenderExecutors
 
 			view.FrameRenderer.Initialize();
 			view.OutputCompositionHandler.Initialize();
-			var executor = CommonRenderingExecutor.GetRenderingExecutor(view, settings.CaptureMode, false, false, false, false);
-			var output = executor.DoRender();
-
-			var file = Path.Combine(folder, "out", "Showroom", "Showroom.png");
-			Assert.Equal(file, Assert.Single(output).Path);
-			Assert.Equal(4, view.FrameRenderer.Iterations);
-			using (var image = new Bitmap(file))
-			{
-				Assert.Equal(new Size(320, 200), image.Size);
-				// The grey background in the camera's gamma, as the renderer stand-in fills the frame.
-				Assert.InRange(image.GetPixel(10, 10).R, 52, 54);
-			}
+			return view;
 		}
 
 		[Fact]

@@ -87,6 +87,8 @@ public class PanoramicRenderingExecutor : CommonRenderingExecutor
 
     protected Float3 CameraPosition { get; set; }
     protected Float3 CameraTarget { get; set; }
+    protected Matrix34 CameraPositionMatrix { get; set; }
+    protected Matrix34 CameraTargetMatrix { get; set; }
     protected Float2 AspectRatio { get; set; }
     protected CameraTypes CameraType { get; set; }
     protected bool IsAimable { get; set; }
@@ -150,9 +152,12 @@ public class PanoramicRenderingExecutor : CommonRenderingExecutor
         AnimationCamera =
             AnimationDataProvider.GetMappedDataModelDocumentToAnimation<ICameraDataModel>(Camera);
 
-        // Translation rows of the world and aim matrices; stored but not restored by ResetCamera.
+        // Translation rows of the world and aim matrices; ResetCamera restores the camera's own
+        // position and target matrices.
         CameraPosition = AnimationCamera.GetWorldMatrix().d;
         CameraTarget = AnimationCamera.GetAimTargetMatrix().d;
+        CameraPositionMatrix = AnimationCamera.Position;
+        CameraTargetMatrix = AnimationCamera.Target;
         CameraType = AnimationCamera.CameraType;
         PerspectiveVFieldOfView = AnimationCamera.PerspectiveVFieldOfView;
         AspectRatio = AnimationCamera.AspectRatio;
@@ -179,8 +184,8 @@ public class PanoramicRenderingExecutor : CommonRenderingExecutor
     }
 
     /// <summary>
-    /// Restores only type, field of view, aspect and aimability, then reattaches animations
-    /// first-to-last so their order is preserved.
+    /// Restores type, field of view, aspect, aimability, position and target, then reattaches
+    /// animations first-to-last so their order is preserved.
     /// </summary>
     protected void ResetCamera()
     {
@@ -188,6 +193,8 @@ public class PanoramicRenderingExecutor : CommonRenderingExecutor
         AnimChanger.ChangeProperty(AnimationCamera, "PerspectiveVFieldOfView", PerspectiveVFieldOfView);
         AnimChanger.ChangeProperty(AnimationCamera, "AspectRatio", AspectRatio);
         AnimChanger.ChangeProperty(AnimationCamera, "IsAimable", IsAimable);
+        AnimChanger.ChangeProperty(AnimationCamera, "Position", CameraPositionMatrix);
+        AnimChanger.ChangeProperty(AnimationCamera, "Target", CameraTargetMatrix);
         while (Animations.Any())
         {
             IAnimationDataModel animation = Animations.First();

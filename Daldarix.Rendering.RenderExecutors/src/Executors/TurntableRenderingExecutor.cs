@@ -69,7 +69,10 @@ namespace Daldarix.Rendering.RenderExecutors.Executors
                 // An empty result from one frame aborts the remaining frames and the movie step.
                 var outputs = RenderAndSave( filename, currentFrameRendering, frameEnd - frameStart + 1 );
                 if( !outputs.Any() )
+                {
+                    turntableAnimator.Shutdown();
                     return;
+                }
 
                 foreach( var file in outputs )
                 {
@@ -79,6 +82,8 @@ namespace Daldarix.Rendering.RenderExecutors.Executors
                 // Progress reports the last finished frame number.
                 Status.AnimationFrameComplete = currentFrameRendering;
             }
+
+            turntableAnimator.Shutdown();
 
             // Frames are encoded only after the loop completes. The movie then becomes the only
             // listed output.
