@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Configuration;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -161,6 +162,22 @@ namespace Daldarix.Tests.ApplicationLayer
 
 			Assert.True(new FirstRunStuff(settings.Object).RepairAnyMissingPathsAndDefaultProject());
 			Assert.True(Directory.Exists(Path.Combine(_dir, "Models")));
+		}
+
+		[Fact]
+		public void FirstRun_ADocumentsFolderThatRefusesNewFilesIsNotValid()
+		{
+			// The tests run as root, whom only an immutable folder refuses.
+			string documents = Directory.CreateDirectory(Path.Combine(_dir, "Documents")).FullName;
+			Process.Start(new ProcessStartInfo("chattr", "+i \"" + documents + "\"") { UseShellExecute = false }).WaitForExit();
+			try
+			{
+				Assert.False(new FirstRunStuff(Mock.Of<IUserSettings>()).IsValidDocumentsFolder(documents));
+			}
+			finally
+			{
+				Process.Start(new ProcessStartInfo("chattr", "-i \"" + documents + "\"") { UseShellExecute = false }).WaitForExit();
+			}
 		}
 
 		[Fact]

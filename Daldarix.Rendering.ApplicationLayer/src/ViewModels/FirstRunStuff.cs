@@ -79,7 +79,8 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
             try
             {
                 // Missing folders are rejected before permissions are checked; only a
-                // SecurityException counts as invalid, and other exceptions reach the caller.
+                // SecurityException or a file the folder refuses counts as invalid, and other
+                // exceptions reach the caller.
                 if ( !Directory.Exists( path ) )
                     return false;
 
@@ -91,8 +92,16 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
                 var writePermission = new FileIOPermission( FileIOPermissionAccess.Write, path );
                 writePermission.Demand();
 
+                // The demands check code access only; a file created and deleted again checks the
+                // rights the file system grants.
+                using ( File.Create( Path.Combine( path, Path.GetRandomFileName() ), 1, FileOptions.DeleteOnClose ) ) { }
+
             }
             catch (System.Security.SecurityException)
+            {
+                return false;
+            }
+            catch (Exception ex) when (ex is UnauthorizedAccessException || ex is IOException)
             {
                 return false;
             }
