@@ -128,8 +128,8 @@ namespace Daldarix.Rendering.ApplicationLayer.DragDrop
         }
 
         /// <summary>
-        /// Only local paths reach the light manager; a web file accepted in BeginDrag adds nothing
-        /// when it is dropped.
+        /// A local path or the local copy of a web file accepted in BeginDrag reaches the light
+        /// manager.
         /// </summary>
         public void ExecuteDrop(DragEventArgs e, Point point)
         {
@@ -139,6 +139,10 @@ namespace Daldarix.Rendering.ApplicationLayer.DragDrop
             if (!string.IsNullOrEmpty(this.localDragIesPath) && File.Exists(this.localDragIesPath))
             {
                 this.environmentManager.NewIesLightFromPath(adapter, this.localDragIesPath, point);
+            }
+            else if (this.dragIesFile != null && File.Exists(this.dragIesFile.FullLocalPath))
+            {
+                this.environmentManager.NewIesLightFromPath(adapter, this.dragIesFile.FullLocalPath, point);
             }
         }
 
