@@ -2110,6 +2110,11 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 
                 projMtx.d += partMatrix.Invert().Transform3x3(tempMatrix.d);
 
+                planarVOffset = value;
+
+                //apply the change
+                changer.ChangeProperty(DataModel, "LocalSpaceProjection", projMtx);
+
                 if (DataModel.EnableMultiplePartProjection == true && DataModel.EnableAutomaticReprojection == true)
                 {
                     var helper = GetDecalHelper();
@@ -2118,11 +2123,6 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels
 
                     helper.DoMultiplePartDecalProjection(DataModel, new DummyProgressState());
                 }
-
-                planarVOffset = value;
-
-                //apply the change
-                changer.ChangeProperty(DataModel, "LocalSpaceProjection", projMtx);
             }
         }
 
