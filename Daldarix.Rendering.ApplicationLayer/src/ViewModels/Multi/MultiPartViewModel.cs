@@ -1191,6 +1191,7 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Multi
 				// below is then skipped.
 				List<PartViewModel> reTesselatablePartViewModels = viewModels as List<PartViewModel>;
 				IList<IPartInstanceDataModel> assetHandlePartInstances = new List<IPartInstanceDataModel>();
+				IList<PartViewModel> assetHandlePartViewModels = new List<PartViewModel>();
 				IList<MeshRefinementData> originalTessellationSettings = new List<MeshRefinementData>();
 				ProgressJob job = new ProgressJob
 				{
@@ -1223,10 +1224,10 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Multi
 							viewModel.DistTolerance = DistTolerance;
 							viewModel.NormalAngleTolerance = NormalAngleTolerance;
 							viewModel.MaxEdgeLength = MaxEdgeLength;
-							// A part whose preparation throws is logged and skipped. The instance
-							// list can then be shorter than the part list, and the index pairing
-							// at the end shifts.
+							// A part whose preparation throws is logged and skipped. Each instance
+							// is kept beside its part, so the pairing at the end stays right.
 							assetHandlePartInstances.Add(viewModel.GetPartInstanceWithUpdatedTessellationProperties());
+							assetHandlePartViewModels.Add(viewModel);
 							viewModel.GetRootModel().SetTessellationValuesForModel();
 						}
 						catch (Exception exception)
@@ -1249,9 +1250,9 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Multi
 						{
 							// The results are attached on each part's UI dispatcher, because this
 							// method runs on the long-job thread.
-							reTesselatablePartViewModels[i].Dispatcher.Invoke(delegate
+							assetHandlePartViewModels[i].Dispatcher.Invoke(delegate
 							{
-								reTesselatablePartViewModels[i].AddRetessellatedParts(reTesselatablePartViewModels[i].DataModel, assetHandlePartInstances[i] as PartInstanceDataModel);
+								assetHandlePartViewModels[i].AddRetessellatedParts(assetHandlePartViewModels[i].DataModel, assetHandlePartInstances[i] as PartInstanceDataModel);
 							});
 						}
 					}
