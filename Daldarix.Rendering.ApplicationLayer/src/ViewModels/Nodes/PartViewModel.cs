@@ -1612,8 +1612,8 @@ namespace Daldarix.Rendering.ApplicationLayer.ViewModels.Nodes
             get
             {
                 Dispatcher?.VerifyAccess();
-                // A part without an inventory part always reports ShowAlways.
-                return DataModel.InventoryPart?.ModelDrawState.ForceVisibilityMode ?? Visibility.All;
+                // A part without an inventory part or a draw state always reports ShowAlways.
+                return DataModel.InventoryPart?.ModelDrawState?.ForceVisibilityMode ?? Visibility.All;
             }
             set
             {
