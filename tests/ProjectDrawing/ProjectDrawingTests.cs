@@ -252,6 +252,21 @@ namespace Daldarix.Tests.ProjectDrawing
 		}
 
 		[Fact]
+		public void PartPickingPass_WithDecalsHidden_IsClippedByTheActiveCutPlane()
+		{
+			((ModelSetDataModel)currents.CurrentModelSet).AddCutPlane(new CutPlaneDataModel { Name = "Section" });
+			var strategy = Strategy();
+			var frame = Frame(strategy);
+			// A part pick hides decals so that it reaches the part beneath them.
+			frame.DrawingSettings.ShowDecals = false;
+			var pass = new DrawingPass(frame, adapter.PassGeneration, DrawingPassTypes.Picking);
+
+			strategy.BuildPickingPassData(pass);
+
+			Assert.Equal(1, pass.DrawingState.NumClippingPlanes);
+		}
+
+		[Fact]
 		public void SelectionPass_OutlinesTheSelectedModelOnly()
 		{
 			var strategy = Strategy(Animated(van));

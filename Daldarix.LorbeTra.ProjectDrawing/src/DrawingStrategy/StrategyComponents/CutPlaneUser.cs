@@ -48,10 +48,6 @@ namespace Daldarix.LorbeTra.ProjectDrawing.DrawingStrategy.StrategyComponents
         public void SetupCutPlaneNode(IProjectDrawingStrategy strategy, IDrawingPass drawingPass, ICutPlaneDataModel cutPlaneDataModel,
             IList<IBaseDataModel> exclusions)
         {
-            // Clipping is tied to the ShowDecals setting: when it is off, no cut plane clips the
-            // pass.
-            if (!drawingPass.FrameContext.DrawingSettings.ShowDecals) return;
-
             if (!cutPlaneDataModel.Active || !cutPlaneDataModel.Enabled ) return;
 
             // Sampled at the strategy's motion blur time so the clip plane matches the
